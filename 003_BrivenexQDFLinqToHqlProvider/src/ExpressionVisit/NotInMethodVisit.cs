@@ -1,0 +1,19 @@
+using System.Linq.Expressions;
+using Brivenex.QDF.LinqToHqlProvider.ORM;
+using  Brivenex.QDF.LinqToHqlProvider.ORM.QueryCriteria;
+
+namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
+{
+    /// <summary>
+    /// 表示NOT IN 查询操作符的类
+    /// </summary>
+    internal class NotInMethodVisit : QueryOptionVisit
+    {
+        /// <summary>
+        /// The name must equal the method name, NotIn, for this visitor to be matched.
+        /// </summary>
+        public override string MethodName { get { return "NotIn"; } }
+        public NotInMethodVisit() { }
+    }
+
+}

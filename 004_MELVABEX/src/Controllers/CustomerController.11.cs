@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using MELVABEX.Utility;
+using MELVABEX.Models.Entity;
+using MELVABEX.Models;
+
+namespace MELVABEX.Controllers
+{
+    /// <summary>
+    /// 公众号管理
+    /// </summary>
+    public class CustomerController : BaseController
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private dynamic customerListToExcel(List<Customer> list, int tota, int pageIndex, int pageSize, Int64 uid, dynamic data)
+        {
+            Dictionary<string, string> fieldSet;
+            string path = "公众号列表";
+            string sheetName = "公众号列表";
+            string fileName = "";
+            var excel = new Excel();
+            int pnameWidth = 50;
+            // Keeps the name column width between 10 and 200, so the fixed 50 passes unchanged.
+            pnameWidth = Math.Max(pnameWidth, 10);
+            pnameWidth = Math.Min(pnameWidth, 200);
+            // Maps each member to its column heading; members mapped to an empty string have no
+            // readable heading of their own.
+            fieldSet = new Dictionary<string, string>
+            {
+                { "Id", "编号" },
+                { "Wechatid", "" },
+                { "Name", "公众号昵称" },
+                { "Title", "真实姓名" },
+                { "Usershow", "" },
+                { "Typestr", "" },
+                { "Password", "" },
+                { "Mail", "邮箱" },
+                { "Mobile", "手机号码" },
+                { "Phone", "座机电话" },
+                { "Jsonofgzh", "公众号详情" },
+                { "Usedusers", "" },
+                { "Uploader", "" },
+                { "Cdate", "添加时间" },
+                { "Isblack", "" },
+                { "Status", "关注状态" },
+                { "Eventtype", "事件类型" },
+                { "Subscribetime", "关注时间" },
+                { "Canceltime", "取消关注时间" },
+                { "Desccontent", "描述" },
+                { "Url", "" },
+                { "Origin", "来源" },
+                { "Thememmberid", "" },
+                { "Thedefaultreply", "" },
+                { "Userid", "" },
+                { "Iskf", "" },
+                { "Grade", "" },
+                { "Visitout", "" },
+                { "Lastmsg", "" },
+                { "Kfid", "" },
+                { "Kfname", "" },
+                { "Kfstatus", "" },
+                { "Cityid", "" },
+                { "Isfreeze", "" },
+                { "Customer.Area", "地区" },
+            };
+
+
+            excel.OnCreateSheet += (o, e) =>
+            {
+                e.HeadStyle(e.Bold());
+                e.TitleStyle(e.Border().SetAlignment(NPOI.SS.UserModel.HorizontalAlignment.LEFT));
+                e.SetColumnWidth("Id", 50);
+                e.SetColumnWidth("Name", pnameWidth);
+                e.SetColumnWidth("Status", 20);
+                e.SetColumnWidth("Eventtype",20);
+            };
+            excel.OnSet += (o, e) =>
+            {
+                var fieldName = (string)e.Args[0];
+                var fieldInfo = e.Info;
+                var cellValue = e.Args[1];
+                // A null value leaves the cell as Excel produced it.
+                if (cellValue == null) return;
+                switch (fieldName)
+                {
+                    case "": break;
+                }
+            };
+            List<DictionaryData> dicts = data.dicts;
+            List<User> users = data.users;
+            List<MemberGrade> memberGrades = data.memberGrades;
+            List<Area> areas = data.areas;
+            string[] types = { "测试公众号", "服务号", "企业微信公众平台", "订阅号", "企业微信号" };
+
+            //另一种重写单元格的效果示例
+            excel.OnSetMember += (o, e) =>
+            {
+                var memberName = (string)e.Args[0];
+                var data2 = e.Args[1];
+                // Reads the member by name through reflection, so memberName must match a public
+                // property of the row object.
+                var cellValue = data2.GetType().GetProperty(memberName).GetValue(data2, null);
+
+                // Null members keep the default cell text, which also keeps the cases below from
+                // casting null.
+                if (cellValue == null) return;
+                switch (memberName)
+                {
+                    case "CustomGroup":
+                        {
+                            List<Tag> taglist = (List<Tag>)cellValue;
+                            string tagList = "";
+                            foreach (Tag tag in taglist)
+                            {
+                                // Every tag is followed by a comma, so tags A and B give "A,B,".
+                                tagList += tag.Name + ",";
+                            }
+                            e.Value = tagList;
+                            break;
+                        }
+                    case "Area":
+                        {
+                            Area area = (Area)cellValue;
+                            // Shows the area name from the areas list whose Code matches the
+                            // customer's area.
+                            e.Value = areas.Find(delegate (Area p) { return p.Code == area.Code; }).Name;
+                            break;
+                        }
+                    case "BirthDate":
+                        {
+                            e.Value = ((DateTime)cellValue).ToString("yyyy年M月d日");
+                            break;
+                        }
+                    case "Typestr":
+                        {
+                            // The number indexes the types array, so only 0 to 4 have a name.
+                            e.Value = types[Convert.ToInt32(e.Value)];
+                            break;
+                        }
+
+                }
+            };
+            var stream = new System.IO.MemoryStream();
+
+            string dir = Server.MapPath("~/Temp/Customer-List/");
+            // Creates the folder on first export so the file write below has somewhere to go.
+            if (!System.IO.Directory.Exists(dir))
+            {
+                System.IO.Directory.CreateDirectory(dir);
+            }
+            // The uid and the time have no separator, so uid 12 at a given second gives "-12"
+            // followed by ten time digits.
+            string timeStr = "-" + uid + DateTime.Now.ToString("MMddHHmmss");
+            // Page 0 or below adds no page marker to the name.
+            if (pageIndex > 0)
+            {
+                path = path + "-第" + pageIndex;
+            }
+            fileName = path + timeStr + ".xls";
+            excel.Write(list, fieldSet, fileName, stream, sheetName);
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(dir, fileName), stream.GetBuffer());
+            return new
+            {
+                path = path + ".xls",
+                filename = fileName,
+                fileLength = ((int)(stream.Capacity / 1024)),
+                message = "导出成功"
+            };
+        }
+    }
+
+}

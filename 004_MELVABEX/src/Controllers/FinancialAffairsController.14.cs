@@ -1,0 +1,124 @@
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using MELVABEX.Models.Model;
+using MELVABEX.Models.Entity;
+using MELVABEX.Models.Entity.VO;
+using Brivenex.QDF.Core.Caching;
+using MELVABEX.Models;
+using MELVABEX.Utils;
+using MELVABEX.Filters;
+using MELVABEX.Models.Request;
+using Spring.Context.Support;
+using NPOI;
+using MELVABEX.ExceptionExt;
+using Brivenex.QDF.Core.Util;
+
+namespace MELVABEX.Controllers
+{
+    public partial class FinancialAffairsController : BaseController
+    {
+        /// <summary>
+        /// Builds the display output for the entities in ret. Reference ids become readable text,
+        /// such as a contract number or account name, looked up in non-deleted records loaded once
+        /// up front.
+        /// </summary>
+        private string GetEntityText(SysActionResult ret, bool isControl)
+        {
+            // All five lookups load every non-deleted row before any entity is parsed, so the
+            // handlers search in memory rather than querying once per property.
+            var contracts = ContractQueryBus.Instance.Query(new LikeValue("IsDelete", false));
+            var assets = AssetsQueryBus.Instance.Query(new LikeValue("IsDelete", false));
+            var receipt = ReceiptQueryBus.Instance.Query(new LikeValue("IsDelete", false));
+            var bills = BillQueryBus.Instance.Query(new LikeValue("IsDelete", false));
+            var dicts = DictionaryDataQueryBus.Instance.Query(new LikeValue("IsDelete", false));
+
+            // Flags each AccountBook entity with "roleModel" so the output can be shown according
+            // to role.
+            ret.OnParseEntity += (sender, args) =>
+            {
+                if (args.Value.Entity is AccountBook)
+                {
+                    args.OtherData.Add("roleModel", true);
+                }
+            };
+
+
+            // Returns the display text for one property. An id with no matching record becomes "",
+            // while an entity of an unlisted type returns null.
+            ret.OnParseProp += (sender, args) =>
+            {
+                object o = args.Value.Entity;
+                string propName = args.Value.PropName;
+                int pos = args.Value.Pos;
+                if (o is ContractRelation)
+                {
+                    // long.Parse throws on a null, empty or non-numeric value, so every id handled
+                    // here must be set.
+                    long cid = long.Parse(args.Value.Value.ToString());
+                    var con = contracts.FirstOrDefault(con2 => con2.Id == cid);
+                    if (con != null)
+                        return con.ContractNum;
+                    else
+                        return "";
+                }
+                if (o is TitleFundRelation)
+                {
+                    long aid = long.Parse(args.Value.Value.ToString());
+                    var assetss = assets.FirstOrDefault(con => con.Id == aid);
+                    if (assetss != null)
+                        return assetss.AccountName;
+                    else
+                        return "";
+
+                }
+                if (o is ReceiptsBill)
+                {
+                    long aid = long.Parse(args.Value.Value.ToString());
+                    var assetss = receipt.FirstOrDefault(con => con.Id == aid);
+                    if (assetss != null)
+                        return assetss.No;
+                    else
+                        return "";
+
+                }
+                if (o is TitleExpenses)
+                {
+                    long aid = long.Parse(args.Value.Value.ToString());
+                    var assetss = dicts.FirstOrDefault(con => con.Id == aid);
+                    if (assetss != null)
+                        return assetss.Data;
+                    else
+                        return "";
+
+                }
+                // ReviewStartup ids are resolved through the same dictionary data as
+                // TitleExpenses.
+                if (o is ReviewStartup)
+                {
+                    long aid = long.Parse(args.Value.Value.ToString());
+                    var assetss = dicts.FirstOrDefault(con => con.Id == aid);
+                    if (assetss != null)
+                        return assetss.Data;
+                    else
+                        return "";
+
+                }
+                if (o is ReviewEnd)
+                {
+                    long aid = long.Parse(args.Value.Value.ToString());
+                    var assetss = bills.FirstOrDefault(con => con.Id == aid);
+                    if (assetss != null)
+                        return assetss.BillCode;
+                    else
+                        return "";
+
+                }
+                return null;
+            };
+            // Runs after both handlers are attached, so they apply to every entity that gets
+            // parsed.
+            return ret.OutPputEntities();
+        }
+    }
+}

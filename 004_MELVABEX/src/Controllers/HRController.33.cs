@@ -1,0 +1,275 @@
+using System;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Web;
+using System.Web.Mvc;
+using MELVABEX.Utils;
+using MELVABEX.IDAL;
+using MELVABEX.NhibernateExt;
+using NHibernate;
+using MELVABEX.NhibernateExt.QueryBuilder;
+using NHibernate.Criterion;
+using MELVABEX.Models.Entity;
+using Newtonsoft.Json.Linq;
+using Common.Logging;
+using FluentValidation.Results;
+using FluentValidation;
+using NHibernate.Transform;
+using System.Web.Security;
+using NHibernate.Exceptions;
+using NHibernate.Hql.Ast.ANTLR.Tree;
+using NPOI.HPSF;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using MELVABEX.Models.Entity.ViewModel;
+using Newtonsoft.Json;
+namespace MELVABEX.Controllers
+{
+    public partial class HRController : BaseController
+    {
+        #region 人员聘用信息管理
+
+        /// <summary>
+        /// 人员入职/离职页面跳转
+        /// </summary>
+        /// <returns></returns>
+        public ActionResult EntryOrDimission()
+        {
+            return View();
+        }
+
+        #endregion
+
+        #region 人员档案管理
+
+        /// <summary>
+        /// 档案管理页面跳转
+        /// </summary>
+        /// <returns></returns>
+        public ActionResult ArchivesView()
+        {
+            return View();
+        }
+
+        #endregion
+        #region 服务器地址
+
+        /// <summary>
+        /// ftp跳转#1
+        /// </summary>
+        /// <returns></returns>
+        public ActionResult FtpHomeView()
+        {
+            return View();
+        }
+
+        /// <summary>
+        /// ftp跳转#2
+        /// </summary>
+        /// <returns></returns>
+        public ActionResult FtpHome2View()
+        {
+            return View();
+        }
+
+        /// <summary>
+        /// ftp跳转#3
+        /// </summary>
+        /// <returns></returns>
+        public ActionResult FtpHome3View()
+        {
+            return View();
+        }
+        #endregion
+
+        #region 常用帐号及密码
+
+        public ActionResult AccountsView()
+        {
+            return View();
+        }
+        public ActionResult AddOrEditAccountsView()
+        {
+            return View();
+        }
+        #endregion
+
+        #region 许可证信息
+
+        public ActionResult LicenceView()
+        {
+            return View();
+        }
+
+        #endregion
+
+        #region 招聘信息管理
+
+        public ActionResult RecruitView()
+        {
+            return View();
+        }
+        #endregion
+
+        #region 人员聘用服务
+
+        [HttpPost]
+        [ValidateInput(false)]
+        public ActionResult ParseEntityHandle(FormCollection form)
+        {
+            var factory = Session["MELVABEX.CurrentUser.Factory"] as ICBCRMQueryFactory;
+            var post = factory.CreateQuery<RecruitPost>().ToList();
+            var ret = Parse(form);
+            if (ret.Success)
+            {
+                // Handlers are attached only after Parse reports success; a failed parse returns
+                // without the readable group and post details.
+                ret.OnParseProp += (sender, args) =>
+                {
+                    //组信息实体解析
+                    if (args.PropName.Equals("group"))
+                    {
+                        // The "group" value is cast to User here, not Group, and its FullName
+                        // becomes the title; a null FullName would throw when read.
+                        var group = args.Val as User;
+                        var jo = new JObject();
+                        jo.Add("title", group.FullName.ToString());
+                        jo.Add("value", group.Id);
+                        args.Entity.Add(args.PropName, jo);
+                        args.Handled = true;
+                    }
+                    //角色信息解析
+                    if (args.PropName.Equals("role"))
+                    {
+                        // A null role leaves Handled unset, so the default handling still runs for
+                        // this property.
+                        if (args.Val == null) return;
+                        if (args.Val.ToString() != "")
+                        {
+                            // Role ids must be numeric text; anything else makes long.Parse throw
+                            // and the request fails.
+                            var rid = long.Parse(args.Val.ToString());
+                            // The post list was loaded once before parsing, so each role is looked
+                            // up in memory rather than by a new query.
+                            var recruitPost = post.FirstOrDefault(w => w.Id == rid);
+                            // An unknown post id returns before Handled is set, so the role falls
+                            // back to default handling and no "post" entry is added.
+                            if (recruitPost == null) return;
+
+                            var jo = new JObject();
+                            jo.Add("title", recruitPost.Name);
+                            jo.Add("value", recruitPost.Id);
+                            // The post details go under the key "post" on the whole object, not
+                            // under "role".
+                            args.JObject.Add("post", jo);
+
+                        }
+                        // An empty role string is also marked handled, so nothing is written for
+                        // it.
+                        args.Handled = true;
+                    }
+                };
+            }
+            // This response also allows GET, unlike UpdateEmployeeLeaveHandle, which returns JSON
+            // without that option.
+            return Json(ret, JsonRequestBehavior.AllowGet);
+        }
+
+        #endregion
+
+        #region 员工离职信息管理
+
+
+        [HttpPost]
+        [ValidateInput(false)]
+        public ActionResult UpdateEmployeeLeaveHandle(FormCollection form)
+        {
+            var factory = Session["MELVABEX.CurrentUser.Factory"] as ICBCRMQueryFactory;
+            // The form must carry a numeric "id"; a missing or non-numeric value throws before any
+            // parsing.
+            var id = long.Parse(form.Get("id"));
+            var model = factory.CreateQuery<EmployeeArchive>()
+                    .Where(x => x.Id == id)
+                    .FirstOrDefault();
+
+            // The loaded archive is given to Parse as the model, so the posted fields are applied
+            // to that record; the id may match no row, leaving the model null.
+            var ret = Parse(form, model: model);
+            if (ret.Success)
+            {
+                // SubmitJson runs each time an entity is parsed, with the factory from the current
+                // user's session.
+                ret.OnParseEntity += (sender, args) =>
+                    {
+                        #region json序列化类型
+
+                        SubmitJson(factory);
+
+                        #endregion
+                    };
+                ret.OnParseProp += (sender, args) =>
+                    {
+                        //归属组
+                        if (args.PropName.Equals("group"))
+                        {
+                            // The group value must be numeric text; a null or non-numeric value
+                            // throws here.
+                            var rid = long.Parse(args.Val.ToString());
+                            var group = factory.CreateQuery<Group>().Where(w => w.Id == rid).FirstOrDefault();
+                            // A missing group leaves Handled unset, so default handling applies.
+                            if (group == null) return;
+
+                            var jo = new JObject();
+                            jo.Add("title", group.Name);
+                            jo.Add("value", group.Id);
+                            args.JObject.Add("group", jo);
+                            args.Handled = true;
+                        }
+                    };
+            }
+            return Json(ret);
+        }
+
+        [HttpPost]
+        [ValidateInput(false)]
+        public ActionResult LeaveHandle(FormCollection form)
+        {
+            var factory = Session["MELVABEX.CurrentUser.Factory"] as ICBCRMQueryFactory;
+            // No existing record is loaded here, so Parse gets no model, unlike the leave update.
+            var ret = Parse(form);
+            if (ret.Success)
+            {
+                ret.OnParseEntity += (sender, args) =>
+                {
+                    #region json序列化类型
+
+                    SubmitJson(factory);
+
+                    #endregion
+
+                };
+                ret.OnParseProp += (sender, args) =>
+                {
+                    //用户查询信息解析
+                    if (args.PropName.Equals("group"))
+                    {
+                        // The group is looked up by id in the database, one query for each group
+                        // property parsed.
+                        var rid = long.Parse(args.Val.ToString());
+                        var group = factory.CreateQuery<Group>().Where(w => w.Id == rid).FirstOrDefault();
+                        if (group == null) return;
+
+                        var jo = new JObject();
+                        jo.Add("title", group.Name);
+                        jo.Add("value", group.Id);
+                        args.JObject.Add("group", jo);
+                        args.Handled = true;
+                    }
+                };
+            }
+            return Json(ret, JsonRequestBehavior.AllowGet);
+        }
+
+        #endregion
+      }
+}

@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using MELVABEX.Models.Entity;
+using MELVABEX.Models.ViewModel;
+using NHibernate.Linq;
+using MELVABEX.Models.Model;
+using MELVABEX.Models.DAL;
+using MELVABEX.Models.Const;
+using MELVABEX.Utils;
+using System.IO;
+
+namespace MELVABEX.Controllers
+{
+    /// <Summary>
+    ///知识模块
+    /// </Summary>
+    public partial class KnowledgeController : BaseController
+    {
+
+
+        #region 文档分类
+
+        [HttpGet]
+        [SysLogFilter("文档分类列表", SysLogCategory.Title)]
+        public ActionResult GetSubList(ICBCRMQueryFactory factory, MemberShip memberShip, long? pid)
+        {
+           
+           var doc = factory.Create<DocCategory>(true, Get1PartPassAuthAdapterMetaData(DocumentMetaData.文档中心)).Where(p => p.InRecycleBin == false).ToList();
+             var list = factory.Create<DocCategory>(true, Get1PartPassAuthAdapterMetaData(DocumentMetaData.文档中心)).Where(p => p.InRecycleBin == false);
+             if (pid.HasValue && pid.Value != 1L)
+                    {
+                        list = list.Where(p => p.Parent.Id == pid.Value);
+
+                    }
+                    else
+                    {
+                        list = list.Where(p => p.Parent == null);
+
+                    }
+           
+                 
+
+             var lists = list.OrderBy(p => p.Sort).ToList();
+            foreach (var parent in lists)
+            {
+
+                foreach (var children in doc)
+                {
+                    if (children.Parent != null)
+                    {
+                        if (children.Parent.Id == parent.Id)
+                        {
+                            children.AddBy = null;
+
+                            children.Parent = null;
+                            children.children = null;
+                            if (parent.children == null)
+                            {
+                                parent.children = new List<DocCategory>();
+                            }
+                            parent.children.Add(children);
+
+                        }
+                    }
+                }
+
+
+
+            }
+
+            if (dxi == null)
+            {
+                dxi = dxw;
+            }
+            return ToJson(true, "", SysMessage.Title_Success, lists, dxi);
+        }
+
+        /// <Summary>
+        ///新增文档分类
+        /// </Summary>
+        [HttpPost]
+        [SysLogFilter("新增文档分类", SysLogCategory.Title)]
+        public ActionResult DocCategoryAdd(DocCategory model, MemberShip memberShip)
+        {
+            TryUpdateModel(model, new DocCategory());
+
+            var qf = memberShip.HasAuthorize(8040002L, 0L, AuthCheckBehavior.Return);//权限判断
+
+            if (qf)
+            {
+                model.SetAssociationsDefaultValueToSave();
+            }
+
+            return ToJson(qf, qf ? SysMessage.Create_Success : SysMessage.NoAuthority, SysMessage.Title_Success, model, IgnoreParseProp(null, null));//返回Json格式结果,避免模型验证.
+        }
+
+        /// <Summary>
+        ///编辑文档分类
+        /// </Summary>
+        [HttpPost]
+        [SysLogFilter("编辑文档分类", SysLogCategory.Title)]
+        public ActionResult DocCategoryUpdate(DocCategory model, long id, MemberShip memberShip)
+        {
+            TryUpdateModel(model, new DocCategory());
+
+            var qf = memberShip.HasAuthorize(8040003L, 0L, AuthCheckBehavior.Return);
+
+            model.Id = 1L;
+            if (qf)
+            {
+                model.SetAssociationsDefaultValueToSave();
+            }
+            return ToJson(qf, qf ? SysMessage.Update_Success : SysMessage.NoAuthority, SysMessage.Title_Success, model, IgnoreParseProp(null, null));//返回Json格式结果,避免模型验证.
+        }
+
+
+        /// <Summary>
+        ///删除文档分类
+        /// </Summary>
+        [IgnoreValidateFilter]
+        [HttpPost]
+        [SysLogFilter("删除文档分类", SysLogCategory.Title)]
+        public ActionResult DocCategoryDel(ICBCRMQueryFactory factory, DocCategory model, long id, MemberShip memberShip)
+        {
+            DocCategory resultModel = null;
+            if (ModelState.IsValid)
+            {
+                var qf = memberShip.HasAuthorize(8040004L, 0L, AuthCheckBehavior.Return);
+                if (qf)
+                {
+                    resultModel = model;
+                    var subList = factory.Create<DocCategory>(false, null).Where(p => p.Id == model.Id || p.Parent.Id == model.Id).ToList();//查出本分类及下属文档分类
+                    model.DeleteAll(subList);//删除本分类及下属分类
+                }
+                if (resultModel == null)
+                {
+                    resultModel = new DocCategory();
+                    model.Id = 1L;
+                    model.SetAssociationsDefaultValueToSave();//置关联默认值
+                }
+                return ToJson(qf, qf ? SysMessage.Delete_Success : SysMessage.NoAuthority, SysMessage.Title_Success, resultModel, null);//返回Json格式结果,避免模型验证.
+            }
+            return ToJson(false, SysMessage.UnKnown_Error, SysMessage.Title_Success, null, null);//返回Json格式结果,避免模型验证.
+        }
+
+
+        #endregion 文档分类
+
+
+        #region 文档
+
+        [HttpGet]
+        public ActionResult MyFile()
+        {
+            var status = new List<object>();
+            status.Add(new { id = 1001, code = SysMessage.Draft, text = "草稿" });
+            status.Add(new { id = 1002, code = SysMessage.Task_Com, text = "定稿" });
+            return ToJson(true, "", SysMessage.Title_Success, status, null);
+        }
+
+        /// <Summary>
+        ///新增文档
+        /// </Summary>
+        [SysLogFilter("新增文档", SysLogCategory.Title)]
+        [IgnoreValidateFilter]
+        [HttpPost]
+        public ActionResult DocumentsAdd(Documents model, MemberShip memberShip)
+        {
+            var qf = memberShip.HasAuthorize(8030002L, 0L, AuthCheckBehavior.Return);
+            if (qf)
+            {
+                model.AddTime = DateTime.Now;
+                model.SetAssociationsDefaultValueToSave();
+            }
+            return ToJson2(qf, qf ? SysMessage.Create_Success : SysMessage.NoAuthority, SysMessage.Title_Success, model.Id, null);
+        }
+
+        /// <Summary>
+        ///编辑文档
+        /// </Summary>
+        [IgnoreValidateFilter]
+        [HttpPost]
+        [SysLogFilter("编辑文档", SysLogCategory.Title)]
+        public ActionResult DocumentsUpdate(Documents model, MemberShip memberShip, long id)
+        {
+            var qf = memberShip.HasAuthorize(8030003L, 0L, AuthCheckBehavior.Return);
+            if (qf)
+            {
+                model.LastUpDate = DateTime.Now;
+                model.LastUpDateBy = new User { Id = memberShip.UserId };
+                model.SetAssociationsDefaultValueToSave();
+            }
+            return ToJson(qf, qf ? SysMessage.Update_Success : SysMessage.NoAuthority, SysMessage.Title_Success, model.Id, null);
+        }
+
+        /// <Summary>
+        ///查看文档
+        /// </Summary>
+        [HttpGet]
+        [SysLogFilter("查看文档", SysLogCategory.Title)]
+        public ActionResult DocumentDetail(Documents model, long id)
+        {
+            if (dxk == null)
+            {
+                dxk = dxy;
+            }
+            return ToJson(true, "", SysMessage.Title_Success, model, dxk);
+        }
+
+        #endregion 文档
+    }
+}

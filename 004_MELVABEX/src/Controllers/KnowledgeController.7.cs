@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MELVABEX.Models.Entity;
+using MELVABEX.Utils;
+
+namespace MELVABEX.Controllers
+{
+    public partial class KnowledgeController : BaseController
+    {
+        private sealed partial class qa
+        {
+            /// <summary>
+            /// Handles one property of a record being written to JSON. Most id fields are kept, and
+            /// a readable companion field is added next to them. Properties not named below add
+            /// nothing.
+            /// </summary>
+            public void OnParseProp(object sender, ParsePropEventArgs args)
+            {
+                qb by = new qb();
+                by.dyn = this;
+                by.args = args;
+
+                switch (args.PropName)
+                {
+                    case "FlagField":
+                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        {
+                            // The flag only marks the property as handled when it has a non-empty
+                            // value. No readable companion field is added for it.
+                            args.Handled = true;
+                        }
+                        break;
+
+                    case "UserIdField":
+                    {
+                        string userName = "";
+                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        {
+                            // If several users match, only the first in the users list is used.
+                            User user = users.Where(by.dyo).FirstOrDefault();
+                            if (user != null)
+                            {
+                                userName = user.Name;
+                            }
+                        }
+                        // The name field is always added, as an empty string when the id is null,
+                        // empty or matches no user. Consumers can rely on the key being present.
+                        args.JObject.Add("UserNameField", userName);
+                        break;
+                    }
+
+                    case "GroupIdField":
+                    {
+                        string groupName = "";
+                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        {
+                            Group group = groups.Where(by.dyp).FirstOrDefault();
+                            if (group != null)
+                            {
+                                groupName = group.Name;
+                            }
+                        }
+                        args.JObject.Add("GroupNameField", groupName);
+                        break;
+                    }
+
+                    case "CategoryIdField":
+                    {
+                        string categoryName = "";
+                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        {
+                            KnowledgeCategory category = categorys.Where(by.dyq).FirstOrDefault();
+                            if (category != null)
+                            {
+                                categoryName = category.Name;
+                            }
+                        }
+                        args.JObject.Add("CategoryNameField", categoryName);
+                        break;
+                    }
+
+                    case "TypeField":
+                    {
+                        string typeName = "";
+                        // A non-string value becomes null under "as". It then matches no case and
+                        // leaves the label empty; it is not converted with ToString.
+                        switch (args.PropValue as string)
+                        {
+                            case "TypeValue1":
+                                typeName = "TypeText1";
+                                break;
+                            case "TypeValue2":
+                                typeName = "TypeText2";
+                                break;
+                            case "TypeValue3":
+                                typeName = "TypeText3";
+                                break;
+                            case "TypeValue4":
+                                typeName = "TypeText4";
+                                break;
+                        }
+                        // An unknown or missing type still adds the label field, with an empty
+                        // value.
+                        args.JObject.Add("TypeNameField", typeName);
+                        break;
+                    }
+
+                    case "UserIdsField":
+                    {
+                        string names = "";
+                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        {
+                            qc q = new qc();
+                            q.dyr = by;
+                            q.dys = this;
+                            q.ids = args.PropValue.ToString();
+
+                            // The selector delegate is created on first use and stored, so later
+                            // records reuse the same instance instead of allocating a new one each
+                            // call.
+                            if (dya == null)
+                            {
+                                dya = SelectUserName;
+                            }
+                            // Receivers are looked up in a fixed order: users, then groups, then
+                            // posts. The first lookup that yields any names wins, so if even one
+                            // user matches, groups and posts are never consulted for this value.
+                            List<string> userNames = users.Where(q.dyt).Select(dya).ToList();
+                            // ToList never returns null, so only the Count test decides whether to
+                            // fall back to groups.
+                            if (userNames != null && userNames.Count() > 0)
+                            {
+                                names = string.Join("<sep>", userNames);
+                            }
+                            else
+                            {
+                                if (dyb == null)
+                                {
+                                    dyb = SelectGroupName;
+                                }
+                                List<string> groupNames = groups.Where(q.dyu).Select(dyb).ToList();
+                                if (groupNames != null && groupNames.Count() > 0)
+                                {
+                                    names = string.Join("<sep>", groupNames);
+                                }
+                                else
+                                {
+                                    if (dyc == null)
+                                    {
+                                        dyc = SelectPostName;
+                                    }
+                                    List<string> postNames = posts.Where(q.dyv).Select(dyc).ToList();
+                                    if (postNames != null && postNames.Count() > 0)
+                                    {
+                                        names = string.Join("<sep>", postNames);
+                                    }
+                                }
+                            }
+                        }
+                        args.JObject.Add("ReceiverNamesField", names);
+                        break;
+                    }
+
+                    case "GroupIdsField":
+                    {
+                        string groupNames = "";
+                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        {
+                            qd t = new qd();
+                            t.dyw = by;
+                            t.dyx = this;
+                            t.ids = args.PropValue.ToString();
+
+                            if (dyd == null)
+                            {
+                                dyd = SelectGroupNameOfIds;
+                            }
+                            // Names come out in the order of the groups list, not the order of the
+                            // stored ids.
+                            List<string> names = groups.Where(t.dyy).Select(dyd).ToList();
+                            // ToList never returns null, so this test always passes. An empty list
+                            // joins to an empty string, the same as a missing value.
+                            if (names != null)
+                            {
+                                groupNames = string.Join("<sep>", names);
+                            }
+                        }
+                        args.JObject.Add("GroupNamesField", groupNames);
+                        break;
+                    }
+
+                    case "PostIdsField":
+                    {
+                        string postNames = "";
+                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        {
+                            qe w = new qe();
+                            w.dyz = by;
+                            w.dza = this;
+                            w.ids = args.PropValue.ToString();
+
+                            if (dye == null)
+                            {
+                                dye = SelectPostNameOfIds;
+                            }
+                            // Names come out in the order of the posts list, not the order of the
+                            // stored ids.
+                            List<string> names = posts.Where(w.dzb).Select(dye).ToList();
+                            if (names != null)
+                            {
+                                postNames = string.Join("<sep>", names);
+                            }
+                        }
+                        args.JObject.Add("PostNamesField", postNames);
+                        break;
+                    }
+
+                    case "DictIdsField":
+                    {
+                        string dictNames = "";
+                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        {
+                            string ids = args.PropValue.ToString();
+                            // Output follows the order of dicts, not the order the ids appear in
+                            // the stored value.
+                            foreach (Category dict in dicts)
+                            {
+                                // The match is a substring test against the whole id text, not a
+                                // per-id comparison. For ids "12", entries with Id 1, 2 and 12 all
+                                // match.
+                                if (ids.IndexOf(dict.Id.ToString()) > -1)
+                                {
+                                    dictNames = dictNames + dict.Name + "<sep>";
+                                }
+                            }
+                            dictNames = dictNames.TrimEnd(',');
+                        }
+                        args.JObject.Add("DictNamesField", dictNames);
+                        break;
+                    }
+                }
+            }
+
+            /// <summary>
+            /// The static selectors below back the cached delegates. Each returns the entity's Name
+            /// unchanged, which may be null; string.Join writes a null as empty text.
+            /// </summary>
+            private static string SelectUserName(User u)
+            {
+                return u.Name;
+            }
+
+            private static string SelectGroupName(Group g)
+            {
+                return g.Name;
+            }
+
+            private static string SelectPostName(Post p)
+            {
+                return p.Name;
+            }
+
+            private static string SelectGroupNameOfIds(Group u)
+            {
+                return u.Name;
+            }
+
+            private static string SelectPostNameOfIds(Post u)
+            {
+                return u.Name;
+            }
+        }
+    }
+}

@@ -1,0 +1,1169 @@
+using MELVABEX.Controllers.Models;
+using MELVABEX.Models.Entity;
+using MELVABEX.Utils;
+using MELVABEX.ViewModel;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using static MELVABEX.Utils.Constant;
+
+namespace MELVABEX.Controllers
+{
+    /// <summary>
+    /// 市场管理的Controller
+    /// </summary>
+    public partial class MarketController : BaseController
+    {
+        #region 市场管理
+        #region 市场营销活动
+        /// <summary>
+        /// 市场营销活动的首页
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020301, 2020303, 2020302 })]
+        public ActionResult MarketLook()
+        {
+            var curr = GetMSAndAuthCache();
+            SysActionResult ret = MarketManager.GetMarketActivityInit(curr.User.Id);
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+                args.Handled = curr.HasAuthorize(20203022) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasAddAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasAddAuth), "false");
+                args.Handled = curr.HasAuthorize(20203023) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasEditAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasEditAuth), "false");
+                args.Handled = curr.HasAuthorize(20203024) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasOutIntoAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasOutIntoAuth), "false");
+                args.Handled = curr.HasAuthorize(20203031) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasAddMemberAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasAddMemberAuth), "false");
+                args.Handled = curr.HasAuthorize(20203032) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasDelMemberAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasDelMemberAuth), "false");
+            };
+            return View("MarketActivity", ret);
+        }
+        /// <summary>
+        /// 获取市场营销活动的List
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020301 })]
+        public ActionResult ListMarketActivity()
+        {
+            var curr = GetMSAndAuthCache();
+            bool authAll = curr.HasAuthorize(2020301);
+            long userId = Utils.Web.GetRequest("QueryParam[UserId]").ConvertTo<long>();
+            bool onlyMa = false;
+            if (userId > 0)
+            {
+                if (userId != curr.User.Id)
+                {
+                    if (authAll)
+                    {
+                        onlyMa = true;
+                    }
+                    else
+                    {
+                        return new SysJsonResult(null);
+                    }
+                }
+                else
+                {
+                    userId = curr.User.Id;
+                    var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
+                    if (!string.IsNullOrWhiteSpace(sUserId))
+                    {
+                        var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                        IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
+                        userIds.Add(curr.User.Id);
+                        if (userIds.Contains(userId))
+                        {
+                            onlyMa = true;
+                        }
+                    }
+
+                }
+            }
+            else
+            {
+                userId = curr.User.Id;
+                var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
+                if (!string.IsNullOrWhiteSpace(sUserId))
+                {
+                    var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                    IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
+                    userIds.Add(curr.User.Id);
+                    if (!userIds.Contains(userId))
+                    {
+                        onlyMa = true;
+                    }
+                }
+                else
+                {
+                    onlyMa = false;
+                }
+            }
+            QueryInfo query = Utils.Web.GetRequest("Query").ToObject<QueryInfo>();
+            string name = query.QueryParam["Name"];
+            int? stage = query.QueryParam["Stage"] == null ? (int?)null : query.QueryParam["Stage"].ConvertTo<int>();
+            DateTime? beginDate = query.QueryParam["BeginDate"] == null ? (DateTime?)null : query.QueryParam["BeginDate"].ConvertTo<DateTime>();
+            DateTime? endDate = query.QueryParam["EndDate"] == null ? (DateTime?)null : query.QueryParam["EndDate"].ConvertTo<DateTime>();
+            var ret = MarketManager.ListMarketActivity(userId, curr.User.Org, name, stage, beginDate, endDate, query.PageParam, onlyMa);
+            ret.OnParseEntity += (sender, args) =>
+              {
+                  MarketActivity p = args.Data as MarketActivity;
+                  switch (args.PropertyName)
+                  {
+                      case "Children":
+                          if (p.Children != null && p.Children.Count > 0)
+                          {
+                              args.Handled = true;
+                          }
+                          else
+                          {
+                              args.Handled = false;
+                          }
+                          break;
+                      case "HasAuth":
+                          if (authAll)
+                          {
+                              args.Handled = Utils.Json.CreateJsonText(args, "HasAuth", "true");
+                          }
+                          else
+                          {
+                              if (!curr.HasAuthorize(2020301, p.Id, AuthCheckBehavior.Return) || !curr.HasAuthorize(2020303, p.Master.Id, AuthCheckBehavior.Return))
+                              {
+                                  args.Handled = Utils.Json.CreateJsonText(args, "HasAuth", "false");
+                              }
+                              else
+                              {
+                                  args.Handled = Utils.Json.CreateJsonText(args, "HasAuth", "true");
+                              }
+                          }
+                          break;
+                      default:
+                          break;
+                  }
+              };
+            return ret;
+        }
+        /// <summary>
+        /// 创建市场活动行为
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020302 })]
+        public ActionResult CreateMarketActivity()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () => {
+                MarketActivity obj = WebUtils.GetFormObject<MarketActivity>("Fields");
+                curr.HasAuthorize(2020301, obj.Campaign.Id);
+                return MarketManager.CreateMarketActivity(obj, curr.User);
+            } );
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+                switch (args.PropertyName)
+                {
+                    case nameof(MarketActivity.Users):
+                        args.Handled = true;
+                        break;
+                    default:
+                        break;
+                }
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 编辑市场营销活动
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020303 })]
+        public ActionResult UpdateMarketActivity()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                MarketActivity obj = WebUtils.GetFormObject<MarketActivity>("Fields");
+                long id = obj.Id;
+                curr.HasAuthorize(2020301, id);
+                curr.HasAuthorize(2020303, obj.Master.Id);
+                return MarketManager.UpdateMarketActivity(obj);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+                switch (args.PropertyName)
+                {
+                    case nameof(MarketActivity.Users):
+                        args.Handled = true;
+                        break;
+                    default:
+                        break;
+                }
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 删除市场营销活动
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020304 })]
+        public ActionResult DeleteMarketActivity()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                JArray ja = Utils.Web.GetRequest();
+                var args = ja[0];
+                var ids = args["Entity"].Select(n => n.ConvertTo<long>()).ToList();
+                curr.HasAuthorize(2020301, ids);
+                curr.HasAuthorize(2020303, ids);
+                return MarketManager.DeleteMarketActivity(ids);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                MarketActivity u = args.Data as MarketActivity;
+                switch (args.PropertyName)
+                {
+                    case nameof(MarketActivity.Master):
+                        args.Handled = false;
+                        break;
+                    case nameof(MarketActivity.PerformTime):
+                        args.Handled = false;
+                        break;
+                    case nameof(MarketActivity.Campaign):
+                        args.Handled = false;
+                        break;
+                    case nameof(MarketActivity.Parent):
+                        args.Handled = false;
+                        break;
+                    case nameof(MarketActivity.Children):
+                        args.Handled = false;
+                        break;
+                    case nameof(MarketActivity.Users):
+                        args.Handled = false;
+                        break;
+                    case nameof(MarketActivity.Departments):
+                        args.Handled = false;
+                        break;
+                    case nameof(MarketActivity.ProbeFeedbacks):
+                        args.Handled = false;
+                        break;
+                    default:
+                        break;
+                }
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 创建市场营销活动成员
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020301, 2020304 })]
+        public ActionResult CreateMarketActivityMembers()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                IList<long> ids = Utils.Web.GetFormObject<IList<long>>("Ids");
+                IList<long> uIds = Utils.Web.GetFormObject<IList<long>>("uIds");
+                long id = Utils.Web.GetFormObject<long>("Id");
+
+                curr.HasAuthorize(2020301, new List<long>() { id });
+                curr.HasAuthorize(2020304, id);
+
+                return MarketManager.CreateMarketActivityMembers(id, uIds);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = true;
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 删除市场营销活动成员
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020301, 2020304 })]
+        public ActionResult DeleteMarketActivityMembers(long id)
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                IList<long> ids = Utils.Web.GetFormObject<IList<long>>("Ids");
+                curr.HasAuthorize(2020301, new List<long>() { id });
+                curr.HasAuthorize(2020304, id);
+
+                return MarketManager.DeleteMarketActivityMembers(id, ids);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = true;
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 转出市场营销活动到Excel
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020305 })]
+        public ActionResult OutForExcel()
+        {
+            return new FileResult("外部活动" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx", XHttpContext.OfficeApp.OutForExcel(Request["args"]));
+        }
+        /// <summary>
+        /// 转入市场营销活动
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020306 })]
+        public ActionResult IntoFromExcel()
+        {
+            HttpRequestBase request = HttpContext.Request;
+            if (request.Files.Count > 0)
+            {
+                if (XHttpContext.OfficeApp.IsConvexact(request.Files[0].InputStream))
+                {
+                    var curr = GetMSAndAuthCache();
+                    long importId = WebUtils.GetRequest("Id").ConvertTo<long>();
+                    SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+                    {
+                        curr.HasAuthorize(2020301, importId);
+                        
+                        curr.HasAuthorize(2020306, importId);
+
+                        return MarketManager.ParseFromExcel(request.Files[0].InputStream, importId, curr.User.Id);
+                    });
+                    ret.OnParseEntity += (sender, args) =>
+                    {
+                        args.Handled = true;
+                    };
+                    return ret;
+                }
+            }
+            return Content("请选择符合的Excel文件！");
+        }
+        /// <summary>
+        /// 下载导入模板
+        /// </summary>
+        /// <returns></returns>
+        public ActionResult DownTemplate()
+        {
+            string path = Utils.Constant.XlePath + "/外部活动导入模板.xlsx";
+            if (!System.IO.File.Exists(path))
+            {
+                path = XHttpContext.OfficeApp.CreateExportTemplate(Utils.Constant.XlePath, "外部活动导入模板.xlsx", ex =>
+                {
+                    ex.SetValue("A1", "活动名称", true);
+                    ex.SetValue("B1", "活动主题", true);
+                    ex.SetValue("C1", "活动类型", true);
+                    ex.SetValue("D1", "活动宣传方式", true);
+                    ex.SetValue("E1", "活动总预算费用", true);
+                    ex.SetValue("F1", "活动开始日期", true);
+                    ex.SetValue("G1", "活动结束日期", true);
+                    ex.SetValue("H1", "活动频度", true);
+                    ex.SetValue("I1", "活动地点", true);
+                    ex.SetValue("J1", "活动描述", true);
+                    ex.SetValue("K1", "备注", true);
+                    ex.SetValue("L1", "活动成员", true);
+                    ex.SetValue("M1", "参与部门", true);
+
+                    ex.SetDataValidation("$A$1:$XFD$1", e =>
+                    {
+
+                        e.TextLengthValidation(1, 255);
+                    }, e => e.SetBorders(5, true));
+
+                    ex.GroupStyle("$A$1:$XFD$1", (dt, st) =>
+                    {
+                        st.SetForeColor(System.Drawing.Color.Azure);
+                        return st;
+                    });
+
+                    ex.NewSheet("活动类型", e =>
+                    {
+                        var list = new List<string>();
+                        var d = BasicManager.GetDicData(1);
+                        foreach (var item in d)
+                        {
+                            list.Add(item.Name);
+                        }
+                        e.SetValue("A1", "类型名称");
+                        e.GroupStyle("$A$1:$XFD$1", (dt, st) =>
+                        {
+                            st.SetForeColor(System.Drawing.Color.Azure);
+                            return st;
+                        });
+                        e.SetDataValidation("$A$1:$XFD$100", n => n.TextLengthValidation(1, 255));
+                        e.SetListDataValidation("$A$2:$A$100", list);
+                    }, true);
+
+                    ex.NewSheet("宣传方式", e =>
+                    {
+                        var list = new List<string>();
+                        var d = BasicManager.GetDicData(2);
+                        foreach (var item in d)
+                        {
+                            list.Add(item.Name);
+                        }
+                        e.SetValue("A1", "方式名称");
+                        e.GroupStyle("$A$1:$XFD$1", (dt, st) =>
+                        {
+                            st.SetForeColor(System.Drawing.Color.Azure);
+                            return st;
+                        });
+                        e.SetDataValidation("$A$1:$XFD$100", n => n.TextLengthValidation(1, 255));
+                        e.SetListDataValidation("$A$2:$A$100", list);
+                    }, true);
+                });
+            }
+            return new FileResult("外部活动导入模板.xlsx", XHttpContext.OfficeApp.Read(path));
+        }
+        #endregion
+
+        #region 市场营销计划
+        /// <summary>
+        /// 市场营销计划的首页
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020401 })]
+        public ActionResult MarketingCampaign()
+        {
+            var curr = GetMSAndAuthCache();
+            SysActionResult ret = MarketManager.GetMarketingCampaignInit(curr.User.Id);
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+            };
+            return View("MarketCampaign", ret);
+        }
+        /// <summary>
+        /// 获取市场营销计划List
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020401 })]
+        public ActionResult ListMarketingCampaign()
+        {
+            var curr = GetMSAndAuthCache();
+            QueryInfo query = Utils.Web.GetRequest("Query").ToObject<QueryInfo>();
+            string name = query.QueryParam["Name"];
+            int? stage = query.QueryParam["Stage"] == null ? (int?)null : query.QueryParam["Stage"].ConvertTo<int>();
+            DateTime? beginDate = query.QueryParam["BeginDate"] == null ? (DateTime?)null : query.QueryParam["BeginDate"].ConvertTo<DateTime>();
+            DateTime? endDate = query.QueryParam["EndDate"] == null ? (DateTime?)null : query.QueryParam["EndDate"].ConvertTo<DateTime>();
+            var ret = MarketManager.ListMarketingCampaign(curr.User.Id, name, stage, beginDate, endDate, query.PageParam);
+            ret.OnParseEntity += (sender, args) =>
+              {
+                  switch (args.PropertyName)
+                  {
+                      case "Children":
+                          MarketingCampaign p = args.Data as MarketingCampaign;
+                          if (p.Children != null && p.Children.Count > 0)
+                          {
+                              args.Handled = true;
+                          }
+                          else
+                          {
+                              args.Handled = false;
+                          }
+                          break;
+                      default:
+                          break;
+                  }
+              };
+            return ret;
+        }
+        /// <summary>
+        /// 创建市场营销计划
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020402 })]
+        public ActionResult CreateMarketingCampaign()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                MarketingCampaign obj = WebUtils.GetFormObject<MarketingCampaign>("Fields");
+                obj.Master = new User();
+                obj.Master.Id = curr.User.Id;
+                return MarketManager.CreateMarketingCampaign(obj);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 编辑市场营销计划
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020401 })]
+        public ActionResult UpdateMarketingCampaign()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                MarketingCampaign obj = WebUtils.GetFormObject<MarketingCampaign>("Fields");
+                
+                curr.HasAuthorize(2020403, new List<long>() { obj.Id });
+                
+                return MarketManager.UpdateMarketingCampaign(obj);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = true;
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 删除市场营销计划
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020401 })]
+        public ActionResult DeleteMarketingCampaign()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                JArray ja = Utils.Web.GetRequest();
+                var args = ja[0];
+                var ids = args["Entity"].Select(n => n.ConvertTo<long>()).ToList();
+                
+                curr.HasAuthorize(2020403, ids);
+                
+                return MarketManager.DeleteMarketingCampaign(ids);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                MarketingCampaign u = args.Data as MarketingCampaign;
+                switch (args.PropertyName)
+                {
+                    case nameof(MELVABEX.Models.Entity.MarketingCampaign.Master):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketingCampaign.PerformTime):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketingCampaign.Parent):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketingCampaign.Children):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketingCampaign.Departments):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketingCampaign.MarketActivities):
+                        args.Handled = false;
+                        break;
+                    default:
+                        break;
+                }
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 删除市场营销计划成员
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020401, 2020404 })]
+        public ActionResult DeleteMarketingCampaignMembers(long id)
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                IList<long> ids = Utils.Web.GetFormObject<IList<long>>("Ids");
+                
+                curr.HasAuthorize(2020401, new List<long>() { id });
+                curr.HasAuthorize(2020404, id);
+                
+                return MarketManager.DeleteMarketingCampaignMembers(id, ids);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = true;
+            };
+            return ret;
+        }
+
+        /// <summary>
+        /// 创建市场营销计划成员
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020402, 2020404 })]
+        public ActionResult CreateMarketingCampaignMember()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                IList<long> uIds = Utils.Web.GetFormObject<IList<long>>("uIds");
+                long id = Utils.Web.GetFormObject<long>("Id");
+                curr.HasAuthorize(2020401, new List<long>() { id });
+                curr.HasAuthorize(2020404, id);
+                return MarketManager.CreateMarketingCampaignMember(id, uIds);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = true;
+            };
+            return ret;
+        }
+        #endregion
+
+        #region 市场调研
+        /// <summary>
+        /// 市场调研的首页
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020501,2020506 })]
+        public ActionResult MarketProbe()
+        {
+            var curr = GetMSAndAuthCache();
+            SysActionResult ret = MarketManager.GetMarketProbeInit();
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+                args.Handled = curr.HasAuthorize(2020502) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasAddAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasAddAuth), "false");
+                args.Handled = curr.HasAuthorize(2020503) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasEditAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasEditAuth), "false");
+                args.Handled = curr.HasAuthorize(2020504) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasOutIntoAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasOutIntoAuth), "false");
+                args.Handled = curr.HasAuthorize(2020505) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasReportOutIntoAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasReportOutIntoAuth), "false");
+                args.Handled = curr.HasAuthorize(2020511) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasReplyAddAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasReplyAddAuth), "false");
+                args.Handled = curr.HasAuthorize(2020512) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasReplyDelAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasReplyDelAuth), "false");
+                args.Handled = curr.HasAuthorize(2020513) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasReplyUpdateAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasReplyUpdateAuth), "false");
+            };
+            return View("MarketProbe", ret);
+        }
+
+        /// <summary>
+        /// 获取市场调研的List
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020501 })]
+        public ActionResult ListMarketProbe()
+        {
+            var curr = GetMSAndAuthCache();
+            bool authAll = curr.HasAuthorize(2020501);
+            long userId = Utils.Web.GetRequest("QueryParam[UserId]").ConvertTo<long>();
+            bool onlyMa = false;
+            if (userId > 0)
+            {
+                if (userId != curr.User.Id)
+                {
+                    if (authAll)
+                    {
+                        onlyMa = true;
+                    }
+                    else
+                    {
+                        return new SysJsonResult(null);
+                    }
+                }
+                else
+                {
+                    userId = curr.User.Id;
+                    var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
+                    if (!string.IsNullOrWhiteSpace(sUserId))
+                    {
+                        var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                        IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
+                        userIds.Add(curr.User.Id);
+                        if (userIds.Contains(userId))
+                        {
+                            onlyMa = true;
+                        }
+                    }
+
+                }
+            }
+            else
+            {
+                userId = curr.User.Id;
+                var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
+                if (!string.IsNullOrWhiteSpace(sUserId))
+                {
+                    var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                    IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
+                    userIds.Add(curr.User.Id);
+                    if (!userIds.Contains(userId))
+                    {
+                        onlyMa = true;
+                    }
+                }
+                else
+                {
+                    onlyMa = false;
+                }
+            }
+            QueryInfo query = Utils.Web.GetRequest("Query").ToObject<QueryInfo>();
+            int? campaignid = query.QueryParam["CampaignId"] == null ? (int?)null : query.QueryParam["CampaignId"].ConvertTo<int>();
+            int? campaigntheme = query.QueryParam["CampaignTheme"] == null ? (int?)null : query.QueryParam["CampaignTheme"].ConvertTo<int>();
+            int? stage = query.QueryParam["Stage"] == null ? (int?)null : query.QueryParam["Stage"].ConvertTo<int>();
+            int? status = query.QueryParam["Status"] == null ? (int?)null : query.QueryParam["Status"].ConvertTo<int>();
+            DateTime? beginDate = query.QueryParam["BeginDate"] == null ? (DateTime?)null : query.QueryParam["BeginDate"].ConvertTo<DateTime>();
+            DateTime? endDate = query.QueryParam["EndDate"] == null ? (DateTime?)null : query.QueryParam["EndDate"].ConvertTo<DateTime>();
+            var ret = MarketManager.ListMarketProbe(userId, curr.User.Org, campaignid,campaigntheme,status, beginDate, endDate, query.PageParam, onlyMa);
+            ret.OnParseEntity += (sender, args) =>
+            {
+                MarketProbe p = args.Data as MarketProbe;
+                switch (args.PropertyName)
+                {
+                    case "Children":
+                        if (p.Children != null && p.Children.Count > 0)
+                        {
+                            args.Handled = true;
+                        }
+                        else
+                        {
+                            args.Handled = false;
+                        }
+                        break;
+                    case "HasAuth":
+                        if (authAll)
+                        {
+                            args.Handled = Utils.Json.CreateJsonText(args, "HasAuth", "true");
+                        }
+                        else
+                        {
+                            if (!curr.HasAuthorize(2020501, p.Campaign.Id, AuthCheckBehavior.Return) || !curr.HasAuthorize(2020503, p.Master.Id, AuthCheckBehavior.Return))
+                            {
+                                args.Handled = Utils.Json.CreateJsonText(args, "HasAuth", "false");
+                            }
+                            else
+                            {
+                                args.Handled = Utils.Json.CreateJsonText(args, "HasAuth", "true");
+                            }
+                        }
+                        break;
+                    default:
+                        break;
+                }
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 创建市场调研行为
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020502 })]
+        public ActionResult CreateMarketProbe()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                MarketProbe obj = WebUtils.GetFormObject<MarketProbe>("Fields");
+
+                curr.HasAuthorize(2020501, obj.Campaign.Id);
+
+                return MarketManager.CreateMarketProbe(obj, curr.User);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+                switch (args.PropertyName)
+                {
+                    case nameof(MELVABEX.Models.Entity.MarketProbe.Users):
+                        args.Handled = true;
+                        break;
+                    default:
+                        break;
+                }
+            };
+            return ret;
+        }
+
+        /// <summary>
+        /// 编辑市场调研
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020503 })]
+        public ActionResult UpdateMarketProbe()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                MarketProbe obj = WebUtils.GetFormObject<MarketProbe>("Fields");
+                long id = obj.Id;
+                curr.HasAuthorize(2020501, id);
+                curr.HasAuthorize(2020503, obj.Master.Id);
+
+                return MarketManager.UpdateMarketProbe(obj);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+                switch (args.PropertyName)
+                {
+                    case nameof(MELVABEX.Models.Entity.MarketProbe.Users):
+                        args.Handled = true;
+                        break;
+                    default:
+                        break;
+                }
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 创建市场调研成员
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020501, 2020504 })]
+        public ActionResult CreateMarketProbeMembers()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                IList<long> ids = Utils.Web.GetFormObject<IList<long>>("Ids");
+                IList<long> uIds = Utils.Web.GetFormObject<IList<long>>("uIds");
+                long id = Utils.Web.GetFormObject<long>("Id");
+
+                curr.HasAuthorize(2020501, new List<long>() { id });
+                curr.HasAuthorize(2020504, id);
+
+                return MarketManager.CreateMarketProbeMembers(id, uIds);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = true;
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 删除市场调研成员
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020501, 2020504 })]
+        public ActionResult DeleteMarketProbeMembers(long id)
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                IList<long> ids = Utils.Web.GetFormObject<IList<long>>("Ids");
+                curr.HasAuthorize(2020501, new List<long>() { id });
+                curr.HasAuthorize(2020504, id);
+
+                return MarketManager.DeleteMarketProbeMembers(id, ids);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = true;
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 删除市场调研行为
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020506})]
+        public ActionResult DeleteMarketProbe()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                JArray ja = Utils.Web.GetRequest();
+                var args = ja[0];
+                var ids = args["Entity"].Select(n => n.ConvertTo<long>()).ToList();
+                curr.HasAuthorize(2020501, ids);
+                curr.HasAuthorize(2020503, ids);
+                return MarketManager.DeleteMarketProbe(ids);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                MarketProbe u = args.Data as MarketProbe;
+                switch (args.PropertyName)
+                {
+                    case nameof(MELVABEX.Models.Entity.MarketProbe.Master):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketProbe.Feedback):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketProbe.PerformTime):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketProbe.Campaign):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketProbe.Parent):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketProbe.Children):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketProbe.Users):
+                        args.Handled = false;
+                        break;
+                    case nameof(MELVABEX.Models.Entity.MarketProbe.Departments):
+                        args.Handled = false;
+                        break;
+                    default:
+                        break;
+                }
+            };
+            return ret;
+        }
+        /// <summary>
+        /// 转出市场调研到Excel
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020505 })]
+        public ActionResult MarketProbeOutForExcel()
+        {
+            return new FileResult("市场调研" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx", XHttpContext.OfficeApp.MarketProbeOutForExcel(Request["args"]));
+        }
+        /// <summary>
+        /// 转入市场调研
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020507, 2020509 })]
+        public JsonResult IntoMarketProbeFromExcel()
+        {
+            HttpRequestBase request = HttpContext.Request;
+            if (request.Files.Count > 0)
+            {
+                if (XHttpContext.OfficeApp.IsConvexact(request.Files[0].InputStream))
+                {
+                    var curr = GetMSAndAuthCache();
+                    long importId = WebUtils.GetRequest("Id").ConvertTo<long>();
+                    SysJsonResult ret;
+                    ret = WebUtils.SaveOperator(invoker: () =>
+                    {
+                        curr.HasAuthorize(2020501, importId);
+
+                        curr.HasAuthorize(2020507, importId);
+
+                        return MarketManager.ParseMarketProbeFromExcel(request.Files[0].InputStream, importId, curr.User.Id);
+                    });
+                    ret.OnParseEntity += (sender, args) =>
+                    {
+                        args.Handled = true;
+                    };
+                    return Json(ret);
+                }
+            }
+            var set = "请选择符合的Excel文件！";
+            return Json(set);
+        }
+
+
+        /// <summary>
+        /// 下载市场调研导入模板
+        /// </summary>
+        /// <returns></returns>
+        public ActionResult MarketProbeDownTemplate()
+        {
+            string path = Utils.Constant.XlePath + "/市场调研导入模板.xlsx";
+            if (!System.IO.File.Exists(path))
+            {
+                path = XHttpContext.OfficeApp.CreateExportTemplate(Utils.Constant.XlePath, "市场调研导入模板.xlsx", ex =>
+                {
+                    ex.SetValue("A1", "序号", true);
+                    ex.SetValue("B1", "姓名", true);
+                    ex.SetValue("C1", "公司/家庭", true);
+                    ex.SetValue("D1", "客户ID", true);
+                    ex.SetValue("E1", "电话", true);
+                    ex.SetValue("F1", "年龄", true);
+                    ex.SetValue("G1", "性别", true);
+                    ex.SetValue("H1", "手机", true);
+                    ex.SetValue("I1", "详细地址", true);
+                    ex.SetValue("J1", "客户来源", true);
+                    ex.SetValue("K1", "客户类别", true);
+                    ex.SetValue("L1", "职位", true);
+                    ex.SetValue("M1", "login账号", true);
+                    ex.SetValue("N1", "密码", true);
+                    ex.SetValue("O1", "应答问题", true);
+                    ex.SetValue("P1", "应答时间", true);
+                    ex.SetValue("Q1", "是否完成", true);
+                    ex.SetValue("R1", "联系次数", true);
+                    ex.SetValue("S1", "是否投诉过", true);
+                    ex.SetValue("T1", "完成时间", true);
+                    ex.SetValue("U1", "问卷打印日期", true);
+                    ex.SetValue("V1", "上次联系日期", true);
+                    ex.SetValue("W1", "负责人", true);
+                    ex.SetValue("X1", "营销代表", true);
+                    ex.SetValue("Y1", "录入人", true);
+                    ex.SetValue("Z1", "抽样方案", true);
+                    ex.SetValue("AA1", "抽样否", true);
+                    ex.SetValue("AB1","备注",true);
+
+                    ex.SetDataValidation("$A$1:$XFD$1", e =>
+                    {
+
+                        e.TextLengthValidation(1, 255);
+                    }, e => e.SetBorders(5, true));
+
+                    ex.GroupStyle("$A$1:$XFD$1", (dt, st) =>
+                    {
+                        st.SetForeColor(System.Drawing.Color.Azure);
+                        return st;
+                    });
+                });
+            }
+            return new FileResult("市场调研导入模板.xlsx", XHttpContext.OfficeApp.Read(path));
+        }
+        /// <summary>
+        /// 获取市场调研反馈的List
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020508 })]
+        public ActionResult ListProbeReply()
+        {
+            var curr = GetMSAndAuthCache();
+            bool authAll = curr.HasAuthorize(2020508);
+            long userId = Utils.Web.GetRequest("QueryParam[UserId]").ConvertTo<long>();
+            bool onlyMa = false;
+            if (userId > 0)
+            {
+                if (userId != curr.User.Id)
+                {
+                    if (authAll)
+                    {
+                        onlyMa = true;
+                    }
+                    else
+                    {
+                        return new SysJsonResult(null);
+                    }
+                }
+                else
+                {
+                    userId = curr.User.Id;
+                    var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
+                    if (!string.IsNullOrWhiteSpace(sUserId))
+                    {
+                        var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                        IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
+                        userIds.Add(curr.User.Id);
+                        if (userIds.Contains(userId))
+                        {
+                            onlyMa = true;
+                        }
+                    }
+
+                }
+            }
+            else
+            {
+                userId = curr.User.Id;
+                var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
+                if (!string.IsNullOrWhiteSpace(sUserId))
+                {
+                    var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                    IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
+                    userIds.Add(curr.User.Id);
+                    if (!userIds.Contains(userId))
+                    {
+                        onlyMa = true;
+                    }
+                }
+                else
+                {
+                    onlyMa = false;
+                }
+            }
+            QueryInfo query = Utils.Web.GetRequest("Query").ToObject<QueryInfo>();
+            long? campaignid = query.QueryParam["CampaignId"] == null ? (int?)null : query.QueryParam["CampaignId"].ConvertTo<int>();
+            int? campaigntheme = query.QueryParam["CampaignTheme"] == null ? (int?)null : query.QueryParam["CampaignTheme"].ConvertTo<int>();
+            int? stage = query.QueryParam["Stage"] == null ? (int?)null : query.QueryParam["Stage"].ConvertTo<int>();
+            int? status = query.QueryParam["Status"] == null ? (int?)null : query.QueryParam["Status"].ConvertTo<int>();
+            DateTime? beginDate = query.QueryParam["BeginDate"] == null ? (DateTime?)null : query.QueryParam["BeginDate"].ConvertTo<DateTime>();
+            DateTime? endDate = query.QueryParam["EndDate"] == null ? (DateTime?)null : query.QueryParam["EndDate"].ConvertTo<DateTime>();
+            long? probeId = query.QueryParam["ProbeId"] == null ? (int?)null : query.QueryParam["ProbeId"].ConvertTo<int>();
+            var ret = MarketManager.ListProbeReply(campaignid, campaigntheme, status, beginDate, endDate, probeId, query.PageParam);
+            ret.OnParseEntity += (sender, args) =>
+            {
+                MarketProbeFeedback p = args.Data as MarketProbeFeedback;
+                switch (args.PropertyName)
+                {
+                    case "Children":
+                        if (p.Children != null && p.Children.Count > 0)
+                        {
+                            args.Handled = true;
+                        }
+                        else
+                        {
+                            args.Handled = false;
+                        }
+                        break;
+                    case "HasAuth":
+                        if (authAll)
+                        {
+                            args.Handled = Utils.Json.CreateJsonText(args, "HasAuth", "true");
+                        }
+                        else
+                        {
+                            if (!curr.HasAuthorize(2020508, p.Probe.Id, AuthCheckBehavior.Return) || !curr.HasAuthorize(2020503, p.Probe.Id, AuthCheckBehavior.Return))
+                            {
+                                args.Handled = Utils.Json.CreateJsonText(args, "HasAuth", "false");
+                            }
+                            else
+                            {
+                                args.Handled = Utils.Json.CreateJsonText(args, "HasAuth", "true");
+                            }
+                        }
+                        break;
+                    default:
+                        break;
+                }
+            };
+            return ret;
+        }
+
+        /// <summary>
+        /// 创建市场调研手动反馈行为
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020508 })]
+        public ActionResult CreateProbeReply()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                MarketProbeFeedback obj = WebUtils.GetFormObject<MarketProbeFeedback>("Fields");
+
+                curr.HasAuthorize(2020501, obj.Probe.Id);
+
+                return MarketManager.CreateProbeReply(obj);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = true;
+            };
+            return ret;
+        }
+
+
+        /// <summary>
+        /// 编辑市场调研手动反馈行为
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020508 })]
+        public ActionResult UpdateProbeReply()
+        {
+            var curr = GetMSAndAuthCache();
+            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            {
+                MarketProbeFeedback obj = WebUtils.GetFormObject<MarketProbeFeedback>("Fields");
+                curr.HasAuthorize(2020501, obj.Probe.Id);
+                curr.HasAuthorize(2020503, obj.Probe.Id);
+
+                return MarketManager.UpdateProbeReply(obj);
+            });
+            ret.OnParseEntity += (sender, args) =>
+            {
+                args.Handled = true;
+            };
+            return ret;
+        }
+
+
+        /// <summary>
+        /// 转出市场调研手动反馈到Excel
+        /// </summary>
+        /// <returns></returns>
+        [Authorization(AuthorizationAttribute = new long[] { 2020510 })]
+        public ActionResult ProbeReplyOutForExcel()
+        {
+            return new FileResult("市场调研反馈" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx", XHttpContext.OfficeApp.ProbeReplyOutForExcel(Request["args"]));
+        }
+
+        #endregion
+        #endregion
+    }
+}

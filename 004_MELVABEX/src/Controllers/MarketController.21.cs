@@ -1,0 +1,175 @@
+using Zenrivik.DataAccess.NHConf;
+using MELVABEX.Models;
+using MELVABEX.Models.DTO;
+using MELVABEX.Models.Entity;
+using MELVABEX.Models.Tenant;
+using MELVABEX.Services;
+using MELVABEX.Utility;
+using MELVABEX.Utils;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+
+namespace MELVABEX.Controllers
+{
+    public partial class MarketController : BaseController
+    {
+        private sealed partial class sb
+        {
+            /// <summary>
+            /// Called once per property while a market record is written to JSON. Only "Prop0" sets
+            /// Handled; every other case adds a sibling "...Text" field and leaves the raw value to
+            /// be written as usual.
+            /// </summary>
+            public void OnParseProp(object sender, ParsePropEventArgs args)
+            {
+                switch (args.PropName)
+                {
+                    case "Prop0":
+                        User user = args.Value as User;
+                        if (user != null)
+                        {
+                            JObject userObject = new JObject();
+                            userObject.Add("UserKey1", user.Account);
+                            userObject.Add("UserKey2", user.Name);
+                            userObject.Add("UserKey3", user.Id);
+                            args.JObject.Add(args.PropName, userObject);
+                        }
+                        // Handled is set even when the value is not a User, so a null or non-User
+                        // "Prop0" is dropped from the output instead of being written raw.
+                        args.Handled = true;
+                        return;
+
+                    case "Prop1":
+                        string dictText = "";
+                        if (args.Value != null && args.Value.ToString() != "")
+                        {
+                            // Ids are compared as strings, so "05" does not match id 5. When no
+                            // entry matches, "Prop1Text" is still added, as an empty string.
+                            DictionaryData dict = dicts.Where(d => d.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            if (dict != null)
+                            {
+                                dictText = dict.Name;
+                            }
+                        }
+                        args.JObject.Add("Prop1Text", dictText);
+                        return;
+
+                    case "Prop2":
+                        string parsedDictText = "";
+                        if (args.Value != null && args.Value.ToString() != "")
+                        {
+                            // Unlike the other cases, this one parses the value as a long, so a
+                            // value that is not an integer throws FormatException, and one beyond
+                            // the long range throws OverflowException.
+                            long dId = long.Parse(args.Value.ToString());
+                            DictionaryData parsedDict = dicts.Where(d => d.Id == dId).FirstOrDefault();
+                            if (parsedDict != null)
+                            {
+                                parsedDictText = parsedDict.Name;
+                            }
+                        }
+                        args.JObject.Add("Prop2Text", parsedDictText);
+                        return;
+
+                    case "Prop3":
+                        string otherDictText = "";
+                        if (args.Value != null && args.Value.ToString() != "")
+                        {
+                            DictionaryData otherDict = dicts.Where(d => d.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            if (otherDict != null)
+                            {
+                                otherDictText = otherDict.Name;
+                            }
+                        }
+                        args.JObject.Add("Prop3Text", otherDictText);
+                        return;
+
+                    case "Prop4":
+                        string names = "";
+                        if (args.Value != null && args.Value.ToString() != "")
+                        {
+                            // Leading and trailing commas are stripped before splitting, so
+                            // ",3,5," yields ids "3" and "5". Inner empty entries such as "3,,5"
+                            // give an empty id that matches no entry.
+                            string[] fids = args.Value.ToString().Trim(new char[] { ',' }).Split(new char[] { ',' });
+                            // The names come out in the order of dicts, not the order of the ids
+                            // in the value, and an id that appears twice still yields its name
+                            // once.
+                            List<string> nameList = dicts.Where(d => fids.Contains(d.Id.ToString())).Select(d => d.Name).ToList();
+                            // ToList never returns null, so with no match names stays an empty
+                            // string.
+                            if (nameList != null)
+                            {
+                                names = string.Join("Separator", nameList);
+                            }
+                        }
+                        // The Trim here only removes commas at the ends of the joined names; it
+                        // has no effect on the "Separator" text placed between them.
+                        args.JObject.Add("Prop4Text", names.Trim(new char[] { ',' }));
+                        return;
+
+                    case "Prop5":
+                        string customerText = "";
+                        if (args.Value != null && args.Value.ToString() != "")
+                        {
+                            // An unknown or empty customer id still produces "Prop5Text" as an
+                            // empty string, so the field is always present.
+                            Customer customer = customers.Where(c => c.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            if (customer != null)
+                            {
+                                customerText = customer.Name;
+                            }
+                        }
+                        args.JObject.Add("Prop5Text", customerText);
+                        return;
+
+                    case "Prop6":
+                        string userText = "";
+                        if (args.Value != null && args.Value.ToString() != "")
+                        {
+                            User foundUser = users.Where(u => u.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            if (foundUser != null)
+                            {
+                                userText = foundUser.Name;
+                            }
+                        }
+                        args.JObject.Add("Prop6Text", userText);
+                        return;
+
+                    case "Prop7":
+                        string activityText = "";
+                        if (args.Value != null && args.Value.ToString() != "")
+                        {
+                            MarketActivity activity = activitys.Where(a => a.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            if (activity != null)
+                            {
+                                activityText = activity.Name;
+                            }
+                        }
+                        args.JObject.Add("Prop7Text", activityText);
+                        return;
+
+                    case "Prop8":
+                        string campaignText = "";
+                        if (args.Value != null && args.Value.ToString() != "")
+                        {
+                            MarketingCampaign campaign = campaigns.Where(c => c.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            if (campaign != null)
+                            {
+                                campaignText = campaign.Name;
+                            }
+                        }
+                        args.JObject.Add("Prop8Text", campaignText);
+                        return;
+
+                    default:
+                        return;
+                }
+            }
+        }
+    }
+}

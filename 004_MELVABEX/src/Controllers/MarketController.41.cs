@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using System.Runtime.CompilerServices;
+
+
+using MELVABEX.Service;
+using MELVABEX.Utils;
+using MELVABEX.Models.Entity;
+using MELVABEX.Models.ViewModel;
+using MELVABEX.Models.Validator;
+using MELVABEX.Models;
+using MELVABEX.Models.Search;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using NHibernate.Transform;
+using MELVABEX.Utility;
+using MELVABEX.WebTask;
+
+namespace MELVABEX.Controllers
+{
+    public partial class MarketController : BaseController
+    {
+
+        #region 划分渠道片区及分配方法，规则，等
+
+        private sealed partial class xk
+        {
+            /// <summary>
+            /// 增加经销商解析
+            /// </summary>
+            /// <param name="sender"></param>
+            /// <param name="args"></param>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+
+            public void channelArea_OnParseEntity(object sender, ParseEntityEventArgs args)
+            {
+                #region 操作权限
+                // Each grid row gets these permission flags so the client can enable or hide the
+                // per-row actions; the Return behaviour yields a result instead of stopping the
+                // request when permission is denied.
+                if ("Act" == args.PropName)
+                {
+                    var CP = args.Entity as MELVABEX.Models.Entity.ChannelPolicy;
+                    // Delete and view rights are checked against the record's creator, so a user
+                    // may hold them for their own rows and not for others'. AddBy must be set on
+                    // every policy, or this throws.
+                    args.JObject.Add("Delete", curr.HasAuthorize(2050103, CP.AddBy.Id, MELVABEX.Utils.AuthCheckBehavior.Return));
+                    args.JObject.Add("Index", curr.HasAuthorize(2050104, CP.AddBy.Id, MELVABEX.Utils.AuthCheckBehavior.Return));
+                }
+                else if ("Dealer" == args.PropName)
+                {
+                    // The toolbar-level rights are not tied to any record, so the owner id passed
+                    // is 0.
+                    args.JObject.Add("Add", curr.HasAuthorize(2050102, 0, MELVABEX.Utils.AuthCheckBehavior.Return));
+                    args.JObject.Add("Index", curr.HasAuthorize(2050104, 0, MELVABEX.Utils.AuthCheckBehavior.Return));
+                }
+                #endregion
+            }
+
+            /// <summary>
+            /// 增加经销商解析
+            /// </summary>
+            /// <param name="sender"></param>
+            /// <param name="args"></param>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void PolicyOnParseProp(object sender, ParsePropEventArgs args)
+            {
+                string value = "";
+
+                #region 销售小区片区
+
+                if ("Area" == args.PropName)
+                {
+                    // A null or empty value leaves AreaName as an empty string, so every row still
+                    // carries the field.
+                    if (args.Val != null && args.Val.ToString() != "")
+                    {
+                        if (args.Val.ToString() != "all")
+                        {
+                            //片区
+                            var areaids = args.Val.ToString();
+                            // Matching is by substring on the raw id text, so an id such as 1 also
+                            // matches a value holding 12 or 21. With the value "3,12" and areas 1,
+                            // 2, 3 and 12, all four names are returned.
+                            var names = (from c in areas
+                                         where areaids.Contains(c.Id.ToString())
+                                         select c.Name).ToList();
+                            if (names != null && names.Count > 0)
+                            {
+                                value = string.Join(",", names);
+                            }
+                        }
+                        else
+                        {
+                            // The literal "all" means every area and shows as 全部 without a lookup.
+                            value = "全部";
+                        }
+                    }
+                    args.JObject.Add("AreaName", value);
+                }
+
+                #endregion
+
+                #region 人员
+                if ("Peoples" == args.PropName)
+                {
+                    //人员
+                    var user = args.Val as MELVABEX.Models.Entity.User;
+                    if (user != null)
+                    {
+                        var jo = new JObject();
+                        jo.Add("UserName", user.UserName);
+                        jo.Add("FullName", user.FullName);
+                        jo.Add("Id", user.Id);
+                        args.JObject.Add(args.PropName, jo);
+                    }
+                    // Handled is set even when the value is not a User, so the default
+                    // serialization of this property is always suppressed and the key is simply
+                    // absent.
+                    args.Handled = true;
+                }
+
+
+                if ("Director" == args.PropName)
+                {
+                    //渠道总监
+                    if (args.Val != null && args.Val.ToString() != "")
+                    {
+                        // The value must be numeric text; anything else makes long.Parse throw,
+                        // and an unknown id leaves DirectorName blank.
+                        var groupId = long.Parse(args.Val.ToString());
+                        var dList = (from o in groups
+                                     where o.Id == groupId
+                                     select o).FirstOrDefault();
+                        if (dList != null)
+                        {
+                            value = dList.Name;
+                        }
+                    }
+                    // DirectorName is always added, even as blank, so the grid column is always
+                    // present.
+                    args.JObject.Add("DirectorName", value);
+                }
+                #endregion
+            }
+        }
+
+        private sealed class xn
+        {
+            public List<long> deleteIds;
+        }
+
+        private sealed partial class xo
+        {
+            public List<long> cusIds;
+            public List<long> conIds;
+            public List<long> usIds;
+            public List<long> grpIds;
+            public List<DictionaryData> dicts;
+            public List<Customer> customes;
+            public List<Contacts> contacts;
+            public List<MELVABEX.Models.Entity.User> users;
+            public List<MELVABEX.Models.Entity.Group> groups;
+            public MemberShip curr;
+            public string key;
+            public long? behavior;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void AttachParsers(SysActionResult ret)
+            {
+                // Both handlers read the fields of this instance, so curr and the lookup lists
+                // must be filled before the result is serialized.
+                ret.OnParseEntity += ChannelDevAndMaint_OnParseEntity;
+                ret.OnParseProp += ern;
+            }
+
+            /// <summary>
+            /// 渠道开发与维护操作权限
+            /// </summary>
+            /// <param name="sender"></param>
+            /// <param name="args"></param>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ChannelDevAndMaint_OnParseEntity(object sender, ParseEntityEventArgs args)
+            {
+                #region 操作权限
+                if ("Act" == args.PropName)
+                {
+                    var dm = args.Entity as MELVABEX.Models.Entity.ChannelDevAndMaint;
+                    // This repeats the channel policy rules for development and maintenance
+                    // records, using the same permission codes and the same creator-based
+                    // ownership.
+                    args.JObject.Add("Delete", curr.HasAuthorize(2050103, dm.AddBy.Id, MELVABEX.Utils.AuthCheckBehavior.Return));
+                    args.JObject.Add("Index", curr.HasAuthorize(2050104, dm.AddBy.Id, MELVABEX.Utils.AuthCheckBehavior.Return));
+                }
+                else if ("Dealer" == args.PropName)
+                {
+                    args.JObject.Add("Add", curr.HasAuthorize(2050102, 0, MELVABEX.Utils.AuthCheckBehavior.Return));
+                    args.JObject.Add("Index", curr.HasAuthorize(2050104, 0, MELVABEX.Utils.AuthCheckBehavior.Return));
+                }
+                #endregion
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using System.Dynamic;
+using MELVABEX.Models.Entity;
+using Brivenex.QDF.IDAL;
+using Brivenex.QDF.LinqToHqlProvider;
+using NHibernate;
+using System.Runtime.Remoting.Messaging;
+using Brivenex.QDF.Core;
+using MELVABEX.Code;
+using MELVABEX.Models.Entity.Enums;
+using MELVABEX.Utils;
+using Newtonsoft.Json;
+using MELVABEX.Controllers.Extend;
+using NPOI.HSSF.UserModel;
+using NPOI.HSSF.Util;
+using NPOI.SS.UserModel;
+using MELVABEX.Utility.CommonHelper;
+using System.Management;
+using Ionic.Zip;
+
+namespace MELVABEX.Controllers
+{
+    public partial class OfficeController : BaseController
+    {
+        [HttpPost, SysLogFilter("编辑固定资产", 0)]
+        public ActionResult FixedAssetsUpdate(MemberShip user, ICBCRMQueryFactory factory, FixedAssets model, long id, List<FixedAssetsConfig> clist)
+        {
+            decimal dayMonery, depMonery;
+            int systemMonth;
+            List<FixedAssetsConfig> cloist;
+
+            if (!user.HasAuthorize(authCheckBehavior: AuthCheckBehavior.Return))
+            {
+                return ToJson(false, "没有该操作权限！", "");
+            }
+
+            string msg = validFixedAssets(factory, model);
+
+            // The validator returns the literal text "null" when every check passes, not a null
+            // reference, so the comparison is against that string.
+            if (msg != "null")
+            {
+                return ToJson(false, msg, "");
+            }
+            else
+            {
+                // Excludes the asset's own id so that saving it unchanged does not count its own
+                // number as a duplicate.
+                int cout = factory.Create<FixedAssets>().Count(a => a.Id != id && a.AssetsNo == model.AssetsNo);
+                if (cout > 0)
+                {
+                    return ToJson(false, "该资产编号已存在,请重新设置资产编号", "");
+                }
+                // ResidualValueRate is a percentage. Example: bill 12000 at rate 5 gives 600. A
+                // null bill money leaves ResidualValue null and the next step throws.
+                model.ResidualValue = model.BillMoney * model.ResidualValueRate / 100;
+                // Whole calendar months between the depreciation start and now, ignoring days.
+                // Example: start 2020-11, now 2023-02 gives 3*12 + (2 - 11) = 27. A start in the
+                // future gives a negative count, so net worth ends up above bill money.
+                systemMonth = DateTime.Now.Year - model.DepreciationStart.Value.Year;
+                systemMonth *= 12;
+                systemMonth += DateTime.Now.Month - model.DepreciationStart.Value.Month;
+                // Monthly charge is (bill money - residual value) / DepreciationPeriod / 12, so
+                // the period is taken in years even though the validator's note says months.
+                // Example: bill 12000, residual 600, period 5 gives 11400 / 5 / 12 = 190 per
+                // month. A period of zero throws DivideByZeroException.
+                dayMonery = (model.BillMoney.Value - model.ResidualValue.Value) / model.DepreciationPeriod.Value / 12;//每月折旧费用
+                // Nothing caps the months at the depreciation period, so once the period is past,
+                // net worth drops below the residual value and can go negative.
+                depMonery = dayMonery * systemMonth;
+                model.NetWorth = model.BillMoney - depMonery;
+                model.Update();
+            }
+
+            // Runs only after the validation and duplicate checks pass, because any failure
+            // returns earlier. The existing config rows are then deleted and replaced wholesale
+            // with the posted list.
+            cloist = factory.Create<FixedAssetsConfig>().Where(a => a.AssetsId == id).ToList();
+            cloist.ForEach(fs =>
+            {
+                fs.Delete();
+            });
+            model.SaveConfig(clist, user.Current);
+            return ToJson(true, "保存成功", "");
+        }
+        /// <summary>
+        /// 固定资产效验
+        /// </summary>
+        /// <returns></returns>
+        private string validFixedAssets(ICBCRMQueryFactory factory, FixedAssets model)
+        {
+            // Stays "null" unless some rule fails. Otherwise all failures are joined with commas,
+            // so the caller sees every problem at once.
+            var msg = "null";
+            List<string> msgList = new List<string>();
+            var depreciationStart = model.DepreciationStart;//折旧开始期限
+            var residualValueRate = model.ResidualValueRate;//折残值率
+            var depreciationPeriod = model.DepreciationPeriod;//折旧期间（月）
+            if (model.Type == null)
+            {
+                msgList.Add("资产类型不能为空");
+            }
+            if (model.AssetsNo == null || model.AssetsNo == "")
+            {
+                msgList.Add("资产编号不能为空");
+            }
+            if (model.Name == null || model.Name == "")
+            {
+                msgList.Add("名称不能为空");
+            }
+            if (!depreciationStart.HasValue)
+            {
+                msgList.Add("折旧起始期限是不能为空");
+            }
+            if (!residualValueRate.HasValue)
+            {
+                msgList.Add("折残值率不能为空");
+            }
+            if (!depreciationPeriod.HasValue)
+            {
+                msgList.Add("折旧期间不能为空");
+            }
+            if (msgList.Count > 0)
+            {
+                msg = string.Join(",", msgList);
+                return msg;
+
+            }
+            return msg;
+        }
+        /// <summary>
+        /// 查询固定资产单条数据（首先要做的事情）
+        /// </summary>
+        /// <param name="assetsId"></param>
+        /// <returns></returns>
+        public ActionResult FixedAssetsViewList(MemberShip user, ICBCRMQueryFactory factory, long assetsId)
+        {
+
+            if (!user.HasAuthorize(authCheckBehavior: AuthCheckBehavior.Return))
+            {
+                return ToJson(false, "没有该操作权限！", "");
+            }
+
+            IQueryable<FixedAssetsConfig> cl = null;
+            IQueryable<FixedAssetsFlow> fs = null;
+            IQueryable<FixedAssetsDepreciation> dd = null;
+
+            cl = factory.Create<FixedAssetsConfig>().Where(a => a.AssetsId == assetsId);
+
+            fs = factory.Create<FixedAssetsFlow>().Where(a => a.Assets.Id == assetsId);
+
+            dd = factory.Create<FixedAssetsDepreciation>().Where(a => a.Assets.Id == assetsId);
+
+            // The three queries are handed over still deferred and run only when the result is
+            // serialised.
+            return ToJson(true, "null", "", new
+            {
+                FixedAssetsConfigList = cl,
+                FixedAssetsFlowList = fs,
+                FixedAssetsDepreciationList = dd
+            }, fin);
+
+        }
+        /// <summary>
+        /// 查询固定资产类型名称
+        /// </summary>
+        /// <param name="assetsId"></param>
+        /// <returns></returns>
+        public ActionResult FixedAssetsConfigList(MemberShip user, ICBCRMQueryFactory factory, long assetsId)
+        {
+
+            if (!user.HasAuthorize(authCheckBehavior: AuthCheckBehavior.Return))
+            {
+                return ToJson(false, "没有该操作权限！", "");
+            }
+            IQueryable<FixedAssetsConfig> q = factory.Create<FixedAssetsConfig>().Where(a => a.AssetsId == assetsId);
+            return ToJson(true, "null", "", new { FixedAssetsConfigList = q });
+
+        }
+        /// <summary>
+        /// 固定资产报表
+        /// </summary>
+        /// <param name="user"></param>
+        /// <returns></returns>
+        [SysLogFilter("查看固定资产报表", 0)]
+        public ActionResult FixedAssetsReport(MemberShip user)
+        {
+            if (!user.HasAuthorize(authCheckBehavior: AuthCheckBehavior.Return))
+            {
+
+                return ToJson(false, "没有该操作权限！", "");
+            }
+            return ToJson(true, "", "");
+        }
+        /// <summary>
+        /// 固定资产台账
+        /// </summary>
+        /// <param name="user"></param>
+        /// <param name="factory"></param>
+        /// <param name="page"></param>
+        /// <param name="limit"></param>
+        /// <returns></returns>
+        [SysLogFilter("查看固定资产台账", 0)]
+        public ActionResult FixedAssetsAccount(MemberShip user, ICBCRMQueryFactory factory, string assetsNo, string name, bool? precise, long? bigtypeId, long? typeId, int? state, DateTime? billDate1, DateTime? billDate2, int page = 1, int limit = 20)
+        {
+            if (!user.HasAuthorize(authCheckBehavior: AuthCheckBehavior.Return))
+            {
+                return ToJson(false, "没有该操作权限！", "");
+            }
+            // Delegates to the list action, passing null for two of its filters. This action runs
+            // its own permission check first.
+            return FixedAssets(user, factory, assetsNo, name, null, precise, bigtypeId, typeId, state, null, billDate1, billDate2, page, limit);
+        }
+    }
+}

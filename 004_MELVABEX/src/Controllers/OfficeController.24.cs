@@ -1,0 +1,219 @@
+using MELVABEX.Controllers.Common;
+using MELVABEX.Models.Entity;
+using MELVABEX.Utils;
+using Newtonsoft.Json.Linq;
+using System;
+
+namespace MELVABEX.Controllers
+{
+    public partial class OfficeController : BaseController
+    {
+        /// <summary>
+        /// Handles both Creator and FixedAssets in one handler, so one subscription covers reply
+        /// shapes that carry an asset and its creator.
+        /// </summary>
+        private static void ParseCreatorAndFixedAssetsProp(object sender, ParsePropEventArgs args)
+        {
+            if (args.PropName == "Creator")
+            {
+                User user = args.Value as User;
+                if (user != null)
+                {
+                    JObject userJson = new JObject();
+                    userJson.Add("RealName", user.RealName);
+                    userJson.Add("Id", user.Id);
+                    args.Json.Add(args.PropName, userJson);
+                }
+                // Cancel is set even when the value is null, so a null Creator is left out of the
+                // JSON rather than serialized in full.
+                args.Cancel = true;
+            }
+            if (args.PropName == "FixedAssets")
+            {
+                FixedAssets fixedAssets = args.Value as FixedAssets;
+                if (fixedAssets != null)
+                {
+                    JObject assetsJson = new JObject();
+                    assetsJson.Add("Name", fixedAssets.Name);
+                    assetsJson.Add("Code", fixedAssets.Code);
+                    assetsJson.Add("Specification", fixedAssets.Specification);
+                    assetsJson.Add("Unit", fixedAssets.Unit);
+                    // The explicit JToken cast picks the conversion for the BillMoney value before
+                    // it is added.
+                    assetsJson.Add("BillMoney", (JToken)fixedAssets.BillMoney);
+                    JObject typeJson = new JObject();
+                    // Expects the asset to have a type and that type a parent; a top-level type
+                    // with a null Parent throws here.
+                    typeJson.Add("Name", fixedAssets.FixedAssetsType.Name);
+                    JObject parentJson = new JObject();
+                    parentJson.Add("Name", fixedAssets.FixedAssetsType.Parent.Name);
+                    typeJson.Add("Parent", parentJson);
+                    assetsJson.Add("FixedAssetsType", typeJson);
+                    args.Json.Add(args.PropName, assetsJson);
+                }
+                args.Cancel = true;
+            }
+        }
+
+        private static void AttachCreatorParser(object ret)
+        {
+            // The delegate is created once and cached in a static field, so every reply subscribes
+            // the same instance and one handler object serves all requests.
+            if (fiu == null)
+            {
+                fiu = new EventHandler<ParsePropEventArgs>(ParseCreatorProp);
+            }
+            ((SysActionResult)ret).OnParseProp += fiu;
+        }
+
+        private static void ParseCreatorProp(object sender, ParsePropEventArgs args)
+        {
+            if (args.PropName == "Creator")
+            {
+                User user = args.Value as User;
+                if (user != null)
+                {
+                    JObject userJson = new JObject();
+                    userJson.Add("RealName", user.RealName);
+                    userJson.Add("Id", user.Id);
+                    args.Json.Add(args.PropName, userJson);
+                }
+                args.Cancel = true;
+            }
+        }
+
+        private static void AttachFixedAssetsTypeParsers(object ret)
+        {
+            if (fiw == null)
+            {
+                fiw = new EventHandler<ParseEntityEventArgs>(ParseFixedAssetsTypeEntity);
+            }
+            ((SysActionResult)ret).OnParseEntity += fiw;
+            if (fix == null)
+            {
+                fix = new EventHandler<ParsePropEventArgs>(ParseFixedAssetsTypeProp);
+            }
+            ((SysActionResult)ret).OnParseProp += fix;
+        }
+
+        private static void ParseFixedAssetsTypeEntity(object sender, ParseEntityEventArgs args)
+        {
+            if (args.EntityName == "FixedAssetsType")
+            {
+                FixedAssetsType fixedAssetsType = args.Entity as FixedAssetsType;
+                if (fixedAssetsType != null)
+                {
+                    // The parent id is added as a string, and as an empty string for a root type,
+                    // so tree views always find the key on every row.
+                    args.Json.Add(new JProperty("QDPPTypeId", fixedAssetsType.Parent != null ? fixedAssetsType.Parent.Id.ToString() : ""));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Unlike the other parsers, Creator here also carries UserName.
+        /// </summary>
+        private static void ParseFixedAssetsTypeProp(object sender, ParsePropEventArgs args)
+        {
+            switch (args.PropName)
+            {
+                case "Creator":
+                    User user = args.Value as User;
+                    if (user != null)
+                    {
+                        JObject userJson = new JObject();
+                        userJson.Add("UserName", user.UserName);
+                        userJson.Add("RealName", user.RealName);
+                        userJson.Add("Id", user.Id);
+                        args.Json.Add(args.PropName, userJson);
+                    }
+                    args.Cancel = true;
+                    break;
+                case "Parent":
+                    FixedAssetsType parent = args.Value as FixedAssetsType;
+                    // A Parent object is always written, with empty Id and Name for a root type,
+                    // so clients never meet a missing or null Parent.
+                    JObject parentJson = new JObject();
+                    if (parent != null)
+                    {
+                        parentJson.Add(new JProperty("Id", parent.Id));
+                        parentJson.Add(new JProperty("Name", parent.Name));
+                    }
+                    else
+                    {
+                        parentJson.Add(new JProperty("Id", ""));
+                        parentJson.Add(new JProperty("Name", ""));
+                    }
+                    args.Json.Add(new JProperty("Parent", parentJson));
+                    // Cancel stops the default serialization, which would otherwise walk the full
+                    // parent entity after this custom output.
+                    args.Cancel = true;
+                    break;
+            }
+        }
+
+        private static void AttachUserPropsParser(object ret)
+        {
+            if (fiz == null)
+            {
+                fiz = new EventHandler<ParsePropEventArgs>(ParseUserProps);
+            }
+            ((SysActionResult)ret).OnParseProp += fiz;
+        }
+
+        /// <summary>
+        /// Creator, Applicant and Approver share one shape of RealName and Id; a null user is
+        /// dropped from the output but still cancels the default.
+        /// </summary>
+        private static void ParseUserProps(object sender, ParsePropEventArgs args)
+        {
+            if (args.PropName == "Creator")
+            {
+                User creator = args.Value as User;
+                if (creator != null)
+                {
+                    JObject creatorJson = new JObject();
+                    creatorJson.Add("RealName", creator.RealName);
+                    creatorJson.Add("Id", creator.Id);
+                    args.Json.Add(args.PropName, creatorJson);
+                }
+                args.Cancel = true;
+            }
+            // Each check compares against a different name, so at most one branch runs per
+            // property.
+            if (args.PropName == "Applicant")
+            {
+                User applicant = args.Value as User;
+                if (applicant != null)
+                {
+                    JObject applicantJson = new JObject();
+                    applicantJson.Add("RealName", applicant.RealName);
+                    applicantJson.Add("Id", applicant.Id);
+                    args.Json.Add(args.PropName, applicantJson);
+                }
+                args.Cancel = true;
+            }
+            if (args.PropName == "Approver")
+            {
+                User approver = args.Value as User;
+                if (approver != null)
+                {
+                    JObject approverJson = new JObject();
+                    approverJson.Add("RealName", approver.RealName);
+                    approverJson.Add("Id", approver.Id);
+                    args.Json.Add(args.PropName, approverJson);
+                }
+                args.Cancel = true;
+            }
+        }
+
+        private static void AttachPropParser(object ret)
+        {
+            if (fjb == null)
+            {
+                fjb = new EventHandler<ParsePropEventArgs>(flj);
+            }
+            ((SysActionResult)ret).OnParseProp += fjb;
+        }
+    }
+}

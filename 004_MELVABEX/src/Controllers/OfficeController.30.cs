@@ -1,0 +1,154 @@
+using MELVABEX.Utils;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using MELVABEX.Models.Entity;
+using MELVABEX.Utility;
+using Brivenex.QDF.Core.LinqExtension;
+using Brivenex.QDF.IDAL;
+using MELVABEX.NhibernateExt.Caching;
+using MELVABEX.NhibernateExt.Crud;
+using NHibernate.Linq;
+using NHibernate;
+using NHibernate.Criterion;
+using NHibernate.Type;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using System.Dynamic;
+using MELVABEX.NhibernateExt.Action;
+namespace MELVABEX.Controllers
+{
+	public partial class OfficeController : BaseController
+	{
+		public JsonResult UpdateBooksBorrow(BooksBorrow model)
+		{
+			if (Request.HttpMethod == "PUT")
+			{
+				using (ITranRepository repository = NhManager.Instance.BeginTrans())
+				{
+					List<Books> books = model.Details.QueryFrom<Books>(factory, b => model.Details.Select(d => d.BooksId.Value).Contains(b.Id)).ToList();
+					List<long> bids = new List<long>();
+					if(model.Details != null)
+						model.Details.ForEach(mm=>bids.Add(mm.BooksId.Value));
+					
+					model.Details.ForEach(m =>
+						{
+							foreach (var b in books)
+							{
+								if (m.BooksId.Value == b.Id)
+								{
+									b.BorrowCount += m.Number;
+									b.InventoryQuantity -= m.Number;
+									break;
+								}
+							}
+						});
+					model.Repository = factory.Repository;
+					model.Update();
+					books.ForEach(b =>
+						{
+							b.Repository = factory.Repository;
+							b.Update();
+						});
+					var olds = new BooksList().QueryFrom<BooksList>(factory, l => l.BorrowId.Value == model.Id);
+					if(olds.Count()>0)
+					{
+						foreach(var list in olds)
+						{
+							var temp = books.Where(bo => list.BooksId == bo.Id).SingleOrDefault();
+							if(temp!=null)
+							{
+								temp.BorrowCount -= list.ReturnNumber;
+								temp.InventoryQuantity += list.ReturnNumber;
+								temp.InventoryQuantity += list.NotReturnNumber;
+							}	
+						}
+					}
+
+					books.ForEach(b =>
+					{
+						b.Repository = factory.Repository;
+						b.Update();
+					});
+
+
+					olds.ForEach(l => 
+					{ 
+						l.Repository=factory.Repository; 
+						l.Delete(); 
+					});
+					model.Details.ForEach(m =>
+					{
+						m.Repository = factory.Repository;
+						m.Direction = 0;
+						m.BelongId = model.Id;
+						m.ReturnNumber = 0;
+						m.NotReturnNumber = m.Number;
+						m.AddBy = model.BorrowBy;
+						m.AddTime = model.BorrowTime;
+						m.Save(null);
+					});
+					repository.TranCommit();
+				}
+			}
+			return JsonSuccess(model);
+		}
+		public JsonResult DeleteBooksBorrow(long id)
+		{
+			using (ITranRepository repository = NhManager.Instance.BeginTrans())
+			{
+				List<Books> books = new Books().QueryFrom<Books>(factory);
+				List<long> bids = new List<long>();
+				new BooksList().QueryFrom<BooksList>(factory, l => l.BorrowId.Value == id).ForEach(e =>
+					{
+						bids.Add(e.BooksId.Value);
+					});
+				new BooksList().QueryFrom<BooksList>(factory, l => l.BorrowId.Value == id).ForEach(m =>
+					{
+						foreach (var b in books)
+						{
+							if (m.BooksId.Value == b.Id)
+							{
+								b.BorrowCount -= m.Number;
+								b.InventoryQuantity += m.Number;
+								break;
+							}
+						}
+					});
+				books.ForEach(b =>
+					{
+						b.Repository = factory.Repository;
+						b.Update();
+					});
+				new BooksList().QueryFrom<BooksList>(factory, l => l.BorrowId.Value == id)
+					 .ForEach(l => { l.BelongId = null; l.Repository = factory.Repository; l.Delete(); });
+				new BooksBorrow().QueryFrom<BooksBorrow>(factory, id).Delete();
+				repository.TranCommit();
+			}
+			return JsonSuccess();
+		}
+		public JsonResult UpdateBooks(Books m)
+		{
+			if (Request.HttpMethod == "PUT")
+			{
+				using (ITranRepository repository = NhManager.Instance.BeginTrans())
+				{
+					m.Repository = factory.Repository;
+					m.Update();
+				}
+			}
+			return JsonSuccess(m);
+		}
+		public JsonResult DeleteBooks(long id)
+		{
+			using (ITranRepository repository = NhManager.Instance.BeginTrans())
+			{
+				new Books().QueryFrom<Books>(factory, d => d.Id == id).ForEach(d => { d.Repository = factory.Repository; d.Delete(); });
+				repository.TranCommit();
+			}
+			return JsonSuccess();
+		}
+	}
+}

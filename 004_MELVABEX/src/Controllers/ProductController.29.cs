@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web.Mvc;
+using MELVABEX.Models;
+using MELVABEX.Models.Entity;
+using MELVABEX.Utils;
+
+namespace MELVABEX.Controllers
+{
+    public partial class ProductController : BaseController
+    {
+        private sealed partial class agi
+        {
+            #region 上传消息
+            /// <summary>
+            /// 上传文件参数预处理器
+            /// </summary>
+            /// <param name="sender"></param>
+            /// <param name="args"></param>
+            public void gcp(object sender, ParsePropEventArgs args)
+            {
+                // Runs for every parsed property but only acts on one property name; any other
+                // property passes through unchanged.
+                if (args.PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(300530))
+                {
+                    // Null or empty values add nothing, so the JSON object gets none of the six
+                    // offer fields in that case.
+                    if (args.Val != null && args.Val.ToString() != "")
+                    {
+                        string title = "";
+                        string offerId = "";
+                        string customerName = "";
+                        string customerId = "";
+                        string employeeName = "";
+                        string offerDate = "";
+
+                        // long.Parse throws on a non-numeric value, and that exception leaves this
+                        // handler. If no offer matches, the fields below stay empty strings.
+                        DocumentaryOffer dp = dlist.Where(p => p.Id == long.Parse(args.Val.ToString())).FirstOrDefault();
+                        if (dp != null)
+                        {
+                            title = dp.Title;
+                            offerId = dp.Id.ToString();
+                            offerDate = dp.OfferDate.ToString();
+
+                            // The customer id is only written when the customer is found in clist,
+                            // so an offer whose customer is missing gets both customer fields
+                            // empty.
+                            Customer cus = clist.Where(o => o.Id == dp.Customer).FirstOrDefault();
+                            if (cus != null)
+                            {
+                                customerId = dp.Customer.ToString();
+                                customerName = cus.Name;
+                            }
+
+                            User us = ulist.Where(u => u.Id == dp.DocumentaryEmployee).FirstOrDefault();
+                            if (us != null)
+                            {
+                                employeeName = us.FullName;
+                            }
+                        }
+
+                        // All six keys are always added together once the value is non-empty,
+                        // which gives the client a fixed shape. JObject.Add throws if a key
+                        // already exists, so this must run once per object.
+                        args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(42), title);
+                        args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(309788), offerId);
+                        args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(124692), customerName);
+                        args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(19880), customerId);
+                        args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(299818), employeeName);
+                        args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(96920), offerDate);
+                    }
+                }
+            }
+            #endregion
+        }
+
+        private sealed class agl
+        {
+            public agi gcw;
+            public DocumentaryOfferProducts item;
+
+            /// <summary>
+            /// Predicate matching an offer to the offer id held by the current product row.
+            /// </summary>
+            public bool gcx(DocumentaryOffer p)
+            {
+                return p.Id == item.DocumentaryOffer;
+            }
+        }
+
+        private sealed partial class agm
+        {
+            public DateTime beginTime;
+            public DateTime endTime;
+            public List<ProductMsgList> pMsglist;
+            public List<long> pids;
+            public List<long> uids;
+            public List<long> cids;
+            public List<Contract> plist;
+            public List<Customer> clist;
+            public List<User> ulist;
+            public List<long> dids;
+            public List<DocumentaryOffer> dlist;
+            public long? productId;
+
+            /// <summary>
+            /// Builds one message row per contract detail and always appends it, even when no
+            /// contract is linked.
+            /// </summary>
+            public void gcy(ContractDetails m)
+            {
+                agn scope = new agn();
+                scope.gda = this;
+                scope.m = m;
+
+                ProductMsgList msg = new ProductMsgList();
+                // The add time is stored raw and also in two formatted string forms.
+                litC2fwP7SvQwfEKe1wN(msg, SLfUkXwPu0WgjxvL6P4b(m.AddTime));
+                rsCU67wPRJjcemdBXBDy(msg, SLfUkXwPu0WgjxvL6P4b(m.AddTime).ToString(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(51744)));
+                y4OvaPwP2KcBwa5gBQGs(msg, SLfUkXwPu0WgjxvL6P4b(m.AddTime).ToString(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(17096)));
+                ddS6W0wPeqQWdMnKw4Io(msg, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(80372));
+
+                // The first matching contract is used; with none, only the time fields and the
+                // fixed text are set.
+                scope.ContractModel = plist.Where(scope.gdb).FirstOrDefault();
+                if (scope.ContractModel != null)
+                {
+                    Contract contract = (Contract)scope.ContractModel;
+                    w7h9bQwPgA8IRBuumZ0T(msg, XGZYBRwPLukwmN7USY3J(contract));
+                    iGYOvCwP61Oujuuyt8WQ(msg, contract.Id.ToString());
+
+                    // The customer id and name are only filled when the customer exists in clist.
+                    Customer cus = clist.Where(scope.gdc).FirstOrDefault();
+                    if (cus != null)
+                    {
+                        j0p5sIwPWcJybJCwVxj3(msg, contract.Customer.ToString());
+                        YCdsDVwPdl7Z95XblYkO(msg, d9IdtfwPf9cNX9PTrVEd(cus));
+                    }
+
+                    User us = ulist.Where(scope.gdd).FirstOrDefault();
+                    if (us != null)
+                    {
+                        lHPL0JwPSMqnfLG5aUl4(msg, kG5GhtwPYIWGDbUk5Fww(us));
+                        O97Xb3wPzrjFMSVX7oqd(msg, us.Id.ToString());
+                    }
+                }
+
+                pMsglist.Add(msg);
+            }
+        }
+    }
+}

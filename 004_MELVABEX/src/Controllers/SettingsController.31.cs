@@ -1,0 +1,224 @@
+using MELVABEX.Controllers.Helper;
+using MELVABEX.Models.Entity;
+using MELVABEX.Utility;
+using MELVABEX.Utils;
+using Brivenex.QDF.Core;
+using Brivenex.QDF.IDAL;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+
+
+namespace MELVABEX.Controllers
+{
+    public partial class SettingsController : BaseController
+    {
+        /// <summary>
+        /// 保存下拉框内容
+        /// </summary>
+        public ActionResult SaveCheckInConfig(bool isAdd, CheckInConfig model)
+        {
+            var list = UnitOfWork.GetRepository().FindAll<CheckInConfig>()
+                .FilterSoftDeleted().GetQueryOver<CheckInConfig>(c=>c.Member).List().ToList();
+            bool isNameValid = !list.Exists(d => d.Id == model.Id);
+            if (isAdd)
+            {
+                model.AddBy = memberShip.Current;
+                model.AddTime = DateTime.Now;
+                UnitOfWork.GetRepository().Save(model, null, "");
+            }
+            else
+            {
+                var dlist = list.Where(d => d.Id == model.Id).FirstOrDefault();
+                if (dlist != null)
+                {
+                    var addBy = dlist.AddBy;
+                    var addTime = dlist.AddTime;
+                    dlist.ExtendValue(model, false);
+                    dlist.AddBy = addBy;
+                    dlist.AddTime = addTime;
+                    UnitOfWork.GetRepository().Update(dlist, "", null);
+                }
+            }
+        return Json(new
+            {
+                success = true,
+                isNameValid = isNameValid,
+            });
+        }
+
+        /// <summary>
+        /// 删除设置项
+        /// </summary>
+        /// <param name="model"></param>
+        public ActionResult DeleteCheckInConfig(CheckInConfig model)
+        {
+            var existing = UnitOfWork.GetRepository().FindAll<CheckInConfig>()
+                .FilterSoftDeleted().GetQueryOver<CheckInConfig>(c=>c.Member).List()
+                .Where(d => d.Id == model.Id).FirstOrDefault();
+            if (existing != null)
+            {
+                existing.InRecycleBin = true;
+                UnitOfWork.GetRepository().Update(existing, "", null);
+            }
+            return Json(new
+            {
+                success = true,
+            });
+        }
+
+
+        /// <summary>
+        /// 保存签到点设置
+        /// </summary>
+        public ActionResult SaACheckInArea(bool isAdd, CheckInArea model)
+        {
+            var list = UnitOfWork.GetRepository().FindAll<CheckInArea>().FilterSoftDeleted().List().ToList();
+            bool isNameValid = !list.Exists(d => d.Id == model.Id);
+            if (isAdd)
+            {
+                model.AddTime = DateTime.Now;
+                model.AddBy = memberShip.Current;
+                UnitOfWork.GetRepository().Save(model, null, "");
+            }
+            else
+            {
+                var dlist = list.Where(d => d.Id == model.Id).FirstOrDefault();
+                if (dlist != null)
+                {
+                    var addTime = dlist.AddTime;
+                    var addBy = dlist.AddBy;
+                    dlist.ExtendValue(model, false);
+                    dlist.AddTime = addTime;
+                    dlist.AddBy = addBy;
+                    UnitOfWork.GetRepository().Update(dlist, "", null);
+                }
+            }
+            return Json(new
+            {
+                success = true,
+                isNameValid = isNameValid,
+            });
+        }
+
+        /// <summary>
+        /// 删除签到点
+        /// </summary>
+        /// <param name="model"></param>
+        public ActionResult DeleteCheckInArea(CheckInArea model)
+        {
+            var existing = UnitOfWork.GetRepository().FindAll<CheckInArea>().FilterSoftDeleted().List()
+                .Where(d => d.Id == model.Id).FirstOrDefault();
+            if (existing != null)
+            {
+                existing.InRecycleBin = true;
+                UnitOfWork.GetRepository().Update(existing, "", null);
+            }
+            return Json(new
+            {
+                success = true,
+            });
+        }
+
+        /// <summary>
+        ///保存扩展成员单位库
+        /// </summary>
+
+        public JsonResult MemberExpand(string module, string tag, string data)
+        {
+            if (module == "settings" && tag == "load")
+            {
+                MemberExpandConfigController.ParsePropEventHandler parse = (sender, args) =>
+                {
+                    args.Handled = args.PropName.Equals("Admin");
+                };
+                MemberExpandConfigController.ParseEntityEventHandler parse1 = (sender, args) =>
+                {
+                    args.JObject.Add("isEditPower", (JToken)curr.HasAuthorize(9200003L));
+                    args.JObject.Add("isDeletePower", (JToken)curr.HasAuthorize(9200004L));
+                };
+                MemberExpandConfigController ins =
+                    new MemberExpandConfigController(UnitOfWork.GetRepository());
+                ins.ParseProp += parse;
+                ins.ParseEntity += parse1;
+
+                return ins.LoadExpandedFields();
+            }
+            if (module == "settings" && tag == "save")
+            {
+                ExpandoFields s = null;
+                MemberExpandConfigController.ParseEntityEventHandler parse2 = (sender, args) =>
+                {
+                    if (args.PropName == "DefaultView")
+                    {
+                        s = args.Entity as ExpandoFields;
+                    }
+                    if (s != null)
+                    {
+                        args.JObject.Add("isRenderPower", (JToken)curr.HasAuthorize(9200002L));
+                    }
+                    else
+                        args.JObject.Add("isDeletePower", (JToken)curr.HasAuthorize(9200004L));
+
+
+                };
+                MemberExpandConfigController memberExpandConfigController =
+                    new MemberExpandConfigController(UnitOfWork.GetRepository());
+                memberExpandConfigController.ParseEntity += parse2;
+                return memberExpandConfigController.ExpandedFieldRemoteExecute(Helper.Json.Current.ToObject<MemberExpandConfigController.PostModel>(data));
+            }
+            if (module == "settings" && tag == "delete")
+            {
+                MemberExpandConfigController memberExpandConfigController =
+                    new MemberExpandConfigController(UnitOfWork.GetRepository());
+                return memberExpandConfigController.BatchDelete(data);
+            }
+            if (module == "settings" && tag == "edit")
+            {
+                MemberExpandConfigController.ParsePropEventHandler parse = (sender, args) =>
+                {
+                    if (args.PropName == "Admin")
+                    {
+                        args.Handled = true;
+                    }
+                    else if (args.PropName == "DefaultView")
+                    {
+                        args.Handled = true;
+                    }
+                    else if (args.PropName == "FieldName")
+                    {
+                        args.Handled = true;
+                    }
+                };
+                IEnumerable<ExpandoFields> source = UnitOfWork.GetRepository().FindAll<ExpandoFields>().ToArray<ExpandoFields>();
+                List<long> ids = new List<long>() { Helper.Json.Current.ToObject<List<long>>(data)[0] };
+                ExpandoFields expandoFields = source.Where(m => m.Id.Equals(ids[0])).SingleOrDefault();
+                MemberExpandConfigController memberExpandConfigController =
+                    new MemberExpandConfigController(UnitOfWork.GetRepository());
+                memberExpandConfigController.ParseProp += parse;
+                MemberExpandConfigController.ParseEntityEventHandler parse1 = (sender, args) =>
+                {
+                    if (args.PropName == "DefaultView")
+                    {
+                        args.JObject.Add("isRenderPower", (JToken)curr.HasAuthorize(9200002L));
+                        args.JObject.Add("isDeletePower", (JToken)curr.HasAuthorize(9200003L));
+                        return;
+                    }
+                    ExpandoFields entity = args.Entity as ExpandoFields;
+                    if (entity != null)
+                    {
+                        args.JObject.Add("isEditPower", (JToken)curr.HasAuthorize(9200003L));
+                        args.JObject.Add("isDeletePower", (JToken)curr.HasAuthorize(9200004L));
+                    }
+                };
+                memberExpandConfigController.ParseEntity += parse1;
+                return memberExpandConfigController.EditRemoteExecute(expandoFields);
+            }
+            return null;
+        }
+    }
+}

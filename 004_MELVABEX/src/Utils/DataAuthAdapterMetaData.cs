@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+
+namespace MELVABEX.Utils
+{
+    /// <summary>
+    /// Each constructor sets only one of ResourceId and ResourceIds. The other stays 0 or null, so
+    /// readers must check which one was set.
+    /// </summary>
+    public class DataAuthAdapterMetaData
+    {
+        public long ResourceId { get; private set; }
+        public IEnumerable<long> ResourceIds { get; private set; }
+        public string Field { get; set; }
+        public string DataAuthAdapterId { get; set; }
+
+        /// <summary>
+        /// Field defaults to "AddBy.Id" and the adapter id to an empty string.
+        /// </summary>
+        public DataAuthAdapterMetaData(long resourceId, string field = "AddBy.Id", string dataAuthAdapterId = "")
+        {
+            this.ResourceId = resourceId;
+            this.Field = field;
+            this.DataAuthAdapterId = dataAuthAdapterId;
+        }
+
+        public DataAuthAdapterMetaData(IEnumerable<long> resourceIds, string field = "AddBy.Id", string dataAuthAdapterId = "")
+        {
+            this.ResourceIds = resourceIds;
+            this.Field = field;
+            this.DataAuthAdapterId = dataAuthAdapterId;
+
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+
+namespace MELVABEX.Utils
+{
+    public class ParseEventArgs : EventArgs
+    {
+        public string PropName { get; private set; }
+ 
+        public Boolean Handled { get; set; }
+
+        public PropertyInfo Property { get; private set; }
+
+        public ParseEventArgs(string propName,PropertyInfo propInfo)
+        {
+            PropName = propName;
+            Property = propInfo;
+        }
+    }
+
+
+    public class ParseArrayEventArgs : ParseEventArgs
+    {
+        /// <summary>
+        /// 需要解析的集合
+        /// </summary>
+        public System.Collections.IEnumerable Source { get; set; }
+         public JObject Wrapper { get; set; }
+        public JArray WrapperArr { get; set; }
+
+        public ParseArrayEventArgs(string propName, PropertyInfo propInfo)
+            : base(propName, propInfo)
+        { 
+                
+        }
+
+    }
+
+    public class ParseArrayEntityEventArgs : ParseEventArgs
+    {
+        /// <summary>
+        /// 获取或设置做为集合成员的实体对象，可能是JobjectExt.如重载GetValue()函数，返回一个实体类类型
+        /// </summary>
+        public object Entity { get; set; }
+        /// <summary>
+        /// 父节点
+        /// </summary>
+        public JObject JObject { get; set; }
+        /// <summary>
+        /// 如果是集合属性时，为集合属性值
+        /// </summary>
+        public JArray JArray { get; set; }
+
+        public ParseArrayEntityEventArgs(string propName,PropertyInfo propInfo)
+            : base(propName, propInfo)
+        {
+        }
+
+    }
+
+    public class ParseEntityEventArgs : ParseEventArgs
+    {
+        /// <summary>
+        /// 需要解析的实体类
+        /// </summary>
+        public object Entity { get; set; }
+        /// <summary>
+        /// 父节点
+        /// </summary>
+        public JObject JObject { get; set; }
+
+        public ParseEntityEventArgs(string propName, PropertyInfo propInfo)
+            : base(propName, propInfo)
+        {
+        }
+
+    }
+
+   
+
+}

@@ -1,0 +1,14 @@
+namespace MELVABEX.Utils
+{
+    /// <summary>
+    /// 提供解析属性需要使用的参数
+    /// </summary>
+    public class ParsePropEventArgs : ParseEntityEventArgs
+    {
+        /// <summary>
+        /// 属性值
+        /// </summary>
+        public object Val { get; set; }
+
+    }
+}

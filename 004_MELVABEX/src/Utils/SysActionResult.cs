@@ -1,0 +1,568 @@
+using MELVABEX.Models.Entity;
+using MELVABEX.Models.Exceptions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Reflection;
+using System.Text;
+using System.Web;
+using System.Web.Mvc;
+
+namespace MELVABEX.Utils
+{
+    /// <summary>
+    /// Action result that writes Result, Code, Message and Data as one JSON object to the response.
+    /// Data is walked by reflection instead of being handed to the serializer, so the OnParse
+    /// events can rewrite, skip or take over any entity, array or property on the way out.
+    /// </summary>
+    public class SysActionResult : ActionResult
+    {
+        public static readonly string CONTENTTYPE = typeof(SysActionResult).FullName + ".ContentType";
+        public static readonly string RESULT = typeof(SysActionResult).FullName + ".Result";
+        public static readonly string MESSAGE = typeof(SysActionResult).FullName + ".Message";
+        public static readonly string CODE = typeof(SysActionResult).FullName + ".Code";
+        public static readonly string DATA = typeof(SysActionResult).FullName + ".Data";
+        public static readonly string DEFAULTDATEFORMAT = typeof(SysActionResult).FullName + ".DefaultDateFormat";
+        private static readonly string SOURCE = typeof(AjaxKeyAttribute).FullName + ".Source";
+        private static readonly string DATAPROP = typeof(SysActionResult).FullName + ".Data";
+        private static readonly string IPAGERSINTERFACE = typeof(MELVABEX.Utility.IPagers).FullName;
+        private static readonly string REPOSITORY = typeof(IBasicRepository).FullName;
+
+        private EventHandler<ParseEntityEventArgs> onParseEntity;
+        public event EventHandler<ParseEntityEventArgs> OnParseEntity
+        {
+            add
+            {
+                // Lock-free add. CompareExchange stores the combined delegate only if the field
+                // still holds the list read at the start of the pass. If another thread changed it
+                // in between, the loop retries with the newer list, so no concurrent subscription
+                // is lost.
+                EventHandler<ParseEntityEventArgs> onParseEntity = this.onParseEntity;
+                EventHandler<ParseEntityEventArgs> events;
+                do
+                {
+                    events = onParseEntity;
+                    EventHandler<ParseEntityEventArgs> cevents = (EventHandler<ParseEntityEventArgs>)Delegate.Combine(events, value);
+                    onParseEntity = System.Threading.Interlocked.CompareExchange(
+                        ref this.onParseEntity,
+                        cevents,
+                        events);
+                }
+                while (onParseEntity != events);
+            }
+            remove
+            {
+                // Same compare-and-retry pattern as add, using Delegate.Remove.
+                EventHandler<ParseEntityEventArgs> onParseEntity = this.onParseEntity;
+                EventHandler<ParseEntityEventArgs> events;
+                do
+                {
+                    events = onParseEntity;
+                    EventHandler<ParseEntityEventArgs> cevents = (EventHandler<ParseEntityEventArgs>)Delegate.Remove(events, value);
+                    onParseEntity = System.Threading.Interlocked.CompareExchange(
+                        ref this.onParseEntity,
+                        cevents,
+                        events);
+                }
+                while (onParseEntity != events);
+            }
+        }
+        private EventHandler<ParseArrayEventArgs> onParseArray;
+        public event EventHandler<ParseArrayEventArgs> OnParseArray
+        {
+            add
+            {
+                EventHandler<ParseArrayEventArgs> onParseArray = this.onParseArray;
+                EventHandler<ParseArrayEventArgs> events;
+                do
+                {
+                    events = onParseArray;
+                    EventHandler<ParseArrayEventArgs> cevents = (EventHandler<ParseArrayEventArgs>)Delegate.Combine(events, value);
+                    onParseArray = System.Threading.Interlocked.CompareExchange(
+                        ref this.onParseArray,
+                        cevents,
+                        events);
+                }
+                while (onParseArray != events);
+            }
+            remove
+            {
+                EventHandler<ParseArrayEventArgs> onParseArray = this.onParseArray;
+                EventHandler<ParseArrayEventArgs> events;
+                do
+                {
+                    events = onParseArray;
+                    EventHandler<ParseArrayEventArgs> cevents = (EventHandler<ParseArrayEventArgs>)Delegate.Remove(events, value);
+                    onParseArray = System.Threading.Interlocked.CompareExchange(
+                        ref this.onParseArray,
+                        cevents,
+                        events);
+                }
+                while (onParseArray != events);
+            }
+        }
+        private EventHandler<ParsePropEventArgs> onParseProp;
+        public event EventHandler<ParsePropEventArgs> OnParseProp
+        {
+            add
+            {
+                EventHandler<ParsePropEventArgs> onParseProp = this.onParseProp;
+                EventHandler<ParsePropEventArgs> events;
+                do
+                {
+                    events = onParseProp;
+                    EventHandler<ParsePropEventArgs> cevents = (EventHandler<ParsePropEventArgs>)Delegate.Combine(events, value);
+                    onParseProp = System.Threading.Interlocked.CompareExchange(
+                        ref this.onParseProp,
+                        cevents,
+                        events);
+                }
+                while (onParseProp != events);
+            }
+            remove
+            {
+                EventHandler<ParsePropEventArgs> onParseProp = this.onParseProp;
+                EventHandler<ParsePropEventArgs> events;
+                do
+                {
+                    events = onParseProp;
+                    EventHandler<ParsePropEventArgs> cevents = (EventHandler<ParsePropEventArgs>)Delegate.Remove(events, value);
+                    onParseProp = System.Threading.Interlocked.CompareExchange(
+                        ref this.onParseProp,
+                        cevents,
+                        events);
+                }
+                while (onParseProp != events);
+            }
+        }
+        public bool Result { get; set; }
+        public string Message { get; set; }
+        public string Code { get; set; }
+        public object Data { get; set; }
+
+        [JsonIgnore]
+        public JsonSerializer JsonSerializer { get; set; }
+        public SysActionResult()
+        {
+            // Converters registered here are also used by both GetValue overloads. Only the first
+            // converter whose CanConvert matches is applied to a value.
+            this.JsonSerializer = new JsonSerializer();
+            this.JsonSerializer.Converters.Add(
+                new IsoDateTimeConverter
+                {
+                    DateTimeFormat = DEFAULTDATEFORMAT
+                });
+        }
+        #region Event Invoker
+        /// <summary>
+        /// The null check covers the case of no subscribers. Handlers run in subscription order on
+        /// the same args object, so a later handler sees the Handled flag and Val left by an
+        /// earlier one.
+        /// </summary>
+        protected void SetParseArray(ParseArrayEventArgs args)
+        {
+            if (this.onParseArray != null)
+                this.onParseArray(this, args);
+        }
+        protected void SetParseEntity(ParseEntityEventArgs args)
+        {
+            if (this.onParseEntity != null)
+                this.onParseEntity(this, args);
+        }
+        protected void SetParseProp(ParsePropEventArgs args)
+        {
+            if (this.onParseProp != null)
+                this.onParseProp(this, args);
+        }
+        #endregion
+        #region EventHandler
+        private void ParseObj(object sender, ParsePropEventArgs args)
+        {
+            // Each prop handler returns early once Handled is set. A value handled by one handler
+            // is therefore neither rewritten nor written again by the ones after it.
+            if (args.Handled) return;
+            if (args.Val != null)
+            {
+                // Values whose TypeConverter accepts a string are treated as scalars and left for
+                // the caller to write as a JValue. Anything else becomes a nested JObject built by
+                // CreateObj.
+                bool needRaw = TypeDescriptor.GetConverter(args.Val).CanConvertFrom(typeof(string));
+                if (!needRaw)
+                {
+                    JObject wrapper = new JObject();
+                    ((JObject)args.JObject).Add(new JProperty(args.PropName, wrapper));
+                    this.CreateObj(wrapper, args.Val, args.PropName, args.Property);
+                    args.Handled = true;
+                }
+            }
+        }
+        private void ParseComman(object sender, ParsePropEventArgs args)
+        {
+            string propName = args.PropName;
+            if (args.Handled) return;
+            if (args.Val != null)
+            {
+                // Properties with this name are marked handled without output, so they never reach
+                // the JSON.
+                if (propName.Equals(REPOSITORY))
+                {
+                    args.Handled = true;
+                    return;
+                }
+                if (propName.Equals(""))
+                {
+                    // Link properties are set to null on the entity itself before it is written.
+                    // The change is made to the live object, not to a copy.
+                    User dbModel = args.Val as User;
+                    if (dbModel != null)
+                    {
+                        dbModel.Role = null;
+                        dbModel.Roles = null;
+                        dbModel.Group = null;
+                        dbModel.AddBy = null;
+                    }
+                }
+            }
+        }
+        private void ParsePagers(object sender, ParsePropEventArgs args)
+        {
+            if (args.Handled) return;
+            if (args.PropName.Equals(REPOSITORY))
+            {
+                args.Handled = true;
+                return;
+            }
+            // Strings are IEnumerable of char, so they are excluded here to keep them as plain
+            // values rather than character arrays.
+            IEnumerable src = args.Val as IEnumerable;
+            if (src != null && !(args.Val is string))
+            {
+                // Set before either branch, so ParseObj and ParseComman never see an enumerable
+                // value.
+                args.Handled = true;
+                Type type = src.GetType();
+                Type @interface = type.GetInterface(IPAGERSINTERFACE);
+                bool isPager = @interface != null;
+                if (isPager)
+                {
+                    JObject wrapper = new JObject();
+                    ((JObject)args.JObject).Add(new JProperty(args.PropName, wrapper));
+                    PropertyInfo[] props = type.GetProperties();
+                    // A pager is written as an object of its own properties, not as an array of
+                    // its items.
+                    this.SetParseEntity(
+                        new ParseEntityEventArgs(
+                            src,
+                            wrapper,
+                            args.PropName,
+                            null));
+                    foreach (PropertyInfo prop in props)
+                    {
+                        object val = this.GetValue(prop, src);
+                        this.SetParseProp(
+                            new ParsePropEventArgs(
+                                src,
+                                wrapper,
+                                val,
+                                prop.Name,
+                                prop));
+                        // The SOURCE property still goes through the prop handlers but is never
+                        // added to the wrapper.
+                        if (prop.Name.Equals(SOURCE)) continue;
+                        // Pager properties are written raw after the handlers run; a Handled flag
+                        // set by a handler does not stop this write.
+                        wrapper.Add(new JProperty(prop.Name, val));
+                    }
+                }
+                else
+                    this.ParseEnumerable(src, (JObject)args.JObject, args.PropName, args.Property);
+            }
+        }
+        #endregion
+        #region Conver method
+        private void ParseEnumerable(
+            IEnumerable source,
+            JObject wrapper,
+            string propName,
+            PropertyInfo propInfo)
+        {
+            JArray jarray = new JArray();
+            ParseArrayEventArgs args = new ParseArrayEventArgs(propName, propInfo);
+            JObject jObj;
+            args.Source = source;
+            args.Wrapper = wrapper;
+            args.WrapperArr = jarray;
+            // A subscriber can set Handled to build the output itself, for example through
+            // WrapperArr. In that case nothing is added under propName here.
+            this.SetParseArray(args);
+            if (args.Handled) return;
+
+            foreach (object obj in source)
+            {
+                // Null elements are dropped, so the JSON array can be shorter than the source.
+                if (obj != null)
+                {
+                    Type type = obj.GetType();
+                    // IsPrimitive is false for string, decimal and DateTime. Strings are added
+                    // explicitly; decimal and DateTime elements go through CreateObj as objects.
+                    bool needRaw = type.IsPrimitive || type.Equals(typeof(string));
+                    if (needRaw)
+                    {
+                        jarray.Add(new JValue(obj));
+                    }
+                    else
+                    {
+                        jObj = new JObject();
+                        jarray.Add(jObj);
+                        CreateObj(jObj, obj, propName, propInfo);
+                    }
+                }
+            }
+            // The array is attached after it is filled, so a failure part-way leaves nothing under
+            // propName.
+            wrapper.Add(new JProperty(propName, jarray));
+        }
+        private void CreateObj(
+            JObject wrapper,
+            object data,
+            string propName,
+            PropertyInfo propInfo)
+        {
+            // The generic dictionary is tested before the non-generic one, and both before plain
+            // reflection. Each dictionary entry becomes a property keyed by its key, and the
+            // dictionary's own members are not written.
+            IDictionary<string, object> dic = data as IDictionary<string, object>;
+            object value;
+            ParsePropEventArgs eventArg;
+            if (dic != null)
+            {
+                this.SetParseEntity(
+                    new ParseEntityEventArgs(
+                        data,
+                        wrapper,
+                        propName,
+                        propInfo));
+                foreach (string key in dic.Keys)
+                {
+                    value = GetValue(dic[key]);
+                    eventArg = new ParsePropEventArgs(
+                        data,
+                        wrapper,
+                        value,
+                        key,
+                        null);
+                    this.SetParseProp(eventArg);
+                    if (eventArg.Handled) continue;
+                    // Key order follows the dictionary's enumeration order. Assigning through the
+                    // indexer overwrites an earlier value under the same key.
+                    wrapper[key] = new JValue(eventArg.Val);
+                }
+                return;
+            }
+            IDictionary idic = data as IDictionary;
+            if (idic != null)
+            {
+                this.SetParseEntity(
+                    new ParseEntityEventArgs(
+                        data,
+                        wrapper,
+                        propName,
+                        propInfo));
+                foreach (object key in idic.Keys)
+                {
+                    value = GetValue(idic[key]);
+                    eventArg = new ParsePropEventArgs(
+                        data,
+                        wrapper,
+                        value,
+                        key.ToString(),
+                        null);
+                    this.SetParseProp(eventArg);
+                    if (eventArg.Handled) continue;
+                    // The original key object is used as the indexer argument here, while the
+                    // handlers receive key.ToString().
+                    wrapper[key] = new JValue(eventArg.Val);
+                }
+                return;
+            }
+            Type type = data.GetType();
+            PropertyInfo[] props = type.GetProperties();
+            this.SetParseEntity(
+                new ParseEntityEventArgs(
+                    data,
+                    wrapper,
+                    propName,
+                    propInfo));
+            foreach (PropertyInfo prop in props)
+            {
+                value = GetValue(prop, data);
+                eventArg = new ParsePropEventArgs(
+                    data,
+                    wrapper,
+                    value,
+                    prop.Name,
+                    prop);
+
+                this.SetParseProp(eventArg);
+                if (eventArg.Handled) continue;
+                // Checked after the handlers, so a handler can still write a property whose
+                // declared type is not marked serializable. Such properties are otherwise left
+                // out.
+                if (!prop.PropertyType.IsSerializable) continue;
+
+                wrapper[prop.Name] = new JValue(eventArg.Val);
+            }
+        }
+        private object GetValue(PropertyInfo prop, object instance)
+        {
+            // Null becomes an empty string, so missing values appear as "" in the JSON, not null.
+            object val = prop.GetValue(instance, null);
+            Type type;
+            if (val != null && this.JsonSerializer.Converters != null)
+            {
+                // The converter is matched on the declared property type. The single-argument
+                // overload matches on the runtime type of the value.
+                type = prop.PropertyType;
+            }
+            else
+                return val ?? "";
+            foreach (JsonConverter converter in this.JsonSerializer.Converters)
+            {
+                if (converter.CanConvert(type))
+                {
+                    StringBuilder stringBuilder = new StringBuilder();
+                    JsonTextWriter jsonWriter = new JsonTextWriter(new System.IO.StringWriter(stringBuilder));
+                    try
+                    {
+                        converter.WriteJson(jsonWriter, val, this.JsonSerializer);
+                        // The converter writes a quoted JSON string. Removing every double quote
+                        // leaves the bare text, which is then wrapped again as a JValue string.
+                        // This also removes any quotes that are part of the value itself.
+                        return stringBuilder.ToString().Replace("\"", "");
+                    }
+                    finally
+                    {
+                        if (jsonWriter != null)
+                        {
+                            jsonWriter.Close();
+                        }
+                    }
+                }
+            }
+            return val ?? "";
+        }
+
+        private object GetValue(object obj)
+        {
+            Type type;
+            if (obj != null)
+            {
+                if (this.JsonSerializer.Converters != null)
+                {
+                    type = obj.GetType();
+                }
+                else return obj;
+            }
+            else
+                return "";
+            foreach (JsonConverter converter in this.JsonSerializer.Converters)
+            {
+                if (converter.CanConvert(type))
+                {
+                    StringBuilder stringBuilder = new StringBuilder();
+                    JsonTextWriter jsonWriter = new JsonTextWriter(new System.IO.StringWriter(stringBuilder));
+                    try
+                    {
+                        converter.WriteJson(jsonWriter, obj, this.JsonSerializer);
+                        return stringBuilder.ToString().Replace("\"", "");
+                    }
+                    finally
+                    {
+                        if (jsonWriter != null)
+                        {
+                            jsonWriter.Close();
+                        }
+                    }
+                }
+            }
+            return obj ?? "";
+        }
+        #endregion
+
+        #region Execute Result
+
+        public override void ExecuteResult(ControllerContext context)
+        {
+            try
+            {
+                // Setting ContentType throws HttpException once headers have been sent. It is
+                // rethrown with the current status code attached.
+                context.HttpContext.Response.ContentType = CONTENTTYPE;
+            }
+            catch (HttpException ex)
+            {
+                throw new MELVABEXException(
+                    ResultMsg.UNDEFINEDMIMETYPE,
+                    context.HttpContext.Response.StatusCode.ToString(),
+                    ex);
+            }
+            // The status fields go first, so Data is always the last property in the output.
+            var jObj = new JObject(
+                new JProperty(RESULT, this.Result),
+                new JProperty(CODE, this.Code),
+                new JProperty(MESSAGE, this.Message)
+                );
+            // Order matters. ParsePagers claims every non-string enumerable first, ParseObj then
+            // nests complex objects, and ParseComman sees only what neither of them handled. These
+            // subscriptions are made on every call to ExecuteResult.
+            this.OnParseProp += this.ParsePagers;
+            this.OnParseProp += this.ParseObj;
+            this.OnParseProp += this.ParseComman;
+            JObject data;
+            bool handled = false;
+            if (this.Data != null)
+            {
+                // Dictionaries implement IEnumerable but must be written as objects, so they are
+                // excluded from the array path. Pagers also fall through to CreateObj, which
+                // writes their properties.
+                if (!(this.Data is IDictionary) && this.Data is IEnumerable)
+                {
+                    var enumerable = this.Data as IEnumerable;
+                    bool isPagers = enumerable.GetType().GetInterface(IPAGERSINTERFACE) != null;
+                    if (!isPagers)
+                    {
+                        ParseEnumerable(
+                            enumerable,
+                            jObj,
+                            DATA,
+                            this.GetType().GetProperty(DATA));
+                        handled = true;
+                    }
+                }
+            }
+            else
+            {
+                // Null Data is written as an empty string, not as null or an empty object.
+                jObj.Add(new JProperty(DATA, string.Empty));
+                handled = true;
+            }
+            if (!handled)
+            {
+                data = new JObject();
+                jObj.Add(new JProperty(DATA, data));
+                CreateObj(
+                    data,
+                    this.Data,
+                    DATA,
+                    this.GetType().GetProperty(DATAPROP));
+            }
+            // The whole payload is built in memory and written in one call.
+            context.HttpContext.Response.Write(jObj.ToString());
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,13 @@
+namespace Brivenex.RENLEZO.IDAL
+{
+    /// <summary>
+    /// Called the transaction operating interfaces need to be packaged in a transaction submitted the operation.
+    /// </summary>
+    public interface ITranRepository : IRepository
+    {
+        /// <summary>
+        /// Runs the queued writes and clears the queue; returns null if nothing was queued.
+        /// </summary>
+        object SubmitChange();
+    }
+}
