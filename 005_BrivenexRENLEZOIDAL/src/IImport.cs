@@ -1,6 +1,6 @@
 using System.Data;
 
-namespace Brivenex.RENLEZO.IDAL
+namespace Brivenex.QDF.IDAL
 {
     /// <summary>
     /// 批量插入操作

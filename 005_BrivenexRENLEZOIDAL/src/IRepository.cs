@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System;
 
-namespace Brivenex.RENLEZO.IDAL
+namespace Brivenex.QDF.IDAL
 {
     /// <summary>
     /// Data-access contract; ITranRepository implements the same members but defers the writes.

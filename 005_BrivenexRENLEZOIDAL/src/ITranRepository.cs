@@ -1,4 +1,4 @@
-namespace Brivenex.RENLEZO.IDAL
+namespace Brivenex.QDF.IDAL
 {
     /// <summary>
     /// Called the transaction operating interfaces need to be packaged in a transaction submitted the operation.

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using NHibernate;
 
-namespace Brivenex.RENLEZO.IDAL
+namespace Brivenex.QDF.IDAL
 {
     /// <summary>
     /// Wraps an IRepository: write calls are queued as delegates and run only on SubmitChange,

@@ -7,7 +7,7 @@ namespace Brivenex.QDF.Core.DynamicExecutors
     /// <summary>
     /// 提供对某对象的属性进行动态获取和赋值操作的功能。
     /// </summary>
-    public class DyPropertyExecutorHelper
+    public static class DyPropertyExecutorHelper
     {
          const string INVALIDCASTEXCEPTION="无法正确的将属性: {0}转换成: {1}";
          /// <summary>
@@ -32,7 +32,7 @@ namespace Brivenex.QDF.Core.DynamicExecutors
         /// <param name="obj"></param>
         /// <param name="pInfo"></param>
         /// <returns></returns>
-        public static Object GetPropertyVal(Object obj, PropertyInfo pInfo)
+        public static Object GetPropertyVal(this Object obj, PropertyInfo pInfo)
         {
             // A property without a public getter gives a null MethodInfo here.
             return Get(pInfo.GetGetMethod(), obj).Execute(null);
@@ -43,7 +43,7 @@ namespace Brivenex.QDF.Core.DynamicExecutors
         /// <param name="obj"></param>
         /// <param name="pInfo"></param>
         /// <param name="value"></param>
-        public static void SetPropertyVal(Object obj, PropertyInfo pInfo, object value)
+        public static void SetPropertyVal(this Object obj, PropertyInfo pInfo, object value)
         {
             DynamicMethodExecutor dmethod = null;
             try
