@@ -11,6 +11,15 @@ namespace MELVABEX.Utility
         private string _Password;
         private string _smtpHost;
 
+        /// <summary>
+        /// from is the sender; its address is also the SMTP user name.
+        /// </summary>
+        public EMailTransmitter(string from)
+        {
+            _MailMessage = new MailMessage();
+            _MailMessage.From = new MailAddress(from);
+        }
+
         public string Body
         {
             get { return _MailMessage.Body; }

@@ -28,6 +28,16 @@ namespace MELVABEX.Utility
         public event EventHandler<SetMemberArgs> OnSetMember;
         public event EventHandler<SetArgs> OnSet;
         public event EventHandler<SetArgs> OnSetAfter;
+        public Excel()
+        {
+            // Cell types by property type for getCellValue; nullable variants are read through
+            // their underlying type.
+            nullableType = typeof(Nullable<>);
+            numTypes = new List<Type> { typeof(short), typeof(int), typeof(long), typeof(float), typeof(double), typeof(decimal) };
+            numTypes.AddRange(numTypes.Select(t => nullableType.MakeGenericType(t)).ToList());
+            dtTypes = new List<Type> { typeof(DateTime), typeof(DateTime?) };
+            boolTypes = new List<Type> { typeof(bool), typeof(bool?) };
+        }
         protected override string ContentType
         {
             get { return "application/vnd.ms-excel"; }

@@ -5,6 +5,21 @@ using System.Runtime.CompilerServices;
 namespace MELVABEX.Utility
 {
   /// <summary>
+  /// 反射对象缓存：每个键只创建一次
+  /// </summary>
+  public abstract class FastReflectionCache<TKey, TValue>
+  {
+    private readonly ConcurrentDictionary<TKey, TValue> cache = new ConcurrentDictionary<TKey, TValue>();
+
+    public TValue Get(TKey key)
+    {
+      return cache.GetOrAdd(key, Create);
+    }
+
+    protected abstract TValue Create(TKey key);
+  }
+
+  /// <summary>
   ///FieldAccessor 缓存
   /// </summary>
   public class FieldAccessorCache : FastReflectionCache<FieldInfo, IFieldAccessor>

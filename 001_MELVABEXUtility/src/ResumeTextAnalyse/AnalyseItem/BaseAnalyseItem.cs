@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 
-using MELVABEX.Entity;
-
 namespace MELVABEX.Utility.ResumeTextAnalyse.AnalyseItem
 {
   public abstract class BaseAnalyseItem : IItemAnalyse

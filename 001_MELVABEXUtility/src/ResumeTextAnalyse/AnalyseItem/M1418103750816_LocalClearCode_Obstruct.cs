@@ -115,6 +115,7 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.AnalyseItem
         /// </summary>
         private void IniEducationPositions()
         {
+            _educationPositions = new List<DataStudySchool>();
             int findIndex = 0;
             int findEducationTemp;
             char ch;

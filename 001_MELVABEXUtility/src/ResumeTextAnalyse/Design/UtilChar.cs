@@ -7,7 +7,7 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.Design
     /// <summary>
     /// 字符处理工具
     /// </summary>
-    public class UtilChar
+    public static class UtilChar
     {
         /// <summary>
         /// findIndex comes from FullText but indexes FullChars, so both must hold the same
@@ -49,7 +49,7 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.Design
             return new string(wordChars.ToArray());
         }
 
-        public static bool IsNumber(char c)
+        public static bool IsNumber(this char c)
         {
             if (('0' <= c) && (c <= '9'))
             {
@@ -58,7 +58,7 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.Design
             return false;
         }
 
-        public static bool IsChineseChar(char c)
+        public static bool IsChineseChar(this char c)
         {
             // Only U+4E00 through U+9FBB counts; Chinese punctuation such as '，' does not.
             if (('\u4e00' <= c) && (c <= '\u9fbb'))
@@ -94,7 +94,7 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.Design
             return false;
         }
 
-        public static bool IsSpaceChar(char c)
+        public static bool IsSpaceChar(this char c)
         {
             if (c == ' ')
             {
@@ -119,7 +119,7 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.Design
             return true;
         }
 
-        public static bool IsNewLineChar(char c)
+        public static bool IsNewLineChar(this char c)
         {
             return c == '\r' || c == '\n';
         }
@@ -129,7 +129,7 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.Design
         /// </summary>
         /// <param name="chars"></param>
         /// <returns></returns>
-        public static char[] ClearupSpaceChar(char[] chars)
+        public static char[] ClearupSpaceChar(this char[] chars)
         {
             List<char> wordList = new List<char>();
             char[] wordSeperatorFilterChars = chars;
@@ -356,7 +356,7 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.Design
         /// </summary>
         /// <param name="nextChar"></param>
         /// <returns></returns>
-        internal static bool IsChinaWordsSeparate(char nextChar)
+        internal static bool IsChinaWordsSeparate(this char nextChar)
         {
             switch (nextChar)
             {
