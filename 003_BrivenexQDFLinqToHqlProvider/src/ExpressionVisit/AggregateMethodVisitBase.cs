@@ -33,9 +33,9 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 {
                     throw new ArgumentNullException("query");
                 }
-                // Convert.ChangeType throws when the result is null and the return type is a value
-                // type, which happens for Sum or Max over no rows.
-                return Convert.ChangeType(query.UniqueResult(), returnType);
+                // A nullable return type converts to its underlying type. Convert.ChangeType throws
+                // when the result is null, which happens for Sum or Max over no rows.
+                return Convert.ChangeType(query.UniqueResult(), Nullable.GetUnderlyingType(returnType) ?? returnType);
             }
         }
 
@@ -108,7 +108,7 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                     mbody = body as MemberExpression;
                     if (mbody != null)
                     {
-                        this.HqlContext.Insert(0, string.Format(countTmp, mbody, tmpMethodName));
+                        this.HqlContext.Insert(0, string.Format(countTmp, MemberNameFormat(mbody.ToString()), tmpMethodName));
                     }
                     else
                     {

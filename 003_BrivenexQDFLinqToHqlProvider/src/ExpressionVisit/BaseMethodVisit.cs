@@ -29,8 +29,8 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
         }
 
         /// <summary>
-        /// Left empty on purpose, because these methods change only how results are read, not the
-        /// query text.
+        /// Left empty: these methods change only how results are read; a predicate given to them is
+        /// translated as a Where by QueryTranslate.
         /// </summary>
         public void CreateQueryFragment(MethodInfo methodInfo, Stack<Expression> quotes)
         {

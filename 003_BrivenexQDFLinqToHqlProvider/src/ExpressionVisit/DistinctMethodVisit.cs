@@ -48,7 +48,7 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                     i++;
                 }
             }
-            else
+            else if (Utils.IsFromStart(HqlContext.ToString())) // a Select already wrote the columns
             {
                 cmd.Append(this._ailasName);
             }

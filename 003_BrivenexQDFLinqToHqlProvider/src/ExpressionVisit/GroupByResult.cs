@@ -65,7 +65,7 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
             return list.ToLookup(keyFunc, elementSelector, comparer);
         }
 
-        public ILookup<TKey, TElement> KeyGroupHelper<TKey, TElement>(IQuery query)
+        public ILookup<TKey, TElement> KeyGroupHelper<TElement, TKey>(IQuery query)
         {
             IList<TElement> list = query.List<TElement>();
             Func<TElement, TKey> keyFunc = null;

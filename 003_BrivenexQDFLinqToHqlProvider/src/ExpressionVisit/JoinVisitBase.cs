@@ -5,9 +5,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Collections;
-using Brivenex.QDF.LinqToHqlProvider.ORM.QueryInclude;
 using Brivenex.QDF.LinqToHqlProvider.Transform;
-using Brivenex.QDF.LinqToHqlProvider.ORM;
 
 namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
 {

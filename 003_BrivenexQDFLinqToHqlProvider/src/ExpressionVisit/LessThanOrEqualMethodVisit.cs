@@ -1,8 +1,4 @@
 using System.Linq.Expressions;
-using Brivenex.QDF.LinqToHqlProvider.ORM;
-using  Brivenex.QDF.LinqToHqlProvider.ORM.QueryCriteria;
-using Brivenex.QDF.LinqToHqlProvider.Functions;
-using Brivenex.QDF.LinqToHqlProvider.ORM.QueryInclude;
 
 namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
 {

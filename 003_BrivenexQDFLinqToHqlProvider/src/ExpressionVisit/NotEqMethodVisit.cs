@@ -1,6 +1,5 @@
 using System;
 using System.Linq.Expressions;
-using Brivenex.QDF.LinqToHqlProvider.Functions;
 namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
 {
     /// <summary>

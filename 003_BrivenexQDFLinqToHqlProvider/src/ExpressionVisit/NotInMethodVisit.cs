@@ -1,6 +1,4 @@
 using System.Linq.Expressions;
-using Brivenex.QDF.LinqToHqlProvider.ORM;
-using  Brivenex.QDF.LinqToHqlProvider.ORM.QueryCriteria;
 
 namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
 {

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text;
 using System.Collections.Generic;
 using System.Collections;
-using Brivenex.QDF.LinqToHqlProvider.ORM.QueryInclude;
 
 namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Text;
 using System.Reflection;
-using Brivenex.QDF.LinqToHqlProvider.ORM;
 
 using Brivenex.QDF.LinqToHqlProvider.Exceptions;
 using Brivenex.QDF.Core.TypeExtensions;
@@ -247,6 +246,13 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
         /// <returns></returns>
         internal string Translate(Expression expression)
         {
+            // First/Single (and their OrDefault forms) with a predicate run as Where(predicate).First().
+            var single = expression as MethodCallExpression;
+            if (single != null && single.Arguments.Count == 2 && single.Method.DeclaringType == typeof(Queryable) && (single.Method.Name.StartsWith("First") || single.Method.Name.StartsWith("Single")))
+            {
+                var types = single.Method.GetGenericArguments();
+                expression = Expression.Call(typeof(Queryable), single.Method.Name, types, Expression.Call(typeof(Queryable), WHERE, types, single.Arguments.ToArray()));
+            }
             // The argument stacks must be filled first, because the FROM clause and every visitor
             // below read them.
             MergeSameMethod(expression);
@@ -328,8 +334,7 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 }
             }
 
-            // State is cleared so this translator can be used again. _commandText is not cleared,
-            // so the old text stays.
+            // _commandText is not cleared, so HqlProvider uses a new translator for each translation.
             _methodInvokerStack.Clear();
             _methodHandled.Clear();
             var hql = _commandText.ToString();

@@ -197,7 +197,7 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
             {
                 object val = null;
                 MemberExpression m = rightExp as MemberExpression;
-                if (m != null && m.NodeType == System.Linq.Expressions.ExpressionType.MemberAccess)
+                if (m != null && m.Expression != null && m.NodeType == System.Linq.Expressions.ExpressionType.MemberAccess)
                 {
                     val = GetObjVal(m);
                 }
@@ -269,6 +269,8 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
         /// </summary>
         protected Expression MemberAccessHelper(MemberExpression m, StringBuilder text, bool leftExp = false)
         {
+            if (m.Expression == null) // a static member such as DateTime.Now is read as a constant
+                return Expression.Constant(Expression.Lambda(m).Compile().DynamicInvoke());
             switch (m.Expression.NodeType)
             {
                 case System.Linq.Expressions.ExpressionType.MemberAccess:

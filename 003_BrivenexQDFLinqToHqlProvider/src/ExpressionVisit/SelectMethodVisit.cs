@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Text;
-using Brivenex.QDF.LinqToHqlProvider.ORM.QueryInclude;
 using Brivenex.QDF.LinqToHqlProvider.Transform;
 
 namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit

@@ -47,23 +47,26 @@ namespace Brivenex.QDF.LinqToHqlProvider.Provider
         /// <summary>
         /// 实体名称
         /// </summary>
-        public string EntityName { set { _hqlTranslate._entityName = value; } }
+        public string EntityName { set { _entityName = value; } }
         /// <summary>
         /// hql别名
         /// </summary>
-        public string AliasName { set { _hqlTranslate._ailasName = value; } }
+        public string AliasName { set { _aliasName = value; } }
 
         /// <summary>
         /// 片断查询
         /// </summary>
-        public string QueryFragment { set { _hqlTranslate.QueryFragment = value; } }
+        public string QueryFragment { set { _queryFragment = value; } }
 
         /// <summary>
         /// 参数
         /// </summary>
-        public Dictionary<string, object> Parms { get { return _parameters; } set { _hqlTranslate.Parameters = value; } }
+        public Dictionary<string, object> Parms { get { return _parameters; } set { _queryParms = value; } }
 
         internal Dictionary<string, object> _parameters = default(Dictionary<string, object>);
+
+        private string _entityName = "", _aliasName = "", _queryFragment;
+        private Dictionary<string, object> _queryParms;
 
         #endregion
 
@@ -97,6 +100,8 @@ namespace Brivenex.QDF.LinqToHqlProvider.Provider
         /// </summary>
         public override string GetQueryText(Expression expression)
         {
+            // Each translation starts from a new translator, so a query can be run more than once.
+            _hqlTranslate = new QueryTranslate(_entityName, _aliasName) { QueryFragment = _queryFragment, Parameters = _queryParms };
             _hql = _hqlTranslate.Translate(expression);
             _parameters = _hqlTranslate.Parameters;
             Skip = _hqlTranslate.Skip;
