@@ -1,0 +1,39 @@
+#!/usr/bin/env bash
+# Starts MELVABEX: MariaDB, the licence server stand-in, fastcgi-mono-server4 and nginx on 127.0.0.1:8080.
+set -euo pipefail
+cd "$(dirname "$0")"
+root=$(pwd)
+run=$root/.run
+mkdir -p "$run/nginx"
+export MONO_IOMAP=all
+bash scripts/db.sh
+[ -f 004_MELVABEX/bin/MELVABEX.dll ] || dotnet build 004_MELVABEX/MELVABEX.csproj
+if [ -d stubs/LicenseServer ] && ! [ -f "$run/license.pid" ]; then
+  (python3 stubs/LicenseServer/server.py 127.0.0.1 8091 >"$run/license.log" 2>&1 & echo $! >"$run/license.pid")
+fi
+if ! [ -f "$run/fastcgi.pid" ]; then
+  (fastcgi-mono-server4 /applications=/:"$root/004_MELVABEX" /socket=tcp:127.0.0.1:9000 >"$run/fastcgi.log" 2>&1 & echo $! >"$run/fastcgi.pid")
+fi
+cat >"$run/nginx/nginx.conf" <<CONF
+pid $run/nginx/nginx.pid;
+error_log $run/nginx/error.log;
+events { worker_connections 64; }
+http {
+  access_log $run/nginx/access.log;
+  client_body_temp_path $run/nginx/body; fastcgi_temp_path $run/nginx/fastcgi;
+  proxy_temp_path $run/nginx/proxy; uwsgi_temp_path $run/nginx/uwsgi; scgi_temp_path $run/nginx/scgi;
+  client_max_body_size 50m;
+  server {
+    listen 127.0.0.1:8080;
+    root $root/004_MELVABEX;
+    location / {
+      fastcgi_pass 127.0.0.1:9000;
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+    }
+  }
+}
+CONF
+[ -f "$run/nginx/nginx.pid" ] || nginx -c "$run/nginx/nginx.conf"
+echo "MELVABEX: http://127.0.0.1:8080/"
