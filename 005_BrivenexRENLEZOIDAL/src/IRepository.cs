@@ -78,7 +78,7 @@ namespace Brivenex.QDF.IDAL
         /// <summary>
         /// page and limit are nullable, so either one may be left unset.
         /// </summary>
-        IEnumerable<TEntity> Find<TEntity>(string hql, IDictionary<string, object> parameters, int? page, int? limit);
+        IEnumerable<TEntity> Find<TEntity>(string hql, IDictionary<string, object> parameters, int? page = null, int? limit = null);
 
         object FindById(Type type, object id, LockMode mode = null);
 

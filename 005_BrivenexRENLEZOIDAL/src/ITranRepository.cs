@@ -6,7 +6,8 @@ namespace Brivenex.QDF.IDAL
     public interface ITranRepository : IRepository
     {
         /// <summary>
-        /// Runs the queued writes and clears the queue; returns null if nothing was queued.
+        /// Runs the queued writes in one transaction and clears the queue; returns null if nothing
+        /// was queued.
         /// </summary>
         object SubmitChange();
     }

@@ -27,8 +27,17 @@ namespace Brivenex.QDF.IDAL
         }
 
         /// <summary>
-        /// Runs every queued write in order and returns only the last closure's result; returns
-        /// null when nothing is queued.
+        /// The factory whose current session carries the SubmitChange transaction.
+        /// </summary>
+        public ISessionFactory SessionFactory
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// Runs every queued write in order in one transaction of the current session and returns
+        /// only the last closure's result; returns null when nothing is queued.
         /// </summary>
         public object SubmitChange()
         {
@@ -37,15 +46,28 @@ namespace Brivenex.QDF.IDAL
                 return null;
             }
 
-            // The queue is cleared even if a write throws, so writes after the failing one are
+            // The transaction is committed when every write succeeds and rolled back when one
+            // throws. The queue is cleared either way, so writes after the failing one are
             // dropped and never rerun.
+            var transaction = SessionFactory.GetCurrentSession().BeginTransaction();
             try
             {
-                return _invokers();
+                var result = _invokers();
+                transaction.Commit();
+                return result;
+            }
+            catch
+            {
+                if (transaction.IsActive)
+                {
+                    transaction.Rollback();
+                }
+                throw;
             }
             finally
             {
                 _invokers = null;
+                transaction.Dispose();
             }
         }
 
@@ -175,7 +197,7 @@ namespace Brivenex.QDF.IDAL
         /// <summary>
         /// Reads are immediate and do not see writes still waiting for SubmitChange.
         /// </summary>
-        public IEnumerable<TEntity> Find<TEntity>(string hql, IDictionary<string, object> parameters, int? page, int? limit)
+        public IEnumerable<TEntity> Find<TEntity>(string hql, IDictionary<string, object> parameters, int? page = null, int? limit = null)
         {
             return Repository.Find<TEntity>(hql, parameters, page, limit);
         }

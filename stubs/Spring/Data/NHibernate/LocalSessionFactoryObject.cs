@@ -1,0 +1,86 @@
+// Stands in for Spring.NET's LocalSessionFactoryObject (Spring.Data.NHibernate): a factory object
+// whose product is the NHibernate ISessionFactory built from its properties:
+//   HibernateProperties  NHibernate settings (dialect, connection.driver_class,
+//                        connection.connection_string, ...);
+//   DbProvider           when set, its ConnectionString is the connection string;
+//   MappingAssemblies, EntityNamespace  the entity mapping: every concrete, non-nested class of
+//                        EntityNamespace in those assemblies, mapped by one convention (table =
+//                        class name, column = property name, "Id" generated natively, a property
+//                        of a mapped class type is a many-to-one).
+// GetCurrentSession() is served by SpringSessionContext (sessions bound by SessionScope).
+using System;
+using System.Collections;
+using System.Data.Common;
+using System.Linq;
+using System.Reflection;
+using NHibernate;
+using NHibernate.Cfg;
+using NHibernate.Mapping.ByCode;
+using NHibernate.Tool.hbm2ddl;
+using Spring.Data.Common;
+using Spring.Objects.Factory;
+
+namespace Spring.Data.NHibernate
+{
+    public class LocalSessionFactoryObject : IFactoryObject
+    {
+        private Configuration _configuration;
+        private ISessionFactory _sessionFactory;
+
+        public IDbProvider DbProvider { get; set; }
+
+        public IDictionary HibernateProperties { get; set; } = new Hashtable();
+
+        public string[] MappingAssemblies { get; set; } = new string[0];
+
+        public string EntityNamespace { get; set; }
+
+        private Configuration Configuration
+        {
+            get { return _configuration ?? (_configuration = BuildConfiguration()); }
+        }
+
+        public object GetObject()
+        {
+            return _sessionFactory ?? (_sessionFactory = Configuration.BuildSessionFactory());
+        }
+
+        /// <summary>Creates the missing tables and columns of the mapping (NHibernate SchemaUpdate).</summary>
+        public void UpdateDatabaseSchema()
+        {
+            var update = new SchemaUpdate(Configuration);
+            update.Execute(false, true);
+            if (update.Exceptions.Count > 0)
+            {
+                var error = update.Exceptions[0];
+                var dbError = error as DbException;
+                throw new UncategorizedAdoException("UpdateDatabaseSchema", dbError == null ? null : dbError.ErrorCode.ToString(), error);
+            }
+        }
+
+        private Configuration BuildConfiguration()
+        {
+            var configuration = new Configuration();
+            foreach (DictionaryEntry property in HibernateProperties)
+            {
+                configuration.SetProperty((string)property.Key, (string)property.Value);
+            }
+            if (DbProvider != null)
+            {
+                configuration.SetProperty(global::NHibernate.Cfg.Environment.ConnectionString, DbProvider.ConnectionString);
+            }
+            configuration.SetProperty(global::NHibernate.Cfg.Environment.CurrentSessionContextClass, typeof(SpringSessionContext).AssemblyQualifiedName);
+
+            var entities = MappingAssemblies
+                .SelectMany(name => Assembly.Load(name).GetTypes())
+                .Where(t => t.Namespace == EntityNamespace && t.IsClass && !t.IsAbstract && !t.IsNested && !t.IsGenericTypeDefinition)
+                .ToList();
+            var mapper = new ConventionModelMapper();
+            mapper.IsEntity((type, declared) => entities.Contains(type));
+            mapper.IsRootEntity((type, declared) => entities.Contains(type) && !entities.Contains(type.BaseType));
+            mapper.BeforeMapClass += (inspector, type, map) => map.Id(id => id.Generator(Generators.Native));
+            configuration.AddMapping(mapper.CompileMappingFor(entities));
+            return configuration;
+        }
+    }
+}
