@@ -5,7 +5,6 @@ using NHibernate.Transform;
 using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
-using Brivenex.QDF.DynamicLinqHql;
 using Spring.Context;
 
 /// <summary>

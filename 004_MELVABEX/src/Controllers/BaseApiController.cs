@@ -3,13 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MELVABEX.Models.Entity;
-using MELVABEX.Upload;
-using MELVABEX.Models.UpdateModel;
 using MELVABEX.Utils;
-using MELVABEX.Service;
 using System.Web.Mvc;
 using System.Web;
-using MELVABEX.Models.Interface;
 using System.Web.Routing;
 using MELVABEX.Models.Exceptions;
 using Common.Logging;
@@ -267,7 +263,7 @@ namespace MELVABEX.Controllers
 
             // Actions marked IgnoreClientVersion skip the minimum version check. Only Android
             // clients are gated, and only by the numeric version code, not the version string.
-            requestwith = filterContext.ActionDescriptor.IsDefined(typeof(IgnoreClientVersionAttribute), true);
+            requestwith = filterContext.ActionDescriptor.IsDefined(typeof(IgnoreMinVersionAttribute), true);
             if (!requestwith)
             {
                 if (ClientModelType.Android == HClientModel)
@@ -319,7 +315,7 @@ namespace MELVABEX.Controllers
             // IsAuthenticated having just returned true.
             UserInfo = (User)MELVABEXSessionManager.Identity(null).Current;
 
-            Ok = filterContext.ActionDescriptor.IsDefined(typeof(IgnoreDeviceBindAttribute), true);
+            Ok = filterContext.ActionDescriptor.IsDefined(typeof(IgnoreDeviceSnAttribute), true);
             if (Ok)
             {
                 return;
@@ -408,7 +404,7 @@ namespace MELVABEX.Controllers
                 dataauth = auth.RoleDataAuth;
                 switch (dataauth.DataAuthModal)
                 {
-                    case DataAuthModal.All:
+                    case DataAuthModal.NoLimitAuth:
                         // "id > 0" is a true-for-all filter, so callers can join it with AND like
                         // any other fragment.
                         strSql = "id > 0";
@@ -425,7 +421,7 @@ namespace MELVABEX.Controllers
                         strSql = !"".Equals(tableName) ? String.Format(@"{0}.{1} in (select id from QDS_USER u where u.did in(select t.did from QDS_USER_DICT_RELATE t where t.uid ={2}))", tableName, field, ss)
                         : String.Format(@" {0} in (select id from QDS_USER u where u.did in(select t.did from QDS_USER_DICT_RELATE t where t.uid ={1}))", field, ss);
                         break;
-                    case DataAuthModal.UserDefined:
+                    case DataAuthModal.CustomAth:
                         // One user gives an equality test, such as "AddBy=5". Several users give
                         // an IN list, such as "AddBy in (5,9)".
                         if (dataauth.Users.Count == 1)
@@ -488,6 +484,42 @@ namespace MELVABEX.Controllers
             var plist = PropNames.Split(',').ToList();
 
             return OnParseDict(factory, plist, dids);
+        }
+
+        /// <summary>
+        /// For each listed property holding a dictionary id, adds a sibling key "Name," holding the
+        /// dictionary text (empty when the id is unknown); dids limits the dictionaries read.
+        /// </summary>
+        protected virtual EventHandler<ParsePropEventArgs> OnParseDict(ICBCRMQueryFactory factory, List<string> PropNames, List<long> dids = null)
+        {
+            var query = factory.Query<DictionaryData>();
+            if (dids != null && dids.Count > 0)
+                query = query.Where(d => dids.Contains(d.DictionaryId));
+            var dicts = query.ToList();
+            return (sender, args) =>
+            {
+                if (PropNames.IndexOf(args.PropName) == -1)
+                    return;
+                long id;
+                var dict = args.Val != null && long.TryParse(args.Val.ToString(), out id) ? dicts.Find(d => d.Id == id) : null;
+                args.JObject[args.PropName + ","] = dict == null ? "" : dict.Data;
+            };
+        }
+
+        /// <summary>
+        /// Writes each listed property holding a user as {Id, Name} (the keys can be renamed).
+        /// </summary>
+        protected virtual EventHandler<ParsePropEventArgs> OnParseUser(string PropNames, string idKey = null, string nameKey = null)
+        {
+            var plist = PropNames.Split(',').ToList();
+            return (sender, args) =>
+            {
+                var user = args.Val as User;
+                if (args.Handled || user == null || plist.IndexOf(args.PropName) == -1)
+                    return;
+                args.Handled = true;
+                args.JObject[args.PropName] = new JObject(new JProperty(idKey ?? "Id", user.Id), new JProperty(nameKey ?? "Name", user.FullName));
+            };
         }
         
 

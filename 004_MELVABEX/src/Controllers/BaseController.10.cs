@@ -8,13 +8,10 @@ using System.Web.Mvc;
 using System.Web.Security;
 
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Dto;
-using MELVABEX.Service.Interface;
 using Brivenex.QDF.Core;
 using MELVABEX.Utils;
 using NHibernate.Criterion;
 using MELVABEX.Utility;
-using MELVABEX.Filters;
 
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
@@ -22,7 +19,6 @@ using Common.Logging;
 using Newtonsoft.Json.Linq;
 
 using System.Threading.Tasks;
-using MELVABEX.Controllers.Validator;
 
 namespace MELVABEX.Controllers
 {
@@ -150,12 +146,7 @@ namespace MELVABEX.Controllers
             if (task.IsFaulted)
             {
                 MELVABEXAppContext.log.Error(task.Exception.Message);
-                // The delegate is built on first use and stored in bja, so later calls reuse it
-                // instead of allocating a new one.
-                task.Exception.Handle(bja
-                    ??
-                    (bja = new System.Func<System.Exception, bool>(bjy))
-                );
+                task.Exception.Handle(HandleException);
             }
         }
     }

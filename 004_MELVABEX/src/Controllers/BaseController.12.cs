@@ -10,10 +10,10 @@ using Spring.Context.Support;
 using Spring.Data.NHibernate;
 using System.Web;
 using MELVABEX.Models.Entity;
-using Brivenex.QDF.IDAL.Constant;
 using Brivenex.QDF.IDAL;
 using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;
+using Group = MELVABEX.Models.Entity.Group;
 using System.Web.Caching;
 using System.Data;
 using System.Data.Common;
@@ -27,45 +27,11 @@ namespace MELVABEX.Controllers
     [HandleError]//必须
     public partial class BaseController : Controller
     {
-        //提供在Action执行前的操作(若是ajax请求且Se未登录提醒Se认证,若非Se则提醒尚未登录)
-        protected override void OnActionExecuting(ActionExecutingContext filterContext)
-        {
-            //验证Se认证是否过期
-            bool isSeConfigured = SeAuthentication.IsConfigured();
-            // When Se authentication is configured and expired, it takes priority. The plain login
-            // check below runs only when Se is unconfigured or still valid.
-            if (isSeConfigured && !SeAuthentication.IsAuthenticated()) //Se认证过期
-            {
-                //ajax请求处理
-                if (Request.IsAjaxRequest())
-                {
-                    // Ajax callers get a text body instead of a redirect, so the page script can
-                    // show the message.
-                    filterContext.Result = Content("Se认证已过期!", "text/html");
-                }
-                else
-                {
-                    filterContext.Result = RedirectToAction("SeLogin", "Account");
-                }
-            }
-            else
-            {
-                //ajax请求处理,若是ajax请求且未登录
-                if (Request.IsAjaxRequest() && !User.Identity.IsAuthenticated)
-                {
-                    // Non-Ajax requests from users who are not logged in are not stopped here.
-                    filterContext.Result = Content("尚未登录!", "text/html");
-                }
-            }
-            // The base call still runs after a result has been set. Setting Result is what
-            // short-circuits the action.
-            base.OnActionExecuting(filterContext);
-        }
 
         //获取member对象03-14
         public List<Group> getGroupPost(ICBCRMQueryFactory factory, MemberShip memberShip, Nullable<long> rid, Nullable<bool> getPost, string q)
         {
-            MELVABEX.Models.Entity.Group g = QDF.Core.Factory.Get<Group>(m => m.Id == rid, factory);
+            MELVABEX.Models.Entity.Group g = factory.Query<Group>().FirstOrDefault(m => m.Id == rid);
             List<MELVABEX.Models.Entity.Group> groups = new List<MELVABEX.Models.Entity.Group>();
             // An unknown rid gives an empty list, not null.
             if (g != null)
@@ -127,9 +93,9 @@ namespace MELVABEX.Controllers
         {
             // Loads every post once, so each user's title is looked up in memory rather than
             // queried per user.
-            List<MELVABEX.Models.Entity.Post> allpostList = QDF.Core.Factory.Query<MELVABEX.Models.Entity.Post>(null).ToList();
+            List<MELVABEX.Models.Entity.Post> allpostList = MELVABEXAppContext.GetQueryFactory().Query<MELVABEX.Models.Entity.Post>().ToList();
             List<long> ppostidList = new List<long>();
-            MemberShip memberShip = MemberShip.getMemberShip();
+            MemberShip memberShip = MELVABEXSessionManager.Identity();
             users.ForEach(u =>
             {
                 // Clears the group's post collection on each user's loaded entity, which any later
@@ -148,30 +114,30 @@ namespace MELVABEX.Controllers
         public DictionaryDetail GetDictionaryById(long dictionaryId)
         {
             // Only entries under parent 22 are found. An Id under another parent returns null.
-            return QDF.Core.Factory.Query<DictionaryDetail>(m => m.Parent.Id == 22 && m.Id == dictionaryId).FirstOrDefault();
+            return MELVABEXAppContext.GetQueryFactory().Query<DictionaryDetail>().Where(m => m.Parent.Id == 22 && m.Id == dictionaryId).FirstOrDefault();
         }
 
         //通用字典线性列表读取
         public List<DictionaryDetail> GetDictionaryListById(List<long> dictionaryIds)
         {
             // An empty Id list returns an empty list.
-            return QDF.Core.Factory.Query<DictionaryDetail>(m => m.Parent.Id == 22 && dictionaryIds.IndexOf(m.Id) != -1).ToList<DictionaryDetail>();
+            return MELVABEXAppContext.GetQueryFactory().Query<DictionaryDetail>().Where(m => m.Parent.Id == 22 && dictionaryIds.IndexOf(m.Id) != -1).ToList<DictionaryDetail>();
         }
 
         //通用字典树型列表读取!
         public List<DictionaryDetail> GetDictionaryListByParentId(long parentId)
         {
-            return QDF.Core.Factory.Query<DictionaryDetail>(m => m.Parent.Id == parentId).ToList<DictionaryDetail>();
+            return MELVABEXAppContext.GetQueryFactory().Query<DictionaryDetail>().Where(m => m.Parent.Id == parentId).ToList<DictionaryDetail>();
         }
         public List<DictionaryDetail> GetDictionaryListByParentId(List<long> parentIds)
         {
             // The fixed parent 22 check means only parent 22 can match, whatever else the list
             // holds.
-            return QDF.Core.Factory.Query<DictionaryDetail>(m => m.Parent.Id == 22 && parentIds.IndexOf(m.Parent.Id) != -1).ToList<DictionaryDetail>();
+            return MELVABEXAppContext.GetQueryFactory().Query<DictionaryDetail>().Where(m => m.Parent.Id == 22 && parentIds.IndexOf(m.Parent.Id) != -1).ToList<DictionaryDetail>();
         }
         public string GetDictionaryListByParentId(long parentId, bool OnlySeriaJsonString)
         {
-            List<DictionaryDetail> list = QDF.Core.Factory.Query<DictionaryDetail>(m => m.Parent.Id == parentId).ToList<DictionaryDetail>();
+            List<DictionaryDetail> list = MELVABEXAppContext.GetQueryFactory().Query<DictionaryDetail>().Where(m => m.Parent.Id == parentId).ToList<DictionaryDetail>();
             JArray jarray = new JArray();
             list.ForEach(m =>
             {
@@ -189,7 +155,7 @@ namespace MELVABEX.Controllers
         public string GetRecruitItemByPartId(long parentId)
         {
             // Matches on the recruit's own Id, so the array holds at most one item.
-            List<Recruit> list = QDF.Core.Factory.Query<Recruit>(m => m.Id == parentId).ToList<Recruit>();
+            List<Recruit> list = MELVABEXAppContext.GetQueryFactory().Query<Recruit>().Where(m => m.Id == parentId).ToList<Recruit>();
             JArray jarray = new JArray();
             list.ForEach(m =>
             {

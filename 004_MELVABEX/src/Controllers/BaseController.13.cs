@@ -45,16 +45,6 @@ namespace MELVABEX.Controllers {
                 ret.OnParseProp += OnParseIgnoreProp(propsStr, otherPropsStr);
             };
         }
-        protected EventHandler<ParsePropEventArgs> OnParseIgnoreProp(string propsStr, string otherPropsStr) {
-            // Names are matched exactly after splitting, so spaces around commas stop a name from
-            // matching.
-            List<string> props = propsStr.Split(',').ToList();
-            return (sender, args) => {
-                if (props.Contains(args.PropName)) {
-                    args.Handled = true;
-                }
-            };
-        }
         /// <summary>
         /// Inverse of OnParseIgnoreProp: every property not listed is hidden.
         /// </summary>
@@ -81,7 +71,7 @@ namespace MELVABEX.Controllers {
                     m.Letter = GetFirstChineseSpell.GetAll(m.Data);
                     // Throws if the pinyin conversion returns an empty string.
                     m.FirstLetter = m.Letter.Substring(0, 1);
-                    repository.Create<Area>(m, "", null);
+                    repository.Save(m, null, "");
                 }
             });
             dicts.ForEach(m => {
@@ -89,7 +79,7 @@ namespace MELVABEX.Controllers {
                     // Every saved entry is filed under this one category, whatever DictionaryId it
                     // arrived with.
                     m.DictionaryId = 100120L;
-                    repository.Create<DictionaryData>(m, "", null);
+                    repository.Save(m, null, "");
                 }
             });
         }

@@ -1,4 +1,3 @@
-using MELVABEX.Business;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using Brivenex.QDF.IDAL;
@@ -9,26 +8,19 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Web.Mvc;
 using System.Web.Routing;
-using Brivenex.QDF.LinqToHqlProvider.Dynamic;
 using MELVABEX.Utility;
 using System.Reflection;
-using MELVABEX.Models.Enum;
-using Brivenex.QDF.Core.Exceptions;
 using System.Web;
 using System.Configuration;
-using Brivenex.QDF.Utils.Help;
 
 using System.Diagnostics;
 using Newtonsoft.Json;
-using System.Web.Http;
 using System.Net.Http;
 
 
-using ActiveUp.Net.Mail;
 using System.Net.Http.Formatting;
 
 using FileAttribute = MELVABEX.Models.Entity.FileAttribute;
-using ActiveUp.Net.Mail.Command.Extensions;
 
 namespace MELVABEX.Controllers
 {

@@ -6,15 +6,10 @@ using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Newtonsoft.Json;
-using MELVABEX.Utils.Extend;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Utils.ClientQueries;
 using Newtonsoft.Json.Converters;
 using System.Collections;
-using MELVABEX.Utils.ExpressConvert;
 using Common.Logging;
-using MELVABEX.Utils.Dynamic;
-using MELVABEX.Utils.Model.Auth;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
@@ -49,19 +44,19 @@ namespace MELVABEX.Controllers
             }
             // Order matters: admins and users on the share list are let in before the owner check
             // runs, so sharing grants access even without authority over the owner.
-            if (memberShip.IsAdmin())
+            if (memberShip.IsSuperAdmin)
             {
                 return true;
             }
             if (cu.ShareTo != null)
             {
-                if (cu.ShareTo.Contains(memberShip.Id))
+                if (cu.ShareTo.Contains(memberShip.Current.Id))
                 {
                     return true;
                 }
             }
             // A customer with no owner is checked against owner id 0.
-            if (!memberShip.HasAuthorize(cu.Owner, cu.Owner.HasValue ? cu.Owner.Value : 0))
+            if (!memberShip.HasAuthorize(cu.Owner ?? 0, cu.Owner.HasValue ? cu.Owner.Value : 0))
             {
                 msg = "您没有权否访问请求的客户";
                 return false;
@@ -91,12 +86,12 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void OnParseGroupEntity(object sendern, ParseEntityEventArgs args)
         {
-            if (args.Prop == "Groups")
+            if (args.PropName == "Groups")
             {
                 // IsAdmin is always sent as an empty string, so the real flag never reaches the
                 // browser.
-                args.Result["IsAdmin"] = new JValue("");
-                args.Result["Roles"] = true;
+                args.JObject["IsAdmin"] = new JValue("");
+                args.JObject["Roles"] = true;
             }
 
             // The navigation properties are set to null on the entity object itself before it is
@@ -104,7 +99,7 @@ namespace MELVABEX.Controllers
             // using the same object later sees them cleared.
             if (args.Entity is Post)
             {
-                args.Result["IsAdmin"] = new JValue("");
+                args.JObject["IsAdmin"] = new JValue("");
                 Post pp = args.Entity as Post;
                 if (pp != null)
                 {
@@ -121,7 +116,7 @@ namespace MELVABEX.Controllers
                     user.Roles = null;
                     user.Parent = null;
                     user.Groups = null;
-                    args.Result["IsAdmin"] = new JValue("");
+                    args.JObject["IsAdmin"] = new JValue("");
                 }
             }
         }
@@ -134,34 +129,34 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void OnParseGroupProp(object sender, ParsePropEventArgs args)
         {
-            if (args.Result == null)
+            if (args.Val == null)
             {
                 return;
             }
-            if (args.Prop == "Group")
+            if (args.PropName == "Group")
             {
                 // A Group is cut down to Id and Name; a value that is not a Group falls through to
                 // the default output.
-                Group group = args.Result as Group;
+                Group group = args.Val as Group;
                 if (group != null)
                 {
                     JObject groupobj = new JObject();
                     groupobj["Name"] = group.Name;
                     groupobj["Id"] = group.Id;
-                    args.Json["Group"] = groupobj;
-                    args.Cancel = true;
+                    args.JObject["Group"] = groupobj;
+                    args.Handled = true;
                 }
                 return;
             }
-            if (args.Prop == "Posts")
+            if (args.PropName == "Posts")
             {
                 // The Posts property is always replaced by a hand-built array and the default
                 // output is cancelled. A null or non-Post value still gives an empty array rather
                 // than no property.
-                IEnumerable<Post> posts = args.Result as IEnumerable<Post>;
+                IEnumerable<Post> posts = args.Val as IEnumerable<Post>;
                 JArray pa = new JArray();
-                args.Json[args.Prop] = pa;
-                args.Cancel = true;
+                args.JObject[args.PropName] = pa;
+                args.Handled = true;
                 if (posts == null)
                 {
                     return;
@@ -229,21 +224,21 @@ namespace MELVABEX.Controllers
                 // When the entity's first generic argument is User, every property is cancelled.
                 if (args.Entity.GetType().GenericTypeArguments[0].Name == "User")
                 {
-                    args.Cancel = true;
+                    args.Handled = true;
                     return;
                 }
                 Newtonsoft.Json.Linq.JObject j = new Newtonsoft.Json.Linq.JObject();
-                if (plist.Contains(args.Prop))
+                if (plist.Contains(args.PropName))
                 {
 
-                    User u = args.Result as User;
+                    User u = args.Val as User;
                     if (u != null)
                     {
-                        args.Cancel = true;
+                        args.Handled = true;
                         // The user Id is written as a string, for example 15 becomes "15".
                         j.Add("Id", u.Id.ToString());
                         j.Add("Name", u.Name);
-                        args.Result = j;
+                        args.Val = j;
                     }
 
 
@@ -304,9 +299,9 @@ namespace MELVABEX.Controllers
             }
             return (sender, args) =>
             {
-                if (!props.Contains(args.Prop))
+                if (!props.Contains(args.PropName))
                 {
-                    args.Cancel = true;
+                    args.Handled = true;
                 }
             };
         }
@@ -331,18 +326,18 @@ namespace MELVABEX.Controllers
                 // Only collection results are checked. The loop walks the names in order and stops
                 // at the first name that is missing from the element type, which cancels the
                 // property, or at the first name equal to the current property, which keeps it.
-                if (args.Result is IEnumerable)
+                if (args.Val is IEnumerable)
                 {
 
                     foreach (var p in props)
                     {
                         // GenericTypeArguments[0] expects a generic collection type.
-                        if (args.Result.GetType().GenericTypeArguments[0].GetProperty(p) == null)
+                        if (args.Val.GetType().GenericTypeArguments[0].GetProperty(p) == null)
                         {
-                            args.Cancel = true;
+                            args.Handled = true;
                             break;
                         }
-                        else if (args.Prop == p)
+                        else if (args.PropName == p)
                         {
                             break;
                         }
@@ -365,18 +360,18 @@ namespace MELVABEX.Controllers
                         // Every branch ends the loop, so only the first name in PropsStr decides.
                         // A collection property is kept only when it is named first and that name
                         // exists on the entity's first generic argument.
-                        if (args.Result is IEnumerable && args.Entity != null)
+                        if (args.Val is IEnumerable && args.Entity != null)
                         {
                             foreach (var p in props)
                             {
                                 if (args.Entity.GetType().GenericTypeArguments[0].GetProperty(p) == null)
                                 {
-                                    args.Cancel = true;
+                                    args.Handled = true;
                                     break;
                                 }
-                                else if (p != args.Prop)
+                                else if (p != args.PropName)
                                 {
-                                    args.Cancel = true;
+                                    args.Handled = true;
                                     break;
                                 }
                             }
@@ -398,9 +393,9 @@ namespace MELVABEX.Controllers
             // Any property whose value is a User is dropped.
             ret.OnParseProp += (sender, args) =>
             {
-                if (args.Result is User)
+                if (args.Val is User)
                 {
-                    args.Cancel = true;
+                    args.Handled = true;
                 }
             };
         }

@@ -1,12 +1,9 @@
 using MELVABEX.Utils;
-using MELVABEX.Models.Entity.Common;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Exceptions;
 using Spring.Data;
 using Common.Logging;
-using MELVABEX.Models.Entity.Application;
-using MELVABEX.Models.ViewModel.SysSetting;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

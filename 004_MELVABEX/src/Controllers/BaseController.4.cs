@@ -1,4 +1,3 @@
-using Webdiyer.Web.Mvc;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,16 +11,12 @@ using System.Reflection;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Common.Logging;
-using HttpHandler;
 using FluentValidation;
 using MELVABEX.Models.Exceptions;
 using MELVABEX.Utility;
 using Spring.Context;
 using Spring.Context.Support;
-using MELVABEX.Utility.ActiveMq;
 using FluentValidation.Validators;
-using Plugins.Service.RedisMgr;
-using MELVABEX.Services;
 namespace MELVABEX.Controllers
 {
     public partial class BaseController : System.Web.Mvc.Controller

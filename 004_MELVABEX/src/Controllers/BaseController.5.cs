@@ -10,8 +10,6 @@ using MELVABEX.Utils;
 using System.Data.SqlClient;
 using Ionic.Zip;
 using MELVABEX.Models.Entity;
-using MELVABEX.Business;
-using MELVABEX.Sharp.Service;
 
 namespace MELVABEX.Controllers
 {

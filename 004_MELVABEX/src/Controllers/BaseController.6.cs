@@ -2,13 +2,10 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using Brivenex.QDF.IDAL;
-using Brivenex.QDF.NHibernateRep;
 using MELVABEX.Utility;
-using MELVABEX.ViewModel;
 using System.Web.Routing;
 using Common.Logging;
 using Spring.Data.NHibernate;
-using Spring.Data.NHibernate.Generic;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 
@@ -19,7 +16,6 @@ namespace MELVABEX.Controllers
     /// </summary>
     public partial class BaseController : Controller
     {
-        private static ILog log = LogManager.GetLogger(typeof(BaseController));
 
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -1,4 +1,3 @@
-using Brivenex.QDF.CLRExtensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,19 +7,10 @@ using System.Web.Mvc;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
 using System.Runtime.CompilerServices;
-using Brivenex.QDF.Json;
-using Brivenex.QDF.Core.Encoder;
-using Brivenex.QDF.Core.Encryption;
 using System.Web.Security;
 using System.Web.Routing;
 using Brivenex.QDF.IDAL;
-using Brivenex.QDF.DAL.QHQL.CLR;
-using MELVABEX.NhibernateExt;
-using MELVABEX.NhibernateExt.Expression;
 using Newtonsoft.Json;
-using Brivenex.QDF.Expression;
-using Brivenex.QDF.QHql;
-using MELVABEX.Utils.Conf;
 
 namespace MELVABEX.Controllers {
 	/// <summary>

@@ -21,7 +21,6 @@ using MELVABEX.Utils;
 using Common.Logging;
 using NHibernate.Criterion;
 using Spring.Context.Support;
-using QDF.LinqToEntity;
 using Spring.Objects.Factory;
 
 namespace MELVABEX.Controllers

@@ -1,11 +1,9 @@
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Extensions;
 using Common.Logging;
 using FluentValidation;
 using Brivenex.QDF.IDAL;
-using Brivenex.QDF.QueryProvider;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using NHibernate;
@@ -23,8 +21,8 @@ using System.Net.Http;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using Group = MELVABEX.Models.Entity.Group;
 using System.Web;
-using System.Web.Http;
 using System.Web.Hosting;
 using System.Web.Mvc;
 using System.Web.Security;
@@ -219,7 +217,7 @@ namespace MELVABEX.Controllers
             switch (usersAuth.RoleDataAuth.DataAuthModal)
             {
                 //个人数据权限就当前登录用户
-                case DataAuthModal.Single:
+                case DataAuthModal.MeAuth:
                     {
                         string users = memberShip.Current.Id.ToString();
                         if (isString) users = "'" + users + "'";
@@ -230,7 +228,7 @@ namespace MELVABEX.Controllers
                     }
 
                 //下属权限指定用户范围
-                case DataAuthModal.Subordinates:
+                case DataAuthModal.CustomAth:
                     {
                         var userIds = usersAuth.RoleDataAuth.Users;
                         // A single user becomes an equality test rather than an IN list. If the
@@ -257,7 +255,7 @@ namespace MELVABEX.Controllers
                     }
 
                 //全部数据权限
-                case DataAuthModal.All:
+                case DataAuthModal.NoLimitAuth:
                     {
                         sqlIn = "";
                         break;
@@ -282,7 +280,7 @@ namespace MELVABEX.Controllers
             switch (usersAuth.RoleDataAuth.DataAuthModal)
             {
                 //个人数据，只能查询自己的
-                case DataAuthModal.Single:
+                case DataAuthModal.MeAuth:
                     {
                         var list = new List<long>();
                         list.Add(memberShip.Current.Id);
@@ -290,7 +288,7 @@ namespace MELVABEX.Controllers
                     }
 
                 //本级数据,限制范围时查看指定人员的,其他管理人员，只能查询自己和下属的
-                case DataAuthModal.Subordinates:
+                case DataAuthModal.CustomAth:
                     {
                         var users = usersAuth.RoleDataAuth.Users;
                         //没限制只能查询自己的
@@ -354,7 +352,7 @@ namespace MELVABEX.Controllers
         protected virtual List<Group> getGroupPosts(ICBCRMQueryFactory factory, MemberShip memberShip, string resourceIds, bool? getPost, string q)
         {
             List<Group> groups = null;
-            List<long> resourceIdList = CommonMethod.GetLongs(resourceIds);
+            List<long> resourceIdList = CommonMethod.GetLongs(resourceIds, ",");
             // Ids are parsed from the resourceIds string. One id returns that resource's list
             // directly. Several ids concatenate their lists in input order, so a group visible
             // under more than one resource appears more than once.

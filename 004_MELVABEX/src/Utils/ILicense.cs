@@ -1,6 +1,3 @@
-using MELVABEX.Utils.SecurityKey;
-using MELVABEX.Utils.SecurityKey.KeyserverAdapter;
-using MELVABEX.Utils.SecurityKey.Levels;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;

@@ -17,5 +17,10 @@ namespace MELVABEX.Utils
     /// </summary>
     public class LicenseException : MELVABEX.Models.Exceptions.MELVABEXException
     {
+        public LicenseException(string message) : base(message) { }
+
+        public LicenseException(string message, string code) : base(message, code) { }
+
+        public LicenseException(string message, string code, System.Exception inner) : base(message, code, inner) { }
     }
 }

@@ -1,4 +1,3 @@
-using MELVABEX.BLL;
 using MELVABEX.Models.Entity;
 using Newtonsoft.Json.Linq;
 using Spring.Context;
@@ -15,10 +14,8 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using System.Web.Http.Routing;
 using System.Web.Routing;
 using Common.Logging;
-using MELVABEX.NhibernateExt;
 using Brivenex.QDF.LinqToHqlProvider;
 using NHibernate;
 using System.Web.Configuration;
@@ -120,7 +117,7 @@ namespace MELVABEX.Utils
         public static string EXPORTPATH = "";
         private static string _baseUrl;
 
-        public static Common.Logging.ILog log = Common.Logging.LogManager.GetLogger("");
+        public static global::Common.Logging.ILog log = global::Common.Logging.LogManager.GetLogger("");
         #endregion
 
         static MELVABEXAppContext()

@@ -9,9 +9,7 @@ using System.Collections;
 using System.Collections.Generic;
 using MELVABEX.Models.Entity;
 using Spring.Context;
-using MELVABEX.Models.Context;
 using System.Runtime.CompilerServices;
-using MELVABEX.Models.Events;
 
 namespace MELVABEX.Utils
 {

@@ -1,4 +1,3 @@
-using MELVABEX.Common.Models;
 using Brivenex.QDF.IDAL;
 using Spring.Context.Support;
 using Spring.Data.NHibernate;

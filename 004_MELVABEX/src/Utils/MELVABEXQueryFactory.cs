@@ -83,10 +83,10 @@ namespace MELVABEX.Utils
                 {
                     switch (roleAuth.RoleDataAuth.DataAuthModal)
                     {
-                        case DataAuthModal.ALLTEACHER:
+                        case DataAuthModal.CustomAth:
                             userIds.AddRange(((RoleDataAuth)roleAuth.RoleDataAuth).Users);
                             break;
-                        case DataAuthModal.OWN:
+                        case DataAuthModal.MeAuth:
                             userIds.Add(this.MemberShip.Current.Id);
                             break;
                     }
@@ -102,7 +102,7 @@ namespace MELVABEX.Utils
                 return where;
             }
 
-            if (roleAuthList[0].RoleDataAuth.DataAuthModal == DataAuthModal.ALL)
+            if (roleAuthList[0].RoleDataAuth.DataAuthModal == DataAuthModal.NoLimitAuth)
                 return where;
 
             var json = dataAuthAdapter.Build(userIds.Distinct().ToList(), authAdapterMetaData, where, MemberShip, roleAuthList.Count() > 0);

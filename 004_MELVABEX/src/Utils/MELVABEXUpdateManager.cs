@@ -2,7 +2,6 @@ using Common.Logging;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using MELVABEX.Models.Enums;
 using System.IO;
 using MELVABEX.Models;
 using System.Net.Http;

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using Spring.Context;
 using Spring.Context.Support;
-using Spring.Core.IO;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 

@@ -1,8 +1,5 @@
-using JALRINEX.Utils;
-using MELVABEX.APIControllers.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Models.Exceptions;
-using MELVABEX.Models.ViewModel.MessageModel;
 using MELVABEX.Utility.Cryptography;
 using Newtonsoft.Json;
 using System;

@@ -76,6 +76,13 @@ namespace MELVABEX.Utils
         {
         }
 
+        public ParseEntityEventArgs(object entity, JObject jobject, string propName, PropertyInfo propInfo)
+            : base(propName, propInfo)
+        {
+            Entity = entity;
+            JObject = jobject;
+        }
+
     }
 
    

@@ -10,5 +10,11 @@ namespace MELVABEX.Utils
         /// </summary>
         public object Val { get; set; }
 
+        public ParsePropEventArgs(object entity, Newtonsoft.Json.Linq.JObject jobject, object val, string propName, System.Reflection.PropertyInfo propInfo)
+            : base(entity, jobject, propName, propInfo)
+        {
+            Val = val;
+        }
+
     }
 }

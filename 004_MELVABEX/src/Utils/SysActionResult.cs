@@ -27,10 +27,10 @@ namespace MELVABEX.Utils
         public static readonly string CODE = typeof(SysActionResult).FullName + ".Code";
         public static readonly string DATA = typeof(SysActionResult).FullName + ".Data";
         public static readonly string DEFAULTDATEFORMAT = typeof(SysActionResult).FullName + ".DefaultDateFormat";
-        private static readonly string SOURCE = typeof(AjaxKeyAttribute).FullName + ".Source";
+        private static readonly string SOURCE = typeof(SysActionResult).FullName + ".Source";
         private static readonly string DATAPROP = typeof(SysActionResult).FullName + ".Data";
-        private static readonly string IPAGERSINTERFACE = typeof(MELVABEX.Utility.IPagers).FullName;
-        private static readonly string REPOSITORY = typeof(IBasicRepository).FullName;
+        private static readonly string IPAGERSINTERFACE = typeof(Brivenex.QDF.Core.Collections.IPagers<>).FullName;
+        private static readonly string REPOSITORY = typeof(Brivenex.QDF.IDAL.IRepository).FullName;
 
         private EventHandler<ParseEntityEventArgs> onParseEntity;
         public event EventHandler<ParseEntityEventArgs> OnParseEntity
@@ -506,7 +506,7 @@ namespace MELVABEX.Utils
             catch (HttpException ex)
             {
                 throw new MELVABEXException(
-                    ResultMsg.UNDEFINEDMIMETYPE,
+                    MELVABEXErrorCode.UndefinedMimeType,
                     context.HttpContext.Response.StatusCode.ToString(),
                     ex);
             }

@@ -1,6 +1,5 @@
 using FluentValidation;
 using MELVABEX.Models.Entity;
-using MELVABEX.Data;
 
 namespace MELVABEX.Validators
 {

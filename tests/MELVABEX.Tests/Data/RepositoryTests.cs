@@ -184,7 +184,7 @@ namespace MELVABEX.Tests
 
             using (OpenScope())
             {
-                var columns = Rows("SELECT TABLE_NAME, COLUMN_NAME FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME LIKE 'Data%' ORDER BY 1, 2");
+                var columns = Rows("SELECT TABLE_NAME, COLUMN_NAME FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME IN ('DataCustomer', 'DataOrder') ORDER BY 1, 2");
                 Assert.Equal(new[] { "DataCustomer:AddTime", "DataCustomer:Age", "DataCustomer:Id", "DataCustomer:Name", "DataOrder:AddTime", "DataOrder:Amount", "DataOrder:Customer", "DataOrder:Id" }, columns);
             }
         }

@@ -2,7 +2,6 @@ using MELVABEX.Models;
 using Brivenex.QDF.IDAL;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Utils.JsonHelper;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using System;

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    public class Area : Basic<long>
+    {
+        public virtual string Data { get; set; }
+        public virtual string Letter { get; set; }
+        public virtual string FirstLetter { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    public class ArticlesType : Basic<long>
+    {
+        public virtual string Name { get; set; }
+        public virtual bool IsInner { get; set; }
+        public virtual long ParentId { get; set; }
+    }
+}

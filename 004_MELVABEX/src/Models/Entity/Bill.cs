@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    public class Bill : Basic<long>
+    {
+        public virtual string BillCode { get; set; }
+        public virtual User Creator { get; set; }
+        public virtual DateTime? CreateDate { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using Brivenex.QDF.IDAL;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>Log of the last database backup of a user (ActionBy 0: the automatic backup).</summary>
+    public class DatabaseBackup : Basic<long>
+    {
+        public virtual long ActionBy { get; set; }
+        public virtual DateTime? LastTime { get; set; }
+        public virtual string BackupPath { get; set; }
+        public virtual bool IsDefaultPath { get; set; }
+    }
+}

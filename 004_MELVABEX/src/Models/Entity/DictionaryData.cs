@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    public class DictionaryData : Basic<long>
+    {
+        public virtual long DictionaryId { get; set; }
+        public virtual long? ParentId { get; set; }
+        public virtual string Data { get; set; }
+        public virtual int Sort { get; set; }
+        public virtual bool Enable { get; set; }
+    }
+}

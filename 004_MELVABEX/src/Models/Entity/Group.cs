@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    public class Group : Basic<long>
+    {
+        public virtual string Name { get; set; }
+        public virtual string GroupName { get; set; }
+        public virtual long? ParentId { get; set; }
+        public virtual int? NumberOfPeoples { get; set; }
+        public virtual IList<Group> Children { get; set; }
+        public virtual IList<Post> Posts { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    public class MaterialsCouponUse : Basic<long>
+    {
+        public virtual long CouponId { get; set; }
+        public virtual int Num { get; set; }
+    }
+}

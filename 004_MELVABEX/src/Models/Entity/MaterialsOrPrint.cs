@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    public class MaterialsOrPrint : Basic<long>
+    {
+        public virtual string Name { get; set; }
+        public virtual long? SupliersId { get; set; }
+    }
+}

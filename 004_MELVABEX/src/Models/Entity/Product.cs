@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    public class Product : Basic<long>
+    {
+        public virtual string Name { get; set; }
+        public virtual decimal CurrentStockNum { get; set; }
+        public virtual decimal CostPrice { get; set; }
+        public virtual decimal CostMoney { get; set; }
+    }
+}

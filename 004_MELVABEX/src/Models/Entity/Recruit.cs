@@ -1,0 +1,9 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    public class Recruit : Basic<long>
+    {
+        public virtual string RecruitName { get; set; }
+    }
+}

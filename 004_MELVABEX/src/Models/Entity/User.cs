@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    public class User : Basic<long>
+    {
+        public virtual string UserName { get; set; }
+        public virtual string FullName { get; set; }
+        public virtual string Name { get; set; }
+        public virtual string Password { get; set; }
+        public virtual string Phone { get; set; }
+        public virtual string Mobile { get; set; }
+        public virtual string Account { get; set; }
+        public virtual int Sort { get; set; }
+        public virtual bool IsAvailable { get; set; }
+        public virtual bool IsInnerUser { get; set; }
+        public virtual bool IsTryAccount { get; set; }
+        /// <summary>Devices bound to the user: device serial number to its name.</summary>
+        public virtual IDictionary<string, string> DeviceSnList { get; set; }
+        public virtual string FirstNameLetter { get; set; }
+        public virtual long? PositionId { get; set; }
+        public virtual string PositionName { get; set; }
+        public virtual int ClientModel { get; set; }
+        public virtual Group Group { get; set; }
+        public virtual IList<Group> Groups { get; set; }
+        public virtual IList<Post> Posts { get; set; }
+        public virtual User Parent { get; set; }
+        public virtual Role Role { get; set; }
+        public virtual IList<Role> Roles { get; set; }
+    }
+}
