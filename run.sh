@@ -7,7 +7,7 @@ run=$root/.run
 mkdir -p "$run/nginx"
 export MONO_IOMAP=all
 bash scripts/db.sh
-[ -f 004_MELVABEX/bin/MELVABEX.dll ] || dotnet build 004_MELVABEX/MELVABEX.csproj
+dotnet build 004_MELVABEX/MELVABEX.csproj -nologo -v q
 if [ -d stubs/LicenseServer ] && ! [ -f "$run/license.pid" ]; then
   (python3 stubs/LicenseServer/server.py 127.0.0.1 8091 >"$run/license.log" 2>&1 & echo $! >"$run/license.pid")
 fi
@@ -26,6 +26,8 @@ http {
   server {
     listen 127.0.0.1:8080;
     root $root/004_MELVABEX;
+    # As IIS hides bin/: the assemblies, the build's obj/ and the objects file are not served.
+    location ~ ^/(bin|obj|credential)/ { return 404; }
     location / {
       fastcgi_pass 127.0.0.1:9000;
       include /etc/nginx/fastcgi_params;
@@ -36,4 +38,5 @@ http {
 }
 CONF
 [ -f "$run/nginx/nginx.pid" ] || nginx -c "$run/nginx/nginx.conf"
+for i in $(seq 1 30); do (exec 3<>/dev/tcp/127.0.0.1/9000) 2>/dev/null && break; sleep 1; done
 echo "MELVABEX: http://127.0.0.1:8080/"

@@ -1,11 +1,7 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.ViewModels;
 using Brivenex.QDF.IDAL;
-using Brivenex.QDF.LinqToHqlProvider.Command;
-using Helper;
-using Microsoft.Web.Mvc;
 using NPOI.HSSF.Util;
 using System;
 using System.Data.SqlClient;
@@ -42,31 +38,31 @@ namespace MELVABEX.Controllers {
             else msg = logType + (userId > 0 ? "成功" : "失败") + "！";
 
             if (string.IsNullOrEmpty(fromUrl)) fromUrl = "";
-            HttpBrowserCapabilities bc = Request.Browser;
+            HttpBrowserCapabilitiesBase bc = Request.Browser;
             // Request.Browser can be null, and the device type is then stored as empty.
             var deviceType = bc == null ? "" : bc.Type;
 
             // The caller's message is added again at the end, passed through
             // TagLogIn_Utf8_Encoder, even when it already became the start of msg.
-            msg += string.Format("接口路径：{0} | IP：{1} | 当前用户：{2} | 来源路径：{3} | 设备类型：{4} | 错误信息：{5}", Request.Url.ToString(), Utils.CommonHelper.GetClientIP(Request), userName, fromUrl, deviceType, Utils.ISO8859_15_Utf_8.TagLogIn_Utf8_Encoder(message));
+            msg += string.Format("接口路径：{0} | IP：{1} | 当前用户：{2} | 来源路径：{3} | 设备类型：{4} | 错误信息：{5}", Request.Url.ToString(), Request.UserHostAddress, userName, fromUrl, deviceType, message);
 
             var generator = new NumericSequentialIdentityGenerator();
             // Type is always stored as 1, whatever the type argument; only Title tells sign-in
             // entries apart from browser checks.
-            var logEntity = new Models.Entity.Logs() { Id = Convert.ToInt64(generator.GenerateId()), CreateTime = CommonFunction.GetDate(), IP = Request.UserHostAddress, Type = 1, Title = logType, Message = msg, UserId = userId, UserName = userName };
+            var logEntity = new Models.Entity.Logs() { Id = generator.Next, LogDate = DateTime.Now, IP = Request.UserHostAddress, Type = 1, ActionDescription = logType, ClientInfo = msg, UserId = userId, UserName = userName };
 
             // If Save or Flush throws, the entry is saved a second time with a fresh Id; a failure
             // on that retry is only logged, so it never reaches the caller.
             try {
-                factory.LogRepository.Save(logEntity, null, "");
-                factory.LogRepository.Flush();
+                factory.Repository.Save(logEntity, null, "");
+                factory.Repository.SubmitChange();
             } catch {
                 try {
                     Utils.MELVABEXAppContext.log.Info("保存日志失败，重新生成主键后重试");
                     // Only the key is regenerated; every other field keeps the values built above.
-                    logEntity.Id = Convert.ToInt64(generator.GenerateId());
-                    factory.LogRepository.Save(logEntity, null, "");
-                    factory.LogRepository.Flush();
+                    logEntity.Id = generator.Next;
+                    factory.Repository.Save(logEntity, null, "");
+                    factory.Repository.SubmitChange();
                     Utils.MELVABEXAppContext.log.Info("重试保存日志成功");
                 } catch (Exception ex) {
                     Utils.MELVABEXAppContext.log.Error("重试保存日志失败", ex);

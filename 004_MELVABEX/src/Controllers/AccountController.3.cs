@@ -5,23 +5,15 @@ using MELVABEX.Models;
 using MELVABEX.Controllers;
 using System.Web;
 using System.Web.Routing;
-using MELVABEX.Controllers.Filters.Attr;
 using MELVABEX.Utils;
-using MELVABEX.Models.Bo.Dto;
-using MELVABEX.Models.Bo;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
-using MELVABEX.Models.Context;
 using NHibernate;
 using Spring.Context.Support;
 using Spring.Data.NHibernate;
 using Spring.Data.NHibernate.Support;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Models.Bo.Json;
-using MELVABEX.Models.Bo.Enum;
-using Brivenex.Qdf.IDAL;
-using System.Web.Http;
 using Common.Logging;
 namespace MELVABEX.Controllers
 {

@@ -1,10 +1,7 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModels;
-using MELVABEX.NhibernateExt;
 using MELVABEX.Utils;
 using Common.Logging;
-using Brivenex.QDF.Core.Linq;
 using Brivenex.QDF.IDAL;
 using Newtonsoft.Json;
 using NHibernate;

@@ -1,12 +1,8 @@
-using MELVABEX.App_Start;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.RBAC;
-using MELVABEX.Requirement.Entity;
 using MELVABEX.Utility;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.IDAL;
-using LinqToHqlProvider;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;

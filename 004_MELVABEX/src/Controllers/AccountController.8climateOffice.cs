@@ -2,19 +2,14 @@ using System;
 using System.Linq;
 using NHibernate;
 using NHibernate.Linq;
-using MELVABEX.NhibernateExt;
 using Brivenex.QDF.Core;
-using Brivenex.QDF.LinqQueryParse;
-using Brivenex.QDF.Core.Criteria;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewEntity;
 using Brivenex.QDF.IDAL;
 using System.Web.Security;
-using Brivenex.QDF.LinqToHqlProvider.Parser;
 using MELVABEX.Models.Exceptions;
 using System.Threading.Tasks;
 using MELVABEX.Models;
@@ -111,7 +106,7 @@ namespace MELVABEX.Controllers
         {
             try
             {
-                factory.Dao.SubmitData();
+                factory.Repository.SubmitChange();
             }
             catch (Exception ex)
             {
@@ -150,7 +145,7 @@ namespace MELVABEX.Controllers
                 // The existing row is moved forward to the end of the new period instead of
                 // inserting another one.
                 noti.LastTime = mda;
-                factory.Dao.Update(noti, "", null);
+                factory.Repository.Update(noti, "", null);
             }
             else
             {
@@ -159,7 +154,7 @@ namespace MELVABEX.Controllers
                 noti.Module = module;
                 noti.UserId = us.Id;
                 noti.LastTime = mda;
-                factory.Dao.Save(noti, null, "");
+                factory.Repository.Save(noti, null, "");
             }
 
             // The change is committed before the message task starts; a failed commit is only
@@ -170,8 +165,8 @@ namespace MELVABEX.Controllers
             Task.Factory.StartNew((data) =>
             {
                 MsgData m = (MsgData)data;
-                MsgSender.AddMsg("", SessionData.Current.CorsCode, m.UserId, m.UserName, m.dt);
-            }, new MsgData { UserId = us.Id, UserName = string.IsNullOrEmpty(us.UserRealName) ? us.UserName : us.UserRealName, dt = mda }).ContinueWith(t =>
+                BPushApi.Push(PELVORAAnswerBase.GetCurFlage().CmyCode, "", m.Id.ToString());
+            }, new MsgData { Id = us.Id, Name = string.IsNullOrEmpty(us.FullName) ? us.UserName : us.FullName, FindDate = mda }).ContinueWith(t =>
             {
                 // Task errors are only logged; they never reach the login response.
                 if (t.Exception != null)
@@ -195,8 +190,8 @@ namespace MELVABEX.Controllers
                 Task.Factory.StartNew((data) =>
                 {
                     MsgData m = (MsgData)data;
-                    MsgSender.AddMsg("", SessionData.Current.CorsCode, m.UserId, m.UserName, now);
-                }, new MsgData { UserId = us.Id, UserName = string.IsNullOrEmpty(us.UserRealName) ? us.UserName : us.UserRealName }).ContinueWith(t =>
+                    BPushApi.Push(PELVORAAnswerBase.GetCurFlage().CmyCode, "", m.Id.ToString());
+                }, new MsgData { Id = us.Id, Name = string.IsNullOrEmpty(us.FullName) ? us.UserName : us.FullName }).ContinueWith(t =>
                 {
                     if (t.Exception != null)
                         MELVABEXAppContext.log.Error("初始化数据有误", t.Exception.InnerException);
@@ -211,6 +206,8 @@ namespace MELVABEX.Controllers
             // Logout is logged before sign-out, while the current user is still available.
             var us = (User)memberShip.Current;
             loginLog(factory, 1, us.Id, us.UserName, "", "");
+            // Ends the session: its token leaves the server cache and its cookie expires.
+            MELVABEXSessionManager.SignOut();
             FormsAuthentication.SignOut();
             return RedirectToAction("Login", "Account");
         }

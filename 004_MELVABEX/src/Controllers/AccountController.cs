@@ -4,17 +4,10 @@ using System.Dynamic;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Security;
-using MELVABEX.Filters;
-using MELVABEX.HqlSearch.BsProductComplaint;
-using MELVABEX.HqlSearch.BsProductIssueRecord;
-using MELVABEX.HqlSearch.BSYH;
 using MELVABEX.Models;
 using System.Linq;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.View;
 using MELVABEX.Utils;
-using MELVABEX.Service.ICommon;
-using MELVABEX.NhibernateExt;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 
@@ -24,7 +17,7 @@ namespace MELVABEX.Controllers
     /// Entry page controller; every path either renders the sign-in view or redirects to
     /// Home/Error, depending on the installed licence.
     /// </summary>
-    public class AccountController : BaseController
+    public partial class AccountController : BaseController
     {
         //
         // GET: /Account/
@@ -62,20 +55,14 @@ namespace MELVABEX.Controllers
 
                 ViewBag.ClientName = ff.Name;
 
-                // The LogoKey cache entry chooses the checker; when it is absent, a default OEM
-                // value is used, which is not GD.
-                oemEnum = (OEM)CacheEternal.Get("LogoKey") ?? new OEM();
+                // The LogoKey cache entry holds the branding; when it is absent, a default OEM
+                // value is used.
+                oemEnum = HttpRuntime.Cache["LogoKey"] as OEM ?? new OEM();
                 ViewBag.LogoKey = oemEnum;
-                if (oemEnum.Equals(OEM.GD))
-                {
-                    state = UKHelper.GetLicenseState(out em);
-                }
-                else
-                {
-                    state = LicenseHelper.GetLicenseState(out em);
-                }
+                // OEM is the branding record here; no edition checks its licence on a USB key.
+                state = LicenseHelper.GetLicenseState(out em);
                 ViewBag.SpacialLogin = Request["id"] == "sp";
-                OperationLogError.WriteLogin(this.Request, "入口页面", "", "");
+                loginLog(MELVABEXAppContext.GetQueryFactory(), 1, 0, "", "入口页面");
                 // Error and None stop here; Expire and VersionError still render the page with a
                 // notice in Options.
                 switch (state)
@@ -102,17 +89,17 @@ namespace MELVABEX.Controllers
                     ViewBag.msg = this.RouteData.Values["msg"].ToString();
                 // The visit was already logged before the switch, so a rendered page writes two
                 // entries.
-                OperationLogError.WriteLogin(this.Request, "入口页面", "", "");
+                loginLog(MELVABEXAppContext.GetQueryFactory(), 1, 0, "", "入口页面");
                 ViewBag.NoMsg = false;
 
 
-                ViewBag.Copyright = Constant.Copyright;
-                ViewBag.Version = Constant.Version;
+                ViewBag.Copyright = oemEnum.SoftCompany1;
+                ViewBag.Version = MELVABEXAppContext.Version;
                 return View();
             }
             catch (Exception ex)
             {
-                OperationLogError.WriteLogin(this.Request, "产生异常：" + ex.Message, "", "");
+                loginLog(MELVABEXAppContext.GetQueryFactory(), 1, 0, "", "产生异常：" + ex.Message);
                 return this.RedirectToAction("Error", "Home", new { msg = "系统错误:认证授权验证失败！" });
             }
         }

@@ -45,11 +45,11 @@ namespace MELVABEX.Controllers
                 // ticks follow Stopwatch.Frequency, so the figure is in milliseconds only when
                 // that frequency is 10 MHz. The timer has barely started here, so the logged time
                 // covers none of the stock work below.
-                new EventLogSimpleLogTest().Info("实现类：【" + MethodBase.GetCurrentMethod().ReflectedType.FullName + "】方法名：【" + MethodBase.GetCurrentMethod().Name + "】监控监测统计,参数:产品ID：" + m.Id +        ",花费时间：【" + ((float.Parse(计时器.ElapsedTicks.ToString()) / 10000)).ToString("#0.00") + "毫秒】");
+                log.Info("实现类：【" + MethodBase.GetCurrentMethod().ReflectedType.FullName + "】方法名：【" + MethodBase.GetCurrentMethod().Name + "】监控监测统计,参数:产品ID：" + m.Id +        ",花费时间：【" + ((float.Parse(计时器.ElapsedTicks.ToString()) / 10000)).ToString("#0.00") + "毫秒】");
             }
 
             // With no storage rows, all three totals become zero.
-            var slist = repository.GetAllQueryable<StorageTotal>(d => d.ProductId == m.Id).ToList();
+            var slist = MELVABEX.Utils.MELVABEXAppContext.GetIRepository().Queryable<StorageTotal>().Where(d => d.ProductId == m.Id).ToList();
 
             var nowStock = slist.Sum(d => d.Inventory);
             var costMony = slist.Sum(d => d.CostMony);
@@ -68,7 +68,7 @@ namespace MELVABEX.Controllers
 
 
 
-            repository.Update(m);
+            MELVABEX.Utils.MELVABEXAppContext.GetIRepository().Update(m);
 
 
         }
@@ -99,7 +99,7 @@ namespace MELVABEX.Controllers
             if (m.IsInner)
             {
                 m.IsInner = false;
-                repository.Update(m);
+                MELVABEX.Utils.MELVABEXAppContext.GetIRepository().Update(m);
             }
         }
 
@@ -151,13 +151,13 @@ namespace MELVABEX.Controllers
                         var beginDate = (DateTime)AppDomain.CurrentDomain.GetData("BeginTime");
                         SaveSystemLog(
                         beginDate,
-                        target.HasValue() ? CutLength(JsonConvert.SerializeObject(target[0]), 1024) : "",
+                        target != null && target.Length > 0 ? CutLength(JsonConvert.SerializeObject(target[0]), 1024) : "",
                         JsonConvert.SerializeObject(headers),
                         status,
                         urlpath,
                         methodName,
                         (int)(endTime - beginDate).TotalMilliseconds,
-                        res.HasValue() ? CutLength(JsonConvert.SerializeObject(res), 1024) : ""
+                        res != null ? CutLength(JsonConvert.SerializeObject(res), 1024) : ""
                         );
 
                         // Clears the start time so the next request must call SaveBegin again.
@@ -184,7 +184,7 @@ namespace MELVABEX.Controllers
          /// </summary>
          public void SaveSystemLog(DateTime beginTime, string reqData, string reqHeader,long reqStatus, string reqPath, string reqName, int processTime, string resData)
          {
-             new EventLogSimpleLogRecord().Info(beginTime, reqData, reqHeader, reqStatus, reqPath, reqName, processTime, resData);            
+             log.Info(string.Join(" | ", beginTime, reqData, reqHeader, reqStatus, reqPath, reqName, processTime, resData));            
          }
       
                

@@ -61,7 +61,7 @@ namespace MELVABEX.Controllers {
             // checked. Web clients get an empty HTML body, and other clients get code 099.
             if (!IsSystemAvailable()) {
                 filterContext.ExceptionHandled = true;
-                if (HClientModel == ClientModelType.WEB) {
+                if (HClientModel == ClientModelType.BS) {
                     filterContext.Result = Content(String.Empty, "text/html");
                     return;
                 }
@@ -79,9 +79,9 @@ namespace MELVABEX.Controllers {
             LicenseState? licState = null;
             if (licExp != null) {
                 baseExp = licExp;
-                // The state is read from LicensePrecessor when the error is handled, not from the
+                // The state is read from PELVORAAnswerBase when the error is handled, not from the
                 // exception, so the redirect follows the current license state.
-                licState = LicensePrecessor.State;
+                licState = PELVORAAnswerBase.GetLicenseState();
             } else {
                 baseExp = filterContext.Exception as MELVABEXException;
             }
@@ -176,14 +176,13 @@ namespace MELVABEX.Controllers {
                     Stream stream = args.Stream; //获取请求对象
 
                     double ts1211 = Convert.ToDouble(args.Time); //获取请求消耗的时间
-                    MELVABEX.BLL.CommonManager.CommonManager CommonManager = ContextRegistry.GetContext().GetObject("commonManager") as MELVABEX.BLL.CommonManager.CommonManager;
-                    CommonManager.CreateSlowQueryReportOnWeb(url, stream, ts1211);
+                    log.Warn(string.Format("慢请求 {0} 秒：{1}", ts1211, url));
                 }, new { Url = filterContext.HttpContext.Request.Url.ToString(), Stream = filterContext.HttpContext.Request.InputStream, Time = ts121 }).ContinueWith((y) => {
-                    // Faults from the background report are only written to LogHelp, so a
+                    // Faults from the background report are only logged, so a
                     // slow-request report that fails never reaches the user or the response.
                     if (y.IsFaulted) {
                         Exception e = y.Exception.InnerException;
-                        LogHelp.WriteLog(e.Message);
+                        log.Error(e.Message, e);
                     }
                 }); //日志优化-慢查询记录日志优化 异步执行
             }

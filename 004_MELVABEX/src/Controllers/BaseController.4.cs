@@ -37,7 +37,7 @@ namespace MELVABEX.Controllers
             }
 
             var identityStatus = MELVABEXSessionManager.Identity(null);
-            var ip = GetClientIP(filterContext.RequestContext.HttpContext);
+            var ip = filterContext.RequestContext.HttpContext.Request.UserHostAddress;
 
             //判断是否登录，如果没有登录而且该控制器存在Authorize标签或当前登陆无权限时跳转到首页
             if (identityStatus == null)
@@ -61,7 +61,7 @@ namespace MELVABEX.Controllers
             // The IsAppOperation attribute forces the request to be treated as an Android app
             // call, whatever RequestWith header was sent. This means the client-version headers
             // below are then read as well.
-            if (this.GetAttributeFlage("IsAppOperation"))
+            if (GetAttributeFlage(filterContext, "IsAppOperation"))
             {
                 string version = MELVABEX.Models.Entity.Golbal.APPVersion;
                 if (string.IsNullOrEmpty(version))
@@ -89,8 +89,8 @@ namespace MELVABEX.Controllers
             }
 
             //验证参数是否为空
-            var actionName = this.GetActionName(filterContext);
-            var controllerName = this.GetControllerName(filterContext);
+            var actionName = filterContext.ActionDescriptor.ActionName;
+            var controllerName = filterContext.ActionDescriptor.ControllerDescriptor.ControllerName;
             this.PostTracker(actionName);
             var errorMsg = "";
 
@@ -114,14 +114,14 @@ namespace MELVABEX.Controllers
                     // goes on with no mobile checks.
                     switch (licState)
                     {
-                        case LicenseState.LicenseInvalid:
+                        case LicenseState.Error:
                             filterContext.Result = new RedirectResult("/advance/login");
                             return;
-                        case LicenseState.LicenseExpired:
+                        case LicenseState.Expire:
                             filterContext.Result = new RedirectResult("/advance/login");
                             MELVABEXAppContext.log.Debug("LicenseState is :" + licState.ToString());
                             return;
-                        case LicenseState.VersionInvalid:
+                        case LicenseState.VersionError:
                             // The header is set before the throw so that the error response still
                             // carries it.
                             HttpContext.Response.AppendHeader("WWW-Authenticate", "Auth Type=\"Custom\"");
@@ -132,23 +132,6 @@ namespace MELVABEX.Controllers
                 {
                     // Mobile-specific handling runs only when the licence is Ok.
                     this.MobileActionExecuting(filterContext, ajaxRequest);
-                }
-            }
-            #endregion
-
-            #region 非移动端客户端如果不一致则跳入状态页
-            if (filterContext.RequestContext.HttpContext.Request.Cookies[SecurityUtils.EncryptClient] != null)
-            {
-                string key = filterContext.RequestContext.HttpContext.Request.Cookies[SecurityUtils.EncryptClient].Value;
-                if (this.GetAttributeFlage("IsWebOperation"))
-                {
-                    // A cookie value that contains "$" is taken as the Rijndael format, and any
-                    // other value as the weak format.
-                    var flag = key.Contains("$") ? SecurityUtils.RijndaelDecrypt(key) : SecurityUtils.WeakDecrypt(key);
-                    if (HttpUtilities.IsAllocatedMemory(flag))
-                    {
-                        throw new MELVABEXException("非法操作", "400", null);
-                    }
                 }
             }
             #endregion
@@ -204,7 +187,7 @@ namespace MELVABEX.Controllers
                     {
                         if (t.Equals(typeof(string)))
                             continue;
-                        if (unAttribute != null && unAttribute.IgnoreTypeName.Contains(t.ToString()))
+                        if (unAttribute != null && unAttribute.Props != null && unAttribute.Props.Contains(t.ToString()))
                             continue;
                     }
                     else
@@ -223,7 +206,7 @@ namespace MELVABEX.Controllers
                         foreach (var pprr in pros)
                         {
                             string tInfos = pprr.PropertyType.ToString();
-                            if (unAttribute != null && unAttribute.IgnoreTypeName.Contains(tInfos))
+                            if (unAttribute != null && unAttribute.Props != null && unAttribute.Props.Contains(tInfos))
                                 continue;
 
                             string innerTName = pprr.PropertyType.ToString() + "Validator";

@@ -23,36 +23,36 @@ namespace MELVABEX.Controllers
         {
             var headers = filterContext.HttpContext.Request.Headers;
 
-            var clientModel = headers[TopVariable.HeaderClientModel];
+            var clientModel = headers[CLIENMODELEKEY];
 
-            var clientVersionCode = headers[TopVariable.HeaderClientVersionCode];
+            var clientVersionCode = headers[CLIENTVERSIONCODEKEY];
 
-            var deviceSn = headers[TopVariable.HeaderDeviceSn];
+            var deviceSn = headers[DEVICESNKEY];
 
             // All three client headers are required; a missing or empty one ends the request with
             // its own error code.
-            if (IsNullOrEmpty(clientModel))
+            if (string.IsNullOrEmpty(clientModel))
             {
-                throw new MELVABEXException(TopVariable.ErrorMessageHeaderMissParamClientModel, ErrorCode.HeaderMissParamClientModel);
+                throw new MELVABEXException("请求客户端的类型不明确", SERVERVALIDATEFAILCODE);
             }
 
-            if (IsNullOrEmpty(clientVersionCode))
+            if (string.IsNullOrEmpty(clientVersionCode))
             {
-                throw new MELVABEXException(TopVariable.ErrorMessageHeaderMissParamClientVersionCode, ErrorCode.HeaderMissParamClientVersionCode);
+                throw new MELVABEXException("请求客户端的版本号不明确", SERVERVALIDATEFAILCODE);
             }
 
-            if (IsNullOrEmpty(deviceSn))
+            if (string.IsNullOrEmpty(deviceSn))
             {
-                throw new MELVABEXException(TopVariable.ErrorMessageHeaderMissParamClientDeviceSn,ErrorCode.HeaderMissParamClientDeviceSn);
+                throw new MELVABEXException("请求客户端的设备序列号不明确", DEVICESNNOTBINDCODE);
             }
 
             // 验证登陆用户所拥有的序列号列表中是否包含本次请求的序列号
-            var user = (User)MELVABEXSessionManager.Identity();
+            var user = MELVABEXSessionManager.Identity().Current;
             // The device serial from the header must be one of the serials held by the session
             // user, so a request cannot present another device's serial.
             if (!user.DeviceSnList.ContainsKey(deviceSn))
             {
-                throw new MELVABEXException(TopVariable.ErrorMessageHeaderClientDeviceSnNotMatch, ErrorCode.HeaderClientDeviceSnNotMatch);
+                throw new MELVABEXException("请登录系统后再操作！", DEVICESNNOTBINDCODE);
             }
 
             // Only clients whose version code is 24 or above take their client model from the
@@ -65,7 +65,7 @@ namespace MELVABEX.Controllers
             }
             else
             {
-                this.HClientModel = ClientModelType.PC;
+                this.HClientModel = ClientModelType.Windows;
             }
 
             this.HClientVersionCode = Convert.ToInt32(clientVersionCode);
@@ -77,46 +77,46 @@ namespace MELVABEX.Controllers
                 !allowAnonymous
                 && (
                     ClientModelType.Android == this.HClientModel 
-                    || ClientModelType.iOS == this.HClientModel
+                    || ClientModelType.IOS == this.HClientModel
                 )
             )
             {
                 // Only anonymous-disallowed Android and iOS requests reach this point; both the
                 // timestamp and the nonce must already be in the session.
-                var clientFlage = (ClientFlage)MELVABEXSessionManager.Get(TopVariable.ClientSessionKeyClientFlage);                
+                var clientFlage = (ClientFlage)MELVABEXSessionManager.Get("ClientFlage");                
                 var epochTimestamp = clientFlage.EpochTimestamp;
                 var nonce = clientFlage.Nonce;
 
                 // Check epochTimestamp
-                if (IsNullOrEmpty(epochTimestamp))
+                if (string.IsNullOrEmpty(epochTimestamp))
                 {
-                    throw new MELVABEXException(TopVariable.ErrorMessageClientFlageSessionValueEpochTimestampNotFound, ErrorCode.ClientFlageSessionValueEpochTimestampNotFound);
+                    throw new MELVABEXException("登录已过期，请重新登录", SERVERLOGINEXPIRECODE);
                 }
 
                 // Check nonce
-                if (IsNullOrEmpty(nonce))
+                if (string.IsNullOrEmpty(nonce))
                 {
-                    throw new MELVABEXException(TopVariable.ErrorMessageClientFlageSessionValueNonceNotFound, "");
+                    throw new MELVABEXException("登录已过期，请重新登录", "");
                 }
             }
 
             // The closed-site check runs after the header and session checks, so a closed site
             // still reports missing or mismatched headers first.
-            SiteGolbal siteGolbal = (SiteGolbal)MELVABEXAppContext.GetGlobalSettings();
+            SiteGolbal siteGolbal = Golbal.GConfig;
 
             // Check is site close
-            if (siteGolbal.IsCloseSite) {
+            if (siteGolbal.SiteOff) {
                 string strText;
 
-                if (IsNullOrEmpty(siteGolbal.CloseSiteMessage))
+                if (string.IsNullOrEmpty(siteGolbal.SiteOffMsg))
                 {
-                    strText = TopVariable.MobileCloseSiteErrorMessageDefault;
+                    strText = "系统正在升级，请稍后再试！";
                 }
                 else
                 {
-                    // A configured close message is resolved through the local JSON text; an empty
+                    // A configured close message is resolved through the message table; an empty
                     // one falls back to the default mobile message.
-                    strText = GetValueFromLocalJson(siteGolbal.CloseSiteMessage);
+                    strText = GetText(siteGolbal.SiteOffMsg);
                 }
                 
                 throw new MELVABEXException(strText, "");
@@ -177,14 +177,14 @@ namespace MELVABEX.Controllers
         {
             // Fast path: once the app context, init tasks and background services are all up,
             // later controller instances return here without taking the lock.
-            if (IsAppContextInitialized() && IsInitTaskStarted() && IsBackgroundServicesStarted())
+            if (MELVABEXAppContext.Inited && MELVABEXAppContext.InitTaskStarted && MELVABEXAppContext.BackgroundServicesStarted)
             {
                 return;
             }
 
             // When initialization is not allowed yet, the request goes on and a later request
             // tries again.
-            if (!CanInitialize())
+            if (!MELVABEXAppContext.Installed)
             {
                 return;
             }
@@ -194,12 +194,12 @@ namespace MELVABEX.Controllers
             // requests passing the fast path together would both subscribe and start.
             lock (MELVABEXAppContext.PuLock)
             {
-                if (!IsAppContextInitialized())
+                if (!MELVABEXAppContext.Inited)
                 {
-                    InitializeAppContext(requestContext);
+                    MELVABEXAppContext.Init((System.Web.Routing.RequestContext)requestContext);
                 }
 
-                if (!IsInitTaskStarted())
+                if (!MELVABEXAppContext.InitTaskStarted)
                 {
                     MELVABEXAppContext.OnInitTaskStart += AutoBackup;
                     MELVABEXAppContext.OnInitTaskStart += CrmDataInit;
@@ -212,7 +212,7 @@ namespace MELVABEX.Controllers
                     MELVABEXAppContext.StartInitTask(60000);
                 }
 
-                if (!IsBackgroundServicesStarted())
+                if (!MELVABEXAppContext.BackgroundServicesStarted)
                 {
                     MELVABEXAppContext.OnBackgroundServicesStart += LicenseCertCheck;
                     MELVABEXAppContext.OnBackgroundServicesStart += UpdateCustomerServiceInfo;
@@ -229,7 +229,7 @@ namespace MELVABEX.Controllers
                     // Handlers are attached first so the background run sees the full list.
                     MELVABEXAppContext.StartUpBackgroundTask(1800000, 180000);
 
-                    Task.Factory.StartNew(BackgroundStartupAction).ContinueWith(BackgroundStartupContinuation);
+                    Task.Factory.StartNew(BackgroundStartupAction).ContinueWith(LogFaultedTask);
                 }
             }
         }
@@ -241,7 +241,7 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void AutoBackup(object sender,object e)
         {
-            ExecuteAutoBackup();
+            MELVABEXDataBaseBackup.startAutoBackup();
         }
         #endregion
     }

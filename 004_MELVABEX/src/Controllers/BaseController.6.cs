@@ -21,11 +21,8 @@ namespace MELVABEX.Controllers
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static void CrmDataInit(object sender, object e)
         {            
-            // qh comes from an "as" cast on e, so it is null unless the same argument also
-            // implements ICBCRMQueryFactory; the cache steps below would then throw when they call
-            // Query.
-            ICBCRMQueryFactory qh = e as ICBCRMQueryFactory;
-            var repository = (ITranRepository)((InitTaskArgs)e).Query;
+            ICBCRMQueryFactory qh = ((InitTaskArgs)e).QueryFactory;
+            var repository = ((InitTaskArgs)e).Repository;
             var config = new SettingConfigs();
             config.Repository = repository;
             string configType = null;
@@ -40,7 +37,7 @@ namespace MELVABEX.Controllers
             if (setting == null || setting.Value == "")
             {
                 var areas = qh.Query<Area>().Where(p => p.InRecycleBin == false).ToList();
-                areas.ForEach(p => bl.AreaBLL.AddAreaToCache(p));
+                areas.ForEach(p => HttpRuntime.Cache.Insert("Area_" + p.Id, p));
                 config.SetConfig(configType, configKey, "");
                 log.Info("完成区域缓存");
             }
@@ -53,7 +50,7 @@ namespace MELVABEX.Controllers
                 // Users with no FirstNameLetter are left out of the cache, so lookups by that
                 // letter never meet a null.
                 var users = qh.Query<User>().Where(p => p.InRecycleBin == false && p.FirstNameLetter != null).ToList();
-                users.ForEach(u => bl.UserBLL.AddUserToCache(u));
+                users.ForEach(u => HttpRuntime.Cache.Insert("User_" + u.Id, u));
                 config.SetConfig(configType, configKey, "");
                 log.Info("完成人员缓存");
             }
@@ -65,7 +62,7 @@ namespace MELVABEX.Controllers
             {
                 // Only the children of dictionary parents 100120 and 100121 are cached.
                 var dicts = qh.Query<DictionaryData>().Where(p => p.ParentId == 100120 || p.ParentId == 100121).ToList();
-                dicts.ForEach(d => bl.DictionaryBLL.AddToCache(d));
+                dicts.ForEach(d => HttpRuntime.Cache.Insert("DictionaryData_" + d.Id, d));
                 config.SetConfig(configType, configKey, "");
                 log.Info("完成字典数据缓存");
             }
@@ -75,11 +72,11 @@ namespace MELVABEX.Controllers
             setting = config.GetConfig(configType, configKey);
             if (setting == null || setting.Value == "")
             {
-                // Products whose stock is zero are skipped, and every product that is added is
-                // handed the same full StorageTotal list.
+                // Products whose stock is zero are skipped; each product is cached with its own
+                // StorageTotal rows out of the one full list.
                 var prolist = qh.Query<Product>().Where(p => p.CurrentStockNum != 0).ToList();
                 var slist = qh.Query<StorageTotal>().ToList();
-                prolist.ForEach(c => bl.ProductBLL.AddProductToStockCache(c, slist));
+                prolist.ForEach(c => HttpRuntime.Cache.Insert("ProductStock_" + c.Id, slist.Where(s => s.ProductId == c.Id).ToList()));
                 config.SetConfig(configType, configKey, "");
                 log.Info("完成商品库存缓存");
             }
@@ -94,7 +91,7 @@ namespace MELVABEX.Controllers
                 hql.Append("");
                 hql.Append("");
                 hql.Append("");
-                BaseGridQuery(repository, new string[] { hql.ToString() });
+                repository.Execute(new string[] { hql.ToString() });
                 config.SetConfig(configType, configKey, "");
                 log.Info("完成枚举缓存");
             }
@@ -105,20 +102,20 @@ namespace MELVABEX.Controllers
             if (setting == null || setting.Value == "")
             {
                 string sql = "";
-                BaseGridQuery(repository, new string[] { sql });
+                repository.Execute(new string[] { sql });
                 config.SetConfig(configType, configKey, "");
                 log.Info("");
             }
 
             // A single commit covers every step's SQL and every flag set in this run.
-            repository.Commit();
+            repository.SubmitChange();
         }
 
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void CustomerAndContactsUpdate(object sender, MELVABEX.Utils.InitTaskArgs e)
         {
-            var repository = (ITranRepository)e.Query;
+            var repository = e.Repository;
             System.Text.StringBuilder str = null;
             str = new System.Text.StringBuilder();
             // The statements are sent together as one batch, so each appended part starts with a
@@ -131,19 +128,19 @@ namespace MELVABEX.Controllers
             str.Append(@"update Contact set ContactName= isnull(LastName,'空')+isnull(FirstName,'')");
             str.Append(" where  ContactName is null");
 
-            BaseGridQuery(repository, new string[] { str.ToString() });
-            repository.Commit();
+            repository.Execute(new string[] { str.ToString() });
+            repository.SubmitChange();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void MarketCampaignUpdate(object sender, MELVABEX.Utils.InitTaskArgs e)
         {
-            var repository = (ITranRepository)e.Query;
+            var repository = e.Repository;
             // Only rows with no ActualStartTime are touched, and both actual dates are overwritten
             // then, so a filled ActualEndTime on such a row is replaced too.
             string hql = "update MarketCampaign set ActualStartTime = PlannedStartTime , ActualEndTime = PlannedEndTime where ActualStartTime is null";
-            BaseGridQuery(repository, new string[] { hql });
-            repository.Commit();
+            repository.Execute(new string[] { hql });
+            repository.SubmitChange();
         }
     }
 }

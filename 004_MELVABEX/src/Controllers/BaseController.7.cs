@@ -31,7 +31,7 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SmsInterfaceUpdate(Object sender, InitTaskArgs e)
         {
-            ITranRepository repository = (ITranRepository)FrameObjectContainer.objectContainer.GetObject(e.context);
+            ITranRepository repository = e.Repository;
             string[] names = new string[] { "新 人 加 入 提 示", "讨 论 区 签 到", "讨 论 区 发 帖", "体验课砍价", "助 力 砍 价" };
             int num = names.Length;
             int count = repository.Queryable<MELVABEX.Models.Entity.MessageInterface>("").Count();
@@ -70,7 +70,7 @@ namespace MELVABEX.Controllers
                     repository.Save(entity, null, "");
                 }
                 // A single commit covers all renames and inserts.
-                repository.Commit();
+                repository.SubmitChange();
             }
             else
             {
@@ -93,7 +93,7 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ArticleTypeInit(object sender, object e)
         {
-            var repository = (ITranRepository)FrameObjectContainer.objectContainer.GetObject("repository");
+            var repository = ((InitTaskArgs)e).Repository;
             var articleType = repository.Queryable<ArticlesType>().ToList();
             List<string> articleNames = new List<string>();
             articleNames.Add("文章库");
@@ -129,7 +129,7 @@ namespace MELVABEX.Controllers
                 }
             }
             // Saves and updates from the loop are written here in one commit.
-            repository.Commit();
+            repository.SubmitChange();
         }
         #endregion
 
@@ -153,7 +153,7 @@ namespace MELVABEX.Controllers
             // Failures are only logged, so one bad run does not stop later scheduled runs.
             try
             {
-                SiteGolbal golbal = (SiteGolbal)MELVABEXAppContext.SitegPolicy;
+                SiteGolbal golbal = Golbal.GConfig;
                 int type = 30;
                 // Zero means no retention period is configured, so the default of 30 days stays in
                 // place.
@@ -164,7 +164,7 @@ namespace MELVABEX.Controllers
                 // The cutoff is midnight today minus the retention days. With the default 30 on 31
                 // May the cutoff is 1 May 00:00, and only logs dated before it are deleted.
                 DateTime begindate = DateTime.Now.Date.AddDays(-type);
-                var repository = (ITranRepository)FrameObjectContainer.objectContainer.GetObject("repository");
+                var repository = MELVABEXAppContext.GetIRepository();
                 var list = repository.Queryable<MELVABEX.Models.Entity.Logs>().Where(p => p.LogDate < begindate);
                 repository.Delete(list);
 
@@ -188,7 +188,7 @@ namespace MELVABEX.Controllers
         {
             try
             {
-                SiteGolbal golbal = (SiteGolbal)MELVABEXAppContext.SitegPolicy;
+                SiteGolbal golbal = Golbal.GConfig;
                 var nowDay = DateTime.Now.Day;
                 // Runs only while today's day-of-month is at or below HeadquartersTime. Example:
                 // with HeadquartersTime 5, runs on days 1 to 5 and returns from day 6 on, so older
@@ -202,7 +202,7 @@ namespace MELVABEX.Controllers
                 // Midnight of the 1st minus one second, so the month's first day at 00:00:00 is
                 // excluded. Example: on 14 March this gives 28 or 29 February 23:59:59, and every
                 // record before March is removed.
-                var repository = (ITranRepository)FrameObjectContainer.objectContainer.GetObject("repository");
+                var repository = MELVABEXAppContext.GetIRepository();
                 var list = repository.Queryable<MELVABEX.Models.Entity.UserTrack>().Where(p => p.AddTime <= endTime);
                 repository.Delete(list);
 

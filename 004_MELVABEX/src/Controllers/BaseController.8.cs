@@ -36,20 +36,20 @@ namespace MELVABEX.Controllers {
 			#region 查找所有预计签约时间不为空，并且已经过期的销售机会
 			// Rows already discarded or successful are excluded so reruns do not process them
 			// again; a null signing date never matches the comparison.
-			expireList = e.As<IRepository>().Queryable<SalesOpportunities>("", "", "").Where(x => x.ExpectSigningDate < o.now && x.State != o.shelve && x.State != o.success).ToList();
+			expireList = ((BackgroundServicesArgs)e).Repository.Queryable<SalesOpportunities>("", "", "").Where(x => x.ExpectSigningDate < o.now && x.State != o.shelve && x.State != o.success).ToList();
 			#endregion
 			//从数据库中删除销售机会
 			#region 循环将销售机会的状态改为 丢弃
 			foreach (var item in expireList) {
-				// The state is set before Delete, but the row is removed at Flush, so the new
+				// The state is set before Delete, but the row is removed at SubmitChange, so the new
 				// state is never persisted.
 				item.State = o.shelve;
-				e.As<IRepository>().Delete(item);
+				((BackgroundServicesArgs)e).Repository.Delete(item);
 			}
-			e.As<IRepository>().Flush();
+			((BackgroundServicesArgs)e).Repository.SubmitChange();
 			#endregion
 			#region 输出日志
-			// The count is the number selected, logged after Flush succeeds.
+			// The count is the number selected, logged after SubmitChange succeeds.
 			log.Debug("待删除销售机会: " + expireList.Count);
 			#endregion
 		}
@@ -71,17 +71,17 @@ namespace MELVABEX.Controllers {
 			};
 			#endregion
 			#region 查找所有结束时间早于当前时间，并且状态不为 已完成，不为 已终止 的合同
-			expireList = e.As<IRepository>().Queryable<Contract>("", "", "").Where(x => x.EndDate < o.now && x.State != o.done && x.State != o.stop).ToList();
+			expireList = ((BackgroundServicesArgs)e).Repository.Queryable<Contract>("", "", "").Where(x => x.EndDate < o.now && x.State != o.done && x.State != o.stop).ToList();
 			#endregion
 			#region 循环将合同的状态改为 完成
 			foreach (var item in expireList) {
 				item.State = o.done;
 				item.CurrentStage = lastStage;
 				// As with sales leads, setting done and the last stage has no lasting effect
-				// because the contract is deleted at Flush.
-				e.As<IRepository>().Delete(item);
+				// because the contract is deleted at SubmitChange.
+				((BackgroundServicesArgs)e).Repository.Delete(item);
 			}
-			e.As<IRepository>().Flush();
+			((BackgroundServicesArgs)e).Repository.SubmitChange();
 			#endregion
 			#region 输出日志
 			log.Debug("待处理过期合同: " + expireList.Count);
@@ -101,7 +101,7 @@ namespace MELVABEX.Controllers {
 			Int32? lastDays = null;
 			// Only the setting with the highest Version is used; if none exists, release is off,
 			// or the protection days are unset, nothing is released.
-			setting = args.As<ICBCRMQueryFactory>().Query<SettingCustomer>(false, null).OrderByDescending(x => x.Version).FirstOrDefault();
+			setting = ((BackgroundServicesArgs)args).QueryFactory.Query<SettingCustomer>(false, null).OrderByDescending(x => x.Version).FirstOrDefault();
 			if (setting == null) {
 				return;
 			}
@@ -122,14 +122,14 @@ namespace MELVABEX.Controllers {
 			#endregion
 			#region 查找所有过期沉睡的客户
 			expireList =
-				args.As<ICBCRMQueryFactory>().Query<Customer>(false, null).Where(
+				((BackgroundServicesArgs)args).QueryFactory.Query<Customer>(false, null).Where(
 							t => t.InRecycleBin == false && t.OwnerType == 0
 							&& t.FirstSign == (DateTime?)null && t.IwCountTime <= o.expireDate).ToList();
 			#endregion
 			#region 将过期沉睡的客户释放到国际区
 			lastExceptions = new List<Exception>();
 			foreach (var item in expireList) {
-				item.SetRepository(args.As<IRepository>());
+				item.SetRepository(((BackgroundServicesArgs)args).Repository);
 				try {
 					// Each customer is attempted even if an earlier one throws; failures are only
 					// collected so the rest of the batch still runs.
@@ -138,7 +138,7 @@ namespace MELVABEX.Controllers {
 					lastExceptions.Add(ex);
 				}
 			}
-			// If any customer failed, the method returns before Flush, so none of the changes made
+			// If any customer failed, the method returns before SubmitChange, so none of the changes made
 			// in this run are written and the count is not logged.
 			if (lastExceptions.Count > 0) {
 				MELVABEX.Utils.MELVABEXAppContext.log.Debug("自动释放国际区客户出现异常");
@@ -147,7 +147,7 @@ namespace MELVABEX.Controllers {
 				}
 				return;
 			}
-			args.As<IRepository>().Flush();
+			((BackgroundServicesArgs)args).Repository.SubmitChange();
 			#endregion
 			#region 输出日志
 			log.Debug("待释放到国际区客户数量: " + expireList.Count);

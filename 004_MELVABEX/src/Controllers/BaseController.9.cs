@@ -22,6 +22,7 @@ using Common.Logging;
 using NHibernate.Criterion;
 using Spring.Context.Support;
 using Spring.Objects.Factory;
+using Newtonsoft.Json;
 
 namespace MELVABEX.Controllers
 {
@@ -44,7 +45,7 @@ namespace MELVABEX.Controllers
             // Only service rows whose customer has a visit within the last VistExeIntervalDays
             // days are refreshed. Each one gets that customer's latest visit time across all
             // visits.
-            DataBaseOracle.ExecuteNonQueryBySql((args as ICBCRMQueryFactory).GenerateContext(), new string[] { strUpdate.ToString() });
+            ((BackgroundServicesArgs)args).QueryFactory.NRepository.Execute(new string[] { strUpdate.ToString() });
 
             // This runs after the update, so rows inserted here already carry their latest visit
             // time and the update does not need to touch them.
@@ -66,7 +67,7 @@ namespace MELVABEX.Controllers
             // row, so running the job again adds no duplicates.
             strInsert.Append(" WHERE NOT EXISTS(SELECT * FROM MELVABEX_Customer_Service WHERE c.OwnerId=MELVABEX_Customer_Service.OperatorId and c.CustomerId=MELVABEX_Customer_Service.CustomerId) ");
             strInsert.Append(" AND OwnerType=2 AND FirstSign IS NOT NULL AND LastVisit IS NOT NULL order BY LastVisit DESC,FirstSign DESC ");
-            DataBaseOracle.ExecuteNonQueryBySql((args as ICBCRMQueryFactory).GenerateContext(), new string[] { strInsert.ToString() });
+            ((BackgroundServicesArgs)args).QueryFactory.NRepository.Execute(new string[] { strInsert.ToString() });
         }
         #endregion
 
@@ -74,7 +75,7 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void CenterExpertBackgroundServices(object sender, object args)
         {
-            var settingCustomer = ((ICBCRMQueryFactory)args).Query<SettingCustomer>()
+            var settingCustomer = ((BackgroundServicesArgs)args).QueryFactory.Query<SettingCustomer>()
                 .FirstOrDefault();
             if (settingCustomer != null)
             {
@@ -88,18 +89,18 @@ namespace MELVABEX.Controllers
                     // ago.
                     DateTime expireDate = DateTime.Now.AddDays(-(settingCustomer.NoVisitRecoveryDays.Value + settingCustomer.CustomerVisitInterval.Value));
 
-                    var customers = ((ICBCRMQueryFactory)args).Query<Customer>()
+                    var customers = ((BackgroundServicesArgs)args).QueryFactory.Query<Customer>()
                         .Where(c => c.InRecycleBin == false && c.OwnerType != 0 && c.FirstSign != null
                             && c.LastVisit != null && c.LastVisit <= expireDate).ToList();
 
                     foreach (Customer customer in customers)
                     {
-                        (args as ICBCRMQueryFactory).Update(customer);
+                        ((BackgroundServicesArgs)args).Repository.Update(customer);
                         customer.MoveToCenterExpert(null, "");
                     }
-                    (args as ICBCRMQueryFactory).Flush();
+                    ((BackgroundServicesArgs)args).Repository.SubmitChange();
 
-                    log.Info("核定客户归属:" + customers.ToJSON());
+                    log.Info("核定客户归属:" + JsonConvert.SerializeObject(customers));
                 }
             }
         }
@@ -110,7 +111,7 @@ namespace MELVABEX.Controllers
         private static void ContactsUpdate(object sender, object args)
         {
             string strSql = "select * from LqMELVABEX_Contacts where isDel=0 and isMultiSourced=1";
-            DataTable da = ((ICBCRMQueryFactory)args).QueryBySql(strSql)[0];
+            DataTable da = ((BackgroundServicesArgs)args).QueryFactory.NRepository.Find(strSql).Tables[0];
             StringBuilder sbSQL = new StringBuilder();
             string tel;
             string mobile;
@@ -153,7 +154,7 @@ namespace MELVABEX.Controllers
                     // text. The check after the loop sends the remainder.
                     if (i == 10000)
                     {
-                        DataBaseOracle.ExecuteNonQueryBySql((args as ICBCRMQueryFactory).GenerateContext(), new string[] { sbSQL.ToString() });
+                        ((BackgroundServicesArgs)args).QueryFactory.NRepository.Execute(new string[] { sbSQL.ToString() });
                         sbSQL = new StringBuilder();
 
                         i = 0;
@@ -163,7 +164,7 @@ namespace MELVABEX.Controllers
 
             if (sbSQL.ToString().Length > 0)
             {
-                DataBaseOracle.ExecuteNonQueryBySql((args as ICBCRMQueryFactory).GenerateContext(), new string[] { sbSQL.ToString() });
+                ((BackgroundServicesArgs)args).QueryFactory.NRepository.Execute(new string[] { sbSQL.ToString() });
             }
 
         }
@@ -238,7 +239,7 @@ namespace MELVABEX.Controllers
                 var validator = (app as IObjectFactory).GetObject(validatorName as string) as IValidator;
                 if (validator != null)
                 {
-                    var result = validator.Validate(param);
+                    var result = validator.Validate(new ValidationContext<object>(param));
                     foreach (var error in result.Errors)
                     {
                         // Property keys take the form "Customer.PropertyName.Name" for a validator

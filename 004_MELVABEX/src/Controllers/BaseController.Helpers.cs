@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using System.Web.Mvc;
 using MELVABEX.Models.Entity;
+using MELVABEX.Models.Exceptions;
 using MELVABEX.Utils;
 using Newtonsoft.Json.Linq;
 
@@ -35,6 +38,90 @@ namespace MELVABEX.Controllers
                 args.Handled = true;
                 args.JObject[args.PropName] = new JObject(new JProperty(idKey ?? "Id", user.Id), new JProperty(nameKey ?? "Name", user.FullName));
             };
+        }
+
+        /// <summary>True when the installation's licence is not Ok: the action filter then refuses the request.</summary>
+        private bool ClientFlage()
+        {
+            return PELVORAAnswerBase.GetLicenseState() != LicenseState.Ok;
+        }
+
+        /// <summary>The system is ready once the application context is initialised (after installation).</summary>
+        private bool IsSystemAvailable()
+        {
+            return MELVABEXAppContext.Inited;
+        }
+
+        /// <summary>
+        /// Hands the request to the time-watch trace (TraceRequest, written out by WriteTimeWatchQueue)
+        /// while its queue exists; BlockingQueue is left unset, so nothing is traced.
+        /// </summary>
+        private void SubmittedToCheckHandler()
+        {
+            if (BlockingQueue == null)
+                return;
+            Task.Factory.StartNew(TraceRequest, new { GetType().FullName, Request.InputStream, Request.Url }).ContinueWith(LogFaultedTask);
+        }
+
+        /// <summary>Runs the time-watch writer on its own task when the trace queue exists.</summary>
+        private static void BackgroundStartupAction()
+        {
+            if (BlockingQueue != null)
+                WriteTimeWatchQueue();
+        }
+
+        /// <summary>Writes which action a POST reached to the debug log.</summary>
+        private void PostTracker(string actionName)
+        {
+            if (Request.HttpMethod == "POST")
+                log.Debug("POST " + GetType().Name + "." + actionName);
+        }
+
+        /// <summary>Whether the action carries an attribute of this name (with or without the Attribute suffix).</summary>
+        private static bool GetAttributeFlage(ActionExecutingContext filterContext, string name)
+        {
+            return filterContext.ActionDescriptor.GetCustomAttributes(true).Any(a => a.GetType().Name == name || a.GetType().Name == name + "Attribute");
+        }
+
+        /// <summary>Stand-in for the message table (none is shipped): gives back the key, no text of its own.</summary>
+        protected string GetText(string key)
+        {
+            return key;
+        }
+
+        /// <summary>Set, the integrated check alone validates; unset (as here), the argument validators run after it.</summary>
+        private bool _fluentValidation;
+
+        /// <summary>MVC's validation of the bound arguments: true, with the messages joined, when it failed.</summary>
+        private bool IntergratedVali(string actionName, string controllerName, out string errorMsg)
+        {
+            errorMsg = string.Join(",", ModelState.Values.SelectMany(v => v.Errors).Select(e => string.IsNullOrEmpty(e.ErrorMessage) && e.Exception != null ? e.Exception.Message : e.ErrorMessage));
+            return !ModelState.IsValid;
+        }
+
+        private bool IntergratedFluent(string actionName, string controllerName, out string errorMsg)
+        {
+            return IntergratedVali(actionName, controllerName, out errorMsg);
+        }
+
+        /// <summary>An ajax call gets the validation failure as code 300; a page gets it in ViewData["ErrorMsg"].</summary>
+        private void ErrorHandler(bool ajaxRequest, string errorMsg)
+        {
+            if (ajaxRequest)
+                throw new MELVABEXException(errorMsg, "300", null);
+            ViewData["ErrorMsg"] = errorMsg;
+        }
+
+        /// <summary>Background step known only by its name; nothing in the project says what it updates, so it only reports the run.</summary>
+        private static void UpdateInernationalBackgroundServices(object sender, object e)
+        {
+            log.Debug("UpdateInernationalBackgroundServices");
+        }
+
+        /// <summary>Background step known only by its name; nothing in the project says what it does, so it only reports the run.</summary>
+        private static void TemporaryStorageCustomer(object sender, object e)
+        {
+            log.Debug("TemporaryStorageCustomer");
         }
     }
 }

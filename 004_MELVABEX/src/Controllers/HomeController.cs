@@ -7,16 +7,26 @@ using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using System.Collections.Concurrent;
 using MELVABEX.Utility;
-using MELVABEX.Model;
-using MELVABEX.Models.Dto;
 using Brivenex.QDF.IDAL;
 using System.Data;
 using System.Text;
-using MELVABEX.Utils.StateType;
 namespace MELVABEX.Controllers
 {
     public class HomeController : BaseController
     {
+        /// <summary>
+        /// The desk, the site's start page. AllowAnonymous lets the licence check answer first; the
+        /// action's own Authorize then sends a visitor without a session to the login page
+        /// (BaseController.ActionExecutingHandler).
+        /// </summary>
+        [AllowAnonymous]
+        [Authorize]
+        [AllowNotAjaxRequst]
+        public ActionResult Index(MemberShip memberShip)
+        {
+            return View(memberShip);
+        }
+
         [AllowAnonymous]
         [AllowNotAjaxRequst]
         public ActionResult Error(string title, string msg, bool close=false)
@@ -59,9 +69,9 @@ namespace MELVABEX.Controllers
                 // to GetCustomerSqlWhere.
                 var customerSql = onlyMe ? onlyMeSql(aid, "", false) + "" + Customer.PERSONOWNERTYPE : GetCustomerSqlWhere(memberShip, Customer.PERSONOWNERTYPE);
                 var appointSql = onlyMe ? onlyMeSql(aid, "", false) : GetSqlIn(memberShip, 2020401L, "", "", false);
-                var actionSql = onlyMe ? onlyMeSql(aid, NOTAUTH_TYPE.N_PROPOSER, false) : GetSqlIn(memberShip, 2020601L, NOTAUTH_TYPE.N_PROPOSER, "", false);
-                var costSql = onlyMe ? onlyMeSql(aid, NOTAUTH_TYPE.N_OWNERNAME, true) : GetSqlIn(memberShip, 7020001L, NOTAUTH_TYPE.N_OWNERNAME, "", true);
-                var contractSql = onlyMe ? onlyMeSql(aid, NOTAUTH_TYPE.N_OWNERNAME, false) : GetSqlIn(memberShip, 3020000L, NOTAUTH_TYPE.N_OWNERNAME, "", false);
+                var actionSql = onlyMe ? onlyMeSql(aid, "Proposer", false) : GetSqlIn(memberShip, 2020601L, "Proposer", "", false);
+                var costSql = onlyMe ? onlyMeSql(aid, "OwnerName", true) : GetSqlIn(memberShip, 7020001L, "OwnerName", "", true);
+                var contractSql = onlyMe ? onlyMeSql(aid, "OwnerName", false) : GetSqlIn(memberShip, 3020000L, "OwnerName", "", false);
                 var caseSql = onlyMe ? onlyMeSql(aid, "", false) : GetSqlIn(memberShip, 3030000L, "", "", false);
                 var serviceSql = onlyMe ? onlyMeSql(aid, "", false) : GetSqlIn(memberShip, 3050000L, "", "", false);
                 // Meeting counts (2004, 2005) always use the permission filter, even when onlyMe
@@ -451,7 +461,7 @@ namespace MELVABEX.Controllers
         {
             // The permission fragment is built even when onlyMe is set, because its emptiness
             // decides whether the clause at the next check is added.
-            string filend = GetSqlIn(memberShip, 2020600L, NOTAUTH_TYPE.N_PROPOSER, "", false);
+            string filend = GetSqlIn(memberShip, 2020600L, "Proposer", "", false);
             string fileMe = "" + memberShip.Current.Id.ToString();
             StringBuilder builder;
             builder = new StringBuilder();
@@ -507,7 +517,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         private object ChartMarketLine(ICBCRMQueryFactory factory, MemberShip memberShip, bool onlyMe = false)
         {
-            string fileNotAuth = GetSqlIn(memberShip, 2020600L, NOTAUTH_TYPE.N_PROPOSER, "", false);
+            string fileNotAuth = GetSqlIn(memberShip, 2020600L, "Proposer", "", false);
             string fileMe = "" + memberShip.Current.Id.ToString();
             StringBuilder builder;
             builder = new StringBuilder();
@@ -556,7 +566,7 @@ namespace MELVABEX.Controllers
         //服务质量分布图-节点服务占比 VIP管理分布图
         private object ChartServicePie(ICBCRMQueryFactory factory, MemberShip memberShip, bool onlyMe = false)
         {
-            var filed = GetSqlIn(memberShip, 3020000L, NOTAUTH_TYPE.N_OWNERNAME, "", false);
+            var filed = GetSqlIn(memberShip, 3020000L, "OwnerName", "", false);
             string wherestr = "" + memberShip.Current.Id;
             StringBuilder builder = new StringBuilder();
             builder.Append("");
@@ -584,7 +594,7 @@ namespace MELVABEX.Controllers
         private object ChartServiceLine(ICBCRMQueryFactory factory, MemberShip memberShip, bool onlyMe = false)
         {
             // One filter is shared by all four series, so every line covers the same records.
-            string fileNotAuth = GetSqlIn(memberShip, 3040000L, NOTAUTH_TYPE.N_OWNERNAME, "", false);
+            string fileNotAuth = GetSqlIn(memberShip, 3040000L, "OwnerName", "", false);
             string fileMe = "" + memberShip.Current.Id;
             StringBuilder builder = new StringBuilder();
             List<SaleGrowUpLine> line = new List<SaleGrowUpLine>();
@@ -645,13 +655,13 @@ namespace MELVABEX.Controllers
                 uid = memberShip.Current.Id;
                 // The true flag is passed to match the permission branch, which uses the same
                 // owner-name field and flag for code 7020001.
-                whereStrY = onlyMeSql(uid, NOTAUTH_TYPE.N_OWNERNAME, true);
+                whereStrY = onlyMeSql(uid, "OwnerName", true);
             }
             else
             {
                 // Cost permission code 7020001 is also used by the financial line chart and the
                 // 3001/3002 counts, so all three cover the same rows.
-                whereStrY = GetSqlIn(memberShip, 7020001L, NOTAUTH_TYPE.N_OWNERNAME, "", true);
+                whereStrY = GetSqlIn(memberShip, 7020001L, "OwnerName", "", true);
             }
             StringBuilder builder = new StringBuilder();
             builder.Append("");
@@ -693,11 +703,11 @@ namespace MELVABEX.Controllers
             if (onlyMe)
             {
                 uid = memberShip.Current.Id;
-                filed = onlyMeSql(uid, NOTAUTH_TYPE.N_OWNERNAME, true);
+                filed = onlyMeSql(uid, "OwnerName", true);
             }
             else
             {
-                filed = GetSqlIn(memberShip, 7020001L, NOTAUTH_TYPE.N_OWNERNAME, "", true);
+                filed = GetSqlIn(memberShip, 7020001L, "OwnerName", "", true);
             }
             var now = DateTime.Now;
             // Only the year part comes from now. The rest is the literal "-01-01", which prefixes

@@ -27,7 +27,7 @@ namespace MELVABEX.Controllers
         private ILog log;
         public InstallController()
         {
-            log = Common.Logging.LogManager.GetLogger("InstallController");
+            log = global::Common.Logging.LogManager.GetLogger("InstallController");
         }
         public ActionResult Index()
         {
@@ -44,6 +44,12 @@ namespace MELVABEX.Controllers
             return View("Done");
         }
         
+        /// <summary>The answer to an installation that is already done (Index redirects here).</summary>
+        public ActionResult AlreadInstall()
+        {
+            return View();
+        }
+
         public ActionResult Done()
         {
             ViewBag.Info = "初始化已完成";

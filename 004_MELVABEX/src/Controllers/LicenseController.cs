@@ -145,7 +145,7 @@ namespace MELVABEX.Controllers
             string certPath = Server.MapPath("~/App_Data/cert.lic");
             bool canSN = false;
             LicenseState ls;
-            this.ViewBag.HasCert = File.Exists(certPath);
+            this.ViewBag.HasCert = System.IO.File.Exists(certPath);
             canSN = true;
             this.ViewBag.matchOEM = canSN;
             this.ViewBag.Entend = done;

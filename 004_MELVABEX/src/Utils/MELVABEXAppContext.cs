@@ -654,12 +654,20 @@ namespace MELVABEX.Utils
         private static void UpdateDatabaseSchema(object repository)
         {
             var repo = (IRepository)repository;
-            // Makes ModuleCode nvarchar(100) NOT NULL, so existing NULL values in that column make
-            // this statement fail and the exception reaches the caller.
-            repo.Execute("ALTER TABLE ModuleMetaInfo ALTER COLUMN ModuleCode nvarchar(100) NOT NULL"); //执行SQL
+            // Makes ModuleCode nvarchar(100) NOT NULL. The statement is SQL Server's: where it fails
+            // (another database such as MariaDB, or NULL values in the column) the failure is
+            // logged, as the seed scripts' are, and the start goes on.
+            try
+            {
+                repo.Execute("ALTER TABLE ModuleMetaInfo ALTER COLUMN ModuleCode nvarchar(100) NOT NULL"); //执行SQL
 
-            ((ITranRepository)repository).SubmitChange();
-            log.Error("更新初始ModuleMetaInfo完成");
+                ((ITranRepository)repository).SubmitChange();
+                log.Error("更新初始ModuleMetaInfo完成");
+            }
+            catch (Exception e)
+            {
+                log.Error("更新初始ModuleMetaInfo失败", e);
+            }
         }
 
         #endregion
@@ -671,7 +679,10 @@ namespace MELVABEX.Utils
             var repository = (ITranRepository)((InitArgs)e).Repository;
             var requestContext = (RequestContext)((InitArgs)e).RequestContext;
             //导出路径
-            EXPORTPATH = requestContext.HttpContext.Server.MapPath(EXPORTPATH);
+            // A blank export folder stays blank: MapPath("") is the current request's folder (the
+            // web root for "/"), all of whose files RemoveExportFile would delete.
+            if (!string.IsNullOrEmpty(EXPORTPATH))
+                EXPORTPATH = requestContext.HttpContext.Server.MapPath(EXPORTPATH);
             SetBaseUrl(requestContext.HttpContext.Request.Url.GetLeftPart(UriPartial.Authority));
 
             MELVABEXDataBaseBackup.SetDatabaseBackupLocalPath();
@@ -690,6 +701,12 @@ namespace MELVABEX.Utils
         private static void _updateCertBackgroundHandle(object sender, BackgroundServicesArgs e)
         {
             //更新证书
+            _updateCert(true);
+        }
+
+        /// <summary>The daily licence certificate check: renews the certificate at most once a day.</summary>
+        public static void UpdateCACheck()
+        {
             _updateCert(true);
         }
 

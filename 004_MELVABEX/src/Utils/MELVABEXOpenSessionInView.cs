@@ -36,15 +36,22 @@ namespace MELVABEX.Utils
             {
                 return;
             }
-            // Reaches non-public runtime members by reflection. If any step throws, the flag stays
+            // Reaches non-public runtime members by reflection. If any step throws (a runtime
+            // without these members, such as Mono), the failure is passed over: the flag stays
             // false and the next Init tries again.
-            PropertyInfo property = typeof(HttpRuntime).GetProperty("", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
-            object value = property.GetValue(null, null);
-            FieldInfo field = value.GetType().GetField("", BindingFlags.NonPublic | BindingFlags.IgnoreCase | BindingFlags.Instance);
-            object value2 = field.GetValue(value);
-            MethodInfo method = value2.GetType().GetMethod("", BindingFlags.NonPublic | BindingFlags.Instance);
-            method.Invoke(value2, new object[0]);
-            DisableFCNs = true;
+            try
+            {
+                PropertyInfo property = typeof(HttpRuntime).GetProperty("", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+                object value = property.GetValue(null, null);
+                FieldInfo field = value.GetType().GetField("", BindingFlags.NonPublic | BindingFlags.IgnoreCase | BindingFlags.Instance);
+                object value2 = field.GetValue(value);
+                MethodInfo method = value2.GetType().GetMethod("", BindingFlags.NonPublic | BindingFlags.Instance);
+                method.Invoke(value2, new object[0]);
+                DisableFCNs = true;
+            }
+            catch (Exception)
+            {
+            }
         }
         private static void RemoveServerHeader(object sender, EventArgs e)
         {

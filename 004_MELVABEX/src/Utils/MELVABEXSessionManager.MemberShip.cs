@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
+using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Models.Entity;
 
 namespace MELVABEX.Utils
@@ -22,7 +23,7 @@ namespace MELVABEX.Utils
             var roleIds = roles.Select(r => r.Id).ToList();
             ship.Auths = roleIds.Count == 0
                 ? new List<RoleAuths>()
-                : getIRepository().Queryable<RoleAuths>().Where(a => roleIds.Contains(a.Role)).ToList();
+                : getIRepository().Queryable<RoleAuths>().Where(a => a.Role.In(roleIds)).ToList();
             return ship;
         }
 

@@ -8,5 +8,7 @@ namespace MELVABEX.Models.Entity
         public virtual string Name { get; set; }
         public virtual bool IsInner { get; set; }
         public virtual long ParentId { get; set; }
+        public virtual bool IsSystem { get; set; }
+        public virtual int Sort { get; set; }
     }
 }

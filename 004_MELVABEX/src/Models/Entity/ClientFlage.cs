@@ -35,6 +35,10 @@ namespace MELVABEX.Models.Entity
         public virtual int DisableNet { get; set; }
         public virtual string EpochTimestamp { get; set; }
         public virtual string Nonce { get; set; }
+        /// <summary>Name the licence is issued under (compared with the edition's UKey at login).</summary>
+        public virtual string Name { get; set; }
+        /// <summary>Whom a development licence is issued to.</summary>
+        public virtual string Tag { get; set; }
 
         /// <summary>Addresses of this machine, gathered with the fingerprint (not stored).</summary>
         public string[] IpList;

@@ -8,5 +8,6 @@ namespace MELVABEX.Models.Entity
         public virtual string Name { get; set; }
         public virtual bool IsAvailable { get; set; }
         public virtual bool IsInnerRole { get; set; }
+        public virtual string Description { get; set; }
     }
 }

@@ -28,5 +28,9 @@ namespace MELVABEX.Models.Entity
         public virtual User Parent { get; set; }
         public virtual Role Role { get; set; }
         public virtual IList<Role> Roles { get; set; }
+        public virtual string Email { get; set; }
+        public virtual bool IsJoin { get; set; }
+        /// <summary>Id of the user's master role.</summary>
+        public virtual long? MasterRole { get; set; }
     }
 }

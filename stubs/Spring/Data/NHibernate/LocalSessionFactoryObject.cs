@@ -4,7 +4,8 @@
 //                        connection.connection_string, ...);
 //   DbProvider           when set, its ConnectionString is the connection string;
 //   MappingAssemblies, EntityNamespace  the entity mapping: every concrete, non-nested class of
-//                        EntityNamespace in those assemblies, mapped by one convention (table =
+//                        EntityNamespace in those assemblies that NHibernate can create (it has a
+//                        parameterless constructor), mapped by one convention (table =
 //                        class name, column = property name, "Id" generated natively, a property
 //                        of a mapped class type is a many-to-one).
 // GetCurrentSession() is served by SpringSessionContext (sessions bound by SessionScope).
@@ -73,7 +74,8 @@ namespace Spring.Data.NHibernate
 
             var entities = MappingAssemblies
                 .SelectMany(name => Assembly.Load(name).GetTypes())
-                .Where(t => t.Namespace == EntityNamespace && t.IsClass && !t.IsAbstract && !t.IsNested && !t.IsGenericTypeDefinition)
+                .Where(t => t.Namespace == EntityNamespace && t.IsClass && !t.IsAbstract && !t.IsNested && !t.IsGenericTypeDefinition
+                    && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
                 .ToList();
             var mapper = new ConventionModelMapper();
             mapper.IsEntity((type, declared) => entities.Contains(type));

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="src/Global.asax.cs" Inherits="MELVABEX.MvcApplication" Language="C#" %>

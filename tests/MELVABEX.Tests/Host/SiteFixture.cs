@@ -1,0 +1,142 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Web;
+using System.Web.Hosting;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace MELVABEX.Tests.Host
+{
+    /// <summary>
+    /// The built site (004_MELVABEX) hosted in-process as installed (credential/cbxm.cer present,
+    /// database "melvabex" of its objects file), the same site from a web root without
+    /// credential/cbxm.cer (not installed), and the licence server's stand-in on 127.0.0.1:8091 as
+    /// the site's Web.config names it (started here unless it already runs).
+    /// </summary>
+    public class SiteFixture : IDisposable
+    {
+        private readonly string _notInstalledRoot;
+        private readonly Process _licenceServer;
+
+        public SiteFixture()
+        {
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "004_MELVABEX", "Web.config")))
+            {
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            var webRoot = WebRoot = Path.Combine(root, "004_MELVABEX");
+            Installed = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", webRoot);
+
+            _notInstalledRoot = Path.Combine(Path.GetTempPath(), "melvabex-notinstalled-" + Guid.NewGuid().ToString("N"));
+            foreach (var file in Directory.GetFiles(webRoot, "*", SearchOption.AllDirectories))
+            {
+                var relative = file.Substring(webRoot.Length + 1);
+                if (relative.StartsWith("bin") || relative.StartsWith("Views") || relative.StartsWith("sqlscript") || !relative.Contains(Path.DirectorySeparatorChar))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(_notInstalledRoot, relative)));
+                    File.Copy(file, Path.Combine(_notInstalledRoot, relative));
+                }
+            }
+            NotInstalled = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", _notInstalledRoot);
+
+            using (var probe = new TcpClient())
+            {
+                try
+                {
+                    probe.Connect("127.0.0.1", 8091);
+                }
+                catch (SocketException)
+                {
+                    _licenceServer = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(root, "stubs", "LicenseServer", "server.py") + "\" 127.0.0.1 8091") { UseShellExecute = false });
+                    System.Threading.Thread.Sleep(1000);
+                }
+            }
+        }
+
+        public string WebRoot { get; private set; }
+        public Host Installed { get; private set; }
+        public Host NotInstalled { get; private set; }
+
+        public void Dispose()
+        {
+            if (_licenceServer != null && !_licenceServer.HasExited)
+            {
+                _licenceServer.Kill();
+            }
+            Directory.Delete(_notInstalledRoot, true);
+        }
+    }
+
+    /// <summary>One answer of the hosted site.</summary>
+    public class Answer
+    {
+        public Answer(string[] answer)
+        {
+            Status = int.Parse(answer[0]);
+            Headers = answer[1].Split('\n');
+            Body = answer[2];
+        }
+
+        public int Status { get; private set; }
+        public string[] Headers { get; private set; }
+        public string Body { get; private set; }
+
+        public string Header(string name)
+        {
+            return Headers.Where(h => h.StartsWith(name + ": ", StringComparison.OrdinalIgnoreCase)).Select(h => h.Substring(name.Length + 2)).FirstOrDefault();
+        }
+
+        /// <summary>The value the response's Set-Cookie headers give the cookie (null if none).</summary>
+        public string Cookie(string name)
+        {
+            return Headers.Where(h => h.StartsWith("Set-Cookie: " + name + "=", StringComparison.OrdinalIgnoreCase))
+                .Select(h => h.Substring(("Set-Cookie: " + name + "=").Length).Split(';')[0]).LastOrDefault();
+        }
+
+        /// <summary>Where a redirect leads: the path and query of its Location.</summary>
+        public string Location
+        {
+            get
+            {
+                var location = Header("Location");
+                return location == null ? null : new Uri(new Uri("http://localhost/"), location).PathAndQuery;
+            }
+        }
+
+        /// <summary>A member of the JSON answer, named as written or as the last part of a dotted name.</summary>
+        public JToken Json(string name)
+        {
+            return JObject.Parse(Body).Properties().First(p => p.Name == name || p.Name.EndsWith("." + name)).Value;
+        }
+    }
+
+    public static class HostExtensions
+    {
+        public static Answer Get(this Host host, string path, string query = "", bool behindLicence = false, params string[] headers)
+        {
+            return new Answer(host.Request("GET", path, query, "", headers, behindLicence));
+        }
+
+        /// <summary>Posts a form of the page at formPath (its anti-forgery token included) to path.</summary>
+        public static Answer PostForm(this Host host, string formPath, string path, string form, bool behindLicence = false, params string[] headers)
+        {
+            var page = host.Get(formPath, "", behindLicence, headers);
+            var field = Regex.Match(page.Body, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+            var cookie = "__RequestVerificationToken=" + page.Cookie("__RequestVerificationToken");
+            var others = headers.Where(h => h.StartsWith("Cookie:")).Select(h => h.Substring(7).Trim());
+            var body = form + "&__RequestVerificationToken=" + HttpUtility.UrlEncode(field);
+            return new Answer(host.Request("POST", path, "", body,
+                headers.Where(h => !h.StartsWith("Cookie:")).Concat(new[] { "Cookie: " + string.Join("; ", others.Concat(new[] { cookie })) }).ToArray(), behindLicence));
+        }
+    }
+
+    [CollectionDefinition("Site")]
+    public class SiteCollection : ICollectionFixture<SiteFixture>
+    {
+    }
+}
