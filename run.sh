@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts MELVABEX: MariaDB, the licence server stand-in, fastcgi-mono-server4 and nginx on 127.0.0.1:8080.
+# Starts MELVABEX: MariaDB, the licence and push server stand-ins, fastcgi-mono-server4 and nginx on 127.0.0.1:8080.
 set -euo pipefail
 cd "$(dirname "$0")"
 root=$(pwd)
@@ -10,6 +10,9 @@ bash scripts/db.sh
 dotnet build 004_MELVABEX/MELVABEX.csproj -nologo -v q
 if [ -d stubs/LicenseServer ] && ! [ -f "$run/license.pid" ]; then
   (python3 stubs/LicenseServer/server.py 127.0.0.1 8091 >"$run/license.log" 2>&1 & echo $! >"$run/license.pid")
+fi
+if [ -d stubs/Push ] && ! [ -f "$run/push.pid" ]; then
+  (python3 stubs/Push/server.py 127.0.0.1 8092 >"$run/push.log" 2>&1 & echo $! >"$run/push.pid")
 fi
 if ! [ -f "$run/fastcgi.pid" ]; then
   (fastcgi-mono-server4 /applications=/:"$root/004_MELVABEX" /socket=tcp:127.0.0.1:9000 >"$run/fastcgi.log" 2>&1 & echo $! >"$run/fastcgi.pid")

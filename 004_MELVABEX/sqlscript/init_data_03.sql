@@ -1,8 +1,8 @@
 -- Seed data, part 3: the system administrator "admin" (password "admin", to be changed), an inner
 -- user holding the administrator role, as Install/Create makes it. The password is stored as
 -- CommonMethod.CombinePassword makes it: MD5 (upper-case hex) of the salt, the user name and the
--- password. Added only while missing; the role then records the user who holds it (AddBy), which
--- is how the user's role list is read.
+-- password. Added only while missing; the user's role list (User.Roles, table RoleUser) then holds
+-- the role.
 INSERT INTO `User` (UserName, FullName, Password, Email, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, Role, MasterRole, AddTime, InRecycleBin)
 SELECT 'admin', 'admin', UPPER(MD5(CONCAT('SALT_PLACEHOLDER', 'admin', 'admin'))), '', 1, 1, 0, 1, 0, 0, r.Id, r.Id, NOW(), 0
 FROM Role r
@@ -10,6 +10,7 @@ WHERE r.Name = '系统管理员' AND r.IsInnerRole = 1
   AND NOT EXISTS (SELECT 1 FROM `User` WHERE UserName = 'admin')
 ORDER BY r.Id
 LIMIT 1;
-UPDATE Role r JOIN `User` u ON u.Role = r.Id
-SET r.AddBy = u.Id
-WHERE u.UserName = 'admin' AND r.AddBy IS NULL;
+INSERT INTO RoleUser (UserId, RoleId)
+SELECT u.Id, u.Role FROM `User` u
+WHERE u.UserName = 'admin'
+  AND NOT EXISTS (SELECT 1 FROM RoleUser ru WHERE ru.UserId = u.Id AND ru.RoleId = u.Role);

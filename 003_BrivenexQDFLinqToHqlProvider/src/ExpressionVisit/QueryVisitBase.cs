@@ -432,6 +432,11 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 MemberAccessHelper(exp as MemberExpression, hqlContext);
                 _sb.Replace(expStr, hqlContext.ToString());
             }
+            else if (exp.NodeType == System.Linq.Expressions.ExpressionType.Not && ((UnaryExpression)exp).Operand is MemberExpression)
+            {
+                NotMemberHelper((UnaryExpression)exp, hqlContext);
+                _sb.Replace(expStr, hqlContext.ToString());
+            }
             else
             {
                 Visit(exp);
@@ -447,6 +452,12 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 // A plain conversion or negation is dropped and its operand used. A negated call
                 // is redirected to the "Not" + method visitor (for example NotIn); anything else
                 // cannot be translated.
+                if (node.NodeType == System.Linq.Expressions.ExpressionType.Not && node.Operand is MemberExpression)
+                {
+                    // "!x.Flag" reads "alias.Flag = false".
+                    NotMemberHelper(node, _sb);
+                    return node;
+                }
                 if (node.Operand.NodeType != System.Linq.Expressions.ExpressionType.Call)
                 {
                     return node.Operand;
@@ -464,6 +475,16 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
 
             }
             throw new TranslateException(node);
+        }
+
+        private void NotMemberHelper(UnaryExpression node, StringBuilder text)
+        {
+            var member = (MemberExpression)node.Operand;
+            MemberAccessHelper(member, text, true);
+            text.Append(EQ);
+            string name = Utils.SameParameterNameHelper(member.Member.Name, _parameters);
+            _parameters[name] = false;
+            text.AppendFormat(PARAMETERFORMAT, name);
         }
 
         protected override Expression VisitMethodCall(MethodCallExpression m)

@@ -1,12 +1,4 @@
-using MELVABEX.Logic.Interface;
-using MELVABEX.Logic.Service;
-using MELVABEX.Logic.ViewModel.ActiveSyetem;
-using MELVABEX.Model;
-using MELVABEX.Model.Order;
-using MELVABEX.Model.WorkFlow;
-using MELVABEX.NhibernateExt;
 using MELVABEX.Utility;
-using MELVABEX.Utility.Wechat;
 using Brivenex.QDF.LinqToHqlProvider;
 using Newtonsoft.Json;
 using Spring.Context;

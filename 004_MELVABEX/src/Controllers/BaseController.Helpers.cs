@@ -123,5 +123,11 @@ namespace MELVABEX.Controllers
         {
             log.Debug("TemporaryStorageCustomer");
         }
+
+        /// <summary>Text kept under a hidden key: a stand-in that gives the key back, no text of its own.</summary>
+        protected string getAlias(string key)
+        {
+            return key;
+        }
     }
 }

@@ -1,7 +1,4 @@
-using MELVABEX.Models.Enum;
-using MELVABEX.Models.ExportModel;
 using MELVABEX.Utils;
-using MELVABEX.Utility.OfficeOp;
 using NHibernate.Transform;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -10,23 +7,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.CustomModel;
 using Newtonsoft.Json;
 using System.Dynamic;
 using System.IO;
 using System.Web;
 using NPOI.XSSF.UserModel;
 using MELVABEX.Utility;
-using MELVABEX.Controllers.Common;
 using Spring.Data.NHibernate.Support;
-using MELVABEX.Models.Vo.NgModel;
-using MELVABEX.Models.CustomModel.Integral.In;
-using CommonUtil = MELVABEX.Utility.CommonUtil;
 using NPOI.HPSF;
-using MELVABEX.Models.Models.view;
-using MELVABEX.Utils.Model;
-using MELVABEX.Models.Vo.DbModel;
-using MELVABEX.Utility.Configuration;
 
 namespace MELVABEX.Controllers
 {

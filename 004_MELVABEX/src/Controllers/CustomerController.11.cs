@@ -12,7 +12,7 @@ namespace MELVABEX.Controllers
     /// <summary>
     /// 公众号管理
     /// </summary>
-    public class CustomerController : BaseController
+    public partial class CustomerController : BaseController
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private dynamic customerListToExcel(List<Customer> list, int tota, int pageIndex, int pageSize, Int64 uid, dynamic data)

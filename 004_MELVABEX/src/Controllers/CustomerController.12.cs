@@ -1,8 +1,5 @@
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using Brivenex.QDF.Core.Annotion;
-using Brivenex.QDF.Core.Linq;
-using Brivenex.QDF.IDAL.QueryAdapters;
 using NHibernate;
 using System;
 using System.Collections.Generic;
@@ -11,7 +8,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Web;
-using System.Linq.Dynamic;
 using System.Web.Script.Serialization;
 using System.Web.Mvc;
 using System.IO;
@@ -19,8 +15,6 @@ using System.Transactions;
 
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using Spring.Aop.Framework;
-using MELVABEX.NhibernateExt;
 
 namespace MELVABEX.Controllers
 {

@@ -5,10 +5,7 @@ using System.Linq;
 using MELVABEX.Utils;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Utils.Permissions;
 using Newtonsoft.Json.Linq;
-using MELVABEX.NhibernateExt.Extensions;
-using MELVABEX.Utils.EventArgs;
 using MELVABEX.Models.Exceptions;
 
 namespace MELVABEX.Controllers

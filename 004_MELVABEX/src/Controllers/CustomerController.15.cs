@@ -1,7 +1,5 @@
-using MELVABEX.Models.DataType;
 using MELVABEX.Models.Entity;
 using MELVABEX.Models.Exceptions;
-using MELVABEX.Models.SqlExt;
 using MELVABEX.Utils;
 using Brivenex.QDF.IDAL;
 using Ionic.Zip;
@@ -11,12 +9,7 @@ using System.Collections.Generic;
 using System.Data.OleDb;
 using System.Web.Mvc;
 using System.Collections;
-using MELVABEX.Models.Log;
-using MELVABEX.Utils.CreateMessage;
-using ExcelAction;
 using System.Runtime.CompilerServices;
-using MELVABEX.Models.Relevances;
-using MELVABEX.Models.Views.Request;
 namespace MELVABEX.Controllers
 {
     public partial class CustomerController : BaseController

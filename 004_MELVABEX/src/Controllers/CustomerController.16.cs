@@ -1,16 +1,12 @@
-using MELVABEX.Web.App_Utility;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using System.Web.Http;
 using System.Web.Mvc;
 using MELVABEX.Utils;
 using MELVABEX.Utility;
 using MELVABEX.Models.Entity;
-using Spring.Context.Attributes;
-using MELVABEX.Services.Interface;
 using Spring.Context;
 using Newtonsoft.Json;
 using System.Runtime.CompilerServices;

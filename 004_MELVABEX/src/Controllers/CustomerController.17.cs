@@ -4,22 +4,13 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Web.Mvc;
-using MELVABEX.Application.CRM;
-using MELVABEX.Libraries;
-using MELVABEX.Models.ViewModel;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
 using MELVABEX.Models;
 using MELVABEX.Utility;
 using System.Data;
 using System.Dynamic;
-using PagedList;
-using MELVABEX.CustomMemberGradeSetting;
-using MELVABEX.Sys.Models;
-using MELVABEX.Sys.ViewModel;
 using System.Web;
-using MELVABEX.BusinessProcess.Member;
-using MELVABEX.BusinessProcess.Validate;
 namespace MELVABEX.Controllers
 {
     /// <summary>

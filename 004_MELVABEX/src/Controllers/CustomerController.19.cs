@@ -3,15 +3,8 @@ namespace MELVABEX.Controllers
     using System;
     using System.Linq;
     using System.Web.Mvc;
-    using MELVABEX.Models.Common;
-    using MELVABEX.Models.DataAdapter;
-    using MELVABEX.Models.DataAdapter.EfficientModel;
     using MELVABEX.Models.Entity;
-    using MELVABEX.Models.Entity.LogicEntity;
-    using MELVABEX.Mvc.Models;
     using MELVABEX.Utility;
-    using MELVABEX.Utility.Extend;
-    using MELVABEX.Utility.QueryFactory;
     using MELVABEX.Utils;
     using Brivenex.QDF.Core.Collections;
     using Brivenex.QDF.LinqToHqlProvider;
@@ -19,29 +12,29 @@ namespace MELVABEX.Controllers
     public partial class CustomerController : BaseController
     {
         [HttpGet]
-        [SysLogFilter("查看客户记事", SysLogType.Search)]
+        [SysLogFilter("查看客户记事")]
         public ActionResult GetCustomerRecordById(ICBCRMQueryFactory factory, long id)
         {
             var customer = factory.Create<CustomerRecord>().FirstOrDefault(p => p.Id == id);
-            return this.ToJson(true, string.Empty, Messages.SuccessToQuery, customer);
+            return this.ToJson(true, string.Empty, "查询成功", customer);
         }
 
         [HttpGet]
-        [SysLogFilter("查看客户记事", SysLogType.Search)]
+        [SysLogFilter("查看客户记事")]
         public ActionResult GetCustomerRecordByList(ICBCRMQueryFactory factory, long id, string type, int pageIndex = 1, int pageSize = 8)
         {
             var customerRecords = (from c in factory.Create<CustomerRecord>() where c.CoustomId == id && c.RecordName == type select c).ToPagers(pageIndex, pageSize);
-            return this.ToJson(true, string.Empty, Messages.SuccessToQuery, customerRecords);
+            return this.ToJson(true, string.Empty, "查询成功", customerRecords);
         }
 
         [HttpGet]
-        [SysLogFilter("查看客户记事数量", SysLogType.Search)]
+        [SysLogFilter("查看客户记事数量")]
         public ActionResult GetCustomerRecordByCount(ICBCRMQueryFactory factory, long id, string type)
         {
             var count = from c in factory.Create<CustomerRecord>() where c.CoustomId == id && c.RecordName == type orderby c.Id descending select c;
-            return this.ToJson(true, string.Empty, Messages.SuccessToQuery, count);
+            return this.ToJson(true, string.Empty, "查询成功", count);
         }
-        [SysLogFilter("编辑客户记事", SysLogType.Management)]
+        [SysLogFilter("编辑客户记事")]
         [HttpPost]
         [ValidateInput(false)]
         public ActionResult EditCustomerRecord(ICBCRMQueryFactory factory, CustomerRecord model, MemberShip curr, SettingConfigs config)
@@ -54,35 +47,35 @@ namespace MELVABEX.Controllers
                 customerRecord.Name = model.Name;
                 customerRecord.Content = model.Content;
                 customerRecord.CoustomId = model.CoustomId;
-                customerRecord.UpdateId = curr.User.Id;
-                customerRecord.UpdateName = curr.User.Name;
+                customerRecord.UpdateId = curr.Current.Id;
+                customerRecord.UpdateName = curr.Current.FullName;
                 customerRecord.UpdateDate = DateTime.Now;
                 customerRecord.RecordName = model.RecordName;
-                factory.Dao.Update(customerRecord, string.Empty, null);
-                factory.Dao.Commit();
+                factory.Repository.Update(customerRecord, string.Empty, null);
+                factory.Repository.SubmitChange();
                 id = customerRecord.Id;
             }
             else
             {
                 if (model.RecordName == "日程")
                 {
-                    var customerRecords = config.Get(SettingKeys.多附件分隔符);
-                    factory.Dao.Save(model, null, string.Empty);
+                    var customerRecords = config.Get("多附件分隔符");
+                    factory.Repository.Save(model, null, string.Empty);
                     for (i = 1; i < customerRecords.Count; i++)
                     {
                         var records = new CustomerRecord();
                         records.Name = customerRecords[i].Value;
                         records.CoustomId = model.CoustomId;
-                        records.CreateId = curr.User.Id;
-                        records.CreateName = curr.User.Name;
+                        records.CreateId = curr.Current.Id;
+                        records.CreateName = curr.Current.FullName;
                         records.CreateDate = DateTime.Now;
-                        records.UpdateId = curr.User.Id;
+                        records.UpdateId = curr.Current.Id;
                         records.UpdateDate = DateTime.Now;
-                        records.UpdateName = curr.User.Name;
+                        records.UpdateName = curr.Current.FullName;
                         records.RecordName = model.RecordName;
-                        factory.Dao.Save(records, null, string.Empty);
+                        factory.Repository.Save(records, null, string.Empty);
                     }
-                    factory.Dao.Commit();
+                    factory.Repository.SubmitChange();
                     id = model.Id;
                 }
                 else
@@ -91,19 +84,19 @@ namespace MELVABEX.Controllers
                     record.Name = model.Name;
                     record.Content = model.Content;
                     record.CoustomId = model.CoustomId;
-                    record.CreateId = curr.User.Id;
-                    record.CreateName = curr.User.Name;
+                    record.CreateId = curr.Current.Id;
+                    record.CreateName = curr.Current.FullName;
                     record.CreateDate = DateTime.Now;
-                    record.UpdateId = curr.User.Id;
+                    record.UpdateId = curr.Current.Id;
                     record.UpdateDate = DateTime.Now;
-                    record.UpdateName = curr.User.Name;
+                    record.UpdateName = curr.Current.FullName;
                     record.RecordName = model.RecordName;
-                    factory.Dao.Save(record, null, string.Empty);
-                    factory.Dao.Commit();
+                    factory.Repository.Save(record, null, string.Empty);
+                    factory.Repository.SubmitChange();
                     id = record.Id;
                 }
             }
-            return this.ToJson(true, id.ToString(), Messages.SuccessToQuery);
+            return this.ToJson(true, id.ToString(), "查询成功");
         }
     }
 }

@@ -9,11 +9,7 @@ using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.Core.Collections;
-using Brivenex.QDF.Core.CriteriaTagCollection;
-using Brivenex.QDF.Core.Enumeration;
-using Brivenex.QDF.Core.Extensions;
 using Brivenex.QDF.LinqToHqlProvider;
-using MELVABEX.Models.Enum;
 using System.IO;
 
 namespace MELVABEX.Controllers
@@ -85,8 +81,8 @@ namespace MELVABEX.Controllers
                 return ToJson(false, "已经删除", "");
             }
             else {
-                factory.Delete(record, null, "");
-                factory.Flush();
+                factory.Repository.Delete(record);
+                factory.Repository.SubmitChange();
             }
             return ToJson(true);
         }
@@ -105,8 +101,8 @@ namespace MELVABEX.Controllers
         [ValidateInput(false)]
         public ActionResult CustomerRecordAdd(ICBCRMQueryFactory factory, CustomerRecord model, MemberShip memberShip)
         {
-            factory.Save(model, null, "");
-            factory.Flush();
+            factory.Repository.Save(model, null, "");
+            factory.Repository.SubmitChange();
             var id = model.Id;
 
             return ToJson(true);
@@ -124,8 +120,8 @@ namespace MELVABEX.Controllers
         public ActionResult CustomerRecordTagAdd(ICBCRMQueryFactory factory, CustomerRecord model, MemberShip memberShip)
         {
             var Name = "";
-            factory.Save(model, null, "");
-            factory.Flush();
+            factory.Repository.Save(model, null, "");
+            factory.Repository.SubmitChange();
             var sid = model.Id;
             Name = sid.ToString();
             return ToJson(true, Name);
@@ -161,7 +157,7 @@ namespace MELVABEX.Controllers
 
                 oldCustomerRecord.RecordContent = model.RecordContent;
 
-                oldCustomerRecord.UpdateId = memberShip.Employee.Id;
+                oldCustomerRecord.UpdateId = memberShip.Current.Id;
 
                 oldCustomerRecord.UpdateDate = DateTime.Now;
 
@@ -171,8 +167,8 @@ namespace MELVABEX.Controllers
 
                 oldCustomerRecord.RecordName = model.RecordName;
 
-                factory.Save(oldCustomerRecord, null, "");
-                factory.Flush();
+                factory.Repository.Save(oldCustomerRecord, null, "");
+                factory.Repository.SubmitChange();
             }
 
             return ToJson(true);

@@ -75,7 +75,7 @@ namespace MELVABEX.Controllers
             {
                 case 1:
                 case 2:
-                    interval = ChartTimeInterval.MonthInterval;
+                    interval = ChartTimeInterval.m;
                     category_sql =
          @"SELECT anyElement(bb.title) category,[{0:yyyy-MM-dd}] dt 
     FROM ips_membergrade bb 
@@ -150,7 +150,7 @@ namespace MELVABEX.Controllers
                     break;
                 case 3:
                 case 4:
-                    interval = dateType == 3 ? ChartTimeInterval.YearInterval : ChartTimeInterval.MultiYearInterval;
+                    interval = dateType == 3 ? ChartTimeInterval.y : ChartTimeInterval.y;
 
                     data_sql =
            @"SELECT bb.realtitle dataseriesname,d.category ,sum(d.price) sumPrice
@@ -213,7 +213,7 @@ ORDER BY toYear(f.createDate) DESC  ";
 
                     break;
                 case 5:
-                    interval = ChartTimeInterval.SeasonInterval;
+                    interval = ChartTimeInterval.q;
                     category_sql =
           @"SELECT b.title category,toDayOfYear(now()) dt
     FROM ips_membergrade bb 
@@ -313,7 +313,7 @@ ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.c
             // Permission 310 is checked first. The per-customer check below can only run once the
             // customer row is loaded.
             if (!memberShip.HasAuthorize(310, 0, AuthCheckBehavior.Return)) { return ToJson(false, "错误：你没有访问权限"); }
-            long mid = memberShip.Id;
+            long mid = memberShip.Current.Id;
             // 查询客户
             Customer customer = factory.Create<Customer>().Where(p => p.Id == customerId).FirstOrDefault();
             MemberGrade memberGrade = null;
@@ -343,6 +343,13 @@ ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.c
             // row. gid still carries the stored id in the second case.
             var data = new { id = customer.Id, name = customer.Name, gid = customer.MemberGrade, gname = memberGrade == null ? "" : memberGrade.Title };
             return ToJson(true, "", "", data);
+        }
+
+        /// <summary>Whether the signed-in user is the customer's owner.</summary>
+        protected bool OwnerCustomer(Customer customer)
+        {
+            var curr = MELVABEXSessionManager.Identity();
+            return curr != null && curr.Current != null && customer.Owner == curr.Current.Id;
         }
 
         /// <summary>

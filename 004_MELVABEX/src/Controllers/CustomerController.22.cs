@@ -10,7 +10,6 @@ using NHibernate.SqlCommand;
 using NHibernate.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Spring.Data;
 using System.Linq.Expressions;
 using MELVABEX.Utils;
 
@@ -24,11 +23,9 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="tel">电话</param>
         /// <param name="cid">没有ID为0</param>
-        [HttpCacheAttributeNoCache]
         [ValidateInput(false)]
         [ValidateAntiForgeryToken]
-        [MemberShipAuthorizeAttribute(ErrorMsg = "登录过期", NotCallBack = false)]
-        public ActionResult CheckCustomerTel([MELVABEXQueryFilter] ICBCRMQueryFactory factory, MemberShip memberShip, string tel, long cid = 0)
+        public ActionResult CheckCustomerTel(ICBCRMQueryFactory factory, MemberShip memberShip, string tel, long cid = 0)
         {
 
             List<object> result = new List<object>();
@@ -49,9 +46,7 @@ namespace MELVABEX.Controllers
         /// <param name="id">ID为联系人ID</param>
         [ValidateInput(false)]
         [ValidateAntiForgeryToken]
-        [HttpCacheAttributeNoCache]
-        [MemberShipAuthorizeAttribute(ErrorMsg = Message.ErrorSessionNotFound, NotCallBack = false)]
-        public ActionResult CheckContactsTel([MELVABEXQueryFilter] ICBCRMQueryFactory factory, MemberShip memberShip, string tel, long cid = 0, long id = 0)
+        public ActionResult CheckContactsTel(ICBCRMQueryFactory factory, MemberShip memberShip, string tel, long cid = 0, long id = 0)
         {
 
             List<object> result = new List<object>();

@@ -1,18 +1,11 @@
-using Brivenex.QDF.CollectionExt;
-using Brivenex.QDF.Core.Linq;
 using MELVABEX.Models;
-using MELVABEX.Models.AbnormalFilter;
-using MELVABEX.Models.CustomExtTask;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Entity.Enum;
 using MELVABEX.Utils;
-using Spring.Transaction.Interceptor;
 using System;
 using System.Collections.Concurrent;
 using System.Data;
 using System.Linq;
 using System.Text;
-using MELVABEX.Models.Entity.Tmp;
 
 namespace MELVABEX.Controllers
 {

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.Mvc;
-using MELVABEX.Models.Entity.Enums;
 using NPOI.Util;
 
 namespace MELVABEX.Controllers
@@ -54,7 +53,7 @@ namespace MELVABEX.Controllers
         }
 
         [HttpGet]
-        [SysLogFilter("查看客户工作台统计数据", LogLevel.Business)]
+        [SysLogFilter("查看客户工作台统计数据")]
         public ActionResult TopTables(ICBCRMQueryFactory factory, MemberShip memberShip, int top = 5)
         {
             // Seven statements are sent as one batch so a single round trip fills the whole

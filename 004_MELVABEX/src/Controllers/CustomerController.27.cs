@@ -18,6 +18,12 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class CustomerListParser
         {
+            public SettingCustomer settings;
+            public bool NOPAGE;
+            public MemberShip curr;
+            public List<User> users;
+            public List<DictionaryData> dicData;
+
             public void BeforeControllerParsedEntity(object sender, ParseEntityEventArgs args)
             {
                 if (args.PropName == "")

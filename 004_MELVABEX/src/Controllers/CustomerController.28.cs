@@ -1,8 +1,5 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModel.Customer;
-using MELVABEX.Service.Customer;
-using MELVABEX.Service.User;
 using MELVABEX.Utils;
 using Brivenex.QDF.Core;
 using Newtonsoft.Json;
@@ -11,15 +8,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
-using MELVABEX.Utils.Export;
 using System.IO;
-using MELVABEX.Utils.PermissionsManage;
-using MELVABEX.Utils.CommonLog;
-using MELVABEX.Utils.ExceptionHandle;
-using MELVABEX.Service.Work;
 using System.Text;
 using System.Web;
-using MELVABEX.Service.ContractProject;
 
 namespace MELVABEX.Controllers
 {

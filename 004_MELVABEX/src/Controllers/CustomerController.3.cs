@@ -1,9 +1,6 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Enum;
-using MELVABEX.Utils.Extension;
-using MELVABEX.Utils.Vo;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -45,7 +42,7 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region  联系人管理
-        [SysLogFilter("将联系人移至回收站", LogType.Information)]
+        [SysLogFilter("将联系人移至回收站")]
         [IgnoreValidateFilter]
         [HttpPost]
         public ActionResult ContactToRecycleBin(Contacts model, long? id, IList<long> ids, MemberShip curr)
@@ -66,7 +63,7 @@ namespace MELVABEX.Controllers
 
 
         [IgnoreTypeValidate("Customer")]
-        [SysLogFilter("新增联系人", LogType.Information)]
+        [SysLogFilter("新增联系人")]
         public ActionResult SetContact(ICBCRMQueryFactory factory, Contacts model, MemberShip curr)
         {
             //是否有授权联系人
@@ -113,7 +110,7 @@ namespace MELVABEX.Controllers
         }
 
 
-        [SysLogFilter("编辑联系人", LogType.Information)]
+        [SysLogFilter("编辑联系人")]
         public ActionResult UpdateContact(ICBCRMQueryFactory factory, Contacts model,long id, MemberShip curr)
         {
             //是否有授权联系人

@@ -4,24 +4,14 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 
-using Telerik.Web.Mvc;
-using Telerik.Web.Mvc.UI;
 using Brivenex.QDF.Core;
-using Brivenex.QDF.Core.Criterion;
-using Brivenex.QDF.Core.Nhibernate;
-using Brivenex.QDF.Core.Linq;
 
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
-using MELVABEX.Filters;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Common;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using MELVABEX.NhibernateExt.Linq.Imp;
-using MELVABEX.Web.Areas.Import.Model;
-using MELVABEX.Common.Const;
 
 namespace MELVABEX.Controllers
 {

@@ -1,12 +1,7 @@
-using MELVABEX.Models.Customization;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Model;
 using MELVABEX.Utility;
-using Brivenex.QDF.Common;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.IDAL;
-using LinqToHql.Common;
-using LinqToHql.EntityFramwork;
 using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.Linq;
@@ -15,7 +10,6 @@ using NPOI.HSSF.Util;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
-using Spring.Transaction.Interceptor;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -30,7 +24,7 @@ using System.Web.Mvc;
 
 namespace MELVABEX.Controllers
 {
-    public class CustomerController : BaseController
+    public partial class CustomerController : BaseController
     {
         public JsonResult GetUserList()
         {

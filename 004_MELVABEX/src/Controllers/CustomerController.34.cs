@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewEntity;
 using MELVABEX.Utility;
 using NPOI.SS.UserModel;
 

@@ -5,25 +5,17 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models;
-using MELVABEX.Models.Common;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Enums;
-using MELVABEX.Models.VM;
 using MELVABEX.Utils;
-using MELVABEX.Utils.ValidationCode;
 using MELVABEX.Utility;
-using Brivenex.QDF.IDAL.Hql;
 using NHibernate.Criterion;
 using Brivenex.QDF.LinqToHqlProvider;
-using Brivenex.QDF.IDAL.Criterion;
 using Brivenex.QDF.IDAL;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using System.Transactions;
-using MELVABEX.Models.Extension;
 using Newtonsoft.Json.Linq;
 using NPOI.SS.UserModel;
-using MELVABEX.Common.Const;
 using Newtonsoft.Json;
 
 

@@ -4,10 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Models.BLL;
 using MELVABEX.Models.Entity;
-using MELVABEX.Tools;
-using MELVABEX.Tools.IOTools;
 using MELVABEX.Utils;
 using MELVABEX.Models;
 using Newtonsoft.Json;
@@ -16,9 +13,6 @@ using Brivenex.QDF.IDAL;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Transactions;
-using MELVABEX.API;
-using MELVABEX.Services;
-using MELVABEX.Filter;
 
 namespace MELVABEX.Controllers
 {

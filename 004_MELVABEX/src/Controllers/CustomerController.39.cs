@@ -1,8 +1,6 @@
-using MELVABEX.DAL;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
-using MELVABEX.Utility.Exceptions;
 using MELVABEX.Validators;
 using FluentValidation.Results;
 using System;
@@ -17,7 +15,7 @@ namespace MELVABEX.Controllers
     /// <summary>
     /// 客户控制器
     /// </summary>
-    public class CustomerController : BaseController
+    public partial class CustomerController : BaseController
     {
         #region 客户
 

@@ -20,9 +20,9 @@ namespace MELVABEX.Controllers
             var list = factory.Create<DictionaryData>(false).Where(p => p.DictionaryId == 100010 || p.DictionaryId == 100009 || p.DictionaryId == 100008).ToList();
             var dicts = new
             {
-                Appellation = list.Where(p => (p.ParentId == null || p.ParentId == 0)).OrderBy(p => p.Sort).OrderByDescending(p => p.IsEnable).ToList(),
-                Interest = list.Where(p => (p.ParentId == null || p.ParentId == 0)).OrderBy(p => p.Sort).OrderByDescending(p => p.IsEnable).ToList(),
-                NotContacted = list.Where(p => (p.ParentId == null || p.ParentId == 0)).OrderBy(p => p.Sort).OrderByDescending(p => p.IsEnable).ToList()
+                Appellation = list.Where(p => (p.ParentId == null || p.ParentId == 0)).OrderBy(p => p.Sort).OrderByDescending(p => p.Enable).ToList(),
+                Interest = list.Where(p => (p.ParentId == null || p.ParentId == 0)).OrderBy(p => p.Sort).OrderByDescending(p => p.Enable).ToList(),
+                NotContacted = list.Where(p => (p.ParentId == null || p.ParentId == 0)).OrderBy(p => p.Sort).OrderByDescending(p => p.Enable).ToList()
             };
 
             var visable = false;

@@ -2,17 +2,9 @@ using System.Web.Mvc;
 using System.Web.Security;
 using AuthenticationFilterAttribute = MELVABEX.QueryServices.Filters.AuthenticationFilterAttribute;
 using MELVABEX.Utils;
-using MELVABEX.Models.ModelView;
-using MELVABEX.Controllers.Filters;
-using MELVABEX.Utils.Datas;
-using Stimulsoft.Report;
-using MELVABEX.Services;
 using MELVABEX.Models;
-using MELVABEX.Services.Interface;
-using MELVABEX.Business.QueryModels;
 using MELVABEX.Models.Entity;
 using Newtonsoft.Json;
-using MELVABEX.Utility.Util;
 using Newtonsoft.Json.Linq;
 
 namespace MELVABEX.Controllers

@@ -7,7 +7,6 @@ using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Brivenex.QDF.LinqToHqlProvider;
 using Spring.Context.Support;
-using MELVABEX.Utility.Exceptions;
 using System.Runtime.CompilerServices;
 
 namespace MELVABEX.Controllers

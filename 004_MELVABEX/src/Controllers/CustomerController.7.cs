@@ -1,10 +1,6 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Services;
-using MELVABEX.NhibernateExt;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Excel;
-using MELVABEX.Utils.Excel.Subscriber;
 using FluentValidation;
 using System;
 using System.Collections.Generic;
@@ -31,7 +27,7 @@ namespace MELVABEX.Controllers
         /// 客户桌面图表统计数据
         /// </summary>
         /// <returns></returns>
-        [SysLogFilter("查看客户桌面图表统计数据", SysLogFilter.LogType.SysLog)]
+        [SysLogFilter("查看客户桌面图表统计数据")]
         [HttpGet]
         public ActionResult TopCharts(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
@@ -164,7 +160,7 @@ namespace MELVABEX.Controllers
 
         #region 代理区域
 
-        [SysLogFilter("查看代理区域", SysLogFilter.LogType.SysLog)]
+        [SysLogFilter("查看代理区域")]
         [HttpGet]
         public ActionResult GetProxyArea(string name, ICBCRMQueryFactory factory)
         {

@@ -1,5 +1,4 @@
 using MELVABEX.Models.Entity;
-using MELVABEX.Service;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
 using Brivenex.QDF.Core;

@@ -7,12 +7,8 @@ using System.Web.Mvc;
 using Ionic.Zip;
 using NHibernate.Linq;
 using Brivenex.QDF.LinqToHqlProvider;
-using MELVABEX.Services;
 using MELVABEX.Utils;
-using MELVABEX.Models.Enum;
 using MELVABEX.Models.Entity;
-using MELVABEX.NhibernateExt;
-using MELVABEX.ViewModels;
 using MELVABEX.Utility;
 
 namespace MELVABEX.Controllers
@@ -20,10 +16,10 @@ namespace MELVABEX.Controllers
     /// <summary>
     /// Customer-area endpoints. Each action is logged through its SysLogFilter description.
     /// </summary>
-    public class CustomerController : BaseController
+    public partial class CustomerController : BaseController
     {
         // GET: /Customer/
-        [SysLogFilter("查看客户桌面", LogEvent.User_LoginOut_Log)]
+        [SysLogFilter("查看客户桌面")]
         public ActionResult Index()
         {
             return ToJson(true, string.Empty, "Operation failure");
@@ -32,7 +28,7 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 客户详细-记事-列表
         /// </summary>
-        [SysLogFilter("查看客户记事", LogEvent.User_LoginOut_Log)]
+        [SysLogFilter("查看客户记事")]
         public ActionResult RecordDetails(ICBCRMQueryFactory factory, long id, string cname)
         {
 
@@ -49,7 +45,7 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 客户详细-动态-列表
         /// </summary>
-        [SysLogFilter("查看客户动态", LogEvent.User_LoginOut_Log)]
+        [SysLogFilter("查看客户动态")]
         public ActionResult Dynamic(MemberShip curr, ICBCRMQueryFactory factory, int? page, int? limit)
         {
             return ToJson(false, string.Empty, "Operation failure");
@@ -59,7 +55,7 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 将客户转入到专管
         /// </summary>
-        [IgnoreValidateFilter, SysLogFilter("将客户放入专管", LogEvent.User_LoginOut_Log), HttpPost]
+        [IgnoreValidateFilter, SysLogFilter("将客户放入专管"), HttpPost]
         public ActionResult MoveToCenterExpert(Customer model, MemberShip curr, IList<long> ids, ICBCRMQueryFactory factory)
         {
             #region 判断是否有操作"移入专管"的权限

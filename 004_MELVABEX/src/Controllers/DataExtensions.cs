@@ -1,4 +1,3 @@
-using Spring.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -7,6 +7,7 @@ using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Brivenex.QDF.Core.Collections;
+using Brivenex.QDF.LinqToHqlProvider;
 using NHibernate;
 using Nh = NHibernate.Criterion;
 using NHibernate.Linq;
@@ -19,8 +20,8 @@ namespace MELVABEX.Controllers {
 		[SysLogFilter("获取应收应付详情")]
 		[AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
 		public ActionResult GetARAPList(ICBCRMQueryFactory factory, MemberShip curr, long? contractId, string accountingNo,int type,string category,string key,bool? isSettled,int pageIndex = 1, int pageSize = 20) {
-			var the_pagers= factory.Query<ARAP>(true, new DataAuthAdapterMetaData(7051003, DataAuthDomainTypes.SalesDept))
-				.Where(a => !a.InRecycleBin && a.Type==type);
+			var the_pagers= factory.Query<ARAP>(true, new DataAuthAdapterMetaData(7051003))
+				.Where(a => a.InRecycleBin == false && a.Type==type);
 			if (contractId != null)
 				the_pagers = the_pagers.Where(a => a.Contract.Id == contractId);
 			if (isSettled != null) the_pagers = the_pagers.Where(a => a.NotSettleMoney > 0);
@@ -37,9 +38,7 @@ namespace MELVABEX.Controllers {
 			var pagers = the_pagers
 				.OrderByDescending(a => a.AddTime)
 				.ToPagers(pageIndex, pageSize);
-			return ToJson(true, "", ActionMessage.Success,pagers ,ret => {
-				cyl (ret);
-			});
+			return ToJson(true, "", "200",pagers);
 		}
         /// <summary>
         /// ARAP删除
@@ -51,13 +50,25 @@ namespace MELVABEX.Controllers {
             if (ret) {
                 delARAP(factory, model);
             }
-            return ToJson(true, ret?"删除成功" : "删除失败" , ActionMessage.Success);
+            return ToJson(true, ret?"删除成功" : "删除失败" , "200");
         }
         private void delARAP(ICBCRMQueryFactory factory, ARAP model) {
-            RefreshContractManageARMoney(model, factory.CurrentSession());
+            RefreshContractManageARMoney(model, factory);
             model.InRecycleBin = true;
-            XCBase.Validator.ValidationErrorsException.ThrowIfErrors(factory, model);
-            factory.CurrentSession().Flush();
+            factory.Repository.Update(model);
+            factory.Repository.SubmitChange();
+        }
+        /// <summary>
+        /// Sets the contract's receivable money to what its other live receivables still leave unsettled.
+        /// </summary>
+        private void RefreshContractManageARMoney(ARAP model, ICBCRMQueryFactory factory) {
+            if (model.Contract == null) return;
+            var contract = factory.Create<Contract>().FirstOrDefault(c => c.Id == model.Contract.Id);
+            if (contract == null) return;
+            contract.ARMoney = factory.Create<ARAP>()
+                .Where(a => a.Contract.Id == contract.Id && a.InRecycleBin == false && a.Id != model.Id)
+                .ToList().Sum(a => a.NotSettleMoney);
+            factory.Repository.Update(contract);
         }
         /// <summary>
         /// 获取合同计划付款期次
@@ -68,7 +79,7 @@ namespace MELVABEX.Controllers {
             var pagers = factory.Query<PlanOfPay>()
                 .Where(a => a.Contract == contractId)
                 .OrderBy(a => a.Num).ToList();           
-            return ToJson(true, "", ActionMessage.Success, new { pagers });
+            return ToJson(true, "", "200", new { pagers });
         }
 
         /// <summary>
@@ -76,22 +87,22 @@ namespace MELVABEX.Controllers {
         /// </summary>
         public string GetARAPAutoCode(ICBCRMQueryFactory factory, MemberShip memberShip, string prdfix) {
             var db = factory.Query<AutoCode>().FirstOrDefault(a =>a.Category==prdfix);
-            var now = DateTime.Now.ToStringDate();
+            var now = DateTime.Now.ToString("yyyyMMdd");
             if (db == null) {
                 db = new AutoCode();
                 db.Category = prdfix;
-                db.MemberId = memberShip.Member.Id;
+                db.MemberId = memberShip.Current.Id;
                 db.Code = 2;
                 db.AddTime = DateTime.Now;
-                factory.ValidateAndPush(db);
+                factory.Repository.SaveOrUpdate(db);
                 db.Code--;
             } else {
                 db.Code++;
                 db.AddTime = DateTime.Now;
-                db.MemberId = memberShip.Member.Id;
-                factory.ValidateAndPush(db);
+                db.MemberId = memberShip.Current.Id;
+                factory.Repository.SaveOrUpdate(db);
             }
-            factory.CurrentSession().Flush();
+            factory.Repository.SubmitChange();
             var autoCode = db.Code.ToString("000");
             var ret = String.Concat(now, autoCode); 
             return ret;

@@ -8,29 +8,20 @@ using System.Security.Cryptography;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.UI.WebControls;
-using MELVABEX.Models.DTO;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Helper;
-using MELVABEX.Models.VModel;
 using MELVABEX.Utils;
 using Newtonsoft.Json.Linq;
 using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.SqlCommand;
 using NHibernate.Transform;
-using QDF.Strategy.Sys.Daos.Criterion;
-using QDF.Strategy.Sys.Daos.Projections;
-using QDF.Strategy.Sys.Datas;
-using QDF.Strategy.Sys.Datas.Entity;
-using MELVABEX.CustomException;
 using Brivenex.QDF.Core;
 using System.Transactions;
 using NPOI.SS.UserModel;
-using Spring.Transaction.Interceptor;
 
 namespace MELVABEX.Controllers
 {
-    public class FinancialAffairsController : BaseController
+    public partial class FinancialAffairsController : BaseController
     {
         #region 合同信息
         /// <summary>
@@ -38,7 +29,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        [Transaction]
         public JsonResult CreateContract(MELVABEX.Models.Entity.Contract model, MELVABEX.Utils.MemberShip memberShip)
         {
             memberShip.HasAuthorize(7020001);
@@ -151,7 +141,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        [Transaction]
         public JsonResult CreateReceiptsBill(MELVABEX.Models.Entity.ReceiptsBill model,
             MELVABEX.Utils.MemberShip memberShip)
         {
@@ -842,7 +831,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        [Transaction]
         public JsonResult SaveQuotation(MELVABEX.Models.Entity.Quotation model, MELVABEX.Utils.MemberShip memberShip)
         {
             memberShip.HasAuthorize(7010201);

@@ -1,8 +1,8 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Excel;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
@@ -10,6 +10,12 @@ namespace MELVABEX.Controllers
 {
     public partial class FinancialAffairsController : BaseController
     {
+        // The records whose numbers and names OnParseProp writes in place of the ids.
+        private List<MELVABEX.Models.Entity.Contract> contracts;
+        private List<MELVABEX.Models.Entity.Assets> assets;
+        private List<MELVABEX.Models.Entity.ReceiptsBill> receipt;
+        private List<MELVABEX.Models.Entity.DictionaryData> dicts;
+        private List<MELVABEX.Models.Entity.Bill> bills;
         #region 账目管理
         #region 账单管理
         /// <summary>

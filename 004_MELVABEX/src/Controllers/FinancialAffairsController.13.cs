@@ -3,26 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
 using MELVABEX.Utils;
-using MELVABEX.DbContexts;
 using Spring.Context;
 using Spring.Context.Support;
-using Brivenex.QDF.IDAL.Common;
 using NHibernate;
 using Newtonsoft.Json.Linq;
 using MELVABEX.Models;
-using MELVABEX.Authentication.Mode;
-using MELVABEX.Authentication.Handle;
-using Brivenex.QDF.Core.Page;
-using Brivenex.QDF.Core.Common;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.VModel;
-using MELVABEX.Validation;
 using System.Data;
 using System.Linq.Expressions;
-using MELVABEX.Enum;
 using System.Web;
 using NPOI.HSSF.UserModel;
-using MELVABEX.Models.Emuns.Customer;
 
 namespace MELVABEX.Controllers
 {
@@ -96,7 +86,7 @@ namespace MELVABEX.Controllers
                         if (contract != null)
                         {
                             str = contract.CustomerType;
-                            name = contract.Name;
+                            name = contract.ContractName;
                         }
                     }
 
@@ -148,7 +138,7 @@ namespace MELVABEX.Controllers
                         DictionaryData datas = dicts.Where(con => con.Id == id).FirstOrDefault();
                         if (datas != null)
                         {
-                            str = datas.Name;
+                            str = datas.Data;
                         }
                     }
 
@@ -163,7 +153,7 @@ namespace MELVABEX.Controllers
                         DictionaryData datas = dicts.Where(con => con.Id == id).FirstOrDefault();
                         if (datas != null)
                         {
-                            str = datas.Name;
+                            str = datas.Data;
                         }
                     }
 

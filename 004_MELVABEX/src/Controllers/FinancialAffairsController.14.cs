@@ -1,18 +1,11 @@
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using MELVABEX.Models.Model;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Entity.VO;
-using Brivenex.QDF.Core.Caching;
 using MELVABEX.Models;
 using MELVABEX.Utils;
-using MELVABEX.Filters;
-using MELVABEX.Models.Request;
 using Spring.Context.Support;
 using NPOI;
-using MELVABEX.ExceptionExt;
-using Brivenex.QDF.Core.Util;
 
 namespace MELVABEX.Controllers
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MELVABEX.Utils;
 using Newtonsoft.Json.Linq;
@@ -8,6 +9,12 @@ namespace MELVABEX.Controllers {
     public partial class FinancialAffairsController:BaseController {
         private sealed partial class BillDataParser
         {
+            // The records whose numbers and names BillJsonToData writes in place of the ids.
+            public List<Contract> contracts;
+            public List<Assets> assets;
+            public List<ReceiptsBill> receipt;
+            public List<DictionaryData> dicts;
+            public List<Bill> bills;
             /// <summary>
             /// Handles one property per call, matched by exact, case-sensitive name. Each matched
             /// branch writes readable values into args.JObject. JObject.Add throws if the key is

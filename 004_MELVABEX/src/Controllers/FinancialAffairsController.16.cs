@@ -1,9 +1,7 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.NhibernateExt;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
-using Brivenex.QDF.LinqToHqlGenerator;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;
@@ -14,7 +12,7 @@ using System.Web.Mvc;
 
 namespace MELVABEX.Controllers
 {
-    public class FinancialAffairsController : BaseController
+    public partial class FinancialAffairsController : BaseController
     {
         public ActionResult billInfo(long? customerId, DateTime startTime, DateTime endTime, string order)
         {

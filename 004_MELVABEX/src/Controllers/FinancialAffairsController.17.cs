@@ -1,10 +1,6 @@
-using MELVABEX.Models.IDao;
 using MELVABEX.Utils;
-using MELVABEX.Utils.ExcelHelper;
-using Brivenex.QDF.DAL;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Spring.Context.Attributes;
 using MELVABEX.Models.Entity;
 using System.Net.Http;
 using System;

@@ -1,20 +1,6 @@
-using MELVABEX.Controllers.Admin;
-using MELVABEX.Models.DTO;
 using MELVABEX.Models.Entity;
-using MELVABEX.Service;
-using MELVABEX.Service.Impl;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Attr;
-using MELVABEX.Utils.Common;
-using MELVABEX.Utils.Excel;
-using MELVABEX.Utils.File;
-using MELVABEX.Utils.Pager;
-using MELVABEX.Utils.QueryPager;
-using MELVABEX.Utils.Time;
-using MELVABEX.Web.Controllers.Base;
 using Brivenex.QDF.Core;
-using Brivenex.QDF.Core.Filter;
-using Brivenex.QDF.Core.Page;
 using Brivenex.QDF.LinqToHqlProvider;
 using Ionic.Zip;
 using Newtonsoft.Json;
@@ -35,10 +21,6 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 using System.Management;
-using MELVABEX.Utility.Core.BOBuilder;
-using MELVABEX.Utility.Core.EnumHandler;
-using MELVABEX.Utility.Core;
-using MELVABEX.Utility.ContainerManager;
 
 namespace MELVABEX.Controllers
 {

@@ -8,19 +8,15 @@ using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
-using Brivenex.QDF.Core.DAL;
 
 namespace MELVABEX.Controllers
 {
-    public class FinancialAffairsController : BaseController
+    public partial class FinancialAffairsController : BaseController
     {
         #region "[应收应付账管理] 方法"
 
         #region "[应收应付] 方法"
 
-        [CydeRen.Common.DescriptionAttribute(Description = "[应收应付账管理] 添加/更新/删除 应收应付")]
-        [AuthorityBind(AuthorityId = 7051131)]
-        [EditBySubFuncAuthority(Sfid = 7051, AuthorityId = 7051001)]
         public async Task<ActionResult> InsertOrUpdateOrDeleteARAP(Action act, string entityTypeName, string arapType)
         {
             switch (act)
@@ -120,9 +116,6 @@ namespace MELVABEX.Controllers
 
         #region "[合同应收] 方法"
 
-        [CydeRen.Common.DescriptionAttribute(Description = "[应收应付账管理] 添加/更新/删除 合同应收")]
-        [AuthorityBind(AuthorityId = 7051132)]
-        [EditBySubFuncAuthority(Sfid = 7051, AuthorityId = 7051002)]
         public async Task<ActionResult> InsertOrUpdateOrDeleteHTYS(Action act)
         {
             switch (act)
@@ -248,9 +241,6 @@ namespace MELVABEX.Controllers
 
         #region "[合同应付] 方法"
 
-        [CydeRen.Common.DescriptionAttribute(Description = "[应收应付账管理] 添加/更新/删除 合同应付")]
-        [AuthorityBind(AuthorityId = 7051133)]
-        [EditBySubFuncAuthority(Sfid = 7051, AuthorityId = 7051003)]
         public async Task<ActionResult> InsertOrUpdateOrDeleteHTYF(Action act)
         {
             switch (act)
@@ -377,9 +367,6 @@ namespace MELVABEX.Controllers
         #region "[取数确认] 方法"
 
         //添加/更新 取数确认
-        [CydeRen.Common.DescriptionAttribute(Description = "[应收应付账管理] 添加/更新/删除 取数确认")]
-        [AuthorityBind(AuthorityId = 7051134)]
-        [EditBySubFuncAuthority(Sfid = 7051, AuthorityId = 7051004)]
         public async Task<ActionResult> InsertOrUpdateOrDeleteQSQR(Action act)
         {
             switch (act)

@@ -3,9 +3,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models;
-using MELVABEX.Models.ViewModel;
 using MELVABEX.Utils;
-using MELVABEX.Model;
 using MELVABEX.Models.Entity;
 
 namespace MELVABEX.Controllers
@@ -24,7 +22,7 @@ namespace MELVABEX.Controllers
         public ActionResult ProjectList(ICBCRMQueryFactory factory, MemberShip memberShip,int? type,string keyword, int pageIndex = 1, int pageSize = 20)
         {
             #region 取出符合条件的数据
-            var query = factory.Query<Project>(true,new DataAuthAdapterMetaData((long)TableCode.CRM_FINANCIALAFFAIRS_PROJECT));
+            var query = factory.Query<Project>(true,new DataAuthAdapterMetaData(7040101L));
             query = query.Where(t => t.InRecycleBin == false);
             if (!string.IsNullOrEmpty(keyword))
             {
@@ -61,9 +59,9 @@ namespace MELVABEX.Controllers
             #endregion 数据排序
             var result = new
             {
-                ADD = memberShip.HasAuthorize((long)AccountAuthType.FA_PROJECT_ADD,0,AuthCheckBehavior.Return),
-                EDIT = memberShip.HasAuthorize((long)AccountAuthType.FA_PROJECT_EDIT,0,AuthCheckBehavior.Return),
-                DELETE = memberShip.HasAuthorize((long)AccountAuthType.FA_PROJECT_DELETE,0,AuthCheckBehavior.Return),
+                ADD = memberShip.HasAuthorize(7040102L,0,AuthCheckBehavior.Return),
+                EDIT = memberShip.HasAuthorize(7040103L,0,AuthCheckBehavior.Return),
+                DELETE = memberShip.HasAuthorize(7040104L,0,AuthCheckBehavior.Return),
                 rows = list
             };
 
@@ -99,9 +97,9 @@ namespace MELVABEX.Controllers
         [SysLogFilter("新增收支项目")]
         public ActionResult ProjectAdd(ICBCRMQueryFactory factory, MemberShip memberShip, Project model)
         {
-            if (!memberShip.HasAuthorize((long)AccountAuthType.FA_PROJECT_ADD, 0, AuthCheckBehavior.Return))
+            if (!memberShip.HasAuthorize(7040102L, 0, AuthCheckBehavior.Return))
             {
-                return ToJson(false, message: GlobalConfig.OperationNotAllowed);
+                return ToJson(false, message: MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg);
             }
             try
             {
@@ -119,6 +117,7 @@ namespace MELVABEX.Controllers
                 else
                 {
                     var count = factory.Create<Project>().FirstOrDefault(t => t.Id == model.Parent);
+                    model.SaveOrUpdate();
                     if (count != null)
                     {
                         model.Parents = count.Parents + "," + model.Id;
@@ -130,7 +129,7 @@ namespace MELVABEX.Controllers
             }
             catch (Exception e)
             {
-                return ToJson(false, message: e.FormatException());
+                return ToJson(false, message: e.Message);
             }
         }
 
@@ -143,19 +142,19 @@ namespace MELVABEX.Controllers
         [HttpPost]
         public ActionResult ProjectEdit(Project model, MemberShip memberShip, long id)
         {
-            if (!memberShip.HasAuthorize((long)AccountAuthType.FA_PROJECT_EDIT, 0, AuthCheckBehavior.Return))
+            if (!memberShip.HasAuthorize(7040103L, 0, AuthCheckBehavior.Return))
             {
-                return ToJson(false, message: GlobalConfig.OperationNotAllowed);
+                return ToJson(false, message: MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg);
             }
             try
             {
                 
                 model.SaveOrUpdate();
-                return ToJson(true, message: GlobalConfig.SaveDataSucceed);
+                return ToJson(true, message: "收支项目保存成功");
             }
             catch (Exception e)
             {
-                return ToJson(false, message: e.FormatException());
+                return ToJson(false, message: e.Message);
             }
         }
 

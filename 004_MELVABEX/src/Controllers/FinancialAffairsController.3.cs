@@ -3,10 +3,7 @@
 using System;
 using System.Linq;
 using System.Web.Mvc;
-using MELVABEX.Common;
-using MELVABEX.HqlDal;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModel;
 using MELVABEX.Utils;
 using Newtonsoft.Json;
 using Brivenex.QDF.Core.Collections;
@@ -96,7 +93,7 @@ namespace MELVABEX.Controllers
             }
             catch (Exception e)
             {
-                return ToJson(false, Localization.GetExceptionMessageString(e), "");
+                return ToJson(false, e.Message, "");
             }
         }
 
@@ -118,7 +115,7 @@ namespace MELVABEX.Controllers
             }
             catch (Exception e)
             {
-                return ToJson(false, Localization.GetExceptionMessageString(e), "");
+                return ToJson(false, e.Message, "");
             }
         }
 
@@ -200,17 +197,32 @@ namespace MELVABEX.Controllers
         {
             try
             {
-                model.currUserId = memberShip.Id;
+                model.currUserId = memberShip.Current.Id;
                 model.SaveOrUpdate();
 
                 return ToJson(true, "收支记账新增成功", "");
             }
             catch (Exception e)
             {
-                return ToJson(false, Localization.GetExceptionMessageString(e), "");
+                return ToJson(false, e.Message, "");
             }
         }
 
         #endregion
+
+        /// <summary>Records what was done to the asset account in the operation log.</summary>
+        private void SaveLogs(ICBCRMQueryFactory factory, Assets entity, string description)
+        {
+            var user = factory.MemberShip != null ? factory.MemberShip.Current : null;
+            factory.NRepository.Save(new Logs
+            {
+                Id = Convert.ToInt64(new NumericSequentialIdentityGenerator().Next),
+                LogDate = DateTime.Now,
+                IP = Request != null ? Request.UserHostAddress : null,
+                ActionDescription = description + ":" + entity.AccountName,
+                UserId = user != null ? user.Id : 0,
+                UserName = user != null ? user.UserName : null
+            });
+        }
     }
 }

@@ -5,7 +5,6 @@ using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using NHibernate.Criterion;
 using MELVABEX.Utils;
-using MELVABEX.ViewModels;
 
 namespace MELVABEX.Controllers
 {
@@ -15,13 +14,13 @@ namespace MELVABEX.Controllers
         #region 账目管理
 
         
-        [SysLogFilter("编辑收支记账", LoggerModulesEnum.AccountBook)]
+        [SysLogFilter("编辑收支记账")]
         [HttpPost]
         public ActionResult AccountEdit(ICBCRMQueryFactory factory, AccountBook model,long id, MemberShip memberShip)
         {
             try
             {
-                model.currUserId = memberShip.Id;
+                model.currUserId = memberShip.Current.Id;
                 
                 if (id > 0)
                 {
@@ -43,14 +42,14 @@ namespace MELVABEX.Controllers
         }
 
 
-        [SysLogFilter("查看收支记账详情", LoggerModulesEnum.AccountBook)]
+        [SysLogFilter("查看收支记账详情")]
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         public ActionResult AccountDetail(ICBCRMQueryFactory factory, AccountBook model,long id)
         {
             String[] con;
             if (model.IsTransfer == 1)
             {
-                con = model.Color.Split(',');
+                con = model.Remark.Split(',');
                 if (con != null && con.Length > 1)
                 {
                     long aid = long.Parse(con[1]);
@@ -65,22 +64,22 @@ namespace MELVABEX.Controllers
 
             model.BefoceAmount = model.Amount;
 
-            model.contracts = factory.Create<Contract>().Where(c => c.Id == model.Contract).ToList();
+            model.contracts.AddRange(factory.Create<Contract>().Where(c => c.Id == model.Contract).ToList());
 
-            model.assets = factory.Create<Assets>().Where(c => c.Id == model.AccountId).ToList();
+            model.assets.AddRange(factory.Create<Assets>().Where(c => c.Id == model.AccountId).ToList());
 
-            model.receipt = factory.Create<ReceiptsBill>().Where(c => c.Id == model.ReceiptBill).ToList();
+            model.receipt.AddRange(factory.Create<ReceiptsBill>().Where(c => c.Id == model.ReceiptBill).ToList());
 
-            model.bills = factory.Create<Bill>().Where(c => c.Id == model.Bill).ToList();
+            model.bills.AddRange(factory.Create<Bill>().Where(c => c.Id == model.Bill).ToList());
 
-            model.dicts = factory.Create<DictionaryData>().Where(c => c.DictionaryId == 100110L || c.DictionaryId == 100057L).ToList();
+            model.dicts.AddRange(factory.Create<DictionaryData>().Where(c => c.DictionaryId == 100110L || c.DictionaryId == 100057L).ToList());
                      
             return ToJson(true, "", "", model, (u)=>
             {
             });
         }
 
-        [SysLogFilter("删除收支记账", LoggerModulesEnum.AccountBook)]
+        [SysLogFilter("删除收支记账")]
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         public ActionResult AccountDel(ICBCRMQueryFactory factory, AccountBook model, long id)
         {            
@@ -92,21 +91,21 @@ namespace MELVABEX.Controllers
         private void delAccountBook(ICBCRMQueryFactory factory, AccountBook model)
         {
             Business.AccountBook.RollBack(factory, model);
-            model.IsDeleted = true;
-            factory.Dao.Update(model);
-            factory.Dao.Flush();
+            model.InRecycleBin = true;
+            factory.Repository.Update(model);
+            factory.Repository.SubmitChange();
 
             String[] con;
-            if (model.IsTransfer == 1 && !string.IsNullOrEmpty(model.Color))
+            if (model.IsTransfer == 1 && !string.IsNullOrEmpty(model.Remark))
             {
-                con = model.Color.Split(',');
+                con = model.Remark.Split(',');
                 long outId = con.Length > 1 ? long.Parse(con[1]) : 0L;
                 var outObj = factory.Query<AccountBook>().Where(c => c.Id == outId).FirstOrDefault();
                 if (outObj != null)
                 {
-                    outObj.IsDeleted = true;
-                    factory.Dao.Update(outObj);
-                    factory.Dao.Flush();
+                    outObj.InRecycleBin = true;
+                    factory.Repository.Update(outObj);
+                    factory.Repository.SubmitChange();
                 }
             }
         }

@@ -1,9 +1,6 @@
-using MELVABEX.BLL;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.NhibernateExt;
 using MELVABEX.Utils;
-using MELVABEX.Utils.ClassExtension;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.Core.Collections;
 using Brivenex.QDF.LinqToHqlProvider;
@@ -37,7 +34,7 @@ namespace MELVABEX.Controllers
 
             if (customerId.HasValue)
             {
-                query = query.Where(m => m.Customer.Value == customerId.Value);
+                query = query.Where(m => m.Customer.Id == customerId.Value);
             }
 
             var data = query.ToPagers(pageIndex, pageSize);
@@ -46,10 +43,10 @@ namespace MELVABEX.Controllers
             {
                 //查询合同对应的回款计划信息
                 var query2 = factory.Create<PlanOfPay>();
-                item.PlanOfPayList = query2.Where(m => m.Contract == item.Id).ToList();
+                item.PlanOfPayList.AddRange(query2.Where(m => m.Contract == item.Id).ToList());
             }
 
-            return ToJson(true, "", DictionaryStatus.SectionNames.Success, data, (result) =>
+            return ToJson(true, "", "200", data, (result) =>
             {
             });
         }
@@ -79,7 +76,7 @@ namespace MELVABEX.Controllers
 
             var data = query.OrderByDescending(m => m.AddTime).ToPagers(pageIndex, pageSize);
 
-            return ToJson(true, "", DictionaryStatus.SectionNames.Success, data, (result) =>
+            return ToJson(true, "", "200", data, (result) =>
             {
             });
         }
@@ -105,7 +102,7 @@ namespace MELVABEX.Controllers
 
             var data = query.OrderByDescending(m => m.AddTime).ToPagers(pageIndex, pageSize);
 
-            return ToJson(true, "", DictionaryStatus.SectionNames.Success, data, (result) =>
+            return ToJson(true, "", "200", data, (result) =>
             {
             });
         }
@@ -126,7 +123,7 @@ namespace MELVABEX.Controllers
             var query = factory.Create<DictionaryData>();
             var dictionaryOpenData = query.Where(m => m.DictionaryId == 100057).OrderBy(n => n.Sort);
 
-            return ToJson(true, "", DictionaryStatus.SectionNames.Success, dictionaryOpenData);
+            return ToJson(true, "", "200", dictionaryOpenData);
         }
 
         #endregion 开户字典

@@ -6,7 +6,6 @@ using MELVABEX.Models.Entity;
 using System.Web.Routing;
 using MELVABEX.Models;
 using MELVABEX.Utils;
-using MELVABEX.Models.Response;
 using System.IO;
 using Ionic.Zip;
 using System.Data;
@@ -21,7 +20,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
 
         [HttpPost]
-        [SysLogFilter("新增转账", LogAction.Operation)]
+        [SysLogFilter("新增转账")]
         public ActionResult TransferAdd(ICBCRMQueryFactory factory, AccountBook modelIn)
         {
             int no = 1;
@@ -49,36 +48,36 @@ namespace MELVABEX.Controllers
             modelOut.TargetAccountName = modelIn.AccountName;
             modelOut.AddTime = modelIn.AddTime;
             modelOut.ReceiptDate = modelIn.AddTime;
-            factory.Insert(modelOut, null, "");
+            factory.Repository.Save(modelOut, null, "");
 
             Assets inAccount = factory.Create<Assets>().Where(m => m.Id == modelOut.AccountId).FirstOrDefault();
             if (inAccount != null)
             {
                 inAccount.Balance += modelOut.Amount;
-                factory.Update(inAccount);
+                factory.Repository.Update(inAccount);
             }
-            factory.Flush();
+            factory.Repository.SubmitChange();
 
             modelIn.Summary = "转账转出";
             modelIn.No = no + 1;
             modelIn.IsTransfer = 1;
             modelIn.ProjectId = 0;
             modelIn.Status = null;
-            factory.Insert(modelIn, null, "");
+            factory.Repository.Save(modelIn, null, "");
 
             var outAccount = factory.Create<Assets>().Where(m => m.Id == modelIn.AccountId).FirstOrDefault();
             if (outAccount != null)
             {
                 outAccount.Balance -= modelIn.Amount;
-                factory.Update(outAccount);
+                factory.Repository.Update(outAccount);
             }
-            factory.Flush();
+            factory.Repository.SubmitChange();
 
             modelOut.Remark = string.Format("{0},{1}", modelOut.Id, modelIn.Id);
-            factory.Update(modelOut);
+            factory.Repository.Update(modelOut);
             modelIn.Remark = string.Format("{0},{1}", modelIn.Id, modelOut.Id);
-            factory.Update(modelIn);
-            factory.Flush();
+            factory.Repository.Update(modelIn);
+            factory.Repository.SubmitChange();
             return ToJson(true, "转账成功", "操作成功");
         }
         /// <summary>
@@ -86,7 +85,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        [SysLogFilter("编辑转账", LogAction.Operation)]
+        [SysLogFilter("编辑转账")]
         public ActionResult TransferEdit(ICBCRMQueryFactory factory, AccountBook modelIn)
         {
             decimal? amount = null;
@@ -114,25 +113,25 @@ namespace MELVABEX.Controllers
                 modelOut.TargetAccountId = modelIn.AccountId;
             }
 
-            factory.Update(modelIn);
+            factory.Repository.Update(modelIn);
 
             var outoldAccount = factory.Create<Assets>().Where(m => m.Id == modelIn.AccountId).FirstOrDefault();
             if (outoldAccount != null)
             {
                 outoldAccount.Balance -= amount;
-                factory.Update(outoldAccount);
+                factory.Repository.Update(outoldAccount);
             }
-            factory.Flush();
+            factory.Repository.SubmitChange();
 
-            factory.Update(modelOut);
+            factory.Repository.Update(modelOut);
 
             var inoldAccount = factory.Create<Assets>().Where(m => m.Id == modelOut.AccountId).FirstOrDefault();
             if (inoldAccount != null)
             {
                 inoldAccount.Balance += amount;
-                factory.Update(inoldAccount);
+                factory.Repository.Update(inoldAccount);
             }
-            factory.Flush();
+            factory.Repository.SubmitChange();
 
             return ToJson(true, "转账成功", "操作成功");
         }

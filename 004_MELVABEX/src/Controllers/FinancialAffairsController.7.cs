@@ -8,21 +8,16 @@ using System.Web.Security;
 using System.Data;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.IDAL;
-using Brivenex.QDF.QDFExceptions;
 using NHibernate;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
 using System.IO;
-using MELVABEX.Models.ViewModel;
 using MELVABEX.Models.Entity;
 using MELVABEX.Models;
 using Newtonsoft.Json;
 using MELVABEX.Utils;
 using FluentValidation.Results;
-using MELVABEX.Models.Entity.Attrs;
-using MELVABEX.Models.ViewModel.Attrs;
-using Brivenex.QDF.Core.Extend;
 
 namespace MELVABEX.Controllers
 {
@@ -92,13 +87,13 @@ namespace MELVABEX.Controllers
                     // entity already holds.
                     if (list.Count > 0)
                     {
-                        model.ReceiptsDetail = list;
+                        model.ReceiptsDetail.AddRange(list);
                     }
                 }
             }
             // The first argument reports only authorization, so an authorized call for a missing
             // bill still returns true with null data.
-            return ToJson(isAuth, "", "", model, new Action<SysActionResult>(AOP.OnActionExecuted));
+            return ToJson(isAuth, "", "", model, null);
         }
 
         #endregion

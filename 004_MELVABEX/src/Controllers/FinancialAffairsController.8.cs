@@ -1,6 +1,5 @@
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using Brivenex.QDF.Core.Extensions;
 using Brivenex.QDF.LinqToHqlProvider;
 using System;
 using System.Collections.Generic;
@@ -28,7 +27,7 @@ namespace MELVABEX.Controllers
         {
             var query = factory.Create<ReceiptsBill>(true).Where(r => r.OrderId == id&&r.InRecycleBin==false);   
             var model1 = query.ToList();       
-            return ToJson(true, "", "success", model1, ConfigReceiptsBillResult);
+            return ToJson(true, "", "success", model1);
         }
 
         #endregion
@@ -60,13 +59,13 @@ namespace MELVABEX.Controllers
             }
             var detailquery = factory.Create<AccountBook>(false);
             List<AccountBook> details = (from d in detailquery
-                                         where d.ReceiptBill == model.Id && !d.InRecycleBin
+                                         where d.ReceiptBill == model.Id && d.InRecycleBin == false
                                          select d).ToList();
             if(details.Count <= 0)
             {
                 return ToJson(success, "", "success", model);//查看是否有详情
             }
-            model.ReceiptsDetail = details;
+            model.ReceiptsDetail.AddRange(details);
             return ToJson(success, "", "success", model);
         }
 
@@ -82,7 +81,7 @@ namespace MELVABEX.Controllers
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         public ActionResult GetReceiptsAutoCode(ICBCRMQueryFactory factory, string prdfix)
         {
-            string strDate = CalculationHelper.GetFormatDate(DateTime.Now, "YYMM");
+            string strDate = DateTime.Now.ToString("yyMM");
             var query = factory.Create<ReceiptsBill>(false);
             int maxCode = query.Count(r => r.No.Contains(strDate));
             string No = prdfix + strDate + (maxCode + 1).ToString().PadLeft(4, '0');
@@ -104,7 +103,7 @@ namespace MELVABEX.Controllers
             bool success = memberShip.HasAuthorize(7020002, 0, AuthCheckBehavior.Return);      
             if(success)
             {
-                model.ReceiptsDetail = ReceiptsDetailList;
+                model.ReceiptsDetail.AddRange(ReceiptsDetailList ?? new List<AccountBook>());
                 model.ReceiptsDetailDel = ReceiptsDetailDelList;
                 model.WriteOff = writeOffList;
                 model.Save(null);
@@ -128,7 +127,7 @@ namespace MELVABEX.Controllers
             bool success = memberShip.HasAuthorize(7020003, 0, AuthCheckBehavior.Return);
             if (success)
             {
-                model.ReceiptsDetail = ReceiptsDetailList;
+                model.ReceiptsDetail.AddRange(ReceiptsDetailList ?? new List<AccountBook>());
                 model.ReceiptsDetailDel = ReceiptsDetailDelList;
                 model.WriteOff = writeOffList;   //收付款核销记录
                 model.WriteOffIdsDel = delWOIdList;
@@ -203,9 +202,7 @@ namespace MELVABEX.Controllers
             var query = factory.Create<Currency>(false);
             var list = query.OrderByDescending(c => c.Sort).ToPagers(pageIndex, pageSize); ;
 
-            return ToJson(true, "", "success", list, r => {
-                r.memberShip = memberShip;
-            });
+            return ToJson(true, "", "success", list);
         }
 
         #endregion

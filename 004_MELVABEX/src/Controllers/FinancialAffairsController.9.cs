@@ -1,4 +1,3 @@
-using MELVABEX.BLL;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
@@ -6,14 +5,7 @@ using System.Data;
 using System.Web.Mvc;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using Brivenex.QDF.Core.CriteriaProvider;
-using Brivenex.QDF.Core.CriteriaProvider.Queryable;
-using Brivenex.QDF.Core.Domains;
-using Brivenex.QDF.IDAL.IDal;
 using MELVABEX.Utils;
-using Brivenex.QDF.Core.CriteriaProvider.Queryable.Internal;
-using MELVABEX.Utils.Mvc;
-using Brivenex.QDF.Core.CriteriaProvider.Command;
 
 namespace MELVABEX.Controllers
 {
@@ -29,7 +21,7 @@ namespace MELVABEX.Controllers
         /// <param name="model">币种实体</param>
         /// <returns>JSON</returns>
         [HttpPost]
-        [SysLogFilter("新增币种汇率", SysLogType.Add)]
+        [SysLogFilter("新增币种汇率")]
         public ActionResult CurrencyAdd(Currency model)
         {
             try
@@ -49,7 +41,7 @@ namespace MELVABEX.Controllers
         /// <param name="model">币种实体</param>
         /// <returns>JSON</returns>
         [HttpPost]
-        [SysLogFilter("编辑币种汇率", SysLogType.Update)]
+        [SysLogFilter("编辑币种汇率")]
         public ActionResult CurrencyEdit(Currency model, long id)
         {
             try
@@ -69,7 +61,7 @@ namespace MELVABEX.Controllers
         /// <param name="id">币种ID</param>
         /// <returns>JSON</returns>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("删除币种汇率", SysLogType.Delete)]
+        [SysLogFilter("删除币种汇率")]
         public ActionResult CurrencyDel(Currency model, long id)
         {                      
             model.DomainService.Delete();
@@ -86,8 +78,8 @@ namespace MELVABEX.Controllers
         /// <param name="model">票据凭证实体</param>
         /// <returns>JSON</returns>
         [HttpPost]
-        [SysLogFilter("新增票据凭证", SysLogType.Add)]
-        public ActionResult BillAdd(ICBCRMQueryFactory factory, Bill model, [IoCParameter]MemberShip curr)
+        [SysLogFilter("新增票据凭证")]
+        public ActionResult BillAdd(ICBCRMQueryFactory factory, Bill model, MemberShip curr)
         {
             //===权限验证===
             bool hasUserAuth = curr.HasAuthorize((long)DataAuthority.User, 0, AuthCheckBehavior.Return);
@@ -108,8 +100,8 @@ namespace MELVABEX.Controllers
         /// <param name="model">票据凭证实体</param>
         /// <returns>JSON</returns>
         [HttpPost]
-        [SysLogFilter("编辑票据凭证", SysLogType.Update)]
-        public ActionResult BillUpdate(ICBCRMQueryFactory factory, Bill model, [IoCParameter]MemberShip curr, long id)
+        [SysLogFilter("编辑票据凭证")]
+        public ActionResult BillUpdate(ICBCRMQueryFactory factory, Bill model, MemberShip curr, long id)
         {
             //无法验证用户只能本人修改
             bool hasUserAuth = curr.HasAuthorize((long)DataAuthority.User, 0, AuthCheckBehavior.Return);
@@ -131,8 +123,8 @@ namespace MELVABEX.Controllers
         /// <returns>JSON</returns>
         [IgnoreValidateFilter]
         [HttpPost]
-        [SysLogFilter("删除票据凭证", SysLogType.Delete)]
-        public ActionResult BillDel(Bill model, [IoCParameter]MemberShip curr, long id)
+        [SysLogFilter("删除票据凭证")]
+        public ActionResult BillDel(Bill model, MemberShip curr, long id)
         {
             //无法验证用户只能本人删除
             bool hasUserAuth = curr.HasAuthorize((long)DataAuthority.User, 0, AuthCheckBehavior.Return);
@@ -153,7 +145,7 @@ namespace MELVABEX.Controllers
         /// <param name="id">票据凭证ID</param>
         /// <returns>JSON</returns>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("查看票据凭证详情", SysLogType.Detail)]
+        [SysLogFilter("查看票据凭证详情")]
         public ActionResult BillDetail(ICBCRMQueryFactory factory, Bill model, long id)
         {
 
@@ -203,7 +195,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns>应付列表</returns>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("查看应付列表", SysLogType.Detail)]
+        [SysLogFilter("查看应付列表")]
         public ActionResult ARAPPay(ICBCRMQueryFactory factory, MemberShip curr,
             string datespan, DateTime? begindate, DateTime? enddate, long? id, int? type,
             int? settleStatus, string appointUser, string employees, string key, long? contractId, int pageIndex = 1, int pageSize = 20)
@@ -219,7 +211,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns>应收列表</returns>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("查看应收列表", SysLogType.Detail)]
+        [SysLogFilter("查看应收列表")]
         public ActionResult ARAPCollect(ICBCRMQueryFactory factory, MemberShip curr,
             string datespan, DateTime? begindate, DateTime? enddate, long? id, int? type,
             int? settleStatus, string appointUser, string employees, string key, long? contractId, int pageIndex = 1, int pageSize = 20)

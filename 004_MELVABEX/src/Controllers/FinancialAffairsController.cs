@@ -18,7 +18,7 @@ namespace MELVABEX.Controllers
         /// Accepts both GET and POST; the log filter records each view of the finance workbench.
         /// </summary>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("查看财务工作台", SysLogFilter.SYS_LOG_LEVEL.A)]
+        [SysLogFilter("查看财务工作台")]
         public ActionResult Index()
         {
             return ToJson(true, "", "");
@@ -49,7 +49,7 @@ namespace MELVABEX.Controllers
             #endregion
 
             /***当日账户消费统计***/
-            ds = factory.ExecuteDataSet("stsp_GetFinanceStatTypeOfMaxPay"); //商品类别统计
+            ds = factory.NRepository.Find("stsp_GetFinanceStatTypeOfMaxPay"); //商品类别统计
             // Starting from an empty object keeps the TypeList member non-null in the JSON when no
             // result set comes back.
             typecount = new object();
@@ -70,7 +70,7 @@ namespace MELVABEX.Controllers
             assetsList = factory.Query<Assets>(false, null)
                     .Where(p => p.InRecycleBin == false && (p.Hide == false || p.Hide == null)).ToList();
 
-            ds = factory.ExecuteDataSet("stsp_GetFinanceStatAccount"); //财务统计
+            ds = factory.NRepository.Find("stsp_GetFinanceStatAccount"); //财务统计
             accountcount = new object();
             if (ds != null && ds.Tables.Count > 0)
             {
@@ -92,28 +92,28 @@ namespace MELVABEX.Controllers
             time = DateTime.Now.ToString("yyyy/MM/dd");
             // Both overview lines are stamped with today's date, formatted as year/month/day,
             // taken once so the two labels always match.
-            setline = factory.ExecuteDataSet("stsp_GetFinanceStatAccountOfToweek");//查询最新资产
-            setline2 = factory.ExecuteDataSet("stsp_GetFinanceAssetsStatistics");//查询账面价值
+            setline = factory.NRepository.Find("stsp_GetFinanceStatAccountOfToweek");//查询最新资产
+            setline2 = factory.NRepository.Find("stsp_GetFinanceAssetsStatistics");//查询账面价值
             saleGrowUpList = new List<SaleGrowUpLine>();
 
             sline = new SaleGrowUpLine();
-            sline.name = "今日";
-            sline.line = time + "今日";
+            sline.seriesname = "今日";
+            sline.seriesname = time + "今日";
             // SetValues receives the still-unset data member plus the first result table; setline
             // is dereferenced without the null check the other result sets get.
             sline.data = CommonMethod.SetValues(sline.data, setline.Tables[0]);
             saleGrowUpList.Add(sline);
 
             sline2 = new SaleGrowUpLine();
-            sline2.name = "账面价值";
-            sline2.line = time + "账面价值";
+            sline2.seriesname = "账面价值";
+            sline2.seriesname = time + "账面价值";
             // The book-value line reads the first table of its own result set, built the same way
             // as the today line.
             sline2.data = CommonMethod.SetValues(sline2.data, setline2.Tables[0]);
             saleGrowUpList.Add(sline2);
 
             /***应收账款统计***/
-            setarap = factory.ExecuteDataSet("stsp_GetFinanceStatARAP", new[] { "1,'应付账款'" }); //查询应收账款统计
+            setarap = factory.NRepository.Find("stsp_GetFinanceStatARAP 1,'应付账款'"); //查询应收账款统计
             listar = new List<object>();
             if (setarap != null && setarap.Tables.Count > 0)
             {
@@ -127,7 +127,7 @@ namespace MELVABEX.Controllers
             }
 
             /***核销统计***/
-            setapw = factory.ExecuteDataSet("stsp_GetFinanceStatWriteOff", new[] { "1,'应付账款'" });
+            setapw = factory.NRepository.Find("stsp_GetFinanceStatWriteOff 1,'应付账款'");
             listap2 = new List<object>();
             if (setapw != null && setapw.Tables.Count > 0)
             {
@@ -138,7 +138,7 @@ namespace MELVABEX.Controllers
                 }
             }
 
-            // OnAccountingResult is passed to ToJson with the payload of the six sections.
+            // The payload holds the six sections.
             return ToJson(true, "", "", new
             {
                 TypeList = typecount,  //使用商品类别统计
@@ -147,7 +147,7 @@ namespace MELVABEX.Controllers
                 SaleGrowUp = saleGrowUpList, //账户概况
                 GetFinanceStatARAP = listar, //应收账款统计
                 GetFinanceStatWriteOff = listap2 //核销统计
-            }, OnAccountingResult);
+            });
         }
 
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]

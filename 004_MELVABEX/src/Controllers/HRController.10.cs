@@ -4,8 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Utils;
-using MELVABEX.Utility.Common;
-using MELVABEX.Models.Dao;
 
 namespace MELVABEX.Controllers
 {
@@ -16,25 +14,24 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        [MELVABEX.Utils.SysLogFilter("编辑员工档案",MELVABEX.Utils.OperationFilterType.POST), HttpPost]
+        [MELVABEX.Utils.SysLogFilter("编辑员工档案"), HttpPost]
         [ValidateInput(false)]
         public ActionResult ArchiveUpdate(ICBCRMQueryFactory factory, EmployeeArchive model, long id, MemberShip memberShip)
         {
             var result = memberShip.HasAuthorize(6050103, 0L, AuthCheckBehavior.Return);
             if (result)
             {
-                model.Normalize();
 
                 //获取全部家庭成员数据并删除
                 var FamilyDatalist = factory.Create<EmployeeFamily>()
                                             .Where(ef => ef.ArchiveId == id).ToList();
                 foreach (EmployeeFamily family in FamilyDatalist)
                 {
-                    factory.Delete(family, "", null);
+                    factory.Repository.Delete(family, "", null);
                 }
                 // Deletes are flushed before the re-inserts, so stored rows never mix with the
                 // replacements.
-                factory.Finish();
+                factory.Repository.SubmitChange();
 
                 // A null list leaves the record with no family members, because the stored ones
                 // are already deleted.
@@ -46,7 +43,7 @@ namespace MELVABEX.Controllers
                         // Incoming rows are forced onto the route id, whatever archive id the
                         // client posted.
                         family.ArchiveId = id;
-                        factory.Save(family, null, "");
+                        factory.Repository.Save(family, null, "");
                     }
                 }
 
@@ -55,9 +52,9 @@ namespace MELVABEX.Controllers
                                               .Where(k => k.EmployeeId == id).ToList();
                 foreach (EmployeeKinsfolk kinsfolk in KinsfolkDatalist)
                 {
-                    factory.Delete(kinsfolk, "", null);
+                    factory.Repository.Delete(kinsfolk, "", null);
                 }
-                factory.Finish();
+                factory.Repository.SubmitChange();
 
                 // A null list likewise leaves no emergency contacts.
                 if (model.EmployeeKinsfolk != null)
@@ -66,7 +63,7 @@ namespace MELVABEX.Controllers
                     foreach (EmployeeKinsfolk kinsfolk in model.EmployeeKinsfolk)
                     {
                         kinsfolk.EmployeeId = id;
-                        factory.Save(kinsfolk, null, "");
+                        factory.Repository.Save(kinsfolk, null, "");
                     }
                 }
 
@@ -78,7 +75,7 @@ namespace MELVABEX.Controllers
                     if (user != null)
                     {
                         user.IsReviewed = false;
-                        factory.Update(user, "", null);
+                        factory.Repository.Update(user, "", null);
                     }
                 }
 
@@ -94,7 +91,7 @@ namespace MELVABEX.Controllers
                         oldResume.EmployeeId = null;
                         oldResume.EmployeeName = "";
                         oldResume.IsArchived = false;
-                        factory.Update(oldResume, "", null);
+                        factory.Repository.Update(oldResume, "", null);
                     }
 
                     // Copied into a local so the query expression captures a plain value rather
@@ -109,11 +106,11 @@ namespace MELVABEX.Controllers
                         resume.IsArchived = true;
                         resume.EmployeeId = model.Id;
                         resume.EmployeeName = model.Name;
-                        factory.Update(resume, "", null);
+                        factory.Repository.Update(resume, "", null);
                     }
                 }
                 // One flush covers the re-inserts, the user update and the resume changes.
-                factory.Finish();
+                factory.Repository.SubmitChange();
             }
             // A failed permission check returns the failure message without touching any data.
             return ToJson(result, result ? "SuccessMessage" : "FailureMessage", "ResultTitle", null, null);

@@ -1,8 +1,4 @@
-using MELVABEX.Models.BO;
-using MELVABEX.Models.DTO;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.VO;
-using MELVABEX.NhibernateExt;
 using MELVABEX.Utils;
 using NHibernate.Criterion;
 using NPOI.HSSF.UserModel;
@@ -68,8 +64,7 @@ namespace MELVABEX.Controllers
             var flag = memberShip.HasAuthorize(6050104, 0, AuthCheckBehavior.Return);
             if (flag)
             {
-                DoDelete(model, true);
-                DoDelete(model);
+                factroy.NRepository.Update<EmployeeArchive>(a => new EmployeeArchive { InRecycleBin = true }, a => a.Id == id);
             }
 
             return ToJson(flag, flag ? "操作成功" : "无操作权限", "", null);

@@ -1,4 +1,3 @@
-using LinqToHqlProvider;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,22 +7,15 @@ using MELVABEX.Models;
 using MELVABEX.Utils;
 using Brivenex.QDF.IDAL;
 using MELVABEX.Models.Entity;
-using Brivenex.QDF.QueryProvider;
 using System.Data;
-using MELVABEX.Utils.PrintWord;
 using System.IO;
 using Newtonsoft.Json;
 using Brivenex.QDF.Core;
 using System.Web.Hosting;
-using MELVABEX.Utils.ExportImport;
-using static LinqToHqlProvider.QueryFactory;
 using System.Text.RegularExpressions;
-using static LinqToHqlProvider.Query;
+using Group = MELVABEX.Models.Entity.Group;
 using Spring.Data.NHibernate;
-using Spring.Transaction.Interceptor;
-using ActiveUp.Net.Mail;
 using MELVABEX.Utility;
-using MELVABEX.Models.Entity.Senddatas;
 using NHibernate;
 
 namespace MELVABEX.Controllers
@@ -36,7 +28,7 @@ namespace MELVABEX.Controllers
 		/// </summary>
 		[IgnoreValidateFilter]
 		[HttpPost]
-		[SysLogFilter("删除劳动合同", 0)]
+		[SysLogFilter("删除劳动合同")]
 		public ActionResult LabourContractDel(LabourContract model, MemberShip memberShip, long id)
 		{
 			bool pass = false;
@@ -47,7 +39,7 @@ namespace MELVABEX.Controllers
 
 			if (pass)
 			{
-				LabourContractDel(model);
+				model.MoveToRecycleBin();
 			}
 
 			return ToJson(pass, pass ? "删除成功！" : "您没有权限操作！");
@@ -102,13 +94,20 @@ namespace MELVABEX.Controllers
 			return ToJson(true, "", "", new { data = groups });
 		}
 
+		/// <summary>The groups under groupId (the group itself and its children; every group for 0), with their posts.</summary>
+		[NonAction]
+		private List<Group> GetCurrMemberShipGroupPostUsers(object sender, ICBCRMQueryFactory factory, long groupId, MemberShip curr)
+		{
+			return factory.Create<Group>().Where(g => g.InRecycleBin == false && (groupId == 0 || g.Id == groupId || g.ParentId == groupId)).ToList();
+		}
+
 
 		/// <summary>
 		/// Records a transfer, then moves the user account and the personnel record to the new
 		/// department and post.
 		/// </summary>
 		[HttpPost]
-		[SysLogFilter("新增人员调动", 0)]
+		[SysLogFilter("新增人员调动")]
 		public ActionResult PostChangeAdd(ICBCRMQueryFactory factory, PostChange model, MemberShip memberShip)
 		{
 			bool pass = false;
@@ -117,7 +116,7 @@ namespace MELVABEX.Controllers
 
 			if (pass)
 			{
-				PostChangeAdd(model, null);
+				model.Save();
 
 				var toUser = factory.Create<User>().FirstOrDefault(p => p.Id == model.EmployeeId);
 				if (toUser != null)
@@ -128,10 +127,10 @@ namespace MELVABEX.Controllers
 						toUser.Group = toGroup;
 						// A null NewPostId is stored as 0.
 						toUser.PositionId = model.NewPostId ?? 0;
-						LogUtil.ActionLog(factory.Session, toUser, "", null);
-						// Each change is logged and flushed on its own, so the account update is
+						// Each change is written on its own, so the account update is
 						// written even if the archive lookup finds nothing.
-						factory.Session.Flush();
+						factory.Repository.Update(toUser);
+						factory.Repository.SubmitChange();
 					}
 				}
 
@@ -149,10 +148,10 @@ namespace MELVABEX.Controllers
 						var newPost = factory.Create<Post>().FirstOrDefault(p => p.Id == model.NewPostId);
 						if (newPost != null)
 						{
-							employeeArchive.PostionName = newPost.Name;
+							employeeArchive.PostName = newPost.Name;
 						}
-						LogUtil.ActionLog(factory.Session, employeeArchive, "", null);
-						factory.Session.Flush();
+						factory.Repository.Update(employeeArchive);
+						factory.Repository.SubmitChange();
 					}
 				}
 			}

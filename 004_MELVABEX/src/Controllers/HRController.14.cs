@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Utils.UI;
 using Spring.Data.NHibernate;
 using NHibernate.Criterion;
 using NHibernate;
@@ -14,9 +13,7 @@ using System.IO;
 using Common.Logging;
 using MELVABEX.Models;
 using System.Data.SqlClient;
-using MELVABEX.Models.Service;
 using System.Transactions;
-using MELVABEX.NhibernateExt;
 using System.Data;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -36,7 +33,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        [SysLogFilter("编辑人员调动", 0)]
+        [SysLogFilter("编辑人员调动")]
         [HttpPost]
         public ActionResult PostChangeUpdate(ICBCRMQueryFactory factory, PostChange model, MemberShip memberShip, Int64 id)
         {
@@ -48,7 +45,7 @@ namespace MELVABEX.Controllers
             {
                 // The transfer row is updated first; the later account and record changes only
                 // follow from the posted model, not from what was stored.
-                UpdateByPropertyNames(model);
+                model.Update();
 
                 //修改休假管理组,因为现在一个人只有一个组，直接修改新组和职位就可以了
                 User user = factory.Create<User>().Where(p => p.Id == model.EmployeeId).FirstOrDefault();
@@ -62,11 +59,11 @@ namespace MELVABEX.Controllers
                     {
                         user.Group = userGroup;
                         // A missing new post id becomes 0 on the account.
-                        user.PostId = model.NewPostId.GetValueOrDefault();
+                        user.PositionId = model.NewPostId.GetValueOrDefault();
                         // Flush is called right away so the account change is written before the
                         // personnel record is looked up and changed.
-                        factory.Dao.UpdateSelectedProperties(user, "");
-                        factory.Dao.Flush();
+                        factory.Repository.Update(user);
+                        factory.Repository.SubmitChange();
                     }
                 }
 
@@ -96,15 +93,15 @@ namespace MELVABEX.Controllers
 
                         // The record is flushed on its own, so it is written even if the account
                         // update above was skipped.
-                        factory.Dao.UpdateSelectedProperties(archive, "");
-                        factory.Dao.Flush();
+                        factory.Repository.Update(archive);
+                        factory.Repository.SubmitChange();
                     }
                 }
             }
 
             // Success depends only on the permission check; a missing account, group or record
             // still reports success.
-            return ToJson(success, success ? AuthErrorType.Success : AuthErrorType.Failure, AuthErrorType.Failure);
+            return ToJson(success, success ? "操作成功" : "操作失败", "");
         }
 
         /// <summary>
@@ -112,7 +109,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        [SysLogFilter("删除人员调动", 0)]
+        [SysLogFilter("删除人员调动")]
         [IgnoreValidateFilter]
         [HttpPost]
         public ActionResult PostChangeDel(PostChange model, MemberShip memberShip, Int64 id)
@@ -123,10 +120,10 @@ namespace MELVABEX.Controllers
 
             if (success)
             {
-                DeleteById(model);
+                model.MoveToRecycleBin();
             }
 
-            return ToJson(success, success ? AuthErrorType.Success : AuthErrorType.Failure, AuthErrorType.Failure);
+            return ToJson(success, success ? "操作成功" : "操作失败", "");
         }
 
         #endregion
@@ -139,7 +136,7 @@ namespace MELVABEX.Controllers
         /// <param name="memberShip"></param>
         /// <returns></returns>
         [HttpPost]
-        [SysLogFilter("新增员工沟通", 0)]
+        [SysLogFilter("新增员工沟通")]
         [ValidateInput(false)]
         public ActionResult CommunicationAdd(Communication model, MemberShip memberShip)
         {
@@ -147,10 +144,10 @@ namespace MELVABEX.Controllers
 
             if (success)
             {
-                Save(model);
+                model.Save();
             }
 
-            return ToJson(success, success ? AuthErrorType.Success : AuthErrorType.Failure, AuthErrorType.Failure);
+            return ToJson(success, success ? "操作成功" : "操作失败", "");
         }
 
         /// <summary>
@@ -160,7 +157,7 @@ namespace MELVABEX.Controllers
         /// <param name="memberShip"></param>
         /// <param name="id"></param>
         /// <returns></returns>
-        [SysLogFilter("编辑员工沟通", 0)]
+        [SysLogFilter("编辑员工沟通")]
         [ValidateInput(false)]
         [HttpPost]
         public ActionResult CommunicationUpdate(Communication model, MemberShip memberShip, Int64 id)
@@ -169,10 +166,10 @@ namespace MELVABEX.Controllers
 
             if (success)
             {
-                UpdateByPropertyNames(model);
+                model.Update();
             }
 
-            return ToJson(success, success ? AuthErrorType.Success : AuthErrorType.Failure, AuthErrorType.Failure);
+            return ToJson(success, success ? "操作成功" : "操作失败", "");
         }
 
         /// <summary>
@@ -182,7 +179,7 @@ namespace MELVABEX.Controllers
         /// <param name="memberShip"></param>
         /// <param name="id"></param>
         /// <returns></returns>
-        [SysLogFilter("删除员工沟通", 0)]
+        [SysLogFilter("删除员工沟通")]
         [HttpPost]
         [IgnoreValidateFilter]
         public ActionResult CommunicationDel(Communication model, MemberShip memberShip, Int64 id)
@@ -191,10 +188,10 @@ namespace MELVABEX.Controllers
 
             if (success)
             {
-                DeleteById(model);
+                model.MoveToRecycleBin();
             }
 
-            return ToJson(success, success ? AuthErrorType.Success : AuthErrorType.Failure, AuthErrorType.Failure);
+            return ToJson(success, success ? "操作成功" : "操作失败", "");
         }
         #endregion
 

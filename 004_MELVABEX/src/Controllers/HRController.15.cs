@@ -7,17 +7,11 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Models.ViewModel;
 using System.Data;
 using System.Data.OleDb;
 using Spring.Data.NHibernate;
-using MELVABEX.NhibernateExt.SQuery;
 using System.Data.OleDb;
-using MELVABEX.Models.ViewModel;
-using MELVABEX.Models.DTO;
-using Brivenex.QDF.Utility;
 using MELVABEX.Models;
-using MELVABEX.Utility.Data;
 
 namespace MELVABEX.Controllers
 {
@@ -84,7 +78,7 @@ namespace MELVABEX.Controllers
                         factory.FastModifyOne(dto);
                     }
                     // A single flush commits the entry deletion and the total change together.
-                    factory.Flush();
+                    factory.Repository.SubmitChange();
                 }
             }
 
@@ -133,7 +127,7 @@ namespace MELVABEX.Controllers
                     factory.FastCreateOne(integral);
                     // The entry is flushed before the employee total is loaded and changed, so it
                     // is written even if the total update later fails.
-                    factory.Flush();
+                    factory.Repository.SubmitChange();
 
                     // Unlike the delete path, this lookup applies the data-authorization filter
                     // and does not check for null, so an archive that is filtered out or missing
@@ -163,7 +157,7 @@ namespace MELVABEX.Controllers
                         false,
                         new List<string>(new String[] { "Integral", "FurhterPoints", }),
                         null));
-                    factory.Flush();
+                    factory.Repository.SubmitChange();
                     #endregion end 积分处理
                 }
             }

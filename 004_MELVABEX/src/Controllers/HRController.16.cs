@@ -4,7 +4,6 @@ using System.Transactions;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using Brivenex.QDF.LinqToHqlProvider.Impl;
 using NHibernate;
 using NHibernate.Linq;
 using System.Web.Mvc;
@@ -15,7 +14,6 @@ using NHibernate.Criterion;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.LinqToHqlProvider;
 using System.Runtime.CompilerServices;
-using MELVABEX.Helper;
 namespace MELVABEX.Controllers
 {
     /// <summary>
@@ -42,7 +40,7 @@ namespace MELVABEX.Controllers
         [HttpPost]
         [ValidateInput(false)]
         [IgnoreValidateFilter]
-        [SysLogFilter("编辑奖惩记录", 0)]
+        [SysLogFilter("编辑奖惩记录")]
         public ActionResult RewardUpdate(ICBCRMQueryFactory factory, Reward model, MemberShip memberShip, long id)
         {
             bool a = memberShip.HasAuthorize(6060103, 0, AuthCheckBehavior.Return);
@@ -69,7 +67,7 @@ namespace MELVABEX.Controllers
                     integral.Remark = string.Concat(new string[] { source, "|", model.EmployeeName, "|", e, "|", model.RewardContent });
                     integral.InRewardName = model.InRewardName;
                     integral.SourceId = model.Id;
-                    factory.UpdateAsync(integral);
+                    factory.Repository.Update(integral);
                 }
                 else
                 {
@@ -78,15 +76,15 @@ namespace MELVABEX.Controllers
                     // the sign of the zero.
                     i = countIntegral(integral.IntegralNumber, 0, "", model.InRewardName);
                     Integral oldIntegral = factory.Create<Integral>(true, new DataAuthAdapterMetaData(6060101, "DataAuth", "")).Where(p => p.SourceId == model.Id && p.IntegralSource == "n").FirstOrDefault();
-                    factory.DeleteAsync(oldIntegral);
-                    factory.SaveChanges();
+                    factory.Repository.Delete(oldIntegral);
+                    factory.Repository.SubmitChange();
                 }
                 EmployeeArchive employee = factory.Create<EmployeeArchive>(true, new DataAuthAdapterMetaData(6060101, "DataAuth", "")).Where(p => p.Id == model.EmployeeId).FirstOrDefault();
                 if (employee != null)
                 {
                     // A null total on the employee counts as zero before the delta is added.
                     employee.Integral = (employee.Integral ?? 0) + i;
-                    factory.UpdateAsync(employee);
+                    factory.Repository.Update(employee);
                 }
             }
             else if (model.RewardNumber != null)
@@ -104,8 +102,8 @@ namespace MELVABEX.Controllers
                 newIntegral.InRewardName = model.InRewardName;
                 newIntegral.SourceId = model.Id;
                 newIntegral.IntegralSource = "n";
-                factory.AddAsync(newIntegral);
-                factory.SaveChanges();
+                factory.Repository.Save(newIntegral);
+                factory.Repository.SubmitChange();
                 EmployeeArchive employee = factory.Create<EmployeeArchive>(true, new DataAuthAdapterMetaData(6060101, "DataAuth", "")).Where(p => p.Id == model.EmployeeId).FirstOrDefault();
                 if (employee != null)
                 {
@@ -125,22 +123,22 @@ namespace MELVABEX.Controllers
                             employee.Integral = (employee.Integral ?? 0) - n;
                         }
                     }
-                    factory.UpdateAsync(employee);
+                    factory.Repository.Update(employee);
                 }
-                factory.SaveChanges();
+                factory.Repository.SubmitChange();
             }
             // Also commits the update branch, which queues UpdateAsync calls without saving them
             // itself.
-            factory.SaveChanges();
+            factory.Repository.SubmitChange();
             }
             // Without permission nothing is written, and the JSON result carries the no-authority
             // message.
-            return ToJson(a, a ? "更新成功" : Resources.Resource.No_Authority, Resources.Resource.OperatingSuccessful);
+            return ToJson(a, a ? "更新成功" : "您没有权限进行操作", "");
         }
        
         [MethodImpl(MethodImplOptions.NoInlining)]
         [ValidateInput(false)]
-        [SysLogFilter("计算积分", 0)]
+        [SysLogFilter("计算积分")]
         [HttpPost]
         public int countIntegral (int? oldNumder, int? newNumder, string oldInRewardName, string newInRewardName)
         {

@@ -1,8 +1,6 @@
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
-using MELVABEX.Utility.ExportManager;
 using MELVABEX.Utility.QueryModel;
-using qdreport;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,20 +8,16 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.Mvc;
-using Spring.Data.Core;
 using System.Web.Script.Serialization;
-using MELVABEX.Global;
 using MELVABEX.Utils;
 using Common.Logging;
-using Spring.Web.Mvc;
-using MELVABEX.NhibernateExt;
 
 namespace MELVABEX.Controllers
 {
     public partial class HRController : BaseController
     {
         #region 积分管理
-        [SysLogFilter("新增积分记录", 0)]
+        [SysLogFilter("新增积分记录")]
         [ValidateInput(false)]
         [HttpPost]
         public ActionResult IntegralAdd(ICBCRMQueryFactory factory, Integral model, MemberShip memberShip)
@@ -46,20 +40,21 @@ namespace MELVABEX.Controllers
                     {
                         // Only these two type values change the balance. Any other type leaves it
                         // untouched.
-                        if (model.Type.EqualsBack("加分"))
+                        if (model.Type == "加分")
                         {
                             // A null balance counts as zero, so adding 3 to null gives 3 and
                             // adding 3 to 10 gives 13.
                             integralEmp.Integral = integralEmp.Integral == null ? integralChange : integralEmp.Integral + integralChange;
                         }
-                        else if (model.Type.EqualsBack("扣分"))
+                        else if (model.Type == "扣分")
                         {
                             // Deducting from a null balance gives a negative result, so deducting
                             // 5 from null gives -5.
                             integralEmp.Integral = integralEmp.Integral == null ? -integralChange : integralEmp.Integral - integralChange;
                         }
                     }
-                    factory.Update(integralEmp, "", null);
+                    factory.Repository.Update(integralEmp, "", null);
+                    factory.Repository.SubmitChange();
                 }
             }
             return ToJson(checkResult, checkResult ? message : "您没有权限进行操作", "recordset", null, null);
@@ -70,7 +65,7 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 考勤分析
         /// </summary>
-        [SysLogFilter("查看考勤分析", 0)]
+        [SysLogFilter("查看考勤分析")]
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         public ActionResult CheckInAnalysis(ICBCRMQueryFactory factory, MemberShip memberShip, string key, string checkInState, string timeScope, DateTime? startTime, DateTime? endTime, string ids)
         {

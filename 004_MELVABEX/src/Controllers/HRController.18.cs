@@ -9,7 +9,6 @@ using System.Dynamic;
 using NPOI.HSSF.UserModel;
 using Newtonsoft.Json;
 using Brivenex.QDF.Core;
-using MELVABEX.Models.Service;
 using NPOI.XSSF.UserModel;
 
 namespace MELVABEX.Controllers
@@ -38,7 +37,7 @@ namespace MELVABEX.Controllers
             string message;
             CheckInConfig checkInConfig;
             List<CheckIn> listCheckIns;
-            var msg = checkInCheck(factory, memberShip, latitude, longitude, out message, out checkInConfig, out listCheckIns);
+            dynamic msg = checkInCheck(factory, memberShip, longitude, latitude, out message, out checkInConfig, out listCheckIns);
             // A null result means the position or rules check failed, and message holds the reason
             // returned to the caller.
             if (msg == null) return ToJson(false, message);
@@ -49,7 +48,7 @@ namespace MELVABEX.Controllers
             //签到
             if (checkType == "签到")//签到
             {
-                if (!msg.IsSignIn) return ToJson(false, msg.SignInMessage);
+                if (!msg.canCheckIn) return ToJson(false, (string)msg.checkInTip);
                 //指定在某个时间之前签到
                 var checkSignTime = DateTime.Compare(nowDateTime, nowDateTime.Date.AddHours(checkInConfig.SignEndHour).AddMinutes(checkInConfig.SignEndMinute)) <= 0;
                 model.AddTime = nowDateTime;//签到时间
@@ -57,11 +56,12 @@ namespace MELVABEX.Controllers
             }
             else if (checkType == "签退") //签退
             {
-                if (!msg.IsSignOut) return ToJson(false, msg.SignOutMessage);
+                if (!msg.canCheckOut) return ToJson(false, (string)msg.checkOutTip);
                 //指定在某个时间之后签退
                 var checkSignTime = DateTime.Compare(nowDateTime, nowDateTime.Date.AddHours(checkInConfig.LeaveHour).AddMinutes(checkInConfig.LeaveMinute)) >= 0;
                 model.AddTime = nowDateTime;//签退时间
                 model.Status = checkSignTime ? "正常" : "早退";
+                model.IsCheckOut = true;
             }
             else
             {
@@ -69,9 +69,11 @@ namespace MELVABEX.Controllers
                 return ToJson(false, "" + checkType);
             }
             model.IsDeleted = false;
-            model.SubmitterName = GetUserName();
+            model.SubmitterName = memberShip.Current.FullName;
             model.Remark = null;
-            // The record is not saved here, so the returned Id is whatever the model carried in.
+            model.AddBy = memberShip.Current;
+            factory.Repository.Save(model);
+            factory.Repository.SubmitChange();
             return ToJson(true, checkType + "", "", new { model.Id });
         }
         #endregion

@@ -26,12 +26,13 @@ namespace MELVABEX.Controllers
             {
                 return ToJson(false, "找不到该考勤记录");
             }
-            if (item.Id != memberShip.Id)
+            if (item.AddBy.Id != memberShip.Current.Id)
             {
                 return ToJson(false, "该记录不属于当前用户，不能上传照片");
             }
-            item.SetPicture(picture);
-            factory.Save(item, "");
+            item.Picture = picture;
+            factory.Repository.Update(item);
+            factory.Repository.SubmitChange();
             return ToJson(true, "上传照片成功");
         }
 

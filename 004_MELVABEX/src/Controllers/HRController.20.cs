@@ -4,8 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Entity.View;
-using MELVABEX.Models.Entity.ViewParam;
 using FluentValidation;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
@@ -33,7 +31,7 @@ namespace MELVABEX.Controllers
                 msg = "";
                 return null;
             }
-            long uid = memberShip.User.Id;
+            long uid = memberShip.Current.Id;
             DateTime now = DateTime.Now;
             DateTime today = now.Date;
             int minute = now.Hour * 60 + now.Minute;

@@ -12,11 +12,9 @@ using System.Text;
 using System.Web;
 using System.Web.Mvc;
 using NPOI.SS.Util;
-using MELVABEX.Controllers.API;
 using System.Text.RegularExpressions;
+using Group = MELVABEX.Models.Entity.Group;
 using System.Collections.Concurrent;
-using MELVABEX.Models.ViewModel;
-using MELVABEX.Filter;
 using System.Management;
 using StringTable = e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx;
 
@@ -81,7 +79,7 @@ namespace MELVABEX.Controllers
             return dist;
         }
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("查看所有用户位置", 0)]
+        [SysLogFilter("查看所有用户位置")]
         public ActionResult UserTrack(ICBCRMQueryFactory factory, MemberShip memberShip, string emyName, int pageIndex = 1, int pageSize = 50)
         {
             // Permission 6060331 is required; without it a failure result is returned and no query
@@ -93,7 +91,7 @@ namespace MELVABEX.Controllers
             // Limits the track to the last 300 seconds of records.
             List<object> list = getTrackList(factory, memberShip, emyName, 300);
             string pro = StringTable.e3XFFWhjQ(90412);
-            var m = new AyConvert<List<object>>(list);
+            var m = list;
             return ToJson(true, "", StringTable.e3XFFWhjQ(15648), m, FilterParseProp(pro));
         }
         [NonAction]
@@ -135,11 +133,11 @@ namespace MELVABEX.Controllers
         private static void dhz(object sender, object args)
         {
             User u = null;
-            if ((args as ParsePropEventArgs).Name != StringTable.e3XFFWhjQ(2854))
+            if ((args as ParsePropEventArgs).PropName != StringTable.e3XFFWhjQ(2854))
             {
                 return;
             }
-            u = (args as ParsePropEventArgs).Owner as User;
+            u = (args as ParsePropEventArgs).Entity as User;
             // A null owner still marks the property as parsed, so nothing is written for it
             // instead of the default output.
             if (u != null)
@@ -148,9 +146,9 @@ namespace MELVABEX.Controllers
                 jmb.Add(StringTable.e3XFFWhjQ(2708), u.Name);
                 jmb.Add(StringTable.e3XFFWhjQ(2728), u.UserName);
                 jmb.Add(StringTable.e3XFFWhjQ(2658), u.Id);
-                ((args as ParsePropEventArgs).ParsedResult as JObject).Add((args as ParsePropEventArgs).Name, jmb);
+                ((args as ParsePropEventArgs).JObject as JObject).Add((args as ParsePropEventArgs).PropName, jmb);
             }
-            (args as ParsePropEventArgs).IsParsed = true;
+            (args as ParsePropEventArgs).Handled = true;
         }
 
         [NonAction]
@@ -238,18 +236,18 @@ namespace MELVABEX.Controllers
         private static void dio(object sender, object args)
         {
             RecruitCategory rc = null;
-            if ((args as ParseEntityEventArgs).Name == (StringTable.e3XFFWhjQ(89878)))
+            if ((args as ParseEntityEventArgs).PropName == (StringTable.e3XFFWhjQ(89878)))
             {
-                rc = (args as ParseEntityEventArgs).Owner as RecruitCategory;
+                rc = (args as ParseEntityEventArgs).Entity as RecruitCategory;
                 if (rc != null)
                 {
-                    ((args as ParseEntityEventArgs).ParsedResult as JObject).Add(new JProperty(StringTable.e3XFFWhjQ(91562), rc.Id == 1 ? "" : StringTable.e3XFFWhjQ(4940)));
-                    ((args as ParseEntityEventArgs).ParsedResult as JObject).Add(new JProperty(StringTable.e3XFFWhjQ(2596), true));
+                    ((args as ParseEntityEventArgs).JObject as JObject).Add(new JProperty(StringTable.e3XFFWhjQ(91562), rc.Id == 1 ? "" : StringTable.e3XFFWhjQ(4940)));
+                    ((args as ParseEntityEventArgs).JObject as JObject).Add(new JProperty(StringTable.e3XFFWhjQ(2596), true));
                     // Category with Id 1 gets the empty value above plus an extra flag; every
                     // other category gets the fixed value instead.
                     if (rc.Id == 1)
                     {
-                        ((args as ParseEntityEventArgs).ParsedResult as JObject).Add(new JProperty(StringTable.e3XFFWhjQ(91572), true));
+                        ((args as ParseEntityEventArgs).JObject as JObject).Add(new JProperty(StringTable.e3XFFWhjQ(91572), true));
                     }
                 }
             }
@@ -259,9 +257,9 @@ namespace MELVABEX.Controllers
         private static void dip(object sender, object args)
         {
             RecruitCategory u = null; JObject jmb;
-            if ((args as ParsePropEventArgs).Name == StringTable.e3XFFWhjQ(2630))
+            if ((args as ParsePropEventArgs).PropName == StringTable.e3XFFWhjQ(2630))
             {
-                u = (args as ParsePropEventArgs).Owner as RecruitCategory;
+                u = (args as ParsePropEventArgs).Entity as RecruitCategory;
                 jmb = new JObject();
                 // A missing category still emits an object with empty id and name, so the client
                 // always sees both keys.
@@ -275,12 +273,12 @@ namespace MELVABEX.Controllers
                     jmb.Add(new JProperty(StringTable.e3XFFWhjQ(2658), u.Id));
                     jmb.Add(new JProperty(StringTable.e3XFFWhjQ(2646), u.Name));
                 }
-                ((args as ParsePropEventArgs).ParsedResult as JObject).Add(new JProperty(StringTable.e3XFFWhjQ(2630), jmb));
-                (args as ParsePropEventArgs).IsParsed = true;
+                ((args as ParsePropEventArgs).JObject as JObject).Add(new JProperty(StringTable.e3XFFWhjQ(2630), jmb));
+                (args as ParsePropEventArgs).Handled = true;
             }
-            else if ((args as ParsePropEventArgs).Name == StringTable.e3XFFWhjQ(2854))
+            else if ((args as ParsePropEventArgs).PropName == StringTable.e3XFFWhjQ(2854))
             {
-                (args as ParsePropEventArgs).IsParsed = true;
+                (args as ParsePropEventArgs).Handled = true;
             }
         }
 

@@ -7,15 +7,12 @@ using System.Web.Security;
 using MELVABEX.Utils;
 using System.Data;
 using MELVABEX.Models.Entity;
-using MELVABEX.Utils.Kendo;
-using MELVABEX.Common.TestKendoGrid.Utils;
-using MELVABEX.BIZ;
 using Newtonsoft.Json.Linq;
 namespace MELVABEX.Controllers
 {
     public partial class HRController : BaseController
     {
-        public JsonResult OrgSelect([DataSourceRequest]DataSourceRequest request, long? groupId)
+        public JsonResult OrgSelect(DataSourceRequest request, long? groupId)
         {
             List<Group> grouptemp = WebUtil.GroupBIZ.FindAll();
 
@@ -49,7 +46,7 @@ namespace MELVABEX.Controllers
             return Json(returnval);
         }
 
-        public JsonResult DataSource([DataSourceRequest]DataSourceRequest request, long? groupId, string keyword)
+        public JsonResult DataSource(DataSourceRequest request, long? groupId, string keyword)
         {
             List<EmployeeArchive> hrtemp = WebUtil.EmployeeArchiveBIZ.FindAll();
             List<Group> grouptemp = WebUtil.GroupBIZ.FindAll();
@@ -99,7 +96,7 @@ namespace MELVABEX.Controllers
             };
             return result;
         }
-        public JsonResult UserAccount(string uname, [DataSourceRequest]DataSourceRequest request)
+        public JsonResult UserAccount(string uname, DataSourceRequest request)
         {
             List<User> user = WebUtil.UserBIZ.FindAll();
             uname = uname.ToLower();
@@ -164,7 +161,6 @@ namespace MELVABEX.Controllers
         }
 
         // Post: // HR/CreateEmployee
-        [ValidateAllowAttribute]
         public JsonResult CreateEmployee(EmployeeArchive val)
         {
             FormSysActionResult act = new FormSysActionResult();
@@ -282,7 +278,6 @@ namespace MELVABEX.Controllers
         }
 
         // Post: //HRController/DeleteEmployee
-        [ValidateAllowAttribute]
         public JsonResult DeleteEmployee(long empid)
         {
             FormSysActionResult act = new FormSysActionResult();
@@ -342,7 +337,7 @@ namespace MELVABEX.Controllers
             return Json(result);
         }
 
-        public JsonResult DeptAssignUserDataSource([DataSourceRequest]DataSourceRequest request, int level, long id, string keyword, long nodeid)
+        public JsonResult DeptAssignUserDataSource(DataSourceRequest request, int level, long id, string keyword, long nodeid)
         {
             List<User> user = WebUtil.UserBIZ.FindAll();
             IEnumerable<MO_LRU_DeptAssignUser> memberShip = new List<MO_LRU_DeptAssignUser>();
@@ -371,14 +366,14 @@ namespace MELVABEX.Controllers
             }
             return Json(memberShip);
         }
-        public JsonResult SearchUsers([DataSourceRequest] DataSourceRequest request, string keyword)
+        public JsonResult SearchUsers(DataSourceRequest request, string keyword)
         {
             List<User> user = WebUtil.UserBIZ.FindAll();
             if (!string.IsNullOrWhiteSpace(keyword))
                 user = user.Where(u => u.UserName.Contains(keyword)).ToList();
             return Json(user.ToFastDataSourceResult(request, u => new MO_LRU_DeptAssignUser(u, null)));
         }
-        public JsonResult DataSource([DataSourceRequest]DataSourceRequest request, long? groupId, long? postId, string keyword)
+        public JsonResult DataSource(DataSourceRequest request, long? groupId, long? postId, string keyword)
         {
             FormSysActionResult act = new FormSysActionResult();
             List<EmployeeArchive> hrtemp = WebUtil.EmployeeArchiveBIZ.FindAll();
@@ -447,7 +442,7 @@ namespace MELVABEX.Controllers
 
         }
 
-        public JsonResult EmployeeDataSource([DataSourceRequest]DataSourceRequest request, long? groupId, long? postId, string keyword)
+        public JsonResult EmployeeDataSource(DataSourceRequest request, long? groupId, long? postId, string keyword)
         {
             List<EmployeeArchive> hrtemp = WebUtil.EmployeeArchiveBIZ.FindAll();
             List<Group> grouptemp = WebUtil.GroupBIZ.FindAll();

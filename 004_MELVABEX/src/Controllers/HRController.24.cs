@@ -4,8 +4,6 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Core;
-using MELVABEX.IBLL;
 using Spring.Data.NHibernate;
 using Newtonsoft.Json;
 using MELVABEX.Utils;

@@ -6,22 +6,14 @@ using System.Reflection;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.NhibernateExt;
 using NHibernate;
-using Brivenex.QDF.LinqToHql;
-using Brivenex.QDF.LinqToHql.Fetching;
-using Spring.Transaction.Interceptor;
 using MELVABEX.Utils;
-using MELVABEX.Models.View;
-using MELVABEX.Utils.Operate;
-using MELVABEX.Models.ViewModel;
-using MELVABEX.Models.ViewModel.UIModel;
 using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;
 
 namespace MELVABEX.Controllers
 {
-    public class HRController:BaseController
+    public partial class HRController:BaseController
     {
        
         #region 简历相关
@@ -484,8 +476,6 @@ namespace MELVABEX.Controllers
         /// <param name="at"></param>
         /// <param name="r"></param>
         /// <returns></returns>
-        [MELVABEX.Utils.Security.Log("简历分配")]
-        [TransactionInterceptor]
         [AcceptVerbs(HttpVerbs.Post)]
         public ActionResult AssignUser(List<long> ids, string u, long at, String r) //指派业务员
         {
@@ -554,8 +544,6 @@ namespace MELVABEX.Controllers
         /// <param name="r"></param>
         /// <param name="d"></param>
         /// <returns></returns>
-        [MELVABEX.Utils.Security.Log("简历终止")]
-        [TransactionInterceptor]
         [AcceptVerbs(HttpVerbs.Post)]
         public ActionResult AbortResume(List<long> ids, long at, String r, DictionaryData d) //放弃简历
         {
@@ -607,8 +595,6 @@ namespace MELVABEX.Controllers
         /// <param name="Scheduleremark"></param>
         /// <returns></returns>
         [AcceptVerbs(HttpVerbs.Post)]
-        [MELVABEX.Utils.Security.Log("修改简历进程")]
-        [TransactionInterceptor]
         [ValidateInput(false)]
         public JsonResult UpdateResumeSchedule(List<long> ids, DictionaryData ri, string parseProcess, string Scheduleremark)
         {
@@ -681,7 +667,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="resumeId"></param>
         /// <returns></returns>
-        [MELVABEX.Utils.Security.Log("简历合并")]
         public ActionResult FindMergeRecords(long resumeId)
         {
             var mergeRecords = Servicebase.Linq<MergeRecord>().Where(m => m.ResumeId == resumeId).ToList();
@@ -694,7 +679,6 @@ namespace MELVABEX.Controllers
         /// <param name="ids"></param>
         /// <param name="resumeDictData"></param>
         /// <returns></returns>
-        [MELVABEX.Utils.Security.Log("简历终止")]
         public ActionResult TerminationResume(List<long> ids, DictionaryData resumeDictData)
         {
             try

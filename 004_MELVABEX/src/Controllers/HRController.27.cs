@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
-using Brivenex.QDF.Core.Query;
 using System.Data;
 using System.IO;
 using MELVABEX.Utils;
@@ -15,9 +14,6 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using Newtonsoft.Json;
 using System.Text;
-using MELVABEX.Utils.MasterData;
-using Brivenex.QDF.Core.Config;
-using Spring.IO;
 using NPOI.HSSF.UserModel;
 using Ionic.Zip;
 
@@ -208,7 +204,6 @@ namespace MELVABEX.Controllers
 
         #endregion
         #region "查询单条学生信息"
-        [Transactional]
         public ActionResult GetStudentData()
         {
             /*start,limit*/
@@ -333,7 +328,6 @@ namespace MELVABEX.Controllers
             return View();
         }
         #region "树状列表"
-        [Transactional]
         public ActionResult DepartListByTree()
         {
             SectDepartment sd = null;
@@ -377,7 +371,6 @@ namespace MELVABEX.Controllers
         }
         #endregion
 
-        [Transactional]
         public ActionResult GetQueryStaffState()
         {
             string fenzhi = (string)Request.Params["FenZhi"];
@@ -583,7 +576,6 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region "岗位设置"
-        [Transactional]
         public ActionResult QueryPostInfo()
         {
             QueryCondition qc = QueryConditionBuilder.Build<PostDTO>(QueryConditionBuilder.ReSetFilter(Request.Params["filters"], typeof(PostDTO)));
@@ -861,7 +853,6 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region "学生获奖详细信息"
-        [Transactional]
         public ActionResult SectRootNodeList()
         {
             QueryCondition qc = new QueryCondition();
@@ -1232,7 +1223,6 @@ namespace MELVABEX.Controllers
         /// 查询各赛项的获奖情况
         /// </summary>
         /// <returns></returns>
-        [Transactional]
         public ActionResult QueryFundamentalNum()
         {
             QueryCondition qc = QueryConditionBuilder.Build<GameTypeDTO>(QueryConditionBuilder.ReSetFilter(Request.Params["filters"], typeof(GameTypeDTO)));
@@ -1350,7 +1340,6 @@ namespace MELVABEX.Controllers
         }
         #endregion
 
-        [Transactional]
         public ActionResult QueryStudent(string actionname)
         {
             
@@ -1885,7 +1874,6 @@ namespace MELVABEX.Controllers
 
         #region 导入大学生创新人物申请审核表
 
-        [Transactional]
         public ActionResult ExcelInportByDaXueShenDaXingRenWuShenQing(string args)
         {
 
@@ -1899,7 +1887,6 @@ namespace MELVABEX.Controllers
 
         #region 导入大学生创新人物评选申报
 
-        [Transactional]
         public ActionResult ExcelInportByDaXueShenDaXingRenWuPingXuanShenBao(string args)
         {
 
@@ -1912,7 +1899,6 @@ namespace MELVABEX.Controllers
 
         #region 图片采集工作
 
-        [Transactional]
         public ActionResult ExcelInportPictures(string args)
         {
             string fileName = args; //这是图片的压缩包路径

@@ -3,33 +3,18 @@ using System.Web.Mvc;
 using Brivenex.QDF.IDAL;
 using Brivenex.QDF.LinqToHqlProvider;
 using System.Linq;
-using Brivenex.QDF.Core.Expressions;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Encrypt;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using MELVABEX.Models;
-using MELVABEX.Utils.Entity.Json;
-using MELVABEX.Utils.Exceptions;
-using MELVABEX.Utils.Web;
 using NHibernate.Linq;
 using Brivenex.QDF.Core;
-using Brivenex.QDF.LinqToHqlProvider.Ext;
 using System.Collections.Generic;
-using MELVABEX.ViewModels;
-using MELVABEX.Controllers.Services;
 using System;
-using MELVABEX.Utils.Entity;
-using MELVABEX.Email;
-using MELVABEX.Models.Extend;
 using System.Threading;
-using QDF.Utils.Tools;
-using Brivenex.QDF.Mail;
 using MELVABEX.Validators;
 using FluentValidation.Results;
 using NHibernate.Transform;
-using Brivenex.QDF.Core.Expressions.Operator;
-using MELVABEX.Utils.Csv;
 using System.IO;
 namespace MELVABEX.Controllers
 {
@@ -286,7 +271,6 @@ namespace MELVABEX.Controllers
         /// 获取简历Excel中栏目列表
         /// </summary>
         /// <returns></returns>
-        [DontWrapResult]
         public ActionResult LoadExcelHead()
         {
             return GetQuery<ResumeExcelHead>();

@@ -1,9 +1,6 @@
-using MELVABEX.Models.BLL;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModels;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
-using Brivenex.QDF.IBLL;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -14,7 +11,7 @@ using System.Web.Mvc;
 
 namespace MELVABEX.Controllers
 {
-    public class HRController : BaseController
+    public partial class HRController : BaseController
     {
         /// <summary>
         /// Called once per property while a worker record is serialized. It adds a readable

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using Brivenex.QDF.Core.Extentions;
 using System.Linq.Expressions;
 using MELVABEX.Utility;
 using System.IO;
@@ -96,14 +95,13 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]//方法级别不能被编译器内联
         [HttpPost]
         [SysLogFilter("删除招聘职位")]
-        public ActionResult RecruitPostDel(RecruitPost model, long id,MemberShip memberShip)
+        public ActionResult RecruitPostDel(ICBCRMQueryFactory factory, RecruitPost model, long id,MemberShip memberShip)
         {
 
             bool result = true;
             if (result)
             {
-                EntityDelete(model, true);
-                EntityFactory(model);
+                factory.NRepository.Update<RecruitPost>(a => new RecruitPost { InRecycleBin = true }, a => a.Id == id);
             }
              
             return ToJson(result, result ? "删除成功" : "删除失败", "", null, null);
@@ -240,8 +238,7 @@ namespace MELVABEX.Controllers
         [HttpPost]
         public ActionResult RecruitCategoryDel(ICBCRMQueryFactory factory,RecruitCategory model, MemberShip memberShip,long id)
         {
-            EntityDelete(model, true);
-            EntityFactory(model);
+            factory.NRepository.Update<RecruitCategory>(a => new RecruitCategory { InRecycleBin = true }, a => a.Id == id);
             return ToJson(true, "", "", "删除成功", null);
         }
 
@@ -287,5 +284,29 @@ namespace MELVABEX.Controllers
         }
 
         #endregion
+
+        /// <summary>
+        /// The résumé lists: résumés not yet employees in one of the given states, filtered by the
+        /// given criteria (keyword on the name, id on the post, addtime in days back), newest first, one page.
+        /// </summary>
+        [NonAction]
+        private ActionResult ResumeBase(ICBCRMQueryFactory factory, MemberShip memberShip, string keyword, int? sex, long? degree, int? graduate, long? ismarry, long? driving, long? vehicle, long? sourceId, int? addtime, long? skilllevel, int? isback, long? id, List<int> states, string code, int pageIndex, int pageSize)
+        {
+            var list = factory.Create<Resume>().Where(r => r.InRecycleBin == false && r.IsEmployee == false);
+            if (states != null && states.Count > 0) list = list.Where(r => r.State.In(states));
+            if (!string.IsNullOrEmpty(keyword)) list = list.Where(r => r.Name.Contains(keyword));
+            if (sex.HasValue) list = list.Where(r => r.Sex == sex);
+            if (degree.HasValue) list = list.Where(r => r.Degree == degree);
+            if (graduate.HasValue) list = list.Where(r => r.Graduate == graduate);
+            if (ismarry.HasValue) list = list.Where(r => r.IsMarry == ismarry);
+            if (driving.HasValue) list = list.Where(r => r.Driving == driving);
+            if (vehicle.HasValue) list = list.Where(r => r.Vehicle == vehicle);
+            if (sourceId.HasValue) list = list.Where(r => r.SourceId == sourceId);
+            if (skilllevel.HasValue) list = list.Where(r => r.SkillLevel == skilllevel);
+            if (isback.HasValue) { var back = isback == 1; list = list.Where(r => r.IsBack == back); }
+            if (id.HasValue) list = list.Where(r => r.PostId == id);
+            if (addtime.HasValue) { var since = DateTime.Today.AddDays(-addtime.Value); list = list.Where(r => r.AddTime >= since); }
+            return ToJson(true, "", code, list.OrderByDescending(r => r.Id).ToPagers(pageIndex, pageSize));
+        }
     }
 }

@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using System.Web.Http;
 using MELVABEX.Utils;
-using MELVABEX.IBLL;
-using MELVABEX.IBLL.HR;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Resource;
 using Newtonsoft.Json.Linq;
 
 namespace MELVABEX.Controllers

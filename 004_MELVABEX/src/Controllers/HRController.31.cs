@@ -33,7 +33,7 @@ namespace MELVABEX.Controllers
                             // A null value and a value whose ToString() is empty are treated
                             // alike: no lookup runs, and the field is still written with empty
                             // text, so the output always has the key.
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 // Only the first match is used; if several users satisfy the
                                 // predicate, the rest are ignored, and no match leaves the name
@@ -50,7 +50,7 @@ namespace MELVABEX.Controllers
                     case "发展规划中心":
                         {
                             string name = "";
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 var user = users.Where(state.dpp).FirstOrDefault();
                                 if (user != null)
@@ -62,7 +62,7 @@ namespace MELVABEX.Controllers
                     case "财务处":
                         {
                             string name = "";
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 var user = users.Where(state.dpq).FirstOrDefault();
                                 if (user != null)
@@ -74,7 +74,7 @@ namespace MELVABEX.Controllers
                     case "宣传部":
                         {
                             string name = "";
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 var user = users.Where(state.dpr).FirstOrDefault();
                                 if (user != null)
@@ -86,7 +86,7 @@ namespace MELVABEX.Controllers
                     case "统战部":
                         {
                             string name = "";
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 var user = users.Where(state.dps).FirstOrDefault();
                                 if (user != null)
@@ -100,7 +100,7 @@ namespace MELVABEX.Controllers
                     case "学生工作处":
                         {
                             string text = "";
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 var dictionary = dicts.Where(state.dpt).FirstOrDefault();
                                 if (dictionary != null)
@@ -112,7 +112,7 @@ namespace MELVABEX.Controllers
                     case "科学技术处":
                         {
                             string text = "";
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 var dictionary = dicts.Where(state.dpu).FirstOrDefault();
                                 if (dictionary != null)
@@ -124,7 +124,7 @@ namespace MELVABEX.Controllers
                     case "教务处":
                         {
                             string text = "";
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 var dictionary = dicts.Where(state.dpv).FirstOrDefault();
                                 if (dictionary != null)
@@ -136,7 +136,7 @@ namespace MELVABEX.Controllers
                     case "人事处":
                         {
                             string text = "";
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 var dictionary = dicts.Where(state.dpw).FirstOrDefault();
                                 if (dictionary != null)
@@ -148,7 +148,7 @@ namespace MELVABEX.Controllers
                     case "研究生工作处(学位办)":
                         {
                             string text = "";
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 var dictionary = dicts.Where(state.dpx).FirstOrDefault();
                                 if (dictionary != null)
@@ -160,7 +160,7 @@ namespace MELVABEX.Controllers
                     case "计划财务处":
                         {
                             string text = "";
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 var dictionary = dicts.Where(state.dpy).FirstOrDefault();
                                 if (dictionary != null)
@@ -172,7 +172,7 @@ namespace MELVABEX.Controllers
                     case "后勤工作处":
                         {
                             string names = "";
-                            if (args.PropValue != null && args.PropValue.ToString() != "")
+                            if (args.Val != null && args.Val.ToString() != "")
                             {
                                 // The id list is joined into one string on mi, so the predicate
                                 // reads a flattened form of the ids rather than the list itself.
@@ -181,7 +181,7 @@ namespace MELVABEX.Controllers
                                 idFilter.dqa = this;
                                 // The value must be a List<long>; any other type makes the as-cast
                                 // give null, and string.Join then throws ArgumentNullException.
-                                idFilter.eIds = string.Join<long>("str_2114", args.PropValue as List<long>);
+                                idFilter.eIds = string.Join<long>("str_2114", args.Val as List<long>);
                                 // Names come out in the order of the users collection, not in the
                                 // order of the ids; ToList runs the query once here.
                                 List<string> userNames = users.Where(idFilter.dqb).Select(GetUserName).ToList();

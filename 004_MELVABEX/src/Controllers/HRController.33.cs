@@ -4,10 +4,7 @@ using System.Linq.Expressions;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Utils;
-using MELVABEX.IDAL;
-using MELVABEX.NhibernateExt;
 using NHibernate;
-using MELVABEX.NhibernateExt.QueryBuilder;
 using NHibernate.Criterion;
 using MELVABEX.Models.Entity;
 using Newtonsoft.Json.Linq;
@@ -21,7 +18,6 @@ using NHibernate.Hql.Ast.ANTLR.Tree;
 using NPOI.HPSF;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using MELVABEX.Models.Entity.ViewModel;
 using Newtonsoft.Json;
 namespace MELVABEX.Controllers
 {
@@ -118,7 +114,7 @@ namespace MELVABEX.Controllers
         public ActionResult ParseEntityHandle(FormCollection form)
         {
             var factory = Session["MELVABEX.CurrentUser.Factory"] as ICBCRMQueryFactory;
-            var post = factory.CreateQuery<RecruitPost>().ToList();
+            var post = factory.Create<RecruitPost>().ToList();
             var ret = Parse(form);
             if (ret.Success)
             {
@@ -188,7 +184,7 @@ namespace MELVABEX.Controllers
             // The form must carry a numeric "id"; a missing or non-numeric value throws before any
             // parsing.
             var id = long.Parse(form.Get("id"));
-            var model = factory.CreateQuery<EmployeeArchive>()
+            var model = factory.Create<EmployeeArchive>()
                     .Where(x => x.Id == id)
                     .FirstOrDefault();
 
@@ -215,7 +211,7 @@ namespace MELVABEX.Controllers
                             // The group value must be numeric text; a null or non-numeric value
                             // throws here.
                             var rid = long.Parse(args.Val.ToString());
-                            var group = factory.CreateQuery<Group>().Where(w => w.Id == rid).FirstOrDefault();
+                            var group = factory.Create<Group>().Where(w => w.Id == rid).FirstOrDefault();
                             // A missing group leaves Handled unset, so default handling applies.
                             if (group == null) return;
 
@@ -256,7 +252,7 @@ namespace MELVABEX.Controllers
                         // The group is looked up by id in the database, one query for each group
                         // property parsed.
                         var rid = long.Parse(args.Val.ToString());
-                        var group = factory.CreateQuery<Group>().Where(w => w.Id == rid).FirstOrDefault();
+                        var group = factory.Create<Group>().Where(w => w.Id == rid).FirstOrDefault();
                         if (group == null) return;
 
                         var jo = new JObject();

@@ -10,30 +10,14 @@ using MELVABEX.Utility;
 using FluentValidation.Results;
 using System.Data;
 using MELVABEX.Models.Entity;
-using MELVABEX.Utils.QDF.LinqToHqlGeneratorExtends;
-using MELVABEX.BLL.Interface;
 using Spring.Context;
 using Spring.Context.Support;
 using Common.Logging;
 using Newtonsoft.Json;
 using NHibernate.Criterion;
-using MELVABEX.BLL;
-using MELVABEX.Members.EmployeeSalary.Bll;
-using MELVABEX.BLL.CustomType;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
 using NPOI.XSSF.UserModel;
-using MELVABEX.BLL.XmlProvider;
-using MELVABEX.Common;
-using MELVABEX.BLL.Members.API;
-using MELVABEX.Members.Log;
-using MELVABEX.BLL.HR.API.Process;
-using MELVABEX.BLL.HR.API.Foundation;
-using MELVABEX.BLL.Union.API.Processes.Common;
-using MELVABEX.BLL.Union;
-using MELVABEX.Members.UserAuthorize.Bll;
-using MELVABEX.BLL.Members;
-using MELVABEX.BLL.Common;
 
 namespace MELVABEX.Controllers
 {

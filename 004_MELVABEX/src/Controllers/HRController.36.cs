@@ -11,6 +11,10 @@ namespace MELVABEX.Controllers
     /// </summary>
     public partial class HRController : BaseController
     {
+        private System.Collections.Generic.List<Group> groups;
+        private System.Collections.Generic.List<DictionaryData> dicts;
+        private System.Collections.Generic.List<EmployeeArchive> archives;
+        private System.Collections.Generic.List<User> users;
         /// <summary>
         /// Handles one property while an entity is turned into JSON. Only "user" sets Handled; the
         /// other cases add an extra "_name" field and leave the raw value to be written as usual.

@@ -3,24 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Sys;
-using MELVABEX.ViewModel;
 using MELVABEX.Models.Entity;
-using MELVABEX.Utils.Log;
 using System.Text.RegularExpressions;
-using MELVABEX.Utils.Security;
-using MELVABEX.Utils.Sys.Configuration;
-using MELVABEX.Utils.Export;
 using System.Data;
 using NHibernate;
-using MELVABEX.Utils.PersistConfig;
-using MELVABEX.Models.Entity.Enums;
 using System.Linq.Expressions;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Web.Mvc;
-using MELVABEX.Utils.Modules;
-using MELVABEX.Sys.Entity;
 
 namespace MELVABEX.Controllers
 {

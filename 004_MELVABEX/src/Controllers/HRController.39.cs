@@ -1,15 +1,5 @@
-using MELVABEX.Common;
-using MELVABEX.Common.Resource;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Excel;
-using MELVABEX.Models.Exception;
-using MELVABEX.Models.ORM;
-using MELVABEX.Models.Sore;
-using MELVABEX.Models.Validator;
-using MELVABEX.Temp;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Convert;
-using MELVABEX.Utils.Exception;
 using NHibernate.Criterion;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;

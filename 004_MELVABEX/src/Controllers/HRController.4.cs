@@ -6,9 +6,6 @@ using System.Web.Mvc;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
 using Newtonsoft.Json;
-using MELVABEX.BLL;
-using Spring.Transaction.Interceptor;
-using Spring.Transaction;
 namespace MELVABEX.Controllers
 {
     public partial class HRController : BaseController
@@ -112,10 +109,10 @@ namespace MELVABEX.Controllers
                 // The history entry uses model.Id, so it relies on DbAdd having filled in the new
                 // identifier by this point; reversing these two calls would record history against
                 // an empty id.
-                this.DbAdd(model, null);
+                model.Save();
                 this.ResumeHistoryAdd(factory, model.Id, "新增简历");
             }
-            return this.ToJson(hasAuthorize, hasAuthorize ? ConstData.ERROR_MSG_SUCCESS : ConstData.ERROR_MSG_UNAUTHORIZED, ConstData.STATUS_MSG_SUCCESS);
+            return this.ToJson(hasAuthorize, hasAuthorize ? "操作成功" : "您没有权限进行操作", "");
         }
 
         /// <summary>
@@ -133,9 +130,9 @@ namespace MELVABEX.Controllers
             if (hasAuthorize)
             {
                 // Unlike the other edit actions, a general edit writes no history entry.
-                this.DbManager(model);
+                model.Update();
             }
-            return this.ToJson(hasAuthorize, hasAuthorize ? ConstData.ERROR_MSG_SUCCESS : ConstData.ERROR_MSG_UNAUTHORIZED, ConstData.STATUS_MSG_SUCCESS);
+            return this.ToJson(hasAuthorize, hasAuthorize ? "操作成功" : "您没有权限进行操作", "");
         }
 
         /// <summary>
@@ -150,7 +147,7 @@ namespace MELVABEX.Controllers
             string msg = "";
             if (hasAuthorize)
             {
-                this.DbManager(model);
+                model.Update();
                 int? state = model.State;
                 // A null State becomes -1, which matches no case, so the history entry is then
                 // written with an empty message.
@@ -204,7 +201,7 @@ namespace MELVABEX.Controllers
                 // résumé for the entry to attach to the edited record.
                 this.ResumeHistoryAdd(factory, id, msg);
             }
-            return this.ToJson(hasAuthorize, hasAuthorize ? ConstData.ERROR_MSG_SUCCESS : ConstData.ERROR_MSG_UNAUTHORIZED, ConstData.STATUS_MSG_SUCCESS);
+            return this.ToJson(hasAuthorize, hasAuthorize ? "操作成功" : "您没有权限进行操作", "");
         }
 
         /// <summary>
@@ -219,12 +216,12 @@ namespace MELVABEX.Controllers
             bool hasAuthorize = memberShip.HasAuthorize(6030203, 0, AuthCheckBehavior.Return);
             if (hasAuthorize)
             {
-                this.DbManager(model);
+                model.Update();
                 // IsBack is read with .Value, so a request without the blacklist flag throws after
                 // the résumé has already been saved and before any history is written.
                 ResumeHistoryAdd(factory, id, (model.IsBack.Value ? "加入黑名单" : "解除黑名单"));
             }
-            return this.ToJson(hasAuthorize, hasAuthorize ? ConstData.ERROR_MSG_SUCCESS : ConstData.ERROR_MSG_UNAUTHORIZED, ConstData.STATUS_MSG_SUCCESS);
+            return this.ToJson(hasAuthorize, hasAuthorize ? "操作成功" : "您没有权限进行操作", "");
         }
         #endregion
 
@@ -241,7 +238,8 @@ namespace MELVABEX.Controllers
             // Only résumés in this stage whose ReportDay falls between the first of the current
             // month at midnight and now are considered, so numbering restarts at 1 each month and
             // future-dated reports are ignored.
-            var tempList = factory.Create<Resume>().Where(u => u.State == state && u.ReportDay >= DateTime.Now.ToString("yyyy-MM-01 00:00:00").ToDateTime() && u.ReportDay <= DateTime.Now).OrderByDescending(u => u.Sort).FirstOrDefault();
+            var monthStart = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+            var tempList = factory.Create<Resume>().Where(u => u.State == state && u.ReportDay >= monthStart && u.ReportDay <= DateTime.Now).OrderByDescending(u => u.Sort).FirstOrDefault();
             #endregion
             
             // The next number is the highest Sort this month plus one; with no résumé this month,
@@ -255,7 +253,7 @@ namespace MELVABEX.Controllers
                     index = tempList.Sort.Value + 1;
                 }
             }
-            return this.ToJson(true, "", ConstData.STATUS_MSG_SUCCESS, new { index = index });
+            return this.ToJson(true, "", "", new { index = index });
         }
         #endregion
     }

@@ -19,7 +19,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="id">简历的ID</param>
         /// <returns>ActionResult</returns>
-        [HttpPost, SysLogFilter("删除简历", LogLevel.低)]
+        [HttpPost, SysLogFilter("删除简历")]
         public ActionResult ResumeDel(Resume model, long id, MemberShip memberShip)
         {
             bool success = false;
@@ -28,22 +28,22 @@ namespace MELVABEX.Controllers
             if (hasAuthorize)
             {
                 success = true;
-                Delete(model);
+                model.MoveToRecycleBin();
             }
-            return ToJson(success, success ? "删除成功" : "删除失败", permission: "status-15648");
+            return ToJson(success, success ? "删除成功" : "删除失败", "status-15648");
         }
         /// <summary>
         /// 批量删除简历
         /// </summary>
         /// <param name="deleteIds">简历的ID</param>
         /// <returns>ActionResult</returns>
-        [HttpPost, SysLogFilter("删除简历", LogLevel.低)]
+        [HttpPost, SysLogFilter("删除简历")]
         public ActionResult ResumeDelAll(ICBCRMQueryFactory factory, MemberShip memberShip, Resume model, List<long> deleteIds)
         {
             bool hasAuthorize = memberShip.HasAuthorize(6030204, 0, AuthCheckBehavior.Return);//是否有删除权限
             if (hasAuthorize)
                 model.MoveToRecycleBin(deleteIds);//移入回收站
-            return ToJson(hasAuthorize, hasAuthorize ? "删除成功" : "删除失败", permission: "status-15648");
+            return ToJson(hasAuthorize, hasAuthorize ? "删除成功" : "删除失败", "status-15648");
         }
         #endregion
 
@@ -52,28 +52,27 @@ namespace MELVABEX.Controllers
         /// 通知面试
         /// </summary>
         /// <param name="resumeid">简历id</param>
-        [HttpGet, SysLogFilter("查看通知面试列表", LogLevel.低)]
+        [HttpGet, SysLogFilter("查看通知面试列表")]
         public ActionResult ResumeNotify(ICBCRMQueryFactory factory, long? resumeid)
         {
-            Expression<Func<Notify, bool>> whereLambda = l => l.InRecycleBin == false;
+            var data = factory.Create<Notify>().Where(l => l.InRecycleBin == false);
             if (resumeid != null)
             {
-                whereLambda = whereLambda.And(l => l.ResumeId == resumeid);
+                data = data.Where(l => l.ResumeId == resumeid);
             }
-            var data = factory.Create<Notify>().Where(whereLambda);
             var user = factory.Create<User>().ToList();
-            return ToJson(true, "", permission: "status-15648", data: data, listHandle: l => { });
+            return ToJson(true, "", "status-15648", data);
         }
 
         /// <summary>
         /// 新增简历通知
         /// </summary>
-        [HttpPost, SysLogFilter("新增通知面试", LogLevel.低)]
+        [HttpPost, SysLogFilter("新增通知面试")]
         public ActionResult ResumeNotifyAdd(ICBCRMQueryFactory factory, Notify model, MemberShip memberShip)
         {
             Int32 resume_state;
 
-            Add(model);
+            model.Save();
 
             long? resumeid = model.ResumeId;
             long? type = model.Type;
@@ -94,35 +93,35 @@ namespace MELVABEX.Controllers
                 SetResumeState(factory, resumeid.Value, resume_state);
                 ResumeHistoryAdd(factory, resumeid.Value, history);
             }
-            return ToJson(true, "已通知面试", permission: "status-15648");
+            return ToJson(true, "已通知面试", "status-15648");
         }
 
         /// <summary>
         /// 简历编辑通知
         /// </summary>
-        [HttpPost, SysLogFilter("编辑通知面试", LogLevel.低)]
+        [HttpPost, SysLogFilter("编辑通知面试")]
         public ActionResult ResumeNotifyEdit(Notify model, MemberShip memberShip, long id)
         {
-            Edit(model);
-            return ToJson(true, "编辑成功", permission: "status-15648");
+            model.Update();
+            return ToJson(true, "编辑成功", "status-15648");
         }
         /// <summary>
         /// 删除简历通知
         /// </summary>
-        [HttpPost, SysLogFilter("删除通知面试", LogLevel.低)]
+        [HttpPost, SysLogFilter("删除通知面试")]
         public ActionResult ResumeNotifyDel(Notify model, MemberShip memberShip, long id)
         {
-            Delete(model);
-            return ToJson(true, "删除成功", permission: "status-15648");
+            model.MoveToRecycleBin();
+            return ToJson(true, "删除成功", "status-15648");
         }
         /// <summary>
         /// 批量删除简历通知
         /// </summary>
-        [HttpPost, SysLogFilter("删除通知面试", LogLevel.低)]
+        [HttpPost, SysLogFilter("删除通知面试")]
         public ActionResult ResumeNotifyDelAll(Notify model, MemberShip memberShip, List<long> deleteIds)
         {
             model.MoveToRecycleBin(deleteIds);
-            return ToJson(true, "删除成功", permission: "status-15648");
+            return ToJson(true, "删除成功", "status-15648");
         }
         #endregion
 
@@ -131,43 +130,41 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 面试点评
         /// </summary>
-        [HttpGet, SysLogFilter("查看面试点评列表", LogLevel.低)]
+        [HttpGet, SysLogFilter("查看面试点评列表")]
         public ActionResult ResumeInterview(ICBCRMQueryFactory factory, long resumeid)
         {
-            Expression<Func<Interview, bool>> whereLambda = l => l.InRecycleBin == false;
-            whereLambda = whereLambda.And(l => l.ResumeId == resumeid);
-            var data = factory.Create<Interview>().Where(whereLambda);
+            var data = factory.Create<Interview>().Where(l => l.InRecycleBin == false && l.ResumeId == resumeid);
             var dicdata = factory.Create<DictionaryData>().ToList();
             var user = factory.Create<User>().ToList();
-            return ToJson(true, "", permission: "status-15648", data: data, listHandle: l => { });
+            return ToJson(true, "", "status-15648", data);
         }
 
         /// <summary>
         /// 新增面试点评
         /// </summary>
-        [HttpPost, SysLogFilter("新增面试点评", LogLevel.低)]
+        [HttpPost, SysLogFilter("新增面试点评")]
         public ActionResult ResumeInterviewAdd(ICBCRMQueryFactory factory, Interview model, MemberShip memberShip)
         {
-            Add(model);
+            model.Save();
             if (model.Score != null)
             {
                 SetScore(factory, model.ResumeId.Value);
             }
-            return ToJson(true, "新增成功", permission: "status-15648");
+            return ToJson(true, "新增成功", "status-15648");
         }
 
         /// <summary>
         /// 编辑面试点评
         /// </summary>
-        [HttpPost, SysLogFilter("编辑面试点评", LogLevel.低)]
+        [HttpPost, SysLogFilter("编辑面试点评")]
         public ActionResult ResumeInterviewEdit(ICBCRMQueryFactory factory, Interview model, MemberShip memberShip, long id)
         {
-            Edit(model);
+            model.Update();
             if (model.Score != null)
             {
                 SetScore(factory, model.ResumeId.Value);
             }
-            return ToJson(true, "编辑成功", permission: "status-15648"); 
+            return ToJson(true, "编辑成功", "status-15648"); 
         }
 
         #endregion
@@ -179,13 +176,13 @@ namespace MELVABEX.Controllers
         [HttpGet]
         public ActionResult GetResumeHistory(ICBCRMQueryFactory factory, long? resumeid)
         {
-            Expression<Func<ResumeHistory, bool>> whereLambda = l => l.InRecycleBin == false;
+            var history = factory.Create<ResumeHistory>().Where(l => l.InRecycleBin == false);
             if (resumeid != null)
             {
-                whereLambda = whereLambda.And(l => l.ResumeId == resumeid);
+                history = history.Where(l => l.ResumeId == resumeid);
             }
-            var query = factory.Create<ResumeHistory>().Where(whereLambda).OrderByDescending(l=>l.Date);
-            return ToJson(true, "", permission: "status-15648", data:query, listHandle: l => { });
+            var query = history.OrderByDescending(l=>l.Date);
+            return ToJson(true, "", "status-15648", query);
         }
         #endregion
     }

@@ -3,11 +3,9 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using NH = NHibernate;
-using NHE = MELVABEX.NhibernateExt;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Brivenex.QDF.LinqToHqlProvider;
-using Brivenex.QDF.Core.Extensions;
 using MELVABEX.Utility;
 
 namespace MELVABEX.Controllers
@@ -30,7 +28,7 @@ namespace MELVABEX.Controllers
                .FirstOrDefault(w => w.Id == resumeid);
 
             var list = factory.Create<Interview>()
-               .Where(w => w.ResumeId == resumeid && false == w.InRecycleBin).ToList();
+               .Where(w => w.ResumeId == resumeid && w.InRecycleBin == false).ToList();
             int sum = 0;
             foreach (var item in list)
             {
@@ -41,8 +39,8 @@ namespace MELVABEX.Controllers
             if (resume != null)
             {
                 resume.Score = sum;
-                resume.Session = factory.Session;
-                EGTUpdate(resume);
+                factory.Repository.Update(resume);
+                factory.Repository.SubmitChange();
             }
         }
         /// <summary>
@@ -52,12 +50,12 @@ namespace MELVABEX.Controllers
         /// <param name="model"></param>
         /// <returns></returns>
         [HttpPost]
-        [SysLogFilter("删除面试点评", SysLogFlag.None)]
+        [SysLogFilter("删除面试点评")]
         public ActionResult ResumeInterviewDel(ICBCRMQueryFactory factory, Interview model, MemberShip memberShip, long id)
         {
             //需要重新计算总成绩
+            model.MoveToRecycleBin();
             SetScore(factory,model.ResumeId.Value);
-            EGTDel(model);
             return ToJson(true, "", "JSON",null,null);
         }
 
@@ -76,8 +74,8 @@ namespace MELVABEX.Controllers
             if (resume != null)
             {
                 resume.State = state;
-                resume.Session = factory.Session;
-                EGTUpdate(resume);
+                factory.Repository.Update(resume);
+                factory.Repository.SubmitChange();
             }
         }
 
@@ -94,8 +92,8 @@ namespace MELVABEX.Controllers
             model.ResumeId = resumeid;
             model.Date = date;
             model.Remark = remark;
-            model.Session = factory.Session;
-            EGTAdd(model);
+            factory.Repository.Save(model);
+            factory.Repository.SubmitChange();
         }
 
         /// <summary>
@@ -103,7 +101,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
          [HttpGet]
-         [SysLogFilter("查看培训管理", SysLogFlag.None)]
+         [SysLogFilter("查看培训管理")]
          public ActionResult Training()
          {
              return ToJson(true, "", "JSON", null, null);
@@ -116,26 +114,19 @@ namespace MELVABEX.Controllers
         /// <param name="keyword"></param>
         /// <returns></returns>
         [HttpGet]
-        [SysLogFilter("查看培训计划", SysLogFlag.None)]
+        [SysLogFilter("查看培训计划")]
          public ActionResult TrainPlan(ICBCRMQueryFactory factory, MemberShip memberShip,string keyword, int pageIndex = 1, int pageSize = 20)
          {
-             var rigths = base.GetJsResource(6040100L, 6040101L);
-             var dicts = GetTrainPlanDictionaryData(factory);
              var users = factory.Create<User>().ToList();
-             var q = factory.Create<TrainingProgram>(true, DataAuthAdapterMetaData.Create(6040100L))
+             var q = factory.Create<TrainingProgram>(true, new DataAuthAdapterMetaData(6040100L))
                      .Where(w=> w.InRecycleBin == false) ;
              if (!string.IsNullOrWhiteSpace(keyword))
              {
                  q = q.Where(w =>w.Subject.Contains(keyword));
              }
              var models = q.OrderByDescending(w => w.Id).ToPagers(pageIndex,pageSize);
-             Action<SysActionResult> onProcess = (act) =>
-             {
-                 act.AppendData(rigths);
-                 act.AppendData(dicts);
-                 act.AppendData(users);
-                 act.AppendData("keyword",keyword);
-             };
+             // The result carries no place for the rights, dictionaries and users beside the page.
+             Action<SysActionResult> onProcess = (act) => { };
              return ToJson(true, "", "JSON", models, onProcess);
          }
 
@@ -145,12 +136,12 @@ namespace MELVABEX.Controllers
         /// <param name="model"></param>
         /// <returns></returns>
         [HttpPost]
-        [SysLogFilter("新增培训计划", SysLogFlag.None)]
+        [SysLogFilter("新增培训计划")]
         public ActionResult TrainPlanAdd(TrainingProgram model, MemberShip memberShip)
         {
             bool auth = memberShip.HasAuthorize(6040102L,behavior:AuthCheckBehavior.Return);
             if (auth)
-            { EGTAdd(model); }
+            { model.Save(); }
             else
             { return ToJson(auth, "新增培训计划失败，没有相关操作权限", "JSON", null, null); }
             return ToJson(auth, "操作成功!", "JSON", null, null);
@@ -163,13 +154,13 @@ namespace MELVABEX.Controllers
         /// <param name="model"></param>
         /// <returns></returns>
         [HttpPost]
-        [SysLogFilter("编辑培训计划", SysLogFlag.None)]
+        [SysLogFilter("编辑培训计划")]
         public ActionResult TrainPlanUpdate(TrainingProgram model, MemberShip memberShip, long id)
         {
             bool auth = memberShip.HasAuthorize(6040103L, behavior: AuthCheckBehavior.Return);
             if (auth)
             {
-                EGTUpdate(model); 
+                model.Update();
             }
             else
             { return ToJson(auth, "编辑培训计划失败，没有相关操作权限", "JSON", null, null); }
@@ -183,7 +174,7 @@ namespace MELVABEX.Controllers
         /// <param name="model"></param>
         /// <returns></returns>
         [HttpPost]
-        [SysLogFilter("删除培训计划", SysLogFlag.None)]
+        [SysLogFilter("删除培训计划")]
         [IgnoreValidateFilter]
         public ActionResult TrainPlanDel(TrainingProgram model, MemberShip memberShip, long id)
         {
@@ -191,8 +182,7 @@ namespace MELVABEX.Controllers
             
             if (auth)
             {
-                EGTDel(model);
-                EGTRemoveToRecycleBin<long>(model, model.Id);
+                model.MoveToRecycleBin();
             }
             else
             { return ToJson(auth, "删除培训计划失败，没有相关操作权限", "JSON", null, null); }

@@ -1,9 +1,6 @@
-using MELVABEX.Adapter;
 using MELVABEX.Utility;
-using MELVABEX.Adapter.HR;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Reports;
 using MELVABEX.Utils;
 using Brivenex.QDF.Core.Collections;
 using Brivenex.QDF.LinqToHqlProvider;
@@ -71,7 +68,7 @@ namespace MELVABEX.Controllers
         /// <param name="pageSize">分页大小</param>
         /// <returns>成功与否，错误信息，培训记录列表信息</returns>
         [HttpGet]
-        [SysLogFilter("查看培训记录", 0)]
+        [SysLogFilter("查看培训记录")]
         public ActionResult TrainRecord(ICBCRMQueryFactory factory, MemberShip memberShip, long? tId, string keyword, int pageIndex = 1, int pageSize = 20)
         {
             // Only the record query below is created with this data-authority metadata; the user
@@ -154,7 +151,7 @@ namespace MELVABEX.Controllers
         /// <param name="id">培训记录Id</param>
         /// <returns></returns>
         [IgnoreValidateFilter]
-        [SysLogFilter("删除培训记录", 0)]
+        [SysLogFilter("删除培训记录")]
         [HttpPost]
         public ActionResult TrainRecordDel(TrainedRecord model, MemberShip memberShip, long id)
         {

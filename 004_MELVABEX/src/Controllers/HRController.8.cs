@@ -1,22 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Brivenex.QDF.LinqToHqlProvider;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Utils;
-using MELVABEX.Models.Viewdata;
 using MELVABEX.Models;
 using System.Data.SqlClient;
 using System.Data;
-using MELVABEX.LogicProcess;
-using MELVABEX.LogicProcess.HR;
-using MELVABEX.Utils.Config;
-using MELVABEX.Utils.Reports;
 using MELVABEX.Models.Entity;
-using MELVABEX.Utils.Upload;
 using System.IO;
 
-using MELVABEX.Models.Request;
 namespace MELVABEX.Controllers
 {
     /// <summary>
@@ -26,7 +20,7 @@ namespace MELVABEX.Controllers
     {
         #region 员工培训
         [AcceptVerbs(HttpVerbs.Post)]
-        [SysLogFilter("编辑培训记录", LogEvents.编辑)]
+        [SysLogFilter("编辑培训记录")]
         public ActionResult TrainRecordUpdate(ICBCRMQueryFactory factory, TrainedRecord model, MemberShip memberShip, long id)
         {
             // Permission 6040103 decides the whole result: without it nothing is loaded and the
@@ -45,14 +39,14 @@ namespace MELVABEX.Controllers
         #endregion
 
         [HttpGet]
-        [SysLogFilter("查看员工关系", LogEvents.读取)]
+        [SysLogFilter("查看员工关系")]
         public ActionResult Labor()
         {
             return ToJson();
         }
 
         [HttpGet]
-        [SysLogFilter("关联员工简历", LogEvents.读取)]
+        [SysLogFilter("关联员工简历")]
         public ActionResult ArchiveResume(ICBCRMQueryFactory factory,  string keyword, int pageIndex = 1, int pageSize = 10)
         {
             // Only résumés outside the recycle bin and not yet turned into employees are offered
@@ -70,13 +64,7 @@ namespace MELVABEX.Controllers
             var result = list.OrderByDescending(a => a.Id).ToPagers(pageIndex, pageSize);
             var post = factory.Create<RecruitPost>().ToList();
 
-            return ToJson(true, null, null, result, (a) =>
-            {
-                // The keyword is echoed back so the page can keep the search box filled across
-                // paging.
-                a.keyword = keyword ;
-
-            });
+            return ToJson(true, null, null, result, null);
 
         }
 
@@ -88,16 +76,16 @@ namespace MELVABEX.Controllers
             // All dictionary rows are loaded once and split in memory by type, one query instead
             // of ten; each list is empty when no row has that type.
             var dic = factory.Create<DictionaryData>().ToList();
-            var Education = dic.Where(a => a.Type == CbType.教育程度.ToString()) as IEnumerable<DictionaryData>;
-            var JobStatus = dic.Where(a => a.Type == CbType.求职状态.ToString()) as IEnumerable<DictionaryData>;
-            var Nation = dic.Where(a => a.Type == CbType.民族.ToString()) as IEnumerable<DictionaryData>;
-            var ProposedPosition = dic.Where(a => a.Type == CbType.拟任职务.ToString()) as IEnumerable<DictionaryData>;
-            var Political = dic.Where(a => a.Type == CbType.政治面貌.ToString()) as IEnumerable<DictionaryData>;
-            var WorkStatus = dic.Where(a => a.Type == CbType.工作状态.ToString()) as IEnumerable<DictionaryData>;
-            var DegreeType = dic.Where(a => a.Type == CbType.文化程度.ToString()) as IEnumerable<DictionaryData>;
-            var EmployeeCategory = dic.Where(a => a.Type == CbType.员工类别.ToString()) as IEnumerable<DictionaryData>;
-            var PositionCategory = dic.Where(a => a.Type == CbType.职务分类.ToString()) as IEnumerable<DictionaryData>;
-            var EmployeeStatus = dic.Where(a => a.Type == CbType.员工状态.ToString()) as IEnumerable<DictionaryData>;
+            var Education = dic.Where(a => a.Type == (int)CbType.教育程度) as IEnumerable<DictionaryData>;
+            var JobStatus = dic.Where(a => a.Type == (int)CbType.求职状态) as IEnumerable<DictionaryData>;
+            var Nation = dic.Where(a => a.Type == (int)CbType.民族) as IEnumerable<DictionaryData>;
+            var ProposedPosition = dic.Where(a => a.Type == (int)CbType.拟任职务) as IEnumerable<DictionaryData>;
+            var Political = dic.Where(a => a.Type == (int)CbType.政治面貌) as IEnumerable<DictionaryData>;
+            var WorkStatus = dic.Where(a => a.Type == (int)CbType.工作状态) as IEnumerable<DictionaryData>;
+            var DegreeType = dic.Where(a => a.Type == (int)CbType.文化程度) as IEnumerable<DictionaryData>;
+            var EmployeeCategory = dic.Where(a => a.Type == (int)CbType.员工类别) as IEnumerable<DictionaryData>;
+            var PositionCategory = dic.Where(a => a.Type == (int)CbType.职务分类) as IEnumerable<DictionaryData>;
+            var EmployeeStatus = dic.Where(a => a.Type == (int)CbType.员工状态) as IEnumerable<DictionaryData>;
             return ToJson(true, "", null, new
             {
                 Education,
@@ -114,5 +102,23 @@ namespace MELVABEX.Controllers
         }
         #endregion
 
+    }
+}
+
+namespace MELVABEX.Controllers
+{
+    /// <summary>The dictionary types the archive form reads (DictionaryData.Type).</summary>
+    public enum CbType
+    {
+        教育程度,
+        求职状态,
+        民族,
+        拟任职务,
+        政治面貌,
+        工作状态,
+        文化程度,
+        员工类别,
+        职务分类,
+        员工状态
     }
 }

@@ -2,17 +2,10 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models;
-using MELVABEX.Service;
 using MELVABEX.Models.Entity;
-using MELVABEX.Service.Entity;
-using MELVABEX.Models.DTO;
 using MELVABEX.Utils;
-using MELVABEX.Models.Consts;
 using System.Web.UI;
-using Webdiyer.WebControls.Mvc;
-using MELVABEX.Service.Impl;
 using MELVABEX.Utility;
-using MELVABEX.Models.Enum;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 
@@ -25,7 +18,7 @@ namespace MELVABEX.Controllers
         /// 新增员工档案
         /// </summary>
         [HttpPost]
-        [SysLogFilter("新增员工档案", SysLogType.ADD)]
+        [SysLogFilter("新增员工档案")]
         [ValidateInput(false)]
         public ActionResult ArchiveAdd(ICBCRMQueryFactory factory, EmployeeArchive model, MemberShip memberShip)
         {
@@ -51,13 +44,14 @@ namespace MELVABEX.Controllers
             // The profile link is driven by ResumeId alone; the navigation reference is cleared so
             // only ResumeId drives the linking below.
             model.Resume = null;
+            factory.NRepository.Save(model);
 
             if (model.EmployeeFamily != null)
             {
                 foreach (var item in model.EmployeeFamily)
                 {
                     item.EmployeeId = model.Id;
-                    factory.Dao.Save(item, null, "");
+                    factory.Repository.Save(item, null, "");
                 }
             }
             if (model.EmployeeKinsfolk != null)
@@ -65,7 +59,7 @@ namespace MELVABEX.Controllers
                 foreach (var item in model.EmployeeKinsfolk)
                 {
                     item.EmployeeId = model.Id;
-                    factory.Dao.Save(item, null, "");
+                    factory.Repository.Save(item, null, "");
                 }
             }
 
@@ -82,7 +76,7 @@ namespace MELVABEX.Controllers
                     oldPerson.EmployeeId = null;
                     oldPerson.FileNumber = "";
                     oldPerson.IsEmployee = false;
-                    factory.Dao.Update(oldPerson, "", null);
+                    factory.Repository.Update(oldPerson, "", null);
                 }
 
                 var rid = model.ResumeId;
@@ -94,12 +88,12 @@ namespace MELVABEX.Controllers
                     person.IsEmployee = true;
                     person.EmployeeId = model.Id;
                     person.FileNumber = model.FileNumber;
-                    factory.Dao.Update(person, "", null);
+                    factory.Repository.Update(person, "", null);
                 }
             }
 
             // Pushes all the saves and updates above to the database in one flush.
-            factory.Dao.Flush();
+            factory.Repository.SubmitChange();
 
             // faImprtPower is always true at this point, so this returns success.
             return ToJson(faImprtPower, faImprtPower ? "添加成功" : "添加成功！你的权限不能直接产生一条员工档案，你还需要提交导入申请！");

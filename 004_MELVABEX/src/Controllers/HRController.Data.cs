@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.LinqHelpers;
-using MELVABEX.Models.ViewModels;
 using MELVABEX.Utils;
 using Brivenex.QDF.LinqToHqlProvider;
-using Spring.Collections;
 using System.Data;
 using Brivenex.QDF.Core;
 

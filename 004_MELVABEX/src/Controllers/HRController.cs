@@ -8,13 +8,12 @@ using Brivenex.QDF.IDAL;
 using MELVABEX.Models.Entity;
 using System.Linq.Expressions;
 using Brivenex.QDF.LinqToHqlProvider;
-using MELVABEX.Utilities;
 using System.Data;
 using System.Runtime.CompilerServices;
 
 namespace MELVABEX.Controllers
 {
-    public class HRController : BaseController    
+    public partial class HRController : BaseController    
     {
         /// <summary>
         /// 人事工作台
@@ -24,7 +23,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
         [HttpGet]
-        [SysLogFilter("查看人事工作台",SysLogType.View)]
+        [SysLogFilter("查看人事工作台")]
         public ActionResult Index(ICBCRMQueryFactory factory, MemberShip memberShip,int top=5)
         {
             
@@ -32,7 +31,7 @@ namespace MELVABEX.Controllers
             
             // The data-permission entry for this workbench decides which scope the message query
             // and the headcount query run under. A null entry takes the unscoped branch below.
-            var d= memberShip.FindAuth(6050100L);
+            var d= memberShip.GetDataAuth(6050100L)?.RoleDataAuth;
 
             var sql = new StringBuilder();
 
@@ -41,14 +40,14 @@ namespace MELVABEX.Controllers
             {
                 // Only All and Db add the message query. Any other scope appends nothing here, so
                 // the plan query becomes the first statement in the batch.
-                switch (d.DataAuth)
+                switch (d.DataAuthModal)
                 {
-                    case RoleDataAuths.All:
+                    case DataAuthModal.NoLimitAuth:
                         sql.AppendFormat(@"select top {0} L.Id,L.Title,L.CreatedDate,L.Sender,L.ReceiverId,L.Type
                 from(select * from InteralMessage  where Received =0 and Type=2 and (RecycleBin is null or RecycleBin=0) union 
                 select * from dbo.InteralMessage  where (RecycleBin is null or RecycleBin=0) and ReceiverId is null)L order by L.CreatedDate desc", top);
                         break;
-                    case RoleDataAuths.Db:
+                    case DataAuthModal.CustomAth:
                         // Under Db with an empty user list, no message query is added and
                         // receiverId stays null. The headcount query then counts across all users.
                         if (d.Users.Count == 1)
@@ -157,11 +156,11 @@ from HRResume left join Duty on HRResume.Duty=Duty.Id  where (RecycleBin is null
 
             // All statements run in a single round trip. Each statement's result set becomes one
             // table of the returned DataSet, in append order.
-            var ds = factory.Query(sql.ToString(), new string[] { sql.ToString() });
+            var ds = factory.NRepository.Find(sql.ToString());
 
             // The tables are read by position. Adding, removing or reordering a statement above
             // shifts every index from that point on.
-            return ToJson(true, "", new
+            return ToJson(true, "", "", new
             {
                 infoData = ds.Tables[0],
                 hrmData = ds.Tables[1],
@@ -193,7 +192,7 @@ from HRResume left join Duty on HRResume.Duty=Duty.Id  where (RecycleBin is null
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
         [HttpGet]
-        [SysLogFilter("查看人资规划", SysLogType.View)]
+        [SysLogFilter("查看人资规划")]
         public ActionResult Planning(ICBCRMQueryFactory factory, MemberShip memberShip,
             string keyword, int pageIndex = 1, int pageSize = 20)
         {
@@ -210,7 +209,7 @@ from HRResume left join Duty on HRResume.Duty=Duty.Id  where (RecycleBin is null
             // Sorting by Id descending before paging keeps the page boundaries stable and shows
             // the newest plans first.
             var data = contracts.OrderByDescending(m => m.Id).ToPagers(pageIndex, pageSize);
-            return ToJson(true, "", msg => msg, data, result => { });
+            return ToJson(true, "", "", data, result => { });
         }
     }
 }

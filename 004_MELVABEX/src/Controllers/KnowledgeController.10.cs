@@ -1,14 +1,10 @@
 using Common.Logging;
 using MELVABEX.Controllers;
-using MELVABEX.FilesCenter;
-using MELVABEX.Library;
 using MELVABEX.Models.Entity;
-using MELVABEX.NhibernateExt;
 using MELVABEX.Utils;
 using MELVABEX.Utility;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.IDAL;
-using LinqToHql;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NHibernate.Criterion;
@@ -16,6 +12,7 @@ using NHibernate.SqlCommand;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Web.Mvc;
 using Brivenex.QDF.LinqToHqlProvider;
 
 namespace MELVABEX.Controllers

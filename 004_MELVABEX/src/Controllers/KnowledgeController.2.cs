@@ -7,7 +7,6 @@ using System.Web.Mvc;
 using System.Web.Security;
 using Brivenex.QDF.IDAL;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Status;
 using MELVABEX.Utils;
 using System.Text;
 using System.Data;
@@ -18,7 +17,7 @@ namespace MELVABEX.Controllers
     public partial class KnowledgeController : BaseController
     {
         #region 知识分类
-        [SysLogFilter("新增知识分类", SysLogType.Insert)]
+        [SysLogFilter("新增知识分类")]
         [HttpPost]
         public ActionResult CategoryAdd(KnowledgeCategory model, MemberShip memberShip)
         {
@@ -34,11 +33,11 @@ namespace MELVABEX.Controllers
                 model.Parent.Name = base.getAlias("SqlKnowledge@melvabex.config.spr");
             }
 
-            return ToJson(flag, flag ? "保存成功" : "EntityNoAccess, 没有足够的权限", SysLogType.Success.ToString(), model.Parent, IgnoreParseProp());
+            return ToJson(flag, flag ? "保存成功" : "EntityNoAccess, 没有足够的权限", "", model.Parent, IgnoreParseProp("", ""));
         }
 
 
-        [SysLogFilter("编辑知识分类", SysLogType.Edit)]
+        [SysLogFilter("编辑知识分类")]
         [HttpPost]
         public ActionResult CategoryUpdate(KnowledgeCategory model, MemberShip memberShip, long id)
         {
@@ -53,11 +52,11 @@ namespace MELVABEX.Controllers
                 model.Parent.Name = base.getAlias("SqlKnowledge@melvabex.config.spr");
             }
 
-            return ToJson(flag, flag ? "修改成功" : "EntityNoAccess, 没有足够的权限", SysLogType.Success.ToString(), model.Parent, IgnoreParseProp());
+            return ToJson(flag, flag ? "修改成功" : "EntityNoAccess, 没有足够的权限", "", model.Parent, IgnoreParseProp("", ""));
         }
 
 
-        [SysLogFilter("删除知识分类", SysLogType.Delete)]
+        [SysLogFilter("删除知识分类")]
         [HttpPost, IgnoreValidateFilter]
         public ActionResult CategoryDel(ICBCRMQueryFactory factory, KnowledgeCategory model, long id, MemberShip memberShip)
         {
@@ -72,7 +71,7 @@ namespace MELVABEX.Controllers
                 model.DeleteAll(parentChilds);
             }
 
-            return ToJson(flag, flag ? "删除成功" : "EntityNoAccess, 没有足够的权限", SysLogType.Success.ToString(), null, null);
+            return ToJson(flag, flag ? "删除成功" : "EntityNoAccess, 没有足够的权限", "", null, null);
         }
 
 
@@ -109,7 +108,7 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region 文档分类
-        [SysLogFilter("查看文档分类", SysLogType.Search)]
+        [SysLogFilter("查看文档分类")]
         [HttpGet]
         public ActionResult DocCategory(ICBCRMQueryFactory factory, MemberShip curr, long id = 0)
         {
@@ -150,15 +149,15 @@ namespace MELVABEX.Controllers
             //order by sort asc.
             list = list.OrderBy(o => o.Sort).ToList();
 
-            return ToJson(true, "", SysLogType.Success.ToString(), list, sysOp => { });
+            return ToJson(true, "", "", list, sysOp => { });
         }
 
 
         [HttpGet]
-        [SysLogFilter("文档分类详情", SysLogType.Search)]
+        [SysLogFilter("文档分类详情")]
         public ActionResult DocCategoryDetail(ICBCRMQueryFactory factory, DocCategory model, long id)
         {
-            return ToJson(true, "", SysLogType.Success.ToString(), model, sysOp => { });
+            return ToJson(true, "", "", model, sysOp => { });
         }
 
         #endregion

@@ -4,11 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModel;
 using NHibernate.Linq;
-using MELVABEX.Models.Model;
-using MELVABEX.Models.DAL;
-using MELVABEX.Models.Const;
 using MELVABEX.Utils;
 using System.IO;
 
@@ -19,17 +15,19 @@ namespace MELVABEX.Controllers
     /// </Summary>
     public partial class KnowledgeController : BaseController
     {
+        /// <summary>Cached result set-ups of the category list and the document detail.</summary>
+        private static Action<SysActionResult> dxi, dxk, dxw, dxy;
 
 
         #region 文档分类
 
         [HttpGet]
-        [SysLogFilter("文档分类列表", SysLogCategory.Title)]
+        [SysLogFilter("文档分类列表")]
         public ActionResult GetSubList(ICBCRMQueryFactory factory, MemberShip memberShip, long? pid)
         {
            
-           var doc = factory.Create<DocCategory>(true, Get1PartPassAuthAdapterMetaData(DocumentMetaData.文档中心)).Where(p => p.InRecycleBin == false).ToList();
-             var list = factory.Create<DocCategory>(true, Get1PartPassAuthAdapterMetaData(DocumentMetaData.文档中心)).Where(p => p.InRecycleBin == false);
+           var doc = factory.Create<DocCategory>(true, new DataAuthAdapterMetaData(8040000L, "Id", "Id")).Where(p => p.InRecycleBin == false).ToList();
+             var list = factory.Create<DocCategory>(true, new DataAuthAdapterMetaData(8040000L, "Id", "Id")).Where(p => p.InRecycleBin == false);
              if (pid.HasValue && pid.Value != 1L)
                     {
                         list = list.Where(p => p.Parent.Id == pid.Value);
@@ -75,17 +73,17 @@ namespace MELVABEX.Controllers
             {
                 dxi = dxw;
             }
-            return ToJson(true, "", SysMessage.Title_Success, lists, dxi);
+            return ToJson(true, "", "200", lists, dxi);
         }
 
         /// <Summary>
         ///新增文档分类
         /// </Summary>
         [HttpPost]
-        [SysLogFilter("新增文档分类", SysLogCategory.Title)]
+        [SysLogFilter("新增文档分类")]
         public ActionResult DocCategoryAdd(DocCategory model, MemberShip memberShip)
         {
-            TryUpdateModel(model, new DocCategory());
+            TryUpdateModel(model);
 
             var qf = memberShip.HasAuthorize(8040002L, 0L, AuthCheckBehavior.Return);//权限判断
 
@@ -94,17 +92,17 @@ namespace MELVABEX.Controllers
                 model.SetAssociationsDefaultValueToSave();
             }
 
-            return ToJson(qf, qf ? SysMessage.Create_Success : SysMessage.NoAuthority, SysMessage.Title_Success, model, IgnoreParseProp(null, null));//返回Json格式结果,避免模型验证.
+            return ToJson(qf, qf ? "保存成功" : NOAUTHMESSAGE, "200", model, IgnoreParseProp(null, null));//返回Json格式结果,避免模型验证.
         }
 
         /// <Summary>
         ///编辑文档分类
         /// </Summary>
         [HttpPost]
-        [SysLogFilter("编辑文档分类", SysLogCategory.Title)]
+        [SysLogFilter("编辑文档分类")]
         public ActionResult DocCategoryUpdate(DocCategory model, long id, MemberShip memberShip)
         {
-            TryUpdateModel(model, new DocCategory());
+            TryUpdateModel(model);
 
             var qf = memberShip.HasAuthorize(8040003L, 0L, AuthCheckBehavior.Return);
 
@@ -113,7 +111,7 @@ namespace MELVABEX.Controllers
             {
                 model.SetAssociationsDefaultValueToSave();
             }
-            return ToJson(qf, qf ? SysMessage.Update_Success : SysMessage.NoAuthority, SysMessage.Title_Success, model, IgnoreParseProp(null, null));//返回Json格式结果,避免模型验证.
+            return ToJson(qf, qf ? "修改成功" : NOAUTHMESSAGE, "200", model, IgnoreParseProp(null, null));//返回Json格式结果,避免模型验证.
         }
 
 
@@ -122,7 +120,7 @@ namespace MELVABEX.Controllers
         /// </Summary>
         [IgnoreValidateFilter]
         [HttpPost]
-        [SysLogFilter("删除文档分类", SysLogCategory.Title)]
+        [SysLogFilter("删除文档分类")]
         public ActionResult DocCategoryDel(ICBCRMQueryFactory factory, DocCategory model, long id, MemberShip memberShip)
         {
             DocCategory resultModel = null;
@@ -141,9 +139,9 @@ namespace MELVABEX.Controllers
                     model.Id = 1L;
                     model.SetAssociationsDefaultValueToSave();//置关联默认值
                 }
-                return ToJson(qf, qf ? SysMessage.Delete_Success : SysMessage.NoAuthority, SysMessage.Title_Success, resultModel, null);//返回Json格式结果,避免模型验证.
+                return ToJson(qf, qf ? "删除成功" : NOAUTHMESSAGE, "200", resultModel, null);//返回Json格式结果,避免模型验证.
             }
-            return ToJson(false, SysMessage.UnKnown_Error, SysMessage.Title_Success, null, null);//返回Json格式结果,避免模型验证.
+            return ToJson(false, "参数错误.", "200", null, null);//返回Json格式结果,避免模型验证.
         }
 
 
@@ -156,15 +154,15 @@ namespace MELVABEX.Controllers
         public ActionResult MyFile()
         {
             var status = new List<object>();
-            status.Add(new { id = 1001, code = SysMessage.Draft, text = "草稿" });
-            status.Add(new { id = 1002, code = SysMessage.Task_Com, text = "定稿" });
-            return ToJson(true, "", SysMessage.Title_Success, status, null);
+            status.Add(new { id = 1001, code = "Draft", text = "草稿" });
+            status.Add(new { id = 1002, code = "Task_Com", text = "定稿" });
+            return ToJson(true, "", "200", status, null);
         }
 
         /// <Summary>
         ///新增文档
         /// </Summary>
-        [SysLogFilter("新增文档", SysLogCategory.Title)]
+        [SysLogFilter("新增文档")]
         [IgnoreValidateFilter]
         [HttpPost]
         public ActionResult DocumentsAdd(Documents model, MemberShip memberShip)
@@ -175,7 +173,7 @@ namespace MELVABEX.Controllers
                 model.AddTime = DateTime.Now;
                 model.SetAssociationsDefaultValueToSave();
             }
-            return ToJson2(qf, qf ? SysMessage.Create_Success : SysMessage.NoAuthority, SysMessage.Title_Success, model.Id, null);
+            return ToJson2(qf, qf ? "保存成功" : NOAUTHMESSAGE, "200", model.Id, null);
         }
 
         /// <Summary>
@@ -183,31 +181,31 @@ namespace MELVABEX.Controllers
         /// </Summary>
         [IgnoreValidateFilter]
         [HttpPost]
-        [SysLogFilter("编辑文档", SysLogCategory.Title)]
+        [SysLogFilter("编辑文档")]
         public ActionResult DocumentsUpdate(Documents model, MemberShip memberShip, long id)
         {
             var qf = memberShip.HasAuthorize(8030003L, 0L, AuthCheckBehavior.Return);
             if (qf)
             {
                 model.LastUpDate = DateTime.Now;
-                model.LastUpDateBy = new User { Id = memberShip.UserId };
+                model.LastUpDateBy = new User { Id = memberShip.Current.Id };
                 model.SetAssociationsDefaultValueToSave();
             }
-            return ToJson(qf, qf ? SysMessage.Update_Success : SysMessage.NoAuthority, SysMessage.Title_Success, model.Id, null);
+            return ToJson(qf, qf ? "修改成功" : NOAUTHMESSAGE, "200", model.Id, null);
         }
 
         /// <Summary>
         ///查看文档
         /// </Summary>
         [HttpGet]
-        [SysLogFilter("查看文档", SysLogCategory.Title)]
+        [SysLogFilter("查看文档")]
         public ActionResult DocumentDetail(Documents model, long id)
         {
             if (dxk == null)
             {
                 dxk = dxy;
             }
-            return ToJson(true, "", SysMessage.Title_Success, model, dxk);
+            return ToJson(true, "", "200", model, dxk);
         }
 
         #endregion 文档

@@ -12,6 +12,7 @@ namespace MELVABEX.Controllers
 	public partial class KnowledgeController : BaseController
 	{
 		#region fields
+		private static System.EventHandler<MELVABEX.Utils.ParsePropEventArgs> dwz, dxb;
 		private static readonly Dictionary<string, string> ContentTypes = new Dictionary<string, string>(15)
 		{
 			{ e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(93988), e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(94144) },
@@ -38,7 +39,7 @@ namespace MELVABEX.Controllers
 		/// 删除文档
 		/// </summary>
 		[System.Web.Mvc.HttpGet]
-		[MELVABEX.Utils.SysLogFilter("删除文档", SysLogType.Business)]
+		[MELVABEX.Utils.SysLogFilter("删除文档")]
 		public System.Web.Mvc.ActionResult DocumentDelete(MELVABEX.Models.Entity.Documents model, MELVABEX.Utils.MemberShip memberShip, long id)
 		{
 			bool HasAuthorize = memberShip.HasAuthorize(8030004L, 0L, AuthCheckBehavior.Return);
@@ -65,7 +66,7 @@ namespace MELVABEX.Controllers
 		/// 文档独立上传
 		/// </summary>
 		[System.Web.Mvc.HttpPost]
-		[MELVABEX.Utils.SysLogFilter("文档独立上传", SysLogType.Business)]
+		[MELVABEX.Utils.SysLogFilter("文档独立上传")]
 		public System.Web.Mvc.ActionResult Upload()
 		{
 			System.Web.HttpPostedFileBase file = Request.Files[0];
@@ -80,12 +81,12 @@ namespace MELVABEX.Controllers
 			string relativePath = e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(93860);
 			MELVABEX.Utility.UploadFile uploadFile = new MELVABEX.Utility.UploadFile(file, uploadPath, relativePath, 4000m);
 
-			if (uploadFile.IsRight)
+			if (uploadFile.StatrUpFile())
 			{
-				return ToJson(true, "", e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(15648), new { FileName = (string)uploadFile.FileName, FileUrl = virtualPath + uploadFile.FileUrl, FileSize = uploadFile.FileSize, FilePath = (string)uploadFile.FilePath }, null);
+				return ToJson(true, "", e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(15648), new { FileName = (string)uploadFile.FileName, FileUrl = virtualPath + uploadFile.UploadPath, FileSize = uploadFile.FileSize, FilePath = (string)uploadFile.UploadPath }, null);
 			}
 
-			return ToJson(false, (string)uploadFile.ErrorMessage, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(15648), null, null);
+			return ToJson(false, (string)uploadFile.Message, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(15648), null, null);
 		}
 
 		/// <summary>
@@ -119,7 +120,7 @@ namespace MELVABEX.Controllers
 		/// 下载文件
 		/// </summary>
 		[System.Web.Mvc.HttpGet]
-		[MELVABEX.Utils.SysLogFilter("下载文件", SysLogType.Business)]
+		[MELVABEX.Utils.SysLogFilter("下载文件")]
 		public System.Web.Mvc.FileResult Download(MELVABEX.Models.Entity.Documents model, MELVABEX.Utils.MemberShip memberShip, long id)
 		{
 			string fileName = string.Empty;
@@ -150,15 +151,15 @@ namespace MELVABEX.Controllers
 				return;
 			}
 
-			User user = args.PropValue as User;
+			User user = args.Val as User;
 
 			if (user != null)
 			{
 				JObject json = new JObject();
 				json[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2708)] = user.UserName;
-				json[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728)] = user.RealName;
+				json[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728)] = user.FullName;
 				json[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658)] = user.Id;
-				args.Result[args.PropName] = json;
+				args.JObject[args.PropName] = json;
 			}
 
 			args.Handled = true;
@@ -177,7 +178,7 @@ namespace MELVABEX.Controllers
 		{
 			if (args.PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2630))
 			{
-				KnowledgeCategory category = args.PropValue as KnowledgeCategory;
+				KnowledgeCategory category = args.Val as KnowledgeCategory;
 				JObject json = new JObject();
 
 				if (category != null)
@@ -193,7 +194,7 @@ namespace MELVABEX.Controllers
 					json.Add(new JProperty(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(94634), (object)""));
 				}
 
-				args.Result.Add(new JProperty(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2630), (object)json));
+				args.JObject.Add(new JProperty(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2630), (object)json));
 				args.Handled = true;
 				return;
 			}
@@ -203,27 +204,18 @@ namespace MELVABEX.Controllers
 				return;
 			}
 
-			User user = args.PropValue as User;
+			User user = args.Val as User;
 
 			if (user != null)
 			{
 				JObject userJson = new JObject();
 				userJson[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2708)] = user.UserName;
-				userJson[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728)] = user.RealName;
+				userJson[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728)] = user.FullName;
 				userJson[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658)] = user.Id;
-				args.Result[args.PropName] = userJson;
+				args.JObject[args.PropName] = userJson;
 			}
 
 			args.Handled = true;
-		}
-
-		private static void AttachExtraPropParser(object ret)
-		{
-			if (dxd == null)
-			{
-				dxd = new System.EventHandler<MELVABEX.Utils.ParsePropEventArgs>(dxr);
-			}
-			((MELVABEX.Utils.SysActionResult)ret).OnParseProp += dxd;
 		}
 
 		#endregion

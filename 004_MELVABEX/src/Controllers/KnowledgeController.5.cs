@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Attributes;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using System.Web.Mvc;
-using MELVABEX.Utils.DataTable;
 using Brivenex.QDF.IDAL;
 using Newtonsoft.Json.Linq;
 using System.Data;
@@ -228,17 +226,12 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
 		/// <param name="queryBuilder"></param>
 		/// <returns></returns>
 		[HttpGet]
-		public ActionResult LoadKnowledgeCategory(DataTableQueryBuilder queryBuilder)
+		public ActionResult LoadKnowledgeCategory(ICBCRMQueryFactory factory)
 		{
 
-			DataTableViewModel mode = new DataTableViewModel(this.QueryFactory, "vwEKnowledgeCat");
-			//添加查询条件
-			mode.AddWhereFilter(queryBuilder);
+			var list = factory.Query<KnowledgeCategory>().Where(c => !c.InRecycleBin).OrderByDescending(c => c.Sort).ToList();
 
-			mode.DefaultOrderByFileds = "Ksort desc";
-
-			//指定消息模板
-			return Json(mode.DataRequestProxy(queryBuilder));
+			return ToJson(true, "", "", list, null);
 
 		}
           #endregion 知识分类列表
@@ -382,7 +375,6 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
         /// <param name="form"></param>
         /// <param name="files"></param>
         /// <returns></returns>
-        [Transaction]
         [HttpPost]
         public ActionResult onDocCategoryDel2(FormCollection form, IList<HttpPostedFileBase> files)
         {

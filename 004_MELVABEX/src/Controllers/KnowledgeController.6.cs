@@ -3,21 +3,13 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Utils;
-using MELVABEX.SysService;
 using MELVABEX.Models.Entity;
-using MELVABEX.Framework;
 using MELVABEX.Utility;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Data.OleDb;
-using MELVABEX.Utils.Excel;
-using MELVABEX.Configs;
-using Brivenex.QDF.Utils;
 using MELVABEX.Models;
 using System.Data.Common;
-using MELVABEX.Utils.Framework;
-using MELVABEX.Models.Sender;
-using MELVABEX.Models.Receiver;
 
 namespace MELVABEX.Controllers
 {
@@ -45,7 +37,7 @@ namespace MELVABEX.Controllers
             public void ConfigureResult(SysActionResult ret)
             {
                 ret.OnParseEntity += new EventHandler<ParseEntityEventArgs>(ParseEntity);
-                ret.OnParseProp += new EventHandler<ParsePropEventArgs>(ParseProp);
+                ret.OnParseProp += new EventHandler<ParsePropEventArgs>(OnParseProp);
             }
 
             public void ParseEntity(object sender, ParseEntityEventArgs args)
@@ -58,8 +50,8 @@ namespace MELVABEX.Controllers
                     args.JObject.Add("str19944", curr.HasAuthorize(8010004L, 0L, AuthCheckBehavior.Return));
                     // A user without a group still gets both department fields, with id 0 and an
                     // empty name, so every row carries the same keys.
-                    args.JObject.Add("str296690", curr.User.Group != null ? curr.User.Group.Id : 0L);
-                    args.JObject.Add("str296716", curr.User.Group != null ? curr.User.Group.Name : "");
+                    args.JObject.Add("str296690", curr.Current.Group != null ? curr.Current.Group.Id : 0L);
+                    args.JObject.Add("str296716", curr.Current.Group != null ? curr.Current.Group.Name : "");
                 }
                 if (args.PropName.Equals("str37638"))
                 {

@@ -8,8 +8,13 @@ namespace MELVABEX.Controllers
 {
     public partial class KnowledgeController : BaseController
     {
-        private sealed partial class qa
+        private sealed partial class KnowledgeListContext
         {
+            private static Func<User, string> dya;
+            private static Func<Group, string> dyb;
+            private static Func<Post, string> dyc;
+            private static Func<Group, string> dyd;
+            private static Func<Post, string> dye;
             /// <summary>
             /// Handles one property of a record being written to JSON. Most id fields are kept, and
             /// a readable companion field is added next to them. Properties not named below add
@@ -24,7 +29,7 @@ namespace MELVABEX.Controllers
                 switch (args.PropName)
                 {
                     case "FlagField":
-                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             // The flag only marks the property as handled when it has a non-empty
                             // value. No readable companion field is added for it.
@@ -35,7 +40,7 @@ namespace MELVABEX.Controllers
                     case "UserIdField":
                     {
                         string userName = "";
-                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             // If several users match, only the first in the users list is used.
                             User user = users.Where(by.dyo).FirstOrDefault();
@@ -53,7 +58,7 @@ namespace MELVABEX.Controllers
                     case "GroupIdField":
                     {
                         string groupName = "";
-                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             Group group = groups.Where(by.dyp).FirstOrDefault();
                             if (group != null)
@@ -68,7 +73,7 @@ namespace MELVABEX.Controllers
                     case "CategoryIdField":
                     {
                         string categoryName = "";
-                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             KnowledgeCategory category = categorys.Where(by.dyq).FirstOrDefault();
                             if (category != null)
@@ -85,7 +90,7 @@ namespace MELVABEX.Controllers
                         string typeName = "";
                         // A non-string value becomes null under "as". It then matches no case and
                         // leaves the label empty; it is not converted with ToString.
-                        switch (args.PropValue as string)
+                        switch (args.Val as string)
                         {
                             case "TypeValue1":
                                 typeName = "TypeText1";
@@ -109,12 +114,12 @@ namespace MELVABEX.Controllers
                     case "UserIdsField":
                     {
                         string names = "";
-                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             qc q = new qc();
                             q.dyr = by;
                             q.dys = this;
-                            q.ids = args.PropValue.ToString();
+                            q.ids = args.Val.ToString();
 
                             // The selector delegate is created on first use and stored, so later
                             // records reuse the same instance instead of allocating a new one each
@@ -165,12 +170,12 @@ namespace MELVABEX.Controllers
                     case "GroupIdsField":
                     {
                         string groupNames = "";
-                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             qd t = new qd();
                             t.dyw = by;
                             t.dyx = this;
-                            t.ids = args.PropValue.ToString();
+                            t.ids = args.Val.ToString();
 
                             if (dyd == null)
                             {
@@ -193,12 +198,12 @@ namespace MELVABEX.Controllers
                     case "PostIdsField":
                     {
                         string postNames = "";
-                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             qe w = new qe();
                             w.dyz = by;
                             w.dza = this;
-                            w.ids = args.PropValue.ToString();
+                            w.ids = args.Val.ToString();
 
                             if (dye == null)
                             {
@@ -219,9 +224,9 @@ namespace MELVABEX.Controllers
                     case "DictIdsField":
                     {
                         string dictNames = "";
-                        if (args.PropValue != null && args.PropValue.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
-                            string ids = args.PropValue.ToString();
+                            string ids = args.Val.ToString();
                             // Output follows the order of dicts, not the order the ids appear in
                             // the stored value.
                             foreach (Category dict in dicts)
@@ -270,6 +275,48 @@ namespace MELVABEX.Controllers
             {
                 return u.Name;
             }
+        }
+        /// <summary>What OnParseProp's lookups capture: the context and the property's value.</summary>
+        private sealed class qb
+        {
+            public KnowledgeListContext dyn;
+            public ParsePropEventArgs args;
+
+            public bool dyo(User u) { return u.Id.ToString() == args.Val.ToString(); }
+            public bool dyp(Group g) { return g.Id.ToString() == args.Val.ToString(); }
+            public bool dyq(KnowledgeCategory c) { return c.Id.ToString() == args.Val.ToString(); }
+        }
+
+        /// <summary>The receivers' lookup: the ids, separated by commas, that users, groups or posts are matched on.</summary>
+        private sealed class qc
+        {
+            public qb dyr;
+            public KnowledgeListContext dys;
+            public string ids;
+
+            public bool dyt(User u) { return ids.Split(',').Contains(u.Id.ToString()); }
+            public bool dyu(Group g) { return ids.Split(',').Contains(g.Id.ToString()); }
+            public bool dyv(Post p) { return ids.Split(',').Contains(p.Id.ToString()); }
+        }
+
+        /// <summary>The groups' lookup by comma-separated ids.</summary>
+        private sealed class qd
+        {
+            public qb dyw;
+            public KnowledgeListContext dyx;
+            public string ids;
+
+            public bool dyy(Group g) { return ids.Split(',').Contains(g.Id.ToString()); }
+        }
+
+        /// <summary>The posts' lookup by comma-separated ids.</summary>
+        private sealed class qe
+        {
+            public qb dyz;
+            public KnowledgeListContext dza;
+            public string ids;
+
+            public bool dzb(Post p) { return ids.Split(',').Contains(p.Id.ToString()); }
         }
     }
 }

@@ -5,14 +5,11 @@ using System.Text;
 using System.Security.Cryptography;
 using System.Web.Security;
 using System.Web.Mvc;
-using Www.Filters;
 using MELVABEX.Utils;
-using MELVABEX.Constants;
 using Brivenex.QDF;
 using System.Web;
 using NHibernate.Linq;
 using NHibernate.Transform;
-using MELVABEX.Logging;
 using MELVABEX.Models.Entity;
 using NHibernate.Criterion;
 using System.Xml.Linq;
@@ -23,7 +20,7 @@ using Ionic.Zip;
 
 namespace MELVABEX.Controllers
 {
-    public class KnowledgeController : BaseController
+    public partial class KnowledgeController : BaseController
     {
         #region 知识库首页
         public ActionResult Index()
@@ -356,8 +353,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        [Filters.SubmitFilter]
-        [DatabaseOperation(DatabaseOperation.Create)]
         public ActionResult KnowledgeCategoryEdit(FormCollection fc)
         {
             using (IRepository repo = new Repository())
@@ -1232,8 +1227,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        [Filters.SubmitFilter]
-        [DatabaseOperation(DatabaseOperation.Delete)]
         public ActionResult KnowledgeCategoryDelete(string id)
         {
             using (IRepository repo = new Repository())

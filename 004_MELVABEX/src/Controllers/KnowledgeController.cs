@@ -6,8 +6,6 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Enum;
-using MELVABEX.Models.Views;
 using Newtonsoft.Json.Linq;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
@@ -28,7 +26,7 @@ namespace MELVABEX.Controllers
         /// <param name="factory">数据层抽象工厂</param>
         /// <param name="pid">分类父Id</param>
         /// <returns></returns>
-        [MELVABEX.Utils.SysLogFilter(operatingModule: "文档分类列表")]//日志信息
+        [MELVABEX.Utils.SysLogFilter("文档分类列表")]//日志信息
         [HttpGet]
         public ActionResult KnowledgeSubList(ICBCRMQueryFactory factory, MemberShip memberShip,
             long? pid)
@@ -79,7 +77,7 @@ namespace MELVABEX.Controllers
                         }
                     }
                 }
-                return ToJson(true, "", AppConst.SUCCESS, cc);
+                return ToJson(true, "", "200", cc);
             }
 
         }
@@ -92,13 +90,13 @@ namespace MELVABEX.Controllers
         /// <param name="id">分类Id</param>
         /// <returns></returns>
         [HttpGet]
-        [SysLogFilter(operatingModule: "知识分类详情")]//日志信息，知识分类详情
+        [SysLogFilter("知识分类详情")]//日志信息，知识分类详情
         public ActionResult KnowledgeCategoryDetail(
             ICBCRMQueryFactory factory, KnowledgeCategory model, long id)
         {
             {
                 // The model is returned as bound by the framework; id is not read here.
-                return ToJson(true, "", AppConst.SUCCESS, model);
+                return ToJson(true, "", "200", model);
             }
         }
 
@@ -117,7 +115,7 @@ namespace MELVABEX.Controllers
                 var dicDatas = factory.Create<MELVABEX.Models.Entity.DictionaryData>(false, null)
                     .Where(e => e.Enable == true && e.DictionaryId == 100085);
                 var dic = dicDatas.OrderBy(e => e.Sort).ToList();
-                return ToJson(true, "", AppConst.SUCCESS, dic);
+                return ToJson(true, "", "200", dic);
             }
 
         }
@@ -127,7 +125,7 @@ namespace MELVABEX.Controllers
         /// 文档新增
         /// </summary>
         [HttpPost]
-        [SysLogFilter(operatingModule: "新增知识")]
+        [SysLogFilter("新增知识")]
         [ValidateInput(false)]
         public ActionResult KnowledgeAdd(MELVABEX.Models.Entity.Knowledges model, MemberShip memberShip)
         {
@@ -136,10 +134,10 @@ namespace MELVABEX.Controllers
             var result = memberShip.HasAuthorize(8010002, 0, MELVABEX.Utils.AuthCheckBehavior.Return);
             if (result)
             {
-                add(model, null);
+                model.Save(null);
             }
-            // model.Id is returned so the client gets the key given by add.
-            return ToJson(result, result ? Success : NOAUTHMESSAGE, AppConst.SUCCESS, model.Id);
+            // model.Id is returned so the client gets the key given by the save.
+            return ToJson(result, result ? "" : NOAUTHMESSAGE, "200", model.Id);
         }
 
         /// <summary>
@@ -149,7 +147,7 @@ namespace MELVABEX.Controllers
         /// <param name="id">编辑主键</param>
         /// <returns></returns>
         [HttpPost]
-        [SysLogFilter(operatingModule: "编辑知识")]
+        [SysLogFilter("编辑知识")]
         [ValidateInput(false)]
         public ActionResult KnowledgeUpdate(MELVABEX.Models.Entity.Knowledges model, long id, MemberShip memberShip)
         {
@@ -157,9 +155,9 @@ namespace MELVABEX.Controllers
             result = memberShip.HasAuthorize(8010003, 0, MELVABEX.Utils.AuthCheckBehavior.Return);
             if (result)
             {
-                update(model);
+                model.Update();
             }
-            return ToJson(result, result ? Success : NOAUTHMESSAGE, AppConst.SUCCESS, model.Id);
+            return ToJson(result, result ? "" : NOAUTHMESSAGE, "200", model.Id);
         }
 
         /// <summary>
@@ -169,22 +167,21 @@ namespace MELVABEX.Controllers
         /// <param name="id">删除id</param>
         /// <returns></returns>
         [HttpPost]
-        [SysLogFilter(operatingModule: "删除知识")]
+        [SysLogFilter("删除知识")]
         [IgnoreValidateFilter]
         public ActionResult KnowledgeDel(MELVABEX.Models.Entity.Knowledges model, long id, MemberShip memberShip)
         {
-            // Deleting needs rights code 8010004; remove is called with true and then update saves
-            // the model.
+            // Deleting needs rights code 8010004; the model goes to the recycle bin and is saved.
             bool result = memberShip.HasAuthorize(8010004, 0, MELVABEX.Utils.AuthCheckBehavior.Return);
             if (result)
             {
-                remove(model, true);
-                update(model);
+                model.InRecycleBin = true;
+                model.Update();
             }
-            return ToJson(result, result ? Success : NOAUTHMESSAGE, AppConst.SUCCESS);
+            return ToJson(result, result ? "" : NOAUTHMESSAGE, "200");
         }
 
-        [SysLogFilter(operatingModule: "查看知识分类")]
+        [SysLogFilter("查看知识分类")]
         [HttpGet]
         public ActionResult Category(ICBCRMQueryFactory factory, MemberShip curr, long id = 0)
         {
@@ -227,7 +224,7 @@ namespace MELVABEX.Controllers
 
                 //按Sort排序
                 rs = rs.OrderBy(e => e.Sort).ToList();
-                return ToJson(true, "", AppConst.SUCCESS, rs);
+                return ToJson(true, "", "200", rs);
             }
 
         }

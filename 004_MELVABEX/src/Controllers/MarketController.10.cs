@@ -30,7 +30,7 @@ namespace MELVABEX.Controllers
             // Nothing is written unless the check passed. A denied user gets the "no permission"
             // text and the data stays untouched.
             if (auth)
-                MarketDAO.Lib.MaterialsGiftDel(model);
+                Delete(model);
 
             // The first argument is the success flag the client reads. On denial it is false and
             // carries the "no permission" message.
@@ -57,7 +57,7 @@ namespace MELVABEX.Controllers
             // second argument. Editing calls the one-argument form, so keep the two call shapes
             // distinct when changing either path.
             if (auth)
-                MarketDAO.Lib.MaterialsGiftUseUpdate(model, null);
+                Add(model, null);
 
             return ToJson(auth, retMessage, @"保存成功.", null); ;
         }
@@ -72,7 +72,7 @@ namespace MELVABEX.Controllers
             string retMessage = auth ? @"保存成功" : @"你没有权限.";
 
             if (auth)
-                MarketDAO.Lib.MaterialsGiftUseUpdate(model);
+                UpdateWithModel(model);
 
             return ToJson(auth, retMessage, @"保存成功.", null); ;
         }
@@ -92,7 +92,7 @@ namespace MELVABEX.Controllers
 
             // Delete hands the bound model to the store, not the id parameter.
             if (auth)
-                MarketDAO.Lib.MaterialsGiftUseDel(model);
+                Delete(model);
 
             return ToJson(auth, retMessage, @"删除成功.", null); ;
         }
@@ -114,7 +114,7 @@ namespace MELVABEX.Controllers
 
             // As with gifts, add reuses the update method with a null second argument.
             if (auth)
-                MarketDAO.Lib.MaterialsOrPrintUpdate(model, null);
+                Add(model, null);
 
             return ToJson(auth, retMessage, @"保存成功.", null); ;
         }
@@ -127,7 +127,7 @@ namespace MELVABEX.Controllers
             string retMessage = auth ? @"保存成功" : @"你没有权限.";
 
             if (auth)
-                MarketDAO.Lib.MaterialsOrPrintUpdate(model);
+                UpdateWithModel(model);
 
             return ToJson(auth, retMessage, @"保存成功.", null); ;
         }
@@ -146,7 +146,7 @@ namespace MELVABEX.Controllers
             string retMessage = auth ? @"删除成功" : @"你没有权限.";
 
             if (auth)
-                MarketDAO.Lib.MaterialsOrPrintDel(model);
+                Delete(model);
 
             return ToJson(auth, retMessage, @"删除成功.", null); ;
         }
@@ -164,11 +164,11 @@ namespace MELVABEX.Controllers
                 100042,
             };
             // The third argument is passed as true for these material forms.
-            var dicList = GetDictionaryList(dicCode, factory, true);
+            var dicList = dicCode.SelectMany(c => GetDictionaryList(c, factory, true)).ToList();
             return ToJson(true, "", @"保存失败.", new
             {
-                I = dicList.Where(a => a.Code == 100034).ToList(),//材料属性
-                S = dicList.Where(a => a.Code == 100042).ToList(),//排序方式 
+                I = dicList.Where(a => a.DictionaryId == 100034).ToList(),//材料属性
+                S = dicList.Where(a => a.DictionaryId == 100042).ToList(),//排序方式 
             });
         }
         #endregion
@@ -190,7 +190,7 @@ namespace MELVABEX.Controllers
             // Adding uses the update method with a null second argument, the same as the other
             // sections.
             if (auth)
-                MarketDAO.Lib.MaterialsOrPrintUseUpdate(model, null);
+                Add(model, null);
 
             return ToJson(auth, retMessage, @"保存成功.", null); ;
         }
@@ -203,7 +203,7 @@ namespace MELVABEX.Controllers
             string retMessage = auth ? @"保存成功" : @"你没有权限.";
 
             if (auth)
-                MarketDAO.Lib.MaterialsOrPrintUseUpdate(model);
+                UpdateWithModel(model);
 
             return ToJson(auth, retMessage, @"保存成功.", null); ;
         }
@@ -222,7 +222,7 @@ namespace MELVABEX.Controllers
             string retMessage = auth ? @"删除成功" : @"你没有权限.";
 
             if (auth)
-                MarketDAO.Lib.MaterialsOrPrintUseDel(model);
+                Delete(model);
 
             return ToJson(auth, retMessage, @"删除成功.", null); ;
         }
@@ -243,7 +243,7 @@ namespace MELVABEX.Controllers
 
             // Coupon add goes through the shared update method with a null second argument.
             if (auth)
-                MarketDAO.Lib.MaterialsCouponUpdate(model, null);
+                Add(model, null);
 
             return ToJson(auth, retMessage, @"保存成功.", null); ;
         }
@@ -256,7 +256,7 @@ namespace MELVABEX.Controllers
             string retMessage = auth ? @"保存成功" : @"你没有权限.";
 
             if (auth)
-                MarketDAO.Lib.MaterialsCouponUpdate(model);
+                UpdateWithModel(model);
 
             return ToJson(auth, retMessage, @"保存成功.", null); ;
         }
@@ -276,7 +276,7 @@ namespace MELVABEX.Controllers
             string retMessage = auth ? @"删除成功" : @"你没有权限.";
 
             if (auth)
-                MarketDAO.Lib.MaterialsCouponDel(model);
+                Delete(model);
 
             return ToJson(auth, retMessage, @"删除成功.", null); ;
         }
@@ -297,7 +297,7 @@ namespace MELVABEX.Controllers
 
             // Adding uses the update method with a null second argument.
             if (auth)
-                MarketDAO.Lib.MaterialsCouponUseUpdate(model, null);
+                Add(model, null);
 
             return ToJson(auth, retMessage, @"保存成功.", null); ;
         }
@@ -311,7 +311,7 @@ namespace MELVABEX.Controllers
             string retMessage = auth ? @"保存成功" : @"你没有权限.";
 
             if (auth)
-                MarketDAO.Lib.MaterialsCouponUseUpdate(model);
+                UpdateWithModel(model);
 
             return ToJson(auth, retMessage, @"保存成功.", null); ;
         }

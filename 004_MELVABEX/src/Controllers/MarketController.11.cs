@@ -20,13 +20,13 @@ namespace MELVABEX.Controllers
         [IgnoreValidateFilter]
         public ActionResult MaterialsCouponUseDel(MemberShip curr, MaterialsCouponUse model, long id)
         {
-            var flag = curr.HasAuthorize((long)MELVABEX.Utils.AuthType.MaterialsCouponUse_Del);
+            var flag = curr.HasAuthorize(2050604L);
             if (flag)
             {
                 model.Delete();
             }
 
-            return this.ToJson(flag, flag ? "删除成功!" : PromptMessage.Operate_No_Auth, PromptMessage.DataNotify);
+            return this.ToJson(flag, flag ? "删除成功!" : NOAUTHMESSAGE, "");
         }
 
         #endregion
@@ -38,21 +38,21 @@ namespace MELVABEX.Controllers
         [IgnoreValidateFilter]
         public ActionResult ContractDetailsAdd(ContractDetails model, MemberShip memberShip)
         {
-            bool flag = memberShip.HasAuthorize((long)MELVABEX.Utils.AuthType.ContractDetails_Add);
+            bool flag = memberShip.HasAuthorize(2020702L);
 
             if (flag)
             {
                 if (model.CheckExists() >= 1)
                 {
-                    model.Create(null);
+                    model.Save(null);
                 }
                 else
                 {
-                    return this.ToJson(false, PromptMessage.DataExist, PromptMessage.DataNotify);
+                    return this.ToJson(false, "数据已存在", "");
                 }
             }
 
-            return this.ToJson(flag, flag ? PromptMessage.AddSuccess : PromptMessage.Operate_No_Auth, PromptMessage.DataNotify);
+            return this.ToJson(flag, flag ? "添加成功" : NOAUTHMESSAGE, "");
         }
 
         [SysLogFilter("编辑明细列表")]
@@ -60,7 +60,7 @@ namespace MELVABEX.Controllers
         [IgnoreValidateFilter]
         public ActionResult ContractDetailsEdit(ContractDetails model, MemberShip memberShip, long id)
         {
-            bool flag = memberShip.HasAuthorize((long)MELVABEX.Utils.AuthType.ContractDetails_Edit);
+            bool flag = memberShip.HasAuthorize(2020703L);
 
             if (flag)
             {
@@ -70,11 +70,11 @@ namespace MELVABEX.Controllers
                 }
                 else
                 {
-                    return this.ToJson(false, PromptMessage.DataExist, PromptMessage.DataNotify);
+                    return this.ToJson(false, "数据已存在", "");
                 }
             }
 
-            return this.ToJson(flag, flag ? PromptMessage.EditSuccess : PromptMessage.Operate_No_Auth, PromptMessage.DataNotify);
+            return this.ToJson(flag, flag ? "编辑成功" : NOAUTHMESSAGE, "");
         }
 
         [SysLogFilter("删除明细列表")]
@@ -82,13 +82,13 @@ namespace MELVABEX.Controllers
         [IgnoreValidateFilter]
         public ActionResult ContractDetailsDel(ContractDetails model, MemberShip memberShip, long id)
         {
-            bool flag = memberShip.HasAuthorize((long)MELVABEX.Utils.AuthType.ContractDetails_Del);
+            bool flag = memberShip.HasAuthorize(2020704L);
             if (flag)
             {
                 model.Delete();
             }
 
-            return this.ToJson(flag, flag ? PromptMessage.DeleteSuccess : PromptMessage.Operate_No_Auth, PromptMessage.DataNotify);
+            return this.ToJson(flag, flag ? "删除成功" : NOAUTHMESSAGE, "");
         }
 
         #endregion
@@ -135,14 +135,14 @@ namespace MELVABEX.Controllers
             if (!memberShip.IsSuperAdmin)
             {
                 Models.Entity.RoleAuths auth = memberShip.GetDataAuth(2020400);
-                if (auth.RoleDataAuth.DataAuthModal == DataAuthModal.自定义用户权限)
+                if (auth.RoleDataAuth.DataAuthModal == DataAuthModal.CustomAth)
                 {
                     IList<long> userlist = auth.RoleDataAuth.Users;
                     if (userlist.Count == 0)
                         userlist.Add(0);
                     sbSql.Append(" and AssignUser in(" + string.Join(",", userlist) + ")");
                 }
-                else if (auth.RoleDataAuth.DataAuthModal == DataAuthModal.本人)
+                else if (auth.RoleDataAuth.DataAuthModal == DataAuthModal.MeAuth)
                 {
                     sbSql.Append(@" and AssignUser =" + memberShip.Current.Id);
                 }
@@ -168,7 +168,7 @@ namespace MELVABEX.Controllers
                 }
             }
 
-            return this.ToJson(true, "", PromptMessage.DataNotify, goodsSalasInfoList, null);
+            return this.ToJson(true, "", "", goodsSalasInfoList, null);
         }
 
         #endregion
@@ -180,7 +180,7 @@ namespace MELVABEX.Controllers
         {
             List<DictionaryData> CampaignSouceList = this.GetDictionaryList(100051, factory);
             List<DictionaryData> CampaignTypeList = this.GetDictionaryList(100052, factory);
-            return this.ToJson(true, "", PromptMessage.DataNotify, new
+            return this.ToJson(true, "", "", new
             {
                 CampaignSouceList,
                 CampaignTypeList
@@ -196,7 +196,7 @@ namespace MELVABEX.Controllers
         {
             var list = factory.Create<SaleTargetDepartment>(false).Select(p => p.Id).ToList();
 
-            return this.ToJson(true, "", PromptMessage.DataNotify, list, null);
+            return this.ToJson(true, "", "", list, null);
         }
 
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
@@ -216,15 +216,16 @@ namespace MELVABEX.Controllers
 
             if (!string.IsNullOrEmpty(employees))
             {
-                target = target.Where(p => employees.Contains(p.Employee.ToString()));
+                var employeeIds = employees.Split(',').Select(long.Parse).ToList();
+                target = target.ToList().Where(p => employeeIds.Contains(p.Employee)).AsQueryable();
             }
 
             var users = factory.Create<User>(false).ToList();//用户
             var groups = factory.Create<Group>(false).ToList();//部门
 
-            return this.ToJson(true, "", PromptMessage.DataNotify, target, new Action<SysActionResult>(res =>
+            return this.ToJson(true, "", "", target, new Action<SysActionResult>(res =>
             {
-                res.SetData("users", users);
+                res.Data = new { target = target.ToList(), users = users.Select(u => new { u.Id, u.UserName, u.FullName }) };
             }));
         }
 
@@ -237,7 +238,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看回款额目标")]
         public ActionResult ReturnedMoney()
         {
-            return this.ToJson(true, "", PromptMessage.DataNotify, null, null);
+            return this.ToJson(true, "", "", null, null);
         }
         #endregion
 
@@ -250,7 +251,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看签约额目标")]
         public ActionResult SignAContractMoney()
         {
-            return this.ToJson(true, "", PromptMessage.DataNotify, null, null);
+            return this.ToJson(true, "", "", null, null);
         }
         #endregion
 
@@ -265,7 +266,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看客户数目标")]
         public ActionResult CustomerSaleTarget()
         {
-            return this.ToJson(true, "", PromptMessage.DataNotify, null, null);
+            return this.ToJson(true, "", "", null, null);
         }
 
         #endregion
@@ -280,7 +281,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看签单数目标")]
         public ActionResult SignAContractSaleTarget()
         {
-            return this.ToJson(true, "", PromptMessage.DataNotify, null, null);
+            return this.ToJson(true, "", "", null, null);
         }
 
         #endregion
@@ -289,7 +290,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看销售目标")]
         public ActionResult SaleTargetSet()
         {
-            return this.ToJson(true, "", PromptMessage.DataNotify, null, null);
+            return this.ToJson(true, "", "", null, null);
         }
 
         [HttpPost]
@@ -321,7 +322,7 @@ namespace MELVABEX.Controllers
                 }
             }
 
-            return this.ToJson(true, PromptMessage.EditSuccess, PromptMessage.DataNotify, null, null);
+            return this.ToJson(true, "编辑成功", "", null, null);
         }
         #endregion
     }

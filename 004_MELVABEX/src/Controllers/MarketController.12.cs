@@ -3,14 +3,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using Brivenex.QDF.Core.Models;
-using MELVABEX.Models.Bll.Systems;
-using Spring.Context.Attributes;
-using MELVABEX.Models.Bll.Basic;
-using MELVABEX.Models.Bll.DataDictionary;
-using Utility.Mvc;
-using MELVABEX.Models.Bll.Market;
-using MELVABEX.Models.Dal.Market;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NPOI.SS.UserModel;  //Excel通用空间
@@ -18,17 +10,10 @@ using NPOI.HSSF.UserModel;//Excel2003空间
 using NPOI.XSSF.UserModel;//excel2007空间
 using NPOI.HPSF;//对文档摘要信息的支持
 using System.IO;
-using Brivenex.QDF.Collection;
 using System.Web.Routing;
 using MELVABEX.Utility;
-using Brivenex.QDF.Collection.Enums;
-using MELVABEX.Models.Bll.Customer;
-using MELVABEX.Models.Bll.ProductsAndServices;
-using MELVABEX.Models.Bll.Workers;
 using MELVABEX.Utils;
-using Brivenex.QDF.Collections;
 using System.Data.SqlClient;
-using Brivenex.QDF.IDAL.Collection;
 using Brivenex.QDF.Core.Collections;
 using Brivenex.QDF.LinqToHqlProvider;
 

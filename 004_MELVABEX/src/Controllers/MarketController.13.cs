@@ -10,7 +10,7 @@ namespace MELVABEX.Controllers
     /// <summary>
     /// 渠道管理
     /// </summary>
-    public class MarketController : BaseController
+    public partial class MarketController : BaseController
     {
         /// <summary>
         /// 渠道转化率
@@ -76,9 +76,9 @@ namespace MELVABEX.Controllers
             r = curr.HasAuthorize(2030102L, 0, AuthCheckBehavior.Return);
             if (r)
             {
-                model.Add(null);
+                model.Save(null);
             }
-            return ToJson(r, r ? StatusMessage.SuccessTxt : StatusMessage.ErrorNoAuthTxt);
+            return ToJson(r, r ? "操作成功" : NOAUTHMESSAGE);
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace MELVABEX.Controllers
             {
                 model.Update();
             }
-            return ToJson(r, r ? StatusMessage.SuccessTxt : StatusMessage.ErrorNoAuthTxt);
+            return ToJson(r, r ? "操作成功" : NOAUTHMESSAGE);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace MELVABEX.Controllers
             {
                 model.Delete();
             }
-            return ToJson(r, r ? StatusMessage.SuccessTxt : StatusMessage.ErrorNoAuthTxt);
+            return ToJson(r, r ? "操作成功" : NOAUTHMESSAGE);
         }
 
         /// <summary>
@@ -130,9 +130,9 @@ namespace MELVABEX.Controllers
             r = curr.HasAuthorize(2030202L, 0, AuthCheckBehavior.Return);
             if (r)
             {
-                model.Add(null);
+                model.Save(null);
             }
-            return ToJson(r, r ? StatusMessage.SuccessTxt : StatusMessage.ErrorNoAuthTxt);
+            return ToJson(r, r ? "操作成功" : NOAUTHMESSAGE);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace MELVABEX.Controllers
             {
                 model.Update();
             }
-            return ToJson(r, r ? StatusMessage.SuccessTxt : StatusMessage.ErrorNoAuthTxt);
+            return ToJson(r, r ? "操作成功" : NOAUTHMESSAGE);
         }
     }
 }

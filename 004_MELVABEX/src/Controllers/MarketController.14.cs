@@ -1,24 +1,17 @@
 using System.Linq.Expressions;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModel;
-using MELVABEX.NhibernateExt;
 using MELVABEX.Utils;
-using MELVABEX.Utils.SMS;
 using FluentValidation;
 using Brivenex.QDF.Core;
-using Brivenex.QDF.InputValidator;
 using Brivenex.QDF.LinqToHqlProvider;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NHibernate;
-using Spring.Expressions;
-using Spring.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Web;
-using System.Web.Http.Validation.Validators;
 using System.Web.Mvc;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.Expressions;
@@ -27,17 +20,46 @@ namespace MELVABEX.Controllers
 {
     public partial class MarketController: BaseController
     {
+        /// <summary>新增一条记录并提交</summary>
+        private void Add(object model, object id)
+        {
+            var repository = MELVABEXAppContext.GetQueryFactory().Repository;
+            repository.Save(model, id);
+            repository.SubmitChange();
+        }
+
+        /// <summary>删除一条记录；toRecycleBin 为 true 时只放入回收站（由 UpdateWithModel 保存）</summary>
+        private void Delete(Basic<long> model, bool toRecycleBin = false)
+        {
+            if (toRecycleBin)
+            {
+                model.InRecycleBin = true;
+                return;
+            }
+            var repository = MELVABEXAppContext.GetQueryFactory().Repository;
+            repository.Delete(model);
+            repository.SubmitChange();
+        }
+
+        /// <summary>按表单绑定的模型更新一条记录并提交</summary>
+        private void UpdateWithModel(object model)
+        {
+            var repository = MELVABEXAppContext.GetQueryFactory().Repository;
+            repository.Update(model);
+            repository.SubmitChange();
+        }
+
         [IgnoreValidateFilter, HttpPost, SysLogFilter("删除渠道开发维护")]
         public ActionResult ChannelDevelopDel(MemberShip curr,ChannelDevAndMaint model,long id)
         {
             // The permission result is returned rather than thrown, so the action can answer with
-            // ERROR_AUTH as JSON.
-            var auth = curr.HasAuthorize(2030204, writeLog: AuthCheckBehavior.Return);
+            // NOAUTHMESSAGE as JSON.
+            var auth = curr.HasAuthorize(2030204, behavior: AuthCheckBehavior.Return);
             if (auth)//验证权限
             {
                 Delete(model);
             }
-            return ToJson(auth, auth ? "删除成功" : ERROR_AUTH);
+            return ToJson(auth, auth ? "删除成功" : NOAUTHMESSAGE);
         }
 
         public ActionResult ChannelOrder()
@@ -78,35 +100,38 @@ namespace MELVABEX.Controllers
 
             // Serialization is customised so navigation properties are emitted as small objects
             // instead of full entities, which keeps the tree response flat.
-            return ToJson(true, "", list, r =>
+            return ToJson(true, "", "", list, r =>
             {
                 r.OnParseProp += (sender, parm) =>
                 {
                     // User is reduced to just its Id; a null or empty-string value is passed
                     // through unchanged.
-                    if (parm.PropName.Equals("User") && parm.Value != null && parm.Value.ToString() != "")
+                    if (parm.PropName.Equals("User") && parm.Val != null && parm.Val.ToString() != "")
                     {
-                        var m = parm.Value as User;
+                        var m = parm.Val as User;
                         JToken token = new JObject();
                         token["Id"] = m.Id;
-                        parm.Value = token;
+                        parm.JObject[parm.PropName] = token;
+                        parm.Handled = true;
                     }
-                    if (parm.PropName.Equals("Parent") && parm.Value != null && parm.Value.ToString() != "")
+                    if (parm.PropName.Equals("Parent") && parm.Val != null && parm.Val.ToString() != "")
                     {
-                        var m = parm.Value as ChannelArea;
+                        var m = parm.Val as ChannelArea;
                         JToken token = new JObject();
                         token["Id"] = m.Id;
-                        parm.Value = token;
+                        parm.JObject[parm.PropName] = token;
+                        parm.Handled = true;
                     }
                     // PidName keeps both Id and Name, so the client can show the parent name
                     // without a second request.
-                    if (parm.PropName.Equals("PidName") && parm.Value != null && parm.Value.ToString() != "")
+                    if (parm.PropName.Equals("PidName") && parm.Val != null && parm.Val.ToString() != "")
                     {
-                        var m = parm.Value as ChannelArea;
+                        var m = parm.Val as ChannelArea;
                         JToken token = new JObject();
                         token["Id"] = m.Id;
                         token["Name"] = m.Name;
-                        parm.Value = token;
+                        parm.JObject[parm.PropName] = token;
+                        parm.Handled = true;
                     }
                 };
             });
@@ -123,9 +148,9 @@ namespace MELVABEX.Controllers
         public ActionResult ChannelAreaAdd(ChannelArea model, MemberShip memberShip)
         {
             // A failed check returns before validation, so nothing is written without permission.
-            var auth = memberShip.HasAuthorize(2030402, writeLog: AuthCheckBehavior.Return);
+            var auth = memberShip.HasAuthorize(2030402, behavior: AuthCheckBehavior.Return);
             if (!auth)//验证权限
-                return ToJson(false, ERROR_AUTH, data: model.Id);
+                return ToJson(false, NOAUTHMESSAGE, data: model.Id);
 
             var isValid = validInput(model);
             // Add runs only when validInput returns an empty string; any message ends the request
@@ -136,7 +161,7 @@ namespace MELVABEX.Controllers
                 return ToJson(false, isValid);
 
             // auth is always true at this point, so the success message is the only outcome.
-            return ToJson(auth, auth ? "添加成功" : ERROR_AUTH, data: model.Id);
+            return ToJson(auth, auth ? "添加成功" : NOAUTHMESSAGE, data: model.Id);
         }
         /// <summary>
         /// 方法归属于：编辑
@@ -148,9 +173,9 @@ namespace MELVABEX.Controllers
         [HttpPost, SysLogFilter("编辑代理商区域")]
         public ActionResult ChannelAreaUpdate(ChannelArea model,long id,MemberShip memberShip)
         {
-            var auth = memberShip.HasAuthorize(2030403, writeLog: AuthCheckBehavior.Return);
+            var auth = memberShip.HasAuthorize(2030403, behavior: AuthCheckBehavior.Return);
             if (!auth)//验证权限
-                return ToJson(false, ERROR_AUTH, data: model.Id);
+                return ToJson(false, NOAUTHMESSAGE, data: model.Id);
 
             var isValid = validInput(model);
             if (string.IsNullOrEmpty(isValid))
@@ -158,14 +183,14 @@ namespace MELVABEX.Controllers
             else
                 return ToJson(false, isValid);
 
-            return ToJson(auth, auth ? "编辑成功" : ERROR_AUTH, data: model.Id);
+            return ToJson(auth, auth ? "编辑成功" : NOAUTHMESSAGE, data: model.Id);
         }
 
         /// <summary>
         /// Returns an empty string when the model is acceptable, otherwise the message to show;
         /// Name is checked before Sort, so only the first problem is reported.
         /// </summary>
-        private string validInput(ChannelArea model)
+        private string validInput(MELVABEX.Models.Entity.ChannelArea model)
         {
              if(model.Name == null)
                 return "请输入名称。";
@@ -186,16 +211,16 @@ namespace MELVABEX.Controllers
         [IgnoreValidateFilter, HttpPost, SysLogFilter("删除代理商区域")]
         public ActionResult ChannelAreaDelete(ChannelArea model,long id,MemberShip memberShip)
         {
-            var auth = memberShip.HasAuthorize(2030404, writeLog: AuthCheckBehavior.Return);
+            var auth = memberShip.HasAuthorize(2030404, behavior: AuthCheckBehavior.Return);
             if (!auth)//验证权限
-                return ToJson(false, ERROR_AUTH);
+                return ToJson(false, NOAUTHMESSAGE);
 
             // Delete is called with true and the model is then saved again, so the same instance
             // is written twice in this order.
             Delete(model, true);
             UpdateWithModel(model);
           
-            return ToJson(auth, auth ? "删除成功" : ERROR_AUTH);
+            return ToJson(auth, auth ? "删除成功" : NOAUTHMESSAGE);
         }
     }
 }

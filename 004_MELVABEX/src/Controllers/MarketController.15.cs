@@ -7,7 +7,6 @@ using Spring.Data.NHibernate.Support;
 using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
-using MELVABEX.NhibernateExt;
 using NHibernate.Criterion;
 using Brivenex.QDF.IDAL;
 using Newtonsoft.Json;
@@ -17,7 +16,6 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.Util;
 using System.Data;
 using Ionic.Zip;
-using MELVABEX.Services;
 
 namespace MELVABEX.Controllers
 {

@@ -4,16 +4,13 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Process;
 using MELVABEX.Utils;
 using Spring.Context;
 using Spring.Context.Support;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using MELVABEX.Models;
-using Brivenex.QDF.QueryProvider;
 using NHibernate.SqlCommand;
-using Brivenex.QDF.Expressions;
 
 namespace MELVABEX.Controllers
 {

@@ -12,19 +12,14 @@ using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Spring.Context;
-using Microsoft.Practices.ServiceLocation;
 using System.Web.Script.Serialization;
 using System.Data;
-using MELVABEX.Models.Exception;
-using MELVABEX.Models.EntityEx;
 using System.Collections;
 using System.Web.Security;
 using MELVABEX.Models;
-using MELVABEX.Business;
-using MELVABEX.Controllers.WxApi;
 namespace MELVABEX.Controllers
 {
-    public class MarketController : BaseController
+    public partial class MarketController : BaseController
     {
         //创建市场调查问卷
         public ActionResult CreateMarketSurvey(string param)

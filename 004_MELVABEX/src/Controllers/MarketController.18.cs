@@ -1,7 +1,5 @@
-using MELVABEX.Controllers.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.ViewModel;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -24,7 +22,6 @@ namespace MELVABEX.Controllers
         /// 市场营销活动的首页
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020301, 2020303, 2020302 })]
         public ActionResult MarketLook()
         {
             var curr = GetMSAndAuthCache();
@@ -44,7 +41,6 @@ namespace MELVABEX.Controllers
         /// 获取市场营销活动的List
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020301 })]
         public ActionResult ListMarketActivity()
         {
             var curr = GetMSAndAuthCache();
@@ -148,7 +144,6 @@ namespace MELVABEX.Controllers
         /// 创建市场活动行为
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020302 })]
         public ActionResult CreateMarketActivity()
         {
             var curr = GetMSAndAuthCache();
@@ -175,7 +170,6 @@ namespace MELVABEX.Controllers
         /// 编辑市场营销活动
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020303 })]
         public ActionResult UpdateMarketActivity()
         {
             var curr = GetMSAndAuthCache();
@@ -205,7 +199,6 @@ namespace MELVABEX.Controllers
         /// 删除市场营销活动
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020304 })]
         public ActionResult DeleteMarketActivity()
         {
             var curr = GetMSAndAuthCache();
@@ -257,7 +250,6 @@ namespace MELVABEX.Controllers
         /// 创建市场营销活动成员
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020301, 2020304 })]
         public ActionResult CreateMarketActivityMembers()
         {
             var curr = GetMSAndAuthCache();
@@ -282,7 +274,6 @@ namespace MELVABEX.Controllers
         /// 删除市场营销活动成员
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020301, 2020304 })]
         public ActionResult DeleteMarketActivityMembers(long id)
         {
             var curr = GetMSAndAuthCache();
@@ -304,7 +295,6 @@ namespace MELVABEX.Controllers
         /// 转出市场营销活动到Excel
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020305 })]
         public ActionResult OutForExcel()
         {
             return new FileResult("外部活动" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx", XHttpContext.OfficeApp.OutForExcel(Request["args"]));
@@ -313,7 +303,6 @@ namespace MELVABEX.Controllers
         /// 转入市场营销活动
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020306 })]
         public ActionResult IntoFromExcel()
         {
             HttpRequestBase request = HttpContext.Request;
@@ -423,7 +412,6 @@ namespace MELVABEX.Controllers
         /// 市场营销计划的首页
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020401 })]
         public ActionResult MarketingCampaign()
         {
             var curr = GetMSAndAuthCache();
@@ -438,7 +426,6 @@ namespace MELVABEX.Controllers
         /// 获取市场营销计划List
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020401 })]
         public ActionResult ListMarketingCampaign()
         {
             var curr = GetMSAndAuthCache();
@@ -473,7 +460,6 @@ namespace MELVABEX.Controllers
         /// 创建市场营销计划
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020402 })]
         public ActionResult CreateMarketingCampaign()
         {
             var curr = GetMSAndAuthCache();
@@ -494,7 +480,6 @@ namespace MELVABEX.Controllers
         /// 编辑市场营销计划
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020401 })]
         public ActionResult UpdateMarketingCampaign()
         {
             var curr = GetMSAndAuthCache();
@@ -516,7 +501,6 @@ namespace MELVABEX.Controllers
         /// 删除市场营销计划
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020401 })]
         public ActionResult DeleteMarketingCampaign()
         {
             var curr = GetMSAndAuthCache();
@@ -563,7 +547,6 @@ namespace MELVABEX.Controllers
         /// 删除市场营销计划成员
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020401, 2020404 })]
         public ActionResult DeleteMarketingCampaignMembers(long id)
         {
             var curr = GetMSAndAuthCache();
@@ -587,7 +570,6 @@ namespace MELVABEX.Controllers
         /// 创建市场营销计划成员
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020402, 2020404 })]
         public ActionResult CreateMarketingCampaignMember()
         {
             var curr = GetMSAndAuthCache();
@@ -612,7 +594,6 @@ namespace MELVABEX.Controllers
         /// 市场调研的首页
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020501,2020506 })]
         public ActionResult MarketProbe()
         {
             var curr = GetMSAndAuthCache();
@@ -635,7 +616,6 @@ namespace MELVABEX.Controllers
         /// 获取市场调研的List
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020501 })]
         public ActionResult ListMarketProbe()
         {
             var curr = GetMSAndAuthCache();
@@ -741,7 +721,6 @@ namespace MELVABEX.Controllers
         /// 创建市场调研行为
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020502 })]
         public ActionResult CreateMarketProbe()
         {
             var curr = GetMSAndAuthCache();
@@ -772,7 +751,6 @@ namespace MELVABEX.Controllers
         /// 编辑市场调研
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020503 })]
         public ActionResult UpdateMarketProbe()
         {
             var curr = GetMSAndAuthCache();
@@ -803,7 +781,6 @@ namespace MELVABEX.Controllers
         /// 创建市场调研成员
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020501, 2020504 })]
         public ActionResult CreateMarketProbeMembers()
         {
             var curr = GetMSAndAuthCache();
@@ -828,7 +805,6 @@ namespace MELVABEX.Controllers
         /// 删除市场调研成员
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020501, 2020504 })]
         public ActionResult DeleteMarketProbeMembers(long id)
         {
             var curr = GetMSAndAuthCache();
@@ -850,7 +826,6 @@ namespace MELVABEX.Controllers
         /// 删除市场调研行为
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020506})]
         public ActionResult DeleteMarketProbe()
         {
             var curr = GetMSAndAuthCache();
@@ -902,7 +877,6 @@ namespace MELVABEX.Controllers
         /// 转出市场调研到Excel
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020505 })]
         public ActionResult MarketProbeOutForExcel()
         {
             return new FileResult("市场调研" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx", XHttpContext.OfficeApp.MarketProbeOutForExcel(Request["args"]));
@@ -911,7 +885,6 @@ namespace MELVABEX.Controllers
         /// 转入市场调研
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020507, 2020509 })]
         public JsonResult IntoMarketProbeFromExcel()
         {
             HttpRequestBase request = HttpContext.Request;
@@ -1001,7 +974,6 @@ namespace MELVABEX.Controllers
         /// 获取市场调研反馈的List
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020508 })]
         public ActionResult ListProbeReply()
         {
             var curr = GetMSAndAuthCache();
@@ -1109,7 +1081,6 @@ namespace MELVABEX.Controllers
         /// 创建市场调研手动反馈行为
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020508 })]
         public ActionResult CreateProbeReply()
         {
             var curr = GetMSAndAuthCache();
@@ -1133,7 +1104,6 @@ namespace MELVABEX.Controllers
         /// 编辑市场调研手动反馈行为
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020508 })]
         public ActionResult UpdateProbeReply()
         {
             var curr = GetMSAndAuthCache();
@@ -1157,7 +1127,6 @@ namespace MELVABEX.Controllers
         /// 转出市场调研手动反馈到Excel
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthorizationAttribute = new long[] { 2020510 })]
         public ActionResult ProbeReplyOutForExcel()
         {
             return new FileResult("市场调研反馈" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx", XHttpContext.OfficeApp.ProbeReplyOutForExcel(Request["args"]));

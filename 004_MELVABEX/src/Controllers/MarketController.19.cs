@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
@@ -12,6 +13,12 @@ namespace MELVABEX.Controllers
         /// </summary>
         private sealed partial class PropParser
         {
+            public List<DictionaryData> dicts;
+            public List<Group> departments;
+            public List<User> users;
+            public List<MarketProbeFeedback> probeFeedbacks;
+            public List<MarketingCampaign> campaigns;
+
             private const string UserProp = "UserProp";
             private const string DictProp = "DictProp";
             private const string DepartmentProp = "DepartmentProp";

@@ -11,15 +11,12 @@ using System.Linq.Expressions;
 using System.IO;
 using Brivenex.QDF.IDAL;
 using Spring.Context.Support;
-using MELVABEX.GlobalsConfig;
 using Brivenex.QDF.Core;
 using Newtonsoft.Json;
-using BSR.MacUtils;
-using ECommon.Toolkit.Net.Utils;
 
 namespace MELVABEX.Controllers
 {
-    public class MarketController : BaseController
+    public partial class MarketController : BaseController
     {
         #region 目标客户
         /// <summary>
@@ -185,7 +182,7 @@ namespace MELVABEX.Controllers
         /// <param name="model"></param>
         /// <param name="curr"></param>
         /// <returns></returns>
-        [SysLogFilter("新增营销战役", Global_Config.Log_Type.CUST_RELA)]
+        [SysLogFilter("新增营销战役")]
         [ValidateInput(false)]
         [HttpPost]
         public ActionResult CampaignAdd(MarketingCampaign model, MemberShip curr,
@@ -211,7 +208,7 @@ namespace MELVABEX.Controllers
         /// <param name="curr"></param>
         /// <param name="id"></param>
         /// <returns></returns>
-        [SysLogFilter("编辑营销战役", Global_Config.Log_Type.CUST_RELA)]
+        [SysLogFilter("编辑营销战役")]
         [HttpPost]
         [ValidateInput(false)]
         public ActionResult CampaignUpdate(MarketingCampaign model, MemberShip curr, long id,
@@ -240,7 +237,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [IgnoreValidateFilter]
         [HttpPost]
-        [SysLogFilter("删除营销战役", Global_Config.Log_Type.CUST_RELA)]
+        [SysLogFilter("删除营销战役")]
         public ActionResult CampaignDel(MarketingCampaign model, MemberShip curr, long id)
         {
             var flag = curr.HasAuthorize((long)Authorize.Market_Campaign_DelCampaign, 0, AuthCheckBehavior.Return);

@@ -1,9 +1,5 @@
-using Zenrivik.DataAccess.NHConf;
 using MELVABEX.Models;
-using MELVABEX.Models.DTO;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Tenant;
-using MELVABEX.Services;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
 using Newtonsoft.Json.Linq;
@@ -19,6 +15,12 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class sb
         {
+            public List<DictionaryData> dicts;
+            public List<Customer> customers;
+            public List<User> users;
+            public List<MarketActivity> activitys;
+            public List<MarketingCampaign> campaigns;
+
             /// <summary>
             /// Called once per property while a market record is written to JSON. Only "Prop0" sets
             /// Handled; every other case adds a sibling "...Text" field and leaves the raw value to
@@ -29,7 +31,7 @@ namespace MELVABEX.Controllers
                 switch (args.PropName)
                 {
                     case "Prop0":
-                        User user = args.Value as User;
+                        User user = args.Val as User;
                         if (user != null)
                         {
                             JObject userObject = new JObject();
@@ -45,14 +47,14 @@ namespace MELVABEX.Controllers
 
                     case "Prop1":
                         string dictText = "";
-                        if (args.Value != null && args.Value.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             // Ids are compared as strings, so "05" does not match id 5. When no
                             // entry matches, "Prop1Text" is still added, as an empty string.
-                            DictionaryData dict = dicts.Where(d => d.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            DictionaryData dict = dicts.Where(d => d.Id.ToString() == args.Val.ToString()).FirstOrDefault();
                             if (dict != null)
                             {
-                                dictText = dict.Name;
+                                dictText = dict.Data;
                             }
                         }
                         args.JObject.Add("Prop1Text", dictText);
@@ -60,16 +62,16 @@ namespace MELVABEX.Controllers
 
                     case "Prop2":
                         string parsedDictText = "";
-                        if (args.Value != null && args.Value.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             // Unlike the other cases, this one parses the value as a long, so a
                             // value that is not an integer throws FormatException, and one beyond
                             // the long range throws OverflowException.
-                            long dId = long.Parse(args.Value.ToString());
+                            long dId = long.Parse(args.Val.ToString());
                             DictionaryData parsedDict = dicts.Where(d => d.Id == dId).FirstOrDefault();
                             if (parsedDict != null)
                             {
-                                parsedDictText = parsedDict.Name;
+                                parsedDictText = parsedDict.Data;
                             }
                         }
                         args.JObject.Add("Prop2Text", parsedDictText);
@@ -77,12 +79,12 @@ namespace MELVABEX.Controllers
 
                     case "Prop3":
                         string otherDictText = "";
-                        if (args.Value != null && args.Value.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
-                            DictionaryData otherDict = dicts.Where(d => d.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            DictionaryData otherDict = dicts.Where(d => d.Id.ToString() == args.Val.ToString()).FirstOrDefault();
                             if (otherDict != null)
                             {
-                                otherDictText = otherDict.Name;
+                                otherDictText = otherDict.Data;
                             }
                         }
                         args.JObject.Add("Prop3Text", otherDictText);
@@ -90,16 +92,16 @@ namespace MELVABEX.Controllers
 
                     case "Prop4":
                         string names = "";
-                        if (args.Value != null && args.Value.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             // Leading and trailing commas are stripped before splitting, so
                             // ",3,5," yields ids "3" and "5". Inner empty entries such as "3,,5"
                             // give an empty id that matches no entry.
-                            string[] fids = args.Value.ToString().Trim(new char[] { ',' }).Split(new char[] { ',' });
+                            string[] fids = args.Val.ToString().Trim(new char[] { ',' }).Split(new char[] { ',' });
                             // The names come out in the order of dicts, not the order of the ids
                             // in the value, and an id that appears twice still yields its name
                             // once.
-                            List<string> nameList = dicts.Where(d => fids.Contains(d.Id.ToString())).Select(d => d.Name).ToList();
+                            List<string> nameList = dicts.Where(d => fids.Contains(d.Id.ToString())).Select(d => d.Data).ToList();
                             // ToList never returns null, so with no match names stays an empty
                             // string.
                             if (nameList != null)
@@ -114,11 +116,11 @@ namespace MELVABEX.Controllers
 
                     case "Prop5":
                         string customerText = "";
-                        if (args.Value != null && args.Value.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             // An unknown or empty customer id still produces "Prop5Text" as an
                             // empty string, so the field is always present.
-                            Customer customer = customers.Where(c => c.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            Customer customer = customers.Where(c => c.Id.ToString() == args.Val.ToString()).FirstOrDefault();
                             if (customer != null)
                             {
                                 customerText = customer.Name;
@@ -129,9 +131,9 @@ namespace MELVABEX.Controllers
 
                     case "Prop6":
                         string userText = "";
-                        if (args.Value != null && args.Value.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
-                            User foundUser = users.Where(u => u.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            User foundUser = users.Where(u => u.Id.ToString() == args.Val.ToString()).FirstOrDefault();
                             if (foundUser != null)
                             {
                                 userText = foundUser.Name;
@@ -142,12 +144,12 @@ namespace MELVABEX.Controllers
 
                     case "Prop7":
                         string activityText = "";
-                        if (args.Value != null && args.Value.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
-                            MarketActivity activity = activitys.Where(a => a.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            MarketActivity activity = activitys.Where(a => a.Id.ToString() == args.Val.ToString()).FirstOrDefault();
                             if (activity != null)
                             {
-                                activityText = activity.Name;
+                                activityText = activity.ActivityTheme;
                             }
                         }
                         args.JObject.Add("Prop7Text", activityText);
@@ -155,12 +157,12 @@ namespace MELVABEX.Controllers
 
                     case "Prop8":
                         string campaignText = "";
-                        if (args.Value != null && args.Value.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
-                            MarketingCampaign campaign = campaigns.Where(c => c.Id.ToString() == args.Value.ToString()).FirstOrDefault();
+                            MarketingCampaign campaign = campaigns.Where(c => c.Id.ToString() == args.Val.ToString()).FirstOrDefault();
                             if (campaign != null)
                             {
-                                campaignText = campaign.Name;
+                                campaignText = campaign.CampaignTheme;
                             }
                         }
                         args.JObject.Add("Prop8Text", campaignText);

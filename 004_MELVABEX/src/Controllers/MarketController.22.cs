@@ -16,7 +16,7 @@ namespace MELVABEX.Controllers {
     /// <summary>
     /// 优惠券
     /// </summary>
-    public class MarketController : BaseController {
+    public partial class MarketController : BaseController {
         private static readonly ILog log = LogManager.GetLogger(typeof(MarketController));
 
         /// <summary>

@@ -9,23 +9,10 @@ using System.Web.Configuration;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Web;
-using MELVABEX.Controllers.Import;
-using MELVABEX.Service.Impl;
-using MELVABEX.Controllers.Service;
-using MELVABEX.Utility.Json;
-using MELVABEX.Controllers.Model;
-using MELVABEX.Controllers.Excel;
-using MELVABEX.Service.Bean;
-using Spring.Transaction.Interceptor;
-using MELVABEX.Utils.Security;
 using NPOI.HSSF.UserModel;
 using NPOI.HPSF;
 using NPOI.HSSF.Util;
 using NPOI.POIFS.FileSystem;
-using MELVABEX.Service;
-using MELVABEX.Utils.Json;
-using MELVABEX.Model;
 
 namespace MELVABEX.Controllers
 {
@@ -40,7 +27,6 @@ namespace MELVABEX.Controllers
         /// 跳转首页
         /// </summary>
         /// <returns>首页</returns>
-        public ActionResult Index() { return View(); }
         
         /// <summary>
         /// 跳转市场管理页面

@@ -3,8 +3,6 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.DTO;
-using MELVABEX.ServiceInterface;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using MELVABEX.Utility;

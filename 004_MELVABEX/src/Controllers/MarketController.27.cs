@@ -1,11 +1,6 @@
-using MELVABEX.Filters;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModel;
 using MELVABEX.Utils;
 using MELVABEX.Utility;
-using MELVABEX.Utility.Exceptions;
-using MELVABEX.ViewModels;
-using Brivenex.QDF.Core.Data;
 using Newtonsoft.Json.Linq;
 using NHibernate;
 using NHibernate.Criterion;
@@ -13,19 +8,18 @@ using NHibernate.Transform;
 using Spring.Context;
 using Spring.Context.Support;
 using Spring.Data.NHibernate;
-using Spring.Data.NHibernate.Generic;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Web.Mvc;
 using System.Net.Http;
-using System.Web.Http;
 
 namespace MELVABEX.Controllers
 {
-    public class MarketController : BaseController
+    public partial class MarketController : BaseController
     {
         /// <summary>
         /// Binds each named parameter of an HQL string built piece by piece. Keys must match the

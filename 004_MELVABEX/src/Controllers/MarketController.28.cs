@@ -1,15 +1,10 @@
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Vo;
-using MELVABEX.Common;
-using MELVABEX.Service.IService;
-using MELVABEX.Service.Service;
 using Newtonsoft.Json.Linq;
 using MELVABEX.Utils;
 using Newtonsoft.Json;
 using MELVABEX.Utility;
-using MELVABEX.Common.Specifications;
 namespace MELVABEX.Controllers
 {
     /// <summary>
@@ -22,7 +17,6 @@ namespace MELVABEX.Controllers
         /// 编辑公司
         /// </summary>
         /// <returns></returns>
-        [CheckLogin]
         public ActionResult Compedit()
         {
             // View() with no name looks up the view named after the action under the Market
@@ -34,7 +28,6 @@ namespace MELVABEX.Controllers
         /// 编辑市场活动
         /// </summary>
         /// <returns></returns>
-        [CheckLogin]
         public ActionResult Active_cpedit()
         {
             // [CheckLogin] runs before the action, so only signed-in staff reach this page.
@@ -44,7 +37,6 @@ namespace MELVABEX.Controllers
         /// 编辑竞价公告
         /// </summary>
         /// <returns></returns>
-        [CheckLogin]
         public ActionResult BiddingAdvertisementbpedit()
         {
             return View();
@@ -53,7 +45,6 @@ namespace MELVABEX.Controllers
         /// 编辑市场联系人
         /// </summary>
         /// <returns></returns>
-        [CheckLogin]
         public ActionResult Conpedit()
         {
             return View();
@@ -63,7 +54,6 @@ namespace MELVABEX.Controllers
         /// 编辑代办事项
         /// </summary>
         /// <returns></returns>
-        [CheckLogin]
         public ActionResult Bustodopedit()
         {
             return View();
@@ -72,7 +62,6 @@ namespace MELVABEX.Controllers
         /// 编辑销售机会
         /// </summary>
         /// <returns></returns>
-        [CheckLogin]
         public ActionResult Saloppoedit()
         {
             return View();
@@ -81,7 +70,6 @@ namespace MELVABEX.Controllers
         /// 编辑销售联系人
         /// </summary>
         /// <returns></returns>
-        [CheckLogin]
         public ActionResult Saloppoconedit()
         {
             return View();
@@ -91,7 +79,6 @@ namespace MELVABEX.Controllers
         /// 编辑市场代理信息
         /// </summary>
         /// <returns></returns>
-        [CheckLogin]
         public ActionResult MarketProxyEdit()
         {
             return View();

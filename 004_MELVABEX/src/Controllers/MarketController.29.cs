@@ -7,18 +7,14 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Spring.Data.NHibernate;
 using NHibernate.Criterion;
-using Spring.Data.NHibernate.Generic.Support;
 using MELVABEX.Models.Entity;
-using MELVABEX.Services;
 using MELVABEX.Utils;
 using MELVABEX.Utility;
 using System.Data;
-using Brivenex.QDF.QueryCondition;
 using NHibernate;
 using NHibernate.Engine;
 using System.Dynamic;
 using MELVABEX.Models;
-using MELVABEX.Enum;
 
 #endregion
 

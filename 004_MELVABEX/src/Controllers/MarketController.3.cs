@@ -4,15 +4,10 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Export;
 using MELVABEX.Models;
-using MELVABEX.Utils.Export.Builder;
-using MELVABEX.Utils.Loggers;
-using MELVABEX.Utils.Validation;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.IDAL;
 using Spring.Context.Support;
-using MELVABEX.NhibernateExt;
 using Brivenex.QDF.LinqToHqlProvider;
 
 namespace MELVABEX.Controllers
@@ -36,11 +31,11 @@ namespace MELVABEX.Controllers
             bool hasAuth = curr.HasAuthorize(2020202L, 0L, AuthCheckBehavior.Return);
             if (hasAuth)
             {
-                model.Add(null);
+                model.Save(null);
             }
 
-            return ToJson(hasAuth, hasAuth ? "操作成功" : ValidateTips.Unauthorized,
-                ValidateTips.GeneralFail, null, null);
+            return ToJson(hasAuth, hasAuth ? "操作成功" : NOAUTHMESSAGE,
+                "", null, null);
         }
 
         [SysLogFilter("编辑市场反馈")]
@@ -54,8 +49,8 @@ namespace MELVABEX.Controllers
             }
 
 
-            return ToJson(hasAuth, hasAuth ? "操作成功" : ValidateTips.Unauthorized,
-                ValidateTips.GeneralFail, null, null);
+            return ToJson(hasAuth, hasAuth ? "操作成功" : NOAUTHMESSAGE,
+                "", null, null);
         }
 
         [SysLogFilter("删除市场反馈")]
@@ -69,8 +64,8 @@ namespace MELVABEX.Controllers
                 model.Delete();
             }
 
-            return ToJson(hasAuth, hasAuth ? "操作成功" : ValidateTips.Unauthorized,
-                ValidateTips.GeneralFail, null, null);
+            return ToJson(hasAuth, hasAuth ? "操作成功" : NOAUTHMESSAGE,
+                "", null, null);
         }
 
         [SysLogFilter("新增市场活动")]
@@ -80,11 +75,11 @@ namespace MELVABEX.Controllers
             bool hasAuth = curr.HasAuthorize(2020302L, 0L, AuthCheckBehavior.Return);
             if (hasAuth)
             {
-                model.Add(null);
+                model.Save(null);
             }
 
-            return ToJson(hasAuth, hasAuth ? "操作成功" : ValidateTips.Unauthorized,
-                ValidateTips.GeneralFail, null, null);
+            return ToJson(hasAuth, hasAuth ? "操作成功" : NOAUTHMESSAGE,
+                "", null, null);
         }
 
         [SysLogFilter("编辑市场活动")]
@@ -98,8 +93,8 @@ namespace MELVABEX.Controllers
             }
 
 
-            return ToJson(hasAuth, hasAuth ? "操作成功" : ValidateTips.Unauthorized,
-                ValidateTips.GeneralFail, null, null);
+            return ToJson(hasAuth, hasAuth ? "操作成功" : NOAUTHMESSAGE,
+                "", null, null);
         }
 
         [SysLogFilter("删除市场活动")]
@@ -115,8 +110,8 @@ namespace MELVABEX.Controllers
                 model.Delete();
             }
 
-            return ToJson(hasAuth, hasAuth ? "操作成功" : ValidateTips.Unauthorized,
-                ValidateTips.GeneralFail, null, null);
+            return ToJson(hasAuth, hasAuth ? "操作成功" : NOAUTHMESSAGE,
+                "", null, null);
         }
 
         /// <summary>

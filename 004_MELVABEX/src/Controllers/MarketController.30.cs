@@ -1,12 +1,6 @@
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.QueryObject;
-using MELVABEX.Models.ViewModel;
-using MELVABEX.Model;
-using MELVABEX.Service;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Extensions;
-using MELVABEX.Utils.Helper;
 using Newtonsoft.Json.Linq;
 using Spring.Context.Support;
 using System;
@@ -14,16 +8,9 @@ using System.Web;
 using System.Web.Mvc;
 using NHibernate.Criterion;
 using System.Web.UI;
-using MELVABEX.Utility.Log;
-using MELVABEX.DataServices.Helper;
-using MELVABEX.Utils.Converter;
-using MELVABEX.QueryObject.QueryBuilder;
 using NHibernate;
 using NHibernate.Transform;
-using MELVABEX.Service.Common.Helper;
-using Brivenex.QDF.LinqToHql;
 using Brivenex.QDF.Core;
-using MELVABEX.Service.PM.Service;
 
 namespace MELVABEX.Controllers
 {

@@ -5,14 +5,11 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Models;
-using MELVABEX.Models.Service.Interface;
 using Spring.Context;
 using Spring.Context.Support;
 using MELVABEX.Utils;
-using MELVABEX.Filters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Models.Service.Imp;
 
 
 namespace MELVABEX.Controllers

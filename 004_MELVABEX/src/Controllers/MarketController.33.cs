@@ -4,11 +4,8 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Services;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Query;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Equipment.Models.Enums;
 
 namespace MELVABEX.Controllers
 {

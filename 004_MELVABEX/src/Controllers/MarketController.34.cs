@@ -8,26 +8,19 @@ using NPOI.HSSF.UserModel;
 using Common.Logging;
 using MELVABEX.Models.Entity;
 using MELVABEX.Models;
-using MELVABEX.Models.DTO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MELVABEX.Utils;
-using MELVABEX.Models.VM;
-using ActiveUp.Net.Mail;
-using Brivenex.QDF.Drawings;
-using MELVABEX.App.Celebrity.Vm;
-using MELVABEX.WCFService;
-using MELVABEX.Extension;
 
 namespace MELVABEX.Controllers
 {
     /// <summary>
     /// 市场部
     /// </summary>
-    public class MarketController : BaseController
+    public partial class MarketController : BaseController
     {
         const string _cookieName = "MarketCustomer";
-        protected override string cookieName
+        protected string cookieName
         {
             get
             {

@@ -5,9 +5,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Security;
-using MELVABEX.Blls;
-using MELVABEX.Excel.Import;
-using MELVABEX.Filters;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
@@ -15,12 +12,8 @@ using MELVABEX.Utils;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Spring.Transaction.Interceptor;
-using MELVABEX.Models.common;
 using System.Data.SqlClient;
-using MELVABEX.Models.Entity.extend;
 
-using DMS.EntityDesigner;
 
 namespace MELVABEX.Controllers
 {
@@ -34,17 +27,16 @@ namespace MELVABEX.Controllers
 		/// </summary>
 		/// <returns></returns>
 		[HttpPost]
-		public ActionResult MaterialsUseJson()
+		public ActionResult MaterialsUseJson(ICBCRMQueryFactory factory, MemberShip curr)
 		{
-			var curr = SessionUser;
-			var users = UserBll.GetActiveUsers();
+			var users = factory.Create<User>().Where(u => !u.InRecycleBin).ToList();
 			// Lookup lists are loaded once per request, before any row is serialized, so each
 			// per-row handler below searches memory instead of querying again.
-			var prints = Blls.MarketBll.LeavesMaterialsOrPrint.GetMaterialsOrPrints((long)SessionUser.Org.Id, true);
-			var customes = CRM.Customer.GetAllList((long)SessionUser.Org.Id);
-			var contacts = CRM.ContactsBll.GetContactsWithMobileOrTel();
+			var prints = factory.Create<MaterialsOrPrint>().Where(p => !p.InRecycleBin).ToList();
+			var customes = factory.Create<Customer>().Where(c => !c.InRecycleBin).ToList();
+			var contacts = factory.Create<Contacts>().Where(c => c.MobileNumber1 != null || c.OfficeTel != null).ToList();
 
-			return base.ToJsonStore<MaterialsUse>(ret =>
+			return ToJson(true, "", "", factory.Create<MaterialsUse>().Where(m => !m.InRecycleBin).ToList(), ret =>
 			{
 				ret.OnParseEntity += (sender, args) =>
 				{

@@ -1,9 +1,5 @@
-using MELVABEX.BLL;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModels;
 using MELVABEX.Utils;
-using MELVABEX.Web.FilterExtend;
-using MELVABEX.Web.Helper;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -16,13 +12,12 @@ namespace MELVABEX.Controllers
     /// <summary>
     /// 客户市场模块的控制器。
     /// </summary>
-    public class MarketController : BaseController
+    public partial class MarketController : BaseController
     {
         /// <summary>
         /// 优惠券
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthID = 2050502L)]
         public ActionResult MaterialsCoupons()
         {
             return View();
@@ -32,7 +27,6 @@ namespace MELVABEX.Controllers
         /// 优惠券查询
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthID = 2050502L)]
         [HttpPost]
         public JsonResult QueryCoupons()
         {
@@ -120,7 +114,6 @@ namespace MELVABEX.Controllers
         /// 优惠券新建页面
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthID = 2050503L)]
         [HttpGet]
         public ActionResult CreateMaterialsCoupon()
         {
@@ -135,7 +128,6 @@ namespace MELVABEX.Controllers
         /// 优惠券编辑页面
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthID = 2050503L)]
         [HttpGet]
         public ActionResult EditMaterialsCoupon()
         {
@@ -202,9 +194,9 @@ namespace MELVABEX.Controllers
         /// 编辑优惠券
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthID = 2050503L)]
         [HttpPost]
-        public JsonResult EditMaterialsCoupon()
+        [ActionName("EditMaterialsCoupon")]
+        public JsonResult SaveMaterialsCoupon()
         {
             var result = new SysActionResult();
             if (Request.Form["id"] == null || Request.Form["id"] == "")
@@ -226,7 +218,6 @@ namespace MELVABEX.Controllers
         /// 优惠券的开关
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthID = 2050503L)]
         [HttpPost]
         public JsonResult OnOrOff()
         {
@@ -247,7 +238,6 @@ namespace MELVABEX.Controllers
         /// 删除客户营销优惠券信息
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthID = 2050508L)]
         [HttpPost]
         public JsonResult DeleteMaterialsCoupon()
         {
@@ -273,7 +263,6 @@ namespace MELVABEX.Controllers
         /// 客户营销优惠券的查看
         /// </summary>
         /// <returns></returns>
-        [Authorization(AuthID = 2050508L)]
         [HttpGet]
         public ActionResult MaterialsCouponLook()
         {

@@ -17,6 +17,10 @@ namespace MELVABEX.Controllers
         /// </summary>
         private sealed partial class RelatedEntityParser
         {
+            public List<Customer> customers;
+            public List<Contacts> customercontacts;
+            public List<User> usrs;
+
             public void AttachParser(SysActionResult ret)
             {
                 // Subscribes this instance for the result's lifetime; attaching twice adds a

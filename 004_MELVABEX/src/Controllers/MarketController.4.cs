@@ -4,7 +4,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.IO;
 using MELVABEX.Utils;
-using MELVABEX.Models.DTOModel;
 using System.Data;
 using Brivenex.QDF.LinqToHqlProvider;
 using Brivenex.QDF.IDAL;
@@ -13,7 +12,6 @@ using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
 using Common.Logging;
 using System.Linq.Expressions;
-using MELVABEX.NhibernateExt;
 
 namespace MELVABEX.Controllers
 {
@@ -36,7 +34,7 @@ namespace MELVABEX.Controllers
             {
                 // Commits pending changes first so the contract counts and sums below read the
                 // saved state of the current contract, not the state before it.
-                factory.Repository.Commit();
+                factory.Repository.SubmitChange();
             }
 
             //如果关联活动，修改活动中的合同
@@ -87,7 +85,7 @@ namespace MELVABEX.Controllers
                 // With isSubmit true, the activity and campaign updates are committed together
                 // here; with false, the caller owns the commit, and nothing is persisted until the
                 // caller commits.
-                factory.Repository.Commit();
+                factory.Repository.SubmitChange();
             }
         }
         #endregion
@@ -98,7 +96,7 @@ namespace MELVABEX.Controllers
         /// 新增营销机会
         /// </summary>
         /// <returns></returns>
-        [SysLogFilter("新增销售机会", 0)]
+        [SysLogFilter("新增销售机会")]
         [HttpPost]
         [ValidateInput(false)]
         public ActionResult SalesOpportunitiesAdd(ICBCRMQueryFactory factory, SalesOpportunities model, MemberShip curr)
@@ -110,6 +108,7 @@ namespace MELVABEX.Controllers
             if (isAuth)
             {
                 model.UpdateTime = null;
+                factory.Repository.Save(model, null, "");
                 if (model.State == 10301)
                 {
                     var customerStage = (from e in factory.Create<Customer>()
@@ -121,7 +120,7 @@ namespace MELVABEX.Controllers
                         factory.Repository.Update(customerStage, "", null);
                         // The stage change is committed on its own, before the sales count and the
                         // message, so it stays saved even if a later step fails.
-                        factory.Repository.Commit();
+                        factory.Repository.SubmitChange();
                     }
                 }
 
@@ -138,9 +137,9 @@ namespace MELVABEX.Controllers
                 {
                     customerCreate = (from e in factory.Query<Customer>() where e.Id == model.Customer select e).FirstOrDefault();
                 }
-                mesFlow = (MessageFlow)MELVABEX.Models.MessageDistribute.SendMsg(curr.UserInfo, customerCreate, model, ResouceManager.R34e4);
+                mesFlow = (MessageFlow)MELVABEX.Models.MessageDistribute.SendMsg(curr.Current, customerCreate, model, ResouceManager.R34e4);
                 factory.Repository.Save(mesFlow, null, "");
-                factory.Repository.Commit();
+                factory.Repository.SubmitChange();
             }
 
             return ToJson(isAuth, isAuth ? ResouceManager.Rede0 : ResouceManager.R4270, ResouceManager.R3b40);

@@ -7,11 +7,10 @@ using MELVABEX.Models.Entity;
 using Newtonsoft.Json.Linq;
 using MELVABEX.Utils;
 using System.IO;
-using Brivenex.Model.Entity;
 
 namespace MELVABEX.Controllers
 {
-	public class MarketController:BaseController
+	public partial class MarketController:BaseController
 	{
 		public ActionResult UpdateTarget(long[] srcId, long[] tarId)
 		{

@@ -6,18 +6,13 @@ using System.Web.Mvc;
 using System.Runtime.CompilerServices;
 
 
-using MELVABEX.Service;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModel;
-using MELVABEX.Models.Validator;
 using MELVABEX.Models;
-using MELVABEX.Models.Search;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using NHibernate.Transform;
 using MELVABEX.Utility;
-using MELVABEX.WebTask;
 
 namespace MELVABEX.Controllers
 {
@@ -28,6 +23,10 @@ namespace MELVABEX.Controllers
 
         private sealed partial class xk
         {
+            public MemberShip curr;
+            public List<ChannelArea> areas;
+            public List<Group> groups;
+
             /// <summary>
             /// 增加经销商解析
             /// </summary>
@@ -175,6 +174,19 @@ namespace MELVABEX.Controllers
                 // must be filled before the result is serialized.
                 ret.OnParseEntity += ChannelDevAndMaint_OnParseEntity;
                 ret.OnParseProp += ern;
+            }
+
+            /// <summary>
+            /// 渠道开发与维护：把客户、联系人、人员、部门的 id 换成名称
+            /// </summary>
+            public void ern(object sender, ParsePropEventArgs args)
+            {
+                long id;
+                if (args.Val == null || !long.TryParse(args.Val.ToString(), out id)) return;
+                if ("Customer" == args.PropName) args.JObject.Add("CustomerName", customes.Where(c => c.Id == id).Select(c => c.Name).FirstOrDefault() ?? "");
+                else if ("Contacts" == args.PropName) args.JObject.Add("ContactsName", contacts.Where(c => c.Id == id).Select(c => c.Name).FirstOrDefault() ?? "");
+                else if ("User" == args.PropName) args.JObject.Add("UserName", users.Where(u => u.Id == id).Select(u => u.FullName).FirstOrDefault() ?? "");
+                else if ("Group" == args.PropName) args.JObject.Add("GroupName", groups.Where(g => g.Id == id).Select(g => g.Name).FirstOrDefault() ?? "");
             }
 
             /// <summary>

@@ -1,9 +1,5 @@
-using MELVABEX.Core;
-using MELVABEX.IServices;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Services;
-using MELVABEX.Util;
 using MELVABEX.Utils;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,10 +1,5 @@
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Webapi.Models;
-using MELVABEX.MongConfig.CollExtensions;
-using MELVABEX.RedisConfig;
-using MELVABEX.SalaOperation.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Utils.CBExtensions;
 using Common.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -14,7 +9,6 @@ using NHibernate.Linq;
 using NHibernate.SqlCommand;
 using NHibernate.Transform;
 using NPOI.SS.UserModel;
-using Spring.Objects;
 using System;
 using System.Linq;
 using System.Management;
@@ -33,13 +27,13 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        public ActionResult SelectMarketArea()
+        [SysLogFilter("市场区域查询")]
+        public ActionResult SelectMarketArea(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
-            this.SysLog(string.Format("{0}市场区域查询", MemberShip.Account));
             SysActionResult ret = new SysActionResult();
             // The current member is captured once so both handlers below check rights against the
             // same user.
-            MemberShip curr = MemberShip;
+            MemberShip curr = memberShip;
             // Each ChannelArea entity gets its parent's id under "Id", or an empty string for a
             // top-level region, plus three permission flags.
             ret.OnParseEntity += new EventHandler<ParseEntityEventArgs>((sender, args) =>
@@ -99,7 +93,9 @@ namespace MELVABEX.Controllers
                 }
 
             });
-            return Json(ret.SetSuccessResult(QService.CustomersResource.GetMarketArea().ToList()));
+            ret.Result = true;
+            ret.Data = factory.Create<ChannelArea>().Where(a => !a.InRecycleBin).ToList();
+            return ret;
         }
     }
 

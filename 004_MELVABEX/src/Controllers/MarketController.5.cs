@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
@@ -8,7 +9,6 @@ using Newtonsoft.Json;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
 using NHibernate.Linq;
-using MELVABEX.Models.VisitObject;
 
 namespace MELVABEX.Controllers
 {
@@ -48,8 +48,8 @@ namespace MELVABEX.Controllers
                     so.StageId = 10053L;
                     // This runs in its own branch with its own SaveChanges, so the customer update
                     // is committed separately from the opportunity update.
-                    factory.Context.Update(so, "", null);
-                    factory.Context.SaveChanges();
+                    factory.Repository.Update(so, "", null);
+                    factory.Repository.SubmitChange();
                 }
                 // The activity's sales count is refreshed after both edit and delete, so it keeps
                 // in step with the opportunity list.
@@ -138,36 +138,37 @@ namespace MELVABEX.Controllers
                 // The comment count is raised before the comment is stored, and both are committed
                 // by the single SaveChanges at the end.
                 dmodel.CommentCount += 1;
-                factory.Context.Update(dmodel, null, "");
+                factory.Repository.Update(dmodel, null, null);
 
-                model.CommentCreator = curr.User.Id;
-                model.CommentCreatorName = curr.User.Name;
+                model.CommentCreator = curr.Current.Id;
+                model.CommentCreatorName = curr.Current.FullName;
                 model.CommentDate = DateTime.Now;
                 // Comments added here are always top level and never replies.
                 model.ParentComment = null;
 
                 long? duid = dmodel.DocumentaryEmployee;
-                long userid = curr.User.Id;
+                long userid = curr.Current.Id;
                 User currUser;
                 // When the current user is the follow-up employee, the loaded user is reused
                 // instead of querying again; otherwise the query may return null if no employee is
                 // set.
                 if (duid == userid)
                 {
-                    currUser = curr.User;
+                    currUser = curr.Current;
                 }
                 else
                 {
                     currUser = factory.Query<User>(false).FirstOrDefault(v => v.Id == duid);
                 }
                 Customer customer = null;
-                if (dmodel.Customer > 0)
+                if (dmodel.Customer != null)
                 {
-                    customer = factory.Query<Customer>(false).FirstOrDefault(v => v.Id == dmodel.Customer);
+                    customer = factory.Query<Customer>(false).FirstOrDefault(v => v.Id == dmodel.Customer.Id);
                 }
-                var sendids = MessageFlow.CreateModel(curr.User, currUser, customer, dmodel, model, "新增合同条款明细评论");
-                sendids.ForEach(m => factory.Context.Add(m));
-                factory.Context.SaveChanges();
+                var sendids = new List<MessageFlow> { MessageFlow.CreateModel(curr.Current, dmodel, "新增合同条款明细评论") };
+                factory.Repository.Save(model);
+                sendids.ForEach(m => factory.Repository.Save(m));
+                factory.Repository.SubmitChange();
                 return ToJson(true, "", null);
             }
             else

@@ -4,15 +4,10 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.BLL;
 using MELVABEX.Utils;
-using MELVABEX.NHibernateExt;
-using MELVABEX.Models.ViewModel;
-using MELVABEX.Models.DataQuery;
 using NHibernate.Transform;
 using Linq = System.Linq;
 using System.Linq.Expressions;
-using Brivenex.QDF.Core.Extensions;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.IDAL;
 using System.Security.Principal;
@@ -31,7 +26,7 @@ namespace MELVABEX.Controllers
         /// 详情（根据合同订单编号：只用于convertaction传的字符串参数找到合同订单）
         /// </summary>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("查看合同订单详情", SysUserLogOperateType.View)]
+        [SysLogFilter("查看合同订单详情")]
         public ActionResult ContractGetByNum(ICBCRMQueryFactory factory, MELVABEX.Utils.MemberShip curr, long contractNum)
         {
             List<Contract> m = null;//return value
@@ -47,7 +42,7 @@ namespace MELVABEX.Controllers
         /// req:{model:合同订单,CList:合同订单明细,PList:付款计划,curr:,aList:新增的应收应付款,aDelList:...）
         /// 添加合同订单
         /// </summary>
-        [SysLogFilter("新增合同订单", SysUserLogOperateType.Add)]
+        [SysLogFilter("新增合同订单")]
         [HttpPost]
         [ValidateInput(false)]
         public ActionResult ContractAdd(ICBCRMQueryFactory factory, Contract model, MELVABEX.Utils.MemberShip curr
@@ -153,7 +148,7 @@ namespace MELVABEX.Controllers
         /// res:保存、编辑合同订单
         /// </summary>
         [ValidateInput(false)]
-        [SysLogFilter("编辑合同订单", SysUserLogOperateType.Edit)]
+        [SysLogFilter("编辑合同订单")]
         [HttpPost]
         public ActionResult ContractUpdate(ICBCRMQueryFactory factory, Contract model, MELVABEX.Utils.MemberShip curr, long id
             , List<ContractDetails> CList, List<ContractDetails> CDelList, List<PlanOfPay> PList, List<ARAP> aList, List<long> aDelList)

@@ -9,7 +9,6 @@ using System.IO.Compression;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
 using System.Dynamic;
-using Spring.Data.NHibernate.Generic;
 using Brivenex.QDF.IDAL;
 
 namespace MELVABEX.Controllers
@@ -17,7 +16,7 @@ namespace MELVABEX.Controllers
     /// <summary>
     /// 市场营销控制器
     /// </summary>
-    public class MarketController : BaseController
+    public partial class MarketController : BaseController
     {
         /// <summary>
         /// 删除合同订单    orderedit
@@ -28,7 +27,7 @@ namespace MELVABEX.Controllers
         /// <param name="id"></param>
         /// <returns></returns>
         [HttpPost]
-        [SysLogFilter("删除合同订单", 0)]
+        [SysLogFilter("删除合同订单")]
         [IgnoreValidateFilter]
         public ActionResult ContractDel(ICBCRMQueryFactory factory, Contract model, MemberShip curr, long id)
         {
@@ -48,17 +47,17 @@ namespace MELVABEX.Controllers
                 // Any linked in/out stock bill makes the delete fail before anything is removed.
                 if (q > 0)
                 {
-                    return ToJson(false, "已出入库，不可删除", msgConstant.SAVE_ERROR);
+                    return ToJson(false, "已出入库，不可删除", "");
                 }
                 #endregion
 
                 // Deletion, the contract count update and the customer sign refresh run only after
                 // the permission and stock checks pass, in this order.
-                DelContract(model, model.Id);
+                Delete(model);
                 updateContractCount(factory, model, true);
                 model.CustomerSignUpdateBySql(null);
             }
-            return ToJson(result, result ? msgConstant.ORDER_DELETE_OK : msgConstant.ORDER_DELETE_ERR, msgConstant.SAVE_ERROR);
+            return ToJson(result, result ? "删除成功" : "删除失败", "");
         }
 
         /// <summary>
@@ -83,24 +82,24 @@ namespace MELVABEX.Controllers
             types.Add(100056);      // 付款方式
             types.Add(100057);      // 付款节点
             types.Add(100058);      // 付款表现形式
-            var dicList = GetDictionaryList(types, factory, true);
+            var dicList = types.SelectMany(t => GetDictionaryList(t, factory, true)).ToList();
             // Every list is filtered from the one dictionary fetch; a type with no entries gives
             // an empty list, not a missing key.
             var tree = new
             {
-                contractTypeList = dicList.Where(m => m.TypeCode == 100055).ToList(),
-                contractCountTypeList = dicList.Where(m => m.TypeCode == 100017).ToList(),
-                addContractCountReasonTypeList = dicList.Where(m => m.TypeCode == 100064).ToList(),
-                contractSubjectList = dicList.Where(m => m.TypeCode == 100066).ToList(),
-                projectClassList = dicList.Where(m => m.TypeCode == 100065).ToList(),
-                areaAmountUnitTypeList = dicList.Where(m => m.TypeCode == 100067).ToList(),
-                invoiceTyepList = dicList.Where(m => m.TypeCode == 100068).ToList(),
-                payWayList = dicList.Where(m => m.TypeCode == 100056).ToList(),
-                payTimeList = dicList.Where(m => m.TypeCode == 100057).ToList(),
-                payResultList = dicList.Where(m => m.TypeCode == 100058).ToList(),
+                contractTypeList = dicList.Where(m => m.DictionaryId == 100055).ToList(),
+                contractCountTypeList = dicList.Where(m => m.DictionaryId == 100017).ToList(),
+                addContractCountReasonTypeList = dicList.Where(m => m.DictionaryId == 100064).ToList(),
+                contractSubjectList = dicList.Where(m => m.DictionaryId == 100066).ToList(),
+                projectClassList = dicList.Where(m => m.DictionaryId == 100065).ToList(),
+                areaAmountUnitTypeList = dicList.Where(m => m.DictionaryId == 100067).ToList(),
+                invoiceTyepList = dicList.Where(m => m.DictionaryId == 100068).ToList(),
+                payWayList = dicList.Where(m => m.DictionaryId == 100056).ToList(),
+                payTimeList = dicList.Where(m => m.DictionaryId == 100057).ToList(),
+                payResultList = dicList.Where(m => m.DictionaryId == 100058).ToList(),
             };
 
-            return ToJson(true, "", msgConstant.SAVE_ERROR, tree);
+            return ToJson(true, "", "", tree);
         }
 
         /// <summary>
@@ -110,13 +109,12 @@ namespace MELVABEX.Controllers
         /// <param name="memberShip"></param>
         /// <returns></returns>
         [AcceptVerbs(HttpVerbs.Post)]
-        public ActionResult GetContractAutoCode(ICBCRMQueryFactory factory, MemberShip memberShip, string prdfix)
+        public ActionResult GetContractAutoCode(ICBCRMQueryFactory factory, MemberShip memberShip, ISeqGenerator seq, string prdfix)
         {
             // The prefix is always "CD"; the prdfix argument is never read.
             string prefix = "CD";
-            var obj = new AutoCode();
-            var result = obj.AutoGetCodeSet(prefix, memberShip.user.Id, null);
-            return ToJson(true, "", msgConstant.SAVE_ERROR, new { code = result });
+            var result = prefix + seq.Generator();
+            return ToJson(true, "", "", new { code = result });
         }
     }
 }

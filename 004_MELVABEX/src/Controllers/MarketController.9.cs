@@ -17,7 +17,7 @@ namespace MELVABEX.Controllers
     /// <summary>
     /// 市场营销
     /// </summary>
-    public class MarketController : BaseController
+    public partial class MarketController : BaseController
     {
         #region 广告素材
         /// <summary>

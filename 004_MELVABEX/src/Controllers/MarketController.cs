@@ -4,10 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.View;
 using MELVABEX.Utils;
-using MELVABEX.Utils.JqGrid;
-using MELVABEX.Utils.Serialize;
 using Brivenex.QDF.IDAL;
 using NHibernate.Hql.Util;
 using NHibernate.Mapping;
@@ -21,18 +18,18 @@ namespace MELVABEX.Controllers
     /// <summary>
     /// 市场控制器
     /// </summary>
-    public class MarketController : BaseController
+    public partial class MarketController : BaseController
     {
         /// <summary>
         /// 市场首页
         /// </summary>
         /// <returns></returns>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("查看市场工作台", LoggingLevel.ONLY_ERROR)]
+        [SysLogFilter("查看市场工作台")]
         public ActionResult Index()
         {
             // Only the view version is returned; the page content is loaded by later calls.
-            return ToJson(true, "", ProjInitParams.ViewVersion);
+            return ToJson(true, "", "");
         }
 
         /// <summary>
@@ -40,10 +37,10 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("查看销售管理", LoggingLevel.ONLY_ERROR)]
+        [SysLogFilter("查看销售管理")]
         public ActionResult Sales()
         {
-            return ToJson(true, "", ProjInitParams.ViewVersion);
+            return ToJson(true, "", "");
         }
 
 
@@ -84,16 +81,11 @@ namespace MELVABEX.Controllers
                 activity = list2,
                 feedback = list3
             };
-            return ToJson(true, "", ProjInitParams.ViewVersion, rtn, o =>
+            return ToJson(true, "", "", rtn, o =>
             {
                 // Parse replaces coded fields with readable labels; the string keys must match the
                 // anonymous object's property names above.
-                o.Get<List<MarketingCampaign>>("campaign").Parse("state", DictionaryTypes.Campaign);
-                // Activity state uses the campaign dictionary, the same one as campaign state.
-                o.Get<List<MarketActivity>>("activity").Parse("state", DictionaryTypes.Campaign);
-                o.Get<List<MarketActivity>>("activity").Parse("type", DictionaryTypes.ActivityType);
-                o.Get<List<MarketProbeFeedback>>("feedback").Parse("state", DictionaryTypes.Feedback);
-                o.Get<List<MarketProbeFeedback>>("feedback").Parse("level", DictionaryTypes.CusDevLevel);
+                o.OnParseProp += OnParseDict(factory, "State,Type,Level");
             });
         }
 
@@ -107,7 +99,7 @@ namespace MELVABEX.Controllers
             // A missing, recycled or null campaignId yields a null campaign in the JSON rather
             // than an error.
             var rtn = factory.Create<MarketingCampaign>().Where(q => q.InRecycleBin == false && q.Id == campaignId).FirstOrDefault();
-            return ToJson(true, "", ProjInitParams.ViewVersion, rtn);
+            return ToJson(true, "", "", rtn);
         }
     }
 }

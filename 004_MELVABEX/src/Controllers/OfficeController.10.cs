@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Web;
-using Brivenex.QDF.Core.Interface;
 
 using System.IO;
 using Brivenex.QDF.LinqToHqlProvider;
 using System.Linq.Expressions;
 using System.Data;
 using Brivenex.QDF.Core.Collections;
-using MELVABEX.Utils.WeiXin;
-using MELVABEX.NhibernateExt.PagerQuery;
 
 
 namespace MELVABEX.Controllers
@@ -31,7 +28,7 @@ namespace MELVABEX.Controllers
         public ActionResult BooksBorrow(MemberShip user,ICBCRMQueryFactory factory, string name, string borrowCount, string borrowMoney, string returnTime, int? state, int page = 1, int limit = 20)
         {
             if (!user.HasAuthorize(4054000L, 0L, AuthCheckBehavior.Return))
-                return this.ToJson<object>(false, "无权访问:需求：4054000", "", null, null);
+                return this.ToJson(false, "无权访问:需求：4054000", "", null, null);
 
             var query = factory.Create<BooksBorrow>(true,new DataAuthAdapterMetaData(4054000, "BooksBorrow", ""));
             // Records in the recycle bin never appear in the list, whatever other filter is given.
@@ -39,7 +36,7 @@ namespace MELVABEX.Controllers
             if (!string.IsNullOrEmpty(name))
             {
                 // One search term matches either the bill number or the borrower's full name.
-                query = query.Where(x => x.BillNo.Contains(name) || x.BorrowBy.User_ID.FullName.Contains(name));
+                query = query.Where(x => x.BillNo.Contains(name) || x.BorrowBy.FullName.Contains(name));
             }
 
             int param = 0;
@@ -106,9 +103,10 @@ namespace MELVABEX.Controllers
             // Newest records come first by Id before paging, so page numbers stay stable as older
             // rows are not reordered.
             var queryResult = query.OrderByDescending(x => x.Id).ToPagers<BooksBorrow>(page, limit);
-            return this.ToJson<object>(true, "", "", queryResult, (actionResult) =>
+            return this.ToJson(true, "", "", queryResult, (actionResult) =>
             {
-
+                actionResult.OnParseProp += OnParseUser("BorrowBy");
+                ParseAddByAction(actionResult);
             });
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -161,9 +159,9 @@ namespace MELVABEX.Controllers
         public ActionResult BooksBorrowUpdate(MemberShip user, ICBCRMQueryFactory factory, BooksBorrow model, long id)
         {
             if (!user.HasAuthorize(4053003L, 0L, AuthCheckBehavior.Return))
-                return this.ToJson<object>(false, "无权访问:需求：4053003", "", null, null);
-            this._mediator.BooksBorrowUpdate(model);
-            return this.ToJson<object>(true, "提交成功", "");
+                return this.ToJson(false, "无权访问:需求：4053003", "", null, null);
+            InitUpdate(model);
+            return this.ToJson(true, "提交成功", "");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -172,11 +170,11 @@ namespace MELVABEX.Controllers
         public ActionResult BooksBorrowBad(MemberShip user, ICBCRMQueryFactory factory, BooksBorrow model, long id)
         {
             if (!user.HasAuthorize(4053003L, 0L, AuthCheckBehavior.Return))
-                return this.ToJson<object>(false, "无权访问:需求：4053003", "", null, null);
+                return this.ToJson(false, "无权访问:需求：4053003", "", null, null);
             // State 3 marks the loan void; the rest of the posted model is saved as sent.
             model.State = 3;
-            this._mediator.BooksBorrowUpdate(model);
-            return this.ToJson<object>(true, "提交成功", "");
+            InitUpdate(model);
+            return this.ToJson(true, "提交成功", "");
         }
 
        

@@ -7,21 +7,15 @@ using Brivenex.QDF.Core;
 using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Models.Entity.Basic;
 using Newtonsoft.Json;
-using Brivenex.QDF.Core.Ext; 
-using MELVABEX.Models.Entity.FrmInOutAssign;
 using Common;
-using Spring.Data.NHibernate.Generic;
 using NHibernate.Dialect;
 using NHibernate.Criterion;
-using MELVABEX.Models.Entity.Dto;
-using MELVABEX.NhibernateExt;
 using NHibernate.Context;
 using Brivenex.QDF.IDAL;
 namespace MELVABEX.Controllers
 {
-    public class OfficeController : BaseController
+    public partial class OfficeController : BaseController
     {
         //书籍归还列表
         [SysLogFilter("查看书籍归还列表", 0)]
@@ -30,7 +24,7 @@ namespace MELVABEX.Controllers
             #region 校验
             if (!user.HasAuthorize(4055000, 0, AuthCheckBehavior.Return))
             {
-                return ToJson(false, MessageUtil.noPermission, MessageUtil.operatErr);
+                return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
             }
             #endregion
             var query = factory.Create<BooksReturn>(true, new DataAuthAdapterMetaData(4055000, "m"));
@@ -111,7 +105,7 @@ namespace MELVABEX.Controllers
             // Order by descending Id before paging so each page is stable and newest records come
             // first; ToPagers takes a 1-based page and a page size, default 20.
             var pagers = query.OrderByDescending(r => r.Id).ToPagers(page, limit);
-             return ToJson(true, "", MessageUtil.operatErr, pagers, r =>
+             return ToJson(true, "", "", pagers, r =>
             {
 
             });
@@ -170,12 +164,12 @@ namespace MELVABEX.Controllers
             #region 校验
             if (!user.HasAuthorize(4055003, 0, AuthCheckBehavior.Return))
             {
-                return ToJson(false, MessageUtil.noPermission, MessageUtil.operatErr);
+                return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
             }
             #endregion
             validBooksReturn(model);
             
-            return ToJson(true, MessageUtil.operatSuccessful, MessageUtil.operatErr, null, null);
+            return ToJson(true, "操作成功", "", null, null);
         }
     }
 }

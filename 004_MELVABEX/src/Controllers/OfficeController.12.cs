@@ -18,14 +18,13 @@ using NHibernate.Linq;
 using Brivenex.QDF.Core;
 
 using MELVABEX.Utils;
+using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Models.Entity;
-using MELVABEX.Utils.WebGlobal;
 using MELVABEX.Models;
-using MELVABEX.Utils.General;
 
 namespace MELVABEX.Controllers
 {
-    public class OfficeController : BaseController
+    public partial class OfficeController : BaseController
     {
         private Dictionary<string, long> goodsDids;
 
@@ -137,7 +136,7 @@ namespace MELVABEX.Controllers
             {
                 dicts = getDicts(factory, goodsDids)
             };
-            return ToJson(true, "", result => result.dicts = ack.dicts, pagers);
+            return ToJson(true, "", "", new { pagers = pagers, dicts = ack.dicts });
         }
 
         
@@ -155,7 +154,7 @@ namespace MELVABEX.Controllers
             {
                 dicts = getDicts(factory, goodsDids["计算机"])
             };
-            return ToJson(true, "", (Action<SysActionResult>)null, ack);
+            return ToJson(true, "", "", ack);
         }
         
         /// <summary>
@@ -190,15 +189,15 @@ namespace MELVABEX.Controllers
             var total = query.Where(x => x.InRecycleBin == false && x.GoodsNo == model.GoodsNo).Count();
             if (total > 0)
             {
-                return ToJson(false, RC.Equal(RObject.物品编码));
+                return ToJson(false, "物品编码已存在");
             }
 
             // New goods always start with zero stock, whatever quantity the client sends.
             model.InventoryQuantity = 0;
-            this.AddEntity(model, null);
+            InitCreate(model, user);
 
 
-            return ToJson(true, RC.添加成功, (Action<SysActionResult>)null, new
+            return ToJson(true, "添加成功", "", new
             {
                 id = model.Id,
                 addTime = model.AddTime
@@ -236,15 +235,15 @@ namespace MELVABEX.Controllers
             var total = query.Where(x => x.InRecycleBin == false && x.Id != id && x.GoodsNo == model.GoodsNo).Count();
             if (total > 0)
             {
-                return ToJson(false, RC.Equal(RObject.物品编码));
+                return ToJson(false, "物品编码已存在");
             }
 
             // The id argument is only used for the duplicate check. UpdateEntity is given the
             // bound model, so the record written depends on the model's own Id.
-            this.UpdateEntity(model);
+            InitUpdate(model);
 
 
-            return ToJson(true, RC.修改成功);
+            return ToJson(true, "修改成功");
         }
     }
 }

@@ -15,7 +15,7 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         private String validGoods(Goods model)
         {
-            var msg = "";
+            var msg = "ok";
 
             var isValid = new List<String>();
 
@@ -37,13 +37,13 @@ namespace MELVABEX.Controllers
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [HttpPost, IgnoreValidateFilter]
-        [SysLogFilter("删除物品", SysLogFilterAttribute.DetailState.Debug)]
+        [SysLogFilter("删除物品")]
         public ActionResult GoodsDel(MemberShip user, Goods model, Int64 id)
         {
             // Permission is checked before anything is deleted; unauthorized callers get a failed
             // JSON result.
             if (!user.HasAuthorize(4051003, 0, AuthCheckBehavior.Return))
-                return ToJson(false, AuthorizeHelper.UnauthorizedMessage, "");
+                return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
 
 
             // The id parameter is never read; the bound model is what gets deleted.
@@ -52,14 +52,14 @@ namespace MELVABEX.Controllers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [SysLogFilter("查看库存盘点列表", SysLogFilterAttribute.DetailState.Debug)]
+        [SysLogFilter("查看库存盘点列表")]
         public ActionResult GoodsInventory()
         {
             return ToJson(true, "", "");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [SysLogFilter("查看库存盘点日记", SysLogFilterAttribute.DetailState.Debug)]
+        [SysLogFilter("查看库存盘点日记")]
         public ActionResult GoodsInventoryLog(
             MemberShip user,
             ICBCRMQueryFactory factory,
@@ -68,7 +68,7 @@ namespace MELVABEX.Controllers
         {
             IQueryable<GoodsInventory> query;
             if (!user.HasAuthorize(4051100, 0, AuthCheckBehavior.Return))
-                return ToJson(false, AuthorizeHelper.UnauthorizedMessage, "");
+                return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
 
             query = factory.Create<GoodsInventory>(true, new DataAuthAdapterMetaData(4051100, "QOA_GOODSINVENTORY", ""));
             // Records in the recycle bin are excluded from the log list.
@@ -83,7 +83,7 @@ namespace MELVABEX.Controllers
         /// 采购申请列表
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [SysLogFilter("查看采购历史", SysLogFilterAttribute.DetailState.Debug)]
+        [SysLogFilter("查看采购历史")]
         public ActionResult GoodsPurchase(
             MemberShip user,
             ICBCRMQueryFactory factory,
@@ -97,7 +97,7 @@ namespace MELVABEX.Controllers
         {
             IQueryable<GoodsPurchase> query;
             if (!user.HasAuthorize(4053000, 0, AuthCheckBehavior.Return))
-                return ToJson(false, AuthorizeHelper.UnauthorizedMessage, "");
+                return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
             // Data-permission code 0 with the inventory table name, unlike the log list which
             // passes its own permission code.
             query = factory.Create<GoodsPurchase>(true, new DataAuthAdapterMetaData(0, "QOA_GOODSINVENTORY", ""));
@@ -141,7 +141,7 @@ namespace MELVABEX.Controllers
         /// 采购申请列表Json
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [SysLogFilter("查看采购申请", SysLogFilterAttribute.DetailState.Debug)]
+        [SysLogFilter("查看采购申请")]
         public ActionResult GoodsPurchaseView(
             MemberShip user,
             ICBCRMQueryFactory factory,

@@ -16,7 +16,6 @@ using MELVABEX.Utils;
 using Brivenex.QDF.IDAL;
 
 using NPOI.SS.UserModel;
-using Brivenex.QDF.Core.DataAccess;
 using Newtonsoft.Json.Linq;
 
 

@@ -8,7 +8,6 @@ using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Models.Enum;
 using NHibernate;
 using NHibernate.Transform;
 namespace MELVABEX.Controllers

@@ -11,15 +11,11 @@ using Brivenex.QDF.LinqToHqlProvider;
 using NHibernate;
 using System.Runtime.Remoting.Messaging;
 using Brivenex.QDF.Core;
-using MELVABEX.Code;
-using MELVABEX.Models.Entity.Enums;
 using MELVABEX.Utils;
 using Newtonsoft.Json;
-using MELVABEX.Controllers.Extend;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
-using MELVABEX.Utility.CommonHelper;
 using System.Management;
 using Ionic.Zip;
 
@@ -27,6 +23,40 @@ namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController
     {
+        private static Action<SysActionResult> fin;
+
+        /// <summary>
+        /// 固定资产列表：台账、财务、我的资产等视图共用的查询
+        /// </summary>
+        [SysLogFilter("查看固定资产列表", 0)]
+        public ActionResult FixedAssets(MemberShip user, ICBCRMQueryFactory factory, string assetsNo, string name, string selectType, bool? precise, long? bigtypeId, long? typeId, int? state, long? usesById, DateTime? billDate1, DateTime? billDate2, int page = 1, int limit = 20)
+        {
+            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
+            {
+                return ToJson(false, "没有该操作权限！", "");
+            }
+            var query = factory.Create<FixedAssets>().Where(a => a.InRecycleBin == false);
+            // precise asks for the exact number or name; otherwise both match by part.
+            if (!string.IsNullOrEmpty(assetsNo))
+                query = precise == true ? query.Where(a => a.AssetsNo == assetsNo) : query.Where(a => a.AssetsNo.Contains(assetsNo));
+            if (!string.IsNullOrEmpty(name))
+                query = precise == true ? query.Where(a => a.Name == name) : query.Where(a => a.Name.Contains(name));
+            if (typeId.HasValue)
+                query = query.Where(a => a.Type.Id == typeId);
+            if (bigtypeId.HasValue)
+                query = query.Where(a => a.Type.Parent.Id == bigtypeId);
+            if (state.HasValue)
+                query = query.Where(a => a.State == state);
+            if (usesById.HasValue)
+                query = query.Where(a => a.UsesBy.Id == usesById);
+            if (billDate1.HasValue)
+                query = query.Where(a => a.EntryTime >= billDate1);
+            if (billDate2.HasValue)
+                query = query.Where(a => a.EntryTime <= billDate2);
+            var pagers = query.OrderByDescending(a => a.Id).ToPagers(page, limit);
+            return ToJson(true, "", "", pagers, ret => AttachAssetsParsers(ret, user));
+        }
+
         [HttpPost, SysLogFilter("编辑固定资产", 0)]
         public ActionResult FixedAssetsUpdate(MemberShip user, ICBCRMQueryFactory factory, FixedAssets model, long id, List<FixedAssetsConfig> clist)
         {
@@ -34,7 +64,7 @@ namespace MELVABEX.Controllers
             int systemMonth;
             List<FixedAssetsConfig> cloist;
 
-            if (!user.HasAuthorize(authCheckBehavior: AuthCheckBehavior.Return))
+            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
             {
                 return ToJson(false, "没有该操作权限！", "");
             }
@@ -141,7 +171,7 @@ namespace MELVABEX.Controllers
         public ActionResult FixedAssetsViewList(MemberShip user, ICBCRMQueryFactory factory, long assetsId)
         {
 
-            if (!user.HasAuthorize(authCheckBehavior: AuthCheckBehavior.Return))
+            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
             {
                 return ToJson(false, "没有该操作权限！", "");
             }
@@ -174,7 +204,7 @@ namespace MELVABEX.Controllers
         public ActionResult FixedAssetsConfigList(MemberShip user, ICBCRMQueryFactory factory, long assetsId)
         {
 
-            if (!user.HasAuthorize(authCheckBehavior: AuthCheckBehavior.Return))
+            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
             {
                 return ToJson(false, "没有该操作权限！", "");
             }
@@ -190,7 +220,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看固定资产报表", 0)]
         public ActionResult FixedAssetsReport(MemberShip user)
         {
-            if (!user.HasAuthorize(authCheckBehavior: AuthCheckBehavior.Return))
+            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
             {
 
                 return ToJson(false, "没有该操作权限！", "");
@@ -208,7 +238,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看固定资产台账", 0)]
         public ActionResult FixedAssetsAccount(MemberShip user, ICBCRMQueryFactory factory, string assetsNo, string name, bool? precise, long? bigtypeId, long? typeId, int? state, DateTime? billDate1, DateTime? billDate2, int page = 1, int limit = 20)
         {
-            if (!user.HasAuthorize(authCheckBehavior: AuthCheckBehavior.Return))
+            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
             {
                 return ToJson(false, "没有该操作权限！", "");
             }

@@ -20,13 +20,11 @@ using System;
 using Brivenex.QDF.IDAL;
 using Brivenex.QDF.Core;
 using System.IO;
-using MELVABEX.BLL;
 using System.Transactions;
 using Newtonsoft.Json;
 using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
-using MELVABEX.Spring.Dao;
 using Spring.Context.Support;
 
 namespace MELVABEX.Controllers {
@@ -47,7 +45,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="billDate2"></param>
 		/// <param name="page"></param>
 		/// <param name="limit"></param>
-		[SysLogFilter("查看固定资产财务", Category.WorkFlow)]
+		[SysLogFilter("查看固定资产财务")]
 		public ActionResult FixedAssetsFinance(MemberShip user, ICBCRMQueryFactory factory, string assetsNo, string name, bool? precise, long? bigtypeId, long? typeId, int? state , DateTime? billDate1, DateTime? billDate2, int page = 1, int limit = 20) {
 			// Without permission the request returns a JSON failure instead of throwing, so the
 			// caller always gets a readable result.
@@ -73,7 +71,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="state"></param>
 		/// <param name="page"></param>
 		/// <param name="limit"></param>
-		[SysLogFilter("查看固定资产当前流向", Category.WorkFlow)]
+		[SysLogFilter("查看固定资产当前流向")]
 		public ActionResult FixedAssetsFlowNow(MemberShip user, ICBCRMQueryFactory factory, string assetsNo, string name, bool? precise, long? bigtypeId, long? typeId, int? state , int page = 1, int limit = 20) {
 			if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return)) {
 				return ToJson(false, ConstConfig.NoAuthStr, "");
@@ -98,7 +96,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="factory"></param>
 		/// <param name="model"></param>
 		/// <param name="id"></param>
-		[SysLogFilter("保存折旧方案", Category.WorkFlow)]
+		[SysLogFilter("保存折旧方案")]
 		public ActionResult FixedAssetsDepConfigSave(MemberShip user, ICBCRMQueryFactory factory, FixedAssetsDepConfig model,  long id) {
 			//权限检查
 			if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
@@ -164,7 +162,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="factory"></param>
 		/// <param name="user"></param>
 		/// <param name="model"></param>
-		[SysLogFilter("新增固定资产类别", Category.WorkFlow)]
+		[SysLogFilter("新增固定资产类别")]
 		[HttpPost]
 		public ActionResult FixedAssetsTypeAdd(ICBCRMQueryFactory factory, MemberShip user, FixedAssetsType model) {
 			if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
@@ -187,7 +185,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="model"></param>
 		/// <param name="id"></param>
 		/// <param name="ParentId"></param>
-		[SysLogFilter("编辑固定资产类别", Category.WorkFlow)]
+		[SysLogFilter("编辑固定资产类别")]
 		[HttpPost]
 		public ActionResult FixedAssetsTypeUpdate(ICBCRMQueryFactory factory, MemberShip user, FixedAssetsType model,  long id, long? ParentId) {
 			//权限判定
@@ -217,7 +215,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="factory"></param>
 		/// <param name="billNo"></param>
 		/// <param name="limit"></param>
-		[SysLogFilter("查看资产领用申请单", Category.WorkFlow)]
+		[SysLogFilter("查看资产领用申请单")]
 		[HttpPost]
 		public ActionResult FixedAssetsUsesView(MemberShip user, ICBCRMQueryFactory factory, string billNo, int limit = 500) {
 			// Looks up one bill by number, so it always reads page 1 with a large default page
@@ -232,7 +230,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="factory"></param>
 		/// <param name="billNo"></param>
 		/// <param name="limit"></param>
-		[SysLogFilter("查看资产归还单", Category.WorkFlow)]
+		[SysLogFilter("查看资产归还单")]
 		[HttpPost]
 		public ActionResult FixedAssetsReturnView(MemberShip user, ICBCRMQueryFactory factory, string billNo, int limit = 500) {
 			// Same single-bill lookup as the use slip: page 1, up to 500 rows.
@@ -255,7 +253,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="addTime2"></param>
 		/// <param name="page"></param>
 		/// <param name="limit"></param>
-		[SysLogFilter("查看资产报修确认列表", Category.WorkFlow)]
+		[SysLogFilter("查看资产报修确认列表")]
 		public ActionResult FixedAssetsRepairsConfirm(MemberShip user, ICBCRMQueryFactory factory, string billNo, string name
 
 			  , string assetsNo, string addBy, string addByGroup, long? typeId, long? bigtypeId, DateTime? addTime1, DateTime? addTime2, int page = 1, int limit = 20) {
@@ -272,7 +270,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="factory"></param>
 		/// <param name="billNo"></param>
 		/// <param name="limit"></param>
-		[SysLogFilter("查看资产报修单", Category.WorkFlow)]
+		[SysLogFilter("查看资产报修单")]
 		[HttpPost]
 		public ActionResult FixedAssetsRepairsView(MemberShip user, ICBCRMQueryFactory factory, string billNo, int limit = 500) {
 			// Single repair bill lookup with no state filter, unlike the confirmation list.
@@ -286,7 +284,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="factory"></param>
 		/// <param name="billNo"></param>
 		/// <param name="limit"></param>
-		[SysLogFilter("查看资产报废单", Category.WorkFlow)]
+		[SysLogFilter("查看资产报废单")]
 		[HttpPost]
 		public ActionResult FixedAssetsScrapView(MemberShip user, ICBCRMQueryFactory factory, string billNo, int limit = 500) {
 			// Single scrap bill lookup: page 1, up to 500 rows.
@@ -301,7 +299,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="ids"></param>
 		/// <param name="year"></param>
 		/// <param name="month"></param>
-		[SysLogFilter("固定资产手工折旧", Category.WorkFlow)]
+		[SysLogFilter("固定资产手工折旧")]
 		public ActionResult FixedAssetsDepreciationAdd(MemberShip user, ICBCRMQueryFactory factory, List<long> ids, int? year, int? month) {
 			//权限检查
 			if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
@@ -337,7 +335,7 @@ namespace MELVABEX.Controllers {
 		/// <param name="useTime"></param>
 		/// <param name="page"></param>
 		/// <param name="limit"></param>
-		[SysLogFilter("查看车辆档案列表", Category.WorkFlow)]
+		[SysLogFilter("查看车辆档案列表")]
 		public ActionResult Car(MemberShip user, ICBCRMQueryFactory factory, string carNo, int? carState, int? state, DateTime? useTime, int page = 1, int limit = 20) {
 			//权限检查
 			if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return)) {

@@ -9,7 +9,7 @@ using MELVABEX.Utils;
 
 namespace MELVABEX.Controllers
 {
-    public class OfficeController : BaseController
+    public partial class OfficeController : BaseController
     {
         /// <summary>
         /// 车辆列表
@@ -21,12 +21,12 @@ namespace MELVABEX.Controllers
         public ActionResult CarList(MemberShip user, ICBCRMQueryFactory factory,int? carState,int? state)
         {
             // A failed permission check returns a JSON failure result, so no further query runs.
-            if (!user.HasAuthorize(Modules.Office, "Office_Car_Browse", AuthCheckBehavior.Return))
+            if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {
                 return ToJson(false, "你没权限使用此功能!", "删除失败", null, null);
             }
             var query = factory.Create<Car>(true,
-                new DataAuthAdapterMetaData(Modules.BusinessConfig, "Car_Operation"));
+                new DataAuthAdapterMetaData(0, "", ""));
             // A null filter places no restriction on that field; when both are given, both must
             // match.
             if (carState.HasValue)
@@ -49,7 +49,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("新增车辆档案")]
         public ActionResult CarAdd(MemberShip user, ICBCRMQueryFactory factory, Car model)
         {
-            if (!user.HasAuthorize(Modules.Office, "Office_Car_New", AuthCheckBehavior.Return))
+            if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {
                 return ToJson(false, "你没权限使用此功能!", "删除失败", null, null);
             }
@@ -79,6 +79,7 @@ namespace MELVABEX.Controllers
             // Dates before 1900-01-01 are cleared to null, the same way as BeginTime.
             if (model.EndTime.HasValue && model.EndTime.Value < new DateTime(1900, 1, 1))
                 model.EndTime = null;
+            InitCreate(model, user);
 
             return ToJson(true, "保存车辆信息成功", "保存成功", new { Id = model.Id, AddTime = model.AddTime }, null);
         }
@@ -94,7 +95,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("编辑车辆档案")]
         public ActionResult CarUpdate(MemberShip user, ICBCRMQueryFactory factory, Car model, long id)
         {
-            if (!user.HasAuthorize(Modules.Office, "Office_Car_Edit", AuthCheckBehavior.Return))
+            if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {
                 return ToJson(false, "你没权限使用此功能!", "删除失败", null, null);
             }
@@ -109,6 +110,7 @@ namespace MELVABEX.Controllers
             var count = query.Where(p => p.Id != id && p.CarNo == model.CarNo).Count();
             if (count > 0)
                 return ToJson(false, "已存在重复的车牌号", "保存车辆失败", null, null);
+            model.Update();
 
             return ToJson(true, "已更新车辆信息", "保存成功", null, null);
         }
@@ -142,7 +144,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("选择车辆", 0)]
         public ActionResult CarSelect(MemberShip user, ICBCRMQueryFactory factory,DateTime? useTime)
         {
-            if (!user.HasAuthorize(Modules.Office, "Office_Car_Browse", AuthCheckBehavior.Return))
+            if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {
                 return ToJson(false, "你没权限使用此功能!", "删除失败", null, null);
             }

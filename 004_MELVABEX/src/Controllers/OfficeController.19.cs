@@ -1,4 +1,3 @@
-using MELVABEX.Models.BLL;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using System;
@@ -21,10 +20,10 @@ namespace MELVABEX.Controllers
         /// <param name="state">状态</param>
         /// <param name="page"></param>
         /// <param name="limit"></param>
-        [SysLogFilter("查看用车申请列表", LogLevel.Detail)]
-        public ActionResult CarApply(MemberShip user, ICBCRMQueryFactory factory, string carNo, long? carid, int? state, DateTime? beginTime, DateTime? endTime, int page = 1, int limit = WebUtil.PageSize)
+        [SysLogFilter("查看用车申请列表")]
+        public ActionResult CarApply(MemberShip user, ICBCRMQueryFactory factory, string carNo, long? carid, int? state, DateTime? beginTime, DateTime? endTime, int page = 1, int limit = 20)
         {
-            if (!user.HasAuthorize()) return ToJson(false, DefinedMessage.NotAuthMessage, BllConst.FailStatus);
+            if (!user.HasAuthorize()) return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
             var query = factory.Create<CarApply>(true, new DataAuthAdapterMetaData(0, "DATA_AUTH_FIELD", ""));
             if (carid.HasValue)
             {
@@ -48,12 +47,7 @@ namespace MELVABEX.Controllers
                 query = query.Where(d => d.EndTime <= endTime);
             }
             var result = query.OrderByDescending(d => d.Id).ToPagers(page, limit);
-            return ToJson(true, "", BllConst.FailStatus, result,
-                d =>
-                {
-                    d.ApplyAuthor = d.Apply.AgencyName();
-                    d.backCarApplyName = d.backCarApply.AgencyName();
-                });
+            return ToJson(true, "", "", result, ret => { ParseCarApplyEntity(ret, user); ParseAddByAction(ret); });
         }
         /// <summary>
         /// 新增用车申请
@@ -62,16 +56,19 @@ namespace MELVABEX.Controllers
         /// <param name="factory"></param>
         /// <param name="model"></param>
         [HttpPost]
-        [SysLogFilter("新增用车申请", LogLevel.Detail)]
+        [SysLogFilter("新增用车申请")]
         public ActionResult CarApplyAdd(MemberShip user, ICBCRMQueryFactory factory, CarApply model)
         {
-            if (!user.HasAuthorize()) return ToJson(false, DefinedMessage.NotAuthMessage, BllConst.FailStatus);
+            if (!user.HasAuthorize()) return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
             model.State = 0;
             model.backCarApply = null;
+            model.Save();
             if (model.Car != null)
             {
-                var car = (Car)model.Car;
-                car.StateModifyTime = factory.Now;
+                // The bound car carries only its id: the stored car is loaded and changed.
+                var car = factory.Create<Car>().First(c => c.Id == model.Car.Id);
+                car.Repository = factory.NRepository;
+                car.StateModifyTime = DateTime.Now;
                 car.Destination = model.Destination;
                 car.Apply = model.Apply;
                 car.BeginTime = model.BeginTime;
@@ -81,7 +78,7 @@ namespace MELVABEX.Controllers
                 car.State = 1;
                 car.Save();
             }
-            return ToJson(true, DefinedMessage.SaveSuccessMessage1, BllConst.FailStatus, new { id = model.Id, AddTime = model.AddTime });
+            return ToJson(true, "保存成功", "", new { id = model.Id, AddTime = model.AddTime });
         }
 
         /// <summary>
@@ -89,10 +86,10 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="user"></param>
         /// <param name="factory"></param>
-        [SysLogFilter("查看派车管理", LogLevel.Detail)]
-        public ActionResult CarAppoint(MemberShip user, ICBCRMQueryFactory factory,int? state, int page = 1, int limit = WebUtil.PageSize)
+        [SysLogFilter("查看派车管理")]
+        public ActionResult CarAppoint(MemberShip user, ICBCRMQueryFactory factory,int? state, int page = 1, int limit = 20)
         {
-            if (!user.HasAuthorize()) return ToJson(false, DefinedMessage.NotAuthMessage, BllConst.FailStatus);
+            if (!user.HasAuthorize()) return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
             return CarApply(user, factory, null,null, state, null, null, page, limit);
         }
 
@@ -105,10 +102,10 @@ namespace MELVABEX.Controllers
         /// <param name="useTime">使用时间</param>
         /// <param name="page"></param>
         /// <param name="limit"></param>
-        [SysLogFilter("查看单车派车列表", LogLevel.Detail)]
+        [SysLogFilter("查看单车派车列表")]
         public ActionResult CarAppointList(MemberShip user, ICBCRMQueryFactory factory, long carid,DateTime? useTime, int page = 1, int limit = 50)
         {
-            if (!user.HasAuthorize()) return ToJson(false, DefinedMessage.NotAuthMessage, BllConst.FailStatus);
+            if (!user.HasAuthorize()) return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
             //状态： 等待执行任务
             int state = 3;
             if (!useTime.HasValue)
@@ -127,22 +124,24 @@ namespace MELVABEX.Controllers
         /// <param name="factory"></param>
         /// <param name="model"></param>
         [HttpPost]
-        [SysLogFilter("派车", LogLevel.Detail)]
+        [SysLogFilter("派车")]
         public ActionResult CarAppointAdd(MemberShip user, ICBCRMQueryFactory factory, CarApply model, long id)
         {
             #region 检查有效性
-            if (!user.HasAuthorize()) return ToJson(false, DefinedMessage.NotAuthMessage, BllConst.FailStatus);
-            if (model.Car == null) return ToJson(false, DefinedMessage.CarApply1, BllConst.FailStatus);
-            if (model.State != 2) return ToJson(false, DefinedMessage.CarApply2, BllConst.FailStatus);
+            if (!user.HasAuthorize()) return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
+            if (model.Car == null) return ToJson(false, "请选择车辆", "");
+            if (model.State != 2) return ToJson(false, "申请尚未审批", "");
             #endregion
-            model.AppointPerson = user.SessionUser;
+            model.AppointPerson = user.Current;
             model.AppointTime = DateTime.Now;
             model.State = 3;//允许派车，假如接受派车，则可以出发
             model.Save();
             if (model.Car != null)
             {
-                var car = (Car)model.Car;
-                car.StateModifyTime = factory.Now;
+                // The bound car carries only its id: the stored car is loaded and changed.
+                var car = factory.Create<Car>().First(c => c.Id == model.Car.Id);
+                car.Repository = factory.NRepository;
+                car.StateModifyTime = DateTime.Now;
                 car.Apply = model.Apply;
                 car.BeginTime = model.BeginTime;
                 car.EndTime = model.EndTime;
@@ -151,7 +150,7 @@ namespace MELVABEX.Controllers
                 car.State = 3;
                 car.Save();
             }
-            return ToJson(true, DefinedMessage.DispatchSuccess, BllConst.FailStatus);
+            return ToJson(true, "派车成功", "");
         }
 
         #endregion
@@ -162,10 +161,10 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="user"></param>
         /// <param name="factory"></param>
-        [SysLogFilter("查看车辆使用信息", LogLevel.Detail)]
+        [SysLogFilter("查看车辆使用信息")]
         public ActionResult CarUsesInfo(MemberShip user, ICBCRMQueryFactory factory, string carNo, DateTime? useTime)
         {
-            if (!user.HasAuthorize()) return ToJson(false, DefinedMessage.NotAuthMessage, BllConst.FailStatus);
+            if (!user.HasAuthorize()) return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
             var query = factory.Create<Car>();
             //车牌号
             if (carNo != null && carNo != "")
@@ -173,30 +172,19 @@ namespace MELVABEX.Controllers
                 query = query.Where(d => d.CarNo.Contains(carNo));
             }
             var result = query.Where(d => d.CarState == 0).OrderBy(d => d.Id).ToList();
-            return ToJson(true, "", BllConst.FailStatus, result,
-                d =>
+            //检查是否被占用
+            var data = result.Select(car =>
                 {
-                    if (d.CarState == 0)
+                    var status = car.GetCarStatus(useTime);
+                    return new
                     {
-                        //检查是否被占用
-                        var car = factory.FindSilent<Car>(d.Id);
-                        var status = car.GetCarStatus(useTime);
-                        if (car.CarState == 0 && status != 0) d.CarState = 2;
-                        d.Now = status;
-                        if (status != 0)
-                        {
-                            d.useNow = status == 1 ? "已占用" : "正在使用";
-                        }
-                        else
-                        {
-                            d.useNow = "";
-                        }
-                    }
-                    else
-                    {
-                        d.useNow = d.CarState == 0 ? "未使用" : "不可使用";
-                    }
-                });
+                        car.Id, car.CarNo, car.Brand, car.Model, car.Driver, car.DriverMobile,
+                        CarState = car.CarState == 0 && status != 0 ? 2 : car.CarState,
+                        Now = status,
+                        useNow = status != 0 ? (status == 1 ? "已占用" : "正在使用") : ""
+                    };
+                }).ToList();
+            return ToJson(true, "", "", data);
         }
         #endregion
     }

@@ -8,9 +8,6 @@ using Brivenex.QDF.Core.Collections;
 using MELVABEX.Models.Entity;
 using System.IO;
 using Brivenex.QDF.Core;
-using Brivenex.QDF.LinqToHql;
-using Brivenex.QDF.LinqToHqlProvider.Logging;
-using MELVABEX.NHibernateExt;
 
 namespace MELVABEX.Controllers
 {
@@ -25,7 +22,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看新闻中心", 0)]
         [ValidateInput(false)]
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        public ActionResult Articles([FromQDFExt]ICBCRMQueryFactory factory,[FromMELVABEXExt]MemberShip memberShip)
+        public ActionResult Articles(ICBCRMQueryFactory factory,MemberShip memberShip)
         {
             // Only top-level columns (ParentId 0) outside the recycle bin are returned, ordered by
             // Sort.
@@ -36,10 +33,10 @@ namespace MELVABEX.Controllers
                 // Only the article query passes the data-auth adapter; the column query above does
                 // not. A column is therefore still listed when the current member may see none of
                 // its articles, and then holds an empty list.
-                item.Articles = factory.Create<Articles>(authAdapter:new DataAuthAdapterMetaData(4020100, "New", ""))
-                    .Where(t => !t.InRecycleBin && t.TypeId == item.Id).OrderByDescending(t => t.AddTime).Take(5).ToList();
+                item.Articles.AddRange(factory.Create<Articles>(authAdapterMetaData: new DataAuthAdapterMetaData(4020100, "New", ""))
+                    .Where(t => !t.InRecycleBin && t.TypeId == item.Id).OrderByDescending(t => t.AddTime).Take(5).ToList());
             }
-            return this.ToJson(true, message: Message.成功, data: types);
+            return this.ToJson(true, message: "成功", data: types);
         }
 
         /// <summary>
@@ -48,7 +45,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [SysLogFilter("查看新闻列表", 0)]
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        public ActionResult ArticlesList([FromQDFExt]ICBCRMQueryFactory factory, MemberShip memberShip, string key, long? category, long? type, int pageIndex = 1, int pageSize = 20)
+        public ActionResult ArticlesList(ICBCRMQueryFactory factory, MemberShip memberShip, string key, long? category, long? type, int pageIndex = 1, int pageSize = 20)
         {
             IQueryable<Articles> arts=factory.Create<Articles>();
             // Reading memberShip.Current.Id requires a non-null membership with a current user; it
@@ -81,7 +78,7 @@ namespace MELVABEX.Controllers
             // AddTime values are distinct.
             var data = arts.OrderByDescending(t => t.AddTime).ToPagers(pageIndex, pageSize);
 
-            return this.ToJson(true, message: Message.成功, data: data);
+            return this.ToJson(true, message: "成功", data: data);
         }
 
         /// <summary>
@@ -89,22 +86,22 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        public ActionResult ArticlesTypes([FromQDFExt]ICBCRMQueryFactory factory)
+        public ActionResult ArticlesTypes(ICBCRMQueryFactory factory)
         {
             // All columns are listed here, including recycled and child ones.
             var types = factory.Query<ArticlesType>().OrderBy(t => t.Sort).ToList();
 
-            return this.ToJson(true, message: Message.成功, data: types, action: ParseAddByAction);
+            return this.ToJson(true, message: "成功", data: types, created: ParseAddByAction);
         }
 
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        public ActionResult ArticlesOther([FromQDFExt]ICBCRMQueryFactory factory)
+        public ActionResult ArticlesOther(ICBCRMQueryFactory factory)
         {
             // Category is matched by substring, so an article is returned when its category text
             // contains either value anywhere, including inside a longer id. Articles with neither
             // value are excluded. At most four are returned, newest first.
-            var data= factory.Query<Articles>(authAdapter: new DataAuthAdapterMetaData(4020100, "New", "")).Where(t =>!t.InRecycleBin&&(t.Category.Contains(@"12223") || t.Category.Contains(@"12222"))).OrderByDescending(t => t.AddTime).Take(4).ToList();
-            return this.ToJson(true, message: Message.成功, data: data, action: foo => {
+            var data= factory.Query<Articles>(authAdapterMetaData: new DataAuthAdapterMetaData(4020100, "New", "")).Where(t =>!t.InRecycleBin&&(t.Category.Contains(@"12223") || t.Category.Contains(@"12222"))).OrderByDescending(t => t.AddTime).Take(4).ToList();
+            return this.ToJson(true, message: "成功", data: data, created: foo => {
 
             });
         }

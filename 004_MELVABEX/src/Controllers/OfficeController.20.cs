@@ -1,4 +1,3 @@
-using MELVABEX.Models.Dto;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Brivenex.QDF.Core.Collections;
@@ -84,7 +83,8 @@ namespace MELVABEX.Controllers
                 return ToJson(false, result, "");
             }
 
-            component.SaveOrUpdate(model);
+            factory.Repository.SaveOrUpdate(model);
+            factory.Repository.SubmitChange();
             return ToJson(true, "新增车辆保险成功！", "", new { id = model.Id, addtime = model.AddTime });
         }
 
@@ -106,7 +106,8 @@ namespace MELVABEX.Controllers
                 return ToJson(false, result, "");
             }
 
-            component.SaveOrUpdate(model);
+            factory.Repository.SaveOrUpdate(model);
+            factory.Repository.SubmitChange();
             return ToJson(true, "车辆保险成功！", "", null);
         }
 
@@ -165,14 +166,12 @@ namespace MELVABEX.Controllers
             var data = new
             {
                 model = model,
-                list = list
+                list = list,
+                dicts = dicts,
+                insureData = insureData,
+                carid = carid
             };
-            return ToJson(true, "", "", data, dict =>
-            {
-                dict["dicts"] = dicts;
-                dict["insureData"] = insureData;
-                dict["carid"] = carid;
-            });
+            return ToJson(true, "", "", data);
         }
 
         #endregion

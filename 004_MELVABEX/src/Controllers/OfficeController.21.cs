@@ -179,6 +179,14 @@ namespace MELVABEX.Controllers
             return factory.Create<DictionaryData>().Where(dict => dict.DictionaryId == id)
                 .OrderBy(dict => dict.Sort).ToList<DictionaryData>();
         }
+
+        /// <summary>
+        /// 按键取多组字典
+        /// </summary>
+        private Dictionary<string, List<DictionaryData>> getDicts(ICBCRMQueryFactory factory, Dictionary<string, long> ids)
+        {
+            return ids.ToDictionary(p => p.Key, p => getDicts(factory, p.Value));
+        }
         #endregion
 
 
@@ -235,6 +243,8 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region 外出登记
+        private static EventHandler<ParsePropEventArgs> fgv, fgx, fgz, fjh;
+
         /// <summary>
         /// The delegate is built once and kept in a static field, so every result gets the same
         /// handler instance. ret must be a SysActionResult or the cast throws InvalidCastException.
@@ -248,10 +258,10 @@ namespace MELVABEX.Controllers
         private static void ParseBooleanProp(object sender, ParsePropEventArgs args)
         {
             // Only these three property names set the flag; all other names leave args untouched.
-            if ((e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(115344) == args.Name)
-                || (e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2854) == args.Name) || (e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(115372) == args.Name))
+            if ((e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(115344) == args.PropName)
+                || (e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2854) == args.PropName) || (e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(115372) == args.PropName))
             {
-                args.Boolean = true;
+                args.Handled = true;
             }
         }
 
@@ -265,9 +275,9 @@ namespace MELVABEX.Controllers
         {
             // The flag below is set for this name even when the value is null or not a User, in
             // which case no JSON is added.
-            if (e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2854) == args.Name)
+            if (e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2854) == args.PropName)
             {
-                User user = args.Value as User;
+                User user = args.Val as User;
                 if (null != user)
                 {
                     // Only IdCard, Wages and Id are written for the user; no other User field is
@@ -276,9 +286,9 @@ namespace MELVABEX.Controllers
                     uInfo.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2708), user.IdCard);
                     uInfo.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728), user.Wages);
                     uInfo.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658), user.Id);
-                    args.Json.Add(args.Name, uInfo);
+                    args.JObject.Add(args.PropName, uInfo);
                 }
-                args.Boolean = true;
+                args.Handled = true;
             }
         }
 

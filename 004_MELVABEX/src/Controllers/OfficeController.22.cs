@@ -3,18 +3,11 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Areas.Office.Models;
-using MELVABEX.Utils.Parse;
 using System.Linq.Expressions;
 using System.Transactions;
-using MELVABEX.Utils.Crypt;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Office.Service;
-using MELVABEX.Office.Model;
 using Ionic.Zip;
-using MELVABEX.Areas.Office.Validators;
-using MELVABEX.Crontab;
 
 
 namespace MELVABEX.Controllers
@@ -46,6 +39,8 @@ namespace MELVABEX.Controllers
             result.OnParseProp += SkipUserMember;
         }
 
+        private static System.EventHandler<ParsePropEventArgs> fkn;
+
         private static void AddBooksParseHandler(SysActionResult result)
         {
             result.OnParseProp += fkn;
@@ -58,22 +53,22 @@ namespace MELVABEX.Controllers
         {
             // Only the user member is handled; every other member falls through to the default
             // parsing.
-            if (ParsePropEventArgs.GetMemberName(args) != UserMemberName)
+            if (args.PropName != UserMemberName)
                 return;
-            User user = ParsePropEventArgs.GetValueRef(args) as User;
+            User user = args.Val as User;
             if (user != null)
             {
                 JObject data = new JObject();
-                data[UserNameKey] = user.EmpName;
-                data[UserStatusKey] = user.ZLZT;
+                data[UserNameKey] = user.FullName;
+                data[UserStatusKey] = user.IsAvailable;
                 // A user without a department gets an empty string rather than a null.
-                data[UserDeptKey] = user.Dept != null ? user.Dept.DeptName : "";
+                data[UserDeptKey] = user.Group != null ? user.Group.Name : "";
                 data[UserIdKey] = user.Id;
-                ParsePropEventArgs.GetJObject(args)[ParsePropEventArgs.GetMemberName(args)] = data;
+                args.JObject[args.PropName] = data;
             }
             // The flag is set even when the user is null, so default parsing is skipped and a null
             // user adds no key here.
-            ParsePropEventArgs.SetHasAlreadyParsePropBehavior(args, true);
+            args.Handled = true;
         }
 
         /// <summary>
@@ -81,11 +76,11 @@ namespace MELVABEX.Controllers
         /// </summary>
         private static void SkipUserMember(object sender, ParsePropEventArgs args)
         {
-            if (ParsePropEventArgs.GetMemberName(args) == UserMemberName)
+            if (args.PropName == UserMemberName)
             {
                 // Marking the member as already parsed is what keeps it out of the output; nothing
                 // is written to the JSON object.
-                ParsePropEventArgs.SetHasAlreadyParsePropBehavior(args, true);
+                args.Handled = true;
             }
         }
 

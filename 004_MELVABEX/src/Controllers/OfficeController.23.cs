@@ -8,51 +8,6 @@ namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController
     {
-        private static void ParseUserProps(object sender, ParsePropEventArgs args)
-        {
-            // Each of these three property names gets the same shape: a small object with only the
-            // name and the id, instead of the full linked User.
-            if (args.PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2854))
-            {
-                MELVABEX.Models.Entity.User user = args.PropValue as MELVABEX.Models.Entity.User;
-                if (user != null)
-                {
-                    JObject userJson = new JObject();
-                    userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728), user.Name);
-                    userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658), user.Id);
-                    // JObject.Add throws if the reply already holds a property with this name, so
-                    // no other step may write it first.
-                    args.JsonObject.Add(args.PropName, userJson);
-                }
-                // Handled is set even when the value is null or not a User, so the property is
-                // then left out of the reply entirely rather than written as null.
-                args.Handled = true;
-            }
-            if (args.PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(114568))
-            {
-                MELVABEX.Models.Entity.User user = args.PropValue as MELVABEX.Models.Entity.User;
-                if (user != null)
-                {
-                    JObject userJson = new JObject();
-                    userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728), user.Name);
-                    userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658), user.Id);
-                    args.JsonObject.Add(args.PropName, userJson);
-                }
-                args.Handled = true;
-            }
-            if (args.PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(115420))
-            {
-                MELVABEX.Models.Entity.User user = args.PropValue as MELVABEX.Models.Entity.User;
-                if (user != null)
-                {
-                    JObject userJson = new JObject();
-                    userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728), user.Name);
-                    userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658), user.Id);
-                    args.JsonObject.Add(args.PropName, userJson);
-                }
-                args.Handled = true;
-            }
-        }
 
         private static List<long> AddDepartmentId(List<long> ids, object item)
         {
@@ -99,21 +54,6 @@ namespace MELVABEX.Controllers
         {
         }
 
-        private static void ParseUserProp(object sender, ParsePropEventArgs args)
-        {
-            if (args.PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2854))
-            {
-                MELVABEX.Models.Entity.User user = args.PropValue as MELVABEX.Models.Entity.User;
-                if (user != null)
-                {
-                    JObject userJson = new JObject();
-                    userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728), user.Name);
-                    userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658), user.Id);
-                    args.JsonObject.Add(args.PropName, userJson);
-                }
-                args.Handled = true;
-            }
-        }
 
         private static void AttachUpdateUserParser(object ret)
         {
@@ -124,13 +64,13 @@ namespace MELVABEX.Controllers
         {
             if (args.PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2854))
             {
-                MELVABEX.Models.Entity.User user = args.PropValue as MELVABEX.Models.Entity.User;
+                MELVABEX.Models.Entity.User user = args.Val as MELVABEX.Models.Entity.User;
                 if (user != null)
                 {
                     JObject userJson = new JObject();
                     userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728), user.Name);
                     userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658), user.Id);
-                    args.JsonObject.Add(args.PropName, userJson);
+                    args.JObject.Add(args.PropName, userJson);
                 }
                 args.Handled = true;
             }
@@ -163,13 +103,13 @@ namespace MELVABEX.Controllers
             // Linked users inside an asset reply are shaped the same way as in the other handlers.
             if (args.PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2854))
             {
-                MELVABEX.Models.Entity.User user = args.PropValue as MELVABEX.Models.Entity.User;
+                MELVABEX.Models.Entity.User user = args.Val as MELVABEX.Models.Entity.User;
                 if (user != null)
                 {
                     JObject userJson = new JObject();
                     userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728), user.Name);
                     userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658), user.Id);
-                    args.JsonObject.Add(args.PropName, userJson);
+                    args.JObject.Add(args.PropName, userJson);
                 }
                 args.Handled = true;
             }
@@ -177,7 +117,7 @@ namespace MELVABEX.Controllers
             // inside, and that category's parent nested inside the category.
             if (args.PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(115442))
             {
-                FixedAssets assets = args.PropValue as FixedAssets;
+                FixedAssets assets = args.Val as FixedAssets;
                 if (assets != null)
                 {
                     JObject assetsJson = new JObject();
@@ -192,13 +132,15 @@ namespace MELVABEX.Controllers
                     parentJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), assets.AssetsType.Parent.Name);
                     typeJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2630), parentJson);
                     assetsJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(33672), typeJson);
-                    args.JsonObject.Add(args.PropName, assetsJson);
+                    args.JObject.Add(args.PropName, assetsJson);
                 }
                 // As with the user property, a value that is null or not a FixedAssets leaves the
                 // property out of the reply.
                 args.Handled = true;
             }
         }
+
+        private static System.EventHandler<ParsePropEventArgs> fla;
 
         private static void AttachDeleteParser(object ret)
         {

@@ -1,4 +1,3 @@
-using MELVABEX.Controllers.Common;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Newtonsoft.Json.Linq;

@@ -1,9 +1,7 @@
 using MELVABEX.Utils;
 using System.Web.Mvc;
-using MELVABEX.Models.SearchModel;
 using MELVABEX.Models.Entity;
 using System.Linq.Expressions;
-using MELVABEX.Utils.Messagrame;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
 using NPOI.HPSF;

@@ -5,14 +5,9 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Web.Mvc;
 using Common.Logging;
-using MELVABEX.Services.Interface;
-using MELVABEX.Core;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Services;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Dto;
-using MELVABEX.Web.Content.jsplugin.Ztree;
 using Newtonsoft.Json;
 using Spring.Context;
 using Spring.Context.Support;
@@ -29,9 +24,6 @@ using NPOI.HSSF.Util;
 using NPOI.POIFS.FileSystem;
 
 using Newtonsoft.Json.Linq;
-using MELVABEX.ExcelUtility;
-using MELVABEX.Models.InputParm;
-using MELVABEX.Models.OutputParm;
 
 #endregion
 

@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using MELVABEX.Service;
 using MELVABEX.Models.Entity;
 using Spring.Data.NHibernate;
-using Spring.Transaction.Interceptor;
 using System.IO;
 using MELVABEX.Utils;
-using MELVABEX.Utils.File;
-using Brivenex.QDF.IService;
-using MELVABEX.Models.Entity.View;
 using Newtonsoft.Json.Linq;
 
 namespace MELVABEX.Controllers

@@ -3,15 +3,10 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModel;
-using MELVABEX.Service;
 using Spring.Context.Support;
 using System.Transactions;
-using MELVABEX.Global;
-using MELVABEX.Business;
 using MELVABEX.Utils;
 using Brivenex.QDF.IDAL;
-using Resolver = MELVABEX.Utils.Resolver;
 using MELVABEX.Models;
 using Newtonsoft.Json.Linq;
 namespace MELVABEX.Controllers

@@ -13,12 +13,9 @@ using Spring.Context.Support;
 using Spring.Context;
 using Common.Logging;
 using Common.Logging.Configuration;
-using MELVABEX.Models.Service;
 using NHibernate.Linq;
-using MELVABEX.NhibernateExt;
 using NPOI.HSSF.UserModel;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Models.View;
 
 namespace MELVABEX.Controllers
 {

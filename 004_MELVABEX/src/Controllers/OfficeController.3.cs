@@ -1,8 +1,5 @@
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Params;
-using MELVABEX.Models.VO;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

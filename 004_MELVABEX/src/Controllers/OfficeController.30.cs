@@ -6,10 +6,7 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
-using Brivenex.QDF.Core.LinqExtension;
 using Brivenex.QDF.IDAL;
-using MELVABEX.NhibernateExt.Caching;
-using MELVABEX.NhibernateExt.Crud;
 using NHibernate.Linq;
 using NHibernate;
 using NHibernate.Criterion;
@@ -17,7 +14,6 @@ using NHibernate.Type;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Dynamic;
-using MELVABEX.NhibernateExt.Action;
 namespace MELVABEX.Controllers
 {
 	public partial class OfficeController : BaseController

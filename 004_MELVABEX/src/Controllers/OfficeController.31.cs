@@ -27,7 +27,7 @@ namespace MELVABEX.Controllers
 
             // This query is not materialized, so each return line enumerates it again. Parents are
             // changed one line at a time, so two lines sharing a ParentId both count.
-            IQueryable<BooksList> blist2 = factory.Repository.GetAll<BooksList>().Where(m => ids.Contains(m.Id));
+            IQueryable<BooksList> blist2 = factory.Repository.Queryable<BooksList>().Where(m => ids.Contains(m.Id));
 
             list.ForEach(m =>
             {
@@ -56,7 +56,7 @@ namespace MELVABEX.Controllers
             list.ForEach(m => bids.Add(m.BooksId.Value));
             // Loaded once and changed in memory, so stock for a book returned on several lines
             // adds all their Numbers before the single Update per book.
-            var books = (factory.Repository.GetAll<Books>().Where(m => bids.Contains(m.Id))).ToList();
+            var books = (factory.Repository.Queryable<Books>().Where(m => bids.Contains(m.Id))).ToList();
             list.ForEach(m =>
             {
                 foreach (Books b in books)
@@ -85,8 +85,8 @@ namespace MELVABEX.Controllers
                 bids.Add(m.BooksId.Value);
                 pids.Add(m.ParentId);
             });
-            var books = factory.Repository.GetAll<Books>().Where(m => bids.Contains(m.Id)).ToList();
-            var pblist = factory.Repository.GetAll<BooksList>().Where(m => pids.Contains(m.Id)).ToList();
+            var books = factory.Repository.Queryable<Books>().Where(m => bids.Contains(m.Id)).ToList();
+            var pblist = factory.Repository.Queryable<BooksList>().Where(m => pids.Contains(m.Id)).ToList();
             list.ForEach(m =>
             {
                 foreach (Books b in books)

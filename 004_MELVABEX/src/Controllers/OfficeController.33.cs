@@ -9,7 +9,6 @@ using MELVABEX.Models.Entity;
 using MELVABEX.Models;
 using System.Xml.Xsl;
 using Brivenex.QDF.Core;
-using MELVABEX.Models.Validator;
 using System.Web.UI;
 using NPOI.HSSF.UserModel;
 using Newtonsoft.Json;
@@ -24,7 +23,6 @@ using System.Data.OleDb;
 using Brivenex.QDF.IDAL;
 using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Utility;
-using MELVABEX.NhibernateExt;
 namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController

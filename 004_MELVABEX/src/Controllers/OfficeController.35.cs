@@ -10,8 +10,6 @@ using NHibernate.Criterion;
 using NHibernate.SqlCommand;
 using Newtonsoft.Json;
 using Brivenex.QDF.IDAL;
-using Brivenex.QDF.QueryCondition;
-using Brivenex.QDF.QueryCondition.Impl;
 using NHibernate.SqlTypes;
 using NHibernate;
 using NHibernate.Transform;

@@ -2,10 +2,8 @@
 
 using System;
 using System.Collections.Generic;
-using MELVABEX.Bus;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Utilities;
 using Brivenex.QDF.Core;
 using Newtonsoft.Json.Linq;
 using NHibernate.Criterion;
@@ -17,28 +15,6 @@ namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController
     {
-        /// <summary>
-        /// 用户属性解析
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="args"></param>
-        private static void ParseUserProp(object sender, ParsePropEventArgs args)
-        {
-            if (args.PropName.Equals("User"))
-            {
-                var entity = args.Val as User;
-                if (entity != null)
-                {
-                    var jobj = new JObject();
-                    jobj.Add("fullName", entity.FullName);
-                    jobj.Add("id", entity.Id);
-                    args.JObject.Add(args.PropName, jobj);
-                }
-                // Handled is set even when the value is not a User, so a null or foreign value
-                // adds no "User" key at all.
-                args.Handled = true;
-            }
-        }
 
         private static void AddGoodsNo(List<string> nos, GoodsUses m)
         {
@@ -96,7 +72,7 @@ namespace MELVABEX.Controllers
         private void AttachAssetsParsers(SysActionResult ret, MemberShip user)
         {
             ret.OnParseEntity += (sender, args) => ParseAssetsEntity(user, sender, args);
-            ret.OnParseProp += AssetssParseProp;
+            ret.OnParseProp += ParseAssetsProp;
         }
 
         /// <summary>

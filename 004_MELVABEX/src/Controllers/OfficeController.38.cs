@@ -8,7 +8,6 @@ using NPOI.XSSF.UserModel;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using Ionic.Zip;
-using MELVABEX.NhibernateExt;
 
 namespace MELVABEX.Controllers
 {

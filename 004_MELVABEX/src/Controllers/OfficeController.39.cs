@@ -10,13 +10,8 @@ using Newtonsoft.Json.Linq;
 using NHibernate;
 using NHibernate.Context;
 using MELVABEX.Utils;
-using LinqToHqlGenerator;
-using Spring.Collections;
 using MELVABEX.Controllers;
-using MELVABEX.Utility.Unit;
-using MELVABEX.Mvc.Controllers;
 using System.Runtime.Serialization.Json;
-using ActiveUp.Net.Mail;
 using System.Net.Http;
 using System.Net.Http.Headers;
 namespace MELVABEX.Controllers

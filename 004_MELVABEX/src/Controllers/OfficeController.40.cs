@@ -1,5 +1,3 @@
-using Brivenex.QDF.Core.Zip;
-using ActiveUp.Net.Mail;
 using NPOI.HSSF.Model;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
@@ -13,11 +11,7 @@ using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Models.Mapping;
-using Brivenex.QDF.LinqToHql;
 using Brivenex.QDF.Core;
-using MELVABEX.Models.Validate;
-using Brivenex.QDF.HqlProvider;
 
 namespace MELVABEX.Controllers
 {
@@ -25,6 +19,9 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class RepairsContext
         {
+            public ICBCRMQueryFactory factory;
+            public List<FixedAssets> alist;
+
             /// <summary>
             /// 修复
             /// </summary>
@@ -171,7 +168,7 @@ namespace MELVABEX.Controllers
                 m.AddBy = model.AddBy;
                 m.State = 0;
                 m.AddTime = AddTime;
-                m.Dept = user.Dept;
+                m.Dept = user.Current.Group;
                 m.Save(null);
             }
         }

@@ -1,9 +1,5 @@
 using MELVABEX.Utils;
 using Brivenex.QDF.IDAL;
-using MELVABEX.Models.Models;
-using MELVABEX.Utils.BrivenexTask;
-using MELVABEX.NhibernateExt;
-using Spring.Transaction.Interceptor;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -233,7 +229,6 @@ namespace MELVABEX.Controllers
          /// </summary>
          /// <param name="m"></param> 
         /// <returns></returns>
-        [Transaction]
          [HttpPost]
          public void Save(FixedAssetsScrapModel m,string url)
          {

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Spring;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using NHibernate.Criterion;
@@ -14,16 +13,12 @@ using NPOI.SS.UserModel;
 using NPOI.HPSF;
 using NPOI.DDF;
 using NPOI.HSSF.Util;
-using Brivenex.QDF.Model;
-using Brivenex.QDF.DefaultDAL;
-using Brivenex.QDF.Core.Exceptions;
 using Common.Logging;
 using Brivenex.QDF.IDAL;
 using NPOI.XSSF.UserModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ionic.Zip;
-using MELVABEX.Models.DTO;
 
 namespace MELVABEX.Controllers
 {
@@ -41,7 +36,7 @@ namespace MELVABEX.Controllers
         {
             ret.OnParseEntity += (sender, args) =>
             {
-                if (args.PropName == JsonKeys.EntityType)
+                if (args.Entity is MELVABEX.Models.Entity.CarApply)
                 {
                     // CanAudit is added once per entity, when the entity-type key is parsed, and
                     // reflects the viewer's right rather than any value stored on the request.
@@ -160,7 +155,7 @@ namespace MELVABEX.Controllers
                 car.CurrentUser = null;
                 car.BeginTime = null;
                 car.EndTime = null;
-                car.AppointUser = null;
+                car.AppointPerson = null;
                 car.AppointTime = null;
                 car.State = 0;
                 // CarState is reset only when it is 1; any other CarState value is kept as it is.

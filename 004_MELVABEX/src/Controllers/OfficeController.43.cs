@@ -37,10 +37,10 @@ namespace MELVABEX.Controllers
             }
             car.Repository = factory.Repository;
             car.Reason = "";
-            car.UseBy = null;
+            car.CurrentUser = null;
             car.BeginTime = null;
             car.EndTime = null;
-            car.AppointBy = null;
+            car.AppointPerson = null;
             car.AppointTime = null;
             car.State = 0;
             // CarState is reset only from 1; other car states are kept as they are.

@@ -6,11 +6,8 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModel;
 using Newtonsoft.Json;
-using MELVABEX.Models.QueryModel;
 using Brivenex.QDF.Core;
-using Brivenex.QDF.Core.Entity;
 
 namespace MELVABEX.Controllers
 {

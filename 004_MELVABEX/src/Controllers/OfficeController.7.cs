@@ -5,10 +5,8 @@ using System.Web;
 using System.Web.Mvc;
 using Newtonsoft.Json;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Modelview;
 using MELVABEX.Utils;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Common;
 using System.Data;
 
 namespace MELVABEX.Controllers
@@ -36,14 +34,14 @@ namespace MELVABEX.Controllers
 
                 if (dailyReport == null)
                 {
-                    return ToJson(false, "", ENTagName.数据成功, null, null);
+                    return ToJson(false, "", "", null, null);
                 }
 
                 uid = dailyReport.AddBy.Id;
             }
             else
             {
-                uid = memberShip.User.Id;
+                uid = memberShip.Current.Id;
             }
 
             #region 获取时间
@@ -55,18 +53,18 @@ namespace MELVABEX.Controllers
 
             switch (reportTypeId)
             {
-                case (int)ENReportType.month:
+                case 3: //月报（日志类型 1 日报、2 周报、3 月报）
                     lastStartTime = startTime.AddMonths(-4);
                     lastEndTime = endTime.AddMonths(-4);
                     break;
 
-                case (int)ENReportType.year:
+                case 4: //年报
                     lastStartTime = startTime.AddYears(-1);
                     lastEndTime = endTime.AddYears(-1);
                     break;
 
                 default:
-                    return ToJson(false, "不支持的报表类型", ENTagName.数据成功, null, null);
+                    return ToJson(false, "不支持的报表类型", "", null, null);
             }
             #endregion
 
@@ -181,7 +179,7 @@ namespace MELVABEX.Controllers
                 LastTotalCalls
             };
 
-            return ToJson(true, "", ENTagName.数据成功, new { records = result }, null);
+            return ToJson(true, "", "", new { records = result }, null);
         }
     }
 }

@@ -17,11 +17,7 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 using NPOI.XSSF.UserModel;
-using Brivenex.QDF.NHibernate;
-using ActiveUp.Net.Mail;
 using System.Security.Cryptography;
-using ActiveUp.Net.Security;
-using ActiveUp.Net.Pop3;
 namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Linq;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
@@ -9,7 +9,7 @@ using MELVABEX.Models;
 
 namespace MELVABEX.Controllers
 {
-    public class OfficeController : BaseController
+    public partial class OfficeController : BaseController
     {
         /// <summary>
         /// This maps dictionary keys to the numeric ids passed to getDicts.
@@ -60,7 +60,7 @@ namespace MELVABEX.Controllers
             {
                 return ToJson(false, _ret, "success",null);
             }
-            addModifyRecordsService.InitCreate(model);
+            InitCreate(model, memberShip);
             return ToJson(true, "tip_addSuccess", "success", model.Id);
         }
 
@@ -77,7 +77,7 @@ namespace MELVABEX.Controllers
             {
                 return ToJson(false, _ret, "success",null);
             }
-            addModifyRecordsService.InitUpdate(model);
+            InitUpdate(model);
             return ToJson(true, "tip_modifySuccess", "success", model.Id);
         }
 
@@ -108,7 +108,7 @@ namespace MELVABEX.Controllers
             // Deletion is soft: the flag is set and the row is saved through InitUpdate, so it
             // stays stored. BooksType filters flagged rows out.
             model.InRecycleBin = true;
-            addModifyRecordsService.InitUpdate(model);
+            InitUpdate(model);
             return ToJson(true, "tip_delSuccess", "success", null);
         }
 
@@ -147,7 +147,7 @@ namespace MELVABEX.Controllers
             // for those fields.
             model.InventoryQuantity = model.BuyCount;
             model.BorrowCount = 0;
-            addModifyRecordsService.InitCreate(model);
+            InitCreate(model, user);
             return ToJson(true, "tip_addSuccess", "success", new { ID = model.Id, ADDTIME = model.AddTime });
         }
 
@@ -159,7 +159,7 @@ namespace MELVABEX.Controllers
             {
                 return ToJson(false, "tip_noAuth", "success",null);
             }
-            addModifyRecordsService.InitUpdate(model);
+            InitUpdate(model);
             return ToJson(true, "tip_modifySuccess", "success", null);
         }
 
@@ -173,9 +173,34 @@ namespace MELVABEX.Controllers
                 return ToJson(false, "tip_noAuth", "success",null);
             }
             model.InRecycleBin = true;
-            addModifyRecordsService.InitUpdate(model);
+            InitUpdate(model);
             return ToJson(true, "tip_delSuccess", "success", null);
         }
 
+        /// <summary>
+        /// 保存新记录：记下新增人与时间
+        /// </summary>
+        private void InitCreate(Basic<long> model, MemberShip memberShip)
+        {
+            var factory = MELVABEXAppContext.GetQueryFactory();
+            model.AddBy = memberShip.Current;
+            model.AddTime = DateTime.Now;
+            factory.Repository.Save(model);
+            factory.Repository.SubmitChange();
+        }
+
+        private void InitUpdate(Basic<long> model)
+        {
+            var factory = MELVABEXAppContext.GetQueryFactory();
+            factory.Repository.Update(model);
+            factory.Repository.SubmitChange();
+        }
+
+        private void Delete(Basic<long> model)
+        {
+            var factory = MELVABEXAppContext.GetQueryFactory();
+            factory.Repository.Delete(model);
+            factory.Repository.SubmitChange();
+        }
     }
 }

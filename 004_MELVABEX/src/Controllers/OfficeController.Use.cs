@@ -1,7 +1,5 @@
-using MELVABEX.Constant;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using Brivenex.QDF.LinqToHql;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -48,7 +46,7 @@ namespace MELVABEX.Controllers
                 model.AddBy = m.AddBy;
                 model.AddTime = DateTime.Now;
                 //领用
-                model.BusinessType = FixedAssetOper.use_ok;
+                model.BusinessType = "领用";
                 model.Save(null);
             });
         }

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
@@ -27,8 +27,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         protected const string DATANOTEXITS = "数据不存在或已经被删除！";
 
-        private Dictionary<string, long> booksDids;
-        private Dictionary<string, long> goodsDids;
         private Dictionary<string, long> carDids;
         #endregion
         #region 办公工作台视图
@@ -37,8 +35,8 @@ namespace MELVABEX.Controllers
         /// 办公工作台首页
         /// </summary>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("查看办公工作台", SysLogActionType.ViewAction)]
-        public ActionResult Index([MELVABEXQueryFactory] ICBCRMQueryFactory factory, [MemberShip] MemberShip memberShip)
+        [SysLogFilter("查看办公工作台")]
+        public ActionResult Index(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
             // The filter and ordering run in the database, but ToList loads every matching
             // calendar entry of the current user, so Take(6) keeps the six with the highest Id
@@ -46,7 +44,7 @@ namespace MELVABEX.Controllers
             // one.
             var Noticeitem = factory.
                             Create<MELVABEX.Models.Entity.Calendars>().
-                            Where(c => c.AddBy == memberShip.Current.Id && c.InRecycleBin == false).
+                            Where(c => c.AddBy.Id == memberShip.Current.Id && c.InRecycleBin == false).
                             OrderByDescending(c => c.Id).
                             ToList().Take(6);
 
@@ -54,13 +52,11 @@ namespace MELVABEX.Controllers
             // recycle bin, newest by Id, at most six after loading.
             var DailyReportItem = factory.
                               Create<MELVABEX.Models.Entity.DailyReport>().
-                              Where(c => c.AddBy == memberShip.Current.Id && c.InRecycleBin == false).
+                              Where(c => c.AddBy.Id == memberShip.Current.Id && c.InRecycleBin == false).
                               OrderByDescending(c => c.Id).
                               ToList().Take(6);
 
-            // AllowGet is needed because the action also accepts GET. Without it, MVC refuses to
-            // return JSON for a GET request.
-            return ToJson(true, "", "获取数据成功", new { DailyReportData = DailyReportItem, calendarsData = Noticeitem }, (result) => result.JsonRequestBehavior = JsonRequestBehavior.AllowGet);
+            return ToJson(true, "", "获取数据成功", new { DailyReportData = DailyReportItem, calendarsData = Noticeitem }, ParseAddByAction);
         }
         #endregion
 
@@ -70,14 +66,14 @@ namespace MELVABEX.Controllers
         /// 文章管理首页
         /// </summary>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        public ActionResult ArticlesIndex([MELVABEXQueryFactory] ICBCRMQueryFactory factory, [MemberShip] MemberShip memberShip)
+        public ActionResult ArticlesIndex(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
             // Only the view is returned; factory and memberShip are not used here.
             return View();
         }
 
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        public ActionResult ArticlesView([MELVABEXQueryFactory] ICBCRMQueryFactory factory, [MemberShip] MemberShip memberShip)
+        public ActionResult ArticlesView(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
             return View();
         }

@@ -1,6 +1,5 @@
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Mvc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,8 +13,8 @@ namespace MELVABEX.Controllers
         #region 仓库管理
         [ValidateInput(false)]
         [HttpPost]
-        [SysLogFilter("新增仓库", SysLogOption.Enable)]
-        public ActionResult ProductStorageAdd([FQuery]ICBCRMQueryFactory factory, Storage model, List<StorageSpace> spacelist,[MemberDataAttribute]MemberShip memberShip)
+        [SysLogFilter("新增仓库")]
+        public ActionResult ProductStorageAdd(ICBCRMQueryFactory factory, Storage model, List<StorageSpace> spacelist,MemberShip memberShip)
         {
             if (!memberShip.HasAuthorize(5061002))
             {
@@ -39,8 +38,8 @@ namespace MELVABEX.Controllers
 
         [ValidateInput(false)]
         [HttpPost]
-        [SysLogFilter("编辑仓库", SysLogOption.Enable)]
-        public ActionResult ProductStorageUpdate(Storage model, long id, List<StorageSpace> spacelist, [FQuery]ICBCRMQueryFactory factory, [MemberDataAttribute]MemberShip memberShip)
+        [SysLogFilter("编辑仓库")]
+        public ActionResult ProductStorageUpdate(Storage model, long id, List<StorageSpace> spacelist, ICBCRMQueryFactory factory, MemberShip memberShip)
         {
             var userId = factory.Create<Storage>(false).Where(p => p.Id == id && p.AddBy != null).Select(p => p.AddBy.Id).FirstOrDefault();
             if (!memberShip.HasAuthorize(5061003,userId))
@@ -75,8 +74,8 @@ namespace MELVABEX.Controllers
             }
             return ToJson(true, "编辑成功", "编辑成功", null, null);
         }
-        [SysLogFilter("删除仓库", SysLogOption.Enable)]
-        public ActionResult ProductStorageDel([FQuery]ICBCRMQueryFactory factory, [MemberDataAttribute]MemberShip memberShip, Storage model, long id)
+        [SysLogFilter("删除仓库")]
+        public ActionResult ProductStorageDel(ICBCRMQueryFactory factory, MemberShip memberShip, Storage model, long id)
         {
             var userId = factory.Create<Storage>(false).Where(p => p.Id == id && p.AddBy != null).Select(p => p.AddBy.Id).FirstOrDefault();
             if (!memberShip.HasAuthorize(5061004,userId))
@@ -85,17 +84,17 @@ namespace MELVABEX.Controllers
             }
             var count = factory.Create<StorageOutAndIn>(false).Where(p => p.StorageId == id).Count();
             if (count > 0) return ToJson(false, "仓库出入库记录存在不能删除", "删除失败", null, null);
-            ForeachBase(model, true);
+            model.InRecycleBin = true;
             model.Update();
             return ToJson(true, "删除成功", "删除成功", null, null);
         }
-        public ActionResult GetStorageList([FQuery]ICBCRMQueryFactory factory, [MemberDataAttribute]MemberShip memberShip)
+        public ActionResult GetStorageList(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
             if (!memberShip.HasAuthorize(5061000))
             {
                 return ToJson(false, "您没有该操作权限", "", null, null);
             }
-            var query = factory.Create<Storage>(true, new DataAuthAdapterMetaData(5061000, DataAuthCodePack.创建者ID编码, ""))
+            var query = factory.Create<Storage>(true, new DataAuthAdapterMetaData(5061000, "AddBy.Id", ""))
                 .Where(p => p.InRecycleBin == false).AsEnumerable().Select(p => new
                 {
                     p.Id,
@@ -110,18 +109,18 @@ namespace MELVABEX.Controllers
                 }).ToList();
             return ToJson(true, "", "", new { rows = query }, null);
         }
-        public ActionResult GetStorageSpaceList([FQuery]ICBCRMQueryFactory factory,long storageId)
+        public ActionResult GetStorageSpaceList(ICBCRMQueryFactory factory,long storageId)
         {
             var query = factory.Create<StorageSpace>(false).Where(p => p.StorageId == storageId).ToList();
             return ToJson(true, "", "", new { rows = query }, null);
         }
-        public ActionResult GetStorageSpaceListAll([FQuery]ICBCRMQueryFactory factory)
+        public ActionResult GetStorageSpaceListAll(ICBCRMQueryFactory factory)
         {
             var query = factory.Create<StorageSpace>(false).ToList();
             return ToJson(true, "", "", new { rows = query }, null);
         }
-        [SysLogFilter("更新仓库状态", SysLogOption.Enable)]
-        public ActionResult ProductStorageUpdateState(Storage model, long id, int state, [FQuery]ICBCRMQueryFactory factory, [MemberDataAttribute]MemberShip memberShip)
+        [SysLogFilter("更新仓库状态")]
+        public ActionResult ProductStorageUpdateState(Storage model, long id, int state, ICBCRMQueryFactory factory, MemberShip memberShip)
         {
             var userId = factory.Create<Storage>(false).Where(p => p.Id == id && p.AddBy != null).Select(p => p.AddBy.Id).FirstOrDefault();
             if (!memberShip.HasAuthorize(5061003,userId))

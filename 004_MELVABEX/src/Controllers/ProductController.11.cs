@@ -2,8 +2,6 @@ using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Brivenex.QDF.IDAL;
 using Brivenex.QDF.LinqToHqlProvider;
-using Spring.Transaction;
-using Spring.Transaction.Interceptor;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,7 +47,7 @@ namespace MELVABEX.Controllers
             foreach (DictionaryData dd in type)
             {
                 // A type with no stores still produces a node, with empty children.
-                var dds = models.FindAll(f => f.Type == dd);
+                var dds = models.FindAll(f => f.TypeId == dd.Id);
                 var data = new List<object>();
                 string s = "";
                 foreach (Storage model in dds)
@@ -73,7 +71,7 @@ namespace MELVABEX.Controllers
                 list.Add(new
                 {
                     id = dd.Id,
-                    text = dd.Name,
+                    text = dd.Data,
                     memo = dd.Sort,
                     typeId = dd.DictionaryId,
                     state = "open",
@@ -107,7 +105,7 @@ namespace MELVABEX.Controllers
             //验证
             if (!memberShip.HasAuthorize(5062000L))
             {
-                return ToJson(false, shared.resources.noAuthorize, "calResult");
+                return ToJson(false, "你没有相关操作权限", "calResult");
             }
             if (model.StorageId <= 0)
             {
@@ -159,12 +157,13 @@ namespace MELVABEX.Controllers
             // reply as a failed permission check. The caller cannot tell these cases apart.
             if (model == null)
             {
-                return ToJson(false, shared.resources.noAuthorize, "calResult");
+                return ToJson(false, "你没有相关操作权限", "calResult");
             }
             if (!memberShip.HasAuthorize(5062004L))
             {
-                return ToJson(false, shared.resources.noAuthorize, "calResult");
+                return ToJson(false, "你没有相关操作权限", "calResult");
             }
+            model.SetRepository(factory.NRepository);
             var msg = (string)model.Del();
             // Deletion counts as successful only when Del returns that same text. Otherwise the
             // returned text is passed back as the error message.
@@ -202,7 +201,7 @@ namespace MELVABEX.Controllers
             //验证
             if (!memberShip.HasAuthorize(5054002L))
             {
-                return ToJson(false, shared.resources.noAuthorize, "calResult");
+                return ToJson(false, "你没有相关操作权限", "calResult");
             }
             if (model.ActionTime.Equals(DateTime.MinValue))
             {
@@ -233,7 +232,7 @@ namespace MELVABEX.Controllers
             //验证
             if (!memberShip.HasAuthorize(5054002L))
             {
-                return ToJson(false, shared.resources.noAuthorize, "calResult");
+                return ToJson(false, "你没有相关操作权限", "calResult");
             }
             string type = "采购入库";
             var billId = model.Id;
@@ -242,7 +241,7 @@ namespace MELVABEX.Controllers
             var exists = factory.Create<StorageOutAndInBill>().Where(f => f.Id == billId && f.Type == type && f.InRecycleBin == false).Count();
             if (exists <= 0)
             {
-                return ToJson(false, shared.resources.noAuthorize, "calResult");
+                return ToJson(false, "你没有相关操作权限", "calResult");
             }
             if (model.ActionTime.Equals(DateTime.MinValue))
             {

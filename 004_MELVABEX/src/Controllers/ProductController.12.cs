@@ -1,11 +1,6 @@
-using MELVABEX.Bussiness;
-using MELVABEX.Configs;
-using MELVABEX.IBussiness;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Utils.extend;
-using MELVABEX.ViewModel;
 using Brivenex.QDF.LinqToHqlProvider;
 using System;
 using System.Collections.Generic;
@@ -27,6 +22,12 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
+        /// <summary>Stand-in for the message table: the message's id as text.</summary>
+        private static string T(string id)
+        {
+            return id;
+        }
+
         [SysLogFilter("产品详情-查看产品库存情况", 0)]
         public ActionResult GetProductStorageView(ICBCRMQueryFactory factory, MemberShip memberShip, long? productId)
         {
@@ -72,7 +73,7 @@ namespace MELVABEX.Controllers
                 lstor.Add(storlist);
             }
             return ToJson(true, "", T("N0801009"), lstor,
-                rd => { rd.UserContext6 = ""; });
+                rd => { });
         }
 
         #endregion 查看产品库存情况产品库存
@@ -178,7 +179,7 @@ namespace MELVABEX.Controllers
                         AddBy = item.AddBy.FullName,
                     });
                 }
-                var r = new Result<int, List<object>>(pager.RecordTotal, dyn);
+                var r = new { total = pager.RecordTotal, rows = dyn };
                 return ToJson(true, "", T("N0801009"), r);
             }
             else

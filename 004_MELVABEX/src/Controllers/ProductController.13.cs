@@ -7,20 +7,11 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.Mvc;
-using MELVABEX.Dtos;
 using MELVABEX.Models.Entity;
-using MELVABEX.NhibernateExt;
-using MELVABEX.Services;
-using MELVABEX.ThirdParty;
 using MELVABEX.Utils;
-using MELVABEX.ViewModel;
-using MELVABEX.Utils.IO;
-using MELVABEX.Utils.IO.Excel;
-using MELVABEX.Utility.Config;
 using Common.Logging;
 using Brivenex.QDF.IDAL;
 using Newtonsoft.Json;
-using Spring.Data;
 using NHibernate;
 
 namespace MELVABEX.Controllers
@@ -31,7 +22,7 @@ namespace MELVABEX.Controllers
         /// Lists the distinct movement types for one direction, plus one blank entry, as select
         /// options.
         /// </summary>
-        [SysLogFilter("获取出入库明细类型", LogType.ExtraO)]
+        [SysLogFilter("获取出入库明细类型")]
         public ActionResult StorageInOutType(ICBCRMQueryFactory factory, MemberShip memberShip, int direcTion = 0)
         {
             var builder = new StringBuilder();
@@ -59,7 +50,7 @@ namespace MELVABEX.Controllers
             return ToJson(true, "", "", new { root = data });
         }
 
-        [SysLogFilter("查看库存报警", LogType.ExtraO)]
+        [SysLogFilter("查看库存报警")]
         public ActionResult ProductStorageWarning(ICBCRMQueryFactory factory, MemberShip memberShip, int wartype = 0, long typeid = 0, string key = "", int pageSize = 20, int pageIndex = 1)
         {
             // Either permission is enough to view the report; the max-warn and min-warn actions
@@ -164,7 +155,7 @@ namespace MELVABEX.Controllers
 
         }
 
-        [SysLogFilter("查看库存上限报警", LogType.ExtraO)]
+        [SysLogFilter("查看库存上限报警")]
         public ActionResult ProductStorageMaxWarn(MemberShip memberShip)
         {
             if (!memberShip.HasAuthorize(5069101, 0, AuthCheckBehavior.Return))
@@ -174,7 +165,7 @@ namespace MELVABEX.Controllers
             return ToJson(true, "报警通知已成功", "");
         }
 
-        [SysLogFilter("查看库存下限报警", LogType.ExtraO)]
+        [SysLogFilter("查看库存下限报警")]
         public ActionResult ProductStorageMinWarn(MemberShip memberShip)
         {
             if (!memberShip.HasAuthorize(5069201, 0, AuthCheckBehavior.Return))
@@ -194,7 +185,7 @@ namespace MELVABEX.Controllers
         /// <param name="model"></param>
         /// <param name="memberShip"></param>
         /// <returns></returns>
-        [SysLogFilter("新增仓库调拨", LogType.ExtraO)]
+        [SysLogFilter("新增仓库调拨")]
         public ActionResult ProductStorageTransAdd(ICBCRMQueryFactory factory, MemberShip memberShip, StorageTrans model, StorageOutAndInBill billmodel, StorageOutAndInBill billinmodel, List<StorageOutAndIn> outlist, List<StorageOutAndIn> inlist)
         {
             #region 验证

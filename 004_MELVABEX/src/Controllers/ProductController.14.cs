@@ -1,11 +1,8 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ExportData;
-using MELVABEX.Models.ProductBill;
 using MELVABEX.Utils;
 using Common.Logging;
 using FluentValidation.Validators;
-using Brivenex.QDF.Core.Exceptions;
 using NHibernate.Criterion;
 using NHibernate.Transform;
 using NPOI.HSSF.Util;
@@ -19,10 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Web;
-using System.Web.Http.Filters;
 using System.Web.Mvc;
-using MELVABEX.Models.FlowItem;
-using MELVABEX.Models.Service;
 
 namespace MELVABEX.Controllers
 {

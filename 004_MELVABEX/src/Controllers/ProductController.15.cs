@@ -1,12 +1,7 @@
-using MELVABEX.Common;
-using MELVABEX.IBLL;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Common;
 using Brivenex.QDF.Core.Collections;
-using Brivenex.QDF.Core.Mapping;
-using Brivenex.QDF.Core.Recording;
 using Brivenex.QDF.LinqToHqlProvider;
 using NHibernate;
 using Spring.Data.NHibernate;
@@ -16,11 +11,9 @@ using System.Dynamic;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Linq.Dynamic;
 using System.Web;
 using System.Web.Security;
 using System.Web.Mvc;
-using MELVABEX.Utils.Models;
 using Newtonsoft.Json;
 
 namespace MELVABEX.Controllers

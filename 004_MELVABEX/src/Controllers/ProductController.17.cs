@@ -6,23 +6,19 @@ using MELVABEX.Utils;
 using MELVABEX.Models;
 using System.Linq.Expressions;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Entity.ViewModel;
-using MELVABEX.Models.Entity.Enum;
 using System.Security.Cryptography;
-using MELVABEX.Interceptor;
 using MELVABEX.Utility;
-using MELVABEX.Models.Entity.ViewModel.ProductModel.Storage;
 
 namespace MELVABEX.Controllers
 {
-    public class ProductController : BaseController
+    public partial class ProductController : BaseController
     {
         #region 采购订单
         /// <summary>
         /// 修改订单
         /// </summary>
         [SysLogFilter("编辑采购订单")]
-        public ActionResult PurchaseOrderUpdate(ICBCRMQueryFactory factory, MemberShip memberShip, PurchaseOrder model, [IdNotNull] long id)
+        public ActionResult PurchaseOrderUpdate(ICBCRMQueryFactory factory, MemberShip memberShip, PurchaseOrder model, long id)
         {
             if (!memberShip.HasAuthorize(5052003, 0, AuthCheckBehavior.Return))
             {
@@ -36,7 +32,7 @@ namespace MELVABEX.Controllers
         /// 修改采购订单付款状态
         /// </summary>
         [SysLogFilter("编辑采购订单付款状态")]
-        public ActionResult PurchaseOrderUpdateByMoney(ICBCRMQueryFactory factory, MemberShip memberShip, [IdNotNull]long id, long money, int type)
+        public ActionResult PurchaseOrderUpdateByMoney(ICBCRMQueryFactory factory, MemberShip memberShip, long id, long money, int type)
         {
             if (!memberShip.HasAuthorize(5052003, 0, AuthCheckBehavior.Return))
             {
@@ -80,7 +76,7 @@ namespace MELVABEX.Controllers
         }
 
         [SysLogFilter("编辑采购订单入库状态")]
-        public void PurchaseOrderUpdateByPutStorage(ICBCRMQueryFactory factory, MemberShip memberShip, [IdNotNull]long id)
+        public void PurchaseOrderUpdateByPutStorage(ICBCRMQueryFactory factory, MemberShip memberShip, long id)
         {
             //id数据检测
             var model = factory.Create<PurchaseOrder>().Where(o => o.Basic_InRecycleBin == false && o.Id == id).FirstOrDefault();
@@ -100,7 +96,7 @@ namespace MELVABEX.Controllers
         }
 
         [SysLogFilter("编辑采购订单入库状态")]
-        public void PutStorageState(ICBCRMQueryFactory factory, MemberShip memberShip, [NotNull]string id)
+        public void PutStorageState(ICBCRMQueryFactory factory, MemberShip memberShip, string id)
         {
             var model = factory.Create<PurchaseOrder>().Where(o => o.Basic_InRecycleBin == false && o.BillNo == id).FirstOrDefault();
             if (model != null)
@@ -132,7 +128,7 @@ namespace MELVABEX.Controllers
         /// 删除订单
         /// </summary>
         [SysLogFilter("删除采购订单")]
-        public ActionResult PurchaseOrderDel(ICBCRMQueryFactory factory, MemberShip memberShip, PurchaseOrder model, [IdNotNull] long id)
+        public ActionResult PurchaseOrderDel(ICBCRMQueryFactory factory, MemberShip memberShip, PurchaseOrder model, long id)
         {
             if (!memberShip.HasAuthorize(5052004, 0, AuthCheckBehavior.Return))
             {

@@ -3,10 +3,8 @@ using System.Web;
 using System.Web.Mvc;
 using System.Linq.Expressions;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Enums;
 using MELVABEX.Utils;
 using Brivenex.QDF.LinqToHqlProvider;
-using MELVABEX.Common;
 using System;
 using System.Dynamic;
 
@@ -59,7 +57,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看采购入库")]
         public ActionResult PurchasePutStorage(ICBCRMQueryFactory factory, MemberShip memberShip, string keyword, int? dateTimes, string begindate, string enddate, int pageSize = 20, int pageIndex = 1)
         {
-            string type = StorageOperationType.PurchasePut.ToString();
+            string type = "采购入库";
             var myData = factory.Create<StorageOutAndInBill>(true, new DataAuthAdapterMetaData(5054000, "CreateById")).Where(q => q.InRecycleBin == false && q.Type == type);
             if (!string.IsNullOrEmpty(keyword))
             {
@@ -100,17 +98,17 @@ namespace MELVABEX.Controllers
             return ToJson(true, "", "", models, (m) =>
             {
                 #region 判断 begin
-                var isDeetail = memberShip.HasAuthority(5054002);
-                var isDelete = memberShip.HasAuthority(5054004);
+                var isDeetail = memberShip.HasAuthorize(5054002);
+                var isDelete = memberShip.HasAuthorize(5054004);
 
                 if (!isDeetail)
                 {
-                    memberShip.AddWarningMessage("您没有查看明细的权限");
+                    m.Message += ("您没有查看明细的权限");
                 }
 
                 if (!isDelete)
                 {
-                    memberShip.AddWarningMessage("您没有删除采购入库的权限");
+                    m.Message += ("您没有删除采购入库的权限");
                 }
                 #endregion
             });
@@ -158,11 +156,11 @@ namespace MELVABEX.Controllers
                     var stroageOrNot = memberShip.HasAuthorize(201000, item.StorageId, AuthCheckBehavior.Return);
                     if (!productOrNot)
                     {
-                        memberShip.AddWarningMessage("您没有查看" + item.ProductName + "的权限");
+                        m.Message += ("您没有查看" + item.ProductName + "的权限");
                     }
                     if (!stroageOrNot)
                     {
-                        memberShip.AddWarningMessage("您没有查看" + item.StorageName + "的权限");
+                        m.Message += ("您没有查看" + item.StorageName + "的权限");
                     }
                 }
 

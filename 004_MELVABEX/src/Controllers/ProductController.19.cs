@@ -7,9 +7,7 @@ using System.Web.Mvc;
 using MELVABEX.Utility;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Bcx;
 using Brivenex.QDF.IDAL;
-using MELVABEX.Utility.Extend;
 using MELVABEX.Utils;
 using Newtonsoft.Json.Linq;
 
@@ -269,7 +267,6 @@ namespace MELVABEX.Controllers
         /// <param name="providerid">供应商</param>
         /// <param name="deptid">部门</param>
         /// <returns></returns>
-        [PubFun(LoginType = LoginType.User, IsVerifyRole = EVerifyRole.符合时验证, Module = MODULEID.SLA, Function = MODULEID.Product, Note = "")]
         public JsonResult ProductListBySupplierDeptIdUserId(string cookies, long providerid, long deptid,long id,string prodname, int pageIndex, int len)
         {
             // This uses the same principal-department rule as ProductListByBrand. The parent id
@@ -396,7 +393,6 @@ namespace MELVABEX.Controllers
         /// <param name="len"></param>
         /// <param name="filStr"></param>
         /// <returns></returns>
-        [PubFun(Module = MODULEID.SLA, Function = MODULEID.Product)]
         [P_Note(Note = "产品列表基本数据", Result = "EntityTable", ParaNote = "filStr|Json字符串{\"言\":\"名称\","
             + "\"品牌\":\"品牌名称\",\"部门ID\":部门ID,\"品类ID\":品类ID,"
             + "\"供应商\":\"供应商名称\",\"开始时间\":\"开始时间\",\"截止时间\":\"截止时间\","
@@ -449,7 +445,6 @@ namespace MELVABEX.Controllers
         /// <param name="cookies"></param>
         /// <param name="cateid"></param>
         /// <returns></returns>
-        [PubFun(Module = MODULEID.SLA, Function = MODULEID.Product, Note = "获取标准参数")]
         public JsonResult ProductParas(string cookies, long cateid)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -470,7 +465,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="cookies"></param>
         /// <returns></returns>
-        [PubFun(IsVerifyRole = EVerifyRole.符合时验证, Module = MODULEID.SLA, Function = MODULEID.Product)]
         public JsonResult GetMyUser(string cookies)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -619,7 +613,6 @@ namespace MELVABEX.Controllers
         /// <param name="cookies">登录凭证</param>
         /// <param name="did">部门ID</param>
         /// <returns></returns>
-        [PubFun(IsVerifyRole = EVerifyRole.符合时验证, Module = MODULEID.SLA, Function = MODULEID.Product)]
         public JsonResult MaintainsUserNames(string cookies, long did)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -642,7 +635,6 @@ namespace MELVABEX.Controllers
         /// <param name="pid">产品ID</param>
         /// <param name="pbjCatgs"></param>
         /// <returns></returns>
-        [PubFun(Module = MODULEID.SLA, Function = MODULEID.Product, Note = "")]
         public JsonResult ProductShow(string cookies, long pid, string pbjCatgs, string exceptprice)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -667,7 +659,6 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region 获取所有品牌
-        [PubFun(Module = MODULEID.SLA, Function = MODULEID.Product)]
         public JsonResult Brands(string cookies, string categoryIds)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -684,7 +675,6 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region 获取供应商
-        [PubFun(Module = MODULEID.SLA, Function = MODULEID.Product)]
         public JsonResult Supportts(string cookies, int categoryId)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -702,7 +692,6 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region 淘汰废旧产品
-        [PubFun(Module = MODULEID.SLA, Function = MODULEID.Product)]
         public JsonResult ScrapProduct(string cookies, long pid, bool auto)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -722,7 +711,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="cookies"></param>
         /// <returns></returns>
-        [PubFun(LoginType = LoginType.User, IsVerifyRole = EVerifyRole.符合时验证, Module = MODULEID.SLA, Function = MODULEID.Competute, Note = "增加竞争品价格")]
         public JsonResult CompetitorPriceAdd(string cookies, DateTime date, decimal money, decimal actual)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -737,7 +725,6 @@ namespace MELVABEX.Controllers
 
         #region
 
-        [PubFun(LoginType = LoginType.User, IsVerifyRole = EVerifyRole.符合时验证, Module = MODULEID.SLA, Function = MODULEID.Competute, Note = "")]
         public JsonResult CompetitorPrice(string cookies, long CategoryId = -1, long ProductId = -1, DateTime? beginTime = null, DateTime? endTime = null, int pageIndex = 1, int len = 30, string dostr = "")
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -751,7 +738,6 @@ namespace MELVABEX.Controllers
             });
         }
 
-        [PubFun(LoginType = LoginType.User, IsVerifyRole = EVerifyRole.符合时验证, Module = MODULEID.SLA, Function = MODULEID.Competute, Note = "竞品价格批量添加")]
         public JsonResult CompetitorPriceIn(string cookies, string strJson, DateTime date)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -857,7 +843,6 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region
-        [PubFun(LoginType = LoginType.User, IsVerifyRole = EVerifyRole.符合时验证, Module = MODULEID.SLA, Function = MODULEID.Competute, Note = "获得个人竞争品种数")]
         public JsonResult GetPersonalProductNum(string cookies, DateTime date)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -871,7 +856,6 @@ namespace MELVABEX.Controllers
         }
 
 
-        [PubFun(LoginType = LoginType.User, IsVerifyRole = EVerifyRole.符合时验证, Module = MODULEID.SLA, Function = MODULEID.Competute, Note = "竞争品")]
         public JsonResult GetCompetitorPrice(string cookies, int pageIndex)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -885,7 +869,6 @@ namespace MELVABEX.Controllers
             });
         }
 
-        [PubFun(LoginType = LoginType.User, IsVerifyRole = EVerifyRole.符合时验证, Module = MODULEID.SLA, Function = MODULEID.Competute, Note = "增加竞争品")]
         public JsonResult CompetitorPriceAdd(string cookies, string name, string Spec, decimal money, decimal actual, DateTime date)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -899,7 +882,6 @@ namespace MELVABEX.Controllers
             });
         }
 
-        [PubFun(LoginType = LoginType.User, IsVerifyRole = EVerifyRole.符合时验证, Module = MODULEID.SLA, Function = MODULEID.Competute, Note = "修改竞争品")]
         public JsonResult CompetitorPriceUpdata(string cookies, string prodname, decimal bay, decimal act, DateTime date)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -915,7 +897,6 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region 部门竞品
-        [PubFun(LoginType = LoginType.User, IsVerifyRole = EVerifyRole.符合时验证, Module = MODULEID.SLA, Function = MODULEID.Competute, Note = "其他人竞争品")]
         public JsonResult OtherCompetitorPrice(string cookies, long prodid, long minDip, long maxDip, DateTime date, int pageIndex)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)

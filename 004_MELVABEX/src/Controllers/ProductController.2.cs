@@ -5,7 +5,6 @@ namespace MELVABEX.Controllers
     using MELVABEX.Models;
     using MELVABEX.Models.Entity;
     using MELVABEX.Utils;
-    using Brivenex.QDF.Core.Extention;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -43,7 +42,7 @@ namespace MELVABEX.Controllers
             // can tell it apart only by the empty values.
             if (model.cmodel == null)
             {
-                return this.ToJson(true, "QDF.Wac.Ctrl.ExistUser", strings.GlobalOpSuccessMsg, new { MemberGrade = string.Empty, MemberGradeName = string.Empty }, null);
+                return this.ToJson(true, "QDF.Wac.Ctrl.ExistUser", "success", new { MemberGrade = string.Empty, MemberGradeName = string.Empty }, null);
             }
 
             var gradeid = model.cmodel.MemberGrade;
@@ -66,7 +65,7 @@ namespace MELVABEX.Controllers
             return this.ToJson(
                 true, 
                 "QDF.Wac.Ctrl.ExistUser", 
-                strings.GlobalOpSuccessMsg, 
+                "success", 
                 new { MemberGrade = grade, MemberGradeName = gradename }, 
                 null);
         }
@@ -94,7 +93,7 @@ namespace MELVABEX.Controllers
                     var i = plist.Where(a => a.Count() > 1);
                     if (i.Count() > 0)
                     {
-                        return this.ToJson(false, "MELVABEX.Controllers.ProductController.ProductSpecialPrice", strings.GlobalOpSuccessMsg, null, null);
+                        return this.ToJson(false, "MELVABEX.Controllers.ProductController.ProductSpecialPrice", "success", null, null);
                     }
                 }
             }
@@ -118,7 +117,7 @@ namespace MELVABEX.Controllers
                             // type.
                             a.Type = 1;
                             a.Save();
-                            factory.UOW.Attach(a);
+                            factory.Repository.SaveOrUpdate(a);
                         });
                 }
 
@@ -129,7 +128,7 @@ namespace MELVABEX.Controllers
                             a.Product = model;
                             a.Type = 0;
                             a.Save();
-                            factory.UOW.Attach(a);
+                            factory.Repository.SaveOrUpdate(a);
                         });
                 }
 
@@ -138,7 +137,7 @@ namespace MELVABEX.Controllers
                 factory.Repository.SubmitChange();
             }
             #endregion
-            return this.ToJson(flag, flag ? "MELVABEX.Controllers.ProductController.ProductAdd.Success" : "MELVABEX.Controllers.ProductController.ProductAdd.Failed", strings.GlobalOpSuccessMsg, null, null);
+            return this.ToJson(flag, flag ? "MELVABEX.Controllers.ProductController.ProductAdd.Success" : "MELVABEX.Controllers.ProductController.ProductAdd.Failed", "success", null, null);
         }
 
         [ValidateInput(false)]
@@ -163,7 +162,7 @@ namespace MELVABEX.Controllers
                     var i = plist.Where(a => a.Count() > 1);
                     if (i.Count() > 0)
                     {
-                        return this.ToJson(false, "MELVABEX.Controllers.ProductController.ProductSpecialPrice", strings.GlobalOpSuccessMsg, null, null);
+                        return this.ToJson(false, "MELVABEX.Controllers.ProductController.ProductSpecialPrice", "success", null, null);
                     }
                 }
 
@@ -202,7 +201,7 @@ namespace MELVABEX.Controllers
                         a.Product = model;
                         a.Type = 1;
                         a.Save();
-                        factory.UOW.Attach(a);
+                        factory.Repository.SaveOrUpdate(a);
                     });
                 //添加特价
                 var dbspecialList = factory.Create<SpecialPrice>().Where(a => a.ProductId == model.Id && (a.Type == 0 || a.Type == null)).ToList();
@@ -214,14 +213,14 @@ namespace MELVABEX.Controllers
                         a.Product = model;
                         a.Type = 0;
                         a.Save();
-                        factory.UOW.Attach(a);
+                        factory.Repository.SaveOrUpdate(a);
                     });
                 factory.Repository.SubmitChange();
             }
 
             #endregion
 
-            return this.ToJson(flag, flag ? "MELVABEX.Controllers.ProductController.ProductUpdate.Success" : "MELVABEX.Controllers.ProductController.ProductUpdate.Failed", strings.GlobalOpSuccessMsg, null, null);
+            return this.ToJson(flag, flag ? "MELVABEX.Controllers.ProductController.ProductUpdate.Success" : "MELVABEX.Controllers.ProductController.ProductUpdate.Failed", "success", null, null);
         }
 
         [SysLogFilter("删除产品", 0)]
@@ -248,7 +247,7 @@ namespace MELVABEX.Controllers
                 model.Delete(true);
             }
 
-            return this.ToJson(flag, flag ? "MELVABEX.Controllers.ProductController.ProductDel.Success" : "MELVABEX.Controllers.ProductController.ProductDel.Failed", strings.GlobalOpSuccessMsg, null, null);
+            return this.ToJson(flag, flag ? "MELVABEX.Controllers.ProductController.ProductDel.Success" : "MELVABEX.Controllers.ProductController.ProductDel.Failed", "success", null, null);
         }
 
         #endregion

@@ -1,11 +1,8 @@
 using System.Linq.Expressions;
 using System.Web;
 using System.Web.Mvc;
-using MELVABEX.Models.Config;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModel;
 using MELVABEX.Utils;
-using MELVABEX.Utils.PackageUtils;
 using Common.Logging;
 using Newtonsoft.Json;
 using Camp = MELVABEX.Models.Entity.Camp;

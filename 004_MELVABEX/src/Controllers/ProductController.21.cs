@@ -1,13 +1,7 @@
-using MELVABEX.Models.BLLService;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
-using MELVABEX.Utils.EasyUI;
-using MELVABEX.Utils.UI;
 using Brivenex.QDF.Core.Collections;
-using Brivenex.QDF.Core.Criterion;
-using Brivenex.QDF.Core.Expressions;
-using Brivenex.QDF.LinqToHqlProvider.Linq;
 using Newtonsoft.Json.Linq;
 using Spring.Context.Support;
 using System;
@@ -325,12 +319,6 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region 商品管理
-        //商品管理（Index方法----product/index）
-        public ActionResult Index()
-        {
-            return View();
-        }
-
         //获取商品列表
         public object GetProductList(string page, string rows, string action)
         {

@@ -3,29 +3,20 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
 using MELVABEX.Models;
-using MELVABEX.Models.API;
 using MELVABEX.Utility;
 using NhibernateHelper = MELVABEX.NhibernateExt.NHibernateHelper;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Brivenex.QDF.IDAL;
 using Brivenex.QDF.Core.Collections;
-using MELVABEX.Models.API.Response;
 using System.Web;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using Brivenex.QDF.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Models.API.Response.Product;
-using MELVABEX.Utils.Extend;
-using MELVABEX.Models.API.Response.Basic;
 using Brivenex.QDF.LinqToHqlProvider;
-using Brivenex.QDF.LinqToHqlProvider.Interfaces;
 using System.Security.Cryptography;
-using MELVABEX.DAL;
 using NHibernate;
-using MELVABEX.NhibernateExt;
 
 namespace MELVABEX.Controllers
 {

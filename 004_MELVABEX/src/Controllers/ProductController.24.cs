@@ -2,7 +2,6 @@ using NHibernate;
 using NHibernate.Criterion;
 using Spring.Context;
 using Spring.Context.Support;
-using MELVABEX.IDAL;
 using MELVABEX.Utils;
 using System;
 using System.Collections.Generic;
@@ -16,8 +15,6 @@ using System.IO;
 using MELVABEX.Models.Entity;
 using Ionic.Zip;
 using MELVABEX.Models;
-using Brivenex.QDF.Core.Aop.Cache;
-using MELVABEX.TaskModel;
 
 namespace MELVABEX.Controllers
 {
@@ -70,7 +67,6 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 查询产品
         /// </summary>
-        [AjaxCall]
         public ActionResult Query(ParameterBag Params)
         {
             Params = BuildServerParameterBag(Params);
@@ -192,7 +188,6 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 查询客户单位产品
         /// </summary>
-        [AjaxCall]
         public ActionResult QueryCustomer(ParameterBag Params)
         {
             Params = BuildServerParameterBag(Params);
@@ -213,7 +208,6 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 查询客户协议产品
         /// </summary>
-        [AjaxCall]
         public ActionResult QueryCustomerAgreement(ParameterBag Params)
         {
             string cus = Params["customerId"];
@@ -235,7 +229,6 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 查询未使用的产品
         /// </summary>
-        [AjaxCall]
         public ActionResult QueryUnused(ParameterBag Params)
         {
             Params = BuildServerParameterBag(Params);
@@ -255,7 +248,6 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 查询试销产品
         /// </summary>
-        [AjaxCall]
         public ActionResult QueryTry(ParameterBag Params)
         {
             Params = BuildServerParameterBag(Params);
@@ -275,7 +267,6 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 查询在售产品
         /// </summary>
-        [AjaxCall]
         public ActionResult QueryForsale(ParameterBag Params)
         {
             Params = BuildServerParameterBag(Params);
@@ -295,7 +286,6 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 查询停售商品
         /// </summary>
-        [AjaxCall]
         public ActionResult QueryStop(ParameterBag Params)
         {
             Params = BuildServerParameterBag(Params);
@@ -315,7 +305,6 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 查询库存不足产品 in 或 out
         /// </summary>
-        [AjaxCall]
         public ActionResult QueryAlert(ParameterBag Params)
         {
             Params = BuildServerParameterBag(Params);
@@ -339,7 +328,6 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 查询可用库存等于0的产品
         /// </summary>
-        [AjaxCall]
         public ActionResult QueryLowTKAlert(ParameterBag Params)
         {
             Params = BuildServerParameterBag(Params);
@@ -404,7 +392,6 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 新增产品信息
         /// </summary>
-        [AjaxCall]
         public ActionResult Create(Product p, string productProperty)
         {
             SysActionResult ret = new SysActionResult();
@@ -623,7 +610,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="id">产品id</param>
         /// <param name="email">邮箱地址</param>
-        [NoAuthorize]
         public ActionResult Subscribe(long id, string email)
         {
 

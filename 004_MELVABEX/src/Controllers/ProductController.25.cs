@@ -13,8 +13,6 @@ using Spring.Context;
 using Spring.Context.Support;
 using MELVABEX.Utility;
 using Spring.Data.NHibernate;
-using Spring.Transaction;
-using Spring.Transaction.Interceptor;
 
 namespace MELVABEX.Controllers
 {
@@ -38,7 +36,7 @@ namespace MELVABEX.Controllers
                 return;
             }
 
-            if (propName == E_Product.MonitorId)
+            if (propName == "MonitorId")
             {
                 // An empty supervisor value adds no entry and leaves Handled unset.
                 if (args.Val == null || args.Val.ToString() == "")
@@ -52,8 +50,8 @@ namespace MELVABEX.Controllers
                 if (sysUser != null)
                 {
                     var jObject = new JObject();
-                    jObject.Add(E_Product.MonitorId.ToLower(), sysUser.UserName);
-                    jObject.Add(E_Product.MonitorName.ToLower(), sysUser.FullName);
+                    jObject.Add("MonitorId".ToLower(), sysUser.UserName);
+                    jObject.Add("MonitorName".ToLower(), sysUser.FullName);
                     jObject.Add("value", sysUser.Id);
                     // JObject.Add throws if this property name is already present on args.JObject.
                     args.JObject.Add(args.PropName, jObject);
@@ -61,7 +59,7 @@ namespace MELVABEX.Controllers
 
                 args.Handled = true;
             }
-            else if (propName == E_Product.BrandId)
+            else if (propName == "BrandId")
             {
                 // An empty or non-Brand value still produces an entry with empty label and value,
                 // so the screen always receives both keys.
@@ -80,7 +78,7 @@ namespace MELVABEX.Controllers
                 args.JObject.Add(args.PropName, jObject);
                 args.Handled = true;
             }
-            else if (propName == E_Product.UnitId)
+            else if (propName == "UnitId")
             {
                 var unitName = "";
                 if (args.Val != null && dicts != null && args.Val.ToString() != "")
@@ -97,7 +95,7 @@ namespace MELVABEX.Controllers
                 // Handled stays unset.
                 args.JObject.Add("UnitIdDisplay", unitName);
             }
-            else if (propName == E_Product.SaleProperty)
+            else if (propName == "SaleProperty")
             {
                 //销售属性
                 var salePropertyName = "";

@@ -4,22 +4,14 @@ using System.Linq;
 using System.Web.Mvc;
 
 using NHibernate.Criterion;
-using MELVABEX.IDAL;
 using MELVABEX.Utility;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Dto;
-using MELVABEX.LoggingManager;
 using MELVABEX.Models.Exceptions;
-using MELVABEX.Models.DataConvert;
-using MELVABEX.SessionManager;
 using Brivenex.QDF.LinqToHqlProvider;
 using NPOI.SS.Util;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.Util;
-using MELVABEX.Exceptions;
-using MELVABEX.BLL;
 using System.Collections;
-using MELVABEX.Utility.NPOI;
 using NHibernate.Util;
 
 namespace MELVABEX.Controllers
@@ -31,7 +23,6 @@ namespace MELVABEX.Controllers
         /// price for that grade; a gradeId other than null or zero narrows the grade columns to
         /// that grade.
         /// </summary>
-        [Log]
         public ActionResult GetProductPriceListExcel(string name, long? productGroup, long? gradeId)
         {
             var res = new ExcelResult();
@@ -163,7 +154,6 @@ namespace MELVABEX.Controllers
 
 
 
-        [Log]
         public ActionResult GetCustomerPrintListExcel(string name, long? productGroup, long? gradeId, long? customerId)
         {
             var res = new ExcelResult();

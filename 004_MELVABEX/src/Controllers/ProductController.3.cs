@@ -44,13 +44,13 @@ namespace MELVABEX.Controllers
                 // joined into the HQL text.
                 parameters.Add("customerName", string.Format("%{0}%", customerName));
             }
-            DataSet ds = factory.GetMELVABEX().Find<object>(parameters, false, sBsql.ToString());
+            DataSet ds = factory.NRepository.Find<object>(parameters, false, sBsql.ToString());
             List<SpecialPrice> list = ds.Tables[0].ToList<SpecialPrice>();
             // Paging happens in memory after the whole filtered set is loaded, with the highest Id
             // first. The total passed to the pager is the full list count, not the page size.
             var pageSp = list.OrderByDescending(o => o.Id).ToPagers(pageIndex, pageSize, list.Count);
 
-            return this.ToJson(true, "", new JsonNetResult(), pageSp,
+            return this.ToJson(true, "", "200", pageSp,
                                act =>
                                {
                                });
@@ -88,7 +88,7 @@ namespace MELVABEX.Controllers
                 value = sp.Value
             }).ToList();
 
-            return this.ToJson(true, "", new JsonNetResult(), resultList2);
+            return this.ToJson(true, "", "200", resultList2);
 
         }
         #endregion
@@ -125,7 +125,7 @@ namespace MELVABEX.Controllers
                 value = sp.Value
             }).ToList();
 
-            return this.ToJson(true, "", new JsonNetResult(), resultList2);
+            return this.ToJson(true, "", "200", resultList2);
 
         }
         #endregion
@@ -151,7 +151,7 @@ namespace MELVABEX.Controllers
                 // The posted model is saved as a new row exactly as bound from the request.
                 model.Save(null);
             }
-            return this.ToJson(isSuccess, isSuccess ? "创建特供价格成功" : "您无权进行此操作!", new JsonNetResult());
+            return this.ToJson(isSuccess, isSuccess ? "创建特供价格成功" : "您无权进行此操作!", "200");
 
         }
 
@@ -174,7 +174,7 @@ namespace MELVABEX.Controllers
                 // send may be written as their defaults.
                 model.Update();
             }
-            return this.ToJson(isSuccess, isSuccess ? "更新特供价格成功" : "您无权进行此操作!", new JsonNetResult());
+            return this.ToJson(isSuccess, isSuccess ? "更新特供价格成功" : "您无权进行此操作!", "200");
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace MELVABEX.Controllers
                 model.Update();
             }
 
-            return this.ToJson(isSuccess, isSuccess ? "删除特供价格成功" : "您无权进行此操作!", new JsonNetResult());
+            return this.ToJson(isSuccess, isSuccess ? "删除特供价格成功" : "您无权进行此操作!", "200");
         }
         #endregion
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
@@ -9,6 +10,13 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class ProductMsgCollector
         {
+            public List<DocumentaryOffer> dlist;
+            public List<Customer> clist;
+            public List<User> ulist;
+            public List<ProductMsgList> pMsglist;
+            public DateTime beginTime;
+            public DateTime endTime;
+
             /// <summary>
             /// 媒介产品消息
             /// </summary>
@@ -39,12 +47,12 @@ namespace MELVABEX.Controllers
                 pMsg.Contract = t.Title;
                 pMsg.ContractId = t.Id.ToString();
 
-                var cus = clist.Where(p => p.Id == t.Customer).FirstOrDefault();
+                var cus = clist.Where(p => p.Id == t.Customer?.Id).FirstOrDefault();
                 // An unknown customer or employee leaves those fields unset, but the message is
                 // still added.
                 if (cus != null)
                 {
-                    pMsg.CustomerId = t.Customer.ToString();
+                    pMsg.CustomerId = t.Customer.Id.ToString();
                     pMsg.Customer = cus.Name;
                 }
 

@@ -13,7 +13,6 @@ using NHibernate.Criterion;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Models.CustomException;
 
 namespace MELVABEX.Controllers
 {

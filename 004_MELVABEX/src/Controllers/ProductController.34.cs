@@ -1,10 +1,7 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Validator;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Logic;
 using Brivenex.QDF.IDAL;
-using ManagerSite.Logic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Spring.Context;

@@ -1,7 +1,5 @@
-using MELVABEX.BLL;
 using MELVABEX.Controllers;
 using MELVABEX.Models;
-using MELVABEX.Models.DTO;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
 using MELVABEX.Utils;

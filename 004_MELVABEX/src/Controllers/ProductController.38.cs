@@ -1,4 +1,3 @@
-using MELVABEX.APP_Start;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,34 +8,23 @@ using MELVABEX.Utils;
 using System.Collections;
 using Brivenex.QDF.IDAL;
 using Brivenex.QDF.LinqToHqlProvider;
-using Brivenex.QDF.Core.Orm.ExpressionTree;
 using NHibernate.Hql.Ast;
 using Newtonsoft.Json.Linq;
 using Common.Logging;
-using MELVABEX.Repository;
 using System.Dynamic;
 using System.IO;
 using Newtonsoft.Json;
 using NHibernate.Criterion;
 using NHibernate.SqlCommand;
-using MELVABEX.Lambdas;
 
 namespace MELVABEX.Controllers
 {
     /// <summary>
     /// 产品管理
     /// </summary>
-    public class ProductController : BaseController
+    public partial class ProductController : BaseController
     {
         #region 产品列表
-        /// <summary>
-        /// 产品列表
-        /// </summary>
-        /// <returns></returns>
-        public ActionResult Index()
-        {
-            return View();
-        }
         #endregion
 
         #region 产品分类

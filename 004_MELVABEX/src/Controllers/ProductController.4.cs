@@ -8,7 +8,7 @@ using System.Web.Mvc;
 
 namespace MELVABEX.Controllers
 {
-    public class ProductController : BaseController
+    public partial class ProductController : BaseController
     {
         [HttpGet]
         public ActionResult GetProductDictionary(ICBCRMQueryFactory factory)

@@ -4,14 +4,10 @@ using System.Data;
 using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.Mvc;
-using MELVABEX.Enum;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
-using MELVABEX.CommonModel;
 using Brivenex.QDF.IDAL;
-using Brivenex.QDF.DBFramework;
 using MELVABEX.Models;
-using MELVABEX.Task;
 
 namespace MELVABEX.Controllers
 {
@@ -27,7 +23,7 @@ namespace MELVABEX.Controllers
             // Permission is checked before any query runs. Without it the caller gets only an info
             // message and no data.
             if (!memberShip.HasAuthorize(5080001L, 0L, AuthCheckBehavior.Return))
-                return ToJson(false, "Messages.NO_PERMISSION_TO_VIEW", MsgType.Info, null, null);
+                return ToJson(false, "Messages.NO_PERMISSION_TO_VIEW", "success", null, null);
             List<Object> xLabel = new List<Object>();
             List<string> yData = new List<string>();
             DataSet dt = new DataSet();
@@ -253,7 +249,7 @@ namespace MELVABEX.Controllers
                 // null. The client must read the keys that match the show value it sent.
                 var result = new { ddd = state, a = productStat, b = productStat1, c = productStat2, data1 = productsale1, data2 = productsale2, data3 = productsale3, data4 = productsale4, label = xLabel };
 
-                return ToJson(true, "", MsgType.Info, result, null);
+                return ToJson(true, "", "success", result, null);
             }
 
         }

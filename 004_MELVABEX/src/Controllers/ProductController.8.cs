@@ -5,8 +5,6 @@ using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Brivenex.QDF.LinqToHqlProvider;
-using MELVABEX.Models.IOSProduct;
-using MELVABEX.Models.IOS;
 using MELVABEX.Models;
 namespace MELVABEX.Controllers
 {

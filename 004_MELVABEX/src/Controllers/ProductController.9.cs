@@ -1,13 +1,8 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.NhibernateExt;
 using MELVABEX.Utils;
 using Brivenex.QDF.Core.Collections;
-using Brivenex.QDF.DAL.Mappings;
 using Brivenex.QDF.LinqToHqlProvider;
-using Brivenex.Utility.Extension.Linq;
-using Brivenex.Utility.Extension.MVC;
-using Brivenex.Utility.Extension.String;
 using NHibernate;
 using NHibernate.Criterion;
 using NHibernate.SqlCommand;
@@ -19,7 +14,7 @@ using System.Runtime.CompilerServices;
 
 namespace MELVABEX.Controllers
 {
-    public class ProductController : BaseController
+    public partial class ProductController : BaseController
     {
         #region 品牌相关
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -30,13 +25,13 @@ namespace MELVABEX.Controllers
             // Soft-deleted brands stay in the table with InRecycleBin set, so they are excluded
             // here before any other filter is applied.
             var brands = model.Create<Brand>(true, new DataAuthAdapterMetaData(5040000, "品牌查询")).Where(p => p.InRecycleBin == false).AsQueryable();
-            if (categoryid.HasValue())
+            if (!string.IsNullOrEmpty(categoryid))
             {
                 // CategoryIds is matched with Contains, so a category id that is a substring of
                 // another id also matches that brand.
                 brands = brands.Where(p => p.CategoryIds.Contains(categoryid));
             }
-            if (key.HasValue())
+            if (!string.IsNullOrEmpty(key))
             {
                 brands = brands.Where(p => p.Name.Contains(key));
             }
@@ -137,7 +132,7 @@ namespace MELVABEX.Controllers
 
             return this.ToJson(true, "", "success",pagers,p=>
             {
-                p["types"] = types;
+                p.Data = new { pagers, types };
             });
         }
         #endregion

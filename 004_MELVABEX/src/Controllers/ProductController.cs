@@ -5,26 +5,15 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
-using Brivenex.QDF.ExAspNet.WidgetsLib.Dictionary;
 using Brivenex.QDF.LinqToHqlProvider;
-using Brivenex.QDF.ExAspNet;
 using Spring.Context;
 using Spring.Context.Support;
-using MELVABEX.NhibernateExt;
 using Brivenex.QDF.IDAL;
-using MELVABEX.Utility.LangeExt;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Collected;
-using MELVABEX.Models.Dto.Extends;
-using MELVABEX.Models.Dto;
 using NHibernate.Criterion;
 using System.IO;
-using MELVABEX.Utility.Tools.Datas.Storages;
 using FluentValidation.Results;
 using System.Net.Mail;
-using MELVABEX.Models.Extends;
-using MELVABEX.Utility.AnttribExt;
-using MELVABEX.Validation;
 namespace MELVABEX.Controllers
 {
     public partial class ProductController : BaseController

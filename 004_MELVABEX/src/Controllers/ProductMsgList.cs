@@ -6,7 +6,6 @@ using NHibernate;
 using NHibernate.Criterion;
 
 using MELVABEX.Models;
-using MELVABEX.Tools;
 using Brivenex.QDF.Core;
 
 namespace MELVABEX.Controllers

@@ -2,19 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
-using Brivenex.QDF.DynamicLinqHql;
 using MELVABEX.Utils;
-using Spring.Context;
 using MELVABEX.Models.Entity;
 using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Utility;
-using MELVABEX.Models.ViewModel;
 using Brivenex.QDF.IDAL;
 using Newtonsoft.Json.Linq;
-using Brivenex.QDF.Common;
 using Newtonsoft.Json;
 using NPOI.SS.UserModel;
-using Brivenex.QDF.SqlProvider;
 using NHibernate;
 
 namespace MELVABEX.Controllers
@@ -35,7 +30,7 @@ namespace MELVABEX.Controllers
                     if (act != "End")
                         return;
                     // A complaint with no AddBy is checked against owner id 0.
-                    var addBy = model.AddBy.IsNull() ? 0 : model.AddBy.Id;
+                    var addBy = model.AddBy == null ? 0 : model.AddBy.Id;
                     args.JObject.Add("showModify", memberShip.HasAuthorize(3050003L, addBy, AuthCheckBehavior.Return));
                     args.JObject.Add("showEnd", memberShip.HasAuthorize(3050004L, addBy, AuthCheckBehavior.Return));
                 };

@@ -37,7 +37,7 @@ namespace MELVABEX.Controllers
             sb.Append(" where dr=0 ");
             sb.AppendFormat(" {0} ", authSql);
             sb.Append(" order by id desc ");
-            ds = (DataSet)factory.CreateMELVABEXQueryMgr().ManualSQLSearch(sb.ToString());
+            ds = factory.NRepository.Find(sb.ToString());
             list_1000 = MELVABEX.Utility.CommonMethod.SetList(ds);
 
             //头部数据
@@ -47,13 +47,13 @@ namespace MELVABEX.Controllers
             sb.Append(" where dr=0 ");
             // The header counts combine the user's own id with the store-count rights (3030000),
             // which differ from the rights used for the store list (3020000).
-            sb.AppendFormat(" and f_member_id = {0} {1} ", memberShip.User.Id, authSql4);
+            sb.AppendFormat(" and f_member_id = {0} {1} ", memberShip.Current.Id, authSql4);
             sb.Append(" ) as qdyh_count, ");
             sb.Append(" (select count(1) from cqdt1_crm_t_svc_info where dr=0 ");
-            sb.AppendFormat(" and f_member_id = {0} {1} ", memberShip.User.Id, authSql2);
+            sb.AppendFormat(" and f_member_id = {0} {1} ", memberShip.Current.Id, authSql2);
             sb.Append(" ) as qdshg_count ");
             obj = new object();
-            ds = (DataSet)factory.CreateMELVABEXQueryMgr().ManualSQLSearch(sb.ToString());
+            ds = factory.NRepository.Find(sb.ToString());
             if (ds != null && ds.Tables.Count > 0)
             {
                 DataTable dt = ds.Tables[0];
@@ -79,22 +79,22 @@ namespace MELVABEX.Controllers
             sb.AppendFormat(" {0} ", authSql2);
             sb.Append(" order by id ");
             sb.Append(" desc ");
-            ds = (DataSet)factory.CreateMELVABEXQueryMgr().ManualSQLSearch(sb.ToString());
+            ds = factory.NRepository.Find(sb.ToString());
             list_1800 = MELVABEX.Utility.CommonMethod.SetList(ds);
 
             // Cleared here so the client query starts from an empty builder.
             sb.Clear();
-            List<MELVABEX.Utility.SaleGrowUpLine> saleGrowUpLine = new List<SaleGrowUpLine>();
+            List<SaleGrowUpLine> saleGrowUpLine = new List<SaleGrowUpLine>();
 
             //意向客户
             sb.Append(" select count(1), f_month from cqdt1_crm_t_comp_info ");
             sb.Append(" where dr=0 ");
-            sb.AppendFormat(" and f_member_id = {0} {1} ", memberShip.User.Id, authSql3);
+            sb.AppendFormat(" and f_member_id = {0} {1} ", memberShip.Current.Id, authSql3);
             sb.Append(" group by f_month ");
-            ds = (DataSet)factory.CreateMELVABEXQueryMgr().ManualSQLSearch(sb.ToString());
+            ds = factory.NRepository.Find(sb.ToString());
 
             SaleGrowUpLine yxkh = new SaleGrowUpLine();
-            yxkh.name = "意向客户";
+            yxkh.seriesname = "意向客户";
             yxkh.type = "line";
             // The grouped rows carry an unnamed count column and f_month; SetValues reads them
             // from the first table.
@@ -106,30 +106,30 @@ namespace MELVABEX.Controllers
             sb.Clear();
             // The store, meeting and service trend lines filter by the user's id only; unlike the
             // client line, they add no rights fragment.
-            ds = (DataSet)factory.CreateMELVABEXQueryMgr().ManualSQLSearch(string.Format(" select count(1), f_month from cqdt1_crm_t_store_info where dr=0 and f_member_id = {0} group by f_month ", memberShip.User.Id));
+            ds = factory.NRepository.Find(string.Format(" select count(1), f_month from cqdt1_crm_t_store_info where dr=0 and f_member_id = {0} group by f_month ", memberShip.Current.Id));
 
             SaleGrowUpLine qydt = new SaleGrowUpLine();
-            qydt.name = "企业走势";
+            qydt.seriesname = "企业走势";
             qydt.type = "line";
             qydt.data = MELVABEX.Utility.CommonMethod.SetValues(qydt.data, ds.Tables[0]);
 
             saleGrowUpLine.Add(qydt);
 
             //会议
-            ds = (DataSet)factory.CreateMELVABEXQueryMgr().ManualSQLSearch(string.Format(" select count(1), f_month from cqdt1_crm_t_event_info where dr=0 and f_member_id = {0} group by f_month ", memberShip.User.Id));
+            ds = factory.NRepository.Find(string.Format(" select count(1), f_month from cqdt1_crm_t_event_info where dr=0 and f_member_id = {0} group by f_month ", memberShip.Current.Id));
 
             SaleGrowUpLine event_hy = new SaleGrowUpLine();
-            event_hy.name = "会议";
+            event_hy.seriesname = "会议";
             event_hy.type = "line";
             event_hy.data = MELVABEX.Utility.CommonMethod.SetValues(event_hy.data, ds.Tables[0]);
 
             saleGrowUpLine.Add(event_hy);
 
             //服务
-            ds = (DataSet)factory.CreateMELVABEXQueryMgr().ManualSQLSearch(string.Format(" select count(1), f_month from cqdt1_crm_t_svc_info where dr=0 and f_member_id = {0} group by f_month ", memberShip.User.Id));
+            ds = factory.NRepository.Find(string.Format(" select count(1), f_month from cqdt1_crm_t_svc_info where dr=0 and f_member_id = {0} group by f_month ", memberShip.Current.Id));
 
             SaleGrowUpLine svcinfo = new SaleGrowUpLine();
-            svcinfo.name = "服务";
+            svcinfo.seriesname = "服务";
             svcinfo.type = "line";
             svcinfo.data = MELVABEX.Utility.CommonMethod.SetValues(svcinfo.data, ds.Tables[0]);
 
@@ -194,33 +194,33 @@ namespace MELVABEX.Controllers
             string authSql = "";
 
             // Admins get an empty fragment, so their queries see every row that is not deleted.
-            if (IsAdmin(memberShip))
+            if (memberShip.IsSuperAdmin)
                 return authSql;
 
-            var roleAuths = GetRoleAuth(memberShip, resourceId);
+            var roleAuths = memberShip.GetDataAuth(resourceId);
             // Without a role rule for this resource, the query is also left unfiltered.
             if (roleAuths == null)
                 return authSql;
 
             // The returned fragment starts with " and ", so callers must append it after a where
             // clause. Modes other than Org and Self add no filter.
-            switch (roleAuths.DataAuth.DataModal)
+            switch (roleAuths.RoleDataAuth.DataAuthModal)
             {
-                case DataAuthModal.Org:
+                case DataAuthModal.Group:
                     // An Org rule with no users falls through and leaves the filter empty.
-                    if (roleAuths.DataAuth.Users.Count() == 1)
+                    if (roleAuths.RoleDataAuth.Users.Count() == 1)
                     {
-                        string authUser = string.Join(",", roleAuths.DataAuth.Users);
+                        string authUser = string.Join(",", roleAuths.RoleDataAuth.Users);
                         authSql = string.Format(" and {0} = {1} ", "f_member_id", authUser);
                     }
-                    else if (roleAuths.DataAuth.Users.Count() > 1)
+                    else if (roleAuths.RoleDataAuth.Users.Count() > 1)
                     {
-                        string authUsers = string.Join(",", roleAuths.DataAuth.Users);
+                        string authUsers = string.Join(",", roleAuths.RoleDataAuth.Users);
                         authSql = string.Format(" and {0} in ( {1} ) ", "f_member_id", authUsers);
                     }
                     break;
-                case DataAuthModal.Self:
-                    authSql = string.Format(" and {0} = {1} ", "f_member_id", memberShip.User.Id);
+                case DataAuthModal.MeAuth:
+                    authSql = string.Format(" and {0} = {1} ", "f_member_id", memberShip.Current.Id);
                     break;
             }
 

@@ -32,7 +32,7 @@ namespace MELVABEX.Controllers
             sqlGeneral.Append(" " + GetAuthSql(memberShip, 3040000L) + " GROUP BY EmployeeName ORDER BY CustomerNumber DESC;");
             sqlGeneral.Append("SELECT TOP " + top + " EmployeeName,COUNT(*) ClinchNumber FROM [dbo].[Customer] WHERE  DateDiff(Day,SignTime,getdate())=0");
             sqlGeneral.Append(" " + GetAuthSql(memberShip, 3020000L) + " GROUP BY EmployeeName ORDER BY ClinchNumber DESC");
-            var gettable = factory.NativeRepository.SelectDataSet(new string[] { sqlGeneral.ToString() }); //执行查询
+            var gettable = factory.NRepository.Find(new string[] { sqlGeneral.ToString() }); //执行查询
             return ToJson(true,"","",new
             {
                 callList = DataTableToListForSeriesDesk(gettable.Tables[0]),
@@ -50,10 +50,9 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionResult GetCallsDictionary(ICBCRMQueryFactory factory)
         {
-            var dict = new DictionaryData(factory.NativeRepository);
-            var incall = dict.getDicts(100082L, false, true);
-            var outcall = dict.getDicts(100083L, false, true);
-            var eval = dict.getDicts(100009L, false, true);
+            var incall = factory.Create<DictionaryData>().Where(d => d.DictionaryId == 100082L && d.Enable == true);
+            var outcall = factory.Create<DictionaryData>().Where(d => d.DictionaryId == 100083L && d.Enable == true);
+            var eval = factory.Create<DictionaryData>().Where(d => d.DictionaryId == 100009L && d.Enable == true);
             return ToJson(true, "", "", new
             {
                 incallList = incall,
@@ -81,19 +80,19 @@ namespace MELVABEX.Controllers
                 var customer = factory.Create<Customer>(false).Where(p => p.Id == model.model.Cid.Value).FirstOrDefault();
                 if (customer != null)
                 {
-                    model.model.children = customer.Contacts == null ? null : customer.Contacts.ToList();
+                    model.model.children.AddRange(customer.Contacts ?? Enumerable.Empty<Contacts>());
                     if (model.model.children != null)
                     {
                         foreach (var temp in model.model.children)
                         {
                             temp.Customer = null;
-                            temp.Employee = null;
+                            temp.AddBy = null;
                             temp.ShareTo = null;
                         }
                     }
                 }
             }
-            return ToJson(true, "", "", model.model, gwz);
+            return ToJson(true, "", "", model.model, gxf);
         }
 
 
@@ -109,7 +108,7 @@ namespace MELVABEX.Controllers
             bool result = memberShip.HasAuthorize(3020002L, 0L, AuthCheckBehavior.Return);
             if (result)
             {
-                if (IsBlack(model) && OperationIsNotExist(factory.NativeRepository, model.CallNum))
+                if (model.HasValue() && OperationIsNotExist(factory.NRepository, model.CallNum))
                 {
                     return ToJson(false, "新增失败,联系电话已经存在", "", null, null);
                 }
@@ -128,16 +127,17 @@ namespace MELVABEX.Controllers
                     customer.CompanyCityId = info.CityId;
                     customer.CompanyAreaId = info.AreaId;
                 }
-                model.EmployeeId = memberShip.Employee.Id;
-                Service<long>.CustomerAssembled(model, model, customer);
-                Service<long>.EmployeeAssembled(model, model, memberShip.Employee.Name);
+                model.EmployeeId = memberShip.Current.Id;
+                FillCustomer(factory, model, customer);
+                model.EmployeeName = memberShip.Current.FullName;
                 model.isLoseCustomer = null;
+                SaveModel(factory, model);
 
-                MessageFlow callsFlow = (MessageFlow)Service<long>.BlackAssembled(memberShip.Employee, model, "来电");
-                OperationLog(factory.NativeRepository, callsFlow, null, "");
+                MessageFlow callsFlow = MessageFlow.CreateModel(memberShip.Current, model, "来电");
+                OperationLog(factory.Repository, callsFlow);
 
                 //客户归属生成客户跟进记录
-                if (IsBlack(model))
+                if (model.HasValue())
                 {
                     long? mid = model.Cid;
                     if (mid > 0)
@@ -145,21 +145,21 @@ namespace MELVABEX.Controllers
                         var oldCustomer = factory.Query<Customer>(false).Where(p => p.Id == mid).FirstOrDefault();
                         if (oldCustomer != null)
                         {
-                            MessageFlow customerFlow = (MessageFlow)Service<long>.OperationComparison(memberShip.Employee, oldCustomer, "来电");
-                            OperationLog(factory.NativeRepository, customerFlow, null, "");
+                            MessageFlow customerFlow = MessageFlow.CreateModel(memberShip.Current, oldCustomer, "来电");
+                            OperationLog(factory.Repository, customerFlow);
 
                             //判断是不是已有联系人
                             mid = model.ContactsId;
                             var contacts = factory.Query<Contacts>(false).Where(p => p.Id == mid).FirstOrDefault();
                             if (contacts != null)
                             {
-                                MessageFlow contactsFlow = (MessageFlow)Service<long>.OperationComparison(memberShip.Employee, customer, "来电");
-                                OperationLog(factory.NativeRepository, contactsFlow, null, "");
+                                MessageFlow contactsFlow = MessageFlow.CreateModel(memberShip.Current, customer, "来电");
+                                OperationLog(factory.Repository, contactsFlow);
                             }
                         }
                     }
                 }
-                factory.NativeRepository.Commit();
+                factory.Repository.SubmitChange();
             }
             
             return ToJson(result, result==true?"新增成功":"已超过每日上限", "", null, null);

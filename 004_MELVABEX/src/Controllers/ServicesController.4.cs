@@ -34,21 +34,21 @@ namespace MELVABEX.Controllers
             bool HasAuthorize = memberShip.HasAuthorize(3020002L, 0, AuthCheckBehavior.Return);//是否有新建权限
             if (!HasAuthorize)
             {
-                return ToJson(false, MsgContentConsts.SYSTEM_ERROR403, MsgContentConsts.SYSTEM_ERROR, null, null);
+                return ToJson(false, "没有操作权限", "", null, null);
             }
             if (model.HasValue())
             {
-                if (CustomerBase.RepeatCheck(factory, model, null, "Mobile1,Mobile2"))
+                if (OperationIsNotExist(factory.NRepository, model.CallNum))
                 {
-                    return ToJson(false, "此手机号已存在", MsgContentConsts.SYSTEM_ERROR, null, null);
+                    return ToJson(false, "此手机号已存在", "", null, null);
                 }
             }
-            model.EmployeeId = memberShip.Id;
-            CustomerBase.FillCustomer(model, model, customer);
+            model.EmployeeId = memberShip.Current.Id;
+            FillCustomer(factory, model, customer);
             SaveModel(factory, model);
             //向CRM系统推送来电
-            MessageFlow messageFlow = MessageFlowManager.GetMessageFlow(factory, memberShip, model, ItemAuthConsts.CAllS_ADD);
-            App_StationMesage(factory, messageFlow);
+            MessageFlow messageFlow = MessageFlow.CreateModel(memberShip.Current, model, "新增来电");
+            OperationLog(factory.Repository, messageFlow);
             if (model.HasValue())
             {
                 long? mid = model.Cid;
@@ -57,21 +57,21 @@ namespace MELVABEX.Controllers
                     Customer customerModel = factory.Query<Customer>(false, null).FirstOrDefault(p => p.Id == mid);
                     if (customerModel != null)
                     {
-                        MessageFlow customerFlow = MessageFlowManager.GetMessageFlow(factory, memberShip, customerModel, ItemAuthConsts.VISIT_ADD);
-                        App_StationMesage(factory, customerFlow);
+                        MessageFlow customerFlow = MessageFlow.CreateModel(memberShip.Current, customerModel, "新增拜访");
+                        OperationLog(factory.Repository, customerFlow);
 
                         mid = model.ContactsId;
                         Contacts contactsModel = factory.Query<Contacts>(false, null).FirstOrDefault(p => p.Id == mid);
                         if (contactsModel != null)
                         {
-                            MessageFlow contactsFlow = MessageFlowManager.GetMessageFlow(factory, memberShip, customerModel, ItemAuthConsts.VISIT_ADD);
-                            App_StationMesage(factory, contactsFlow);
+                            MessageFlow contactsFlow = MessageFlow.CreateModel(memberShip.Current, customerModel, "新增拜访");
+                            OperationLog(factory.Repository, contactsFlow);
                         }
                     }
                 }
             }
-            factory.Commit();
-            return ToJson(true, "操作成功", MsgContentConsts.SYSTEM_ERROR, new
+            factory.Repository.SubmitChange();
+            return ToJson(true, "操作成功", "", new
             {
                 id = model.Id,
                 cid = model.Cid,
@@ -124,14 +124,14 @@ namespace MELVABEX.Controllers
             }
             sbSql.Append("order by a.cid desc ");
 
-            ds = (DataSet)factory.ExecuteDataSet(false, new[] {
+            ds = factory.NRepository.Find(new[] {
                 sbSql.ToString()
             });
             if (ds != null && ds.Tables.Count > 0)
             {
                 result = ds.Tables[0].ToList<object>();
             }
-            return ToJson(true, "", MsgContentConsts.SYSTEM_ERROR, result, null);
+            return ToJson(true, "", "", result, null);
         }
 
         /// <summary>
@@ -142,15 +142,16 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [HttpPost]
         [SysLogFilter("编辑来电")]
-        public ActionResult CallsEdit(Calls model, MemberShip memberShip, long id)
+        public ActionResult CallsEdit(ICBCRMQueryFactory factory, Calls model, MemberShip memberShip, long id)
         {
             bool HasAuthorize = memberShip.HasAuthorize(3020003L, 0, AuthCheckBehavior.Return);//是否有修改权限
             if (HasAuthorize)
             {
+                model.Repository = factory.Repository;
                 model.SoftSaveModel();
             }
 
-            return ToJson(HasAuthorize, HasAuthorize ? "操作成功" : MsgContentConsts.SYSTEM_ERROR403, MsgContentConsts.SYSTEM_ERROR, null, null);
+            return ToJson(HasAuthorize, HasAuthorize ? "操作成功" : "没有操作权限", "", null, null);
         }
 
         /// <summary>
@@ -162,15 +163,16 @@ namespace MELVABEX.Controllers
         [HttpPost]
         [IgnoreValidateFilter]
         [SysLogFilter("删除来电")]
-        public ActionResult CallsDel(Calls model, MemberShip memberShip, long id)
+        public ActionResult CallsDel(ICBCRMQueryFactory factory, Calls model, MemberShip memberShip, long id)
         {
             bool HasAuthorize = memberShip.HasAuthorize(3020004L, 0, AuthCheckBehavior.Return);//是否有删除权限
             if (HasAuthorize)
             {
+                model.Repository = factory.Repository;
                 model.SoftDelModel();
             }
 
-            return ToJson(HasAuthorize, HasAuthorize ? MsgContentConsts.DEL_SUCCESS : MsgContentConsts.SYSTEM_ERROR403, MsgContentConsts.SYSTEM_ERROR, null, null);
+            return ToJson(HasAuthorize, HasAuthorize ? "删除成功" : "没有操作权限", "", null, null);
         }
         #endregion
 
@@ -215,7 +217,7 @@ namespace MELVABEX.Controllers
             sbSql.Append("order by a.cid desc ");
 
             result = new List<object>();
-            ds = (DataSet)factory.ExecuteDataSet(false, new[] {
+            ds = factory.NRepository.Find(new[] {
                 sbSql.ToString()
             });
             if (ds != null && ds.Tables.Count > 0)
@@ -231,7 +233,7 @@ namespace MELVABEX.Controllers
                     });
                 }
             }
-            return ToJson(true, "", MsgContentConsts.SYSTEM_ERROR, result, null);
+            return ToJson(true, "", "", result, null);
         }
 
         #endregion

@@ -6,11 +6,9 @@ namespace MELVABEX.Controllers
     using System.Linq;
     using System.Runtime.CompilerServices;
     using System.Web.Mvc;
-    using MELVABEX.Controllers.Helper;
     using MELVABEX.Models;
     using MELVABEX.Models.Entity;
     using MELVABEX.Utils;
-    using Spring.Data.NHibernate.Generic;
 
     /// <summary>
     /// 回访关怀控制器
@@ -23,11 +21,11 @@ namespace MELVABEX.Controllers
         /// <param name="factory">IQuery接口</param>
         /// <returns>JSON</returns>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        public ActionResult GetFollowUpDictionary([Inject]ICBCRMQueryFactory factory)
+        public ActionResult GetFollowUpDictionary(ICBCRMQueryFactory factory)
         {
             IQueryable<DictionaryData> firstView = factory.Create<DictionaryData>().Where(a => a.DictionaryId == 100084 && a.Enable == true);
             IQueryable<DictionaryData> singleView = factory.Create<DictionaryData>().Where(a => a.DictionaryId == 100085 && a.Enable == true);
-            return ToJson(true, string.Empty, Resource.SearchSuccess, new { firstView, singleView });
+            return ToJson(true, string.Empty, "", new { firstView, singleView });
         }
 
         /// <summary>
@@ -38,8 +36,8 @@ namespace MELVABEX.Controllers
         /// <param name="factory">IQuery接口</param>
         /// <returns>JSON</returns>
         [HttpPost]
-        [SysLogFilter("新增回访关怀", EnumLogType.LogType.INSERT)]
-        public ActionResult FollowUpAdd(FollowUp model, [ModelBinder(typeof(MemberShipModelBinder))]MemberShip memberShip, [Inject]ICBCRMQueryFactory factory)
+        [SysLogFilter("新增回访关怀")]
+        public ActionResult FollowUpAdd(FollowUp model, [ModelBinder(typeof(MELVABEXMemberShipBinder))]MemberShip memberShip, ICBCRMQueryFactory factory)
         {
             bool isSuccess;
             string nextReturnContent;
@@ -47,6 +45,7 @@ namespace MELVABEX.Controllers
             isSuccess = memberShip.HasAuthorize(3030002, 0, AuthCheckBehavior.Return);
             if (isSuccess)
             {
+                model.Repository = factory.Repository;
                 nextReturnContent = model.NextReturnContent;
                 model.AddTime = DateTime.Now;
                 if (model.IsNextReturn)
@@ -66,10 +65,10 @@ namespace MELVABEX.Controllers
                     followup.Dealer = model.Dealer;
                     followup.Status = 1;
                     followup.ChangeVal = 0;
-                    followup.AddMan = model.AddMan;
+                    followup.AddBy = model.AddBy;
                     followup.AddTime = model.AddTime;
-                    factory.Dao.Save(followup, null, string.Empty);
-                    factory.Dao.Flush();
+                    factory.Repository.Save(followup, null, string.Empty);
+                    factory.Repository.SubmitChange();
                     model.ParentId = followup.Id;
                     model.UpdateAll();
                 }
@@ -79,11 +78,11 @@ namespace MELVABEX.Controllers
                     model.NextReturnContent = null;
                 }
 
-                model.FillBasicInfo(model, memberShip.UserInfo.Id);
+                model.FillBasicInfo(model, memberShip.Current.Id);
                 model.SaveOrUpdate();
             }
 
-            return ToJson(isSuccess, isSuccess ? SuccessTip.Resource("AddSuccess", base.Resource) : Resource.AddFail, Resource.AddSuccess, null, null);
+            return ToJson(isSuccess, isSuccess ? "添加成功" : "添加失败", "", null, null);
         }
 
         /// <summary>
@@ -93,17 +92,18 @@ namespace MELVABEX.Controllers
         /// <param name="memberShip">用户权限</param>
         /// <returns>JSON</returns>
         [HttpPost]
-        [SysLogFilter("编辑回访关怀", EnumLogType.LogType.UPDATE)]
-        public ActionResult FollowUpEdit(FollowUp model, [ModelBinder(typeof(MemberShipModelBinder))]MemberShip memberShip)
+        [SysLogFilter("编辑回访关怀")]
+        public ActionResult FollowUpEdit(FollowUp model, [ModelBinder(typeof(MELVABEXMemberShipBinder))]MemberShip memberShip, ICBCRMQueryFactory factory)
         {
             var isSuccess = memberShip.HasAuthorize(3030003, 0, AuthCheckBehavior.Return);
             if (isSuccess)
             {
+                model.Repository = factory.Repository;
                 model.UpdateAll();
                 model.SaveOrUpdate();
             }
 
-            return ToJson(isSuccess, isSuccess ? SuccessTip.Resource("EditSuccess", base.Resource) : Resource.EditFail, Resource.AddSuccess);
+            return ToJson(isSuccess, isSuccess ? "修改成功" : "修改失败", "");
         }
 
         /// <summary>
@@ -113,8 +113,8 @@ namespace MELVABEX.Controllers
         /// <param name="id">回访关怀ID</param>
         /// <returns>JSON</returns>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("查看回访关怀详情", EnumLogType.LogType.SELECT)]
-        public ActionResult FollowUpDetail([Inject]ICBCRMQueryFactory factory, long id)
+        [SysLogFilter("查看回访关怀详情")]
+        public ActionResult FollowUpDetail(ICBCRMQueryFactory factory, long id)
         {
             var model = factory.Create<FollowUp>().Where(a => a.Id == id).FirstOrDefault();
             if (model != null && model.ParentId.HasValue)
@@ -129,16 +129,16 @@ namespace MELVABEX.Controllers
             if (model != null && model.CustomerId > 0)
             {
                 var visit = factory.Create<Customer>().Where(a => a.Id == model.CustomerId).FirstOrDefault();
-                model.children = visit.Contacts.ToList();
+                model.children.AddRange(visit.Contacts);
                 for (var i = 0; i < model.children.Count(); i++)
                 {
-                    model.children[i].FileToken = null;
-                    model.children[i].AddMan = null;
+                    model.children[i].AddBy = null;
+                    model.children[i].Customer = null;
                     model.children[i].ShareTo = null;
                 }
             }
 
-            return ToJson(true, string.Empty, Resource.SearchSuccess, model, a => a.ForEach(b => b.DataSource = null));
+            return ToJson(true, string.Empty, "", model, gxf);
         }
 
         /// <summary>
@@ -149,19 +149,20 @@ namespace MELVABEX.Controllers
         /// <param name="id">回访关怀ID</param>
         /// <returns>JSON</returns>
         [IgnoreValidateFilter]
-        [SysLogFilter("删除回访关怀", EnumLogType.LogType.DELETE)]
+        [SysLogFilter("删除回访关怀")]
         [HttpPost]
-        public ActionResult FollowUpDel(FollowUp model, [ModelBinder(typeof(MemberShipModelBinder))]MemberShip memberShip, long id)
+        public ActionResult FollowUpDel(FollowUp model, [ModelBinder(typeof(MELVABEXMemberShipBinder))]MemberShip memberShip, long id, ICBCRMQueryFactory factory)
         {
             var isSuccess = memberShip.HasAuthorize(3030004, 0, AuthCheckBehavior.Return);
             if (isSuccess)
             {
+                model.Repository = factory.Repository;
                 model.Enable = true;
                 model.UpdateAll();
                 model.CustomerVisitUpdateBySql(null);
             }
 
-            return ToJson(isSuccess, isSuccess ? SuccessTip.Resource("DeleteSuccess", base.Resource) : Resource.DeleteFail, Resource.AddSuccess);
+            return ToJson(isSuccess, isSuccess ? "删除成功" : "删除失败", "");
         }
 
         /// <summary>
@@ -172,21 +173,22 @@ namespace MELVABEX.Controllers
         /// <param name="deleteIds">需删除的回访关怀ID集</param>
         /// <returns>JSON</returns>
         [IgnoreValidateFilter]
-        [SysLogFilter("删除回访关怀", EnumLogType.LogType.DELETE)]
+        [SysLogFilter("删除回访关怀")]
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        public ActionResult FollowUpDelAll(FollowUp model, [ModelBinder(typeof(MemberShipModelBinder))]MemberShip memberShip, List<long> deleteIds)
+        public ActionResult FollowUpDelAll(FollowUp model, [ModelBinder(typeof(MELVABEXMemberShipBinder))]MemberShip memberShip, List<long> deleteIds, ICBCRMQueryFactory factory)
         {
             var isSuccess = memberShip.HasAuthorize(3030004, 0, AuthCheckBehavior.Return);
             if (isSuccess)
             {
                 if(deleteIds == null || deleteIds.Count == 0)
                 {
-                    return ToJson(false, Resource.NoSelection, Resource.AddSuccess);
+                    return ToJson(false, "请选择要删除的记录", "");
                 }
+                model.Repository = factory.Repository;
                 model.DeleteAll(deleteIds);
             }
 
-            return ToJson(isSuccess, isSuccess ? SuccessTip.Resource("DeleteSuccess", base.Resource) : Resource.DeleteFail, Resource.AddSuccess);
+            return ToJson(isSuccess, isSuccess ? "删除成功" : "删除失败", "");
         }
     }
 }

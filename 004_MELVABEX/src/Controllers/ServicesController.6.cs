@@ -35,7 +35,7 @@ namespace MELVABEX.Controllers
 				stringBuilder.Append(key.Replace("'", "''"));
 				stringBuilder.Append("'");
 			}
-			DataSet dataSet = Db.Query(factory, new string[]
+			DataSet dataSet = factory.NRepository.Find(new string[]
 			{
 				stringBuilder.ToString()
 			});
@@ -76,40 +76,46 @@ namespace MELVABEX.Controllers
 			if (flag)
 			{
 				model.AddBy = memberShip.Current;
-				model.Save<CusServices>(null);
+				model.Repository = factory.Repository;
+				model.Save(null);
+				factory.Repository.SubmitChange();
 				bool flag4 = model.DisposeDetail != null && !string.IsNullOrEmpty(model.DisposeDetail.Process);
 				if (flag4)
 				{
 					model.DisposeDetail.ServeId = model.Id;
-					model.Repository.Save<DisposeDetail>(model.DisposeDetail, null, "");
-					model.Repository.SubmitChange();
+					model.Repository.Save(model.DisposeDetail, null, "");
 				}
 				Calls.UpdateTransformId(factory.Repository, callid, model.Id);
+				factory.Repository.SubmitChange();
 			}
 			return ToJson(flag, flag ? "客户服务新增成功" : "客户服务新增失败", "", null, null);
 		}
 
 		[AcceptVerbs(HttpVerbs.Post), SysLogFilter("编辑客户服务", 0)]
-		public ActionResult CServicesEdit(CusServices model, MemberShip memberShip, long id)
+		public ActionResult CServicesEdit(ICBCRMQueryFactory factory, CusServices model, MemberShip memberShip, long id)
 		{
 			bool flag = memberShip.HasAuthorize(3040003L, 0L, AuthCheckBehavior.Return);
 			bool flag2 = flag;
 			if (flag2)
 			{
+				model.Repository = factory.Repository;
 				model.Update();
+				factory.Repository.SubmitChange();
 			}
 			return ToJson(flag, flag ? "客户服务修改成功" : "客户服务修改失败", "", null, null);
 		}
 
 		[AcceptVerbs(HttpVerbs.Post), SysLogFilter("删除客户服务", 0), IgnoreValidateFilter]
-		public ActionResult CServicesDel(CusServices model, MemberShip memberShip, long id)
+		public ActionResult CServicesDel(ICBCRMQueryFactory factory, CusServices model, MemberShip memberShip, long id)
 		{
 			bool flag = memberShip.HasAuthorize(3040004L, 0L, AuthCheckBehavior.Return);
 			bool flag2 = flag;
 			if (flag2)
 			{
+				model.Repository = factory.Repository;
 				model.Delete(true);
 				model.Update();
+				factory.Repository.SubmitChange();
 			}
 			return ToJson(flag, flag ? "客户服务删除成功" : "客户服务删除失败", "", null, null);
 		}
@@ -122,9 +128,9 @@ namespace MELVABEX.Controllers
 			if (flag)
 			{
 				List<DisposeDetail> list = factory.Create<DisposeDetail>(false, null).Where((DisposeDetail j2) => j2.ServeId == model.Id).ToList<DisposeDetail>();
-				model.DetailList = list;
+				model.DetailList.AddRange(list);
 				Customer customer = factory.Create<Customer>(false, null).FirstOrDefault((Customer j1) => j1.Id == model.CustomerId);
-				model.children = customer.Contacts.ToList<Contacts>();
+				model.children.AddRange(customer.Contacts);
 				bool flag2 = model.CustomerLostTime.HasValue;
 				if (flag2)
 				{
@@ -144,10 +150,11 @@ namespace MELVABEX.Controllers
 						model.children[num].BirthDay = new DateTime?(DateTimeHelper.GetMonth(model.children[num].BirthDay.Value));
 					}
 					model.children[num].ShareTo = null;
+					model.children[num].Customer = null;
 					num++;
 				}
 			}
-			return (model != null) ? ToJson(true, "", "", model, null) : ToJson(false, "", "该客户服务不存在", null, null);
+			return (model != null) ? ToJson(true, "", "", model, gxf) : ToJson(false, "", "该客户服务不存在", null, null);
 		}
 	}
 }

@@ -6,24 +6,24 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
-using MELVABEX.Models.ViewModels;
 using MELVABEX.Utils;
-using MELVABEX.Models.Entity.SqlReport;
 using System.Data;
-using MELVABEX.Models.Enum;
+using Newtonsoft.Json.Linq;
 
 namespace MELVABEX.Controllers
 {
     public partial class ServicesController: BaseController
     {
         #region 客户服务处理结果
-        [SysLogFilter("新增客户服务处理结果", (int)MELVABEX.Models.Enum.LogCategory.客户)]
+        [SysLogFilter("新增客户服务处理结果")]
         [HttpPost]
         public ActionResult CServicesDisposeAdd(ICBCRMQueryFactory factory,DisposeDetail model)
         {
             // The record is saved before the query so the returned list already contains the new
             // entry.
+            model.Repository = factory.Repository;
             model.Save();
+            factory.Repository.SubmitChange();
             var List = new List<DisposeDetail>();
             // Without a ServeId there is nothing to group by, so an empty list is returned.
             if (model.ServeId != null)
@@ -43,11 +43,13 @@ namespace MELVABEX.Controllers
             return ToJson(true, "", "success", List, gwl);
         }
 
-        [SysLogFilter("编辑客户服务处理结果", (int)MELVABEX.Models.Enum.LogCategory.客户)]
+        [SysLogFilter("编辑客户服务处理结果")]
         [HttpPost]
         public ActionResult CServicesDisposeEdit(ICBCRMQueryFactory factory, DisposeDetail model, long id)
         {
+            model.Repository = factory.Repository;
             model.Update();
+            factory.Repository.SubmitChange();
             var List = new List<DisposeDetail>();
 
             if (model.ServeId != null)
@@ -63,12 +65,12 @@ namespace MELVABEX.Controllers
             // The delegate is created on first use and then cached, as in the add action.
             if (gwn == null)
             {
-                gwn = new Action<SysActionResult>(gxh);
+                gwn = new Action<SysActionResult>(gxf);
             }
             return ToJson(true, "", "success", List, gwn);
         }
 
-        [SysLogFilter("删除客户服务处理结果", (int)MELVABEX.Models.Enum.LogCategory.客户)]
+        [SysLogFilter("删除客户服务处理结果")]
         [HttpPost]
         public ActionResult CServicesDisposeDel(ICBCRMQueryFactory factory, DisposeDetail model, long id)
         {
@@ -76,22 +78,24 @@ namespace MELVABEX.Controllers
             // ServeId is read before Delete so the refreshed list can still be filtered by the
             // deleted record's service after the model is gone.
             var serveId = model.ServeId;
+            model.Repository = factory.Repository;
             model.Delete();
+            factory.Repository.SubmitChange();
             List = factory.Create<DisposeDetail>().Where(p => p.ServeId == serveId).ToList();
             if (gwp == null)
             {
-                gwp = new Action<SysActionResult>(gxj);
+                gwp = new Action<SysActionResult>(gxf);
             }
             return ToJson(true, "", "success", List, gwp);
         }
 
-        [SysLogFilter("查看客户服务处理结果详情", (int)MELVABEX.Models.Enum.LogCategory.客户)]
+        [SysLogFilter("查看客户服务处理结果详情")]
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         public ActionResult CServicesDisposeDetail(DisposeDetail model, long id)
         {
             if (gwr == null)
             {
-                gwr = new Action<SysActionResult>(gxl);
+                gwr = new Action<SysActionResult>(gxf);
             }
             return ToJson(true, "", "success", model, gwr);
         }
@@ -107,7 +111,7 @@ namespace MELVABEX.Controllers
             List<long> list = null;
             var sb = new StringBuilder();
             // With no eid, the query is not limited to any employee's customers.
-            if (eid.IsNullOrEmpty())
+            if (string.IsNullOrEmpty(eid))
             {
                 sb.Append(@" select * from R_CustomerComplaintInfo where 1=1");
             }
@@ -135,7 +139,7 @@ namespace MELVABEX.Controllers
                 sb.Append(@" and ( customerName like '%" + safeKey + "%' or [EName] like '%" + safeKey + "%' or [EmployeeName] like '%" + safeKey + "%' )");
             }
 
-            var ds = (DataSet)factory.Repository.ExecuteSqlDataSet(sb.ToString());
+            var ds = factory.NRepository.Find(sb.ToString());
             List<Object> data = new List<Object>();
             // With no rows, an empty list is returned rather than null.
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
@@ -166,9 +170,9 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 添加客户投诉
         /// </summary>
-        [SysLogFilter("新增客户投诉", (int)MELVABEX.Models.Enum.LogCategory.客户)]
+        [SysLogFilter("新增客户投诉")]
         [HttpPost]
-        public ActionResult ComplaintsAdd(ICBCRMQueryFactory factory, Complaints model, [ModelBinder(typeof(MemberShipModelBinder))]MemberShip memberShip, long? callid)
+        public ActionResult ComplaintsAdd(ICBCRMQueryFactory factory, Complaints model, [ModelBinder(typeof(MELVABEXMemberShipBinder))]MemberShip memberShip, long? callid)
         {
             
             // The result only chooses the reply text. The complaint is saved either way, and
@@ -177,7 +181,9 @@ namespace MELVABEX.Controllers
 
 
             model.AddBy = memberShip.Current;
+            model.Repository = factory.Repository;
             model.Save();
+            factory.Repository.SubmitChange();
 
 
             //维护客户最近跟踪时间，跟踪类型
@@ -196,9 +202,8 @@ namespace MELVABEX.Controllers
                     // This runs after model.Save so that model.Id holds the complaint's key, which
                     // links the handling record to it.
                     model.DisposeDetail.ServeId = model.Id;
-                    model.DisposeDetail.TypeId = (int)MELVABEX.Models.Enum.DisposeTypeEnums.Complaint;
+                    model.DisposeDetail.TypeId = 2;
                     model.Repository.Save(model.DisposeDetail);
-                    model.Repository.SubmitChange();
                 }
             }
 
@@ -217,5 +222,22 @@ namespace MELVABEX.Controllers
 
         #endregion
 
+        private static Action<SysActionResult> gwl, gwn, gwp, gwr;
+
+        /// <summary>处理结果列表输出时，添加人只给出账号、姓名和 Id</summary>
+        private static void gxf(SysActionResult ret)
+        {
+            ret.OnParseProp += (sender, args) =>
+            {
+                if (args.PropName != "AddBy")
+                    return;
+                var user = args.Val as User;
+                if (user != null)
+                {
+                    args.JObject.Add(args.PropName, new JObject { { "UserName", user.UserName }, { "DisplayVal", user.FullName }, { "Val", user.Id } });
+                }
+                args.Handled = true;
+            };
+        }
     }
 }

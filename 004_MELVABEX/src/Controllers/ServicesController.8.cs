@@ -1,6 +1,5 @@
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,14 +23,16 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost()]
-        [SysLogFilter("编辑客户投诉", OpType.Edit)]
-        public ActionResult ComplaintsEdit(Complaints model, MemberShip memberShip, long id)
+        [SysLogFilter("编辑客户投诉")]
+        public ActionResult ComplaintsEdit(ICBCRMQueryFactory factory, Complaints model, MemberShip memberShip, long id)
         {
             bool result = memberShip.HasAuthorize(3050003, 0L, AuthCheckBehavior.Return);
             if (result)
             {
+                model.Repository = factory.Repository;
                 model.Update();
                 model.CustomerComplaintUpdateBySql(null);
+                factory.Repository.SubmitChange();
             }
 
             return ToJson(result, result ? "保存成功！" : "保存失败！");
@@ -43,15 +44,17 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [IgnoreValidateFilter()]
         [HttpPost()]
-        [SysLogFilter("删除客户投诉", OpType.Delete)]
-        public ActionResult ComplaintsDel(Complaints model, MemberShip memberShip, long id)
+        [SysLogFilter("删除客户投诉")]
+        public ActionResult ComplaintsDel(ICBCRMQueryFactory factory, Complaints model, MemberShip memberShip, long id)
         {
             bool result = memberShip.HasAuthorize(3050004, 0L, AuthCheckBehavior.Return);
             if (result)
             {
                 model.IsDelete = true;
+                model.Repository = factory.Repository;
                 model.Update();
                 model.CustomerComplaintUpdateBySql(null);
+                factory.Repository.SubmitChange();
             }
 
             return ToJson(result, result ? "删除成功！" : "删除失败！");
@@ -62,7 +65,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
-        [SysLogFilter("查看客户投诉详情", OpType.View)]
+        [SysLogFilter("查看客户投诉详情")]
         public ActionResult ComplaintsDetail(ICBCRMQueryFactory factory, MemberShip memberShip, long id)
         {
             var model = factory.Create<Complaints>().FirstOrDefault(m => m.Id == id);
@@ -71,7 +74,7 @@ namespace MELVABEX.Controllers
                 return ToJson(false, "未授权访问！");
             }
 
-            model.DetailList = factory.Create<DisposeDetail>().Where(m => m.ServeId == model.Id).ToList();
+            model.DetailList.AddRange(factory.Create<DisposeDetail>().Where(m => m.ServeId == model.Id));
 
             long? customerId = model.CustomerId;
             if (customerId.HasValue && customerId.Value > 0)
@@ -79,11 +82,11 @@ namespace MELVABEX.Controllers
                 var cusModel = factory.Create<Customer>().FirstOrDefault(m => m.Id == customerId);
                 if (cusModel != null)
                 {
-                    model.children = cusModel.Contacts.ToList();
+                    model.children.AddRange(cusModel.Contacts);
                     for (int i = 0; i < model.children.Count(); i++)
                     {
                         model.children[i].Customer = null;
-                        model.children[i].CreateUser = null;
+                        model.children[i].AddBy = null;
                         model.children[i].ShareTo = null;
                     }
                 }
@@ -97,18 +100,18 @@ namespace MELVABEX.Controllers
                     Newtonsoft.Json.Linq.JObject jsonData = new Newtonsoft.Json.Linq.JObject();
                     if (detail != null)
                     {
-                        jsonData.Add("CreateUserCode", detail.UserCode);
+                        jsonData.Add("CreateUserCode", detail.Id);
                         jsonData.Add("CreateUserName", detail.UserName);
                     }
 
                     if (args.PropName == "factory")
                     {
-                        args.IsIgnore = true;
+                        args.Handled = true;
                     }
-                    else if (args.PropName == "CreateUser")
+                    else if (args.PropName == "AddBy")
                     {
-                        args.NewPropName = "CreateUser";
-                        args.PropValue = jsonData;
+                        args.JObject.Add(args.PropName, jsonData);
+                        args.Handled = true;
                     }
                 };
             });
@@ -123,10 +126,12 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost()]
-        [SysLogFilter("新增客户投诉处理结果", OpType.Add)]
+        [SysLogFilter("新增客户投诉处理结果")]
         public ActionResult ComplaintsDisposeAdd(ICBCRMQueryFactory factory, DisposeDetail model)
         {
+            model.Repository = factory.Repository;
             model.Save(null);
+            factory.Repository.SubmitChange();
             List<DisposeDetail> list = new List<DisposeDetail>();
 
             if (model.ServeId != null)
@@ -142,18 +147,18 @@ namespace MELVABEX.Controllers
                     Newtonsoft.Json.Linq.JObject jsonData = new Newtonsoft.Json.Linq.JObject();
                     if (user != null)
                     {
-                        jsonData.Add("CreateUserCode", user.UserCode);
+                        jsonData.Add("CreateUserCode", user.Id);
                         jsonData.Add("CreateUserName", user.UserName);
                     }
 
                     if (args.PropName == "factory")
                     {
-                        args.IsIgnore = true;
+                        args.Handled = true;
                     }
-                    else if (args.PropName == "CreateUser")
+                    else if (args.PropName == "AddBy")
                     {
-                        args.NewPropName = "CreateUser";
-                        args.PropValue = jsonData;
+                        args.JObject.Add(args.PropName, jsonData);
+                        args.Handled = true;
                     }
                 };
             });
@@ -164,10 +169,12 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        [SysLogFilter("编辑客户投诉处理结果", OpType.Edit)]
+        [SysLogFilter("编辑客户投诉处理结果")]
         public ActionResult ComplaintsDisposeEdit(ICBCRMQueryFactory factory, DisposeDetail model, long id)
         {
+            model.Repository = factory.Repository;
             model.Update();
+            factory.Repository.SubmitChange();
 
             List<DisposeDetail> detailList = new List<DisposeDetail>();
             if (model.ServeId != null)
@@ -183,18 +190,18 @@ namespace MELVABEX.Controllers
                     JObject jsonData = new JObject();
                     if (user != null)
                     {
-                        jsonData.Add("CreateUserCode", user.UserCode);
+                        jsonData.Add("CreateUserCode", user.Id);
                         jsonData.Add("CreateUserName", user.UserName);
                     }
 
                     if (args.PropName == "factory")
                     {
-                        args.IsIgnore = true;
+                        args.Handled = true;
                     }
-                    else if (args.PropName == "CreateUser")
+                    else if (args.PropName == "AddBy")
                     {
-                        args.NewPropName = "CreateUser";
-                        args.PropValue = jsonData;
+                        args.JObject.Add(args.PropName, jsonData);
+                        args.Handled = true;
                     }
                 };
             });

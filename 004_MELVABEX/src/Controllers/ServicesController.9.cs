@@ -35,7 +35,7 @@ namespace MELVABEX.Controllers
                     // is not handled here.
                     if (args.PropName == "user")
                     {
-                        User user = args.objValue as User;
+                        User user = args.Val as User;
                         if (user != null)
                         {
                             JObject userObj = new JObject();
@@ -46,11 +46,11 @@ namespace MELVABEX.Controllers
                             // The compact record replaces the full User; only UserName, Email and
                             // ID are sent, so other User fields never reach the client through
                             // this property.
-                            args.Result.Add(args.PropName, userObj);
+                            args.JObject.Add(args.PropName, userObj);
                         }
                         // Set even when user is null, so a "user" property that is not a User is
                         // dropped from the reply rather than written in its default form.
-                        args.IgnoreAtt = true;
+                        args.Handled = true;
                     }
                 };
             };
@@ -70,14 +70,14 @@ namespace MELVABEX.Controllers
                 {
                     if (args.PropName == "user")
                     {
-                        User user = args.objValue as User;
+                        User user = args.Val as User;
                         if (user != null)
                         {
                             // After login the user is sent as a single string, its Email, instead
                             // of an object; a client reading this reply gets "user": "<email>".
-                            args.Result.Add(args.PropName, user.Email);
+                            args.JObject.Add(args.PropName, user.Email);
                         }
-                        args.IgnoreAtt = true;
+                        args.Handled = true;
                     }
                 };
             };
@@ -98,7 +98,7 @@ namespace MELVABEX.Controllers
                     // Assigns rather than only setting true, so for every other property this
                     // handler also resets IgnoreAtt to false, which can undo an earlier handler's
                     // choice to skip it.
-                    args.IgnoreAtt = args.PropName == "user";
+                    args.Handled = args.PropName == "user";
                 };
             };
             return ret;
@@ -115,7 +115,7 @@ namespace MELVABEX.Controllers
                 var action = act as SysActionResult;
                 action.OnParseProp += (sender, args) =>
                 {
-                    args.IgnoreAtt = args.PropName == "user";
+                    args.Handled = args.PropName == "user";
                 };
             };
             return ret;
@@ -132,7 +132,7 @@ namespace MELVABEX.Controllers
                 var action = act as SysActionResult;
                 action.OnParseProp += (sender, args) =>
                 {
-                    args.IgnoreAtt = args.PropName == "user";
+                    args.Handled = args.PropName == "user";
                 };
             };
             return ret;
@@ -149,7 +149,7 @@ namespace MELVABEX.Controllers
                 var action = act as SysActionResult;
                 action.OnParseProp += (sender, args) =>
                 {
-                    args.IgnoreAtt = args.PropName == "user";
+                    args.Handled = args.PropName == "user";
                 };
             };
             return ret;
@@ -166,7 +166,7 @@ namespace MELVABEX.Controllers
                 var action = act as SysActionResult;
                 action.OnParseProp += (sender, args) =>
                 {
-                    args.IgnoreAtt = args.PropName == "user";
+                    args.Handled = args.PropName == "user";
                 };
             };
             return ret;
@@ -183,7 +183,7 @@ namespace MELVABEX.Controllers
                 var action = act as SysActionResult;
                 action.OnParseProp += (sender, args) =>
                 {
-                    args.IgnoreAtt = args.PropName == "user";
+                    args.Handled = args.PropName == "user";
                 };
             };
             return ret;

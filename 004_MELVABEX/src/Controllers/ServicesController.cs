@@ -4,34 +4,25 @@ using System.Linq.Expressions;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModels;
 using MELVABEX.Utils;
 using Brivenex.QDF.IDAL;
-using MELVABEX.NhibernateExt;
 using Brivenex.QDF.LinqToHqlProvider;
-using MELVABEX.Utils.DataAuth;
 using System.Net.Http;
-using MELVABEX.Services;
 using FluentValidation;
-using ActiveUp.Net.Mail;
-using MELVABEX.Models.Entity.InteropModels;
-using MELVABEX.Services.AS;
 using NHibernate;
-using MELVABEX.Models.Entity.MetaFields;
 using System.Runtime.CompilerServices;
 
 namespace MELVABEX.Controllers
 {
     public partial class ServicesController : BaseController
     {
-        [MELVABEX.Utils.SysLogFilter("查看服务工作台", SysLog.LoggingActionType.QUERY)]
+        [MELVABEX.Utils.SysLogFilter("查看服务工作台")]
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionResult Index(ICBCRMQueryFactory factory)
         {
             // Returns only a fixed message and no rows; the factory argument is not used.
-            return ToJson(success: true, msg: "", jsonString: "cbcrm数智化管理系统开发与服务中心",
-                rows: null, relations: null);
+            return ToJson(true, "", "cbcrm数智化管理系统开发与服务中心", null, null);
         }
 
         /// <summary>
@@ -59,13 +50,13 @@ namespace MELVABEX.Controllers
             // The month window starts at the 1st at 00:00 and stops before now, so anything
             // stamped at or after now is not counted. The today window stops before now as well,
             // and starts after midnight, so a record stamped exactly 00:00 today is left out.
-            var monthcall = calls.Where(d => d.CreateTime >= new DateTime(now.Year, now.Month, 1) && now > d.CreateTime).Count();
+            var monthcall = calls.Where(d => d.AddTime >= new DateTime(now.Year, now.Month, 1) && now > d.AddTime).Count();
             //本月电话量
-            var lastmonthcall = calls.Where(d => d.CreateTime >= new DateTime(lastmonth.Year, lastmonth.Month, 1) && d.CreateTime < new DateTime(now.Year, now.Month, 1)).Count();
+            var lastmonthcall = calls.Where(d => d.AddTime >= new DateTime(lastmonth.Year, lastmonth.Month, 1) && d.AddTime < new DateTime(now.Year, now.Month, 1)).Count();
             //上月电话量
-            var todaycall = calls.Where(d => now > d.CreateTime && d.CreateTime > now.Date).Count();
+            var todaycall = calls.Where(d => now > d.AddTime && d.AddTime > now.Date).Count();
             //今日电话量
-            var yesterdaycall = calls.Where(d => d.CreateTime > yesterday.Date && d.CreateTime < now.Date).Count();
+            var yesterdaycall = calls.Where(d => d.AddTime > yesterday.Date && d.AddTime < now.Date).Count();
             // The rate is sent later as this number joined to "RATE_SUFFIX".
             var todayyescall = 0;
             // Both counts must be nonzero, or the rate stays 0. This also keeps the division away
@@ -77,13 +68,13 @@ namespace MELVABEX.Controllers
             var complaints = factory.Create<Complaints>(true, new DataAuthAdapterMetaData(3050000L, "DATA_AUTH_FIELD", "")).Where(t => t.InRecycleBin == false).ToList();
             // Yesterday's window is strict on both ends. It runs after yesterday 00:00 and before
             // today 00:00, so a record at exactly yesterday 00:00 is not counted.
-            var monthcom = complaints.Where(d => d.CreateTime >= new DateTime(now.Year, now.Month, 1) && now > d.CreateTime).Count();
+            var monthcom = complaints.Where(d => d.AddTime >= new DateTime(now.Year, now.Month, 1) && now > d.AddTime).Count();
             //本月投诉量
-            var lastmonthcom = complaints.Where(d => d.CreateTime >= new DateTime(lastmonth.Year, lastmonth.Month, 1) && d.CreateTime < new DateTime(now.Year, now.Month, 1)).Count();
+            var lastmonthcom = complaints.Where(d => d.AddTime >= new DateTime(lastmonth.Year, lastmonth.Month, 1) && d.AddTime < new DateTime(now.Year, now.Month, 1)).Count();
             //上月投诉量
-            var todaycom = complaints.Where(d => now > d.CreateTime && d.CreateTime > now.Date).Count();
+            var todaycom = complaints.Where(d => now > d.AddTime && d.AddTime > now.Date).Count();
             //今日新增投诉
-            var yesterdaycom = complaints.Where(d => now.Date > d.CreateTime && d.CreateTime > yesterday.Date).Count();
+            var yesterdaycom = complaints.Where(d => now.Date > d.AddTime && d.AddTime > yesterday.Date).Count();
             // Rates below are (today - yesterday) / today * 100, so the divisor is today's count,
             // not yesterday's. Today 8 and yesterday 6 gives 25; today 3 and yesterday 7 gives
             // -133. The decimal result is cut toward zero by the int cast.
@@ -95,13 +86,13 @@ namespace MELVABEX.Controllers
             var follow = factory.Create<FollowUp>(true, new DataAuthAdapterMetaData(3030000L, "DATA_AUTH_FIELD", "")).Where(t => t.InRecycleBin == false).ToList();
             // This uses the same windows and rate rule as calls, but the data-auth id is
             // different.
-            var monthfollow = follow.Where(d => d.CreateTime >= new DateTime(now.Year, now.Month, 1) && now > d.CreateTime).Count();
+            var monthfollow = follow.Where(d => d.AddTime >= new DateTime(now.Year, now.Month, 1) && now > d.AddTime).Count();
             //本月回访记录量
-            var lastmonthfollow = follow.Where(d => d.CreateTime >= new DateTime(lastmonth.Year, lastmonth.Month, 1) && d.CreateTime < new DateTime(now.Year, now.Month, 1)).Count();
+            var lastmonthfollow = follow.Where(d => d.AddTime >= new DateTime(lastmonth.Year, lastmonth.Month, 1) && d.AddTime < new DateTime(now.Year, now.Month, 1)).Count();
             //上月回访记录量
-            var todayfollow = follow.Where(d => now > d.CreateTime && d.CreateTime > now.Date).Count();
+            var todayfollow = follow.Where(d => now > d.AddTime && d.AddTime > now.Date).Count();
             //今日回访记录量
-            var yesterdayfolloeup = follow.Where(d => now.Date > d.CreateTime && d.CreateTime > yesterday.Date).Count();
+            var yesterdayfolloeup = follow.Where(d => now.Date > d.AddTime && d.AddTime > yesterday.Date).Count();
             var yesteodaytodalfollow = 0;
             if (todayfollow != 0 && yesterdayfolloeup != 0)
                 yesteodaytodalfollow = (int)((((decimal)(todayfollow - yesterdayfolloeup)) / todayfollow) * 100);
@@ -109,20 +100,20 @@ namespace MELVABEX.Controllers
 
             var cusservices = factory.Create<CusServices>(true, new DataAuthAdapterMetaData(3040000L, "DATA_AUTH_FIELD", "")).Where(t => t.InRecycleBin == false).ToList();
             // Service requests follow the same pattern with their own data-auth id.
-            var monthservices = cusservices.Where(d => d.CreateTime >= new DateTime(now.Year, now.Month, 1) && now > d.CreateTime).Count();
+            var monthservices = cusservices.Where(d => d.AddTime >= new DateTime(now.Year, now.Month, 1) && now > d.AddTime).Count();
             //本月服务量
-            var lastmonthservices = cusservices.Where(d => d.CreateTime >= new DateTime(lastmonth.Year, lastmonth.Month, 1) && d.CreateTime < new DateTime(now.Year, now.Month, 1)).Count();
+            var lastmonthservices = cusservices.Where(d => d.AddTime >= new DateTime(lastmonth.Year, lastmonth.Month, 1) && d.AddTime < new DateTime(now.Year, now.Month, 1)).Count();
             //上月服务量
-            var todayservices = cusservices.Where(d => now > d.CreateTime && d.CreateTime > now.Date).Count();
+            var todayservices = cusservices.Where(d => now > d.AddTime && d.AddTime > now.Date).Count();
             //今日服务量
-            var yesterdayservice = cusservices.Where(d => now.Date > d.CreateTime && d.CreateTime > yesterday.Date).Count();
+            var yesterdayservice = cusservices.Where(d => now.Date > d.AddTime && d.AddTime > yesterday.Date).Count();
             var yesteodaytodalservice = 0;
             if (todayservices != 0 && yesterdayservice != 0)
                 yesteodaytodalservice = (int)((((decimal)(todayservices - yesterdayservice)) / todayservices) * 100);
             //今日服务量同比上日
 
-            return ToJson(success: true, msg: "", jsonString: "cbcrm数智化管理系统开发与服务中心",
-                rows: new
+            return ToJson(true, "", "cbcrm数智化管理系统开发与服务中心",
+                new
                 {
                     calls = new
                     {
@@ -157,7 +148,7 @@ namespace MELVABEX.Controllers
                         todayserviceadd = yesteodaytodalservice + "RATE_SUFFIX"
                     }
                 },
-                relations: null);
+                null);
         }
     }
 }

@@ -7,25 +7,12 @@ using MELVABEX.Models;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
 using System.Linq.Expressions;
-using Brivenex.Uid;
 using Spring.Context;
-using ActiveUp.Net.Mail;
-using MELVABEX.Models.AuthorityEnum;
 using MELVABEX.Utility;
 using System.IO;
 using Brivenex.QDF;
-using Brivenex.QDF.Mechanism;
 using System.Data;
 using Brivenex.QDF.Core;
-using MELVABEX.Models.Enum;
-using MELVABEX.Utility.GeTui;
-using MELVABEX.Utility.Sms;
-using MELVABEX.Utility.Wechat;
-using MELVABEX.Utils.AppApi;
-using MELVABEX.Utils.Kqxt;
-using MELVABEX.Utils.Wechat;
-using MELVABEX.Utils.Wechat.Enum;
-using MELVABEX.Utils.Wechat.Message;
 using Newtonsoft.Json;
 using NPOI.HSSF.Util;
 using NPOI.HSSF.UserModel;
@@ -40,7 +27,7 @@ namespace MELVABEX.Controllers
     {
         #region 组织架构
 
-        [SysLogFilter("解除用户手机App绑定", UserOpType.Name.Edit)]
+        [SysLogFilter("解除用户手机App绑定", 0)]
         [AcceptVerbs(HttpVerbs.Post)]
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionResult UnBindAppUser(ICBCRMQueryFactory factory,MemberShip memberShip, long uid, string sn)
@@ -66,15 +53,16 @@ namespace MELVABEX.Controllers
             if (curUser.DeviceSnList.Count == 0)
             {
                 var answer = PELVORAAnswerBase.Create(true);
-                String rsJsonStr = marstAllOpenServiceFollow(answer, curUser.OpenId);
+                String rsJsonStr = answer.UnBindAppUser(curUser.OpenId);
                 if (rsJsonStr != "10000")
                 {
                     return ToJson(false, rsJsonStr, "", null, null);
                 }
             }
 
-            factory.MELVABEXUpdate(curUser, "", null);
-            CBCRMWCApi.CloseConnect(curUser.Id);
+            factory.Repository.Update(curUser, "", null);
+            factory.Repository.SubmitChange();
+            MELVABEXSessionManager.RemoveMemberShipCache(curUser.Id);
             return ToJson(true, "解除绑定成功", "", null, null);
         }
 
@@ -83,7 +71,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="groupId"></param>
         /// <returns></returns>
-        [SysLogFilter("查看组织架构", UserOpType.Name.View)]
+        [SysLogFilter("查看组织架构", 1)]
         [HttpGet]
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionResult Organization(long? groupId, ICBCRMQueryFactory factory, MemberShip memberShip)
@@ -93,11 +81,7 @@ namespace MELVABEX.Controllers
                 long postCode = 100097L;
                 var posts = factory.Create<DictionaryData>(false, null).Where(d => d.DictionaryId == postCode).ToList();
                 var groups = GetCurrMemberShipGroupPostUsers(groupId, factory, 9040100L, memberShip);
-                if (hbs == null)
-                {
-                    hbs = heb;
-                }
-                return ToJson(true, "", "", new { groups = groups, posts = posts }, hbs);
+                return ToJson(true, "", "", new { groups = groups, posts = posts }, ParseAddByAction);
             }
             else
             {
@@ -113,7 +97,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [HttpGet]
         [IgnoreValidateFilter]
-        [SysLogFilter("查看部门", UserOpType.Name.View)]
+        [SysLogFilter("查看部门", 1)]
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionResult GetGroup(ICBCRMQueryFactory factory, Group group, long id)
         {
@@ -123,7 +107,7 @@ namespace MELVABEX.Controllers
                 if (e.Data is Group)
                 {
                     var data = (Group)e.Data;
-                    data.Emps = emp.Where(em => em.Groups.Contains(data.Id))
+                    data.Emps = emp.Where(em => em.Groups.Any(g => g.Id == data.Id))
                                             .Select(em => new { id = em.Id, name = em.Name, nick = em.Nick })
                                             .Cast<dynamic>().ToList();
                 }
@@ -137,12 +121,12 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [HttpPost]
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [SysLogFilter("新增部门", UserOpType.Name.Add)]
+        [SysLogFilter("新增部门", 0)]
         public ActionResult AddGroup(MemberShip memberShip, Group group)
         {
             if (checkSettingAuth(memberShip, 9040102L))
             {
-                AddEntity(group, null);
+                CreateBasic(group, null);
                 return ToJson(true, "新增部门成功", "", null, null);
             }
             else
@@ -156,14 +140,14 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="group"></param>
         /// <returns></returns>
-        [SysLogFilter("编辑部门", UserOpType.Name.Edit)]
+        [SysLogFilter("编辑部门", 0)]
         [MethodImpl(MethodImplOptions.NoInlining)]
         [HttpPost]
         public ActionResult EditGroup(MemberShip memberShip, Group group, long id)
         {
             if (checkSettingAuth(memberShip, 9040103L))
             {
-                UpdateGroup(group);
+                group.Update();
                 return ToJson(true, "编辑部门成功", "", null, null);
             }
             else
@@ -178,14 +162,14 @@ namespace MELVABEX.Controllers
         /// <param name="group"></param>
         /// <returns></returns>
         [HttpPost]
-        [SysLogFilter("删除部门", UserOpType.Name.Edit)]
+        [SysLogFilter("删除部门", 0)]
         [IgnoreValidateFilter]
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionResult GroupToRecycleBin(MemberShip memberShip, Group group, long id)
         {
             if (checkSettingAuth(memberShip, 9040104L))
             {
-                GroupToBin(group);
+                group.InRecycleBin = true; group.Update();
                 return ToJson(true, "删除部门成功", "", null, null);
             }
             else
@@ -201,13 +185,13 @@ namespace MELVABEX.Controllers
 		/// <returns></returns>
 		[IgnoreValidateFilter]
 		[HttpPost]
-		[SysLogFilter("删除部门", UserOpType.Name.Edit)]
+		[SysLogFilter("删除部门", 0)]
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public ActionResult DelGroup(MemberShip memberShip, Group group, long id)
         {
             if (checkSettingAuth(memberShip, 9040104L))
             {
-                DeleteGroup(group);
+                group.Delete();
                 return ToJson(true, "删除部门成功", "", null, null);
             }
             else
@@ -242,7 +226,9 @@ namespace MELVABEX.Controllers
             return ToJson(true, "", "", roles,
                 (e) =>
                 {
-                    e.ignoreProps = ignoreProps;
+                    e.OnParseProp += (s, a) => { if (ignoreProps.Contains(a.PropName)) a.Handled = true; };
+                    ParseAddByAction(e);
+
                 });
         }
 
@@ -253,17 +239,17 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
         [HttpPost]
-        [SysLogFilter("新增角色", UserOpType.Name.Add)]
+        [SysLogFilter("新增角色", 0)]
         public ActionResult AddRole(MemberShip memberShip, Role role)
         {
             if (checkSettingAuth(memberShip, 9050002L))
             {
-                if (ExistsRole(role))
+                if (ExistsRole(MELVABEXAppContext.GetQueryFactory(), role))
                 {
                     return ToJson(false, "角色已经存在", "", null, null);
                 }
 
-                AddEntity(role, null);
+                CreateBasic(role, null);
                 return ToJson(true, "新增角色成功", "", null, null);
             }
             else
@@ -273,6 +259,28 @@ namespace MELVABEX.Controllers
         }
         #endregion 
 
+        /// <summary>A role of the same name, other than this one, is already kept (outside the recycle bin).</summary>
+        private bool ExistsRole(ICBCRMQueryFactory factory, Role role)
+        {
+            string name = role.Name;
+            long id = role.Id;
+            return factory.Create<Role>().Where(r => r.Name == name && r.InRecycleBin == false && r.Id != id).FirstOrDefault() != null;
+        }
 
+        /// <summary>
+        /// The departments under groupId (the department itself and its direct children; every
+        /// department when no id is given), outside the recycle bin, with their posts.
+        /// </summary>
+        private List<Group> GetCurrMemberShipGroupPostUsers(long? groupId, ICBCRMQueryFactory factory, long resourceId, MemberShip memberShip)
+        {
+            var groups = factory.Create<Group>().Where(g => g.InRecycleBin == false);
+            if (groupId.HasValue && groupId.Value != 0)
+            {
+                long gid = groupId.Value;
+                groups = groups.Where(g => g.Id == gid || g.ParentId == gid);
+            }
+            return groups.ToList();
+        }
     }
 }
+

@@ -6,8 +6,6 @@ using MELVABEX.Models.Entity;
 using System.Linq;
 using System.Collections.Generic;
 using Brivenex.QDF.LinqToHqlProvider;
-using MELVABEX.Models.Enums;
-using MELVABEX.Utilities;
 using MELVABEX.Utility;
 
 namespace MELVABEX.Controllers

@@ -4,21 +4,15 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.ViewModels;
 using MELVABEX.Models;
-using Brivenex.QDF.Core.Search;
-using MELVABEX.Utils.Mvc;
 using System.IO;
 using MELVABEX.Utils;
 using System.Text.RegularExpressions;
 using System.Transactions;
-using System.DirectoryServices.AccountManagement;
 using System.Data.SqlClient;
 using System.Data;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using MELVABEX.ViewModels.Mail;
-using MELVABEX.Controllers.Helper;
 using NHibernate.Util;
 using NHibernate.Transaction;
 
@@ -294,7 +288,7 @@ namespace MELVABEX.Controllers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private List<Group> getGroupChild(List<Group> groups, long pid)
+        private List<MELVABEX.Models.Entity.Group> getGroupChild(List<MELVABEX.Models.Entity.Group> groups, long pid)
         {
             // Builds the subtree under pid, where 0 means the top level: groups with no Father.
             // Each call strips the nodes it consumed from the list it hands down, so deeper calls

@@ -15,7 +15,7 @@ namespace MELVABEX.Controllers
         [HttpGet]
         public ActionResult LoginLogs(ICBCRMQueryFactory factory, MemberShip memberShip, string keyword, int? state, int pageIndex = 1, int pageSize = 20)
         {
-            if (!checkSettingAuth(memberShip, (long)AuthType.Settings_LoginLog)) return ToJson(false, "无权进行此操作", "");
+            if (!checkSettingAuth(memberShip, 9080101L)) return ToJson(false, "无权进行此操作", "");
 
             // Type 1 marks sign-in records and Type 0 marks action records.
             var list_log = factory.Create<Logs>().Where(r => r.Type == 1);
@@ -44,13 +44,14 @@ namespace MELVABEX.Controllers
         [HttpPost]
         public ActionResult ClearLoginLogs(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
-            if (!checkSettingAuth(memberShip, (long)AuthType.Settings_LoginLog)) return ToJson(false, "无权进行此操作", "");
+            if (!checkSettingAuth(memberShip, 9080101L)) return ToJson(false, "无权进行此操作", "");
 
             var list_log = factory.Create<Logs>().Where(r => r.Type == 1);
 
             // Deletes every record of Type 1 regardless of any paging or filter, leaving action
             // records (Type 0) untouched.
-            factory.Delete(list_log);
+            factory.Repository.Delete(list_log);
+            factory.Repository.SubmitChange();
 
             return ToJson(true, "操作成功", "");
         }
@@ -61,7 +62,7 @@ namespace MELVABEX.Controllers
         {
             // Viewing action records is gated by the sign-in log permission, not a separate one,
             // so staff who can see sign-in records can also see action records.
-            if (!checkSettingAuth(memberShip, (long)AuthType.Settings_LoginLog)) return ToJson(false, "无权进行此操作", "");
+            if (!checkSettingAuth(memberShip, 9080101L)) return ToJson(false, "无权进行此操作", "");
 
             var list_log = factory.Create<Logs>().Where(r => r.Type == 0);
 

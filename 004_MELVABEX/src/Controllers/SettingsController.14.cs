@@ -24,11 +24,11 @@ namespace MELVABEX.Controllers
             #region check authority
 
             // Only a super administrator on a non-trial account may clear the logs.
-            if (!memberShip.IsSuperAdmin() || memberShip.Current.IsTryAccount)
+            if (!memberShip.IsSuperAdmin || memberShip.Current.IsTryAccount)
             {
                 return
-                    ToJson(false, Constants.Unauthorized,
-                           Constants.JsonRequestBehavior,
+                    ToJson(false, "没有权限",
+                           "",
                            null);
             }
 
@@ -37,12 +37,13 @@ namespace MELVABEX.Controllers
             int type = 0;
             // Rows of type 0 are deleted first, and then the whole Logs table is cleared.
             var exsist = factory.Create<Logs>().Where(p => p.Type == type);
-            factory.Delete(exsist);
-            factory.ClearTable<Logs>();
+            factory.Repository.Delete(exsist);
+            factory.Repository.Delete(factory.Create<Logs>());
+            factory.Repository.SubmitChange();
 
             return
-                ToJson(true, Constants.SuccessTip,
-                       Constants.JsonRequestBehavior);
+                ToJson(true, "操作成功",
+                       "");
         }
 
         /// <summary>
@@ -62,7 +63,7 @@ namespace MELVABEX.Controllers
             if (!checkSettingAuth(memberShip, 9080101))
             {
                 return
-                    ToJson(false, Constants.Unauthorized, Constants.JsonRequestBehavior,
+                    ToJson(false, "没有权限", "",
                            null);
             }
 
@@ -106,7 +107,7 @@ namespace MELVABEX.Controllers
                                fileLogs = filesList
                            };
 
-            return ToJson(true, "", Constants.JsonRequestBehavior,
+            return ToJson(true, "", "",
                            data);
         }
 
@@ -122,10 +123,10 @@ namespace MELVABEX.Controllers
             #region check authority
 
             // Only a super administrator on a non-trial account may clear the log files.
-            if (!memberShip.IsSuperAdmin() || memberShip.Current.IsTryAccount)
+            if (!memberShip.IsSuperAdmin || memberShip.Current.IsTryAccount)
             {
                 return
-                    ToJson(false, Constants.Unauthorized, Constants.JsonRequestBehavior,
+                    ToJson(false, "没有权限", "",
                            null);
             }
             #endregion
@@ -155,7 +156,7 @@ namespace MELVABEX.Controllers
                 catch{ }
             }
 
-            return ToJson(true, "日志数据已被清空!", Constants.JsonRequestBehavior);
+            return ToJson(true, "日志数据已被清空!", "");
         }
 
         /// <summary>
@@ -171,10 +172,10 @@ namespace MELVABEX.Controllers
             #region check authority
 
             // Only a super administrator on a non-trial account may delete a log file.
-            if (!memberShip.IsSuperAdmin() || memberShip.Current.IsTryAccount)
+            if (!memberShip.IsSuperAdmin || memberShip.Current.IsTryAccount)
             {
                 return
-                    ToJson(false, Constants.Unauthorized, Constants.JsonRequestBehavior,
+                    ToJson(false, "没有权限", "",
                            null);
             }
             #endregion
@@ -193,7 +194,7 @@ namespace MELVABEX.Controllers
                 // name as sent, before it is stripped.
                 if (fileName == todayLog)
                 {
-                    return ToJson(false, "当天日志不能删除", Constants.JsonRequestBehavior);
+                    return ToJson(false, "当天日志不能删除", "");
                 }
 
                 if (System.IO.File.Exists(filePath))
@@ -211,9 +212,9 @@ namespace MELVABEX.Controllers
             }
             catch (Exception ex)
             {
-                return ToJson(false, "文件删除失败不存在这个文件" + ex.Message, Constants.JsonRequestBehavior);
+                return ToJson(false, "文件删除失败不存在这个文件" + ex.Message, "");
             }
-            return ToJson(true, "文件已被删除", Constants.JsonRequestBehavior);
+            return ToJson(true, "文件已被删除", "");
         }
 
 
@@ -233,7 +234,7 @@ namespace MELVABEX.Controllers
                 || !curr.HasAuthorize(9201000, 0, AuthCheckBehavior.Return))
             {
                 return
-                    ToJson(false, Constants.Unauthorized, Constants.JsonRequestBehavior,
+                    ToJson(false, "没有权限", "",
                            null);
             }
             #endregion
@@ -253,11 +254,14 @@ namespace MELVABEX.Controllers
                 .ToPagers(page.Value, limit.Value);
             // Each row carries the EditExpandoField authority, with whether it is the unique or
             // the name field passed as its third argument.
-            return ToJson(true, "", Constants.JsonRequestBehavior, result,
+            return ToJson(true, "", "", result,
                           ac =>
-                          ac.AddAuthority("EditExpandoField",ProjectAuth.CRM_XiTong_ZiDingYiZiDuan,
-                              ac.ExecuteModel.IsUniqueField ||
-                              ac.ExecuteModel.IsNameField));
+                          ac.OnParseEntity += (s, e) =>
+                          {
+                              var field = e.Entity as ExpandoFields;
+                              if (field != null && e.JObject != null)
+                                  e.JObject["EditExpandoField"] = curr.HasAuthorize(9200003, 0, AuthCheckBehavior.Return) && !(field.IsUniqueField || field.IsNameField);
+                          });
         }
 
         /// <summary>
@@ -283,12 +287,12 @@ namespace MELVABEX.Controllers
                 }
                 else
                 {
-                    return ToJson(false, Constants.Unauthorized, Constants.JsonRequestBehavior,
+                    return ToJson(false, "没有权限", "",
                                null);
                 }
 
-                return ToJson(true, Constants.SuccessTip,
-                              Constants.JsonRequestBehavior);
+                return ToJson(true, "操作成功",
+                              "");
         }
 
         /// <summary>
@@ -306,8 +310,8 @@ namespace MELVABEX.Controllers
             bool auth = !curr.Current.IsTryAccount && curr.HasAuthorize(9200003, model.Id, AuthCheckBehavior.Return);
 
            // The model is echoed back only when the caller is authorized; otherwise null is sent.
-           return ToJson(auth, auth ? Constants.SuccessTip : "",
-                         Constants.JsonRequestBehavior, auth ? model : null, ac =>ac.HasAuthorize("EditExpandoField",MELVABEX.Models.ProjectAuth.CRM_XiTong_ZiDingYiZiDuan) );
+           return ToJson(auth, auth ? "操作成功" : "",
+                         "", auth ? model : null, ac => ac.RegCustomAction("EditExpandoField", auth) );
         }
     }
 

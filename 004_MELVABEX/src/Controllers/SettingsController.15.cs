@@ -25,30 +25,30 @@ namespace MELVABEX.Controllers
                 bool check = checkSettingAuth(memberShip, 9200003L);
                 if (!check)
                 {
-                    return ToJson(false, ACTIO_RESULT_MSG_UNAUTHORIZED, PARAM_ERROR_CODE);
+                    return ToJson(false, "没有权限", "");
                 }
                 string id = "SharedTemplate";
                 string opid = "SharedTemplateOpid";
-                SettingConfigs configs = new SettingConfigs(factory.TranRepository).GetSettingByKey(id, opid);
+                SettingConfigs configs = new SettingConfigs { Repository = factory.NRepository }.GetConfig(id, opid);
 
                 //如果没有该对象的配置参数，则先创建配置参数
                 if (configs == null)
                 {
-                    configs = new SettingConfigs(factory.TranRepository);
-                    configs.SettingGroup = id;
-                    configs.SettingKey = opid;
-                    configs.SettingValue = "Default";
+                    configs = new SettingConfigs { Repository = factory.NRepository };
+                    configs.Cname = id;
+                    configs.Name = opid;
+                    configs.Value = "Default";
                     configs.Save(null);
                 }
-                else if (configs.SettingValue != "Default")
+                else if (configs.Value != "Default")
                 {
-                    configs.SettingValue = "Default";
-                    factory.TranRepository.Update(configs, "", null);
-                    factory.TranRepository.Commit();
+                    configs.Value = "Default";
+                    factory.Repository.Update(configs, "", null);
+                    factory.Repository.SubmitChange();
                 }
 
                 CreateDefaultTmpl(factory);
-                return ToJson(true, "还原成功", PARAM_ERROR_CODE);
+                return ToJson(true, "还原成功", "");
                 
         }
 
@@ -65,8 +65,8 @@ namespace MELVABEX.Controllers
                 string detailPath = Server.MapPath("~/Views/Customers/_ExpandoDetail.cshtml");
                 string defaultFormPath = Server.MapPath("~/App_Data/Templates/_ExpandoForm.default.txt");
                 string defaultDetailPath = Server.MapPath("~/App_Data/Templates/_ExpandoDetail.default.txt");
-                string formHtml = File.ReadAllText(defaultFormPath);
-                string detailHtml = File.ReadAllText(defaultDetailPath);
+                string formHtml = System.IO.File.ReadAllText(defaultFormPath);
+                string detailHtml = System.IO.File.ReadAllText(defaultDetailPath);
                 SaveHtmlToTxtFile(formPath, formHtml);
                 SaveHtmlToTxtFile(detailPath, detailHtml);
             }
@@ -92,11 +92,11 @@ namespace MELVABEX.Controllers
             if (success)
             {
                 string module = model.Module;
-                model.Edit();
+                model.Update();
                 //重新生成表单页面
                 RenderView(factory, module);
             }
-            return ToJson(success, success ? "编辑成功" : "没有权限编辑字段", PARAM_ERROR_CODE);
+            return ToJson(success, success ? "编辑成功" : "没有权限编辑字段", "");
         }
 
 
@@ -117,7 +117,7 @@ namespace MELVABEX.Controllers
                 //重新生成表单页面
                 RenderView(factory, "SXCustomers");
             }
-            return ToJson(success, success ? "删除成功" : "没有权限删除字段", PARAM_ERROR_CODE);
+            return ToJson(success, success ? "删除成功" : "没有权限删除字段", "");
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace MELVABEX.Controllers
         {
             string id = "SharedTemplate";
             string opid = "SharedTemplateOpid";
-            SettingConfigs configs = new SettingConfigs(factory.TranRepository).GetSettingByKey(id, opid);
+            SettingConfigs configs = new SettingConfigs { Repository = factory.NRepository }.GetConfig(id, opid);
             MELVABEXAppContext.log.Error("生成系统表单 start.");
 
             if (configs == null)
@@ -162,8 +162,8 @@ namespace MELVABEX.Controllers
                 CreateDefaultTmpl(factory);
                 return;
             }
-            MELVABEXAppContext.log.Error("生成系统表单 " + (configs.SettingValue == "Custom" ? "custom." : "default."));
-            if (configs.SettingValue == "Custom")
+            MELVABEXAppContext.log.Error("生成系统表单 " + (configs.Value == "Custom" ? "custom." : "default."));
+            if (configs.Value == "Custom")
             {
                 RenderView(factory, "SXCustomers");
             }
@@ -181,10 +181,10 @@ namespace MELVABEX.Controllers
             bool check = checkSettingAuth(curr, 9200003L);
             if (!check)
             {
-                return ToJson(false, ACTIO_RESULT_MSG_UNAUTHORIZED, PARAM_ERROR_CODE);
+                return ToJson(false, "没有权限", "");
             }
             RenderView(factory, module);
-            return ToJson(true, "操作成功", PARAM_ERROR_CODE);
+            return ToJson(true, "操作成功", "");
         }
 
         /// <summary>
@@ -197,7 +197,29 @@ namespace MELVABEX.Controllers
         public ActionResult CheckInTime(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
             var checkin = factory.Query<CheckInConfig>().Where(p => p.InRecycleBin == false).ToList();
-            return ToJson(true, "", PARAM_ERROR_CODE, checkin, ParseAddByAction);
+            return ToJson(true, "", "", checkin, ParseAddByAction);
+        }
+
+        /// <summary>Writes html to the file at path (UTF-8), making its folder when missing.</summary>
+        private void SaveHtmlToTxtFile(string path, string html)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            System.IO.File.WriteAllText(path, html ?? "", System.Text.Encoding.UTF8);
+        }
+
+        /// <summary>Renders the view at viewPath with model and returns the text it writes.</summary>
+        private static string RenderViewToString(ControllerContext context, string viewPath, object model, ViewDataDictionary viewData, TempDataDictionary tempData)
+        {
+            var result = ViewEngines.Engines.FindView(context, viewPath, null);
+            if (result.View == null)
+                throw new InvalidOperationException("view not found: " + viewPath);
+            var data = new ViewDataDictionary(viewData) { Model = model };
+            using (var writer = new StringWriter())
+            {
+                result.View.Render(new ViewContext(context, result.View, data, tempData, writer), writer);
+                result.ViewEngine.ReleaseView(context, result.View);
+                return writer.ToString();
+            }
         }
     }
 }

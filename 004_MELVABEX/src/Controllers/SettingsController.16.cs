@@ -7,10 +7,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Data;
-using MELVABEX.Common;
-using Brivenex.QDF.LinqToHql;
-using Brivenex.QDF.Extend;
-using Brivenex.QDF.Utility;
 namespace MELVABEX.Controllers
 {
     public partial class SettingsController : BaseController
@@ -35,15 +31,15 @@ namespace MELVABEX.Controllers
             var dlist = factory.Create<CheckInConfig>().Where(c => c.InRecycleBin == false).ToList(); //全部考勤时间设置
             // An entry with no Id is treated as new and added. An entry with an Id overwrites the
             // stored entry with that Id.
-            var alist = list.Where(c => c.Id == null).ToList();
-            var ulist = list.Where(c => c.Id != null).ToList();
+            var alist = list.Where(c => c.Id == 0).ToList();
+            var ulist = list.Where(c => c.Id != 0).ToList();
             // Any stored entry outside the recycle bin whose Id is not among the submitted Ids is
             // removed, so an empty list removes every entry. A null list makes Where throw before
             // anything is changed.
-            var delist = dlist.Where(c => list.Where(t => t.Id != null).Select(t => t.Id).Contains(c.Id) == false).ToList();
-            alist.ForEach(c => factory.Repository.Add<CheckInConfig>(c));
-            ulist.ForEach(c => factory.Repository.Update<CheckInConfig>(c));
-            delist.ForEach(c => factory.Repository.Remove<CheckInConfig>(c));
+            var delist = dlist.Where(c => list.Where(t => t.Id != 0).Select(t => t.Id).Contains(c.Id) == false).ToList();
+            alist.ForEach(c => factory.Repository.Save(c));
+            ulist.ForEach(c => factory.Repository.Update(c));
+            delist.ForEach(c => factory.Repository.Delete(c));
             // Adds, updates and removes are queued on the same repository and sent together by
             // this one call. Nothing is saved if an earlier step throws.
             factory.Repository.SubmitChange();
@@ -74,14 +70,14 @@ namespace MELVABEX.Controllers
                 return ToJson(false, "权限不足", "", null, null);
             }
             var dlist = factory.Create<CheckInArea>().Where(c => c.InRecycleBin == false).ToList(); //全部考勤地点设置
-            var alist = list.Where(c => c.Id == null).ToList();
-            var ulist = list.Where(c => c.Id != null).ToList();
+            var alist = list.Where(c => c.Id == 0).ToList();
+            var ulist = list.Where(c => c.Id != 0).ToList();
             // This follows the same rule as the time settings: stored areas whose Id is missing
             // from the submitted list are removed.
-            var delist = dlist.Where(c => list.Where(t => t.Id != null).Select(t => t.Id).Contains(c.Id) == false).ToList();
-            alist.ForEach(c => factory.Repository.Add<CheckInArea>(c));
-            ulist.ForEach(c => factory.Repository.Update<CheckInArea>(c));
-            delist.ForEach(c => factory.Repository.Remove<CheckInArea>(c));
+            var delist = dlist.Where(c => list.Where(t => t.Id != 0).Select(t => t.Id).Contains(c.Id) == false).ToList();
+            alist.ForEach(c => factory.Repository.Save(c));
+            ulist.ForEach(c => factory.Repository.Update(c));
+            delist.ForEach(c => factory.Repository.Delete(c));
             factory.Repository.SubmitChange();
             return ToJson(true, "保存成功", "");
         }

@@ -12,10 +12,6 @@ using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using System.Dynamic;
 using System.Data;
-using MELVABEX.NhibernateExt;
-using ActiveUp.Net.Mail;
-using MELVABEX.SystemParam;
-using Brivenex.QDF.Core.OrderApi;
 using System.Data.SqlClient;
 using System.Configuration;
 using System.Net;
@@ -25,7 +21,6 @@ namespace MELVABEX.Controllers
 {
     public partial class SettingsController : BaseController
     {
-        [PerformanceLog]
         public ActionResult Software()
         {
             CheckUpdateableResult UpdateState = MELVABEXUpdate.CheckUpdateable();
@@ -43,13 +38,11 @@ namespace MELVABEX.Controllers
             return View(Res);
         }
 
-        [PerformanceLog]
         public ActionResult Area()
         {
             return View();
         }
 
-        [PerformanceLog]
         public ActionResult GetAreaStat()
         {
             System.Data.DataSet ds = ModuleSqlHelper.LoadDepartmentData();
@@ -73,7 +66,6 @@ namespace MELVABEX.Controllers
 
 
 
-        [PerformanceLog]
         private Areastat[] GetAreaTree(IList<Area> list)
         {
             long num = 1;
@@ -88,7 +80,6 @@ namespace MELVABEX.Controllers
             return areastats.ToArray();
         }
 
-        [PerformanceLog]
         private void GetAreaTreeInfo(Area rootarea, List<Areastat> parentnode, ref long num)
         {
             Area area = new Area();
@@ -128,7 +119,6 @@ namespace MELVABEX.Controllers
        
 
 
-        [PerformanceLog]
         public ActionResult GetDepartmentTree()
         {
             System.Data.DataSet ds = ModuleSqlHelper.LoadDepartmentData();
@@ -150,7 +140,6 @@ namespace MELVABEX.Controllers
             return this.JsonResponse(roots);
         }
 
-        [PerformanceLog]
         private Areastat[] GetPartmentTree(IList<Area> list)
         {
 
@@ -166,7 +155,6 @@ namespace MELVABEX.Controllers
             return roots.ToArray();
         }
 
-        [PerformanceLog]
         private void GetDepartmentTreeInfo(Area part, List<Areastat> parentnode, ref long num)
         {
             Area partchildrenlist = new Area();
@@ -201,7 +189,6 @@ namespace MELVABEX.Controllers
 
         //层级统计
         //根据层级得到层级下所有人员个数
-        [PerformanceLog]
         public int partStaffCount(IList<Area> arealist)
         {
             int pcount = 0;
@@ -216,7 +203,6 @@ namespace MELVABEX.Controllers
 
             return pcount;
         }
-        [PerformanceLog]
         public int partStaffCount(long id)
         {
             int pcount = 0;
@@ -229,7 +215,6 @@ namespace MELVABEX.Controllers
             return pcount;
         }
         //区域分布
-        [PerformanceLog]
         public int areaStaffCount(long partId)
         {
             int pcount = 0;
@@ -239,7 +224,6 @@ namespace MELVABEX.Controllers
             pcount = pcount + userlist.Count;
             return pcount;
         }
-        [PerformanceLog]
         public int areaStaffCount(IList<Position> positions)
         {
             int pcount = 0;
@@ -255,7 +239,6 @@ namespace MELVABEX.Controllers
             return pcount;
         }
 
-        [PerformanceLog]
         public ActionResult Organize()
         {
             return View();
@@ -265,7 +248,6 @@ namespace MELVABEX.Controllers
 
 
         //查询职位
-        [PerformanceLog]
         public ActionResult SearchPosition(Position entity)
         {
 
@@ -275,13 +257,11 @@ namespace MELVABEX.Controllers
         }
 
         //增加职位信息  
-        [PerformanceLog]
         public ActionResult AddPosition()
         {
             return View();
         }
 
-        [PerformanceLog]
         public ActionResult SavePosition(Position entity)
         {
             entity.Save();
@@ -289,7 +269,6 @@ namespace MELVABEX.Controllers
         }
 
         //修改或者详情打开职位
-        [PerformanceLog]
         public ActionResult EditPosition(long entityId)
         {
             Position position = new Position();
@@ -297,7 +276,6 @@ namespace MELVABEX.Controllers
             return View(position);
         }
 
-        [PerformanceLog]
         public ActionResult UpdatePosition(Position entity)
         {
             entity.Update();
@@ -306,29 +284,24 @@ namespace MELVABEX.Controllers
 
 
         // 创建部门
-        [PerformanceLog]
         public ActionResult AddArea()
         {
             return View();
         }
-        [PerformanceLog]
         public ActionResult SaveArea()
         {
             return this.JsonResponse(100);
         }
-        [PerformanceLog]
         public ActionResult EditArea()
         {
             return View();
         }
-        [PerformanceLog]
         public ActionResult PostList()
         {
             return View();
         }
 
 
-        [PerformanceLog]
         public ActionResult SavePost(long[] ArrId, long positionId)
         {
             Position position = new Position();
@@ -352,12 +325,10 @@ namespace MELVABEX.Controllers
 
 
         //查询部门
-        [PerformanceLog]
         public ActionResult SearchArea(Area entity)
         {
             return this.JsonResponse(entity.find());
         }
-        [PerformanceLog]
         public ActionResult SaveArea(Area entity)
         {
 
@@ -377,14 +348,12 @@ namespace MELVABEX.Controllers
 
 
         //修改或者查看详情 里面 内容
-        [PerformanceLog]
         public ActionResult EditArea(long entityId)
         {
             Area area = new Area();
             area = (Area)area.get(entityId);
             return View(area);
         }
-        [PerformanceLog]
         public ActionResult UpdateArea(Area entity)
         {
             entity.Letter = entity.FirstLetter.ToUpper();
@@ -441,7 +410,6 @@ namespace MELVABEX.Controllers
 
 
 
-        [PerformanceLog]
         public ActionResult DeleteArea(long areaId)
         {
             Area area = new Area();
@@ -460,7 +428,6 @@ namespace MELVABEX.Controllers
             return this.JsonResponse(new { Id = areaId });
         }
 
-        [PerformanceLog]
         public ActionResult DeleteBasic(long areaId, string table)
         {
             object obj;
@@ -492,7 +459,6 @@ namespace MELVABEX.Controllers
 
 
 
-        [PerformanceLog]
         public ActionResult BasicData()
         {
             return View();
@@ -503,7 +469,6 @@ namespace MELVABEX.Controllers
 
 
         //添加默认数据
-        [PerformanceLog]
         public ActionResult AddDefault(long areaId, string table, bool set)
         {
 
@@ -527,7 +492,6 @@ namespace MELVABEX.Controllers
 
 
 
-        [PerformanceLog]
         public ActionResult Msg()
         {
             return View();
@@ -541,7 +505,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="entity"></param>
         /// <returns></returns>
-        [PerformanceLog]
         public ActionResult AddMsgSetting(MessageInterface entity)
         {
 
@@ -562,7 +525,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="entity"></param>
         /// <returns></returns>
-        [PerformanceLog]
         public ActionResult EditMsgSetting(MessageInterface entity)
         {
             entity.setDefault(entity);
@@ -575,7 +537,6 @@ namespace MELVABEX.Controllers
         /// 短信填充
         /// </summary>
         /// <returns></returns>
-        [PerformanceLog]
         public ActionResult GetBrandSetting()
         {
             SmsTool message = new SmsTool();
@@ -609,7 +570,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="entity"></param>
         /// <returns></returns>
-        [PerformanceLog]
         public ActionResult SendMessage(TelNumSet entity)
         {
 
@@ -641,7 +601,6 @@ namespace MELVABEX.Controllers
         /// 备份数据库
         /// </summary>
         /// <returns></returns>
-        [PerformanceLog]
         public ActionResult OffDatabase()
         {
             string savePath = Server.MapPath("~");//  获取当前项目保存地址
@@ -657,14 +616,12 @@ namespace MELVABEX.Controllers
             return View(logic);
         }
 
-        [PerformanceLog]
         public ActionResult EditDatabase()
         {
             DatabaseBackup logic = new DatabaseBackup();
             return View(logic);
         }
 
-        [PerformanceLog]
         public ActionResult DownLoadDatabase()
         {
             DateTime startTime = MELVABEXDataBaseBackup.startAutoBackup();
@@ -709,7 +666,6 @@ namespace MELVABEX.Controllers
 
 
 
-        [PerformanceLog]
         public ActionResult BackupDatabase()
         {
             var logic = new DatabaseBackup();
@@ -728,7 +684,6 @@ namespace MELVABEX.Controllers
 
         }
 
-        [PerformanceLog]
         public ActionResult StartDatabase()
         {
             var logic = new DatabaseBackup();
@@ -756,7 +711,6 @@ namespace MELVABEX.Controllers
         }
 
 
-        [PerformanceLog]
         public ActionResult SaveDataBacic(DatabaseBackup entity)
         {
 
@@ -776,7 +730,6 @@ namespace MELVABEX.Controllers
 
         }
 
-        [PerformanceLog]
         public ActionResult DataLog()
         {
             return View();
@@ -798,7 +751,6 @@ namespace MELVABEX.Controllers
         /// <param name="entity"></param>
         /// <param name="BasicFilter"></param>
         /// <returns></returns>
-        [PerformanceLog]
         public ActionResult SerachUser(User entity, PagerFilter BasicFilter)
         {
             int totalRreordCount;
@@ -845,14 +797,12 @@ namespace MELVABEX.Controllers
             }
         }
 
-        [PerformanceLog]
         public ActionResult ViewPermission()
         {
             return View();
         }
 
 
-        [PerformanceLog]
         public ActionResult changePassword(long id)
         {
             User u = new User();
@@ -860,7 +810,6 @@ namespace MELVABEX.Controllers
             return View(u);
         }
 
-        [PerformanceLog]
         public ActionResult changeinformation(long id)
         {
             User u = new User();
@@ -868,7 +817,6 @@ namespace MELVABEX.Controllers
             return View(u);
         }
 
-        [PerformanceLog]
         //重置密码
         public ActionResult ResetPasswword(long id)
         {
@@ -894,7 +842,6 @@ namespace MELVABEX.Controllers
 
 
         //修改密码
-        [PerformanceLog]
         public ActionResult NewPasswword(User user, string newPassword)
         {
             if (!string.IsNullOrEmpty(newPassword))
@@ -909,7 +856,6 @@ namespace MELVABEX.Controllers
 
 
         //修改账号信息
-        [PerformanceLog]
         public ActionResult changeinformationUpdate(User user)
         {
             user.Save();
@@ -917,7 +863,6 @@ namespace MELVABEX.Controllers
         }
 
         //授权角色
-        [PerformanceLog]
         public ActionResult GiveRole()
         {
             IList<object> Users = User.query(new Hql());
@@ -927,7 +872,6 @@ namespace MELVABEX.Controllers
 
 
 
-        [PerformanceLog]
         public ActionResult OrganizePrepart()
         {
             IList<Area> rootArea = new Area { }.find(new Hql("where parentId = 0"));
@@ -942,18 +886,15 @@ namespace MELVABEX.Controllers
         }
 
 
-        [PerformanceLog]
         public ActionResult DepartmentUser()
         {
             return View();
         }
 
-        [PerformanceLog]
         public ActionResult BasicDataPrepart()
         {
             return this.JsonResponse(DictionaryData.query(new Hql()));
         }
-        [PerformanceLog]
         /// <summary>
         /// 数据源列处理
         /// </summary>
@@ -991,7 +932,6 @@ namespace MELVABEX.Controllers
             }
             return addcolumns;
         }
-        [PerformanceLog]
         /// <summary>
         /// 数据源列处理（保存用）
         /// </summary>
@@ -1019,28 +959,24 @@ namespace MELVABEX.Controllers
                 return addcolumns;
         }
 
-        [PerformanceLog]
         public ActionResult SaveGroup(Group group)
         {
             group.Save();
             return JsonResponse(group);
         }
 
-        [PerformanceLog]
         public ActionResult UpdateGroup(Group group)
         {
             group.Update();
             return JsonResponse(group);
         }
 
-        [PerformanceLog]
         public ActionResult DeleteGroup(Group group)
         {
             group.Del();
             return JsonResponse(group);
         }
 
-        [PerformanceLog]
         public ActionResult ChangeGroup(User user)
         {
             Group group = user.Group;
@@ -1078,14 +1014,12 @@ namespace MELVABEX.Controllers
             return JsonResponse(group);
         }
 
-        [PerformanceLog]
         public ActionResult GetGroup(Group group)
         {
             IList<object> _g = group.find();
             return JsonResponse(_g);
         }
 
-        [PerformanceLog]
         public ActionResult GetUserGroup(Group group)
         {
             Models.Entity.SelectQuery squery = new Models.Entity.SelectQuery("UserAndGroup");
@@ -1139,7 +1073,6 @@ namespace MELVABEX.Controllers
 
         #region 账户权限
 
-        [PerformanceLog]
         public ActionResult AddGroupUser(long[] userIds, long groupId)
         {
             if (userIds != null && userIds.Length > 0)
@@ -1156,7 +1089,6 @@ namespace MELVABEX.Controllers
 
         }
 
-        [PerformanceLog]
         public ActionResult GroupExis(long userId, string userName)
         {
             string sql = @"select u.*  from (select [USER].*,USERANDGROUP.userId,USERANDGROUP.groupId  from [USER] ,USERANDGROUP 
@@ -1177,7 +1109,6 @@ namespace MELVABEX.Controllers
             return this.JsonResponse(obj);
         }
 
-        [PerformanceLog]
         public ActionResult SearchExtraRoleUser()
         {
             try
@@ -1196,7 +1127,6 @@ namespace MELVABEX.Controllers
             }
         }
 
-        [PerformanceLog]
         public ActionResult SearchExtraRoleUserByName(string userName)
         {
             if (!string.IsNullOrEmpty(userName))
@@ -1235,7 +1165,6 @@ namespace MELVABEX.Controllers
             }
         }
 
-        [PerformanceLog]
         public ActionResult Connect()
         {
             SystemParamEntItem _Entity = new SystemParamEntItem();
@@ -1262,7 +1191,6 @@ namespace MELVABEX.Controllers
             return JsonResponse(_Msg);
         }
 
-        [PerformanceLog]
         public ActionResult GoConnect(SystemParamEntItem _Entity)
         {
             if (_Entity.SqlServer == "" || _Entity.SqlAccount == "" || _Entity.SqlPassword == "")
@@ -1284,11 +1212,9 @@ namespace MELVABEX.Controllers
             return _Result;
         }
 
-        [PerformanceLog]
         public ActionResult ClientArea(){
             return View();
         }
-        [PerformanceLog]
         public ActionResult GetAddressIP()
         {
             string AddressIP = "";
@@ -1306,7 +1232,6 @@ namespace MELVABEX.Controllers
             
             return this.JsonResponse(AddressIP);
         }
-        [PerformanceLog]
         public ActionResult GetClientCUP(){
             //CPU使用率
             string strCPUUtilization = "";

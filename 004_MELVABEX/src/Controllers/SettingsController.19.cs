@@ -1,12 +1,6 @@
-using MELVABEX.Extention;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.IEntity;
-using MELVABEX.Models.IService;
-using MELVABEX.Models.Query;
-using MELVABEX.Service;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Excel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -4,13 +4,8 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Request;
-using MELVABEX.Models.Request.Insert;
-using MELVABEX.Models.Request.Settings;
 using MELVABEX.Utils;
-using MELVABEX.ViewModel;
 using System.Text;
-using ActiveUp.Net.Mail;
 using Brivenex.QDF.IDAL;
 using Brivenex.QDF.LinqToHqlProvider;
 

@@ -1,21 +1,12 @@
 using System.Collections.Generic;
-using MELVABEX.App_Start;
-using MELVABEX.Code;
-using MELVABEX.Models.DataManager;
 using MELVABEX.Utility;
 using MELVABEX.Models;
 using System;
 using System.Web.Mvc;
-using QDF.IDAL;
 
-using QDF.Core;
-using QDF.Core.Mvc;
 using System.Linq;
 using System.Data;
-using QDF.Core.Utility;
-using MELVABEX.Code.Manager;
 using Newtonsoft.Json;
-using MELVABEX.Models.PageModel;
 using MELVABEX.Models.Entity;
 using System.Security.Cryptography;
 
@@ -27,7 +18,7 @@ namespace MELVABEX.Controllers
     /// Builds the letter-grouped area tree shown by the "_GridList" partial and returns it with
     /// Status 1 in an anonymous object.
     /// </summary>
-    public class SettingsController : BaseController
+    public partial class SettingsController : BaseController
     {
 
         //--地区变更排序---

@@ -1,14 +1,5 @@
-using MELVABEX.Auth;
-using MELVABEX.Common;
-using MELVABEX.Configuration;
-using MELVABEX.Core;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Enum;
-using MELVABEX.Models.ViewModel;
-using MELVABEX.Service;
 using MELVABEX.Utility;
-using MELVABEX.Utility.DataTableDynamic;
-using MELVABEX.Utility.DataTableDynamic.TypePlugin;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using NHibernate.SqlCommand;

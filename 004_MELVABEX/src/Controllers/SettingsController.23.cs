@@ -7,17 +7,14 @@ using Brivenex.QDF.IDAL;
 using Brivenex.QDF.LinqToHqlProvider;
 using Brivenex.QDF.Core;
 using MELVABEX.Models.Entity;
-using MELVABEX.NhibernateExt.Repository;
-using Brivenex.QDF.NHibernateExt;
 using NHibernate.Criterion;
-using MELVABEX.Common;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using MELVABEX.Utils;
 
 namespace MELVABEX.Controllers
 {
-    public class SettingsController : BaseController
+    public partial class SettingsController : BaseController
     {
         #region 产品作废定时器接口
         /// <summary>

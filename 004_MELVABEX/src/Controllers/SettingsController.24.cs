@@ -1,7 +1,5 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.FormModel;
-using MELVABEX.NhibernateExt.QuickQuery;
 using MELVABEX.Utils;
 using NHibernate.Criterion;
 using Newtonsoft.Json.Linq;
@@ -54,7 +52,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        [AjaxOnly]
         public ActionResult QueryAuth(string args)
         {
             var ret = GetActionResult();
@@ -96,7 +93,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <remarks>value1=ID，value2=ActionName</remarks>
         /// <returns></returns>
-        [AjaxOnly]
         public ActionResult QueryAction()
         {
             return SimpleQuery<Base_Action, int>(repository)
@@ -108,7 +104,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        [AjaxOnly]
         public ActionResult QueryUserAuth(string args)
         {
             var ret = GetActionResult();
@@ -142,7 +137,6 @@ namespace MELVABEX.Controllers
         /// 查询员工信息
         /// </summary>
         /// <returns></returns>
-        [AjaxOnly]
         public ActionResult QueryUserList()
         {
             List<long> uIds = new List<long>();

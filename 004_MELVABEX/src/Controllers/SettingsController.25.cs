@@ -4,13 +4,9 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Utils;
-using MELVABEX.Services.Interfaces;
 using MELVABEX.Models.Entity;
 
 using MELVABEX.Models;
-using MELVABEX.Services.Impl;
-using MELVABEX.Utils.Interception.Aop;
-using MELVABEX.Services.Impl.Aop;
 
 using System.Net.Http;
 using Newtonsoft.Json.Linq;

@@ -6,14 +6,9 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Models.ViewModel;
 using MELVABEX.Models;
 using Newtonsoft.Json.Linq;
 using Spring.Data.NHibernate;
-using MELVABEX.StatisticalGroup.Service;
-using MELVABEX.AuthDataFilter.Service;
-using MELVABEX.AuthDataFilter.Api;
-using MELVABEX.Org.API;
 
 namespace MELVABEX.Controllers
 {

@@ -15,12 +15,7 @@ using Spring.Context.Support;
 
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.View;
-using MELVABEX.Service.IService;
-using MELVABEX.Service.Service;
 using MELVABEX.Utils;
-using MELVABEX.Models.Enum;
-using MELVABEX.Sys;
 
 using Brivenex.QDF.IDAL;
 using NHibernate;

@@ -4,12 +4,10 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 
-using MELVABEX.Controllers.Filter;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using MELVABEX.Utility;
-using MELVABEX.FilterExtentions;
 
 using System.Data;
 using Newtonsoft.Json.Linq;

@@ -15,13 +15,13 @@ namespace MELVABEX.Controllers
 {
 	public partial class SettingsController : BaseController
 	{
-		[HttpGet, SysLogFilter("查看全部城市列表", LogType.InfoMsg)]
+		[HttpGet, SysLogFilter("查看全部城市列表", 1)]
 		public ActionResult GetAreaLocationsAll(ICBCRMQueryFactory factory, long id, string type)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.Append("WITH cte_select AS (SELECT ArEaID, AreaName, isocode, AreaNumber, upid, isenabled, ");
 			stringBuilder.Append("sortnumber FROM area as a where inrecyclebin =0 and isavailable=1 ORDER BY a.sortnumber,a.id");
-			DataSet dataSet = factory.ExecuteSql(new string[]
+			DataSet dataSet = factory.NRepository.Find(new string[]
 			{
 				stringBuilder.ToString()
 			});
@@ -42,7 +42,7 @@ namespace MELVABEX.Controllers
 			// matches exactly one character, so ancestor paths such as "0,1,7" qualify; fatherid=0
 			// also brings in the top-level areas.
 			stringBuilder2.Append(" (SELECT Count(1) FROM account where inrecyclebin =0 and IsAvailable=1 and a.cnoCode = '1'+a.AreaNumber) as accountCount from area as a where (ancestorpath like '_,1,%' or fatherid=0) and inrecyclebin =0 and isavailable=1 ORDER BY a.sortnumber,a.id");
-			DataSet dataSet2 = factory.ExecuteSql(new string[]
+			DataSet dataSet2 = factory.NRepository.Find(new string[]
 			{
 				stringBuilder2.ToString()
 			});
@@ -64,17 +64,17 @@ namespace MELVABEX.Controllers
 				Alist = alist,
 				Areastats = list2
 			};
-			return base.ToJson(true, "", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), data, null);
+			return base.ToJson(true, "", "", data, null);
 		}
 
-		[HttpPost, SysLogFilter("保存单位信息", LogType.InfoMsg)]
+		[HttpPost, SysLogFilter("保存单位信息", 0)]
 		public ActionResult UpdateCompanyInfo(MemberShip memberShip, CompanyInfo company, long id)
 		{
 			// The company save uses the same right, 9110003, as the customer-module save. The
 			// global settings save checks 9120003 instead.
 			if (!this.checkSettingAuth(memberShip, 9110003L))
 			{
-				return base.ToJson(false, "没有操作权限 ", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+				return base.ToJson(false, "没有操作权限 ", "", null, null);
 			}
 			// An id of 0 means the record is new and is inserted. Any other id updates the
 			// existing row.
@@ -89,10 +89,10 @@ namespace MELVABEX.Controllers
 			// Clears the shared static rootGroup after any company save. Later requests then
 			// cannot reuse a group value cached before this change.
 			BaseController.rootGroup = null;
-			return base.ToJson(true, "保存成功！", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+			return base.ToJson(true, "保存成功！", "", null, null);
 		}
 
-		[HttpGet, SysLogFilter("查看系统全局设置", LogType.InfoMsg)]
+		[HttpGet, SysLogFilter("查看系统全局设置", 1)]
 		public ActionResult SiteGolbal(ICBCRMQueryFactory factory)
 		{
 			// Global rows are sent together with the number of users who are neither in the
@@ -106,9 +106,9 @@ namespace MELVABEX.Controllers
 			};
 			// The callback returns early on a failed result. The default user action fields are
 			// attached only when the reply succeeds.
-			return base.ToJson(true, "", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), data, delegate(SysActionResult d)
+			return base.ToJson(true, "", "", data, delegate(SysActionResult d)
 			{
-				if (!d.IsSuccess)
+				if (!d.Result)
 				{
 					return;
 				}
@@ -294,12 +294,12 @@ namespace MELVABEX.Controllers
 			});
 		}
 
-		[HttpPost, SysLogFilter("保存系统全局设置", LogType.InfoMsg)]
+		[HttpPost, SysLogFilter("保存系统全局设置", 0)]
 		public ActionResult SiteGolbal(MemberShip memberShip, ICBCRMQueryFactory factory, List<Golbal> globals)
 		{
 			if (!this.checkSettingAuth(memberShip, 9120003L))
 			{
-				return base.ToJson(false, "没有操作权限", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+				return base.ToJson(false, "没有操作权限", "", null, null);
 			}
 			// An empty list is refused with a message saying the mailbox must be configured first.
 			// SetGlobals is called through the first item but receives the whole list, so every
@@ -307,12 +307,12 @@ namespace MELVABEX.Controllers
 			if (globals.Count > 0)
 			{
 				globals[0].SetGlobals(globals);
-				return base.ToJson(true, "保存成功", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+				return base.ToJson(true, "保存成功", "", null, null);
 			}
-			return base.ToJson(false, "保存失败，修改系统全局设置前请先配置邮箱!", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+			return base.ToJson(false, "保存失败，修改系统全局设置前请先配置邮箱!", "", null, null);
 		}
 
-		[HttpGet, SysLogFilter("查看客户模块设置", LogType.InfoMsg)]
+		[HttpGet, SysLogFilter("查看客户模块设置", 1)]
 		public ActionResult CustomerSettings(ICBCRMQueryFactory factory)
 		{
 			// FirstOrDefault yields null when no customer settings exist, and the reply is still
@@ -320,9 +320,9 @@ namespace MELVABEX.Controllers
 			SettingCustomer item = factory.Create<SettingCustomer>().FirstOrDefault<SettingCustomer>();
 			// The extra user action fields are added only to a successful reply, in the same way
 			// as the global settings view.
-			return base.ToJson(true, "", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), item, delegate(SysActionResult d)
+			return base.ToJson(true, "", "", item, delegate(SysActionResult d)
 			{
-				if (!d.IsSuccess)
+				if (!d.Result)
 				{
 					return;
 				}
@@ -333,29 +333,29 @@ namespace MELVABEX.Controllers
 			});
 		}
 
-		[HttpPost, SysLogFilter("编辑客户模块设置", LogType.InfoMsg)]
+		[HttpPost, SysLogFilter("编辑客户模块设置", 0)]
 		public ActionResult UpdateCustomerSettings(MemberShip memberShip, SettingCustomer customer, long id)
 		{
 			// Once this right check passes, Save runs without looking at id. Insert versus update
 			// is left to SettingCustomer.Save.
 			if (!this.checkSettingAuth(memberShip, 9110003L))
 			{
-				return base.ToJson(false, "没有操作权限 ", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+				return base.ToJson(false, "没有操作权限 ", "", null, null);
 			}
 			customer.Save();
-			return base.ToJson(true, "保存成功！", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+			return base.ToJson(true, "保存成功！", "", null, null);
 		}
 
-		[HttpGet, SysLogFilter("查看办公模块设置", LogType.InfoMsg)]
+		[HttpGet, SysLogFilter("查看办公模块设置", 1)]
 		public ActionResult OfficeSettings()
 		{
-			return base.ToJson(true, "", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+			return base.ToJson(true, "", "", null, null);
 		}
 
-		[HttpGet, SysLogFilter("查看客户记事模块设置", LogType.InfoMsg)]
+		[HttpGet, SysLogFilter("查看客户记事模块设置", 1)]
 		public ActionResult RecordSettings()
 		{
-			return base.ToJson(true, "", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+			return base.ToJson(true, "", "", null, null);
 		}
 
 		[HttpGet]
@@ -364,52 +364,52 @@ namespace MELVABEX.Controllers
 			// Returns every config entry filed under cname. GetSettingConfigNmae narrows this to
 			// one entry by name.
 			List<SettingConfigs> item = config.Get(cname);
-			return base.ToJson(true, "", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), item, null);
+			return base.ToJson(true, "", "", item, null);
 		}
 
 		[HttpGet]
 		public ActionResult GetSettingConfigNmae(SettingConfigs config, string cname, string name)
 		{
 			SettingConfigs item = config.GetConfig(cname, name);
-			return base.ToJson(true, "", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), item, null);
+			return base.ToJson(true, "", "", item, null);
 		}
 
-		[HttpPost, SysLogFilter("编辑设置信息", LogType.InfoMsg)]
+		[HttpPost, SysLogFilter("编辑设置信息", 0)]
 		public ActionResult UpdateSettingConfigs(MemberShip memberShip, SettingConfigs config, List<SettingConfigs> configs)
 		{
 			// Both config-entry writers require right 9010000. The GET readers for config entries
 			// perform no permission check.
 			if (!this.checkSettingAuth(memberShip, 9010000L))
 			{
-				return base.ToJson(false, "没有操作权限 ", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+				return base.ToJson(false, "没有操作权限 ", "", null, null);
 			}
 			config.Set(configs);
-			return base.ToJson(true, "编辑设置信息成功 ", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+			return base.ToJson(true, "编辑设置信息成功 ", "", null, null);
 		}
 
 		[HttpGet]
 		public ActionResult GetSettingConfigsOne(SettingConfigs config)
 		{
-			// The lookup keys come from the bound object's own Controller and Id. The reply wraps
+			// The lookup keys come from the bound object's own Cname and Name. The reply wraps
 			// the result as { item } rather than sending it bare.
-			SettingConfigs item = config.GetConfig(config.Controller, config.Id);
-			return base.ToJson(true, "", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), new
+			SettingConfigs item = config.GetConfig(config.Cname, config.Name);
+			return base.ToJson(true, "", "", new
 			{
 				item
 			}, null);
 		}
 
-		[HttpPost, SysLogFilter("编辑设置信息", LogType.InfoMsg)]
+		[HttpPost, SysLogFilter("编辑设置信息", 0)]
 		public ActionResult UpdateSettingConfigsOne(MemberShip memberShip, SettingConfigs config)
 		{
 			if (!this.checkSettingAuth(memberShip, 9010000L))
 			{
-				return base.ToJson(false, "没有操作权限 ", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+				return base.ToJson(false, "没有操作权限 ", "", null, null);
 			}
-			// Controller, Id and Vals are all taken from the single posted object. Only that one
+			// Cname, Name and Value are all taken from the single posted object. Only that one
 			// entry is changed, whereas UpdateSettingConfigs passes a whole list to Set.
-			config.UpdateConfig(config.Controller, config.Id, config.Vals);
-			return base.ToJson(true, "编辑设置信息成功 ", UIProcessor.ProcessorCName(this.ControllerName, this.ActionName), null, null);
+			config.SetConfig(config.Cname, config.Name, config.Value);
+			return base.ToJson(true, "编辑设置信息成功 ", "", null, null);
 		}
 
 		/// <summary>
@@ -420,7 +420,24 @@ namespace MELVABEX.Controllers
 		/// </summary>
 		private bool checkSettingAuth(MemberShip memberShip, long resourceId)
 		{
-			return memberShip != null && !string.IsNullOrEmpty(memberShip.LoginName) && memberShip.HasAuthorize(resourceId, 0L, AuthCheckBehavior.Return);
+			return memberShip != null && !string.IsNullOrEmpty(memberShip.Current.UserName) && memberShip.HasAuthorize(resourceId, 0L, AuthCheckBehavior.Return);
+		}
+
+		/// <summary>
+		/// Adds to a reply, when its data is written, a field named by the right's id telling
+		/// whether the signed-in member holds that right.
+		/// </summary>
+		private void AddUserActionFieldByDefault(SysActionResult d, uint resourceId)
+		{
+			MemberShip memberShip = MELVABEXSessionManager.Identity(null);
+			bool allowed = memberShip != null && memberShip.Current != null && memberShip.HasAuthorize(resourceId, 0L, AuthCheckBehavior.Return);
+			d.OnParseEntity += delegate(object sender, ParseEntityEventArgs e)
+			{
+				if (e.Entity == d.Data && e.JObject != null)
+				{
+					e.JObject[resourceId.ToString()] = allowed;
+				}
+			};
 		}
 	}
 }

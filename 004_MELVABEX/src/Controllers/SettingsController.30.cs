@@ -10,12 +10,8 @@ using NHibernate.Type;
 using System.Text.RegularExpressions;
 using System.Data.SqlClient;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.DAO;
 using FluentValidation.Results;
-using SendLetter.Proxy;
 using MELVABEX.Utility;
-using MELVABEX.Utility.AD;
-using MELVABEX.Utility.Validation;
 using Newtonsoft.Json.Linq;
 namespace MELVABEX.Controllers
 {
@@ -27,6 +23,7 @@ namespace MELVABEX.Controllers
 
 	private sealed partial class UserNameFilter
 	{
+		public string empName;
 		/// <summary>
 		/// Matches a user when the search text appears in either the login or the full name; the
 		/// match is case-sensitive and throws if empName, UserName or FullName is null.
@@ -93,7 +90,8 @@ namespace MELVABEX.Controllers
 				// Zero or negative means no post, so the id is not added.
 				if (m.PositionId > 0)
 				{
-					pids.Add(m.PositionId);
+					pids.Add(m.PositionId.Value);
+
 				}
 				// Only a positive archive id is added; a null archive id compares false and is
 				// skipped.

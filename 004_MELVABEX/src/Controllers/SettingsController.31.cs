@@ -1,4 +1,3 @@
-using MELVABEX.Controllers.Helper;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
 using MELVABEX.Utils;

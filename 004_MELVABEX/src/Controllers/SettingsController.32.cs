@@ -2,17 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using Brivenex.QDF.Core.Data;
 using Brivenex.QDF.IDAL;
 using MELVABEX.Models.Entity;
 using Newtonsoft.Json;
-using MELVABEX.Controllers.CBExceptions;
-using MELVABEX.Code.CoreAddIn;
-using MELVABEX.Code.Permission;
-using MELVABEX.Utils.ExpressionExt;
 using MELVABEX.Utils;
 using NHibernate;
-using MELVABEX.Models.Enum;
 using NHibernate.Criterion;
 using MELVABEX.Utility;
 

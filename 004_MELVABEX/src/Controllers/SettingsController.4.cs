@@ -125,7 +125,7 @@ namespace MELVABEX.Controllers
             {
                 // Dictionary.Add throws on a repeated key, so each area id may appear only once in
                 // the totals, and a non-numeric id or number makes long.Parse or int.Parse throw.
-                areaCTotals.Add(long.Parse(a.id), int.Parse(a.number));
+                areaCTotals.Add(long.Parse(((dynamic)a).id), int.Parse(((dynamic)a).number));
             });
 
             //开放城市树

@@ -94,7 +94,7 @@ namespace MELVABEX.Controllers
 		public ActionResult AreaModel(ICBCRMQueryFactory factory, long id)
 		{
 			Area model = factory.Create<Area>(false).FirstOrDefault((Area row) => row.Id == id);
-			return ToJson(true, "", "操作成功！", model, hdl);
+			return ToJson(true, "", "操作成功！", model, ParseAddByAction);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -103,7 +103,7 @@ namespace MELVABEX.Controllers
 		public ActionResult AreaModelByName(ICBCRMQueryFactory factory, string name)
 		{
 			Area model = factory.Create<Area>(false).FirstOrDefault((Area row) => row.Data == name);
-			return ToJson(true, "", "操作成功！", model, hdm);
+			return ToJson(true, "", "操作成功！", model, ParseAddByAction);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -112,7 +112,7 @@ namespace MELVABEX.Controllers
 		public ActionResult AreaModelById(ICBCRMQueryFactory factory, long id)
 		{
 			Area model = factory.Create<Area>(false).FirstOrDefault((Area row) => row.Id == id);
-			return ToJson(true, "", "操作成功！", model, hdn);
+			return ToJson(true, "", "操作成功！", model, ParseAddByAction);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -122,11 +122,11 @@ namespace MELVABEX.Controllers
 		{
 			// FirstLetter and SampleData are both derived from Data before saving. Data must be
 			// non-null here.
-			area.FirstLetter = area.Data.GetFirstPinYin();
+			area.FirstLetter = GetFirstChineseSpell.Get(area.Data);
 			area.SampleData = area.Data.ToTraditional();
-			factory.Repository.Add(area, null, "");
-			factory.Repository.Commit();
-			// Area.Id is read after Commit, so the returned id is whatever the repository has set
+			factory.Repository.Save(area, null, "");
+			factory.Repository.SubmitChange();
+			// Area.Id is read after SubmitChange, so the returned id is whatever the repository has set
 			// on the entity by then.
 			return ToJson(true, area.Id.ToString(), "操作成功！");
 		}
@@ -137,7 +137,7 @@ namespace MELVABEX.Controllers
 		public ActionResult AreaUpdate(ICBCRMQueryFactory factory, Area area, long id)
 		{
 			factory.Repository.Update(area, "", null);
-			factory.Repository.Commit();
+			factory.Repository.SubmitChange();
 			return ToJson(true, area.Id.ToString(), "操作成功！");
 		}
 
@@ -147,13 +147,7 @@ namespace MELVABEX.Controllers
 		public ActionResult MemberGradeList(ICBCRMQueryFactory factory)
 		{
 			List<MemberGrade> list = getMemberGradeList(factory);
-			// hbf is filled on the first call and reused by every later call through this
-			// instance.
-			if (hbf == null)
-			{
-				hbf = hdo;
-			}
-			return ToJson(true, "", "操作成功！", new bcf<List<MemberGrade>>(list), hbf);
+			return ToJson(true, "", "操作成功！", list, ParseAddByAction);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -163,6 +157,19 @@ namespace MELVABEX.Controllers
 		{
 			CreateBasic(model, null);
 			return ToJson(true, "语音上传", "操作成功！");
+		}
+
+		/// <summary>
+		/// Saves a new record with its creator and creation time set from the signed-in member.
+		/// </summary>
+		private void CreateBasic<T>(T model, object id) where T : Basic<long>
+		{
+			ICBCRMQueryFactory factory = MELVABEXAppContext.GetQueryFactory();
+			MemberShip memberShip = MELVABEXSessionManager.Identity(null);
+			model.AddBy = memberShip == null ? null : memberShip.Current;
+			model.AddTime = DateTime.Now;
+			factory.Repository.Save(model, id, "");
+			factory.Repository.SubmitChange();
 		}
 	}
 }

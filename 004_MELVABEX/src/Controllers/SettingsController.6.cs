@@ -6,7 +6,6 @@ using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Brivenex.QDF.LinqToHqlProvider;
-using MELVABEX.NhibernateExt;
 using System.Linq.Expressions;
 
 namespace MELVABEX.Controllers
@@ -24,7 +23,7 @@ namespace MELVABEX.Controllers
         public ActionResult MemberGradeDel(MemberGrade model, long id)
         {
             Delete(model);
-            return ToJson(true, CommonMethod.SUCCESS_DEL, CommonMethod.SUCCESS_ID);
+            return ToJson(true, "删除成功", "");
         }
 
         /// <summary>
@@ -38,7 +37,7 @@ namespace MELVABEX.Controllers
         public ActionResult MemberGradeUpdate(MemberGrade model, long id)
         {
             Update(model);
-            return ToJson(true, CommonMethod.SUCCESS_DEL, CommonMethod.SUCCESS_ID);
+            return ToJson(true, "删除成功", "");
         }
 
         /// <summary>
@@ -63,7 +62,7 @@ namespace MELVABEX.Controllers
         {
             TrimStrings(dictionary, dictionary);
             Create(dictionary);
-            return ToJson(true, "dcB6l1JzyekjLml1s2Svbw==", CommonMethod.SUCCESS_ID);
+            return ToJson(true, "dcB6l1JzyekjLml1s2Svbw==", "");
         }
 
         /// <summary>
@@ -78,7 +77,7 @@ namespace MELVABEX.Controllers
         {
             TrimStrings(dictionary, dictionary);
             Update(dictionary);
-            return ToJson(true, "dcB6l1JzyekjLml1s2Svbw==", CommonMethod.SUCCESS_ID);
+            return ToJson(true, "dcB6l1JzyekjLml1s2Svbw==", "");
         }
 
         /// <summary>
@@ -92,7 +91,7 @@ namespace MELVABEX.Controllers
         public ActionResult DictionaryDel(DictionaryData dictionary, long id)
         {
             Delete(dictionary);
-            return ToJson(true, CommonMethod.SUCCESS_DEL, CommonMethod.SUCCESS_ID);
+            return ToJson(true, "删除成功", "");
         }
 
         #region 接口设置
@@ -108,7 +107,7 @@ namespace MELVABEX.Controllers
         {
             //取出维护好的直邮短信通道
             var list=factory.Query<MessageInterface>().OrderBy(m => m.Channel).ToList();
-            return ToJson(true, "", CommonMethod.SUCCESS_ID, list);
+            return ToJson(true, "", "", list);
         }
 
         /// <summary>
@@ -164,13 +163,13 @@ namespace MELVABEX.Controllers
         {
             if (!checkSettingAuth(memberShip, 9070103))
             {
-                return ToJson<object>(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
+                return ToJson(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
             }
-            if (!string.IsNullOrEmpty(model.UserName)) model.UserName = model.UserName.Trim();
+            if (!string.IsNullOrEmpty(model.Account)) model.Account = model.Account.Trim();
             if (!string.IsNullOrEmpty(model.Password)) model.Password = model.Password.Trim();
             Update(model);
             TrimStrings(model, model);
-            return ToJson(true, CommonMethod.SUCCESS_SAVE_MODIFY);
+            return ToJson(true, "保存成功");
         }
 
         /// <summary>
@@ -184,20 +183,20 @@ namespace MELVABEX.Controllers
         [HttpPost,SysLogFilter("测试短信发送")]
         public ActionResult InterfaceSend(ICBCRMQueryFactory factory, MemberShip memberShip, string mobile, string message)
         {
-            if (!memberShip.HasAuthorize(CommonMethod.AUTH_SETTING_SMSSEND, 0))
+            if (!memberShip.HasAuthorize(9070103, 0))
             {
-                return ToJson<object>(false, "您没有权限");
+                return ToJson(false, "您没有权限");
             }
             if (string.IsNullOrEmpty(message))
             {
-                return ToJson<object>(false, "HD6hjO25H0orB2icB+sCPw==");
+                return ToJson(false, "HD6hjO25H0orB2icB+sCPw==");
             }
 
             //发送成功与否
             bool rlt = false;
             SmsTool sms=new SmsTool(factory);
-            rlt = sms.send(mobile, message);
-            return ToJson(rlt, sms.lastError);
+            rlt = sms.Send(mobile, message);
+            return ToJson(rlt, sms.Message);
         }
 
 
@@ -216,7 +215,7 @@ namespace MELVABEX.Controllers
         public ActionResult Email(ICBCRMQueryFactory factory)
         {
             var list = factory.Create<EmailInterface>().ToList();
-            return ToJson(true, "", CommonMethod.SUCCESS_ID, list);
+            return ToJson(true, "", "", list);
         }
 
         /// <summary>
@@ -233,20 +232,20 @@ namespace MELVABEX.Controllers
             if (id==0)
             {
                 //添加
-                if (!member.HasAuthorize(CommonMethod.AUTH_SETTING_EMAILINTERFACE_EDIT, 0))
+                if (!member.HasAuthorize(9070203, 0))
                 {
-                    return ToJson<object>(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
+                    return ToJson(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
                 }
-                model.EmployeeId = member.Id;
+                model.EmployeeId = member.Current.Id;
             }else
             {
                 //编辑时给员工ID赋值
-                model.EmployeeId = member.Id;
+                model.EmployeeId = member.Current.Id;
             }
             TrimStrings(model);
             if (id == 0) Create(model);
             else Update(model);
-            return ToJson(true,CommonMethod.SUCCESS_SAVE_MODIFY, CommonMethod.SUCCESS_ID);
+            return ToJson(true,"保存成功", "");
         }
 
         /// <summary>
@@ -262,10 +261,10 @@ namespace MELVABEX.Controllers
         {
             if (!member.HasAuthorize(9070203, 0))
             {
-                return ToJson<object>(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
+                return ToJson(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
             }
             Delete(model);
-            return ToJson(true, CommonMethod.SUCCESS_DEL, CommonMethod.SUCCESS_ID);
+            return ToJson(true, "删除成功", "");
         }
 
         #endregion
@@ -283,16 +282,16 @@ namespace MELVABEX.Controllers
         {
             if (!checkSettingAuth(memberShip, 9070303))
             {
-                return ToJson<object>(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
+                return ToJson(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
             }
             var pelvora = factory.Create<PELVORAInterface>().FirstOrDefault();
             if (pelvora == null)
             {
                 pelvora = new PELVORAInterface();
-                factory.Dao.Create(pelvora, null, "");
-                factory.Dao.Flush();
+                factory.Repository.Save(pelvora, null, "");
+                factory.Repository.SubmitChange();
             }
-            return ToJson(true, "", CommonMethod.SUCCESS_ID,pelvora);
+            return ToJson(true, "", "",pelvora);
         }
 
         /// <summary>
@@ -307,10 +306,10 @@ namespace MELVABEX.Controllers
         {
             if (!checkSettingAuth(memberShip, 9070303))
             {
-                return ToJson<object>(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
+                return ToJson(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
             }
             Update(model);
-            return ToJson(true, CommonMethod.SUCCESS_SAVE_MODIFY, CommonMethod.SUCCESS_ID);
+            return ToJson(true, "保存成功", "");
         }
         #endregion
 
@@ -328,16 +327,16 @@ namespace MELVABEX.Controllers
         {
             if (!checkSettingAuth(memberShip, 9070303))
             {
-                return ToJson<object>(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
+                return ToJson(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
             }
             var model = factory.Create<CompanySiteInterface>().FirstOrDefault();
             if (model == null)
             {
                 model = new CompanySiteInterface();
-                factory.Dao.Create(model, null, "");
-                factory.Dao.Flush();
+                factory.Repository.Save(model, null, "");
+                factory.Repository.SubmitChange();
             }
-            return ToJson(true, "", CommonMethod.SUCCESS_ID, model);
+            return ToJson(true, "", "", model);
         }
 
         /// <summary>
@@ -352,14 +351,53 @@ namespace MELVABEX.Controllers
         {
             if (!checkSettingAuth(memberShip, 9070303))
             {
-                return ToJson<object>(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
+                return ToJson(false, "mj3QsRWUEjMvZPbUMpV1Iw==");
             }
             Update(model);
-            return ToJson(true, CommonMethod.SUCCESS_SAVE_MODIFY, CommonMethod.SUCCESS_ID);
+            return ToJson(true, "保存成功", "");
 
         }
 
         #endregion 
 
+
+        /// <summary>Saves a new record and commits it.</summary>
+        private void Create(object model)
+        {
+            ICBCRMQueryFactory factory = MELVABEXAppContext.GetQueryFactory();
+            factory.Repository.Save(model, null, "");
+            factory.Repository.SubmitChange();
+        }
+
+        /// <summary>Writes a changed record and commits it.</summary>
+        private void Update(object model)
+        {
+            ICBCRMQueryFactory factory = MELVABEXAppContext.GetQueryFactory();
+            factory.Repository.Update(model, "", null);
+            factory.Repository.SubmitChange();
+        }
+
+        /// <summary>Deletes a record and commits it.</summary>
+        private void Delete(object model)
+        {
+            ICBCRMQueryFactory factory = MELVABEXAppContext.GetQueryFactory();
+            factory.Repository.Delete(model, "", null);
+            factory.Repository.SubmitChange();
+        }
+
+        /// <summary>
+        /// Trims every settable string property of model, writing the trimmed values onto target
+        /// (model itself when no target is given).
+        /// </summary>
+        private void TrimStrings(object model, object target = null)
+        {
+            target = target ?? model;
+            foreach (var prop in model.GetType().GetProperties())
+            {
+                if (prop.PropertyType != typeof(string) || !prop.CanRead || !prop.CanWrite || prop.GetIndexParameters().Length > 0) continue;
+                var val = (string)prop.GetValue(model, null);
+                if (val != null) prop.SetValue(target, val.Trim(), null);
+            }
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace MELVABEX.Controllers {
 			// Without a stored row, a default TelPopupWindow is returned so the client always gets
 			// an object.
 			var telPicUp = factory.Create<TelPopupWindow>().FirstOrDefault() ?? new TelPopupWindow();//初始来电弹屏设置
-			var currId = memberShip.Id;
+			var currId = memberShip.Current.Id;
             var exits = factory.Create<TelNumSet>().FirstOrDefault(n => n.EmployeeId==currId);
             // Stays empty when the current employee has no extension assigned.
             var localNum = "";
@@ -25,7 +25,7 @@ namespace MELVABEX.Controllers {
                 localNum = exits.Ext;
             }
             return ToJson(true, "", "", telPicUp, result => {
-				result.localNum = localNum;
+				result.Data = new { setting = telPicUp, localNum = localNum };
 			});
 		}
 
@@ -35,7 +35,7 @@ namespace MELVABEX.Controllers {
             var setting = factory.Create<TelNumSet>().OrderBy(n => n.Id).ToList();
             var users = factory.Create<User>().ToList();
             return ToJson(true, "", "", setting, result => {
-                result.users = users;
+                result.Data = new { setting = setting, users = users };
             });
 		}
 
@@ -47,7 +47,7 @@ namespace MELVABEX.Controllers {
                 return ToJson(false, "你没有权限进行此操作", "", null, null);
             }
             //更新来电弹屏设置
-            _TelAlertWindowSetting(model);
+            _TelAlertWindowSetting(MELVABEXAppContext.GetQueryFactory(), model);
             return ToJson(true, "保存成功", "", null, null);
 		}
 
@@ -55,7 +55,7 @@ namespace MELVABEX.Controllers {
 		[HttpGet]
 		public ActionResult DatabaseBackup(ICBCRMQueryFactory factory, MemberShip memberShip) {
             // Admins are refused here as well; only a non-admin holding 9090000 gets through.
-            if (isAdmin || !memberShip.HasAuthorize(9090000L, 0, AuthCheckBehavior.Return)) {
+            if (memberShip.IsSuperAdmin || !memberShip.HasAuthorize(9090000L, 0, AuthCheckBehavior.Return)) {
 				return ToJson(false, "你没有权限进行此操作", "", null, null);
 			}
 			return ToJson(true, "", "", null, null);
@@ -64,7 +64,7 @@ namespace MELVABEX.Controllers {
 		[SysLogFilter("删除数据库备份",0)]
 		[HttpPost]
 		public ActionResult DatabaseBackupDelete(MemberShip memberShip,DatabaseBackup model, long id) {
-            if (isAdmin || !memberShip.HasAuthorize(9090000L, 0, AuthCheckBehavior.Return)) {
+            if (memberShip.IsSuperAdmin || !memberShip.HasAuthorize(9090000L, 0, AuthCheckBehavior.Return)) {
 				return ToJson(false, "你没有权限进行此操作", "", null, null);
 			}
             try {
@@ -82,7 +82,7 @@ namespace MELVABEX.Controllers {
                 }
                 // The record is handled before the file is deleted; if the delete throws, the
                 // catch returns the exception message as the failure text.
-                _databaseBackup(model);
+                _databaseBackup(MELVABEXAppContext.GetQueryFactory(), model);
                 if (System.IO.File.Exists(path) && path != "") {
 					System.IO.File.Delete(path);
                 }
@@ -95,18 +95,18 @@ namespace MELVABEX.Controllers {
 		[SysLogFilter("手动数据库备份",0)]
 		[HttpPost]
         public ActionResult DatabaseBackupByUser(ICBCRMQueryFactory factory,MemberShip memberShip, DatabaseBackup model) {
-			var currentUser = (User)memberShip;
+			var currentUser = memberShip.Current;
             // Manual backup needs 9090010, not the 9090000 used for viewing and deleting.
-            if (isAdmin || !memberShip.HasAuthorize(9090010L, 0, AuthCheckBehavior.Return)) {
+            if (memberShip.IsSuperAdmin || !memberShip.HasAuthorize(9090010L, 0, AuthCheckBehavior.Return)) {
 				return ToJson(false, "你没有权限进行此操作", "", null, null);
 			}
 			string fileName = "";
 			// On failure, fileName holds the message that is sent back instead of a file name.
 			if (MELVABEXDataBaseBackup.BackupNow(out fileName)) {//备份数据库
-				model.ActionBy =(long?) currentUser.Id;//备份人
+				model.ActionBy = currentUser.Id;//备份人
 				model.LastTime = DateTime.Now;
 				model.FileName = fileName;
-				_databaseBackup(model);
+				_databaseBackup(factory, model);
                 return ToJson(true, "数据库备份成功", "", new { file = fileName }, null);
 			} else {
 				return ToJson(false, fileName, "", null, null);
@@ -129,7 +129,7 @@ namespace MELVABEX.Controllers {
                 Dictionary<string, string>	config = null;
 			// Same rule as the other backup actions, written the other way round: non-admin with
 			// 9090010.
-			if (!isAdmin && memberShip.HasAuthorize(9090010L, 0, AuthCheckBehavior.Return)) {
+			if (!memberShip.IsSuperAdmin && memberShip.HasAuthorize(9090010L, 0, AuthCheckBehavior.Return)) {
                 config = new Dictionary<string, string>();
                 config.Add("type", type);
 				config.Add("hour", hour.ToString());
@@ -163,9 +163,35 @@ namespace MELVABEX.Controllers {
         [SysLogFilter("设置默认角色", 0)]
         [HttpPost]
         public ActionResult SetCurrRole(long id,MemberShip memberShip) {
-            var result = currDefaultRole(memberShip, id);
+            var result = memberShip.SetCurrRole(id);
             return ToJson(result, result ? "默认角色设置成功" : "默认角色设置失败", "", null, null);
         }
+
+        /// <summary>
+        /// Stores the call pop-up settings: the one stored row is updated, or the first one saved.
+        /// </summary>
+        private void _TelAlertWindowSetting(ICBCRMQueryFactory factory, TelPopupWindow model) {
+            if (model.Id > 0) {
+                factory.Repository.Update(model, "", null);
+            } else {
+                factory.Repository.Save(model, null, "");
+            }
+            factory.Repository.SubmitChange();
+        }
+
+        /// <summary>
+        /// Keeps the backup list in step with the files: a new backup (no id yet) is recorded, a
+        /// listed one (with its id) is removed.
+        /// </summary>
+        private void _databaseBackup(ICBCRMQueryFactory factory, DatabaseBackup model) {
+            if (model.Id > 0) {
+                factory.Repository.Delete(model, "", null);
+            } else {
+                factory.Repository.Save(model, null, "");
+            }
+            factory.Repository.SubmitChange();
+        }
+
 
 	}
 }

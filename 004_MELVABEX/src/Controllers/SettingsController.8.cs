@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
 using System.Web.Mvc;
-using ActiveUp.Net.Mail;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
 using NHibernate.Util;
 using System.Linq.Expressions;
-using MELVABEX.Models.ViewModel;
 using System.IO;
 using MELVABEX.Utility;
 
@@ -45,16 +43,16 @@ namespace MELVABEX.Controllers
             }
             if (success)
             {
-                originalPwd = DecryptUserPassWord(curr.User.UserName, originalPwd); //转成明文输入
-                newPwd = DecryptUserPassWord(curr.User.UserName, newPwd); //转成明文输入
-                if (curr.User.Password != originalPwd)
+                originalPwd = CommonMethod.CombinePassword(curr.Current.UserName, originalPwd); //转成明文输入
+                newPwd = CommonMethod.CombinePassword(curr.Current.UserName, newPwd); //转成明文输入
+                if (curr.Current.Password != originalPwd)
                 {
                     msg = "原密码输入错误";
                     success = false;
                 }
                 else
                 {
-                    var userName = curr.User.UserName;
+                    var userName = curr.Current.UserName;
                     user = factory.Create<User>().Where(p => p.UserName == userName && p.InRecycleBin == false).FirstOrDefault();
                     if (null == user)
                     {
@@ -65,9 +63,9 @@ namespace MELVABEX.Controllers
                         return ToJson(false, "原密码输入错误");
                     }
                     user.Password = newPwd;
-                    factory.Update(user);
-                    factory.CommitChanges();
-                    ClearUserCache(curr.User.Id);
+                    factory.Repository.Update(user, "", null);
+                    factory.Repository.SubmitChange();
+                    MELVABEXSessionManager.RemoveMemberShipCache(curr.Current.Id);
                     success = true;
                     msg = "修改成功";
                 }
@@ -94,7 +92,8 @@ namespace MELVABEX.Controllers
             if (info.id > 0)
             {
                 var sql = string.Format("select count(1) cnt from tb_user where id<>{0}", info.id);
-                dynamic entity = factory.Find<object>(sql).FirstOrDefault();
+                dynamic entity = factory.NRepository.Find(sql).Tables[0].Rows.Cast<System.Data.DataRow>().FirstOrDefault();
+
                 string oldPhone = entity[0];
                 string result = entity[1];
                 if (!string.IsNullOrEmpty(result) && oldPhone != user.Phone)

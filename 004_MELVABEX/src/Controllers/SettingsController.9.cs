@@ -1,9 +1,7 @@
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.ViewModel;
 using MELVABEX.Utils;
 using Brivenex.QDF.LinqToHqlProvider;
-using Spring.Data.Common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -31,7 +29,9 @@ namespace MELVABEX.Controllers
         {
             return x =>
             {
-                if (Company.IsExtTaskAssign)
+                ParseAddByAction(x);
+                if (Golbal.GConfig.IsExtTaskAssign)
+
                 {
                     x.RegCustomAction("CanTaskAssgin", memberShip.HasAuthorize(9060003));
                 }
@@ -50,13 +50,13 @@ namespace MELVABEX.Controllers
                 entity.Group = new Group { Id = 0, Name = "" };
             }
 
-            if (entity.Pid > 0 && string.IsNullOrEmpty(entity.PostName))
+            if (entity.PositionId > 0 && string.IsNullOrEmpty(entity.PositionName))
             {
-                var pid = entity.Pid;
+                var pid = entity.PositionId;
                 post = factory.Query<Post>().FirstOrDefault(x => x.Id == pid);
                 if (post != null)
                 {
-                    entity.PostName = post.Name;
+                    entity.PositionName = post.Name;
                 }
             }
 
@@ -74,22 +74,22 @@ namespace MELVABEX.Controllers
         [IgnoreValidateFilter]
         public ActionResult UsersDelete(User model, MemberShip memberShip, long id)
         {
-            if (model.IsInternalUser && !memberShip.IsSystemAdmin)//内部用户只允许系统管理员删除
+            if (model.IsInnerUser && !memberShip.IsSuperAdmin)//内部用户只允许系统管理员删除
             {
                 return ToJson(false, "操作失败", "");
             }
-            else if (memberShip.Account.IsNull() || !memberShip.HasAuthorize(9060004))
+            else if (memberShip.Current == null || !memberShip.HasAuthorize(9060004))
             {
                 return ToJson(false, "操作失败", "");
             }
-            else if (model.Id == memberShip.Account.Id)
+            else if (model.Id == memberShip.Current.Id)
             {
                 return ToJson(false, "不能删除自己", "");
             }
 
-            model.LoginName = model.LoginName + "_deleted";
+            model.UserName = model.UserName + "_deleted";
             model.InRecycleBin = true;
-            if (!string.IsNullOrEmpty(model.OpenId) && WeixinHelper.IsBound(model.OpenId))
+            if (!string.IsNullOrEmpty(model.OpenId))
             {
                 model.OpenId = null;
                 model.UnionId = null;
@@ -148,7 +148,8 @@ namespace MELVABEX.Controllers
             User user = null;
             EmployeeArchive employee = null;
 
-            var uid = memberShip.Account.Id;
+            var uid = memberShip.Current.Id;
+
             user = factory.Query<User>().FirstOrDefault(x => x.Id == uid);
             if (user == null)
             {

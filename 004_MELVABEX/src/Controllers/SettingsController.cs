@@ -4,12 +4,10 @@ using System.Web.Mvc;
 using System.IO;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Sms;
 using Brivenex.QDF.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Brivenex.QDF.IDAL;
-using MELVABEX.Utils.Extensions;
 using NHibernate.Linq;
 using NHibernate.Criterion;
 
@@ -35,7 +33,7 @@ namespace MELVABEX.Controllers
 		[SysLogFilter("升级超博CRM系统", 0)]
 		public ActionResult ExecUpdateSys(ICBCRMQueryFactory factory, MemberShip memberShip)
 		{
-			if (!memberShip.IsAdmin || SysUpdateHelper.IsDemoUser(memberShip.UserName))
+			if (!memberShip.IsSuperAdmin || memberShip.Current.IsTryAccount)
 			{
 				return ToJson(false, AccessDeniedMessage, ResultTag, null, null);
 			}
@@ -43,7 +41,7 @@ namespace MELVABEX.Controllers
 			// install cleared it.
 			if (pelvoraUpdateState == null)
 			{
-				if (SysUpdateHelper.GetCurrentVersion() == DemoVersion)
+				if (MELVABEXAppContext.Version.ToString() == DemoVersion)
 				{
 					pelvoraUpdateState = getDemoUpdateState();
 				}
@@ -51,7 +49,7 @@ namespace MELVABEX.Controllers
 				{
 					try
 					{
-						pelvoraUpdateState = SysUpdateHelper.GetUpdateState();
+						pelvoraUpdateState = MELVABEXUpdateManager.CheckPelvoraUpdate();
 					}
 					catch (Exception ex)
 					{
@@ -61,19 +59,19 @@ namespace MELVABEX.Controllers
 			}
 			// A failed state stays cached, so repeated install attempts keep failing until a new
 			// check replaces it.
-			if (!pelvoraUpdateState.IsSuccess)
+			if (!pelvoraUpdateState.IsUpdateEbale)
 			{
 				return ToJson(false, string.Concat(UpdateFailedPrefix, pelvoraUpdateState.Message), ResultTag, null, null);
 			}
 			try
 			{
-				string packagePath = SysUpdateHelper.DownloadPackage(pelvoraUpdateState.DownloadUrl, pelvoraUpdateState.Token);
-				string extractPath = SysUpdateHelper.ExtractPackage(packagePath);
-				SysUpdateHelper.ApplyUpdate(extractPath);
+				string packagePath = MELVABEXUpdateManager.DownloadUpdatePack(pelvoraUpdateState.VersionName, pelvoraUpdateState.UpdateArea);
+				string extractPath = MELVABEXUpdateManager.DecompressionPackage(packagePath);
+				MELVABEXUpdateManager.UpdateTheCRMNow(extractPath);
 				// Runs after the new files are applied and before the restart, so it sees the
 				// updated code path.
 				AutoCreateCustomerTmpl(factory);
-				SysUpdateHelper.RestartApplication();
+				MELVABEXUpdateManager.RestartApp();
 				// Cleared only after every step succeeded; on an exception the old state is kept
 				// for a retry.
 				pelvoraUpdateState = null;
@@ -88,12 +86,12 @@ namespace MELVABEX.Controllers
 		[SysLogFilter("检测超博CRM系统是否有升级版本", 0)]
 		public ActionResult CheckSysUpdate(ICBCRMQueryFactory factory, MemberShip memberShip)
 		{
-			if (!memberShip.IsAdmin || SysUpdateHelper.IsDemoUser(memberShip.UserName))
+			if (!memberShip.IsSuperAdmin || memberShip.Current.IsTryAccount)
 			{
 				return ToJson(false, AccessDeniedMessage, ResultTag, null, null);
 			}
 			// The demo edition never contacts the update service and never touches ClientFlage.
-			if (SysUpdateHelper.GetCurrentVersion() == DemoVersion)
+			if (MELVABEXAppContext.Version.ToString() == DemoVersion)
 			{
 				pelvoraUpdateState = getDemoUpdateState();
 			}
@@ -101,17 +99,17 @@ namespace MELVABEX.Controllers
 			{
 				try
 				{
-					pelvoraUpdateState = SysUpdateHelper.GetUpdateState();
+					pelvoraUpdateState = MELVABEXUpdateManager.CheckPelvoraUpdate();
 					ClientFlage clientFlage = factory.Create<ClientFlage>(false, null).FirstOrDefault();
 					// Only the first ClientFlage row is kept in step; with no row the day is not
 					// recorded.
 					if ((object)clientFlage != null && clientFlage.UpdateOfDay != pelvoraUpdateState.UpdateOfDay)
 					{
 						clientFlage.UpdateOfDay = pelvoraUpdateState.UpdateOfDay;
-						factory.Dao.Update(clientFlage, "", null);
-						factory.Dao.Flush();
+						factory.Repository.Update(clientFlage, "", null);
+						factory.Repository.SubmitChange();
 						// The cache is cleared only when the stored day actually changed.
-						SysUpdateHelper.ClearCache();
+						PELVORAAnswerBase.ResetOk();
 					}
 				}
 				catch (Exception ex)
@@ -119,29 +117,29 @@ namespace MELVABEX.Controllers
 					return ToJson(false, string.Concat(CheckFailedPrefix, ex.Message), ResultTag, null, null);
 				}
 			}
-			if (!pelvoraUpdateState.IsSuccess)
+			if (!pelvoraUpdateState.IsUpdateEbale)
 			{
 				return ToJson(false, string.Concat(CheckFailedPrefix, pelvoraUpdateState.Message), ResultTag, null, null);
 			}
-			CheckUpdateableResult result = SysUpdateHelper.CheckUpdateable(pelvoraUpdateState.DownloadUrl, pelvoraUpdateState.Token);
-			if (result == null || !result.Updateable)
+			CheckUpdateableResult result = MELVABEXUpdateManager.CheckUpdateable(pelvoraUpdateState.VersionName, pelvoraUpdateState.UpdateArea);
+			if (result == null || !result.IsUpdateEbale)
 			{
 				return ToJson(false, NoUpdateMessage, ResultTag, null, null);
 			}
-			// Updateable is always true here; the update info travels as a JSON string in the
+			// IsUpdateEbale is always true here; the update info travels as a JSON string in the
 			// message field.
-			return ToJson(result.Updateable, JsonConvert.SerializeObject(result.UpdateInfo), ResultTag, null, null);
+			return ToJson(result.IsUpdateEbale, JsonConvert.SerializeObject(result.UpdatePackageInfo), ResultTag, null, null);
 		}
 		
 		private PelvoraUpdateState getDemoUpdateState()
 		{
 			PelvoraUpdateState state = new PelvoraUpdateState();
-			state.IsSuccess = true;
+			state.IsUpdateEbale = true;
 			state.Message = "";
-			state.Token = Guid.NewGuid().ToString();
-			state.Version = SysUpdateHelper.GetCurrentVersion();
+			state.UpdateArea = Guid.NewGuid().ToString();
+			state.VersionName = MELVABEXAppContext.Version.ToString();
 			state.UpdateOfDay = 0;
-			state.DownloadUrl = DemoDownloadUrl;
+			state.VersionName = DemoDownloadUrl;
 			return state;
 		}
 	}

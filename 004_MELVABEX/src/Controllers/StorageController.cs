@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
@@ -38,7 +39,7 @@ namespace MELVABEX.Controllers
         {
             // Stored spaces are loaded before saving so that spaces missing from the submitted
             // list can be removed afterwards.
-            var dspacelist = app.StorageSpace.GetlistByStorageId(model.Id);
+            var dspacelist = factory.Create<StorageSpace>(false).Where(p => p.StorageId == model.Id).ToList();
             if (model.Id < 1)
             {
                 // A new warehouse records the current member as its creator and starts outside the
@@ -82,7 +83,7 @@ namespace MELVABEX.Controllers
                 {
                     // Any stored space whose id is absent from the submitted list is deleted.
                     if (!spacelist.Exists(n => n.Id == m.Id))
-                        m.Del();
+                        factory.Repository.Delete(m, "", null);
                 });
 
             }

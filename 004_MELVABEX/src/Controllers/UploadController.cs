@@ -9,9 +9,7 @@ using System.Web.Mvc;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
 using System.Linq.Expressions;
-using MELVABEX.Utility.Exporter;
 using MELVABEX.Models.Exceptions;
-using MELVABEX.Utility.OutputFormatter;
 using NHibernate.Criterion;
 using Newtonsoft.Json.Linq;
 
@@ -161,7 +159,7 @@ namespace MELVABEX.Controllers
             string uploadPath = Server.MapPath("/Uploads/");
             string fileType = "file";
             SiteGolbal config = Golbal.GConfig;
-            decimal maxSize = config.FileSize > 0 ? config.FileSize : 20;
+            decimal maxSize = config.FileSize > 0 ? config.FileSize.Value : 20;
             UploadFile upload = new UploadFile(file, uploadPath, fileType, maxSize);
             if (!upload.StatrUpFile())
             {
@@ -256,6 +254,7 @@ namespace MELVABEX.Controllers
                 //Update
                 employee.Picture = "/Uploads/" + model.Path;
                 factory.Repository.Update(employee);
+                factory.Repository.SubmitChange();
                 return Json(new { success = true, code = 0, path = "/Uploads/" + model.Path });
         }
         /// <summary>

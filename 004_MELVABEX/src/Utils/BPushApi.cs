@@ -27,7 +27,7 @@ namespace MELVABEX.Utils
         /// <summary>
         /// 请求api接口URl
         /// </summary>
-        protected const string baseUrl = "http://api.tuisong.baidu.com";
+        protected static readonly string baseUrl = System.Configuration.ConfigurationManager.AppSettings["BPushApiUrl"] ?? "http://api.tuisong.baidu.com";
 
         /// <summary>
         /// 接口版本号
@@ -53,7 +53,7 @@ namespace MELVABEX.Utils
         {
             // addSign must run before the content is built: it adds "sign" to param, and the form
             // body is encoded from that same dictionary.
-            var url = "http://api.tuisong.baidu.com" + getApiUrl(apiUrl);
+            var url = baseUrl + getApiUrl(apiUrl);
             addSign(method, url, param);
             var req = new HttpRequestMessage(method, url);
             // Sample User-Agent: "Mozilla/5.0 (C#;<OS version>; U; CN; rv:4.0) BPushAPI".

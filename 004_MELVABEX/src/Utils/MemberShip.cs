@@ -12,6 +12,22 @@ namespace MELVABEX.Utils
 
         public User Current { get; set; }
 
+        /// <summary>Ids of the current user's department and of the departments above it.</summary>
+        public List<long> BelongDeptTree
+        {
+            get
+            {
+                var ids = new List<long>();
+                var group = Current != null ? Current.Group : null;
+                if (group != null)
+                {
+                    ids.Add(group.Id);
+                    if (group.Parents != null) ids.AddRange(group.Parents);
+                }
+                return ids;
+            }
+        }
+
         public DateTime LoginDate { get; set; }
 
         public bool IsSuperAdmin { get; set; }
@@ -22,7 +38,7 @@ namespace MELVABEX.Utils
 
         public Role CurrRole { get; set; }
 
-        public bool HasAuthorize(long resourceId, long data = 0, AuthCheckBehavior behavior = AuthCheckBehavior.Return)
+        public bool HasAuthorize(long resourceId = 0, long data = 0, AuthCheckBehavior behavior = AuthCheckBehavior.Return)
         {
             var hasAuthorize = false;
 

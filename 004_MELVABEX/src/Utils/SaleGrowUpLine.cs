@@ -16,6 +16,7 @@ namespace MELVABEX.Utility
 
         public string seriesname { get; set; }
         public string color { get; set; }
+        public string type { get; set; }
         public List<object> data { get; set; }
     }
 }

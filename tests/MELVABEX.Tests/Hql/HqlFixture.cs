@@ -24,6 +24,7 @@ namespace MELVABEX.Tests
         public virtual DateTime? Birthday { get; set; }
         public virtual DateTime Created { get; set; }
         public virtual HqlDept Dept { get; set; }
+        public virtual bool Retired { get; set; }
     }
 
     /// <summary>
@@ -58,6 +59,7 @@ namespace MELVABEX.Tests
             Alan = Emp("Alan", 28, dev, null, new DateTime(2100, 1, 1));
             Bob = Emp("Bob", 35, dev, 5000m, null);
             Carol = Emp("Carol", 45, sales, 7000m, new DateTime(1980, 5, 5));
+            Carol.Retired = true;
             Dave = Emp("Dave", 35, dev, 4000m, new DateTime(1990, 2, 2));
             using (var s = Factory.OpenSession())
             using (var tx = s.BeginTransaction())

@@ -42,6 +42,17 @@ namespace MELVABEX.Tests
         }
 
         [Fact]
+        public void NegatedBoolMember_AloneAndInsideACondition()
+        {
+            using (var ctx = _f.Context())
+            {
+                Assert.Equal("Carol", Names(Repo(ctx).Where(x => x.Retired)));
+                Assert.Equal("Alan,Alice,Bob,Dave", Names(Repo(ctx).Where(x => !x.Retired)));
+                Assert.Equal("Alice", Names(Repo(ctx).Where(x => x.Dept.Name == "Sales" && !x.Retired)));
+            }
+        }
+
+        [Fact]
         public void In_NotIn_ListAndSubquery()
         {
             var ids = new List<int> { _f.Alice.Id, _f.Bob.Id };

@@ -8,5 +8,10 @@ namespace MELVABEX.Models.Entity
         public virtual string Data { get; set; }
         public virtual string Letter { get; set; }
         public virtual string FirstLetter { get; set; }
+        public virtual long? ParentId { get; set; }
+        public virtual int Sort { get; set; }
+        public virtual int Number { get; set; }
+        public virtual int ChildCount { get; set; }
+        public virtual string SampleData { get; set; }
     }
 }

@@ -6,5 +6,13 @@ namespace MELVABEX.Models.Entity
     public class Articles : Basic<long>
     {
         public virtual string Title { get; set; }
+        public virtual long? TypeId { get; set; }
+        public virtual string Category { get; set; }
+        public virtual string Summary { get; set; }
+        public virtual string Content { get; set; }
+        public virtual int? Hits { get; set; }
+        public virtual int? CommentCount { get; set; }
+        public virtual bool CanPublish { get; set; }
+        public virtual string Tokens { get; set; }
     }
 }

@@ -10,5 +10,8 @@ namespace MELVABEX.Models.Entity
         public virtual long ParentId { get; set; }
         public virtual bool IsSystem { get; set; }
         public virtual int Sort { get; set; }
+        // Not stored: the column's latest articles as listed with it.
+        public virtual List<Articles> Articles { get { return shownArticles; } }
+        private List<Articles> shownArticles = new List<Articles>();
     }
 }

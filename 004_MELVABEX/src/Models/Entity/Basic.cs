@@ -20,6 +20,12 @@ namespace MELVABEX.Models.Entity
         /// <summary>Repository the record saves itself through (not stored).</summary>
         public IRepository Repository;
 
+        /// <summary>The repository set on the record, else the application's.</summary>
+        protected IRepository GetRepository()
+        {
+            return Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository;
+        }
+
         public virtual void SetRepository(IRepository repository)
         {
             Repository = repository;
@@ -27,12 +33,42 @@ namespace MELVABEX.Models.Entity
 
         public virtual object Save(object id = null)
         {
-            return Repository.Save(this, id);
+            return (Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository).Save(this, id);
         }
 
         public virtual void Update()
         {
-            Repository.Update(this);
+            (Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository).Update(this);
+        }
+
+        /// <summary>Saves a new record or updates a stored one, through the application's repository when none was set.</summary>
+        public virtual void SaveOrUpdate()
+        {
+            (Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository).SaveOrUpdate(this);
+        }
+
+        public virtual void Delete()
+        {
+            (Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository).Delete(this);
+        }
+
+        /// <summary>Moves the stored record of this id to the recycle bin (InRecycleBin = true).</summary>
+        public virtual void MoveToRecycleBin()
+        {
+            MoveToRecycleBin(new[] { (long)(object)Id });
+        }
+
+        /// <summary>Moves the stored records of this type with the given ids to the recycle bin.</summary>
+        public virtual void MoveToRecycleBin(System.Collections.Generic.IEnumerable<long> ids)
+        {
+            var repository = Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository;
+            foreach (var id in ids ?? new long[0])
+            {
+                var stored = repository.FindById(GetType(), id) as Basic<T>;
+                if (stored == null) continue;
+                stored.InRecycleBin = true;
+                repository.Update(stored);
+            }
         }
 
         public virtual event EventHandler SaveBefore;

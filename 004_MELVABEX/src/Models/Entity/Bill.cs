@@ -8,5 +8,7 @@ namespace MELVABEX.Models.Entity
         public virtual string BillCode { get; set; }
         public virtual User Creator { get; set; }
         public virtual DateTime? CreateDate { get; set; }
+        public virtual long? CustomId { get; set; }
+        public virtual string YuQiFeilv { get; set; }
     }
 }

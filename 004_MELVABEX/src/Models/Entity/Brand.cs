@@ -6,5 +6,6 @@ namespace MELVABEX.Models.Entity
     public class Brand : Basic<long>
     {
         public virtual string Name { get; set; }
+        public virtual string CategoryIds { get; set; }
     }
 }

@@ -6,5 +6,12 @@ namespace MELVABEX.Models.Entity
     public class Contacts : Basic<long>
     {
         public virtual string Name { get; set; }
+        public virtual long? Belong { get; set; }
+        public virtual string MobileNumber1 { get; set; }
+        public virtual string MobileNumber2 { get; set; }
+        public virtual string OfficeTel { get; set; }
+        public virtual Customer Customer { get; set; }
+        public virtual IList<long> ShareTo { get; set; }
+        public virtual DateTime? BirthDay { get; set; }
     }
 }

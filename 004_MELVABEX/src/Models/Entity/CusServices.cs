@@ -6,5 +6,27 @@ namespace MELVABEX.Models.Entity
     public class CusServices : Basic<long>
     {
         public virtual string Title { get; set; }
+        public virtual long? CustomerId { get; set; }
+        public virtual DateTime? CustomerLostTime { get; set; }
+        public virtual DateTime? FirstVisitTime { get; set; }
+        public virtual DisposeDetail DisposeDetail { get { return postedDetail; } }
+        public virtual List<DisposeDetail> DetailList { get { return shownDetails; } }
+        public virtual List<Contacts> children { get { return shownContacts; } }
+        private DisposeDetail postedDetail = new DisposeDetail();
+        private List<DisposeDetail> shownDetails = new List<DisposeDetail>();
+        private List<Contacts> shownContacts = new List<Contacts>();
+
+        /// <summary>删除客户服务：true 移入回收站（随后 Update 保存），false 直接删除</summary>
+        public virtual void Delete(bool toRecycleBin)
+        {
+            if (toRecycleBin)
+            {
+                InRecycleBin = true;
+            }
+            else
+            {
+                GetRepository().Delete(this);
+            }
+        }
     }
 }

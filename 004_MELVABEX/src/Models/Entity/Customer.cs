@@ -11,6 +11,12 @@ namespace MELVABEX.Models.Entity
         public virtual int OwnerType { get; set; }
         public virtual int? State { get; set; }
         public virtual IList<long> ShareTo { get; set; }
+        public virtual IList<Contacts> Contacts { get; set; }
+        public virtual int Type { get; set; }
+        public virtual long? CompanyCountryId { get; set; }
+        public virtual long? CompanyProvinceId { get; set; }
+        public virtual long? CompanyCityId { get; set; }
+        public virtual long? CompanyAreaId { get; set; }
         public virtual DateTime? FirstSign { get; set; }
         public virtual DateTime? LastVisit { get; set; }
         /// <summary>Start of the private protection count: released once CustomerProtectDays pass unsigned.</summary>
@@ -37,11 +43,28 @@ namespace MELVABEX.Models.Entity
             Update();
         }
 
+        /// <summary>Puts the customers of ids in the centre-expert pool and saves each of them.</summary>
+        public virtual void MoveToCenterExpert(long? operatorId, string operatorName, IList<long> ids)
+        {
+            foreach (var id in ids ?? new List<long>())
+            {
+                var customer = GetRepository().FindById(typeof(Customer), id) as Customer;
+                if (customer == null) continue;
+                customer.MoveToCenterExpert(operatorId, operatorName);
+                GetRepository().Update(customer);
+            }
+        }
         /// <summary>Puts the customer in the centre-expert pool; the caller saves it.</summary>
         public virtual void MoveToCenterExpert(long? operatorId, string operatorName)
         {
             OwnerType = CENTEREXPERTOWNERTYPE;
             OwnerTime = DateTime.Now;
         }
+        public virtual long? SuperiorCategoryId { get; set; }
+        public virtual long? CategoryId { get; set; }
+        public virtual string CompanyTel1 { get; set; }
+        public virtual string CompanyTel2 { get; set; }
+        public virtual long? StageId { get; set; }
+        public virtual long? MemberGrade { get; set; }
     }
 }

@@ -10,5 +10,7 @@ namespace MELVABEX.Models.Entity
         public virtual DateTime? LastTime { get; set; }
         public virtual string BackupPath { get; set; }
         public virtual bool IsDefaultPath { get; set; }
+        public virtual string FileName { get; set; }
+
     }
 }

@@ -10,5 +10,8 @@ namespace MELVABEX.Models.Entity
         public virtual string Data { get; set; }
         public virtual int Sort { get; set; }
         public virtual bool Enable { get; set; }
+        public virtual int? Type { get; set; }
+        public virtual IList<DictionaryData> Child { get; set; }
+
     }
 }

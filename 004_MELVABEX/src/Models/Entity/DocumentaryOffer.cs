@@ -8,5 +8,7 @@ namespace MELVABEX.Models.Entity
         public virtual string Title { get; set; }
         public virtual Customer Customer { get; set; }
         public virtual DateTime? OfferDate { get; set; }
+        public virtual int CommentCount { get; set; }
+        public virtual long? DocumentaryEmployee { get; set; }
     }
 }

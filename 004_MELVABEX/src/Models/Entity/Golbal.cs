@@ -23,7 +23,19 @@ namespace MELVABEX.Models.Entity
             this.repository = repository;
         }
 
+        /// <summary>
+        /// Stores the site settings kept for the program and reads them back, so every later
+        /// request sees what was saved.
+        /// </summary>
+        public void SetGlobals(List<Golbal> globals)
+        {
+            repository.SaveOrUpdate(GConfig);
+            repository.SubmitChange();
+            GetGlobals();
+        }
+
         public void GetGlobals()
+
         {
             GConfig = repository.Queryable<SiteGolbal>().FirstOrDefault() ?? new SiteGolbal();
             BlackIpList = (GConfig.BlackIpList ?? "").Split(new[] { '\r', '\n', ',' }, StringSplitOptions.RemoveEmptyEntries)

@@ -11,5 +11,11 @@ namespace MELVABEX.Models.Entity
         public virtual int? NumberOfPeoples { get; set; }
         public virtual IList<Group> Children { get; set; }
         public virtual IList<Post> Posts { get; set; }
+        /// <summary>The department's staff as shown with it (not stored).</summary>
+        public List<dynamic> Emps;
+
+        public virtual IList<long> Parents { get; set; }
+        public virtual long? ManagerId { get; set; }
+        public virtual long? DeputyManagerId { get; set; }
     }
 }

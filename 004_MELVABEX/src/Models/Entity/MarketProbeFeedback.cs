@@ -6,5 +6,8 @@ namespace MELVABEX.Models.Entity
     public class MarketProbeFeedback : Basic<long>
     {
         public virtual string Title { get; set; }
+        public virtual long? MarketingCampaignId { get; set; }
+        public virtual long? State { get; set; }
+        public virtual long? Level { get; set; }
     }
 }

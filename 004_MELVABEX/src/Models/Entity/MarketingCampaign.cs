@@ -8,5 +8,7 @@ namespace MELVABEX.Models.Entity
         public virtual string CampaignTheme { get; set; }
         public virtual string AudienceTargetGroup { get; set; }
         public virtual string PromotionalProducts { get; set; }
+        public virtual long? State { get; set; }
+        public virtual decimal? ActualSales { get; set; }
     }
 }

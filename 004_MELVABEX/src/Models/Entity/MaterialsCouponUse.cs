@@ -7,5 +7,6 @@ namespace MELVABEX.Models.Entity
     {
         public virtual long CouponId { get; set; }
         public virtual int Num { get; set; }
+        public virtual long? User_Id { get; set; }
     }
 }

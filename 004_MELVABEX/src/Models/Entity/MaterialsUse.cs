@@ -8,5 +8,6 @@ namespace MELVABEX.Models.Entity
         public virtual long MaterialsId { get; set; }
         public virtual int Num { get; set; }
         public virtual long CustomerId { get; set; }
+        public virtual long? PostBy { get; set; }
     }
 }

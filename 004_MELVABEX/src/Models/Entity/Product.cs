@@ -9,5 +9,17 @@ namespace MELVABEX.Models.Entity
         public virtual decimal CurrentStockNum { get; set; }
         public virtual decimal CostPrice { get; set; }
         public virtual decimal CostMoney { get; set; }
+
+        /// <summary>Deletes the product: into the recycle bin when asked, else for good.</summary>
+        public virtual void Delete(bool toRecycleBin)
+        {
+            if (toRecycleBin)
+            {
+                InRecycleBin = true;
+                GetRepository().Update(this);
+            }
+            else
+                GetRepository().Delete(this);
+        }
     }
 }

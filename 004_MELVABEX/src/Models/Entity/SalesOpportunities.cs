@@ -10,5 +10,9 @@ namespace MELVABEX.Models.Entity
         public virtual DateTime? DiscoverDate { get; set; }
         public virtual DateTime? ExpectSigningDate { get; set; }
         public virtual long State { get; set; }
+        public virtual long? MarketActivity { get; set; }
+        public virtual DateTime? UpdateTime { get; set; }
+        public virtual long? CustomerSource { get; set; }
+        public virtual long? FromId { get; set; }
     }
 }

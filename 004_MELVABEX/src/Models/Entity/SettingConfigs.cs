@@ -14,20 +14,36 @@ namespace MELVABEX.Models.Entity
         /// <summary>The setting filed under cname and name, or null; read through Repository.</summary>
         public virtual SettingConfigs GetConfig(string cname, string name)
         {
-            return Repository.Queryable<SettingConfigs>().Where(c => c.Cname == cname && c.Name == name).FirstOrDefault();
+            return GetRepository().Queryable<SettingConfigs>().Where(c => c.Cname == cname && c.Name == name).FirstOrDefault();
+        }
+
+        /// <summary>Every setting filed under cname; read through Repository.</summary>
+        public virtual List<SettingConfigs> Get(string cname)
+        {
+            return GetRepository().Queryable<SettingConfigs>().Where(c => c.Cname == cname).ToList();
+        }
+
+        /// <summary>Writes each given setting under its own Cname and Name.</summary>
+        public virtual void Set(List<SettingConfigs> configs)
+        {
+            foreach (var item in configs ?? new List<SettingConfigs>())
+            {
+                SetConfig(item.Cname, item.Name, item.Value);
+            }
         }
 
         /// <summary>Writes value under cname and name, adding the setting when there is none.</summary>
+
         public virtual void SetConfig(string cname, string name, string value)
         {
             var config = GetConfig(cname, name);
             if (config == null)
             {
-                Repository.Save(new SettingConfigs { Cname = cname, Name = name, Value = value, AddTime = DateTime.Now });
+                GetRepository().Save(new SettingConfigs { Cname = cname, Name = name, Value = value, AddTime = DateTime.Now });
                 return;
             }
             config.Value = value;
-            Repository.Update(config);
+            GetRepository().Update(config);
         }
     }
 }

@@ -28,6 +28,12 @@ namespace MELVABEX.Models.Entity
         public virtual int AppLogRetainTime { get; set; }
         public virtual bool IsClearUserTrack { get; set; }
         public virtual int HeadquartersTime { get; set; }
+        public virtual bool IsExtTaskAssign { get; set; }
+        /// <summary>Allowed upload extensions, separated by commas.</summary>
+        public virtual string FileExt { get; set; }
+        /// <summary>Largest upload in MB.</summary>
+        public virtual decimal? FileSize { get; set; }
+
 
         /// <summary>"OK" when a login is allowed now, else the message for the user.</summary>
         public virtual string ValidLoginTime()

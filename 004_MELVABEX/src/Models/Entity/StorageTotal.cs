@@ -7,7 +7,9 @@ namespace MELVABEX.Models.Entity
     public class StorageTotal : Basic<long>
     {
         public virtual long ProductId { get; set; }
+        public virtual long StorageId { get; set; }
         public virtual decimal Inventory { get; set; }
         public virtual decimal CostMony { get; set; }
+        public virtual long? SpaceId { get; set; }
     }
 }

@@ -7,6 +7,7 @@ namespace MELVABEX.Models.Entity
     {
         public virtual string UserName { get; set; }
         public virtual string FullName { get; set; }
+        public virtual bool IsReviewed { get; set; }
         public virtual string Name { get; set; }
         public virtual string Password { get; set; }
         public virtual string Phone { get; set; }
@@ -32,5 +33,27 @@ namespace MELVABEX.Models.Entity
         public virtual bool IsJoin { get; set; }
         /// <summary>Id of the user's master role.</summary>
         public virtual long? MasterRole { get; set; }
+        public virtual long? ArchiveId { get; set; }
+        public virtual string OpenId { get; set; }
+        public virtual string Nick { get; set; }
+        public virtual string UnionId { get; set; }
+        public virtual DateTime? Birthday { get; set; }
+
+        /// <summary>Adds the given users to the address book (act true) or takes them out of it.</summary>
+        public virtual void SetContact(List<long> ids, bool act)
+        {
+            foreach (var id in ids)
+            {
+                var user = GetRepository().FindById(typeof(User), id) as User;
+                if (user == null) continue;
+                user.IsJoin = act;
+                GetRepository().Update(user);
+            }
+        }
+
+
+        public virtual string IdCard { get; set; }
+        public virtual decimal? Wages { get; set; }
+
     }
 }

@@ -7,7 +7,10 @@
 //                        EntityNamespace in those assemblies that NHibernate can create (it has a
 //                        parameterless constructor), mapped by one convention (table =
 //                        class name, column = property name, "Id" generated natively, a property
-//                        of a mapped class type is a many-to-one).
+//                        of a mapped class type is a many-to-one; a list of a mapped class is a
+//                        one-to-many on the element's own reference back to the owner (or, for a
+//                        tree, its ParentId), else a many-to-many through the table named by the
+//                        two class names in order, with columns <Class>Id).
 // GetCurrentSession() is served by SpringSessionContext (sessions bound by SessionScope).
 using System;
 using System.Collections;
@@ -81,6 +84,35 @@ namespace Spring.Data.NHibernate
             mapper.IsEntity((type, declared) => entities.Contains(type));
             mapper.IsRootEntity((type, declared) => entities.Contains(type) && !entities.Contains(type.BaseType));
             mapper.BeforeMapClass += (inspector, type, map) => map.Id(id => id.Generator(Generators.Native));
+            Func<MemberInfo, Type> element = m =>
+            {
+                var type = (m as PropertyInfo)?.PropertyType;
+                return type != null && type.IsGenericType && entities.Contains(type.GetGenericArguments()[0]) ? type.GetGenericArguments()[0] : null;
+            };
+            Func<Type, Type, PropertyInfo> back = (owner, item) =>
+                item.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).FirstOrDefault(p => p.PropertyType == owner) ?? (owner == item ? item.GetProperty("ParentId") : null);
+            mapper.IsOneToMany((m, declared) => element(m) != null && back(m.ReflectedType, element(m)) != null);
+            mapper.IsManyToMany((m, declared) => element(m) != null && back(m.ReflectedType, element(m)) == null);
+            mapper.BeforeMapBag += (inspector, path, map) =>
+            {
+                var owner = path.LocalMember.ReflectedType;
+                var item = element(path.LocalMember);
+                if (item == null)
+                    return;
+                var reference = back(owner, item);
+                if (reference != null)
+                {
+                    map.Key(k => { k.Column(reference.Name); k.ForeignKey("none"); });
+                    map.Inverse(true);
+                    return;
+                }
+                var names = new[] { owner.Name, item.Name }.OrderBy(n => n, StringComparer.Ordinal).ToArray();
+                map.Table(names[0] + names[1]);
+                map.Key(k => k.Column(owner.Name + "Id"));
+                map.Inverse(owner != item && owner.Name == names[1] && item.GetProperties().Any(p => element(p) == owner));
+            };
+            mapper.BeforeMapManyToMany += (inspector, path, map) =>
+                map.Column(element(path.LocalMember) == path.LocalMember.ReflectedType ? path.LocalMember.Name + "Id" : element(path.LocalMember).Name + "Id");
             configuration.AddMapping(mapper.CompileMappingFor(entities));
             return configuration;
         }

@@ -1,0 +1,11 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A receivable or payable (应收/应付) of a contract; Type tells which.</summary>
+    public class ARAP : Basic<long>
+    {
+        public virtual int Type { get; set; }
+        public virtual Contract Contract { get; set; }
+        public virtual string CustomerName { get; set; }
+        public virtual decimal NotSettleMoney { get; set; }
+    }
+}

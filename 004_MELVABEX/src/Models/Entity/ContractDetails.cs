@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace MELVABEX.Models.Entity
+{
+    public class ContractDetails : Basic<long>
+    {
+        public virtual Contract Contract { get; set; }
+        public virtual Product Product { get; set; }
+        public virtual decimal? Money { get; set; }
+
+        /// <summary>
+        /// Duplicate check before adding or editing a detail line: 1 when no other line of the same
+        /// contract holds the same product, else 0.
+        /// </summary>
+        public virtual int CheckExists()
+        {
+            long contractId = Contract == null ? 0 : Contract.Id;
+            long productId = Product == null ? 0 : Product.Id;
+            long id = Id;
+            bool taken = (Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository).Queryable<ContractDetails>()
+                .Where(d => d.Id != id && d.Contract.Id == contractId && d.Product.Id == productId).Count() > 0;
+            return taken ? 0 : 1;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    public class Goods : Basic<long>
+    {
+        public virtual string GoodsNo { get; set; }
+
+        public virtual int? InventoryQuantity { get; set; }
+
+        public virtual int? LastNumber { get; set; }
+
+        public virtual string Name { get; set; }
+
+        public virtual string Specification { get; set; }
+
+        public virtual long? TypeId { get; set; }
+
+        public virtual string Unit { get; set; }
+    }
+}

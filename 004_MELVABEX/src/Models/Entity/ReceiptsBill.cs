@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Linq;
+using MELVABEX.Utils;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>Receipt or payment bill (收款单/支出单); its lines are account-book entries, booked as such.</summary>
+    public class ReceiptsBill : Basic<long>
+    {
+        public virtual string No { get; set; }
+        public virtual long? OrderId { get; set; }
+        public virtual string DepartmentName { get; set; }
+
+        // Not stored: the bill's lines as shown or posted, the lines taken off, the write-offs
+        // made with it and the write-offs taken back.
+        public virtual List<AccountBook> ReceiptsDetail { get { return lines; } }
+        private List<AccountBook> lines = new List<AccountBook>();
+        public List<AccountBook> ReceiptsDetailDel;
+        public List<ARAPWriteOff> WriteOff;
+        public List<long> WriteOffIdsDel;
+
+        /// <summary>Books the posted lines and write-offs of a new bill.</summary>
+        public virtual void DoSaveDetail()
+        {
+            var factory = MELVABEXAppContext.GetQueryFactory();
+            foreach (var line in ReceiptsDetail)
+            {
+                line.ReceiptBill = Id;
+                if (line.Id > 0)
+                    Business.AccountBook.UpdateAccountBook(factory, line);
+                else
+                    Business.AccountBook.AddAccountBook(factory, line);
+            }
+            foreach (var writeOff in WriteOff ?? new List<ARAPWriteOff>())
+            {
+                writeOff.ReceiptBill = Id;
+                factory.Repository.SaveOrUpdate(writeOff);
+            }
+            factory.Repository.SubmitChange();
+        }
+
+        /// <summary>Books the posted lines, takes off the removed lines and write-offs.</summary>
+        public virtual void DoUpdateDetail()
+        {
+            var factory = MELVABEXAppContext.GetQueryFactory();
+            var removed = (ReceiptsDetailDel ?? new List<AccountBook>()).Select(l => l.Id).ToList();
+            TakeOff(factory, removed.SelectMany(id => factory.Create<AccountBook>().Where(l => l.Id == id && l.InRecycleBin == false).ToList()).ToList());
+            var writeOffs = WriteOffIdsDel ?? new List<long>();
+            foreach (var id in writeOffs)
+                factory.NRepository.Delete(factory.Create<ARAPWriteOff>().Where(w => w.Id == id));
+            DoSaveDetail();
+        }
+
+        /// <summary>Takes all the bill's lines off their accounts.</summary>
+        public virtual void DoDeleteDetail()
+        {
+            var factory = MELVABEXAppContext.GetQueryFactory();
+            var bill = Id;
+            TakeOff(factory, factory.Create<AccountBook>().Where(l => l.ReceiptBill == bill && l.InRecycleBin == false).ToList());
+        }
+
+        private static void TakeOff(ICBCRMQueryFactory factory, List<AccountBook> lines)
+        {
+            foreach (var line in lines)
+            {
+                Business.AccountBook.RollBack(factory, line);
+                line.InRecycleBin = true;
+                factory.Repository.Update(line);
+            }
+            factory.Repository.SubmitChange();
+        }
+    }
+}

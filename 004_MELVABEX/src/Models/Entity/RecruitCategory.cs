@@ -1,0 +1,11 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    public class RecruitCategory : Basic<long>
+    {
+        public virtual string Name { get; set; }
+        public virtual long? RecruitmentId { get; set; }
+        public virtual long? pId { get; set; }
+    }
+}

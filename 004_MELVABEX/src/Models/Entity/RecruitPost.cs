@@ -1,0 +1,8 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    public class RecruitPost : Basic<long>
+    {
+    }
+}

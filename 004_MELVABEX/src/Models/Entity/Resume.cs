@@ -1,0 +1,31 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    public class Resume : Basic<long>
+    {
+        public virtual string Name { get; set; }
+        public virtual string FileNumber { get; set; }
+        public virtual long? EmployeeId { get; set; }
+        public virtual string EmployeeName { get; set; }
+        public virtual long? PostId { get; set; }
+        public virtual DateTime? InputTime { get; set; }
+        public virtual DateTime? ReportDay { get; set; }
+        public virtual bool IsArchived { get; set; }
+        public virtual bool? IsBack { get; set; }
+        public virtual bool IsEmployee { get; set; }
+        public virtual int? State { get; set; }
+        public virtual decimal? Score { get; set; }
+        public virtual User User { get; set; }
+        public virtual string checkstate { get; set; }
+        public virtual int? Sex { get; set; }
+        public virtual long? Degree { get; set; }
+        public virtual int? Graduate { get; set; }
+        public virtual long? IsMarry { get; set; }
+        public virtual long? Driving { get; set; }
+        public virtual long? Vehicle { get; set; }
+        public virtual long? SourceId { get; set; }
+        public virtual long? SkillLevel { get; set; }
+        public virtual int? Sort { get; set; }
+    }
+}

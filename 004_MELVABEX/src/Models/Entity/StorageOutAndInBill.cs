@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>
+    /// A stock in/out bill. Its lines (StorageOutAndIn) move the stock totals (StorageTotal) of their
+    /// storage and product: a bill of direction 0 puts the quantities in, any other takes them out.
+    /// </summary>
+    public class StorageOutAndInBill : Basic<long>
+    {
+        public virtual User ActionBy { get; set; }
+        public virtual string ActionByGroup { get; set; }
+        public virtual string ActionByGroupName { get; set; }
+        public virtual string ActionByName { get; set; }
+        public virtual DateTime ActionTime { get; set; }
+        public virtual string ActionUserName { get; set; }
+        public virtual string BillNo { get; set; }
+        public virtual long? ContractId { get; set; }
+        public virtual decimal ContractNum { get; set; }
+        public virtual int Direction { get; set; }
+        public virtual long? FromId { get; set; }
+        public virtual string FromNo { get; set; }
+        public virtual decimal InventoryNumber { get; set; }
+        public virtual string Remark { get; set; }
+        public virtual int State { get; set; }
+        public virtual string StateName { get; set; }
+        public virtual long StorageId { get; set; }
+        public virtual string StorageName { get; set; }
+        public virtual string StorageNo { get; set; }
+        public virtual long? SupplyId { get; set; }
+        public virtual string SupplyName { get; set; }
+        public virtual decimal TotalMoney { get; set; }
+        public virtual string Type { get; set; }
+        public virtual int Version { get; set; }
+
+        /// <summary>The answer AddList and Del give when they are done.</summary>
+        private const string DONE = "正在初始化...";
+
+        /// <summary>A new bill number: the prefix and the time to the millisecond.</summary>
+        public virtual string GetBillNo(string prefix)
+        {
+            return prefix + DateTime.Now.ToString("yyyyMMddHHmmssfff");
+        }
+
+        /// <summary>Saves the lines under this (saved) bill and moves the stock totals by them.</summary>
+        public virtual string AddList(List<StorageOutAndIn> list)
+        {
+            if (list == null || list.Count == 0)
+                return "请选择产品";
+            foreach (var line in list)
+            {
+                line.BillId = Id;
+                line.BillNo = BillNo;
+                line.Direction = Direction;
+                GetRepository().Save(line);
+                Move(line, Direction == 0 ? line.Number : -line.Number);
+            }
+            return DONE;
+        }
+
+        /// <summary>Deletes the lines of this bill and takes their quantities back out of the stock totals.</summary>
+        public virtual void DelBill()
+        {
+            var billId = Id;
+            foreach (var line in GetRepository().Queryable<StorageOutAndIn>().Where(l => l.BillId == billId).ToList())
+            {
+                Move(line, line.Direction == 0 ? -line.Number : line.Number);
+                GetRepository().Delete(line);
+            }
+        }
+
+        /// <summary>Deletes the lines (undoing their stock) and puts the bill into the recycle bin.</summary>
+        public virtual object Del()
+        {
+            DelBill();
+            InRecycleBin = true;
+            GetRepository().Update(this);
+            return DONE;
+        }
+
+        private void Move(StorageOutAndIn line, decimal change)
+        {
+            var total = GetRepository().Queryable<StorageTotal>().Where(t => t.StorageId == line.StorageId && t.ProductId == line.ProductId).FirstOrDefault();
+            if (total == null)
+            {
+                GetRepository().Save(new StorageTotal { StorageId = line.StorageId, SpaceId = line.SpaceId, ProductId = line.ProductId, Inventory = change });
+                return;
+            }
+            total.Inventory += change;
+            GetRepository().Update(total);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Globalization;
+
+namespace e9CfQtWSpHKQRefoYV
+{
+    /// <summary>
+    /// Stand-in for the program's hidden string table (its strings are kept hidden, never decoded):
+    /// an entry is answered by its own id as text.
+    /// </summary>
+    public static class e8Q9fCe5Zu4VSjVMpx
+    {
+        public static string e3XFFWhjQ(int id)
+        {
+            return id.ToString(CultureInfo.InvariantCulture);
+        }
+    }
+}

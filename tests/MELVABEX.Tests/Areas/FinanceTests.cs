@@ -1,0 +1,233 @@
+using System;
+using MELVABEX.Tests.Host;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+namespace MELVABEX.Tests.Areas
+{
+    /// <summary>The finance jobs (issue A6: FinancialAffairsController) through the hosted site, behind the licence.</summary>
+    [Collection("Site")]
+    public class FinanceTests
+    {
+        const string Db = "Server=127.0.0.1;Database=melvabex;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None";
+        private readonly SiteFixture _site;
+        private readonly string _session;
+
+        public FinanceTests(SiteFixture site)
+        {
+            _site = site;
+            var signIn = _site.Installed.SignIn("admin", "admin");
+            Assert.Equal("True", signIn[0]);
+            _session = "Cookie: _MELVABEX_TK=" + signIn[1];
+        }
+
+        private Answer Post(string path, string form)
+        {
+            return new Answer(_site.Installed.Request("POST", path, "", form, new[] { _session }, true));
+        }
+
+        private Answer Get(string path, string query)
+        {
+            return new Answer(_site.Installed.Request("GET", path, query, "", new[] { _session }, true));
+        }
+
+        private static object Sql(string sql, params object[] values)
+        {
+            using (var connection = new MySqlConnection(Db))
+            {
+                connection.Open();
+                var command = new MySqlCommand(sql, connection);
+                for (var i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+                return command.ExecuteScalar();
+            }
+        }
+
+        /// <summary>An asset account with the given balance; returns its id.</summary>
+        private static long Account(string name, decimal balance)
+        {
+            return Convert.ToInt64(Sql("INSERT INTO Assets (AccountName, Balance, InRecycleBin) VALUES (@p0, @p1, 0); SELECT LAST_INSERT_ID();", name, balance));
+        }
+
+        private static decimal Balance(long account)
+        {
+            return Convert.ToDecimal(Sql("SELECT Balance FROM Assets WHERE Id = @p0", account));
+        }
+
+        [Fact]
+        public void TheAccountBookRunsTheAccountsBalanceThroughEntriesEditsAndDeletes()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var account = Account(tag, 100m);
+
+            Assert.Equal(true, (bool)Post("/FinancialAffairs/AccountEdit", "id=0&AccountId=" + account + "&ProjectId=1&Amount=50&Summary=" + tag).Json("Result"));
+            Assert.Equal(150m, Balance(account));
+            Post("/FinancialAffairs/AccountEdit", "id=0&AccountId=" + account + "&ProjectId=0&Amount=30&Summary=" + tag);
+            Assert.Equal(120m, Balance(account));
+
+            var income = Convert.ToInt64(Sql("SELECT Id FROM AccountBook WHERE Summary = @p0 AND Amount = 50", tag));
+            Post("/FinancialAffairs/AccountEdit", "id=" + income + "&AccountId=" + account + "&ProjectId=1&Amount=80&Summary=" + tag);
+            Assert.Equal(150m, Balance(account));
+
+            Assert.Equal("删除成功!", (string)Post("/FinancialAffairs/AccountDel", "id=" + income + "&AccountId=" + account + "&ProjectId=1&Amount=80").Json("Message"));
+            Assert.Equal(70m, Balance(account));
+            Assert.Equal(true, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM AccountBook WHERE Id = @p0", income)));
+        }
+
+        [Fact]
+        public void AnEntryOnAProjectCountsAsTheProjectsTypeSays()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var account = Account(tag, 0m);
+            var income = Convert.ToInt64(Sql("INSERT INTO Project (Name, Type, InRecycleBin) VALUES (@p0, 1, 0); SELECT LAST_INSERT_ID();", tag + "-in"));
+            var expense = Convert.ToInt64(Sql("INSERT INTO Project (Name, Type, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID();", tag + "-out"));
+
+            Post("/FinancialAffairs/AccountEdit", "id=0&AccountId=" + account + "&ProjectId=" + income + "&Amount=20");
+            Post("/FinancialAffairs/AccountEdit", "id=0&AccountId=" + account + "&ProjectId=" + expense + "&Amount=5");
+            Assert.Equal(15m, Balance(account));
+
+            // A project with entries can't be deleted; one without can.
+            Assert.Equal(false, (bool)Get("/FinancialAffairs/ProjectDelete", "id=" + income).Json("Result"));
+            var unused = Convert.ToInt64(Sql("INSERT INTO Project (Name, Type, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID();", tag + "-unused"));
+            Assert.Equal(true, (bool)Get("/FinancialAffairs/ProjectDelete", "id=" + unused + "&Name=" + tag + "-unused&Type=0").Json("Result"));
+            Assert.Equal(true, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM Project WHERE Id = @p0", unused)));
+        }
+
+        [Fact]
+        public void ATransferTakesTheAmountFromOneAccountToTheOtherAndLinksBothEntries()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var from = Account(tag + "-from", 100m);
+            var to = Account(tag + "-to", 10m);
+
+            var answer = Post("/FinancialAffairs/TransferAdd", "AccountId=" + from + "&AccountName=" + tag + "-from&TargetAccountId=" + to + "&TargetAccountName=" + tag + "-to&Amount=40");
+            Assert.Equal("转账成功", (string)answer.Json("Message"));
+            Assert.Equal(60m, Balance(from));
+            Assert.Equal(50m, Balance(to));
+            var outId = Convert.ToInt64(Sql("SELECT Id FROM AccountBook WHERE AccountId = @p0 AND Summary = '转账转出'", from));
+            var inId = Convert.ToInt64(Sql("SELECT Id FROM AccountBook WHERE AccountId = @p0 AND Summary = '转账存入'", to));
+            Assert.Equal(outId + "," + inId, (string)Sql("SELECT Remark FROM AccountBook WHERE Id = @p0", outId));
+            Assert.Equal(inId + "," + outId, (string)Sql("SELECT Remark FROM AccountBook WHERE Id = @p0", inId));
+
+            // The detail of the outgoing side names the other side of the transfer.
+            var detail = Get("/FinancialAffairs/AccountDetail", "id=" + outId + "&IsTransfer=1&Remark=" + outId + "," + inId + "&AccountId=" + from + "&Amount=40");
+            Assert.Equal(to, (long)detail.Json("Data")["TransferAccountId"]);
+            Assert.Equal(40m, (decimal)detail.Json("Data")["TransferAmount"]);
+            Assert.Equal(tag + "-from", (string)detail.Json("Data")["assets"][0]["AccountName"]);
+        }
+
+        [Fact]
+        public void AReceiptBillBooksItsLinesAndDeletingItTakesThemBack()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var account = Account(tag, 100m);
+            var order = DateTime.Now.Ticks;
+
+            var add = Post("/FinancialAffairs/ReceiptsAdd", "No=" + tag + "&OrderId=" + order
+                + "&ReceiptsDetailList[0].AccountId=" + account + "&ReceiptsDetailList[0].ProjectId=1&ReceiptsDetailList[0].Amount=25"
+                + "&ReceiptsDetailList[1].AccountId=" + account + "&ReceiptsDetailList[1].ProjectId=1&ReceiptsDetailList[1].Amount=15");
+            Assert.Equal("新增成功", (string)add.Json("Message"));
+            Assert.Equal(140m, Balance(account));
+            var bill = Convert.ToInt64(Sql("SELECT Id FROM ReceiptsBill WHERE No = @p0", tag));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM AccountBook WHERE ReceiptBill = @p0 AND InRecycleBin = 0", bill)));
+
+            var shown = Get("/FinancialAffairs/GetReceiptsBill", "id=" + order);
+            Assert.Equal(tag, (string)shown.Json("Data")["No"]);
+
+            Assert.Equal("删除成功", (string)Post("/FinancialAffairs/ReceiptsDelById", "id=" + bill).Json("Message"));
+            Assert.Equal(100m, Balance(account));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM AccountBook WHERE ReceiptBill = @p0 AND InRecycleBin = 0", bill)));
+        }
+
+        [Fact]
+        public void TheReceiptNumberCountsTheMonthsBills()
+        {
+            var prefix = "T" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var month = DateTime.Now.ToString("yyMM");
+            var before = Convert.ToInt64(Sql("SELECT COUNT(*) FROM ReceiptsBill WHERE No LIKE @p0", "%" + month + "%"));
+            var code = Get("/FinancialAffairs/GetReceiptsAutoCode", "prdfix=" + prefix);
+            Assert.Equal(prefix + month + (before + 1).ToString().PadLeft(4, '0'), (string)code.Json("Data")["id"]);
+        }
+
+        [Fact]
+        public void ReceivablesListByTypeAndContractAndDeletingOneRefreshesTheContractsReceivableMoney()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var contract = Convert.ToInt64(Sql("INSERT INTO Contract (ContractName, InRecycleBin, State, CurrentStage) VALUES (@p0, 0, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            var first = Convert.ToInt64(Sql("INSERT INTO ARAP (Type, Contract, CustomerName, NotSettleMoney, InRecycleBin) VALUES (1, @p0, @p1, 30, 0); SELECT LAST_INSERT_ID();", contract, tag));
+            Sql("INSERT INTO ARAP (Type, Contract, CustomerName, NotSettleMoney, InRecycleBin) VALUES (1, @p0, @p1, 20, 0), (2, @p0, @p1, 7, 0)", contract, tag);
+
+            var list = Get("/FinancialAffairs/GetARAPList", "type=1&contractId=" + contract);
+            Assert.Equal(true, (bool)list.Json("Result"));
+            Assert.Contains("\"RecordTotal\": 2", list.Body);
+            var byName = Get("/FinancialAffairs/GetARAPList", "type=2&category=客户名称&key=" + tag);
+            Assert.Contains("\"RecordTotal\": 1", byName.Body);
+
+            Assert.Equal("删除成功", (string)Post("/FinancialAffairs/ARAPDelete", "id=" + first + "&Type=1&NotSettleMoney=30&Contract.Id=" + contract).Json("Message"));
+            Assert.Equal(true, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM ARAP WHERE Id = @p0", first)));
+            Assert.Equal(27m, Convert.ToDecimal(Sql("SELECT ARMoney FROM Contract WHERE Id = @p0", contract)));
+        }
+
+        [Fact]
+        public void ASubProjectsPathRunsFromItsRootToItself()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.Equal(true, (bool)Post("/FinancialAffairs/ProjectAdd", "Name=" + tag + "&Type=1&Parent=1").Json("Result"));
+            var root = Convert.ToInt64(Sql("SELECT Id FROM Project WHERE Name = @p0", tag));
+            Assert.Null(Sql("SELECT Parent FROM Project WHERE Id = @p0", root) as long?);
+            Assert.Equal(root.ToString(), (string)Sql("SELECT Parents FROM Project WHERE Id = @p0", root));
+
+            Post("/FinancialAffairs/ProjectAdd", "Name=" + tag + "-c&Type=1&Parent=" + root);
+            var child = Convert.ToInt64(Sql("SELECT Id FROM Project WHERE Name = @p0", tag + "-c"));
+            Assert.Equal(root + "," + child, (string)Sql("SELECT Parents FROM Project WHERE Id = @p0", child));
+
+            var list = Get("/FinancialAffairs/ProjectList", "type=1&keyword=" + tag);
+            Assert.Contains(tag + "-c", list.Body);
+            Assert.Contains("收入", list.Body);
+            Assert.DoesNotContain("支出", list.Body);
+            Assert.Equal(true, (bool)list.Json("Data")["ADD"]);
+        }
+
+        [Fact]
+        public void AHiddenAccountLeavesTheDropDownAndTheHidingIsLogged()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var account = Account(tag, 1m);
+            Assert.Contains(tag, Get("/FinancialAffairs/AssetsDrodown", "").Body);
+
+            Assert.Equal("隐藏账户成功", (string)Post("/FinancialAffairs/AssetsHide", "id=" + account + "&hide=true").Json("Message"));
+            Assert.DoesNotContain(tag, Get("/FinancialAffairs/AssetsDrodown", "").Body);
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Logs WHERE ActionDescription = @p0", "隐藏了资产账户:" + tag)));
+
+            Assert.Equal("没有找到相应资产账户", (string)Post("/FinancialAffairs/AssetsHide", "id=-1&hide=true").Json("Message"));
+        }
+
+        [Fact]
+        public void InvoiceNumbersRunPerPrefixAndDay()
+        {
+            var prefix = "F" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var day = DateTime.Now.ToString("yyyyMMdd");
+            Assert.Equal(day + "001", Get("/FinancialAffairs/GetARAPAutoCode", "prdfix=" + prefix).Body);
+            Assert.Equal(day + "002", Get("/FinancialAffairs/GetARAPAutoCode", "prdfix=" + prefix).Body);
+        }
+
+        [Fact]
+        public void ACustomersContractsComeWithTheirPaymentPlans()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = Convert.ToInt64(Sql("INSERT INTO Customer (Name, InRecycleBin, OwnerType) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            var contract = Convert.ToInt64(Sql("INSERT INTO Contract (ContractName, Customer, InRecycleBin, State, CurrentStage) VALUES (@p0, @p1, 0, 0, 0); SELECT LAST_INSERT_ID();", tag, customer));
+            Sql("INSERT INTO Contract (ContractName, Customer, InRecycleBin, State, CurrentStage) VALUES (@p0, @p1, 0, 0, 0)", tag + "-2", customer);
+            Sql("INSERT INTO PlanOfPay (Contract, InRecycleBin) VALUES (@p0, 0), (@p0, 0)", contract);
+
+            var answer = Get("/FinancialAffairs/AccountOpenContacts", "customerId=" + customer);
+            Assert.Equal(true, (bool)answer.Json("Result"));
+            Assert.Contains(tag + "-2", answer.Body);
+            Assert.Contains("\"PlanOfPayList\"", answer.Body);
+            Assert.Equal(2, (int)answer.Json("Data")["RecordTotal"]);
+            Assert.Equal(2, ((Newtonsoft.Json.Linq.JArray)answer.Json("Data")["Source"][0]["PlanOfPayList"]).Count + ((Newtonsoft.Json.Linq.JArray)answer.Json("Data")["Source"][1]["PlanOfPayList"]).Count);
+        }
+    }
+}

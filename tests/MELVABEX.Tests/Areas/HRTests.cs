@@ -1,0 +1,221 @@
+using System;
+using System.Linq;
+using MELVABEX.Tests.Host;
+using MySql.Data.MySqlClient;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace MELVABEX.Tests.Areas
+{
+    /// <summary>The HR jobs (issue A7: HRController) through the hosted site, behind the licence.</summary>
+    [Collection("Site")]
+    public class HRTests
+    {
+        const string Db = "Server=127.0.0.1;Database=melvabex;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None";
+        private readonly SiteFixture _site;
+        private readonly string _session;
+
+        public HRTests(SiteFixture site)
+        {
+            _site = site;
+            var signIn = _site.Installed.SignIn("admin", "admin");
+            Assert.Equal("True", signIn[0]);
+            _session = "Cookie: _MELVABEX_TK=" + signIn[1];
+        }
+
+        private Answer Post(string path, string form)
+        {
+            return new Answer(_site.Installed.Request("POST", path, "", form, new[] { _session }, true));
+        }
+
+        private Answer Get(string path, string query = "")
+        {
+            return _site.Installed.Get(path, query, true, _session);
+        }
+
+        private static object Sql(string sql, params object[] values)
+        {
+            using (var connection = new MySqlConnection(Db))
+            {
+                connection.Open();
+                var command = new MySqlCommand(sql, connection);
+                for (var i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+                return command.ExecuteScalar();
+            }
+        }
+
+        private static long AdminId()
+        {
+            return Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));
+        }
+
+        [Fact]
+        public void HRPlansAreListedByTitleKeywordWithoutRecycledOnesAndAddedPlansAreStored()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO HRPlan (Title, InRecycleBin) VALUES (@p0, 0), (@p1, 0), (@p0, 1)", tag + "a", tag + "b");
+            var list = Get("/HR/Planning", "keyword=" + tag);
+            Assert.True((bool)list.Json("Result"));
+            var titles = ((JArray)list.Json("Data")["Source"]).Select(p => (string)p["Title"]).OrderBy(t => t).ToArray();
+            Assert.Equal(new[] { tag + "a", tag + "b" }, titles);
+
+            var add = Post("/HR/PlanningAdd", "Title=" + tag + "c");
+            Assert.True((bool)add.Json("Result"));
+            Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT AddUser FROM HRPlan WHERE Title = @p0", tag + "c")));
+        }
+
+        [Fact]
+        public void RecruitmentPlansAreListedAndDeletingMovesThemToTheRecycleBin()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO RecruitmentApply (Title, InRecycleBin) VALUES (@p0, 0), (@p0, 0)", tag);
+            var list = Get("/HR/Recruitment", "keyword=" + tag);
+            Assert.True((bool)list.Json("Result"));
+            var rows = (JArray)list.Json("Data")["Source"];
+            Assert.Equal(2, rows.Count);
+
+            var id = (long)rows[0]["Id"];
+            Assert.True((bool)Post("/HR/RecruitmentDel", "id=" + id + "&Id=" + id).Json("Result"));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT InRecycleBin FROM RecruitmentApply WHERE Id = @p0", id)));
+            Assert.Single((JArray)Get("/HR/Recruitment", "keyword=" + tag).Json("Data")["Source"]);
+        }
+
+        [Fact]
+        public void TheResumeStoreListsTheStoredResumesOfTheKeywordThatAreNotEmployeesYet()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql(@"INSERT INTO Resume (Name, State, IsEmployee, IsArchived, InRecycleBin) VALUES
+                  (@p0, 2, 0, 0, 0), (@p0, 2, 0, 0, 0), (@p0, 2, 1, 0, 0), (@p0, 3, 0, 0, 0), (@p0, 2, 0, 0, 1)", tag);
+            var store = Get("/HR/ResumeStore", "keyword=" + tag);
+            Assert.True((bool)store.Json("Result"));
+            Assert.Equal(2, (int)store.Json("Data")["RecordTotal"]);
+            Assert.Single((JArray)Get("/HR/ResumePlan", "keyword=" + tag).Json("Data")["Source"]);
+            Assert.Equal(0, (int)Get("/HR/ResumeStore", "keyword=" + tag + "&sex=1").Json("Data")["RecordTotal"]);
+        }
+
+        [Fact]
+        public void InterviewReviewsAddUpToTheResumesScoreAndADeletedReviewLeavesIt()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO Resume (Name, State, IsEmployee, IsArchived, InRecycleBin) VALUES (@p0, 1, 0, 0, 0)", tag);
+            var resume = Convert.ToInt64(Sql("SELECT Id FROM Resume WHERE Name = @p0", tag));
+            Assert.True((bool)Post("/HR/ResumeInterviewAdd", "ResumeId=" + resume + "&Score=3").Json("Result"));
+            Assert.True((bool)Post("/HR/ResumeInterviewAdd", "ResumeId=" + resume + "&Score=4").Json("Result"));
+            Assert.Equal(7m, Convert.ToDecimal(Sql("SELECT Score FROM Resume WHERE Id = @p0", resume)));
+            var reviews = (JArray)Get("/HR/ResumeInterview", "resumeid=" + resume).Json("Data");
+            Assert.Equal(2, reviews.Count);
+
+            var firstId = Convert.ToInt64(Sql("SELECT MIN(Id) FROM Interview WHERE ResumeId = @p0", resume));
+            Assert.True((bool)Post("/HR/ResumeInterviewDel", "id=" + firstId + "&Id=" + firstId + "&ResumeId=" + resume).Json("Result"));
+            Assert.Equal(4m, Convert.ToDecimal(Sql("SELECT Score FROM Resume WHERE Id = @p0", resume)));
+        }
+
+        [Fact]
+        public void TrainingPlansAreAddedAndListedBySubject()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.True((bool)Post("/HR/TrainPlanAdd", "Subject=" + tag + "a").Json("Result"));
+            Sql("INSERT INTO TrainingProgram (Subject, InRecycleBin) VALUES (@p0, 0), (@p0, 1)", tag + "b");
+            var list = Get("/HR/TrainPlan", "keyword=" + tag);
+            Assert.True((bool)list.Json("Result"));
+            var subjects = ((JArray)list.Json("Data")["Source"]).Select(p => (string)p["Subject"]).OrderBy(t => t).ToArray();
+            Assert.Equal(new[] { tag + "a", tag + "b" }, subjects);
+        }
+
+        [Fact]
+        public void ArchivesAreAddedOnceEachFileNumberAndDeletedIntoTheRecycleBin()
+        {
+            var number = Guid.NewGuid().ToString("N");
+            var add = Post("/HR/ArchiveAdd", "Name=" + number + "&FileNumber=" + number);
+            Assert.True((bool)add.Json("Result"));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM EmployeeArchive WHERE FileNumber = @p0", number));
+
+            var again = Post("/HR/ArchiveAdd", "Name=x&FileNumber=" + number);
+            Assert.False((bool)again.Json("Result"));
+            Assert.Equal("档案编号已存在", (string)again.Json("Message"));
+
+            Assert.True((bool)Get("/HR/ArchiveDelete", "id=" + id).Json("Result"));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT InRecycleBin FROM EmployeeArchive WHERE Id = @p0", id)));
+        }
+
+        [Fact]
+        public void APostChangeMovesTheAccountAndTheArchiveToTheNewDepartmentAndPost()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0)", tag);
+            var group = Convert.ToInt64(Sql("SELECT Id FROM `Group` WHERE Name = @p0", tag));
+            Sql("INSERT INTO Post (Name, InRecycleBin) VALUES (@p0, 0)", tag);
+            var post = Convert.ToInt64(Sql("SELECT Id FROM Post WHERE Name = @p0", tag));
+            Sql("INSERT INTO `User` (UserName, FullName, InRecycleBin) VALUES (@p0, @p0, 0)", tag);
+            var user = Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = @p0", tag));
+            Sql("INSERT INTO EmployeeArchive (Name, FileNumber, DepartmentId, InRecycleBin) VALUES (@p0, @p0, @p1, 0)", tag, user);
+
+            var change = Post("/HR/PostChangeAdd", "EmployeeId=" + user + "&NewDepartmentId=" + group + "&NewPostId=" + post + "&Reason=" + tag);
+            Assert.True((bool)change.Json("Result"));
+            Assert.Equal(group, Convert.ToInt64(Sql("SELECT `Group` FROM `User` WHERE Id = @p0", user)));
+            Assert.Equal(post, Convert.ToInt64(Sql("SELECT PositionId FROM `User` WHERE Id = @p0", user)));
+            Assert.Equal(tag, (string)Sql("SELECT GroupName FROM EmployeeArchive WHERE FileNumber = @p0", tag));
+            Assert.Equal(tag, (string)Sql("SELECT PostName FROM EmployeeArchive WHERE FileNumber = @p0", tag));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM PostChange WHERE Reason = @p0", tag)));
+        }
+
+        [Fact]
+        public void PointsAreAddedToAndDeductedFromTheEmployeesBalance()
+        {
+            var number = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO EmployeeArchive (Name, FileNumber, InRecycleBin) VALUES (@p0, @p0, 0)", number);
+            var id = Convert.ToInt64(Sql("SELECT Id FROM EmployeeArchive WHERE FileNumber = @p0", number));
+
+            Assert.True((bool)Post("/HR/IntegralAdd", "EmployeeId=" + id + "&IntegralNumber=3&Type=加分").Json("Result"));
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT Integral FROM EmployeeArchive WHERE Id = @p0", id)));
+            Assert.True((bool)Post("/HR/IntegralAdd", "EmployeeId=" + id + "&IntegralNumber=5&Type=扣分").Json("Result"));
+            Assert.Equal(-2, Convert.ToInt32(Sql("SELECT Integral FROM EmployeeArchive WHERE Id = @p0", id)));
+            // Any other type leaves the balance as it is.
+            Post("/HR/IntegralAdd", "EmployeeId=" + id + "&IntegralNumber=5&Type=other");
+            Assert.Equal(-2, Convert.ToInt32(Sql("SELECT Integral FROM EmployeeArchive WHERE Id = @p0", id)));
+        }
+
+        [Fact]
+        public void ACheckInSignsInOnceThenSignsOutAndAnUnknownStatusIsRefused()
+        {
+            var admin = AdminId();
+            Sql("UPDATE CheckIn SET InRecycleBin = 1 WHERE AddBy = @p0", admin);
+            var now = DateTime.Now;
+            var weekDay = ((int)now.DayOfWeek).ToString();
+            Sql(@"INSERT INTO CheckInConfig (WeekDays, InRecycleBin, ValidStartHour, ValidStartMinute, ValidEndHour, ValidEndMinute,
+                    WorkStartHour, WorkStartMinute, WorkEndHour, WorkEndMinute, SignEndHour, SignEndMinute, LeaveHour, LeaveMinute)
+                  VALUES (@p0, 0, @p1, 0, 23, 59, @p1, 0, 23, 59, 23, 59, 0, 0)", weekDay, now.Hour);
+
+            var signIn = Post("/HR/CheckInAdd", "Status=签到");
+            Assert.True((bool)signIn.Json("Result"));
+            Assert.Equal("正常", (string)Sql("SELECT Status FROM CheckIn WHERE AddBy = @p0 AND InRecycleBin = 0", admin));
+            Assert.False((bool)Post("/HR/CheckInAdd", "Status=签到").Json("Result"));
+
+            var signOut = Post("/HR/CheckInAdd", "Status=签退");
+            Assert.True((bool)signOut.Json("Result"));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM CheckIn WHERE AddBy = @p0 AND InRecycleBin = 0 AND IsCheckOut = 1", admin)));
+
+            var other = Post("/HR/CheckInAdd", "Status=other");
+            Assert.False((bool)other.Json("Result"));
+            Assert.Equal("other", (string)other.Json("Message"));
+            Sql("UPDATE CheckIn SET InRecycleBin = 1 WHERE AddBy = @p0", admin);
+            Sql("UPDATE CheckInConfig SET InRecycleBin = 1 WHERE WeekDays = @p0 AND ValidStartHour = @p1", weekDay, now.Hour);
+        }
+
+        [Fact]
+        public void TheHRDeskAndTheLocationTrackAnswerWithTheProgramsErrorForTheirSqlServerAndHiddenSql()
+        {
+            var desk = Get("/HR/Index");
+            // The desk's statements are SQL Server's ("select top 5 ..."); MariaDB refuses them.
+            Assert.Contains("系统错误", desk.Body);
+            Assert.Contains("5 L.Id,L.Title", desk.Body);
+            var track = Get("/HR/UserTrack");
+            // The track's statement is made of hidden strings, which stand in as their ids.
+            Assert.Contains("系统错误", track.Body);
+            Assert.Contains("90616", track.Body);
+        }
+    }
+}

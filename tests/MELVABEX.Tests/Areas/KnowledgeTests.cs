@@ -1,0 +1,243 @@
+using System;
+using System.IO;
+using System.Linq;
+using MELVABEX.Tests.Host;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+namespace MELVABEX.Tests.Areas
+{
+    /// <summary>The knowledge base and attachment centre jobs (issue A9: KnowledgeController, UploadController) through the hosted site, behind the licence.</summary>
+    [Collection("Site")]
+    public class KnowledgeTests
+    {
+        const string Db = "Server=127.0.0.1;Database=melvabex;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None";
+        private readonly SiteFixture _site;
+        private readonly string _session;
+
+        public KnowledgeTests(SiteFixture site)
+        {
+            _site = site;
+            var signIn = _site.Installed.SignIn("admin", "admin");
+            Assert.Equal("True", signIn[0]);
+            _session = "Cookie: _MELVABEX_TK=" + signIn[1];
+        }
+
+        private Answer Post(string path, string form, string query = "", params string[] headers)
+        {
+            return new Answer(_site.Installed.Request("POST", path, query, form, headers.Concat(new[] { _session }).ToArray(), true));
+        }
+
+        private Answer Get(string path, string query = "")
+        {
+            return _site.Installed.Get(path, query, true, _session);
+        }
+
+        private static object Sql(string sql, params object[] values)
+        {
+            using (var connection = new MySqlConnection(Db))
+            {
+                connection.Open();
+                var command = new MySqlCommand(sql, connection);
+                for (var i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+                return command.ExecuteScalar();
+            }
+        }
+
+        /// <summary>
+        /// Removes what the uploads left under the web root: UploadFile names its folders with
+        /// backslashes, which on Linux are names MSBuild's globs of the web project can't take.
+        /// </summary>
+        private void RemoveUploads()
+        {
+            var uploads = Path.Combine(_site.WebRoot, "Uploads");
+            if (Directory.Exists(uploads))
+            {
+                Directory.Delete(uploads, true);
+            }
+            // The document upload's folder is a hidden name, kept as its id.
+            foreach (var made in Directory.GetFileSystemEntries(_site.WebRoot, "93834*"))
+            {
+                if (Directory.Exists(made)) Directory.Delete(made, true); else File.Delete(made);
+            }
+        }
+
+        /// <summary>Posts one file as multipart/form-data with the token fields.</summary>
+        private Answer Upload(string path, string fileName, string content, string key, string token)
+        {
+            const string boundary = "----knowledgetest";
+            var body = "--" + boundary + "\r\nContent-Disposition: form-data; name=\"key\"\r\n\r\n" + key + "\r\n"
+                + "--" + boundary + "\r\nContent-Disposition: form-data; name=\"token\"\r\n\r\n" + token + "\r\n"
+                + "--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + fileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n" + content + "\r\n"
+                + "--" + boundary + "--\r\n";
+            return Post(path, body, "", "Content-Type: multipart/form-data; boundary=" + boundary);
+        }
+
+        [Fact]
+        public void AnUploadedFileDownloadsBackWithTheSameBytes()
+        {
+            var token = Post("/Upload/Token", "");
+            Assert.Equal(true, (bool)token.Json("success"));
+            var content = "knowledge " + Guid.NewGuid().ToString("N");
+
+            var upload = Upload("/Upload/Start", "note.file", content, (string)token.Json("key"), (string)token.Json("token"));
+            Assert.Equal(true, (bool)upload.Json("success"));
+            var id = (long)upload.Json("data")["id"];
+            Assert.Equal("note.file", (string)Sql("SELECT FileName FROM Attachmet WHERE Id = @p0", id));
+
+            try
+            {
+                var down = Get("/Upload/DownAttachmet", "id=" + id);
+                Assert.Equal(200, down.Status);
+                Assert.Contains("filename=note.file", down.Header("Content-Disposition"));
+                // The answer sends the file through the worker's SendResponseFromFile, which the test
+                // host doesn't write out: the bytes are those of the file the action sends.
+                var stored = (string)Sql("SELECT Path FROM Attachmet WHERE Id = @p0", id);
+                Assert.Equal(content, File.ReadAllText(Path.Combine(_site.WebRoot, "Uploads", stored)));
+            }
+            finally
+            {
+                RemoveUploads();
+            }
+        }
+
+        [Fact]
+        public void AnUploadNeedsItsTokenAndAFile()
+        {
+            var token = Post("/Upload/Token", "");
+            var key = (string)token.Json("key");
+            Assert.Equal("参数错误.", (string)Upload("/Upload/Start", "a.file", "x", key, "").Json("msg"));
+            Assert.Equal("验证失败", (string)Upload("/Upload/Start", "a.file", "x", key, "wrong").Json("msg"));
+            var noFile = Post("/Upload/Start", "key=" + key + "&token=" + (string)token.Json("token"));
+            Assert.Equal(false, (bool)noFile.Json("success"));
+            Assert.Equal("未选择附件", (string)noFile.Json("msg"));
+        }
+
+        [Fact]
+        public void TheCameraSnapshotIsSavedAsTheUsersAttachmentAndHandedOnce()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            try
+            {
+                var page = Post("/Upload/Camera", "a=save&input=" + tag + "&avatar1=4B4E4F57");
+                Assert.Equal(200, page.Status);
+                Assert.Contains("True", page.Body);
+
+                var url = Get("/Upload/GetCameraUrl", "akey=" + tag);
+                var path = (string)url.Json("Data")["data"];
+                Assert.StartsWith("/Uploads/", path);
+                Assert.Equal("KNOW", File.ReadAllText(Path.Combine(_site.WebRoot, path.TrimStart('/'))));
+                Assert.Equal(false, (bool)Get("/Upload/GetCameraUrl", "akey=" + tag).Json("Result"));
+
+                var mine = Get("/Upload/Center", "onlyMe=true").Body;
+                Assert.Contains(path.Substring("/Uploads/".Length), mine);
+            }
+            finally
+            {
+                RemoveUploads();
+            }
+        }
+
+        [Fact]
+        public void TheDocumentLibrarySavesCategoriesAndListsThemUnderOneRoot()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = Post("/Knowledge/DocCategoryAdd", "Name=" + tag + "a&Sort=5");
+            Assert.Equal(true, (bool)first.Json("Result"));
+            Assert.Equal(true, (bool)Post("/Knowledge/DocCategoryAdd", "Name=" + tag + "b&Sort=6").Json("Result"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM DocCategory WHERE Name LIKE @p0", tag + "%")));
+
+            var list = Get("/Knowledge/DocCategory").Body;
+            Assert.Contains(tag + "a", list);
+            Assert.Contains(tag + "b", list);
+            Assert.True(list.IndexOf(tag + "a") < list.IndexOf(tag + "b"));
+        }
+
+        [Fact]
+        public void ADocumentFileUploadsToTheLibrarysFolder()
+        {
+            const string boundary = "----knowledgetest";
+            var content = "document " + Guid.NewGuid().ToString("N");
+            var body = "--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"plan.93860\"\r\nContent-Type: application/octet-stream\r\n\r\n" + content + "\r\n--" + boundary + "--\r\n";
+            try
+            {
+                var upload = Post("/Knowledge/Upload", body, "", "Content-Type: multipart/form-data; boundary=" + boundary);
+                Assert.Equal(true, (bool)upload.Json("Result"));
+                var url = (string)upload.Json("Data")["FileUrl"];
+
+                // Download's content types are keyed by hidden strings, so no extension finds its
+                // type here and the download answers with the program's error (README).
+                Assert.Contains("系统错误", Get("/Knowledge/Download", "id=1&Name=plan.93860&Path=" + Uri.EscapeDataString(url)).Body);
+                Assert.Equal(content, File.ReadAllText(Path.Combine(_site.WebRoot, url)));
+            }
+            finally
+            {
+                RemoveUploads();
+            }
+        }
+
+        [Fact]
+        public void TheKnowledgeTreeListsOneLevelAtATime()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            // Id 1 is the tree's root (a request for it lists the top level), so the parent comes second.
+            Sql("INSERT INTO KnowledgeCategory (Name, Sort, InRecycleBin) VALUES (@p0, 0, 1), (@p1, 1, 0)", tag + "x", tag + "p");
+            var parent = Convert.ToInt64(Sql("SELECT Id FROM KnowledgeCategory WHERE Name = @p0", tag + "p"));
+            Sql("INSERT INTO KnowledgeCategory (Name, Sort, Parent, InRecycleBin) VALUES (@p0, 2, @p2, 0), (@p1, 3, @p2, 0), (@p3, 4, @p2, 1)", tag + "c1", tag + "c2", parent, tag + "gone");
+
+            var level = Get("/Knowledge/KnowledgeSubList", "pid=" + parent).Json("Data").Select(c => (string)c["Name"]).ToList();
+            Assert.Equal(new[] { tag + "c1", tag + "c2" }, level);
+
+            var top = Get("/Knowledge/KnowledgeSubList").Json("Data").Select(c => (string)c["Name"]).ToList();
+            Assert.Contains(tag + "p", top);
+            Assert.DoesNotContain(tag + "c1", top);
+        }
+
+        [Fact]
+        public void AKnowledgeEntryIsSavedAndItsDeleteMovesItToTheRecycleBin()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var add = Post("/Knowledge/KnowledgeAdd", "Title=" + tag + "&CategoryId=1");
+            Assert.Equal(true, (bool)add.Json("Result"));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM Knowledges WHERE Title = @p0", tag));
+
+            Assert.Equal(true, (bool)Post("/Knowledge/KnowledgeDel", "Id=" + id + "&id=" + id + "&Title=" + tag + "&CategoryId=1").Json("Result"));
+            Assert.Equal(true, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM Knowledges WHERE Id = @p0", id)));
+        }
+
+        [Fact]
+        public void DeletingADocumentCategoryDeletesItsDirectChildren()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO DocCategory (Name, Sort, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 1, 0, 0, 0, 0, 0)", tag + "p");
+            var parent = Convert.ToInt64(Sql("SELECT Id FROM DocCategory WHERE Name = @p0", tag + "p"));
+            Sql("INSERT INTO DocCategory (Name, Sort, Parent, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 2, @p1, 0, 0, 0, 0, 0)", tag + "c", parent);
+
+            var del = Post("/Knowledge/DocCategoryDel", "Id=" + parent + "&id=" + parent);
+            Assert.Equal(true, (bool)del.Json("Result"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM DocCategory WHERE Name LIKE @p0", tag + "%")));
+        }
+
+        [Fact]
+        public void TheAvatarUploadSetsThePictureOfTheEmployeeItFinds()
+        {
+            var admin = Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));
+            Sql("INSERT INTO EmployeeArchive (Name, DepartmentId, InRecycleBin) VALUES (@p0, @p1, 0)", Guid.NewGuid().ToString("N"), admin);
+            var token = Post("/Upload/Token", "");
+            try
+            {
+                var upload = Upload("/Upload/UserPic", "face.file", "face", (string)token.Json("key"), (string)token.Json("token"));
+                Assert.Equal(true, (bool)upload.Json("success"));
+                var path = (string)upload.Json("path");
+                Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM EmployeeArchive WHERE DepartmentId = @p0 AND Picture = @p1", admin, path)));
+            }
+            finally
+            {
+                RemoveUploads();
+            }
+        }
+    }
+}

@@ -1,0 +1,224 @@
+using System;
+using System.Linq;
+using MELVABEX.Tests.Host;
+using MySql.Data.MySqlClient;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace MELVABEX.Tests.Areas
+{
+    /// <summary>The sales and marketing jobs (issue A4: MarketController) through the hosted site, behind the licence.</summary>
+    [Collection("Site")]
+    public class MarketTests
+    {
+        const string Db = "Server=127.0.0.1;Database=melvabex;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None";
+        private readonly SiteFixture _site;
+        private readonly string _session;
+
+        public MarketTests(SiteFixture site)
+        {
+            _site = site;
+            var signIn = _site.Installed.SignIn("admin", "admin");
+            Assert.Equal("True", signIn[0]);
+            _session = "Cookie: _MELVABEX_TK=" + signIn[1];
+        }
+
+        private Answer Post(string path, string form)
+        {
+            return new Answer(_site.Installed.Request("POST", path, "", form, new[] { _session }, true));
+        }
+
+        private Answer Get(string path, string query)
+        {
+            return _site.Installed.Get(path, query, true, _session);
+        }
+
+        private static object Sql(string sql, params object[] values)
+        {
+            using (var connection = new MySqlConnection(Db))
+            {
+                connection.Open();
+                var command = new MySqlCommand(sql, connection);
+                for (var i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+                return command.ExecuteScalar();
+            }
+        }
+
+        private static long Insert(string sql, params object[] values)
+        {
+            return Convert.ToInt64(Sql(sql + "; SELECT LAST_INSERT_ID();", values));
+        }
+
+        private static string Tag()
+        {
+            return Guid.NewGuid().ToString("N");
+        }
+
+        [Fact]
+        public void TheMarketDeskListsTheNewestCampaignsAndOnlyTheChosenCampaignsActivitiesAndFeedback()
+        {
+            var tag = Tag();
+            var campaign = Insert("INSERT INTO MarketingCampaign (CampaignTheme, InRecycleBin) VALUES (@p0, 0)", tag);
+            Insert("INSERT INTO MarketActivity (ActivityTheme, MarketingCampaignId, InRecycleBin) VALUES (@p0, @p1, 0), (@p2, @p1, 0), (@p3, @p1, 1)", tag + "-a", campaign, tag + "-b", tag + "-gone");
+            Insert("INSERT INTO MarketActivity (ActivityTheme, MarketingCampaignId, InRecycleBin) VALUES (@p0, @p1, 0)", tag + "-other", campaign + 1000000);
+            Insert("INSERT INTO MarketProbeFeedback (Title, MarketingCampaignId, InRecycleBin) VALUES (@p0, @p1, 0)", tag + "-f", campaign);
+
+            var desk = Get("/Market/BelongToData", "top=5&campaignId=" + campaign);
+            Assert.Equal(true, (bool)desk.Json("Result"));
+            var data = desk.Json("Data");
+            Assert.Equal(new[] { tag + "-b", tag + "-a" }, data["activity"].Select(a => (string)a["ActivityTheme"]).ToArray());
+            Assert.Equal(new[] { tag + "-f" }, data["feedback"].Select(a => (string)a["Title"]).ToArray());
+            Assert.Equal(tag, (string)data["campaign"][0]["CampaignTheme"]);
+
+            var one = Get("/Market/GetCampaignById", "campaignId=" + campaign);
+            Assert.Equal(tag, (string)one.Json("Data")["CampaignTheme"]);
+            Assert.Equal("", (string)Get("/Market/GetCampaignById", "campaignId=-1").Json("Data"));
+        }
+
+        [Fact]
+        public void ActivitiesAndProbeFeedbackAreAddedAndDeleted()
+        {
+            var tag = Tag();
+            var added = Post("/Market/ActivityAdd", "ActivityTheme=" + tag);
+            Assert.Equal(true, (bool)added.Json("Result"));
+            Assert.Equal("操作成功", (string)added.Json("Message"));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM MarketActivity WHERE ActivityTheme = @p0", tag));
+            Assert.Equal(true, (bool)Post("/Market/ActivityDel", "Id=" + id + "&id=" + id).Json("Result"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MarketActivity WHERE Id = @p0", id)));
+
+            Assert.Equal(true, (bool)Post("/Market/ProbeFeedbackAdd", "Title=" + tag).Json("Result"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MarketProbeFeedback WHERE Title = @p0", tag)));
+        }
+
+        [Fact]
+        public void AnOpportunityFromACallIsAddedCountedOnItsActivityAndMarksTheCallAndItsCustomersStage()
+        {
+            var tag = Tag();
+            var activity = Insert("INSERT INTO MarketActivity (ActivityTheme, InRecycleBin, ContractCount, ContractAmount) VALUES (@p0, 0, 0, 0)", tag);
+            var customer = Insert("INSERT INTO Customer (Name, InRecycleBin, OwnerType) VALUES (@p0, 0, 0)", tag);
+            var call = Insert("INSERT INTO Calls (CallsMobile, InRecycleBin) VALUES (@p0, 0)", tag);
+            var added = Post("/Market/SalesOpportunitiesAdd", "Title=" + tag + "&Customer=" + customer + "&State=10301&MarketActivity=" + activity + "&CustomerSource=10056&FromId=" + call);
+            Assert.Equal(true, (bool)added.Json("Result"));
+            var opportunity = Convert.ToInt64(Sql("SELECT Id FROM SalesOpportunities WHERE Title = @p0", tag));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT SalesOpportunitiesCount FROM MarketActivity WHERE Id = @p0", activity)));
+            Assert.Equal(opportunity, Convert.ToInt64(Sql("SELECT TransformId FROM Calls WHERE Id = @p0", call)));
+            Assert.Equal(10053L, Convert.ToInt64(Sql("SELECT StageId FROM Customer WHERE Id = @p0", customer)));
+        }
+
+        [Fact]
+        public void EditingAnOpportunityRecountsItsActivitysLiveOpportunities()
+        {
+            var tag = Tag();
+            var activity = Insert("INSERT INTO MarketActivity (ActivityTheme, InRecycleBin, ContractCount, ContractAmount) VALUES (@p0, 0, 0, 0)", tag);
+            var opportunity = Insert("INSERT INTO SalesOpportunities (Title, Customer, State, MarketActivity, InRecycleBin) VALUES (@p0, 0, 0, @p1, 0)", tag, activity);
+            Insert("INSERT INTO SalesOpportunities (Title, Customer, State, MarketActivity, InRecycleBin) VALUES (@p0, 0, 0, @p1, 0), (@p0, 0, 0, @p1, 1)", tag + "-x", activity);
+
+            var updated = Post("/Market/SalesOpportunitiesUpdate", "Id=" + opportunity + "&id=" + opportunity + "&Title=" + tag + "-new&State=1&MarketActivity=" + activity);
+            Assert.Equal(true, (bool)updated.Json("Result"));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT SalesOpportunitiesCount FROM MarketActivity WHERE Id = @p0", activity)));
+            Assert.Equal(tag + "-new", (string)Sql("SELECT Title FROM SalesOpportunities WHERE Id = @p0", opportunity));
+
+            Assert.Equal(true, (bool)Post("/Market/SalesOpportunitiesDel", "Id=" + opportunity + "&id=" + opportunity + "&MarketActivity=" + activity).Json("Result"));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT SalesOpportunitiesCount FROM MarketActivity WHERE Id = @p0", activity)));
+        }
+
+        [Fact]
+        public void ACommentOnAQuotationRaisesItsCountAndAnUnknownQuotationIsRefused()
+        {
+            var tag = Tag();
+            var offer = Insert("INSERT INTO DocumentaryOffer (Title, CommentCount, InRecycleBin) VALUES (@p0, 0, 0)", tag);
+            Assert.Equal(true, (bool)Post("/Market/CommentAdd", "ObjectId=" + offer).Json("Result"));
+            Assert.Equal(true, (bool)Post("/Market/CommentAdd", "ObjectId=" + offer).Json("Result"));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT CommentCount FROM DocumentaryOffer WHERE Id = @p0", offer)));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Comment WHERE ObjectId = @p0 AND CommentCreatorName IS NOT NULL", offer)));
+
+            var refused = Post("/Market/CommentAdd", "ObjectId=0");
+            Assert.Equal(false, (bool)refused.Json("Result"));
+            Assert.Equal("评论对象错误", (string)refused.Json("Message"));
+        }
+
+        [Fact]
+        public void AContractDetailLineIsAddedOnceAndTheSameProductAgainIsRefused()
+        {
+            var tag = Tag();
+            var contract = Insert("INSERT INTO Contract (ContractName, State, CurrentStage, InRecycleBin) VALUES (@p0, 0, 0, 0)", tag);
+            var product = Insert("INSERT INTO Product (Name, CurrentStockNum, CostPrice, CostMoney, InRecycleBin) VALUES (@p0, 0, 0, 0, 0)", tag);
+            var form = "Contract.Id=" + contract + "&Product.Id=" + product + "&Money=12.5";
+
+            var added = Post("/Market/ContractDetailsAdd", form);
+            Assert.Equal(true, (bool)added.Json("Result"));
+            Assert.Equal("添加成功", (string)added.Json("Message"));
+            var again = Post("/Market/ContractDetailsAdd", form);
+            Assert.Equal(false, (bool)again.Json("Result"));
+            Assert.Equal("数据已存在", (string)again.Json("Message"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM ContractDetails WHERE Contract = @p0", contract)));
+        }
+
+        [Fact]
+        public void AContractWithStockMovementsIsKeptAndOneWithoutIsDeleted()
+        {
+            var tag = Tag();
+            var kept = Insert("INSERT INTO Contract (ContractName, State, CurrentStage, InRecycleBin) VALUES (@p0, 0, 0, 0)", tag);
+            var gone = Insert("INSERT INTO Contract (ContractName, State, CurrentStage, InRecycleBin) VALUES (@p0, 0, 0, 0)", tag);
+            Insert("INSERT INTO StorageOutAndInBill (FromId, Type, InRecycleBin) VALUES (@p0, 'Contract', 0)", kept);
+
+            var refused = Post("/Market/ContractDel", "id=" + kept);
+            Assert.Equal(false, (bool)refused.Json("Result"));
+            Assert.Equal("已出入库，不可删除", (string)refused.Json("Message"));
+            Assert.Equal("删除成功", (string)Post("/Market/ContractDel", "id=" + gone).Json("Message"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Contract WHERE ContractName = @p0", tag)));
+        }
+
+        [Fact]
+        public void GiftUseIsSavedAndTheMaterialsDictionarySplitsItsTwoLists()
+        {
+            var customer = new Random().Next(1000000, 9000000);
+            var saved = Post("/Market/MaterialsGiftUseAdd", "GiftId=1&Num=3&CustomerId=" + customer);
+            Assert.Equal(true, (bool)saved.Json("Result"));
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT Num FROM MaterialsGiftUse WHERE CustomerId = @p0", customer)));
+
+            var dicts = Get("/Market/GetMaterialsDictionary", "").Json("Data");
+            var attributes = Convert.ToInt32(Sql("SELECT COUNT(*) FROM DictionaryData WHERE DictionaryId = 100034 AND Enable = 1"));
+            Assert.Equal(attributes, dicts["I"].Count());
+            Assert.All(dicts["S"], d => Assert.Equal(100042L, (long)d["DictionaryId"]));
+
+            var use = Insert("INSERT INTO MaterialsUse (MaterialsId, Num, CustomerId, PostBy, InRecycleBin) VALUES (0, 2, @p0, 1, 0)", customer);
+            var row = Post("/Market/MaterialsUseJson", "").Json("Data").Single(r => (long)r["Id"] == use);
+            Assert.Equal((string)Sql("SELECT FullName FROM `User` WHERE Id = 1"), (string)row["PostByText"]);
+        }
+
+        [Fact]
+        public void ChannelAreasAreAddedValidatedAndListedUnderTheirParentInSortOrder()
+        {
+            var tag = Tag();
+            var parent = Insert("INSERT INTO ChannelArea (Name, Sort, InRecycleBin) VALUES (@p0, 1, 0)", tag);
+            Assert.Equal("添加成功", (string)Post("/Market/ChannelAreaAdd", "Name=" + tag + "-2&Sort=2&Parent.Id=" + parent).Json("Message"));
+            Assert.Equal("添加成功", (string)Post("/Market/ChannelAreaAdd", "Name=" + tag + "-1&Sort=1&Parent.Id=" + parent).Json("Message"));
+
+            var noName = Post("/Market/ChannelAreaAdd", "Name=&Sort=3");
+            Assert.Equal(false, (bool)noName.Json("Result"));
+            Assert.Equal("请输入名称。", (string)noName.Json("Message"));
+
+            var children = Get("/Market/ChannelArea", "parentId=" + parent).Json("Data");
+            Assert.Equal(new[] { tag + "-1", tag + "-2" }, children.Select(c => (string)c["Name"]).ToArray());
+            Assert.Equal(parent, (long)children[0]["Parent"]["Id"]);
+        }
+
+        [Fact]
+        public void SalesTargetsAreSavedOncePerEmployeeAndMonthAndListedByEmployee()
+        {
+            var employee = new Random().Next(1000000, 9000000);
+            var form = "targets[0].Employee=" + employee + "&targets[0].CompleteDate=2030-03-01&targets[0].CustomerNum=5&targets[0].SignAContractMoney=100";
+            Assert.Equal(true, (bool)Post("/Market/SaleTargetSave", form).Json("Result"));
+            Assert.Equal(true, (bool)Post("/Market/SaleTargetSave", form.Replace("CustomerNum=5", "CustomerNum=7")).Json("Result"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM SaleTarget WHERE Employee = @p0", employee)));
+
+            var targets = Get("/Market/GetSaleTarget", "employees=" + employee + "&StartDate=2030-01-01&EndDate=2030-12-31").Json("Data")["target"];
+            Assert.Equal(7, (int)targets.Single()["CustomerNum"]);
+            Assert.Empty(Get("/Market/GetSaleTarget", "employees=" + employee + "&StartDate=2031-01-01").Json("Data")["target"]);
+        }
+    }
+}

@@ -1,0 +1,212 @@
+using System;
+using System.Linq;
+using MELVABEX.Tests.Host;
+using MySql.Data.MySqlClient;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace MELVABEX.Tests.Areas
+{
+    /// <summary>The product and stock jobs (issue A5: ProductController, StorageController) through the hosted site, behind the licence.</summary>
+    [Collection("Site")]
+    public class ProductTests
+    {
+        const string Db = "Server=127.0.0.1;Database=melvabex;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None";
+        private readonly SiteFixture _site;
+        private readonly string _session;
+
+        public ProductTests(SiteFixture site)
+        {
+            _site = site;
+            var signIn = _site.Installed.SignIn("admin", "admin");
+            Assert.Equal("True", signIn[0]);
+            _session = "Cookie: _MELVABEX_TK=" + signIn[1];
+        }
+
+        private Answer Post(string path, string form)
+        {
+            return new Answer(_site.Installed.Request("POST", path, "", form, new[] { _session }, true));
+        }
+
+        private Answer Get(string path, string query)
+        {
+            return _site.Installed.Get(path, query, true, _session);
+        }
+
+        private static object Sql(string sql, params object[] values)
+        {
+            using (var connection = new MySqlConnection(Db))
+            {
+                connection.Open();
+                var command = new MySqlCommand(sql, connection);
+                for (var i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+                return command.ExecuteScalar();
+            }
+        }
+
+        [Fact]
+        public void AStorageIsAddedWithItsSpacesListedAndANumberTakenTwiceIsRefused()
+        {
+            var no = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var add = Post("/Product/ProductStorageAdd", "No=" + no + "&Name=" + no + "&Size=big&spacelist[0].No=A1&spacelist[0].Name=left&spacelist[1].No=A2&spacelist[1].Name=right");
+            Assert.True((bool)add.Json("Result"));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", no));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM StorageSpace WHERE StorageId = @p0", id)));
+
+            var again = Post("/Product/ProductStorageAdd", "No=" + no + "&Name=other");
+            Assert.False((bool)again.Json("Result"));
+            Assert.Equal("存在重复编号，请重新设置", (string)again.Json("Message"));
+
+            Assert.Contains(Get("/Product/GetStorageList", "").Json("Data")["rows"], r => (string)r["No"] == no && (string)r["Size"] == "big");
+            Assert.Equal(new[] { "A1", "A2" }, Get("/Product/GetStorageSpaceList", "storageId=" + id).Json("Data")["rows"].Select(r => (string)r["No"]).OrderBy(n => n).ToArray());
+        }
+
+        [Fact]
+        public void TheStorageLibrarySavesAStorageForTheMemberAndDeletesIntoTheRecycleBin()
+        {
+            var no = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var save = Post("/Storage/Save", "No=" + no + "&Name=" + no);
+            Assert.True((bool)save.Json("Result"));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", no));
+            Assert.Equal(id, (long)save.Json("Data")["Id"]);
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT AddBy FROM Storage WHERE Id = @p0", id)));
+
+            Assert.True((bool)Post("/Storage/Del", "id=" + id).Json("Result"));
+            Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM Storage WHERE Id = @p0", id)));
+            Assert.Equal("404", (string)Post("/Storage/Del", "id=-1").Json("Code"));
+        }
+
+        [Fact]
+        public void UpdatingAStorageDropsTheSpacesLeftOutAndANumberOfAnotherStorageIsRefused()
+        {
+            var no = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Product/ProductStorageAdd", "No=" + no + "&Name=" + no + "&spacelist[0].No=B1&spacelist[1].No=B2");
+            var id = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", no));
+            var kept = Convert.ToInt64(Sql("SELECT MIN(Id) FROM StorageSpace WHERE StorageId = @p0", id));
+            Post("/Storage/Save", "No=" + no + "-2&Name=other");
+            var other = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", no + "-2"));
+
+            var taken = Post("/Product/ProductStorageUpdate", "id=" + other + "&Id=" + other + "&No=" + no + "&Name=other");
+            Assert.Equal("存在重复编号，请重新设置", (string)taken.Json("Message"));
+
+            var update = Post("/Product/ProductStorageUpdate", "id=" + other + "&Id=" + other + "&No=" + no + "-2&Name=renamed&spacelist[0].Id=0&spacelist[0].No=C1");
+            Assert.True((bool)update.Json("Result"));
+            Assert.Equal("renamed", Sql("SELECT Name FROM Storage WHERE Id = @p0", other));
+            Assert.Equal("C1", Sql("SELECT No FROM StorageSpace WHERE StorageId = @p0", other));
+        }
+
+        [Fact]
+        public void DeletingAStorageFlagsItAndTakesItOffTheList()
+        {
+            var no = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Storage/Save", "No=" + no + "&Name=" + no);
+            var id = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", no));
+
+            Assert.True((bool)Post("/Product/ProductStorageDel", "id=" + id + "&Id=" + id + "&No=" + no).Json("Result"));
+            Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM Storage WHERE Id = @p0", id)));
+            Assert.DoesNotContain(Get("/Product/GetStorageList", "").Json("Data")["rows"], r => (string)r["No"] == no);
+        }
+
+        [Fact]
+        public void BrandsAreAddedAndListedByKeyAndCategoryNewestFirst()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Assert.True((bool)Post("/Product/BrandAdd", "Name=" + tag + "-a&CategoryIds=7").Json("Result"));
+            Assert.True((bool)Post("/Product/BrandAdd", "Name=" + tag + "-b&CategoryIds=8").Json("Result"));
+
+            var all = Get("/Product/Brand", "key=" + tag).Json("Data")["Source"];
+            Assert.Equal(new[] { tag + "-b", tag + "-a" }, all.Select(b => (string)b["Name"]).ToArray());
+            var inCategory = Get("/Product/Brand", "key=" + tag + "&categoryid=8").Json("Data")["Source"];
+            Assert.Equal(tag + "-b", (string)inCategory.Single()["Name"]);
+        }
+
+        [Fact]
+        public void GradePricesOfAProductAreAddedListedAndDeleted()
+        {
+            var product = Convert.ToInt64(Sql("INSERT INTO Product (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", Guid.NewGuid().ToString("N")));
+            Assert.True((bool)Post("/Product/SpecialpriceAdd", "ProductId=" + product + "&Type=1&PriceName=gold&Value=80").Json("Result"));
+            Assert.True((bool)Post("/Product/SpecialpriceAdd", "ProductId=" + product + "&Type=1&PriceName=silver&Value=90").Json("Result"));
+            Post("/Product/SpecialpriceAdd", "ProductId=" + product + "&Type=0&PriceName=special&Value=70");
+
+            var grades = Get("/Product/getGradePricelist", "productId=" + product).Json("Data");
+            Assert.Equal(new[] { "gold:80", "silver:90" }, grades.Select(g => (string)g["priceName"] + ":" + (decimal)g["value"]).OrderBy(g => g).ToArray());
+
+            var gold = Convert.ToInt64(Sql("SELECT Id FROM SpecialPrice WHERE ProductId = @p0 AND PriceName = 'gold'", product));
+            Assert.True((bool)Post("/Product/SpecialpriceDel", "id=" + gold + "&Id=" + gold + "&ProductId=" + product + "&Type=1").Json("Result"));
+            Assert.Equal(new[] { "silver" }, Get("/Product/getGradePricelist", "productId=" + product).Json("Data").Select(g => (string)g["priceName"]).ToArray());
+        }
+        private static decimal Stock(long storage, long product)
+        {
+            return Convert.ToDecimal(Sql("SELECT COALESCE(SUM(Inventory), 0) FROM StorageTotal WHERE StorageId = @p0 AND ProductId = @p1", storage, product));
+        }
+
+        [Fact]
+        public void StockTotalsMoveWithOpeningStockAndPurchasePutInBills()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Storage/Save", "No=" + tag + "&Name=" + tag);
+            var storage = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", tag));
+            long p1 = 900000 + storage * 2, p2 = p1 + 1;
+
+            var opening = Post("/Product/ProductStorageInitAdd", "StorageId=" + storage + "&ActionTime=2026-01-05&list[0].ProductId=" + p1 + "&list[0].Number=10&list[1].ProductId=" + p2 + "&list[1].Number=4");
+            Assert.True((bool)opening.Json("Result"));
+            Assert.Equal(new[] { 10m, 4m }, new[] { Stock(storage, p1), Stock(storage, p2) });
+            var openingBill = Convert.ToInt64(Sql("SELECT Id FROM StorageOutAndInBill WHERE StorageId = @p0 AND Type = '期初库存'", storage));
+            Assert.StartsWith("KCKJ", (string)Sql("SELECT BillNo FROM StorageOutAndInBill WHERE Id = @p0", openingBill));
+
+            Assert.True((bool)Post("/Product/PurchasePutStorageAdd", "StorageId=" + storage + "&ActionTime=2026-01-06&list[0].ProductId=" + p1 + "&list[0].Number=5").Json("Result"));
+            Assert.Equal(15m, Stock(storage, p1));
+            var putIn = Convert.ToInt64(Sql("SELECT Id FROM StorageOutAndInBill WHERE StorageId = @p0 AND Type = '采购入库'", storage));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT ActionBy FROM StorageOutAndInBill WHERE Id = @p0", putIn)));
+
+            Assert.True((bool)Post("/Product/PurchasePutStorageUpdate", "Id=" + putIn + "&StorageId=" + storage + "&ActionTime=2026-01-06&list[0].ProductId=" + p2 + "&list[0].Number=3").Json("Result"));
+            Assert.Equal(new[] { 10m, 7m }, new[] { Stock(storage, p1), Stock(storage, p2) });
+
+            Assert.Equal("删除成功", (string)Post("/Product/ProductStorageInitDel", "id=" + openingBill).Json("Message"));
+            Assert.Equal(new[] { 0m, 3m }, new[] { Stock(storage, p1), Stock(storage, p2) });
+            Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM StorageOutAndInBill WHERE Id = @p0", openingBill)));
+        }
+
+        [Fact]
+        public void StockBillsRefuseAMissingStorageDateOrLinesAndAnUnknownBill()
+        {
+            Assert.Equal("请选择入库仓库", (string)Post("/Product/ProductStorageInitAdd", "StorageId=0&ActionTime=2026-01-05").Json("Message"));
+            Assert.Equal("请填入库日期", (string)Post("/Product/ProductStorageInitAdd", "StorageId=1").Json("Message"));
+            Assert.Equal("请填入库日期", (string)Post("/Product/PurchasePutStorageAdd", "StorageId=1").Json("Message"));
+            Assert.Equal("你没有相关操作权限", (string)Post("/Product/ProductStorageInitDel", "id=-1").Json("Message"));
+            Assert.Equal("你没有相关操作权限", (string)Post("/Product/PurchasePutStorageUpdate", "Id=-1&StorageId=1&ActionTime=2026-01-06").Json("Message"));
+        }
+        [Fact]
+        public void AProductWithTwoSpecialPricesOfOneSpecIsRefusedAndADeletedProductGoesToTheRecycleBin()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var twice = Post("/Product/ProductAdd", "Name=" + tag + "&specialList[0].Spec=3&specialList[0].Value=1&specialList[1].Spec=3&specialList[1].Value=2");
+            Assert.False((bool)twice.Json("Result"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Product WHERE Name = @p0", tag)));
+
+            Assert.True((bool)Post("/Product/ProductAdd", "Name=" + tag + "&specialList[0].Spec=3&specialList[0].Value=1").Json("Result"));
+            var product = Convert.ToInt64(Sql("SELECT Id FROM Product WHERE Name = @p0", tag));
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT Type FROM SpecialPrice WHERE Product = @p0", product)));
+
+            Assert.True((bool)Post("/Product/ProductDel", "id=" + product + "&Id=" + product + "&Name=" + tag).Json("Result"));
+            Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM Product WHERE Id = @p0", product)));
+        }
+        [Fact]
+        public void AProductsStockIsShownPerStorageAndSpace()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Product/ProductStorageAdd", "No=" + tag + "&Name=" + tag + "&MultipleSpace=true&spacelist[0].No=S1&spacelist[0].Name=" + tag);
+            var storage = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", tag));
+            var space = Convert.ToInt64(Sql("SELECT Id FROM StorageSpace WHERE StorageId = @p0", storage));
+            var product = 700000 + storage;
+            Post("/Product/ProductStorageInitAdd", "StorageId=" + storage + "&ActionTime=2026-01-05&list[0].ProductId=" + product + "&list[0].SpaceId=" + space + "&list[0].Number=6");
+
+            var view = Get("/Product/GetProductStorageView", "productId=" + product).Json("Data").Single(s => (long)s["Id"] == storage);
+            Assert.Equal(6, (int)view["Numder"]);
+            Assert.Equal(6, (int)view["SpaceLists"].Single()["Numder"]);
+        }
+    }
+}
