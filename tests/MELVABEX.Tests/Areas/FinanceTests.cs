@@ -174,6 +174,9 @@ namespace MELVABEX.Tests.Areas
         public void ASubProjectsPathRunsFromItsRootToItself()
         {
             var tag = Guid.NewGuid().ToString("N");
+            // Parent ids 0 and 1 stand for the expense and income roots: on a new database the
+            // first project takes id 1, so one is added before the projects under test.
+            Post("/FinancialAffairs/ProjectAdd", "Name=" + tag + "-0&Type=1&Parent=1");
             Assert.Equal(true, (bool)Post("/FinancialAffairs/ProjectAdd", "Name=" + tag + "&Type=1&Parent=1").Json("Result"));
             var root = Convert.ToInt64(Sql("SELECT Id FROM Project WHERE Name = @p0", tag));
             Assert.Null(Sql("SELECT Parent FROM Project WHERE Id = @p0", root) as long?);
