@@ -2,17 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using Brivenex.QDF.Core.Data;
 using Brivenex.QDF.IDAL;
 using MELVABEX.Models.Entity;
 using System;
 using Newtonsoft.Json;
-using MELVABEX.Controllers.CBExceptions;
-using MELVABEX.Code.Security;
-using MELVABEX.Utils.ExpressionExt;
-using MELVABEX.Models.Enum;
 using System.Linq.Expressions;
-using MELVABEX.Models.ViewModels;
 
 namespace MELVABEX.Controllers
 {
@@ -27,7 +21,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public JsonResult GetMessageById(String iDs) {
             long Id = Convert.ToInt64(iDs);
-            MessageFlow d = QueryFactory.Repository.Query<MessageFlow>().Where(m => m.Id == Id).FirstOrDefault();
+            MessageFlow d = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.Id == Id).FirstOrDefault();
             if (d.AttachmentUrl != "" && d.AttachmentUrl != null)
             {
                 d.AttachmentUrl = d.AttachmentUrl.SubstringByDot();
@@ -42,8 +36,8 @@ namespace MELVABEX.Controllers
         public JsonResult GetPreMessageById(String iDs)
         {
             long Id = Convert.ToInt64(iDs);
-            MessageFlow product = QueryFactory.Repository.Query<MessageFlow>().FirstOrDefault(m => m.Id == Id);
-            MessageFlow d = QueryFactory.Repository.Query<MessageFlow>().Where(m => m.state == 0 && m.AddTime < product.AddTime).OrderByDescending(m => m.AddTime).FirstOrDefault();
+            MessageFlow product = QueryFactory.Repository.Queryable<MessageFlow>().FirstOrDefault(m => m.Id == Id);
+            MessageFlow d = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.state == 0 && m.AddTime < product.AddTime).OrderByDescending(m => m.AddTime).FirstOrDefault();
             if (d == null)
             {
                 return Json(new { success = false, message = "没有上一条消息" }, JsonRequestBehavior.AllowGet);
@@ -62,8 +56,8 @@ namespace MELVABEX.Controllers
         public JsonResult GetNextMessageById(String iDs)
         {
             long Id = Convert.ToInt64(iDs);
-            MessageFlow product = QueryFactory.Repository.Query<MessageFlow>().FirstOrDefault(m => m.Id == Id);
-            MessageFlow d = QueryFactory.Repository.Query<MessageFlow>().Where(m => m.state == 0 && m.AddTime > product.AddTime).OrderBy(m => m.AddTime).FirstOrDefault();
+            MessageFlow product = QueryFactory.Repository.Queryable<MessageFlow>().FirstOrDefault(m => m.Id == Id);
+            MessageFlow d = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.state == 0 && m.AddTime > product.AddTime).OrderBy(m => m.AddTime).FirstOrDefault();
             if (d == null)
             {
                 return Json(new { success = false, message = "没有下一条消息" }, JsonRequestBehavior.AllowGet);
@@ -82,9 +76,9 @@ namespace MELVABEX.Controllers
         public  JsonResult CheckEmployee(String iDs)
         {
             long Id = Convert.ToInt64(iDs);
-            MessageFlow d = QueryFactory.Repository.Query<MessageFlow>().Where(m => m.Id == Id).FirstOrDefault();
+            MessageFlow d = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.Id == Id).FirstOrDefault();
             long empId = d.AddBy.Id;//该请求的申请人id
-            EmployeeArchive Emp = QueryFactory.Repository.Query<EmployeeArchive>().Where(m => m.Id == empId).FirstOrDefault();
+            EmployeeArchive Emp = QueryFactory.Repository.Queryable<EmployeeArchive>().Where(m => m.Id == empId).FirstOrDefault();
             if (Emp != null)
             {
                 return Json(new { success = true, message = "员工未离职" }, JsonRequestBehavior.AllowGet);
@@ -99,9 +93,9 @@ namespace MELVABEX.Controllers
         public JsonResult UpdateByMessage(String iDs)
         {
             long Id = Convert.ToInt64(iDs);
-            MessageFlow message = QueryFactory.Repository.Query<MessageFlow>().Where(m => m.Id == Id).FirstOrDefault();
+            MessageFlow message = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.Id == Id).FirstOrDefault();
             long empId = message.AddBy.Id;
-            User user = QueryFactory.Repository.Query<User>().Where(m => m.Id == empId).FirstOrDefault();//更改的根本
+            User user = QueryFactory.Repository.Queryable<User>().Where(m => m.Id == empId).FirstOrDefault();//更改的根本
             if (message.MessageFlowType == ZALTEVO.MessageFlowType.个人信息变更请求)
             {
                 //更新头像信息                                               
@@ -116,7 +110,7 @@ namespace MELVABEX.Controllers
                     user.ExtendValue<EmployeeArchive>(c => c.Email2, emailStrs[1]);
                 }
                 //昵称
-                user.NickName = message.NickName;
+                user.Nick = message.NickName;
                 //卡片来源
                 if (message.CTypeValue != null)
                 {
@@ -128,12 +122,12 @@ namespace MELVABEX.Controllers
                         //更新卡片来源
                         QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("CTypeId", id1), oldCtype);
                         //查看ctype是否有默认部门
-                        IList<CTypeDepartment> ctypeDeps = QueryFactory.Repository.Query<CTypeDepartment>().Where(ea => ea.EnumId == id1).ToList();
+                        IList<CTypeDepartment> ctypeDeps = QueryFactory.Repository.Queryable<CTypeDepartment>().Where(ea => ea.EnumId == id1).ToList();
                         if (ctypeDeps != null)
                         {
                             long empId1 = oldCtype.Id;
                             //该员工原来的所有部门信息
-                            IList<EmployeeArchiveDepartment> emps = QueryFactory.Repository.Query<EmployeeArchiveDepartment>().Where(m => m.EmployeeArchiveId == empId1).ToList();
+                            IList<EmployeeArchiveDepartment> emps = QueryFactory.Repository.Queryable<EmployeeArchiveDepartment>().Where(m => m.EmployeeArchiveId == empId1).ToList();
                             foreach (var ctypeDep in ctypeDeps)
                             {
                                 //若员工不在员工部门里，新增记录
@@ -177,15 +171,15 @@ namespace MELVABEX.Controllers
                 //根据个人中心
                 EmployeeArchive emps = user.EmployeeArchives.First(m => m.IsDefault == true);
 
-                QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("PositionId", message.CarUsageOption), emps);//目的岗位
-                string positionName = (QueryFactory.Repository.Query<EmployeePositions>().First(m => m.Id == Convert.ToInt64(message.CarUsageOption))).Name;//获取目的地岗位名字
-                QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("Position", positionName), emps);//更新员工岗位名称
+                QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("PostionId", message.CarUsageOption), emps);//目的岗位
+                string positionName = (QueryFactory.Repository.Queryable<EmployeePositions>().First(m => m.Id == Convert.ToInt64(message.CarUsageOption))).Name;//获取目的地岗位名字
+                QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("PostName", positionName), emps);//更新员工岗位名称
  
                 //同时，若岗位不止一个，则将其他老岗位清除
                 IList<EmployeeArchive> emps1 = user.EmployeeArchives.Where(m => m.IsDefault == false).ToList();
                 foreach (var em in emps1)
                 {
-                    QueryFactory.Repository.Delete<EmployeeArchive>(em);
+                    QueryFactory.Repository.Delete(em);
                 }
             }
   
@@ -195,15 +189,15 @@ namespace MELVABEX.Controllers
                 EmployeeArchive emps = user.EmployeeArchives.First(m => m.IsDefault == true);
                 
                 //根据目的业务单元，匹配一个岗位，根据岗位修改orgid
-                IList<EmployeePositions> ems = QueryFactory.Repository.Query<EmployeePositions>().Where(m => m.OrganizationId == Convert.ToInt64(message.CarUsageOption)).ToList();
+                IList<EmployeePositions> ems = QueryFactory.Repository.Queryable<EmployeePositions>().Where(m => m.OrganizationId == Convert.ToInt64(message.CarUsageOption)).ToList();
                 QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("OrganizationId", message.CarUsageOption), emps);//目的业务单元
                 if(ems!=null){
                     if (ems.Count > 0)//必须保证目的业务单元有岗位，若有多个，随便选一个替换，否则新增
                     {
                         string emName = ems[0].Name;
                         long emId = ems[0].Id;
-                        QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("PositionId", emId), emps);//目的岗位
-                        QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("Position", emName), emps);//目的岗位名称
+                        QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("PostionId", emId), emps);//目的岗位
+                        QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("PostName", emName), emps);//目的岗位名称
                     }
                 }
                 if (ems.Count == 0)
@@ -212,12 +206,12 @@ namespace MELVABEX.Controllers
                     em.Name = message.OpinionText;//岗位名
 
                     em.OrganizationId = Convert.ToInt64(message.CarUsageOption);
-                    QueryFactory.Repository.Save<EmployeePositions>(em);
+                    QueryFactory.Repository.Save(em);
                     //替换
                     //获取岗位名字
-                    string emName0 = QueryFactory.Repository.Query<EmployeePositions>().First(m => m.Id == message.PersonOption1).Name;
-                    QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("PositionId", message.PersonOption1), emps);//目的岗位
-                    QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("Position", emName0), emps);//目的岗位名称
+                    string emName0 = QueryFactory.Repository.Queryable<EmployeePositions>().First(m => m.Id == message.PersonOption1).Name;
+                    QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("PostionId", message.PersonOption1), emps);//目的岗位
+                    QueryFactory.Repository.Update<EmployeeArchive>(new EmployeeArchive().ExtendValue<EmployeeArchive>("PostName", emName0), emps);//目的岗位名称
    
                 }
             }
@@ -244,7 +238,7 @@ namespace MELVABEX.Controllers
                 //毕业院校                
                 if (message.OpinionList != null)
                 {
-                    string school = QueryFactory.Repository.Query<University>().First(m => m.Id == message.OpinionList).TypeName;
+                    string school = QueryFactory.Repository.Queryable<University>().First(m => m.Id == message.OpinionList).TypeName;
                     QueryFactory.Repository.Update<EmployeeEducation>(new EmployeeEducation().ExtendValue<EmployeeEducation>("UniversityId", message.OpinionList), ew);
                     QueryFactory.Repository.Update<EmployeeEducation>(new EmployeeEducation().ExtendValue<EmployeeEducation>("GraduatefromSchool", school), ew);
 
@@ -256,7 +250,7 @@ namespace MELVABEX.Controllers
                 }
                 if (message.CarUsageOption != null)
                 {
-                    string degreeType = QueryFactory.Repository.Query<DegreeType>().First(m => m.Id == Convert.ToInt64(message.CarUsageOption)).TypeName;
+                    string degreeType = QueryFactory.Repository.Queryable<DegreeType>().First(m => m.Id == Convert.ToInt64(message.CarUsageOption)).TypeName;
                     QueryFactory.Repository.Update<EmployeeEducation>(new EmployeeEducation().ExtendValue<EmployeeEducation>("DegreeTypeId", message.CarUsageOption), ew);
                     QueryFactory.Repository.Update<EmployeeEducation>(new EmployeeEducation().ExtendValue<EmployeeEducation>("DegreeType", degreeType), ew);
                 }
@@ -339,7 +333,7 @@ namespace MELVABEX.Controllers
                 }
                 if (message.PersonBirthDate != null)
                 {
-                    user.ExtendValue<EmployeeArchive>(c => c.BrithDate, message.PersonBirthDate);
+                    user.ExtendValue<EmployeeArchive>(c => c.Birthday, message.PersonBirthDate);
                 }
                 if (message.Nation != null)
                 {
@@ -353,19 +347,19 @@ namespace MELVABEX.Controllers
                 //四种证件
                 if (message.CBidcard != null)
                 {
-                    QueryFactory.Repository.Save<EmployeeCertificates>(message.CBidcard);
+                    QueryFactory.Repository.Save(message.CBidcard);
                 }
                 if (message.CBpermit != null)
                 {
-                    QueryFactory.Repository.Save<EmployeeCertificates>(message.CBpermit);
+                    QueryFactory.Repository.Save(message.CBpermit);
                 }
                 if (message.CBtaxi != null)
                 {
-                    QueryFactory.Repository.Save<EmployeeCertificates>(message.CBtaxi);
+                    QueryFactory.Repository.Save(message.CBtaxi);
                 }
                 if (message.CBdriving != null)
                 {
-                    QueryFactory.Repository.Save<EmployeeCertificates>(message.CBdriving);
+                    QueryFactory.Repository.Save(message.CBdriving);
                 }
 
                 //血型
@@ -460,6 +454,7 @@ namespace MELVABEX.Controllers
             {
                 SendToReminder(message, CommonUtil.getEMSByType("费用审核"));
             }
+            QueryFactory.Repository.SubmitChange();
             
 
             return Json(new { success = true, message = "更新信息成功" }, JsonRequestBehavior.AllowGet);
@@ -526,7 +521,7 @@ namespace MELVABEX.Controllers
             {
 
                 reminder.AcceptBy = m;
-                QueryFactory.Repository.Save<Reminder>(reminder);
+                QueryFactory.Repository.Save(reminder);
                 reminders = new Reminder[] { reminder };
                 NotifyUsers.Notify(m, JsonConvert.SerializeObject(reminders));
 
@@ -542,13 +537,14 @@ namespace MELVABEX.Controllers
         public JsonResult FailByMessage(String iDs)
         {
             long Id = Convert.ToInt64(iDs);
-            MessageFlow message = QueryFactory.Repository.Query<MessageFlow>().Where(m => m.Id == Id).FirstOrDefault();
+            MessageFlow message = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.Id == Id).FirstOrDefault();
             QueryFactory.Repository.Update<MessageFlow>(new MessageFlow().ExtendValue<MessageFlow>("state", 3), message);
                        
             List<long> uids = new List<long>();
             uids.Add(message.AddBy.Id);
             //信息传递
             SendToReminder(message, uids);//提醒员工       
+            QueryFactory.Repository.SubmitChange();
             return Json(new { success = true, message = "拒绝请求成功" }, JsonRequestBehavior.AllowGet);
         }
 
@@ -562,9 +558,9 @@ namespace MELVABEX.Controllers
         public JsonResult GetMessageFlows1()
         {
             //每次（刷新进入管理员消息页面时执行，考虑可以设置为定时任务（每天凌晨执行）
-            IList<MessageFlow> MessageFlows = QueryFactory.Repository.Query<MessageFlow>().ToList();
-            IList<long> userIds = MessageFlows.Where(m => QueryFactory.Repository.Query<EmployeeArchive>().FirstOrDefault(e => e.Id == m.AddBy.Id) != null)
-                              .Select(d => QueryFactory.Repository.Query<EmployeeArchive>().FirstOrDefault(e => e.Id == d.AddBy.Id).Id).ToList();
+            IList<MessageFlow> MessageFlows = QueryFactory.Repository.Queryable<MessageFlow>().ToList();
+            IList<long> userIds = MessageFlows.Where(m => QueryFactory.Repository.Queryable<EmployeeArchive>().FirstOrDefault(e => e.Id == m.AddBy.Id) != null)
+                              .Select(d => QueryFactory.Repository.Queryable<EmployeeArchive>().FirstOrDefault(e => e.Id == d.AddBy.Id).Id).ToList();
             //检查是否有发消息的用户已经离        
             foreach (var d in MessageFlows)
             {
@@ -574,12 +570,12 @@ namespace MELVABEX.Controllers
                 }
 
             }
-            IList<MessageFlow> MessageFlows1 = QueryFactory.Repository.Query<MessageFlow>().Where(m => m.state == 0).ToList();//更新后可查状态未1的
+            IList<MessageFlow> MessageFlows1 = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.state == 0).ToList();//更新后可查状态未1的
                        
-            IList<MessageFlow> MessageFlows2 = QueryFactory.Repository.Query<MessageFlow>().ToList();
+            IList<MessageFlow> MessageFlows2 = QueryFactory.Repository.Queryable<MessageFlow>().ToList();
             //获取待处理
             IList<MessageFlow> a = MessageFlows1.Where(m => m.AddBy != null)
-                             .Select(d => QueryFactory.Repository.Query<EmployeeArchive>().FirstOrDefault(e => e.Id == d.AddBy.Id).HireDate
+                             .Select(d => QueryFactory.Repository.Queryable<EmployeeArchive>().FirstOrDefault(e => e.Id == d.AddBy.Id).HireDate
                              ).Join(MessageFlows1, h => h, d => d.AddTime, (h, d) => d).ToList();
             //已处理
             IList<MessageFlow> b = MessageFlows2.Except(a).ToList();
@@ -597,15 +593,15 @@ namespace MELVABEX.Controllers
         public JsonResult GetMessageFlows()
         {
             //让更新后的message与当前存在的员工匹配
-            IList<MessageFlow> messageFlows2 = QueryFactory.Repository.Query<MessageFlow>().Where(m => m.state == 0 && QueryFactory.Repository.Query<EmployeeArchive>().Any(e => e.Id == m.AddBy.Id)).ToList();
+            IList<MessageFlow> messageFlows2 = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.state == 0 && QueryFactory.Repository.Queryable<EmployeeArchive>().Any(e => e.Id == m.AddBy.Id)).ToList();
 
             IList<MessageFlow> toBeDealtMessageFlows = messageFlows2.Where(m => m.AddBy != null)
-                             .Select(d => QueryFactory.Repository.Query<EmployeeArchive>().FirstOrDefault(e => e.Id == d.AddBy.Id).HireDate
+                             .Select(d => QueryFactory.Repository.Queryable<EmployeeArchive>().FirstOrDefault(e => e.Id == d.AddBy.Id).HireDate
                              ).Join(messageFlows2, h => h, d => d.AddTime, (h, d) => d).ToList();
 
             //对更新前message与现存员工对比
-            IList<MessageFlow> messageFlows3 = QueryFactory.Repository.Query<MessageFlow>().Where(m => m.state == 0 && QueryFactory.Repository.Query<EmployeeArchive>().SingleOrDefault(e => e.Id == m.AddBy.Id) == null).ToList();
-            IList<MessageFlow> messageFlows4 = QueryFactory.Repository.Query<MessageFlow>().Where(m => m.state == 2 || m.state == 3).ToList();
+            IList<MessageFlow> messageFlows3 = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.state == 0 && QueryFactory.Repository.Queryable<EmployeeArchive>().SingleOrDefault(e => e.Id == m.AddBy.Id) == null).ToList();
+            IList<MessageFlow> messageFlows4 = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.state == 2 || m.state == 3).ToList();
 
             //已处理
             IList<MessageFlow> AlreadyMessageFlows = messageFlows4.Concat(messageFlows3).ToList();
@@ -629,15 +625,15 @@ namespace MELVABEX.Controllers
         public  JsonResult getEmployeeInfo(String iDs)
         {
             long Id = Convert.ToInt64(iDs);
-            MessageFlow message = QueryFactory.Repository.Query<MessageFlow>().Where(m => m.Id == Id).FirstOrDefault();
+            MessageFlow message = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.Id == Id).FirstOrDefault();
             long empId = message.AddBy.Id;
-            User user = QueryFactory.Repository.Query<User>().Where(m => m.Id == empId).FirstOrDefault();
+            User user = QueryFactory.Repository.Queryable<User>().Where(m => m.Id == empId).FirstOrDefault();
 
             if (user != null)
             {
-                string picture = user.ExtendValue<EmployeeArchive>(c=>c.Picture);//员工的头像
-                string name = user.ExtendValue<EmployeeArchive>(c=>c.Name);//员工的姓名
-                string orgNmame = QueryFactory.Repository.Query<Organization>().Where(m => m.Id == user.ExtendValue<EmployeeArchive>(c => c.OrganizationId)).FirstOrDefault().Name;//员工的部门
+                string picture = user.ExtendValue<EmployeeArchive, string>(c=>c.Picture);//员工的头像
+                string name = user.ExtendValue<EmployeeArchive, string>(c=>c.Name);//员工的姓名
+                string orgNmame = QueryFactory.Repository.Queryable<Group>().Where(m => m.Id == user.ExtendValue<EmployeeArchive, long?>(c => c.OrganizationId)).FirstOrDefault().Name;//员工的部门
                 return Json(new { success = true, message = "员工信息！", orgId = picture, orgName = name, orgNmame = orgNmame }, JsonRequestBehavior.AllowGet);
             }
             else
@@ -656,7 +652,7 @@ namespace MELVABEX.Controllers
         {
             long OrgId = Convert.ToInt64(iDs);
             //根据业务单元ID查找对应岗位,（使用user.defaultemployee中的orgId关联的业务单元下的岗位）
-            List<EmployeePositions> positions = QueryFactory.Repository.Query<EmployeePositions>().Where(ea => ea.OrganizationId == OrgId && !ea.IsDisabled).ToList();
+            List<EmployeePositions> positions = QueryFactory.Repository.Queryable<EmployeePositions>().Where(ea => ea.OrganizationId == OrgId && !ea.IsDisabled).ToList();
             return Json(new { success = true, positions = positions }, JsonRequestBehavior.AllowGet);
         }
         /// <summary>
@@ -668,7 +664,7 @@ namespace MELVABEX.Controllers
         {
             long OrgId = Convert.ToInt64(iDs);
             //根据业务单元ID查找对应用户
-            List<User> users = QueryFactory.Repository.Query<User>().Where(ea => ea.OrganizationId == OrgId).ToList();
+            List<User> users = QueryFactory.Repository.Queryable<User>().Where(ea => ea.OrganizationId == OrgId).ToList();
             return Json(new { success = true, users = users }, JsonRequestBehavior.AllowGet);
         }
 
@@ -679,8 +675,63 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public JsonResult GetAllPosition1()
         {
-            List<EmployeePositions> positions = QueryFactory.Repository.Query<EmployeePositions>().ToList();
+            List<EmployeePositions> positions = QueryFactory.Repository.Queryable<EmployeePositions>().ToList();
             return Json(new { success = true, positions = positions }, JsonRequestBehavior.AllowGet);
+        }
+
+        /// <summary>应用的查询工厂（NRepository/Repository）</summary>
+        protected MELVABEX.Utils.ICBCRMQueryFactory QueryFactory
+        {
+            get { return queryFactory ?? (queryFactory = MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory()); }
+        }
+        private MELVABEX.Utils.ICBCRMQueryFactory queryFactory;
+
+        /// <summary>当前入口（控制器/动作）</summary>
+        protected string CurrentTransact
+        {
+            get { return RouteData == null ? null : RouteData.Values["controller"] + "/" + RouteData.Values["action"]; }
+        }
+    }
+
+    /// <summary>消息流、提醒的类型</summary>
+    public static class ZALTEVO
+    {
+        public static class MessageFlowType
+        {
+            public const string 个人信息变更请求 = "个人信息变更请求";
+            public const string 员工个人数据变更 = "员工个人数据变更";
+            public const string 员工岗位变更 = "员工岗位变更";
+            public const string 员工跨业务单元调动 = "员工跨业务单元调动";
+            public const string 员工车辆变更 = "员工车辆变更";
+            public const string 修改员工薪资信息 = "修改员工薪资信息";
+            public const string 报销审核 = "报销审核";
+        }
+
+        public static class ReminderType
+        {
+            public const string TravelNotify = "TravelNotify";
+        }
+    }
+
+    public static class CommonUtil
+    {
+        /// <summary>某角色（按角色名）下的全部用户</summary>
+        public static List<long> getEMSByType(string type)
+        {
+            return MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<User>()
+                .Where(u => u.Roles.Any(r => r.Name == type)).Select(u => u.Id).ToList();
+        }
+    }
+
+    /// <summary>给在线用户推送的消息：按用户排队，客户端取走</summary>
+    public static class NotifyUsers
+    {
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<long, System.Collections.Concurrent.ConcurrentQueue<string>> queues =
+            new System.Collections.Concurrent.ConcurrentDictionary<long, System.Collections.Concurrent.ConcurrentQueue<string>>();
+
+        public static void Notify(long userId, string message)
+        {
+            queues.GetOrAdd(userId, k => new System.Collections.Concurrent.ConcurrentQueue<string>()).Enqueue(message);
         }
 
     }

@@ -32,10 +32,10 @@ namespace MELVABEX.Controllers
                 // sees every clerk's customers.
                 switch (roleAuths.RoleDataAuth.DataAuthModal)
                 {
-                    case DataAuthModal.仅自己: sql.AppendFormat(" and b.ClerkOfSaleID = {0} ", curr.Current.Id); break;
+                    case DataAuthModal.MeAuth: sql.AppendFormat(" and b.ClerkOfSaleID = {0} ", curr.Current.Id); break;
                     // An empty custom user list adds "1=0", so the query returns no rows instead
                     // of building an invalid "in ()".
-                    case DataAuthModal.自定义: if (roleAuths.RoleDataAuth.Users.Count > 0) { var users = string.Join(",", roleAuths.RoleDataAuth.Users); sql.AppendFormat(" and b.ClerkOfSaleID in ({0}) ", users); } else { sql.Append(@" and 1=0 "); } break;
+                    case DataAuthModal.CustomAth: if (roleAuths.RoleDataAuth.Users.Count > 0) { var users = string.Join(",", roleAuths.RoleDataAuth.Users); sql.AppendFormat(" and b.ClerkOfSaleID in ({0}) ", users); } else { sql.Append(@" and 1=0 "); } break;
                 }
             }
             if (categoryId.HasValue) sql.AppendFormat(" and b.CategoryID={0} ", categoryId);
@@ -74,12 +74,7 @@ namespace MELVABEX.Controllers
             // Newest users come first, ordered by descending Id, so pages stay stable between
             // requests.
             IPagers<User> data = list.OrderByDescending(u => u.Id).ToPagers(pageIndex, pageSize);
-            // The callback delegate is created once and then reused on later calls.
-            if (hpm == null)
-            {
-                hpm = new Action<SysActionResult>(hqy);
-            }
-            return ToJson(true, "", @"Success", data, hpm);
+            return ToJson(true, "", @"Success", data, null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)] [HttpGet] public ActionResult GetAuthData(MemberShip user) { var result = new

@@ -6,19 +6,20 @@ using MELVABEX.Models;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility.ResumeTextAnalyse;
-using MELVABEX.Utility.LogAna;
 using MELVABEX.Utility;
 using System.Net.Mail;
 using System.Runtime.CompilerServices;
 
 using Brivenex.QDF.LinqToHqlProvider;
-using MELVABEX.Utility.MailHelper;
 
 
 namespace MELVABEX.Controllers
 {
     public partial class ToolsController : BaseController
     {
+        private const string ACTION_NOTICE_SUCCEED = "succeed";
+        private const string ACTION_NOTICE_DENIED = "denied";
+        private const string SERIALIZE_DATA = "200";
         #region 通用
 
 
@@ -32,7 +33,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
         [HttpGet]
-        [SysLogFilter("查看信息模板分类子列表", LogLevel.取决于结果)]
+        [SysLogFilter("查看信息模板分类子列表")]
         public ActionResult MessageTmplCategorySublist(ICBCRMQueryFactory factory, MemberShip curr, long id = 0)
         {
             var query = factory.Create<MessageTmplCategory>();
@@ -50,18 +51,14 @@ namespace MELVABEX.Controllers
                 //１级列表
                 data = query.Where(o => o.Parent == null || o.Parent.Id == 0 || o.Parent.Id == o.Id)
                     .OrderBy(o => o.Sort).ToList();
-                return ToJson(ok: true,
-                               action: SysActionResult.QUERY,
-                               result: new Tuple<dynamic, List<MessageTmplCategory>>(feature, data));
+                return ToJson(true, "", "200", new Tuple<dynamic, List<MessageTmplCategory>>(feature, data));
             }
             // Returns the parent row itself plus its direct children, ordered by parent id and
             // then sort, so a second-level request for id 5 yields node 5 and every node whose
             // parent is 5.
             data = query.Where(o => o.Id == id || o.Parent.Id == id)
-                .OrderBy(o => new { o.Parent.Id, o.Sort }).ToList();
-            return ToJson(ok: true,
-                           action: SysActionResult.QUERY,
-                           result: new Tuple<dynamic, List<MessageTmplCategory>>(feature, data));
+                .OrderBy(o => o.Parent.Id).ThenBy(o => o.Sort).ToList();
+            return ToJson(true, "", "200", new Tuple<dynamic, List<MessageTmplCategory>>(feature, data));
         }
         #endregion
 
@@ -72,7 +69,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
         [HttpPost]
-        [SysLogFilter("新增信息模板分类", LogLevel.取决于结果)]
+        [SysLogFilter("新增信息模板分类")]
         public ActionResult MessageTmplCategoryAdd(MessageTmplCategory model, MemberShip memberShip)
         {
             var pass = memberShip.HasAuthorize(EnumUtils.GetValue(AuthorizationCode.信息模板分类_新增));
@@ -84,7 +81,7 @@ namespace MELVABEX.Controllers
             //一级
             if (!model.ParentId.HasValue)
             {
-                Save(model);
+                model.Save();
                 return ToJson(pass, pass ? ACTION_NOTICE_SUCCEED : ACTION_NOTICE_DENIED, SERIALIZE_DATA, model.Id);
             }
 
@@ -98,7 +95,7 @@ namespace MELVABEX.Controllers
                 model.Parent = null;
             }
 
-            Save(model);
+            model.Save();
             return ToJson(pass, pass ? ACTION_NOTICE_SUCCEED : ACTION_NOTICE_DENIED, SERIALIZE_DATA, model.Id);
         }
         #endregion
@@ -109,7 +106,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
         [HttpPost]
-        [SysLogFilter("编辑信息模板分类", LogLevel.取决于结果)]
+        [SysLogFilter("编辑信息模板分类")]
         public ActionResult MessageTmplCategoryUpdate(MessageTmplCategory model, long id, MemberShip memberShip)
         {
             var pass = memberShip.HasAuthorize(EnumUtils.GetValue(AuthorizationCode.信息模板分类_修改));
@@ -122,7 +119,7 @@ namespace MELVABEX.Controllers
             {
                 // The route id is not applied to the model; the update relies on the id bound
                 // inside the posted model.
-                Update(model);
+                model.Update();
                 return ToJson(pass, pass ? ACTION_NOTICE_SUCCEED : ACTION_NOTICE_DENIED, SERIALIZE_DATA, model.Id);
             }
 
@@ -136,7 +133,7 @@ namespace MELVABEX.Controllers
                 model.Parent = null;
             }
 
-            Update(model);
+            model.Update();
             return ToJson(pass, pass ? ACTION_NOTICE_SUCCEED : ACTION_NOTICE_DENIED, SERIALIZE_DATA, model.Id);
         }
 
@@ -151,10 +148,10 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionResult GetResumeByTextAnalyse(MemberShip user, ICBCRMQueryFactory factory, string personResumeText)
         {
-            PersonResumeTextAnalyser analyser = new PersonResumeTextAnalyser();
-            analyser.SetText(personResumeText);
+            AnalyseResume analyser = new AnalyseResume();
+            analyser.FullLines = personResumeText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
-            DataPersonResume data = (DataPersonResume)analyser.GetData();
+            DataPersonResume data = analyser.Analyse();
             Resume r = new Resume();
             r.Name = data.Name;
             r.HomePlace = data.HomePlace;
@@ -187,7 +184,7 @@ namespace MELVABEX.Controllers
                 r.Degree = dictionaryData.Id;
             }
             r.Birthday = data.Birthday;
-            r.Graduate = data.Graduate;
+            r.Graduate = data.Graduate?.Year;
             // Same check for marital status: only an id present in the loaded entries is copied.
             dictionaryData = dictionaryList.Find(m => m.Id == data.MarryId);
             if (dictionaryData != null)
@@ -216,7 +213,7 @@ namespace MELVABEX.Controllers
                 sex = r.Sex,
                 degree = r.Degree
             };
-            return ToJson(ok: true, action: "", result: res);
+            return ToJson(true, "", "200", res);
         }
         #endregion
     }

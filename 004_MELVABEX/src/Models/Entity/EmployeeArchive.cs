@@ -18,6 +18,44 @@ namespace MELVABEX.Models.Entity
         public virtual Resume Resume { get; set; }
         public virtual int? Status { get; set; }
         public virtual DateTime? Birthday { get; set; }
+        public virtual bool IsDefault { get; set; }
+        public virtual long? CTypeId { get; set; }
+        public virtual long? OrganizationId { get; set; }
+        public virtual DateTime? HireDate { get; set; }
+        public virtual string Email1 { get; set; }
+        public virtual string Email2 { get; set; }
+        public virtual string OfficeTel { get; set; }
+        public virtual string CarUsageOption { get; set; }
+        public virtual string ZipCode { get; set; }
+        public virtual string Address { get; set; }
+        public virtual string TelePhone { get; set; }
+        public virtual string Mobile { get; set; }
+        public virtual string Mobile1 { get; set; }
+        public virtual string RelatedPerson { get; set; }
+        public virtual string RelatedPersonThanRelation { get; set; }
+        public virtual string RelatedPersonMobile { get; set; }
+        public virtual string EmergencyName { get; set; }
+        public virtual string EmergencyNameThanRelation { get; set; }
+        public virtual string EmergencyNameMobile { get; set; }
+        public virtual string IdCard { get; set; }
+        public virtual string BirthPlace { get; set; }
+        public virtual string Nation { get; set; }
+        public virtual string CarLicense { get; set; }
+        public virtual string BloodType { get; set; }
+        public virtual string SpecialHobbies { get; set; }
+        public virtual string SpecialCertificates { get; set; }
+        public virtual string Health { get; set; }
+        public virtual string HeightWeight { get; set; }
+        public virtual string WorkWear { get; set; }
+        public virtual string MedicalHistory { get; set; }
+        public virtual string OperativeRecord { get; set; }
+        public virtual string Insurance { get; set; }
+        public virtual string MedicalRecord { get; set; }
+        public virtual string SanDaCertificates { get; set; }
+        public virtual string ServiceRecords { get; set; }
+        public virtual string SocialSecurityAccount { get; set; }
+        public virtual string AccountBankName { get; set; }
+        public virtual string AccountNumber { get; set; }
 
         public virtual IList<EmployeeFamily> EmployeeFamily { get; set; }
         public virtual IList<EmployeeKinsfolk> EmployeeKinsfolk { get; set; }

@@ -27,5 +27,13 @@ namespace MELVABEX.Models.Entity
         public virtual long? SourceId { get; set; }
         public virtual long? SkillLevel { get; set; }
         public virtual int? Sort { get; set; }
+        public virtual DateTime? Birthday { get; set; }
+        public virtual string HomePlace { get; set; }
+        public virtual string Professional { get; set; }
+        public virtual string Ministry { get; set; }
+        public virtual string Company { get; set; }
+        public virtual string Position { get; set; }
+        public virtual string Worktime { get; set; }
+        public virtual int? Height { get; set; }
     }
 }

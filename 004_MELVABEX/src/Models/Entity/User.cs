@@ -12,6 +12,12 @@ namespace MELVABEX.Models.Entity
         public virtual string Password { get; set; }
         public virtual string Phone { get; set; }
         public virtual string Mobile { get; set; }
+        public virtual string Picture { get; set; }
+        public virtual long? QQ { get; set; }
+        public virtual string WeChat { get; set; }
+        public virtual long? OrganizationId { get; set; }
+        public virtual IList<EmployeeArchive> EmployeeArchives { get; set; }
+        public virtual IList<EmployeeEducation> EmployeeEducations { get; set; }
         public virtual string Account { get; set; }
         public virtual int Sort { get; set; }
         public virtual bool IsAvailable { get; set; }

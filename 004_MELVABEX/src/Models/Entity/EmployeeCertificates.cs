@@ -1,0 +1,11 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>
+    /// 员工证件
+    /// </summary>
+    public class EmployeeCertificates : Basic<long>
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace MELVABEX.Utils
+{
+    /// <summary>Resource ids of the permissions checked by name in the controllers (MemberShip.HasAuthorize).</summary>
+    public enum AuthorizationCode : long
+    {
+        信息模板分类_新增 = 9050101,
+        信息模板分类_删除 = 9050102,
+        信息模板分类_修改 = 9050103
+    }
+
+    public static class EnumUtils
+    {
+        /// <summary>The numeric value of an enum member.</summary>
+        public static long GetValue(Enum value)
+        {
+            return Convert.ToInt64(value);
+        }
+    }
+}

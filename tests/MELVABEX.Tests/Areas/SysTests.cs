@@ -1,0 +1,112 @@
+using System;
+using System.Linq;
+using MELVABEX.Tests.Host;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+namespace MELVABEX.Tests.Areas
+{
+    /// <summary>The message flows of employee change requests (issue A12: SysController) through the hosted site, behind the licence.</summary>
+    [Collection("Site")]
+    public class SysTests
+    {
+        const string Db = "Server=127.0.0.1;Database=melvabex;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None";
+        private readonly SiteFixture _site;
+        private readonly string _session;
+
+        public SysTests(SiteFixture site)
+        {
+            _site = site;
+            var signIn = _site.Installed.SignIn("admin", "admin");
+            Assert.Equal("True", signIn[0]);
+            _session = "Cookie: _MELVABEX_TK=" + signIn[1];
+        }
+
+        private Answer Get(string path, string query = "")
+        {
+            return _site.Installed.Get(path, query, true, _session);
+        }
+
+        private static object Sql(string sql, params object[] values)
+        {
+            using (var connection = new MySqlConnection(Db))
+            {
+                connection.Open();
+                var command = new MySqlCommand(sql, connection);
+                for (var i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+                return command.ExecuteScalar();
+            }
+        }
+
+        private static long Insert(string sql, params object[] values)
+        {
+            return Convert.ToInt64(Sql(sql + "; SELECT LAST_INSERT_ID();", values));
+        }
+
+        /// <summary>An employee with a default archive, and a request of his of the given type.</summary>
+        private static long[] Employee(string name)
+        {
+            var user = Insert("INSERT INTO `User`(UserName, Name, IsAvailable) VALUES(@p0, @p0, 1)", name);
+            var archive = Insert("INSERT INTO EmployeeArchive(Name, IsDefault, CarUsageOption) VALUES(@p0, 1, 'none')", name);
+            Sql("INSERT INTO EmployeeArchiveUser(UserId, EmployeeArchiveId) VALUES(@p0, @p1)", user, archive);
+            return new[] { user, archive };
+        }
+
+        private static long Request(long user, string type, string carUsage, DateTime at)
+        {
+            return Insert("INSERT INTO MessageFlow(MessageFlowType, CarUsageOption, state, AddBy, AddTime) VALUES(@p0, @p1, 0, @p2, @p3)", type, carUsage, user, at);
+        }
+
+        [Fact]
+        public void AnApprovedRequestChangesTheArchiveARejectedOneDoesNotAndBothRemindTheEmployee()
+        {
+            var name = "sys" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var employee = Employee(name);
+            var approved = Request(employee[0], "员工车辆变更", "bus-" + name, DateTime.Now);
+            var rejected = Request(employee[0], "员工车辆变更", "taxi-" + name, DateTime.Now);
+
+            var approval = Get("/Sys/UpdateByMessage", "iDs=" + approved);
+            Assert.Equal(true, (bool)approval.Json("success"));
+            Assert.Equal("更新信息成功", (string)approval.Json("message"));
+            Assert.Equal("bus-" + name, Sql("SELECT CarUsageOption FROM EmployeeArchive WHERE Id=@p0", employee[1]));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT state FROM MessageFlow WHERE Id=@p0", approved)));
+
+            var rejection = Get("/Sys/FailByMessage", "iDs=" + rejected);
+            Assert.Equal("拒绝请求成功", (string)rejection.Json("message"));
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT state FROM MessageFlow WHERE Id=@p0", rejected)));
+            Assert.Equal("bus-" + name, Sql("SELECT CarUsageOption FROM EmployeeArchive WHERE Id=@p0", employee[1]));
+
+            foreach (var request in new[] { approved, rejected })
+            {
+                Assert.Equal("员工车辆变更|Users/Users|Sys/" + (request == approved ? "UpdateByMessage" : "FailByMessage"),
+                    Sql("SELECT CONCAT(Title, '|', EntryUrl, '|', Entry) FROM Reminder WHERE ReferenceID=@p0 AND AcceptBy=@p1", request, employee[0]));
+            }
+        }
+
+        [Fact]
+        public void BrowsingPendingRequestsStopsAtTheFirstAndTheLast()
+        {
+            var name = "sys" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var employee = Employee(name);
+            var first = Request(employee[0], "员工车辆变更", "a", new DateTime(1971, 1, 1));
+            var last = Request(employee[0], "员工车辆变更", "b", new DateTime(2999, 1, 1));
+
+            Assert.Equal("没有上一条消息", (string)Get("/Sys/GetPreMessageById", "iDs=" + first).Json("message"));
+            Assert.Equal("没有下一条消息", (string)Get("/Sys/GetNextMessageById", "iDs=" + last).Json("message"));
+            Assert.Equal(false, (bool)Get("/Sys/GetNextMessageById", "iDs=" + last).Json("success"));
+            Sql("UPDATE MessageFlow SET state=2 WHERE Id IN (@p0, @p1)", first, last);
+        }
+
+        [Fact]
+        public void TheDeskSeriesHelperAnswersThroughItsRoute()
+        {
+            var answer = Get("/Home/SetValues", "datas=1");
+            Assert.Equal(200, answer.Status);
+            // MVC writes the returned list as text: the bound table has no rows, so the series comes back as given.
+            Assert.Equal("System.Collections.Generic.List`1[System.Object]", answer.Body);
+        }
+    }
+}
