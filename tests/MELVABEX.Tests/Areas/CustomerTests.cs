@@ -9,42 +9,11 @@ namespace MELVABEX.Tests.Areas
 {
     /// <summary>The customer jobs (issue A2: CustomerController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
-    public class CustomerTests
+    public class CustomerTests : SignedInTest
     {
-        const string Db = "Server=127.0.0.1;Database=melvabex;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None";
-        private readonly SiteFixture _site;
-        private readonly string _session;
-
         public CustomerTests(SiteFixture site)
+            : base(site)
         {
-            _site = site;
-            var signIn = _site.Installed.SignIn("admin", "admin");
-            Assert.Equal("True", signIn[0]);
-            _session = "Cookie: _MELVABEX_TK=" + signIn[1];
-        }
-
-        private Answer Post(string path, string form)
-        {
-            return new Answer(_site.Installed.Request("POST", path, "", form, new[] { _session }, true));
-        }
-
-        private Answer Get(string path, string query = "")
-        {
-            return _site.Installed.Get(path, query, true, _session);
-        }
-
-        private static object Sql(string sql, params object[] values)
-        {
-            using (var connection = new MySqlConnection(Db))
-            {
-                connection.Open();
-                var command = new MySqlCommand(sql, connection);
-                for (var i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                return command.ExecuteScalar();
-            }
         }
 
         [Fact]

@@ -9,18 +9,11 @@ namespace MELVABEX.Tests.Areas
 {
     /// <summary>The service jobs (issue A3: ServicesController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
-    public class ServicesTests
+    public class ServicesTests : SignedInTest
     {
-        const string Db = "Server=127.0.0.1;Database=melvabex;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None";
-        private readonly SiteFixture _site;
-        private readonly string _session;
-
         public ServicesTests(SiteFixture site)
+            : base(site)
         {
-            _site = site;
-            var signIn = _site.Installed.SignIn("admin", "admin");
-            Assert.Equal("True", signIn[0]);
-            _session = "Cookie: _MELVABEX_TK=" + signIn[1];
         }
 
         private Answer Post(string path, string form, string session = null)
@@ -39,20 +32,6 @@ namespace MELVABEX.Tests.Areas
             var signIn = _site.Installed.SignIn(name, "pw");
             Assert.Equal("True", signIn[0]);
             return "Cookie: _MELVABEX_TK=" + signIn[1];
-        }
-
-        private static object Sql(string sql, params object[] values)
-        {
-            using (var connection = new MySqlConnection(Db))
-            {
-                connection.Open();
-                var command = new MySqlCommand(sql, connection);
-                for (var i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                return command.ExecuteScalar();
-            }
         }
 
         /// <summary>A customer with two contacts; returns its id.</summary>

@@ -8,37 +8,11 @@ namespace MELVABEX.Tests.Areas
 {
     /// <summary>The message flows of employee change requests (issue A12: SysController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
-    public class SysTests
+    public class SysTests : SignedInTest
     {
-        const string Db = "Server=127.0.0.1;Database=melvabex;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None";
-        private readonly SiteFixture _site;
-        private readonly string _session;
-
         public SysTests(SiteFixture site)
+            : base(site)
         {
-            _site = site;
-            var signIn = _site.Installed.SignIn("admin", "admin");
-            Assert.Equal("True", signIn[0]);
-            _session = "Cookie: _MELVABEX_TK=" + signIn[1];
-        }
-
-        private Answer Get(string path, string query = "")
-        {
-            return _site.Installed.Get(path, query, true, _session);
-        }
-
-        private static object Sql(string sql, params object[] values)
-        {
-            using (var connection = new MySqlConnection(Db))
-            {
-                connection.Open();
-                var command = new MySqlCommand(sql, connection);
-                for (var i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                return command.ExecuteScalar();
-            }
         }
 
         private static long Insert(string sql, params object[] values)
