@@ -570,6 +570,7 @@ namespace MELVABEX.Controllers
                 }
 
             }
+            QueryFactory.Repository.SubmitChange();
             IList<MessageFlow> MessageFlows1 = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.state == 0).ToList();//更新后可查状态未1的
                        
             IList<MessageFlow> MessageFlows2 = QueryFactory.Repository.Queryable<MessageFlow>().ToList();
