@@ -2,6 +2,7 @@ using MELVABEX.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using System.Web.Mvc;
@@ -494,7 +495,7 @@ namespace MELVABEX.Controllers
         {
             var query = factory.Query<DictionaryData>();
             if (dids != null && dids.Count > 0)
-                query = query.Where(d => dids.Contains(d.DictionaryId));
+                query = query.Where(d => d.DictionaryId.In(dids));
             var dicts = query.ToList();
             return (sender, args) =>
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Brivenex.QDF.LinqToHqlProvider;
 using System.Threading.Tasks;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
@@ -20,7 +21,7 @@ namespace MELVABEX.Controllers
         {
             var query = factory.Query<DictionaryData>();
             if (dids != null && dids.Count > 0)
-                query = query.Where(d => dids.Contains(d.DictionaryId));
+                query = query.Where(d => d.DictionaryId.In(dids));
             return OnParseApplyDict(query.ToList(), PropNames);
         }
 
