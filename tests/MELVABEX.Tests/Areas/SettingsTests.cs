@@ -165,6 +165,18 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(false, (bool)send.Json("Result"));
         }
 
+        // the permission a job rests on: a member whose role lacks the SMS test right is refused
+        // before anything else, one whose role holds it gets as far as the message check
+        [Fact]
+        public void TheSmsTestIsRefusedToAMemberWithoutItsRight()
+        {
+            var without = PostAs(SignInPlainUser(), "/Settings/InterfaceSend", "mobile=13800000000&message=");
+            Assert.Equal("您没有权限", (string)without.Json("Message"));
+            var with = PostAs(SignInPlainUser(9070103), "/Settings/InterfaceSend", "mobile=13800000000&message=");
+            Assert.Equal(false, (bool)with.Json("Result"));
+            Assert.NotEqual("您没有权限", (string)with.Json("Message"));
+        }
+
         // job 44: mail accounts are kept for the member who saves them
         [Fact]
         public void AMailAccountIsSavedForTheSigningMember()

@@ -14,13 +14,13 @@ namespace MELVABEX.Tests.Host
     /// <summary>
     /// The built site (004_MELVABEX) hosted in-process as installed (credential/cbxm.cer present,
     /// database "melvabex" of its objects file), the same site from a web root without
-    /// credential/cbxm.cer (not installed), and the licence server's stand-in on 127.0.0.1:8091 as
-    /// the site's Web.config names it (started here unless it already runs).
+    /// credential/cbxm.cer (not installed), and the outside servers' stand-ins on the ports the
+    /// site's settings name (each started here unless it already runs).
     /// </summary>
     public class SiteFixture : IDisposable
     {
         private readonly string _notInstalledRoot;
-        private readonly Process _licenceServer;
+        private readonly System.Collections.Generic.List<Process> _servers = new System.Collections.Generic.List<Process>();
 
         public SiteFixture()
         {
@@ -44,19 +44,29 @@ namespace MELVABEX.Tests.Host
             }
             NotInstalled = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", _notInstalledRoot);
 
-            using (var probe = new TcpClient())
+            foreach (var stub in Stubs)
             {
-                try
+                using (var probe = new TcpClient())
                 {
-                    probe.Connect("127.0.0.1", 8091);
-                }
-                catch (SocketException)
-                {
-                    _licenceServer = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(root, "stubs", "LicenseServer", "server.py") + "\" 127.0.0.1 8091") { UseShellExecute = false });
-                    System.Threading.Thread.Sleep(1000);
+                    try
+                    {
+                        probe.Connect("127.0.0.1", stub.Item2);
+                    }
+                    catch (SocketException)
+                    {
+                        _servers.Add(Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(root, "stubs", stub.Item1, "server.py") + "\" 127.0.0.1 " + stub.Item2) { UseShellExecute = false }));
+                        System.Threading.Thread.Sleep(1000);
+                    }
                 }
             }
         }
+
+        /// <summary>The outside servers' stand-ins (stubs/&lt;folder&gt;/server.py) and the ports the site's settings name.</summary>
+        static readonly Tuple<string, int>[] Stubs =
+        {
+            Tuple.Create("LicenseServer", 8091),
+            Tuple.Create("Push", 8092),
+        };
 
         public string WebRoot { get; private set; }
         public Host Installed { get; private set; }
@@ -64,9 +74,9 @@ namespace MELVABEX.Tests.Host
 
         public void Dispose()
         {
-            if (_licenceServer != null && !_licenceServer.HasExited)
+            foreach (var server in _servers.Where(s => !s.HasExited))
             {
-                _licenceServer.Kill();
+                server.Kill();
             }
             Directory.Delete(_notInstalledRoot, true);
         }
