@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts MELVABEX: MariaDB, the licence and push server stand-ins, fastcgi-mono-server4 and nginx on 127.0.0.1:8080.
+# Starts MELVABEX: MariaDB, the licence, push, update and IM server stand-ins, fastcgi-mono-server4 and nginx on 127.0.0.1:8080.
 set -euo pipefail
 cd "$(dirname "$0")"
 root=$(pwd)
@@ -13,6 +13,19 @@ if [ -d stubs/LicenseServer ] && ! [ -f "$run/license.pid" ]; then
 fi
 if [ -d stubs/Push ] && ! [ -f "$run/push.pid" ]; then
   (python3 stubs/Push/server.py 127.0.0.1 8092 >"$run/push.log" 2>&1 & echo $! >"$run/push.pid")
+fi
+if [ -d stubs/Easemob ] && ! [ -f "$run/easemob.pid" ]; then
+  (python3 stubs/Easemob/server.py 127.0.0.1 8094 >"$run/easemob.log" 2>&1 & echo $! >"$run/easemob.pid")
+fi
+if [ -d stubs/UpdateServer ] && ! [ -f "$run/update.pid" ]; then
+  (python3 stubs/UpdateServer/server.py 127.0.0.1 8093 >"$run/update.log" 2>&1 & echo $! >"$run/update.pid")
+fi
+if [ -d stubs/Sms ] && ! [ -f "$run/sms.pid" ]; then
+  (python3 stubs/Sms/server.py 127.0.0.1 8100 >"$run/sms.log" 2>&1 & echo $! >"$run/sms.pid")
+fi
+# The mail server (Debian's dovecot with stubs/Mail/dovecot.conf): IMAP 127.0.0.1:8110, POP3 8111.
+if [ -d stubs/Mail ] && ! [ -f "$run/mail.pid" ]; then
+  (python3 stubs/Mail/server.py 127.0.0.1 8110 >"$run/mail.log" 2>&1 & echo $! >"$run/mail.pid")
 fi
 if ! [ -f "$run/fastcgi.pid" ]; then
   (fastcgi-mono-server4 /applications=/:"$root/004_MELVABEX" /socket=tcp:127.0.0.1:9000 >"$run/fastcgi.log" 2>&1 & echo $! >"$run/fastcgi.pid")

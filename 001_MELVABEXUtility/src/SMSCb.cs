@@ -119,7 +119,7 @@ namespace MELVABEX.Utility
         {
             using (var client = new HttpClient())
             {
-                client.BaseAddress = new Uri("https://www.supersms.tw/api/");
+                client.BaseAddress = new Uri(System.Configuration.ConfigurationManager.AppSettings["SmsCbUrl"] ?? "https://www.supersms.tw/api/");
                 if (method == null)
                       method = HttpMethod.Post; // default
 

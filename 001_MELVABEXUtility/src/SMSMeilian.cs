@@ -11,7 +11,7 @@ namespace MELVABEX.Utility
 {
     public class SMSMeilian : ISMS
     {
-        private static readonly String ApiUrl = "http://203.0.113.10:9000/sms.aspx";
+        private static readonly String ApiUrl = System.Configuration.ConfigurationManager.AppSettings["SmsMeilianUrl"] ?? "http://203.0.113.10:9000/sms.aspx";
         private string code = "";     //接口执行结果代码
         private bool success;    //发送成功标识(true：成功，false：失败)
 

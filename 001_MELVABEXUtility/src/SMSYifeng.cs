@@ -10,7 +10,7 @@ namespace MELVABEX.Utility
 {
     public class SMSYifeng : ISMS
     {
-        private static readonly string ApiUrl = "http://sdk4rptws.eucp.b2m.cn:8080/sdk/SDKService?wsdl";
+        private static readonly string ApiUrl = System.Configuration.ConfigurationManager.AppSettings["SmsYifengUrl"] ?? "http://sdk4rptws.eucp.b2m.cn:8080/sdk/SDKService?wsdl";
 
         /// <summary>
         /// Code starts empty, so Success stays false and CodeDisplay stays null until a response

@@ -14,7 +14,7 @@ namespace MELVABEX.Utility
     /// </summary>
     public class SMSZhihui : ISMS
     {
-        private static readonly string ApiUrl = "http://api.zthysms.com/sendSms.do";
+        private static readonly string ApiUrl = System.Configuration.ConfigurationManager.AppSettings["SmsZhihuiUrl"] ?? "http://api.zthysms.com/sendSms.do";
 
         public string CompanyNumber { get; set; }
         public string UserName { get; set; }

@@ -34,6 +34,10 @@ public class UserData
     public int AddIntegralSort { get { return dwj; } set { dwj = value; } }
     public int DelIntegral { get { return dwk; } set { dwk = value; } }
     public int DelIntegralSort { get { return dwl; } set { dwl = value; } }
+    public string num { get; set; }
+    public string dept { get; set; }
+    public int AddCount { get; set; }
+    public int DelCount { get; set; }
 }
 
 public class ShowData
@@ -63,4 +67,7 @@ public class EmployeeData
     /// </summary>
     public string Integral { get { return dwr; } set { dwr = value; } }
     public string NumSort { get { return dws; } set { dws = value; } }
+    public System.DateTime? Hiredate { get; set; }
+    public string No { get; set; }
+    public string DepartmentName { get; set; }
 }

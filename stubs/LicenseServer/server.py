@@ -1,12 +1,11 @@
-# Stands in for the product's licence server and update server. It ALWAYS REFUSES: it never
-# issues a certificate, key, account or update package. It reads and checks what each client
+# Stands in for the product's licence server. It ALWAYS REFUSES: it never
+# issues a certificate, key or account (the update server has its own stand-in, stubs/UpdateServer). It reads and checks what each client
 # call posts, names the fields it finds wrong, and answers in the form that call parses, so the
 # client reports the refusal through its own failure path.
 # Run: python3 stubs/LicenseServer/server.py 127.0.0.1 8091
 #
-# Web.config appSettings: PELVORAUpDownAddress = http://127.0.0.1:8091/ , UpdateServer =
-# http://127.0.0.1:8091/ (the client posts "/api/check" with a leading slash, so a path in
-# UpdateServer would be dropped). Paths (case-insensitive, trailing "/" ignored):
+# Web.config appSetting: PELVORAUpDownAddress = http://127.0.0.1:8091/ . Paths (case-insensitive,
+# trailing "/" ignored):
 #   POST api/licence/state     UpdateStateUri  form Version,SN,CertType,..  -> 200 {"IsUpdate":false,"Message":why}
 #   POST api/licence/key       VerifyUri       form SN,Host,PuKey           -> 200 text "@ERR@#why"
 #   POST api/licence/activate  ActiveUri       fingerprint XML              -> 200 text "REFUSED#why"
@@ -14,9 +13,6 @@
 #   POST Api/ValidateAdmin/    (fixed in code) form admin,passWord,..       -> 200 {"Result":false,"Message":why,..}
 #   POST api/app/bind          BindAppUri      form SN,Phone,FullName,DeviceSN -> 200 {"Result":false,..}
 #   POST api/app/unbind        UnBindAppUri    form SN,Phone                -> 200 {"Result":false,..}
-#   POST /api/check            JSON AppId,AppKey,SN,UKey,Version,VersionName -> 200 {"IsUpdateEbale":false,
-#                                              "CheckUserStatus":why,"UpdatePackageInfo":null} (no update)
-#   POST /api/download         same JSON                                    -> 401 text why (no package)
 #   POST /api/pelvoraTenantState form spn                                   -> 401 text why
 #   GET  /_requests            the refused requests so far, as a JSON list. Anything else -> 404.
 import base64, binascii, ipaddress, json, re, sys, threading, time
@@ -81,8 +77,6 @@ form_check = lambda rules, reason: lambda f: (check(f, rules), reason(f))
 text = lambda tag: lambda why: (200, tag + "#" + why.replace("#", " "))  # one "tag#message", no second '#'
 message = lambda why: (200, {"Result": False, "Message": why, "ErrorCode": "600", "Data": None})
 app_sn = lambda f: b64text(f.get("SN", "")) or ""
-update = form_check({"AppId": ANY, "AppKey": ANY, "SN": ANY, "UKey": ANY, "Version": VERSION, "VersionName": ANY},
-                    lambda f: "no update offered: application '%s' is not registered here" % f.get("AppId", ""))
 ROUTES = {  # path -> (posted as, check(posted) -> ({field: why}, reason), answer(reason) -> (status, body))
     "/api/licence/state": ("form", licence_state, lambda why: (200, {"IsUpdate": False, "Message": why})),
     "/api/licence/key": ("form", form_check({"SN": ANY, "Host": ANY, "PuKey": KEY},
@@ -95,8 +89,6 @@ ROUTES = {  # path -> (posted as, check(posted) -> ({field: why}, reason), answe
                       lambda f: "app binding refused: serial '%s' has no app licence here" % app_sn(f)), message),
     "/api/app/unbind": ("form", form_check({"SN": TEXT64, "Phone": ANY},
                         lambda f: "app unbinding refused: serial '%s' has no app licence here" % app_sn(f)), message),
-    "/api/check": ("json", update, lambda why: (200, {"IsUpdateEbale": False, "CheckUserStatus": why, "UpdatePackageInfo": None})),
-    "/api/download": ("json", update, lambda why: (401, why)),
     "/api/pelvoratenantstate": ("form", form_check({"spn": ANY}, lambda f: "tenant state refused: serial '%s' is unknown here"
                                                    % f.get("spn", "")), lambda why: (401, why)),
 }

@@ -17,8 +17,7 @@ namespace MELVABEX.Controllers
         [HttpGet]
         public ActionResult EditSupply(Supply c, long id, ICBCRMQueryFactory factory, MemberShip curr)
         {
-            var returns = new AuthRes<bool, bool>(curr.IsAdmin() || curr.HasAuthorize(1020507L, 0L, AuthCheckBehavior.Return),
-                curr.IsAdmin() || curr.HasAuthorize(1020505L, 0L, AuthCheckBehavior.Return));
+            var returns = new { HiddenShare = curr.IsSuperAdmin || curr.HasAuthorize(1020507L, 0L, AuthCheckBehavior.Return), HiddenOpenStatus = curr.IsSuperAdmin || curr.HasAuthorize(1020505L, 0L, AuthCheckBehavior.Return) };
 
             return GetCustomer(c, factory,returns);
         }
@@ -35,8 +34,7 @@ namespace MELVABEX.Controllers
         [HttpGet]
         public ActionResult EditAdvertising(MediaResources c, long id, ICBCRMQueryFactory factory, MemberShip curr)
         {
-            var returns = new AuthRes<bool, bool>(curr.IsAdmin() || curr.HasAuthorize(1020607L, 0L, AuthCheckBehavior.Return),
-                    curr.IsAdmin() || curr.HasAuthorize(1020605L, 0L, AuthCheckBehavior.Return));
+            var returns = new { HiddenShare = curr.IsSuperAdmin || curr.HasAuthorize(1020607L, 0L, AuthCheckBehavior.Return), HiddenOpenStatus = curr.IsSuperAdmin || curr.HasAuthorize(1020605L, 0L, AuthCheckBehavior.Return) };
 
             return GetCustomer(c, factory, returns);
         }
@@ -54,7 +52,7 @@ namespace MELVABEX.Controllers
         [HttpGet]
         public ActionResult EditCompetitor(Competitor c, long id, ICBCRMQueryFactory factory, MemberShip curr)
         {
-            var returns = new AuthRes<bool, bool>(true, true);
+            var returns = new { HiddenShare = true, HiddenOpenStatus = true };
             return GetCustomer(c, factory, returns);
         }
 
@@ -69,8 +67,7 @@ namespace MELVABEX.Controllers
         [HttpGet]
         public ActionResult EditSociall(Customer c,long id, ICBCRMQueryFactory factory, MemberShip curr)
         {
-            var returns = new AuthRes<bool, bool>(curr.IsAdmin() || curr.HasAuthorize(1020807L, 0L, AuthCheckBehavior.Return),
-                curr.IsAdmin() || curr.HasAuthorize(1020805L, 0L, AuthCheckBehavior.Return));
+            var returns = new { HiddenShare = curr.IsSuperAdmin || curr.HasAuthorize(1020807L, 0L, AuthCheckBehavior.Return), HiddenOpenStatus = curr.IsSuperAdmin || curr.HasAuthorize(1020805L, 0L, AuthCheckBehavior.Return) };
 
             return GetCustomer(c, factory, returns);
         }
@@ -143,12 +140,12 @@ namespace MELVABEX.Controllers
                     break;
             }
 
-            factory.CustomerRepository.Update(entity, "", null);
+            factory.NRepository.Update(entity, "", null);
             if (sql != "")
             {
-                factory.CustomerRepository.ExecuteSql(sql);
+                factory.NRepository.Execute(sql);
             }
-            factory.CustomerRepository.Flush();
+            factory.Repository.SubmitChange();
 
             return ToJson(true, "变更客户形态成功！");
         }

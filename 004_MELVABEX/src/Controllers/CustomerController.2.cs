@@ -21,18 +21,18 @@ namespace MELVABEX.Controllers
         {
             if (!curr.HasAuthorize(1020997L, 0L, AuthCheckBehavior.Return))
             {
-                return ToJson(false, SysMsg.Global.NoPermissionToOperate, SysMsg.Global.ActionNormalInfo, null, null);
+                return ToJson(false, NOAUTHMESSAGE, "", null, null);
             }
 
             var se = factory.Create<SettingCustomer>().FirstOrDefault();
             if (se != null && (se.CustomerVisitInterval == null || se.CustomerVisitInterval <= 0))
             {
-                return ToJson(false, SysMsg.Customer.CustommerDist, SysMsg.Global.ActionNormalInfo, null, null);
+                return ToJson(false, "获取联系间隔失败", "", null, null);
             }
 
             string ceo = string.IsNullOrEmpty(curr.Current.FullName) ? curr.Current.UserName : curr.Current.FullName;
             model.MoveOutCenterExpert(curr.Current.Id, ceo, ids);
-            return ToJson(true, SysMsg.Customer.BackToPrivate, SysMsg.Global.ActionNormalInfo, null, null);
+            return ToJson(true, "已恢复原归属", "", null, null);
         }
 
         [SysLogFilter("领取公海客户")]
@@ -40,16 +40,16 @@ namespace MELVABEX.Controllers
         public ActionResult SetPick(ICBCRMQueryFactory factory, InternationalWaters international, MemberShip curr, IList<long> ids)
         {
             //检查是否允许在当前时间下执行“领取”的功能
-            var settingCustomer = SettingCustomer.Get(factory.NRepository);
+            var settingCustomer = factory.Create<SettingCustomer>().FirstOrDefault();
             if(settingCustomer!=null&&settingCustomer.IfTimeSpan == true)
             {
                 var dtNow = DateTime.Now;
                 var dt = dtNow.Date;
                 var dtNowTime = DateTime.Now;
-                var dt1Start = dt.AddHours(settingCustomer.TimeSpan1H1).AddMinutes(settingCustomer.TimeSpan1M1);
-                var dt1End = dt.AddHours(settingCustomer.TimeSpan1H2).AddMinutes(settingCustomer.TimeSpan1M2);
-                var dt2Start = dt.AddHours(settingCustomer.TimeSpan2H1).AddMinutes(settingCustomer.TimeSpan2M1);
-                var dt2End = dt.AddHours(settingCustomer.TimeSpan2H2).AddMinutes(settingCustomer.TimeSpan2M2);
+                var dt1Start = dt.AddHours(settingCustomer.TimeSpan1H1 ?? 0).AddMinutes(settingCustomer.TimeSpan1M1 ?? 0);
+                var dt1End = dt.AddHours(settingCustomer.TimeSpan1H2 ?? 0).AddMinutes(settingCustomer.TimeSpan1M2 ?? 0);
+                var dt2Start = dt.AddHours(settingCustomer.TimeSpan2H1 ?? 0).AddMinutes(settingCustomer.TimeSpan2M1 ?? 0);
+                var dt2End = dt.AddHours(settingCustomer.TimeSpan2H2 ?? 0).AddMinutes(settingCustomer.TimeSpan2M2 ?? 0);
                 string allow = string.Format("只有在 {0} 到 {1} 和 {2} 到 {3} 才允许点击“领取”操作。", dt1Start.ToString("HH:mm"), dt1End.ToString("HH:mm"), dt2Start.ToString("HH:mm"), dt2End.ToString("HH:mm"));
                 bool isAllowRang1 = dtNowTime >= dt1Start && dtNowTime <= dt1End;
                 if (!isAllowRang1)
@@ -58,7 +58,7 @@ namespace MELVABEX.Controllers
                 }
                 if(!isAllowRang1)
                 {
-                    return ToJson(false, allow, SysMsg.Global.ActionNormalInfo, null, null);
+                    return ToJson(false, allow, "", null, null);
                 }
             }
 
@@ -66,7 +66,7 @@ namespace MELVABEX.Controllers
             var currCustomerId = curr.Current.Id;
             var state = "公海领取";
             international.Pick(currCustomerId, currCustomerId, state, ids);
-            return ToJson(true, SysMsg.Customer.SuccessPick, SysMsg.Global.ActionNormalInfo, null, null);
+            return ToJson(true, "领取成功", "", null, null);
         }
 
         [SysLogFilter("恢复公海客户到原归属")]
@@ -75,13 +75,13 @@ namespace MELVABEX.Controllers
         {
             if (!curr.HasAuthorize(1020907L, 0L, AuthCheckBehavior.Return))
             {
-                return ToJson(false, SysMsg.Global.NoPermissionToOperate, SysMsg.Global.ActionNormalInfo, null, null);
+                return ToJson(false, NOAUTHMESSAGE, "", null, null);
             }
 
             var currUserId = curr.Current.Id;
             var state = "恢复原归属";
             international.Reset(currUserId, protectDays, state, ids, null, resetAll);
-            return ToJson(true, SysMsg.Customer.BackToPublic, SysMsg.Global.ActionNormalInfo, null, null);
+            return ToJson(true, "已恢复原归属", "", null, null);
         }
 
         [SysLogFilter("审批延长客户签单期限申请")]
@@ -90,7 +90,7 @@ namespace MELVABEX.Controllers
         {
             if (!curr.HasAuthorize(1020907L, 0L, AuthCheckBehavior.Return))
             {
-                return ToJson(false, SysMsg.Global.NoPermissionToOperate, SysMsg.Global.ActionNormalInfo, null, null);
+                return ToJson(false, NOAUTHMESSAGE, "", null, null);
             }
 
             if (state != 3)
@@ -107,7 +107,7 @@ namespace MELVABEX.Controllers
                 international.Reset(currUserId, protectDays, dealComment, ids, null, false);
             }
             international.SetState(state, currUserId, dealComment, ids);
-            return ToJson(true, dealComment + "申请", SysMsg.Global.ActionNormalInfo, null, null);
+            return ToJson(true, dealComment + "申请", "", null, null);
         }
 
         [SysLogFilter("申请延长客户签单期限")]
@@ -118,7 +118,7 @@ namespace MELVABEX.Controllers
 
             string state = "提交延长客户签单期限申请";
             international.SetState(1, currUserId, state, ids);
-            return ToJson(true, state + "申请", SysMsg.Global.ActionNormalInfo, null, null);
+            return ToJson(true, state + "申请", "", null, null);
         }
 
         [SysLogFilter("查看专管客户列表")]
@@ -164,7 +164,7 @@ namespace MELVABEX.Controllers
 
             groups = groups.Distinct(new GroupDistinct()).ToList();
 
-            if (empName.IsNotBlank())
+            if (!string.IsNullOrWhiteSpace(empName))
             {
                 foreach (var group in groups)
                 {
@@ -190,7 +190,7 @@ namespace MELVABEX.Controllers
                 groups = result;
             }
 
-            return ToJson(true, "", SysMsg.Global.ActionNormalInfo, new { groups = groups }, GroupPostUserJsonSetting);
+            return ToJson(true, "", "", new { groups = groups }, GroupPostUserJsonSetting);
         }
 
         /// <summary>
@@ -295,9 +295,9 @@ namespace MELVABEX.Controllers
                 complicatedView = userComplicatedView
             };
 
-            return ToJson(true, "", SysMsg.Global.ActionNormalInfo, result, (toJsonData) =>
+            return ToJson(true, "", "", new { result.data, result.complicatedView, areas }, (toJsonData) =>
                             {
-                                toJsonData.areas = areas;
+                                toJsonData.OnParseProp += IgnoreCustomerLinks;
                             });
         }
 
@@ -314,7 +314,7 @@ WHERE tb_MELVABEX_ouc_Data.IsDisabled=0 and t.Id is not null
             CreateAllCustomerDataAuthQuery(curr, sql, true);
             sql.Append(" ) order by g.[Order] desc");
 
-            DataSet ds = factory.NRepository.Sql(sql.ToString()).AsDataSet(1);
+            DataSet ds = factory.NRepository.Find(sql.ToString());
 
             var result = new List<object>();
 
@@ -323,7 +323,7 @@ WHERE tb_MELVABEX_ouc_Data.IsDisabled=0 and t.Id is not null
                 result.Add(new { groupId = row["groupId"], groupName = row["groupName"], fullName = row["groupName"] });
             }
 
-            return ToJson(true, "", SysMsg.Global.ActionNormalInfo, result);
+            return ToJson(true, "", "", result);
         }
     }
 }

@@ -89,7 +89,7 @@ namespace MELVABEX.Controllers
             // Result tables come back in statement order: 0 plans, 1 customers, 2 requests, 3
             // opportunities, 4 contracts, 5 work logs, 6 contacts. Adding or reordering a
             // statement shifts every index after it.
-            DataSet ds = factory.QuerySql(sql.ToString());
+            DataSet ds = factory.NRepository.Find(sql.ToString());
             // Panel names do not follow the table content. For example, Tables[3] holds
             // opportunities but is returned as SalesTrackingPricePanel, so the dashboard depends
             // on this exact mapping.

@@ -39,7 +39,7 @@ namespace MELVABEX.Controllers
                             MemberGrade grade = gradelist.Find(g => g.Id.Equals(args.Val));
                             if (grade != null)
                             {
-                                gradeName = grade.Name;
+                                gradeName = grade.Title;
                             }
                         }
                         // The grade name key is always added, as an empty string when the value is

@@ -38,7 +38,7 @@ namespace MELVABEX.Controllers
             {
                 dicts = dicts,
                 Contacts = visable ? model : null
-            });
+            }, OnContactsResult);
         }
 
         /// <param name="factory">注入数据查询类</param>
@@ -50,7 +50,7 @@ namespace MELVABEX.Controllers
 
             var q = factory.Create<Contacts>()
                            .Where(p => p.Customer.Id == id).ToList();
-            return ToJson(true, "", "init", q);
+            return ToJson(true, "", "init", q, OnContactsResult);
         }
     }
 }

@@ -31,13 +31,13 @@ namespace MELVABEX.Controllers
             // DateTime.ToString() follows the server culture and carries a time part, so the text
             // handed to the query depends on both.
             sSql = CreateQuerySQL(twoyear.ToString(), id);
-            arr.Add(GetItem(factory.ReadRawDataSet(new[] { sSql })));
+            arr.Add(GetItem(factory.NRepository.Find(sSql)));
             // The earlier years are worked out from fresh calls to DateTime.Now, so close to a
             // date boundary the three points may not share one reference instant.
             sSql = CreateQuerySQL(DateTime.Now.AddYears(-1).ToString(), id);
-            arr.Add(GetItem(factory.ReadRawDataSet(new[] { sSql })));
+            arr.Add(GetItem(factory.NRepository.Find(sSql)));
             sSql = CreateQuerySQL(DateTime.Now.ToString(), id);
-            arr.Add(GetItem(factory.ReadRawDataSet(new[] { sSql })));
+            arr.Add(GetItem(factory.NRepository.Find(sSql)));
             // The array goes out under the key DataInfo with success set and an empty message; its
             // order is the order of the Add calls above.
             return ToJson(true, "", "DataInfo", arr);

@@ -26,12 +26,12 @@ namespace MELVABEX.Controllers
         {
             try
             {
-                DomainService.Add<Currency, LongIdDAOFactory>(model);
-                return ToJson(true, Message.SAVE_SUCCESS, Message.SYSTEM_MESSAGE, null, null);
+                model.Save();
+                return ToJson(true, "保存成功", "", null, null);
             }
             catch (Exception ex)
             {
-                return ToJson(false, ex.GetValidMessage(), Message.SYSTEM_MESSAGE, null, null);
+                return ToJson(false, ex.Message, "", null, null);
             }
         }
 
@@ -46,12 +46,12 @@ namespace MELVABEX.Controllers
         {
             try
             {
-                model.DomainService.Update();
-                return ToJson(true, Message.SAVE_SUCCESS, Message.SYSTEM_MESSAGE, null, null);
+                model.Update();
+                return ToJson(true, "保存成功", "", null, null);
             }
             catch (Exception ex)
             {
-                return ToJson(false, ex.GetValidMessage(), Message.SYSTEM_MESSAGE, null, null);
+                return ToJson(false, ex.Message, "", null, null);
             }
         }
 
@@ -64,8 +64,8 @@ namespace MELVABEX.Controllers
         [SysLogFilter("删除币种汇率")]
         public ActionResult CurrencyDel(Currency model, long id)
         {                      
-            model.DomainService.Delete();
-            return ToJson(true, Message.DELETE_SUCCESS, Message.SYSTEM_MESSAGE, null, null);
+            model.Delete();
+            return ToJson(true, "删除成功", "", null, null);
         }
 
         #endregion
@@ -85,12 +85,12 @@ namespace MELVABEX.Controllers
             bool hasUserAuth = curr.HasAuthorize((long)DataAuthority.User, 0, AuthCheckBehavior.Return);
             if (hasUserAuth)
             {
-                model.DomainService.Add();
-                return ToJson(true, Message.SAVE_SUCCESS, Message.SYSTEM_MESSAGE, null, null);
+                model.Save();
+                return ToJson(true, "保存成功", "", null, null);
             }
             else
             {
-                return ToJson(false, Message.LACK_AUTHORIZE, Message.SYSTEM_MESSAGE, null, null);
+                return ToJson(false, NOAUTHMESSAGE, "", null, null);
             }
         }
 
@@ -107,13 +107,13 @@ namespace MELVABEX.Controllers
             bool hasUserAuth = curr.HasAuthorize((long)DataAuthority.User, 0, AuthCheckBehavior.Return);
             if (hasUserAuth)
             {
-                model.DomainService.Update();
+                model.Update();
             }
             else
             {
-                return ToJson(false, Message.LACK_AUTHORIZE, Message.SYSTEM_MESSAGE, null, null);
+                return ToJson(false, NOAUTHMESSAGE, "", null, null);
             }
-            return ToJson(true, Message.MODIFY_SUCCESS, Message.SYSTEM_MESSAGE, null, null);
+            return ToJson(true, "修改成功", "", null, null);
         }
 
         /// <summary>
@@ -130,13 +130,13 @@ namespace MELVABEX.Controllers
             bool hasUserAuth = curr.HasAuthorize((long)DataAuthority.User, 0, AuthCheckBehavior.Return);
             if (hasUserAuth)
             {
-                model.DomainService.Delete();
+                model.Delete();
             }
             else
             {
-                return ToJson(false, Message.LACK_AUTHORIZE, Message.SYSTEM_MESSAGE, null, null);
+                return ToJson(false, NOAUTHMESSAGE, "", null, null);
             }
-            return ToJson(true, Message.DELETE_SUCCESS, Message.SYSTEM_MESSAGE, null, null);
+            return ToJson(true, "删除成功", "", null, null);
         }
 
         /// <summary>
@@ -151,10 +151,10 @@ namespace MELVABEX.Controllers
 
             if (model != null)
             {
-                model.BillProjectList = factory.Create<BillProject>().Where(m => m.BillId == id).ToList();
+                model.BillProjectList.AddRange(factory.Create<BillProject>().Where(m => m.BillId == id).ToList());
             }
 
-            return ToJson(true, null, Message.SYSTEM_MESSAGE, model, null);
+            return ToJson(true, null, "", model, null);
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace MELVABEX.Controllers
                 factory.Create<DictionaryData>().Where(m => m.DictionaryId == DictionaryClass.BillType && m.Enable == true).OrderBy(m => m.Sort).ToList();
             var catagory =
                  factory.Create<DictionaryData>().Where(m => m.DictionaryId == DictionaryClass.ProjectCatalog && m.Enable == true).OrderBy(m => m.Sort).ToList();
-            return ToJson(true, null, Message.SYSTEM_MESSAGE, new { type, catagory }, null);
+            return ToJson(true, null, "", new { type, catagory }, null);
         }
 
         /// <summary>
@@ -181,10 +181,7 @@ namespace MELVABEX.Controllers
             //==============公司产品字典表==================== 
             var dicts = factory.Create<DictionaryData>().Where(m => m.DictionaryId == DictionaryClass.BillProduct).ToList();
 
-            return ToJson(true, null, Message.SYSTEM_MESSAGE, projects, x =>
-            {
-                x.Extended = dicts;
-            });
+            return ToJson(true, null, "", new { projects, Extended = dicts });
         }
         #endregion
 

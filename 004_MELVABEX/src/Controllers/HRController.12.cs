@@ -31,14 +31,14 @@ namespace MELVABEX.Controllers
             EmployeeArchive entity = factory.Create<EmployeeArchive>().Where(p => p.Id == userOneId).FirstOrDefault<EmployeeArchive>();
             if (entity == null)
             {
-                return ToJson(false, "无此记录、无权限", Messager.SYSTEM_ERROR, null, null);
+                return ToJson(false, "无此记录、无权限", "", null, null);
             }
             userOneId = entity.Id;
 
             //用来存放查询的schema
             StringBuilder sbSameQuery = new StringBuilder();
             MELVABEX.Utility.ChartDataModel dataModel = new MELVABEX.Utility.ChartDataModel();
-            dataModel.Chart.Caption = "人员分析";
+            dataModel.chart.caption = "人员分析";
 
             List<String> lstHead = null;
             List<String> lstQuery = new List<string>();
@@ -63,34 +63,34 @@ namespace MELVABEX.Controllers
             //值等于2时,时间是以季度为单位
             //值等于3时,时间是以周为单位
             //值等于4时,时间是以天为单位
-            MELVABEX.Utility.ChartTimeInterval base_dateType = MELVABEX.Utility.ChartTimeInterval.Day;
+            MELVABEX.Utility.ChartTimeInterval base_dateType = MELVABEX.Utility.ChartTimeInterval.d;
             switch (dType)
             {
                 case 0:
-                    base_dateType = MELVABEX.Utility.ChartTimeInterval.Year;
+                    base_dateType = MELVABEX.Utility.ChartTimeInterval.y;
                     entryQuery = "SELECT MONTH(a.EntryDate) AS [Time],COUNT(a.Id) AS Total FROM EmployeeArchive a WHERE a.IsRemove=0 AND a.UserId={0} AND a.EntryDate BETWEEN '{1:yyyy-MM-dd HH:mm:ss}' AND '{2:yyyy-MM-dd HH:mm:ss}' GROUP BY MONTH(a.EntryDate);";
                     leaveQuery = "SELECT MONTH(a.LeaveDate) AS [Time],COUNT(a.Id) AS Total FROM EmployeeArchive a WHERE a.IsRemove=0 AND a.UserId={0} AND a.LeaveDate BETWEEN '{1:yyyy-MM-dd HH:mm:ss}' AND '{2:yyyy-MM-dd HH:mm:ss}' GROUP BY MONTH(a.LeaveDate);";
                     break;
                 case 1:
-                    base_dateType = MELVABEX.Utility.ChartTimeInterval.Month;
+                    base_dateType = MELVABEX.Utility.ChartTimeInterval.m;
                     lastdTime = "日";
                     entryQuery = "SELECT DAY(a.EntryDate) AS [Time],COUNT(a.Id) AS Total FROM EmployeeArchive a WHERE a.IsRemove=0 AND a.UserId={0} AND a.EntryDate BETWEEN '{1:yyyy-MM-dd HH:mm:ss}' AND '{2:yyyy-MM-dd HH:mm:ss}' GROUP BY DAY(a.EntryDate);";
                     leaveQuery = "SELECT DAY(a.LeaveDate) AS [Time],COUNT(a.Id) AS Total FROM EmployeeArchive a WHERE a.IsRemove=0 AND a.UserId={0} AND a.LeaveDate BETWEEN '{1:yyyy-MM-dd HH:mm:ss}' AND '{2:yyyy-MM-dd HH:mm:ss}' GROUP BY DAY(a.LeaveDate);";
                     break;
                 case 2:
-                    base_dateType = MELVABEX.Utility.ChartTimeInterval.Quarter;
+                    base_dateType = MELVABEX.Utility.ChartTimeInterval.q;
                     entryQuery = "SELECT MONTH(a.EntryDate) AS [Time],COUNT(a.Id) AS Total FROM EmployeeArchive a WHERE a.IsRemove=0 AND a.UserId={0} AND a.EntryDate BETWEEN '{1:yyyy-MM-dd HH:mm:ss}' AND '{2:yyyy-MM-dd HH:mm:ss}' GROUP BY MONTH(a.EntryDate);";
                     leaveQuery = "SELECT DATEPART(MONTH,a.LeaveDate) AS [Time],COUNT(a.Id) AS Total FROM EmployeeArchive a WHERE a.IsRemove=0 AND a.UserId={0} AND a.LeaveDate BETWEEN '{1:yyyy-MM-dd HH:mm:ss}' AND '{2:yyyy-MM-dd HH:mm:ss}' GROUP BY DATEPART(MONTH,a.LeaveDate);";
                     break;
                 case 3:
                 case 4:
-                    base_dateType = MELVABEX.Utility.ChartTimeInterval.Day;
+                    base_dateType = MELVABEX.Utility.ChartTimeInterval.d;
                     lastdTime = "时";
                     entryQuery = "SELECT CONVERT(VARCHAR(10),a.EntryDate,120) AS [Time],COUNT(a.Id) AS Total FROM EmployeeArchive a WHERE a.IsRemove=0 AND a.UserId={0} AND a.EntryDate BETWEEN '{1:yyyy-MM-dd HH:mm:ss}' AND '{2:yyyy-MM-dd HH:mm:ss}' GROUP BY CONVERT(VARCHAR(10),a.EntryDate,120);";
                     leaveQuery = "SELECT CONVERT(VARCHAR(10),a.LeaveDate,120) AS [Time],COUNT(a.Id) AS Total FROM EmployeeArchive a WHERE a.IsRemove=0 AND a.UserId={0} AND a.LeaveDate BETWEEN '{1:yyyy-MM-dd HH:mm:ss}' AND '{2:yyyy-MM-dd HH:mm:ss}' GROUP BY CONVERT(VARCHAR(10),a.LeaveDate,120);";
                     break;
                 default:
-                    return ToJson(false, "时间类型错误", Messager.SYSTEM_ERROR, null, null);
+                    return ToJson(false, "时间类型错误", "", null, null);
             }
 
             foreach (String query in new String[] { entryQuery, leaveQuery })
@@ -112,10 +112,10 @@ namespace MELVABEX.Controllers
             }
 
             dataModel.initTime(base_dateType, dt_begin, dt_end, lstHead, "日期", lastdTime);
-            DataSet ds = factory.ExecuteDataSet(false, sbSameQuery.ToString());
+            DataSet ds = factory.NRepository.Find(sbSameQuery.ToString());
             dataModel.setData(lstHead, ds);
 
-            return ToJson(true, "", Messager.SYSTEM_ERROR, new
+            return ToJson(true, "", "", new
             {
                 data = dataModel,
             });
@@ -178,7 +178,7 @@ namespace MELVABEX.Controllers
             count = factory.Create<LabourContract>().Where(p => p.No.Contains(strDate)).Count();//获取当期合同数
             string cod = prdfix + strDate + (count + 1).ToString().PadLeft(4, '0');//生成合同编码
 
-            return ToJson(true, "", Messager.SYSTEM_ERROR, new
+            return ToJson(true, "", "", new
             {
                 data = cod
             });
@@ -201,9 +201,9 @@ namespace MELVABEX.Controllers
             bool isAuth = memberShip.HasAuthorize(6050202L, 0L, AuthCheckBehavior.Return);
             if (isAuth)
             {
-                service.CreateLabourContractService(model, null);
+                model.Save();
             }
-            return ToJson(isAuth, isAuth ? Messager.CREATE_SUCCESS : Messager.NO_AUTHORITY, Messager.SYSTEM_ERROR);
+            return ToJson(isAuth, isAuth ? "新增成功" : NOAUTHMESSAGE, "");
         }
 
         /// <summary>
@@ -223,10 +223,10 @@ namespace MELVABEX.Controllers
             if (isAuth)
             {
 
-                service.EditLabourContractService(model);
+                model.Update();
             }
-            return ToJson(isAuth, isAuth ? Messager.EDIT_SUCCESS : Messager.NO_AUTHORITY,
-                Messager.SYSTEM_ERROR);
+            return ToJson(isAuth, isAuth ? "编辑成功" : NOAUTHMESSAGE,
+                "");
         }
         #endregion
 	}

@@ -20,6 +20,8 @@ namespace MELVABEX.Controllers
     /// </summary>
     public partial class HRController : BaseController
     {
+        // The stored values of a reward's point effect (正向 adds, 负向 deducts): the code names them, no script holds them.
+        private const int IntegralAffect正向 = 1, IntegralAffect负向 = -1;
 #region 奖惩管理
 
         /// <summary>
@@ -40,17 +42,16 @@ namespace MELVABEX.Controllers
                 // A record with no point value, or one that is not found, skips all points
                 // handling, and the call still reports success when authorized.
                 rewardNumber = record != null ? record.RewardNumber : null;
+                model.MoveToRecycleBin();
                 if (rewardNumber.HasValue)
                 {
-                    // Only the points entry and the employee total are removed here; the Reward
-                    // row itself is not deleted by this action.
                     var integralQuery = factory.Create<Models.Entity.Integral>(true, new DataAuthAdapterMetaData(6060101L));
                     //更新积分
                     var integral = integralQuery.Where(t => t.SourceId == record.Id
-                        && (t.IntegralSource == IntegralSourceAdapterDictionary.ConvertToStorageType(IntegralSource._奖惩))).FirstOrDefault();
+                        && (t.IntegralSource == "n")).FirstOrDefault();
                     if (null != integral)
                     {
-                        factory.FastDeleteOne(integral, "");
+                        factory.Repository.Delete(integral);
                     }
                     var ea = factory.Create<EmployeeArchive>().Where(t => t.Id == record.EmployeeId).FirstOrDefault();
                     if (ea != null)
@@ -62,20 +63,11 @@ namespace MELVABEX.Controllers
                         // Reverses the add: a positive-effect record had its points added, so they
                         // are subtracted here, and any other effect adds them back. For example, a
                         // total of 50 and a positive record worth 10 gives 40.
-                        ea.Integral = ea.Integral - (record.IntegralAffect == IntegralAffectAdapterDictionary.ConvertToStorageType(IntegralAffect._正向) ?
+                        ea.Integral = ea.Integral - (record.IntegralAffect == IntegralAffect正向 ?
                             record.RewardNumber :
                             -record.RewardNumber);
 
-                        FastModifyOneDTO dto = new FastModifyOneDTO();
-                        dto.affectedEntity = ea;
-                        dto.Action = UIAction.Update;
-                        // Integral and FurhterPoints are forced into the update so both columns
-                        // are written, even when FurhterPoints is null.
-                        dto.forceUpdateList = new List<string>(new string[] { "Integral", "FurhterPoints" });
-                        // The archive's timestamp is left unchanged, so a points adjustment does
-                        // not count as an edit of the archive.
-                        dto.UpdateTimestamp = false;
-                        factory.FastModifyOne(dto);
+                        factory.Repository.Update(ea);
                     }
                     // A single flush commits the entry deletion and the total change together.
                     factory.Repository.SubmitChange();
@@ -95,13 +87,14 @@ namespace MELVABEX.Controllers
         [ValidateInput(false)]
         public ActionResult RewardAdd(ICBCRMQueryFactory factory, Reward model, MemberShip memberShip)
         {
-            string source = IntegralSourceAdapterDictionary.ConvertToStorageType(IntegralSource._奖惩);
+            string source = "n";
             bool flag = memberShip.HasAuthorize(6060102L, 0, AuthCheckBehavior.Return);
             if (flag)
             {
                 // FurhterPoints is cleared on every new record, whether or not it has a point
                 // value.
                 model.FurhterPoints = null;
+                model.Save();
                 if (model.RewardNumber != null)
                 {
                     #region 积分处理
@@ -116,15 +109,15 @@ namespace MELVABEX.Controllers
                     integral.GroupId = model.GroupId;
                     integral.Comment = model.Comment;
                     integral.IntegralNumber = model.RewardNumber;
-                    string doIntegral = (model.IntegralAffect == IntegralAffectAdapterDictionary.ConvertToStorageType(IntegralAffect._正向)) ? "积分增加" : "积分减少";
+                    string doIntegral = (model.IntegralAffect == IntegralAffect正向) ? "积分增加" : "积分减少";
 
-                    integral.Evidence = new String[] { source, "，", model.SourceType, "，", doIntegral, "，", model.RewardType }.Join();
+                    integral.Evidence = new String[] { source, "，", model.SourceType, "，", doIntegral, "，", model.RewardType }.Aggregate(string.Concat);
                     integral.IntegralAffect = model.IntegralAffect;
                     // SourceId links the entry back to this reward, and the delete action finds it
                     // by this id together with the reward source.
                     integral.SourceId = model.Id;
                     integral.IntegralSource = source;//积分来源--奖惩
-                    factory.FastCreateOne(integral);
+                    factory.Repository.Save(integral);
                     // The entry is flushed before the employee total is loaded and changed, so it
                     // is written even if the total update later fails.
                     factory.Repository.SubmitChange();
@@ -140,23 +133,18 @@ namespace MELVABEX.Controllers
                     {
                         // Only the positive and negative effects change the total; any other
                         // effect value leaves it as it is.
-                        if (model.IntegralAffect == IntegralAffectAdapterDictionary.ConvertToStorageType(IntegralAffect._正向))
+                        if (model.IntegralAffect == IntegralAffect正向)
                         {
                             // A total that is not yet set counts as 0, so a first reward of 5
                             // gives a total of 5.
                             ea.Integral = (ea.Integral ?? 0) + t;
                         }
-                        else if (model.IntegralAffect == IntegralAffectAdapterDictionary.ConvertToStorageType(IntegralAffect._负向))
+                        else if (model.IntegralAffect == IntegralAffect负向)
                         {
                             ea.Integral = (ea.Integral ?? 0) - t;
                         }
                     }
-                    factory.FastModifyOne(new FastModifyOneDTO(
-                        ea,
-                        UIAction.Update,
-                        false,
-                        new List<string>(new String[] { "Integral", "FurhterPoints", }),
-                        null));
+                    factory.Repository.Update(ea);
                     factory.Repository.SubmitChange();
                     #endregion end 积分处理
                 }

@@ -16,11 +16,11 @@ namespace MELVABEX.Controllers
         /// 显示入职表单
         /// </summary>
         /// <returns></returns>
-        public ActionResult showFormEntry()
+        public ActionResult showFormEntry(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
             SysActionResult ret = new SysActionResult();
-            var user = userService.getAllUserByIsValid();
-            var depart = groupService.GetAllGroupByIsValid();
+            var user = factory.Create<User>().Where(u => u.InRecycleBin == false).ToList();
+            var depart = factory.Create<Group>().Where(g => g.InRecycleBin == false).ToList();
             ret.Data = new
             {
                 success = true,
@@ -78,18 +78,18 @@ namespace MELVABEX.Controllers
                 // serialized.
                 if (args.PropName.Equals("employ"))
                 {
-                    args.JObject.Add("basic-employ", (JToken)memberShip.HasAuthorize((long)PrivilegeEnum.EmployConfig, 0L,
+                    args.JObject.Add("basic-employ", (JToken)memberShip.HasAuthorize((long)AuthorizationCode.EmployConfig, 0L,
                         AuthCheckBehavior.Return));  //入职表单权限
                     // This key is also written for "salary" entities, so the client reads the same
                     // flag under either entity.
-                    args.JObject.Add("salary-manager", (JToken)memberShip.HasAuthorize((long)PrivilegeEnum.SalaryManage, 0L,
+                    args.JObject.Add("salary-manager", (JToken)memberShip.HasAuthorize((long)AuthorizationCode.SalaryManage, 0L,
                         AuthCheckBehavior.Return));  //薪酬方案权限
                 }
                 if (args.PropName.Equals("salary"))
                 {
-                    args.JObject.Add("salary-admin", (JToken)memberShip.HasAuthorize((long)PrivilegeEnum.SalaryAdmin, 0L,
+                    args.JObject.Add("salary-admin", (JToken)memberShip.HasAuthorize((long)AuthorizationCode.SalaryAdmin, 0L,
                         AuthCheckBehavior.Return));  //薪酬方案权限
-                    args.JObject.Add("salary-manager", (JToken)memberShip.HasAuthorize((long)PrivilegeEnum.SalaryManage, 0L,
+                    args.JObject.Add("salary-manager", (JToken)memberShip.HasAuthorize((long)AuthorizationCode.SalaryManage, 0L,
                         AuthCheckBehavior.Return));  //薪酬方案权限
                 }
             };
@@ -100,11 +100,11 @@ namespace MELVABEX.Controllers
         /// 展示添加职位表单
         /// </summary>
         /// <returns></returns>
-        public ActionResult showFormPostFill()
+        public ActionResult showFormPostFill(ICBCRMQueryFactory factory)
         {
             SysActionResult ret = new SysActionResult();
-            var post = postService.GetAllPostIsValid();
-            var users = userService.getAllUserByIsValid();
+            var post = factory.Create<Post>().Where(p => p.InRecycleBin == false).ToList();
+            var users = factory.Create<User>().Where(u => u.InRecycleBin == false).ToList();
             ret.Data = new
             {
                 success = true,

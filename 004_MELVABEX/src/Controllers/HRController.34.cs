@@ -28,6 +28,11 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class ArchiveStatistics
         {
+            // The host's locals this class was split off with: the table, the employees of its columns, the period, the factory.
+            public DataTable Archivedt;
+            public long[] uIds;
+            public DateTime bTimes, eTimes;
+            public MELVABEX.Utils.ICBCRMQueryFactory factory;
             /// <summary>
             /// Builds one statistics row: column 0 holds the item name, and each later column holds
             /// one employee's count for that item.

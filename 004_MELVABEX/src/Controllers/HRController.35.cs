@@ -25,13 +25,22 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class nd
         {
+            // The host's locals this class was split off with.
+            public System.Collections.Generic.List<ShowData> CList;
+            public System.Collections.Generic.List<UserData> userList;
+            public System.Collections.Generic.List<long> Ids;
+            public DataTable Archivedt;
+            public DataSet IntegralList, AddIntegralList, DelIntegralList;
+            public long[] uIds;
+            public DateTime bTimes, eTimes;
+            public ICBCRMQueryFactory factory;
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void AddShowData(DictionaryData m)
             {
                 ShowData ShowData = null;
                 ShowData = new ShowData();
-                ShowData.Id = m.Id;
-                ShowData.Name = m.Name;
+                ShowData.state = m.Id;
+                ShowData.Name = m.Data;
                 CList.Add(ShowData);
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -45,7 +54,7 @@ namespace MELVABEX.Controllers
                 {
                     // Copied into locals so the query expression captures the current values.
                     long id = uIds[j - 1];
-                    long state = c.Id;
+                    long state = c.state;
                     var q = factory.Query<Customer>(false);
                     // Both ends of the date range are exclusive, so customers added exactly at
                     // bTimes or eTimes are not counted.
@@ -63,7 +72,7 @@ namespace MELVABEX.Controllers
             {
                 var d = new UserData();
                 int intYear = 0;
-                d.name = c.Name;
+                d.Name = c.Name;
                 // Throws InvalidOperationException when Hiredate has no value, so only employees
                 // with a hire date can pass through here.
                 d.entryTime = c.Hiredate.Value;
@@ -85,7 +94,7 @@ namespace MELVABEX.Controllers
                 {
                     intYear = t3.Days;
                 }
-                d.years = intYear.ToString();
+                d.SerivceDate = intYear.ToString();
                 // Years are counted as 365-day blocks with no leap-year adjustment; 800 days gives
                 // 2 years and 70 days.
                 int years = intYear / 365;
@@ -100,8 +109,8 @@ namespace MELVABEX.Controllers
                 {
                     day = j.ToString();
                 }
-                d.YEAR = year;
-                d.day = day;
+                d.SerivceYear = year;
+                d.SerivceDay = day;
                 int userInt = 0;
                 // If several rows match the same user, the last one wins; no match leaves the
                 // value at 0.
@@ -112,7 +121,7 @@ namespace MELVABEX.Controllers
                         userInt = Convert.ToInt32(row["IntegralValue"]);
                     }
                 }
-                d.inInt = userInt;
+                d.Integral = userInt;
                 d.num = Convert.ToString(c.No);
                 d.dept = Convert.ToString(c.DepartmentName);
                 int addCount = 0;
@@ -126,7 +135,7 @@ namespace MELVABEX.Controllers
                     }
                 }
                 d.AddCount = addCount;
-                d.AddIntewWral = AddInt;
+                d.AddIntegral = AddInt;
                 int delCount = 0;
                 int delInt = 0;
                 foreach (DataRow row in DelIntegralList.Tables[0].Rows)
@@ -140,7 +149,7 @@ namespace MELVABEX.Controllers
                     }
                 }
                 d.DelCount = delCount;
-                d.DelIntewWral = delInt;
+                d.DelIntegral = delInt;
                 userList.Add(d);
             }
         }

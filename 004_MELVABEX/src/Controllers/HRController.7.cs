@@ -54,7 +54,7 @@ namespace MELVABEX.Controllers
                 posts
             };
             // Success is returned with an empty message and the lookup groups as named members.
-            return ToJson(true, "", ToArrayString.Success, data);
+            return ToJson(true, "", "", data);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace MELVABEX.Controllers
         {
             // Only the record query below is created with this data-authority metadata; the user
             // and dictionary queries further down are created without it.
-            var meta = new DataAuthAdapterMetaData(6040200L, false);
+            var meta = new DataAuthAdapterMetaData(6040200L);
             var query = factory.Create<TrainedRecord>(true, meta)
                 .Fetch(o => o.TrainingProgram)
                 .Where(o => o.InRecycleBin == false);
@@ -102,10 +102,9 @@ namespace MELVABEX.Controllers
             var users = factory.Create<User>().ToList();//工号
             var dicts = GetTrainPlanDictionaryData(factory);//字典
             var plan = factory.Create<TrainedRecord>().Where(o => o.InRecycleBin == false).ToList();//培训计划
-            return ToJson(true, "", ToArrayString.Success, record, delegate(SysActionResult msg)
+            return ToJson(true, "", "", record, delegate(SysActionResult msg)
             {
-                msg.ExtendData.Add("users", users);
-                msg.ExtendData.Add("dicts", dicts);
+                msg.Data = new Dictionary<string, object> { { "record", record }, { "users", users }, { "dicts", dicts } };
             });
         }
 
@@ -140,7 +139,7 @@ namespace MELVABEX.Controllers
                 // together.
                 factory.Repository.SubmitChange();
             }
-            return ToJson(check, check ? ToArrayString.AddSuccess : ToArrayString.NoAuthorize, ToArrayString.Success, null);
+            return ToJson(check, check ? "添加成功" : NOAUTHMESSAGE, "", null);
         }
 
         /// <summary>
@@ -163,7 +162,14 @@ namespace MELVABEX.Controllers
                 // Delete runs only after the permission check passed.
                 model.Delete();
             }
-            return ToJson(check, check ? ToArrayString.DelSuccess : ToArrayString.NoAuthorize, ToArrayString.Success, null);
+            return ToJson(check, check ? "删除成功" : NOAUTHMESSAGE, "", null);
+        }
+
+        /// <summary>The dictionary entries of the training pages, by their codes.</summary>
+        private List<DictionaryData> GetTrainPlanDictionaryData(ICBCRMQueryFactory factory)
+        {
+            var codes = new[] { DictionaryCode.TrainPlanSex, DictionaryCode.TrainPlanType, DictionaryCode.TrainGroupLevel, DictionaryCode.UserParticipationType, DictionaryCode.TrainPlaniIsChoice };
+            return factory.Create<DictionaryData>().Where(d => d.InRecycleBin == false && d.Code.In(codes)).OrderBy(d => d.Sort).ToList();
         }
         #endregion
     }

@@ -30,7 +30,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult Active_cpedit()
         {
-            // [CheckLogin] runs before the action, so only signed-in staff reach this page.
+            // BaseController's [Authorize] runs before the action, so only signed-in staff reach this page.
             return View();
         }
         /// <summary>

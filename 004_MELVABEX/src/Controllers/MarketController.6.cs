@@ -28,28 +28,28 @@ namespace MELVABEX.Controllers
             bool state = curr.HasAuthorize(2020503, 0, AuthCheckBehavior.Return);
 
             if (!state)
-                return ToJson(state, state ? "修改成功" : SysFlashMessageType.NoAuth.GetEnumDescription(), ActionMessageType.AlertMessage);
+                return ToJson(state, state ? "修改成功" : NOAUTHMESSAGE, "");
 
             int commentCount = factory.Create<Comment>(true, new DataAuthAdapterMetaData(2020500, "DataAuthField", ""))
                                       .Where(m => m.Id == Id).Count();
             if (commentCount <= 0)
             {
-                return ToJson(false, SysFlashMessageType.NoAuth.GetEnumDescription(), ActionMessageType.AlertMessage);
+                return ToJson(false, NOAUTHMESSAGE, "");
             }
 
             DocumentaryOffer do2 = null;
-            if (model.did > 0)
+            if (model.ObjectId > 0)
             {
-                do2 = factory.Query<DocumentaryOffer>().FirstOrDefault(m => m.Id == model.did);
+                do2 = factory.Query<DocumentaryOffer>().FirstOrDefault(m => m.Id == model.ObjectId);
             }
             if (do2 == null)
             {
-                return ToJson(false, "请求数据为空", ActionMessageType.AlertMessage);
+                return ToJson(false, "请求数据为空", "");
             }
 
             Comment finalModel = model;
             finalModel.Update();
-            return ToJson(state, state ? "修改成功" : SysFlashMessageType.NoAuth.GetEnumDescription(), ActionMessageType.AlertMessage);
+            return ToJson(state, state ? "修改成功" : NOAUTHMESSAGE, "");
         }
         #endregion
 
@@ -71,22 +71,22 @@ namespace MELVABEX.Controllers
                                                && x.Provider != null && x.Supplies != null && x.SuppliesCount != null
                                                && x.UnitPrice != null).ToList();
                 }
-                model.DocumentaryOfferProductList = DPList;
+                model.DocumentaryOfferProductList.AddRange(DPList ?? new List<DocumentaryOfferProducts>());
                 model.Save();
                 model.SaveDocumentaryOfferProduct();
 
                 //写入时间轴
                 model.CustomerDocumentaryDateUpdate();
                 Customer customer = null;
-                if (model.Customer != null && model.Customer > 0)
+                if (model.Customer != null && model.Customer.Id > 0)
                 {
-                    customer = factory.Query<Customer>().FirstOrDefault(x => x.Id == model.Customer);
+                    customer = factory.Query<Customer>().FirstOrDefault(x => x.Id == model.Customer.Id);
                 }
-                MessageFlow flowModel = MessageFlow.CreateModel(curr.Current, customer, model, "添加跟单报价");
+                MessageFlow flowModel = MessageFlow.CreateModel(curr.Current, (Basic<long>)customer ?? model, "添加跟单报价");
                 factory.Repository.Save(flowModel);
                 factory.Repository.SubmitChange();
             }
-            return ToJson(state, state ? "添加成功" : SysFlashMessageType.NoAuth.GetEnumDescription(), ActionMessageType.AlertMessage);
+            return ToJson(state, state ? "添加成功" : NOAUTHMESSAGE, "");
         }
 
         #endregion
@@ -104,13 +104,13 @@ namespace MELVABEX.Controllers
             if (state)
             {
                 model.Update();
-                model.DocumentaryOfferProductList = DPList;
+                model.DocumentaryOfferProductList.AddRange(DPList ?? new List<DocumentaryOfferProducts>());
                 model.DeleteDocumentaryOfferProduct();
                 model.SaveDocumentaryOfferProduct();
                 factory.Repository.SubmitChange();
                 model.CustomerDocumentaryDateUpdateBySql();
             }
-            return ToJson(state, state ? "修改成功" : SysFlashMessageType.NoAuth.GetEnumDescription(), ActionMessageType.AlertMessage);
+            return ToJson(state, state ? "修改成功" : NOAUTHMESSAGE, "");
         }
 
         #endregion
@@ -127,10 +127,10 @@ namespace MELVABEX.Controllers
             bool state = curr.HasAuthorize(2020504);
             if (state)
             {
-                DeleteById(model, model.Id);
+                model.Delete();
                 model.CustomerDocumentaryDateUpdateBySql();
             }
-            return ToJson(state, state ? "删除成功" : SysFlashMessageType.NoAuth.GetEnumDescription(), ActionMessageType.AlertMessage);
+            return ToJson(state, state ? "删除成功" : NOAUTHMESSAGE, "");
         }
         #endregion
 
@@ -143,12 +143,12 @@ namespace MELVABEX.Controllers
         {
             List<long> dicTypeList;
             dicTypeList = new List<long>() { 100054, 100055, 100056, 100058, 100057 };
-            List<DictionaryData> dicList = GetDictionaryList(dicTypeList, factory);
-            List<DictionaryData> companyType = dicList.Where(x => x.DicType == 100054).ToList();//公司
-            List<DictionaryData> CustomerType = dicList.Where(x => x.DicType == 100055).ToList();//个人/集团
-            List<DictionaryData> ProductSource = dicList.Where(x => x.DicType == 100056).ToList();//产品来源
-            List<DictionaryData> ApproachesType = dicList.Where(x => x.DicType == 100058).ToList();//客户来源
-            List<DictionaryData> Productcategory = dicList.Where(x => x.DicType == 100057).ToList();//产品类别
+            List<DictionaryData> dicList = dicTypeList.SelectMany(t => GetDictionaryList(t, factory)).ToList();
+            List<DictionaryData> companyType = dicList.Where(x => x.DictionaryId == 100054).ToList();//公司
+            List<DictionaryData> CustomerType = dicList.Where(x => x.DictionaryId == 100055).ToList();//个人/集团
+            List<DictionaryData> ProductSource = dicList.Where(x => x.DictionaryId == 100056).ToList();//产品来源
+            List<DictionaryData> ApproachesType = dicList.Where(x => x.DictionaryId == 100058).ToList();//客户来源
+            List<DictionaryData> Productcategory = dicList.Where(x => x.DictionaryId == 100057).ToList();//产品类别
 
             var result = new
             {
@@ -159,7 +159,7 @@ namespace MELVABEX.Controllers
                 Productcategory = Productcategory
             };
             Action<SysActionResult> sarAction = null;
-            return ToJson(true, "", ActionMessageType.AlertMessage, result, sarAction);
+            return ToJson(true, "", "", result, sarAction);
         }
 
 
@@ -187,7 +187,7 @@ namespace MELVABEX.Controllers
             var query = factory.Create<Contract>().Where(t => t.InRecycleBin == false);
             if (customerId.HasValue)
             {
-                query = query.Where(t => t.Customer == customerId);
+                query = query.Where(t => t.Customer.Id == customerId);
             }
             var model = query.OrderByDescending(t => t.AddTime).ToList();
             return ToJson(true, "", "", model);

@@ -11,14 +11,29 @@ using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
 using Brivenex.QDF.IDAL;
 using Brivenex.QDF.LinqToHqlProvider;
-using MELVABEX.Models.Msg;
 using MELVABEX.Models;
-using MELVABEX.Models.Common;
 
 namespace MELVABEX.Controllers
 {
     public partial class MobileController : BaseController
     {
+        // The numbers these answers carry are ids of the program's hidden string table; its
+        // stand-in answers each with the id as text.
+        ActionResult ToJson(bool result, int message, int code = 200, object data = null, Action<SysActionResult> created = null)
+        {
+            return ToJson(result, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(message), code, data, created);
+        }
+
+        ActionResult ToJson(bool result, string message, int code, object data = null, Action<SysActionResult> created = null)
+        {
+            return ToJson(result, message, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(code), data, created);
+        }
+
+        ActionResult ToJson2(bool result, string message, int code, object data = null, Action<SysActionResult2> created = null)
+        {
+            return ToJson2(result, message, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(code), data, created);
+        }
+
         #region 位置上传
         /// <summary>
         /// 接收手机端位置上传
@@ -33,7 +48,7 @@ namespace MELVABEX.Controllers
 
             // A zero latitude or longitude is treated as the device being offline, so nothing is
             // stored and the caller gets a failure result.
-            if (model.Latitude == 0 || model.Longitude == 0) return ToJson(false, "进入离线状态", 15648, null, null);
+            if (model.Lat == 0 || model.Lng == 0) return ToJson(false, "进入离线状态", 15648, null, null);
 
             #region  +20米才上传
 
@@ -50,7 +65,7 @@ namespace MELVABEX.Controllers
             {
                 // The distance comes back as whole metres, truncated by the int cast, so 19.9
                 // counts as 19 and is treated as not moved.
-                dis = getDistance(model.Latitude, model.Longitude, ut.Latitude, ut.Longitude);
+                dis = getDistance(model.Lat, model.Lng, ut.Lat, ut.Lng);
             }
 
             // ut is non-null here. dis can only drop below 20 after the earlier point was found,
@@ -65,7 +80,7 @@ namespace MELVABEX.Controllers
                 factory.Repository.Update(ut, "", null);
                 // The update is flushed at once so the new AddTime is written before the response
                 // goes out.
-                factory.Repository.Flush();
+                factory.Repository.SubmitChange();
             }
             else
             {
@@ -198,7 +213,7 @@ namespace MELVABEX.Controllers
             //已成交客户数                        
             sqlTexts.AppendFormat(@" select count(1) as CompleteCustomerNum from Customer 
                                     where IsEnable = 1 and YEAR(progress_succeed) = {0} 
-                                    and MONTH(progress_succeed) = {1} and progress = 2 and AddBy_Id = {2} and OwnerType_Id = '{3}';", year, month, uid, Customer.PERSONOWNERTYPE);
+                                    and MONTH(progress_succeed) = {1} and progress = 2 and AddBy_Id = {2} and OwnerType_Id = '{3}';", year, month, uid, MELVABEX.Models.Entity.Customer.PERSONOWNERTYPE);
 
             //结佣提成情况
             sqlTexts.AppendFormat(@" select isnull(count(1), 0) as royaltyCount from royalty royalty
@@ -476,11 +491,11 @@ namespace MELVABEX.Controllers
             list.ForEach(e =>
             {
                 // Names of five or more characters are cut. A four-character name is kept whole.
-                if (e.Name.Length >= 5)
+                if (e.fullName.Length >= 5)
                 {
                     // Keeps the first four characters plus "..". For example, a seven-character
                     // name becomes four characters and "..".
-                    e.Name = e.Name.Substring(0, 4) + "..";
+                    e.fullName = e.fullName.Substring(0, 4) + "..";
                 }
             });
         }

@@ -4,12 +4,9 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Data;
-using Brivenex.QDF.Util;
 using MELVABEX.Models.Entity;
 using System.Text;
-using MELVABEX.Filters;
 using MELVABEX.Utility;
-using MELVABEX.Serevices;
 using Brivenex.QDF.IDAL;
 using MELVABEX.Utils;
 using System.Transactions;
@@ -19,7 +16,6 @@ using System.Dynamic;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Models;
-using MELVABEX.Models.ModelValidator;
 
 
 namespace MELVABEX.Controllers
@@ -54,14 +50,14 @@ namespace MELVABEX.Controllers
             List<SaleItemModel> listItem = dataTable[0].ToList<SaleItemModel>();
             // Sum over decimal? ignores null amounts, and an item with a null Amount is converted
             // as 0 below, so it gets a share of 0.
-            decimal? AllAmount = listItem.Sum(x => x.Amount);
+            decimal? AllAmount = listItem.Sum(x => x.amount);
             // Skips the division when the total is zero, leaving every ToBili unset. An empty
             // result set also sums to 0, so no item is divided.
             if (AllAmount != 0)
             {
                 // Each share is rounded to 2 places on its own, so the shares need not add up to
                 // exactly 1; e.g. three equal items give 0.33 each, 0.99 in total.
-                listItem.ForEach(x => x.ToBili = Math.Round(Convert.ToDecimal(x.Amount) / Convert.ToDecimal(AllAmount), 2));
+                listItem.ForEach(x => x.percent = (double)Math.Round(Convert.ToDecimal(x.amount) / Convert.ToDecimal(AllAmount), 2));
             }
             var re = new
             {

@@ -11,6 +11,11 @@ namespace MELVABEX.Controllers
 {
     public partial class MobileController : BaseController
     {
+        // The handlers the helpers below subscribe, created once.
+        private static EventHandler<ParseEntityEventArgs> ewc;
+        private static EventHandler<ParsePropEventArgs> ewd, ewf, ewh, ewl;
+        private static Action<SysActionResult> ewe, ewg;
+
         // Role and group are returned as small objects with Id and Name only
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnParseRoleAndGroupProp(object sender, ParsePropEventArgs args)
@@ -24,23 +29,23 @@ namespace MELVABEX.Controllers
             }
             if (args.PropName == "Role" && args.Entity is User)
             {
-                if (args.Ret == null)
+                if (args.Val == null)
                 {
                     return;
                 }
                 // A Role whose ToString is empty is left to the default parser, just like a null
                 // one.
-                if (string.IsNullOrEmpty(args.Ret.ToString()))
+                if (string.IsNullOrEmpty(args.Val.ToString()))
                 {
                     return;
                 }
                 // Reached only for a User entity with a non-empty Role, so the cast assumes Ret
                 // holds a Role.
-                var role = (Role)args.Ret;
+                var role = (Role)args.Val;
                 var role_json = new JObject();
                 role_json["Id"] = role.Id;
                 role_json["Name"] = role.Name;
-                args.Json["Role"] = role_json;
+                args.JObject["Role"] = role_json;
                 args.Handled = true;
                 return;
             }
@@ -48,7 +53,7 @@ namespace MELVABEX.Controllers
             // not a Group falls through unhandled.
             if (args.PropName == "Group")
             {
-                var group = args.Ret as Group;
+                var group = args.Val as Group;
                 if (group == null)
                 {
                     return;
@@ -56,7 +61,7 @@ namespace MELVABEX.Controllers
                 var group_json = new JObject();
                 group_json["Name"] = group.Name;
                 group_json["Id"] = group.Id;
-                args.Json["Group"] = group_json;
+                args.JObject["Group"] = group_json;
                 args.Handled = true;
                 return;
             }
@@ -106,7 +111,7 @@ namespace MELVABEX.Controllers
                 }
                 // Json is set after the Group entity was already mutated above; the fixed
                 // placeholder text replaces the template set for every group, whatever it held.
-                args.Json["SmsTemplateSet"] = new JValue("移动端暂时不需要模块信息");
+                args.JObject["SmsTemplateSet"] = new JValue("移动端暂时不需要模块信息");
             }
             else if (args.Entity is User)
             {
@@ -115,7 +120,7 @@ namespace MELVABEX.Controllers
                 {
                     // The head portrait is dropped from every user that passes through this
                     // handler, not only nested ones.
-                    user.HeadPortrait = null;
+                    user.Picture = null;
                 }
             }
         }
@@ -130,7 +135,7 @@ namespace MELVABEX.Controllers
             }
             // A Role is suppressed only when set; a null Role falls through and is written by the
             // default parser.
-            if (args.PropName == "Role" && args.Ret != null)
+            if (args.PropName == "Role" && args.Val != null)
             {
                 args.Handled = true;
                 return;
@@ -160,14 +165,14 @@ namespace MELVABEX.Controllers
             {
                 return;
             }
-            var user = args.Ret as User;
+            var user = args.Val as User;
             if (user != null)
             {
                 var user_json = new JObject();
                 user_json["UserName"] = user.UserName;
                 user_json["Id"] = user.Id;
                 // The owner is written under its own property name with UserName and Id only.
-                args.Json[args.PropName] = user_json;
+                args.JObject[args.PropName] = user_json;
             }
             // Handled is set even when Owner is null or not a User, so in that case the key is
             // left out rather than written as null.
@@ -193,13 +198,13 @@ namespace MELVABEX.Controllers
             {
                 return;
             }
-            var user = args.Ret as User;
+            var user = args.Val as User;
             if (user != null)
             {
                 var user_json = new JObject();
                 user_json["UserName"] = user.UserName;
                 user_json["Id"] = user.Id;
-                args.Json[args.PropName] = user_json;
+                args.JObject[args.PropName] = user_json;
             }
             // Same rule as OnParseUserProp: a missing or non-User owner produces no Owner key.
             args.Handled = true;
@@ -227,7 +232,7 @@ namespace MELVABEX.Controllers
         {
             // Unlike the cached static handlers, this subscribes a method group, so each call adds
             // a fresh delegate.
-            ret.OnParseProp += OnParseIgnoreProp;
+            ret.OnParseProp += OnParseIgnoreProp(null, null);
         }
 
         // write unset amounts as explicit nulls
@@ -254,11 +259,11 @@ namespace MELVABEX.Controllers
                 case "RealPayTotal":
                     // Only null values are handled; set values of these three properties fall
                     // through to the default parser.
-                    if (args.Ret == null)
+                    if (args.Val == null)
                     {
                         // Assigning null to a JObject indexer stores a JSON null token, so the key
                         // is still present, e.g. "RealPayTotal": null.
-                        args.Json[propName] = null;
+                        args.JObject[propName] = null;
                         args.Handled = true;
                     }
                     break;

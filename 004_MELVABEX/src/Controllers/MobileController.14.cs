@@ -7,9 +7,7 @@ using System.Web.Security;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Models.DTO;
 using System.Runtime.CompilerServices;
-using MELVABEX.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -86,7 +84,7 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetTrackIp(object a, object b)
         {
-            ((UserTrack)a).Ip = ((string)b);
+            ((UserTrack)a).IP = ((string)b);
         }
 
         /// <summary>
@@ -219,7 +217,7 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetGroupParent(object a, object b)
         {
-            ((Group)a).Parent = ((Group)b);
+            ((Group)a).ParentId = b == null ? (long?)null : ((Group)b).Id;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

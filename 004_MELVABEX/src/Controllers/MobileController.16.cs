@@ -6,16 +6,12 @@ using System.Web.Mvc;
 using Newtonsoft.Json.Linq;
 using MELVABEX.Utils;
 using Newtonsoft.Json;
-using MELVABEX.BLL;
-using Brivenex.QDF.IBLL;
 using MELVABEX.Utility;
 using Brivenex.QDF.IDAL;
 using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Models.Entity;
-using MELVABEX.IBLL;
 using NHibernate.Criterion;
 using MELVABEX.Models;
-using MELVABEX.Models.ViewModel;
 
 namespace MELVABEX.Controllers
 {
@@ -170,17 +166,17 @@ namespace MELVABEX.Controllers
                 }
                 // The default output is skipped even when the value is not a Contacts, so nothing
                 // is written for it then.
-                args.IgnoreInfo = true;
+                args.Handled = true;
             }
 
             // Properties named in parentNameList are kept out of the default output.
             if (parentNameList.Contains(args.PropName))
             {
-                args.IgnoreInfo = true;
+                args.Handled = true;
             }
 
             // Runs for every property, after the ignore flag has been set.
-            ParseProp(sender, args, dicts, us, parents);
+            OnParseCustomer(sender, args, dicts, us, parents);
         }
     }
 }

@@ -10,17 +10,11 @@ using Spring.Data.NHibernate;
 using MELVABEX.Utils;
 
 using NHibernate.Criterion;
-using MELVABEX.Utility.Helpers.Global;
 using System.Linq.Expressions;
 using NHibernate;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Utilities.Helpers;
 using MELVABEX.Utility;
-using MELVABEX.Utility.Parse;
 using System.Transactions;
-using MELVABEX.NhibernateExt.NHibernateExpands;
-using MELVABEX.Utility.DateFormatHelper;
-using Consts = MELVABEX.Utility.Global.Consts;
 using System.Runtime.Serialization.Json;
 using System.IO.Compression;
 using Ionic.Zip;

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using MELVABEX.Utils;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Enums;
 using MELVABEX.Utils.SmsVerify;
 
 namespace MELVABEX.Controllers
@@ -19,10 +18,10 @@ namespace MELVABEX.Controllers
         public ActionResult DeviceBind(string phone, string deviceName, string verifyCode, ICBCRMQueryFactory factory)
         {
             // 检查客户端授权
-            ClientFlage flage = MELVABEXAppContext.GetClientFlage();
+            ClientFlage flage = PELVORAAnswerBase.GetCurFlage();
             // A client without a licence code is refused before any SMS or database work.
-            if (string.IsNullOrEmpty(flage.LicenseCode))
-                return ToJson(false, "客户端未授权", message_level.正常.ToString());
+            if (string.IsNullOrEmpty(flage.SN))
+                return ToJson(false, "客户端未授权", "200");
 
             // The device serial comes from the request headers, not from the parameters, so every
             // check below uses the serial of the calling device.
@@ -38,22 +37,22 @@ namespace MELVABEX.Controllers
             // The SMS code is checked before any user lookup, so an unverified caller learns
             // nothing about which phones are registered.
             if (!verify.Verify(that.phone, verifyCode, out error))
-                return ToJson(false, error, message_level.正常.ToString());
+                return ToJson(false, error, "200");
 
             MELVABEXAppContext.log.Debug("设备绑定，验证码验证通过。");
 
             // A device serial counts as taken only when a live user (not in the recycle bin) with
             // a different phone already lists it; the same phone may rebind its own device.
-            User user = factory.Query<User>().Where(m => m.Phone != that.phone && m.DeviceSn != null && m.DeviceSn.Contains(that.deviceSn) && m.InRecycleBin == false).FirstOrDefault();
+            User user = factory.Query<User>().Where(m => m.Phone != that.phone && m.InRecycleBin == false).ToList().Where(m => m.DeviceSnList != null && m.DeviceSnList.ContainsKey(that.deviceSn ?? "")).FirstOrDefault();
             if (user != null)
             {
-                return ToJson(false, string.Format("手机号已被其他设备绑定"), message_level.正常.ToString());
+                return ToJson(false, string.Format("手机号已被其他设备绑定"), "200");
             }
             
             user = factory.Create<User>().Where(m => m.Phone == that.phone).FirstOrDefault();
 
             if (user == null)
-                return ToJson(false, "手机号未找到", message_level.正常.ToString());
+                return ToJson(false, "手机号未找到", "200");
 
             try
             {
@@ -64,15 +63,15 @@ namespace MELVABEX.Controllers
                 // never empty when Code is set.
                 if (string.IsNullOrEmpty(name))
                 {
-                    name = user.Code;
+                    name = user.UserName;
                 }
 
-                var result = rslt.TryToJson(that.phone, name, that.deviceSn);
+                var result = rslt.BindAppUser(that.phone, name, that.deviceSn);
 
                 MELVABEXAppContext.log.Debug("设备绑定，获取VCB绑定授权Token结束:" + result);
 
-                if (result.Contains("绑定成功"))
-                return ToJson(false, result, message_level.正常.ToString());
+                if (!result.Contains("成功"))
+                return ToJson(false, result, "200");
             }
             catch (Exception ex)
             {
@@ -80,7 +79,7 @@ namespace MELVABEX.Controllers
                 // The inner exception's message is preferred because it is the one the caller is
                 // shown.
                 string err = "设备验证失败，请重试。" + (ex.InnerException != null ? ex.InnerException.Message : ex.Message);
-                return ToJson(false, err, message_level.正常.ToString());
+                return ToJson(false, err, "200");
             }
 
             // The device is recorded, and the user saved, only when this serial is new for the
@@ -89,7 +88,7 @@ namespace MELVABEX.Controllers
             {
                 user.AddDevice(that.deviceSn, deviceName);
 
-                if (string.IsNullOrEmpty(user.EasyMobId))
+                if (string.IsNullOrEmpty(user.EasemobUser))
                 {
                     try
                     {
@@ -106,33 +105,33 @@ namespace MELVABEX.Controllers
 
                 // Flush writes the change before RefreshUser runs, so the refreshed user includes
                 // the new device.
-                factory.Dao.Update(user, "", null);
-                factory.Dao.Flush();
-                MELVABEXAppContext.RefreshUser(user.Id);
+                factory.Repository.Update(user, "", null);
+                factory.Repository.SubmitChange();
+                MELVABEXSessionManager.RemoveMemberShipCache(user.Id);
             }
 
             var tokenh5 = new
             {
-                UserCode = user.Code,
+                UserCode = user.UserName,
                 UserID = user.Id,
                 TokenId = Guid.NewGuid().ToString(),
                 ClientFlage = new
                 {
-                    flage.CustomerName,
-                    flage.Edition,
+                    CustomerName = flage.CMYName,
+                    Edition = MELVABEXAppContext.VersionType,
                     flage.MachineCode,
-                    flage.LicenseCode,
+                    LicenseCode = flage.SN,
                     flage.IssueTime,
-                    flage.IsTrial,
+                    IsTrial = MELVABEXAppContext.VersionType == VersionType.Trial,
                     flage.ExpireOfDay,
-                    flage.IsLimited,
+                    IsLimited = flage.ExpireOfDay.HasValue,
                     flage.NumOfAppUser,
                     flage.NumOfUser,
-                    flage.Remark
+                    Remark = flage.Tag
                 }
             };
 
-            return ToJson(true, "新增设备绑定成功。", message_level.正常.ToString(), tokenh5);
+            return ToJson(true, "新增设备绑定成功。", "200", tokenh5);
         }
         
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
@@ -143,19 +142,19 @@ namespace MELVABEX.Controllers
         {
             var that = new { phone = phone, deviceSn = HDeviceSn };
             if (string.IsNullOrEmpty(that.phone))
-                return ToJson(false, "请输入手机号。", message_level.正常.ToString());
+                return ToJson(false, "请输入手机号。", "200");
 
             // Runs the same device check as binding before a code is sent, so no SMS goes out for
             // a device bound to another phone.
-            var user = factory.Query<User>().Where(m => m.Phone != that.phone && m.DeviceSn != null && m.DeviceSn.Contains(that.deviceSn) && m.InRecycleBin == false).FirstOrDefault();
+            var user = factory.Query<User>().Where(m => m.Phone != that.phone && m.InRecycleBin == false).ToList().Where(m => m.DeviceSnList != null && m.DeviceSnList.ContainsKey(that.deviceSn ?? "")).FirstOrDefault();
             if (user != null)
             {
-                return ToJson(false, string.Format("手机号已被其他设备绑定", user.Code, user.Name), message_level.正常.ToString());
+                return ToJson(false, string.Format("手机号已被其他设备绑定", user.UserName, user.Name), "200");
             }
 
             user = factory.Query<User>().Where(m => m.Phone == that.phone).FirstOrDefault();
             // Unlike the device check, this lookup does not filter on InRecycleBin.
-            if (user == null) return ToJson(false, "手机号未找到", message_level.正常.ToString());
+            if (user == null) return ToJson(false, "手机号未找到", "200");
             
             ISmsVerify verify = ISmsVerifyFactory.Create(SmsVerifyChannel.Pelvora, SmsDevice.BS, factory);
             if (HClientModel == ClientModelType.Android)
@@ -167,20 +166,20 @@ namespace MELVABEX.Controllers
             bool bResult = verify.SendCode(that.phone, out error);
 
             if (!bResult)
-                return ToJson2(false, error, message_level.正常.ToString());
+                return ToJson2(false, error, "200");
 
             MELVABEXAppContext.log.Debug("设备绑定，发送验证码成功。");
 
-            return ToJson2(true, "验证码已经发送到您的手机。", message_level.正常.ToString());
+            return ToJson2(true, "验证码已经发送到您的手机。", "200");
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionResult GetEasemobToken()
         {
-            EasemobToken token = EasemobHandler.GetToken();
+            EasemobToken token = EasemobApi.Token;
 
             object jsonObj = new { Token = token };
-            return ToJson(true, "", message_level.正常.ToString(), jsonObj);
+            return ToJson(true, "", "200", jsonObj);
         }
     }
 }

@@ -1,4 +1,3 @@
-using MELVABEX.BLL;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
@@ -13,7 +12,6 @@ using System.Web.Mvc;
 using System.Web.Security;
 using System.Net;
 using System.IO;
-using MELVABEX.Utils.WebChat;
 
 namespace MELVABEX.Controllers
 {
@@ -34,7 +32,7 @@ namespace MELVABEX.Controllers
                 return ToJson(false, "该用户不存在！", null);
             }
             //检查是操作是否成功
-            if (!SuccessHandle(u))
+            if (u.IsLocked())
             {
                 return ToJson(false, "在设置密码处理实体的过程中出错！", null);
             }
@@ -47,14 +45,14 @@ namespace MELVABEX.Controllers
                     easemobUser = u.EasemobUser,
                     easemobPassword = u.EasemobPassword
                 };
-                return ToJson(true, "该用户已在移动端创建！", existing);
+                return ToJson(true, "该用户已在移动端创建！", "200", existing);
             }
             code = createEasemobUser(u);
             if (code == HttpStatusCode.OK)
             {
                 //保存用户到指定数据表中
-                factory.Get().Save(u, "", null);
-                factory.Get().Flush();
+                factory.Repository.Update(u, "", null);
+                factory.Repository.SubmitChange();
             }
 
             else if (code != HttpStatusCode.OK)
@@ -68,12 +66,12 @@ namespace MELVABEX.Controllers
                 easemobUser = u.EasemobUser,
                 easemobPassword = u.EasemobPassword
             };
-           return ToJson(true, "在移动端创建用户登录成功！", v);
+           return ToJson(true, "在移动端创建用户登录成功！", "200", v);
         }
         private HttpStatusCode createEasemobUser(User u)
         {
-            EMConfig.EnsureToken();
-            string prefix = MELVABEXAppContext.Setting.EasemobUserPrefix;
+            var token = EasemobApi.Token;
+            string prefix = WebConfigHelper.Get("EasemobUserPrefix");
             if (string.IsNullOrEmpty(prefix))
             {
                 prefix = "crm";
@@ -90,14 +88,14 @@ namespace MELVABEX.Controllers
             MELVABEXAppContext.log.Info("在移动端创建环信用户:" + easemobUser);
 
             HttpStatusCode st;
-            if (IsEasemobUserExist(easemobUser))
+            if (EasemobApi.ExistUser(easemobUser))
             {
-                st = ResetEasemobPassword(easemobUser, easemobPassword);
+                st = EasemobApi.UpdatePassword(easemobUser, easemobPassword);
                 MELVABEXAppContext.log.Info("在移动端重置环信用户密码:" + st + "(" + (int)st + ")");
             }
             else
             {
-                st = CreateEasemobUserAuto(easemobUser, easemobPassword, u.Name);
+                st = EasemobApi.CreateUser(easemobUser, easemobPassword, u.Name);
                 MELVABEXAppContext.log.Info("在移动端创建环信用户:" + st + "(" + (int)st + ")");
             }
 
@@ -106,7 +104,7 @@ namespace MELVABEX.Controllers
             {
                 u.EasemobUser = easemobUser;
                 u.EasemobPassword = easemobPassword;
-                MemberShipUtil.RemoveCache(u.Id);
+                MELVABEXSessionManager.RemoveMemberShipCache(u.Id);
             }
             return st;
         }
@@ -126,8 +124,8 @@ namespace MELVABEX.Controllers
             {
                 return ToJson(false, "用户名或密码为空！", null);
             }
-            userName = StringHelper.CleanText(userName);
-            passWord = StringHelper.CleanText(passWord);
+            userName = userName.Trim();
+            passWord = passWord.Trim();
             string ip = Request.UserHostAddress;
             var isSuccess = MemberLogin.DoLogin(factory, userName, passWord, ip, out tag, HDeviceSn);
             if (isSuccess)
@@ -137,8 +135,8 @@ namespace MELVABEX.Controllers
                 {
                     return ToJson(false, "获取登录用户信息失败！", null);
                 }
-                long uid = user.User.Id;
-                if (string.IsNullOrEmpty(user.User.EasemobUser))
+                long uid = user.Current.Id;
+                if (string.IsNullOrEmpty(user.Current.EasemobUser))
                 {
                     try
                     {
@@ -146,8 +144,8 @@ namespace MELVABEX.Controllers
                         if (u != null)
                         {
                             createEasemobUser(u);
-                            factory.Get().Save(u, "", null);
-                            factory.Get().Flush();
+                            factory.Repository.Update(u, "", null);
+                            factory.Repository.SubmitChange();
                         }
                     }
                     catch (Exception ex)
@@ -160,7 +158,7 @@ namespace MELVABEX.Controllers
                     uid = uid,
                     tag = tag
                 };
-                return ToJson(true, tag, v);
+                return ToJson(true, tag, "200", v);
             }
             return ToJson(false, tag, null);
         }
@@ -174,8 +172,8 @@ namespace MELVABEX.Controllers
             if (u != null)
             {
                 u.PushChannelId = PushChannelId;
-                factory.Get().Save(u, "", null);
-                factory.Get().Flush();
+                factory.Repository.Update(u, "", null);
+                factory.Repository.SubmitChange();
             }
             return ToJson(true, "", null);
         }
@@ -196,8 +194,8 @@ namespace MELVABEX.Controllers
             if (loginUser != null && !string.IsNullOrEmpty(loginUser.PushChannelId))
             {
                 loginUser.PushChannelId = null;
-                factory.Get().Save(loginUser, "", null);
-                factory.Get().Flush();
+                factory.Repository.Update(loginUser, "", null);
+                factory.Repository.SubmitChange();
             }
             FormsAuthentication.SignOut();
             return ToJson(true, "退出成功！", null);

@@ -25,7 +25,7 @@ namespace MELVABEX.Controllers
             , MemberShip memberShip, AppUserConfig model)
         {
             // 判断是否已设置过   是-更新 ，否-新增
-            long uid = memberShip.GetCurrentMember().Id;
+            long uid = memberShip.Current.Id;
             // Settings are looked up by the user who added them, so each user is expected to have
             // one row. If there are several rows, FirstOrDefault updates whichever one the query
             // returns first.
@@ -33,19 +33,19 @@ namespace MELVABEX.Controllers
             if (config != null)
             {
                 // 修改设置
-                config.SetByViewModel(new { CommunicationAlarm = model.CommunicationAlarm, TrafficAlert = model.TrafficAlert, SignAlarm = model.SignAlarm, BirthdayAlarm = model.BirthdayAlarm }, true);
+                config.CommunicationAlarm = model.CommunicationAlarm; config.TrafficAlert = model.TrafficAlert; config.SignAlarm = model.SignAlarm; config.BirthdayAlarm = model.BirthdayAlarm;
                 // AddTime and AddBy are reset on every save, so they record the last change rather
                 // than the creation.
                 config.AddTime = DateTime.Now;
-                config.AddBy = memberShip.GetCurrentMember();
-                factory.Update(config);
+                config.AddBy = memberShip.Current;
+                factory.NRepository.Update(config);
             }
             else
             {
                 // 新增
                 model.AddTime = DateTime.Now;
-                model.AddBy = memberShip.GetCurrentMember();
-                factory.Save(model);
+                model.AddBy = memberShip.Current;
+                factory.NRepository.Save(model);
             }
             return ToJson(true, "", "操作成功", null, null);
         }
@@ -280,7 +280,7 @@ namespace MELVABEX.Controllers
             // customers.
             var data = query.OrderByDescending(t => t.AddTime).ToPagers(pageIndex, pageSize);
             var fild = ExistData();
-            return ToJson(true, "", "操作成功", data, (sysAction) => { sysAction.fild = fild; });
+            return ToJson(true, "", "操作成功", data, (sysAction) => { sysAction.RegCustomAction("fild", fild); });
         }
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace MELVABEX.Controllers
         {
             // The member id is read once here and assigned as the owner at the end, after the
             // defaults have been set.
-            long owner = memberShip.GetCurrentMember().Id;
+            long owner = memberShip.Current.Id;
 
             // 新增时的默认值 查看添加客户页面
             model.CategoryId = Convert.ToInt64("100027");
@@ -312,7 +312,7 @@ namespace MELVABEX.Controllers
                 {
                     foreach (var contact in model.Contacts)
                     {
-                        if (contact.Firstname == null || contact.Firstname == "")
+                        if (contact.FirstName == null || contact.FirstName == "")
                         {
                             if (!string.IsNullOrEmpty(contact.JobName))
                             {
@@ -320,7 +320,7 @@ namespace MELVABEX.Controllers
                                 // JobName is used instead. For example, JobName "Manager" gives
                                 // Firstname "M". If JobName is also empty, Firstname is left as it
                                 // is.
-                                contact.Firstname = contact.JobName.Substring(0, 1);
+                                contact.FirstName = contact.JobName.Substring(0, 1);
                             }
                         }
                     }
@@ -328,11 +328,12 @@ namespace MELVABEX.Controllers
                     // primary flag. The other contacts keep the values they were posted with.
                     model.Contacts[0].Sex = 0;
                     model.Contacts[0].ContactRoleId = Convert.ToInt64("10046");
-                    model.Contacts[0].SetIsPrimary(true);
+                    model.Contacts[0].IsFirst = true;
                 }
             }
 
             model.Owner = owner;
+            model.Save();
             return ToJson(true, "", "操作成功", null, null);
         }
         #endregion

@@ -30,7 +30,7 @@ namespace MELVABEX.Controllers
                 customer.Contacts = factory.Create<Contacts>().Where(r => r.Customer.Id == id).ToList();
             }
             var fild = ExistData();
-            return ToJson(true, "", "", customer, r => r.Fild = fild);
+            return ToJson(true, "", "", customer, r => r.RegCustomAction("Fild", fild));
         }
         
         /// <summary>
@@ -43,8 +43,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("用移动端删除客户", 0)]
         public ActionResult CustomerDelete(Customer model, long id)
         {
-            Delete<Customer>(model, true);
-            PubCommit(model);
+            model.MoveToRecycleBin();
             return ToJson(true, "操作成功", "");
         }
         /// <summary>
@@ -66,7 +65,7 @@ namespace MELVABEX.Controllers
             sb.Append("select id,customer_code,customer_name,lat,lng from Customer ");
             sb.AppendFormat("where lat <= {0} and lng <= {1}", maxLat, maxLng);
             var list = new List<object>();
-            var ds = factory.Create<IDAL.DapperDAL<Customer>>().ExecuteDataSet(sb.ToString());
+            var ds = factory.NRepository.Find(sb.ToString());
             if (ds != null && ds.Tables[0].Rows.Count > 0)
             {
                 var dt = ds.Tables[0];
@@ -112,10 +111,7 @@ namespace MELVABEX.Controllers
             ICBCRMQueryFactory factory, MemberShip curr,
             int page = 1, int limit = 20, int? orderDate = 0, bool init = false)
         {
-            return ExecCustomerQuery(name, followUp, documentary, share, onlyMy,
-                                    groups, posts, users,
-                                    factory,
-                curr, page, limit, orderDate ?? 0, init, 1020000L);
+            return Customer(factory, curr, name, page, limit);
         }
     }
 }

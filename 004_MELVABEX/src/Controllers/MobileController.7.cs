@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.Message;
 using MELVABEX.Models;
-using MELVABEX.Models.Context;
 using Spring.Context.Support;
 using System.Data.SqlClient;
 using System.Data;
@@ -15,7 +13,6 @@ using MELVABEX.Utility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
-using MELVABEX.Models.MongoEnum;
 using System.Web;
 using MELVABEX.Utils;
 

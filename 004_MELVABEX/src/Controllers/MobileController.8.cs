@@ -28,17 +28,16 @@ namespace MELVABEX.Controllers
         [SysLogFilter("用移动端查看日程行动列表")]
         public ActionResult Calender(ICBCRMQueryFactory factory, MemberShip memberShip, string keyword, int pageIndex = 1, int pageSize = 20)
         {
-            var userId = memberShip.GetCurrentUser(true).Id;
+            var userId = memberShip.Current.Id;
             var q = factory.Create<Calendars>(true, new DataAuthAdapterMetaData((int)SysAuthorizeMetaEnum.RecordAction));
 
-            var query = from x in q.Where(x => x.InRecycleBin == false)
-                        select x;
+            var query = q.Where(x => x.InRecycleBin == false);
             if (!string.IsNullOrEmpty(keyword))
             {
                 query = query.Where(x => x.Subject.Contains(keyword));
             }
             var pages = query.OrderByDescending(x => x.Id).ToPagers(pageIndex, pageSize);
-            return ToJson(true, "", "", pages, ezn);
+            return ToJson(true, "", "", pages, IgnoreCircularReference);
         }
 
         /// <summary>
@@ -65,26 +64,24 @@ namespace MELVABEX.Controllers
                     string filedir = "";
                     string dbfile = Guid.NewGuid().ToString().Replace("-", "");
                     #region 验证是否有上传文件
-                    UploadFile uploadfile = new UploadFile(file, dbfile, filedir);
+                    UploadFile uploadfile = new UploadFile(file, Server.MapPath("/Uploads/") + filedir, Golbal.GConfig.FileExt ?? "", Golbal.GConfig.FileSize ?? 20);
 
-                    if (uploadfile.IsDefined())//是否上传了文件
+                    if (uploadfile.StatrUpFile())//是否上传了文件
                     {
                         Attachmet attach = new Attachmet();
-                        attach.Source = uploadfile.GetPath() + uploadfile.GetFullname();
-                        attach.Source = attach.Source.Substring(1, attach.Source.Length - 1);
-                        attach.Dir = uploadfile.Dir;
-                        attach.Md5 = uploadfile.Md5;
-                        attach.Size = (long?)(uploadfile.Size);
-                        attach.Type = uploadfile.TypeId;
-                        attach.Creator = ((Basic<long>)memberShip.GetCurrentUser(true)).Id.ToString();
+                        attach.Path = uploadfile.UploadPath;
+                        attach.FileName = uploadfile.FileName;
+                        attach.Size = uploadfile.FileSize;
+                        attach.FileType = uploadfile.FileType;
+                        attach.AddBy = memberShip.Current;
                         attach.AddTime = DateTime.Now;
-                        factory.SaveAttachmet(attach, null, "");
+                        attach.Save(null);
                         model.Attachment = attach;
                     }
                     #endregion
                 }
             }
-            model.Performer = memberShip.GetCurrentUser(true);
+            model.Performer = memberShip.Current;
             var category = factory.Create<CalCategory>().OrderBy(x => x.Id).FirstOrDefault();
             if (category != null)
             {
@@ -92,6 +89,7 @@ namespace MELVABEX.Controllers
             }
             model.StartTime = DateTime.Now;
             model.EndTime = DateTime.Now;
+            model.Save(null);
             return ToJson(f, f ? "true" : "");
 
         }
@@ -106,7 +104,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("用移动端查看行动详情")]
         public ActionResult CalendarDetail(Calendars model, long id)
         {
-            return ToJson(true, "", "", model, ezp);
+            return ToJson(true, "", "", model, IgnoreCircularReference);
         }
 
         /// <summary>
@@ -124,15 +122,14 @@ namespace MELVABEX.Controllers
         {
             var q = factory.Query<User>();
 
-            var query = from x in q.Where(x => x.InRecycleBin == false && x.IsAvailable && x.IsInnerUser == false)
-                        select x;
+            var query = q.Where(x => x.InRecycleBin == false && x.IsAvailable && x.IsInnerUser == false);
 
             if (!string.IsNullOrEmpty(name))
             {
                 query = query.Where(x => x.FullName.Contains(name));
             }         
             var pages = query.OrderByDescending(x => x.AddTime).ToPagers(pageIndex, pageSize);
-            return ToJson(true, "", "", pages, ezr);
+            return ToJson(true, "", "", pages, r => r.OnParseProp += OnParseRoleAndGroupProp);
         }
 
         /// <summary>
@@ -146,7 +143,7 @@ namespace MELVABEX.Controllers
         public ActionResult ContractDetail(ICBCRMQueryFactory factory, long id)
         {
             var User = factory.Create<User>().Fetch(x => x.Role).Where(x => x.Id == id).FirstOrDefault();
-            return ToJson(true, "", "", User, ezu);
+            return ToJson(true, "", "", User, r => r.OnParseProp += OnParseRoleAndGroupProp);
         }
     }
 }

@@ -5,38 +5,23 @@
     using System.IO;
     using System.Web.Mvc;
     using System.Web.UI;
-    using MELVABEX.Code;
     using MELVABEX.Models;
-    using Brivenex.QDF.Caching;
     using Spring.Context;
     using Spring.Context.Support;
-    using Spring.Core.IO;
-    using Spring.Data.Core;
     using Brivenex.QDF.Core;
     using Brivenex.QDF.Core.Collections;
     using Brivenex.QDF.LinqToHqlProvider;
-    using Brivenex.QDF.NVelocity;
-    using Brivenex.QDF.Core.Translator;
     using Common.Logging;
     using NHibernate;
     using NHibernate.Criterion;
     using MELVABEX.Models.Entity;
-    using MELVABEX.Models.Vos;
     using MELVABEX.Utils;
-    using MELVABEX.NhibernateExt;
     using MELVABEX.Utility;
     using MELVABEX.Utility.QueryModel;
-    using MELVABEX.ViewModels;
     using NHibernate.SqlCommand;
     using Newtonsoft.Json;
-    using MELVABEX.Services;
-    using MELVABEX.ViewModels.Service;
-    using MELVABEX.ViewModels.SysSet;
-    using MELVABEX.ViewModels.View;
     using System.Net.Sockets;
     using System.Security.Principal;
-    using MELVABEX.ViewModels.Message;
-using Brivenex.QDF.Core.Entities;
 namespace MELVABEX.Controllers
 {
     /// <summary>
@@ -64,7 +49,7 @@ namespace MELVABEX.Controllers
 
             // The list is filtered by the caller's authorisation, excludes recycled articles, and
             // shows the newest first.
-            var result = factory.Create<Articles>(isNeedAuthorithed: true)
+            var result = factory.Create<Articles>(true)
               .Where(q => q.InRecycleBin == false && q.TypeId.Value == cate.Id)
               .OrderByDescending(q => q.AddTime).ToPagers(pageIndex, pageSize);
 
@@ -72,7 +57,7 @@ namespace MELVABEX.Controllers
 
             if (ewe == null)
             {
-                ewe = new Action<SysActionResult>(ezx);
+                ewe = new Action<SysActionResult>(SimplifyUserProp);
             }
 
             return ToJson(true, "", "ok", pagers, ewe);
@@ -87,7 +72,7 @@ namespace MELVABEX.Controllers
         {
             if (ewg == null)
             {
-                ewg = new Action<SysActionResult>(ezz);
+                ewg = new Action<SysActionResult>(SimplifyUserPropForQuery);
             }
 
             // The model bound from the request is returned unchanged.
@@ -225,7 +210,7 @@ namespace MELVABEX.Controllers
 
             }
 
-            return ToJson(true, "", "ok", rlist.ToList(), IgnoreParseProp());
+            return ToJson(true, "", "ok", rlist.ToList(), IgnoreParseProp(null, null));
         }
 
 

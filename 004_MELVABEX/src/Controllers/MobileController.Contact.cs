@@ -1,23 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MELVABEX.Filters;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.View;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Log;
+using Brivenex.QDF.LinqToHqlProvider;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Web.Http;
-using MELVABEX.Services;
+using System.Web.Mvc;
 using System.Linq;
-using MELVABEX.NhibernateExt;
 using NHibernate;
-using MELVABEX.Services.Impl;
 using NPOI.SS.UserModel;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using MELVABEX.Models.Dict;
 using MELVABEX.Utility;
 
 namespace MELVABEX.Controllers
@@ -103,12 +97,8 @@ namespace MELVABEX.Controllers
                     args.Handled = true;
                 }
             };
-
-            var ps = PageSearch.GetSortAndFilter();
-            ps.PageCount= page_count;
-            ps.PageIndex = page_index-1;  
-            ret.GetDataToJson<Contacts>(new MELVABEX.Services.Impl.ContactsService().FindTheCustomerWeCanSee<Contacts>(ps));
-            return ret.Result();
+            ret.Data = MELVABEXAppContext.GetQueryFactory().Create<Contacts>().Where(c => c.InRecycleBin == false).OrderByDescending(c => c.Id).ToPagers(page_index, page_count);
+            return ret;
         }
 
         /// <summary>
@@ -183,8 +173,8 @@ namespace MELVABEX.Controllers
                 }
             };
 
-            ret.GetDataToJson<Contacts>(new MELVABEX.Services.Impl.ContactsService().GetById<Contacts>(contact_id));
-            return ret.Result();
+            ret.Data = MELVABEXAppContext.GetQueryFactory().NRepository.FindById(typeof(Contacts), contact_id);
+            return ret;
         }
     }
 }

@@ -1,23 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MELVABEX.Filters;
 using MELVABEX.Models.Entity;
-using MELVABEX.Models.View;
 using MELVABEX.Utils;
-using MELVABEX.Utils.Log;
+using Brivenex.QDF.LinqToHqlProvider;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Web.Http;
-using MELVABEX.Services;
+using System.Web.Mvc;
 using System.Linq;
-using MELVABEX.NhibernateExt;
 using NHibernate;
-using MELVABEX.Services.Impl;
 using NPOI.SS.UserModel;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using MELVABEX.Models.Dict;
 using MELVABEX.Utility;
 
 namespace MELVABEX.Controllers
@@ -107,12 +101,8 @@ namespace MELVABEX.Controllers
 
                 args.Handled = true;
             };
-
-            var ps = PageSearch.GetSortAndFilter();
-            ps.PageCount = page_count;
-            ps.PageIndex = page_index - 1;
-            ret.GetDataToJson<Customer>(new MELVABEX.Services.Impl.CustomerService().FindTheCustomerWeCanSee<Customer>(ps));
-            return ret.Result();
+            ret.Data = MELVABEXAppContext.GetQueryFactory().Create<Customer>().Where(c => c.InRecycleBin == false).OrderByDescending(c => c.Id).ToPagers(page_index, page_count);
+            return ret;
         }
 
         /// <summary>
@@ -194,8 +184,8 @@ namespace MELVABEX.Controllers
                 args.Handled = true;
             };
 
-            ret.GetDataToJson<Customer>(new MELVABEX.Services.Impl.CustomerService().GetById<Customer>(customer_id));
-            return ret.Result();
+            ret.Data = MELVABEXAppContext.GetQueryFactory().NRepository.FindById(typeof(Customer), customer_id);
+            return ret;
         }
     }
 }

@@ -40,31 +40,31 @@ namespace MELVABEX.Controllers
 			{
 				// The null check keeps accounts without a serial out of the match; the first
 				// matching account wins if several share a serial.
-				user = factory.Query<User>(false, null).Where(User => User.DeviceSn != null && User.DeviceSn == deviceSn).FirstOrDefault<User>();
+				user = factory.Query<User>(false, null).ToList().Where(User => User.DeviceSnList != null && User.DeviceSnList.ContainsKey(deviceSn)).FirstOrDefault<User>();
 			}
 
 			// Licence settings are returned on both paths, so a device without an account still
 			// receives them.
-			ClientFlage clientFlage = (ClientFlage)ClientFlageHelper.GetClientFlage();
+			ClientFlage clientFlage = PELVORAAnswerBase.GetCurFlage();
 			var systemVersionConfig = new
 			{
-				CompanyName = clientFlage.CompanyName,
-				VersionType = clientFlage.VersionType,
-				ClientName = clientFlage.ClientName,
-				Sign = clientFlage.Sign,
+				CompanyName = clientFlage.CMYName,
+				VersionType = MELVABEXAppContext.VersionType,
+				ClientName = clientFlage.CMPName,
+				Sign = clientFlage.VerifyCode,
 				IssueTime = clientFlage.IssueTime,
-				IsLimitDay = clientFlage.IsLimitDay,
+				IsLimitDay = clientFlage.ExpireOfDay.HasValue,
 				ExpireOfDay = clientFlage.ExpireOfDay,
-				IsLimitUser = clientFlage.IsLimitUser,
+				IsLimitUser = clientFlage.NumOfUser.HasValue,
 				NumOfApporve = clientFlage.NumOfAppUser,
 				NumOfUser = clientFlage.NumOfUser,
-				Remark = clientFlage.Remark
+				Remark = clientFlage.Tag
 			};
 
 			if (user != null)
 			{
 				// Time uses server local time in the server culture's default format.
-				return (ActionResult)ToJson2(true, "", "<unreadable>", new { Success = true, SN = user.DeviceSn, ID = user.Id, Time = DateTime.Now.ToString(), SystemVersionConfig = systemVersionConfig }, null);
+				return (ActionResult)ToJson2(true, "", "<unreadable>", new { Success = true, SN = deviceSn, ID = user.Id, Time = DateTime.Now.ToString(), SystemVersionConfig = systemVersionConfig }, null);
 			}
 			return (ActionResult)ToJson2(true, "", "<unreadable>", new { Time = DateTime.Now.ToString(), Success = false, SystemVersionConfig = systemVersionConfig }, null);
 		}

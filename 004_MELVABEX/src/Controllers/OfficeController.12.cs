@@ -26,7 +26,7 @@ namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController
     {
-        private Dictionary<string, long> goodsDids;
+        private Dictionary<string, long> goodsDids = new Dictionary<string, long>() { {"计算机", 1290}, {DictUtil.goodsPurchaseStatus, 1292} };
 
         /// <summary>
         /// 设置图书借阅状态

@@ -44,7 +44,7 @@ namespace MELVABEX.Controllers
             // gets only the no-permission message.
             if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {
-                return ToJson(false, QDF.NoPermissionMsg, QDF.SysLogMsg, null, null);
+                return ToJson(false, NOAUTHMESSAGE, "", null, null);
             }
 
             //验证
@@ -52,7 +52,7 @@ namespace MELVABEX.Controllers
             // An empty string from the validator means the list passed; any other text is returned
             // to the caller as the error.
             if (result != "")
-                return ToJson(false, result, QDF.SysLogMsg, null, null);
+                return ToJson(false, result, "", null, null);
 
             // DateTime.MinValue means no usable time was bound, so the request time is used and
             // the bill number takes today's date.
@@ -90,7 +90,7 @@ namespace MELVABEX.Controllers
                 {
                     // A stored number whose remainder is not an integer stops the request rather
                     // than guessing the next sequence.
-                    return ToJson(false, "编号不合法，" + parent1.BillNo, QDF.SysLogMsg, null, null);
+                    return ToJson(false, "编号不合法，" + parent1.BillNo, "", null, null);
                 }
                 else
                 {
@@ -108,8 +108,8 @@ namespace MELVABEX.Controllers
                 // single bill.
                 res.BillNo = BillNo;//编号
 
-                res.OperatorUserid = user.AccountId;//交办人
-                res.Operator = user.AccountName;
+                res.OperatorUserid = user.Current.Id;//交办人
+                res.Operator = user.Current.UserName;
 
                 // New rows start as generated, not yet in storage and unapproved, each code paired
                 // with its display text.
@@ -122,9 +122,11 @@ namespace MELVABEX.Controllers
                 res.StatusText = "未审批";
  
             });
+            // The bill's rows are stored under the bill's date, which the next number is taken from.
+            list.ForEach(res => { res.AddTime = AddTime; factory.Repository.Save(res); });
+            factory.Repository.SubmitChange();
 
-
-            return ToJson(true, "采购申请成功！", QDF.SysLogMsg, null, null);
+            return ToJson(true, "采购申请成功！", "", null, null);
         }
         /**************  申请单操作相关 点击这里结束  ******************/
 
@@ -146,24 +148,24 @@ namespace MELVABEX.Controllers
         {
             if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {
-                return ToJson(false, QDF.NoPermissionMsg, QDF.SysLogMsg, null, null);
+                return ToJson(false, NOAUTHMESSAGE, "", null, null);
             }
             // Basic fields are filled from the user's extended info before saving, and the add
             // time is reset on every save, including updates.
-            setModelBasic(model, UserUtil.GetSysExtend(user));
+            model.AddBy = user.Current;
             model.AddTime = DateTime.Now;
             // A zero or negative id is treated as a new record; a positive id updates the existing
             // one.
             if (id <= 0)
             {
-                model.Create(null);
+                model.Save(null);
             }
             else
             {
                 model.Update();
             }
 
-            return ToJson(true, QDF.OPSucceedMsg, QDF.SysLogMsg, null, null);
+            return ToJson(true, "操作成功", "", null, null);
         }
 
         /// <summary>
@@ -180,7 +182,7 @@ namespace MELVABEX.Controllers
 
             if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {
-                return ToJson(false, QDF.NoPermissionMsg, QDF.SysLogMsg, null, null);
+                return ToJson(false, NOAUTHMESSAGE, "", null, null);
             }
             // Only one configuration is expected, and the first row found is used.
             model = factory.Create<GoodsPurchaseConfig>(false, null)
@@ -191,16 +193,16 @@ namespace MELVABEX.Controllers
                 // Creates and saves a default configuration on the first read, so the caller
                 // always receives a model.
                 model = new GoodsPurchaseConfig();
-                model.IsDeleted = false;
+                model.InRecycleBin = false;
                 model.IsLocked = false;
-                setModelBasic(model, UserUtil.GetSysExtend(user));
+                model.AddBy = user.Current;
                 model.AddTime = DateTime.Now;
                 // The data access object is attached so that Create can persist this newly
                 // constructed entity.
-                model.DataAccess = factory.DataAccess;
-                model.Create(null);
+                model.Repository = factory.NRepository;
+                model.Save(null);
             }
-            return ToJson(true, "", QDF.SysLogMsg, new { model }, n => { });
+            return ToJson(true, "", "", new { model }, n => { });
         }
         /**************  采购相关表格的操作 点击这里结束  ******************/
 
@@ -228,7 +230,7 @@ namespace MELVABEX.Controllers
         {
             if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {
-                return ToJson(false, QDF.NoPermissionMsg, QDF.SysLogMsg, null, null);
+                return ToJson(false, NOAUTHMESSAGE, "", null, null);
             }
             // Applies the data-authority filter keyed on "创建人" before any search conditions are
             // added.
@@ -246,7 +248,7 @@ namespace MELVABEX.Controllers
             }
             if (type != null && type != "")
             {
-                query = query.Where(res => res.Type == type);
+                int typeValue = int.Parse(type); query = query.Where(res => res.Type == typeValue);
             }
             if (addTime1 != null)
             {
@@ -262,7 +264,7 @@ namespace MELVABEX.Controllers
             IPagers<GoodsStorage> li = query.OrderByDescending(res => res.Id)
                                     .ToPagers(page, limit);
 
-            return ToJson(true, "", QDF.SysLogMsg, li, result => { });
+            return ToJson(true, "", "", li, result => { });
         }
 
         /// <summary>
@@ -283,6 +285,14 @@ namespace MELVABEX.Controllers
             return GoodsStorage(user, factory, billNo, null, null, null, null, 1, limit);
         }
 
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private string validGoodsPurchase(ICBCRMQueryFactory factory, List<GoodsPurchase> list)
+        {
+            if (list == null || list.Count == 0)
+                return "没有添加采购申请明细";
+            return "";
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string validGoodsStorage(ICBCRMQueryFactory factory, List<GoodsStorage> list)

@@ -7,6 +7,9 @@ namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController
     {
+        private static EventHandler<ParsePropEventArgs> fiu, fix, fiz, fjb;
+        private static EventHandler<ParseEntityEventArgs> fiw;
+
         /// <summary>
         /// Handles both Creator and FixedAssets in one handler, so one subscription covers reply
         /// shapes that carry an asset and its creator.
@@ -15,21 +18,21 @@ namespace MELVABEX.Controllers
         {
             if (args.PropName == "Creator")
             {
-                User user = args.Value as User;
+                User user = args.Val as User;
                 if (user != null)
                 {
                     JObject userJson = new JObject();
-                    userJson.Add("RealName", user.RealName);
+                    userJson.Add("RealName", user.FullName);
                     userJson.Add("Id", user.Id);
-                    args.Json.Add(args.PropName, userJson);
+                    args.JObject.Add(args.PropName, userJson);
                 }
                 // Cancel is set even when the value is null, so a null Creator is left out of the
                 // JSON rather than serialized in full.
-                args.Cancel = true;
+                args.Handled = true;
             }
             if (args.PropName == "FixedAssets")
             {
-                FixedAssets fixedAssets = args.Value as FixedAssets;
+                FixedAssets fixedAssets = args.Val as FixedAssets;
                 if (fixedAssets != null)
                 {
                     JObject assetsJson = new JObject();
@@ -48,9 +51,9 @@ namespace MELVABEX.Controllers
                     parentJson.Add("Name", fixedAssets.FixedAssetsType.Parent.Name);
                     typeJson.Add("Parent", parentJson);
                     assetsJson.Add("FixedAssetsType", typeJson);
-                    args.Json.Add(args.PropName, assetsJson);
+                    args.JObject.Add(args.PropName, assetsJson);
                 }
-                args.Cancel = true;
+                args.Handled = true;
             }
         }
 
@@ -69,15 +72,15 @@ namespace MELVABEX.Controllers
         {
             if (args.PropName == "Creator")
             {
-                User user = args.Value as User;
+                User user = args.Val as User;
                 if (user != null)
                 {
                     JObject userJson = new JObject();
-                    userJson.Add("RealName", user.RealName);
+                    userJson.Add("RealName", user.FullName);
                     userJson.Add("Id", user.Id);
-                    args.Json.Add(args.PropName, userJson);
+                    args.JObject.Add(args.PropName, userJson);
                 }
-                args.Cancel = true;
+                args.Handled = true;
             }
         }
 
@@ -97,14 +100,14 @@ namespace MELVABEX.Controllers
 
         private static void ParseFixedAssetsTypeEntity(object sender, ParseEntityEventArgs args)
         {
-            if (args.EntityName == "FixedAssetsType")
+            if (args.PropName == "FixedAssetsType")
             {
                 FixedAssetsType fixedAssetsType = args.Entity as FixedAssetsType;
                 if (fixedAssetsType != null)
                 {
                     // The parent id is added as a string, and as an empty string for a root type,
                     // so tree views always find the key on every row.
-                    args.Json.Add(new JProperty("QDPPTypeId", fixedAssetsType.Parent != null ? fixedAssetsType.Parent.Id.ToString() : ""));
+                    args.JObject.Add(new JProperty("QDPPTypeId", fixedAssetsType.Parent != null ? fixedAssetsType.Parent.Id.ToString() : ""));
                 }
             }
         }
@@ -117,19 +120,19 @@ namespace MELVABEX.Controllers
             switch (args.PropName)
             {
                 case "Creator":
-                    User user = args.Value as User;
+                    User user = args.Val as User;
                     if (user != null)
                     {
                         JObject userJson = new JObject();
                         userJson.Add("UserName", user.UserName);
-                        userJson.Add("RealName", user.RealName);
+                        userJson.Add("RealName", user.FullName);
                         userJson.Add("Id", user.Id);
-                        args.Json.Add(args.PropName, userJson);
+                        args.JObject.Add(args.PropName, userJson);
                     }
-                    args.Cancel = true;
+                    args.Handled = true;
                     break;
                 case "Parent":
-                    FixedAssetsType parent = args.Value as FixedAssetsType;
+                    FixedAssetsType parent = args.Val as FixedAssetsType;
                     // A Parent object is always written, with empty Id and Name for a root type,
                     // so clients never meet a missing or null Parent.
                     JObject parentJson = new JObject();
@@ -143,10 +146,10 @@ namespace MELVABEX.Controllers
                         parentJson.Add(new JProperty("Id", ""));
                         parentJson.Add(new JProperty("Name", ""));
                     }
-                    args.Json.Add(new JProperty("Parent", parentJson));
+                    args.JObject.Add(new JProperty("Parent", parentJson));
                     // Cancel stops the default serialization, which would otherwise walk the full
                     // parent entity after this custom output.
-                    args.Cancel = true;
+                    args.Handled = true;
                     break;
             }
         }
@@ -168,41 +171,41 @@ namespace MELVABEX.Controllers
         {
             if (args.PropName == "Creator")
             {
-                User creator = args.Value as User;
+                User creator = args.Val as User;
                 if (creator != null)
                 {
                     JObject creatorJson = new JObject();
-                    creatorJson.Add("RealName", creator.RealName);
+                    creatorJson.Add("RealName", creator.FullName);
                     creatorJson.Add("Id", creator.Id);
-                    args.Json.Add(args.PropName, creatorJson);
+                    args.JObject.Add(args.PropName, creatorJson);
                 }
-                args.Cancel = true;
+                args.Handled = true;
             }
             // Each check compares against a different name, so at most one branch runs per
             // property.
             if (args.PropName == "Applicant")
             {
-                User applicant = args.Value as User;
+                User applicant = args.Val as User;
                 if (applicant != null)
                 {
                     JObject applicantJson = new JObject();
-                    applicantJson.Add("RealName", applicant.RealName);
+                    applicantJson.Add("RealName", applicant.FullName);
                     applicantJson.Add("Id", applicant.Id);
-                    args.Json.Add(args.PropName, applicantJson);
+                    args.JObject.Add(args.PropName, applicantJson);
                 }
-                args.Cancel = true;
+                args.Handled = true;
             }
             if (args.PropName == "Approver")
             {
-                User approver = args.Value as User;
+                User approver = args.Val as User;
                 if (approver != null)
                 {
                     JObject approverJson = new JObject();
-                    approverJson.Add("RealName", approver.RealName);
+                    approverJson.Add("RealName", approver.FullName);
                     approverJson.Add("Id", approver.Id);
-                    args.Json.Add(args.PropName, approverJson);
+                    args.JObject.Add(args.PropName, approverJson);
                 }
-                args.Cancel = true;
+                args.Handled = true;
             }
         }
 
@@ -210,7 +213,7 @@ namespace MELVABEX.Controllers
         {
             if (fjb == null)
             {
-                fjb = new EventHandler<ParsePropEventArgs>(flj);
+                fjb = new EventHandler<ParsePropEventArgs>(ParseCreatorAndFixedAssetsProp);
             }
             ((SysActionResult)ret).OnParseProp += fjb;
         }

@@ -9,6 +9,7 @@ namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController
     {
+        private Action<SysActionResult> fgy;
 
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         public ActionResult ArticlesNotic(ICBCRMQueryFactory factory)
@@ -28,10 +29,10 @@ namespace MELVABEX.Controllers
             proList = factory.Query<Articles>(false, new DataAuthAdapterMetaData(4020100L, "AddUserId", "")).Where(x => x.InRecycleBin == false && x.Category.Contains("项目")).OrderByDescending(x => x.AddTime).Take(4).ToList();
 
             hotList = factory.Query<Articles>(false, new DataAuthAdapterMetaData(4020100L, "AddUserId", "")).Where(x => x.InRecycleBin == false && x.Category.Contains("热点")).OrderByDescending(x => x.AddTime).Take(10).ToList();
-            // fgy falls back to fjg whenever fgy is null before being passed to ToJson.
+            // fgy is set to the AddBy parser the first time, before being passed to ToJson.
             if (fgy == null)
             {
-                fgy = fjg;
+                fgy = ParseAddByAction;
             }
             return ToJson(true, "", "", new
             {
@@ -54,22 +55,21 @@ namespace MELVABEX.Controllers
                 return ToJson(false, "没有权限操作", "");
             }
             string message = "";
-            model.SetCreateInfo(memberShip.CurrentUser);
+            model.AddBy = memberShip.Current; model.AddTime = DateTime.Now;
             // The article is saved before the type lookup and push so that model.Id exists for the
             // message flow and the push payload.
             model.Save(null);
             ArticlesType type = null;
             long? cid = model.TypeId;
-            // A null or non-positive TypeId leaves type null; MessageFlow.Create then receives
-            // null, and the push text has no type prefix.
+            // A null or non-positive TypeId leaves type null, and the push text has no type prefix.
             if (cid > 0)
             {
                 type = factory.Query<ArticlesType>().FirstOrDefault(x => x.Id == cid);
             }
             //发送消息
-            MessageFlow flow = MessageFlow.Create(memberShip.CurrentUser, type, model, "新闻发布");
-            factory.Dao.Save(flow, null, "");
-            factory.Dao.Flush();
+            MessageFlow flow = MessageFlow.CreateModel(memberShip.Current, model, "新闻发布");
+            factory.Repository.Save(flow, null, "");
+            factory.Repository.SubmitChange();
             bool pushed = false;
             // Only articles allowed to be published are pushed; a push failure or exception only
             // adds to the message, because the article and message flow are already saved and
@@ -79,8 +79,8 @@ namespace MELVABEX.Controllers
                 try
                 {
                     //推送消息开始
-                    ClientFlage flage = BPushApi.GetClientFlage();
-                    String Climent_Type = flage.GetDescription();//  客户端类型
+                    ClientFlage flage = LicenseHelper.GetFlag();
+                    String Climent_Type = flage?.CmyCode;//  客户端类型
                     if (Climent_Type == null)
                     {
                         // A client type with no description falls back to "Android" so the push
@@ -104,14 +104,14 @@ namespace MELVABEX.Controllers
                         Content = Content + "\r\n" + summary;
                     }
                     BPushResult push = BPushApi.Push(Climent_Type, Content, model.Id.ToString(), 1);
-                    pushed = push.Success;
-                    if (push.Success)
+                    pushed = push.Ok;
+                    if (push.Ok)
                     {
                         message += "新闻推送成功";
                     }
                     else
                     {
-                        message += "新闻推送失败:" + push.Message;
+                        message += "新闻推送失败:" + push.ErrorMsg;
                     }
                 }
                 catch (Exception ex)

@@ -12,6 +12,8 @@ namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController
     {
+        private Action<SysActionResult> fha, fhc, fhe;
+
         #region 新闻信息
 
         /// <summary>
@@ -61,7 +63,7 @@ namespace MELVABEX.Controllers
         {
             //增加点击率
             model.Hits = model.Hits + 1;
-            var empId = memberShip.Employee.Id.ToString();
+            var empId = memberShip.Current.Id.ToString();
             if (!model.TokenList.Contains(empId))
             {
                 model.Tokens = string.IsNullOrEmpty(model.Tokens)
@@ -71,7 +73,7 @@ namespace MELVABEX.Controllers
             model.Update();
             if (fha == null)
             {
-                fha = fji;
+                fha = ParseAddByAction;
             }
             return ToJson(true, "", "model", model, fha);
         }
@@ -91,7 +93,7 @@ namespace MELVABEX.Controllers
             var limits = memberShip.HasAuthorize(4020104L, 0, AuthCheckBehavior.Return);
             if (limits)
             {
-                model.MarkedAsDeleted(true);
+                model.InRecycleBin = true;
                 model.Update();
             }
             return ToJson(limits, limits ? "新闻删除成功!" : "权限不足!", "model");
@@ -112,7 +114,7 @@ namespace MELVABEX.Controllers
         {
             if (fhc == null)
             {
-                fhc = fjk;
+                fhc = ParseAddByAction;
             }
             return ToJson(true, "", "model", model, fhc);
         }
@@ -131,7 +133,7 @@ namespace MELVABEX.Controllers
                                           && a.Id != articlesid).OrderByDescending(a => a.Id).Take(topn);
             if (fhe == null)
             {
-                fhe = fjm;
+                fhe = ParseAddByAction;
             }
             return ToJson(true, "", "model", result, fhe);
         }
@@ -207,7 +209,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("发表评论")]
         public ActionResult ArticlesCommentAdd(ICBCRMQueryFactory factory, ArticlesComment model, MemberShip memberShip)
         {
-            model.EmpId = memberShip.Employee.Id;
+            model.EmpId = memberShip.Current.Id;
             model.Save();
             var aid = new { aid = model.ArticlesId };
             if (aid.aid > 0)
@@ -219,8 +221,8 @@ namespace MELVABEX.Controllers
                     article.CommentCount = article.CommentCount > 0
                         ? article.CommentCount + 1
                         : 1;
-                    factory.Session.Update(article, "");
-                    factory.Session.Flush();
+                    factory.Repository.Update(article, "");
+                    factory.Repository.SubmitChange();
                 }
             }
             return ToJson(true, "评论发表成功!", "model");

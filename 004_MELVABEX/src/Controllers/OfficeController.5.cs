@@ -13,6 +13,8 @@ namespace MELVABEX.Controllers
     /// </summary>
     public partial class OfficeController : BaseController
     {
+        private Action<SysActionResult> fhm, fho, fhq, fhs, fhu;
+
         /// <summary>
         /// 删除信息评论
         /// </summary>
@@ -36,14 +38,14 @@ namespace MELVABEX.Controllers
                 if (n != null && n > 0)
                 {
                     a.CommentCount = a.CommentCount - 1;
-                    factory.Update(a);
-                    factory.Commit();
+                    factory.Repository.Update(a);
+                    factory.Repository.SubmitChange();
                 }
                 else
                 {
                     a.CommentCount = 0;
-                    factory.Update(a);
-                    factory.Commit();
+                    factory.Repository.Update(a);
+                    factory.Repository.SubmitChange();
                 }
             }
             return this.ToJson(true, "提交成功！", "alert", null, null);
@@ -60,18 +62,18 @@ namespace MELVABEX.Controllers
         public ActionResult Calendar(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
             var a = true;
-            if (!memberShip.IsAnonymous && memberShip.HasAuthorize(4030000, 0, AuthCheckBehavior.ThrowException))
+            if (memberShip.Current != null && memberShip.HasAuthorize(4030000, 0, AuthCheckBehavior.ThrowException))
             {
-                var model = memberShip.GetRoleAuths(4030000);
-                switch (model.DataAuthModal)
+                var model = memberShip.GetDataAuth(4030000);
+                switch (model.RoleDataAuth.DataAuthModal)
                 {
-                    case DataAuthModal.None:
+                    case DataAuthModal.CustomAth:
                         a = true;
                         break;
-                    case DataAuthModal.Self:
+                    case DataAuthModal.MeAuth:
                         a = true;
                         break;
-                    case DataAuthModal.All:
+                    case DataAuthModal.NoLimitAuth:
                         a = false;
                         break;
                 }
@@ -126,7 +128,7 @@ namespace MELVABEX.Controllers
         {
             if (fhm == null)
             {
-                fhm = new Action<SysActionResult>(fju);
+                fhm = new Action<SysActionResult>(ParseAddByAction);
             }
             return this.ToJson(true, "", "alert", model, fhm);
         }
@@ -170,12 +172,12 @@ namespace MELVABEX.Controllers
             bool hasAuth = memberShip.HasAuthorize(4030002, 0, AuthCheckBehavior.Return);
             if (hasAuth)
             {
-                model.Insert(null);
-                MessageFlow flow = memberShip.Employee.CreateMessageFlow(model, "Id");
-                factory.Insert(flow);
-                factory.Commit();
+                model.Save(null);
+                MessageFlow flow = MessageFlow.CreateModel(memberShip.Current, model, "Id");
+                factory.Repository.Save(flow);
+                factory.Repository.SubmitChange();
             }
-            return this.ToJson2(hasAuth, hasAuth ? "" : "没有权限", "alert", new
+            return this.ToJson(hasAuth, hasAuth ? "" : "没有权限", "alert", new
             {
                 id = model.Id
             }, null);
@@ -216,7 +218,7 @@ namespace MELVABEX.Controllers
             {
                 if (id!=0)
                 {
-                    model.IsDelete = true;
+                    model.InRecycleBin = true;
                     model.Update();
                 }
             }
@@ -253,7 +255,7 @@ namespace MELVABEX.Controllers
             var list = factory.Create<CalCategory>().OrderBy(m => m.Id);
             if (fho == null)
             {
-                fho = new Action<SysActionResult>(fjw);
+                fho = new Action<SysActionResult>(ParseAddByAction);
             }
             return this.ToJson(true, "", "alert", list, fho);
         }
@@ -270,7 +272,7 @@ namespace MELVABEX.Controllers
         {
             if (fhq == null)
             {
-                fhq = new Action<SysActionResult>(fjy);
+                fhq = new Action<SysActionResult>(ParseAddByAction);
             }
             return this.ToJson(true, "", "alert", model, fhq);
         }
@@ -285,11 +287,11 @@ namespace MELVABEX.Controllers
         [SysLogFilter("新增日程行动分类")]
         public ActionResult CategoryAdd(ICBCRMQueryFactory factory, CalCategory model)
         {
-            model.Insert(null);
+            model.Save(null);
             var list = factory.Create<CalCategory>().OrderBy(m => m.Id).ToList();
             if (fhs == null)
             {
-                fhs = new Action<SysActionResult>(fka);
+                fhs = new Action<SysActionResult>(ParseAddByAction);
             }
             return this.ToJson(true, "添加成功", "alert", list, fhs);
         }
@@ -309,7 +311,7 @@ namespace MELVABEX.Controllers
             var list = factory.Create<CalCategory>().OrderBy(m => m.Id);
             if (fhu == null)
             {
-                fhu = new Action<SysActionResult>(fkc);
+                fhu = new Action<SysActionResult>(ParseAddByAction);
             }
             return this.ToJson(true, "保存成功", "alert", list, fhu);
         }

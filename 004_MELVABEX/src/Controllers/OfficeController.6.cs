@@ -20,7 +20,7 @@ namespace MELVABEX.Controllers
             //实现级联
             IQueryable<SalesOpportunities> data = factory.Create<SalesOpportunities>()
                         .Where(m => m.Customer == id && m.InRecycleBin == false);
-            return ToJson(true, "", ResultDescConstant.SUCCESSED, data, result=> {  });
+            return ToJson(true, "", "", data, result=> {  });
         }
 
         #region 验证时间
@@ -51,7 +51,7 @@ namespace MELVABEX.Controllers
         private string validReportTime(DailyReport model, out Dictionary<string, string> configs)
         {
             SettingConfigs settingConfigs = new SettingConfigs();
-            configs = getDailyReportConfig(GetITran(model));
+            configs = getDailyReportConfig(MELVABEXAppContext.GetITranRepository());
             // A config holding exactly one entry is treated as "no deadline configured", and every
             // report passes. The out dictionary is still returned to the caller.
             if (configs.Count == 1)
@@ -235,7 +235,7 @@ namespace MELVABEX.Controllers
             // A null result means the time is valid. Any warning is still sent with a success
             // status inside data, so the client must inspect data.
             string result = validReportTime(model);
-            return ToJson(true, "",ResultDescConstant.SUCCESSED,new { data = result });
+            return ToJson(true, "","",new { data = result });
         }
         #endregion
 
@@ -252,7 +252,7 @@ namespace MELVABEX.Controllers
         {
             DateTime date = DateTime.Now;
             DailyReport dailyReport = getYesterdayModel(factory, memberShip, date);
-            return ToJson(true, "", ResultDescConstant.SUCCESSED, dailyReport, result => { });
+            return ToJson(true, "", "", dailyReport, result => { });
         }
         #endregion
 
@@ -266,7 +266,7 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         private DailyReport getYesterdayModel(ICBCRMQueryFactory factory, MemberShip memberShip,DateTime date)
         {
-            var currId = memberShip.Id;
+            var currId = memberShip.Current.Id;
             // The date is truncated to midnight, so a report matches if its start/end range covers
             // yesterday at 00:00.
             var dt = date.AddDays(-1).Date;

@@ -41,7 +41,7 @@ namespace MELVABEX.Controllers
             bool a = memberShip.HasAuthorize(4040004L, 0L, AuthCheckBehavior.Return);
             if (a)
             {
-                model.IsDeleted = true;
+                model.InRecycleBin = true;
                 model.Update();
             }
             return ToJson(a, a ? "删除成功" : "删除失败", "增加点评");
@@ -70,7 +70,7 @@ namespace MELVABEX.Controllers
                 {
                     return ToJson(false, "该工作报告还未被阅读,不能点评", "增加点评");
                 }
-                if (Dailyreport.ReadedBy.IndexOf(memberShip.Employee.Id.ToString()) == -1)
+                if (Dailyreport.ReadedBy.IndexOf(memberShip.Current.Id.ToString()) == -1)
                 {
                     return ToJson(false, "您还未阅读该工作报告,不能点评", "增加点评");
                 }
@@ -79,8 +79,8 @@ namespace MELVABEX.Controllers
             DailReportDetail current = List.Find(x => x.Id.Equals(model.ParentId));
             if (current == null)
             {
-                model.AddEmpId = memberShip.Employee.Id;
-                model.AddEmpName = memberShip.Employee.Name;
+                model.AddEmpId = memberShip.Current.Id;
+                model.AddEmpName = memberShip.Current.Name;
                 factory.Repository.Save(model, null, "");
             }
             else
@@ -102,10 +102,10 @@ namespace MELVABEX.Controllers
                 Dailyreport.CommentTotal = 0;
             }
             Dailyreport.CommentTotal = Dailyreport.CommentTotal + 1;
-            Dailyreport.LatelyCommentBy = memberShip.Employee.Id;
+            Dailyreport.LatelyCommentBy = memberShip.Current.Id;
             Dailyreport.LatelyCommentDate = DateTime.Now;
-            model.Repository.Update(Dailyreport, "", null);
-            model.Repository.Commit();
+            factory.Repository.Update(Dailyreport, "", null);
+            factory.Repository.SubmitChange();
 
             return ToJson(true, "新增成功", "增加点评");
         }
@@ -115,7 +115,7 @@ namespace MELVABEX.Controllers
             SettingConfigs config = new SettingConfigs();
             config.Repository = Repository;
             string str = SettingConfigKeys.Daily_Comment_PushMessage;
-            Dictionary<string, string> list = config.GetConfigs(str);
+            Dictionary<string, string> list = config.Get(str).ToDictionary(c => c.Name, c => c.Value);
             if (!list.ContainsKey(SettingConfigKeys.Daily_Comment_PushMessage))
             {
                 list[SettingConfigKeys.Daily_Comment_PushMessage] = "true";
@@ -146,7 +146,7 @@ namespace MELVABEX.Controllers
                 {
                     return ToJson(false, "该工作报告还未被阅读,不能点评", "增加点评");
                 }
-                if (Dailyreport.ReadedBy.IndexOf(memberShip.Employee.Id.ToString()) == -1)
+                if (Dailyreport.ReadedBy.IndexOf(memberShip.Current.Id.ToString()) == -1)
                 {
                     return ToJson(false, "您还未阅读该工作报告,不能点评", "增加点评");
                 }
@@ -158,10 +158,10 @@ namespace MELVABEX.Controllers
             {
                 Dailyreport.ReadedTotal = Dailyreport.ReadedTotal - 1;
             }
-            Dailyreport.LatelyCommentBy = memberShip.Employee.Id;
+            Dailyreport.LatelyCommentBy = memberShip.Current.Id;
             Dailyreport.LatelyCommentDate = DateTime.Now;
-            model.Repository.Update(Dailyreport, "", null);
-            model.Repository.Commit();
+            factory.Repository.Update(Dailyreport, "", null);
+            factory.Repository.SubmitChange();
             return ToJson(true, "新增成功", "增加点评");
         }
 

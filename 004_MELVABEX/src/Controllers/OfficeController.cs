@@ -27,7 +27,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         protected const string DATANOTEXITS = "数据不存在或已经被删除！";
 
-        private Dictionary<string, long> carDids;
+        private Dictionary<string, long> carDids = new Dictionary<string, long>() { {"where_insure", 1291} };
         #endregion
         #region 办公工作台视图
 

@@ -47,10 +47,10 @@ namespace MELVABEX.Controllers
                     case 0://本月
                         // This compares only the month number, so matching months from any year
                         // are included.
-                        query = query.Where(n => n.EnquiryTime.Month == toMonth);
+                        query = query.Where(n => n.EnquiryTime.Value.Month == toMonth);
                         break;
                     case 1://上月
-                        query = query.Where(n => n.EnquiryTime.Month == yestMonth);
+                        query = query.Where(n => n.EnquiryTime.Value.Month == yestMonth);
                         break;
                     case 2://自定义
                         // If begindate cannot be parsed, no lower bound is applied.
@@ -108,12 +108,12 @@ namespace MELVABEX.Controllers
             // digits. Counter 7 gives "...0007". Above 9999 the counter takes five digits.
             model.TypeNo = name + DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00") + model.Number.ToString("0000");//名称+当前时间年月日的时间戳+4位编号(1,2,3....n)
             model.AddTime = DateTime.Now;
-            model.TypeName = typeName;
+            model.ModelName = typeName;
             // The record must be saved and committed before returning, because GetBillNo derives
             // the next counter from the stored TypeNo values. An uncommitted number would be
             // issued again.
-            factory.Recorder.Save(model, null, "");
-            factory.Recorder.Commit();
+            factory.Repository.Save(model, null, "");
+            factory.Repository.SubmitChange();
             return ToJson(true, (string)model.TypeNo, "获取单号成功");
         }
 

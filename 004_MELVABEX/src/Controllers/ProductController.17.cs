@@ -24,7 +24,7 @@ namespace MELVABEX.Controllers
             {
                 return ToJson(false, "您没有操作权限!", "", null, null);
             }
-            Save(model);
+            model.Update();
             return ToJson(true, "操作成功", "", null, null);
         }
 
@@ -39,7 +39,7 @@ namespace MELVABEX.Controllers
                 return ToJson(false, "您没有操作权限!", "", null, null);
             }
             //id数据检测
-            var model = factory.Create<PurchaseOrder>().Where(o => o.Basic_InRecycleBin == false && o.Id == id).FirstOrDefault();
+            var model = factory.Create<PurchaseOrder>().Where(o => o.InRecycleBin == false && o.Id == id).FirstOrDefault();
             if (model != null)
             {
                 if (type == 0)
@@ -68,9 +68,9 @@ namespace MELVABEX.Controllers
                     model.Purchase_Status = 2;
                 }
 
-                factory.SaveOrUpdate(model);
+                factory.Repository.SaveOrUpdate(model);
 
-                factory.CurrentSession.Flush();
+                factory.Repository.SubmitChange();
             }
             return ToJson(true, "操作成功", "", null, null);
         }
@@ -79,7 +79,7 @@ namespace MELVABEX.Controllers
         public void PurchaseOrderUpdateByPutStorage(ICBCRMQueryFactory factory, MemberShip memberShip, long id)
         {
             //id数据检测
-            var model = factory.Create<PurchaseOrder>().Where(o => o.Basic_InRecycleBin == false && o.Id == id).FirstOrDefault();
+            var model = factory.Create<PurchaseOrder>().Where(o => o.InRecycleBin == false && o.Id == id).FirstOrDefault();
             var products = factory.Create<PurchaseOrderProducts>().Where(o => o.OrderId == id).ToList();
             int ProductCount = 0;
             int PutStorageCount = 0;
@@ -89,8 +89,8 @@ namespace MELVABEX.Controllers
                 if (ProductCount > PutStorageCount)
                 {
                     model.Purchase_State = 4;
-                    factory.SaveOrUpdate(model);
-                    factory.CurrentSession.Flush();
+                    factory.Repository.SaveOrUpdate(model);
+                    factory.Repository.SubmitChange();
                 }
             }
         }
@@ -98,7 +98,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("编辑采购订单入库状态")]
         public void PutStorageState(ICBCRMQueryFactory factory, MemberShip memberShip, string id)
         {
-            var model = factory.Create<PurchaseOrder>().Where(o => o.Basic_InRecycleBin == false && o.BillNo == id).FirstOrDefault();
+            var model = factory.Create<PurchaseOrder>().Where(o => o.InRecycleBin == false && o.BillNo == id).FirstOrDefault();
             if (model != null)
             {
                 var products = factory.Create<PurchaseOrderProducts>().Where(o => o.OrderId == model.Id).ToList();
@@ -119,8 +119,8 @@ namespace MELVABEX.Controllers
                 {
                     model.Purchase_State = 3;
                 }
-                factory.SaveOrUpdate(model);
-                factory.CurrentSession.Flush();
+                factory.Repository.SaveOrUpdate(model);
+                factory.Repository.SubmitChange();
             }
         }
 
@@ -141,8 +141,8 @@ namespace MELVABEX.Controllers
 
             if (model.Purchase_State <= 2)
             {
-                model.Basic_InRecycleBin = true;
-                Save(model);
+                model.InRecycleBin = true;
+                model.Update();
             }
             else
             {

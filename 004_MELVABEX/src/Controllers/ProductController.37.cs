@@ -65,8 +65,9 @@ namespace MELVABEX.Controllers
                 p.Money = 0;
                 p.noOfDelivered = 0;
                 p.Discount = 0;
-                factory.Repository.Save<PurchaseOrderProducts>(p, null, "");
+                factory.Repository.Save(p, null, "");
             });
+            ((ITranRepository)factory.Repository).SubmitChange();
         }
     }
 }

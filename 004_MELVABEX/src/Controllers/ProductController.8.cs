@@ -38,7 +38,7 @@ namespace MELVABEX.Controllers
                 // not the children alone.
                 q = q.Where(p => p.Id == id || p.Parent.Id == id);
                 // Ordering by parent ID then sort keeps siblings together in their sort order.
-                plist = q.OrderBy(f => new { f.Parent.Id, f.Sort }).ToList();
+                plist = q.OrderBy(f => f.Parent.Id).ThenBy(f => f.Sort).ToList();
             }
             else
             {

@@ -105,25 +105,6 @@ namespace MELVABEX.Controllers
         }
 
         /// <summary>
-        /// 删除签到点
-        /// </summary>
-        /// <param name="model"></param>
-        public ActionResult DeleteCheckInArea(CheckInArea model)
-        {
-            var existing = UnitOfWork.GetRepository().FindAll<CheckInArea>().FilterSoftDeleted().List()
-                .Where(d => d.Id == model.Id).FirstOrDefault();
-            if (existing != null)
-            {
-                existing.InRecycleBin = true;
-                UnitOfWork.GetRepository().Update(existing, "", null);
-            }
-            return Json(new
-            {
-                success = true,
-            });
-        }
-
-        /// <summary>
         ///保存扩展成员单位库
         /// </summary>
 

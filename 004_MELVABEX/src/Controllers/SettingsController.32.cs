@@ -24,13 +24,14 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public JsonResult AddCheckInArea(CheckInArea checkInArea)
         {
-            List<CheckInArea> checkInAreaes = QueryFactory.Repository.Query<CheckInArea>().Where(m => m.Id == checkInArea.Id || !m.InRecycleBin && (m.Province == checkInArea.Province && m.City == checkInArea.City
+            List<CheckInArea> checkInAreaes = QueryFactory.Repository.Queryable<CheckInArea>().Where(m => m.Id == checkInArea.Id || m.InRecycleBin == false && (m.Province == checkInArea.Province && m.City == checkInArea.City
                               && m.POI == checkInArea.POI))
                               .ToList();
             if (checkInAreaes.Any(m => m.Id == checkInArea.Id))
             {
                 CheckInArea oldCheckInArea = checkInAreaes.First(c => c.Id == checkInArea.Id);//查找是否存在该区域
                 QueryFactory.Repository.Update<CheckInArea>(checkInArea, oldCheckInArea); //更新区域信息
+                QueryFactory.Repository.SubmitChange();
             }
             else if (checkInAreaes.Any())
             {
@@ -38,8 +39,9 @@ namespace MELVABEX.Controllers
             }
             else
             {
-                checkInArea.ExtendValue("IsEnable", true);//若不设置值该字段值为空
+                checkInArea.ExtendValue<CheckInArea>("IsEnable", true);//若不设置值该字段值为空
                 QueryFactory.Repository.Save(checkInArea);//执行保存功能
+                QueryFactory.Repository.SubmitChange();
             }
 
             return Json(new { success = true, message = "保存区域信息成功" });
@@ -53,7 +55,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public JsonResult GetCheckInAreas()
         {
-            var checkInAreas = QueryFactory.Repository.Query<CheckInArea>().Where(c => !c.InRecycleBin).ToList();
+            var checkInAreas = QueryFactory.Repository.Queryable<CheckInArea>().Where(c => c.InRecycleBin == false).ToList();
 
             return Json(new { success = true, message = "获取区域信息成功", checkInAreas = checkInAreas }, JsonRequestBehavior.AllowGet);
 
@@ -66,13 +68,21 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public JsonResult DeleteCheckInArea(CheckInArea checkInArea)
         {
-            var oldCheckInArea = QueryFactory.Repository.Query<CheckInArea>().First(c => c.Id == checkInArea.Id);
+            var oldCheckInArea = QueryFactory.Repository.Queryable<CheckInArea>().First(c => c.Id == checkInArea.Id);
             QueryFactory.Repository.Update<CheckInArea>(
                 new CheckInArea().ExtendValue<CheckInArea>("InRecycleBin", true),
                 oldCheckInArea);
+            QueryFactory.Repository.SubmitChange();
             return Json(new { success = true, message = "删除区域信息成功" });
         }
         #endregion
+
+        /// <summary>应用的查询工厂（NRepository/Repository）</summary>
+        protected ICBCRMQueryFactory QueryFactory
+        {
+            get { return queryFactory ?? (queryFactory = MELVABEXAppContext.GetQueryFactory()); }
+        }
+        private ICBCRMQueryFactory queryFactory;
 
     }
 }

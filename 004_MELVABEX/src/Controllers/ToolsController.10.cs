@@ -8,12 +8,9 @@ using NPOI.SS.UserModel;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
 using System.Web.Mvc;
-using MELVABEX.BLL;
 using MELVABEX.Models.Entity;
-using MELVABEX.Core;
 using Brivenex.QDF.Core;
 using System.Data;
-using MELVABEX.Models.Parameter;
 using Newtonsoft.Json;
 using MELVABEX.Models;
 using Newtonsoft.Json.Linq;
@@ -24,7 +21,6 @@ namespace MELVABEX.Controllers
     public partial class ToolsController : BaseController
     {
         #region   通讯录导入
-        [Mvcer(Name = "通讯录导入", IsValidate = true)]
         public void Contacts2Excel(string file)
         {
             ISheet sheet;
@@ -60,7 +56,6 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region 联系人导入
-        [Mvcer(Name = "联系人導入", IsValidate = true)]
         public void Member2Excel(string file)
         {
             ISheet sheet;
@@ -143,7 +138,6 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region 医院联系人导入
-        [Mvcer(Name = "医院联系人导入", IsValidate = true)]
         public void Customer2Excel(string file)
         {
             ISheet sheet;

@@ -10,17 +10,14 @@ using System.Web.Routing;
 using MELVABEX.Models.Entity;
 using Newtonsoft.Json.Linq;
 using ActiveUp.Net.Mail;
-using MELVABEX.Models.Condition;
 using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Utils;
 using MELVABEX.Models;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
-using MELVABEX.Models.DTO;
 using NPOI.HPSF;
 using Common.Logging;
-using RUtils = Brivenex.QDF.RefUtils;
 
 namespace MELVABEX.Controllers {
     public partial class ToolsController : BaseController {

@@ -14,12 +14,9 @@ using Brivenex.QDF.Core;
 using Brivenex.QDF.IDAL;
 using Brivenex.QDF.LinqToHqlProvider;
 using System.Data;
-using MELVABEX.BLL;
 using System.Data.OleDb;
-using MELVABEX.BLL.IService;
 using MELVABEX.Models;
 using Ionic.Zip;
-using Brivenex.QDF.Core.Exception_Handling;
 
 namespace MELVABEX.Controllers
 {

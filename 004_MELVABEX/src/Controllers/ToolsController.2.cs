@@ -6,17 +6,11 @@ using System.Text;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using MELVABEX.Utils.ViewModel;
 using Brivenex.QDF.Core.Collections;
 using Brivenex.QDF.LinqToHqlProvider;
 using System.Runtime.CompilerServices;
-using MELVABEX.Models.DTO.Intelligence;
-using MELVABEX.Utils.JSON;
-using MELVABEX.Models.DTO;
-using MELVABEX.CBService.Interface;
 using System.ServiceModel;
 using System.Web.Security;
-using Brivenex.QDF.Core.Query.Criterions;
 using Newtonsoft.Json;
 
 
@@ -27,18 +21,13 @@ using System.Runtime.Caching;
 using System.Web.Configuration;
 using System.Web.SessionState;
 using System.Management;
-using CsConfigSection;
 using Common.Logging;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Converters;
 using MELVABEX.Models;
 using System.Net.Mail;
 using System.Web.UI;
-using MELVABEX.Models.DTO.Project;
-using MELVABEX.Utils.FileHandle;
 using Brivenex.QDF.IDAL;
-using Brivenex.QDF.LinqToHqlProvider.Criterias;
-using Brivenex.QDF.LinqToHqlProvider.QueryProvider;
 namespace MELVABEX.Controllers
 {
     public partial class ToolsController : BaseController
@@ -224,16 +213,17 @@ namespace MELVABEX.Controllers
                 return ToJson(false, t.Message, "");
             try
             {
-                ISMS sms = t.SMS;
-                // The balance is read only when the account is enabled. Otherwise a fixed notice
-                // is shown.
-                message = sms.Enabled ? sms.Balance : "账户未启用";
-                log = sms.Enabled ? "" : t.Message;
+                ISMS sms = t.Sms;
+                // The balance is read only when the gateway's account query succeeds. Otherwise a
+                // fixed notice is shown.
+                bool enabled = sms.Query();
+                message = enabled ? sms.QueryBalance() : "账户未启用";
+                log = enabled ? "" : t.Message;
                 var ret = new
                 {
-                    success = sms.Enabled,
+                    success = enabled,
                     message = message,
-                    result = sms.Result,
+                    result = sms.Code,
                     msg = sms.Message,
                     log = t.Message
                 };

@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using MELVABEX.Models.ViewModel;
 using MELVABEX.Utils;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
-using MELVABEX.Models.JsonViewModel;
 using System.IO;
-using MELVABEX.MvcExtend;
 
-using MELVABEX.NhibernateExt.Dynamic;
 
 using System.Net.Sockets;
 using ActiveUp.Net.Mail;
@@ -21,13 +17,7 @@ using System.Net.Mail;
 using System.Security.Cryptography;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using MELVABEX.PrintObject.Abstracts;
-using MELVABEX.PrintObject;
 using NHibernate.Linq;
-using MELVABEX.Distribute.LocationDistribution;
-using MELVABEX.PrintObject.Print.Report.PrintDefine;
-using PrintModel.Aqi;
-using PrintModel.Aqi.MsgModelDEF;
 
 namespace MELVABEX.Controllers
 {
@@ -45,8 +35,8 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionResult GetEmailCount(ICBCRMQueryFactory factory, MemberShip user)
         {
-            var uid = user.Id;
-            string email = user.Email;
+            var uid = user.Current.Id;
+            string email = user.Current.Email;
 
             int unRead, total, download;
             // State 2 rows addressed to the user count as unread, state 1 rows created by the user
@@ -61,7 +51,7 @@ namespace MELVABEX.Controllers
             unRead = email == "" ? 0 : base_unread.Count();
             total = base_total.Count();
             download = base_download.Count();
-            return ToJson(true, "", UNKNOW, new { unRead, total, download });
+            return ToJson(true, "", "", new { unRead, total, download });
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -76,7 +66,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="factory">CBCRM工厂类</param>
         /// <returns>Json格式的处理结果</returns>
-        [SysLogFilter("收取电子邮件", MELVABEXSysLogType.EmailDownload)]
+        [SysLogFilter("收取电子邮件", 0)]
         [HttpGet]
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionResult GetEmailFromNet(MemberShip user,ICBCRMQueryFactory factory)
@@ -85,7 +75,7 @@ namespace MELVABEX.Controllers
             // JSON failure instead of an exception or redirect.
             if (!user.HasAuthorize(925L, 0, AuthCheckBehavior.Return))
             {
-                return ToJson(false, "没有权限可执行邮箱设置。", UNKNOW);
+                return ToJson(false, "没有权限可执行邮箱设置。", "");
             }
 
             // Per-mailbox failures are gathered here so one mailbox's error does not stop the
@@ -169,13 +159,13 @@ namespace MELVABEX.Controllers
                                     {
                                         mails.MailSendTime = email.Date;
                                     }
-                                    factory.Save<Mails>(mails); //保存邮件内容表 会给 mail.MSId赋值
+                                    factory.Repository.Save(mails); //保存邮件内容表 会给 mail.MSId赋值
                                 }
                             }
 
                             // Saves are only flushed after the whole inbox is walked; an exception
                             // part way through skips this flush for the mailbox.
-                            factory.Flush();
+                            factory.Repository.SubmitChange();
                         }
 
                         catch (Exception ex)
@@ -252,12 +242,12 @@ namespace MELVABEX.Controllers
                                     {
                                         mails.MailSendTime = email.Date;
                                     }
-                                    factory.Save<Mails>(mails);
+                                    factory.Repository.Save(mails);
                                 }
                             }
                             // As with IMAP, new rows are flushed once per mailbox, and a failure
                             // mid-loop skips the flush.
-                            factory.Flush();
+                            factory.Repository.SubmitChange();
                         }
 
                         catch (Exception ex)
@@ -280,18 +270,18 @@ namespace MELVABEX.Controllers
                         // A mailbox with neither server set ends the whole request at once:
                         // mailboxes later in the list are not fetched, and errors already
                         // collected from earlier ones are dropped from the reply.
-                        return ToJson(false, string.Format("{0}的IMAP或POP3服务器设置不完整，邮箱收取失败", item.AccountCollect), UNKNOW);
+                        return ToJson(false, string.Format("{0}的IMAP或POP3服务器设置不完整，邮箱收取失败", item.AccountCollect), "");
                     }
                 }
                 if (strListExceptionMsg.Count > 0)
                 {
-                    return ToJson(false, "邮箱收取失败，具体错误信息：" + string.Join("；", strListExceptionMsg), UNKNOW);
+                    return ToJson(false, "邮箱收取失败，具体错误信息：" + string.Join("；", strListExceptionMsg), "");
                 }
-                return ToJson(true, "邮箱收取成功。", UNKNOW);
+                return ToJson(true, "邮箱收取成功。", "");
             }
             else
             {
-                return ToJson(false, "请先添加邮箱设备。", UNKNOW);
+                return ToJson(false, "请先添加邮箱设备。", "");
             }
         }
 

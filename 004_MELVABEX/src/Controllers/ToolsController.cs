@@ -9,19 +9,12 @@ using System.Web.Mvc;
 using System.Web.Routing;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
-using Brivenex.QDF.Core.Attributes;
 using Brivenex.QDF.Core.Collections;
-using MELVABEX.Models.Filter;
-using Brivenex.QDF.Framework.Unitility;
-using Brivenex.QDF.Core.Collections.PopData;
 using Brivenex.QDF.LinqToHqlProvider;
 using System.IO;
 using System.Data;
 using Brivenex.QDF.Core;
-using MELVABEX.Web.Utility;
 using MELVABEX.Utility;
-using AMS_CS.WebOfficeLibClass;
-using MELVABEX.Utility.Class;
 
 namespace MELVABEX.Controllers
 {

@@ -7,7 +7,11 @@ namespace MELVABEX.Utils
     {
         信息模板分类_新增 = 9050101,
         信息模板分类_删除 = 9050102,
-        信息模板分类_修改 = 9050103
+        信息模板分类_修改 = 9050103,
+        // HR entry form and salary plans (HRController.24), chosen here like the ones above.
+        EmployConfig = 6070101,
+        SalaryManage = 6070201,
+        SalaryAdmin = 6070202
     }
 
     public static class EnumUtils

@@ -24,13 +24,15 @@ namespace MELVABEX.Models.Entity
             return obj;
         }
 
-        /// <summary>只把 changes 上设过的属性写到 target 并保存</summary>
+        /// <summary>只把 changes 上设过的属性写到 target 并保存；changes 是请求绑定的实体（没有设过的属性）时写它的非空值</summary>
         public static void Update<T>(this IRepository repository, T changes, T target)
         {
             HashSet<string> names;
             if (setNames.TryGetValue(changes, out names))
                 foreach (var name in names)
                     target.ExtendValue(name, changes.GetType().GetProperty(name).GetValue(changes));
+            else
+                MELVABEX.Utility.Extensions.ExtendValue(target, changes, true);
             repository.Update(target);
         }
 

@@ -48,11 +48,13 @@ namespace MELVABEX.Utils
         {
             switch (channel)
             {
-                case 1: return new SmsEnt();
+                case 1: return new SMSZhihui();
                 case 2: return new SMSCb();
                 case 3: return new SMSMeilian();
                 case 4: return new SMSYifeng();
-                case 5: return new SMSZhihui();
+                // The group send of channel 5 joins one encoded text per number (Encoded), which
+                // only SmsEnt's personalised send (mdgxsend) reads.
+                case 5: return new SmsEnt();
                 default: throw new NotSupportedException("不支持的短信通道：" + channel);
             }
         }

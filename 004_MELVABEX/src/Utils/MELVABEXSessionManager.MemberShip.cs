@@ -24,6 +24,12 @@ namespace MELVABEX.Utils
             ship.Auths = roleIds.Count == 0
                 ? new List<RoleAuths>()
                 : getIRepository().Queryable<RoleAuths>().Where(a => a.Role.In(roleIds)).ToList();
+            // The session outlives the request that loaded it: the data authorities are read now.
+            foreach (var auth in ship.Auths.Where(a => a.RoleDataAuth != null))
+            {
+                NHibernate.NHibernateUtil.Initialize(auth.RoleDataAuth);
+                NHibernate.NHibernateUtil.Initialize(auth.RoleDataAuth.Users);
+            }
             return ship;
         }
 

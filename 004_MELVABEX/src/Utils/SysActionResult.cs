@@ -21,14 +21,15 @@ namespace MELVABEX.Utils
     /// </summary>
     public class SysActionResult : ActionResult
     {
-        public static readonly string CONTENTTYPE = typeof(SysActionResult).FullName + ".ContentType";
-        public static readonly string RESULT = typeof(SysActionResult).FullName + ".Result";
-        public static readonly string MESSAGE = typeof(SysActionResult).FullName + ".Message";
-        public static readonly string CODE = typeof(SysActionResult).FullName + ".Code";
-        public static readonly string DATA = typeof(SysActionResult).FullName + ".Data";
-        public static readonly string DEFAULTDATEFORMAT = typeof(SysActionResult).FullName + ".DefaultDateFormat";
-        private static readonly string SOURCE = typeof(SysActionResult).FullName + ".Source";
-        private static readonly string DATAPROP = typeof(SysActionResult).FullName + ".Data";
+        // The same reply keys, content type and date format as SysActionResult2's.
+        public static readonly string CONTENTTYPE = SysActionResult2.CONTENTTYPE;
+        public static readonly string RESULT = SysActionResult2.RESULT;
+        public static readonly string MESSAGE = SysActionResult2.MESSAGE;
+        public static readonly string CODE = SysActionResult2.CODE;
+        public static readonly string DATA = SysActionResult2.DATA;
+        public static readonly string DEFAULTDATEFORMAT = SysActionResult2.DEFAULTDATEFORMAT;
+        private static readonly string SOURCE = "Source";
+        private static readonly string DATAPROP = SysActionResult2.DATA;
         private static readonly string IPAGERSINTERFACE = typeof(Brivenex.QDF.Core.Collections.IPagers<>).FullName;
         private static readonly string REPOSITORY = typeof(Brivenex.QDF.IDAL.IRepository).FullName;
 
@@ -146,6 +147,12 @@ namespace MELVABEX.Utils
 
         [JsonIgnore]
         public JsonSerializer JsonSerializer { get; set; }
+        /// <summary>The application's query factory, for the handlers given to ToJson that read more records.</summary>
+        [JsonIgnore]
+        public ICBCRMQueryFactory Factory { get { return MELVABEXAppContext.GetQueryFactory(); } }
+        /// <summary>An extra object handed along with the reply (not written).</summary>
+        [JsonIgnore]
+        public object ackExtObj { get; set; }
         public SysActionResult()
         {
             // Converters registered here are also used by both GetValue overloads. Only the first

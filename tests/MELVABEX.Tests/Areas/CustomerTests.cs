@@ -133,6 +133,285 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)check("/Customer/CheckContactsTel", "tel=" + tel + "&id=" + contact).Json("Data")["isOk"]);
         }
 
+        private static long Admin()
+        {
+            return Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));
+        }
+
+        private static long PoolCustomer(string name, long formerOwner)
+        {
+            var id = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, Owner) VALUES (@p0, 0, 0, NULL); SELECT LAST_INSERT_ID()", name));
+            Sql("INSERT INTO InternationalWaters (Customer, FormerOwner, State, InRecycleBin) VALUES (@p0, @p1, 0, 0)", id, formerOwner);
+            return id;
+        }
+
+        [Fact]
+        public void PublicPoolCustomersArePickedByTheMemberAndOwnedCustomersAreLeftAlone()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = PoolCustomer(tag, 5);
+            var second = PoolCustomer(tag, 5);
+            var owned = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, Owner) VALUES (@p0, 0, 0, 5); SELECT LAST_INSERT_ID()", tag));
+            var picked = Post("/Customer/SetPick", "ids=" + first + "&ids=" + second + "&ids=" + owned);
+            Assert.True((bool)picked.Json("Result"));
+            Assert.Equal("领取成功", (string)picked.Json("Message"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name = @p0 AND Owner = @p1 AND IwCountTime IS NOT NULL", tag, Admin())));
+            Assert.Equal(5L, Convert.ToInt64(Sql("SELECT Owner FROM Customer WHERE Id = @p0", owned)));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM InternationalWaters WHERE Customer IN (@p0, @p1)", first, second)));
+        }
+
+        [Fact]
+        public void PickingOutsideTheAllowedTimeWindowsIsRefused()
+        {
+            var setting = Convert.ToInt64(Sql("INSERT INTO SettingCustomer (Version, IsAutoRelease, CustomerVisitInterval, IfTimeSpan, TimeSpan1H1, TimeSpan1M1, TimeSpan1H2, TimeSpan1M2, TimeSpan2H1, TimeSpan2M1, TimeSpan2H2, TimeSpan2M2, InRecycleBin) VALUES (0, 0, 1, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0); SELECT LAST_INSERT_ID()"));
+            try
+            {
+                var customer = PoolCustomer(Guid.NewGuid().ToString("N"), 5);
+                var refused = Post("/Customer/SetPick", "ids=" + customer);
+                Assert.False((bool)refused.Json("Result"));
+                Assert.Equal("只有在 00:00 到 00:00 和 00:00 到 00:00 才允许点击“领取”操作。", (string)refused.Json("Message"));
+                Assert.Equal(DBNull.Value, Sql("SELECT Owner FROM Customer WHERE Id = @p0", customer));
+            }
+            finally
+            {
+                Sql("DELETE FROM SettingCustomer WHERE Id = @p0", setting);
+            }
+        }
+
+        [Fact]
+        public void ResettingGivesPoolCustomersBackToTheirFormerOwnerOnlyWithTheRight()
+        {
+            var customer = PoolCustomer(Guid.NewGuid().ToString("N"), 7);
+            var refused = PostAs(SignInPlainUser(1020100), "/Customer/ResetIwCustomer", "ids=" + customer + "&protectDays=5");
+            Assert.False((bool)refused.Json("Result"));
+            Assert.Equal("非常抱歉，您没有操作权限", (string)refused.Json("Message"));
+            Assert.Equal(DBNull.Value, Sql("SELECT Owner FROM Customer WHERE Id = @p0", customer));
+
+            var reset = Post("/Customer/ResetIwCustomer", "ids=" + customer + "&protectDays=5");
+            Assert.True((bool)reset.Json("Result"));
+            Assert.Equal(7L, Convert.ToInt64(Sql("SELECT Owner FROM Customer WHERE Id = @p0", customer)));
+            Assert.Equal(5L, Convert.ToInt64(Sql("SELECT DATEDIFF(IwCountTime, NOW()) FROM Customer WHERE Id = @p0", customer)));
+            Assert.Equal("恢复原归属", (string)Sql("SELECT Remark FROM InternationalWaters WHERE Customer = @p0", customer));
+        }
+
+        [Fact]
+        public void AnExtensionOfTheSigningDeadlineIsAppliedForAndApprovedOrRefused()
+        {
+            var admin = Admin();
+            var approved = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, Owner, IwCountTime) VALUES ('a', 0, 0, @p0, '2020-01-01'); SELECT LAST_INSERT_ID()", admin));
+            var refused = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, Owner, IwCountTime) VALUES ('b', 0, 0, @p0, '2020-01-01'); SELECT LAST_INSERT_ID()", admin));
+            var applied = Post("/Customer/ApplyResetIwCustomer", "ids=" + approved + "&ids=" + refused);
+            Assert.Equal("提交延长客户签单期限申请申请", (string)applied.Json("Message"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM InternationalWaters WHERE Customer IN (@p0, @p1) AND State = 1", approved, refused)));
+
+            Assert.Equal("审批通过申请", (string)Post("/Customer/ResetApplyIwCustomer", "ids=" + approved + "&protectDays=10&state=3").Json("Message"));
+            Assert.Equal(10L, Convert.ToInt64(Sql("SELECT DATEDIFF(IwCountTime, NOW()) FROM Customer WHERE Id = @p0", approved)));
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT State FROM InternationalWaters WHERE Customer = @p0", approved)));
+
+            // Any state but 3 is a refusal: the deadline stays.
+            Assert.Equal("审批不通过申请", (string)Post("/Customer/ResetApplyIwCustomer", "ids=" + refused + "&protectDays=10&state=7").Json("Message"));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT State FROM InternationalWaters WHERE Customer = @p0", refused)));
+            Assert.Equal(new DateTime(2020, 1, 1), Convert.ToDateTime(Sql("SELECT IwCountTime FROM Customer WHERE Id = @p0", refused)));
+        }
+
+        [Fact]
+        public void CustomersMoveOutOfTheCentreExpertPoolWhichListsThemUntilThen()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = NewCustomer(tag);
+            var second = NewCustomer(tag);
+            Post("/Customer/MoveToCenterExpert", "ids=" + first + "&ids=" + second);
+            var listed = (JArray)Get("/Customer/CenterExpert", "name=" + tag).Json("Data")["rows"];
+            Assert.Equal(new[] { first, second }, listed.Select(r => (long)r["Id"]).OrderBy(i => i));
+
+            var moved = Post("/Customer/MoveOutCenterExpert", "ids=" + first);
+            Assert.Equal("已恢复原归属", (string)moved.Json("Message"));
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT OwnerType FROM Customer WHERE Id = @p0", first)));
+            Assert.Equal(second, (long)((JArray)Get("/Customer/CenterExpert", "name=" + tag).Json("Data")["rows"]).Single()["Id"]);
+        }
+
+        private static long EndCustomer(string name, long owner)
+        {
+            return Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, SuperiorCategoryId, Owner, AddTime) VALUES (@p0, 0, 0, 10107, @p1, NOW()); SELECT LAST_INSERT_ID()", name, owner));
+        }
+
+        [Fact]
+        public void TheEndCustomerListPagesTheMatchingCustomersOfItsCategoryWithTheRightOnly()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var admin = Admin();
+            var first = EndCustomer(tag + "a", admin);
+            var second = EndCustomer(tag + "b", admin);
+            Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, SuperiorCategoryId, Owner) VALUES (@p0, 0, 0, 10131, @p1), (@p0, 0, 1, 10107, @p1)", tag + "c", admin);
+
+            var page = Get("/Customer/Official", "name=" + tag + "&limit=1&orderName=Name&orderValue=1").Json("Data");
+            Assert.Equal(2L, (long)page["total"]);
+            Assert.Equal(second, (long)((JArray)page["rows"]).Single()["Id"]);
+            Assert.Equal(first, (long)((JArray)Get("/Customer/Official", "name=" + tag + "&limit=1&page=2&orderName=Name&orderValue=1").Json("Data")["rows"]).Single()["Id"]);
+
+            var refused = _site.Installed.Get("/Customer/Official", "name=" + tag, true, SignInPlainUser(1020200));
+            Assert.False((bool)refused.Json("Result"));
+            Assert.Equal("非常抱歉，您没有操作权限", (string)refused.Json("Message"));
+            Assert.Equal(2L, (long)_site.Installed.Get("/Customer/Official", "name=" + tag, true, SignInPlainUser(1020100)).Json("Data")["total"]);
+        }
+
+        [Fact]
+        public void AMemberLimitedToOwnDataListsOnlyItsOwnAndTheOpenCustomers()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            // A member whose role holds the end-customer module with "own data only" (0).
+            var role = Convert.ToInt64(Sql("INSERT INTO Role (Name, Description, IsAvailable, IsInnerRole, InRecycleBin) VALUES (@p0, '', 1, 0, 0); SELECT LAST_INSERT_ID()", tag));
+            var data = Convert.ToInt64(Sql("INSERT INTO RoleDataAuth (DataAuthModal, InRecycleBin) VALUES (0, 0); SELECT LAST_INSERT_ID()"));
+            Sql("INSERT INTO RoleAuths (Role, Module, Auth, RoleDataAuth, InRecycleBin) VALUES (@p0, 1020100, 1020100, @p1, 0)", role, data);
+            var member = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, Password, Email, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, Role, MasterRole, InRecycleBin) " +
+                "VALUES (@p0, @p0, UPPER(MD5(CONCAT('SALT_PLACEHOLDER', @p0, 'pw'))), '', 1, 0, 0, 1, 0, 0, @p1, @p1, 0); SELECT LAST_INSERT_ID()", tag.Substring(0, 16), role));
+            Sql("INSERT INTO RoleUser (UserId, RoleId) VALUES (@p0, @p1)", member, role);
+            var session = "Cookie: _MELVABEX_TK=" + _site.Installed.SignIn(tag.Substring(0, 16), "pw")[1];
+            var own = EndCustomer(tag, member);
+            EndCustomer(tag, Admin());
+            var open = EndCustomer(tag, Admin());
+            Sql("UPDATE Customer SET IsOpen = 1 WHERE Id = @p0", open);
+            var rows = (JArray)_site.Installed.Get("/Customer/Official", "name=" + tag, true, session).Json("Data")["rows"];
+            Assert.Equal(new[] { own, open }, rows.Select(r => (long)r["Id"]).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void TheCustomerExportGivesEveryMatchingCustomerWithItsNames()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var grade = Convert.ToInt64(Sql("INSERT INTO MemberGrade (Sort, Title, InRecycleBin) VALUES (1, @p0, 0); SELECT LAST_INSERT_ID()", tag));
+            var first = EndCustomer(tag, Admin());
+            Sql("UPDATE Customer SET MemberGrade = @p0 WHERE Id = @p1", grade, first);
+            EndCustomer(tag, Admin());
+            var export = Get("/Customer/Official", "name=" + tag + "&exportExcel=true").Json("Data");
+            Assert.Equal(2, (int)export["totalCount"]);
+            var rows = (JArray)export["rows"];
+            Assert.Equal(2, rows.Count);
+            Assert.Equal("admin", (string)rows[0]["owner"]);
+            Assert.Equal(tag, (string)rows.Single(r => (long)r["Id"] == first)["memberGrade"]);
+        }
+
+        [Fact]
+        public void CustomersAreTransferredToAnotherOwnerOnlyWithTheRight()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = EndCustomer(tag, 5);
+            var second = EndCustomer(tag, 5);
+            var refused = PostAs(SignInPlainUser(1020100), "/Customer/ChangeBelongTo", "ids=" + first + "&belongTo=9");
+            Assert.Equal("权限不足，请联系管理员分配权限。", (string)refused.Json("Message"));
+            Assert.Equal(5L, Convert.ToInt64(Sql("SELECT Owner FROM Customer WHERE Id = @p0", first)));
+
+            var moved = Post("/Customer/ChangeBelongTo", "ids=" + first + "&ids=" + second + "&belongTo=9&remark=");
+            Assert.True((bool)moved.Json("Result"));
+            Assert.Equal("修改客户归属人成功", (string)moved.Json("Message"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name = @p0 AND Owner = 9", tag)));
+        }
+
+        // job 5: each customer is shared with the members named for it, once each
+        [Fact]
+        public void CustomersAreSharedWithTheMembersNamedForEach()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = EndCustomer(tag, 5);
+            var second = EndCustomer(tag, 5);
+            var shared = Post("/Customer/ShareCustomerTo", "customerId=" + first + "&customerId=" + second + "&shareMemberIds=7,8,7&shareMemberIds=9");
+            Assert.Equal("共享客户信息成功", (string)shared.Json("Message"));
+            Assert.Equal("7,8", Convert.ToString(Sql("SELECT GROUP_CONCAT(id ORDER BY id) FROM CustomerShareTo WHERE customer_key = @p0", first)));
+            Assert.Equal("9", Convert.ToString(Sql("SELECT GROUP_CONCAT(id) FROM CustomerShareTo WHERE customer_key = @p0", second)));
+        }
+
+        [Fact]
+        public void TheEditFormOfACustomerGivesTheCustomerAndItsOptions()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = EndCustomer(tag, Admin());
+            var form = Get("/Customer/EditSociall", "id=" + customer).Json("Data");
+            Assert.Equal(tag, (string)form["customer"]["Name"]);
+            Assert.True((bool)form["opts"]["HiddenShare"]);
+            Assert.Equal("客户不存在", (string)Get("/Customer/EditSociall", "id=0").Json("Message"));
+        }
+
+        [Fact]
+        public void ACustomersCredentialsAreAddedListedEditedAndBinnedWithTheirRights()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = EndCustomer(tag, Admin());
+            Assert.True((bool)Post("/Customer/AddCredentials", "Name=" + tag + "licence&CustomerId=" + customer).Json("Result"));
+            Assert.True((bool)Post("/Customer/AddCredentials", "Name=" + tag + "permit&CustomerId=" + customer).Json("Result"));
+            Assert.False((bool)PostAs(SignInPlainUser(1050203), "/Customer/AddCredentials", "Name=" + tag + "x&CustomerId=" + customer).Json("Result"));
+            Assert.Equal(Admin(), Convert.ToInt64(Sql("SELECT AuthID FROM Credentials WHERE Name = @p0", tag + "licence")));
+
+            var listed = (JArray)Get("/Customer/DetailCredentials", "id=" + customer).Json("Data");
+            Assert.Equal(new[] { tag + "licence", tag + "permit" }, listed.Select(c => (string)c["Name"]).OrderBy(n => n));
+            Assert.True((bool)listed[0]["editable"]);
+            var permit = (long)((JArray)Get("/Customer/DetailCredentials", "id=" + customer + "&keyword=permit").Json("Data")).Single()["Id"];
+
+            Assert.True((bool)Post("/Customer/UpdateCredentials", "id=" + permit + "&Name=" + tag + "visa").Json("Result"));
+            Assert.Equal(customer, Convert.ToInt64(Sql("SELECT CustomerId FROM Credentials WHERE Name = @p0", tag + "visa")));
+            Assert.True((bool)Post("/Customer/DelCredentials", "id=" + permit).Json("Result"));
+            Assert.Equal(tag + "licence", (string)((JArray)Get("/Customer/DetailCredentials", "id=" + customer).Json("Data")).Single()["Name"]);
+        }
+
+        [Fact]
+        public void ACustomersContactsAreGivenWithTheCustomerByIdAndName()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = EndCustomer(tag, Admin());
+            Sql("INSERT INTO Contacts (Name, Customer, InRecycleBin) VALUES ('a', @p0, 0), ('b', @p0, 0)", customer);
+            var contacts = (JArray)Get("/Customer/GetConatactByCustomerId", "id=" + customer).Json("Data");
+            Assert.Equal(new[] { "a", "b" }, contacts.Select(c => (string)c["Name"]).OrderBy(n => n));
+            Assert.Equal(tag, (string)contacts[0]["Customer"]["Name"]);
+            var listed = (JArray)Get("/Customer/GetContacts", "id=" + customer).Json("Data");
+            Assert.Equal(new[] { "a", "b" }, listed.Select(c => (string)c["Name"]).OrderBy(n => n));
+            Assert.Equal(customer, (long)listed[1]["Customer"]["Id"]);
+        }
+
+        [Fact]
+        public void AnEmailIsADuplicateOnAnotherLiveCustomerOrContactAndAnUnknownKeyIsRefused()
+        {
+            // The keys are the hidden table's entries, which its stand-in answers with their ids.
+            var mail = Guid.NewGuid().ToString("N") + "@x";
+            var first = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, Email) VALUES ('a', 0, 0, @p0); SELECT LAST_INSERT_ID()", mail));
+            var second = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, Email) VALUES ('b', 0, 0, @p0); SELECT LAST_INSERT_ID()", mail));
+            Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, Email) VALUES ('c', 0, 1, @p0)", mail);
+            var found = Get("/Customer/CheckCustomerExists", "key=33382&value=" + mail).Json("Data");
+            Assert.True((bool)found["Exists"]);
+            Assert.Equal(new[] { first, second }, ((JArray)found["Customers"]).Select(c => (long)c["Id"]).OrderBy(i => i));
+            Assert.Equal(second, (long)((JArray)Get("/Customer/CheckCustomerExists", "key=33382&value=" + mail + "&cid=" + first).Json("Data")["Customers"]).Single()["Id"]);
+            Assert.False((bool)Get("/Customer/CheckCustomerExists", "key=33382&value=%20").Json("Data")["Exists"]);
+            Assert.False((bool)Get("/Customer/CheckCustomerExists", "key=nokey&value=" + mail).Json("Result"));
+
+            Sql("INSERT INTO Contacts (Name, Customer, InRecycleBin, QQ) VALUES ('d', @p0, 0, @p1)", first, mail);
+            var contact = ((JArray)Get("/Customer/CheckContactsExists", "key=33396&value=" + mail).Json("Data")["Contacts"]).Single();
+            Assert.Equal(first, (long)contact["Cid"]);
+        }
+
+        [Fact]
+        public void TheAssigneePickerGivesTheDepartmentsWhosePostsHoldTheNamedEmployeeToModuleHoldersOnly()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var held = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID()", tag + "held"));
+            var other = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID()", tag + "other"));
+            var post = Convert.ToInt64(Sql("INSERT INTO Post (Name, Sort, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID()", tag));
+            var empty = Convert.ToInt64(Sql("INSERT INTO Post (Name, Sort, InRecycleBin) VALUES ('empty', 0, 0); SELECT LAST_INSERT_ID()"));
+            var employee = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, InRecycleBin) VALUES (@p0, @p0, 1, 0, 0, 1, 0, 0, 0); SELECT LAST_INSERT_ID()", tag + "emp"));
+            Sql("INSERT INTO GroupPost (GroupId, PostId) VALUES (@p0, @p1), (@p0, @p2), (@p3, @p2)", held, post, empty, other);
+            Sql("INSERT INTO PostUser (PostId, UserId) VALUES (@p0, @p1)", post, employee);
+            try
+            {
+                var groups = (JArray)Get("/Customer/GetGroupPostUser", "empName=" + tag + "emp").Json("Data")["groups"];
+                var found = groups.Single(g => ((string)g["Name"]).StartsWith(tag));
+                Assert.Equal(held, (long)found["Id"]);
+                Assert.Equal(employee, (long)((JArray)found["Posts"]).Single()["Users"].Single()["Id"]);
+            }
+            finally
+            {
+                // Departments linked to posts and users would be followed without end by other pages' output.
+                Sql("DELETE FROM PostUser WHERE PostId = @p0; DELETE FROM GroupPost WHERE GroupId IN (@p1, @p2)", post, held, other);
+            }
+            Assert.Empty((JArray)_site.Installed.Get("/Customer/GetGroupPostUser", "", true, SignInPlainUser(1050202)).Json("Data")["groups"]);
+        }
+
         [Fact]
         public void TheCustomerPagesShowTheSearchPanelOnlyWhereTheActionAsksForIt()
         {

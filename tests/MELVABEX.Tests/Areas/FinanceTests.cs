@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using MELVABEX.Tests.Host;
 using MySql.Data.MySqlClient;
 using Xunit;
@@ -205,6 +206,78 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("\"PlanOfPayList\"", answer.Body);
             Assert.Equal(2, (int)answer.Json("Data")["RecordTotal"]);
             Assert.Equal(2, ((Newtonsoft.Json.Linq.JArray)answer.Json("Data")["Source"][0]["PlanOfPayList"]).Count + ((Newtonsoft.Json.Linq.JArray)answer.Json("Data")["Source"][1]["PlanOfPayList"]).Count);
+        }
+
+        [Fact]
+        public void CurrenciesAreAddedListedBySortEditedAndDeleted()
+        {
+            var sort = new Random().Next(1000000000, 2000000000);
+            Assert.Equal("保存成功", (string)Post("/FinancialAffairs/CurrencyAdd", "Sort=" + sort).Json("Message"));
+            Post("/FinancialAffairs/CurrencyAdd", "Sort=" + (sort + 1));
+            var low = Convert.ToInt64(Sql("SELECT Id FROM Currency WHERE Sort = @p0", sort));
+            var high = Convert.ToInt64(Sql("SELECT Id FROM Currency WHERE Sort = @p0", sort + 1));
+
+            var rows = Get("/FinancialAffairs/CurrencyList", "pageSize=100000").Json("Data")["Source"].Select(r => (long)r["Id"]).ToList();
+            Assert.True(rows.IndexOf(high) >= 0 && rows.IndexOf(high) < rows.IndexOf(low));
+
+            Assert.Equal(true, (bool)Post("/FinancialAffairs/CurrencyEdit", "id=" + low + "&Id=" + low + "&Sort=" + (sort + 2)).Json("Result"));
+            Assert.Equal(sort + 2, Convert.ToInt32(Sql("SELECT Sort FROM Currency WHERE Id = @p0", low)));
+            // Editing a currency that isn't stored fails in the save and answers with its message.
+            Assert.Equal(false, (bool)Post("/FinancialAffairs/CurrencyEdit", "id=-5&Id=-5&Sort=1").Json("Result"));
+            Assert.Equal("删除成功", (string)Post("/FinancialAffairs/CurrencyDel", "id=" + low + "&Id=" + low).Json("Message"));
+            Post("/FinancialAffairs/CurrencyDel", "id=" + high + "&Id=" + high);
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Currency WHERE Id IN (@p0, @p1)", low, high)));
+        }
+
+        [Fact]
+        public void ABillIsKeptWithItsProjectLinesAndTheBillDictionaries()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.Equal("保存成功", (string)Post("/FinancialAffairs/BillAdd", "BillCode=" + tag).Json("Message"));
+            var bill = Convert.ToInt64(Sql("SELECT Id FROM Bill WHERE BillCode = @p0", tag));
+            Sql("INSERT INTO BillProject (BillId, InRecycleBin) VALUES (@p0, 0), (@p0, 0)", bill);
+            Sql("INSERT INTO DictionaryData (DictionaryId, ParentId, Data, Sort, Enable, InRecycleBin) VALUES (100132, 0, @p0, 1, 1, 0), (100130, 0, @p1, 2, 1, 0), (100130, 0, @p2, 1, 0, 0)", tag + "-product", tag + "-type", tag + "-off");
+
+            var detail = Get("/FinancialAffairs/BillDetail", "id=" + bill);
+            Assert.Equal(2, ((Newtonsoft.Json.Linq.JArray)detail.Json("Data")["BillProjectList"]).Count);
+            var products = Get("/FinancialAffairs/BillProduct", "id=" + bill);
+            Assert.Equal(2, ((Newtonsoft.Json.Linq.JArray)products.Json("Data")["projects"]).Count);
+            Assert.Contains(tag + "-product", products.Body);
+            var dicts = Get("/FinancialAffairs/GetBillDict", "").Body;
+            Assert.Contains(tag + "-type", dicts);
+            Assert.DoesNotContain(tag + "-off", dicts);
+
+            Assert.Equal("修改成功", (string)Post("/FinancialAffairs/BillUpdate", "id=" + bill + "&Id=" + bill + "&BillCode=" + tag + "-2").Json("Message"));
+            Assert.Equal(tag + "-2", (string)Sql("SELECT BillCode FROM Bill WHERE Id = @p0", bill));
+            Assert.Equal("删除成功", (string)Post("/FinancialAffairs/BillDel", "id=" + bill + "&Id=" + bill).Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Bill WHERE Id = @p0", bill)));
+        }
+
+        [Fact]
+        public void BillsAreRefusedToAMemberWithoutTheBillRight()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var session = SignInPlainUser(7040101);
+            Assert.Equal("非常抱歉，您没有操作权限", (string)PostAs(session, "/FinancialAffairs/BillAdd", "BillCode=" + tag).Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Bill WHERE BillCode = @p0", tag)));
+        }
+
+        [Fact]
+        public void TheReceivablesReviewListsByContractSettlementAndCustomer()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var contract = Convert.ToInt64(Sql("INSERT INTO Contract (ContractName, InRecycleBin, State, CurrentStage) VALUES (@p0, 0, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            Sql("INSERT INTO ARAP (Type, Contract, CustomerName, NotSettleMoney, InRecycleBin, AddTime) VALUES (1, @p0, @p1, 30, 0, NOW()), (1, @p0, @p1, 20, 0, NOW()), (1, @p0, @p1, 0, 0, NOW()), (1, @p0, @p1, 5, 1, NOW())", contract, tag);
+
+            Assert.Contains("\"RecordTotal\": 3", Get("/FinancialAffairs/ARAPCollect", "contractId=" + contract).Body);
+            Assert.Contains("\"RecordTotal\": 2", Get("/FinancialAffairs/ARAPCollect", "contractId=" + contract + "&settleStatus=0").Body);
+            Assert.Contains("\"RecordTotal\": 1", Get("/FinancialAffairs/ARAPPay", "key=" + tag + "&settleStatus=1&type=1").Body);
+            Assert.Contains("\"RecordTotal\": 0", Get("/FinancialAffairs/ARAPPay", "key=" + tag + "&type=2").Body);
+
+            // Narrowed to the records of the users named (none of these has one: a record with its
+            // user would hand the serializer the whole user graph), and to the dates given.
+            Assert.Contains("\"RecordTotal\": 0", Get("/FinancialAffairs/ARAPCollect", "key=" + tag + "&employees=-1").Body);
+            Assert.Contains("\"RecordTotal\": 0", Get("/FinancialAffairs/ARAPCollect", "key=" + tag + "&enddate=" + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd")).Body);
         }
     }
 }

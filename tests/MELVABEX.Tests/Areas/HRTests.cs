@@ -174,6 +174,87 @@ namespace MELVABEX.Tests.Areas
             Sql("UPDATE CheckInConfig SET InRecycleBin = 1 WHERE WeekDays = @p0 AND ValidStartHour = @p1", weekDay, now.Hour);
         }
 
+        // job 30: training records join the first record's plan
+        [Fact]
+        public void TrainingRecordsJoinTheFirstRecordsPlanAndAreDeletedAndARightIsNeeded()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var plan = Convert.ToInt64(Sql("INSERT INTO TrainingProgram (Subject, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            var add = Post("/HR/TrainRecordAdd", "TrainRecord[0].EmployeeId=11&TrainRecord[0].TrainingProgram.Id=" + plan + "&TrainRecord[1].EmployeeId=12&TrainRecord[1].TrainingProgram.Id=0");
+            Assert.True((bool)add.Json("Result"));
+
+            // The list (HR/TrainRecord) hands the serializer every User entity beside the page, whose collections lead
+            // back to it (User.Posts, Post.Users), so it is not requested here.
+            Assert.Equal("11,12", Convert.ToString(Sql("SELECT GROUP_CONCAT(EmployeeId ORDER BY EmployeeId) FROM TrainedRecord WHERE TrainingProgram = @p0", plan)));
+            var one = Convert.ToInt64(Sql("SELECT MIN(Id) FROM TrainedRecord WHERE TrainingProgram = @p0", plan));
+            Assert.True((bool)Post("/HR/TrainRecordDel", "id=" + one + "&Id=" + one).Json("Result"));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM TrainedRecord WHERE TrainingProgram = @p0", plan)));
+
+            var refused = PostAs(SignInPlainUser(), "/HR/TrainRecordAdd", "TrainRecord[0].EmployeeId=13&TrainRecord[0].TrainingProgram.Id=" + plan);
+            Assert.False((bool)refused.Json("Result"));
+            Assert.Equal("非常抱歉，您没有操作权限", (string)refused.Json("Message"));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM TrainedRecord WHERE TrainingProgram = @p0", plan)));
+        }
+
+        [Fact]
+        public void TheTrainingDictionariesAreSplitByTheirCodes()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql(@"INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, IsDefault, InRecycleBin, Code) VALUES
+                  (0, @p0, 2, 1, 0, 0, 'TrainPlanSex'), (0, @p1, 1, 1, 0, 0, 'TrainPlanSex'), (0, @p2, 1, 1, 0, 0, 'TrainPlanType'), (0, @p3, 1, 1, 0, 1, 'TrainPlanSex')",
+                tag + "m", tag + "f", tag + "t", tag + "x");
+            var data = Get("/HR/TrainPlanDictData").Json("Data");
+            Assert.Equal(new[] { tag + "f", tag + "m" }, ((JArray)data["sex"]).Select(d => (string)d["Data"]).Where(d => d.StartsWith(tag)).ToArray());
+            Assert.Equal(new[] { tag + "t" }, ((JArray)data["type"]).Select(d => (string)d["Data"]).Where(d => d.StartsWith(tag)).ToArray());
+        }
+
+        // job 27: labour contracts are added and edited, and the next contract code counts this month's contracts
+        [Fact]
+        public void LabourContractsAreAddedAndEditedAndTheNextCodeCountsThisMonthsContracts()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var month = DateTime.Now.ToString("yyyyMM");
+            Assert.True((bool)Post("/HR/LabourContractAdd", "Title=" + tag + "&No=HT" + month + tag).Json("Result"));
+            Assert.True((bool)Post("/HR/LabourContractAdd", "Title=" + tag + "&No=HT" + month + tag + "b").Json("Result"));
+            var count = Convert.ToInt32(Sql("SELECT COUNT(*) FROM LabourContract WHERE No LIKE @p0", "%" + month + "%"));
+            Assert.Equal("HT" + month + (count + 1).ToString().PadLeft(4, '0'), (string)Get("/HR/GetContractAutoCode", "prdfix=HT").Json("Data")["data"]);
+
+            var id = Convert.ToInt64(Sql("SELECT MIN(Id) FROM LabourContract WHERE Title = @p0", tag));
+            Assert.True((bool)Post("/HR/LabourContractUpdate", "id=" + id + "&Id=" + id + "&Title=" + tag + "x&No=HT" + month + tag).Json("Result"));
+            Assert.Equal(tag + "x", (string)Sql("SELECT Title FROM LabourContract WHERE Id = @p0", id));
+        }
+
+        [Fact]
+        public void TheEmployeeAnalysisRefusesAnUnknownEmployeeAndPeriodTypeAndItsSqlServerStatementsFailHere()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var range = "&userTwoId=0&bTime=2026-01-01&eTime=2026-12-31&sTime=2025-01-01&dTime=2025-12-31&dateType2=0&compare=false&showNumder=0";
+            Assert.Equal("无此记录、无权限", (string)Get("/HR/ArchiveAnalysis", "userOneId=-1&dateType=0" + range).Json("Message"));
+            var archive = Convert.ToInt64(Sql("INSERT INTO EmployeeArchive (Name, FileNumber, InRecycleBin) VALUES (@p0, @p0, 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.Equal("时间类型错误", (string)Get("/HR/ArchiveAnalysis", "userOneId=" + archive + "&dateType=9" + range).Json("Message"));
+            // A known period builds SQL Server's statements ("[Time]", "CONVERT(VARCHAR(10), ...)"); MariaDB refuses them.
+            var analysis = Get("/HR/ArchiveAnalysis", "userOneId=" + archive + "&dateType=1" + range);
+            Assert.Contains("系统错误", analysis.Body);
+        }
+
+        // job 27: rewards move the employee's points by their effect, and deleting one takes its points back
+        [Fact]
+        public void RewardsMoveTheEmployeesPointsByTheirEffectAndDeletingOneTakesThemBack()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var archive = Convert.ToInt64(Sql("INSERT INTO EmployeeArchive (Name, FileNumber, InRecycleBin) VALUES (@p0, @p0, 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.True((bool)Post("/HR/RewardAdd", "Name=" + tag + "&EmployeeId=" + archive + "&RewardNumber=5&IntegralAffect=1").Json("Result"));
+            Assert.True((bool)Post("/HR/RewardAdd", "Name=" + tag + "&EmployeeId=" + archive + "&RewardNumber=2&IntegralAffect=-1").Json("Result"));
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT Integral FROM EmployeeArchive WHERE Id = @p0", archive)));
+            var first = Convert.ToInt64(Sql("SELECT MIN(Id) FROM Reward WHERE Name = @p0", tag));
+            Assert.Equal(5, Convert.ToInt32(Sql("SELECT IntegralNumber FROM Integral WHERE SourceId = @p0 AND IntegralSource = 'n'", first)));
+
+            Assert.True((bool)Post("/HR/RewardDelete", "id=" + first + "&Id=" + first).Json("Result"));
+            Assert.Equal(-2, Convert.ToInt32(Sql("SELECT Integral FROM EmployeeArchive WHERE Id = @p0", archive)));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT InRecycleBin FROM Reward WHERE Id = @p0", first)));
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM Integral WHERE SourceId = @p0 AND IntegralSource = 'n'", first)));
+        }
+
         [Fact]
         public void TheHRDeskAndTheLocationTrackAnswerWithTheProgramsErrorForTheirSqlServerAndHiddenSql()
         {

@@ -22,20 +22,20 @@ namespace MELVABEX.Tests.Areas
         }
 
         /// <summary>
-        /// Removes what the uploads left under the web root: UploadFile names its folders with
-        /// backslashes, which on Linux are names MSBuild's globs of the web project can't take.
+        /// Removes the files a test's uploads left under the web root (UploadFile names its folders
+        /// with backslashes, which on Linux are names MSBuild's globs of the web project can't take)
+        /// and the folders below Uploads they leave empty; what other runs are making stays.
         /// </summary>
-        private void RemoveUploads()
+        private void RemoveUploads(params string[] made)
         {
-            var uploads = Path.Combine(_site.WebRoot, "Uploads");
-            if (Directory.Exists(uploads))
+            var root = _site.WebRoot.TrimEnd('/');
+            foreach (var file in made.Where(m => m != null).Select(m => Path.Combine(root, m.TrimStart('/'))))
             {
-                Directory.Delete(uploads, true);
-            }
-            // The document upload's folder is a hidden name, kept as its id.
-            foreach (var made in Directory.GetFileSystemEntries(_site.WebRoot, "93834*"))
-            {
-                if (Directory.Exists(made)) Directory.Delete(made, true); else File.Delete(made);
+                if (File.Exists(file)) File.Delete(file);
+                for (var folder = Path.GetDirectoryName(file); folder.Length > root.Length && folder != root + "/Uploads" && Directory.Exists(folder) && !Directory.EnumerateFileSystemEntries(folder).Any(); folder = Path.GetDirectoryName(folder))
+                {
+                    Directory.Delete(folder);
+                }
             }
         }
 
@@ -55,7 +55,7 @@ namespace MELVABEX.Tests.Areas
         {
             var token = Post("/Upload/Token", "");
             Assert.Equal(true, (bool)token.Json("success"));
-            var content = "knowledge " + Guid.NewGuid().ToString("N");
+            var content = "knowledge 知识 " + Guid.NewGuid().ToString("N");
 
             var upload = Upload("/Upload/Start", "note.file", content, (string)token.Json("key"), (string)token.Json("token"));
             Assert.Equal(true, (bool)upload.Json("success"));
@@ -64,17 +64,18 @@ namespace MELVABEX.Tests.Areas
 
             try
             {
-                var down = Get("/Upload/DownAttachmet", "id=" + id);
+                var answer = _site.Installed.Request("GET", "/Upload/DownAttachmet", "id=" + id, "", new[] { _session }, true);
+                var down = new Answer(answer);
                 Assert.Equal(200, down.Status);
                 Assert.Contains("filename=note.file", down.Header("Content-Disposition"));
-                // The answer sends the file through the worker's SendResponseFromFile, which the test
-                // host doesn't write out: the bytes are those of the file the action sends.
-                var stored = (string)Sql("SELECT Path FROM Attachmet WHERE Id = @p0", id);
-                Assert.Equal(content, File.ReadAllText(Path.Combine(_site.WebRoot, "Uploads", stored)));
+                Assert.Equal(System.Text.Encoding.UTF8.GetBytes(content), Convert.FromBase64String(answer[3]));
+
+                // A download by path refuses one that climbs out of the uploads.
+                Assert.Contains("参数错误.", Get("/Upload/Down", "path=../Web.config").Body);
             }
             finally
             {
-                RemoveUploads();
+                RemoveUploads("Uploads/" + (string)Sql("SELECT Path FROM Attachmet WHERE Id = @p0", id));
             }
         }
 
@@ -94,6 +95,7 @@ namespace MELVABEX.Tests.Areas
         public void TheCameraSnapshotIsSavedAsTheUsersAttachmentAndHandedOnce()
         {
             var tag = Guid.NewGuid().ToString("N");
+            string path = null;
             try
             {
                 var page = Post("/Upload/Camera", "a=save&input=" + tag + "&avatar1=4B4E4F57");
@@ -101,7 +103,7 @@ namespace MELVABEX.Tests.Areas
                 Assert.Contains("True", page.Body);
 
                 var url = Get("/Upload/GetCameraUrl", "akey=" + tag);
-                var path = (string)url.Json("Data")["data"];
+                path = (string)url.Json("Data")["data"];
                 Assert.StartsWith("/Uploads/", path);
                 Assert.Equal("KNOW", File.ReadAllText(Path.Combine(_site.WebRoot, path.TrimStart('/'))));
                 Assert.Equal(false, (bool)Get("/Upload/GetCameraUrl", "akey=" + tag).Json("Result"));
@@ -111,7 +113,7 @@ namespace MELVABEX.Tests.Areas
             }
             finally
             {
-                RemoveUploads();
+                RemoveUploads(path);
             }
         }
 
@@ -136,11 +138,12 @@ namespace MELVABEX.Tests.Areas
             const string boundary = "----knowledgetest";
             var content = "document " + Guid.NewGuid().ToString("N");
             var body = "--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"plan.93860\"\r\nContent-Type: application/octet-stream\r\n\r\n" + content + "\r\n--" + boundary + "--\r\n";
+            string url = null;
             try
             {
                 var upload = Post("/Knowledge/Upload", body, "", "Content-Type: multipart/form-data; boundary=" + boundary);
                 Assert.Equal(true, (bool)upload.Json("Result"));
-                var url = (string)upload.Json("Data")["FileUrl"];
+                url = (string)upload.Json("Data")["FileUrl"];
 
                 // Download's content types are keyed by hidden strings, so no extension finds its
                 // type here and the download answers with the program's error (README).
@@ -149,7 +152,8 @@ namespace MELVABEX.Tests.Areas
             }
             finally
             {
-                RemoveUploads();
+                // The library's folder (a hidden name, kept as its id) goes too once empty.
+                RemoveUploads(url, "93834/");
             }
         }
 
@@ -201,16 +205,17 @@ namespace MELVABEX.Tests.Areas
             var admin = Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));
             Sql("INSERT INTO EmployeeArchive (Name, DepartmentId, InRecycleBin) VALUES (@p0, @p1, 0)", Guid.NewGuid().ToString("N"), admin);
             var token = Post("/Upload/Token", "");
+            string path = null;
             try
             {
                 var upload = Upload("/Upload/UserPic", "face.file", "face", (string)token.Json("key"), (string)token.Json("token"));
                 Assert.Equal(true, (bool)upload.Json("success"));
-                var path = (string)upload.Json("path");
+                path = (string)upload.Json("path");
                 Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM EmployeeArchive WHERE DepartmentId = @p0 AND Picture = @p1", admin, path)));
             }
             finally
             {
-                RemoveUploads();
+                RemoveUploads(path);
             }
         }
     }

@@ -63,6 +63,18 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
+        public void AnActivityIsRefusedToAMemberWithoutItsRight()
+        {
+            var tag = Tag();
+            var without = PostAs(SignInPlainUser(), "/Market/ActivityAdd", "ActivityTheme=" + tag);
+            Assert.False((bool)without.Json("Result"));
+            Assert.Equal("非常抱歉，您没有操作权限", (string)without.Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MarketActivity WHERE ActivityTheme = @p0", tag)));
+            Assert.True((bool)PostAs(SignInPlainUser(2020302), "/Market/ActivityAdd", "ActivityTheme=" + tag).Json("Result"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MarketActivity WHERE ActivityTheme = @p0", tag)));
+        }
+
+        [Fact]
         public void AnOpportunityFromACallIsAddedCountedOnItsActivityAndMarksTheCallAndItsCustomersStage()
         {
             var tag = Tag();
@@ -107,6 +119,44 @@ namespace MELVABEX.Tests.Areas
             var refused = Post("/Market/CommentAdd", "ObjectId=0");
             Assert.Equal(false, (bool)refused.Json("Result"));
             Assert.Equal("评论对象错误", (string)refused.Json("Message"));
+        }
+
+        [Fact]
+        public void AQuotationKeepsItsCompleteProductLinesAndDatesItsCustomer()
+        {
+            var tag = Tag();
+            var customer = Insert("INSERT INTO Customer (Name, InRecycleBin, OwnerType) VALUES (@p0, 0, 0)", tag);
+            var line = "&DPList[{0}].Category=1&DPList[{0}].Product={1}&DPList[{0}].Provider=2&DPList[{0}].Supplies=box&DPList[{0}].SuppliesCount=3&DPList[{0}].UnitPrice=9.5";
+            var added = Post("/Market/DocumentaryOfferAdd", "Title=" + tag + "&Customer.Id=" + customer + "&OfferDate=2026-01-05"
+                + string.Format(line, 0, 11) + string.Format(line, 1, 12) + "&DPList[2].Product=13");
+            Assert.Equal("添加成功", (string)added.Json("Message"));
+            var offer = Convert.ToInt64(Sql("SELECT Id FROM DocumentaryOffer WHERE Title = @p0", tag));
+            var lines = Post("/Market/GetDocumentaryOfferProductsById", "id=" + offer).Json("Data");
+            Assert.Equal(new[] { 11L, 12L }, lines.Select(l => (long)l["Product"]).OrderBy(p => p).ToArray());
+            Assert.Equal(new DateTime(2026, 1, 5), Convert.ToDateTime(Sql("SELECT DocumentaryDate FROM Customer WHERE Id = @p0", customer)));
+
+            var edited = Post("/Market/DocumentaryOfferUpdate", "Id=" + offer + "&id=" + offer + "&Title=" + tag + "&Customer.Id=" + customer + "&OfferDate=2026-02-01" + string.Format(line, 0, 14));
+            Assert.Equal("修改成功", (string)edited.Json("Message"));
+            Assert.Equal(new[] { 14L }, Post("/Market/GetDocumentaryOfferProductsById", "id=" + offer).Json("Data").Select(l => (long)l["Product"]).ToArray());
+            Assert.Equal(new DateTime(2026, 2, 1), Convert.ToDateTime(Sql("SELECT DocumentaryDate FROM Customer WHERE Id = @p0", customer)));
+
+            var refused = PostAs(SignInPlainUser(), "/Market/DocumentaryOfferDel", "Id=" + offer + "&id=" + offer);
+            Assert.Equal("非常抱歉，您没有操作权限", (string)refused.Json("Message"));
+            Assert.Equal("删除成功", (string)Post("/Market/DocumentaryOfferDel", "Id=" + offer + "&id=" + offer + "&Customer.Id=" + customer).Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM DocumentaryOffer WHERE Id = @p0", offer)));
+            Assert.Equal(DBNull.Value, Sql("SELECT DocumentaryDate FROM Customer WHERE Id = @p0", customer));
+        }
+
+        [Fact]
+        public void TheQuotationLookupsGroupTheEnabledEntriesByDictionary()
+        {
+            var tag = Tag();
+            Sql("INSERT INTO DictionaryData (DictionaryId, ParentId, Data, Sort, Enable, InRecycleBin) VALUES (100056, NULL, @p0, 1, 1, 0), (100057, NULL, @p1, 1, 1, 0), (100057, NULL, @p2, 2, 0, 0)", tag + "-source", tag + "-category", tag + "-off");
+            var data = Post("/Market/GetDocumentaryOfferDictionary", "").Json("Data");
+            Assert.Contains(tag + "-source", data["ProductSource"].Select(d => (string)d["Data"]));
+            Assert.DoesNotContain(tag + "-source", data["Productcategory"].Select(d => (string)d["Data"]));
+            Assert.Contains(tag + "-category", data["Productcategory"].Select(d => (string)d["Data"]));
+            Assert.DoesNotContain(tag + "-off", data["Productcategory"].Select(d => (string)d["Data"]));
         }
 
         [Fact]

@@ -132,6 +132,163 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, (int)Get("/Office/FixedAssets", "assetsNo=" + tag + "&state=1").Json("Data")["RecordTotal"]);
         }
 
+        private static long Dict(long dictionaryId, string data, int sort)
+        {
+            return Convert.ToInt64(Sql("INSERT INTO DictionaryData (DictionaryId, ParentId, Data, Sort, Enable, AddTime, InRecycleBin) VALUES (@p0, 0, @p1, @p2, 1, NOW(), 0); SELECT LAST_INSERT_ID();", dictionaryId, data, sort));
+        }
+
+        // job 37: the goods list and the goods dictionary hand over the goods dictionaries' entries
+        [Fact]
+        public void TheGoodsListCarriesTheGoodsDictionaries()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Dict(1290, tag + "b", -1000);
+            Dict(1290, tag + "a", -1001);
+            Sql("INSERT INTO Goods (GoodsNo, Name, InventoryQuantity, InRecycleBin) VALUES (@p0, 'g', 3, 0), (@p0, 'h', 0, 0)", tag);
+            var list = Get("/Office/GoodsList", "goodsNo=" + tag + "&inventory=有库存").Json("Data");
+            Assert.Equal(1, (int)list["pagers"]["RecordTotal"]);
+            var entries = list["dicts"].Single(d => (string)d["Key"] == "计算机")["Value"].Select(d => (string)d["Data"]).Where(d => d.StartsWith(tag)).ToList();
+            Assert.Equal(new[] { tag + "a", tag + "b" }, entries);
+            var dict = Get("/Office/GoodsGetDict").Json("Data")["dicts"].Select(d => (string)d["Data"]).Where(d => d.StartsWith(tag));
+            Assert.Equal(2, dict.Count());
+        }
+
+        // job 37: purchase requests are checked, numbered and answered; storage bills are listed by number and type
+        [Fact]
+        public void PurchaseRequestsAndStorageBillsFollowTheirRules()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.Equal("没有添加采购申请明细", (string)Post("/Office/GoodsPurchaseAdd", "AddTime=2030-01-02").Json("Message"));
+            Assert.Equal("采购申请成功！", (string)Post("/Office/GoodsPurchaseAdd", "AddTime=2030-01-02&list[0].Name=" + tag + "&list[1].Name=" + tag).Json("Message"));
+            Post("/Office/GoodsPurchaseAdd", "AddTime=2030-01-02&list[0].Name=n" + tag);
+            var first = (string)Sql("SELECT GROUP_CONCAT(DISTINCT BillNo) FROM GoodsPurchase WHERE Name = @p0 AND Status = '0'", tag);
+            Assert.StartsWith("20300102", first);
+            Assert.Equal((long.Parse(first) + 1).ToString(), (string)Sql("SELECT BillNo FROM GoodsPurchase WHERE Name = @p0", "n" + tag));
+            Sql("INSERT INTO GoodsStorage (BillNo, Name, Type, InRecycleBin) VALUES (@p0, 'a', 1, 0), (@p0, 'b', 2, 0), (@p1, 'c', 1, 0)", tag, tag + "x");
+            Assert.Equal(2, (int)Get("/Office/GoodsStorage", "billNo=" + tag).Json("Data")["RecordTotal"]);
+            Assert.Equal("b", (string)Get("/Office/GoodsStorage", "billNo=" + tag + "&type=2").Json("Data")["Source"].Single()["Name"]);
+            Assert.Equal("操作成功", (string)Post("/Office/GoodsPurchaseConfigSave", "id=0&IsLocked=true").Json("Message"));
+            Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT AddBy FROM GoodsPurchaseConfig ORDER BY Id DESC LIMIT 1")));
+        }
+
+        // job 39: an insurance is shown with the car's other insurances and the insurers' dictionary
+        [Fact]
+        public void ACarInsuranceIsShownWithTheCarsOtherInsurances()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Dict(1291, tag, 1);
+            var car = Convert.ToInt64(Sql("INSERT INTO Car (CarNo, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            var insure = Convert.ToInt64(Sql("INSERT INTO CarInsure (Car, InsuranceCompany, InRecycleBin) VALUES (@p0, 'a', 0), (@p0, 'b', 0); SELECT LAST_INSERT_ID();", car));
+            var view = Get("/Office/CarInsureView", "id=" + insure).Json("Data");
+            Assert.Equal(car, (long)view["carid"]);
+            Assert.Equal(2, ((JArray)view["list"]).Count);
+            Assert.Contains(view["dicts"], d => (string)d["Data"] == tag);
+            Assert.Equal("车辆保险不存在", (string)Get("/Office/CarInsureView", "id=987654321").Json("Message"));
+        }
+
+        // job 35: a published article is stored, noted in the message flow and pushed to the push service
+        [Fact]
+        public void APublishedArticleIsPushedWithItsColumnAndShortenedSummary()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var type = Convert.ToInt64(Sql("INSERT INTO ArticlesType (Name, IsInner, ParentId, IsSystem, Sort, InRecycleBin) VALUES (@p0, 0, 0, 0, 1, 0); SELECT LAST_INSERT_ID();", tag));
+            var summary = new string('x', 60);
+            var added = Post("/Office/ArticlesAdd", "Title=" + tag + "&TypeId=" + type + "&CanPublish=true&Summary=" + Uri.EscapeDataString(summary));
+            Assert.True((bool)added.Json("Result"));
+            Assert.Equal("新闻推送成功", (string)added.Json("Message"));
+            var id = (long)added.Json("Data")["Id"];
+            Assert.Equal(tag, (string)Sql("SELECT Title FROM Articles WHERE Id = @p0", id));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageFlow WHERE ModelName = 'Articles' AND ModelId = @p0", id)));
+            using (var web = new System.Net.WebClient { Proxy = null, Encoding = System.Text.Encoding.UTF8 })
+            {
+                var pushed = JArray.Parse(web.DownloadString("http://127.0.0.1:8092/_pushed")).Single(p => (string)p["content"]["i"] == id.ToString());
+                Assert.Equal(tag + "：" + tag + "\r\n" + new string('x', 50) + "...", (string)pushed["content"]["c"]);
+            }
+
+            var draft = Post("/Office/ArticlesAdd", "Title=" + tag + "&CanPublish=false");
+            Assert.Equal("", (string)draft.Json("Message"));
+            Assert.False((bool)draft.Json("Data")["pushed"]);
+        }
+
+        [Fact]
+        public void NewsAndCalendarEntriesAreRefusedToAMemberWithoutTheRight()
+        {
+            var session = SignInPlainUser();
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.Equal("没有权限操作", (string)PostAs(session, "/Office/ArticlesAdd", "Title=" + tag).Json("Message"));
+            Assert.Equal("没有权限", (string)PostAs(session, "/Office/CalendarAdd", "Subject=" + tag).Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Articles WHERE Title = @p0", tag)));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Calendars WHERE Subject = @p0", tag)));
+        }
+
+        // job 35: comments count on their article
+        [Fact]
+        public void CommentsAreCountedOnTheirArticle()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var article = Convert.ToInt64(Sql("INSERT INTO Articles (Title, CanPublish, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.Equal("评论发表成功!", (string)Post("/Office/ArticlesCommentAdd", "ArticlesId=" + article).Json("Message"));
+            Post("/Office/ArticlesCommentAdd", "ArticlesId=" + article);
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT CommentCount FROM Articles WHERE Id = @p0", article)));
+            Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT EmpId FROM ArticlesComment WHERE ArticlesId = @p0 LIMIT 1", article)));
+            var comment = Convert.ToInt64(Sql("SELECT MAX(Id) FROM ArticlesComment WHERE ArticlesId = @p0", article));
+            Post("/Office/ArticlesCommentDel", "Id=" + comment + "&id=" + comment + "&ArticlesId=" + article);
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT CommentCount FROM Articles WHERE Id = @p0", article)));
+        }
+
+        // job 34: calendar entries are added with a message-flow note and moved by days and minutes
+        [Fact]
+        public void CalendarEntriesAreAddedAndMovedByDragging()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var added = Post("/Office/CalendarAdd", "Subject=" + tag + "&StartTime=2030-03-01 09:00&EndTime=2030-03-01 10:00");
+            Assert.True((bool)added.Json("Result"));
+            var id = (long)added.Json("Data")["id"];
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageFlow WHERE ModelName = 'Calendars' AND ModelId = @p0", id)));
+            Post("/Office/CalendarChange", "Id=" + id + "&id=" + id + "&Subject=" + tag + "&StartTime=2030-03-01 09:00&EndTime=2030-03-01 10:00&dayDelta=2&minuteDelta=30");
+            Assert.Equal(new DateTime(2030, 3, 3, 9, 30, 0), Convert.ToDateTime(Sql("SELECT StartTime FROM Calendars WHERE Id = @p0", id)));
+            Assert.Equal(new DateTime(2030, 3, 3, 10, 30, 0), Convert.ToDateTime(Sql("SELECT EndTime FROM Calendars WHERE Id = @p0", id)));
+            var categories = Post("/Office/CategoryAdd", "CategoryColor=" + tag).Json("Data");
+            Assert.Contains(categories, c => (string)c["CategoryColor"] == tag);
+            Assert.False((bool)PostAs(SignInPlainUser(4030000), "/Office/Calendar", "").Json("Data")["isSelf"]);
+        }
+
+        // job 33: a report is commented on only once read, comments count, and a commented report stays
+        [Fact]
+        public void AReportIsCommentedOnOnceReadAndThenCannotBeDeleted()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var unread = Convert.ToInt64(Sql("INSERT INTO DailyReport (ReportTitle, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.Equal("该工作报告还未被阅读,不能点评", (string)Post("/Office/DailyReportDetailAdd", "DailyReportId=" + unread + "&Content=c").Json("Message"));
+            var read = Convert.ToInt64(Sql("INSERT INTO DailyReport (ReportTitle, ReadedBy, InRecycleBin) VALUES (@p0, @p1, 0); SELECT LAST_INSERT_ID();", tag, "0," + AdminId()));
+            Assert.Equal("新增成功", (string)Post("/Office/DailyReportDetailAdd", "DailyReportId=" + read + "&Content=c").Json("Message"));
+            Assert.Equal("新增成功", (string)Post("/Office/DailyReportDetailAdd", "DailyReportId=" + read + "&Content=d").Json("Message"));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT CommentTotal FROM DailyReport WHERE Id = @p0", read)));
+            Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT LatelyCommentBy FROM DailyReport WHERE Id = @p0", read)));
+            Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT AddEmpId FROM DailReportDetail WHERE DailyReportId = @p0 AND Content = 'd'", read)));
+            Assert.Equal("该工作报告已经不存在", (string)Post("/Office/DailyReportDetailAdd", "DailyReportId=987654321").Json("Message"));
+
+            Assert.Equal("该报告已经有点评意见,不能删除", (string)Post("/Office/DailyReportDelete", "Id=" + read + "&id=" + read + "&CommentTotal=2").Json("Message"));
+            Assert.Equal("删除成功", (string)Post("/Office/DailyReportDelete", "Id=" + unread + "&id=" + unread + "&ReportTitle=" + tag).Json("Message"));
+            Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM DailyReport WHERE Id = @p0", unread)));
+        }
+
+        // job 33: a report's time is checked against the daily-report timing settings
+        [Fact]
+        public void AReportTimeLaterThanTheDailySettingAllowsIsRefused()
+        {
+            foreach (var setting in new[] { new[] { "DailyUnit", "0" }, new[] { "DailyDownValue", "18" }, new[] { "DailyDownTimeSet", "30" } })
+            {
+                Sql("INSERT INTO SettingConfigs (Cname, Name, Value, InRecycleBin) SELECT 'Daily_Comment_PushMessage', @p0, @p1, 0 FROM DUAL " +
+                    "WHERE NOT EXISTS (SELECT 1 FROM SettingConfigs WHERE Cname = 'Daily_Comment_PushMessage' AND Name = @p0)", setting[0], setting[1]);
+            }
+            var late = Get("/Office/DailyReportGetValidTime", "ReportTypeId=1&ReportStartDate=2000-01-01").Json("Data");
+            Assert.Equal("生成日志时间不能晚于当日 18:30", (string)late["data"]);
+            Assert.Equal("生成日志的时间不能为空!", (string)Get("/Office/DailyReportGetValidTime", "ReportTypeId=1").Json("Data")["data"]);
+            var today = Get("/Office/DailyReportGetValidTime", "ReportTypeId=1&ReportStartDate=" + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd")).Json("Data");
+            Assert.Equal("", (string)today["data"]);
+        }
+
         [Fact]
         public void TheNewsColumnsAreListedBySort()
         {

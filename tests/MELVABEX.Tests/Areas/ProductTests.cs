@@ -177,5 +177,114 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(6, (int)view["Numder"]);
             Assert.Equal(6, (int)view["SpaceLists"].Single()["Numder"]);
         }
+
+        // job 23: a purchase enquiry with its lines becomes a purchase order whose payment is booked
+        [Fact]
+        public void APurchaseEnquiryWithTwoLinesBecomesAnOrderWhosePaymentIsBooked()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var add = Post("/Product/PurchaseEnquiryAdd", "SupplyName=" + tag + "&EnquiryBatch=B1&EnquiryTime=2026-01-05&poductList[0].productName=bolt&poductList[0].number=4&poductList[1].productName=nut&poductList[1].number=6");
+            var enquiry = Convert.ToInt64((string)add.Json("Message"));
+            Assert.Equal(new[] { "bolt:4", "nut:6" }, Get("/Product/GetPurchaseDetail", "id=" + enquiry).Json("Data").Select(d => (string)d["productName"] + ":" + (int)(decimal)d["number"]).OrderBy(d => d).ToArray());
+            Assert.Equal(enquiry, (long)Get("/Product/PurchaseEnquiryList", "keyword=" + tag).Json("Data")["Source"].Single()["Id"]);
+
+            Post("/Product/saveToPurchaseProduct", "md=" + enquiry);
+            var order = Convert.ToInt64(Sql("SELECT Id FROM PurchaseOrder WHERE SupplyName = @p0", tag));
+            Assert.StartsWith("po" + DateTime.Now.ToString("yyyyMMdd"), (string)Get("/Product/GetPurchaseOrderById", "id=" + order).Json("Data")["BillNo"]);
+            Assert.Equal(new[] { "bolt", "nut" }, new[] { Sql("SELECT MIN(ProductName) FROM PurchaseOrderProducts WHERE OrderId = @p0", order), Sql("SELECT MAX(ProductName) FROM PurchaseOrderProducts WHERE OrderId = @p0", order) });
+
+            Sql("UPDATE PurchaseOrder SET Purchase_Money = 100 WHERE Id = @p0", order);
+            Assert.Equal("操作成功", (string)Post("/Product/PurchaseOrderUpdateByMoney", "id=" + order + "&money=30&type=3").Json("Message"));
+            Assert.Equal("30.00000 2", Sql("SELECT CONCAT(Purchase_PayMoney, ' ', Purchase_Status) FROM PurchaseOrder WHERE Id = @p0", order));
+            Post("/Product/PurchaseOrderUpdateByMoney", "id=" + order + "&money=30&type=2");
+            Assert.Equal("0.00000 0", Sql("SELECT CONCAT(Purchase_PayMoney, ' ', Purchase_Status) FROM PurchaseOrder WHERE Id = @p0", order));
+        }
+
+        [Fact]
+        public void TheEnquiryListFiltersByThisMonthOrByADateRange()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Product/PurchaseEnquiryAdd", "SupplyName=" + tag + "-old&EnquiryTime=2025-01-05");
+            Post("/Product/PurchaseEnquiryAdd", "SupplyName=" + tag + "-now&EnquiryTime=" + DateTime.Now.ToString("yyyy-MM-dd"));
+            Func<string, string[]> names = filter => Get("/Product/PurchaseEnquiryList", "keyword=" + tag + filter).Json("Data")["Source"].Select(e => (string)e["SupplyName"]).OrderBy(n => n).ToArray();
+
+            Assert.Equal(new[] { tag + "-now", tag + "-old" }, names(""));
+            Assert.Equal(new[] { tag + "-now" }, names("&dateTimes=0"));
+            Assert.Equal(new[] { tag + "-old" }, names("&dateTimes=2&begindate=2025-01-01&enddate=2025-01-05"));
+        }
+
+        [Fact]
+        public void AnOrdersPutInLinesCarryTheirPricesPerWarehouse()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var line = Convert.ToInt64(Sql("INSERT INTO StorageOutAndIn (FromNo, Type, ProductName, InRecycleBin) VALUES (@p0, '入库单', 'bolt', 0); SELECT LAST_INSERT_ID();", tag));
+            Sql("INSERT INTO StorageOutAndIn (FromNo, Type, ProductName, InRecycleBin) VALUES (@p0, '出库单', 'nut', 0)", tag);
+            var north = Convert.ToInt64(Sql("INSERT INTO WarehouseManagement (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag + "-north"));
+            var south = Convert.ToInt64(Sql("INSERT INTO WarehouseManagement (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag + "-south"));
+            Sql("INSERT INTO StorageEntryPriceMap (StorageEntryId, WarehouseManagementId, Price, InRecycleBin) VALUES (@p0, @p1, 12, 0), (@p0, @p2, 15, 0)", line, north, south);
+
+            var data = Get("/Product/GetPurchaseOrderByPutStorage", "id=" + tag).Json("Data").Single();
+            Assert.Equal("bolt", (string)data["ProductName"]);
+            var prices = JArray.Parse((string)data["Nu2452"]);
+            Assert.Equal(new[] { tag + "-north:12", tag + "-south:15" }, prices.Select(p => (string)p["WarehouseManagement"] + ":" + (int)(decimal)p["Price"]).OrderBy(p => p).ToArray());
+        }
+
+        [Fact]
+        public void BillNumbersOfOneKindCountUpWithinTheDay()
+        {
+            var kind = Guid.NewGuid().ToString("N");
+            var day = "RK" + DateTime.Now.ToString("yyyyMMdd");
+            Assert.Equal(day + "0001", (string)Get("/Product/GetModelTypeID", "name=RK&typeName=" + kind).Json("Message"));
+            Assert.Equal(day + "0002", (string)Get("/Product/GetModelTypeID", "name=RK&typeName=" + kind).Json("Message"));
+        }
+
+        [Fact]
+        public void APurchaseOrderPutInOrTiedToABudgetIsNotDeleted()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var order = Convert.ToInt64(Sql("INSERT INTO PurchaseOrder (SupplyName, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.Equal("采购订单已关联预算使用", (string)Post("/Product/PurchaseOrderDel", "id=" + order + "&Id=" + order + "&Purchase_State=1").Json("Message"));
+            Assert.Equal("采购订单不能删除", (string)Post("/Product/PurchaseOrderDel", "id=" + order + "&Id=" + order + "&Purchase_State=3").Json("Message"));
+            Assert.False(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM PurchaseOrder WHERE Id = @p0", order)));
+            Assert.Equal("删除成功", (string)Post("/Product/PurchaseOrderDel", "id=" + order + "&Id=" + order + "&SupplyName=" + tag + "&Purchase_State=0").Json("Message"));
+            Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM PurchaseOrder WHERE Id = @p0", order)));
+        }
+
+        [Fact]
+        public void PurchasingIsRefusedToAMemberWithoutItsRightAndABatchWithoutOrders()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Assert.Equal("你没有权限", (string)PostAs(SignInPlainUser(), "/Product/PurchaseEnquiryAdd", "SupplyName=" + tag).Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM PurchaseEnquirys WHERE SupplyName = @p0", tag)));
+            Assert.True((bool)PostAs(SignInPlainUser(5051002), "/Product/PurchaseEnquiryAdd", "SupplyName=" + tag).Json("Result"));
+            Assert.Equal("您没有操作权限!", (string)PostAs(SignInPlainUser(5051002), "/Product/PurchaseOrderUpdateByMoney", "id=1&money=1&type=3").Json("Message"));
+            Assert.Equal("参数错误", (string)Post("/Product/PurchaseOrderAllAdd", "").Json("Message"));
+        }
+
+        // job 21: categories are added under a parent and listed with their children and the member's rights
+        [Fact]
+        public void CategoriesAreAddedUnderAParentAndListedWithTheirChildren()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Func<string, long> add = form => { Post("/Product/CategoryAdd", form); return Convert.ToInt64(Sql("SELECT MAX(Id) FROM Category WHERE Name = @p0", form.Split('&')[0].Substring(5))); };
+            var top = add("Name=" + tag + "&ParentId=1&Sort=1");
+            var a = add("Name=" + tag + "-a&ParentId=" + top + "&Parent.Id=" + top + "&Sort=2");
+            var b = add("Name=" + tag + "-b&ParentId=" + top + "&Parent.Id=" + top + "&Sort=1");
+            var leaf = add("Name=" + tag + "-c&ParentId=" + a + "&Parent.Id=" + a);
+            var list = Get("/Product/CategorySublist", "id=" + top).Json("Data");
+            Assert.Equal(new[] { tag, tag + "-b", tag + "-a" }, list["DataList"].Select(c => (string)c["Name"]).ToArray());
+            Assert.True((bool)list["DataAuth"]);
+            Assert.Equal(new[] { a, b, leaf }, Get("/Product/GetSubIds", "categoryId=" + top).Json("Data").Select(id => (long)id).OrderBy(id => id).ToArray());
+            Assert.True(Sql("SELECT ParentId FROM Category WHERE Id = @p0", top) is DBNull);
+        }
+
+        [Fact]
+        public void ACategoryIsRefusedToAMemberWithoutTheRightToAddOne()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.Equal("权限不允许，请确退后再试", (string)PostAs(SignInPlainUser(), "/Product/CategoryAdd", "Name=" + tag).Json("Message"));
+            Assert.True((bool)PostAs(SignInPlainUser(5030002), "/Product/CategoryAdd", "Name=" + tag).Json("Result"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Category WHERE Name = @p0", tag)));
+        }
     }
 }

@@ -21,19 +21,6 @@ namespace MELVABEX.Tests.Areas
             return new Answer(_site.Installed.Request("POST", path, "", form, new[] { session ?? _session }, true));
         }
 
-        /// <summary>The session of a new user whose one role holds no authority.</summary>
-        private string SignedInWithoutRights()
-        {
-            var name = "svc" + Guid.NewGuid().ToString("N").Substring(0, 12);
-            var user = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, Password, IsAvailable, IsInnerUser, IsTryAccount, InRecycleBin) VALUES (@p0, @p0, @p1, 1, 0, 0, 0); SELECT LAST_INSERT_ID();",
-                name, MELVABEX.Utility.CommonMethod.CombinePassword(name, "pw")));
-            var role = Convert.ToInt64(Sql("INSERT INTO Role (Name, IsAvailable, IsInnerRole, InRecycleBin) VALUES (@p0, 1, 0, 0); SELECT LAST_INSERT_ID();", name));
-            Sql("INSERT INTO RoleUser (UserId, RoleId) VALUES (@p0, @p1)", user, role);
-            var signIn = _site.Installed.SignIn(name, "pw");
-            Assert.Equal("True", signIn[0]);
-            return "Cookie: _MELVABEX_TK=" + signIn[1];
-        }
-
         /// <summary>A customer with two contacts; returns its id.</summary>
         private static long CustomerWithTwoContacts(string name)
         {
@@ -76,7 +63,7 @@ namespace MELVABEX.Tests.Areas
 
             Assert.Equal("删除成功", (string)Post("/Services/CallsDel", "Id=" + call + "&id=" + call).Json("Message"));
             Assert.Equal(true, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM Calls WHERE Id = @p0", call)));
-            Assert.Equal("没有操作权限", (string)Post("/Services/CallCenterAdd", "CallNum=x", SignedInWithoutRights()).Json("Message"));
+            Assert.Equal("没有操作权限", (string)Post("/Services/CallCenterAdd", "CallNum=x", SignInPlainUser()).Json("Message"));
         }
 
         [Fact]
@@ -102,7 +89,7 @@ namespace MELVABEX.Tests.Areas
         public void FollowUpWritesNeedTheirPermissionAndABatchDeleteNeedsASelection()
         {
             var tag = Guid.NewGuid().ToString("N");
-            var refused = Post("/Services/FollowUpAdd", "CustomerId=1&Theme=" + tag + "&ServiceTime=2026-01-05", SignedInWithoutRights());
+            var refused = Post("/Services/FollowUpAdd", "CustomerId=1&Theme=" + tag + "&ServiceTime=2026-01-05", SignInPlainUser());
             Assert.Equal(false, (bool)refused.Json("Result"));
             Assert.Equal("添加失败", (string)refused.Json("Message"));
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FollowUp WHERE Theme = @p0", tag)));
@@ -154,7 +141,7 @@ namespace MELVABEX.Tests.Areas
         public void AServiceRequestNeedsThePermissionAndAMissingOneIsReported()
         {
             var tag = Guid.NewGuid().ToString("N");
-            var refused = Post("/Services/CServicesAdd", "Title=" + tag, SignedInWithoutRights());
+            var refused = Post("/Services/CServicesAdd", "Title=" + tag, SignInPlainUser());
             Assert.Equal(false, (bool)refused.Json("Result"));
             Assert.Equal("客户服务新增失败", (string)refused.Json("Message"));
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM CusServices WHERE Title = @p0", tag)));

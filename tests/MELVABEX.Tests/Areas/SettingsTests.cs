@@ -236,6 +236,42 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
+        // job 54: a member who is no super administrator is refused before the licence is read
+        [Fact]
+        public void TheUpdateCheckRefusesAMemberWhoIsNoSuperAdministrator()
+        {
+            var session = SignInPlainUser();
+            foreach (var path in new[] { "/Settings/CheckSysUpdate", "/Settings/ExecUpdateSys" })
+            {
+                var answer = PostAs(session, path, "");
+                Assert.Equal(false, (bool)answer.Json("Result"));
+                Assert.DoesNotContain("非法的软件授权许可证书", (string)answer.Json("Message"));
+            }
+        }
+
+        // job 31: check-in areas, one per place, listed, edited and moved to the recycle bin
+        [Fact]
+        public void CheckInAreasAreAddedOncePerPlaceListedEditedAndDeleted()
+        {
+            var tag = Tag();
+            Assert.Equal("保存区域信息成功", (string)Post("/Settings/AddCheckInArea", "Province=p" + tag + "&City=c1&POI=x").Json("message"));
+            Assert.Equal(true, (bool)Post("/Settings/AddCheckInArea", "Province=p" + tag + "&City=c2&POI=x").Json("success"));
+            var again = Post("/Settings/AddCheckInArea", "Province=p" + tag + "&City=c1&POI=x");
+            Assert.Equal(false, (bool)again.Json("success"));
+            Assert.Equal("该城市的签到区域已建立,", (string)again.Json("message"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM CheckInArea WHERE Province = @p0 AND IsEnable = 1 AND InRecycleBin = 0", "p" + tag)));
+
+            var listed = (JArray)Get("/Settings/GetCheckInAreas").Json("checkInAreas");
+            Assert.Equal(new[] { "c1", "c2" }, listed.Where(a => (string)a["Province"] == "p" + tag).Select(a => (string)a["City"]).OrderBy(c => c).ToArray());
+
+            var id = Convert.ToInt64(Sql("SELECT Id FROM CheckInArea WHERE Province = @p0 AND City = 'c1'", "p" + tag));
+            Assert.Equal(true, (bool)Post("/Settings/AddCheckInArea", "Id=" + id + "&Province=p" + tag + "&City=c1&POI=y").Json("success"));
+            Assert.Equal("y", (string)Sql("SELECT POI FROM CheckInArea WHERE Id = @p0", id));
+            Assert.Equal("删除区域信息成功", (string)Post("/Settings/DeleteCheckInArea", "Id=" + id).Json("message"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM CheckInArea WHERE Id = @p0 AND InRecycleBin = 1 AND City = 'c1'", id)));
+            Assert.Equal(true, (bool)Post("/Settings/AddCheckInArea", "Province=p" + tag + "&City=c1&POI=x").Json("success"));
+        }
+
 
     }
 }

@@ -1,5 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using MELVABEX.Tests.Host;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json.Linq;
@@ -78,6 +82,217 @@ namespace MELVABEX.Tests.Areas
             var rights = _site.Installed.Get("/Tools/GetAuthData", "", true, _session).Json("Data");
             Assert.True((bool)rights["HasAuth9903001"]);
             Assert.True((bool)rights["HasAuth925"]);
+        }
+
+        // The SMS gateway of a channel (MessageInterface) made the default with an account of its own.
+        private static string DefaultGateway(int channel)
+        {
+            var account = "sms" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Sql("UPDATE MessageInterface SET IsDefault = 0");
+            Sql("INSERT INTO MessageInterface (Name, Channel, Account, Password, CompanyNumber, IsDefault, IsEnable, InRecycleBin) VALUES (@p0, @p1, @p0, 'pw', @p0, 1, 1, 0)", account, channel);
+            return account;
+        }
+
+        // What the gateway stand-in (stubs/Sms) accepted for an account: "mobile=content" each.
+        private static string[] Received(string account)
+        {
+            using (var web = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                return JArray.Parse(web.DownloadString("http://127.0.0.1:8100/_received"))
+                    .Where(r => (string)r["account"] == account)
+                    .Select(r => (string)r["mobile"] + "=" + (string)r["content"]).ToArray();
+            }
+        }
+
+        // job 42: one text to several numbers through the default gateway, kept in the history
+        [Fact]
+        public void AnSmsIsSentToEachNumberThroughTheDefaultGatewayAndKeptInTheHistory()
+        {
+            var account = DefaultGateway(2);
+            var text = "会议通知 " + account;
+            var answer = Post("/Tools/SmsSend", "numbers=0912345678,0933456789&context=x&ids=7&preview=" + Uri.EscapeDataString(text));
+            Assert.True((bool)answer.Json("Result"), answer.Body);
+            Assert.StartsWith("2 sent", (string)answer.Json("Message"));
+            Assert.Equal(new[] { "0912345678=" + text, "0933456789=" + text }, Received(account));
+            Assert.Equal("0912345678,0933456789", Sql("SELECT SMMobile FROM SMShistory WHERE SMContent=@p0 AND Channel=2 AND Status='发送成功'", text));
+        }
+
+        // each channel's sender reaches its gateway in that gateway's own form
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        [InlineData(4)]
+        [InlineData(5)]
+        public void EachChannelSendsThroughItsGateway(int channel)
+        {
+            var account = DefaultGateway(channel);
+            var answer = Post("/Tools/SmsSend", "numbers=13700000001,13700000002&preview=" + Uri.EscapeDataString("通知 " + account));
+            Assert.True((bool)answer.Json("Result"), answer.Body);
+            Assert.Equal(new[] { "13700000001=通知 " + account, "13700000002=通知 " + account }, Received(account));
+        }
+
+        // a group with one text for all is sent as one send to the joined numbers
+        [Fact]
+        public void AGroupWithOneTextIsOneSend()
+        {
+            var account = DefaultGateway(2);
+            var answer = Post("/Tools/SmsSendMulti", "sameData=true&listData[0].Key=0955000001&listData[0].Value=" + account + "&listData[1].Key=0955000002&listData[1].Value=" + account);
+            Assert.StartsWith("2 sent", (string)answer.Json("Message"));
+            Assert.Equal("0955000001,0955000002", Sql("SELECT SMMobile FROM SMShistory WHERE SMContent=@p0", account));
+        }
+
+        // an empty number list, and a gateway's refusal, get the code's own answers and leave no history
+        [Fact]
+        public void AnEmptyNumberListOrARefusedSendIsAnsweredAndNotKept()
+        {
+            var account = DefaultGateway(2);
+            var empty = Post("/Tools/SmsSend", "numbers=&preview=x");
+            Assert.Equal("请至少指定一个有效的手机号码", (string)empty.Json("Message"));
+            var refused = Post("/Tools/SmsSend", "numbers=12ab&preview=" + account);
+            Assert.False((bool)refused.Json("Result"));
+            Assert.Equal("短信发送失败：invalid phone number", (string)refused.Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM SMShistory WHERE SMContent=@p0", account)));
+            Assert.Empty(Received(account));
+        }
+
+        // job 42 (group): each number its own text; one failing number does not stop the others
+        [Fact]
+        public void AGroupSendSendsEachEntryAndSumsUpTheFailures()
+        {
+            var account = DefaultGateway(3);
+            var answer = Post("/Tools/SmsSendMulti", "listData[0].Key=13800000001&listData[0].Value=" + Uri.EscapeDataString("您好 A " + account)
+                + "&listData[1].Key=13800000002&listData[1].Value=" + Uri.EscapeDataString("您好 B " + account)
+                + "&listData[2].Key=138x&listData[2].Value=c");
+            Assert.True((bool)answer.Json("Result"));
+            Assert.Equal("共发送短信3条，成功2条，以下发送失败：138x：号码中含有非数字字符。", (string)answer.Json("Message"));
+            Assert.Equal(new[] { "13800000001=您好 A " + account, "13800000002=您好 B " + account }, Received(account));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM SMShistory WHERE SMContent LIKE @p0 AND Channel=3", "%" + account)));
+        }
+
+        // channel 5 sends the whole group in one personalised batch (SmsEnt's web service)
+        [Fact]
+        public void TheBatchChannelSendsEveryTextInOneCall()
+        {
+            var account = DefaultGateway(5);
+            var answer = Post("/Tools/SmsSendMulti", "listData[0].Key=13900000001&listData[0].Value=" + Uri.EscapeDataString("甲, " + account)
+                + "&listData[1].Key=13900000002&listData[1].Value=" + Uri.EscapeDataString("乙 " + account));
+            Assert.True((bool)answer.Json("Result"), answer.Body);
+            Assert.Equal(new[] { "13900000001=甲, " + account, "13900000002=乙 " + account }, Received(account));
+            Assert.Equal("甲, " + account, Sql("SELECT SMContent FROM SMShistory WHERE SMMobile='13900000001' AND Channel=5 ORDER BY Id DESC LIMIT 1"));
+        }
+
+        // job 42 (balance): the gateway's balance after the account's sends
+        [Fact]
+        public void TheBalanceIsReadFromTheGateway()
+        {
+            var account = DefaultGateway(2);
+            Post("/Tools/SmsSend", "numbers=0911111111,0922222222,0933333333&preview=b");
+            var data = Get("/Tools/SMSBalance").Json("Data");
+            Assert.True((bool)data["success"]);
+            Assert.Equal("標準簡訊：997 , 短網址簡訊：0", (string)data["message"]);
+        }
+
+        // job 64: the send-message page posts what SmsSend reads; a scan file is the text it is given
+        [Fact]
+        public void TheSendPageAndTheScanFileAreServed()
+        {
+            var page = Get("/Tools/SendMessage");
+            Assert.Contains("name=\"numbers\"", page.Body);
+            Assert.Contains("name=\"preview\"", page.Body);
+            var scan = Get("/Tools/CreateScan", "str=" + Uri.EscapeDataString("补贴 123"));
+            Assert.Equal("补贴 123", scan.Body);
+            Assert.StartsWith("text/plain", scan.Header("Content-Type"));
+        }
+
+        // Puts messages into a mailbox of the mail server (dovecot, stubs/Mail) by IMAP APPEND.
+        private static void Deliver(string user, params string[] messages)
+        {
+            using (var client = new TcpClient("127.0.0.1", 8110))
+            using (var stream = client.GetStream())
+            {
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                Func<string, string> until = tag => { string line; while (!(line = reader.ReadLine()).StartsWith(tag)) { } return line; };
+                Action<string> write = text => { var bytes = Encoding.UTF8.GetBytes(text); stream.Write(bytes, 0, bytes.Length); };
+                reader.ReadLine();
+                write("a LOGIN " + user + " melvabex\r\n");
+                Assert.StartsWith("a OK", until("a "));
+                foreach (var message in messages)
+                {
+                    write("b APPEND INBOX {" + Encoding.UTF8.GetByteCount(message) + "}\r\n");
+                    until("+");
+                    write(message + "\r\n");
+                    Assert.StartsWith("b OK", until("b "));
+                }
+            }
+        }
+
+        private static string Mail(string id, string to, string subject, string body)
+        {
+            return "From: a@example.test\r\nTo: " + to + "\r\nSubject: " + subject + "\r\nMessage-ID: <" + id + ">\r\nDate: Mon, 14 Dec 2026 08:30:00 +0000\r\n"
+                + "MIME-Version: 1.0\r\nContent-Type: text/plain; charset=utf-8\r\n\r\n" + body;
+        }
+
+        // job 44: mail is fetched from every account, by IMAP and by POP3, once per message
+        [Fact]
+        public void MailIsFetchedFromEachAccountByImapAndPop3Once()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            // An account with neither server set ends the fetch for all (the code's own answer);
+            // such rows (e.g. a settings test's) are taken out before the accounts under test are added.
+            Sql("DELETE FROM EmailInterface WHERE COALESCE(IMAPIP, '') = '' AND COALESCE(POP3IP, '') = ''");
+            Deliver("i" + tag, Mail("1." + tag + "@x", "i" + tag + "@example.test, c@example.test", "甲 " + tag, "first"), Mail("2." + tag + "@x", "i" + tag + "@example.test", "乙 " + tag, "second"));
+            Deliver("p" + tag, Mail("3." + tag + "@x", "p" + tag + "@example.test", "丙 " + tag, "third"));
+            Sql("INSERT INTO EmailInterface (EmployeeId, AccountCollect, AccountSend, AccountPassword, IMAPIP, IMAPPort, IsEncrypt, InRecycleBin) VALUES (1, @p0, @p0, 'melvabex', '127.0.0.1', 8110, 0, 0)", "i" + tag);
+            Sql("INSERT INTO EmailInterface (EmployeeId, AccountCollect, AccountSend, AccountPassword, POP3IP, POP3Port, IsEncrypt, InRecycleBin) VALUES (1, @p0, @p0, 'melvabex', '127.0.0.1', 8111, 0, 0)", "p" + tag);
+
+            var answer = Get("/Tools/GetEmailFromNet");
+            Assert.Equal("邮箱收取成功。", (string)answer.Json("Message"));
+            Assert.Equal("i" + tag + "@example.test;c@example.test;", Sql("SELECT MailTo FROM Mails WHERE MailSubject=@p0", "甲 " + tag));
+            Assert.Equal("second", Sql("SELECT BodyPlainText FROM Mails WHERE MailSubject=@p0", "乙 " + tag));
+            Assert.Equal("third", ((string)Sql("SELECT BodyPlainText FROM Mails WHERE MailSubject=@p0", "丙 " + tag)).TrimEnd());
+            Get("/Tools/GetEmailFromNet");
+            Sql("DELETE FROM EmailInterface WHERE AccountCollect IN (@p0, @p1)", "i" + tag, "p" + tag);
+            Assert.Equal(3L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Mails WHERE MailSubject LIKE @p0", "%" + tag)));
+        }
+
+        // a mailbox that refuses the login is reported by name with the password masked; without
+        // the receiving right the fetch is refused
+        [Fact]
+        public void AFailedMailboxIsReportedAndTheFetchNeedsItsRight()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            Sql("DELETE FROM EmailInterface WHERE COALESCE(IMAPIP, '') = '' AND COALESCE(POP3IP, '') = ''");
+            Sql("INSERT INTO EmailInterface (EmployeeId, AccountCollect, AccountSend, AccountPassword, IMAPIP, IMAPPort, IsEncrypt, InRecycleBin) VALUES (1, @p0, @p0, 'wrong', '127.0.0.1', 8110, 0, 0)", "w" + tag);
+            var answer = Get("/Tools/GetEmailFromNet");
+            Sql("DELETE FROM EmailInterface WHERE AccountCollect=@p0", "w" + tag);
+            Assert.False((bool)answer.Json("Result"));
+            Assert.Contains("设备：w" + tag + "邮件收取失败!原因：", (string)answer.Json("Message"));
+
+            var refused = new Answer(_site.Installed.Request("GET", "/Tools/GetEmailFromNet", "", "", new[] { SignInPlainUser(9903001) }, true));
+            Assert.Equal("没有权限可执行邮箱设置。", (string)refused.Json("Message"));
+        }
+
+        // the mail counts: sent and downloaded mail the member made, unread mail addressed to them
+        // (none while the member has no e-mail address)
+        [Fact]
+        public void TheMailCountsAreTheMembersOwn()
+        {
+            var withoutEmail = SignInPlainUser();
+            Sql("INSERT INTO Mails (MailState, MailCreate, MailToUid, IsRead, InRecycleBin) VALUES (1, @p0, 0, 0, 0), (1, @p0, 0, 0, 0), (0, @p0, 0, 0, 0), (2, 0, @p0, 0, 0), (2, 0, @p0, 1, 0), (1, 0, 0, 0, 0)", PlainUserId);
+            var counts = new Answer(_site.Installed.Request("GET", "/Tools/GetEmailCount", "", "", new[] { withoutEmail }, true)).Json("Data");
+            Assert.Equal(0, (int)counts["unRead"]);
+            Assert.Equal(2, (int)counts["total"]);
+            Assert.Equal(1, (int)counts["download"]);
+
+            // a second member like the first, with an address (members are cached once signed in)
+            var name = Sql("SELECT UserName FROM `User` WHERE Id=@p0", PlainUserId) + "e";
+            var other = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, Password, Email, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, Role, MasterRole, AddTime, InRecycleBin) "
+                + "SELECT @p0, @p0, UPPER(MD5(CONCAT('SALT_PLACEHOLDER', @p0, 'pw'))), 'm@example.test', 1, 0, 0, 1, 0, 0, Role, MasterRole, NOW(), 0 FROM `User` WHERE Id=@p1; SELECT LAST_INSERT_ID();", name, PlainUserId));
+            Sql("INSERT INTO RoleUser (UserId, RoleId) SELECT @p0, RoleId FROM RoleUser WHERE UserId=@p1", other, PlainUserId);
+            Sql("INSERT INTO Mails (MailState, MailCreate, MailToUid, IsRead, InRecycleBin) VALUES (2, 0, @p0, 0, 0), (2, 0, @p0, 0, 0), (2, 0, @p0, 1, 0)", other);
+            var signIn = _site.Installed.SignIn(name, "pw");
+            var withEmail = new Answer(_site.Installed.Request("GET", "/Tools/GetEmailCount", "", "", new[] { "Cookie: _MELVABEX_TK=" + signIn[1] }, true)).Json("Data");
+            Assert.Equal(2, (int)withEmail["unRead"]);
         }
     }
 }

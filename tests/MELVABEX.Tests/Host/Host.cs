@@ -17,8 +17,9 @@ namespace MELVABEX.Tests.Host
     /// domain (its assembly is copied into the web root's bin/ by the test build) and runs requests
     /// through HttpRuntime, so Global.asax, Web.config, the module and MVC act as on the site.
     /// A request "behind the licence" runs the same pipeline, but its controller's invoker skips the
-    /// action filters (BaseController's licence check lives in OnActionExecuting) and with them the
-    /// result filters that time them; binders, authorisation and exception filters stay.
+    /// controller's own action filter (BaseController's licence check lives in OnActionExecuting)
+    /// and the result filters that time it; binders, authorisation, exception filters and the
+    /// attributes' action filters stay.
     /// </summary>
     public class Host : MarshalByRefObject
     {
@@ -27,7 +28,7 @@ namespace MELVABEX.Tests.Host
             return null;
         }
 
-        /// <summary>Answers one request: { status, response headers ("Name: value" lines), body }.</summary>
+        /// <summary>Answers one request: { status, response headers ("Name: value" lines), body, the body's bytes in base64 }.</summary>
         public string[] Request(string method, string path, string query, string body, string[] headers, bool behindLicence)
         {
             if (!(ControllerBuilder.Current.GetControllerFactory() is BehindLicenceFactory))
@@ -38,7 +39,7 @@ namespace MELVABEX.Tests.Host
             var request = new WorkerRequest(method, path, query, body, headers, behindLicence, output);
             HttpRuntime.ProcessRequest(request);
             request.Done.WaitOne(TimeSpan.FromMinutes(2));
-            return new[] { request.Status.ToString(), string.Join("\n", request.ResponseHeaders), output.ToString() };
+            return new[] { request.Status.ToString(), string.Join("\n", request.ResponseHeaders), output.ToString(), Convert.ToBase64String(request.Sent.ToArray()) };
         }
 
         /// <summary>
@@ -67,6 +68,41 @@ namespace MELVABEX.Tests.Host
             {
                 MELVABEXAppContext.Close();
                 HttpContext.Current = null;
+            }
+        }
+
+        /// <summary>
+        /// Runs one handler the site subscribed to its init or background timer (eventName
+        /// OnInitTaskStart or OnBackgroundServicesStart of MELVABEXAppContext) as the timer's
+        /// callback does, in its own session scope, without waiting for the timer's due time.
+        /// Gives "" or the handler's error.
+        /// </summary>
+        public string RunSubscribed(string eventName, string handlerName)
+        {
+            var subscribed = (Delegate)typeof(MELVABEXAppContext).GetField(eventName).GetValue(null);
+            var handler = subscribed == null ? null : subscribed.GetInvocationList().FirstOrDefault(d => d.Method.Name == handlerName);
+            if (handler == null)
+            {
+                return handlerName + " is not subscribed to " + eventName;
+            }
+            var app = MELVABEXAppContext.App;
+            var sessionFactory = (NHibernate.ISessionFactory)app.GetObject("SessionFactory");
+            var repository = app.GetObject("TranRepository") as Brivenex.QDF.IDAL.ITranRepository;
+            var factory = app.GetObject("MELVABEXQueryFactory") as ICBCRMQueryFactory;
+            object args = eventName == "OnInitTaskStart"
+                ? (object)new InitTaskArgs { QueryFactory = factory, Repository = repository }
+                : new BackgroundServicesArgs { QueryFactory = factory, Repository = repository, RunCount = 1 };
+            try
+            {
+                using (new Spring.Data.NHibernate.Support.SessionScope(sessionFactory, true))
+                {
+                    handler.DynamicInvoke(app, args);
+                }
+                return "";
+            }
+            catch (Exception e)
+            {
+                return (e.InnerException ?? e).ToString();
             }
         }
 
@@ -115,7 +151,8 @@ namespace MELVABEX.Tests.Host
                 try
                 {
                     var authorization = InvokeAuthorizationFilters(controllerContext, filters.AuthorizationFilters, action);
-                    var result = authorization.Result ?? InvokeActionMethod(controllerContext, action, GetParameterValues(controllerContext, action));
+                    // The attributes' action filters (the action log) still run; the controller's own is skipped.
+                    var result = authorization.Result ?? InvokeActionMethodWithFilters(controllerContext, filters.ActionFilters.Where(f => f != controllerContext.Controller).ToList(), action, GetParameterValues(controllerContext, action)).Result;
                     InvokeActionResult(controllerContext, result);
                 }
                 catch (ThreadAbortException)
@@ -159,6 +196,25 @@ namespace MELVABEX.Tests.Host
             public int Status { get; private set; } = 200;
             public List<string> ResponseHeaders { get; } = new List<string>();
             public ManualResetEvent Done { get; } = new ManualResetEvent(false);
+            /// <summary>The bytes the response sent, from memory and from files (a File(path, …) answer).</summary>
+            public MemoryStream Sent { get; } = new MemoryStream();
+
+            public override void SendResponseFromMemory(byte[] data, int length)
+            {
+                Sent.Write(data, 0, length);
+                base.SendResponseFromMemory(data, length);
+            }
+
+            public override void SendResponseFromFile(string filename, long offset, long length)
+            {
+                using (var file = File.OpenRead(filename))
+                {
+                    var bytes = new byte[length < 0 ? file.Length - offset : length];
+                    file.Seek(offset, SeekOrigin.Begin);
+                    var read = file.Read(bytes, 0, bytes.Length);
+                    SendResponseFromMemory(bytes, read);
+                }
+            }
 
             public override string GetHttpVerbName()
             {

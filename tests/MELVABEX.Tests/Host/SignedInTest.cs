@@ -49,10 +49,14 @@ namespace MELVABEX.Tests.Host
             var user = System.Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, Password, Email, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, Role, MasterRole, AddTime, InRecycleBin) " +
                 "VALUES (@p0, @p0, UPPER(MD5(CONCAT('SALT_PLACEHOLDER', @p0, 'pw'))), '', 1, 0, 0, 1, 0, 0, @p1, @p1, NOW(), 0); SELECT LAST_INSERT_ID();", name, role));
             Sql("INSERT INTO RoleUser (UserId, RoleId) VALUES (@p0, @p1)", user, role);
+            PlainUserId = user;
             var signIn = _site.Installed.SignIn(name, "pw");
             Assert.Equal("True", signIn[0]);
             return "Cookie: _MELVABEX_TK=" + signIn[1];
         }
+
+        /// <summary>Id of the member the last SignInPlainUser made.</summary>
+        protected long PlainUserId { get; private set; }
 
         /// <summary>A form posted behind the licence in another session (see SignInPlainUser).</summary>
         protected Answer PostAs(string session, string path, string form)

@@ -54,7 +54,10 @@ namespace MELVABEX.Tests.Host
                     }
                     catch (SocketException)
                     {
-                        _servers.Add(Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(root, "stubs", stub.Item1, "server.py") + "\" 127.0.0.1 " + stub.Item2) { UseShellExecute = false }));
+                        // Its output goes to .run/<folder>.log, so it keeps answering if this process ends first.
+                        Directory.CreateDirectory(Path.Combine(root, ".run"));
+                        _servers.Add(Process.Start(new ProcessStartInfo("sh", "-c 'exec python3 \"" + Path.Combine(root, "stubs", stub.Item1, "server.py") + "\" 127.0.0.1 " + stub.Item2
+                            + " >>\"" + Path.Combine(root, ".run", stub.Item1 + ".log") + "\" 2>&1'") { UseShellExecute = false }));
                         System.Threading.Thread.Sleep(1000);
                     }
                 }
@@ -66,6 +69,10 @@ namespace MELVABEX.Tests.Host
         {
             Tuple.Create("LicenseServer", 8091),
             Tuple.Create("Push", 8092),
+            Tuple.Create("Sms", 8100),
+            Tuple.Create("Mail", 8110),
+            Tuple.Create("Easemob", 8094),
+            Tuple.Create("UpdateServer", 8093),
         };
 
         public string WebRoot { get; private set; }

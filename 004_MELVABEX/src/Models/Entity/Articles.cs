@@ -14,5 +14,7 @@ namespace MELVABEX.Models.Entity
         public virtual int? CommentCount { get; set; }
         public virtual bool CanPublish { get; set; }
         public virtual string Tokens { get; set; }
+        // Not stored: the readers' ids held in Tokens (comma-separated).
+        public virtual List<string> TokenList { get { return new List<string>((Tokens ?? "").Split(',')); } }
     }
 }

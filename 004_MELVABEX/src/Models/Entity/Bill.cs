@@ -10,5 +10,9 @@ namespace MELVABEX.Models.Entity
         public virtual DateTime? CreateDate { get; set; }
         public virtual long? CustomId { get; set; }
         public virtual string YuQiFeilv { get; set; }
+
+        // Not stored: the bill's project lines shown with its detail (BillDetail).
+        public virtual List<BillProject> BillProjectList { get { return shownProjects; } }
+        private List<BillProject> shownProjects = new List<BillProject>();
     }
 }

@@ -5,5 +5,6 @@ namespace MELVABEX.Models.Entity
 {
     public class CalCategory : Basic<long>
     {
+        public virtual string CategoryColor { get; set; }
     }
 }

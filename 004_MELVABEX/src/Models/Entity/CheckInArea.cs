@@ -10,5 +10,9 @@ namespace MELVABEX.Models.Entity
         public virtual string Latitude { get; set; }
         public virtual int Radius { get; set; }
         public virtual string Postion { get; set; }
+        public virtual string Province { get; set; }
+        public virtual string City { get; set; }
+        public virtual string POI { get; set; }
+        public virtual bool? IsEnable { get; set; }
     }
 }

@@ -6,6 +6,8 @@ namespace MELVABEX.Models.Entity
 {
     public class Complaints : Basic<long>
     {
+        public virtual DateTime? BeginTime { get; set; }
+        public virtual long? ComplainByEmployeeId { get; set; }
         public virtual string Ttirle { get; set; }
         public virtual long? CustomerId { get; set; }
         public virtual bool IsDelete { get; set; }

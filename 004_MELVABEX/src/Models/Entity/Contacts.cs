@@ -13,5 +13,14 @@ namespace MELVABEX.Models.Entity
         public virtual Customer Customer { get; set; }
         public virtual IList<long> ShareTo { get; set; }
         public virtual DateTime? BirthDay { get; set; }
+        public virtual string FirstName { get; set; }
+        public virtual string JobName { get; set; }
+        public virtual int? Sex { get; set; }
+        public virtual long? ContactRoleId { get; set; }
+        /// <summary>The customer's primary contact.</summary>
+        public virtual bool IsFirst { get; set; }
+        public virtual string Email { get; set; }
+        public virtual string QQ { get; set; }
+        public virtual string Wangwang { get; set; }
     }
 }

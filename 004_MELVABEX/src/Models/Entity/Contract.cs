@@ -7,6 +7,7 @@ namespace MELVABEX.Models.Entity
 {
     public class Contract : Basic<long>
     {
+        public virtual long? MySignPersion { get; set; }
         public virtual string ContractName { get; set; }
         public virtual string ContractNum { get; set; }
         public virtual DateTime? SignAContractDate { get; set; }

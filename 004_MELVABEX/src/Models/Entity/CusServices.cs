@@ -5,6 +5,7 @@ namespace MELVABEX.Models.Entity
 {
     public class CusServices : Basic<long>
     {
+        public virtual DateTime? ByTime { get; set; }
         public virtual string Title { get; set; }
         public virtual long? CustomerId { get; set; }
         public virtual DateTime? CustomerLostTime { get; set; }

@@ -1,15 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace MELVABEX.Models.Entity
 {
     public class Customer : Basic<long>
     {
+        public virtual DateTime? LastSign { get; set; }
         public virtual string Name { get; set; }
         public virtual long? Owner { get; set; }
         public virtual DateTime? OwnerTime { get; set; }
         public virtual int OwnerType { get; set; }
         public virtual int? State { get; set; }
+        public virtual long? StateGrade { get; set; }
         public virtual IList<long> ShareTo { get; set; }
         public virtual IList<Contacts> Contacts { get; set; }
         public virtual int Type { get; set; }
@@ -18,6 +21,7 @@ namespace MELVABEX.Models.Entity
         public virtual long? CompanyCityId { get; set; }
         public virtual long? CompanyAreaId { get; set; }
         public virtual DateTime? FirstSign { get; set; }
+        public virtual DateTime? DocumentaryDate { get; set; }
         public virtual DateTime? LastVisit { get; set; }
         /// <summary>Start of the private protection count: released once CustomerProtectDays pass unsigned.</summary>
         public virtual DateTime? IwCountTime { get; set; }
@@ -37,6 +41,7 @@ namespace MELVABEX.Models.Entity
         /// </summary>
         public virtual void MoveToInternational(int protectDays)
         {
+            new InternationalWaters { Customer = this, FormerOwner = Owner, AddTime = DateTime.Now, Repository = Repository }.Save();
             Owner = null;
             OwnerTime = DateTime.Now;
             IwCountTime = null;
@@ -60,11 +65,79 @@ namespace MELVABEX.Models.Entity
             OwnerType = CENTEREXPERTOWNERTYPE;
             OwnerTime = DateTime.Now;
         }
+        /// <summary>Takes the customers of ids out of the centre-expert pool, back to their owner's private pool, and saves each.</summary>
+        public virtual void MoveOutCenterExpert(long? operatorId, string operatorName, IList<long> ids)
+        {
+            foreach (var id in ids ?? new List<long>())
+            {
+                var customer = GetRepository().FindById(typeof(Customer), id) as Customer;
+                if (customer == null || customer.OwnerType != CENTEREXPERTOWNERTYPE) continue;
+                customer.OwnerType = PERSONOWNERTYPE;
+                customer.OwnerTime = DateTime.Now;
+                GetRepository().Update(customer);
+            }
+        }
+        /// <summary>Gives the customers of ids to the owner belongTo (a transfer), and saves each.</summary>
+        public virtual void ChangeBelongTo(IList<long> ids, long belongTo, string remark, long operatorId)
+        {
+            foreach (var id in ids ?? new List<long>())
+            {
+                var customer = GetRepository().FindById(typeof(Customer), id) as Customer;
+                if (customer == null) continue;
+                customer.Owner = belongTo;
+                customer.OwnerTime = DateTime.Now;
+                GetRepository().Update(customer);
+            }
+        }
+
+        /// <summary>Shares each customer (key) with the members of its list (they replace the ones it had), and saves each.</summary>
+        public virtual void ShareCustomerTo(IDictionary<long, IList<long>> shares)
+        {
+            foreach (var share in shares)
+            {
+                var customer = GetRepository().FindById(typeof(Customer), share.Key) as Customer;
+                if (customer == null) continue;
+                customer.ShareTo = share.Value.Distinct().ToList();
+                GetRepository().Update(customer);
+            }
+        }
+        /// <summary>The customer module (resource id) of each category: a customer's rights are those of its module.</summary>
+        public static readonly Dictionary<long, long> DictRes = new Dictionary<long, long>
+        {
+            { 10107, 1020100 }, { 10103, 1020200 }, { 10131, 1020300 }, { 10132, 1020400 },
+            { 10133, 1020500 }, { 10134, 1020600 }, { 10135, 1020700 }, { 11170, 1020800 },
+        };
+
+        /// <summary>The module of the customer's category (1020000, the customer module, for any other).</summary>
+        public virtual long GetResourceId()
+        {
+            return SuperiorCategoryId != null && DictRes.ContainsKey(SuperiorCategoryId.Value) ? DictRes[SuperiorCategoryId.Value] : 1020000L;
+        }
+
+        /// <summary>The resource whose rights apply to the customer (that of its module).</summary>
+        public virtual long AuthID
+        {
+            get { return GetResourceId(); }
+        }
+
         public virtual long? SuperiorCategoryId { get; set; }
         public virtual long? CategoryId { get; set; }
         public virtual string CompanyTel1 { get; set; }
         public virtual string CompanyTel2 { get; set; }
         public virtual long? StageId { get; set; }
         public virtual long? MemberGrade { get; set; }
+        public virtual int? Nature { get; set; }
+        public virtual long? BusinessType { get; set; }
+        public virtual long? ServiceLabel { get; set; }
+        public virtual long? SupplierLevel { get; set; }
+        public virtual long? ChannelArea { get; set; }
+        public virtual CustomerOwnerFrom? OwnerFrom { get; set; }
+        public virtual Customer Parent { get; set; }
+        public virtual bool IsOpen { get; set; }
+        public virtual string Email { get; set; }
+        public virtual string QQ { get; set; }
+        public virtual string Wangwang { get; set; }
+        /// <summary>The contact shown first for the customer (its IsFirst contact).</summary>
+        public virtual Contacts FirstContacts { get; set; }
     }
 }

@@ -18,5 +18,6 @@ namespace MELVABEX.Models.Entity
         public virtual int? FlowersEggNum { get; set; }
 
         public virtual string TodayWorkDone { get; set; }
+        public virtual long? ParentId { get; set; }
     }
 }

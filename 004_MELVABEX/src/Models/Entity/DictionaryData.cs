@@ -13,5 +13,7 @@ namespace MELVABEX.Models.Entity
         public virtual int? Type { get; set; }
         public virtual IList<DictionaryData> Child { get; set; }
 
+        public virtual bool IsDefault { get; set; }
+        public virtual string Code { get; set; }
     }
 }

@@ -7,6 +7,8 @@ namespace MELVABEX.Models.Entity
 {
     public class FollowUp : Basic<long>
     {
+        public virtual DateTime? ReturnTime { get; set; }
+        public virtual long? ReturnExecutor { get; set; }
         public virtual string Theme { get; set; }
         public virtual long CustomerId { get; set; }
         public virtual int CustomerType { get; set; }

@@ -17,5 +17,6 @@ namespace MELVABEX.Models.Entity
         public virtual IList<long> Parents { get; set; }
         public virtual long? ManagerId { get; set; }
         public virtual long? DeputyManagerId { get; set; }
+        public virtual string EnterpriseSms { get; set; }
     }
 }

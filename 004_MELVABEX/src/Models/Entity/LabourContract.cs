@@ -7,5 +7,6 @@ namespace MELVABEX.Models.Entity
     {
         public virtual string Title { get; set; }
         public virtual long? EmployeeId { get; set; }
+        public virtual string No { get; set; }
     }
 }

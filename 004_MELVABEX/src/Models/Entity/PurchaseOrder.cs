@@ -18,11 +18,11 @@ namespace MELVABEX.Models.Entity
         public virtual decimal CurPayMoney { get; set; }
         public virtual string Curreny { get; set; }
         public virtual DateTime? DeliveryTime { get; set; }
-        public virtual int DocumentationState { get; set; }
+        public virtual string DocumentationState { get; set; }
         public virtual decimal ExchargeRate { get; set; }
         public virtual decimal Freight { get; set; }
         public virtual string ModeOfSettlement { get; set; }
-        public virtual int OrderState { get; set; }
+        public virtual string OrderState { get; set; }
         public virtual decimal PayMoney { get; set; }
         public virtual int PaymentMethod { get; set; }
         public virtual string PurchaseOrderTag { get; set; }
@@ -43,5 +43,9 @@ namespace MELVABEX.Models.Entity
         public virtual string SupplyName { get; set; }
         public virtual decimal TopPayMoney { get; set; }
         public virtual int TransportationMethod { get; set; }
+        public virtual string Source { get; set; }
+        public virtual int Purchase_Status { get; set; }
+        public virtual decimal Purchase_PayMoney { get; set; }
+        public virtual decimal Purchase_Money { get; set; }
     }
 }

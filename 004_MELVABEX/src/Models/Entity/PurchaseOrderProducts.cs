@@ -7,5 +7,16 @@ namespace MELVABEX.Models.Entity
     public class PurchaseOrderProducts : Basic<long>
     {
         public virtual long OrderId { get; set; }
+        public virtual int Count { get; set; }
+        public virtual long ProductId { get; set; }
+        public virtual string ProductNo { get; set; }
+        public virtual string ProductName { get; set; }
+        public virtual string ProductSku { get; set; }
+        public virtual string Unit { get; set; }
+        public virtual long StorageId { get; set; }
+        public virtual decimal Number { get; set; }
+        public virtual decimal Money { get; set; }
+        public virtual decimal noOfDelivered { get; set; }
+        public virtual decimal Discount { get; set; }
     }
 }

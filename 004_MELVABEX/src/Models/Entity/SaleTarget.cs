@@ -11,5 +11,9 @@ namespace MELVABEX.Models.Entity
         public virtual int? SignAContract { get; set; }
         public virtual decimal? ReturnedMoney { get; set; }
         public virtual decimal? SignAContractMoney { get; set; }
+        public virtual int CompleteSignAContract { get; set; }
+        public virtual decimal CompleteSignAContractMoney { get; set; }
+        public virtual decimal CompleteReturnedMoney { get; set; }
+        public virtual int CompleteCustomerNum { get; set; }
     }
 }

@@ -5,6 +5,7 @@ namespace MELVABEX.Models.Entity
 {
     public class SalesOpportunities : Basic<long>
     {
+        public virtual long? OpportunitiesFollow { get; set; }
         public virtual string Title { get; set; }
         public virtual long Customer { get; set; }
         public virtual DateTime? DiscoverDate { get; set; }

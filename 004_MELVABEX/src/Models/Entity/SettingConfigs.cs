@@ -45,5 +45,18 @@ namespace MELVABEX.Models.Entity
             config.Value = value;
             GetRepository().Update(config);
         }
+
+        /// <summary>True when configs holds a whole number under name, which is then written to value; value is left as it was otherwise.</summary>
+        public virtual bool ParseInt(string name, Dictionary<string, string> configs, ref int value)
+        {
+            string text;
+            int parsed;
+            if (configs == null || !configs.TryGetValue(name, out text) || !int.TryParse(text, out parsed))
+            {
+                return false;
+            }
+            value = parsed;
+            return true;
+        }
     }
 }

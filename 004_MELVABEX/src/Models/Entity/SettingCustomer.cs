@@ -12,5 +12,15 @@ namespace MELVABEX.Models.Entity
         public virtual int? CustomerProtectDays { get; set; }
         public virtual int? NoVisitRecoveryDays { get; set; }
         public virtual int? CustomerVisitInterval { get; set; }
+        /// <summary>Public-pool customers may be picked only within the two daily windows (hour/minute from and to).</summary>
+        public virtual bool? IfTimeSpan { get; set; }
+        public virtual int? TimeSpan1H1 { get; set; }
+        public virtual int? TimeSpan1M1 { get; set; }
+        public virtual int? TimeSpan1H2 { get; set; }
+        public virtual int? TimeSpan1M2 { get; set; }
+        public virtual int? TimeSpan2H1 { get; set; }
+        public virtual int? TimeSpan2M1 { get; set; }
+        public virtual int? TimeSpan2H2 { get; set; }
+        public virtual int? TimeSpan2M2 { get; set; }
     }
 }

@@ -42,5 +42,14 @@ namespace MELVABEX.Models.Entity
         public virtual string Type { get; set; }
         public virtual string Units { get; set; }
         public virtual int Version { get; set; }
+        public virtual long Nu1250 { get; set; }
+        public virtual long Nu1416 { get; set; }
+        public virtual string Nu1012 { get; set; }
+        public virtual string Nu2116 { get; set; }
+        public virtual decimal Nu1339 { get; set; }
+        public virtual string Nu1035 { get; set; }
+        public virtual decimal Nu1401 { get; set; }
+        public virtual decimal Nu2320 { get; set; }
+        public virtual string Nu2452 { get; set; }
     }
 }

@@ -60,6 +60,23 @@ namespace MELVABEX.Models.Entity
 
         public virtual string IdCard { get; set; }
         public virtual decimal? Wages { get; set; }
+        /// <summary>The member's account on the instant-messaging server and the app's push channel.</summary>
+        public virtual string EasemobUser { get; set; }
+        public virtual string EasemobPassword { get; set; }
+        public virtual string PushChannelId { get; set; }
+
+        /// <summary>Records a bound device: its serial and name (DeviceSnList).</summary>
+        public virtual void AddDevice(string deviceSn, string deviceName)
+        {
+            if (DeviceSnList == null) DeviceSnList = new Dictionary<string, string>();
+            DeviceSnList[deviceSn] = deviceName;
+        }
+
+        /// <summary>A disabled account is frozen.</summary>
+        public virtual bool IsLocked()
+        {
+            return !IsAvailable;
+        }
 
     }
 }

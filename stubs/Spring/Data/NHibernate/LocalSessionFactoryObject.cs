@@ -98,7 +98,12 @@ namespace Spring.Data.NHibernate
                 var owner = path.LocalMember.ReflectedType;
                 var item = element(path.LocalMember);
                 if (item == null)
+                {
+                    // A list of values gets a table of its own per owner (Customer.ShareTo and
+                    // Contacts.ShareTo would otherwise share one table with two required keys).
+                    map.Table(owner.Name + path.LocalMember.Name);
                     return;
+                }
                 var reference = back(owner, item);
                 if (reference != null)
                 {
