@@ -402,6 +402,12 @@ namespace MELVABEX.Controllers
             return data;
         }
 
+        /// <summary>Entries of several dictionaries, one dictionary after another (each as GetDictionaryList gives it).</summary>
+        protected virtual List<DictionaryData> GetDictionaryList(List<long> dictionaryIds, ICBCRMQueryFactory factory, bool filterEnable = true)
+        {
+            return dictionaryIds.SelectMany(id => GetDictionaryList(id, factory, filterEnable)).ToList();
+        }
+
         /// <summary>
         /// 获取字典下级(字典的级联绑定)
         /// </summary>

@@ -9,16 +9,20 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class mf
         {
+            // The lists the handler looks names up in, captured from the host that fills them.
+            public List<User> users;
+            public List<DictionaryData> dicts;
+
             /// <summary>
             /// Handles one property at a time: each recognised property name adds exactly one extra
             /// field to the JSON object. Unrecognised names, and a null name, add nothing.
             /// </summary>
             public void dpl(object sender, ParsePropEventArgs args)
             {
-                // The lookup predicates (dpo through dpy, and dqb via mi) read this shared state,
-                // so dpn and args must be set before any of them is passed to Where.
-                var state = new mg();
-                state.dpn = this;
+                // The lookup predicates (IsValueUser1 through IsValueData6, and IsListedUser via
+                // EmployeeIdMatch) read this shared state, so outer and args must be set before any of them is passed to Where.
+                var state = new ValueIdMatch();
+                state.outer = this;
                 state.args = args;
 
                 var propName = (string)args.PropName;
@@ -38,7 +42,7 @@ namespace MELVABEX.Controllers
                                 // Only the first match is used; if several users satisfy the
                                 // predicate, the rest are ignored, and no match leaves the name
                                 // empty.
-                                var user = users.Where(state.dpo).FirstOrDefault();
+                                var user = users.Where(state.IsValueUser1).FirstOrDefault();
                                 if (user != null)
                                     name = (string)user.Name;
                             }
@@ -52,7 +56,7 @@ namespace MELVABEX.Controllers
                             string name = "";
                             if (args.Val != null && args.Val.ToString() != "")
                             {
-                                var user = users.Where(state.dpp).FirstOrDefault();
+                                var user = users.Where(state.IsValueUser2).FirstOrDefault();
                                 if (user != null)
                                     name = (string)user.Name;
                             }
@@ -64,7 +68,7 @@ namespace MELVABEX.Controllers
                             string name = "";
                             if (args.Val != null && args.Val.ToString() != "")
                             {
-                                var user = users.Where(state.dpq).FirstOrDefault();
+                                var user = users.Where(state.IsValueUser3).FirstOrDefault();
                                 if (user != null)
                                     name = (string)user.Name;
                             }
@@ -76,7 +80,7 @@ namespace MELVABEX.Controllers
                             string name = "";
                             if (args.Val != null && args.Val.ToString() != "")
                             {
-                                var user = users.Where(state.dpr).FirstOrDefault();
+                                var user = users.Where(state.IsValueUser4).FirstOrDefault();
                                 if (user != null)
                                     name = (string)user.Name;
                             }
@@ -88,23 +92,23 @@ namespace MELVABEX.Controllers
                             string name = "";
                             if (args.Val != null && args.Val.ToString() != "")
                             {
-                                var user = users.Where(state.dps).FirstOrDefault();
+                                var user = users.Where(state.IsValueUser5).FirstOrDefault();
                                 if (user != null)
                                     name = (string)user.Name;
                             }
                             args.JObject.Add("str_294364", name);
                             break;
                         }
-                    // From here on the lookups go to dicts and output the entry's Text rather than
-                    // a user's Name; an entry found with a null Text gives null, not empty text.
+                    // From here on the lookups go to dicts and output the entry's Data rather than
+                    // a user's Name; an entry found with a null Data gives null, not empty text.
                     case "学生工作处":
                         {
                             string text = "";
                             if (args.Val != null && args.Val.ToString() != "")
                             {
-                                var dictionary = dicts.Where(state.dpt).FirstOrDefault();
+                                var dictionary = dicts.Where(state.IsValueData1).FirstOrDefault();
                                 if (dictionary != null)
-                                    text = (string)dictionary.Text;
+                                    text = (string)dictionary.Data;
                             }
                             args.JObject.Add("str_294402", text);
                             break;
@@ -114,9 +118,9 @@ namespace MELVABEX.Controllers
                             string text = "";
                             if (args.Val != null && args.Val.ToString() != "")
                             {
-                                var dictionary = dicts.Where(state.dpu).FirstOrDefault();
+                                var dictionary = dicts.Where(state.IsValueData2).FirstOrDefault();
                                 if (dictionary != null)
-                                    text = (string)dictionary.Text;
+                                    text = (string)dictionary.Data;
                             }
                             args.JObject.Add("str_37876", text);
                             break;
@@ -126,9 +130,9 @@ namespace MELVABEX.Controllers
                             string text = "";
                             if (args.Val != null && args.Val.ToString() != "")
                             {
-                                var dictionary = dicts.Where(state.dpv).FirstOrDefault();
+                                var dictionary = dicts.Where(state.IsValueData3).FirstOrDefault();
                                 if (dictionary != null)
-                                    text = (string)dictionary.Text;
+                                    text = (string)dictionary.Data;
                             }
                             args.JObject.Add("str_294430", text);
                             break;
@@ -138,9 +142,9 @@ namespace MELVABEX.Controllers
                             string text = "";
                             if (args.Val != null && args.Val.ToString() != "")
                             {
-                                var dictionary = dicts.Where(state.dpw).FirstOrDefault();
+                                var dictionary = dicts.Where(state.IsValueData4).FirstOrDefault();
                                 if (dictionary != null)
-                                    text = (string)dictionary.Text;
+                                    text = (string)dictionary.Data;
                             }
                             args.JObject.Add("str_294454", text);
                             break;
@@ -150,9 +154,9 @@ namespace MELVABEX.Controllers
                             string text = "";
                             if (args.Val != null && args.Val.ToString() != "")
                             {
-                                var dictionary = dicts.Where(state.dpx).FirstOrDefault();
+                                var dictionary = dicts.Where(state.IsValueData5).FirstOrDefault();
                                 if (dictionary != null)
-                                    text = (string)dictionary.Text;
+                                    text = (string)dictionary.Data;
                             }
                             args.JObject.Add("str_294484", text);
                             break;
@@ -162,9 +166,9 @@ namespace MELVABEX.Controllers
                             string text = "";
                             if (args.Val != null && args.Val.ToString() != "")
                             {
-                                var dictionary = dicts.Where(state.dpy).FirstOrDefault();
+                                var dictionary = dicts.Where(state.IsValueData6).FirstOrDefault();
                                 if (dictionary != null)
-                                    text = (string)dictionary.Text;
+                                    text = (string)dictionary.Data;
                             }
                             args.JObject.Add("str_294514", text);
                             break;
@@ -174,17 +178,17 @@ namespace MELVABEX.Controllers
                             string names = "";
                             if (args.Val != null && args.Val.ToString() != "")
                             {
-                                // The id list is joined into one string on mi, so the predicate
+                                // The id list is joined into one string on EmployeeIdMatch, so the predicate
                                 // reads a flattened form of the ids rather than the list itself.
-                                var idFilter = new mi();
-                                idFilter.dpz = state;
-                                idFilter.dqa = this;
+                                var idFilter = new EmployeeIdMatch();
+                                idFilter.scope = state;
+                                idFilter.outer = this;
                                 // The value must be a List<long>; any other type makes the as-cast
                                 // give null, and string.Join then throws ArgumentNullException.
                                 idFilter.eIds = string.Join<long>("str_2114", args.Val as List<long>);
                                 // Names come out in the order of the users collection, not in the
                                 // order of the ids; ToList runs the query once here.
-                                List<string> userNames = users.Where(idFilter.dqb).Select(GetUserName).ToList();
+                                List<string> userNames = users.Where(idFilter.IsListedUser).Select(GetUserName).ToList();
                                 // ToList never returns null, so this test always passes; an empty
                                 // match list joins to empty text.
                                 if (userNames != null)

@@ -164,19 +164,18 @@ namespace MELVABEX.Controllers
                 Group group = args.Entity as Group;
                 if (group != null)
                 {
-                    args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), (string)tEGqFtbPi80qQ218diIT(group));
+                    args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), (string)group.Name);
                     args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658), group.Id);
-                    // Passing true appears to mark the entity as handled, after the name and id
-                    // have been added.
-                    sC0vDfbP3ObINT8fmqc2(args, true);
+                    // The entity is marked handled after the name and id have been added.
+                    args.Handled = true;
                 }
 
                 Role role = args.Entity as Role;
                 if (role != null)
                 {
-                    args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), (string)NjNnspbPFhHi9GT6VEbY(role));
+                    args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), (string)role.Name);
                     args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(111198), role.Id);
-                    sC0vDfbP3ObINT8fmqc2(args, true);
+                    args.Handled = true;
                 }
 
                 User user = args.Entity as User;
@@ -210,7 +209,7 @@ namespace MELVABEX.Controllers
             {
                 if (args.PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(111206))
                 {
-                    sC0vDfbP3ObINT8fmqc2(args, true);
+                    args.Handled = true;
                     return;
                 }
 
@@ -218,7 +217,7 @@ namespace MELVABEX.Controllers
                 {
                     // A null value, or a value whose text fails the check, adds nothing and leaves
                     // the property unhandled.
-                    if (args.Val == null || q4MPPWbPHmtt6iWVlOM4(args.Val.ToString()))
+                    if (args.Val == null || string.IsNullOrEmpty(args.Val.ToString()))
                     {
                         return;
                     }
@@ -226,9 +225,9 @@ namespace MELVABEX.Controllers
                     Role role = (Role)args.Val;
                     JObject roleJson = new JObject();
                     roleJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658), role.Id);
-                    roleJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), (string)NjNnspbPFhHi9GT6VEbY(role));
+                    roleJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), (string)role.Name);
                     args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(111220), roleJson);
-                    sC0vDfbP3ObINT8fmqc2(args, true);
+                    args.Handled = true;
                     return;
                 }
 
@@ -241,10 +240,10 @@ namespace MELVABEX.Controllers
                         return;
                     }
                     JObject groupJson = new JObject();
-                    groupJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), (string)tEGqFtbPi80qQ218diIT(group));
+                    groupJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), (string)group.Name);
                     groupJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658), group.Id);
                     args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2680), groupJson);
-                    sC0vDfbP3ObINT8fmqc2(args, true);
+                    args.Handled = true;
                     return;
                 }
 
@@ -256,11 +255,11 @@ namespace MELVABEX.Controllers
                     if (user != null)
                     {
                         JObject userJson = new JObject();
-                        userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728), (string)q9kSQXbPQrJLIW2o1r2a(user));
+                        userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2728), (string)user.FullName);
                         userJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2658), user.Id);
                         args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2854), userJson);
                     }
-                    sC0vDfbP3ObINT8fmqc2(args, true);
+                    args.Handled = true;
                 }
             }
         }

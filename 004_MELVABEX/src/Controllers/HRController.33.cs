@@ -113,10 +113,10 @@ namespace MELVABEX.Controllers
         [ValidateInput(false)]
         public ActionResult ParseEntityHandle(FormCollection form)
         {
-            var factory = Session["MELVABEX.CurrentUser.Factory"] as ICBCRMQueryFactory;
+            var factory = MELVABEXAppContext.GetQueryFactory();
             var post = factory.Create<RecruitPost>().ToList();
             var ret = Parse(form);
-            if (ret.Success)
+            if (ret.Result)
             {
                 // Handlers are attached only after Parse reports success; a failed parse returns
                 // without the readable group and post details.
@@ -131,7 +131,7 @@ namespace MELVABEX.Controllers
                         var jo = new JObject();
                         jo.Add("title", group.FullName.ToString());
                         jo.Add("value", group.Id);
-                        args.Entity.Add(args.PropName, jo);
+                        args.JObject.Add(args.PropName, jo);
                         args.Handled = true;
                     }
                     //角色信息解析
@@ -166,9 +166,7 @@ namespace MELVABEX.Controllers
                     }
                 };
             }
-            // This response also allows GET, unlike UpdateEmployeeLeaveHandle, which returns JSON
-            // without that option.
-            return Json(ret, JsonRequestBehavior.AllowGet);
+            return ret;
         }
 
         #endregion
@@ -180,7 +178,7 @@ namespace MELVABEX.Controllers
         [ValidateInput(false)]
         public ActionResult UpdateEmployeeLeaveHandle(FormCollection form)
         {
-            var factory = Session["MELVABEX.CurrentUser.Factory"] as ICBCRMQueryFactory;
+            var factory = MELVABEXAppContext.GetQueryFactory();
             // The form must carry a numeric "id"; a missing or non-numeric value throws before any
             // parsing.
             var id = long.Parse(form.Get("id"));
@@ -191,10 +189,9 @@ namespace MELVABEX.Controllers
             // The loaded archive is given to Parse as the model, so the posted fields are applied
             // to that record; the id may match no row, leaving the model null.
             var ret = Parse(form, model: model);
-            if (ret.Success)
+            if (ret.Result)
             {
-                // SubmitJson runs each time an entity is parsed, with the factory from the current
-                // user's session.
+                // SubmitJson runs each time an entity is parsed, with the application's query factory.
                 ret.OnParseEntity += (sender, args) =>
                     {
                         #region json序列化类型
@@ -223,17 +220,17 @@ namespace MELVABEX.Controllers
                         }
                     };
             }
-            return Json(ret);
+            return ret;
         }
 
         [HttpPost]
         [ValidateInput(false)]
         public ActionResult LeaveHandle(FormCollection form)
         {
-            var factory = Session["MELVABEX.CurrentUser.Factory"] as ICBCRMQueryFactory;
+            var factory = MELVABEXAppContext.GetQueryFactory();
             // No existing record is loaded here, so Parse gets no model, unlike the leave update.
             var ret = Parse(form);
-            if (ret.Success)
+            if (ret.Result)
             {
                 ret.OnParseEntity += (sender, args) =>
                 {
@@ -263,9 +260,52 @@ namespace MELVABEX.Controllers
                     }
                 };
             }
-            return Json(ret, JsonRequestBehavior.AllowGet);
+            return ret;
         }
 
         #endregion
+
+        /// <summary>The posted form as the reply's data: its values put onto the model's properties of the same
+        /// name when a model is given, else the form's fields themselves; a value that doesn't convert fails it.</summary>
+        private SysActionResult Parse(FormCollection form, object model = null)
+        {
+            var ret = new SysActionResult { Result = true };
+            if (model == null)
+            {
+                ret.Data = form.AllKeys.ToDictionary(k => k, k => (object)form.Get(k));
+                return ret;
+            }
+            foreach (var key in form.AllKeys)
+            {
+                var prop = model.GetType().GetProperty(key, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
+                if (prop == null || !prop.CanWrite || key.Equals("id", StringComparison.OrdinalIgnoreCase)) continue;
+                var type = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                var text = form.Get(key);
+                try
+                {
+                    prop.SetValue(model, string.IsNullOrEmpty(text) && type != typeof(string) ? null : Convert.ChangeType(text, type));
+                }
+                catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+                {
+                    ret.Result = false;
+                    ret.Message = key;
+                    return ret;
+                }
+            }
+            ret.Data = parsedModel = model;
+            return ret;
+        }
+
+        /// <summary>The model the last Parse put the posted values onto.</summary>
+        private object parsedModel;
+
+        /// <summary>Stores the model the parse changed through the factory.</summary>
+        private void SubmitJson(ICBCRMQueryFactory factory)
+        {
+            if (parsedModel == null) return;
+            factory.Repository.Update(parsedModel);
+            factory.Repository.SubmitChange();
+            parsedModel = null;
+        }
       }
 }

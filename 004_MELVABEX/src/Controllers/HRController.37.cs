@@ -12,6 +12,11 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class ArchivePropParser
         {
+            // The lists the parser looks names up in, captured from the archive output that fills them.
+            public System.Collections.Generic.List<Post> posts;
+            public System.Collections.Generic.List<Group> groups;
+            public System.Collections.Generic.List<EmployeeArchive> archives;
+
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void OnParseProp(object sender, ParsePropEventArgs args)
             {

@@ -120,7 +120,7 @@ namespace MELVABEX.Controllers
             }
             // Insert fills in Id and AddTime on the model, which are returned so the client can
             // show the new row without reloading.
-            Insert(model);
+            Add(model, null);
             return ToJson(true, "新增成功", null, new { model.Id, model.AddTime });
         }
         /// <summary>
@@ -136,7 +136,7 @@ namespace MELVABEX.Controllers
             }
             // The whole bound model is saved; fields the client leaves out are written as their
             // bound defaults.
-            Update(model);
+            UpdateWithModel(model);
             return ToJson(true, "编辑成功", null);
         }
         /// <summary>
@@ -171,7 +171,7 @@ namespace MELVABEX.Controllers
             var ad_type = types.Select(m => new
             {
                 Key = m.Id,
-                Value = m.Name,
+                Value = m.Data,
             }).ToList();
 
             //平台
@@ -179,7 +179,7 @@ namespace MELVABEX.Controllers
             var platform = platforms.Select(m => new
             {
                 Key = m.Id,
-                Value = m.Name,
+                Value = m.Data,
             }).ToList();
             #endregion
             return ToJson(true, "", null, new { ad_type, platform });
@@ -195,7 +195,7 @@ namespace MELVABEX.Controllers
             {
                 return ToJson(false, "您没有权限进行此操作", null);
             }
-            Insert(model);
+            Add(model, null);
             return ToJson(true, "新增成功", null, new { model.Id, model.AddTime });
         }
         /// <summary>
@@ -209,7 +209,7 @@ namespace MELVABEX.Controllers
             {
                 return ToJson(false, "您没有权限进行此操作", null);
             }
-            Update(model);
+            UpdateWithModel(model);
             return ToJson(true, "编辑成功", null);
         }
         /// <summary>
@@ -245,7 +245,7 @@ namespace MELVABEX.Controllers
             bool flag = curr.HasAuthorize(Modules.礼品管理_新增, 0, AuthCheckBehavior.Return);
             if (flag)
             {
-                Insert(model);
+                Add(model, null);
             }
             return ToJson(flag, flag ? "新增成功" : "没有权限进行此操作", null, null);
         }
@@ -261,7 +261,7 @@ namespace MELVABEX.Controllers
             if (flag)
             {
                 // As with other edits, the posted model replaces the stored row.
-                Update(model);
+                UpdateWithModel(model);
             }
             return ToJson(flag, flag ? "编辑成功" : "没有权限进行此操作", null, null);
         }

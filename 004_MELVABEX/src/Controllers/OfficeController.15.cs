@@ -4,6 +4,7 @@ using System.Linq;
 using System.Web.Mvc;
 using System.Linq.Expressions;
 using Brivenex.QDF.Core.Collections;
+using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
 using Newtonsoft.Json;
@@ -40,12 +41,12 @@ namespace MELVABEX.Controllers
             // must check the success flag.
             if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {
-                return ToJson(false, msg.nouser, reqname, null, null);
+                return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "", null, null);
             }
 
             // The base query is created with data-auth metadata for the goods client, so every
             // filter below narrows rows the user is already allowed to see.
-            IQueryable<GoodsUses> list = factory.Create<GoodsUses>(true, new DataAuthAdapterMetaData(0, Client.oa_goods, ""));
+            IQueryable<GoodsUses> list = factory.Create<GoodsUses>(true, new DataAuthAdapterMetaData(0, "AddBy.Id", ""));
             // An empty or null filter string means no filter. Only non-empty values add a Where
             // clause.
             if (billNo != null && billNo != "")
@@ -55,7 +56,7 @@ namespace MELVABEX.Controllers
             { list = list.Where(m => m.Name.Contains(name)); }
 
             if (type != null && type != "")
-            { list = list.Where(m => m.Type == type); }
+            { int t = int.Parse(type); list = list.Where(m => m.Type == t); }
 
             if (addBy != null && addBy != "")
             { list = list.Where(m => m.AddBy.FullName.Contains(addBy)); }
@@ -72,16 +73,8 @@ namespace MELVABEX.Controllers
 
             // Newest records come first by Id, and the order is fixed before paging so that page
             // boundaries stay stable.
-            var pager = list.OrderByDescending(m => m.Id).ToPagers(page, limit).ToDict();
-           return new CustomJsonResult(new
-            {
-                success = true,
-                message = "",
-                reqname = reqname,
-                count = pager.total,
-                data = pager.lstData,
-                dl = GetDictLabel(new { })
-            });
+            var pager = list.OrderByDescending(m => m.Id).ToPagers(page, limit);
+            return ToJson(true, "", "", pager, ret => ParseAddByAction(ret));
         }
 
         /// <summary>
@@ -128,9 +121,8 @@ namespace MELVABEX.Controllers
 
         private string validGoodsUses(ICBCRMQueryFactory factory, List<GoodsUses> list)
         {
-            // Success is reported by returning reqname unchanged. Callers compare the result
-            // against reqname rather than against null or empty.
-            string result = reqname;
+            // Success is reported by returning the text "null", as validFixedAssets does.
+            string result = "null";
             //1、是否有选择物品
             if (list.Count == 0)
             {
@@ -230,15 +222,15 @@ namespace MELVABEX.Controllers
         {
             if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {
-                return ToJson(false, msg.nouser, reqname, null, null);
+                return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "", null, null);
             }
 
             string valid = validFixedAssets(factory, model);
-            // validFixedAssets signals success by returning reqname itself. Any other string is an
+            // validFixedAssets signals success by returning the text "null". Any other string is an
             // error message and goes back to the caller as it stands.
-            if (valid != reqname)
+            if (valid != "null")
             {
-                return ToJson(false, valid, reqname, null, null);
+                return ToJson(false, valid, "", null, null);
             }
 
             // The duplicate check uses a query created with false and no data-auth metadata, so an
@@ -247,7 +239,7 @@ namespace MELVABEX.Controllers
             int count = factory.Create<FixedAssets>(false, null).Where(m => m.AssetsNo == model.AssetsNo).Count();
             if (count > 0)
             {
-                return ToJson(false, "资产编号已存在，不可重新添加", reqname, null, null);
+                return ToJson(false, "资产编号已存在，不可重新添加", "", null, null);
             }
 
             //新增固定资产信息
@@ -262,7 +254,7 @@ namespace MELVABEX.Controllers
 
             model.SaveConfig(clist, user.Current);
 
-            return ToJson(true, reqdone, reqname, new { id = model.Id, AddTime = model.AddTime }, null);
+            return ToJson(true, "", "", new { id = model.Id, AddTime = model.AddTime }, null);
         }
 
         #endregion

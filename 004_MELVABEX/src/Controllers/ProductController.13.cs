@@ -124,15 +124,15 @@ namespace MELVABEX.Controllers
                     var category = categoryql.Find(x => x.Id == p.CategoryId);
                     if (null != category)
                     {
-                        ChineseName = category.ChineseName;
+                        ChineseName = category.Name;
                     }
                 }
                 if (p.Units.HasValue && unitql.Count > 0)
                 {
-                    var unit = unitql.Find(x => x.Intvalue == p.Units);
+                    var unit = unitql.Find(x => x.Id == p.Units);
                     if (null != unit)
                     {
-                        ProductUnit = unit.Name;
+                        ProductUnit = unit.Data;
                     }
                 }
                 data.Add(new
@@ -226,7 +226,7 @@ namespace MELVABEX.Controllers
             #region 步骤0，字段赋值
             // The transfer id and the state must be set before Save, because the saved record
             // carries them.
-            model.StorageTransId = model.GetTransId("SK");
+            model.TransNo = model.GetTransId("SK");
             //默认登记不出库，登记即完成
             model.State = 1;
             // 登记即完成

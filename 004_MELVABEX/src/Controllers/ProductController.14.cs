@@ -34,14 +34,14 @@ namespace MELVABEX.Controllers
         [SysLogFilter("更新仓库调拨到达")]
         public ActionResult ProductTransferArriva(ICBCRMQueryFactory factory, MemberShip memberShip, long id = 0, string arrivaltime = "")
         {
-            if (!memberShip.HasAuthorize((long)DocPower.仓库调拨到达))
+            if (!memberShip.HasAuthorize((long)AuthorizationCode.仓库调拨到达))
                 return ToJson(false, "没有添加仓库调拨到达的权限", "");
 
             if (id == 0)
                 return ToJson(false, "缺少必要参数", "");
 
             StorageTrans transdata = factory.Create<StorageTrans>()
-                .Where<StorageTrans>(p => p.Id == id).FirstOrDefault();//收货订单
+                .Where<StorageTrans>(p => p.StorageTransId == id).FirstOrDefault();//收货订单 (the convention keys StorageTrans on StorageTransId)
 
             if (transdata == null)
                 return ToJson(false, "该收货订单不存在", "");
@@ -85,7 +85,7 @@ namespace MELVABEX.Controllers
             var billrefer = factory.Create<StorageOutAndInBill>()
                 .Where<StorageOutAndInBill>(p => p.Id == transdata.BillInId).First();
             // The bill is given this request's session before AddTransTotal updates it.
-            billrefer.Session = factory.Session;
+            billrefer.SetRepository(factory.NRepository);
             billrefer.AddTransTotal(transdata, productStoragesIn);
 
             return ToJson(true, "", "");
@@ -98,7 +98,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("盘点报盈")]
         public ActionResult ProductStorageCheckGain(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
-            if (!memberShip.HasAuthorize((long)DocPower.添加盘点报盈))
+            if (!memberShip.HasAuthorize((long)AuthorizationCode.添加盘点报盈))
                 return ToJson(false, "没有添加盘点报盈的权限", "");
 
             return ToJson(true, "", "");
@@ -110,7 +110,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("盘点报亏")]
         public ActionResult ProductStorageCheckLoss(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
-            if (!memberShip.HasAuthorize((long)DocPower.添加盘点报亏))
+            if (!memberShip.HasAuthorize((long)AuthorizationCode.添加盘点报亏))
                 return ToJson(false, "没有添加盘点报亏的权限", "");
 
             return ToJson(true, "", "");
@@ -123,7 +123,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("添加盘点")]
         public ActionResult ProductStorageAddInventory(ICBCRMQueryFactory factory, MemberShip memberShip, StorageCheck model, List<StorageInventory> inlist)
         {
-            if (!memberShip.HasAuthorize((long)DocPower.添加盘点))
+            if (!memberShip.HasAuthorize((long)AuthorizationCode.添加盘点))
                 return ToJson(false, "没有添加盘点的权限", "");
 
             // A null list and an empty list are both rejected with the same message.
@@ -176,18 +176,18 @@ namespace MELVABEX.Controllers
             model.Differences = model.RealNumber - model.AccountNumber;
             model.Profit = rtprofit;
             model.Loss = rtloss;
-            model.Flat = realtot;
+            model.Flat = (int)realtot;
             model.AddBy = currentUser;
 
-            if (model.ActionBy != null && model.ActionBy.Id > 0)
+            long uid;
+            if (long.TryParse(model.ActionBy, out uid) && uid > 0)
             {
-                // ActionBy is loaded again from the database. If the id matches no user, ActionBy
-                // becomes null and the group name is empty.
-                long uid = model.ActionBy.Id;
+                // ActionBy (a user id) is loaded again from the database. If the id matches no user,
+                // ActionBy becomes null and the group name is empty.
                 User actionBy = factory.Create<User>()
                     .Where(p => p.Id == uid).FirstOrDefault();
 
-                model.ActionBy = actionBy;
+                model.ActionBy = actionBy == null ? null : actionBy.Id.ToString();
                 model.ActionByGroup = actionBy == null || actionBy.Group == null ? "" : actionBy.Group.Name;
             }
 

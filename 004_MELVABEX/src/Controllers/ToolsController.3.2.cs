@@ -34,21 +34,22 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             if (file == null)
             {
-                ret.Error("未选择文件");
-                return ret.ToContent();
+                ret.Message = "未选择文件";
+                return ret;
             }
-            var tab = NPOIHelper.Import(file.InputStream, file.ContentType);
+            var tab = NPOIHelper.Import<Brand>(file.InputStream, file.ContentType);
             if (tab == null)
             {
-                ret.Error("文件解析出错");
-                return ret.ToContent();
+                ret.Message = "文件解析出错";
+                return ret;
             }
             using (var m = new DevPubNhibernateHelper())
             {
                 m.Insert(tab.List);
             }
-            ret.Obj = tab.List;
-            return ret.ToContent();
+            ret.Result = true;
+            ret.Data = tab.List;
+            return ret;
         }
 
         /// <summary>
@@ -62,21 +63,22 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             if (file == null)
             {
-                ret.Error("未选择文件");
-                return ret.ToContent();
+                ret.Message = "未选择文件";
+                return ret;
             }
-            var tab = NPOIHelper.Import(file.InputStream, file.ContentType);
+            var tab = NPOIHelper.Import<Category>(file.InputStream, file.ContentType);
             if (tab == null)
             {
-                ret.Error("文件解析出错");
-                return ret.ToContent();
+                ret.Message = "文件解析出错";
+                return ret;
             }
             using (var m = new DevPubNhibernateHelper())
             {
                 m.Insert(tab.List);
             }
-            ret.Obj = tab.List;
-            return ret.ToContent();
+            ret.Result = true;
+            ret.Data = tab.List;
+            return ret;
         }
 
         /// <summary>
@@ -90,17 +92,17 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             if (file == null)
             {
-                ret.Error("未选择文件");
-                return ret.ToContent();
+                ret.Message = "未选择文件";
+                return ret;
             }
             var errors = new List<string>();
-            var tab = NPOIHelper.Import(file.InputStream, file.ContentType);
+            var tab = NPOIHelper.Import<Supplier>(file.InputStream, file.ContentType);
             if (tab == null)
             {
-                ret.Error("文件解析出错");
-                return ret.ToContent();
+                ret.Message = "文件解析出错";
+                return ret;
             }
-            var list = Supplier.List().ToList();
+            var list = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Supplier>().ToList();
             foreach (var item in tab.List.ToList()) {
                 if (list.Exists(d=>d.Name==item.Name)) {
                     errors.Add(string.Format("【{0}】供应商已存在",item.Name));
@@ -111,8 +113,9 @@ namespace MELVABEX.Controllers
             {
                 m.Insert(tab.List);
             }
-            ret.Obj = tab.List;
-            return ret.ToContent();
+            ret.Result = true;
+            ret.Data = tab.List;
+            return ret;
         }
 
         /// <summary>
@@ -126,19 +129,19 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             if (file == null)
             {
-                ret.Error("未选择文件");
-                return ret.ToContent();
+                ret.Message = "未选择文件";
+                return ret;
             }
             var errors = new List<string>();
-            var tab = NPOIHelper.Import(file.InputStream, file.ContentType);
+            var tab = NPOIHelper.Import<CustomerSupplier>(file.InputStream, file.ContentType);
             if (tab == null)
             {
-                ret.Error("文件解析出错");
-                return ret.ToContent();
+                ret.Message = "文件解析出错";
+                return ret;
             }
-            var clist = CustomerSupplier.List().ToList();
-            var customers = Customer.List().ToList();
-            var suppliers = Supplier.List().ToList();
+            var clist = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<CustomerSupplier>().ToList();
+            var customers = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Customer>().ToList();
+            var suppliers = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Supplier>().ToList();
             var list = tab.List;
             var blist = new List<CustomerSupplier>();
             foreach (var item in list)
@@ -166,8 +169,9 @@ namespace MELVABEX.Controllers
             {
                 m.Insert(blist);
             }
-            ret.Obj = blist;
-            return ret.ToContent();
+            ret.Result = true;
+            ret.Data = blist;
+            return ret;
         }
     }
 }

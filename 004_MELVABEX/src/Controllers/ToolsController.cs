@@ -42,14 +42,14 @@ namespace MELVABEX.Controllers
             {
                 //业务在职划分业务负责人16岗
                 DictionaryData gangWei = Dictionary.GetDictionaryByID(DictionaryClass.GANGWEI);
-                DictionaryData business_job = gangWei.DictionaryChildren.FirstOrDefault(program => program.Coding == BusinessPost.OnBPPost_YEWUFUZEREN);
+                DictionaryData business_job = gangWei.Child.FirstOrDefault(program => program.Code == BusinessPost.OnBPPost_YEWUFUZEREN);
                 //工会在职划分基层主席17岗
                 DictionaryData umonjobs = Dictionary.GetDictionaryByID(DictionaryClass.GANGWEI);
-                DictionaryData umon_job = umonjobs.DictionaryChildren.FirstOrDefault(program => program.Coding == GonghuiOnJob.GonghuiOnJob_KOUNEI_FUZE);
+                DictionaryData umon_job = umonjobs.Child.FirstOrDefault(program => program.Code == GonghuiOnJob.GonghuiOnJob_KOUNEI_FUZE);
 
                 var join = factory.Create<MemberJobInfo>(false);
                 var memberGrade = factory.Create<MemberGrade>(false);
-                var memberStatus = factory.Create<DictionaryData>(false, new DataAuthAdapterMetaData(902000, "", "")).Where(p => p.Coding == DictionaryClass.RENYUANZHUANGTAI_ZHENGSHI).FirstOrDefault();
+                var memberStatus = factory.Create<DictionaryData>(false, new DataAuthAdapterMetaData(902000, "", "")).Where(p => p.Code == DictionaryClass.RENYUANZHUANGTAI_ZHENGSHI).FirstOrDefault();
                 var join_member = from j in @join.Where(e => e.IsChief == "0" && e.State == "0" && (e.JobId != long.MinValue))
                                   join m in memberGrade on j.MemberId equals m.Id
                                   select new
@@ -61,10 +61,10 @@ namespace MELVABEX.Controllers
                                       j.JobId,
                                       m.StatusId
                                   };
-                var business_charge_tmp = join_member.Where(e => e.BusinessOnJob.Split(new char[] { ','}).Contains(business_job.Coding, StringComparer.OrdinalIgnoreCase)&& e.JobId.Value != 0 && e.StatusId == memberStatus.Id);
+                var business_charge_tmp = join_member.Where(e => e.BusinessOnJob.Split(new char[] { ','}).Contains(business_job.Code, StringComparer.OrdinalIgnoreCase)&& e.JobId.Value != 0 && e.StatusId == memberStatus.Id);
                
              
-                var umon_charge_tmp = join_member.Where(e => e.GonghuiOnJob.Split(new char[] { ','}).Contains(umon_job.Coding, StringComparer.OrdinalIgnoreCase)&& e.JobId.Value != 0 && e.StatusId == memberStatus.Id);
+                var umon_charge_tmp = join_member.Where(e => e.GonghuiOnJob.Split(new char[] { ','}).Contains(umon_job.Code, StringComparer.OrdinalIgnoreCase)&& e.JobId.Value != 0 && e.StatusId == memberStatus.Id);
 
 
                 var business_charge = business_charge_tmp.Select(e => MemberServiceClassHelper.jieGuo(e.Id, e.Name, e.BusinessOnJob, e.GonghuiOnJob, e.JobId));
@@ -82,7 +82,7 @@ namespace MELVABEX.Controllers
                     {"umonCharegeCommissionerCount",umon_charge.Where(e=>e.JobId==768).Count().ToString()},
                     {"umonCharegeUserCount",umon_charge.Where(e=>e.JobId==769).Count().ToString()}
                 };
-                msource(new SysActionResult2(ExecuteObject.None, 0, "获取数量成功", retData));
+                msource.Code = "0"; msource.Message = "获取数量成功"; msource.Data = retData;
             });
 
         }
@@ -306,7 +306,7 @@ namespace MELVABEX.Controllers
                 long memberID = memberShip.Current.Id;
                 IQueryable<SMShistory> querys = factory.Create<SMShistory>(true, new DataAuthAdapterMetaData(DataAuthAdapterMetaData.SmsSendHistory, MELVABEX.Models.Entity.Partial.QueryModel.ROLE_MEMBER, ""));
 
-                querys = querys.Where(p => p.Status == "0");
+                querys = querys.Where(p => p.Status == "发送成功");
 
                 pagers = querys.OrderByDescending(p => p.SMTime).ToPagers(pageIndex, pageSize);
             }

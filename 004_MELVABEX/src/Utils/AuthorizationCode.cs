@@ -11,7 +11,13 @@ namespace MELVABEX.Utils
         // HR entry form and salary plans (HRController.24), chosen here like the ones above.
         EmployConfig = 6070101,
         SalaryManage = 6070201,
-        SalaryAdmin = 6070202
+        SalaryAdmin = 6070202,
+        // Transfer arrival and stock-taking (ProductController.14), chosen here beside the
+        // transfer (5065000) and other in/out (5066000, 5067000) rights.
+        仓库调拨到达 = 5065003,
+        添加盘点 = 5068002,
+        添加盘点报盈 = 5068005,
+        添加盘点报亏 = 5068006
     }
 
     public static class EnumUtils

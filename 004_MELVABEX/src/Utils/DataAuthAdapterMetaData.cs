@@ -8,6 +8,8 @@ namespace MELVABEX.Utils
     /// </summary>
     public class DataAuthAdapterMetaData
     {
+        /// <summary>The SMS history's resource (the tools' SMS right, 9903002, as the tools desk checks it).</summary>
+        public const long SmsSendHistory = 9903002;
         public long ResourceId { get; private set; }
         public IEnumerable<long> ResourceIds { get; private set; }
         public string Field { get; set; }

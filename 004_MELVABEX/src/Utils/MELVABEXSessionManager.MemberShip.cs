@@ -24,7 +24,9 @@ namespace MELVABEX.Utils
             ship.Auths = roleIds.Count == 0
                 ? new List<RoleAuths>()
                 : getIRepository().Queryable<RoleAuths>().Where(a => a.Role.In(roleIds)).ToList();
-            // The session outlives the request that loaded it: the data authorities are read now.
+            // The session outlives the request that loaded it: the member's department and the data
+            // authorities are read now.
+            NHibernate.NHibernateUtil.Initialize(user.Group);
             foreach (var auth in ship.Auths.Where(a => a.RoleDataAuth != null))
             {
                 NHibernate.NHibernateUtil.Initialize(auth.RoleDataAuth);

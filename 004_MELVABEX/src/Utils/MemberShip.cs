@@ -115,6 +115,15 @@ namespace MELVABEX.Utils
             return hasAuthorize;
         }
 
+        /// <summary>The member's own right of kind 1 (HR statistics), 2 (offers) or 3 (recipients)
+        /// on the record dataId (HRController.30); keyword is the list's search word and doesn't change it.</summary>
+        public bool SelfHasAuth(int kind, long? dataId, string keyword)
+        {
+            var codes = new[] { AuthCodeExtension.HRHRSTATIC, AuthCodeExtension.HRHROFFER, AuthCodeExtension.HRHRRECIP };
+            if (kind < 1 || kind > codes.Length) return false;
+            return HasAuthorize(codes[kind - 1], dataId ?? 0L, AuthCheckBehavior.Return);
+        }
+
         /// <summary>
         /// get data authority of the resource
         /// return null without data auth

@@ -320,6 +320,20 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("9", Convert.ToString(Sql("SELECT GROUP_CONCAT(id) FROM CustomerShareTo WHERE customer_key = @p0", second)));
         }
 
+        // job 3: the change of category keeps the customer and, where its category row exists, runs no statement
+        [Fact]
+        public void ACustomerChangesItsCategoryWhereTheNewCategoryNeedsNoNewRow()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var supplier = EndCustomer(tag, 5);
+            var end = EndCustomer(tag, 5);
+            Sql("INSERT INTO Supply (Id, InRecycleBin) VALUES (@p0, 0)", supplier);
+            var changed = Post("/Customer/ChangeCategory", "id=" + supplier + "&newSuperiorCategoryId=10133&newCategoryId=77");
+            Assert.Equal("变更客户形态成功！", (string)changed.Json("Message"));
+            Post("/Customer/ChangeCategory", "id=" + end + "&newSuperiorCategoryId=10103&newCategoryId=78");
+            Assert.Equal("10133/77,10103/78", Convert.ToString(Sql("SELECT GROUP_CONCAT(CONCAT(SuperiorCategoryId, '/', CategoryId) ORDER BY Id) FROM Customer WHERE Name = @p0", tag)));
+        }
+
         [Fact]
         public void TheEditFormOfACustomerGivesTheCustomerAndItsOptions()
         {

@@ -255,6 +255,44 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM Integral WHERE SourceId = @p0 AND IntegralSource = 'n'", first)));
         }
 
+        // job 27: a leave update puts the posted fields onto the archive and stores them; a value that doesn't convert fails
+        [Fact]
+        public void ALeaveUpdateStoresThePostedFieldsOnTheArchiveAndAWrongNumberIsRefused()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO EmployeeArchive (Name, FileNumber, Status, InRecycleBin) VALUES (@p0, @p0, 1, 0)", tag);
+            var id = Convert.ToInt64(Sql("SELECT Id FROM EmployeeArchive WHERE FileNumber = @p0", tag));
+
+            var update = Post("/HR/UpdateEmployeeLeaveHandle", "id=" + id + "&Status=2&Mobile=" + tag.Substring(0, 11));
+            Assert.True((bool)update.Json("Result"));
+            Assert.Equal(2, (int)update.Json("Data")["Status"]);
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT Status FROM EmployeeArchive WHERE Id = @p0", id)));
+            Assert.Equal(tag.Substring(0, 11), (string)Sql("SELECT Mobile FROM EmployeeArchive WHERE Id = @p0", id));
+
+            var wrong = Post("/HR/UpdateEmployeeLeaveHandle", "id=" + id + "&Status=x");
+            Assert.False((bool)wrong.Json("Result"));
+            Assert.Equal("Status", (string)wrong.Json("Message"));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT Status FROM EmployeeArchive WHERE Id = @p0", id)));
+        }
+
+        // job 27: the leave form names a known group and leaves an unknown one as posted
+        [Fact]
+        public void TheLeaveFormNamesAKnownGroupAndLeavesAnUnknownOneAsPosted()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0)", tag);
+            var group = Convert.ToInt64(Sql("SELECT Id FROM `Group` WHERE Name = @p0", tag));
+
+            var known = Post("/HR/LeaveHandle", "group=" + group + "&reason=" + tag);
+            Assert.True((bool)known.Json("Result"));
+            Assert.Equal(tag, (string)known.Json("Data")["group"]["title"]);
+            Assert.Equal(group, (long)known.Json("Data")["group"]["value"]);
+            Assert.Equal(tag, (string)known.Json("Data")["reason"]);
+
+            var unknown = Post("/HR/LeaveHandle", "group=-" + group);
+            Assert.Equal("-" + group, (string)unknown.Json("Data")["group"]);
+        }
+
         [Fact]
         public void TheHRDeskAndTheLocationTrackAnswerWithTheProgramsErrorForTheirSqlServerAndHiddenSql()
         {

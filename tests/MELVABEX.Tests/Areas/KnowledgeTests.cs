@@ -187,6 +187,22 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
+        public void AMemberWithoutTheKnowledgeRightsNeitherAddsNorDeletes()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.Equal(true, (bool)Post("/Knowledge/KnowledgeAdd", "Title=" + tag + "&CategoryId=1").Json("Result"));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM Knowledges WHERE Title = @p0", tag));
+            var session = SignInPlainUser(8010001);
+
+            var add = PostAs(session, "/Knowledge/KnowledgeAdd", "Title=" + tag + "x&CategoryId=1");
+            Assert.Equal("非常抱歉，您没有此功能的权限", (string)add.Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Knowledges WHERE Title = @p0", tag + "x")));
+
+            Assert.Equal(false, (bool)PostAs(session, "/Knowledge/KnowledgeDel", "Id=" + id + "&id=" + id + "&Title=" + tag + "&CategoryId=1").Json("Result"));
+            Assert.Equal(false, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM Knowledges WHERE Id = @p0", id)));
+        }
+
+        [Fact]
         public void DeletingADocumentCategoryDeletesItsDirectChildren()
         {
             var tag = Guid.NewGuid().ToString("N");

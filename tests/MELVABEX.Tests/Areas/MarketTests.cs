@@ -239,5 +239,38 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(7, (int)targets.Single()["CustomerNum"]);
             Assert.Empty(Get("/Market/GetSaleTarget", "employees=" + employee + "&StartDate=2031-01-01").Json("Data")["target"]);
         }
+
+        [Fact]
+        public void GiftsAreAddedAndEditedAndRefusedToAMemberWithoutTheRight()
+        {
+            var tag = Tag();
+            var refused = PostAs(SignInPlainUser(), "/Market/MaterialsGiftAdd", "Name=" + tag);
+            Assert.False((bool)refused.Json("Result"));
+            Assert.Equal("没有权限进行此操作", (string)refused.Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MaterialsGift WHERE Name = @p0", tag)));
+
+            Assert.Equal("新增成功", (string)PostAs(SignInPlainUser(2050102), "/Market/MaterialsGiftAdd", "Name=" + tag).Json("Message"));
+            var gift = Convert.ToInt64(Sql("SELECT Id FROM MaterialsGift WHERE Name = @p0", tag));
+            Assert.Equal("编辑成功", (string)Post("/Market/MaterialsGiftUpdate", "Id=" + gift + "&id=" + gift + "&Name=" + tag + "-2&SupliersId=7").Json("Message"));
+            Assert.Equal(tag + "-2", (string)Sql("SELECT Name FROM MaterialsGift WHERE Id = @p0", gift));
+            Assert.Equal(7L, Convert.ToInt64(Sql("SELECT SupliersId FROM MaterialsGift WHERE Id = @p0", gift)));
+        }
+
+        [Fact]
+        public void AdvertisingMaterialsAreSearchedByNameAndFormatLeavingTheRecycleBinOut()
+        {
+            var tag = Tag();
+            Insert("INSERT INTO AdvertisingMaterials (Name, ContentFormat, MediaType, InRecycleBin) VALUES (@p0, 5, '12', 0), (@p1, 5, '3', 0), (@p2, 6, '3', 0), (@p3, 5, '3', 1)", tag + "-a", tag + "-b", tag + "-c", tag + "-d");
+            var found = Get("/Market/AdvertisingMaterials", "name=" + tag + "&contentFormat=5");
+            Assert.Equal(new[] { tag + "-b", tag + "-a" }, found.Json("Data")["Source"].Select(m => (string)m["Name"]).ToArray());
+            Assert.Equal(2, (int)found.Json("Data")["RecordTotal"]);
+            var byMedia = Get("/Market/AdvertisingMaterials", "name=" + tag + "&mediaType=2").Json("Data")["Source"];
+            Assert.Equal(new[] { tag + "-a" }, byMedia.Select(m => (string)m["Name"]).ToArray());
+
+            Assert.Equal("新增成功", (string)Post("/Market/AdvertisingMaterialsAdd", "Name=" + tag + "-e&ContentFormat=5").Json("Message"));
+            var added = Convert.ToInt64(Sql("SELECT Id FROM AdvertisingMaterials WHERE Name = @p0", tag + "-e"));
+            Assert.Equal("删除成功", (string)Post("/Market/AdvertisingMaterialsDel", "Id=" + added + "&id=" + added).Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM AdvertisingMaterials WHERE Id = @p0", added)));
+        }
     }
 }

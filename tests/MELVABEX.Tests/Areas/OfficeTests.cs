@@ -297,5 +297,36 @@ namespace MELVABEX.Tests.Areas
             var types = Get("/Office/ArticlesTypes").Json("Data").Select(t => (string)t["Name"]).Where(n => n.StartsWith(tag)).ToList();
             Assert.Equal(new[] { tag + "1", tag + "2" }, types);
         }
+
+        // job 37: the goods-use slips are listed by bill number and type, with their adder named
+        [Fact]
+        public void GoodsUseSlipsAreListedByBillAndTypeAndRefusedWithoutTheRight()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO GoodsUses (BillNo, Name, Type, AddBy, InRecycleBin) VALUES (@p0, 'a', 1, @p1, 0), (@p0, 'b', 2, @p1, 0), (@p0, 'c', 2, @p1, 0)", tag, AdminId());
+            var slip = Get("/Office/GoodsUsesView", "billNo=" + tag).Json("Data");
+            Assert.Equal(3, (int)slip["RecordTotal"]);
+            Assert.Equal(2, (int)Get("/Office/GoodsUses", "billNo=" + tag + "&type=2").Json("Data")["RecordTotal"]);
+            var denied = PostAs(SignInPlainUser(), "/Office/GoodsUses", "billNo=" + tag);
+            Assert.False((bool)denied.Json("Result"));
+            Assert.Equal("您没有权限执行此操作", (string)denied.Json("Message"));
+        }
+
+        // job 38: a fixed asset is checked, valued from its bill money and saved with its configuration
+        [Fact]
+        public void AFixedAssetIsValidatedValuedAndSavedWithItsConfiguration()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.Equal("资产类型不能为空,名称不能为空", (string)Post("/Office/FixedAssetsAdd", "AssetsNo=" + tag + "&DepreciationStart=2026-01-01&ResidualValueRate=5&DepreciationPeriod=5").Json("Message"));
+            var type = Convert.ToInt64(Sql("INSERT INTO FixedAssetsType (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            var form = "AssetsNo=" + tag + "&Name=n&Type.Id=" + type + "&DepreciationStart=2026-01-01&ResidualValueRate=5&DepreciationPeriod=5&BillMoney=20000&clist[0].AssetsId=0&clist[1].AssetsId=0";
+            var added = Post("/Office/FixedAssetsAdd", form);
+            Assert.True((bool)added.Json("Result"));
+            var id = (long)added.Json("Data")["id"];
+            Assert.Equal(1000m, Convert.ToDecimal(Sql("SELECT ResidualValue FROM FixedAssets WHERE Id = @p0", id)));
+            Assert.Equal(20000m, Convert.ToDecimal(Sql("SELECT NetWorth FROM FixedAssets WHERE Id = @p0", id)));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsConfig WHERE AssetsId = @p0", id)));
+            Assert.Equal("资产编号已存在，不可重新添加", (string)Post("/Office/FixedAssetsAdd", form).Json("Message"));
+        }
     }
 }

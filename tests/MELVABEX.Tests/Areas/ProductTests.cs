@@ -286,5 +286,88 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)PostAs(SignInPlainUser(5030002), "/Product/CategoryAdd", "Name=" + tag).Json("Result"));
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Category WHERE Name = @p0", tag)));
         }
+        // job 24: a stock-taking with three counted lines of two products keeps the totals the code computes
+        [Fact]
+        public void AStockTakingIsSavedWithItsTotalsAndLinesAndAnEmptyOneIsRefused()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var add = Post("/Product/ProductStorageAddInventory", "InventoryName=" + tag + "&ActionBy=1"
+                + "&inlist[0].ProductId=71&inlist[0].AccountNumber=10&inlist[0].RealNumber=8&inlist[0].Differences=-2"
+                + "&inlist[1].ProductId=72&inlist[1].AccountNumber=5&inlist[1].RealNumber=7&inlist[1].Differences=2"
+                + "&inlist[2].ProductId=71&inlist[2].AccountNumber=0&inlist[2].RealNumber=1&inlist[2].Differences=1");
+            Assert.True((bool)add.Json("Result"));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM StorageCheck WHERE InventoryName = @p0", tag));
+            Func<string, decimal> value = column => Convert.ToDecimal(Sql("SELECT " + column + " FROM StorageCheck WHERE Id = @p0", id));
+            Assert.Equal(new[] { 2m, 15m, 16m, 1m, 3m, 2m, 11m }, new[] { "ProductNumber", "AccountNumber", "RealNumber", "Differences", "Profit", "Loss", "Flat" }.Select(value).ToArray());
+            var no = (string)Sql("SELECT InventoryNo FROM StorageCheck WHERE Id = @p0", id);
+            Assert.StartsWith("PD", no);
+            Assert.Equal(3L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM StorageInventory WHERE InventoryNo = @p0", no)));
+
+            Assert.Equal("物品不能为空", (string)Post("/Product/ProductStorageAddInventory", "InventoryName=" + tag).Json("Message"));
+            Assert.Equal("没有添加盘点的权限", (string)PostAs(SignInPlainUser(), "/Product/ProductStorageAddInventory", "inlist[0].ProductId=71").Json("Message"));
+        }
+
+        // job 24: a transfer's arrival books its received inbound lines into the target storage once
+        [Fact]
+        public void ATransfersArrivalBooksItsReceivedLinesIntoStockOnce()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Storage/Save", "No=" + tag + "&Name=" + tag);
+            var storage = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", tag));
+            var bill = Convert.ToInt64(Sql("INSERT INTO StorageOutAndInBill (BillNo, StorageId, Direction, InRecycleBin) VALUES (@p0, @p1, 0, 0); SELECT LAST_INSERT_ID()", tag, storage));
+            Func<long, int, int, object> line = (product, number, state) => Sql("INSERT INTO StorageOutAndIn (BillId, StorageId, ProductId, Number, State, Direction, InRecycleBin) VALUES (@p0, @p1, @p2, @p3, @p4, 0, 0)", bill, storage, product, number, state);
+            line(81, 4, 3); line(82, 6, 3); line(81, 9, 1);
+            Func<object> transfer = () => Sql("INSERT INTO StorageTrans (TransNo, State, TransType, BillInId, InStorageId, InRecycleBin) VALUES (@p0, 1, 1, @p1, @p2, 0); SELECT LAST_INSERT_ID()", tag, bill, storage);
+            var trans = Convert.ToInt64(transfer());
+
+            Assert.True((bool)Post("/Product/ProductTransferArriva", "id=" + trans + "&arrivaltime=2026-02-03").Json("Result"));
+            Assert.Equal(new[] { 4m, 6m }, new[] { Stock(storage, 81), Stock(storage, 82) });
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT State FROM StorageTrans WHERE StorageTransId = @p0", trans)));
+            Assert.Equal(new DateTime(2026, 2, 3), Convert.ToDateTime(Sql("SELECT ArrivaTime FROM StorageTrans WHERE StorageTransId = @p0", trans)));
+
+            Assert.Equal("该收货订单还未确认收货", (string)Post("/Product/ProductTransferArriva", "id=" + trans).Json("Message"));
+            Assert.Equal(4m, Stock(storage, 81));
+            var other = Convert.ToInt64(transfer());
+            Assert.Equal("请输入正确的到达时间", (string)Post("/Product/ProductTransferArriva", "id=" + other + "&arrivaltime=soon").Json("Message"));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT State FROM StorageTrans WHERE StorageTransId = @p0", other)));
+            Assert.Equal("缺少必要参数", (string)Post("/Product/ProductTransferArriva", "id=0").Json("Message"));
+            Assert.Equal("该收货订单不存在", (string)Post("/Product/ProductTransferArriva", "id=-1").Json("Message"));
+            Assert.Equal("没有添加仓库调拨到达的权限", (string)PostAs(SignInPlainUser(), "/Product/ProductTransferArriva", "id=" + other).Json("Message"));
+        }
+        // job 24: a transfer registered as done moves the stock out of one storage into the other; an open one waits for its arrival
+        [Fact]
+        public void ATransferMovesStockBetweenStoragesAtOnceOrOnItsArrival()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Storage/Save", "No=" + tag + "a&Name=" + tag);
+            Post("/Storage/Save", "No=" + tag + "b&Name=" + tag);
+            long a = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", tag + "a")), b = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", tag + "b"));
+            long p1 = 700000 + a * 2, p2 = p1 + 1;
+            Post("/Product/ProductStorageInitAdd", "StorageId=" + a + "&ActionTime=2026-01-05&list[0].ProductId=" + p1 + "&list[0].Number=10&list[1].ProductId=" + p2 + "&list[1].Number=5");
+            // The transfer records its maker's department: a member of the plain member's role, in a department of its own.
+            SignInPlainUser(5065000);
+            var group = Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID()", tag);
+            var user = Sql("INSERT INTO `User` (UserName, FullName, Password, Email, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, Role, MasterRole, `Group`, AddTime, InRecycleBin) "
+                + "SELECT @p0, @p0, UPPER(MD5(CONCAT('SALT_PLACEHOLDER', @p0, 'pw'))), '', 1, 0, 0, 1, 0, 0, Role, MasterRole, @p2, NOW(), 0 FROM `User` WHERE Id = @p1; SELECT LAST_INSERT_ID()", "grp" + tag, PlainUserId, group);
+            Sql("INSERT INTO RoleUser (UserId, RoleId) SELECT Id, Role FROM `User` WHERE Id = @p0", user);
+            var member = "Cookie: _MELVABEX_TK=" + _site.Installed.SignIn("grp" + tag, "pw")[1];
+            var form = "OutStorageId=" + a + "&InStorageId=" + b + "&outlist[0].ProductId=" + p1 + "&outlist[0].Number=4&outlist[1].ProductId=" + p2 + "&outlist[1].Number=1"
+                + "&inlist[0].ProductId=" + p1 + "&inlist[0].Number=4&inlist[1].ProductId=" + p2 + "&inlist[1].Number=1&Remark=";
+
+            Assert.True((bool)PostAs(member, "/Product/ProductStorageTransAdd", form + tag + "&TransType=0").Json("Result"));
+            Assert.Equal(new[] { 6m, 4m, 4m, 1m }, new[] { Stock(a, p1), Stock(a, p2), Stock(b, p1), Stock(b, p2) });
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT State FROM StorageTrans WHERE Remark = @p0", tag)));
+            Assert.StartsWith("SK", (string)Sql("SELECT TransNo FROM StorageTrans WHERE Remark = @p0", tag));
+
+            Assert.True((bool)PostAs(member, "/Product/ProductStorageTransAdd", form + tag + "-open&TransType=1").Json("Result"));
+            Assert.Equal(new[] { 2m, 4m }, new[] { Stock(a, p1), Stock(b, p1) });
+            var open = Convert.ToInt64(Sql("SELECT StorageTransId FROM StorageTrans WHERE Remark = @p0", tag + "-open"));
+            Assert.True((bool)Post("/Product/ProductTransferArriva", "id=" + open).Json("Result"));
+            Assert.Equal(new[] { 8m, 2m }, new[] { Stock(b, p1), Stock(b, p2) });
+
+            Assert.Equal("出发仓库为必填项", (string)Post("/Product/ProductStorageTransAdd", "OutStorageId=0&InStorageId=" + b).Json("Message"));
+            Assert.Equal("你没有相关操作权限", (string)PostAs(SignInPlainUser(), "/Product/ProductStorageTransAdd", form + tag + "-no").Json("Message"));
+            Assert.Null(Sql("SELECT StorageTransId FROM StorageTrans WHERE Remark = @p0", tag + "-no"));
+        }
     }
 }

@@ -272,6 +272,32 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(true, (bool)Post("/Settings/AddCheckInArea", "Province=p" + tag + "&City=c1&POI=x").Json("success"));
         }
 
+        // job 15: the contract timer disables the product lines of contracts whose end date has passed
+        [Fact]
+        public void TheContractTimerDisablesTheLinesOfEndedContractsOnly()
+        {
+            var tag = Tag();
+            var ended = Convert.ToInt64(Sql("INSERT INTO Contract (ContractName, EndDate, State, CurrentStage, InRecycleBin) VALUES (@p0, NOW() - INTERVAL 2 DAY, 112003, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            var running = Convert.ToInt64(Sql("INSERT INTO Contract (ContractName, EndDate, State, CurrentStage, InRecycleBin) VALUES (@p0, NOW() + INTERVAL 9 DAY, 112003, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            Sql("INSERT INTO ContractDetails (Contract, Status, InRecycleBin) VALUES (@p0, 1, 0), (@p0, 1, 0), (@p1, 1, 0)", ended, running);
+            Assert.Equal("OK", Get("/Settings/disablecontract").Body);
+            Assert.Equal("0,0", Convert.ToString(Sql("SELECT GROUP_CONCAT(Status) FROM ContractDetails WHERE Contract = @p0", ended)));
+            Assert.Equal("1", Convert.ToString(Sql("SELECT GROUP_CONCAT(Status) FROM ContractDetails WHERE Contract = @p0", running)));
+            Sql("DELETE FROM ContractDetails WHERE Contract IN (@p0, @p1); DELETE FROM Contract WHERE Id IN (@p0, @p1)", ended, running);
+        }
+
+        // job 15: lines of an expired contract take its expiry; only a never-started, used-up line gets its total back
+        [Fact]
+        public void TheContractCheckMovesExpiryAndRefillsOnlyNeverStartedLines()
+        {
+            var tag = Tag();
+            var expired = Convert.ToInt64(Sql("INSERT INTO Contract (ContractName, Expire, ExpireAt, State, CurrentStage, InRecycleBin) VALUES (@p0, 1, '2031-01-01', 0, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            Sql("INSERT INTO ContractDetails (Contract, ExpireAt, Remainder, Total, FirstAt, InRecycleBin) VALUES (@p0, '2030-01-01', 0, 5, NULL, 0), (@p0, '2032-01-01', 0, 7, NOW(), 0)", expired);
+            Assert.Equal("OK", Get("/Settings/checkcontract").Body);
+            Assert.Equal("2031-01-01 5,2032-01-01 0", Convert.ToString(Sql("SELECT GROUP_CONCAT(CONCAT(DATE(ExpireAt), ' ', Remainder) ORDER BY Total) FROM ContractDetails WHERE Contract = @p0", expired)));
+            Sql("DELETE FROM ContractDetails WHERE Contract = @p0; DELETE FROM Contract WHERE Id = @p0", expired);
+        }
+
 
     }
 }

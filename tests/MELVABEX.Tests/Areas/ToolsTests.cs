@@ -294,5 +294,94 @@ namespace MELVABEX.Tests.Areas
             var withEmail = new Answer(_site.Installed.Request("GET", "/Tools/GetEmailCount", "", "", new[] { "Cookie: _MELVABEX_TK=" + signIn[1] }, true)).Json("Data");
             Assert.Equal(2, (int)withEmail["unRead"]);
         }
+
+        // job 58: an import posted without a file, and with a file that isn't an Excel sheet, gets the code's own message
+        [Fact]
+        public void AnImportWithoutAnExcelFileIsAnsweredWithItsMessage()
+        {
+            var none = Post("/Tools/BrandImp", "x=1");
+            Assert.False((bool)none.Json("Result"));
+            Assert.Equal("未选择文件", (string)none.Json("Message"));
+
+            var name = "br" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var body = "--b\r\nContent-Disposition: form-data; name=\"file\"; filename=\"b.xls\"\r\nContent-Type: application/vnd.ms-excel\r\n\r\nName\r\n" + name + "\r\n--b--\r\n";
+            var bad = new Answer(_site.Installed.Request("POST", "/Tools/BrandImp", "", body, new[] { _session, "Content-Type: multipart/form-data; boundary=b" }, true));
+            Assert.Equal("文件解析出错", (string)bad.Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Brand WHERE Name=@p0", name)));
+        }
+            // job 59: export files are zipped, the zip is downloaded and then removed
+        [Fact]
+        public void ExportFilesAreZippedAndTheZipIsDownloadedOnce()
+        {
+            var folder = Path.Combine(_site.WebRoot, "ExportFile");
+            Directory.CreateDirectory(folder);
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            File.WriteAllText(Path.Combine(folder, "a" + tag + "-1.txt"), "a");
+            File.WriteAllText(Path.Combine(folder, "b" + tag + "-1.txt"), "b");
+            try
+            {
+                var zipped = Post("/Tools/ZipExportFile", "exportType=file&fileList[0]=a" + tag + "-1.txt&fileList[1]=b" + tag + "-1.txt&fileList[2]=../Web.config");
+                Assert.True((bool)zipped.Json("Result"), zipped.Body);
+                var zipPath = (string)zipped.Json("Data")["ZipFile"]["FilePath"];
+                using (var zip = Ionic.Zip.ZipFile.Read(zipPath))
+                {
+                    Assert.Equal(new[] { "a" + tag + "-1.txt", "b" + tag + "-1.txt" }, zip.EntryFileNames.OrderBy(n => n));
+                }
+                var download = Get("/Tools/DownloadExportFile", "exportType=file&rFileName=" + Path.GetFileName(zipPath));
+                Assert.StartsWith("PK", download.Body);
+                Assert.False(File.Exists(zipPath));
+                Assert.Equal("待下载文件不存在", (string)Get("/Tools/DownloadExportFile", "exportType=file&rFileName=" + Path.GetFileName(zipPath)).Json("Message"));
+            }
+            finally
+            {
+                foreach (var file in Directory.GetFiles(folder, "*" + tag + "*")) File.Delete(file);
+            }
+        }
+
+        // the export checks: no type, an unknown type, nothing to zip
+        [Fact]
+        public void AnExportWithoutTypeOrFilesIsAnsweredWithItsMessage()
+        {
+            Assert.Equal("导出文件类型不能为空", (string)Post("/Tools/ZipExportFile", "fileList[0]=a.txt").Json("Message"));
+            Assert.Equal("不支持的验证有效类型:db", (string)Post("/Tools/ZipExportFile", "exportType=db&fileList[0]=a.txt").Json("Message"));
+            Assert.Equal("没有需要压缩的文件", (string)Post("/Tools/ZipExportFile", "exportType=file&fileList[0]=../a.txt").Json("Message"));
+        }
+
+        // job 59: the large Excel export turns the table (its heading rows and the posted part) into an .xlsx sheet
+        [Fact]
+        public void TheExcelExportIsAnXlsxOfThePostedTable()
+        {
+            // The posted part carries no markup: the site's request validation refuses a form field with tags.
+            var form = "fileName=m&ext=.xlsx&html=" + Uri.EscapeDataString("1 王");
+            var answer = new Answer(_site.Installed.Request("POST", "/Tools/ExportExcel", "", form, new[] { _session, "User-Agent: Mozilla/5.0 Firefox/90.0" }, true));
+            Assert.Equal(200, answer.Status);
+            Assert.StartsWith("PK", answer.Body.Substring(0, Math.Min(300, answer.Body.Length)));
+        }
+
+        // the SMS history lists the member's sent messages, newest first
+        [Fact]
+        public void TheSmsHistoryListsTheSentMessagesNewestFirst()
+        {
+            var tag = "h" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var admin = Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));
+            Sql("INSERT INTO SMShistory (Channel, SMName, SMMobile, SMContent, EmployeeId, SMTime, Status, InRecycleBin) VALUES (2, 'a', '0911', @p0, @p1, '2030-01-01', '发送成功', 0), (2, 'b', '0922', @p2, @p1, '2030-01-02', '发送成功', 0), (2, 'c', '0933', @p3, @p1, '2030-01-03', '发送失败', 0)", tag + "1", admin, tag + "2", tag + "3");
+            var body = Get("/Tools/SmsHistory", "pageIndex=1&pageSize=500").Body;
+            Assert.True(body.IndexOf(tag + "2") >= 0 && body.IndexOf(tag + "2") < body.IndexOf(tag + "1"), body.Substring(0, Math.Min(400, body.Length)));
+            Assert.DoesNotContain(tag + "3", body);
+        }
+            // the history's data authority: a member's role must hold the SMS right (9903002) to list it
+        [Fact]
+        public void TheSmsHistoryIsRefusedToAMemberWithoutTheSmsRight()
+        {
+            var tag = "h" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var admin = Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));
+            Sql("INSERT INTO SMShistory (Channel, SMName, SMMobile, SMContent, EmployeeId, SMTime, Status, InRecycleBin) VALUES (2, 'a', '0911', @p0, @p1, '2030-01-01', '发送成功', 0)", tag, admin);
+            var without = new Answer(_site.Installed.Request("GET", "/Tools/SmsHistory", "pageIndex=1&pageSize=500", "", new[] { SignInPlainUser() }, true));
+            Assert.DoesNotContain(tag, without.Body);
+            var with = new Answer(_site.Installed.Request("GET", "/Tools/SmsHistory", "pageIndex=1&pageSize=500", "", new[] { SignInPlainUser(DataAuthSms) }, true));
+            Assert.Contains(tag, with.Body);
+        }
+
+        private const long DataAuthSms = 9903002;
     }
 }

@@ -8,5 +8,6 @@ namespace MELVABEX.Models.Entity
         public virtual long Uid { get; set; }
         public virtual string Label { get; set; }
         public virtual string Type { get; set; }
+        public virtual int numder { get; set; }
     }
 }

@@ -19,6 +19,8 @@ namespace MELVABEX.Models.Entity
         public virtual long CurrentStage { get; set; }
         public virtual string CustomerType { get; set; }
         public virtual decimal? ARMoney { get; set; }
+        public virtual bool? Expire { get; set; }
+        public virtual DateTime? ExpireAt { get; set; }
 
         // Not stored: the contract's payment plan as listed with it.
         public virtual List<PlanOfPay> PlanOfPayList { get { return shownPlans; } }

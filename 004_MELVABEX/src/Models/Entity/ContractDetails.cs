@@ -9,6 +9,11 @@ namespace MELVABEX.Models.Entity
         public virtual Contract Contract { get; set; }
         public virtual Product Product { get; set; }
         public virtual decimal? Money { get; set; }
+        public virtual CashFlowStatus? Status { get; set; }
+        public virtual DateTime? ExpireAt { get; set; }
+        public virtual DateTime? FirstAt { get; set; }
+        public virtual int? Remainder { get; set; }
+        public virtual int? Total { get; set; }
 
         /// <summary>
         /// Duplicate check before adding or editing a detail line: 1 when no other line of the same

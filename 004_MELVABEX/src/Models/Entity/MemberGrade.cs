@@ -4,6 +4,10 @@ namespace MELVABEX.Models.Entity
 {
     public class MemberGrade : Basic<long>
     {
+        public virtual string Name { get; set; }
+        public virtual string GonghuiOnJob { get; set; }
+        public virtual string BusinessOnJob { get; set; }
+        public virtual long StatusId { get; set; }
         public virtual int Sort { get; set; }
 
         public virtual string Description { get; set; }

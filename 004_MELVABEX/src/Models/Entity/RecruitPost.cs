@@ -4,5 +4,6 @@ namespace MELVABEX.Models.Entity
 {
     public class RecruitPost : Basic<long>
     {
+        public virtual string Name { get; set; }
     }
 }

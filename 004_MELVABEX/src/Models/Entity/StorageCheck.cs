@@ -18,5 +18,22 @@ namespace MELVABEX.Models.Entity
         public virtual decimal ProductNumber { get; set; }
         public virtual decimal Profit { get; set; }
         public virtual decimal RealNumber { get; set; }
+
+        /// <summary>A new check number: the prefix and the time to the millisecond.</summary>
+        public virtual string GetCheckNo(string prefix)
+        {
+            return prefix + DateTime.Now.ToString("yyyyMMddHHmmssfff");
+        }
+
+        /// <summary>Saves the counted lines under this (saved) check's number.</summary>
+        public virtual void AddList(List<StorageInventory> list)
+        {
+            foreach (var line in list)
+            {
+                line.InventoryNo = InventoryNo;
+                line.ActionTime = ActionTime;
+                GetRepository().Save(line);
+            }
+        }
     }
 }

@@ -80,6 +80,67 @@ namespace MELVABEX.Models.Entity
             return DONE;
         }
 
+        /// <summary>A transfer has arrived: its inbound lines are booked into the stock totals and the
+        /// transfer (with its arrival state) is stored.</summary>
+        public virtual void AddTransTotal(StorageTrans trans, List<StorageOutAndIn> list)
+        {
+            foreach (var line in list)
+                Move(line, line.Number);
+            GetRepository().Update(trans);
+        }
+
+        /// <summary>A transfer's outbound bill: saved for the transfer's source storage, its lines take the stock out.</summary>
+        public virtual void AddTransOut(User user, StorageTrans trans, StorageOutAndInBill bill, List<StorageOutAndIn> list)
+        {
+            Fill(user, trans, 1, trans.OutStorageId);
+            Save();
+            foreach (var line in list ?? new List<StorageOutAndIn>())
+                line.StorageId = StorageId;
+            AddList(list);
+        }
+
+        /// <summary>A transfer's inbound bill: saved for the target storage, its lines put the stock in at once.</summary>
+        public virtual void AddTransIn(User user, StorageTrans trans, StorageOutAndInBill bill, List<StorageOutAndIn> list)
+        {
+            Fill(user, trans, 0, trans.InStorageId);
+            Save();
+            foreach (var line in list ?? new List<StorageOutAndIn>())
+                line.StorageId = StorageId;
+            AddList(list);
+            trans.BillInId = Id;
+            GetRepository().Update(trans);
+        }
+
+        /// <summary>A transfer's inbound bill whose lines wait (state 3) for the arrival (AddTransTotal) to put the stock in.</summary>
+        public virtual void AddTransInUnTotal(User user, StorageTrans trans, StorageOutAndInBill bill, List<StorageOutAndIn> list)
+        {
+            Fill(user, trans, 0, trans.InStorageId);
+            Save();
+            foreach (var line in list ?? new List<StorageOutAndIn>())
+            {
+                line.BillId = Id;
+                line.BillNo = BillNo;
+                line.Direction = 0;
+                line.StorageId = StorageId;
+                line.State = 3;
+                GetRepository().Save(line);
+            }
+            trans.BillInId = Id;
+            GetRepository().Update(trans);
+        }
+
+        private void Fill(User user, StorageTrans trans, int direction, long? storageId)
+        {
+            Direction = direction;
+            StorageId = storageId ?? 0;
+            BillNo = GetBillNo(trans.TransNo + "-");
+            FromId = trans.StorageTransId;
+            FromNo = trans.TransNo;
+            ActionBy = user;
+            AddBy = user;
+            ActionTime = DateTime.Now;
+        }
+
         private void Move(StorageOutAndIn line, decimal change)
         {
             var total = GetRepository().Queryable<StorageTotal>().Where(t => t.StorageId == line.StorageId && t.ProductId == line.ProductId).FirstOrDefault();

@@ -24,5 +24,11 @@ namespace MELVABEX.Models.Entity
         public virtual decimal TransMoney { get; set; }
         public virtual string TransNo { get; set; }
         public virtual int TransType { get; set; }
+
+        /// <summary>A new transfer number: the prefix and the time to the millisecond.</summary>
+        public virtual string GetTransId(string prefix)
+        {
+            return prefix + DateTime.Now.ToString("yyyyMMddHHmmssfff");
+        }
     }
 }

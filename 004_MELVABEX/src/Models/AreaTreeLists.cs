@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using MELVABEX.Models.Entity;
+
+namespace MELVABEX.Controllers
+{
+    /// <summary>A first-letter group of the area tree built by SettingsController.AddOneAreaList.</summary>
+    public class OneAreaList
+    {
+        public string letter { get; set; }
+        public List<TwoAreaList> TwoList { get; set; }
+    }
+
+    /// <summary>A second-level area of the area tree, with its customer count and children.</summary>
+    public class TwoAreaList
+    {
+        public long Id { get; set; }
+        public string Data { get; set; }
+        public long ParentId { get; set; }
+        public string Letter { get; set; }
+        public string FirstLetter { get; set; }
+        public int Sort { get; set; }
+        public string Type { get; set; }
+        public int Total { get; set; }
+        public int CustomerNum { get; set; }
+        public List<TreeAreaList> TreeList { get; set; }
+    }
+
+    /// <summary>A third-level area of the area tree, with its customer count and children.</summary>
+    public class TreeAreaList
+    {
+        public long Id { get; set; }
+        public string Data { get; set; }
+        public long ParentId { get; set; }
+        public string Letter { get; set; }
+        public string FirstLetter { get; set; }
+        public int Sort { get; set; }
+        public string Type { get; set; }
+        public int Total { get; set; }
+        public int CustomerNum { get; set; }
+        public List<FourAreaList> FourList { get; set; }
+    }
+}
