@@ -39,6 +39,45 @@ namespace MELVABEX.Tests.Areas
             Assert.True(Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageInterface")) >= 5);
         }
 
+        // start-up: campaigns without actual dates take their planned ones; others keep theirs
+        [Fact]
+        public void TheCampaignDateRepairFillsOnlyMissingActualDates()
+        {
+            var open = Convert.ToInt64(Sql("INSERT INTO MarketCampaign (PlannedStartTime, PlannedEndTime, InRecycleBin) VALUES ('2031-01-02', '2031-02-03', 0); SELECT LAST_INSERT_ID();"));
+            var done = Convert.ToInt64(Sql("INSERT INTO MarketCampaign (PlannedStartTime, PlannedEndTime, ActualStartTime, ActualEndTime, InRecycleBin) VALUES ('2031-01-02', '2031-02-03', '2031-01-05', '2031-02-09', 0); SELECT LAST_INSERT_ID();"));
+            Run("OnInitTaskStart", "MarketCampaignUpdate");
+            Assert.Equal("2031-01-02|2031-02-03", Convert.ToString(Sql("SELECT CONCAT(DATE(ActualStartTime), '|', DATE(ActualEndTime)) FROM MarketCampaign WHERE Id = @p0", open)));
+            Assert.Equal("2031-01-05|2031-02-09", Convert.ToString(Sql("SELECT CONCAT(DATE(ActualStartTime), '|', DATE(ActualEndTime)) FROM MarketCampaign WHERE Id = @p0", done)));
+        }
+
+        // half-hourly: signed customers of a shared pool not visited for the recovery days plus the
+        // visit interval (of the first customer setting) go to the centre-expert pool
+        [Fact]
+        public void LongUnvisitedSignedCustomersAreRecoveredToTheCentreExpertPool()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            if (Convert.ToInt64(Sql("SELECT COUNT(*) FROM SettingCustomer")) == 0)
+            {
+                Sql("INSERT INTO SettingCustomer (Version, IsAutoRelease, InRecycleBin) VALUES (0, 0, 0)");
+            }
+            var first = Convert.ToInt64(Sql("SELECT MIN(Id) FROM SettingCustomer"));
+            var kept = Convert.ToString(Sql("SELECT CONCAT(IFNULL(NoVisitRecoveryDays, ''), '|', IFNULL(CustomerVisitInterval, '')) FROM SettingCustomer WHERE Id = @p0", first));
+            Sql("UPDATE SettingCustomer SET NoVisitRecoveryDays = 30, CustomerVisitInterval = 7 WHERE Id = @p0", first);
+            try
+            {
+                Sql("INSERT INTO Customer (Name, Owner, OwnerType, FirstSign, LastVisit, InRecycleBin) VALUES " +
+                    "(@p0, 1, 1, NOW() - INTERVAL 90 DAY, NOW() - INTERVAL 40 DAY, 0), (@p1, 1, 1, NOW() - INTERVAL 90 DAY, NOW() - INTERVAL 20 DAY, 0), (@p2, 1, 0, NOW() - INTERVAL 90 DAY, NOW() - INTERVAL 40 DAY, 0)", "a" + tag, "b" + tag, "c" + tag);
+                Run("OnBackgroundServicesStart", "CenterExpertBackgroundServices");
+                Assert.Equal("a2,b1,c0", Convert.ToString(Sql("SELECT GROUP_CONCAT(CONCAT(LEFT(Name, 1), OwnerType) ORDER BY Name) FROM Customer WHERE Name IN (@p0, @p1, @p2)", "a" + tag, "b" + tag, "c" + tag)));
+            }
+            finally
+            {
+                var parts = kept.Split('|');
+                Sql("UPDATE SettingCustomer SET NoVisitRecoveryDays = @p0, CustomerVisitInterval = @p1 WHERE Id = @p2",
+                    parts[0] != "" ? (object)parts[0] : DBNull.Value, parts[1] != "" ? (object)parts[1] : DBNull.Value, first);
+            }
+        }
+
         // half-hourly: unsigned customers past the protection days of the newest customer setting go
         // to the public pool; customers still protected or signed stay with their owner
         [Fact]
