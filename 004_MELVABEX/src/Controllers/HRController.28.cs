@@ -27,7 +27,7 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 查询简历列表
         /// </summary>
-        public ActionResult GetResumes()
+        public ActionResult GetResumes(ICBCRMQueryFactory factory)
         {
             SysActionResult ret = new SysActionResult();
             ret.OnParseProp += (sender, args) =>
@@ -49,47 +49,53 @@ namespace MELVABEX.Controllers
                     args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(19944), true);
                 }
             };
-            return GetQuery<Resume>(ret);
+            ret.Result = true;
+            ret.Data = factory.Query<Resume>().Where(w => !w.InRecycleBin).ToList();
+            return ret;
         }
         /// <summary>
         /// 查询单个简历信息
         /// </summary>
-        public ActionResult GetResume()
+        public ActionResult GetResume(ICBCRMQueryFactory factory)
         {
-            long resumeid = QueryLong(true, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(295111));
-            return GetQueryById<Resume>(resumeid);
+            long resumeid = Convert.ToInt64(Request[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(295111)]);
+            return ToJson(true, "", "200", factory.NRepository.FindById(typeof(Resume), resumeid));
         }
         /// <summary>
         /// 添加简历
         /// </summary>
         /// <returns></returns>
-        public ActionResult AddResume()
+        public ActionResult AddResume(Resume model, MemberShip memberShip)
         {
-            MELVABEX.Models.Entity.Resume resume = QueryEntity<Resume>(true);
+            MELVABEX.Models.Entity.Resume resume = model;
             resume.InputTime = DateTime.Now;
-            resume.User = CurrentUser;
+            resume.User = memberShip.Current;
             resume.checkstate = "未检查";
-            return SaveEntity(resume);
+            resume.Save();
+            return ToJson(true, "操作成功");
         }
         /// <summary>
         /// 编辑简历
         /// </summary>
         /// <returns></returns>
-        public ActionResult UpdateResume()
+        public ActionResult UpdateResume(ICBCRMQueryFactory factory)
         {
-            var resumeId = QueryLong(true, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(89468));
-            Resume resume = GetQueryById<Resume>(resumeId).Data as Resume;
-            return UpdateEntity<Resume>(resumeId);
+            var resumeId = Convert.ToInt64(Request[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(89468)]);
+            Resume resume = factory.NRepository.FindById(typeof(Resume), resumeId) as Resume;
+            TryUpdateModel(resume);
+            resume.Update();
+            return ToJson(true, "操作成功");
         }
         /// <summary>
         /// 删除简历
         /// </summary>
         /// <returns></returns>
-        public ActionResult DelResume()
+        public ActionResult DelResume(ICBCRMQueryFactory factory)
         {
-            long resumeid = QueryLong(true, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(57409));
-            Resume resume = GetQueryById<Resume>(resumeid).Data as Resume;
-            return DelEntity(resume);
+            long resumeid = Convert.ToInt64(Request[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(57409)]);
+            Resume resume = factory.NRepository.FindById(typeof(Resume), resumeid) as Resume;
+            resume.MoveToRecycleBin();
+            return ToJson(true, "操作成功");
         }
         #endregion
 
@@ -98,7 +104,7 @@ namespace MELVABEX.Controllers
         /// 查询外部简历
         /// </summary>
         /// <returns></returns>
-        public ActionResult GetOutsideResumes()
+        public ActionResult GetOutsideResumes(ICBCRMQueryFactory factory)
         {
             SysActionResult ret = new SysActionResult();
             List<MELVABEX.Models.Entity.User> user = new List<User>();
@@ -137,11 +143,11 @@ namespace MELVABEX.Controllers
             Thread thread = new Thread(() =>
             {
                 //获取用户名
-                SysActionResult r = this.GetQuery<User>();
-                user = (List<User>)((JsonListModel)r.Data).ListData;          
+                user = factory.Query<User>().ToList();          
             });
             thread.Start();
-            ret = GetQuery<OutsideResume>(ret);
+            ret.Result = true;
+            ret.Data = factory.Query<OutsideResume>().ToList();
             thread.Join(3000);
             return ret;
         }
@@ -149,21 +155,20 @@ namespace MELVABEX.Controllers
         /// 查询单个简历信息
         /// </summary>
         /// <returns></returns>
-        public ActionResult GetOutsideResume()
+        public ActionResult GetOutsideResume(ICBCRMQueryFactory factory)
         {
-            long resumeid = QueryLong(true, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(294724));
-            return GetQueryById<OutsideResume>(resumeid);
+            long resumeid = Convert.ToInt64(Request[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(294724)]);
+            return ToJson(true, "", "200", factory.NRepository.FindById(typeof(OutsideResume), resumeid));
         }
         /// <summary>
         /// 添加外部简历
         /// </summary>
         /// <returns></returns>
-        public ActionResult AddOutsideResume()
+        public ActionResult AddOutsideResume(ICBCRMQueryFactory factory, OutsideResume model, MemberShip memberShip)
         {
             SysActionResult ret = new SysActionResult();
             if (e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.eeV3HeCxO(3367))
             {
-                var memberShip = new MemberShip(CurrentUser);
                 if (!memberShip.HasAuthorize(6040105, 0, AuthCheckBehavior.Return))
                     return ret;
             }
@@ -172,7 +177,7 @@ namespace MELVABEX.Controllers
             if (Request.Files.Count > 0)
             {
                 List<OutsideResume> oldResume = new List<OutsideResume>();
-                oldResume = session.Query<OutsideResume>().ToList();
+                oldResume = factory.Query<OutsideResume>().ToList();
                 var simphone = Request.Form["simphone"];//手机号
                 var resumename = Request.Form["resumename"];//姓名
                 var sex = Request.Form["sex"];//性别
@@ -205,13 +210,13 @@ namespace MELVABEX.Controllers
                 if(n>0)
                 {
                     var ret1 = new SysActionResult();
-                    ret1.IsError = true;
+                    ret1.Result = false;
                     ret1.Message = "简历已存在，请勿重复添加";
                     return ret1;
                 }             
-                MELVABEX.Models.Entity.OutsideResume outsideResume = QueryEntity<OutsideResume>(true);
+                MELVABEX.Models.Entity.OutsideResume outsideResume = model;
                 outsideResume.InputTime = System.DateTime.Now;
-                outsideResume.User = CurrentUser;
+                outsideResume.User = memberShip.Current;
                 outsideResume.ResumeName = resumename;
                 outsideResume.WorkPhone = workphone;
                 outsideResume.SimplePhone = simphone;
@@ -226,7 +231,8 @@ namespace MELVABEX.Controllers
                     outsideResume.Sex = Sex.女;
                 }
                 outsideResume.maliyou = farr;
-                return SaveEntity(outsideResume);
+                outsideResume.Save();
+                return ToJson(true, "操作成功");
             }
             return ret;
         }
@@ -234,9 +240,9 @@ namespace MELVABEX.Controllers
         /// 编辑外部简历
         /// </summary>
         /// <returns></returns>
-        public ActionResult UpdateOutsideResume()
+        public ActionResult UpdateOutsideResume(ICBCRMQueryFactory factory)
         {
-            var resumeId = QueryLong(true, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(294859));
+            var resumeId = Convert.ToInt64(Request[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(294859)]);
             var fileUrl1 = "";
             var fileUrl2 = "";
             if (Request.Files.Count > 0)
@@ -261,8 +267,10 @@ namespace MELVABEX.Controllers
                 var filePath1 = Path.Combine("/Uploads/maliyou/", path);
                 var farr = Server.MapPath(filePath1);      
             }
-            OutsideResume resume = GetQueryById<OutsideResume>(resumeId).Data as OutsideResume;
-            var ret = UpdateEntity<OutsideResume>(resumeId);
+            OutsideResume resume = factory.NRepository.FindById(typeof(OutsideResume), resumeId) as OutsideResume;
+            TryUpdateModel(resume);
+            resume.Update();
+            var ret = ToJson(true, "操作成功");
             return ret;
         }
         #endregion
@@ -271,16 +279,16 @@ namespace MELVABEX.Controllers
         /// 获取简历Excel中栏目列表
         /// </summary>
         /// <returns></returns>
-        public ActionResult LoadExcelHead()
+        public ActionResult LoadExcelHead(ICBCRMQueryFactory factory)
         {
-            return GetQuery<ResumeExcelHead>();
+            return ToJson(true, "", "200", factory.Query<ResumeExcelHead>().ToList());
         }
 
         #region 简历沟通情况
         /// <summary>
         /// 查询候选人简历
         /// </summary>
-        public ActionResult GetCommunications()
+        public ActionResult GetCommunications(ICBCRMQueryFactory factory)
         {
             SysActionResult ret = new SysActionResult();
             ret.OnParseProp += (sender, args) =>
@@ -302,16 +310,19 @@ namespace MELVABEX.Controllers
                     args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(19944), true);
                 }
             };
-            return GetQuery<Communication>(ret);
+            ret.Result = true;
+            ret.Data = factory.Query<Communication>().Where(w => !w.InRecycleBin).ToList();
+            return ret;
         }
         /// <summary>
         /// 添加候选人简历
         /// </summary>
-        public ActionResult AddCommunication()
+        public ActionResult AddCommunication(Communication model, MemberShip memberShip)
         {
-            Communication resumeArgs = QueryEntity<Communication>(true);                   
-            resumeArgs.InputerId = CurrentUser.Id;
+            Communication resumeArgs = model;                   
+            resumeArgs.InputerId = memberShip.Current.Id;
             resumeArgs.InputTime = System.DateTime.Now;
+            string FailureMsg = "", SuccessMsg = "";
             CommunicationValidator validator = new CommunicationValidator();
             ValidationResult results = validator.Validate(resumeArgs);
             if(results.IsValid == false)
@@ -322,28 +333,46 @@ namespace MELVABEX.Controllers
                 }
                 SuccessMsg = "false";
             }
-            return SaveEntity(resumeArgs);
+            if (SuccessMsg == "false")
+                return ToJson(false, FailureMsg);
+            resumeArgs.Save();
+            return ToJson(true, "操作成功");
            
         }
         /// <summary>
         /// 编辑候选人沟通情况
         /// </summary>
-        public ActionResult UpdateCommunication()
+        public ActionResult UpdateCommunication(ICBCRMQueryFactory factory)
         {
-            var resumeCommId = QueryLong(true, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(295265));
-            Communication resumeComm = GetQueryById<Communication>(resumeCommId).Data as Communication;
-            return UpdateEntity<Communication>(resumeCommId);
+            var resumeCommId = Convert.ToInt64(Request[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(295265)]);
+            Communication resumeComm = factory.NRepository.FindById(typeof(Communication), resumeCommId) as Communication;
+            TryUpdateModel(resumeComm);
+            resumeComm.Update();
+            return ToJson(true, "操作成功");
         }
         /// <summary>
         /// 删除候选人简历
         /// </summary>
-        public ActionResult DelCommunication()
+        public ActionResult DelCommunication(ICBCRMQueryFactory factory)
         {
-            long resumeCommid = QueryLong(true, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(295415));
-            Communication resumeArgs = GetQueryById<Communication>(resumeCommid).Data as Communication;
-            return DelEntity(resumeArgs);
+            long resumeCommid = Convert.ToInt64(Request[e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(295415)]);
+            Communication resumeArgs = factory.NRepository.FindById(typeof(Communication), resumeCommid) as Communication;
+            resumeArgs.MoveToRecycleBin();
+            return ToJson(true, "操作成功");
         }
 
         #endregion
+
+        /// <summary>
+        /// 保存简历附件到 /Uploads/maliyou/，返回其网址
+        /// </summary>
+        private string SaveUploadFile(System.Web.HttpPostedFileBase file, string resumeName)
+        {
+            var dir = Server.MapPath("~/Uploads/maliyou/");
+            Directory.CreateDirectory(dir);
+            var name = resumeName + "_" + DateTime.Now.Ticks + "_" + Path.GetFileName(file.FileName);
+            file.SaveAs(Path.Combine(dir, name));
+            return "/Uploads/maliyou/" + name;
+        }
     }
 }

@@ -57,6 +57,114 @@ namespace MELVABEX.Controllers
             return ToJson(true, "", "", pagers, ret => AttachAssetsParsers(ret, user));
         }
 
+        /// <summary>
+        /// 资产领用单列表：单号精确，资产名称、编号、领用人及其部门按部分匹配
+        /// </summary>
+        [SysLogFilter("查看资产领用单列表", 0)]
+        public ActionResult FixedAssetsUses(MemberShip user, ICBCRMQueryFactory factory, string billNo, string name, string assetsNo, string addBy, string addByGroup, long? typeId, long? bigtypeId, int? state, DateTime? addTime1, DateTime? addTime2, int page = 1, int limit = 20)
+        {
+            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
+                return ToJson(false, "没有该操作权限！", "");
+            var query = factory.Create<FixedAssetsUses>().Where(a => a.InRecycleBin == false);
+            if (!string.IsNullOrEmpty(billNo)) query = query.Where(a => a.BillNo == billNo);
+            if (!string.IsNullOrEmpty(name)) query = query.Where(a => a.Assets.Name.Contains(name));
+            if (!string.IsNullOrEmpty(assetsNo)) query = query.Where(a => a.Assets.AssetsNo.Contains(assetsNo));
+            if (!string.IsNullOrEmpty(addBy)) query = query.Where(a => a.AddBy.Name.Contains(addBy));
+            if (!string.IsNullOrEmpty(addByGroup)) query = query.Where(a => a.AddBy.Group.Name.Contains(addByGroup));
+            if (typeId.HasValue) query = query.Where(a => a.Assets.Type.Id == typeId);
+            if (bigtypeId.HasValue) query = query.Where(a => a.Assets.Type.Parent.Id == bigtypeId);
+            if (state.HasValue) query = query.Where(a => a.State == state);
+            if (addTime1.HasValue) query = query.Where(a => a.AddTime >= addTime1);
+            if (addTime2.HasValue) query = query.Where(a => a.AddTime <= addTime2);
+            return ToJson(true, "", "", query.OrderByDescending(a => a.Id).ToPagers(page, limit), ret => { ParseNoAddByAction(ret); AttachAssetsParsers(ret, user); });
+        }
+
+        /// <summary>
+        /// 资产归还单列表：与领用单同样的条件
+        /// </summary>
+        [SysLogFilter("查看资产归还单列表", 0)]
+        public ActionResult FixedAssetsReturn(MemberShip user, ICBCRMQueryFactory factory, string billNo, string name, string assetsNo, string addBy, string addByGroup, long? typeId, long? bigtypeId, int? state, DateTime? addTime1, DateTime? addTime2, int page = 1, int limit = 20)
+        {
+            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
+                return ToJson(false, "没有该操作权限！", "");
+            var query = factory.Create<FixedAssetsReturn>().Where(a => a.InRecycleBin == false);
+            if (!string.IsNullOrEmpty(billNo)) query = query.Where(a => a.BillNo == billNo);
+            if (!string.IsNullOrEmpty(name)) query = query.Where(a => a.Assets.Name.Contains(name));
+            if (!string.IsNullOrEmpty(assetsNo)) query = query.Where(a => a.Assets.AssetsNo.Contains(assetsNo));
+            if (!string.IsNullOrEmpty(addBy)) query = query.Where(a => a.AddBy.Name.Contains(addBy));
+            if (!string.IsNullOrEmpty(addByGroup)) query = query.Where(a => a.AddBy.Group.Name.Contains(addByGroup));
+            if (typeId.HasValue) query = query.Where(a => a.Assets.Type.Id == typeId);
+            if (bigtypeId.HasValue) query = query.Where(a => a.Assets.Type.Parent.Id == bigtypeId);
+            if (state.HasValue) query = query.Where(a => a.State == state);
+            if (addTime1.HasValue) query = query.Where(a => a.AddTime >= addTime1);
+            if (addTime2.HasValue) query = query.Where(a => a.AddTime <= addTime2);
+            return ToJson(true, "", "", query.OrderByDescending(a => a.Id).ToPagers(page, limit), ret => { ParseNoAddByAction(ret); AttachAssetsParsers(ret, user); });
+        }
+
+        /// <summary>
+        /// 资产报修单列表：与领用单同样的条件
+        /// </summary>
+        [SysLogFilter("查看资产报修单列表", 0)]
+        public ActionResult FixedAssetsRepairs(MemberShip user, ICBCRMQueryFactory factory, string billNo, string name, string assetsNo, string addBy, string addByGroup, long? typeId, long? bigtypeId, int? state, DateTime? addTime1, DateTime? addTime2, int page = 1, int limit = 20)
+        {
+            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
+                return ToJson(false, "没有该操作权限！", "");
+            var query = factory.Create<FixedAssetsRepairs>().Where(a => a.InRecycleBin == false);
+            if (!string.IsNullOrEmpty(billNo)) query = query.Where(a => a.BillNo == billNo);
+            if (!string.IsNullOrEmpty(name)) query = query.Where(a => a.Assets.Name.Contains(name));
+            if (!string.IsNullOrEmpty(assetsNo)) query = query.Where(a => a.Assets.AssetsNo.Contains(assetsNo));
+            if (!string.IsNullOrEmpty(addBy)) query = query.Where(a => a.AddBy.Name.Contains(addBy));
+            if (!string.IsNullOrEmpty(addByGroup)) query = query.Where(a => a.AddBy.Group.Name.Contains(addByGroup));
+            if (typeId.HasValue) query = query.Where(a => a.Assets.Type.Id == typeId);
+            if (bigtypeId.HasValue) query = query.Where(a => a.Assets.Type.Parent.Id == bigtypeId);
+            if (state.HasValue) query = query.Where(a => a.State == state);
+            if (addTime1.HasValue) query = query.Where(a => a.AddTime >= addTime1);
+            if (addTime2.HasValue) query = query.Where(a => a.AddTime <= addTime2);
+            return ToJson(true, "", "", query.OrderByDescending(a => a.Id).ToPagers(page, limit), ret => { ParseNoAddByAction(ret); AttachAssetsParsers(ret, user); });
+        }
+
+        /// <summary>
+        /// 资产报废单列表：单号精确，资产名称、编号按部分匹配，可按部门、状态、添加时间过滤
+        /// </summary>
+        [SysLogFilter("查看资产报废单列表", 0)]
+        public ActionResult FixedAssetsScrap(MemberShip user, ICBCRMQueryFactory factory, string billNo, string name, string assetsNo, long? deptId, int? state, DateTime? addTime1, DateTime? addTime2, int page = 1, int limit = 20)
+        {
+            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
+                return ToJson(false, "没有该操作权限！", "");
+            var query = factory.Create<FixedAssetsScrap>().Where(a => a.InRecycleBin == false);
+            if (!string.IsNullOrEmpty(billNo)) query = query.Where(a => a.BillNo == billNo);
+            if (!string.IsNullOrEmpty(name)) query = query.Where(a => a.Assets.Name.Contains(name));
+            if (!string.IsNullOrEmpty(assetsNo)) query = query.Where(a => a.Assets.AssetsNo.Contains(assetsNo));
+            if (deptId.HasValue) query = query.Where(a => a.Dept.Id == deptId);
+            if (state.HasValue) query = query.Where(a => a.State == state);
+            if (addTime1.HasValue) query = query.Where(a => a.AddTime >= addTime1);
+            if (addTime2.HasValue) query = query.Where(a => a.AddTime <= addTime2);
+            return ToJson(true, "", "", query.OrderByDescending(a => a.Id).ToPagers(page, limit), ret => { ParseNoAddByAction(ret); AttachAssetsParsers(ret, user); ret.Visible<Group>(p => p.Id, p => p.Name); });
+        }
+
+        /// <summary>
+        /// 按月折旧所选资产：每月折旧额 = 原值 * (1 - 残值率%) / 折旧年限 / 12；该月已折旧或未到折旧起始月的资产跳过
+        /// </summary>
+        private void fixedAssetsDepreciationAdd(User addBy, ICBCRMQueryFactory factory, List<long> ids, int year, int month)
+        {
+            if (ids == null || ids.Count == 0) return;
+            var curMonth = new DateTime(year, month, 1);
+            var done = factory.Create<FixedAssetsDepreciation>().Where(d => d.Assets.Id.In(ids) && d.CurMonth == curMonth).ToList().Select(d => d.Assets.Id).ToList();
+            foreach (var m in factory.Create<FixedAssets>().Where(a => a.Id.In(ids)).ToList())
+            {
+                if (done.Contains(m.Id)) continue;
+                decimal dpvalue = m.BillMoney.Value * (1 - m.ResidualValueRate.Value / 100) / m.DepreciationPeriod.Value / 12;
+                int n = (year - m.DepreciationStart.Value.Year) * 12 + (month - m.DepreciationStart.Value.Month);
+                if (n < 0) continue;
+                // The month the depreciation starts counts as the first month.
+                if (n == 0) n = 1;
+                var model = new FixedAssetsDepreciation { Assets = m, AddBy = addBy, AddTime = DateTime.Now, TotalMonth = n, StartMonth = new DateTime(m.DepreciationStart.Value.Year, m.DepreciationStart.Value.Month, 1), CurMonth = curMonth, DepreciationValue = dpvalue, TotalValue = n * dpvalue, CurNetWorth = m.BillMoney - n * dpvalue };
+                model.Save();
+                m.NetWorth = m.NetWorth - dpvalue;
+                m.Update();
+            }
+        }
+
         [HttpPost, SysLogFilter("编辑固定资产", 0)]
         public ActionResult FixedAssetsUpdate(MemberShip user, ICBCRMQueryFactory factory, FixedAssets model, long id, List<FixedAssetsConfig> clist)
         {

@@ -50,7 +50,7 @@ namespace MELVABEX.Controllers {
 			// Without permission the request returns a JSON failure instead of throwing, so the
 			// caller always gets a readable result.
 			if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return)) {
-				return ToJson(false, ConstConfig.NoAuthStr, "");
+				return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
 			}
 
 			// The finance list passes no location filter and no second state filter, but does pass
@@ -74,7 +74,7 @@ namespace MELVABEX.Controllers {
 		[SysLogFilter("查看固定资产当前流向")]
 		public ActionResult FixedAssetsFlowNow(MemberShip user, ICBCRMQueryFactory factory, string assetsNo, string name, bool? precise, long? bigtypeId, long? typeId, int? state , int page = 1, int limit = 20) {
 			if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return)) {
-				return ToJson(false, ConstConfig.NoAuthStr, "");
+				return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
 			}
 
 			// Same shared query as the finance list, with every date bound left null so all bill
@@ -103,7 +103,7 @@ namespace MELVABEX.Controllers {
 				return ToJson(false, "没有权限", "");
 
 			//设定默认数据
-			model.AddBy = GetUserName(user);
+			model.AddBy = user.Current;
 			// AddBy and AddTime are overwritten on every save, including updates, so they record
 			// the last editor rather than the creator.
 			model.AddTime = DateTime.Now;
@@ -339,11 +339,11 @@ namespace MELVABEX.Controllers {
 		public ActionResult Car(MemberShip user, ICBCRMQueryFactory factory, string carNo, int? carState, int? state, DateTime? useTime, int page = 1, int limit = 20) {
 			//权限检查
 			if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return)) {
-				return ToJson(false, ConstConfig.NoAuthStr, "");
+				return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
 			}
 
 			//查数据
-			var tmp = factory.Create<Car>().AuthFilter();
+			var tmp = factory.Create<Car>(true, new DataAuthAdapterMetaData(0, "", ""));
 
 			//按车辆编号过滤
 			if (carNo != null && carNo != "")

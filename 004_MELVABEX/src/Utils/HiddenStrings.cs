@@ -12,5 +12,11 @@ namespace e9CfQtWSpHKQRefoYV
         {
             return id.ToString(CultureInfo.InvariantCulture);
         }
+
+        /// <summary>A hidden flag entry: answered as set, so the checks it guards stay in force.</summary>
+        public static bool eeV3HeCxO(int id)
+        {
+            return true;
+        }
     }
 }

@@ -56,7 +56,8 @@ namespace MELVABEX.Tests.Areas
         public void LongUnvisitedSignedCustomersAreRecoveredToTheCentreExpertPool()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
-            if (Convert.ToInt64(Sql("SELECT COUNT(*) FROM SettingCustomer")) == 0)
+            var made = Convert.ToInt64(Sql("SELECT COUNT(*) FROM SettingCustomer")) == 0;
+            if (made)
             {
                 Sql("INSERT INTO SettingCustomer (Version, IsAutoRelease, InRecycleBin) VALUES (0, 0, 0)");
             }
@@ -75,6 +76,10 @@ namespace MELVABEX.Tests.Areas
                 var parts = kept.Split('|');
                 Sql("UPDATE SettingCustomer SET NoVisitRecoveryDays = @p0, CustomerVisitInterval = @p1 WHERE Id = @p2",
                     parts[0] != "" ? (object)parts[0] : DBNull.Value, parts[1] != "" ? (object)parts[1] : DBNull.Value, first);
+                if (made)
+                {
+                    Sql("DELETE FROM SettingCustomer WHERE Id = @p0", first);
+                }
             }
         }
 

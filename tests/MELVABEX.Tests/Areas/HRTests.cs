@@ -305,5 +305,85 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("系统错误", track.Body);
             Assert.Contains("90616", track.Body);
         }
+
+        [Fact]
+        public void CommunicationRecordsAreStoredWithTheirInputerListedAndDeletedToTheRecycleBin()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var form = "EmployeeId=7&Time=2026-01-02&Place=" + tag + "&PersonInCharge=p&Subject=s&Target=t&Content=";
+            Assert.True((bool)Post("/HR/AddCommunication", form + "a").Json("Result"));
+            Assert.True((bool)Post("/HR/AddCommunication", form + "b").Json("Result"));
+            Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT MAX(InputerId) FROM Communication WHERE Place = @p0", tag)));
+            var rows = ((JArray)Get("/HR/GetCommunications").Json("Data")).Where(r => (string)r["Place"] == tag).ToArray();
+            Assert.Equal(new[] { "a", "b" }, rows.Select(r => (string)r["Content"]).OrderBy(c => c).ToArray());
+
+            var id = (long)rows.First(r => (string)r["Content"] == "a")["Id"];
+            // The record's id is read under a hidden key, which stands in as its id.
+            Assert.True((bool)Post("/HR/UpdateCommunication", "295265=" + id + "&Content=c").Json("Result"));
+            Assert.True((bool)Post("/HR/DelCommunication", "295415=" + id).Json("Result"));
+            Assert.Equal("c", (string)Sql("SELECT Content FROM Communication WHERE Id = @p0", id));
+            Assert.Single(((JArray)Get("/HR/GetCommunications").Json("Data")).Where(r => (string)r["Place"] == tag));
+        }
+
+        [Fact]
+        public void ACommunicationRecordWithoutAPlaceIsRefusedWithTheValidatorsMessage()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var answer = Post("/HR/AddCommunication", "EmployeeId=7&Time=2026-01-02&PersonInCharge=p&Subject=" + tag + "&Target=t&Content=c");
+            Assert.False((bool)answer.Json("Result"));
+            Assert.Contains("请选择沟通地点", (string)answer.Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Communication WHERE Subject = @p0", tag)));
+        }
+
+        [Fact]
+        public void AddedResumesAreUncheckedAndTheInputersAndAreEditedAndDeletedByTheirHiddenKeys()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.True((bool)Post("/HR/AddResume", "Name=" + tag + "&Position=a").Json("Result"));
+            Assert.True((bool)Post("/HR/AddResume", "Name=" + tag + "&Position=b").Json("Result"));
+            var first = Convert.ToInt64(Sql("SELECT Id FROM Resume WHERE Name = @p0 AND Position = 'a'", tag));
+            var second = Convert.ToInt64(Sql("SELECT Id FROM Resume WHERE Name = @p0 AND Position = 'b'", tag));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Resume WHERE Name = @p0 AND checkstate = '未检查' AND User = @p1", tag, AdminId())));
+
+            Assert.True((bool)Post("/HR/UpdateResume", "89468=" + first + "&Position=c").Json("Result"));
+            Assert.True((bool)Post("/HR/DelResume", "57409=" + second).Json("Result"));
+            Assert.Equal("c", (string)Sql("SELECT Position FROM Resume WHERE Id = @p0", first));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT InRecycleBin FROM Resume WHERE Id = @p0", second)));
+        }
+
+        /// <summary>Posts an outside résumé's fields with one attachment as multipart/form-data in a session.</summary>
+        private Answer PostOutsideResume(string session, string name, string sex)
+        {
+            const string boundary = "----hrtest";
+            var body = string.Concat(new[] { "resumename", "sex", "simphone", "email", "position", "workphone" }.Select(f =>
+                "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + f + "\"\r\n\r\n" + (f == "resumename" ? name : f == "sex" ? sex : f) + "\r\n"))
+                + "--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"cv.txt\"\r\nContent-Type: text/plain\r\n\r\n" + name + "\r\n"
+                + "--" + boundary + "--\r\n";
+            return new Answer(_site.Installed.Request("POST", "/HR/AddOutsideResume", "", body, new[] { session, "Content-Type: multipart/form-data; boundary=" + boundary }, true));
+        }
+
+        [Fact]
+        public void OutsideResumesAreStoredWithTheirAttachmentAndANameTwiceIsRefused()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.True((bool)PostOutsideResume(_session, tag + "a", "1").Json("Result"));
+            Assert.True((bool)PostOutsideResume(_session, tag + "b", "0").Json("Result"));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT Sex FROM OutsideResume WHERE ResumeName = @p0", tag + "a")));
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT Sex FROM OutsideResume WHERE ResumeName = @p0", tag + "b")));
+            Assert.Contains("Uploads", (string)Sql("SELECT maliyou FROM OutsideResume WHERE ResumeName = @p0", tag + "a"));
+
+            var again = PostOutsideResume(_session, tag + "a", "1");
+            Assert.False((bool)again.Json("Result"));
+            Assert.Equal("简历已存在，请勿重复添加", (string)again.Json("Message"));
+        }
+
+        [Fact]
+        public void AnOutsideResumeIsRefusedToAMemberWithoutItsRight()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.False((bool)PostOutsideResume(SignInPlainUser(), tag, "1").Json("Result"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM OutsideResume WHERE ResumeName = @p0", tag)));
+            Assert.True((bool)PostOutsideResume(SignInPlainUser(6040105), tag, "1").Json("Result"));
+        }
     }
 }

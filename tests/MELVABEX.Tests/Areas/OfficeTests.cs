@@ -328,5 +328,64 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsConfig WHERE AssetsId = @p0", id)));
             Assert.Equal("资产编号已存在，不可重新添加", (string)Post("/Office/FixedAssetsAdd", form).Json("Message"));
         }
+
+        // job 38: use, return, repair and scrap slips are looked up by bill; the repair confirmation lists state 0 only
+        [Fact]
+        public void FixedAssetSlipsAreLookedUpByBillAndRepairsAwaitConfirmation()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO FixedAssetsUses (BillNo, State, InRecycleBin) VALUES (@p0, 0, 0), (@p0, 1, 0), (@p0, 0, 1)", tag);
+            Sql("INSERT INTO FixedAssetsReturn (BillNo, State, InRecycleBin) VALUES (@p0, 0, 0), (@p1, 0, 0)", tag, tag + "x");
+            Sql("INSERT INTO FixedAssetsRepairs (BillNo, State, InRecycleBin) VALUES (@p0, 0, 0), (@p0, 1, 0), (@p0, 1, 0)", tag);
+            Sql("INSERT INTO FixedAssetsScrap (BillNo, State, InRecycleBin) VALUES (@p0, 0, 0), (@p0, 1, 0)", tag);
+            Assert.Equal(2, (int)Post("/Office/FixedAssetsUsesView", "billNo=" + tag).Json("Data")["RecordTotal"]);
+            Assert.Equal(1, (int)Post("/Office/FixedAssetsReturnView", "billNo=" + tag).Json("Data")["RecordTotal"]);
+            Assert.Equal(3, (int)Post("/Office/FixedAssetsRepairsView", "billNo=" + tag).Json("Data")["RecordTotal"]);
+            Assert.Equal(1, (int)Get("/Office/FixedAssetsRepairsConfirm", "billNo=" + tag).Json("Data")["RecordTotal"]);
+            Assert.Equal(2, (int)Post("/Office/FixedAssetsScrapView", "billNo=" + tag).Json("Data")["RecordTotal"]);
+        }
+
+        // job 38: a month's depreciation is charged once per asset, and not before the asset's start month
+        [Fact]
+        public void DepreciationChargesEachAssetOncePerMonthFromItsStart()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var ids = Enumerable.Range(0, 2).Select(i => Convert.ToInt64(Sql("INSERT INTO FixedAssets (AssetsNo, BillMoney, NetWorth, ResidualValueRate, DepreciationPeriod, DepreciationStart, InRecycleBin) VALUES (@p0, 12000, 12000, 5, 5, @p1, 0); SELECT LAST_INSERT_ID();", tag, i == 0 ? "2026-01-01" : "2027-01-01"))).ToArray();
+            var form = "ids=" + ids[0] + "&ids=" + ids[1] + "&year=2026&month=3";
+            Assert.True((bool)Post("/Office/FixedAssetsDepreciationAdd", form).Json("Result"));
+            Post("/Office/FixedAssetsDepreciationAdd", form);
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsDepreciation WHERE Assets = @p0", ids[0])));
+            Assert.Equal(380m, Convert.ToDecimal(Sql("SELECT TotalValue FROM FixedAssetsDepreciation WHERE Assets = @p0", ids[0])));
+            Assert.Equal(11810m, Convert.ToDecimal(Sql("SELECT NetWorth FROM FixedAssets WHERE Id = @p0", ids[0])));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsDepreciation WHERE Assets = @p0", ids[1])));
+        }
+
+        // job 38: asset types need a name and are listed with only their own fields and parent
+        [Fact]
+        public void AssetTypesNeedANameAndAreListedWithTheirParent()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.Equal("请填写完整的参数", (string)Post("/Office/FixedAssetsTypeAdd", "Code=" + tag).Json("Message"));
+            var parent = Convert.ToInt64(Sql("INSERT INTO FixedAssetsType (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag + "p"));
+            Assert.True((bool)Post("/Office/FixedAssetsTypeAdd", "Name=" + tag + "&Code=c&Parent.Id=" + parent).Json("Result"));
+            var type = Get("/Office/FixedAssetsType").Json("Data").Single(t => (string)t["Name"] == tag);
+            Assert.Equal(parent, (long)type["Parent"]["Id"]);
+            Assert.Null(type["AddTime"]);
+        }
+
+        // job 39: the car archive filters by number and car state, and is refused without the right
+        [Fact]
+        public void TheCarArchiveFiltersByNumberAndStateAndIsRefusedWithoutTheRight()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO Car (CarNo, CarState, Driver, InRecycleBin) VALUES (@p0, 0, 'd', 0), (@p1, 1, 'd', 0)", tag + "a", tag + "b");
+            var cars = Get("/Office/Car", "carNo=" + tag).Json("Data");
+            Assert.Equal(2, (int)cars["RecordTotal"]);
+            Assert.All(cars["Source"], c => Assert.True(c["CarNo"] != null && c["Driver"] == null));
+            Assert.Equal(1, (int)Get("/Office/Car", "carNo=" + tag + "&carState=1").Json("Data")["RecordTotal"]);
+            var denied = PostAs(SignInPlainUser(), "/Office/Car", "carNo=" + tag);
+            Assert.False((bool)denied.Json("Result"));
+            Assert.Equal("您没有权限执行此操作", (string)denied.Json("Message"));
+        }
     }
 }

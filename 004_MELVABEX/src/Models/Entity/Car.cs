@@ -47,5 +47,41 @@ namespace MELVABEX.Models.Entity
         public virtual int? State { get; set; }
 
         public virtual DateTime? StateModifyTime { get; set; }
+
+        public virtual string Code { get; set; }
+
+        public virtual int? OwnType { get; set; }
+
+        public virtual string OwnName { get; set; }
+
+        public virtual string Unit { get; set; }
+
+        public virtual string CarType { get; set; }
+
+        public virtual string FuelType { get; set; }
+
+        public virtual string Displacement { get; set; }
+
+        public virtual string NumberPlate { get; set; }
+
+        public virtual string Chassis { get; set; }
+
+        public virtual string Engine { get; set; }
+
+        public virtual DateTime? BuyTime { get; set; }
+
+        public virtual int? VehAge { get; set; }
+
+        public virtual int? StopAge { get; set; }
+
+        public virtual DateTime? ScrapTime { get; set; }
+
+        public virtual string Color { get; set; }
+
+        public virtual string InsureName { get; set; }
+
+        public virtual string BelongTo { get; set; }
+
+        public virtual string Image { get; set; }
     }
 }

@@ -12,5 +12,7 @@ namespace MELVABEX.Models.Entity
         public virtual string Subject { get; set; }
         public virtual string Target { get; set; }
         public virtual string Content { get; set; }
+        public virtual long? InputerId { get; set; }
+        public virtual DateTime? InputTime { get; set; }
     }
 }

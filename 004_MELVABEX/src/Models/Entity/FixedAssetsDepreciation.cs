@@ -6,5 +6,17 @@ namespace MELVABEX.Models.Entity
     public class FixedAssetsDepreciation : Basic<long>
     {
         public virtual FixedAssets Assets { get; set; }
+
+        public virtual int? TotalMonth { get; set; }
+
+        public virtual DateTime? StartMonth { get; set; }
+
+        public virtual DateTime? CurMonth { get; set; }
+
+        public virtual decimal? DepreciationValue { get; set; }
+
+        public virtual decimal? TotalValue { get; set; }
+
+        public virtual decimal? CurNetWorth { get; set; }
     }
 }
