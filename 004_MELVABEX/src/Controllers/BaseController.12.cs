@@ -29,6 +29,7 @@ namespace MELVABEX.Controllers
     {
 
         //获取member对象03-14
+        [NonAction]
         public List<Group> getGroupPost(ICBCRMQueryFactory factory, MemberShip memberShip, Nullable<long> rid, Nullable<bool> getPost, string q)
         {
             MELVABEX.Models.Entity.Group g = factory.Query<Group>().FirstOrDefault(m => m.Id == rid);

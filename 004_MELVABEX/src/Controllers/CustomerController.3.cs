@@ -30,7 +30,7 @@ namespace MELVABEX.Controllers
             CreateAllCustomerDataAuthQuery(curr, sql, true);
 
             sql.Append(" ) group by g.Id,g.Name    Order by g.Sort   ");
-            DataSet ds = factory.GetDataSet(sql.ToString());
+            DataSet ds = factory.NRepository.Find(sql.ToString());
             IList<object> list = new List<object>();
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
@@ -51,14 +51,14 @@ namespace MELVABEX.Controllers
                 curr.HasAuthorize(1030004L, model.Belong.Value, AuthCheckBehavior.ThrowException);
             else
                 if (!curr.HasAuthorize(1030004L, 0L, AuthCheckBehavior.Return))
-                    return ToJson(false, "你无权限将联系人移至回收站", Binding.MSG_FORM);
+                    return ToJson(false, "你无权限将联系人移至回收站", "");
 
             if (id != null)
                 model.MoveToRecycleBin();
             else if (ids != null && ids.Count > 0)
                 model.MoveToRecycleBin(ids);
 
-            return ToJson(true, "操作成功", Binding.MSG_FORM);
+            return ToJson(true, "操作成功", "");
         }
 
 
@@ -71,14 +71,14 @@ namespace MELVABEX.Controllers
             //有授权
             if (res)
             {
-                if (string.IsNullOrEmpty(model._namelists._relationship))
+                if (string.IsNullOrEmpty(model.Relationship))
                 {
-                    model._namelists._relationship = "0";
+                    model.Relationship = "0";
                 }
                 //处理个人客户
                 if (model.Customer == null)
                 {
-                    model.ParPropertyVal("Customer", model.custname);
+                    model.Customer = new Customer { Name = Request["custname"] };
                 }
                 //处理编号
                 if (model.Customer.Code == null)
@@ -86,16 +86,18 @@ namespace MELVABEX.Controllers
                     model.Customer.Code = "";
                 }
                     
-                factory.SaveOrUpdate(model.Customer);
+                factory.Repository.SaveOrUpdate(model.Customer);
+                factory.Repository.SaveOrUpdate(model);
+                factory.Repository.SubmitChange();
 
-                if (model.user_address != null && model.user_address != "")
+                if (model.Address != null && model.Address != "")
                 {
                     this.contactAddress(factory, model, curr,cid:0);
                 }
 
-                var repo1 = factory.Logs();
-                var flow = (MessageFlow)curr.NewFlow(model, "新增联系人");
-                repo1.Logging(flow, "");
+                var repo1 = factory.Repository;
+                var flow = MessageFlow.CreateModel(curr.Current, model, "新增联系人");
+                repo1.Save(flow, null, "");
 
                 //获取当前联系人的id
                 var cid = model.Id;
@@ -103,10 +105,10 @@ namespace MELVABEX.Controllers
                 var cuid = model.Customer.Id;
                 //先查询该客户的其他联系人，然后将其关系重置为"其他"
                 var conList = factory.Create<Contacts>().Where(cu => cu.Customer.Id == cuid && cu.Id != cid).ToList();
-                conList.ForEach(t => t._namelists._relationship = EnumHelper.GetDescription(Relationship.OTHER));
-
+                conList.ForEach(t => t.Relationship = EnumHelper.GetDescription(Relationship.OTHER));
+                factory.Repository.SubmitChange();
             }
-            return ToJson2(res, res ? "操作成功" : "你无权修改此记录信息！", Binding.MSG_FORM, model.Id);
+            return ToJson2(res, res ? "操作成功" : "你无权修改此记录信息！", "", model.Id);
         }
 
 
@@ -118,14 +120,14 @@ namespace MELVABEX.Controllers
             //有授权
             if (res)
             {
-                if (string.IsNullOrEmpty(model._namelists._relationship))
+                if (string.IsNullOrEmpty(model.Relationship))
                 {
-                    model._namelists._relationship = "0";
+                    model.Relationship = "0";
                 }
                 //处理个人客户
                 if (model.Customer == null)
                 {
-                    model.ParPropertyVal("Customer", model.custname);
+                    model.Customer = new Customer { Name = Request["custname"] };
                 }
 
                 //处理编号
@@ -134,9 +136,10 @@ namespace MELVABEX.Controllers
                     model.Customer.Code = "";
                 }
 
-                factory.Update(model.Customer);
+                factory.Repository.Update(model.Customer);
+                factory.Repository.Update(model);
 
-                if (model.user_address != null && model.user_address != "")
+                if (model.Address != null && model.Address != "")
                 {
                     this.contactAddress(factory, model, curr,id);
                 }
@@ -147,8 +150,8 @@ namespace MELVABEX.Controllers
                 var cuid = model.Customer.Id;
                 //先查询该客户的其他联系人，然后将其关系重置为"其他"
                 var conList = factory.Create<Contacts>().Where(cu => cu.Customer.Id == cuid && cu.Id != cid).ToList();
-                    conList.ForEach(t => t._namelists._relationship = EnumHelper.GetDescription(Relationship.OTHER));
-                
+                    conList.ForEach(t => t.Relationship = EnumHelper.GetDescription(Relationship.OTHER));
+                factory.Repository.SubmitChange();
              }
             return ToJson(res, res ? "操作成功" : "你无权修改此记录信息！");      
         }

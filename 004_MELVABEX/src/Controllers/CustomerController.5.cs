@@ -1,6 +1,5 @@
 using System.Web.Mvc;
 using System.Web.Security;
-using AuthenticationFilterAttribute = MELVABEX.QueryServices.Filters.AuthenticationFilterAttribute;
 using MELVABEX.Utils;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
@@ -16,12 +15,12 @@ namespace MELVABEX.Controllers
     {
 
         /// <summary>
-        /// Runs per record being prepared for display; args.Data may be a Customer, Contacts or
+        /// Runs per record being prepared for display; args.Entity may be a Customer, Contacts or
         /// User, and any other type passes through unchanged.
         /// </summary>
-        static void OnParseContacts(dynamic curr,dynamic dicts, HandleDataEventArgs<MELVABEX.Models.Entity.Basic<long>> args)
+        static void OnParseContacts(dynamic curr,dynamic dicts, ParseEntityEventArgs args)
         {
-            MELVABEX.Models.Entity.Customer customer = args.Data as MELVABEX.Models.Entity.Customer;
+            MELVABEX.Models.Entity.Customer customer = args.Entity as MELVABEX.Models.Entity.Customer;
             if (customer != null)
             {                     
                 customer.Owner = null;
@@ -30,7 +29,7 @@ namespace MELVABEX.Controllers
                 NHibernate.NHibernateUtil.Initialize(customer.Contacts);
                 return;
             }
-            MELVABEX.Models.Entity.Contacts contacts = args.Data as MELVABEX.Models.Entity.Contacts;
+            MELVABEX.Models.Entity.Contacts contacts = args.Entity as MELVABEX.Models.Entity.Contacts;
             if (contacts != null)
             {
                 if (contacts.ContactRoleId != null){ 
@@ -39,7 +38,7 @@ namespace MELVABEX.Controllers
                          if (d.RoleId == contacts.ContactRoleId.Value) {
                              // Only the first matching role adds a key; break also keeps a second
                              // Add of "contacts" from throwing on a duplicate key.
-                             args.InputParameters.Add("contacts", d.Name);
+                             args.JObject.Add("contacts", d.Name);
                              break;
                          }
                          
@@ -52,19 +51,19 @@ namespace MELVABEX.Controllers
                         // ID card types are matched on their RoleId field, same as contact roles.
                         if (contacts.IdCardType.Value == d.RoleId)
                         {
-                            args.InputParameters.Add("IdCardTypeName", d.Name);
+                            args.JObject.Add("IdCardTypeName", d.Name);
                             break;
                         }
                     }
                 }
                 if (contacts.Customer != null)
                 {
-                    args.InputParameters.Add("CustomerName", contacts.Customer.Name);
-                    args.InputParameters.Add("CustomerId", contacts.Customer.Id);
+                    args.JObject.Add("CustomerName", contacts.Customer.Name);
+                    args.JObject.Add("CustomerId", contacts.Customer.Id);
                 }
-                if (contacts.Owner != null)
+                if (contacts.Belong != null)
                 {
-                    args.InputParameters.Add("OwnerName", contacts.Owner.Name);
+                    args.JObject.Add("OwnerName", (MELVABEXAppContext.GetQueryFactory().NRepository.FindById(typeof(MELVABEX.Models.Entity.User), contacts.Belong.Value) as MELVABEX.Models.Entity.User)?.FullName);
                 }
                 // With no Belong value, both edit and authentication default to allowed.
                 bool canEdit = true;
@@ -75,22 +74,22 @@ namespace MELVABEX.Controllers
                     // Editing is also allowed when the linked customer is public, even without
                     // permission 1030003 for the owning unit.
                     canEdit = cur.HasAuthorize(1030003L, contacts.Belong.Value, MELVABEX.Utils.AuthCheckBehavior.Return)
-                        || (contacts.Customer != null && contacts.Customer.IsPublic);
+                        || (contacts.Customer != null && contacts.Customer.IsOpen);
                     hasAuthentication = cur.HasAuthorize(1030004L, contacts.Belong.Value, MELVABEX.Utils.AuthCheckBehavior.Return);
                 }
-                args.InputParameters.Add("IsEdit", canEdit);
-                args.InputParameters.Add("IsAuthentication", hasAuthentication);
+                args.JObject.Add("IsEdit", canEdit);
+                args.JObject.Add("IsAuthentication", hasAuthentication);
             }
 
             // A Contacts record falls through to here, but the cast yields null so nothing further
             // happens.
-            MELVABEX.Models.Entity.User user = args.Data as MELVABEX.Models.Entity.User;
+            MELVABEX.Models.Entity.User user = args.Entity as MELVABEX.Models.Entity.User;
             if (user != null)
             {
                 // Clears the password and linked user objects so they are not sent to the client.
                 user.Password = "";
-                user.Department = null;
-                user.Creator = null;
+                user.Group = null;
+                user.AddBy = null;
                 user.Roles = null;
                 return;
             }

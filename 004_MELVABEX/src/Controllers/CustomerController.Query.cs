@@ -375,5 +375,14 @@ namespace MELVABEX.Controllers
                 args.Handled = true;
             }
         }
+
+        /// <summary>The posted address of contact cid (.3): an edited contact (cid) gets it on its stored record; a new one (cid 0)
+        /// is saved with it.</summary>
+        private void contactAddress(ICBCRMQueryFactory factory, Contacts model, MemberShip curr, long cid)
+        {
+            if (cid <= 0) return;
+            var address = model.Address;
+            factory.Repository.Update<Contacts>(c => new Contacts { Address = address }, c => c.Id == cid);
+        }
     }
 }

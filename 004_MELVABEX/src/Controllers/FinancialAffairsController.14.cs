@@ -16,39 +16,40 @@ namespace MELVABEX.Controllers
         /// such as a contract number or account name, looked up in non-deleted records loaded once
         /// up front.
         /// </summary>
-        private string GetEntityText(SysActionResult ret, bool isControl)
+        private SysActionResult GetEntityText(SysActionResult ret, bool isControl)
         {
             // All five lookups load every non-deleted row before any entity is parsed, so the
             // handlers search in memory rather than querying once per property.
-            var contracts = ContractQueryBus.Instance.Query(new LikeValue("IsDelete", false));
-            var assets = AssetsQueryBus.Instance.Query(new LikeValue("IsDelete", false));
-            var receipt = ReceiptQueryBus.Instance.Query(new LikeValue("IsDelete", false));
-            var bills = BillQueryBus.Instance.Query(new LikeValue("IsDelete", false));
-            var dicts = DictionaryDataQueryBus.Instance.Query(new LikeValue("IsDelete", false));
+            var contracts = ret.Factory.Query<Contract>().Where(c => !c.InRecycleBin).ToList();
+            var assets = ret.Factory.Query<Assets>().Where(c => !c.InRecycleBin).ToList();
+            var receipt = ret.Factory.Query<ReceiptsBill>().Where(c => !c.InRecycleBin).ToList();
+            var bills = ret.Factory.Query<Bill>().Where(c => !c.InRecycleBin).ToList();
+            var dicts = ret.Factory.Query<DictionaryData>().Where(c => !c.InRecycleBin).ToList();
 
             // Flags each AccountBook entity with "roleModel" so the output can be shown according
             // to role.
             ret.OnParseEntity += (sender, args) =>
             {
-                if (args.Value.Entity is AccountBook)
+                if (args.Entity is AccountBook)
                 {
-                    args.OtherData.Add("roleModel", true);
+                    args.JObject.Add("roleModel", true);
                 }
             };
 
 
             // Returns the display text for one property. An id with no matching record becomes "",
-            // while an entity of an unlisted type returns null.
+            // while a property of an entity of an unlisted type keeps its value.
             ret.OnParseProp += (sender, args) =>
             {
-                object o = args.Value.Entity;
-                string propName = args.Value.PropName;
-                int pos = args.Value.Pos;
+                string Text()
+                {
+                object o = args.Entity;
+                string propName = args.PropName;
                 if (o is ContractRelation)
                 {
                     // long.Parse throws on a null, empty or non-numeric value, so every id handled
                     // here must be set.
-                    long cid = long.Parse(args.Value.Value.ToString());
+                    long cid = long.Parse(args.Val.ToString());
                     var con = contracts.FirstOrDefault(con2 => con2.Id == cid);
                     if (con != null)
                         return con.ContractNum;
@@ -57,7 +58,7 @@ namespace MELVABEX.Controllers
                 }
                 if (o is TitleFundRelation)
                 {
-                    long aid = long.Parse(args.Value.Value.ToString());
+                    long aid = long.Parse(args.Val.ToString());
                     var assetss = assets.FirstOrDefault(con => con.Id == aid);
                     if (assetss != null)
                         return assetss.AccountName;
@@ -67,7 +68,7 @@ namespace MELVABEX.Controllers
                 }
                 if (o is ReceiptsBill)
                 {
-                    long aid = long.Parse(args.Value.Value.ToString());
+                    long aid = long.Parse(args.Val.ToString());
                     var assetss = receipt.FirstOrDefault(con => con.Id == aid);
                     if (assetss != null)
                         return assetss.No;
@@ -77,7 +78,7 @@ namespace MELVABEX.Controllers
                 }
                 if (o is TitleExpenses)
                 {
-                    long aid = long.Parse(args.Value.Value.ToString());
+                    long aid = long.Parse(args.Val.ToString());
                     var assetss = dicts.FirstOrDefault(con => con.Id == aid);
                     if (assetss != null)
                         return assetss.Data;
@@ -89,7 +90,7 @@ namespace MELVABEX.Controllers
                 // TitleExpenses.
                 if (o is ReviewStartup)
                 {
-                    long aid = long.Parse(args.Value.Value.ToString());
+                    long aid = long.Parse(args.Val.ToString());
                     var assetss = dicts.FirstOrDefault(con => con.Id == aid);
                     if (assetss != null)
                         return assetss.Data;
@@ -99,7 +100,7 @@ namespace MELVABEX.Controllers
                 }
                 if (o is ReviewEnd)
                 {
-                    long aid = long.Parse(args.Value.Value.ToString());
+                    long aid = long.Parse(args.Val.ToString());
                     var assetss = bills.FirstOrDefault(con => con.Id == aid);
                     if (assetss != null)
                         return assetss.BillCode;
@@ -108,10 +109,13 @@ namespace MELVABEX.Controllers
 
                 }
                 return null;
+                }
+                var text = Text();
+                if (text != null) args.Val = text;
             };
             // Runs after both handlers are attached, so they apply to every entity that gets
             // parsed.
-            return ret.OutPputEntities();
+            return ret;
         }
     }
 }

@@ -54,8 +54,7 @@ namespace MELVABEX.Controllers
             List<long> temp = new List<long>();
             if (groupId.HasValue)
             {
-                grouptemp = grouptemp.Where(g => g.Parents != null && g.Parents.Contains(groupId.Value)).ToList();
-                temp = grouptemp.Select(g => g.Id).ToList();
+                temp = grouptemp.Where(g => g.Parents != null && g.Parents.Contains(groupId.Value)).Select(g => g.Id).ToList();
                 ret = ret.Where(e =>
                 {
                     if (e.GroupId.HasValue)
@@ -67,7 +66,7 @@ namespace MELVABEX.Controllers
             }
             if (!string.IsNullOrWhiteSpace(keyword))
             {
-                ret = ret.Where(e => e.Name.Contains(keyword) || e.IdentityCard.Contains(keyword) || e.HiredDate.ToString().Contains(keyword));
+                ret = ret.Where(e => e.Name.Contains(keyword) || e.IdCard.Contains(keyword) || e.HireDate.ToString().Contains(keyword));
             }
             var result = new JsonResult()
             {
@@ -79,10 +78,10 @@ namespace MELVABEX.Controllers
                          id = e.Id,
                          employeeid = e.Id,
                          name = e.Name,
-                         idcard = e.IdentityCard,
+                         idcard = e.IdCard,
                          sex = e.Sex,
-                         email = e.Email,
-                         hireddate = e.HiredDate.ToString(),
+                         email = e.Email1,
+                         hireddate = e.HireDate.ToString(),
                          termdate = e.TermDate.ToString(),
                          departFullname = e.GroupId.HasValue ? grouptemp.First(g => g.Id == e.GroupId.Value).Parents.Count == 3 ? string.Join(" > ", (from groupid in grouptemp.First(g => g.Id == e.GroupId.Value).Parents select grouptemp.Where(g => g.Id == groupid).Select(g1 => g1.Name).First()).ToList<string>()) : "" : "",
                          departname = e.GroupId.HasValue ? grouptemp.First(g => g.Id == e.GroupId.Value).Name : ""
@@ -92,7 +91,6 @@ namespace MELVABEX.Controllers
                 },
                 ContentEncoding = null,
                 ContentType = null,
-                SerializerSettings = new Newtonsoft.Json.JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" }//序列化时日期格式化
             };
             return result;
         }
@@ -118,15 +116,15 @@ namespace MELVABEX.Controllers
             {
                 result.Add("employeeid", e.Id);
                 result.Add("name", e.Name);
-                result.Add("idcard", e.IdentityCard);
+                result.Add("idcard", e.IdCard);
                 result.Add("sex", e.Sex);
-                result.Add("email", e.Email);
-                result.Add("hireddate", e.HiredDate.ToString());
+                result.Add("email", e.Email1);
+                result.Add("hireddate", e.HireDate.ToString());
                 result.Add("termdate", e.TermDate.ToString());
-                result.Add("phone1", e.MobilePhone);
-                result.Add("phone2", e.OfficePhone);
+                result.Add("phone1", e.Mobile);
+                result.Add("phone2", e.OfficeTel);
                 result.Add("rankname", e.RankId.HasValue ? WebUtil.RankBIZ.FindById(e.RankId).Name : "");
-                result.Add("postname", e.PostId.HasValue ? WebUtil.PostBIZ.FindById(e.PostId).Name : "");
+                result.Add("postname", e.PostionId.HasValue ? WebUtil.PostBIZ.FindById(e.PostionId).Name : "");
                 result.Add("staffTypeName", e.StaffTypeId.HasValue ? WebUtil.StaffTypeBIZ.FindById(e.StaffTypeId).Name : "");
                 User user = WebUtil.UserBIZ.FindById(e.UserId);
                 if (user != null)
@@ -141,7 +139,7 @@ namespace MELVABEX.Controllers
                     result.Add("department", dept.Name);
 
                     Group company = null;
-                    if (dept.Parent != null)
+                    if (dept.ParentId != null)
                     {
                         company = WebUtil.GroupBIZ.FindById(dept.ParentId);
                         result.Add("affiliatedorg", company.Id);
@@ -156,7 +154,7 @@ namespace MELVABEX.Controllers
             {
                 success = e == null ? false : true,
                 msg = e == null ? "" : "",
-                content = result
+                content = result.ToObject<Dictionary<string, object>>()
             });
         }
 
@@ -177,7 +175,7 @@ namespace MELVABEX.Controllers
             {
                 act.AddError("HRController", "DataSource", "部门不能为空！");
             }
-            E_User entryUser = GetCurrentUser();
+            User entryUser = MELVABEXSessionManager.Identity().Current;
             if (act.Success)
             {
                 Group depart = WebUtil.GroupBIZ.FindById(depatId);
@@ -228,7 +226,7 @@ namespace MELVABEX.Controllers
                             act.AddError("UserController", "GetDeptPosts", "指定的职位{0}无效！职位{0}不属于职务{1}！".FormatArgs(post.Name, rankVal.Name));
                         }
                         e.Post = post;
-                        e.PostId = post.Id;
+                        e.PostionId = post.Id;
                         StaffType stafftype = WebUtil.StaffTypeBIZ.FindById(stafftypeId);
                         if (stafftype == null)
                             act.AddError("UserController", "GetDeptPosts", "没有Id为{0}的岗位类型！".FormatArgs(stafftypeId));
@@ -250,17 +248,14 @@ namespace MELVABEX.Controllers
                                 {
                                     act.AddError("UserController", "GetDeptPosts", "User账户{0}已经绑定了用户档案！".FormatArgs(user.UserName));
                                 }
-                                user.Employee = e;
-                                user.EmployeeId = e.Id;
+                                user.EmployeeArchives.Add(e);
                             }
                             e.UserId = user.Id;
                         }
                         e.UpdaterId = entryUser.Id;
                         e.UpdateTime = DateTime.Now;
-                        e.Updater = entryUser;
-                        e.CreatedId = entryUser.Id;
-                        e.Creater = entryUser;
-                        e.CreateTime = DateTime.Now;
+                        e.AddBy = entryUser;
+                        e.AddTime = DateTime.Now;
                         e.Acl = depart.Acl;
                         if (act.Success)
                         {
@@ -283,7 +278,7 @@ namespace MELVABEX.Controllers
             FormSysActionResult act = new FormSysActionResult();
             if (empid == 0)
                 act.AddError("HRController", "DataSource", "要删除的id必须指定，并且大于0！");
-            E_User user = GetCurrentUser();
+            User user = MELVABEXSessionManager.Identity().Current;
 
             if (act.Success)
             {
@@ -304,12 +299,12 @@ namespace MELVABEX.Controllers
 
         public JsonResult GetEmail(long id)
         {
-            E_User user = GetCurrentUser();
+            User user = MELVABEXSessionManager.Identity().Current;
             string msg = "";
             EmployeeArchive emp = WebUtil.EmployeeArchiveBIZ.FindById(id);
             if (emp != null)
             {
-                msg = emp.Email;
+                msg = emp.Email1;
             }
             return Json(new
             {
@@ -341,23 +336,23 @@ namespace MELVABEX.Controllers
         {
             List<User> user = WebUtil.UserBIZ.FindAll();
             IEnumerable<MO_LRU_DeptAssignUser> memberShip = new List<MO_LRU_DeptAssignUser>();
-            MemberShip mem = new MemberShip(GetCurrentUser());
+            MemberShip mem = MELVABEXSessionManager.Identity();
             if (nodeid != 0)
             {
                 if (level == 0)
                 {
                     {
-                        user = user.Where(u => u.Employee == null || u.Employee.Group == null).ToList();
+                        user = user.Where(u => u.EmployeeArchives.Count == 0 || u.Group == null).ToList();
                     }
                     memberShip = user.ToDataSourceResult(request, u => new MO_LRU_DeptAssignUser(u, null));
                 }
                 else if (level == 1)
                 {
-                    memberShip = WebUtil.MemberShipBIZ.FindAll().Where(m => m.Group != null && m.Group.Id == nodeid
+                    memberShip = WebUtil.UserBIZ.FindAll().Where(m => m.Group != null && m.Group.Id == nodeid
                         && (string.IsNullOrEmpty(keyword)
-                        || m.User != null && m.User.UserName.Contains(keyword)
+                        || m.UserName.Contains(keyword)
                         ))
-                        .ToDataSourceResult(request, m => new MO_LRU_DeptAssignUser(m.User, new { IsActivated = m.IsActivated }));
+                        .ToDataSourceResult(request, m => new MO_LRU_DeptAssignUser(m, new { IsActivated = m.IsAvailable }));
                 }
             }
             if (memberShip == null)
@@ -383,8 +378,7 @@ namespace MELVABEX.Controllers
             List<long> temp = new List<long>();
             if (groupId.HasValue)
             {
-                grouptemp = grouptemp.Where(g => g.Parents != null && g.Parents.Contains(groupId.Value)).ToList();
-                temp = grouptemp.Select(g => g.Id).ToList();
+                temp = grouptemp.Where(g => g.Parents != null && g.Parents.Contains(groupId.Value)).Select(g => g.Id).ToList();
                 ret = ret.Where(e =>
                 {
                     if (e.GroupId.HasValue)
@@ -398,36 +392,36 @@ namespace MELVABEX.Controllers
             {
                 ret = ret.Where(e =>
                 {
-                    if (e.PostId.HasValue)
+                    if (e.PostionId.HasValue)
                     {
-                        return e.PostId == postId;
+                        return e.PostionId == postId;
                     }
                     return false;
                 });
             }
             if (!string.IsNullOrWhiteSpace(keyword))
             {
-                ret = ret.Where(e => e.Name.Contains(keyword) || e.IdentityCard.Contains(keyword) || e.HiredDate.ToString().Contains(keyword));
+                ret = ret.Where(e => e.Name.Contains(keyword) || e.IdCard.Contains(keyword) || e.HireDate.ToString().Contains(keyword));
             }
 
             if (act.Success)
             {
-                TreeNodeDataSourceResult result = ret.ToFastTreeDataSourceResult(request, e => e.Id, e => e.User != null ? e.User.Id : new Nullable<long>(),
+                TreeNodeDataSourceResult result = ret.ToFastTreeDataSourceResult(request, e => e.Id, e => e.UserId,
                         e => new
                         {
                             id = e.Id,
                             userid = e.UserId,
                             employeeid = e.Id,
                             name = e.Name,
-                            idcard = e.IdentityCard,
+                            idcard = e.IdCard,
                             sex = e.Sex,
-                            email = e.Email,
-                            hireddate = e.HiredDate.ToString(),
+                            email = e.Email1,
+                            hireddate = e.HireDate.ToString(),
                             termdate = e.TermDate.ToString(),
                             departFullname = e.GroupId.HasValue && e.Group.Parents.Count == 3 ? string.Join(" > ", (from groupid in e.Group.Parents select grouptemp.Where(g => g.Id == groupid).Select(g1 => g1.Name).First()).ToList<string>()) : "",
                             departname = e.Group != null ? e.Group.Name : "",
-                            phone1 = e.MobilePhone,
-                            phone2 = e.OfficePhone,
+                            phone1 = e.Mobile,
+                            phone2 = e.OfficeTel,
                             rankname = e.Rank != null ? e.Rank.Name : "",
                             postname = e.Post != null ? e.Post.Name : "",
                             staffTypeName = e.StaffType != null ? e.StaffType.Name : ""
@@ -451,8 +445,7 @@ namespace MELVABEX.Controllers
             List<long> temp = new List<long>();
             if (groupId.HasValue)
             {
-                grouptemp = grouptemp.Where(g => g.Parents != null && g.Parents.Contains(groupId.Value)).ToList();
-                temp = grouptemp.Select(g => g.Id).ToList();
+                temp = grouptemp.Where(g => g.Parents != null && g.Parents.Contains(groupId.Value)).Select(g => g.Id).ToList();
                 ret = ret.Where(e =>
                 {
                     if (e.GroupId.HasValue)
@@ -466,9 +459,9 @@ namespace MELVABEX.Controllers
             {
                 ret = ret.Where(e =>
                 {
-                    if (e.PostId.HasValue)
+                    if (e.PostionId.HasValue)
                     {
-                        return e.PostId == postId;
+                        return e.PostionId == postId;
                     }
                     return false;
                 });
@@ -476,24 +469,24 @@ namespace MELVABEX.Controllers
             if (!string.IsNullOrEmpty(keyword))
             {
                 string str = keyword.ToLower(); ;
-                ret = ret.Where(e => (e.Name.ToLower().Contains(str) || (e.IdentityCard != null ? e.IdentityCard.Contains(str) : false) || e.HiredDate.ToString().ToLower().Contains(keyword) || str.Contains(e.Id.ToString()) || (e.GroupId.HasValue ? grouptemp.Any(g => g.Id == e.GroupId.Value && g.Name.ToLower().Contains(str)) : false) || (e.PostId.HasValue ? posttemp.Any(p => p.Id == e.PostId.Value && p.Name.ToLower().Contains(str)) : false) || (e.MobilePhone != null ? e.MobilePhone.Contains(str) : false) || (e.OfficePhone != null ? e.OfficePhone.Contains(str) : false)));
+                ret = ret.Where(e => (e.Name.ToLower().Contains(str) || (e.IdCard != null ? e.IdCard.Contains(str) : false) || e.HireDate.ToString().ToLower().Contains(keyword) || str.Contains(e.Id.ToString()) || (e.GroupId.HasValue ? grouptemp.Any(g => g.Id == e.GroupId.Value && g.Name.ToLower().Contains(str)) : false) || (e.PostionId.HasValue ? posttemp.Any(p => p.Id == e.PostionId.Value && p.Name.ToLower().Contains(str)) : false) || (e.Mobile != null ? e.Mobile.Contains(str) : false) || (e.OfficeTel != null ? e.OfficeTel.Contains(str) : false)));
             }
-            var rests = ret.ToFastTreeDataSourceResult(request, e => e.Id, e => e.User != null ? e.User.Id : new Nullable<long>(),
+            var rests = ret.ToFastTreeDataSourceResult(request, e => e.Id, e => e.UserId,
                         e => new
                         {
                             id = e.Id,
                             userid = e.UserId,
                             employeeid = e.Id,
                             name = e.Name,
-                            idcard = e.IdentityCard,
+                            idcard = e.IdCard,
                             sex = e.Sex,
-                            email = e.Email,
-                            hireddate = e.HiredDate.ToString(),
+                            email = e.Email1,
+                            hireddate = e.HireDate.ToString(),
                             termdate = e.TermDate.ToString(),
                             departFullname = e.GroupId.HasValue && e.Group.Parents.Count == 3 ? string.Join(" > ", (from groupid in e.Group.Parents select grouptemp.Where(g => g.Id == groupid).Select(g1 => g1.Name).First()).ToList<string>()) : "",
                             departname = e.Group != null ? e.Group.Name : "",
-                            phone1 = e.MobilePhone,
-                            phone2 = e.OfficePhone,
+                            phone1 = e.Mobile,
+                            phone2 = e.OfficeTel,
                             rankname = e.Rank != null ? e.Rank.Name : "",
                             postname = e.Post != null ? e.Post.Name : "",
                             staffTypeName = e.StaffType != null ? e.StaffType.Name : ""

@@ -27,7 +27,7 @@ namespace MELVABEX.Controllers
 		{
 			SysActionResult ret = new SysActionResult();
             //知识分类前台以树型分类展现，故不做负载处理
-            IList<KnowledgeCategory> lstKnowledgeCat = QueryFactory.Repository<KnowledgeCategory>().FindByHql<KnowledgeCategory>(@"from KnowledgeCategory ");
+            IList<KnowledgeCategory> lstKnowledgeCat = MELVABEXAppContext.GetQueryFactory().NRepository.Find<KnowledgeCategory>(@"from KnowledgeCategory ", null).ToList();
             //按Sort排序 
             lstKnowledgeCat = (from sort in lstKnowledgeCat orderby sort.Sort ascending select sort).ToList<KnowledgeCategory>();
 
@@ -35,7 +35,9 @@ namespace MELVABEX.Controllers
 				{
 					if (args.PropName == "Rows")
 					{
-						args.HasParsed = true;
+						args.Handled = true;
+                        var rows = new JArray();
+                        args.JObject.Add("Rows", rows);
                         JObject o;
 					    foreach (KnowledgeCategory item in lstKnowledgeCat)
 					    {
@@ -53,13 +55,14 @@ namespace MELVABEX.Controllers
                             }
                             o.Add("system", false);
                         
-					        ret.AddToRows(o);
+					        rows.Add(o);
 					    }
 					  
 					}
 				};
 
-			return Json(m_ControllerResultHtmlHelper.Json(ret));
+			ret.Data = new { Rows = lstKnowledgeCat };
+			return ret;
 		}
 
 		/// <summary>
@@ -72,15 +75,15 @@ namespace MELVABEX.Controllers
 		public ActionResult SaveKnowledgeCatalog(FormCollection form, IList<HttpPostedFileBase> files)
 		{
 			//实例化内容管理器
-			QDF qdf = QueryFactory.Instance();
+			ICBCRMQueryFactory qdf = MELVABEXAppContext.GetQueryFactory();
 			//创建事物处理
-			ITranRepository tran = qdf.TranRepository;
+			TranRepository tran = (TranRepository)qdf.Repository;
 
 			//实例化模型对象
             KnowledgeCategory knowledge = default(KnowledgeCategory);
 			if (!Toolkit.GetParameter(form, "id", null).Equals(""))
 			{
-                knowledge = qdf.Repository<KnowledgeCategory>().FindById<KnowledgeCategory>((int)Toolkit.GetParameter(form, "id", (int)0));
+                knowledge = (KnowledgeCategory)qdf.NRepository.FindById(typeof(KnowledgeCategory), (long)Toolkit.GetParameter(form, "id", (int)0));
 			}
 			else
 			{
@@ -90,7 +93,7 @@ namespace MELVABEX.Controllers
             knowledge.Name = form["name"];
             if (!form["parentId"].Equals(""))
             {
-                knowledge.Parent = qdf.Repository<KnowledgeCategory>().FindById<KnowledgeCategory>((long)Toolkit.GetParameter(form, "parentId", (long)0));
+                knowledge.Parent = (KnowledgeCategory)qdf.NRepository.FindById(typeof(KnowledgeCategory), (long)Toolkit.GetParameter(form, "parentId", (long)0));
 
                 //知识分类的父分类
                 if (knowledge.Parent.Parents == null)
@@ -110,10 +113,9 @@ namespace MELVABEX.Controllers
             }
 
 			SysActionResult ret = new SysActionResult();
-			ret.Kind = ExecuteActResultKind.SAVE_COMPLETED_RETURN;        //标明返回客户端，并返回客户端表单类型的数据和操作的相关信息
+			ret.Result = true;        //标明返回客户端，并返回客户端表单类型的数据和操作的相关信息
 
-			//启动事物
-			using (tran.BeginTran())
+			// the writes below commit through the repository
 			{
 				//进行保存操作
 				tran.Repository.Save(knowledge);		//保存主表信息
@@ -129,18 +131,19 @@ namespace MELVABEX.Controllers
 				{
                     if (args.PropName == "Data")
                     {
-                        args.HasParsed = true;
+                        args.Handled = true;
                         JObject o = new JObject();
                         o.Add("id", knowledge.Id);
                         o.Add("name", knowledge.Name);
                         o.Add("parentId","");
-                        args.Sender.Data = o;
+                        args.JObject.Merge(o);
                     }
 					    
 				};
 
 
-			return Json(m_ControllerResultHtmlHelper.Json(ret));
+			ret.Data = new { Data = knowledge.Id };
+			return ret;
 
 		}
         /// <summary>
@@ -155,8 +158,8 @@ namespace MELVABEX.Controllers
             long id = (long)Toolkit.GetParameter(form, "id", (int)0);//获取知识分类ID
             long parentId = 0;   //当前知识分类父类ＩＤ
              //实例化内容管理器
-            QDF qdf = QueryFactory.Instance();
-            KnowledgeCategory doc = qdf.Repository<KnowledgeCategory>().FindById<KnowledgeCategory>(id);
+            ICBCRMQueryFactory qdf = MELVABEXAppContext.GetQueryFactory();
+            KnowledgeCategory doc = (KnowledgeCategory)qdf.NRepository.FindById(typeof(KnowledgeCategory), id);
             if (doc != null)
             {
                 if (doc.Parent != null)
@@ -166,35 +169,35 @@ namespace MELVABEX.Controllers
             }
 
             SysActionResult ret = new SysActionResult();
-            ret.Kind = ExecuteActResultKind.DELETE_COMPLETED_RETURN;
+            ret.Result = true;
             string sql = null;
 
             //客户端最新的一次版本号
-            long lastClientVersion = Toolkit.GetParameter(form, Const.VersionParmName, (int)0);
-            if ((ret.CurVersion = qdf.Repository.GetMELVABEXSyncVersion()) > lastClientVersion)
+            long lastClientVersion = Toolkit.GetParameter(form, "version", (int)0);
+            long curVersion;
+            if ((curVersion = qdf.Repository.GetMELVABEXSyncVersion()) > lastClientVersion)
             {
                 sql = string.Format(@"select cbcrmsv.ONDATA from CBCRMSYNCVERSION cbcrmsv where cbcrmsv.VERSION > {0} and 
 										cbcrmsv.ONDATA = '{1}' and cbcrmsv.TABLENAME = 'KnowledgeCategory'  and
-cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
+cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, curVersion);
 
                 
-                System.Data.DataTable dataSource = qdf.Repository.GetDataTableBySql(sql);
+                System.Data.DataTable dataSource = qdf.NRepository.Find(sql).Tables[0];
 
                 if (dataSource.Rows.Count > 0)
                 {
-                    ret.AborError = true;
-                    ret.AppendStatu("当前文档分类已发生变更。");
-                    return Json(m_ControllerResultHtmlHelper.Json(ret));
+                    ret.Result = false;
+                    ret.Message = "当前文档分类已发生变更。";
+                    return ret;
                 }
             }
 
-             //启动事物
-             using (qdf.TranRepository.BeginTran())
+             // the delete commits through the repository, the version (queued) at SubmitChange
              {
                  qdf.Repository.UpdateVersion("KnowledgeCategory", doc.Id.ToString());
                  //进行删除操作
-                 qdf.TranRepository.Repository.Delete(doc); //删除当前知识分类
-                 qdf.TranRepository.SubmitChange();
+                 qdf.NRepository.Delete(doc); //删除当前知识分类
+                 qdf.Repository.SubmitChange();
              }
        
 
@@ -203,17 +206,18 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
             {
                 if (args.PropName == "Data")
                 {
-                    args.HasParsed = true;
+                    args.Handled = true;
                     JObject o = new JObject();
                     o.Add("id", id);
                     o.Add("parentId",parentId);
-                    args.Sender.Data = o;
+                    args.JObject.Merge(o);
                 }
 
             };
 
 
-            return Json(m_ControllerResultHtmlHelper.Json(ret));
+            ret.Data = new { Data = id };
+            return ret;
 
         }
 
@@ -248,7 +252,7 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
         public ActionResult LoadKnowledgeCatalogNodeTree()
         {
             SysActionResult ret = new SysActionResult();
-            IList<DocCategory> lstDocCategory = QueryFactory.Repository<DocCategory>().FindByHql<DocCategory>("from DocCategory where IsSystem =false and LoginUser.Id=? ",MemberShip.Current.Id);
+            IList<DocCategory> lstDocCategory = MELVABEXAppContext.GetQueryFactory().NRepository.Find<DocCategory>("from DocCategory where IsSystem =false and LoginUser.Id=:id ", new Dictionary<string, object> { { "id", MELVABEXSessionManager.Identity().Current.Id } }).ToList();
             //按Sort排序 
             lstDocCategory = (from sort in lstDocCategory orderby sort.Sort ascending select sort).ToList<DocCategory>();
 
@@ -256,7 +260,9 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
             {
                 if (args.PropName == "Rows")
                 {
-                    args.HasParsed = true;
+                    args.Handled = true;
+                    var rows = new JArray();
+                    args.JObject.Add("Rows", rows);
                     JObject o;
                     foreach (DocCategory item in lstDocCategory)
                     {
@@ -274,13 +280,14 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
                         }
                         o.Add("system", item.IsSystem);
 
-                        ret.AddToRows(o);
+                        rows.Add(o);
                     }
 
                 }
             };
 
-            return Json(m_ControllerResultHtmlHelper.Json(ret));
+            ret.Data = new { Rows = lstDocCategory };
+            return ret;
         }
 
         /// <summary>
@@ -293,15 +300,15 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
         public ActionResult SaveKnowledgeCatalogNode(FormCollection form, IList<HttpPostedFileBase> files)
         {
             //实例化内容管理器
-            QDF qdf = QueryFactory.Instance();
+            ICBCRMQueryFactory qdf = MELVABEXAppContext.GetQueryFactory();
             //创建事物处理
-            ITranRepository tran = qdf.TranRepository;
+            TranRepository tran = (TranRepository)qdf.Repository;
 
             //实例化模型对象
             DocCategory doc = default(DocCategory);
             if (!Toolkit.GetParameter(form, "id", null).Equals(""))
             {
-                doc = qdf.Repository<DocCategory>().FindById<DocCategory>((int)Toolkit.GetParameter(form, "id", (int)0));
+                doc = (DocCategory)qdf.NRepository.FindById(typeof(DocCategory), (long)Toolkit.GetParameter(form, "id", (int)0));
             }
             else
             {
@@ -311,7 +318,8 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
             doc.Name = form["name"];
             if (!form["parentId"].Equals(""))
             {
-                doc.Parent = qdf.Repository<DocCategory>().FindById<DocCategory>((long)Toolkit.GetParameter(form, "parentId", (long)0));
+                doc.Parent = (DocCategory)qdf.NRepository.FindById(typeof(DocCategory), (long)Toolkit.GetParameter(form, "parentId", (long)0));
+                doc.ParentId = doc.Parent.Id; // the trees and the delete read the parent by ParentId
                 //文档分类的父分类
                 if (doc.Parent.Parents == null)
                 {
@@ -332,14 +340,13 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
             doc.IsSystem = false;  //不是系统级分类
             
             SysActionResult ret = new SysActionResult();
-            ret.Kind = ExecuteActResultKind.SAVE_COMPLETED_RETURN;        //标明返回客户端，并返回客户端表单类型的数据和操作的相关信息
+            ret.Result = true;        //标明返回客户端，并返回客户端表单类型的数据和操作的相关信息
 
             //获取登录人信息
-            User loginUser= MemberShip.Current as User;
+            User loginUser= MELVABEXSessionManager.Identity().Current;
             doc.LoginUser=loginUser;
 
-            //启动事物
-            using (tran.BeginTran())
+            // the writes below commit through the repository
             {
                 //进行保存操作
                 tran.Repository.Save(doc);		//保存主表信息
@@ -355,18 +362,19 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
             {
                 if (args.PropName == "Data")
                 {
-                    args.HasParsed = true;
+                    args.Handled = true;
                     JObject o = new JObject();
                     o.Add("id", doc.Id);
                     o.Add("name", doc.Name);
                     o.Add("parentId","");
-                    args.Sender.Data = o;
+                    args.JObject.Merge(o);
                 }
 
             };
 
 
-            return Json(m_ControllerResultHtmlHelper.Json(ret));
+            ret.Data = new { Data = doc.Id };
+            return ret;
 
         }
         /// <summary>
@@ -382,7 +390,7 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
 
             try
             {
-                ret.Kind = ExecuteActResultKind.DELETE_COMPLETED_RETURN;
+                ret.Result = true;
 
                 long lastVersion = 0;
                 string sql = null;
@@ -391,7 +399,8 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
 
 
                 long id = (long)Toolkit.GetParameter(form, "id", (int)0);
-                DocCategory doc = this.DBSession.FindEntityById<DocCategory>(id);
+                IRepository dbSession = MELVABEXAppContext.GetQueryFactory().NRepository;
+                DocCategory doc = (DocCategory)dbSession.FindById(typeof(DocCategory), id);
 
 
 
@@ -400,42 +409,45 @@ cbcrmsv.VERSION <= {2} ", lastClientVersion, doc.Id, ret.CurVersion);
                 DocCategory parentDoc = null;
                 if (doc != null)
                 {
-                    parentDoc = this.DBSession.FindEntityById<DocCategory>(Toolkit.GetParameter(doc, "ParentId", (int)0));
+                    parentDoc = (DocCategory)dbSession.FindById(typeof(DocCategory), Toolkit.GetParameter(doc, "ParentId", (long)0));
                 }
 
-                ret.Data.Add("id", id);
+                var data = new Dictionary<string, object>();
+                ret.Data = data;
+                data.Add("id", id);
 
-                ret.Data.Add("parentId", Toolkit.GetParameter(parentDoc, "id", (int)0));
+                data.Add("parentId", Toolkit.GetParameter(parentDoc, "id", (int)0));
 
-                lastVersion = Toolkit.GetParameter(form, Const.VersionParmName, (long)Const.DefaultInitSyncVersion);
+                lastVersion = Toolkit.GetParameter(form, "version", (long)0);
 
-                if ((ret.CurVersion = this.DBSession.CurrentVersion) > lastVersion)
+                long curVersion;
+                if ((curVersion = dbSession.GetMELVABEXSyncVersion()) > lastVersion)
                 {
                     sql = string.Format(@"select CBCRMSYNCVERSION.ONDATA from CBCRMSYNCVERSION where CBCRMSYNCVERSION.VERSION > {0} and 
  						    CBCRMSYNCVERSION.ONDATA = '{1}' and CBCRMSYNCVERSION.TABLENAME = 'DocCategory' and
-CBCRMSYNCVERSION.VERSION <= {2} and not exists (select 1 from DocCategory where DocCategory.ID = CBCRMSYNCVERSION.ONDATA)", lastVersion, doc.Id, ret.CurVersion);
-                    System.Data.DataTable dataSource = QueryFromSql(sql);
+CBCRMSYNCVERSION.VERSION <= {2} and not exists (select 1 from DocCategory where DocCategory.ID = CBCRMSYNCVERSION.ONDATA)", lastVersion, doc.Id, curVersion);
+                    System.Data.DataTable dataSource = dbSession.Find(sql).Tables[0];
 
                     if (dataSource.Rows.Count > 0)
                     {
-                        ret.AborError = true;
+                        ret.Result = false;
 
-                        ret.AppendStatu("当前文档分类已发生改变");
-                        return WriteToClient(ret);
+                        ret.Message = "当前文档分类已发生改变";
+                        return ret;
                     }
 
                 }
-                this.DBSession.UpdateVersion("DocCategory", Toolkit.GetParameter(doc, "id", Const.EmptyString));
-                this.DBSession.Delete(doc);
+                dbSession.UpdateVersion("DocCategory", Toolkit.GetParameter(doc, "id", ""));
+                dbSession.Delete(doc);
 
-                return WriteToClient(ret);
+                return ret;
             }
             catch (Exception ex)
             {
-                this.Log.Error(ex.Message, ex);
-                ret.SetDataRelated(RelatedKind.PARENT_KIND);
-                ret.AppendStatu(ex.Message);
-                return WriteToClient(ret);
+                global::Common.Logging.LogManager.GetLogger(typeof(KnowledgeController)).Error(ex.Message, ex);
+                ret.Result = false;
+                ret.Message = ex.Message;
+                return ret;
             }
         }
 
@@ -448,7 +460,7 @@ CBCRMSYNCVERSION.VERSION <= {2} and not exists (select 1 from DocCategory where 
         public ActionResult LoadDocSelectTree()
         {
             SysActionResult ret = new SysActionResult();
-            IList<DocCategory> lstDocCategory = QueryFactory.Repository<DocCategory>().FindByHql<DocCategory>("from DocCategory where  LoginUser.Id=? and IsSystem =false ", MemberShip.Current.Id);
+            IList<DocCategory> lstDocCategory = MELVABEXAppContext.GetQueryFactory().NRepository.Find<DocCategory>("from DocCategory where  LoginUser.Id=:id and IsSystem =false ", new Dictionary<string, object> { { "id", MELVABEXSessionManager.Identity().Current.Id } }).ToList();
 
             //按Sort排序 
             lstDocCategory = (from sort in lstDocCategory orderby sort.Sort ascending select sort).ToList<DocCategory>();
@@ -458,7 +470,9 @@ CBCRMSYNCVERSION.VERSION <= {2} and not exists (select 1 from DocCategory where 
                 {
                     if (args.PropName == "Rows")
                     {
-                        args.HasParsed = true;
+                        args.Handled = true;
+                        var rows = new JArray();
+                        args.JObject.Add("Rows", rows);
                         JObject o;
                         foreach (DocCategory item in lstDocCategory)
                         {
@@ -476,13 +490,14 @@ CBCRMSYNCVERSION.VERSION <= {2} and not exists (select 1 from DocCategory where 
                             }
                              o.Add("system", item.IsSystem);
                             
-                            ret.AddToRows(o);
+                            rows.Add(o);
                         }
 
                     }
                 };
 
-           return Json(m_ControllerResultHtmlHelper.Json(ret));
+           ret.Data = new { Rows = lstDocCategory };
+           return ret;
         }
         #endregion 常用分类内文件操作
 

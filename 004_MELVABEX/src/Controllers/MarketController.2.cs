@@ -137,12 +137,12 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         private string GetSqlCustomerAuths(MemberShip memberShip, long typeId, long recourseId)
         {
-            var roleAuths = (RoleAuths)memberShip.GetData(recourseId);
+            var roleAuths = memberShip.GetDataAuth(recourseId);
             var strSql = new StringBuilder();
             IList<long> Organs = new List<long>();
             if (roleAuths != null)
             {
-                Organs = ((RoleDataAuth)memberShip.GetData(recourseId)).Users;
+                Organs = roleAuths.RoleDataAuth.Users;
             }
             if (Organs.Count <= 0)
             {//无权限
@@ -154,18 +154,18 @@ namespace MELVABEX.Controllers
             else
             {
 
-                if (((RoleDataAuth)memberShip.GetData(recourseId)).DataAuthModal == DataAuthModal.OWN)
+                if (roleAuths.RoleDataAuth.DataAuthModal == DataAuthModal.MeAuth)
                 {
                     strSql.Append(@" select TempIds.CustomerId from DataAuthDb.View_CustomerIds TempIds  where TempIds.EmployeeId in (" +
                 string.Join(",", Organs)
                       + ")");
                 }
-                else if (((RoleDataAuth)memberShip.GetData(recourseId)).DataAuthModal == DataAuthModal.ALL)
+                else if (roleAuths.RoleDataAuth.DataAuthModal == DataAuthModal.NoLimitAuth)
                 {
 
                     strSql.Append(@"select TempIds.CustomerId from DataAuthDb.View_CustomerIds TempIds  where TempIds.DepartId in( " +
                             string.Format(@"select Id from Base_Depart  where path like  '%,{0},%' or Id ='{0}'"
-                        , ((Basic<long>)memberShip.DepartInfo).Id) + ")");
+                        , memberShip.Current.Group.Id) + ")");
                 }
 
             }
@@ -243,7 +243,7 @@ namespace MELVABEX.Controllers
             var flag = curr.HasAuthorize((long)Authorize.Market_Campaign_DelCampaign, 0, AuthCheckBehavior.Return);
             if (flag)
             {
-                model.DeleteLogic<MarketingCampaign>(model.Id);
+                model.MoveToRecycleBin();
             }
             return ToJson(flag, flag ? "删除成功" : "删除失败", "", null, null);
         }

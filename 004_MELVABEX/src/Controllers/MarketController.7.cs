@@ -71,7 +71,7 @@ namespace MELVABEX.Controllers
                 // for the related-record and call updates further down.
                 model.Save();
                 model.ContractDetailsList = CList;
-                model.PlanOfPayList = PList;
+                model.PlanOfPayList.AddRange(PList ?? new List<PlanOfPay>());
                 model.ArapList = aList;
                 model.ArapDelList = aDelList;
                 if (model.ArapList != null && model.ArapList.Count > 0)
@@ -131,10 +131,10 @@ namespace MELVABEX.Controllers
                 Customer customer = null;
                 // Customer is nullable; a missing or non-positive id leaves customer null, and the
                 // message flow entry is still saved.
-                if (model.Customer > 0 && model.Customer != null)
-                    customer = factory.Query<Customer>().Where(t => t.Id == model.Customer).FirstOrDefault();
+                if (model.Customer != null && model.Customer.Id > 0)
+                    customer = factory.Query<Customer>().Where(t => t.Id == model.Customer.Id).FirstOrDefault();
 
-                var mf = MessageFlow.CreateModel(curr.Current, customer, model, "添加合同订单");
+                var mf = MessageFlow.CreateModel(curr.Current, (Basic<long>)customer ?? model, "添加合同订单");
                 factory.Repository.Save(mf); factory.Repository.SubmitChange();
             }
 
@@ -161,11 +161,12 @@ namespace MELVABEX.Controllers
                 #region 预防重复提交
 
                 var sn = model.ContractNum;
+                var ownId = id; // a local of the query's own scope: the LINQ provider reads no captured parameter of an outer scope
                 if (!string.IsNullOrEmpty(sn))
                 {
                     // Excludes the contract being edited by its id, so keeping its own number is
                     // not reported as a duplicate.
-                    if (factory.Query<Contract>().Count(t => t.ContractNum == sn && t.Id != id && t.InRecycleBin == false) > 0)
+                    if (factory.Query<Contract>().Count(t => t.ContractNum == sn && t.Id != ownId && t.InRecycleBin == false) > 0)
                     {
                         return ToJson(false, "合同订单编号重复！", "", null, null);
                     }
@@ -175,7 +176,7 @@ namespace MELVABEX.Controllers
 
                 model.Update();
                 model.ContractDetailsList = CList;
-                model.PlanOfPayList = PList;
+                model.PlanOfPayList.AddRange(PList ?? new List<PlanOfPay>());
                 model.ContractDetailsDelList = CDelList;
                 model.ArapList = aList;
 
@@ -192,7 +193,7 @@ namespace MELVABEX.Controllers
                 #endregion
                 #region 有意向但未签合同客户更新
 
-                var cid = model.Customer;
+                var cid = model.Customer == null ? (long?)null : model.Customer.Id;
                 if (cid > 0 && cid != null)
                 {
                     // Once the customer has a contract it is no longer an intent-only customer, so

@@ -18,11 +18,11 @@ namespace MELVABEX.Controllers
 {
 	public partial class OfficeController : BaseController
 	{
-		public JsonResult UpdateBooksBorrow(BooksBorrow model)
+		public ActionResult UpdateBooksBorrow(ICBCRMQueryFactory factory, BooksBorrow model)
 		{
 			if (Request.HttpMethod == "PUT")
 			{
-				using (ITranRepository repository = NhManager.Instance.BeginTrans())
+				ITranRepository repository = factory.Repository;
 				{
 					List<Books> books = model.Details.QueryFrom<Books>(factory, b => model.Details.Select(d => d.BooksId.Value).Contains(b.Id)).ToList();
 					List<long> bids = new List<long>();
@@ -48,7 +48,7 @@ namespace MELVABEX.Controllers
 							b.Repository = factory.Repository;
 							b.Update();
 						});
-					var olds = new BooksList().QueryFrom<BooksList>(factory, l => l.BorrowId.Value == model.Id);
+					var olds = new BooksList().QueryFrom<BooksList>(factory, l => l.BelongId.Value == model.Id);
 					if(olds.Count()>0)
 					{
 						foreach(var list in olds)
@@ -86,22 +86,22 @@ namespace MELVABEX.Controllers
 						m.AddTime = model.BorrowTime;
 						m.Save(null);
 					});
-					repository.TranCommit();
+					repository.SubmitChange();
 				}
 			}
-			return JsonSuccess(model);
+			return ToJson(true, "", "", model, ret => ret.OnParseProp += OnParseUser("AddBy,BorrowBy"));
 		}
-		public JsonResult DeleteBooksBorrow(long id)
+		public ActionResult DeleteBooksBorrow(ICBCRMQueryFactory factory, long id)
 		{
-			using (ITranRepository repository = NhManager.Instance.BeginTrans())
+			ITranRepository repository = factory.Repository;
 			{
 				List<Books> books = new Books().QueryFrom<Books>(factory);
 				List<long> bids = new List<long>();
-				new BooksList().QueryFrom<BooksList>(factory, l => l.BorrowId.Value == id).ForEach(e =>
+				new BooksList().QueryFrom<BooksList>(factory, l => l.BelongId.Value == id).ForEach(e =>
 					{
 						bids.Add(e.BooksId.Value);
 					});
-				new BooksList().QueryFrom<BooksList>(factory, l => l.BorrowId.Value == id).ForEach(m =>
+				new BooksList().QueryFrom<BooksList>(factory, l => l.BelongId.Value == id).ForEach(m =>
 					{
 						foreach (var b in books)
 						{
@@ -118,33 +118,34 @@ namespace MELVABEX.Controllers
 						b.Repository = factory.Repository;
 						b.Update();
 					});
-				new BooksList().QueryFrom<BooksList>(factory, l => l.BorrowId.Value == id)
+				new BooksList().QueryFrom<BooksList>(factory, l => l.BelongId.Value == id)
 					 .ForEach(l => { l.BelongId = null; l.Repository = factory.Repository; l.Delete(); });
 				new BooksBorrow().QueryFrom<BooksBorrow>(factory, id).Delete();
-				repository.TranCommit();
+				repository.SubmitChange();
 			}
-			return JsonSuccess();
+			return ToJson(true);
 		}
-		public JsonResult UpdateBooks(Books m)
+		public ActionResult UpdateBooks(ICBCRMQueryFactory factory, Books m)
 		{
 			if (Request.HttpMethod == "PUT")
 			{
-				using (ITranRepository repository = NhManager.Instance.BeginTrans())
+				ITranRepository repository = factory.Repository;
 				{
 					m.Repository = factory.Repository;
 					m.Update();
+					repository.SubmitChange();
 				}
 			}
-			return JsonSuccess(m);
+			return ToJson(true, "", "", m, ParseAddByAction);
 		}
-		public JsonResult DeleteBooks(long id)
+		public ActionResult DeleteBooks(ICBCRMQueryFactory factory, long id)
 		{
-			using (ITranRepository repository = NhManager.Instance.BeginTrans())
+			ITranRepository repository = factory.Repository;
 			{
 				new Books().QueryFrom<Books>(factory, d => d.Id == id).ForEach(d => { d.Repository = factory.Repository; d.Delete(); });
-				repository.TranCommit();
+				repository.SubmitChange();
 			}
-			return JsonSuccess();
+			return ToJson(true);
 		}
 	}
 }

@@ -18,9 +18,9 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 添加归还记录
         /// </summary>
-        public ActionResult AddEquipReturn()
+        public ActionResult AddEquipReturn(ICBCRMQueryFactory queryFactory)
         {
-            var user = MemberShip.UserInfo(Session);
+            var user = MELVABEXSessionManager.Identity();
             var listNo = new List<string>();
             var borrows = new List<BooksBorrow>();
             var bids = new List<long>();
@@ -43,7 +43,7 @@ namespace MELVABEX.Controllers
             {
                 BooksList = new BooksList(),
             });
-            if (StringHelper.Compare(listNo.Distinct().Count(), listNo.Count) != 0)
+            if (listNo.Distinct().Count().CompareTo(listNo.Count) != 0)
             {
                 return Json(new
                 {
@@ -53,8 +53,8 @@ namespace MELVABEX.Controllers
             }
             if (bids.Count > 0)
             {
-                books = _base.booksService.QueryItemListByIds(bids);
-                pblist = _base.booksListService.QueryItemListByIds(pids);
+                books = queryFactory.Query<Books>().Where(m => m.Id.In(bids)).ToList();
+                pblist = queryFactory.Query<BooksList>().Where(m => m.Id.In(pids)).ToList();
                 JsonHelper.JsonForeach(Request, (BooksList m) =>
                 {
                     foreach (var item in books)
@@ -81,11 +81,11 @@ namespace MELVABEX.Controllers
                 });
             }
 
-            ICBCRMQueryFactory factory = new MELVABEXQueryFactory();
+            ICBCRMQueryFactory factory = queryFactory;
 
             var l = JsonHelper.JsonForeach(Request, m =>
                 {
-                    _base.BooksReturnService.AddBookReturn(m);
+                    factory.NRepository.Save(m);
                     return m;
                 },
                 new
@@ -114,9 +114,9 @@ namespace MELVABEX.Controllers
 
             var model = l[0] as BooksReturn;
             billNo = model.BorrowBillNo;
-            borrows = _base.booksBorrowService.QueryItemList(m => m.BillNo == billNo).Cast<BooksBorrow>().ToList();
-            model.Queue<BooksReturn>()
-                .Update(m =>
+            borrows = factory.Query<BooksBorrow>().Where(m => m.BillNo == billNo).ToList();
+            new List<BooksReturn> { model }
+                .ForEach(m =>
                 {
                     billNo = m.BorrowBillNo;
                     foreach (var b in borrows)
@@ -135,8 +135,8 @@ namespace MELVABEX.Controllers
 
                     model.InRecycleBin = true;
                     model.Update();
-                })
-                .SubmitChanges();
+                });
+            factory.Repository.SubmitChange();
             return Json(new
             {
                 isSucc = true,

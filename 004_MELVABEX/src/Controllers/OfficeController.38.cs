@@ -87,7 +87,7 @@ namespace MELVABEX.Controllers
                     // The flow is stamped with the current time, while AddBy is the user who
                     // created the return entry.
                     flow.AddTime = DateTime.Now;
-                    flow.BusinessType = Resource.GetAssetsCallBackGet;
+                    flow.BusinessType = "归还";
                     flow.Save();
                 }
             }
@@ -100,17 +100,17 @@ namespace MELVABEX.Controllers
         {
             ret.OnParseEntity += (sender, args) =>
                 {
-                    if ((args.Prop == Resource.FixedAssetsReturn))
+                    if ((args.PropName == "FixedAssetsReturn"))
                     {
                         // The checked flag is true only if the user may approve returns.
-                        args.ParsedEntity = new
+                        args.Entity = new
                         {
                             @checked = user.HasAuthorize(0, 0, AuthCheckBehavior.Return)
                         };
                     }
                 };
 
-            ret.OnParseProp += OnParsePropDefaultHandler;
+            ret.OnParseProp += OnParseUser("AddBy");
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using MELVABEX.Models.Entity;
 using System.Linq;
 using System.Data.SqlClient;
+using Brivenex.QDF.LinqToHqlProvider;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
 using NHibernate;
@@ -67,16 +68,16 @@ namespace MELVABEX.Controllers
             }
         }
 
-        public ActionResult SaveRepairs(FixedAssetsRepairs model, List<long> aids = null)
+        public ActionResult SaveRepairs(MemberShip memberShip, ICBCRMQueryFactory queryFactory, FixedAssetsRepairs model, List<long> aids = null)
         {
-            var user = MELVABEXApplication.Context.Current;
+            var user = memberShip;
 
-            var factory = MELVABEXApplication.QFactory;
+            var factory = queryFactory;
 
             var alist = new List<FixedAssets>();
             if (aids != null)
             {
-                alist = factory.Repository.Query<FixedAssets>(new SqlExpressionClause("it.Id in (" + string.Join(",", aids) + ")")).ToList<FixedAssets>();
+                alist = factory.Query<FixedAssets>().Where(a => a.Id.In(aids)).ToList();
             }
 
             var AddTime = DateTime.Now;
@@ -123,16 +124,15 @@ namespace MELVABEX.Controllers
                 flow.BusinessType = "维修";
                 flow.Save();
             });
+            factory.Repository.SubmitChange();
 
             return Json(new { billno = BillNo }, JsonRequestBehavior.AllowGet);
         }
 
-        public ActionResult GetRepairs(long id)
+        public ActionResult GetRepairs(ICBCRMQueryFactory queryFactory, long id)
         {
-            var factory = MELVABEXApplication.QFactory;
-            var criteria = factory.CreateCriteria();
-            criteria.Equal(Alias<FixedAssetsRepairs>.Attribute(a => a.Id), id);
-            var model = factory.Repository.Query(typeof(FixedAssetsRepairs), criteria).Cast<FixedAssetsRepairs>().ToList()[0];
+            var factory = queryFactory;
+            var model = factory.Query<FixedAssetsRepairs>().Where(a => a.Id == id).ToList()[0];
 
             var aids = new List<long>();
 
@@ -141,12 +141,7 @@ namespace MELVABEX.Controllers
                 aids.Add(model.Assets.Id);
             }
 
-            var criteria2 = factory.CreateCriteria();
-            criteria2.CreateCriteria(Alias<FixedAssets>.Attribute(e => e.Group), Alias<FixedAssets>.Alias(e => e.Group), NHibernate.Criterion.JoinType.LeftOuterJoin);
-            criteria2.CreateCriteria(Alias<FixedAssets>.Attribute(e => e.User), Alias<FixedAssets>.Alias(e => e.User), NHibernate.Criterion.JoinType.LeftOuterJoin);
-            criteria2.In(Alias<FixedAssets>.Attribute(e => e.Id), aids);
-
-            var list = factory.Repository.Query(typeof(FixedAssets), criteria2).Cast<FixedAssets>().ToList();
+            var list = factory.Query<FixedAssets>().Where(e => e.Id.In(aids)).ToList();
             
             var data = new JArray();
 
@@ -158,28 +153,24 @@ namespace MELVABEX.Controllers
                 jobj.Add("AssetsNo", assets.AssetsNo);
                 jobj.Add("Name", assets.Name);
                 jobj.Add("Specification", assets.Specification);
-                jobj.Add("Contact", assets.User == null ? "" : assets.User.FullName);
-                jobj.Add("INChargeDept", assets.Group == null ? "" : assets.Group.Name);
+                jobj.Add("Contact", assets.UsesBy == null ? "" : assets.UsesBy.FullName);
+                jobj.Add("INChargeDept", assets.UsesBy == null || assets.UsesBy.Group == null ? "" : assets.UsesBy.Group.Name);
 
                 data.Add(jobj);
             }
 
-            return Json(new { m = model, assets = data }, JsonRequestBehavior.AllowGet);
+            return Json(new { m = model, assets = data.ToObject<List<Dictionary<string, object>>>() }, JsonRequestBehavior.AllowGet);
         }
 
-        public ActionResult DeleteRepairs(List<long> ids)
+        public ActionResult DeleteRepairs(ICBCRMQueryFactory queryFactory, List<long> ids)
         {
-            var factory = MELVABEXApplication.QFactory;
-            var criteria = factory.CreateCriteria();
-            criteria.In(Alias<FixedAssetsRepairs>.Attribute(d => d.Id), ids);
-            var list = factory.Repository.Query(typeof(FixedAssetsRepairs), criteria).Cast<FixedAssetsRepairs>().ToList();
+            var factory = queryFactory;
+            var list = factory.Query<FixedAssetsRepairs>().Where(d => d.Id.In(ids)).ToList();
 
             var aids = new List<long>();
             list.ForEach(m => aids.Add(m.Assets.Id));
 
-            var c = factory.CreateCriteria();
-            c.In(Alias<FixedAssets>.Attribute(a => a.Id), aids);
-            var alist = factory.Repository.Query(typeof(FixedAssets), c).Cast<FixedAssets>().ToList();
+            var alist = factory.Query<FixedAssets>().Where(a => a.Id.In(aids)).ToList();
 
             foreach (var m in list)
             {
@@ -193,6 +184,7 @@ namespace MELVABEX.Controllers
                 assets.State = 0;
                 assets.Update();
             });
+            factory.Repository.SubmitChange();
 
             return Json(new { }, JsonRequestBehavior.AllowGet);
         }

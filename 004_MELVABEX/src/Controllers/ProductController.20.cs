@@ -5,7 +5,6 @@ using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Common.Logging;
 using Newtonsoft.Json;
-using Camp = MELVABEX.Models.Entity.Camp;
 using MELVABEX.Utility;
 using Brivenex.QDF.IDAL;
 using Brivenex.QDF.LinqToHqlProvider;
@@ -23,11 +22,11 @@ namespace MELVABEX.Controllers
         {
             ret.OnParseProp += (sender, args) =>
             {
-                if (args.Key == "UserOpenId")
+                if (args.PropName == "UserOpenId")
                 {
-                    // The handler expects Arg to carry the resolved User for this key; anything
-                    // else, including null, falls through to the cancel below.
-                    var user = args.Arg as User;
+                    // The handler expects Val to carry the resolved User for this key; anything
+                    // else, including null, falls through to the Handled below.
+                    var user = args.Val as User;
                     if (user != null)
                     {
                         var jObj = new Newtonsoft.Json.Linq.JObject();
@@ -36,11 +35,11 @@ namespace MELVABEX.Controllers
                         jObj.Add("UserId", user.Id);
                         // The record goes under the same key, replacing the OpenId value in the
                         // parent object rather than adding a second field.
-                        args.Parent.Add(args.Key, jObj);
+                        args.JObject.Add(args.PropName, jObj);
                     }
-                    // Cancel is set even when Arg is not a User, so the raw OpenId is never
+                    // Handled is set even when Arg is not a User, so the raw OpenId is never
                     // written for this key; the field is then either the member record or absent.
-                    args.Cancel = true;
+                    args.Handled = true;
                 }
             };
         }
@@ -64,9 +63,9 @@ namespace MELVABEX.Controllers
         {
             ret.OnParseProp += (sender, args) =>
             {
-                if (args.Key == "UserOpenId")
+                if (args.PropName == "UserOpenId")
                 {
-                    var user = args.Arg as User;
+                    var user = args.Val as User;
                     if (user != null)
                     {
                         var jObj = new Newtonsoft.Json.Linq.JObject();
@@ -76,9 +75,9 @@ namespace MELVABEX.Controllers
                         // Unlike the optional variant below, this reads Level.Name directly, so it
                         // expects every member passed in to have a level.
                         jObj.Add("UserLevel", (user.Level.Name));
-                        args.Parent.Add(args.Key, jObj);
+                        args.JObject.Add(args.PropName, jObj);
                     }
-                    args.Cancel = true;
+                    args.Handled = true;
                 }
             };
         }
@@ -91,9 +90,9 @@ namespace MELVABEX.Controllers
         {
             ret.OnParseProp += (sender, args) =>
             {
-                if (args.Key == "UserOpenId")
+                if (args.PropName == "UserOpenId")
                 {
-                    var user = args.Arg as User;
+                    var user = args.Val as User;
                     if (user != null)
                     {
                         var jObj = new Newtonsoft.Json.Linq.JObject();
@@ -103,9 +102,9 @@ namespace MELVABEX.Controllers
                         // A member without a level gets an empty UserLevel string here, so the
                         // record always carries all four fields.
                         jObj.Add("UserLevel", (user.Level == null ? "" : user.Level.Name));
-                        args.Parent.Add(args.Key, jObj);
+                        args.JObject.Add(args.PropName, jObj);
                     }
-                    args.Cancel = true;
+                    args.Handled = true;
                 }
             };
         }

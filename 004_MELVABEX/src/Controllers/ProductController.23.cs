@@ -1,7 +1,9 @@
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Newtonsoft.Json.Linq;
+using System.Collections.Generic;
 using System.Linq;
+using StringTable = e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx;
 
 
 namespace MELVABEX.Controllers
@@ -10,6 +12,22 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class ParseHandlers
         {
+            public MemberShip curr;
+            public ICBCRMQueryFactory factory;
+            public long id;
+            public List<Category> categorys;
+            public List<DictionaryData> dicts;
+
+            /// <summary>The property being parsed: the category or dictionary entry whose id is its value.</summary>
+            private sealed class PropClosure
+            {
+                public ParseHandlers parent;
+                public ParsePropEventArgs args;
+                public bool IsCategoryMatch(Category c) { return c.Id.ToString() == args.Val.ToString(); }
+                public bool IsDictMatch(DictionaryData d) { return d.Id.ToString() == args.Val.ToString(); }
+                public bool IsOtherDictMatch(DictionaryData d) { return d.Id.ToString() == args.Val.ToString(); }
+            }
+
             /// <summary>
             /// Runs once per serialized entity property; only two property names trigger extra
             /// flags, any other name leaves the JSON untouched.
@@ -64,11 +82,11 @@ namespace MELVABEX.Controllers
                     return;
                 }
                 // An empty string counts as no value, the same as null.
-                bool hasValue = args.Value != null && args.Value.ToString() != "";
+                bool hasValue = args.Val != null && args.Val.ToString() != "";
                 if (propName == StringTable.Get(239242))
                 {
                     JObject brandJson = new JObject();
-                    Brand brand = hasValue ? args.Value as Brand : null;
+                    Brand brand = hasValue ? args.Val as Brand : null;
                     if (brand != null)
                     {
                         brandJson[StringTable.Get(2646)] = brand.Name;
@@ -80,10 +98,10 @@ namespace MELVABEX.Controllers
                         brandJson[StringTable.Get(2658)] = "";
                     }
                     args.JObject[args.PropName] = brandJson;
-                    // Reject keeps the raw Brand object out of the output; only the name/id pair
+                    // Handled keeps the raw Brand object out of the output; only the name/id pair
                     // built above is emitted. With no brand both fields are empty strings, not
                     // null.
-                    args.Reject = true;
+                    args.Handled = true;
                 }
                 else if (propName == StringTable.Get(33124))
                 {
@@ -105,12 +123,12 @@ namespace MELVABEX.Controllers
                 {
                     string dictName = "";
                     // A null dicts collection yields an empty name instead of failing.
-                    if (args.Value != null && dicts != null && args.Value.ToString() != "")
+                    if (args.Val != null && dicts != null && args.Val.ToString() != "")
                     {
                         DictionaryData dict = dicts.Where(scope.IsDictMatch).FirstOrDefault();
                         if (dict != null)
                         {
-                            dictName = dict.Name;
+                            dictName = dict.Data;
                         }
                     }
                     args.JObject[StringTable.Get(289470)] = dictName;
@@ -118,12 +136,12 @@ namespace MELVABEX.Controllers
                 else if (propName == StringTable.Get(309178))
                 {
                     string dictName = "";
-                    if (args.Value != null && dicts != null && args.Value.ToString() != "")
+                    if (args.Val != null && dicts != null && args.Val.ToString() != "")
                     {
                         DictionaryData dict = dicts.Where(scope.IsOtherDictMatch).FirstOrDefault();
                         if (dict != null)
                         {
-                            dictName = dict.Name;
+                            dictName = dict.Data;
                         }
                     }
                     args.JObject[StringTable.Get(309206)] = dictName;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
@@ -13,6 +14,13 @@ namespace MELVABEX.Controllers
         /// </summary>
         private sealed partial class SupplyListCellWriter
         {
+            public ICellStyle hstyle, tstyle;
+            public List<CustomerPrice> cpriceList;
+            public List<SpecialPrice> gradepriceList;
+            public string[] priceTypes;
+            public long gradeid;
+            public MemberGrade grade;
+
             /// <summary>
             /// Row 0 is the title row and row 1 the header row; each style is created once per
             /// writer and reused, so a large export does not create a new style and font for every
@@ -139,7 +147,7 @@ namespace MELVABEX.Controllers
                 // Clearing CustomerId stops the copied grade price from staying tied to the source
                 // customer.
                 m.CustomerId = null;
-                InsertRecord(GetWriter(factory), m, null, "");
+                factory.NRepository.Save(m, null, "");
             }
 
             public void CopyAsGeneralPrice(SpecialPrice m)
@@ -147,7 +155,7 @@ namespace MELVABEX.Controllers
                 m.ProductId = model.Id;
                 m.Type = 0;
                 m.MemberGrade = null;
-                InsertRecord(GetWriter(factory), m, null, "");
+                factory.NRepository.Save(m, null, "");
             }
         }
     }

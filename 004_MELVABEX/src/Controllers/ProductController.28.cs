@@ -16,6 +16,10 @@ namespace MELVABEX.Controllers
 {
     public partial class ProductController : BaseController
     {
+        private List<Contract> plist;
+        private List<Customer> clist;
+        private List<User> ulist;
+        private List<DictionaryData> dicts;
 
         /// <summary>
         /// 列表解析事件
@@ -62,12 +66,12 @@ namespace MELVABEX.Controllers
                     contractId = ContractModel.Id.ToString();
                     checkDate = ContractModel.SignAContractDate.ToString();
 
-                    Customer customer = clist.Where(p => p.Id == ContractModel.Customer).FirstOrDefault();
+                    Customer customer = clist.Where(p => p.Id == ContractModel.Customer?.Id).FirstOrDefault();
                     if (customer != null)
                     {
                         // The customer id is written only when the customer is found in clist, so
                         // an id with no matching name comes out as an empty string.
-                        customerId = ContractModel.Customer.ToString();
+                        customerId = ContractModel.Customer.Id.ToString();
                         customerName = customer.Name;
                     }
 
@@ -114,7 +118,7 @@ namespace MELVABEX.Controllers
                     // silently dropped.
                     dlist.Where(p => dids.Contains(p.Id)).ToList().ForEach((d) =>
                     {
-                        dstr.Add(d.Name);
+                        dstr.Add(d.Title);
                     });
                     args.Handled = true;
                     args.JObject.Add("DocumentaryCompanyList", (JToken)string.Join(",", dstr));
@@ -126,7 +130,7 @@ namespace MELVABEX.Controllers
                     List<string> dstr = new List<string>();
                     dlist.Where(p => did.Contains(p.Id)).ToList().ForEach((d) =>
                     {
-                        dstr.Add(d.Name);
+                        dstr.Add(d.Title);
                     });
                     args.Handled = true;
                     args.JObject.Add("DocumentaryCompany", (JToken)string.Join(",", dstr));
@@ -136,11 +140,10 @@ namespace MELVABEX.Controllers
                 if (args.PropName == "UserList" && uids != null && uids.Count > 0)
                 {
                     List<string> ustr = new List<string>();
-                    // There is no null check on ulist here, unlike dlist and clist. Names come
-                    // from RealName, not FullName.
+                    // There is no null check on ulist here, unlike dlist and clist.
                     ulist.Where(p => uids.Contains(p.Id)).ToList().ForEach((u) =>
                     {
-                        ustr.Add(u.RealName);
+                        ustr.Add(u.FullName);
                     });
                     args.Handled = true;
                     args.JObject.Add("UserList", (JToken)string.Join(",", ustr));

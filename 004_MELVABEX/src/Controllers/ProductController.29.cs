@@ -12,6 +12,10 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class agi
         {
+            public List<DocumentaryOffer> dlist;
+            public List<Customer> clist;
+            public List<User> ulist;
+
             #region 上传消息
             /// <summary>
             /// 上传文件参数预处理器
@@ -47,10 +51,10 @@ namespace MELVABEX.Controllers
                             // The customer id is only written when the customer is found in clist,
                             // so an offer whose customer is missing gets both customer fields
                             // empty.
-                            Customer cus = clist.Where(o => o.Id == dp.Customer).FirstOrDefault();
+                            Customer cus = clist.Where(o => o.Id == dp.Customer?.Id).FirstOrDefault();
                             if (cus != null)
                             {
-                                customerId = dp.Customer.ToString();
+                                customerId = dp.Customer.Id.ToString();
                                 customerName = cus.Name;
                             }
 
@@ -90,6 +94,18 @@ namespace MELVABEX.Controllers
             }
         }
 
+        /// <summary>The contract detail being turned into a message row, and its contract.</summary>
+        private sealed class agn
+        {
+            public agm gda;
+            public ContractDetails m;
+            public Contract ContractModel;
+
+            public bool gdb(Contract p) { return m.Contract != null && p.Id == m.Contract.Id; }
+            public bool gdc(Customer c) { return ContractModel.Customer != null && c.Id == ContractModel.Customer.Id; }
+            public bool gdd(User u) { return u.Id == ContractModel.MySignPersion; }
+        }
+
         private sealed partial class agm
         {
             public DateTime beginTime;
@@ -117,10 +133,10 @@ namespace MELVABEX.Controllers
 
                 ProductMsgList msg = new ProductMsgList();
                 // The add time is stored raw and also in two formatted string forms.
-                litC2fwP7SvQwfEKe1wN(msg, SLfUkXwPu0WgjxvL6P4b(m.AddTime));
-                rsCU67wPRJjcemdBXBDy(msg, SLfUkXwPu0WgjxvL6P4b(m.AddTime).ToString(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(51744)));
-                y4OvaPwP2KcBwa5gBQGs(msg, SLfUkXwPu0WgjxvL6P4b(m.AddTime).ToString(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(17096)));
-                ddS6W0wPeqQWdMnKw4Io(msg, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(80372));
+                msg.DataTimeSort = Convert.ToDateTime(m.AddTime);
+                msg.DataTimes = Convert.ToDateTime(m.AddTime).ToString(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(51744));
+                msg.Times = Convert.ToDateTime(m.AddTime).ToString(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(17096));
+                msg.Type = e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(80372);
 
                 // The first matching contract is used; with none, only the time fields and the
                 // fixed text are set.
@@ -128,22 +144,22 @@ namespace MELVABEX.Controllers
                 if (scope.ContractModel != null)
                 {
                     Contract contract = (Contract)scope.ContractModel;
-                    w7h9bQwPgA8IRBuumZ0T(msg, XGZYBRwPLukwmN7USY3J(contract));
-                    iGYOvCwP61Oujuuyt8WQ(msg, contract.Id.ToString());
+                    msg.Contract = contract.ContractName;
+                    msg.ContractId = contract.Id.ToString();
 
                     // The customer id and name are only filled when the customer exists in clist.
                     Customer cus = clist.Where(scope.gdc).FirstOrDefault();
                     if (cus != null)
                     {
-                        j0p5sIwPWcJybJCwVxj3(msg, contract.Customer.ToString());
-                        YCdsDVwPdl7Z95XblYkO(msg, d9IdtfwPf9cNX9PTrVEd(cus));
+                        msg.CustomerId = contract.Customer.Id.ToString();
+                        msg.Customer = cus.Name;
                     }
 
                     User us = ulist.Where(scope.gdd).FirstOrDefault();
                     if (us != null)
                     {
-                        lHPL0JwPSMqnfLG5aUl4(msg, kG5GhtwPYIWGDbUk5Fww(us));
-                        O97Xb3wPzrjFMSVX7oqd(msg, us.Id.ToString());
+                        msg.UserName = us.FullName;
+                        msg.UserId = us.Id.ToString();
                     }
                 }
 

@@ -18,7 +18,7 @@ namespace MELVABEX.Controllers
 {
     public partial class ProductController : BaseController
     {
-        public override void ParsePropEvent(object sender, MELVABEX.Utils.ParsePropEventArgs args)
+        protected void ParsePropEvent(object sender, MELVABEX.Utils.ParsePropEventArgs args)
         {
             if (args.PropName.Equals("Product"))
             {
@@ -59,9 +59,9 @@ namespace MELVABEX.Controllers
             }
         }
 
-        public override void ParseEntity(object sender, ParseEntityEventArgs args)
+        protected void ParseEntity(object sender, ParseEntityEventArgs args)
         {
-            var curr = BaseController.SessionHelper.CurrentUserInfo;
+            var curr = MELVABEXSessionManager.Identity(null);
             if (args.PropName.Equals("Category"))
             {
                 var c = args.Entity as Category;
@@ -115,11 +115,11 @@ namespace MELVABEX.Controllers
         /// 把关联品牌的名称和ID附到分类上
         /// </summary>
         /// <param name="queryData"></param>
-        public override void AfterQuery(IList queryData)
+        protected void AfterQuery(IList queryData)
         {
             // All brands are loaded once and then matched against every category in the query
             // result.
-            var brands = DbUtil.MELVABEXFactory.Repository.GetAll<Brand>();
+            var brands = MELVABEXAppContext.GetQueryFactory().Query<Brand>().ToList();
             foreach (var m in queryData)
             {
                 var bnames = new List<string>();
@@ -146,12 +146,12 @@ namespace MELVABEX.Controllers
 
         public ActionResult InitProductTree()
         {
-            var result = new JsonResultData();
+            var result = new SysActionResult();
 
-            var factory = DbUtil.MELVABEXFactory;
+            var factory = MELVABEXAppContext.GetQueryFactory();
 
             var ids = new List<long>();
-            var list = BaseController.cat;
+            var list = factory.Query<Category>().ToList();
             result.Data = list;
 
             list.ForEach(m => {
@@ -169,7 +169,7 @@ namespace MELVABEX.Controllers
                 }
             });
 
-            return Json(result);
+            return result;
         }
 
         //更新产品树

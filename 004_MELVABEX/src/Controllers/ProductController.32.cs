@@ -2,6 +2,7 @@ using Brivenex.QDF.Core;
 using Brivenex.QDF.LinqToHqlProvider;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models;
@@ -18,7 +19,7 @@ namespace MELVABEX.Controllers
         public ActionResult GetSupplier()
         {
             SysActionResult ret = new SysActionResult();
-            MemberShip memberShip = this.CurrentMembership;
+            MemberShip memberShip = MELVABEXSessionManager.Identity(null);
             ret.OnParseEntity += new EventHandler<ParseEntityEventArgs>(delegate(object sender, ParseEntityEventArgs args)
             {
                 if (args.PropName == "Id")
@@ -67,7 +68,9 @@ namespace MELVABEX.Controllers
             });
             // Convert.ToInt64 maps a missing "id" (null) to 0 and throws FormatException on
             // non-numeric text, so a bad request fails here before any lookup.
-            return ToJsonContent(ret.Parse<Product>(this.GetProductById(Convert.ToInt64(Request["id"]))));
+            ret.Result = true;
+            ret.Data = this.GetProductById(Convert.ToInt64(Request["id"]));
+            return ret;
         }
 
         void SetInRecycle(MELVABEX.Utils.ICBCRMQueryFactory factory, Category m)
@@ -91,12 +94,22 @@ namespace MELVABEX.Controllers
             arrSuplier.AddRange(m.Split(','));
         }
 
+        private Product GetProductById(long id)
+        {
+            return MELVABEXAppContext.GetQueryFactory().Query<Product>().Where(p => p.Id == id).FirstOrDefault();
+        }
+
+        private Category GetCateById(long id)
+        {
+            return MELVABEXAppContext.GetQueryFactory().Query<Category>().Where(c => c.Id == id).FirstOrDefault();
+        }
+
         #endregion
         #region 产品管理
         public ActionResult GetCategory()
         {
             SysActionResult ret = new SysActionResult();
-            MemberShip curr = this.CurrentMembership;
+            MemberShip curr = MELVABEXSessionManager.Identity(null);
             ret.OnParseEntity += new EventHandler<ParseEntityEventArgs>(delegate(object sender, ParseEntityEventArgs args)
             {
                 if (args.PropName == "Id")
@@ -130,7 +143,9 @@ namespace MELVABEX.Controllers
                     args.Handled = true;
                 }
             });
-            return ToJsonContent(ret.Parse<Product>(this.GetCateById(Convert.ToInt64(Request["id"]))));
+            ret.Result = true;
+            ret.Data = this.GetCateById(Convert.ToInt64(Request["id"]));
+            return ret;
         }
 
         #endregion

@@ -19,7 +19,7 @@ namespace MELVABEX.Controllers
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="e"></param>
-    protected override void PropertyHasBeenParsed(object sender,ParsePropEventArgs e)
+    protected void PropertyHasBeenParsed(object sender,ParsePropEventArgs e)
     {
       // Only the "Box" property is turned into a modifier object with the person's full name and
       // member id, stored under the property's own name.
@@ -48,7 +48,7 @@ namespace MELVABEX.Controllers
         {
           // The value is matched by id against the company-type dictionary; with no value or no
           // match, "Data" is still added as an empty string.
-          var types = app.Dictionary.FindAll(MELVABEX.DictType.Type_Of_Corp);
+          var types = GetDictionaryList(MELVABEX.DictType.Type_Of_Corp, MELVABEXAppContext.GetQueryFactory());
           var model = types.Find(d => d.Id.Equals(e.Val));
           if (model != null)
             data = (string)model.Data;

@@ -221,7 +221,7 @@ namespace MELVABEX.Controllers
                 Category rootcategory = new Category();
                 rootcategory.Id = 1;
                 rootcategory.Path = "/1/Root";
-                categorylist.ForEach(x => SetRootCategory(x, rootcategory, curr));
+                categorylist.ForEach(x => ProcessCategoryIdName(x, rootcategory));
                 categorylist.Insert(0, rootcategory);
             }
 
@@ -243,6 +243,20 @@ namespace MELVABEX.Controllers
             List<Brand> brandlist = brands.ToList();
             categorylist.ForEach(x => SetCategoryItem(x, id, cid, curr, brandlist));
             return ToJson(true, "", "", categorylist, r => SetCategoryResult(r, id, cid, curr, brandlist));
+        }
+
+        /// <summary>Hangs on the category the ids and names of the brands of brandlist whose CategoryIds hold its id, as AfterQuery does.</summary>
+        private void SetCategoryItem(Category x, long id, string cid, MemberShip curr, List<Brand> brandlist)
+        {
+            var bs = brandlist.Where(b => b.CategoryIds != null && b.CategoryIds.Contains(x.Id + "")).ToList();
+            x.BrandIds = string.Join(",", bs.Select(b => b.Id));
+            x.BrandNames = string.Join(",", bs.Select(b => b.Name));
+        }
+
+        /// <summary>Writes a category with its parent id and the member's rights on categories (ParseEntity).</summary>
+        private void SetCategoryResult(SysActionResult r, long id, string cid, MemberShip curr, List<Brand> brandlist)
+        {
+            r.OnParseEntity += ParseEntity;
         }
     }
 }

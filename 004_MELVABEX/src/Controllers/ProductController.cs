@@ -58,46 +58,41 @@ namespace MELVABEX.Controllers
             Excel excel = new Excel();
             // Column width is twice the longest product name in characters, held between 10 and
             // 200; an empty list falls back to 10.
-            int pnameWidth = list.Count != 0 ? list.Max(l => l.PName.Length) * 2 : 10;
+            int pnameWidth = list.Count != 0 ? list.Max(l => l.Name.Length) * 2 : 10;
             pnameWidth = Math.Max(pnameWidth, 10);
             pnameWidth = Math.Min(pnameWidth, 200);
             Dictionary<string, string> maps = new Dictionary<string, string>()
             {
-                {"Code","产品编号"},
-                {"PName","产品名称"},
-                {"Price","价格"}
+                {"No","产品编号"},
+                {"Name","产品名称"},
+                {"GeneralCustomerPrice","价格"}
             };
             // Grade names become dictionary keys, so two grades sharing a name make Add throw
             // before any sheet is written.
-            Dictionary<string, long> gradenames = new Dictionary<string, long>(); grades.ForEach(g => gradenames.Add(g.GradeName, g.Id));
+            Dictionary<string, long> gradenames = new Dictionary<string, long>(); grades.ForEach(g => gradenames.Add(g.Name, g.Id));
             excel.OnCreateSheet += delegate (object sender, CreateSheetArgs e)
             {
-                _SysLog.AddOperateLog("产品信息", "导出Excel表", "导出产品信息");
+                MELVABEXAppContext.log.InfoFormat("{0} {1} {2}", "产品信息", "导出Excel表", "导出产品信息");
                 // NPOI widths are in 1/256 of a character, hence the multiply; column 1 is the
                 // second column, the product name after Code.
-                e.HSSheet.SetColumnWidth(1, pnameWidth * 256);//名称占一列，设置宽度
+                e.Sheet.SetColumnWidth(1, pnameWidth * 256);//名称占一列，设置宽度
             };
 
-            excel.OnSet += delegate (object sender, SetArgs e)
-            {
-                // Clearing the style objects leaves cells unstyled for every row.
-                e.HSCellStyle = null;
-                e.TableStyle = null;
-            };
             excel.OnSetMember += delegate (object sender, SetMemberArgs e)
             {
-                if (gradenames.ContainsKey(e.CellInfo.MemberName))
+                if (gradenames.ContainsKey(e.Member))
                 {
                     // Grade columns are looked up by name, so a column whose header equals a grade
                     // name gets that grade's factor for this product; with no matching
                     // SpecialPrice row the factor is 1 and the base price is kept.
-                    var grade = gradepriceList.Where(m => m.ProductId == e.Model.Id && m.MemberGrade == gradenames[e.CellInfo.MemberName]).Select(m => m.SpecialPrice1).FirstOrDefault();
+                    var grade = gradepriceList.Where(m => m.ProductId == ((Product)sender).Id && m.MemberGrade == gradenames[e.Member]).Select(m => (decimal?)m.Value).FirstOrDefault();
 
                     // Rounded to two decimals, e.g. Price 120.00 with factor 0.85 gives 102.00;
                     // factor 0.333 gives 39.96.
-                    decimal price = Math.Round(e.Model.Price * (grade != null ? grade.Value : 1), 2);
+                    decimal price = Math.Round(((Product)sender).GeneralCustomerPrice * (grade != null ? grade.Value : 1), 2);
 
-                    e.Value = price;
+                    e.Cell.SetCellValue((double)price);
+                    e.Handled = true;
                 }
             };
             MemoryStream stream = new MemoryStream();
@@ -138,54 +133,50 @@ namespace MELVABEX.Controllers
             var gradepriceList = factory.Query<SpecialPrice>().Where(m => m.InRecycleBin == false && ((m.Type == 1 && m.MemberGrade == gradeid) || (m.Type == 0 && m.CustomerId == cid))).ToList();
             subject += ".xls";
             Excel excel = new Excel();
-            int pnameWidth = list.Count != 0 ? list.Max(l => l.PName.Length) * 2 : 10;
+            int pnameWidth = list.Count != 0 ? list.Max(l => l.Name.Length) * 2 : 10;
             pnameWidth = Math.Max(pnameWidth, 10);
             pnameWidth = Math.Min(pnameWidth, 200);
             Dictionary<string, string> maps = new Dictionary<string, string>()
             {
-                {"Code","产品编号"},
-                {"PName","产品名称"},
+                {"No","产品编号"},
+                {"Name","产品名称"},
                 {"PriceType","价格类型"},
-                {"Price","价格"}
+                {"GeneralCustomerPrice","价格"}
             };
             excel.OnCreateSheet += delegate (object sender, CreateSheetArgs e)
             {
-                e.HSSheet.SetColumnWidth(1, pnameWidth * 256);//名称占一列，设置宽度
-            };
-            excel.OnSet += delegate (object sender, SetArgs e)
-            {
-                e.HSCellStyle = null;
-                e.TableStyle = null;
+                e.Sheet.SetColumnWidth(1, pnameWidth * 256);//名称占一列，设置宽度
             };
             excel.OnSetMember += delegate (object sender, SetMemberArgs e)
             {
-                if (priceTypes.Contains(e.CellInfo.MemberName))
+                if (priceTypes.Contains(e.Member))
                 {
                     decimal price = 0;
                         // Only the first matching row per type is used; missing rows give a factor
                         // of 1.
-                        var grd = gradepriceList.Where(m => m.ProductId == e.Model.Id && m.Type == 1).Select(m => m.SpecialPrice1).FirstOrDefault();
+                        var grd = gradepriceList.Where(m => m.ProductId == ((Product)sender).Id && m.Type == 1).Select(m => (decimal?)m.Value).FirstOrDefault();
                         var grade1 = grd != null ? grd.Value : 1;
-                        var cpr = gradepriceList.Where(m => m.ProductId == e.Model.Id && m.Type == 0).Select(m => m.SpecialPrice1).FirstOrDefault();
+                        var cpr = gradepriceList.Where(m => m.ProductId == ((Product)sender).Id && m.Type == 0).Select(m => (decimal?)m.Value).FirstOrDefault();
                         var cprice = cpr != null ? cpr.Value : 1;
-                        switch (e.CellInfo.MemberName)
+                        switch (e.Member)
                         {
                             case "采购价":
                                 // Purchase price is the unadjusted base price.
-                                price = e.Model.Price;
+                                price = ((Product)sender).GeneralCustomerPrice;
                                 break;
                             case "市场价":
                                 // Market price applies only the grade factor; MarketPrice.Value
                                 // throws when the product has no market price.
-                                price = Math.Round(e.Model.MarketPrice.Value * grade1, 2);
+                                price = Math.Round(((Product)sender).MarketPrice.Value * grade1, 2);
                                 break;
                             case "协议价":
                                 // Agreed price multiplies both factors, e.g. Price 200, grade 0.9,
                                 // customer 0.95 gives 171.00.
-                                price = Math.Round(e.Model.Price * grade1 * cprice, 2);
+                                price = Math.Round(((Product)sender).GeneralCustomerPrice * grade1 * cprice, 2);
                                 break;
                         }
-                    e.Value = price;
+                    e.Cell.SetCellValue((double)price);
+                    e.Handled = true;
                 }
             };
             MemoryStream stream = new MemoryStream();

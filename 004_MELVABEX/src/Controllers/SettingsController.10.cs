@@ -273,13 +273,15 @@ namespace MELVABEX.Controllers
         /// </summary>
         private List<Group> GetCurrMemberShipGroupPostUsers(long? groupId, ICBCRMQueryFactory factory, long resourceId, MemberShip memberShip)
         {
-            var groups = factory.Create<Group>().Where(g => g.InRecycleBin == false);
+            // The department filter runs in memory: the LINQ provider can't translate the id or
+            // nullable parent comparison joined by ||.
+            var groups = factory.Create<Group>().Where(g => g.InRecycleBin == false).ToList();
             if (groupId.HasValue && groupId.Value != 0)
             {
                 long gid = groupId.Value;
-                groups = groups.Where(g => g.Id == gid || g.ParentId == gid);
+                groups = groups.Where(g => g.Id == gid || g.ParentId == gid).ToList();
             }
-            return groups.ToList();
+            return groups;
         }
     }
 }

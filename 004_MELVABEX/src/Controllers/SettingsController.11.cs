@@ -38,14 +38,16 @@ namespace MELVABEX.Controllers
                 return ToJson(false, Resource.settingsInnerRoleNoCopy, Resource.settingsControler);
             }
             IList<RoleAuths> roleAuthsList = new List<RoleAuths>();
+            List<RoleAuths> oldAuths = factory.Create<RoleAuths>().Where(e => e.Role == oldid).ToList();
 
-            if (oldRole.RoleAuths != null && oldRole.RoleAuths.Count > 0)
+            if (oldAuths.Count > 0)
             {
-                foreach (RoleAuths ra in oldRole.RoleAuths)
+                foreach (RoleAuths ra in oldAuths)
                 {
                     RoleAuths roleAuth = new RoleAuths();
-                    roleAuth.AuthInfo = ra.AuthInfo;
-                    roleAuth.RoleId = role.Id;
+                    roleAuth.Module = ra.Module;
+                    roleAuth.Auth = ra.Auth;
+                    roleAuth.Role = role.Id;
                     if (ra.RoleDataAuth == null)
                     {
                         roleAuth.RoleDataAuth = null;
@@ -53,10 +55,10 @@ namespace MELVABEX.Controllers
                     else
                     {
                         roleAuth.RoleDataAuth = new RoleDataAuth();
-                        roleAuth.RoleDataAuth.AuthType = ra.RoleDataAuth.AuthType;
-                        roleAuth.RoleDataAuth.Groups = ra.RoleDataAuth.Groups;
-                        roleAuth.RoleDataAuth.Posts = ra.RoleDataAuth.Posts;
-                        roleAuth.RoleDataAuth.Users = ra.RoleDataAuth.Users;
+                        roleAuth.RoleDataAuth.DataAuthModal = ra.RoleDataAuth.DataAuthModal;
+                        roleAuth.RoleDataAuth.Groups = new List<long>(ra.RoleDataAuth.Groups ?? new List<long>());
+                        roleAuth.RoleDataAuth.Posts = new List<long>(ra.RoleDataAuth.Posts ?? new List<long>());
+                        roleAuth.RoleDataAuth.Users = new List<long>(ra.RoleDataAuth.Users ?? new List<long>());
                     }
                     roleAuthsList.Add(roleAuth);
                 }
@@ -114,8 +116,8 @@ namespace MELVABEX.Controllers
                 ignoreProps = new List<string>() { "Users", "Posts", "RoleDataAuths", "RoleAuths", "Childs", "Father" }
             };
             return ToJson(true, "", Resource.settingsControler, 
-                new MELVABEXActionResult<Role,List<Role>>(role, roles),
-                d => { d.Option = option; });
+                new { role, roles },
+                d => { d.OnParseProp += (s, a) => a.Handled = a.Handled || option.ignoreProps.Contains(a.PropName); });
         }
 
 
@@ -137,9 +139,9 @@ namespace MELVABEX.Controllers
 
             model.SetRoleAuthorize(roleAuths);
 
-            if (model.Users != null)
+            var users = QueryFactory.Query<User>().Where(e => e.Role.Id == model.Id).ToList();
+            if (users.Count > 0)
             {
-                var users = model.Users;
                 List<long> userIds = users.Select(e => e.Id).ToList();
 
 
@@ -216,7 +218,7 @@ namespace MELVABEX.Controllers
                         var noHavePosts = new List<Post>();
                         foreach (var post in group.Posts)
                         {
-                            bool isExists = post.Users.Count(e => e.VRealName.Contains(empName)) > 0;
+                            bool isExists = post.Users.Count(e => e.FullName.Contains(empName)) > 0;
                             if (isExists)
                             {
                                 noHavePosts.Add(post);
@@ -231,7 +233,7 @@ namespace MELVABEX.Controllers
                 }
                 groups = noHaveUsers;
             }
-            return ToJson(true, "", Resource.settingsControler, new MELVABEXActionResult<List<Group>>(groups), d => d.Option = new { ignoreProps = new List<string>() { "Posts" } });
+            return ToJson(true, "", Resource.settingsControler, groups, d => d.OnParseProp += (s, a) => a.Handled = a.Handled || a.PropName == "Posts");
         }
 
         /// <summary>
@@ -255,7 +257,7 @@ namespace MELVABEX.Controllers
                         var noHavePosts = new List<Post>();
                         foreach (var post in group.Posts)
                         {
-                            bool isExists = post.Users.Count(e => e.VRealName.Contains(empName)) > 0;
+                            bool isExists = post.Users.Count(e => e.FullName.Contains(empName)) > 0;
                             if (isExists)
                             {
                                 noHavePosts.Add(post);
@@ -270,7 +272,7 @@ namespace MELVABEX.Controllers
                 }
                 groups = noHaveUsers;
             }
-            return ToJson(true, "", Resource.settingsControler, new MELVABEXActionResult<List<Group>>(groups), d => d.Option = new { ignoreProps = new List<string>() { "Posts" } });
+            return ToJson(true, "", Resource.settingsControler, groups, d => d.OnParseProp += (s, a) => a.Handled = a.Handled || a.PropName == "Posts");
         }
 
         public ActionResult GetGroupPostUsersJoin(ICBCRMQueryFactory factory, MemberShip curr, long? id, string empName)
@@ -286,7 +288,7 @@ namespace MELVABEX.Controllers
                         var noHavePosts = new List<Post>();
                         foreach (var post in group.Posts)
                         {
-                            bool isExists = post.Users.Count(e => e.VRealName.Contains(empName)) > 0;
+                            bool isExists = post.Users.Count(e => e.FullName.Contains(empName)) > 0;
                             if (isExists)
                             {
                                 noHavePosts.Add(post);
@@ -301,7 +303,7 @@ namespace MELVABEX.Controllers
                 }
                 groups = noHaveUsers;
             }
-            return ToJson(true, "", Resource.settingsControler, new MELVABEXActionResult<List<Group>>(groups), d => d.Option = new { ignoreProps = new List<string>() { "Posts" } });
+            return ToJson(true, "", Resource.settingsControler, groups, d => d.OnParseProp += (s, a) => a.Handled = a.Handled || a.PropName == "Posts");
         }
     }
 }

@@ -15,6 +15,7 @@ using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using NHibernate.Util;
 using NHibernate.Transaction;
+using Group = MELVABEX.Models.Entity.Group;
 
 namespace MELVABEX.Controllers
 {
@@ -40,23 +41,20 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void _parseUserAction(SysActionResult2 ret)
         {
-            ret.OnParseProp += (sender, args) =>
-            {
-                // Posts in the recycle bin are filtered out of each group's Posts list. The
-                // group's own InRecycleBin is passed through unfiltered, so binned groups can
-                // still show up in the result.
-                args.Result = new
+            // Each group is swapped for its shape. Posts in the recycle bin are filtered out of
+            // each group's Posts list. The group's own InRecycleBin is passed through unfiltered,
+            // so binned groups can still show up in the result.
+            ret.Data = ((List<Group>)ret.Data ?? new List<Group>()).Select(group => new
                 {
-                    Name = args.Value.Name,
-                    Id = args.Value.Id,
-                    InRecycleBin = args.Value.InRecycleBin,
-                    Posts = args.Value.Post.Where(tmp => tmp.InRecycleBin == false).Select(tmp => new
+                    Name = group.Name,
+                    Id = group.Id,
+                    InRecycleBin = group.InRecycleBin,
+                    Posts = (group.Posts ?? new List<Post>()).Where(tmp => tmp.InRecycleBin == false).Select(tmp => new
                     {
                         Id = tmp.Id,
                         Name = tmp.Name
                     })
-                };
-            };
+                }).ToList();
         }
 
         /// <summary>
@@ -88,7 +86,7 @@ namespace MELVABEX.Controllers
             return ToJson(true, "", "", query, ret =>
             {
                 List<Dictionary<String, Object>> Listdicts = new List<Dictionary<String, Object>>();
-                foreach (var item in ret)
+                foreach (var item in query)
                 {
                     // item.Group is cast to long, so a post with no group would throw here instead
                     // of being skipped.
@@ -104,7 +102,7 @@ namespace MELVABEX.Controllers
                         Listdicts.Add(dict);
                     }
                 }
-                ret.Items = Listdicts;
+                ret.Data = Listdicts;
             });
         }
 
@@ -129,7 +127,7 @@ namespace MELVABEX.Controllers
             return ToJson(true, "", "", query, ret =>
             {
                 List<Dictionary<String, Object>> Listdicts = new List<Dictionary<String, Object>>();
-                foreach (var item in ret)
+                foreach (var item in query)
                 {
                     // Posts whose group is in the recycle bin or not found are left out. Unlike
                     // GetPost, no Group id is emitted, only GroupName.
@@ -144,7 +142,7 @@ namespace MELVABEX.Controllers
                         Listdicts.Add(dict);
                     }
                 }
-                ret.Items = Listdicts;
+                ret.Data = Listdicts;
             });
         }
 
@@ -259,12 +257,12 @@ namespace MELVABEX.Controllers
             //构造根节点
             var rootGroup = new Group();
             rootGroup.Id = BaseController.rootGroup.Id;
-            rootGroup.Name = BaseController.rootGroup.Name;
+            rootGroup.Name = BaseController.rootGroup.GroupName;
             rootGroup.Children = children;
 
-            // Children is emitted as the Group list itself. The OnParseProp handler below runs
-            // this projection again for each nested Group, so the whole tree gets the same shape.
-            Func<Group, object> parsProp = p => new
+            // Each nested Group of Children gets the same projection, so the whole tree has one shape.
+            Func<Group, object> parsProp = null;
+            parsProp = p => new
             {
                 key = p.Id,
                 id = p.Id,
@@ -272,19 +270,10 @@ namespace MELVABEX.Controllers
                 name = p.Name,
                 title = p.Name,
                 descrip = p.Descrip,
-                children = p.Children
+                children = (p.Children ?? new List<Group>()).Select(parsProp).ToList()
             };
             //返回Json树
-            return ToJson2(true, "", "", new { rootGroup }, ret => ret.OnParseProp += (sender, args) =>
-            {
-                // Only Group values are reshaped here. Any other value passed to the handler keeps
-                // its default serialization.
-                var item = args.Value as Group;
-                if (item != null)
-                {
-                    args.Result = parsProp(item);
-                }
-            });
+            return ToJson2(true, "", "", new { rootGroup = parsProp(rootGroup) });
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -297,15 +286,15 @@ namespace MELVABEX.Controllers
             List<Group> temp;
             // 处理根节点
             if (pid == 0)
-                temp = groups.Where(p => p.Father == null).ToList();
+                temp = groups.Where(p => p.ParentId == null).ToList();
             else
-                temp = groups.Where(p => p.Father == pid).ToList();
+                temp = groups.Where(p => p.ParentId == pid).ToList();
 
             //构造下级树
             if (pid > 0)
-                groups = groups.Where(p => p.Father != pid).ToList();
+                groups = groups.Where(p => p.ParentId != pid).ToList();
             else
-                groups = groups.Where(p => p.Father != null).ToList();
+                groups = groups.Where(p => p.ParentId != null).ToList();
 
             //循环构造下级树
             temp.ForEach(p =>
@@ -334,9 +323,9 @@ namespace MELVABEX.Controllers
         public ActionResult GetSuperiorGroupUser(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
             List<User> users = this.GetCurrMemberShipSuperiorGroupUsers(factory, memberShip);
-            // a.Post.Group is read for every user, so a user with no Post or Group would throw
-            // here. The whole Group object is included in the result along with its Id and Name.
-            var queryRet = users.Select(a => new { a.Post.Group, GroupId = a.Post.Group.Id, GroupName = a.Post.Group.Name, UserId = a.Id, UserName = a.TrueName });
+            // a.Group is read for every user, so a user with no Group would throw here. The whole
+            // Group object is included in the result along with its Id and Name.
+            var queryRet = users.Select(a => new { a.Group, GroupId = a.Group.Id, GroupName = a.Group.Name, UserId = a.Id, UserName = a.FullName });
             return ToJson(true, "成功获取部门列表", "", queryRet, ret => { });
         }
 

@@ -11,21 +11,26 @@ namespace MELVABEX.Controllers
     {
         #region 用户 User
 
+        // The cached delegates of the helpers below (as the decompiled code keeps them).
+        private static EventHandler<ParseEntityEventArgs> hbk, hbt;
+        private static EventHandler<ParsePropEventArgs> hbl, hbu;
+        private static Func<User, long> hbw;
+
         private static void OnParseUserLinkProp(object sender, ParsePropEventArgs args)
         {
-            if (args.Prop != "") return;
+            if (args.PropName != "") return;
 
-            var user = args.Value as User;
+            var user = args.Val as User;
             if (user != null)
             {
                 var userObj = new JObject();
                 userObj[""] = user.Name;
                 userObj["Id"] = user.Id;
-                args.Data[args.Prop] = userObj;
+                args.JObject[args.PropName] = userObj;
             }
             // Skip is set even when the value is not a User, so a null or foreign value for this
             // property produces no output at all.
-            args.Skip = true;
+            args.Handled = true;
         }
 
         private static void AttachUserHandlers(SysActionResult ret)
@@ -51,65 +56,65 @@ namespace MELVABEX.Controllers
         /// </summary>
         private static void OnParseGroupOrRoleEntity(object sender, ParseEntityEventArgs args)
         {
-            var group = args.Value as Group;
+            var group = args.Entity as Group;
             if (group != null)
             {
-                args.Data["Name"] = group.Name;
-                args.Data["Id"] = group.Id;
-                args.Skip = true;
+                args.JObject["Name"] = group.Name;
+                args.JObject["Id"] = group.Id;
+                args.Handled = true;
             }
 
-            var role = args.Value as Role;
+            var role = args.Entity as Role;
             if (role == null) return;
-            args.Data["Name"] = role.Name;
-            args.Data[""] = role.Id;
-            args.Skip = true;
+            args.JObject["Name"] = role.Name;
+            args.JObject[""] = role.Id;
+            args.Handled = true;
         }
 
         private static void OnParseUserProp(object sender, ParsePropEventArgs args)
         {
             // The password is never written into the output by this handler.
-            if (args.Prop == "Password")
+            if (args.PropName == "Password")
             {
-                args.Skip = true;
+                args.Handled = true;
                 return;
             }
-            if (args.Prop == "Roles" && args.Entity is User)
+            if (args.PropName == "Roles" && args.Entity is User)
             {
                 // This returns before the cast, leaving Skip unset so default parsing handles a
                 // null or empty value. Any other non-Role value makes the cast throw
                 // InvalidCastException.
-                if (args.Value == null || string.IsNullOrEmpty(args.Value.ToString())) return;
-                var role = (Role)args.Value;
+                if (args.Val == null || string.IsNullOrEmpty(args.Val.ToString())) return;
+                var role = (Role)args.Val;
                 var roleObj = new JObject();
                 roleObj["Id"] = role.Id;
                 roleObj["Name"] = role.Name;
-                args.Data["Roles"] = roleObj;
-                args.Skip = true;
+                args.JObject["Roles"] = roleObj;
+                args.Handled = true;
                 return;
             }
-            if (args.Prop == "Group")
+            if (args.PropName == "Group")
             {
-                var group = args.Value as Group;
+                var group = args.Val as Group;
                 if (group == null) return;
                 var groupObj = new JObject();
                 groupObj["Name"] = group.Name;
                 groupObj["Id"] = group.Id;
-                args.Data["Group"] = groupObj;
-                args.Skip = true;
+                args.JObject["Group"] = groupObj;
+                args.Handled = true;
                 return;
             }
-            if (args.Prop == "")
+            if (args.PropName == "")
             {
-                var user = args.Value as User;
+                var user = args.Val as User;
                 if (user != null)
                 {
                     var userObj = new JObject();
                     userObj[""] = user.Name;
                     userObj["Id"] = user.Id;
-                    args.Data[""] = userObj;
+                    args.JObject[""] = userObj;
                 }
-                args.Skip = true;
+                args.Handled = true;
             }
         }
 
@@ -130,22 +135,22 @@ namespace MELVABEX.Controllers
 
         private static void OnParseUserListEntity(object sender, ParseEntityEventArgs args)
         {
-            if (args.Value is Group)
+            if (args.Entity is Group)
             {
-                args.Data[""] = new JValue("");
+                args.JObject[""] = new JValue("");
                 return;
             }
             // Values that are neither Group nor User pass through unchanged.
-            if (!(args.Value is User)) return;
+            if (!(args.Entity is User)) return;
 
-            var user = args.Value as User;
+            var user = args.Entity as User;
             if (user == null) return;
             // These assignments change the User instance itself, not a copy, so any later code
-            // holding this same object sees the cleared Password, Roles, Userwithgroup and Pick.
+            // holding this same object sees the cleared Password, Roles, Groups and Posts.
             user.Password = null;
             user.Roles = null;
-            user.Userwithgroup = null;
-            user.Pick = null;
+            user.Groups = null;
+            user.Posts = null;
         }
 
         #endregion
@@ -161,24 +166,24 @@ namespace MELVABEX.Controllers
         {
             // This applies only when the parsed entity is a Post. Other entities fall through to
             // the skip checks below.
-            if (args.Entity is Post && args.Prop == "")
+            if (args.Entity is Post && args.PropName == "")
             {
-                var post = args.Value as Post;
+                var post = args.Val as Post;
                 if (post == null) return;
                 var postObj = new JObject();
                 postObj.Add(new JProperty("Id", post.Id));
                 postObj.Add(new JProperty("Name", post.Name));
                 // JObject.Add throws if Data already has a property of this name. The indexer
                 // assignments used elsewhere overwrite instead.
-                args.Data.Add(new JProperty("", postObj));
-                args.Skip = true;
+                args.JObject.Add(new JProperty("", postObj));
+                args.Handled = true;
                 return;
             }
-            if (args.Prop == ""
-                || args.Prop == ""
-                || args.Prop == "")
+            if (args.PropName == ""
+                || args.PropName == ""
+                || args.PropName == "")
             {
-                args.Skip = true;
+                args.Handled = true;
             }
         }
 
@@ -188,13 +193,13 @@ namespace MELVABEX.Controllers
 
         /// <summary>
         /// The same list is mutated and returned, so this works as an accumulator across many
-        /// backups. A backup with no ActionBy adds nothing.
+        /// backups. A backup with no ActionBy (0, the automatic one) adds nothing.
         /// </summary>
         private static List<long> CollectActionByIds(List<long> ag, DatabaseBackup item)
         {
-            if (item.ActionBy.HasValue)
+            if (item.ActionBy != 0)
             {
-                ag.Add(item.ActionBy.Value);
+                ag.Add(item.ActionBy);
             }
             return ag;
         }
@@ -213,8 +218,10 @@ namespace MELVABEX.Controllers
 
         private static List<long> CollectRoleUserIds(List<long> ag, Role item)
         {
-            // A role with a null Users collection adds nothing.
-            if (item.Users != null)
+            // The role's users are those whose User.Role it is; a role without users adds nothing.
+            long roleId = item.Id;
+            var users = MELVABEXAppContext.GetQueryFactory().Query<User>().Where(u => u.Role.Id == roleId).ToList();
+            if (users.Count > 0)
             {
                 if (hbw == null)
                 {
@@ -222,7 +229,7 @@ namespace MELVABEX.Controllers
                 }
                 // The id list is copied before appending. Ids from several roles are appended
                 // without removing duplicates, so a user in two roles appears twice.
-                ag.AddRange(item.Users.Select(hbw).ToList());
+                ag.AddRange(users.Select(hbw).ToList());
             }
             return ag;
         }

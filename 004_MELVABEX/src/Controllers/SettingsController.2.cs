@@ -46,44 +46,44 @@ namespace MELVABEX.Controllers
                     // The full display is the names joined with no separator, in country,
                     // province, city, area order. For example "X" + "Y" + "Z" gives "XYZ". Any
                     // level that is not found is left out.
-                    DictionaryDisplay = DictionaryDisplay + Country.Name;
+                    DictionaryDisplay = DictionaryDisplay + Country.Data;
                 }
                 var Province = ListArea.FirstOrDefault(i => i.Id == ProvinceId);
                 if (Province != null)
                 {
-                    DictionaryDisplay = DictionaryDisplay + Province.Name;
+                    DictionaryDisplay = DictionaryDisplay + Province.Data;
                 }
                 var City = ListArea.FirstOrDefault(i => i.Id == CityId);
                 if (City != null)
                 {
-                    DictionaryDisplay = DictionaryDisplay + City.Name;
+                    DictionaryDisplay = DictionaryDisplay + City.Data;
                 }
                 var Area = ListArea.FirstOrDefault(i => i.Id == AreaId);
                 if (Area != null)
                 {
-                    DictionaryDisplay = DictionaryDisplay + Area.Name;
+                    DictionaryDisplay = DictionaryDisplay + Area.Data;
                 }
                 if (Country != null)
                 {
-                    CountryDisplay = Country.Name;
+                    CountryDisplay = Country.Data;
                 }
                 if (Province != null)
                 {
-                    ProvinceDisplay = Province.Name;
+                    ProvinceDisplay = Province.Data;
                 }
                 if (City != null)
                 {
-                    CityDisplay = City.Name;
+                    CityDisplay = City.Data;
                 }
                 if (Area != null)
                 {
-                    AreaDisplay = Area.Name;
+                    AreaDisplay = Area.Data;
                 }
             }
             // When no company record exists, model is null and every display string stays empty.
             // The call still reports success.
-            return ToJson(true, "", MagicWords.ReadSuccessfully, new { model, dictionaries, DictionaryDisplay },
-                result => result.Extend = new { CountryDisplay, ProvinceDisplay, CityDisplay, AreaDisplay });
+            return ToJson(true, "", MagicWords.ReadSuccessfully, new { model, dictionaries, DictionaryDisplay,
+                Extend = new { CountryDisplay, ProvinceDisplay, CityDisplay, AreaDisplay } });
         }
 
         /// <summary>
@@ -99,9 +99,9 @@ namespace MELVABEX.Controllers
             location = list.Select(item => new Location
             {
                 Id = item.Id,
-                Name = item.Name,
-                PId = (long)item.PId,
-                PName = (item.PId >= 0) ? list.Where(item2 => item2.Id == item.PId).Select(item3 => item3.Name).FirstOrDefault() : ""
+                Name = item.Data,
+                PId = (long)item.ParentId,
+                PName = (item.ParentId >= 0) ? list.Where(item2 => item2.Id == item.ParentId).Select(item3 => item3.Data).FirstOrDefault() : ""
             }).ToList();
             return ToJson(true, "", MagicWords.ReadSuccessfully, location);
         }
@@ -114,12 +114,12 @@ namespace MELVABEX.Controllers
             // This returns active, non-root areas that have resource rows under table id 1272,
             // sorted by name.
             a.Append("SELECT DISTINCT A.Name,ARI.resourcevalue,ARI.resourceid FROM dbo.tcore_area A,dbo.tcore_area_resource_info ARI WHERE A.Id=ARI.resourceid and A.InRecycleBin=0 and ARI.resourcetableid=1272 and a.PId<>-1 ORDER BY A.Name");
-            DataSet ds = (DataSet)factory.ExecuteDataSet(a.ToString());
+            DataSet ds = (DataSet)factory.NRepository.Find(a.ToString());
             List<Areastat> CountryData = new List<Areastat>();
             foreach (DataRow item in ds.Tables[0].Rows)
             {
                 Areastat r = new Areastat();
-                r.Id = item["Id"].ToString();
+                r.Id = long.Parse(item["Id"].ToString());
                 r.Name = item["Name"].ToString();
                 r.PId = "";
                 CountryData.Add(r);
@@ -160,25 +160,25 @@ namespace MELVABEX.Controllers
 ) b
 
 order by LEN(b.Id) desc");
-            ds = (DataSet)factory.ExecuteDataSet(b.ToString());
+            ds = (DataSet)factory.NRepository.Find(b.ToString());
             List<Areastat> AreaData = new List<Areastat>();
             foreach (DataRow item in ds.Tables[0].Rows)
             {
                 Areastat r = new Areastat();
-                r.Id = item["Id"].ToString();
+                r.Id = long.Parse(item["Id"].ToString());
                 r.Name = item["Name"].ToString();
                 r.PId = item["PId"].ToString();
                 AreaData.Add(r);
             }
-            List<AreaList> AreaAllList = factory.Create<Area>().Where(x => x.InRecycleBin == false).ToList()
-                .Select(x => new AreaList { Id = x.Id, Name = x.Name, PId = (long)x.PId }).ToList();
+            List<FourAreaList> AreaAllList = factory.Create<Area>().Where(x => x.InRecycleBin == false).ToList()
+                .Select(x => new FourAreaList { Id = x.Id, Data = x.Data, ParentId = (long)x.ParentId }).ToList();
             // Only the direct children of the requested id are taken.
-            List<AreaList> areas = AreaAllList.Where(x => x.PId == id).ToList();
+            List<FourAreaList> areas = AreaAllList.Where(x => x.ParentId == id).ToList();
             if (type == "location")
             {
                 // For "location" requests, only children that also appear in the resource-linked
-                // result of the first query are kept. Ids are compared as strings.
-                areas = areas.Where(x => CountryData.Any(c => c.Id == x.Id.ToString())).ToList();
+                // result of the first query are kept.
+                areas = areas.Where(x => CountryData.Any(c => c.Id == x.Id)).ToList();
             }
             List<string> Alist = new List<string>();
             List<long> aIds = new List<long>();
@@ -186,7 +186,7 @@ order by LEN(b.Id) desc");
             {
                 aIds.Add(-1);
             }
-            areas.ForEach(p => getOneOrOthersList(p.Name, Alist, p.Id.ToString(), CountryData));
+            areas.ForEach(p => getOneOrOthersList(p.Data, Alist, p.Id.ToString(), CountryData));
             // Several children can add the same id to Alist, so duplicates are removed before the
             // lookup.
             Alist = Alist.Distinct().ToList();
@@ -197,7 +197,7 @@ order by LEN(b.Id) desc");
                 // Each Alist entry must be a numeric id, because long.Parse throws a
                 // FormatException otherwise. For each entry, all active areas whose parent is that
                 // id are added.
-                AreatoList.AddRange(AreaAllList.Where(x => x.PId == long.Parse(q)).ToList());
+                AreatoList.AddRange(AreaAllList.Where(x => x.ParentId == long.Parse(q)).ToList());
             });
 
             var restful = new

@@ -23,7 +23,7 @@ namespace MELVABEX.Controllers
 
         //--地区变更排序---
 
-        public object DoAreaOrderChange(long id,string type, List<bgp<long, string, long, string, string, int, int, int>> AreaList )
+        public object DoAreaOrderChange(long id,string type, List<FourAreaList> AreaList )
         {
             var Alist = new List<string>();
 
@@ -116,7 +116,7 @@ namespace MELVABEX.Controllers
             return new
             {
                 Status = 1,
-                ViewName = Qr.RenderPartialViewToString(ControllerContext, "_GridList", AreaArray),
+                ViewName = RenderViewToString(ControllerContext, "_GridList", AreaArray, ViewData, TempData),
 
 
             };
@@ -127,7 +127,7 @@ namespace MELVABEX.Controllers
 
         //--地区变更排序---
 
-        public object DoAreaOrderChangetwo(long id, string type, List<bgp<long, string, long, string, string, int, int, int>> AreaList, List<MELVABEX.Models.Entity.Areastat> CountryData)
+        public object DoAreaOrderChangetwo(long id, string type, List<FourAreaList> AreaList, List<MELVABEX.Models.Entity.Areastat> CountryData)
         {
             // Same tree as DoAreaOrderChange, but Total at both levels comes from CountryData
             // instead of the input.
@@ -185,12 +185,11 @@ namespace MELVABEX.Controllers
 
                     // A province counts only when its name equals Data exactly; no match resets
                     // Total to 0 and discards the incoming value.
-                    var CountryDatas = CountryData.Where(s => s.province == e.Data).FirstOrDefault();
+                    var CountryDatas = CountryData.Where(s => s.Label == e.Data).FirstOrDefault();
                     if (CountryDatas != null)
                     { 
-                      // Convert.ToInt32 throws if Total is non-numeric text or exceeds the int
-                      // range.
-                      mo.Total = Convert.ToInt32(CountryDatas.Total);
+                      // The stats row's count (numder) becomes the Total.
+                      mo.Total = Convert.ToInt32(CountryDatas.numder);
                     }
                     else {
                          
@@ -233,14 +232,14 @@ namespace MELVABEX.Controllers
 
                             var b = bb.Split(stringSeparators, StringSplitOptions.None);
 
-                            return s.province.Contains(b[0]);
+                            return s.Label.Contains(b[0]);
                         }).FirstOrDefault();
 
                         // Without a matching stats row the sub-area Total becomes 0, not the value
                         // passed in.
                         if (m != null)
                         {
-                            tree.Total = Convert.ToInt32(m.Total);
+                            tree.Total = Convert.ToInt32(m.numder);
                         }
                         else
                         {
@@ -271,7 +270,7 @@ namespace MELVABEX.Controllers
             return new
             {
                 Status = 1,
-                ViewName = Qr.RenderPartialViewToString(ControllerContext, "_GridList", AreaArray),
+                ViewName = RenderViewToString(ControllerContext, "_GridList", AreaArray, ViewData, TempData),
 
 
             };

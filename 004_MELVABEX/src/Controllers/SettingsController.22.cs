@@ -16,8 +16,8 @@ namespace MELVABEX.Controllers
     {
         public ActionResult GetHotCity()
         {
-            var alllist = Allservices.areaService.GetAllList(m => m.Rank == 3).ToList();
-            List<dynamic> areaCountList = Allservices.chuangjiBaseService.GetAreaCoachTypeCounts();
+            var alllist = QueryFactory.Query<Area>().Where(m => m.Rank == 3).ToList();
+            List<dynamic> areaCountList = getAreaCTotals(QueryFactory).Cast<dynamic>().ToList();
             var areaCTotals = new Dictionary<long, int>();
             // Dictionary.Add throws if the count list holds the same AreaId twice.
             areaCountList.ForEach(m => areaCTotals.Add(m.AreaId, m.CTotal));
@@ -29,12 +29,12 @@ namespace MELVABEX.Controllers
             {
                 foreach (var ct in m.children)
                 {
-                    // Only the two levels below each rank-3 area get a CTotal. Areas with no count
+                    // Only the two levels below each rank-3 area get a ChildCount. Areas with no count
                     // row get 0.
-                    ct.CTotal = areaCTotals.ContainsKey(ct.Id) ? areaCTotals[ct.Id] : 0;
+                    ct.ChildCount = areaCTotals.ContainsKey(ct.Id) ? areaCTotals[ct.Id] : 0;
                     foreach (var p in ct.children)
                     {
-                        p.CTotal = areaCTotals.ContainsKey(p.Id) ? areaCTotals[p.Id] : 0;
+                        p.ChildCount = areaCTotals.ContainsKey(p.Id) ? areaCTotals[p.Id] : 0;
                     }
                 }
             }
@@ -46,9 +46,9 @@ namespace MELVABEX.Controllers
                 var areaCTotalList = m.children.Select(a => a.FirstLetter.ToUpper()).Distinct().OrderBy(c => c).ToArray();
                 letters.Add(string.Join(",", areaCTotalList));
 
-                // OrderByDescending is stable, so areas tied on CTotal keep their list order, and
+                // OrderByDescending is stable, so areas tied on ChildCount keep their list order, and
                 // Take(6) returns fewer when a sub-area has under six children.
-                m.children.ForEach(p => hotCitys.AddRange(p.children.OrderByDescending(c => c.CTotal).Take(6)));
+                m.children.ForEach(p => hotCitys.AddRange(p.children.OrderByDescending(c => c.ChildCount).Take(6)));
             });
 
             return Json(new { alllist = alllist, arealetter = letters, hotcitys = hotCitys }, JsonRequestBehavior.AllowGet);
@@ -57,23 +57,23 @@ namespace MELVABEX.Controllers
 
         public ActionResult GetArea(long pid = 1)
         {
-            var alllist = Allservices.areaService.GetAllList().ToList();
-            var areaCTotals = Allservices.chuangjiBaseService.GetAreaCoachTypeCount();
+            var alllist = QueryFactory.Query<Area>().ToList();
+            var areaCTotals = getAreaCTotals(QueryFactory).Cast<dynamic>().ToDictionary(m => (long)m.AreaId, m => (int)m.CTotal);
 
             var list = alllist.Where(m => m.ParentId == pid).ToList();
             list.ForEach(ct =>
             {
-                ct.CTotal = areaCTotals.ContainsKey(ct.Id) ? areaCTotals[ct.Id] : 0;
+                ct.ChildCount = areaCTotals.ContainsKey(ct.Id) ? areaCTotals[ct.Id] : 0;
                 // Children are rebuilt from the flat list, replacing whatever the entity held.
                 // This gives exactly two levels under pid.
                 ct.children = alllist.Where(c => c.ParentId == ct.Id).ToList();
                 ct.children.ForEach(p =>
                 {
-                    p.CTotal = areaCTotals.ContainsKey(p.Id) ? areaCTotals[p.Id] : 0;
+                    p.ChildCount = areaCTotals.ContainsKey(p.Id) ? areaCTotals[p.Id] : 0;
                     p.children = alllist.Where(a => a.ParentId == p.Id).ToList();
                     p.children.ForEach(c =>
                     {
-                        c.CTotal = areaCTotals.ContainsKey(c.Id) ? areaCTotals[c.Id] : 0;
+                        c.ChildCount = areaCTotals.ContainsKey(c.Id) ? areaCTotals[c.Id] : 0;
                     });
                 });
             });

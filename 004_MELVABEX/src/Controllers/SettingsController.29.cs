@@ -32,7 +32,7 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 保存角色
         /// </summary>
-        protected override void OnSave(object sender, ParseEntityEventArgs args)
+        protected void OnSave(object sender, ParseEntityEventArgs args)
         {
             switch (args.Entity.GetType().Name)
             {
@@ -46,10 +46,10 @@ namespace MELVABEX.Controllers
                         ignoreProps.Add("RoleType");
                     }
 
-                    // Saves the entity while skipping "Users" and, for an existing role,
-                    // "RoleType"; the handler below shapes how the returned result serializes each
-                    // property.
-                    var ret = CurQueryFactory.Repository.Update(args.Entity, "", ignoreProps) as SysActionResult;
+                    // Saves the entity ("Users" and "RoleType" are no stored members of Role); the
+                    // handler below shapes how the result serializes each property, skipping them.
+                    QueryFactory.NRepository.Update(args.Entity, "", null);
+                    var ret = new SysActionResult { Result = true, Data = args.Entity };
                     ret.OnParseProp += ((sender1, args1) =>
                     {
                         // Assigned users are never written for a role, whatever the ignore list
@@ -83,9 +83,9 @@ namespace MELVABEX.Controllers
         public JsonResult GetPositions()
         {
             // Posts are loaded once up front so each user's position name is looked up in memory.
-            var posts = CurQueryFactory.NHibernateHelper.GetAllEntities<Post>().ToList();
+            var posts = QueryFactory.Query<Post>().ToList();
             JArray arr = new JArray();
-            foreach (var u in CurQueryFactory.NHibernateHelper.GetAllEntities<User>())
+            foreach (var u in QueryFactory.Query<User>().ToList())
             {
                 // Only staff who are available and not in the recycle bin are listed.
                 if (u.InRecycleBin || !u.IsAvailable)
@@ -102,7 +102,8 @@ namespace MELVABEX.Controllers
                 arr.Add(j);
             }
 
-            return Json(arr,JsonRequestBehavior.AllowGet);
+            // The JSON rows go to MVC's serializer as plain dictionaries (it can't write JSON.NET tokens).
+            return Json(arr.ToObject<List<Dictionary<string, object>>>(),JsonRequestBehavior.AllowGet);
         }
         #endregion
     }

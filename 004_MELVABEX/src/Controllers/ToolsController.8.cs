@@ -19,9 +19,8 @@ namespace MELVABEX.Controllers
         /// 导入联系人
         /// </summary>
         [Description("导入联系人")]
-        public JsonResult ImportClientAndContacts(SetParams setParams)
+        public ActionResult ImportClientAndContacts(SetParams setParams, MemberShip memberShip)
         {
-            MemberShip memberShip = new MemberShip();
             int total;
 
             setParams.SetCustomColumnValue += delegate(object sender, SetArgs arg)
@@ -90,11 +89,11 @@ namespace MELVABEX.Controllers
 
             // total is filled through the out parameter before the tip string is formatted. The
             // collected errors go back with the result.
-            return Success(
-                memberShip.Current.CompanyImports<Customer>(setParams.Get(),out total),
-                string.Format(Resources.Manage.Tools.Client.tip, total), new {
+            return ToJson(data: new {
+                    ids = memberShip.Current.CompanyImports<Customer>(setParams.Get(),out total),
                     errors = errors
-                }
+                },
+                message: string.Format(Resources.Manage.Tools.Client.tip, total), result: true
             );
         }
     }

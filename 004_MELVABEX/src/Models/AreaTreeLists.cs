@@ -39,4 +39,13 @@ namespace MELVABEX.Controllers
         public int CustomerNum { get; set; }
         public List<FourAreaList> FourList { get; set; }
     }
+
+    /// <summary>An area with its parent's name, as SettingsController.GetLocations lists them.</summary>
+    public class Location
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public long PId { get; set; }
+        public string PName { get; set; }
+    }
 }

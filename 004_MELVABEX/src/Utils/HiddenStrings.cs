@@ -13,6 +13,12 @@ namespace e9CfQtWSpHKQRefoYV
             return id.ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>The same entry under the name `ProductController.23.cs` calls it by.</summary>
+        public static string Get(int id)
+        {
+            return e3XFFWhjQ(id);
+        }
+
         /// <summary>A hidden flag entry: answered as set, so the checks it guards stay in force.</summary>
         public static bool eeV3HeCxO(int id)
         {

@@ -28,7 +28,10 @@ namespace MELVABEX.Utils
                     stream.CopyTo(file);
                 }
                 var names = typeof(T).GetProperties().Select(p => p.Name).Distinct().ToDictionary(n => n, n => n);
-                return new Table<T> { List = new Excel().Read<T>(path, names).ToList() };
+                var excel = new Excel();
+                // The reader sets a member only where a handler asks for its default conversion.
+                excel.OnSetMember += (sender, args) => args.UseDefault = true;
+                return new Table<T> { List = excel.Read<T>(path, names).ToList() };
             }
             catch (System.Exception)
             {

@@ -134,6 +134,27 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("/Home/NoLicense", _site.Installed.Get("/Home/Index").Location);
         }
 
+        // half-hourly: with the clean-up on (site settings) and today within its day, the location
+        // track of former months is removed and this month's kept
+        [Fact]
+        public void TheLocationTrackOfFormerMonthsIsRemovedWhenTheSiteSettingsSaySo()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var id = Sql("SELECT MIN(Id) FROM Golbal");
+            var key = id is DBNull ? "" : "globals[0].Id=" + id + "&";
+            Sql("INSERT INTO UserTrack (Lat, Lng, IP, AddTime, InRecycleBin) VALUES (1, 1, @p0, NOW() - INTERVAL 40 DAY, 0), (1, 1, @p0, NOW(), 0)", tag);
+            try
+            {
+                Post("/Settings/SiteGolbal", key + "globals[0].IsClearUserTrack=true&globals[0].HeadquartersTime=31");
+                Run("OnBackgroundServicesStart", "RemoveUserTrack");
+                Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM UserTrack WHERE IP = @p0", tag)));
+            }
+            finally
+            {
+                Post("/Settings/SiteGolbal", "globals[0].Id=" + Sql("SELECT MIN(Id) FROM Golbal") + "&globals[0].IsClearUserTrack=false");
+            }
+        }
+
         // every action carrying SysLogFilter is queued and written to the log in batches of ten
         [Fact]
         public void ActionsAreWrittenToTheActionLogInBatches()

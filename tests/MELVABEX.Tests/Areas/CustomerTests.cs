@@ -426,6 +426,49 @@ namespace MELVABEX.Tests.Areas
             Assert.Empty((JArray)_site.Installed.Get("/Customer/GetGroupPostUser", "", true, SignInPlainUser(1050202)).Json("Data")["groups"]);
         }
 
+        // job 6: a contact is added to its customer and edited; the customer's other contacts become "other"
+        [Fact]
+        public void AContactIsAddedToItsCustomerAndEditedWithTheRight()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = EndCustomer(tag, Admin());
+            var other = Convert.ToInt64(Sql("INSERT INTO Contacts (Name, Customer, InRecycleBin) VALUES ('other', @p0, 0); SELECT LAST_INSERT_ID()", customer));
+            var added = Post("/Customer/SetContact", "Name=" + tag + "&Customer.Id=" + customer + "&Customer.Name=" + tag + "&Customer.Code=c1");
+            Assert.Equal("操作成功", (string)added.Json("Message"));
+            var id = (long)added.Json("Data");
+            Assert.Equal(customer + "/0", Convert.ToString(Sql("SELECT CONCAT(Customer, '/', Relationship) FROM Contacts WHERE Id = @p0 AND Name = @p1", id, tag)));
+            Assert.Equal("其他", Convert.ToString(Sql("SELECT Relationship FROM Contacts WHERE Id = @p0", other)));
+            Assert.Equal("新增联系人", Convert.ToString(Sql("SELECT MessageFlowType FROM MessageFlow WHERE ModelName = 'Contacts' AND ModelId = @p0", id)));
+
+            var edited = Post("/Customer/UpdateContact", "id=" + id + "&Id=" + id + "&Name=" + tag + "x&Relationship=boss&Address=road&Customer.Id=" + customer + "&Customer.Name=" + tag + "&Customer.Code=c1");
+            Assert.True((bool)edited.Json("Result"));
+            Assert.Equal("boss/road", Convert.ToString(Sql("SELECT CONCAT(Relationship, '/', Address) FROM Contacts WHERE Id = @p0 AND Name = @p1", id, tag + "x")));
+
+            var refused = PostAs(SignInPlainUser(1030001), "/Customer/SetContact", "Name=" + tag + "y&Customer.Id=" + customer);
+            Assert.Equal("你无权修改此记录信息！", (string)refused.Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Contacts WHERE Name = @p0", tag + "y")));
+        }
+
+        [Fact]
+        public void ContactsGoToTheRecycleBinByIdOrListOnlyWithTheRight()
+        {
+            var customer = EndCustomer(Guid.NewGuid().ToString("N"), Admin());
+            Func<string, long> contact = name => Convert.ToInt64(Sql("INSERT INTO Contacts (Name, Customer, InRecycleBin) VALUES (@p0, @p1, 0); SELECT LAST_INSERT_ID()", name, customer));
+            long a = contact("a"), b = contact("b"), c = contact("c");
+            var refused = PostAs(SignInPlainUser(1030001), "/Customer/ContactToRecycleBin", "ids=" + a);
+            Assert.Equal("你无权限将联系人移至回收站", (string)refused.Json("Message"));
+            Assert.Equal("操作成功", (string)Post("/Customer/ContactToRecycleBin", "ids=" + a + "&ids=" + b).Json("Message"));
+            Post("/Customer/ContactToRecycleBin", "id=" + c);
+            Assert.Equal(3L, Convert.ToInt64(Sql("SELECT SUM(InRecycleBin) FROM Contacts WHERE Customer = @p0", customer)));
+        }
+
+        // job 9: the distribution by city needs its province
+        [Fact]
+        public void TheCityDistributionRefusesAMissingProvince()
+        {
+            Assert.Equal("参数错误！", (string)Get("/Customer/MapGroupCity", "pid=0").Json("Message"));
+        }
+
         [Fact]
         public void TheCustomerPagesShowTheSearchPanelOnlyWhereTheActionAsksForIt()
         {

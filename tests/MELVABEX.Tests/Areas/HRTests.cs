@@ -377,6 +377,89 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("简历已存在，请勿重复添加", (string)again.Json("Message"));
         }
 
+        /// <summary>A department under the given ancestors (their ids, outermost first); gives its id.</summary>
+        private static long GroupUnder(string name, params long[] ancestors)
+        {
+            var id = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, Level, InRecycleBin) VALUES (@p0, @p1, 0); SELECT LAST_INSERT_ID();", name, ancestors.Length));
+            foreach (var parent in ancestors.Concat(new[] { id }))
+            {
+                Sql("INSERT INTO GroupParents (group_key, id) VALUES (@p0, @p1)", id, parent);
+            }
+            if (ancestors.Length > 0)
+            {
+                Sql("UPDATE `Group` SET ParentId = @p1 WHERE Id = @p0", id, ancestors.Last());
+            }
+            return id;
+        }
+
+        /// <summary>An employee posted to HR/CreateEmployee: a new account, a rank with its post and a staff type.</summary>
+        private Answer CreateEmployee(string name, long group, out long user)
+        {
+            var rank = Convert.ToInt64(Sql("INSERT INTO `Rank` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", name + "r"));
+            var post = Convert.ToInt64(Sql("INSERT INTO Post (Name, `Rank`, Sort, InRecycleBin) VALUES (@p0, @p1, 0, 0); SELECT LAST_INSERT_ID();", name + "p", rank));
+            var staffType = Convert.ToInt64(Sql("INSERT INTO StaffType (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", name + "s"));
+            user = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, IsAvailable, InRecycleBin) VALUES (@p0, @p0, 1, 0); SELECT LAST_INSERT_ID();", name + "u"));
+            return Post("/HR/CreateEmployee", "Name=" + name + "&IdCard=" + name + "&Mobile=139&group=" + group + "&rank=" + rank + "&post=" + post
+                + "&stafftype=" + staffType + "&userId=" + user);
+        }
+
+        [Fact]
+        public void CreatedEmployeesAreListedInTheTreeOfTheirDepartmentsWithTheFullDepartmentName()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var company = GroupUnder(tag + "c");
+            var dept = GroupUnder(tag + "d", company);
+            var team = GroupUnder(tag + "t", company, dept);
+            long user;
+            Assert.True((bool)CreateEmployee(tag + "a", team, out user).Json("success"));
+            long other;
+            Assert.True((bool)CreateEmployee(tag + "b", dept, out other).Json("success"));
+            var archive = Convert.ToInt64(Sql("SELECT Id FROM EmployeeArchive WHERE Name = @p0 AND UserId = @p1 AND `Group` = @p2 AND GroupId = @p2", tag + "a", user, team));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM EmployeeArchiveUser WHERE EmployeeArchiveId = @p0 AND UserId = @p1", archive, user)));
+
+            var rows = ((JArray)Post("/HR/EmployeeDataSource", "groupId=" + company).Json("Data")).Select(n => n["data"]).ToList();
+            Assert.Equal(new[] { tag + "a", tag + "b" }, rows.Select(r => (string)r["name"]).OrderBy(n => n).ToArray());
+            var a = rows.Single(r => (string)r["name"] == tag + "a");
+            Assert.Equal(tag + "c > " + tag + "d > " + tag + "t", (string)a["departFullname"]);
+            Assert.Equal(tag + "ap", (string)a["postname"]);
+            Assert.Equal(tag + "as", (string)a["staffTypeName"]);
+            Assert.Single((JArray)Post("/HR/EmployeeDataSource", "groupId=" + dept + "&postId=" + Sql("SELECT Post FROM EmployeeArchive WHERE Id = @p0", archive)).Json("Data"));
+
+            var emp = Post("/HR/GetEmp", "id=" + archive).Json("content");
+            Assert.Equal(tag + "t", (string)emp["department"]);
+            Assert.Equal(dept, (long)emp["affiliatedorg"]);
+            Assert.Equal(tag + "ar", (string)emp["rankname"]);
+            Assert.Equal(tag + "au", (string)emp["account"]);
+
+            var children = JArray.Parse(Post("/HR/OrgSelect", "groupId=" + dept).Body);
+            Assert.Equal(new[] { dept, team }, children.Select(g => (long)g["id"]).OrderBy(i => i).ToArray());
+            Assert.True((bool)children.Single(g => (long)g["id"] == dept)["hasChildren"]);
+        }
+
+        [Fact]
+        public void AnEmployeeNeedsADepartmentAndAnAccountWithoutAnArchiveAndIsDeletedIntoTheRecycleBin()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var noDept = Post("/HR/CreateEmployee", "Name=" + tag + "&group=");
+            Assert.False((bool)noDept.Json("success"));
+            Assert.Equal("部门不能为空！", (string)noDept.Json("msg"));
+
+            var team = GroupUnder(tag + "t");
+            long user;
+            Assert.True((bool)CreateEmployee(tag, team, out user).Json("success"));
+            var twice = Post("/HR/CreateEmployee", "Name=" + tag + "x&group=" + team + "&rank=" + Sql("SELECT `Rank` FROM EmployeeArchive WHERE UserId = @p0", user)
+                + "&post=" + Sql("SELECT Post FROM EmployeeArchive WHERE UserId = @p0", user) + "&stafftype=" + Sql("SELECT StaffType FROM EmployeeArchive WHERE UserId = @p0", user) + "&userId=" + user);
+            Assert.False((bool)twice.Json("success"));
+            Assert.Equal("User账户" + tag + "u已经绑定了用户档案！", (string)twice.Json("msg"));
+
+            var archive = Convert.ToInt64(Sql("SELECT Id FROM EmployeeArchive WHERE UserId = @p0", user));
+            Assert.Equal("要删除的id必须指定，并且大于0！", (string)Post("/HR/DeleteEmployee", "empid=0").Json("msg"));
+            Assert.True((bool)Post("/HR/DeleteEmployee", "empid=" + archive).Json("success"));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT InRecycleBin FROM EmployeeArchive WHERE Id = @p0", archive)));
+            var unknown = Convert.ToInt64(Sql("SELECT MAX(Id) + 1000 FROM EmployeeArchive"));
+            Assert.Equal("不存在id为" + unknown + "的职工档案！", (string)Post("/HR/DeleteEmployee", "empid=" + unknown).Json("msg"));
+        }
+
         [Fact]
         public void AnOutsideResumeIsRefusedToAMemberWithoutItsRight()
         {

@@ -234,5 +234,68 @@ namespace MELVABEX.Tests.Areas
                 RemoveUploads(path);
             }
         }
+
+        private static long Version()
+        {
+            return Convert.ToInt64(Sql("SELECT COALESCE(MAX(VERSION), 0) FROM CBCRMSYNCVERSION"));
+        }
+
+        [Fact]
+        public void TheKnowledgeCatalogSavesUnderItsParentsPathAndListsAsRows()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var top = Post("/Knowledge/SaveKnowledgeCatalog", "id=&name=" + tag + "a&parentId=");
+            Assert.Equal(true, (bool)top.Json("Result"));
+            var a = (long)top.Json("Data")["id"];
+            var b = (long)Post("/Knowledge/SaveKnowledgeCatalog", "id=&name=" + tag + "b&parentId=" + a).Json("Data")["id"];
+            var c = (long)Post("/Knowledge/SaveKnowledgeCatalog", "id=&name=" + tag + "c&parentId=" + b).Json("Data")["id"];
+            Assert.Equal(a + ";" + b, (string)Sql("SELECT Parents FROM KnowledgeCategory WHERE Id = @p0", c));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM CBCRMSYNCVERSION WHERE TABLENAME = 'KnowledgeCategory' AND ONDATA = @p0", c.ToString())));
+
+            var rows = Post("/Knowledge/LoadKnowledgeCatalogTree", "").Json("Data")["Rows"].Where(r => ((string)r["name"]).StartsWith(tag)).ToList();
+            Assert.Equal(new[] { "", a.ToString(), b.ToString() }, rows.OrderBy(r => (string)r["name"]).Select(r => (string)r["parentId"]).ToArray());
+        }
+
+        [Fact]
+        public void AKnowledgeCatalogDeleteIsRefusedToAClientBehindItsVersion()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var id = (long)Post("/Knowledge/SaveKnowledgeCatalog", "id=&name=" + tag + "&parentId=").Json("Data")["id"];
+
+            var stale = Post("/Knowledge/DeleteKnowledgeCatalog", "id=" + id + "&version=0");
+            Assert.Equal(false, (bool)stale.Json("Result"));
+            Assert.Equal("当前文档分类已发生变更。", (string)stale.Json("Message"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeCategory WHERE Id = @p0", id)));
+
+            var del = Post("/Knowledge/DeleteKnowledgeCatalog", "id=" + id + "&version=" + Version());
+            Assert.Equal(true, (bool)del.Json("Result"));
+            Assert.Equal(id, (long)del.Json("Data")["id"]);
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeCategory WHERE Id = @p0", id)));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM CBCRMSYNCVERSION WHERE TABLENAME = 'KnowledgeCategory' AND ONDATA = @p0", id.ToString())));
+        }
+
+        [Fact]
+        public void TheMembersOwnDocumentCategoriesAreSavedListedAndDeleted()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var parent = (long)Post("/Knowledge/SaveKnowledgeCatalogNode", "id=&name=" + tag + "p&parentId=").Json("Data")["id"];
+            var child = (long)Post("/Knowledge/SaveKnowledgeCatalogNode", "id=&name=" + tag + "c&parentId=" + parent).Json("Data")["id"];
+            var admin = Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));
+            Assert.Equal(admin, Convert.ToInt64(Sql("SELECT LoginUser FROM DocCategory WHERE Id = @p0", child)));
+
+            var rows = Post("/Knowledge/LoadDocSelectTree", "").Json("Data")["Rows"].Where(r => ((string)r["name"]).StartsWith(tag)).ToList();
+            Assert.Equal(new[] { "", parent.ToString() }, rows.OrderBy(r => (string)r["name"]).Select(r => (string)r["parentId"]).Reverse().ToArray());
+            // Another member's tree holds none of them.
+            var session = SignInPlainUser();
+            Assert.DoesNotContain(tag, PostAs(session, "/Knowledge/LoadKnowledgeCatalogNodeTree", "").Body);
+
+            var del = Post("/Knowledge/onDocCategoryDel2", "id=" + child);
+            Assert.Equal(true, (bool)del.Json("Result"));
+            Assert.Equal(parent, (long)del.Json("Data")["parentId"]);
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM DocCategory WHERE Id = @p0", child)));
+            // The category is gone: a second delete answers with the error it meets.
+            Assert.Equal(false, (bool)Post("/Knowledge/onDocCategoryDel2", "id=" + child).Json("Result"));
+            Sql("DELETE FROM DocCategory WHERE Id = @p0", parent);
+        }
     }
 }

@@ -272,5 +272,82 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("删除成功", (string)Post("/Market/AdvertisingMaterialsDel", "Id=" + added + "&id=" + added).Json("Message"));
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM AdvertisingMaterials WHERE Id = @p0", added)));
         }
+
+        [Fact]
+        public void AContractIsAddedWithItsLinesPlanAndReceivablesCountedOnTheSalesTargetAndEdited()
+        {
+            var tag = Tag();
+            var session = SignInPlainUser(2020602, 2020603);
+            var user = PlainUserId;
+            var month = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+            var target = Insert("INSERT INTO SaleTarget (CompleteDate, Employee, CompleteSignAContract, CompleteSignAContractMoney, CompleteReturnedMoney, CompleteCustomerNum, InRecycleBin) VALUES (@p0, @p1, 0, 0, 0, 0, 0)", month, user);
+            var customer = Insert("INSERT INTO Customer (Name, InRecycleBin, OwnerType) VALUES (@p0, 0, 0)", tag);
+            var offer = Insert("INSERT INTO DocumentaryOffer (Title, Customer, CommentCount, IsSign, InRecycleBin) VALUES (@p0, @p1, 0, 0, 0)", tag, customer);
+            var form = "ContractNum=" + tag + "&ContractName=" + tag + "&Customer.Id=" + customer + "&SignAContractDate=2026-03-04&Amount=250"
+                + "&CList[0].Money=100&CList[1].Money=150&PList[0].Num=1&PList[1].Num=2&aList[0].Type=1&aList[0].NotSettleMoney=100&aList[1].Type=2&aList[1].NotSettleMoney=30";
+            Assert.Equal("保存成功.", (string)PostAs(session, "/Market/ContractAdd", form).Json("Message"));
+            var contract = Convert.ToInt64(Sql("SELECT Id FROM Contract WHERE ContractNum = @p0", tag));
+            Assert.Equal(250m, Convert.ToDecimal(Sql("SELECT SUM(Money) FROM ContractDetails WHERE Contract = @p0", contract)));
+            Assert.Equal(3L, Convert.ToInt64(Sql("SELECT SUM(Num) FROM PlanOfPay WHERE Contract = @p0", contract)));
+            Assert.Equal(130m, Convert.ToDecimal(Sql("SELECT SUM(NotSettleMoney) FROM ARAP WHERE Contract = @p0", contract)));
+            Assert.Equal("1/250", Convert.ToString(Sql("SELECT CONCAT(CompleteSignAContract, '/', ROUND(CompleteSignAContractMoney)) FROM SaleTarget WHERE Id = @p0", target)));
+            Assert.True(Convert.ToBoolean(Sql("SELECT IsSign FROM DocumentaryOffer WHERE Id = @p0", offer)));
+            Assert.Equal(new DateTime(2026, 3, 4), Convert.ToDateTime(Sql("SELECT FirstSign FROM Customer WHERE Id = @p0", customer)));
+            Assert.Equal("合同订单编号重复！", (string)PostAs(session, "/Market/ContractAdd", form).Json("Message"));
+
+            var line = Convert.ToInt64(Sql("SELECT MIN(Id) FROM ContractDetails WHERE Contract = @p0", contract));
+            var arap = Convert.ToInt64(Sql("SELECT MIN(Id) FROM ARAP WHERE Contract = @p0", contract));
+            Insert("INSERT INTO InternationalWaters (Customer, State, InRecycleBin) VALUES (@p0, 1, 0)", customer);
+            var edited = PostAs(session, "/Market/ContractUpdate", "Id=" + contract + "&id=" + contract + "&ContractNum=" + tag + "&Customer.Id=" + customer
+                + "&SignAContractDate=2026-02-01&CList[0].Id=" + line + "&CList[0].Money=120&CDelList[0].Id=" + (line + 1) + "&PList[0].Num=5&aDelList[0]=" + arap);
+            Assert.Equal("编辑成功.", (string)edited.Json("Message"));
+            Assert.Equal(120m, Convert.ToDecimal(Sql("SELECT SUM(Money) FROM ContractDetails WHERE Contract = @p0", contract)));
+            Assert.Equal(5L, Convert.ToInt64(Sql("SELECT SUM(Num) FROM PlanOfPay WHERE Contract = @p0", contract)));
+            Assert.Equal(30m, Convert.ToDecimal(Sql("SELECT SUM(NotSettleMoney) FROM ARAP WHERE Contract = @p0", contract)));
+            Assert.Equal(new DateTime(2026, 2, 1), Convert.ToDateTime(Sql("SELECT FirstSign FROM Customer WHERE Id = @p0", customer)));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM InternationalWaters WHERE Customer = @p0", customer)));
+        }
+
+        [Fact]
+        public void AContractIsRefusedToAMemberWithoutTheRightToAddOne()
+        {
+            var tag = Tag();
+            var refused = PostAs(SignInPlainUser(2020603), "/Market/ContractAdd", "ContractNum=" + tag + "&ContractName=" + tag);
+            Assert.Equal("你无权限保存", (string)refused.Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Contract WHERE ContractNum = @p0", tag)));
+        }
+
+        [Fact]
+        public void ACampaignIsAddedWithItsPlanLinesEditedListedWithItsCostAndMovedToTheRecycleBin()
+        {
+            var tag = Tag();
+            var form = "CampaignTheme=" + tag + "&REList[0].Id=0&REList[1].Id=0&MGList[0].Id=0&CMList[0].CostMin=10&CMList[1].CostMin=20";
+            Assert.Equal("添加成功", (string)Post("/Market/CampaignAdd", form).Json("Message"));
+            var campaign = Convert.ToInt64(Sql("SELECT Id FROM MarketingCampaign WHERE CampaignTheme = @p0", tag));
+            Assert.Equal("2/1/0/30", Convert.ToString(Sql("SELECT CONCAT((SELECT COUNT(*) FROM ResourcesAndEquipment WHERE MarketingCampaign = @p0), '/', (SELECT COUNT(*) FROM MaterialGear WHERE MarketingCampaign = @p0), '/', "
+                + "(SELECT COUNT(*) FROM MatingTrain WHERE MarketingCampaign = @p0), '/', (SELECT ROUND(SUM(CostMin)) FROM CombatMmissions WHERE MarketingCampaign = @p0))", campaign)));
+
+            var edited = Post("/Market/CampaignUpdate", "Id=" + campaign + "&id=" + campaign + "&CampaignTheme=" + tag + "&MTList[0].Id=0&CMList[0].CostMin=5&CMList[1].CostMin=7&CMList[2].CostMin=9");
+            Assert.Equal("修改成功", (string)edited.Json("Message"));
+            var relevance = Get("/Market/GetRelevance", "Id=" + campaign).Json("Data");
+            Assert.Equal(21m, (decimal)relevance["Sum"]);
+            Assert.Empty(relevance["resEquList"]);
+            Assert.Empty(relevance["matGearList"]);
+            Assert.Single(relevance["matTraList"]);
+            Assert.Equal(3, relevance["comMmisList"].Count());
+
+            Assert.Equal("删除成功", (string)Post("/Market/CampaignDel", "Id=" + campaign + "&id=" + campaign).Json("Message"));
+            Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM MarketingCampaign WHERE Id = @p0", campaign)));
+        }
+
+        [Fact]
+        public void ACampaignIsRefusedToAMemberWithoutTheRightToAddOne()
+        {
+            var tag = Tag();
+            Assert.Equal("添加失败", (string)PostAs(SignInPlainUser(), "/Market/CampaignAdd", "CampaignTheme=" + tag).Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MarketingCampaign WHERE CampaignTheme = @p0", tag)));
+            Assert.Equal("添加成功", (string)PostAs(SignInPlainUser(2020102), "/Market/CampaignAdd", "CampaignTheme=" + tag).Json("Message"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MarketingCampaign WHERE CampaignTheme = @p0", tag)));
+        }
     }
 }

@@ -387,5 +387,93 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)denied.Json("Result"));
             Assert.Equal("您没有权限执行此操作", (string)denied.Json("Message"));
         }
+            private static long NewId(string sql, params object[] values)
+        {
+            return Convert.ToInt64(Sql(sql + "; SELECT LAST_INSERT_ID();", values));
+        }
+
+        // job 36: deleting a loan puts its books back in stock and removes its lines
+        [Fact]
+        public void DeletingALoanPutsItsBooksBackInStockAndRemovesItsLines()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = NewId("INSERT INTO Books (Name, BorrowCount, InventoryQuantity, InRecycleBin) VALUES (@p0, 3, 2, 0)", tag);
+            var second = NewId("INSERT INTO Books (Name, BorrowCount, InventoryQuantity, InRecycleBin) VALUES (@p0, 1, 4, 0)", tag);
+            var loan = NewId("INSERT INTO BooksBorrow (BillNo, State, InRecycleBin) VALUES (@p0, 2, 0)", tag);
+            Sql("INSERT INTO BooksList (BelongId, BooksId, Number, ParentId, InRecycleBin) VALUES (@p0, @p1, 2, 0, 0), (@p0, @p2, 1, 0, 0)", loan, first, second);
+            Assert.True((bool)Post("/Office/DeleteBooksBorrow", "id=" + loan).Json("Result"));
+            Assert.Equal("1/4", Sql("SELECT CONCAT(BorrowCount, '/', InventoryQuantity) FROM Books WHERE Id = @p0", first));
+            Assert.Equal("0/5", Sql("SELECT CONCAT(BorrowCount, '/', InventoryQuantity) FROM Books WHERE Id = @p0", second));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM BooksList WHERE BelongId = @p0", loan)));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM BooksBorrow WHERE Id = @p0", loan)));
+            Assert.Contains("系统错误", Post("/Office/DeleteBooksBorrow", "id=" + loan).Body);
+        }
+
+        // job 36: a loan's edit (a PUT) gives its old lines' books back and lends its new ones; a book's edit is saved
+        [Fact]
+        public void EditingALoanMovesTheStockFromItsOldLinesToItsNewOnesOnlyOnAPut()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = NewId("INSERT INTO Books (Name, BorrowCount, InventoryQuantity, InRecycleBin) VALUES (@p0, 2, 3, 0)", tag);
+            var second = NewId("INSERT INTO Books (Name, BorrowCount, InventoryQuantity, InRecycleBin) VALUES (@p0, 0, 4, 0)", tag);
+            var loan = NewId("INSERT INTO BooksBorrow (BillNo, State, InRecycleBin) VALUES (@p0, 2, 0)", tag);
+            Sql("INSERT INTO BooksList (BelongId, BooksId, Number, ReturnNumber, NotReturnNumber, ParentId, InRecycleBin) VALUES (@p0, @p1, 2, 0, 2, 0, 0)", loan, first);
+            var form = "Id=" + loan + "&BillNo=" + tag + "&Details[0].BooksId=" + first + "&Details[0].Number=1&Details[1].BooksId=" + second + "&Details[1].Number=3";
+            Post("/Office/UpdateBooksBorrow", form);
+            Assert.Equal("2/3", Sql("SELECT CONCAT(BorrowCount, '/', InventoryQuantity) FROM Books WHERE Id = @p0", first));
+            var put = new Answer(_site.Installed.Request("PUT", "/Office/UpdateBooksBorrow", "", form, new[] { _session }, true));
+            Assert.True((bool)put.Json("Result"));
+            Assert.Equal("3/4", Sql("SELECT CONCAT(BorrowCount, '/', InventoryQuantity) FROM Books WHERE Id = @p0", first));
+            Assert.Equal("3/1", Sql("SELECT CONCAT(BorrowCount, '/', InventoryQuantity) FROM Books WHERE Id = @p0", second));
+            Assert.Equal("1/1,3/3", Sql("SELECT GROUP_CONCAT(CONCAT(Number, '/', NotReturnNumber) ORDER BY Number) FROM BooksList WHERE BelongId = @p0", loan));
+
+            new Answer(_site.Installed.Request("PUT", "/Office/UpdateBooks", "", "Id=" + second + "&Name=" + tag + "x", new[] { _session }, true));
+            Assert.Equal(tag + "x", Sql("SELECT Name FROM Books WHERE Id = @p0", second));
+        }
+
+        // job 36: a posted return is booked against its loan, its lines and its books
+        [Fact]
+        public void AReturnIsBookedAgainstItsLoanItsLinesAndItsBooks()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var book = NewId("INSERT INTO Books (Name, InventoryQuantity, InRecycleBin) VALUES (@p0, 5, 0)", tag);
+            var loan = NewId("INSERT INTO BooksBorrow (BillNo, BorrowTotalCount, NotReturnCount, NotReturnMoney, State, InRecycleBin) VALUES (@p0, 3, 1, 1, 1, 0)", tag);
+            var line = NewId("INSERT INTO BooksList (BelongId, BooksId, Number, ReturnNumber, NotReturnNumber, ParentId, InRecycleBin) VALUES (@p0, @p1, 3, 3, 0, 0, 0)", loan, book);
+            var returns = Uri.EscapeDataString("[{\"BorrowBillNo\":\"" + tag + "\",\"ReturnCount\":2,\"ReturnMoney\":1.5}]");
+            var lines = Uri.EscapeDataString("[{\"BooksId\":" + book + ",\"ParentId\":" + line + ",\"Number\":2}]");
+            var answer = Post("/Office/AddEquipReturn", "BookReturnCase=" + returns + "&BooksList=" + lines);
+            Assert.True((bool)answer.Json("isSucc"));
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT InventoryQuantity FROM Books WHERE Id = @p0", book)));
+            Assert.Equal("2/1", Sql("SELECT CONCAT(NotReturnNumber, '/', ReturnNumber) FROM BooksList WHERE Id = @p0", line));
+            Assert.Equal("3/2.50/2", Sql("SELECT CONCAT(NotReturnCount, '/', CAST(NotReturnMoney AS DECIMAL(10,2)), '/', State) FROM BooksBorrow WHERE Id = @p0", loan));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM BooksReturn WHERE BorrowBillNo = @p0", tag)));
+
+            var twice = Uri.EscapeDataString("[{\"BorrowBillNo\":\"" + tag + "\"},{\"BorrowBillNo\":\"" + tag + "\"}]");
+            Assert.Equal("操作失败！添加记录数据中有相同的借阅单号！", (string)Post("/Office/AddEquipReturn", "BookReturnCase=" + twice).Json("retMessage"));
+            Assert.False((bool)Post("/Office/AddEquipReturn", "").Json("isSucc"));
+        }
+
+        // job 38: a repair slip sets its assets under repair, writes their flow, and its removal frees them
+        [Fact]
+        public void ARepairSlipPutsItsAssetsUnderRepairAndItsRemovalFreesThem()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = NewId("INSERT INTO FixedAssets (AssetsNo, Name, State, InRecycleBin) VALUES (@p0, 'a', 2, 0)", tag);
+            var second = NewId("INSERT INTO FixedAssets (AssetsNo, Name, State, InRecycleBin) VALUES (@p0, 'b', 2, 0)", tag);
+            var saved = Post("/Office/SaveRepairs", "Tel=" + tag + "&Description=d&aids[0]=" + first + "&aids[1]=" + second);
+            var billNo = (string)saved.Json("billno");
+            Assert.StartsWith("FARC", billNo);
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsRepairs WHERE Tel = @p0 AND BillNo = @p1 AND State = 0", tag, billNo)));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssets WHERE AssetsNo = @p0 AND State = 4", tag)));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsFlow WHERE Assets IN (@p0, @p1) AND BusinessType = '维修'", first, second)));
+
+            var repair = Convert.ToInt64(Sql("SELECT Id FROM FixedAssetsRepairs WHERE Tel = @p0 AND Assets = @p1", tag, first));
+            var shown = Get("/Office/GetRepairs", "id=" + repair);
+            Assert.Equal(tag, (string)shown.Json("assets").Single()["AssetsNo"]);
+            Post("/Office/DeleteRepairs", "ids[0]=" + repair);
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsRepairs WHERE Tel = @p0", tag)));
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT State FROM FixedAssets WHERE Id = @p0", first)));
+            Assert.Equal(4, Convert.ToInt32(Sql("SELECT State FROM FixedAssets WHERE Id = @p0", second)));
+        }
     }
 }

@@ -369,5 +369,38 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("你没有相关操作权限", (string)PostAs(SignInPlainUser(), "/Product/ProductStorageTransAdd", form + tag + "-no").Json("Message"));
             Assert.Null(Sql("SELECT StorageTransId FROM StorageTrans WHERE Remark = @p0", tag + "-no"));
         }
+
+        // job 21: a category is shown with the brands filed under it; an unknown id shows nothing
+        [Fact]
+        public void ACategoryIsShownWithItsBrandsAndAnUnknownIdShowsNothing()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Product/CategoryAdd", "Name=" + tag + "&ParentId=1&Sort=1");
+            var id = Convert.ToInt64(Sql("SELECT MAX(Id) FROM Category WHERE Name = @p0", tag));
+            Post("/Product/BrandAdd", "Name=" + tag + "-a&CategoryIds=" + id);
+            Post("/Product/BrandAdd", "Name=" + tag + "-b&CategoryIds=0," + id);
+            var brands = ((string)Sql("SELECT GROUP_CONCAT(Id ORDER BY Id) FROM Brand WHERE Name LIKE @p0", tag + "-%")).Split(',');
+
+            var shown = Get("/Product/Category", "id=" + id).Json("Data").Single();
+            Assert.Equal(tag, (string)shown["Name"]);
+            Assert.Equal(brands, ((string)shown["BrandIds"]).Split(',').OrderBy(b => long.Parse(b)).ToArray());
+            Assert.Equal(new[] { tag + "-a", tag + "-b" }, ((string)shown["BrandNames"]).Split(',').OrderBy(n => n).ToArray());
+            Assert.Empty(Get("/Product/Category", "id=999999999999").Json("Data"));
+
+            Assert.Equal(tag, (string)Get("/Product/GetCategory", "id=" + id).Json("Data")["Name"]);
+            Assert.Equal("", (string)Get("/Product/GetCategory", "id=999999999999").Json("Data"));
+        }
+
+        // job 21: the product statistics are refused without their right; with it they reach the given SQL of another schema
+        [Fact]
+        public void ProductStatisticsAreRefusedToAMemberWithoutTheirRight()
+        {
+            var form = "state=0&show=true&bTime=2026-01-01&eTime=2026-01-31&starTime=2025-01-01&endTime=2025-01-31";
+            var refused = PostAs(SignInPlainUser(), "/Product/ProductStat", form);
+            Assert.False((bool)refused.Json("Result"));
+            Assert.Equal("Messages.NO_PERMISSION_TO_VIEW", (string)refused.Json("Message"));
+            // The statistics read D_Clue, T_CLUE, T_CUSTOMER of another schema (README); MariaDB refuses them.
+            Assert.Contains("系统错误", PostAs(SignInPlainUser(5080001), "/Product/ProductStat", form).Body);
+        }
     }
 }

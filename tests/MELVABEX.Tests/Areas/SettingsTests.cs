@@ -90,6 +90,26 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "n1=v3", "n2=v2" }, list.Select(c => (string)c["Name"] + "=" + (string)c["Value"]).OrderBy(x => x).ToArray());
         }
 
+        // job 47: the global site settings are stored and read back; the right 9120003 is checked
+        [Fact]
+        public void TheGlobalSiteSettingsAreSavedAndReadBack()
+        {
+            Assert.Equal(true, (bool)Get("/Settings/SiteGolbal").Json("Result"));
+            var id = Sql("SELECT MIN(Id) FROM Golbal");
+            var key = id is DBNull ? "" : "globals[0].Id=" + id + "&";
+            try
+            {
+                Assert.Equal("保存成功", (string)Post("/Settings/SiteGolbal", key + "globals[0].AppLogRetainTime=500&globals[0].SiteOffMsg=m1").Json("Message"));
+                var stored = (JObject)((JArray)Get("/Settings/SiteGolbal").Json("Data")["Globals"]).First();
+                Assert.Equal("500,m1", (string)stored["AppLogRetainTime"] + "," + (string)stored["SiteOffMsg"]);
+                Assert.Equal("没有操作权限", (string)PostAs(SignInPlainUser(), "/Settings/SiteGolbal", "globals[0].AppLogRetainTime=9").Json("Message"));
+            }
+            finally
+            {
+                Post("/Settings/SiteGolbal", "globals[0].Id=" + Sql("SELECT MIN(Id) FROM Golbal") + "&globals[0].AppLogRetainTime=0");
+            }
+        }
+
         // job 48: dictionary entries are trimmed and listed in their order
         [Fact]
         public void DictionaryEntriesAreTrimmedAndListedInTheirOrder()
@@ -296,6 +316,174 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("OK", Get("/Settings/checkcontract").Body);
             Assert.Equal("2031-01-01 5,2032-01-01 0", Convert.ToString(Sql("SELECT GROUP_CONCAT(CONCAT(DATE(ExpireAt), ' ', Remainder) ORDER BY Total) FROM ContractDetails WHERE Contract = @p0", expired)));
             Sql("DELETE FROM ContractDetails WHERE Contract = @p0; DELETE FROM Contract WHERE Id = @p0", expired);
+        }
+
+        // job 46: posts are added under a department and its leader's post, listed with the department's name, edited, binned and deleted
+        [Fact]
+        public void PostsAreListedByDepartmentEditedBinnedAndDeleted()
+        {
+            var tag = Tag();
+            Post("/Settings/AddGroup", "Name=g" + tag);
+            var gid = Convert.ToInt64(Sql("SELECT Id FROM `Group` WHERE Name = @p0", "g" + tag));
+            Assert.Equal("保存成功", (string)Post("/Settings/AddPost", "Name=p" + tag + "a&Descrip=d1&Group=" + gid).Json("Message"));
+            var boss = Convert.ToInt64(Sql("SELECT Id FROM Post WHERE Name = @p0", "p" + tag + "a"));
+            Assert.Equal("保存成功", (string)Post("/Settings/AddPost", "Name=p" + tag + "b&Descrip=d2&Group=" + gid + "&bossId=" + boss).Json("Message"));
+            Assert.Equal(boss, Convert.ToInt64(Sql("SELECT Parent FROM Post WHERE Name = @p0", "p" + tag + "b")));
+            var posts = (JArray)Get("/Settings/GetPost", "gid=" + gid).Json("Data");
+            Assert.Equal(new[] { "p" + tag + "a d1 g" + tag, "p" + tag + "b d2 g" + tag }, posts.Select(p => p["Name"] + " " + p["Descrip"] + " " + p["GroupName"]).OrderBy(x => x).ToArray());
+            var picked = (JArray)Get("/Settings/GetGroupPost", "id=" + gid).Json("Data")[0]["Posts"];
+            Assert.Equal(new[] { "p" + tag + "a", "p" + tag + "b" }, picked.Select(p => (string)p["Name"]).OrderBy(x => x).ToArray());
+
+            Assert.Equal("保存成功", (string)Post("/Settings/EditPost", "Id=" + boss + "&Name=p" + tag + "a&Descrip=d3&Group=" + gid).Json("Message"));
+            Assert.Equal("d3", (string)Sql("SELECT Descrip FROM Post WHERE Id = @p0", boss));
+            Assert.Equal("删除成功", (string)Post("/Settings/PostToRecycleBin", "Id=" + boss + "&id=" + boss).Json("Message"));
+            Assert.Equal(new[] { "p" + tag + "b" }, ((JArray)Get("/Settings/GetPostToGroup", "id=" + gid).Json("Data")).Select(p => (string)p["Name"]).ToArray());
+            var other = Convert.ToInt64(Sql("SELECT Id FROM Post WHERE Name = @p0", "p" + tag + "b"));
+            Assert.Equal("删除成功", (string)Post("/Settings/DelPost", "Id=" + other + "&Name=p" + tag + "b").Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Post WHERE Id = @p0", other)));
+            Sql("DELETE FROM GroupPost WHERE PostId = @p0; DELETE FROM Post WHERE Id = @p0; DELETE FROM `Group` WHERE Id = @p1", boss, gid);
+        }
+
+        // job 46: the department tree nests departments under their parents; the superior department's users are those of the member's department's parent
+        [Fact]
+        public void TheDepartmentTreeNestsChildrenAndTheSuperiorDepartmentsUsersAreListed()
+        {
+            var tag = Tag();
+            var top = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", "g" + tag + "a"));
+            var child = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, ParentId, InRecycleBin) VALUES (@p0, @p1, 0); SELECT LAST_INSERT_ID();", "g" + tag + "b", top));
+            var node = ((JArray)Get("/Settings/GetGroupTree").Json("Data")["rootGroup"]["children"]).Single(g => (long)g["id"] == top);
+            Assert.Equal(new[] { "g" + tag + "b" }, node["children"].Select(g => (string)g["name"]).ToArray());
+            Assert.Empty(node["children"][0]["children"]);
+
+            SignInPlainUser();
+            var boss = PlainUserId;
+            var member = SignInPlainUser();
+            Sql("UPDATE `User` SET `Group` = @p0 WHERE Id = @p1; UPDATE `User` SET `Group` = @p2 WHERE Id = @p3", top, boss, child, PlainUserId);
+            var users = (JArray)_site.Installed.Get("/Settings/GetSuperiorGroupUser", "", true, member).Json("Data");
+            Assert.Equal(new[] { boss + " g" + tag + "a" }, users.Select(u => u["UserId"] + " " + u["GroupName"]).ToArray());
+            Sql("UPDATE `User` SET `Group` = NULL WHERE `Group` IN (@p0, @p1); DELETE FROM `Group` WHERE Id IN (@p1, @p0)", top, child);
+        }
+
+        // job 46: the staff's positions: available members outside the recycle bin with their department and post
+        [Fact]
+        public void ThePositionsListAvailableMembersWithTheirDepartmentAndPost()
+        {
+            var tag = Tag();
+            var post = Convert.ToInt64(Sql("INSERT INTO Post (Name, Sort, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID();", "p" + tag));
+            var group = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", "g" + tag));
+            SignInPlainUser();
+            var placed = PlainUserId;
+            SignInPlainUser();
+            var binned = PlainUserId;
+            Sql("UPDATE `User` SET PositionId = @p0, `Group` = @p1 WHERE Id IN (@p2, @p3); UPDATE `User` SET InRecycleBin = 1 WHERE Id = @p3", post, group, placed, binned);
+            var positions = JArray.Parse(Get("/Settings/GetPositions").Body);
+            Assert.Equal(new[] { placed + " g" + tag + " p" + tag }, positions.Where(u => (long)u["Id"] == placed || (long)u["Id"] == binned).Select(u => u["Id"] + " " + u["GroupName"] + " " + u["Post"]).ToArray());
+            Sql("UPDATE `User` SET PositionId = NULL, `Group` = NULL WHERE Id IN (@p0, @p1); DELETE FROM Post WHERE Id = @p2; DELETE FROM `Group` WHERE Id = @p3", placed, binned, post, group);
+        }
+
+        // job 46: a role's rights are replaced by the posted ones with their data authority, copied to another role, shown, and the role is disabled
+        [Fact]
+        public void ARolesRightsAreSetCopiedShownAndTheRoleIsDisabled()
+        {
+            var tag = Tag();
+            Post("/Settings/AddRole", "Name=r" + tag + "a");
+            Post("/Settings/AddRole", "Name=r" + tag + "b");
+            var a = Convert.ToInt64(Sql("SELECT Id FROM Role WHERE Name = @p0", "r" + tag + "a"));
+            var b = Convert.ToInt64(Sql("SELECT Id FROM Role WHERE Name = @p0", "r" + tag + "b"));
+            Assert.Equal("OperSuccess", (string)Post("/Settings/SetAuthorize", "Id=" + a + "&roleAuths[0].Module=9040000&roleAuths[0].Auth=9040202&roleAuths[0].RoleDataAuth.DataAuthModal=3&roleAuths[1].Module=9040000&roleAuths[1].Auth=9040203").Json("Message"));
+            Post("/Settings/SetAuthorize", "Id=" + a + "&roleAuths[0].Module=9050000&roleAuths[0].Auth=9050002&roleAuths[0].RoleDataAuth.DataAuthModal=3&roleAuths[1].Module=9040000&roleAuths[1].Auth=9040203");
+            const string rights = "SELECT GROUP_CONCAT(CONCAT(ra.Auth, ':', IFNULL(d.DataAuthModal, '-')) ORDER BY ra.Auth) FROM RoleAuths ra LEFT JOIN RoleDataAuth d ON d.Id = ra.RoleDataAuth WHERE ra.Role = @p0";
+            Assert.Equal("9040203:-,9050002:3", Convert.ToString(Sql(rights, a)));
+
+            Assert.Equal("OperSuccess", (string)Post("/Settings/CopyRole", "Id=" + b + "&oldid=" + a).Json("Message"));
+            Assert.Equal("9040203:-,9050002:3", Convert.ToString(Sql(rights, b)));
+            Assert.Equal("r" + tag + "a", (string)Get("/Settings/Authorize", "id=" + a).Json("Data")["role"]["Name"]);
+
+            Post("/Settings/EditRole", "Id=" + b + "&id=" + b + "&Name=r" + tag + "c&Description=d");
+            Assert.Equal("r" + tag + "c d", Convert.ToString(Sql("SELECT CONCAT(Name, ' ', Description) FROM Role WHERE Id = @p0", b)));
+            Assert.Equal(true, (bool)Post("/Settings/SetStatus", "Id=" + b + "&id=" + b + "&isLock=true").Json("Result"));
+            Assert.Equal(false, Convert.ToBoolean(Sql("SELECT IsAvailable FROM Role WHERE Id = @p0", b)));
+            Sql("DELETE FROM RoleAuths WHERE Role IN (@p0, @p1); DELETE FROM Role WHERE Id IN (@p0, @p1)", a, b);
+        }
+
+        // job 46: the role checks: an unknown or an inner role isn't copied, a status change needs a role, the rights need their right
+        [Fact]
+        public void TheRoleActionsAnswerTheirOwnRefusals()
+        {
+            Assert.Equal("settingsRoleNotExist", (string)Post("/Settings/CopyRole", "Id=1&oldid=-5").Json("Message"));
+            var inner = Convert.ToInt64(Sql("SELECT Id FROM Role WHERE IsInnerRole = 1 LIMIT 1") ?? 0L);
+            if (inner > 0)
+            {
+                Assert.Equal("settingsInnerRoleNoCopy", (string)Post("/Settings/CopyRole", "Id=1&oldid=" + inner).Json("Message"));
+            }
+            Assert.Equal("AccessMeg", (string)PostAs(SignInPlainUser(), "/Settings/SetAuthorize", "Id=1&roleAuths[0].Auth=9050007").Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM RoleAuths WHERE Role = 1 AND Auth = 9050007")));
+        }
+
+        // job 46: the address book's departments (with and without data authority): a department and its children, with isJoin only those holding a joined member
+        [Fact]
+        public void TheAddressBookListsADepartmentsChildrenAndWithIsJoinOnlyThoseWithJoinedMembers()
+        {
+            var tag = Tag();
+            var top = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", "g" + tag + "a"));
+            Sql("INSERT INTO `Group` (Name, ParentId, InRecycleBin) VALUES (@p0, @p1, 0)", "g" + tag + "b", top);
+            SignInPlainUser();
+            Sql("UPDATE `User` SET `Group` = @p0 WHERE Id = @p1", top, PlainUserId);
+            Func<string, string[]> names = q => ((JArray)Get("/Settings/GetGroupPostUserNoAuth", q).Json("Data")).Select(g => (string)g["Name"]).OrderBy(n => n).ToArray();
+            Assert.Equal(new[] { "g" + tag + "a", "g" + tag + "b" }, names("id=" + top));
+            Assert.Equal(new[] { "g" + tag + "a" }, names("id=" + top + "&isJoin=true"));
+            Assert.Equal(new[] { "g" + tag + "a", "g" + tag + "b" }, ((JArray)Get("/Settings/Organization", "groupId=" + top).Json("Data")["groups"]).Select(g => (string)g["Name"]).OrderBy(n => n).ToArray());
+            Sql("UPDATE `User` SET `Group` = NULL WHERE `Group` = @p0; DELETE FROM `Group` WHERE ParentId = @p0; DELETE FROM `Group` WHERE Id = @p0", top);
+        }
+
+        // job 47 / 48: the company's place is named from its areas, country to area; the city list names each area's parent
+        [Fact]
+        public void TheCompanysPlaceIsNamedFromItsAreasAndTheCityListNamesTheParents()
+        {
+            var tag = Tag();
+            Func<string, long, long> area = (name, parent) => Convert.ToInt64(Sql("INSERT INTO Area (Data, ParentId, Sort, Number, ChildCount, Rank, InRecycleBin) VALUES (@p0, @p1, 0, 0, 0, 0, 0); SELECT LAST_INSERT_ID();", name, parent));
+            var country = area("c" + tag, 0);
+            var province = area("p" + tag, country);
+            var made = Sql("SELECT COUNT(*) FROM CompanyInfo").ToString() == "0";
+            if (made) Sql("INSERT INTO CompanyInfo (Name, InRecycleBin) VALUES (@p0, 0)", "n" + tag);
+            var company = Convert.ToInt64(Sql("SELECT MIN(Id) FROM CompanyInfo"));
+            var old = new[] { "CountryId", "ProvinceId", "CityId", "AreaId" }.Select(c => Sql("SELECT " + c + " FROM CompanyInfo WHERE Id = @p0", company)).ToArray();
+            Sql("UPDATE CompanyInfo SET CountryId = @p0, ProvinceId = @p1, CityId = -1, AreaId = NULL WHERE Id = @p2", country, province, company);
+            try
+            {
+                var data = Get("/Settings/DetailCompanyInfo").Json("Data");
+                Assert.Equal("c" + tag + "p" + tag, (string)data["DictionaryDisplay"]);
+                Assert.Equal("c" + tag + ",p" + tag + ",,", data["Extend"]["CountryDisplay"] + "," + data["Extend"]["ProvinceDisplay"] + "," + data["Extend"]["CityDisplay"] + "," + data["Extend"]["AreaDisplay"]);
+                var locations = (JArray)Get("/Settings/GetLocations").Json("Data");
+                Assert.Equal("p" + tag + " " + country + " c" + tag, locations.Where(l => (long)l["Id"] == province).Select(l => l["Name"] + " " + l["PId"] + " " + l["PName"]).Single());
+            }
+            finally
+            {
+                if (made) Sql("DELETE FROM CompanyInfo WHERE Id = @p0", company);
+                else Sql("UPDATE CompanyInfo SET CountryId = @p0, ProvinceId = @p1, CityId = @p2, AreaId = @p3 WHERE Id = @p4", old[0], old[1], old[2], old[3], company);
+                Sql("DELETE FROM Area WHERE Id IN (@p0, @p1)", province, country);
+            }
+        }
+
+        // job 48: a reordered area list is grouped by first letter under its parent, with the sub-areas below, and rendered
+        [Fact]
+        public void AReorderedAreaListIsGroupedByFirstLetterAndRendered()
+        {
+            var form = "id=5&type=t&AreaList[0].Id=11&AreaList[0].Data=a1&AreaList[0].ParentId=5&AreaList[0].FirstLetter=A&AreaList[0].Total=2"
+                + "&AreaList[1].Id=12&AreaList[1].Data=b1&AreaList[1].ParentId=5&AreaList[1].FirstLetter=B"
+                + "&AreaList[2].Id=13&AreaList[2].Data=a1x&AreaList[2].ParentId=11&AreaList[2].FirstLetter=Z&AreaList[2].Total=7";
+            var body = Post("/Settings/DoAreaOrderChange", form).Body;
+            Assert.Matches(@"<h4>A</h4>\s*<table>\s*<tr><td>11</td><td>a1</td><td>0</td><td>2</td></tr>\s*<tr><td>13</td><td>a1x</td><td>0</td><td>7</td></tr>\s*</table>\s*<h4>B</h4>", body);
+            Assert.Contains("<h4>Z</h4>", body);
+        }
+
+        // job 46: adding a post needs its right (9040202)
+        [Fact]
+        public void AddingAPostIsRefusedToAMemberWithoutItsRight()
+        {
+            var tag = Tag();
+            Assert.Equal("对不起没有编辑权限，请与管理员联系！", (string)PostAs(SignInPlainUser(), "/Settings/AddPost", "Name=p" + tag).Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Post WHERE Name = @p0", "p" + tag)));
         }
 
 

@@ -383,5 +383,22 @@ namespace MELVABEX.Tests.Areas
         }
 
         private const long DataAuthSms = 9903002;
+
+        // job 8 (tools part): the customer-and-contact import; without a workbook nothing is imported, and a file that isn't one is refused
+        [Fact]
+        public void TheCustomerImportWithoutAWorkbookImportsNothingAndRefusesAnUnreadableFile()
+        {
+            var none = Post("/Tools/ImportClientAndContacts", "x=1");
+            Assert.True((bool)none.Json("Result"), none.Body);
+            Assert.Empty((JArray)none.Json("Data")["ids"]);
+            Assert.Equal("tip 0", (string)none.Json("Message"));
+
+            var name = "cu" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var body = "--b\r\nContent-Disposition: form-data; name=\"File\"; filename=\"c.xls\"\r\nContent-Type: application/vnd.ms-excel\r\n\r\nName\tContacts.Name\r\n" + name + "\tx\r\n--b--\r\n";
+            var bad = new Answer(_site.Installed.Request("POST", "/Tools/ImportClientAndContacts", "", body, new[] { _session, "Content-Type: multipart/form-data; boundary=b", "X-Requested-With: XMLHttpRequest" }, true));
+            Assert.False((bool)bad.Json("Result"), bad.Body);
+            Assert.Equal("098", (string)bad.Json("Code"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name=@p0", name)));
+        }
     }
 }

@@ -7,5 +7,12 @@ namespace MELVABEX.Models.Entity
         public virtual Contract Contract { get; set; }
         public virtual string CustomerName { get; set; }
         public virtual decimal NotSettleMoney { get; set; }
+
+        /// <summary>Readies a posted receivable/payable to be added as a new record.</summary>
+        public virtual void ParseValue()
+        {
+            Id = 0;
+            AddTime = System.DateTime.Now;
+        }
     }
 }

@@ -13,5 +13,9 @@ namespace MELVABEX.Models.Entity
         public virtual int Number { get; set; }
         public virtual int ChildCount { get; set; }
         public virtual string SampleData { get; set; }
+        /// <summary>The area's level (SettingsController.22 lists the areas of level 3 with the two levels below them).</summary>
+        public virtual int Rank { get; set; }
+        /// <summary>The sub-areas as the area lists show them (not stored).</summary>
+        public List<Area> children;
     }
 }

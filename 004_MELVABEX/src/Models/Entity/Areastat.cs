@@ -9,5 +9,8 @@ namespace MELVABEX.Models.Entity
         public virtual string Label { get; set; }
         public virtual string Type { get; set; }
         public virtual int numder { get; set; }
+        /// <summary>The area's name and its parent's id as the area-location lists give them.</summary>
+        public virtual string Name { get; set; }
+        public virtual string PId { get; set; }
     }
 }

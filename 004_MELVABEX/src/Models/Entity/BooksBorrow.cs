@@ -24,6 +24,8 @@ namespace MELVABEX.Models.Entity
 
         public virtual int? NotReturnCount { get; set; }
 
+        public virtual decimal? NotReturnMoney { get; set; }
+
         public virtual DateTime? PlanReturnTime { get; set; }
 
         public virtual int? State { get; set; }

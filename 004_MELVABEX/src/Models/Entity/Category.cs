@@ -10,6 +10,10 @@ namespace MELVABEX.Models.Entity
         public virtual Category Parent { get; set; }
         public virtual long? ParentId { get; set; }
         public virtual int Sort { get; set; }
+        public virtual bool Enabled { get; set; }
+        public virtual string BrandIds { get; set; }
+        public virtual string BrandNames { get; set; }
+        public virtual string Path { get; set; }
 
         /// <summary>The ids of every category below the given one (children, their children, ...), not the category itself.</summary>
         public virtual List<long> GetCategorySubIds(Brivenex.QDF.IDAL.IRepository repository, long categoryId)

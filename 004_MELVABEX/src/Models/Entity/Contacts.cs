@@ -22,5 +22,9 @@ namespace MELVABEX.Models.Entity
         public virtual string Email { get; set; }
         public virtual string QQ { get; set; }
         public virtual string Wangwang { get; set; }
+        /// <summary>The contact's relationship to its customer (SetContact/UpdateContact).</summary>
+        public virtual string Relationship { get; set; }
+        public virtual string Address { get; set; }
+        public virtual long? IdCardType { get; set; }
     }
 }

@@ -28,6 +28,82 @@ namespace MELVABEX.Models.Entity
         public virtual long? MarketingCampaign { get; set; }
         public virtual long? MarketActivity { get; set; }
 
+        // Not stored: the detail lines and receivables/payables posted with the contract, and those taken off.
+        public List<ContractDetails> ContractDetailsList;
+        public List<ContractDetails> ContractDetailsDelList;
+        public List<ARAP> ArapList;
+        public List<long> ArapDelList;
+
+        /// <summary>Saves the posted related records under this contract: detail lines, payment plan, new receivables/payables.</summary>
+        public virtual void RelevanceAdd()
+        {
+            var repository = GetRepository();
+            foreach (var line in ContractDetailsList ?? new List<ContractDetails>())
+            {
+                line.Contract = this;
+                if (line.Id > 0) repository.Update(line);
+                else { line.AddTime = DateTime.Now; repository.Save(line); }
+            }
+            foreach (var plan in PlanOfPayList)
+            {
+                plan.Id = 0;
+                plan.Contract = Id;
+                plan.AddTime = DateTime.Now;
+                repository.Save(plan);
+            }
+            foreach (var arap in ArapList ?? new List<ARAP>())
+            {
+                arap.Contract = this;
+                repository.Save(arap);
+            }
+        }
+
+        /// <summary>Deletes the detail lines and receivables/payables taken off the contract, and its stored payment plan (the posted one replaces it).</summary>
+        public virtual void RelevanceDel()
+        {
+            var repository = GetRepository();
+            long id = Id;
+            foreach (var line in ContractDetailsDelList ?? new List<ContractDetails>())
+            {
+                var stored = repository.FindById(typeof(ContractDetails), line.Id) as ContractDetails;
+                if (stored != null && stored.Contract != null && stored.Contract.Id == id) repository.Delete(stored);
+            }
+            foreach (var arapId in ArapDelList ?? new List<long>())
+            {
+                var stored = repository.FindById(typeof(ARAP), arapId) as ARAP;
+                if (stored != null && stored.Contract != null && stored.Contract.Id == id) repository.Delete(stored);
+            }
+            foreach (var plan in repository.Queryable<PlanOfPay>().Where(p => p.Contract == id).ToList())
+            {
+                repository.Delete(plan);
+            }
+        }
+
+        /// <summary>Marks the customer's quotations outside the recycle bin as signed while the customer has a contract outside it.</summary>
+        public virtual void DocumentarryOfferIsSignUpdate()
+        {
+            if (Customer == null || Customer.Id <= 0) return;
+            var repository = GetRepository();
+            long customerId = Customer.Id, id = Id;
+            bool signed = !InRecycleBin || repository.Queryable<Contract>().Where(c => c.Customer.Id == customerId && c.Id != id && !c.InRecycleBin).Count() > 0;
+            foreach (var offer in repository.Queryable<DocumentaryOffer>().Where(o => o.Customer.Id == customerId && !o.InRecycleBin).ToList())
+            {
+                offer.IsSign = signed;
+                repository.Update(offer);
+            }
+        }
+
+        /// <summary>Refreshes the customer's first signing date (see CustomerSignUpdateBySql).</summary>
+        public virtual void CustomerSignDateUpdate()
+        {
+            CustomerSignUpdateBySql(null);
+        }
+
+        public virtual void CustomerSignUpdateBySql()
+        {
+            CustomerSignUpdateBySql(null);
+        }
+
         /// <summary>Refreshes the customer's first signing date from its contracts outside the recycle bin.</summary>
         public virtual void CustomerSignUpdateBySql(IRepository repository)
         {

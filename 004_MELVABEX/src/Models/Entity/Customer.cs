@@ -137,7 +137,11 @@ namespace MELVABEX.Models.Entity
         public virtual string Email { get; set; }
         public virtual string QQ { get; set; }
         public virtual string Wangwang { get; set; }
+        public virtual string Code { get; set; }
         /// <summary>The contact shown first for the customer (its IsFirst contact).</summary>
         public virtual Contacts FirstContacts { get; set; }
+        /// <summary>The name's first character and its first letter in pinyin (the customer import sets them).</summary>
+        public virtual string FirstName { get; set; }
+        public virtual string FirstNameLetter { get; set; }
     }
 }

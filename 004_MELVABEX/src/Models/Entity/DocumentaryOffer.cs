@@ -11,6 +11,7 @@ namespace MELVABEX.Models.Entity
         public virtual DateTime? OfferDate { get; set; }
         public virtual int CommentCount { get; set; }
         public virtual long? DocumentaryEmployee { get; set; }
+        public virtual bool IsSign { get; set; }
 
         // Not stored: the quotation's product lines as posted with it.
         public virtual List<DocumentaryOfferProducts> DocumentaryOfferProductList { get { return postedProducts; } }

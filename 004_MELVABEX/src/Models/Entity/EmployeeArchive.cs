@@ -56,6 +56,18 @@ namespace MELVABEX.Models.Entity
         public virtual string SocialSecurityAccount { get; set; }
         public virtual string AccountBankName { get; set; }
         public virtual string AccountNumber { get; set; }
+        public virtual int? Sex { get; set; }
+        public virtual DateTime? TermDate { get; set; }
+        public virtual long? RankId { get; set; }
+        public virtual Rank Rank { get; set; }
+        public virtual Post Post { get; set; }
+        public virtual long? StaffTypeId { get; set; }
+        public virtual StaffType StaffType { get; set; }
+        public virtual long? UserId { get; set; }
+        public virtual Group Group { get; set; }
+        public virtual long? UpdaterId { get; set; }
+        public virtual DateTime? UpdateTime { get; set; }
+        public virtual string Acl { get; set; }
 
         public virtual IList<EmployeeFamily> EmployeeFamily { get; set; }
         public virtual IList<EmployeeKinsfolk> EmployeeKinsfolk { get; set; }

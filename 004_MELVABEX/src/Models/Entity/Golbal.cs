@@ -6,17 +6,20 @@ using Brivenex.QDF.IDAL;
 namespace MELVABEX.Models.Entity
 {
     /// <summary>
-    /// Loads the site settings (SiteGolbal) once at start and keeps them for the whole program.
+    /// The stored site settings (SiteGolbal's fields); loads them once at start and keeps them for the whole program.
     /// </summary>
-    public class Golbal
+    public class Golbal : SiteGolbal
     {
         private readonly ITranRepository repository;
 
-        public static SiteGolbal GConfig { get; private set; } = new SiteGolbal();
+        /// <summary>The settings every request reads (a field, so the serializer of a stored row does not walk into it).</summary>
+        public static SiteGolbal GConfig = new Golbal();
 
         public static List<string> BlackIpList { get; private set; } = new List<string>();
 
         public static string APPVersion { get { return GConfig.APPVersion; } }
+
+        public Golbal() { }
 
         public Golbal(ITranRepository repository)
         {
@@ -27,17 +30,23 @@ namespace MELVABEX.Models.Entity
         /// Stores the site settings kept for the program and reads them back, so every later
         /// request sees what was saved.
         /// </summary>
-        public void SetGlobals(List<Golbal> globals)
+        public virtual void SetGlobals(List<Golbal> globals)
         {
-            repository.SaveOrUpdate(GConfig);
-            repository.SubmitChange();
-            GetGlobals();
+            var store = repository ?? GetRepository();
+            foreach (var global in globals)
+                store.SaveOrUpdate(global);
+            (store as ITranRepository)?.SubmitChange();
+            Load(store);
         }
 
-        public void GetGlobals()
-
+        public virtual void GetGlobals()
         {
-            GConfig = repository.Queryable<SiteGolbal>().FirstOrDefault() ?? new SiteGolbal();
+            Load(repository);
+        }
+
+        private static void Load(IRepository store)
+        {
+            GConfig = store.Queryable<Golbal>().FirstOrDefault() ?? new Golbal();
             BlackIpList = (GConfig.BlackIpList ?? "").Split(new[] { '\r', '\n', ',' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(ip => ip.Trim()).ToList();
         }

@@ -13,10 +13,18 @@ namespace MELVABEX.Models.Entity
         public virtual IList<Post> Posts { get; set; }
         /// <summary>The department's staff as shown with it (not stored).</summary>
         public List<dynamic> Emps;
+        /// <summary>The number of child departments and the tree node's state ("open"/"closed") as shown in the tree (not stored).</summary>
+        public int ChildrenNum;
+        public string State;
+        public virtual string Descrip { get; set; }
 
         public virtual IList<long> Parents { get; set; }
         public virtual long? ManagerId { get; set; }
         public virtual long? DeputyManagerId { get; set; }
         public virtual string EnterpriseSms { get; set; }
+        public virtual int Level { get; set; }
+        public virtual string RoleGroup { get; set; }
+        public virtual string Path { get; set; }
+        public virtual string Acl { get; set; }
     }
 }

@@ -17,6 +17,7 @@ namespace MELVABEX.Models.Entity
         public virtual decimal GeneralCustomerPrice { get; set; }
         public virtual decimal HighestStockNum { get; set; }
         public virtual decimal LowestStockNum { get; set; }
+        public virtual decimal? MarketPrice { get; set; }
 
         /// <summary>Deletes the product: into the recycle bin when asked, else for good.</summary>
         public virtual void Delete(bool toRecycleBin)

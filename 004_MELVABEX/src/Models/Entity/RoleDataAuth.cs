@@ -7,5 +7,7 @@ namespace MELVABEX.Models.Entity
     {
         public virtual DataAuthModal DataAuthModal { get; set; }
         public virtual IList<long> Users { get; set; }
+        public virtual IList<long> Groups { get; set; }
+        public virtual IList<long> Posts { get; set; }
     }
 }

@@ -15,5 +15,19 @@ namespace MELVABEX.Models.Entity
         public virtual decimal CompleteSignAContractMoney { get; set; }
         public virtual decimal CompleteReturnedMoney { get; set; }
         public virtual int CompleteCustomerNum { get; set; }
+
+        /// <summary>One more contract signed against the target.</summary>
+        public virtual void SignContractUpdate(Brivenex.QDF.IDAL.IRepository repository)
+        {
+            CompleteSignAContract += 1;
+            repository.Update(this);
+        }
+
+        /// <summary>A signed contract's amount added to the target's signed amount.</summary>
+        public virtual void SignAContractMoneyUpdate(Brivenex.QDF.IDAL.IRepository repository, decimal amount)
+        {
+            CompleteSignAContractMoney += amount;
+            repository.Update(this);
+        }
     }
 }

@@ -3,7 +3,7 @@ using System;
 namespace MELVABEX.Models.Entity
 {
     /// <summary>Site-wide settings: IP blacklist, site and app opening, log retention.</summary>
-    public class SiteGolbal : Basic<long>
+    public abstract class SiteGolbal : Basic<long>
     {
         public virtual bool IfBlackIp { get; set; }
         /// <summary>Blacklisted IPs, one a line or separated by commas.</summary>

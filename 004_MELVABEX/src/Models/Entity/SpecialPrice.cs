@@ -16,5 +16,6 @@ namespace MELVABEX.Models.Entity
         public virtual long? TypeId { get; set; }
         public virtual decimal Value { get; set; }
         public virtual decimal to { get; set; }
+        public virtual decimal? Prints { get; set; }
     }
 }

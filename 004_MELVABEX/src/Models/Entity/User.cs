@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace MELVABEX.Models.Entity
 {
@@ -41,6 +42,7 @@ namespace MELVABEX.Models.Entity
         public virtual long? MasterRole { get; set; }
         public virtual long? ArchiveId { get; set; }
         public virtual string OpenId { get; set; }
+        public virtual MemberGrade Level { get; set; }
         public virtual string Nick { get; set; }
         public virtual string UnionId { get; set; }
         public virtual DateTime? Birthday { get; set; }
@@ -70,6 +72,42 @@ namespace MELVABEX.Models.Entity
         {
             if (DeviceSnList == null) DeviceSnList = new Dictionary<string, string>();
             DeviceSnList[deviceSn] = deviceName;
+        }
+
+        /// <summary>
+        /// Saves imported records for the member's company: each record's new related records (its
+        /// many-to-one references and the elements of its lists) first, then the record, then each
+        /// related record's reference back to it. total is the number saved; the saved ids come back.
+        /// </summary>
+        public virtual List<long> CompanyImports<T>(IEnumerable<T> items, out int total) where T : Basic<long>
+        {
+            var repository = GetRepository();
+            var ids = new List<long>();
+            foreach (var item in items)
+            {
+                var related = new List<Basic<long>>();
+                foreach (var prop in typeof(T).GetProperties())
+                {
+                    var val = prop.GetValue(item);
+                    var list = val as System.Collections.IEnumerable;
+                    if (val is Basic<long>) related.Add((Basic<long>)val);
+                    else if (list != null && !(val is string)) related.AddRange(list.OfType<Basic<long>>());
+                }
+                related = related.Where(r => r.Id == 0).Distinct().ToList();
+                related.ForEach(r => repository.Save(r));
+                repository.Save(item);
+                foreach (var r in related)
+                {
+                    foreach (var back in r.GetType().GetProperties().Where(p => p.PropertyType == typeof(T) && p.CanWrite))
+                    {
+                        back.SetValue(r, item);
+                        repository.Update(r);
+                    }
+                }
+                ids.Add(item.Id);
+            }
+            total = ids.Count;
+            return ids;
         }
 
         /// <summary>A disabled account is frozen.</summary>

@@ -1,0 +1,7 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A bill's relation to a contract: its ids are shown as the contract's number (FinancialAffairsController.14).</summary>
+    public class ContractRelation : Basic<long>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>The end of a bill's review: its ids are bills, shown as their code (FinancialAffairsController.14).</summary>
+    public class ReviewEnd : Basic<long>
+    {
+    }
+}

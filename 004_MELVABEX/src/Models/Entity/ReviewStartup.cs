@@ -1,0 +1,7 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>The start of a bill's review: its ids are dictionary entries, shown as their text (FinancialAffairsController.14).</summary>
+    public class ReviewStartup : Basic<long>
+    {
+    }
+}

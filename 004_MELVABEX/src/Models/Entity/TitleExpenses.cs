@@ -1,0 +1,7 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A bill title's expense item: its ids are dictionary entries, shown as their text (FinancialAffairsController.14).</summary>
+    public class TitleExpenses : Basic<long>
+    {
+    }
+}
