@@ -87,7 +87,7 @@ namespace MELVABEX.Controllers
                     // The flow is stamped with the current time, while AddBy is the user who
                     // created the return entry.
                     flow.AddTime = DateTime.Now;
-                    flow.BusinessType = "归还";
+                    flow.BusinessType = Resource.GetAssetsCallBackGet;
                     flow.Save();
                 }
             }
@@ -100,7 +100,7 @@ namespace MELVABEX.Controllers
         {
             ret.OnParseEntity += (sender, args) =>
                 {
-                    if ((args.PropName == "FixedAssetsReturn"))
+                    if ((args.PropName == Resource.FixedAssetsReturn))
                     {
                         // The checked flag is true only if the user may approve returns.
                         args.Entity = new

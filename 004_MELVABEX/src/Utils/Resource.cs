@@ -1,8 +1,8 @@
 namespace MELVABEX.Utils
 {
     /// <summary>
-    /// The messages of the role pieces' resource table (SettingsController.11). Their text is in no
-    /// file, so each entry answers with its own name.
+    /// The messages of the role pieces' resource table (SettingsController.11) and the fixed-asset
+    /// return's names (OfficeController.38). Their text is in no file, so each entry answers with its own name.
     /// </summary>
     public static class Resource
     {
@@ -15,5 +15,7 @@ namespace MELVABEX.Utils
         public const string settingsRoleNotExist = "settingsRoleNotExist";
         public const string settings_Lock = "settings_Lock";
         public const string settings_UnLock = "settings_UnLock";
+        public const string GetAssetsCallBackGet = "GetAssetsCallBackGet";
+        public const string FixedAssetsReturn = "FixedAssetsReturn";
     }
 }
