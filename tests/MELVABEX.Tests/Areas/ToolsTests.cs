@@ -240,7 +240,7 @@ namespace MELVABEX.Tests.Areas
             // An account with neither server set ends the fetch for all (the code's own answer);
             // such rows (e.g. a settings test's) are taken out before the accounts under test are added.
             Sql("DELETE FROM EmailInterface WHERE COALESCE(IMAPIP, '') = '' AND COALESCE(POP3IP, '') = ''");
-            Deliver("i" + tag, Mail("1." + tag + "@x", "i" + tag + "@example.test, c@example.test", "甲 " + tag, "first"), Mail("2." + tag + "@x", "i" + tag + "@example.test", "乙 " + tag, "second"));
+            Deliver("i" + tag, Mail("1." + tag + "@x", "i" + tag + "@example.test, c@example.test", "甲 " + tag, "first"), Mail("2." + tag + "@x", "i" + tag + "@example.test", "乙 " + tag, "second" + new string('x', 400)));
             Deliver("p" + tag, Mail("3." + tag + "@x", "p" + tag + "@example.test", "丙 " + tag, "third"));
             Sql("INSERT INTO EmailInterface (EmployeeId, AccountCollect, AccountSend, AccountPassword, IMAPIP, IMAPPort, IsEncrypt, InRecycleBin) VALUES (1, @p0, @p0, 'melvabex', '127.0.0.1', 8110, 0, 0)", "i" + tag);
             Sql("INSERT INTO EmailInterface (EmployeeId, AccountCollect, AccountSend, AccountPassword, POP3IP, POP3Port, IsEncrypt, InRecycleBin) VALUES (1, @p0, @p0, 'melvabex', '127.0.0.1', 8111, 0, 0)", "p" + tag);
@@ -248,7 +248,7 @@ namespace MELVABEX.Tests.Areas
             var answer = Get("/Tools/GetEmailFromNet");
             Assert.Equal("邮箱收取成功。", (string)answer.Json("Message"));
             Assert.Equal("i" + tag + "@example.test;c@example.test;", Sql("SELECT MailTo FROM Mails WHERE MailSubject=@p0", "甲 " + tag));
-            Assert.Equal("second", Sql("SELECT BodyPlainText FROM Mails WHERE MailSubject=@p0", "乙 " + tag));
+            Assert.Equal("second" + new string('x', 400), Sql("SELECT BodyPlainText FROM Mails WHERE MailSubject=@p0", "乙 " + tag));
             Assert.Equal("third", ((string)Sql("SELECT BodyPlainText FROM Mails WHERE MailSubject=@p0", "丙 " + tag)).TrimEnd());
             Get("/Tools/GetEmailFromNet");
             Sql("DELETE FROM EmailInterface WHERE AccountCollect IN (@p0, @p1)", "i" + tag, "p" + tag);

@@ -84,6 +84,12 @@ namespace Spring.Data.NHibernate
             mapper.IsEntity((type, declared) => entities.Contains(type));
             mapper.IsRootEntity((type, declared) => entities.Contains(type) && !entities.Contains(type.BaseType));
             mapper.BeforeMapClass += (inspector, type, map) => map.Id(id => id.Generator(Generators.Native));
+            // Text the code stores (notes, article bodies, mails) is often longer than the default
+            // VARCHAR(255): a string property is a TEXT column.
+            mapper.BeforeMapProperty += (inspector, member, map) =>
+            {
+                if ((member.LocalMember as PropertyInfo)?.PropertyType == typeof(string)) map.Length(65535);
+            };
             Func<MemberInfo, Type> element = m =>
             {
                 var type = (m as PropertyInfo)?.PropertyType;
