@@ -8,25 +8,19 @@ mkdir -p "$run/nginx"
 export MONO_IOMAP=all
 bash scripts/db.sh
 dotnet build 004_MELVABEX/MELVABEX.csproj -nologo -v q
-if [ -d stubs/LicenseServer ] && ! [ -f "$run/license.pid" ]; then
-  (python3 stubs/LicenseServer/server.py 127.0.0.1 8091 >"$run/license.log" 2>&1 & echo $! >"$run/license.pid")
-fi
-if [ -d stubs/Push ] && ! [ -f "$run/push.pid" ]; then
-  (python3 stubs/Push/server.py 127.0.0.1 8092 >"$run/push.log" 2>&1 & echo $! >"$run/push.pid")
-fi
-if [ -d stubs/Easemob ] && ! [ -f "$run/easemob.pid" ]; then
-  (python3 stubs/Easemob/server.py 127.0.0.1 8094 >"$run/easemob.log" 2>&1 & echo $! >"$run/easemob.pid")
-fi
-if [ -d stubs/UpdateServer ] && ! [ -f "$run/update.pid" ]; then
-  (python3 stubs/UpdateServer/server.py 127.0.0.1 8093 >"$run/update.log" 2>&1 & echo $! >"$run/update.pid")
-fi
-if [ -d stubs/Sms ] && ! [ -f "$run/sms.pid" ]; then
-  (python3 stubs/Sms/server.py 127.0.0.1 8100 >"$run/sms.log" 2>&1 & echo $! >"$run/sms.pid")
-fi
+# A stand-in (stubs/<folder>/server.py) on its port, once; its pid and log under .run/<name>.
+stub() {
+  if [ -d "stubs/$2" ] && ! [ -f "$run/$1.pid" ]; then
+    (python3 "stubs/$2/server.py" 127.0.0.1 "$3" >"$run/$1.log" 2>&1 & echo $! >"$run/$1.pid")
+  fi
+}
+stub license LicenseServer 8091
+stub push Push 8092
+stub easemob Easemob 8094
+stub update UpdateServer 8093
+stub sms Sms 8100
 # The mail server (Debian's dovecot with stubs/Mail/dovecot.conf): IMAP 127.0.0.1:8110, POP3 8111.
-if [ -d stubs/Mail ] && ! [ -f "$run/mail.pid" ]; then
-  (python3 stubs/Mail/server.py 127.0.0.1 8110 >"$run/mail.log" 2>&1 & echo $! >"$run/mail.pid")
-fi
+stub mail Mail 8110
 if ! [ -f "$run/fastcgi.pid" ]; then
   (fastcgi-mono-server4 /applications=/:"$root/004_MELVABEX" /socket=tcp:127.0.0.1:9000 >"$run/fastcgi.log" 2>&1 & echo $! >"$run/fastcgi.pid")
 fi

@@ -63,9 +63,15 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看资产领用单列表", 0)]
         public ActionResult FixedAssetsUses(MemberShip user, ICBCRMQueryFactory factory, string billNo, string name, string assetsNo, string addBy, string addByGroup, long? typeId, long? bigtypeId, int? state, DateTime? addTime1, DateTime? addTime2, int page = 1, int limit = 20)
         {
+            return SlipList<FixedAssetsUses>(user, factory, billNo, name, assetsNo, addBy, addByGroup, typeId, bigtypeId, state, addTime1, addTime2, page, limit);
+        }
+
+        /// <summary>A slip list of uses, returns or repairs, by the same conditions.</summary>
+        private ActionResult SlipList<T>(MemberShip user, ICBCRMQueryFactory factory, string billNo, string name, string assetsNo, string addBy, string addByGroup, long? typeId, long? bigtypeId, int? state, DateTime? addTime1, DateTime? addTime2, int page, int limit) where T : FixedAssetsSlip
+        {
             if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
                 return ToJson(false, "没有该操作权限！", "");
-            var query = factory.Create<FixedAssetsUses>().Where(a => a.InRecycleBin == false);
+            var query = factory.Create<T>().Where(a => a.InRecycleBin == false);
             if (!string.IsNullOrEmpty(billNo)) query = query.Where(a => a.BillNo == billNo);
             if (!string.IsNullOrEmpty(name)) query = query.Where(a => a.Assets.Name.Contains(name));
             if (!string.IsNullOrEmpty(assetsNo)) query = query.Where(a => a.Assets.AssetsNo.Contains(assetsNo));
@@ -85,20 +91,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看资产归还单列表", 0)]
         public ActionResult FixedAssetsReturn(MemberShip user, ICBCRMQueryFactory factory, string billNo, string name, string assetsNo, string addBy, string addByGroup, long? typeId, long? bigtypeId, int? state, DateTime? addTime1, DateTime? addTime2, int page = 1, int limit = 20)
         {
-            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
-                return ToJson(false, "没有该操作权限！", "");
-            var query = factory.Create<FixedAssetsReturn>().Where(a => a.InRecycleBin == false);
-            if (!string.IsNullOrEmpty(billNo)) query = query.Where(a => a.BillNo == billNo);
-            if (!string.IsNullOrEmpty(name)) query = query.Where(a => a.Assets.Name.Contains(name));
-            if (!string.IsNullOrEmpty(assetsNo)) query = query.Where(a => a.Assets.AssetsNo.Contains(assetsNo));
-            if (!string.IsNullOrEmpty(addBy)) query = query.Where(a => a.AddBy.Name.Contains(addBy));
-            if (!string.IsNullOrEmpty(addByGroup)) query = query.Where(a => a.AddBy.Group.Name.Contains(addByGroup));
-            if (typeId.HasValue) query = query.Where(a => a.Assets.Type.Id == typeId);
-            if (bigtypeId.HasValue) query = query.Where(a => a.Assets.Type.Parent.Id == bigtypeId);
-            if (state.HasValue) query = query.Where(a => a.State == state);
-            if (addTime1.HasValue) query = query.Where(a => a.AddTime >= addTime1);
-            if (addTime2.HasValue) query = query.Where(a => a.AddTime <= addTime2);
-            return ToJson(true, "", "", query.OrderByDescending(a => a.Id).ToPagers(page, limit), ret => { ParseNoAddByAction(ret); AttachAssetsParsers(ret, user); });
+            return SlipList<FixedAssetsReturn>(user, factory, billNo, name, assetsNo, addBy, addByGroup, typeId, bigtypeId, state, addTime1, addTime2, page, limit);
         }
 
         /// <summary>
@@ -107,20 +100,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看资产报修单列表", 0)]
         public ActionResult FixedAssetsRepairs(MemberShip user, ICBCRMQueryFactory factory, string billNo, string name, string assetsNo, string addBy, string addByGroup, long? typeId, long? bigtypeId, int? state, DateTime? addTime1, DateTime? addTime2, int page = 1, int limit = 20)
         {
-            if (!user.HasAuthorize(behavior: AuthCheckBehavior.Return))
-                return ToJson(false, "没有该操作权限！", "");
-            var query = factory.Create<FixedAssetsRepairs>().Where(a => a.InRecycleBin == false);
-            if (!string.IsNullOrEmpty(billNo)) query = query.Where(a => a.BillNo == billNo);
-            if (!string.IsNullOrEmpty(name)) query = query.Where(a => a.Assets.Name.Contains(name));
-            if (!string.IsNullOrEmpty(assetsNo)) query = query.Where(a => a.Assets.AssetsNo.Contains(assetsNo));
-            if (!string.IsNullOrEmpty(addBy)) query = query.Where(a => a.AddBy.Name.Contains(addBy));
-            if (!string.IsNullOrEmpty(addByGroup)) query = query.Where(a => a.AddBy.Group.Name.Contains(addByGroup));
-            if (typeId.HasValue) query = query.Where(a => a.Assets.Type.Id == typeId);
-            if (bigtypeId.HasValue) query = query.Where(a => a.Assets.Type.Parent.Id == bigtypeId);
-            if (state.HasValue) query = query.Where(a => a.State == state);
-            if (addTime1.HasValue) query = query.Where(a => a.AddTime >= addTime1);
-            if (addTime2.HasValue) query = query.Where(a => a.AddTime <= addTime2);
-            return ToJson(true, "", "", query.OrderByDescending(a => a.Id).ToPagers(page, limit), ret => { ParseNoAddByAction(ret); AttachAssetsParsers(ret, user); });
+            return SlipList<FixedAssetsRepairs>(user, factory, billNo, name, assetsNo, addBy, addByGroup, typeId, bigtypeId, state, addTime1, addTime2, page, limit);
         }
 
         /// <summary>

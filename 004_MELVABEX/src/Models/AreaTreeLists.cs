@@ -10,8 +10,8 @@ namespace MELVABEX.Controllers
         public List<TwoAreaList> TwoList { get; set; }
     }
 
-    /// <summary>A second-level area of the area tree, with its customer count and children.</summary>
-    public class TwoAreaList
+    /// <summary>An area of the area tree with its customer count.</summary>
+    public abstract class AreaListNode
     {
         public long Id { get; set; }
         public string Data { get; set; }
@@ -22,21 +22,17 @@ namespace MELVABEX.Controllers
         public string Type { get; set; }
         public int Total { get; set; }
         public int CustomerNum { get; set; }
+    }
+
+    /// <summary>A second-level area of the area tree, with its children.</summary>
+    public class TwoAreaList : AreaListNode
+    {
         public List<TreeAreaList> TreeList { get; set; }
     }
 
-    /// <summary>A third-level area of the area tree, with its customer count and children.</summary>
-    public class TreeAreaList
+    /// <summary>A third-level area of the area tree, with its children.</summary>
+    public class TreeAreaList : AreaListNode
     {
-        public long Id { get; set; }
-        public string Data { get; set; }
-        public long ParentId { get; set; }
-        public string Letter { get; set; }
-        public string FirstLetter { get; set; }
-        public int Sort { get; set; }
-        public string Type { get; set; }
-        public int Total { get; set; }
-        public int CustomerNum { get; set; }
         public List<FourAreaList> FourList { get; set; }
     }
 

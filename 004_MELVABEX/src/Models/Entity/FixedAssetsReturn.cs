@@ -3,18 +3,9 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
-    public class FixedAssetsReturn : Basic<long>
+    public class FixedAssetsReturn : FixedAssetsSlip
     {
         public virtual string Address { get; set; }
-
-        public virtual FixedAssets Assets { get; set; }
-
-        public virtual string BillNo { get; set; }
-
-        public virtual string ReMark { get; set; }
-
         public virtual DateTime? ReturnTime { get; set; }
-
-        public virtual int? State { get; set; }
     }
 }
