@@ -147,7 +147,7 @@ namespace MELVABEX.Controllers
                     {
                         if (args.Val != null)
                         {
-                            var ids = CommonMethod.GetLongs(args.Val.ToString(), CommonRegex.POINT_DELIMITED);
+                            var ids = CommonMethod.GetLongs(args.Val.ToString(), ",");
                             var list = new List<string>();
 
                             if (ids != null)
@@ -160,7 +160,7 @@ namespace MELVABEX.Controllers
                                     if (ids.Exists(predicate))
                                         list.Add(o.Name);
                                 }
-                            args.JObject.Add("ProductNames", string.Join(CommonRegex.POINT_DELIMITED, list));
+                            args.JObject.Add("ProductNames", string.Join(",", list));
                         }
                         else
                             args.JObject.Add("ProductNames", "");

@@ -17,7 +17,7 @@ namespace MELVABEX.Controllers
 
         public ActionResult CustomerView(long? id)
         {
-            MemberShip curr = GetCurrUser();
+            MemberShip curr = MELVABEXSessionManager.Identity();
             return View();
         }
 
@@ -27,27 +27,27 @@ namespace MELVABEX.Controllers
         /// Returns the appellation, contacts-type and city lookup lists for the current user in one
         /// response; the user is passed so the lists can depend on who asks.
         /// </summary>
-        public JsonNetResult Mines(FormCollection form)
+        public ActionResult Mines(FormCollection form)
         {
-            MemberShip curr = GetCurrUser();
-            return new JsonNetResult()
+            MemberShip curr = MELVABEXSessionManager.Identity();
+            return new SysActionResult()
             {
-                Status = JsonCommonStatus.Successful,
-                Data = _daBLL.GetDicts(curr, Dict.Appellation, Dict.ContactsType, Dict.City)
+                Result = true,
+                Data = GetDicts(curr, Dict.Appellation, Dict.ContactsType, Dict.City)
             };
         }
         #endregion
 
         #region 共享客户
 
-        public JsonNetResult Shares(FormCollection form)
+        public ActionResult Shares(FormCollection form)
         {
-            MemberShip curr = GetCurrUser();
+            MemberShip curr = MELVABEXSessionManager.Identity();
             JsonCustomerView initData = new JsonCustomerView();
 
-            return new JsonNetResult()
+            return new SysActionResult()
             {
-                Status = JsonCommonStatus.Successful,
+                Result = true,
                 Data = initData
             };
         }
@@ -71,7 +71,7 @@ namespace MELVABEX.Controllers
             return props;
         }
 
-        public JsonNetResult GetFilterDter(FormCollection form)
+        public ActionResult GetFilterDter(FormCollection form)
         {
             string value;
             // Conditions arrive as one string separated by semicolons; a missing "conditions"
@@ -93,9 +93,9 @@ namespace MELVABEX.Controllers
                 sbd.Append(value);
             }
 
-            return new JsonNetResult()
+            return new SysActionResult()
             {
-                Status = JsonCommonStatus.Successful,
+                Result = true,
                 Data = sbd.ToString()
             };
         }
@@ -107,7 +107,7 @@ namespace MELVABEX.Controllers
         /// Maps a parsed city or user field onto the customer JSON, e.g. State becomes CountryId
         /// and Boro becomes CityId.
         /// </summary>
-        public static void OnParseCustomer(MELVABEX.Utils.ParseEntityEventArgs args)
+        public static void OnParseCustomer(MELVABEX.Utils.ParsePropEventArgs args)
         {
             switch (args.EntityId)
             {
@@ -117,16 +117,16 @@ namespace MELVABEX.Controllers
                         case "State":
                             // JObject.Add throws if the key is already present, so each property
                             // may be parsed only once per object.
-                            args.JObject.Add("CountryId", args.Val);
+                            args.JObject.Add("CountryId", Newtonsoft.Json.Linq.JToken.FromObject(args.Val));
                             break;
                         case "City":
-                            args.JObject.Add("ProvinceId", args.Val);
+                            args.JObject.Add("ProvinceId", Newtonsoft.Json.Linq.JToken.FromObject(args.Val));
                             break;
                         case "Boro":
-                            args.JObject.Add("CityId", args.Val);
+                            args.JObject.Add("CityId", Newtonsoft.Json.Linq.JToken.FromObject(args.Val));
                             break;
                         case "Neighborhood":
-                            args.JObject.Add("AreaId", args.Val);
+                            args.JObject.Add("AreaId", Newtonsoft.Json.Linq.JToken.FromObject(args.Val));
                             break;
                         default:
                             break;

@@ -27,13 +27,13 @@ namespace MELVABEX.Controllers
         /// </summary>
         private EventHandler<ParsePropEventArgs> OnParseDict(ICBCRMQueryFactory factory, string name,List<long> ids)
         {
-            var appeList = ApEng.GetDictByKeys(Consts.DictKeys.APPERTURES);
+            var appeList = GetDicts(null, Dict.Appellation)[Dict.Appellation];
             var belongs = belong;
             // On the my-manage page the owner lookup uses the subordinates of the given ids
             // instead of the shared belong list.
             if (Consts.PageType.GET_MY_MANAGE.Equals(name))
             {
-                belongs = UEng.GetSubord(ids);
+                belongs = GetSubord(ids);
             }
             return (sender, args) =>
             {

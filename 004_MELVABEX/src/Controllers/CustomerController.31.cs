@@ -13,7 +13,7 @@ namespace MELVABEX.Controllers
         {
             public void OnEntityBeingParsed(object sender, ParseEntityEventArgs args)
             {
-                JObject result = args.Result;
+                JObject result = args.JObject;
                 JObject preEntity, nextEntity;
                 Customer customer;
                 bool HasAuthorize_UpdFlag, isAuthorize_TrackFlag, HasAuthorize_TrackFlag, HasAuthorize_CalledNumFlag, HasAuthorize_ChangeOwnerFlag, isShareEnabled, HasAuthorize_EntityFlag;
@@ -55,7 +55,7 @@ namespace MELVABEX.Controllers
 
                 // A customer model always gets all six right flags in the result. When authEntity
                 // is false they all stay false.
-                customer = args.Model as Customer;
+                customer = args.Entity as Customer;
                 if (customer != null)
                 {
                     HasAuthorize_UpdFlag = false;
@@ -89,56 +89,56 @@ namespace MELVABEX.Controllers
                                 // last two digits 03, 04, 05, 07 and 06 feed update, track, call
                                 // track, called number and change owner. Owner.Value throws if
                                 // Owner is null.
-                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020103, customer.Owner.Value, AuthCheckBehavior.Return) || IsChannelGlobalEntity(customer);
+                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020103, customer.Owner.Value, AuthCheckBehavior.Return) || customer.IsOpen;
                                 isAuthorize_TrackFlag = curr.HasAuthorize(1020104, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_TrackFlag = curr.HasAuthorize(1020105, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_CalledNumFlag = curr.HasAuthorize(1020107, customer.Owner.Value, AuthCheckBehavior.Return);
                                 // Change owner is checked against owner 0, not the record's owner.
                                 // It also needs sharing to be on, even for an HQ admin.
-                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsHQAdmin() || curr.HasAuthorize(1020106, 0, AuthCheckBehavior.Return));
+                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsSuperAdmin || curr.HasAuthorize(1020106, 0, AuthCheckBehavior.Return));
                                 break;
 
                             case 10131:
                                 #region 领订
 
                                 // Same pattern as the case above, with this category's code block.
-                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020303, customer.Owner.Value, AuthCheckBehavior.Return) || IsChannelGlobalEntity(customer);
+                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020303, customer.Owner.Value, AuthCheckBehavior.Return) || customer.IsOpen;
                                 isAuthorize_TrackFlag = curr.HasAuthorize(1020304, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_TrackFlag = curr.HasAuthorize(1020305, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_CalledNumFlag = curr.HasAuthorize(1020307, customer.Owner.Value, AuthCheckBehavior.Return);
-                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsHQAdmin() || curr.HasAuthorize(1020306, 0, AuthCheckBehavior.Return));
+                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsSuperAdmin || curr.HasAuthorize(1020306, 0, AuthCheckBehavior.Return));
                                 break;
 
                                 #endregion
 
                             case 10132:
-                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020403, customer.Owner.Value, AuthCheckBehavior.Return) || IsChannelGlobalEntity(customer);
+                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020403, customer.Owner.Value, AuthCheckBehavior.Return) || customer.IsOpen;
                                 isAuthorize_TrackFlag = curr.HasAuthorize(1020404, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_TrackFlag = curr.HasAuthorize(1020405, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_CalledNumFlag = curr.HasAuthorize(1020407, customer.Owner.Value, AuthCheckBehavior.Return);
-                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsHQAdmin() || curr.HasAuthorize(1020406, 0, AuthCheckBehavior.Return));
+                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsSuperAdmin || curr.HasAuthorize(1020406, 0, AuthCheckBehavior.Return));
                                 break;
 
                             case 10133:
-                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020503, customer.Owner.Value, AuthCheckBehavior.Return) || IsChannelGlobalEntity(customer);
+                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020503, customer.Owner.Value, AuthCheckBehavior.Return) || customer.IsOpen;
                                 isAuthorize_TrackFlag = curr.HasAuthorize(1020504, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_TrackFlag = curr.HasAuthorize(1020505, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_CalledNumFlag = curr.HasAuthorize(1020507, customer.Owner.Value, AuthCheckBehavior.Return);
-                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsHQAdmin() || curr.HasAuthorize(1020506, 0, AuthCheckBehavior.Return));
+                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsSuperAdmin || curr.HasAuthorize(1020506, 0, AuthCheckBehavior.Return));
                                 break;
 
                             case 10134:
-                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020603, customer.Owner.Value, AuthCheckBehavior.Return) || IsChannelGlobalEntity(customer);
+                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020603, customer.Owner.Value, AuthCheckBehavior.Return) || customer.IsOpen;
                                 isAuthorize_TrackFlag = curr.HasAuthorize(1020604, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_TrackFlag = curr.HasAuthorize(1020605, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_CalledNumFlag = curr.HasAuthorize(1020607, customer.Owner.Value, AuthCheckBehavior.Return);
-                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsHQAdmin() || curr.HasAuthorize(1020606, 0, AuthCheckBehavior.Return));
+                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsSuperAdmin || curr.HasAuthorize(1020606, 0, AuthCheckBehavior.Return));
                                 break;
 
                             case 10135:
                                 #region WIFI
 
-                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020703, customer.Owner.Value, AuthCheckBehavior.Return) || IsChannelGlobalEntity(customer);
+                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020703, customer.Owner.Value, AuthCheckBehavior.Return) || customer.IsOpen;
                                 isAuthorize_TrackFlag = curr.HasAuthorize(1020704, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_TrackFlag = curr.HasAuthorize(1020705, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_CalledNumFlag = curr.HasAuthorize(1020307, customer.Owner.Value, AuthCheckBehavior.Return);
@@ -150,22 +150,22 @@ namespace MELVABEX.Controllers
                                 #endregion
 
                             case 11170:
-                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020803, customer.Owner.Value, AuthCheckBehavior.Return) || IsChannelGlobalEntity(customer);
+                                HasAuthorize_UpdFlag = curr.HasAuthorize(1020803, customer.Owner.Value, AuthCheckBehavior.Return) || customer.IsOpen;
                                 isAuthorize_TrackFlag = curr.HasAuthorize(1020804, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_TrackFlag = curr.HasAuthorize(1020805, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_CalledNumFlag = curr.HasAuthorize(1020807, customer.Owner.Value, AuthCheckBehavior.Return);
-                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsHQAdmin() || curr.HasAuthorize(1020806, 0, AuthCheckBehavior.Return));
+                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && (curr.IsSuperAdmin || curr.HasAuthorize(1020806, 0, AuthCheckBehavior.Return));
                                 break;
 
                             default:
                                 // For an unknown category, update can still be granted by
                                 // IsChannelGlobalEntity without HQ admin rights. Every other right
                                 // needs HQ admin.
-                                HasAuthorize_UpdFlag = curr.IsHQAdmin() || IsChannelGlobalEntity(customer);
-                                isAuthorize_TrackFlag = curr.IsHQAdmin();
-                                HasAuthorize_TrackFlag = curr.IsHQAdmin();
-                                HasAuthorize_CalledNumFlag = curr.IsHQAdmin();
-                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && curr.IsHQAdmin();
+                                HasAuthorize_UpdFlag = curr.IsSuperAdmin || customer.IsOpen;
+                                isAuthorize_TrackFlag = curr.IsSuperAdmin;
+                                HasAuthorize_TrackFlag = curr.IsSuperAdmin;
+                                HasAuthorize_CalledNumFlag = curr.IsSuperAdmin;
+                                HasAuthorize_ChangeOwnerFlag = isShareEnabled && curr.IsSuperAdmin;
                                 break;
                         }
                     }
@@ -193,7 +193,7 @@ namespace MELVABEX.Controllers
                     result.Add("entity", HasAuthorize_EntityFlag);
                 }
 
-                agent = args.Model as ChannelAgent;
+                agent = args.Entity as ChannelAgent;
                 // The cas key is added only when careas is set. An empty collection gives an empty
                 // string, and two areas "A" and "B" give "A,B".
                 if (agent != null && careas != null)

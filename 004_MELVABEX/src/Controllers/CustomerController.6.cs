@@ -25,7 +25,7 @@ namespace MELVABEX.Controllers
             // Leaves out contacts in the recycle bin and contacts whose customer is recycled, has
             // owner type 0 or is not open. Null and empty initials are excluded so no blank letter
             // group appears.
-            var query = factory.Create<Contacts>().FromCache().RelatePermissionRule(1030000)
+            var query = factory.Create<Contacts>(false, new DataAuthAdapterMetaData(1030000, "Belong"))
 
                                 .Where(u => u.InRecycleBin == false
                                             && u.Customer.InRecycleBin == false 
@@ -49,7 +49,7 @@ namespace MELVABEX.Controllers
                            .OrderBy(u => u.fn)
                            .Select(u => new { firstName = u.fn })
                            .ToList();
-                return this.ToJson(true, "", firstNames);
+                return this.ToJson(true, "", "", firstNames);
             }
             else
             {
@@ -59,7 +59,7 @@ namespace MELVABEX.Controllers
                 var firstNames = query.QueryGroupBy(u => new { u.FirstName, u.FirstNameLetter })
                           .Select(u => new { u.FirstName, u.FirstNameLetter })
                           .ToList();
-                return this.ToJson(true, "", firstNames);
+                return this.ToJson(true, "", "", firstNames);
             }
 
         }
@@ -75,7 +75,7 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看客户桌面统计数据", 0)]
         public ActionResult TopCount(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
-            long userId = memberShip.Id;
+            long userId = memberShip.Current.Id;
             string userIdWhere1 = "WHERE [ownerType] = 2 AND ARRAY[{0}] && ARRAY[owner_id] ";
             string userIdWhere2 = "where owner_type = 2 and ARRAY[{0}] && ARRAY[owner_role_group_id] ";
             string roleGroupIdWhere = " and in_recycle_bin = 0";
@@ -101,12 +101,12 @@ namespace MELVABEX.Controllers
             // into the ARRAY comparisons of the third query.
             sql = string.Format(sql, Global.DATABASE_PREFIX, userId);
 
-            DataSet ds = (DataSet)factory.ExecSqlReturnDataSet(new[] { sql });
+            DataSet ds = factory.NRepository.Find(sql);
             // When there is no result set, the action still reports success but returns an empty
             // object.
             if (ds == null || ds.Tables.Count == 0)
             {
-                return ToJson(true, "", new { });
+                return ToJson(true, "", "", new { });
             }
             DataTable table = ds.Tables[0];
 
@@ -123,7 +123,7 @@ namespace MELVABEX.Controllers
                 ORurchaseCustomerCount = table.Rows[6][0].ToString()
             };
 
-            return this.ToJson(true, "", result);
+            return this.ToJson(true, "", "", result);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace MELVABEX.Controllers
         [HttpGet]
         public ActionResult TopCharts(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
-            long memberId = memberShip.Id;
+            long memberId = memberShip.Current.Id;
             // The member id is placed straight into the SQL text, so it must stay a numeric value.
             string categoryWhere = string.Format(" and Categorycustomerid in (select id from Category where Pid={0}) ", memberId);
             string memberIn = GetSqlIn(memberShip, 2020904L);
@@ -40,11 +40,11 @@ namespace MELVABEX.Controllers
             // An empty list would produce "in ()", which is invalid SQL, so a non-super manager
             // falls back to their own id; a super manager with an empty list is not given this
             // fallback.
-            if (string.IsNullOrEmpty(memberIn) && !isSuperManager(memberShip))
-                memberIn = string.Format("{0}", memberShip.Id);
+            if (string.IsNullOrEmpty(memberIn) && !memberShip.IsSuperAdmin)
+                memberIn = string.Format("{0}", memberShip.Current.Id);
 
-            if (string.IsNullOrEmpty(departmentIn) && !isSuperManager(memberShip))
-                departmentIn = string.Format("{0}", memberShip.Id);
+            if (string.IsNullOrEmpty(departmentIn) && !memberShip.IsSuperAdmin)
+                departmentIn = string.Format("{0}", memberShip.Current.Id);
 
             // Both own and department counts use this template; {0} names the count column that is
             // read back by that name below.
@@ -81,7 +81,7 @@ namespace MELVABEX.Controllers
             sb.Append(CommonMethod.SqlBulider(sqlparam, sqlparams, 0));
             sb.Append(CommonMethod.SqlBulider(sqlparam, sqlparams, 1));
 
-            DataSet ret = factory.Create().FromSql(sb.ToString()).ToDataSet();
+            DataSet ret = factory.Create().RunSql(sb.ToString());
 
             //客户数量统计
             List<object> numberArray = new List<object>();
@@ -135,19 +135,19 @@ namespace MELVABEX.Controllers
                 DataTable dtFollow = ret.Tables[5];
 
                 SaleGrowUpLine newLine = new SaleGrowUpLine();
-                newLine.name = "新增客户";
+                newLine.seriesname = "新增客户";
                 newLine.type = "line";
                 newLine.data = CommonMethod.SetValues((List<object>)newLine.data, dtNew);
                 quantityCurve.Add(newLine);
 
                 SaleGrowUpLine followLine = new SaleGrowUpLine();
-                followLine.name = "跟进客户";
+                followLine.seriesname = "跟进客户";
                 followLine.type = "line";
                 followLine.data = CommonMethod.SetValues((List<object>)followLine.data, dtFollow);
                 quantityCurve.Add(followLine);
             }
 
-            return ToJson(true, "", Message.SUCCESSED, new
+            return ToJson(true, "", "200", new
             {
                 CateList = numberArray,
                 myCustomerCount = myCustomer,
@@ -175,7 +175,7 @@ namespace MELVABEX.Controllers
             var item = x.ToList();
             if (bra == null)
                 bra = bwo;
-            return ToJson(true, "", Message.SUCCESSED, item, bra);
+            return ToJson(true, "", "200", item, bra);
         }
         #endregion
 
@@ -194,7 +194,7 @@ namespace MELVABEX.Controllers
             tokenInfo.Add(10133L, 1020500L);
             tokenInfo.Add(10134L, 1020600L);
             tokenInfo.Add(11170L, 1020800L);
-            var result = isSuperManager(curr);
+            var result = curr.IsSuperAdmin;
             //数据为null
             var tmp = model.Owner.HasValue ? model.Owner.Value : 0L;
             var ownerId = tmp;
@@ -209,11 +209,11 @@ namespace MELVABEX.Controllers
             }
 
             // 自己负责的客户有权限
-            if (ownerId == curr.Id || model.IsPublic)
+            if (ownerId == curr.Current.Id || model.IsOpen)
                 result = true;
 
             // 共享人有权限
-            if (!result && model.ShareTo != null && model.ShareTo.Contains(curr.Id))
+            if (!result && model.ShareTo != null && model.ShareTo.Contains(curr.Current.Id))
                 result = true;
 
             // Without earlier access, the superior category id is mapped to a permission code, for

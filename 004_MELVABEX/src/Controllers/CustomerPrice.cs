@@ -28,5 +28,15 @@ namespace MELVABEX.Controllers
         /// 价格
         /// </summary>
         public decimal? Price { get; set; }
+
+        /// <summary>
+        /// 产品 (ProductController.26)
+        /// </summary>
+        public MELVABEX.Models.Entity.Product Product { get; set; }
+
+        /// <summary>
+        /// Whether its product's first sale price is already in the customer list (ProductController.26)
+        /// </summary>
+        public bool Handled { get; set; }
     }
 }

@@ -25,7 +25,7 @@ namespace MELVABEX.Controllers
         {
             // The equality on a nullable long is already false when DictionaryId is null, so the
             // HasValue test never changes the outcome; a null id matches no category.
-            return ((DictionaryData)c).DictionaryId == 100022L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100022L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100203(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100203L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100203L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -53,7 +53,7 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100204(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100204L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100204L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -66,7 +66,7 @@ namespace MELVABEX.Controllers
         private static  bool IsDictionary100024(object c)
         {
             // Same category test as IsDictionary100024Second; the two are interchangeable.
-            return ((DictionaryData)c).DictionaryId == 100024L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100024L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -78,7 +78,7 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100035(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100035L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100035L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -86,6 +86,10 @@ namespace MELVABEX.Controllers
         {
             return ((DictionaryData)c).Sort;
         }
+
+        // The cached handlers of AttachPropParser and AttachEntityParser.
+        private static EventHandler<ParsePropEventArgs> dgt;
+        private static EventHandler<ParseEntityEventArgs> dhm;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  void AttachPropParser(object ret)
@@ -104,9 +108,9 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  void OnParsePropIgnore(object sender, object args)
         {
-            if (LRu7MUV67aeVUV1yhuE(kd8iwfVgPkNjHxjTrh9(args), e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2854)))
+            if (((ParsePropEventArgs)args).PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2854))
             {
-                VAF4iD0bTUPnsyMbnLs(args, true);
+                ((ParsePropEventArgs)args).Handled = true;
             }
         }
 
@@ -117,37 +121,37 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100037(object d)
         {
-            return ((DictionaryData)d).DictionaryId == 100037L && ((DictionaryData)d).DictionaryId.HasValue;
+            return ((DictionaryData)d).DictionaryId == 100037L && ((long?)((DictionaryData)d).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100040(object d)
         {
-            return ((DictionaryData)d).DictionaryId == 100040L && ((DictionaryData)d).DictionaryId.HasValue;
+            return ((DictionaryData)d).DictionaryId == 100040L && ((long?)((DictionaryData)d).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100038(object d)
         {
-            return ((DictionaryData)d).DictionaryId == 100038L && ((DictionaryData)d).DictionaryId.HasValue;
+            return ((DictionaryData)d).DictionaryId == 100038L && ((long?)((DictionaryData)d).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100036(object d)
         {
-            return ((DictionaryData)d).DictionaryId == 100036L && ((DictionaryData)d).DictionaryId.HasValue;
+            return ((DictionaryData)d).DictionaryId == 100036L && ((long?)((DictionaryData)d).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100039(object d)
         {
-            return ((DictionaryData)d).DictionaryId == 100039L && ((DictionaryData)d).DictionaryId.HasValue;
+            return ((DictionaryData)d).DictionaryId == 100039L && ((long?)((DictionaryData)d).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100041(object d)
         {
-            return ((DictionaryData)d).DictionaryId == 100041L && ((DictionaryData)d).DictionaryId.HasValue;
+            return ((DictionaryData)d).DictionaryId == 100041L && ((long?)((DictionaryData)d).DictionaryId).HasValue;
         }
 
         /// <summary>
@@ -163,31 +167,31 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100018(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100018L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100018L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100019(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100019L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100019L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100020(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100020L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100020L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100004(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100004L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100004L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100021(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100021L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100021L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         /// <summary>
@@ -196,31 +200,31 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100022Second(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100022L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100022L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100023(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100023L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100023L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100024Second(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100024L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100024L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100005(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100005L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100005L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100007(object c)
         {
-            return ((DictionaryData)c).DictionaryId == 100007L && ((DictionaryData)c).DictionaryId.HasValue;
+            return ((DictionaryData)c).DictionaryId == 100007L && ((long?)((DictionaryData)c).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -239,9 +243,9 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  void OnParseEntityFlag(object sender, object args)
         {
-            if (LRu7MUV67aeVUV1yhuE(kd8iwfVgPkNjHxjTrh9(args), e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(91590)))
+            if (((ParseEntityEventArgs)args).PropName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(91590))
             {
-                FFVxDMVYPlgV4upQA8Q(geoDIg0iFVNQT578Tsg(args), e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(91606), Bi5amh0FVQJ8K0TFEoj(false));
+                ((ParseEntityEventArgs)args).JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(91606), false);
             }
         }
 
@@ -284,13 +288,13 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100048(object d)
         {
-            return ((DictionaryData)d).DictionaryId == 100048L && ((DictionaryData)d).DictionaryId.HasValue;
+            return ((DictionaryData)d).DictionaryId == 100048L && ((long?)((DictionaryData)d).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool IsDictionary100049(object d)
         {
-            return ((DictionaryData)d).DictionaryId == 100049L && ((DictionaryData)d).DictionaryId.HasValue;
+            return ((DictionaryData)d).DictionaryId == 100049L && ((long?)((DictionaryData)d).DictionaryId).HasValue;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -299,7 +303,7 @@ namespace MELVABEX.Controllers
             // Total minutes from an hours part and a minutes part, for example 2 and 15 give 2 *
             // 60 + 15 = 135. The minutes part is added as is, so a value of 60 or more is not
             // carried into hours.
-            return Yhjl0CVZAkmCdQhEyiM(m) * 60 + UWEw8aVo7sZq4kAZVjc(m);
+            return ((DateTime)m).Hour * 60 + ((DateTime)m).Minute;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -307,25 +311,25 @@ namespace MELVABEX.Controllers
         {
             // MatchesFirstCode and MatchesFirstCodeAgain compare against the same value, so they
             // always agree.
-            return mcMitaV3BlGEIhy0Wuk(DB8kTtVXlm9cDguK4rr(m), e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(89604));
+            return ((DictionaryData)m).Code == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(89604);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool MatchesFirstCodeAgain(object m)
         {
-            return mcMitaV3BlGEIhy0Wuk(DB8kTtVXlm9cDguK4rr(m), e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(89604));
+            return ((DictionaryData)m).Code == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(89604);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool MatchesSecondCode(object m)
         {
-            return mcMitaV3BlGEIhy0Wuk(DB8kTtVXlm9cDguK4rr(m), e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(89616));
+            return ((DictionaryData)m).Code == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(89616);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  bool CheckItem(object m)
         {
-            return M2jtRh0DqDUdkpJInGg(m);
+            return ((DictionaryData)m).Enable;
         }
         /// <summary>
         /// The following members are thin typed wrappers: each casts its object arguments and
@@ -394,7 +398,7 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static  bool AlwaysFalse() { return false; }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static  System.RuntimeTypeHandle ResolveTypeHandle(int token) { return efXbRfZlFylkHxhPMR.eA5sZYDAKm8KE4wkvh.yxd5J3DyVZBxB(token); }
+        internal static  System.RuntimeTypeHandle ResolveTypeHandle(int token) { return typeof(HRController).Module.ResolveType(token).TypeHandle; }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static  Type GetTypeFromHandle(RuntimeTypeHandle a) { return Type.GetTypeFromHandle(a); }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

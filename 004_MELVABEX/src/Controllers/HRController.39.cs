@@ -53,7 +53,7 @@ namespace MELVABEX.Controllers
 
             //类型
             var dicts = GetChildsByCode("251");
-            var dict = dicts.Where(w => w.Id == reward.RewardType).FirstOrDefault();
+            var dict = dicts.Where(w => w.Id.ToString() == reward.RewardType).FirstOrDefault();
             //大类型
             if (dict != null)
             {
@@ -127,7 +127,7 @@ namespace MELVABEX.Controllers
             Reward m = args.Entity as Reward;
             //类型
             var dicts = GetChildsByCode("251");
-            var dict = dicts.Where(w => w.Id == m.RewardType).FirstOrDefault();
+            var dict = dicts.Where(w => w.Id.ToString() == m.RewardType).FirstOrDefault();
             //大类型
             if (dict != null)
             {
@@ -190,7 +190,7 @@ namespace MELVABEX.Controllers
             Reward m = args.Entity as Reward;
             //类型
             var dicts = GetChildsByCode("251");
-            var dict = dicts.Where(w => w.Id == m.RewardType).FirstOrDefault();
+            var dict = dicts.Where(w => w.Id.ToString() == m.RewardType).FirstOrDefault();
             //大类型
             if (dict != null)
             {
@@ -236,7 +236,7 @@ namespace MELVABEX.Controllers
             if (userCheck.UserId > 0)
             {
                 var user = ORMRepository.Get<User>(userCheck.UserId);
-                jObj.Add("UserId", Newtonsoft.Json.Linq.JToken.FromObject(user.LoginName));
+                jObj.Add("UserId", Newtonsoft.Json.Linq.JToken.FromObject(user.UserName));
             }
             if (userCheck.CreateUserId > 0)
             {
@@ -300,7 +300,7 @@ namespace MELVABEX.Controllers
                     var monthListValues = from v in dicts
                                           select new
                                           {
-                                              Text = v.Content,
+                                              Text = v.Data,
                                               Value = v.Id
                                           };
                     data = new { monthListValues };
@@ -361,10 +361,10 @@ namespace MELVABEX.Controllers
             var data = from u in results
                        select new
                        {
-                           u.EmployeeArchive.LoginName,
-                           u.EmployeeArchive.FullName,
-                           DepartmentName = u.EmployeeArchive.Department.Name,
-                           PositionName = u.EmployeeArchive.Position.Name,
+                           LoginName = u.EmployeeArchive.FileNumber,
+                           FullName = u.EmployeeArchive.Name,
+                           DepartmentName = u.EmployeeArchive.Group.Name,
+                           PositionName = u.EmployeeArchive.Post.Name,
                            u.Year,
                            u.Month,
                            u.WorkingDays,
@@ -445,14 +445,14 @@ namespace MELVABEX.Controllers
             var datas = this.ORMRepository.Query<AttendanceCount>(e => e.Year == _yearValue && e.Month == _monthValue).SelectProperties(yGroup.ToArray()).List<object>(q.TypeMappings);
             if (queryDept)
             {
-                List<int> lstDptId = GetDptByName(queryDeptName);
+                List<long> lstDptId = GetDptByName(queryDeptName);
                 datas =this.ORMRepository.Query<AttendanceCount>(e => e.Year == _yearValue && e.Month == _monthValue).And.Where(Expression.In("DepartmentId", lstDptId)).SelectProperties(yGroup.ToArray()).List<object>(q.TypeMappings);
 
             }
             else if(queryOrg)
             {
-                List<int> lstDptId = new List<int>();
-                IList<Department> LTRES = ORMRepository.Query<Department>().Where(e => e.IsFinal == 1 && e.IsBottom == 0 && e.IsDelete == 0).List();
+                List<long> lstDptId = new List<long>();
+                IList<Group> LTRES = ORMRepository.Query<Group>().Where(e => e.IsFinal == 1 && e.IsBottom == 0 && e.InRecycleBin == false).List();
                 foreach (var item in LTRES)
                 {
                     lstDptId.Add(item.Id);
@@ -1664,7 +1664,7 @@ namespace MELVABEX.Controllers
                     {
                         var reward = args.Entity as Reward;
                         //类型
-                        var dict = dicts.Where(w => w.Id == reward.RewardType).FirstOrDefault();
+                        var dict = dicts.Where(w => w.Id.ToString() == reward.RewardType).FirstOrDefault();
                         if (dict != null)
                         {
                             typeData = dict.Data;

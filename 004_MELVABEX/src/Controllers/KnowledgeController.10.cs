@@ -35,15 +35,15 @@ namespace MELVABEX.Controllers
             object listdata = null;
             if (id != null)
             {
-                listdata = DocCategory.Repository.LinqToHql()
-                    .FilterLinq(t => t.Isdelete == 0 && t.Parent.Id == id)
+                listdata = factory.Query<DocCategory>()
+                    .Where(t => t.Isdelete == 0 && t.Parent.Id == id)
                     .OrderBy(o => o.Sort)
                     .Select(
                     t => new
                     {
                         text = t.Name,
                         id = t.Id,
-                        complete = DocCategory.Repository.LinqToHql().HasChild(t),
+                        complete = factory.Query<DocCategory>().HasChild(t),
                         iconCls = t.Icon,
                         action = t.Action
                     }
@@ -51,15 +51,15 @@ namespace MELVABEX.Controllers
             }
             if (typeCode != null)
             {
-                listdata = DocCategory.Repository.LinqToHql()
-                    .FilterLinq(t => t.Isdelete == 0 && t.TypeCode == typeCode && t.Parent.Id == 0)
+                listdata = factory.Query<DocCategory>()
+                    .Where(t => t.Isdelete == 0 && t.TypeCode == typeCode && t.Parent.Id == 0)
                     .OrderBy(o => o.Sort)
                     .Select(
                     t => new
                     {
                         text = t.Name,
                         id = t.Id,
-                        complete = DocCategory.Repository.LinqToHql().HasChild(t),
+                        complete = factory.Query<DocCategory>().HasChild(t),
                         iconCls = t.Treeicon,
                         action = t.Action
                     }
@@ -77,7 +77,7 @@ namespace MELVABEX.Controllers
         /// </summary>       
         public JsonResult Volunteers()
         {
-            SysActionResult ret = SysActionResult.DefaultSysActionResult;
+            SysActionResult ret = new SysActionResult();
             ret.OnParseEntity += (sender, args) =>
             {
 
@@ -102,7 +102,7 @@ namespace MELVABEX.Controllers
             string currIdString = string.IsNullOrEmpty(idString) ? "0" : idString;
             long currId = long.Parse(currIdString);
 
-            SysActionResult ret = SysActionResult.DefaultSysActionResult;
+            SysActionResult ret = new SysActionResult();
             ret.OnParseEntity += (sender, args) =>
             {
                 if (args.PropName.Equals("print"))
@@ -145,16 +145,16 @@ namespace MELVABEX.Controllers
         public JsonResult GetDocCategory(long id)
         {
             List<long> idsList = new List<long>();
-            var users = User.Repository.LinqToHql()
-                .FilterLinq(t => t.Documentses.Select(g => g.Category.Id).Contains(id));
+            var users = factory.Query<User>()
+                .Where(t => t.Documentses.Select(g => g.Category.Id).Contains(id));
             foreach (var user in users)
             {
                 idsList.Add(user.Id);
             }
 
             var userIds = idsList.ToArray();
-            var docCate = DocCategory.Repository.LinqToHql()
-                .FilterLinq(t => t.Isdelete == 0 && t.Users.Where(g => userIds.ToList().Contains(g.Id)).Count() >= 1)
+            var docCate = factory.Query<DocCategory>()
+                .Where(t => t.Isdelete == 0 && t.Users.Where(g => userIds.ToList().Contains(g.Id)).Count() >= 1)
                 .OrderBy(o => o.Sort)
                 .Select(
                  t => new
@@ -177,8 +177,8 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public JsonResult GetDocCateInit(long? typeCode)
         {
-            var doccategory = DocCategory.Repository.LinqToHql()
-                .FilterLinq(t => t.Isdelete == 0 && t.TypeCode == typeCode);
+            var doccategory = factory.Query<DocCategory>()
+                .Where(t => t.Isdelete == 0 && t.TypeCode == typeCode);
 
             List<DocCategory> ret = new List<DocCategory>();
             DocCategory parentChild = null;
@@ -215,7 +215,7 @@ namespace MELVABEX.Controllers
                 _child["treeDragDrop"] = _model.TreeDragDrop;
                 _child["type"] = "item";
                 var _children = new JArray();
-                foreach (DocCategory cm in _model.Children)
+                foreach (DocCategory cm in _model.children)
                 {
                     fnJArray(_children, cm);
                 }
@@ -243,7 +243,7 @@ namespace MELVABEX.Controllers
         public JsonResult GetDocument(long id)
         {
 
-            SysActionResult ret = SysActionResult.DefaultSysActionResult;
+            SysActionResult ret = new SysActionResult();
             ret.OnParseEntity += (sender, args) =>
             {
                 if (args.PropName == "visit")
@@ -309,7 +309,7 @@ namespace MELVABEX.Controllers
         public JsonResult DelDocuments(long id)
         {
             List<long> deleteIds =new List<long>();
-            SysActionResult ret = SysActionResult.DefaultSysActionResult; //声明返回结果
+            SysActionResult ret = new SysActionResult(); //声明返回结果
 
 
             ret.OnParseEntity += (sender, args) =>
@@ -375,13 +375,13 @@ namespace MELVABEX.Controllers
                 LogHelper.ActionInfo("知识库管理", "已删除" + deleteIds.Count + "个文档。");
             };
 
-            List<Documents> models = Documents.Repository.LinqToHql()
-                .FilterLinq(t => t.Category.Id == id)//查出这个分类下的所有文档
+            List<Documents> models = factory.Query<Documents>()
+                .Where(t => t.Category.Id == id)//查出这个分类下的所有文档
                 .WhereIf((x) => { return id == -1; }, t => t.Isdelete == 1)//回收站
                 .WhereIf((x) => { return id == -2; }, t => t.Isdelete == 0)//全部文档
-                .ToArray();
+                .ToList();
 
-            DocCategory.Repository.Execute(ret, (_ret) =>
+            factory.NRepository.Execute(ret, (_ret) =>
             {
                 foreach (var m in models)
                 {
@@ -402,7 +402,7 @@ namespace MELVABEX.Controllers
         {
             string[] idsStringArray = idsString.Split(',').Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
             List<long> deleteIds = new List<long>();
-            SysActionResult ret = SysActionResult.DefaultSysActionResult; //声明返回结果
+            SysActionResult ret = new SysActionResult(); //声明返回结果
 
             ret.OnParseEntity += (sender, args) =>
             {
@@ -431,7 +431,7 @@ namespace MELVABEX.Controllers
             for (int i = 0; i < idsStringArray.Length; i++)
             {
                 long id = long.Parse(idsStringArray[i]);
-                DocCategory.Repository.Execute(ret, (_ret) =>
+                factory.NRepository.Execute(ret, (_ret) =>
                 {
                     Documents.DelAll(id);
                     _ret.NotifyCompleted();
@@ -450,7 +450,7 @@ namespace MELVABEX.Controllers
             string[] idsStringArray = idString.Split(',').Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
             List<long> deletePhysicId = new List<long>();
             List<long> deleteIds = new List<long>();
-            SysActionResult ret = SysActionResult.DefaultSysActionResult; //声明返回结果
+            SysActionResult ret = new SysActionResult(); //声明返回结果
 
             ret.OnParseEntity += (sender, args) =>
             {
@@ -468,7 +468,7 @@ namespace MELVABEX.Controllers
             ret.OnOperation += (model, args) =>
             {
                 Documents doc = model as Documents;
-                List<DocAttachRel> attachList = DocAttachRel.Repository.LinqToHql().FilterLinq(t => t.Documents.Id == doc.Id).ToList();
+                List<DocAttachRel> attachList = factory.Query<DocAttachRel>().Where(t => t.Documents.Id == doc.Id).ToList();
                 if(attachList != null && attachList.Count>0){
                     foreach(DocAttachRel rel in attachList){
                         deleteIds.Add(rel.Id);
@@ -487,12 +487,12 @@ namespace MELVABEX.Controllers
             for (int i = 0; i < idsStringArray.Length; i++)
             {
                 long id = long.Parse(idsStringArray[i]);
-                DocCategory.Repository.Execute(ret, (_ret) =>
+                factory.NRepository.Execute(ret, (_ret) =>
                 {
                     foreach (var docRelId in deleteIds)
                     {
-                        var DocMode = DocAttachRel.Repository.LinqToHql()
-                            .FilterLinq(t => t.Documents.Id == docRelId)
+                        var DocMode = factory.Query<DocAttachRel>()
+                            .Where(t => t.Documents.Id == docRelId)
                             .FirstOrDefault();
                         if (DocMode != null)
                         {
@@ -502,14 +502,14 @@ namespace MELVABEX.Controllers
                     }
                     foreach (var phyId in deletePhysicId)
                     {
-                        var phyMode = Upload.Repository.LinqToHql()
-                            .FilterLinq(t => t.Id == phyId)
+                        var phyMode = factory.Query<Upload>()
+                            .Where(t => t.Id == phyId)
                             .FirstOrDefault();
                         if(phyMode!=null)
                             phyMode.del();
                     }
-                    var docModes = Documents.Repository.LinqToHql()
-                        .FilterLinq(t => t.Id == id)
+                    var docModes = factory.Query<Documents>()
+                        .Where(t => t.Id == id)
                         .FirstOrDefault(); 
                   
                     if (docModes != null)
@@ -531,7 +531,7 @@ namespace MELVABEX.Controllers
         {
             string[] idsStringArray = idString.Split(',').Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
        
-            SysActionResult ret = SysActionResult.DefaultSysActionResult; //声明返回结果
+            SysActionResult ret = new SysActionResult(); //声明返回结果
 
             ret.OnParseEntity += (sender, args) =>
             {
@@ -561,9 +561,9 @@ namespace MELVABEX.Controllers
             for (int i = 0; i < idsStringArray.Length; i++)
             {
                 long id = long.Parse(idsStringArray[i]);
-                DocCategory.Repository.Execute(ret, (_ret) =>
+                factory.NRepository.Execute(ret, (_ret) =>
                 {
-                    Documents documents = Documents.Repository.LinqToHql().FilterLinq(t => t.Id == id).FirstOrDefault();
+                    Documents documents = factory.Query<Documents>().Where(t => t.Id == id).FirstOrDefault();
                     if (documents != null)
                     { 
                        ret.AssembleModel(documents);

@@ -15,7 +15,7 @@ namespace MELVABEX.Controllers
         {
             {
                 var id = Request.Params["id"] ?? "";
-                var curr = CurrentUser;
+                var curr = memberShip;
                 var ret = DataFacade.ToJsonResult<KnowledgeCategory>(id, null, args =>
                 {
                     if (args.PropName.Equals("Parent"))
@@ -74,16 +74,16 @@ namespace MELVABEX.Controllers
             {
                 var categoryName = Request.Params["categoryName"] ?? "";
                 var parentId = Request.Params["parentId"] ?? "";
-                var curr = CurrentUser;
+                var curr = memberShip;
                 var res = new SysActionResult();
                 long tmpLong;
                 if(long.TryParse(parentId, out tmpLong) == false)
-                    res.Success = false;
+                    res.Result = false;
                 else
                 {
                     var parent = MELVABEX.Models.DataFacade.GetById<MELVABEX.Models.Entity.KnowledgeCategory>(tmpLong);
                     if(parent == null)
-                        res.Success = false;
+                        res.Result = false;
                     else
                     {
                         var sql = 
@@ -96,7 +96,7 @@ namespace MELVABEX.Controllers
                         q.SetFirstResult(0);
                         var r = q.UniqueResult<KnowledgeCategory>();
                         if(r == null)
-                            res.Success = false;
+                            res.Result = false;
                         else
                             r.Parent = parent;
                         res.SetData("RecordCount", cnt);
@@ -181,7 +181,7 @@ namespace MELVABEX.Controllers
                 long tmpLong;
                 if (long.TryParse(id, out tmpLong) == false)
                 {
-                    res.Success = false;
+                    res.Result = false;
                 }
                 else
                 {
@@ -296,7 +296,7 @@ namespace MELVABEX.Controllers
                             retJObject.Add("FullName", entity != null ? entity.Acceptor.FullName : "");
                             break;
                     }
-                    args.PropVal = retJObject;
+                    args.JObject.Add(args.PropName, retJObject);
                 });
                 res.OnParseEntity += (sender, args) =>
                 {
@@ -310,7 +310,7 @@ namespace MELVABEX.Controllers
         public ActionResult SaveFormJson()
         {
             {
-                CurrentUser.CheckAuthorize((int)(Function.KnowledgeEditKnowledgeCategory));
+                memberShip.HasAuthorize((int)(Function.KnowledgeEditKnowledgeCategory), 0, AuthCheckBehavior.ThrowException);
                 var id = Request.Params["id"] ?? "0";
                 var name = Request.Params["name"] ?? "";
                 var openId = Request.Params["openId"] ?? "0";
@@ -411,7 +411,7 @@ namespace MELVABEX.Controllers
         public ActionResult DeleteByIds()
         {
             {
-                CurrentUser.CheckAuthorize((int)(Function.KnowledgeDeleteKnowledgeCategory));
+                memberShip.HasAuthorize((int)(Function.KnowledgeDeleteKnowledgeCategory), 0, AuthCheckBehavior.ThrowException);
                 var ids = Request.Params["ids"] ?? "";
                 var deleteIds = new List<long>();
                 var ret = SessionManager.UsingHibernateSession(s =>
@@ -460,9 +460,9 @@ namespace MELVABEX.Controllers
                     else
                     {
                         res = new SysActionResult();
-                        res.Success = false;
-                        res.ErrorMsg = @"没有指定更新/删除任何实体";
-                        res.Action = "FormError";
+                        res.Result = false;
+                        res.Message = @"没有指定更新/删除任何实体";
+                        res.Code = "FormError";
                         res.SetData(@"Type", "Error");
                         res.SetData(@"Reason", @"没有指定更新/删除任何实体");
                     }
@@ -552,9 +552,9 @@ namespace MELVABEX.Controllers
                     if(entities.Count == 0)
                     {
                         res = new SysActionResult();
-                        res.Success = false;
-                        res.ErrorMsg = @"没有指定更新/删除任何实体";
-                        res.Action = "FormError";
+                        res.Result = false;
+                        res.Message = @"没有指定更新/删除任何实体";
+                        res.Code = "FormError";
                         res.SetData(@"Type", "Error");
                         res.SetData(@"Reason", @"没有指定更新/删除任何实体");
                     }
@@ -562,7 +562,7 @@ namespace MELVABEX.Controllers
                     res.SetData("DeleteIds", deleteIds);
                     return res;
                 });
-                if(ret.Success == true)
+                if(ret.Result == true)
                     AppendLogSuccess("删除", string.Format("{0};\r\n", string.Join(",", deleteIds))); 
                 return Json(ret, JsonRequestBehavior.AllowGet);
             }

@@ -22,10 +22,10 @@ namespace MELVABEX.Controllers
     public partial class MarketController : BaseController
     {
         #region HasCooperated
-        public SysActionResult HasCooperated(long CustomerId, string Role)
+        public SysActionResult HasCooperated(ICBCRMQueryFactory factory, long CustomerId, string Role)
         {
-            MarketingCampaign.HasCooperated(CustomerId, Role, m => {if(!m.HasData){m.RelevancePerson = 1;}else{m.RelevancePerson++;} }, CustomerId.ToString());
-            return SysActionResult.OK;
+            MarketingCampaign.HasCooperated(factory.NRepository, CustomerId, Role, m => {if(!m.HasData){m.RelevancePerson = 1;}else{m.RelevancePerson = (m.RelevancePerson ?? 0) + 1;} }, CustomerId.ToString());
+            return new SysActionResult { Result = true };
         }
         #endregion
 
@@ -35,13 +35,14 @@ namespace MELVABEX.Controllers
         /// Closes the campaign (Status 2) once at least 30% of its clues show business intent; a
         /// non-positive id or a campaign with no clues returns OK unchanged.
         /// </summary>
-        public SysActionResult UpdateFinishedByCluesIf(long marketingCampaignId)
+        public SysActionResult UpdateFinishedByCluesIf(ICBCRMQueryFactory factory, long marketingCampaignId)
         {
             if (marketingCampaignId > 0)
             {
-                var marketingCampaign = RF.Find<MarketingCampaign>(marketingCampaignId);
+                var campaignId = marketingCampaignId;
+                var marketingCampaign = factory.Query<MarketingCampaign>().Where(m => m.Id == campaignId).FirstOrDefault() ?? new MarketingCampaign();
 
-                var clues = RF.Find<Clues>(c => c.RelationSource == 2 && c.RelationSourceObject == marketingCampaignId);
+                var clues = factory.Query<Clues>().Where(c => c.RelationSource == 2 && c.RelationSourceObject == campaignId).ToList();
                 if (clues.Count > 0)
                 {
                     // Progress values 3, 4 and 5 are the ones counted as showing business intent.
@@ -49,19 +50,19 @@ namespace MELVABEX.Controllers
 
                     // Percentage of ClueQuantity rounded to two places, e.g. 3 effective of 10
                     // gives 30.00 and closes; 2 of 7 gives 28.57 and does not.
-                    if (Math.Round((eff * 100.0 / marketingCampaign.ClueQuantity), 2) >= 30)
+                    if (Math.Round((eff * 100.0 / (marketingCampaign.ClueQuantity ?? 0)), 2) >= 30)
                     {
                         // Keep the status being replaced so the campaign's previous state stays
                         // recorded.
-                        marketingCampaign.LastStatus = marketingCampaign.Status;
-                        marketingCampaign.Status = 2;
-                        marketingCampaign.Save();
-                        return new SysActionResult("具有业务意向客户数：" + eff);
+                        marketingCampaign.LastStatus = marketingCampaign.State;
+                        marketingCampaign.State = 2;
+                        marketingCampaign.Update();
+                        return new SysActionResult { Result = true, Message = "具有业务意向客户数：" + eff };
                     }
                 }
             }
 
-            return SysActionResult.OK;
+            return new SysActionResult { Result = true };
         }
 
         #endregion
@@ -70,18 +71,19 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 更新合同
         /// </summary>
-        public SysActionResult PostContract(long marketActivityId)
+        public SysActionResult PostContract(ICBCRMQueryFactory factory, long marketActivityId)
         {
             // Zero means the contract has no market activity, so there is nothing to recount.
             if (marketActivityId == 0)
             {
-                return SysActionResult.OK;
+                return new SysActionResult { Result = true };
             }
             if (marketActivityId > 0)
             {
                 // Only posted, non-deleted contracts of this activity count toward its deal count
                 // and amount.
-                var CL = RF.Find<Contract>(c => c.MarketActivity == marketActivityId && c.IsMyContractPosted==true && Restrictions.IsNull("DeleteFlag"));
+                var activityId = marketActivityId;
+                var CL = factory.Query<Contract>().Where(c => c.MarketActivity == activityId && c.IsMyContractPosted==true && c.InRecycleBin == false).ToList();
 
                 if (CL.Count > 0)
                 {
@@ -91,25 +93,23 @@ namespace MELVABEX.Controllers
                     {
                         // Only audit-passed, non-deleted detail rows add to the signed amount; a
                         // contract whose sum is null adds 0.
-                        contractSum += (RF.Find<ContractDetails>(Restrictions.Eq("Contract", c.Id) & Restrictions.Eq("MoneyStatisticsType", MoneyStatisticsType.AuditPassed) & Restrictions.IsNull("DeleteFlag")).Sum(s => s.Money) ?? 0);
+                        var contractId = c.Id;
+                        contractSum += (factory.Query<ContractDetails>().Where(d => d.Contract.Id == contractId && d.MoneyStatisticsType == MoneyStatisticsType.AuditPassed && d.InRecycleBin == false).ToList().Sum(s => s.Money) ?? 0);
 
                     });
-                    // Both totals are written to the activity in a single unit of work started
-                    // from the first contract.
-                    CL.ElementAtOrDefault(0).TransactionUnitOfWork(m =>
+                    // Both totals are written to the activity.
+                    var activity = factory.NRepository.FindById(typeof(MarketActivity), activityId) as MarketActivity;
+                    if (activity != null)
                     {
-                        var activity = RF.Find<MarketActivity>(marketActivityId);
-
                         activity.ContractCount = contractCount;
-                        activity.ContractMoney = contractSum;
-                        RF.Update(activity, "合同更新营销活动成交量与实际成交金额");
-                        return new SysActionResult("合同更新营销活动成交量与实际成交金额");
-                    });
+                        activity.ContractAmount = contractSum;
+                        factory.NRepository.Update(activity);
+                    }
                     
                 }
-                return SysActionResult.OK;
+                return new SysActionResult { Result = true };
             }
-            return SysActionResult.OK;
+            return new SysActionResult { Result = true };
         }
         #endregion
 
@@ -117,10 +117,10 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 更新营销活动
         /// </summary>
-        public SysActionResult PostMarketingCampaign(long clueId)
+        public SysActionResult PostMarketingCampaign(ICBCRMQueryFactory factory, long clueId)
         {
             // The clue is only used when it has a customer assigned.
-            var CL = RF.Find<Clues>(clueId).Transaction(m => m.CustomerId > 0);
+            var CL = factory.Query<Clues>().Where(m => m.Id == clueId && m.CustomerId > 0).FirstOrDefault() ?? new Clues();
 
             if (CL.HasData)
             {
@@ -128,7 +128,8 @@ namespace MELVABEX.Controllers
                 {
                     //[经销商] 之前与该客户合作过
                     var isUpdateRelevanceCustomers = false;
-                    var marketingCampaign = RF.Find<MarketingCampaign>(CL.RelationSourceObject);
+                    var campaignId = CL.RelationSourceObject;
+                    var marketingCampaign = factory.Query<MarketingCampaign>().Where(m => m.Id == campaignId).FirstOrDefault() ?? new MarketingCampaign();
 
                     if (marketingCampaign.HasData)
                     {
@@ -141,7 +142,7 @@ namespace MELVABEX.Controllers
                             if (channelList == null)
                             {
                                 marketingCampaign.RelevanceCustomers = CL.Channel.ToString();
-                                marketingCampaign.RelevanceCustomer++;
+                                marketingCampaign.RelevanceCustomer = (marketingCampaign.RelevanceCustomer ?? 0) + 1;
 
                                 isUpdateRelevanceCustomers = true;
                             }
@@ -162,7 +163,7 @@ namespace MELVABEX.Controllers
                                 if (targetChannel.Count == 0)
                                 {
                                     marketingCampaign.RelevanceCustomers = marketingCampaign.RelevanceCustomers + ";" + CL.Channel.ToString();
-                                    marketingCampaign.RelevanceCustomer++;
+                                    marketingCampaign.RelevanceCustomer = (marketingCampaign.RelevanceCustomer ?? 0) + 1;
 
                                     isUpdateRelevanceCustomers = true;
                                 }
@@ -170,7 +171,8 @@ namespace MELVABEX.Controllers
                         }
                     }
 
-                    var CUL = RF.Find<Contract>(c => c.Clue == CL.Id && Restrictions.IsNull("DeleteFlag"));
+                    var clueKey = CL.Id;
+                    var CUL = factory.Query<Contract>().Where(c => c.Clue == clueKey && c.InRecycleBin == false).ToList();
                     
                     //[销售机会转化率] 营销活动里有几个销售机会所得的客户签订了合同,转化率
                     if (CUL.Count > 0)
@@ -180,28 +182,28 @@ namespace MELVABEX.Controllers
                         CUL.ForEach(c =>
                         {
                             // A contract with no Money adds 0.
-                            contractSum += (c.Money ?? 0);
+                            contractSum += (c.Amount ?? 0);
                         });
 
-                        marketingCampaign.RelevanceMoney += contractSum;
+                        marketingCampaign.RelevanceMoney = (marketingCampaign.RelevanceMoney ?? 0) + contractSum;
                         // Rate is linked channels per clue to four places, e.g. 3 of 40 clues
                         // gives 0.0750.
-                        marketingCampaign.ConversionRate = Math.Round((marketingCampaign.RelevanceCustomer * 1.0 / marketingCampaign.ClueQuantity), 4); 
+                        marketingCampaign.ConversionRate = Math.Round(((marketingCampaign.RelevanceCustomer ?? 0) * 1.0 / (marketingCampaign.ClueQuantity ?? 0)), 4); 
 
                         // The campaign is only updated when a new channel was linked; otherwise
-                        // the amount and rate changes above are not passed to RF.Update.
+                        // the amount and rate changes above are not saved.
                         if (isUpdateRelevanceCustomers)
                         {
-                            RF.Update(marketingCampaign, "营销活动关联销售机会数量，增加渠道资源数以及转化率");
+                            factory.NRepository.Update(marketingCampaign);
                         }
 
-                        return new SysActionResult("营销活动关联销售机会数量，增加渠道资源数以及转化率");
+                        return new SysActionResult { Result = true, Message = "营销活动关联销售机会数量，增加渠道资源数以及转化率" };
                     }
                     
                 }
             }
 
-            return SysActionResult.OK;
+            return new SysActionResult { Result = true };
         }
         #endregion
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Collections.Generic;
 using System.Web.Mvc;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
@@ -13,6 +14,14 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class ParseEntityScope
         {
+            public ICBCRMQueryFactory factory;
+            public MemberShip curr;
+            public long id;
+            public long customerid;
+            public List<DocumentaryOffer> offers;
+            public bool needFirst;
+            public bool NOPAGE;
+
             /// <summary>
             /// Fills extra JSON fields while an entity is serialized; only the "marketExt" and
             /// "SalesOpportunities" properties are handled, and any other property passes through
@@ -20,11 +29,11 @@ namespace MELVABEX.Controllers
             /// </summary>
             public void OnParseEntity(object sender, ParseEntityEventArgs args)
             {
-                if (args.PropertyName == "marketExt")
+                if (args.PropName == "marketExt")
                 {
-                    args.Json["CheckMarketActivityAddAuth"] = curr.HasAuthorize(2020402L, 0L, AuthCheckBehavior.Return);
-                    args.Json["CheckMarketActivityAuth"] = curr.HasAuthorize(2020404L, 0L, AuthCheckBehavior.Return);
-                    args.Json["NOPAGE"] = NOPAGE;
+                    args.JObject["CheckMarketActivityAddAuth"] = curr.HasAuthorize(2020402L, 0L, AuthCheckBehavior.Return);
+                    args.JObject["CheckMarketActivityAuth"] = curr.HasAuthorize(2020404L, 0L, AuthCheckBehavior.Return);
+                    args.JObject["NOPAGE"] = NOPAGE;
                     // The latest negotiation is looked up only when requested and a customer is
                     // set; the newest non-recycled offer by AddTime decides which opportunity
                     // becomes "major".
@@ -32,7 +41,7 @@ namespace MELVABEX.Controllers
                     {
                         DocumentaryOffer lastmarket = factory.Create<DocumentaryOffer>(true,
                             new DataAuthAdapterMetaData(2020500L, DataAuthAdapterMetaData.NodeData_All, ""))
-                            .Where(t => t.Customer == customerid && t.InRecycleBin == false).OrderByDescending(t => t.AddTime).FirstOrDefault();
+                            .Where(t => t.Customer.Id == customerid && t.InRecycleBin == false).OrderByDescending(t => t.AddTime).FirstOrDefault();
                         if (lastmarket != null && lastmarket.SalesOpportunities.HasValue)
                         {
                             long? sid = lastmarket.SalesOpportunities;
@@ -45,13 +54,13 @@ namespace MELVABEX.Controllers
                                 JObject major = new JObject();
                                 major["Id"] = offer.Id;
                                 major["Guid"] = offer.ShortGuid();
-                                args.Json["major"] = major;
+                                args.JObject["major"] = major;
                             }
                         }
                     }
                 }
 
-                if (args.PropertyName == "SalesOpportunities")
+                if (args.PropName == "SalesOpportunities")
                 {
                     SalesOpportunities obj = args.Entity as SalesOpportunities;
                     if (obj == null)
@@ -59,13 +68,13 @@ namespace MELVABEX.Controllers
 
                     // Permission is checked against the opportunity owner's id, or 0 when it has
                     // no owner.
-                    args.Json["CheckMarketActivityLedgerAuth"] = curr.HasAuthorize(2020403L, obj.Owner != null ? obj.Owner.Id : 0L, AuthCheckBehavior.Return);
-                    args.Json["CheckMarketActivityAuth"] = curr.HasAuthorize(2020404L, obj.Owner != null ? obj.Owner.Id : 0L, AuthCheckBehavior.Return);
+                    args.JObject["CheckMarketActivityLedgerAuth"] = curr.HasAuthorize(2020403L, obj.AddBy != null ? obj.AddBy.Id : 0L, AuthCheckBehavior.Return);
+                    args.JObject["CheckMarketActivityAuth"] = curr.HasAuthorize(2020404L, obj.AddBy != null ? obj.AddBy.Id : 0L, AuthCheckBehavior.Return);
 
                     // Complete means at least one offer in the scope's offers is linked to this
                     // opportunity with DiscoverStatus 1; no such offers gives false.
                     bool complete = offers.Where(t => t.SalesOpportunities == obj.Id && t.DiscoverStatus == 1).Count() > 0;
-                    args.Json["IsMarketCustomerCompelete"] = complete;
+                    args.JObject["IsMarketCustomerCompelete"] = complete;
 
                     // Prev/next links are computed only when the scope has a positive id;
                     // otherwise the JSON carries no HasNext/HasPrev keys at all.
@@ -89,30 +98,30 @@ namespace MELVABEX.Controllers
 
                     if (next != null)
                     {
-                        args.Json["HasNext"] = true;
-                        args.Json["NextGuid"] = next.ShortGuid();
-                        args.Json["NextId"] = next.Id;
+                        args.JObject["HasNext"] = true;
+                        args.JObject["NextGuid"] = next.ShortGuid();
+                        args.JObject["NextId"] = next.Id;
                     }
                     else
                     {
                         // When there is no neighbour, the id is written as an empty string rather
                         // than a number, so readers must check HasNext/HasPrev first.
-                        args.Json["HasNext"] = false;
-                        args.Json["NextGuid"] = "";
-                        args.Json["NextId"] = "";
+                        args.JObject["HasNext"] = false;
+                        args.JObject["NextGuid"] = "";
+                        args.JObject["NextId"] = "";
                     }
 
                     if (prev != null)
                     {
-                        args.Json["HasPrev"] = true;
-                        args.Json["PrevGuid"] = prev.ShortGuid();
-                        args.Json["PrevId"] = prev.Id;
+                        args.JObject["HasPrev"] = true;
+                        args.JObject["PrevGuid"] = prev.ShortGuid();
+                        args.JObject["PrevId"] = prev.Id;
                     }
                     else
                     {
-                        args.Json["HasPrev"] = false;
-                        args.Json["PrevGuid"] = "";
-                        args.Json["PrevId"] = "";
+                        args.JObject["HasPrev"] = false;
+                        args.JObject["PrevGuid"] = "";
+                        args.JObject["PrevId"] = "";
                     }
                 }
             }

@@ -40,7 +40,7 @@ namespace MELVABEX.Controllers
                         customer.FirstContacts = null;
                         customer.Contacts = null;
                         customer.ShareTo = null;
-                        customer.ServerLabel = null;
+                        customer.ServiceLabel = null;
                         // When several dictionary entries share the stage id, the first one in the
                         // list supplies the label.
                         DictionaryData stage = dicts.FirstOrDefault(m => m.Id == customer.StageId);
@@ -62,10 +62,9 @@ namespace MELVABEX.Controllers
                     serviceScope.Entity = args.Entity as CusServices;
                     if (serviceScope.Entity != null)
                     {
-                        // The entity is changed before the lookup, so these collections stay empty
+                        // The entity is changed before the lookup, so its shown details stay empty
                         // for anything that reads it afterwards.
-                        serviceScope.Entity.DisposeDetail = null;
-                        serviceScope.Entity.DetailList = null;
+                        serviceScope.Entity.DetailList.Clear();
                         DictionaryData serviceType = dicts.FirstOrDefault(serviceScope.Matches);
                         if (serviceType != null)
                         {
@@ -119,7 +118,7 @@ namespace MELVABEX.Controllers
                     offerScope.Offer = args.Entity as DocumentaryOffer;
                     if (offerScope.Offer != null)
                     {
-                        ((DocumentaryOffer)offerScope.Offer).DocumentaryOfferProductList = null;
+                        ((DocumentaryOffer)offerScope.Offer).DocumentaryOfferProductList.Clear();
                         User user = users.FirstOrDefault(offerScope.Matches);
                         if (user != null)
                         {
@@ -137,7 +136,7 @@ namespace MELVABEX.Controllers
                     if (contract != null)
                     {
                         contract.ContractDetailsList = null;
-                        contract.PlanOfPayList = null;
+                        contract.PlanOfPayList.Clear();
                     }
                 }
 
@@ -146,8 +145,7 @@ namespace MELVABEX.Controllers
                     Complaints complaints = args.Entity as Complaints;
                     if (complaints != null)
                     {
-                        complaints.DisposeDetail = null;
-                        complaints.DetailList = null;
+                        complaints.DetailList.Clear();
                     }
                 }
             }

@@ -36,9 +36,9 @@ namespace MELVABEX.Controllers
 
             return FormatResult(() =>
             {
-                var query = QueryFactory();
+                var query = MELVABEXAppContext.GetQueryFactory();
 
-                var ret = GetSysResult(SysCheckLogin.Check);
+                var ret = new SysActionResult { Result = true };
                 ret.OnParseProp += (sender, args) =>
                 {
                     if (args.PropName.Equals("Base$Inventory"))
@@ -61,28 +61,28 @@ namespace MELVABEX.Controllers
                     {
 
                         var jo = new JObject();
-                        jo.Add("Search", args.Val);
+                        jo.Add("Search", new JValue(args.Val));
                         args.JObject[args.PropName] = jo;
                     }
                     if (args.PropName.Equals("AddTime"))
                     {
 
                         var jo = new JObject();
-                        jo.Add("Search", args.Val);
+                        jo.Add("Search", new JValue(args.Val));
                         args.JObject[args.PropName] = jo;
                     }
                     if (args.PropName.Equals("State"))
                     {
 
                         var jo = new JObject();
-                        jo.Add("State", args.Val);
+                        jo.Add("State", new JValue(args.Val));
                         args.JObject[args.PropName] = jo;
                     }
                     if (args.PropName.Equals("PurchaseId"))
                     {
 
                         var jo = new JObject();
-                        jo.Add("PurchaseId", args.Val);
+                        jo.Add("PurchaseId", new JValue(args.Val));
                         args.JObject[args.PropName] = jo;
                     }
 
@@ -127,7 +127,7 @@ namespace MELVABEX.Controllers
                 }
 
                 sql = sql + " ORDER BY AddTime  DESC";
-                outStorageview = query.Repository.Obj<MELVABEX.Models.ModelBrivenexFlex.OutStorage>(sql, outStorageview);
+                outStorageview.Load(query.NRepository.Find(sql));
 
 
                 var json = outStorageview.ToJson(ret);
@@ -140,7 +140,7 @@ namespace MELVABEX.Controllers
         {
             return FormatResult(() =>
             {
-                var query = QueryFactory();
+                var query = MELVABEXAppContext.GetQueryFactory();
                 MELVABEX.Models.ModelBrivenexFlex.OutStorage outStorageview = new MELVABEX.Models.ModelBrivenexFlex.OutStorage();
                 var resultJson = JsonConvert.DeserializeObject<List<string[]>>(Request.Params["Result"].ToString());
                 var type = Request.Params["type"];
@@ -154,7 +154,7 @@ namespace MELVABEX.Controllers
                 string sql = "SELECT t1.BillNo ,t2.GoodsNo ,t1.Id ,t2.Id AS Gid ,t2.Number ,t1.AddTime ,t1.State ,t1.BillState ,t2.Manager ,t1.BusinessType ,t2.PurchaseId ,t2.GoodsId FROM GoodsStorageEntity AS t1 INNER JOIN GoodsPurchaseEntity AS t2 ON t2.Id = t1.PurchaseId AND t1.BillType = 1";
 
                 sql = sql + " ORDER BY AddTime  DESC";
-                outStorageview = query.Repository.Obj<MELVABEX.Models.ModelBrivenexFlex.OutStorage>(sql, outStorageview);
+                outStorageview.Load(query.NRepository.Find(sql));
                 return Content("{success:true,totalCount:" + outStorageview.ItemCount + "}");
             });
         }
@@ -168,28 +168,26 @@ namespace MELVABEX.Controllers
 
             return FormatResult(() =>
             {
-                var ret = GetSysResult(SysCheckLogin.Check);
-                var user = MemberShip.Provide();
+                var ret = new SysActionResult { Result = true };
+                var user = MELVABEXSessionManager.Identity();
 
                 var json = this.Request.Params["Json"];
 
-                var array = json.JsonTo<StorageBill>();
-                var query = QueryFactory();
+                var array = JsonConvert.DeserializeObject<StorageBill>(json);
+                var query = MELVABEXAppContext.GetQueryFactory();
 
 
-                var exists = query.Goods.Queryable.ToList();
+                var exists = query.Query<Goods>().ToList();
                 var nos = new List<string>();
                 var tids = new List<string>();
                 var ids = new List<long>();
                 if (array.StorageList == null || array.StorageList.Count == 0)
                 {
-                    ret.SetFail("请至少选择一件物品!");
-                    return Json(ret);
+                    return ToJson(false, "请至少选择一件物品!", "", null, null);
                 }
                 if (string.IsNullOrWhiteSpace(array.BillNo))
                 {
-                    ret.SetFail("请保留单据号！");
-                    return Json(ret);
+                    return ToJson(false, "请保留单据号！", "", null, null);
                 }
 
                 foreach (var m in array.StorageList)
@@ -205,7 +203,7 @@ namespace MELVABEX.Controllers
                     nos.Add(m.GoodsNo);
                     if (m.PurchaseId.HasValue && m.PurchaseId.Value > 0)
                         ids.Add(m.PurchaseId.Value);
-                    m.Save(ret);
+                    m.Save();
                 }
                 var str = string.Join("','", nos.Select(n => (n ?? "").Replace("'", "''")).ToArray());
                 if (!string.IsNullOrWhiteSpace(str))
@@ -223,7 +221,8 @@ namespace MELVABEX.Controllers
                     }
                 }
 
-                return Content(BuildJson(ret));
+                query.Repository.SubmitChange();
+                return ret;
             });
         }
 

@@ -69,7 +69,7 @@ namespace MELVABEX.Controllers
                             if (hstyle == null)
                             {
                                 hstyle = e.WorkBook.CreateCellStyle();
-                                hstyle.Alignment = HorizontalAlignment.CENTER;
+                                hstyle.Alignment = HorizontalAlignment.Center;
                                 IFont f = e.WorkBook.CreateFont();
                                 f.Boldweight = 700;
                                 f.FontHeightInPoints = 16;
@@ -125,7 +125,7 @@ namespace MELVABEX.Controllers
                 if (gradeId.HasValue && gradeId.Value != 0) {
                     MemberGrade grade = gradeService.Get(gradeId.Value);
                     if (grade == null)
-                        throw new GlobalException("gradeId with value{0} not found", gradeId);
+                        throw new MELVABEXException(string.Format("gradeId with value{0} not found", gradeId));
                     maps.Clear();
                     maps.Add(grade.Name, grade.Name);
                 }
@@ -142,7 +142,7 @@ namespace MELVABEX.Controllers
 
                 // END每种会员的价格
 
-                POIExportHelper.export<Product>(wb, goodslist, res.SetMemberFunc, res.CreateSheetFunc);
+                POIExportHelper.export<Product>(wb, goodslist, maps, res.SetMemberFunc, res.CreateSheetFunc);
             }
             res.FileName = "导出特价名单.xls";
             return res;
@@ -199,7 +199,7 @@ namespace MELVABEX.Controllers
                             // and only when that price is set.
                             if (s.MemberId == gradeId)
                             {
-                                s.Price = c.Prices != null ? c.Prices.Value : s.Price;
+                                s.Price = c.Price != null ? c.Price.Value : s.Price;
                             }
                             p.SpecialPrice.Add(s);
                         });
@@ -217,7 +217,7 @@ namespace MELVABEX.Controllers
                 var maps = GetZHGradeNames();
                 MemberGrade grade = gradeService.Get(gradeId.Value);
                 if (grade == null)
-                    throw new GlobalException("gradeId with value{0} not found", gradeId);
+                    throw new MELVABEXException(string.Format("gradeId with value{0} not found", gradeId));
                 maps.Clear();
                 maps.Add(grade.Name, grade.Name);
 
@@ -253,7 +253,7 @@ namespace MELVABEX.Controllers
                         f.Boldweight = 700;
                         f.FontHeightInPoints = 16;
                         hstyle = wb.CreateCellStyle();
-                        hstyle.Alignment = HorizontalAlignment.CENTER;
+                        hstyle.Alignment = HorizontalAlignment.Center;
                         hstyle.SetFont(f);
                         e.Cell.CellStyle = hstyle;
                     }
@@ -297,7 +297,7 @@ namespace MELVABEX.Controllers
                                     m.CustomerId == customerId && m.ProductId == member.Id).FirstOrDefault();
                                 if (gradeprice != null)
                                 {
-                                    var p = gradeprice.Prices;
+                                    var p = gradeprice.Prints;
                                     if (p.HasValue)
                                     {
                                         e.Cell.SetCellValue((double)p.Value);
@@ -307,7 +307,7 @@ namespace MELVABEX.Controllers
                                     {
                                         // When the customer entry has no price, the product's sale
                                         // price for the same member is used.
-                                        var salePrice = member.SalePrice.Where(m => m.MemberId == gradeprice.MemberId).FirstOrDefault();
+                                        var salePrice = member.SalePrice.Where(m => m.MemberId == gradeprice.MemberGrade).FirstOrDefault();
                                         if (salePrice != null)
                                         {
                                             e.Cell.SetCellValue((double)salePrice.Price);
@@ -321,7 +321,7 @@ namespace MELVABEX.Controllers
                                         m.ProductId == member.Id && m.MemberGrade == grade.Id).FirstOrDefault();
                                     if (gradeprice1 != null)
                                     {
-                                        var p = gradeprice1.Prices;
+                                        var p = gradeprice1.Prints;
                                         if (p.HasValue)
                                         {
                                             e.Cell.SetCellValue((double)p.Value);
@@ -329,7 +329,7 @@ namespace MELVABEX.Controllers
                                         }
                                         else
                                         {
-                                            var salePrice = member.SalePrice.Where(m => m.MemberId == gradeprice1.MemberId).FirstOrDefault();
+                                            var salePrice = member.SalePrice.Where(m => m.MemberId == gradeprice1.MemberGrade).FirstOrDefault();
                                             if (salePrice != null)
                                             {
                                                 e.Cell.SetCellValue((double)salePrice.Price);
@@ -361,7 +361,7 @@ namespace MELVABEX.Controllers
                     }
 
                 };
-                POIExportHelper.export<Product>(wb, goodslist, res.SetMemberFunc, res.CreateSheetFunc);
+                POIExportHelper.export<Product>(wb, goodslist, maps, res.SetMemberFunc, res.CreateSheetFunc);
             }
             // The file name is set even when no products matched.
             res.FileName = "导出客户特价名单.xls";

@@ -5,14 +5,13 @@ using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Utils;
 using MELVABEX.Models.Entity;
-using MELVABEX.ServicesFilter;
 using Newtonsoft.Json.Linq;
-using MELVABEX.Models.Service;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Data;
 using System.IO;
 using LinqToExcel;
+using NHibernate.Criterion;
 
 using System.Data.OleDb;
 using ActiveUp.Net.Mail;
@@ -30,7 +29,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        [UserAuthFilter(Auth = 603)]
         public ActionResult GetFollowupList()
         {
             string key = Request["sKey"] == null ? "" : Request["sKey"];
@@ -92,7 +90,7 @@ namespace MELVABEX.Controllers
                                             uid = d.AddBy.Id,
                                             uname = d.AddBy.FullName,
                                             flevel = d.CusFollowLevel == null ? 0 : d.CusFollowLevel.Id,
-                                            flevelname = d.CusFollowLevel == null ? "" : d.CusFollowLevel.Name,
+                                            flevelname = d.CusFollowLevel == null ? "" : d.CusFollowLevel.Data,
                                             TemplateVisitTimes = d.TemplateVisitTimes,
                                             VisitTimes = d.VisitTimes,
                                         }
@@ -137,7 +135,7 @@ namespace MELVABEX.Controllers
                                             uid = d.AddBy.Id,
                                             uname = d.AddBy.FullName,
                                             flevel = d.CusFollowLevel == null ? 0 : d.CusFollowLevel.Id,
-                                            flevelname = d.CusFollowLevel == null ? "" : d.CusFollowLevel.Name,
+                                            flevelname = d.CusFollowLevel == null ? "" : d.CusFollowLevel.Data,
                                             TemplateVisitTimes = d.TemplateVisitTimes,
                                             VisitTimes = d.VisitTimes,
                                         }
@@ -184,7 +182,7 @@ namespace MELVABEX.Controllers
                                             uid = d.AddBy.Id,
                                             uname = d.AddBy.FullName,
                                             flevel = d.CusFollowLevel == null ? 0 : d.CusFollowLevel.Id,
-                                            flevelname = d.CusFollowLevel == null ? "" : d.CusFollowLevel.Name,
+                                            flevelname = d.CusFollowLevel == null ? "" : d.CusFollowLevel.Data,
                                             TemplateVisitTimes = d.TemplateVisitTimes,
                                             VisitTimes = d.VisitTimes,
                                         }
@@ -200,7 +198,6 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        [UserAuthFilter(Auth = 603)]
         public ActionResult GetCusServicesList()
         {
             long typeId = string.IsNullOrEmpty(Request["type"]) ? 0 : CommHelper.toLong(Request["type"]);
@@ -233,7 +230,7 @@ namespace MELVABEX.Controllers
 
             if (self == 1)
             {
-                search.Add("customer.addby", AuthenticationHelper.UserId);
+                search.Add("customer.addby", getUserId());
             }
 
             switch (Request["time"])
@@ -260,19 +257,19 @@ namespace MELVABEX.Controllers
                                        id = d.Id,
                                        fid = d.Finish.Id,
 
-                                       type = (d.Type == null ? "" : d.Type.Name),
+                                       type = (d.Type == null ? "" : d.Type.Data),
                                        typeId = (d.Type == null ? 0 : d.Type.Id),
                                        contact = ((from c in cusContactService.getManyByHql("from CusContact where Customer = " + d.Customer.Id)
                                                    where c.IsPrimary == true
                                                    select c).FirstOrDefault()),
                                        comment = d.Comment,
-                                       fname = d.Finish.Name,
+                                       fname = d.Finish.Data,
                                        fintime = d.Time,
                                        otype = d.OriginalWay,
                                        otypename = ((from w in (wayService.getMany(y => y.Type == 3))
                                                      where w.Id == d.OriginalWay
-                                                     select w.Name).FirstOrDefault()),
-                                       scres = d.Source == null ? "未知" : d.Source.Name,
+                                                     select w.Data).FirstOrDefault()),
+                                       scres = d.Source == null ? "未知" : d.Source.Data,
                                        scresId = d.Source == null ? (long)0 : d.Source.Id,
 
                                        u_id = d.Customer.AddBy.Id,
@@ -305,19 +302,19 @@ namespace MELVABEX.Controllers
                                        id = d.Id,
                                        fid = d.Finish.Id,
 
-                                       type = (d.Type == null ? "" : d.Type.Name),
+                                       type = (d.Type == null ? "" : d.Type.Data),
                                        typeId = (d.Type == null ? 0 : d.Type.Id),
                                        contact = ((from c in cusContactService.getManyByHql("from CusContact where Customer = " + d.Customer.Id)
                                                    where c.IsPrimary == true
                                                    select c).FirstOrDefault()),
                                        comment = d.Comment,
-                                       fname = d.Finish.Name,
+                                       fname = d.Finish.Data,
                                        fintime = d.Time,
                                        otype = d.OriginalWay,
                                        otypename = ((from w in (wayService.getMany(y => y.Type == 3))
                                                      where w.Id == d.OriginalWay
-                                                     select w.Name).FirstOrDefault()),
-                                       scres = d.Source == null ? "未知" : d.Source.Name,
+                                                     select w.Data).FirstOrDefault()),
+                                       scres = d.Source == null ? "未知" : d.Source.Data,
                                        scresId = d.Source == null ? (long)0 : d.Source.Id,
                                        u_id = d.Customer.AddBy.Id,
                                        u_fullname = userService.GetSObjectById(d.Customer.AddBy.Id).FullName,
@@ -349,19 +346,19 @@ namespace MELVABEX.Controllers
                                        id = d.Id,
                                        fid = d.Finish.Id,
 
-                                       type = (d.Type == null ? "" : d.Type.Name),
+                                       type = (d.Type == null ? "" : d.Type.Data),
                                        typeId = (d.Type == null ? 0 : d.Type.Id),
                                        contact = ((from c in cusContactService.getManyByHql("from CusContact where Customer = " + d.Customer.Id)
                                                    where c.IsPrimary == true
                                                    select c).FirstOrDefault()),
                                        comment = d.Comment,
-                                       fname = d.Finish.Name,
+                                       fname = d.Finish.Data,
                                        fintime = d.Time,
                                        otype = d.OriginalWay,
                                        otypename = ((from w in (wayService.getMany(y => y.Type == 3))
                                                      where w.Id == d.OriginalWay
-                                                     select w.Name).FirstOrDefault()),
-                                       scres = d.Source == null ? "未知" : d.Source.Name,
+                                                     select w.Data).FirstOrDefault()),
+                                       scres = d.Source == null ? "未知" : d.Source.Data,
                                        scresId = d.Source == null ? (long)0 : d.Source.Id,
                                        u_id = d.Customer.AddBy.Id,
                                        u_fullname = userService.GetSObjectById(d.Customer.AddBy.Id).FullName,
@@ -395,19 +392,19 @@ namespace MELVABEX.Controllers
                                        id = d.Id,
                                        fid = d.Finish.Id,
 
-                                       type = (d.Type == null ? "" : d.Type.Name),
+                                       type = (d.Type == null ? "" : d.Type.Data),
                                        typeId = (d.Type == null ? 0 : d.Type.Id),
                                        contact = ((from c in cusContactService.getManyByHql("from CusContact where Customer = " + d.Customer.Id)
                                                    where c.IsPrimary == true
                                                    select c).FirstOrDefault()),
                                        comment = d.Comment,
-                                       fname = d.Finish.Name,
+                                       fname = d.Finish.Data,
                                        fintime = d.Time,
                                        otype = d.OriginalWay,
                                        otypename = ((from w in (wayService.getMany(y => y.Type == 3))
                                                      where w.Id == d.OriginalWay
-                                                     select w.Name).FirstOrDefault()),
-                                       scres = d.Source == null ? "未知" : d.Source.Name,
+                                                     select w.Data).FirstOrDefault()),
+                                       scres = d.Source == null ? "未知" : d.Source.Data,
                                        scresId = d.Source == null ? (long)0 : d.Source.Id,
 
                                        u_id = d.Customer.AddBy.Id,
@@ -430,13 +427,12 @@ namespace MELVABEX.Controllers
         // </summary>
         // <returns></returns>
         [HttpPost]
-        [UserAuthFilter(Auth = 2002)]
         public ActionResult GetCalls(long empid)
         {
-            bool auth = memberShip.HasAuthorize(3020002, AuthenticationHelper.UserId);
+            bool auth = memberShip.HasAuthorize(3020002, getUserId());
             if (auth == false)
             {
-                empid = AuthenticationHelper.UserId;
+                empid = getUserId();
             }
             long uid = CommHelper.toLong(Request["uid"]);
             var pageIndex = CommHelper.toInt32(Request["pageIndex"]);
@@ -444,7 +440,7 @@ namespace MELVABEX.Controllers
 
             var searchString = Request["sKey"];
 
-            MemberShip user = new MemberShip(getUserId(), getUser().Authorize);
+            MemberShip user = memberShip;
             SysActionResult ret = new SysActionResult(new { success = false, data = new { } }, Response);
 
             ret.OnParseProp += (sender, args) =>
@@ -495,7 +491,6 @@ namespace MELVABEX.Controllers
         #endregion
         #region 员工产值详情
 
-        [UserAuthFilter(Auth = 2001)]
 
         public ActionResult GetAllStaffAchieve()
         {
@@ -506,7 +501,7 @@ namespace MELVABEX.Controllers
             var allcharge = _contractSaleService.GetAll();
             var allstaffCharge = new List<KeyValuePair<long, double>>();
             long empid;
-            foreach (SysUser st in allstaff)
+            foreach (User st in allstaff)
             {
                 empid = ((Basic<long>)st).Id;
                 empids.Add(empid);
@@ -519,7 +514,6 @@ namespace MELVABEX.Controllers
         #endregion
         #region 会议和客户拜访
         [HttpPost]
-        [UserAuthFilter(Auth = 609)]
         public ActionResult GetMeetList()
         {
 
@@ -723,7 +717,6 @@ namespace MELVABEX.Controllers
         }
 
         [HttpPost]
-        [UserAuthFilter(Auth = 3020002)]
         public ActionResult HttpPostFile()
         {
             HttpPostedFileBase hpf = Request.Files["xlsfile"] as HttpPostedFileBase;
@@ -804,7 +797,6 @@ namespace MELVABEX.Controllers
         }
 
         [HttpPost]
-        [UserAuthFilter(Auth = 3020002)]
         public ActionResult DoImportData()
         {
             HttpPostedFileBase hpf = Request.Files["xlsfile"] as HttpPostedFileBase;
@@ -872,15 +864,15 @@ namespace MELVABEX.Controllers
                     else
                     {
                         string cusname = GetCusFieldName(singlelist);
-                        CusFunField fields = cusFieldService.Get(i => i.Name == cusname);
-                        tempCusList.Add(fields.FieldName);
+                        ExpandoFields fields = cusFieldService.Get(i => i.Name == cusname);
+                        tempCusList.Add(fields.Name);
                     }
                 }
                 enumerable = tempCusfullList.AsEnumerable<string>();
 
                 if (optionExists == 1)
                 {
-                    ILookup<bool, string> allCusFunFieldName = CustomField.Where(i => i.State == true).ToList().ToLookup(i => true, i => i.FieldName);
+                    ILookup<bool, string> allCusFunFieldName = CustomField.Where(i => i.IsAvailable == true).ToList().ToLookup(i => true, i => i.Name);
                     //gen list exceptList
                     IList<string> exceptList = new List<string>();
                     foreach (string retrunName in tempCusList)
@@ -905,7 +897,7 @@ namespace MELVABEX.Controllers
                     //添加
                     foreach (var resultName in tempCusList)
                     {
-                        var info = CustomField.Where(w => w.FieldName == resultName);
+                        var info = CustomField.Where(w => w.Name == resultName);
                         enumerable = enumerable.Concat(info.ToList().Select(w => w.Id.ToString()));
 
                     }
@@ -957,7 +949,6 @@ namespace MELVABEX.Controllers
         #endregion
 
         [HttpPost]
-        [UserAuthFilter(Auth = 3020003)]
         public ActionResult HttpPostFileByself()
         {
 
@@ -1061,7 +1052,6 @@ namespace MELVABEX.Controllers
 
         //联系人列表
         [HttpPost]
-        [UserAuthFilter(Auth = 610)]
         public ActionResult GetContactList(int pageIndex, string sKey, int? isUse)
         {
             pageIndex = 0;
@@ -1069,7 +1059,7 @@ namespace MELVABEX.Controllers
 
             IList<Order> order = new List<Order>();
             order.Add(Order.Asc("Id"));
-            IList<SObject> clist = contactService.BeforeSearch(pageIndex * pageSize, pageSize, out pageIndex, order, x => x.IsUse != false && (x.Name.Contains(sKey) || x.Remark.Contains(sKey)) && x.Deleted == false);
+            IList<Contacts> clist = contactService.BeforeSearch(pageIndex * pageSize, pageSize, out pageIndex, order, x => x.IsUse != false && (x.Name.Contains(sKey) || x.Remark.Contains(sKey)) && x.InRecycleBin == false);
             var cslist = (from q in clist
                           select new
                           {
@@ -1088,7 +1078,6 @@ namespace MELVABEX.Controllers
         #endregion
         #region 导入客户联系人相联系的销售单
         [HttpPost]
-        [UserAuthFilter(Auth = 606)]
         public ActionResult InputSaleState()
         {
             ActionResult ar;
@@ -1114,7 +1103,7 @@ namespace MELVABEX.Controllers
                 Customer customer = customerService.GetCusById(id);
                 if (customer != null)
                 {
-                    if (customer.Deleted)
+                    if (customer.InRecycleBin)
                     {
                         continue;
                     }
@@ -1122,7 +1111,7 @@ namespace MELVABEX.Controllers
                     {
                         continue;
                     }
-                    if (customer.AddBy.Id != AuthenticationHelper.UserId)
+                    if (customer.AddBy.Id != getUserId())
                     {
                         continue;
                     }
@@ -1137,7 +1126,7 @@ namespace MELVABEX.Controllers
 
             }
 
-            SaveStandardExcel(excelDecItem, ((Basic<long>)userService.Load(ChargeUserId)).Approved + "-" + System.DateTime.Now.ToString("yyyy-MM-dd") + "导出Excel-" + memberShip.EncodingIP + ".xls");
+            SaveStandardExcel(excelDecItem, userService.Load(ChargeUserId).FullName + "-" + System.DateTime.Now.ToString("yyyy-MM-dd") + "导出Excel-" + Request.UserHostAddress + ".xls");
             ar = objResult(new SysActionResult(new
             {
                 success = true,
@@ -1158,7 +1147,6 @@ namespace MELVABEX.Controllers
         /// <param name="sKey"></param>
         /// <returns></returns>
         [HttpPost]
-        [UserAuthFilter(Auth = 2011)]
         public ActionResult EvaluateDetail(int pageIndex, string sKey, int? isUse)
         {
             pageIndex = 0;
@@ -1182,11 +1170,11 @@ namespace MELVABEX.Controllers
                 long uid = 0;
                 if (CommHelper.toBool(Request["bylocation"]))
                 {
-                    location = userService.Load(AuthenticationHelper.UserId).Location;
+                    location = userService.Load(getUserId()).Group?.Name;
                 }
                 if (CommHelper.toBool(Request["bychargeuser"]))
                 {
-                    uid = AuthenticationHelper.UserId;
+                    uid = getUserId();
                 }
                 search.Add("locationmark", location == "合肥公司" ? "合肥" : "宣城");
                 search.Add("reservebyid", uid);

@@ -22,7 +22,7 @@ namespace MELVABEX.Controllers
         {
             // The grade list is read once, when the strategy is built, so grades added afterwards
             // are not priced by this delegate.
-            var gradelist = repository.QueryList<MemberGrade>();
+            var gradelist = factory.Query<MemberGrade>().ToList();
             return m =>
             {
                 // A product with no general customer price gets no special prices at all.
@@ -76,7 +76,7 @@ namespace MELVABEX.Controllers
                 // The right join keeps every action row even when no permission row matches, so
                 // tp.Id can be null for actions this operator lacks. Filtering on Operator may
                 // still drop those unmatched rows, depending on how the filter is applied.
-                var entities = repository.QuerySql<dynamic>(e => e.From("[MELVABEX].[dbo].[t_actionpermission] tp").RightJoin("[MELVABEX].[dbo].[t_action] tt").On("tt.AutoID", "tp.ActionId")
+                var entities = QueryFactory.QuerySql<dynamic>(e => e.From("[MELVABEX].[dbo].[t_actionpermission] tp").RightJoin("[MELVABEX].[dbo].[t_action] tt").On("tt.AutoID", "tp.ActionId")
                 .FilterByInt("Operator", uId, FilterOp.Eq).OrderBy("tt.AutoID").Select("tt.AutoID", "tt.ActionName", "tp.Id"));
                 // Both lists come from the same rows. Removing duplicates by AutoID gives one
                 // entry per action, and by Id one entry per permission row.
@@ -95,7 +95,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult QueryAction()
         {
-            return SimpleQuery<Base_Action, int>(repository)
+            return SimpleQuery<Base_Action, int>(QueryFactory)
                 .Exec()
                 .AsResult();
         }
@@ -124,7 +124,7 @@ namespace MELVABEX.Controllers
                 var uId = param["Id"];
                 // The inner join returns only actions that hold a permission row, so every row
                 // here belongs to the operator given by Id.
-                var entities = repository.QuerySql<dynamic>(e => e.From("[MELVABEX].[dbo].[t_actionpermission] tp").InnerJoin("[MELVABEX].[dbo].[t_action] tt").On("tt.AutoID", "tp.ActionId")
+                var entities = QueryFactory.QuerySql<dynamic>(e => e.From("[MELVABEX].[dbo].[t_actionpermission] tp").InnerJoin("[MELVABEX].[dbo].[t_action] tt").On("tt.AutoID", "tp.ActionId")
                 .FilterByInt("Operator", uId, FilterOp.Eq).OrderBy("tp.ActionId").Select("tt.AutoID", "tt.ActionName", "tp.Id","tp.Operator"));
                 return new
                 {
@@ -170,7 +170,7 @@ namespace MELVABEX.Controllers
             return ret.Exec(
                 () =>
                 {
-                    var ue = repository.QuerySql<User>(e => e.Select("*").From("[MELVABEX].[dbo].[t_user] u"));
+                    var ue = QueryFactory.QuerySql<User>(e => e.Select("*").From("[MELVABEX].[dbo].[t_user] u"));
                  
                     return ue;
                 }

@@ -31,18 +31,18 @@ namespace MELVABEX.Controllers {
                 if (ids != null) {
                     // Posts are loaded once for all ids so each row's post name can be matched in
                     // memory instead of queried per user.
-                    var posts = findAllByIn<Post>("Id", ids).Result().ToList();
-                    var user = this.getCurrentNHbnMemberShip().CurrUser;
+                    var posts = QueryFactory.Query<Post>().ToList().Where(p => ids.Contains(p.Id)).ToList();
+                    var user = MELVABEXSessionManager.Identity().Current;
                     // Super admins and users whose post code is "head" get a row for every
                     // requested id. Everyone else gets only their own row, looked up by their user
                     // id.
-                    if (this.getCurrentNHbnMemberShip().IsSuperAdmin ||user.Position.Code=="head") {
+                    if (MELVABEXSessionManager.Identity().IsSuperAdmin ||QueryFactory.Query<Post>().ToList().Where(p => p.Id == user.PositionId).Select(p => p.Code).FirstOrDefault()=="head") {
                         names(ids).ForEach(u => {
                             var jobj = new JObject();
 
                             // -1 stands for "no post". It matches no loaded post, so the lookup
                             // below yields null.
-                            long pid = (u.Position != null ? u.Position.Id : -1);
+                            long pid = (u.PositionId != null ? u.PositionId.Value : -1);
                             var post = posts.Where(m => m.Id == pid).Select(m=>m.Name).FirstOrDefault();
 
                             jobj.Add("DT_RowId", u.Id);
@@ -51,7 +51,7 @@ namespace MELVABEX.Controllers {
                             // When no loaded post matches, the position shown is the current
                             // user's post name, not the listed user's, and "" if the current user
                             // has no post.
-                            jobj.Add(userMeta.Position, post != null ? post : (user.Position != null ? user.Position.Name : ""));
+                            jobj.Add(userMeta.Position, post != null ? post : (user.PositionId != null ? user.PositionName : ""));
 
 
                             jobj.Add(userMeta.Group, u.Group != null ? u.Group.Name : "");
@@ -67,13 +67,13 @@ namespace MELVABEX.Controllers {
                         var u = names(ids).Find(m => m.Id == id);
                         var jobj = new JObject();
 
-                        long pid = (u.Position != null ? u.Position.Id : -1);
+                        long pid = (u.PositionId != null ? u.PositionId.Value : -1);
                         var post = posts.Where(m => m.Id == pid).Select(m => m.Name).FirstOrDefault();
 
                         jobj.Add("DT_RowId", u.Id);
                         jobj.Add(userMeta.RealName, u.FullName);
 
-                        jobj.Add(userMeta.Position, post != null ? post : (user.Position != null ? user.Position.Name : ""));
+                        jobj.Add(userMeta.Position, post != null ? post : (user.PositionId != null ? user.PositionName : ""));
 
 
                         jobj.Add(userMeta.Group, u.Group != null ? u.Group.Name : "");
@@ -85,7 +85,7 @@ namespace MELVABEX.Controllers {
 
                 // The Data entry is added even when the id list is missing, so the client always
                 // receives an object, possibly empty.
-                args.Entity.Add(SysFieldMeta.Data, jtemp);
+                args.JObject.Add(SysFieldMeta.Data, jtemp);
                 // Handled stops the default serialization of this property.
                 args.Handled = true;
             }
@@ -120,22 +120,22 @@ namespace MELVABEX.Controllers {
 
                     // pid is -1 when the user has no post, matching the convention in the other
                     // views.
-                    temp.Add("pid", u.Position != null ? u.Position.Id : -1);
-                    temp.Add(userMeta.Position, u.Position != null ? u.Position.Name : "");
+                    temp.Add("pid", u.PositionId != null ? u.PositionId.Value : -1);
+                    temp.Add(userMeta.Position, u.PositionId != null ? u.PositionName : "");
 
                     temp.Add(userMeta.Group, u.Group != null ? u.Group.Name : "");
 
                     jArray.Add(temp);
                 }
 
-                args.Entity.Add(SysFieldMeta.DataCollection, jArray);
+                args.JObject.Add(SysFieldMeta.DataCollection, jArray);
                 args.Handled = true;
             }
 
             if (SysFieldMeta.Data.Equals(args.PropName)) {
                 // The user is read back from the entity under the Data key rather than from
                 // args.Val.
-                var user = args.Entity.GetValue<User>(SysFieldMeta.Data);
+                var user = Toolkit.GetParameter(args.Entity, SysFieldMeta.Data, (object)null) as User;
                 if (user == null) {
                     return;
                 }
@@ -148,15 +148,15 @@ namespace MELVABEX.Controllers {
                 temp.Add(userMeta.RealName, user.FullName);
                 // GenderResult 1 maps to 男. Every other value, including 0, maps to 女.
                 temp.Add(userMeta.Gender, user.GenderResult == 1?"男":"女");
-                temp.Add(userMeta.Position, user.Position != null ? user.Position.Name : "");
-                temp.Add("pid", user.Position != null ? user.Position.Id : -1);
+                temp.Add(userMeta.Position, user.PositionId != null ? user.PositionName : "");
+                temp.Add("pid", user.PositionId != null ? user.PositionId.Value : -1);
                 temp.Add(userMeta.Group, user.Group != null ? user.Group.Name : "");
                 // Roles are embedded as a JSON string, not a nested object, so the client must
                 // parse it again.
-                temp.Add("roles", JSON.ToJson(user.Roles));
+                temp.Add("roles", user.Roles.ToJson());
                 
 
-                args.Entity.Add(SysFieldMeta.Data, temp);
+                args.JObject.Add(SysFieldMeta.Data, temp);
                 args.Handled = true;
             }
         }
@@ -173,8 +173,8 @@ namespace MELVABEX.Controllers {
                 temp.Add(userMeta.UserName, user.UserName);
                 temp.Add(userMeta.RealName, user.FullName);
 
-                temp.Add(userMeta.Position, user.Position != null ? user.Position.Name : "");
-                temp.Add("pid", user.Position != null ? user.Position.Id : -1);
+                temp.Add(userMeta.Position, user.PositionId != null ? user.PositionName : "");
+                temp.Add("pid", user.PositionId != null ? user.PositionId.Value : -1);
                 temp.Add(userMeta.Group, user.Group != null ? user.Group.Name : "");
                 // gid is -1 when the user has no group, like pid for posts.
                 temp.Add("gid", user.Group != null ? user.Group.Id : -1);
@@ -182,9 +182,9 @@ namespace MELVABEX.Controllers {
                 // status is true only when StateResult is exactly 1.
                 temp.Add("status", user.StateResult == 1 ? true : false);
 
-                temp.Add("roles", JSON.ToJson(user.Roles));
+                temp.Add("roles", user.Roles.ToJson());
 
-                args.Entity.Add(SysFieldMeta.Data, temp);
+                args.JObject.Add(SysFieldMeta.Data, temp);
                 args.Handled = true;
             }
         }
@@ -198,14 +198,14 @@ namespace MELVABEX.Controllers {
 
                 var temp = new JObject();
 
-                temp.Add(userMeta.Position, user.Position != null ? user.Position.Name : "");
+                temp.Add(userMeta.Position, user.PositionId != null ? user.PositionName : "");
                 temp.Add(userMeta.Group, user.Group != null ? user.Group.Name : "");
                 // For example, post "Sales" and name "Li" give "Sales--Li". With no post this
                 // gives "--Li".
-                temp.Add("userInfo", (user.Position != null ? user.Position.Name : "") +"--"+user.FullName);
+                temp.Add("userInfo", (user.PositionId != null ? user.PositionName : "") +"--"+user.FullName);
 
 
-                args.Entity.Add(SysFieldMeta.Data, temp);
+                args.JObject.Add(SysFieldMeta.Data, temp);
                 args.Handled = true;
             }
         }
@@ -285,7 +285,7 @@ namespace MELVABEX.Controllers {
             // member.
             if("R".Equals(args.PropName)) {
                 var jo = new JObject();
-                var pw = getCurrentNHbnMemberShip();
+                var pw = MELVABEXSessionManager.Identity();
                 // This starts true so super admins fall through to the system-section flags below.
                 var isSuperorNot = true;
                 if (!pw.IsSuperAdmin)

@@ -3,6 +3,7 @@ using MELVABEX.Utility;
 using MELVABEX.Utils;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.IDAL;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;
@@ -19,16 +20,16 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 保存下拉框内容
         /// </summary>
-        public ActionResult SaveCheckInConfig(bool isAdd, CheckInConfig model)
+        public ActionResult SaveCheckInConfig(bool isAdd, CheckInConfig model, MemberShip memberShip)
         {
-            var list = UnitOfWork.GetRepository().FindAll<CheckInConfig>()
-                .FilterSoftDeleted().GetQueryOver<CheckInConfig>(c=>c.Member).List().ToList();
+            var list = QueryFactory.NRepository.Queryable<CheckInConfig>()
+                .Where(c => c.InRecycleBin == false).ToList();
             bool isNameValid = !list.Exists(d => d.Id == model.Id);
             if (isAdd)
             {
                 model.AddBy = memberShip.Current;
                 model.AddTime = DateTime.Now;
-                UnitOfWork.GetRepository().Save(model, null, "");
+                QueryFactory.NRepository.Save(model, null, "");
             }
             else
             {
@@ -40,7 +41,7 @@ namespace MELVABEX.Controllers
                     dlist.ExtendValue(model, false);
                     dlist.AddBy = addBy;
                     dlist.AddTime = addTime;
-                    UnitOfWork.GetRepository().Update(dlist, "", null);
+                    QueryFactory.NRepository.Update(dlist, "", null);
                 }
             }
         return Json(new
@@ -56,13 +57,13 @@ namespace MELVABEX.Controllers
         /// <param name="model"></param>
         public ActionResult DeleteCheckInConfig(CheckInConfig model)
         {
-            var existing = UnitOfWork.GetRepository().FindAll<CheckInConfig>()
-                .FilterSoftDeleted().GetQueryOver<CheckInConfig>(c=>c.Member).List()
+            var existing = QueryFactory.NRepository.Queryable<CheckInConfig>()
+                .Where(c => c.InRecycleBin == false).ToList()
                 .Where(d => d.Id == model.Id).FirstOrDefault();
             if (existing != null)
             {
                 existing.InRecycleBin = true;
-                UnitOfWork.GetRepository().Update(existing, "", null);
+                QueryFactory.NRepository.Update(existing, "", null);
             }
             return Json(new
             {
@@ -74,15 +75,15 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 保存签到点设置
         /// </summary>
-        public ActionResult SaACheckInArea(bool isAdd, CheckInArea model)
+        public ActionResult SaACheckInArea(bool isAdd, CheckInArea model, MemberShip memberShip)
         {
-            var list = UnitOfWork.GetRepository().FindAll<CheckInArea>().FilterSoftDeleted().List().ToList();
+            var list = QueryFactory.NRepository.Queryable<CheckInArea>().Where(c => c.InRecycleBin == false).ToList();
             bool isNameValid = !list.Exists(d => d.Id == model.Id);
             if (isAdd)
             {
                 model.AddTime = DateTime.Now;
                 model.AddBy = memberShip.Current;
-                UnitOfWork.GetRepository().Save(model, null, "");
+                QueryFactory.NRepository.Save(model, null, "");
             }
             else
             {
@@ -94,7 +95,7 @@ namespace MELVABEX.Controllers
                     dlist.ExtendValue(model, false);
                     dlist.AddTime = addTime;
                     dlist.AddBy = addBy;
-                    UnitOfWork.GetRepository().Update(dlist, "", null);
+                    QueryFactory.NRepository.Update(dlist, "", null);
                 }
             }
             return Json(new
@@ -108,7 +109,7 @@ namespace MELVABEX.Controllers
         ///保存扩展成员单位库
         /// </summary>
 
-        public JsonResult MemberExpand(string module, string tag, string data)
+        public JsonResult MemberExpand(string module, string tag, string data, MemberShip curr)
         {
             if (module == "settings" && tag == "load")
             {
@@ -122,7 +123,7 @@ namespace MELVABEX.Controllers
                     args.JObject.Add("isDeletePower", (JToken)curr.HasAuthorize(9200004L));
                 };
                 MemberExpandConfigController ins =
-                    new MemberExpandConfigController(UnitOfWork.GetRepository());
+                    new MemberExpandConfigController(QueryFactory.NRepository);
                 ins.ParseProp += parse;
                 ins.ParseEntity += parse1;
 
@@ -147,14 +148,14 @@ namespace MELVABEX.Controllers
 
                 };
                 MemberExpandConfigController memberExpandConfigController =
-                    new MemberExpandConfigController(UnitOfWork.GetRepository());
+                    new MemberExpandConfigController(QueryFactory.NRepository);
                 memberExpandConfigController.ParseEntity += parse2;
-                return memberExpandConfigController.ExpandedFieldRemoteExecute(Helper.Json.Current.ToObject<MemberExpandConfigController.PostModel>(data));
+                return memberExpandConfigController.ExpandedFieldRemoteExecute(JsonConvert.DeserializeObject<MemberExpandConfigController.PostModel>(data));
             }
             if (module == "settings" && tag == "delete")
             {
                 MemberExpandConfigController memberExpandConfigController =
-                    new MemberExpandConfigController(UnitOfWork.GetRepository());
+                    new MemberExpandConfigController(QueryFactory.NRepository);
                 return memberExpandConfigController.BatchDelete(data);
             }
             if (module == "settings" && tag == "edit")
@@ -174,11 +175,11 @@ namespace MELVABEX.Controllers
                         args.Handled = true;
                     }
                 };
-                IEnumerable<ExpandoFields> source = UnitOfWork.GetRepository().FindAll<ExpandoFields>().ToArray<ExpandoFields>();
-                List<long> ids = new List<long>() { Helper.Json.Current.ToObject<List<long>>(data)[0] };
+                IEnumerable<ExpandoFields> source = QueryFactory.NRepository.Queryable<ExpandoFields>().ToArray<ExpandoFields>();
+                List<long> ids = new List<long>() { JsonConvert.DeserializeObject<List<long>>(data)[0] };
                 ExpandoFields expandoFields = source.Where(m => m.Id.Equals(ids[0])).SingleOrDefault();
                 MemberExpandConfigController memberExpandConfigController =
-                    new MemberExpandConfigController(UnitOfWork.GetRepository());
+                    new MemberExpandConfigController(QueryFactory.NRepository);
                 memberExpandConfigController.ParseProp += parse;
                 MemberExpandConfigController.ParseEntityEventHandler parse1 = (sender, args) =>
                 {

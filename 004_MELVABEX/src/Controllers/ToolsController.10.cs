@@ -38,7 +38,7 @@ namespace MELVABEX.Controllers
             Utility.ExcelValidate(new Action<string>(s => { throw new Exception(s); }), header, new BaiduContacts());
             List<string> errors = new List<string>();
             List<DictionaryData> dicts = Query<DictionaryData>(x => x.IsDefault == true);
-            List<DictionaryData> dictionaryContactRole = Query<DictionaryData>(x => x.Supercategory.Id == 70300000195);
+            List<DictionaryData> dictionaryContactRole = Query<DictionaryData>(x => x.DictionaryId == 70300000195);
             DictionaryData defContactRole = dictionaryContactRole.Where(d => d.IsDefault).FirstOrDefault();
             HashSet<string> ckeys = new HashSet<string>();
             sheet.RowEach(new Action<object, MELVABEX.Utility.SetArgs>((sender, arg) =>
@@ -48,7 +48,7 @@ namespace MELVABEX.Controllers
                 {
                     Name =""
                 };
-                contact.AddBy =MemberShip.Current;
+                contact.AddBy =MELVABEXSessionManager.Identity().Current;
                 contact.AddTime = DateTime.Now;
             }));
              
@@ -74,10 +74,10 @@ namespace MELVABEX.Controllers
             List<string> cnames = new List<string>();
             List<string> errors = new List<string>();
             List<DictionaryData> dicts = Query<DictionaryData>(x => x.IsDefault == true); //证件类型
-            List<DictionaryData> dictionaryContactRole = Query<DictionaryData>(x => x.Supercategory.Id == 70300000195);//联系人职务
+            List<DictionaryData> dictionaryContactRole = Query<DictionaryData>(x => x.DictionaryId == 70300000195);//联系人职务
             DictionaryData defContactRole = dictionaryContactRole.Where(d => d.IsDefault).FirstOrDefault();//默认联系人身份
 
-            long curEmp = Query<ContactTypes>(x => x.Supercategory.Id == 207).FirstOrDefault().Id;//联系类型,默认建立联系，联系类型机型中有其他的默认选项
+            long curEmp = Query<DictionaryData>(x => x.DictionaryId == 207).FirstOrDefault().Id;//联系类型,默认建立联系，联系类型机型中有其他的默认选项
             sheet.MemberEach(new Action<object, MELVABEX.Utility.SetMemberArgs>((sender, arg) =>
             {
                 Contacts contact = sender as Contacts;
@@ -117,7 +117,7 @@ namespace MELVABEX.Controllers
                     DictionaryData role = null;
                     if (v != "")
                     {
-                        role = dictionaryContactRole.Where(m => m.FullName == v).FirstOrDefault();
+                        role = dictionaryContactRole.Where(m => m.Data == v).FirstOrDefault();
                     }
                     if (role == null)
                     {
@@ -155,7 +155,7 @@ namespace MELVABEX.Controllers
             Utility.ExcelValidate(new Action<string>(s => { throw new Exception(s); }), header, new BaiduXContacts());
             List<string> errors = new List<string>();
             List<DictionaryData> dicts = Query<DictionaryData>(x => x.IsDefault == true);
-            List<DictionaryData> dictionaryContactRole = Query<DictionaryData>(x => x.Supercategory.Id == 70300000195);
+            List<DictionaryData> dictionaryContactRole = Query<DictionaryData>(x => x.DictionaryId == 70300000195);
             DictionaryData defContactRole = dictionaryContactRole.Where(d => d.IsDefault).FirstOrDefault();
             HashSet<string> ckeys = new HashSet<string>();
             sheet.RowEach(new Action<object, MELVABEX.Utility.SetArgs>((sender, arg) =>
@@ -165,12 +165,12 @@ namespace MELVABEX.Controllers
                     contact.Name = contact.Name.Trim();
                 if (string.IsNullOrEmpty(contact.Name))
                 {
-                    errors.Add(string.Format(CMMsgInfoModel.联系人为空, arg.RowIndex + 1));
+                    errors.Add(string.Format("第{0}行联系人为空", arg.RowIndex + 1));
                     return;
                 }
                 else if (string.IsNullOrEmpty(contact.Customer.Name))
                 {
-                    errors.Add(string.Format(CMMsgInfoModel.承包商第行缺失联系人姓名, arg.RowIndex + 1));
+                    errors.Add(string.Format("承包商第{0}行缺失联系人姓名", arg.RowIndex + 1));
                     return;
                 }
                 else

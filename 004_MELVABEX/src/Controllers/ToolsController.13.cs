@@ -40,7 +40,7 @@ namespace MELVABEX.Controllers {
                                 foreach (User u in users) {
                                     // Names come out in the order of users, not the order of the
                                     // ids, and a repeated id still adds its user only once.
-                                    if (Array.IndexOf(ids, u.Id.ToString()) > -1) {
+                                    if (System.Array.IndexOf(ids, u.Id.ToString()) > -1) {
                                         uList.Add((string)u.FullName);
                                     }
                                 }
@@ -102,7 +102,7 @@ namespace MELVABEX.Controllers {
                             if (user != null) {
                                 JObject author = new Newtonsoft.Json.Linq.JObject();
                                 author.Add("id", user.Id);
-                                author.Add("email", user.LoginName);
+                                author.Add("email", user.UserName);
                                 author.Add("fullName", (string)user.FullName);
                                 // Only id, login name and full name of the author are sent; a null
                                 // user adds no user key.

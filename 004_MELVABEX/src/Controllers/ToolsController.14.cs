@@ -34,7 +34,7 @@ namespace MELVABEX.Controllers
         {
             SysActionResult ret = new SysActionResult();
             ret.OnParseProp += (o1,e1)=>{
-                var val = e1.Val as MessageTmplCategory;
+                var val = e1.Entity as MessageTmplCategory;
                 if (e1.PropName == "UserName")
                 {
                     // A missing category or user yields an empty string rather than null, so every
@@ -74,7 +74,7 @@ namespace MELVABEX.Controllers
                     e2.JObject.Add(new JProperty("ParentId", val != null && val.Parent != null ? val.Parent.Id.ToString() : ""));
                 }
             };
-            request.QueryString("MessageTmplCategory", new Basic<long>(), ret);
+            request.QueryString("MessageTmplCategory", null, ret);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace MELVABEX.Controllers
             ret.OnParseProp += (o1,e1)=>{
                 if (e1.PropName.Equals("Parent"))
                 {
-                    var val = e1.Val as MessageTmplCategory;
+                    var val = e1.Entity as MessageTmplCategory;
                     var obj = new JObject();
                     obj.Add(new JProperty("Id", val != null ? val.Id : 0));
                     obj.Add(new JProperty(parentIdKey, val != null ? val.Parent.Id : 0));
@@ -98,7 +98,7 @@ namespace MELVABEX.Controllers
                 }
             };
 
-            request.Update("MessageTmplCategory", new Basic<long>(), ret);
+            request.Update("MessageTmplCategory", null, ret);
 
         }
 
@@ -114,7 +114,7 @@ namespace MELVABEX.Controllers
             {
                 if (!e1.PropName.Equals(parentKey))
                     return;
-                var val = e1.Val as MessageTmplCategory;
+                var val = e1.Entity as MessageTmplCategory;
                 var obj = new JObject();
                 obj.Add(new JProperty("Id", val != null?val.Id:0));
                 obj.Add(new JProperty("ParentId", val != null ? val.Parent.Id : 0));
@@ -124,7 +124,7 @@ namespace MELVABEX.Controllers
                 e1.Handled = true;
             };
 
-            request.Update("MessageTmplCategory", new Basic<long>(), ret);
+            request.Update("MessageTmplCategory", null, ret);
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace MELVABEX.Controllers
                 }
                 return;
             };
-            request.Delete("MessageTmplCategory", new Basic<long>(), ret);
+            request.Delete("MessageTmplCategory", null, ret);
         }
 
         /// <summary>
@@ -152,10 +152,10 @@ namespace MELVABEX.Controllers
         {
             var ret = new SysActionResult();
 
-            var factory = QueryFactory.Instance().GetQueryFactory(MELVABEXApplication.DefaultSpringContextName);
+            var factory = EntityFactory;
 
             ret.OnParseProp += (o1,e1)=>{
-                var val = e1.Val as MessageTmplCategory;
+                var val = e1.Entity as MessageTmplCategory;
                 if (e1.PropName.Equals("Parent"))
                 {
                     var obj = new JObject();
@@ -197,7 +197,7 @@ namespace MELVABEX.Controllers
 
             };
 
-            request.Update("MessageTmplCategory", new Basic<long>(), ret);
+            request.Update("MessageTmplCategory", null, ret);
             
         }
 
@@ -207,7 +207,7 @@ namespace MELVABEX.Controllers
         public void MessageTmplCategoryToTop()
         {
             SysActionResult ret = new SysActionResult();
-            var factory = QueryFactory.Instance().GetQueryFactory(MELVABEXApplication.DefaultSpringContextName);
+            var factory = EntityFactory;
 
             IList<MessageTmplCategory> list = null;
 
@@ -216,7 +216,7 @@ namespace MELVABEX.Controllers
             /*请求参数处理*/
             ret.OnParseProp += (o1, e1) =>
             {
-                var val = e1.Val as MessageTmplCategory;
+                var val = e1.Entity as MessageTmplCategory;
 
                 if (e1.PropName == "Parent")
                 {
@@ -309,7 +309,7 @@ namespace MELVABEX.Controllers
                 factory.Repository.BulkUpdate(ahash, new string[] { "Sort" });
             };
             
-            request.Update("MessageTmplCategory", new Basic<long>(), ret);
+            request.Update("MessageTmplCategory", null, ret);
         }
 
         /// <summary>
@@ -318,9 +318,9 @@ namespace MELVABEX.Controllers
         public void MessageTmplCategoryRelation()
         {
             SysActionResult ret = new SysActionResult();
-            var factory = QueryFactory.Instance().GetQueryFactory(MELVABEXApplication.DefaultSpringContextName);
+            var factory = EntityFactory;
             ret.OnParseProp += (o1,e1)=>{
-                var val = e1.Val as MessageTmplCategory;
+                var val = e1.Entity as MessageTmplCategory;
 
                 if (e1.PropName.Equals("Parent"))
                 {
@@ -532,13 +532,13 @@ namespace MELVABEX.Controllers
                         }
                     }
                     /*调整分类当前排序*/
-                    factory.Repository.Update(new[]{new MessageTmplCategory(){ Id =currEntity.Id, Sort = regionId +1}}, new string[] { "Sort" });
+                    factory.Repository.Update(new[]{new MessageTmplCategory(){ Id =currEntity.Id, Sort = (int)(regionId +1)}}, new string[] { "Sort" });
 
                 }
 
             };
 
-            request.Update("MessageTmplCategory",new Basic<long>(),ret); 
+            request.Update("MessageTmplCategory",null,ret); 
         }
 
         /// <summary>
@@ -560,7 +560,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         private IList<MessageTmplCategory> GetCate(MessageTmplCategory category, long? sortBgin, long? sortEnd = null)
         {
-            var factory = QueryFactory.Instance().GetQueryFactory(MELVABEXApplication.DefaultSpringContextName);
+            var factory = EntityFactory;
 
             IList<MessageTmplCategory> list= factory.Repository.
                         Query<MessageTmplCategory>(typeof(MessageTmplCategory), null, "where 1=1",
@@ -594,7 +594,7 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             ret.OnParseProp += (o1, e1) =>
             {
-                var va = e1.Val as MessageTmpl;
+                var va = e1.Entity as MessageTmpl;
                 if (e1.PropName == "Category")
                 {
                     e1.Val = va != null ? va.Category.Name : "";
@@ -625,7 +625,7 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             ret.OnParseProp += (o1, e1) =>
             {
-                var va = e1.Val as MessageTmpl;
+                var va = e1.Entity as MessageTmpl;
                 if (e1.PropName == "Category")
                 {
                     var obj = new JObject();
@@ -764,7 +764,7 @@ namespace MELVABEX.Controllers
         public void GetDbBaseLine()
         {
             //基线是第一个备份
-            var factory = QueryFactory.Instance().GetQueryFactory("BLLContextRef");
+            var factory = EntityFactory;
 
             // The baseline is the backup with the lowest Id. An empty Backup table produces a Fail
             // response rather than an empty success.
@@ -776,14 +776,14 @@ namespace MELVABEX.Controllers
                 o.Add(new JProperty("BaseLineTime", baseline.Created));
                 response.Success(new SysActionResult
                 {
-                    EntityData = o
+                    Data = o
                 });
             }
             else
             {
                 response.Fail(new SysActionResult
                 {
-                    Error = new SysError("Query Baseline Error.")
+                    Message = "Query Baseline Error."
                 });
             }
         }
@@ -793,7 +793,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         public void NewDb()
         {
-            var factory = QueryFactory.Instance().GetQueryFactory("BLLContextRef");
+            var factory = EntityFactory;
             //删除老数据库
             var bak= factory.Repository.QueryOne<Backup>("Select Top 1 * From Backup order by Id desc");
 
@@ -803,9 +803,9 @@ namespace MELVABEX.Controllers
             {
                 // The file name is the configured folder plus the backup Id. Id 42, for example,
                 // gives "<BackupDBFilePath>42.bak", so the setting must end with a separator.
-                var filename = ConfigurationManagerWrapper.OneInstance.AppSettingAndArgs.Get("BackupDBFilePath") + bak.Id + ".bak";
+                var filename = BackupDBFilePath + bak.Id + ".bak";
 
-                if (File.Exists(filename))
+                if (System.IO.File.Exists(filename))
                 {
                     // Deletion runs on a background thread and retries until the file is gone,
                     // swallowing every exception. It holds CacheSyncHelper.Sync the whole time, so
@@ -814,11 +814,11 @@ namespace MELVABEX.Controllers
                     {
                         lock (CacheSyncHelper.Sync)
                         {
-                            while (File.Exists(filename))
+                            while (System.IO.File.Exists(filename))
                             {
                                 try
                                 {
-                                    File.Delete(filename);
+                                    System.IO.File.Delete(filename);
                                 }
                                 catch
                                 {
@@ -839,14 +839,14 @@ namespace MELVABEX.Controllers
             bak = new Backup();
             // Created and Modified share one timestamp, so a new backup record starts unmodified.
             bak.Created = MELVABEXDateTime.Now.IsoString;
-            bak.Creater = curr.BasicUser;
-            bak.Modifier = curr.BasicUser;
+            bak.Creater = curr.Current;
+            bak.Modifier = curr.Current;
             bak.Modified = bak.Created;
             bak.Name = MELVABEXDateTime.Now.ToString("UTC Unit");
             bak.Remark = "Create By User[" + bak.Creater.Id + "] From Intelligent BackUp System.";
 
             // Only a Backup row is added here, and its Id becomes the next backup file name.
-            factory.Entity.Add(bak);
+            factory.NRepository.Save(bak);
             #endregion
         }
 
@@ -854,7 +854,7 @@ namespace MELVABEX.Controllers
         /// 备份现有数据库
         /// </summary>
         public void BackupDb(){
-            var factory = QueryFactory.Instance().GetQueryFactory("BLLContextRef");
+            var factory = EntityFactory;
             //统一到备份数据库
             var bak = factory.Repository.QueryOne<Backup>("Select Top 1 * From Backup order by Id desc");
 
@@ -864,19 +864,19 @@ namespace MELVABEX.Controllers
             {
                 // The path is built the same way as in NewDb, so both actions delete the same
                 // newest-Id file.
-                var filename = ConfigurationManagerWrapper.OneInstance.AppSettingAndArgs.Get("BackupDBFilePath") + bak.Id + ".bak";
+                var filename = BackupDBFilePath + bak.Id + ".bak";
 
-                if (File.Exists(filename))
+                if (System.IO.File.Exists(filename))
                 {
                     var delThread = new Thread(delegate()
                     {
                         lock (CacheSyncHelper.Sync)
                         {
-                            while (File.Exists(filename))
+                            while (System.IO.File.Exists(filename))
                             {
                                 try
                                 {
-                                    File.Delete(filename);
+                                    System.IO.File.Delete(filename);
                                 }
                                 catch
                                 {
@@ -893,15 +893,15 @@ namespace MELVABEX.Controllers
             //备份当前数据
             bak = new Backup();
             bak.Created = MELVABEXDateTime.Now.IsoString;
-            bak.Creater = curr.BasicUser;
-            bak.Modifier = curr.BasicUser;
+            bak.Creater = curr.Current;
+            bak.Modifier = curr.Current;
             bak.Modified = bak.Created;
             // This name format differs from NewDb's, which is how the two kinds of record can be
             // told apart by Name.
             bak.Name = MELVABEXDateTime.Now.ToString("Standard DataTime");
             bak.Remark = "Create By User[" + bak.Creater.Id + "] From Intelligent BackUp System.";
 
-            factory.Entity.Add(bak);
+            factory.NRepository.Save(bak);
             #endregion
         }
 
@@ -909,19 +909,19 @@ namespace MELVABEX.Controllers
         /// 重置数据库
         /// </summary>
         public void ResetDb(){
-            var factory = QueryFactory.Instance().GetQueryFactory("BLLContextRef");
+            var factory = EntityFactory;
             //统一到备份数据库
             var bak = factory.Repository.QueryOne<Backup>("Select Top 1 * From Backup order by Id desc");
 
             if (bak != null)
             {
-                var filename = ConfigurationManagerWrapper.OneInstance.AppSettingAndArgs.Get("BackupDBFilePath") + bak.Id + ".bak";
+                var filename = BackupDBFilePath + bak.Id + ".bak";
 
                 // The reset runs only when the newest backup's file exists on disk. Otherwise the
                 // action does nothing and sends no response.
-                if (File.Exists(filename))
+                if (System.IO.File.Exists(filename))
                 {
-                    var config = ConfigurationManagerWrapper.OneInstance;
+                    var config = System.Configuration.ConfigurationManager.AppSettings;
 
                     ExceptionManager.Instance().RegisterHandle(
                         new CommonOperationHandle(
@@ -932,8 +932,8 @@ namespace MELVABEX.Controllers
 
                     // The configured ResetCommand must contain the literal placeholder <BACPath>,
                     // which is replaced with the newest backup's full file path before execution.
-                    var hql = Properties.Settings.Default.ResetCommand.Replace("<BACPath>", "" + config.AppSettingAndArgs.Get("BackupDBFilePath") + "" + bak.Id + ".bak");
-                    factory.Repository.Update(hql);
+                    var hql = config["ResetCommand"].Replace("<BACPath>", "" + BackupDBFilePath + "" + bak.Id + ".bak");
+                    factory.NRepository.Execute(hql);
                 }
             }
         }

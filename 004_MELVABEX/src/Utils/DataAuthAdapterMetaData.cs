@@ -10,6 +10,8 @@ namespace MELVABEX.Utils
     {
         /// <summary>The SMS history's resource (the tools' SMS right, 9903002, as the tools desk checks it).</summary>
         public const long SmsSendHistory = 9903002;
+        /// <summary>The field the data authority filters on for all of a resource's records (the default, the adder's id).</summary>
+        public const string NodeData_All = "AddBy.Id";
         public long ResourceId { get; private set; }
         public IEnumerable<long> ResourceIds { get; private set; }
         public string Field { get; set; }

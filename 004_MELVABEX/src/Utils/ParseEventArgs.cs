@@ -70,6 +70,10 @@ namespace MELVABEX.Utils
         /// 父节点
         /// </summary>
         public JObject JObject { get; set; }
+        /// <summary>The name of the page event the entity is parsed for, set by the action that raises it.</summary>
+        public string Event { get; set; }
+        /// <summary>The name of the parsed entity's class (a proxy's entity class), which handlers tell the entities apart by.</summary>
+        public string EntityId { get { return Entity == null ? null : NHibernate.NHibernateUtil.GetClass(Entity).Name; } }
 
         public ParseEntityEventArgs(string propName, PropertyInfo propInfo)
             : base(propName, propInfo)

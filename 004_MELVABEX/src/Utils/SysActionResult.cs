@@ -153,6 +153,39 @@ namespace MELVABEX.Utils
         /// <summary>An extra object handed along with the reply (not written).</summary>
         [JsonIgnore]
         public object ackExtObj { get; set; }
+        /// <summary>Raised by the by-name entity requests (ToolsController.14) once the posted entity is saved, before the reply is written.</summary>
+        public event EventHandler<EntityEventArgs> OnEntitySuccess;
+        /// <summary>Raised by the by-name entity requests when the entity can't be read, saved or deleted; the reply carries args.Error's message.</summary>
+        public event EventHandler<EntityEventArgs> OnEntityFail;
+        public void SetEntitySuccess(EntityEventArgs args) { if (OnEntitySuccess != null) OnEntitySuccess(this, args); }
+        /// <summary>Raised for each record an operation (DataOperation.Execute) takes up, before it is deleted, moved or saved.</summary>
+        public event EventHandler<OperationEventArgs> OnOperation;
+        /// <summary>Raised when an operation's body reports its end (NotifyCompleted).</summary>
+        public event EventHandler<OperationEventArgs> OnCompleted;
+        public bool RaiseOperation(object model) { var args = new OperationEventArgs(); if (OnOperation != null) OnOperation(model, args); return args.Handled; }
+        public void NotifyCompleted() { Result = true; if (OnCompleted != null) OnCompleted(this, new OperationEventArgs()); }
+        /// <summary>Hands the record to the OnOperation handlers and saves it once one has taken it up.</summary>
+        public void AssembleModel(object model) { if (RaiseOperation(model)) Factory.NRepository.SaveOrUpdate(model); }
+        /// <summary>Sets a named value of the answer's data (Data as a dictionary).</summary>
+        public void SetData(string key, object value) { var data = Data as IDictionary<string, object>; if (data == null) Data = data = new Dictionary<string, object>(); data[key] = value; }
+        /// <summary>Hands the linked records of T's records (the properties holding one entity) to the handler before they are written.</summary>
+        public void ParseValidResult<T>(object validResult, Action<ParsePropEventArgs> onParseProp)
+        {
+            OnParseProp += (sender, args) =>
+            {
+                var type = args.Property != null ? args.Property.PropertyType : args.Val != null ? args.Val.GetType() : typeof(string);
+                if (args.Handled || !(args.Entity is T) || !type.IsClass || type == typeof(string) || typeof(IEnumerable).IsAssignableFrom(type)) return;
+                onParseProp(args);
+            };
+        }
+        public void SetEntityFail(EntityEventArgs args) { if (OnEntityFail != null) OnEntityFail(this, args); }
+        /// <summary>Hands a posted field to the OnParseProp handlers before it is set on the entity.</summary>
+        public void ParseRequestProp(ParsePropEventArgs args) { SetParseProp(args); }
+        /// <summary>A result whose data is the given object (the response is the one ExecuteResult writes to).</summary>
+        public SysActionResult(object data, HttpResponseBase response = null) : this()
+        {
+            Data = data;
+        }
         public SysActionResult()
         {
             // Converters registered here are also used by both GetValue overloads. Only the first
@@ -502,6 +535,13 @@ namespace MELVABEX.Utils
 
         #region Execute Result
 
+        /// <summary>The JSON text of a list, written as ExecuteResult writes a list in Data, through this result's handlers (OutStorage.ToJson).</summary>
+        public string ToJsonText(IEnumerable list)
+        {
+            var wrapper = new JObject();
+            ParseEnumerable(list, wrapper, DATA, null);
+            return wrapper[DATA].ToString(Formatting.None);
+        }
         public override void ExecuteResult(ControllerContext context)
         {
             try
@@ -531,7 +571,13 @@ namespace MELVABEX.Utils
             this.OnParseProp += this.ParseComman;
             JObject data;
             bool handled = false;
-            if (this.Data != null)
+            if (this.Data is string)
+            {
+                // A text is written as itself, not as the list of its characters.
+                jObj.Add(new JProperty(DATA, this.Data));
+                handled = true;
+            }
+            else if (this.Data != null)
             {
                 // Dictionaries implement IEnumerable but must be written as objects, so they are
                 // excluded from the array path. Pagers also fall through to CreateObj, which

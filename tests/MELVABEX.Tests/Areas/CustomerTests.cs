@@ -469,12 +469,72 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("参数错误！", (string)Get("/Customer/MapGroupCity", "pid=0").Json("Message"));
         }
 
+        // job 6: the initials of the contacts of open customers, each name once, within the member's data authority
+        [Fact]
+        public void TheContactInitialsListEachNameOnceOnlyWithTheRight()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var open = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, IsOpen, InRecycleBin) VALUES (@p0, 2, 1, 0); SELECT LAST_INSERT_ID()", tag));
+            var closed = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, IsOpen, InRecycleBin) VALUES (@p0, 2, 0, 0); SELECT LAST_INSERT_ID()", tag));
+            Sql("INSERT INTO Contacts (Name, FirstName, FirstNameLetter, Customer, InRecycleBin) VALUES ('a', @p0, 'W', @p1, 0), ('b', @p0, 'W', @p1, 0), ('c', @p2, 'L', @p1, 0), ('d', @p3, 'Z', @p4, 0), ('e', @p5, 'Z', @p1, 1)",
+                tag + "w", open, tag + "l", tag + "z", closed, tag + "x");
+            Func<Answer, string[]> mine = a => ((JArray)a.Json("Data")).Where(c => ((string)c["FirstName"] ?? "").StartsWith(tag))
+                .Select(c => (string)c["FirstName"] + "/" + (string)c["FirstNameLetter"]).OrderBy(c => c).ToArray();
+            Assert.Equal(new[] { tag + "l/L", tag + "w/W" }, mine(Get("/Customer/GetContactsFirstName")));
+            // A member without the contacts' data authority (1030000) gets the data-authority filter's refusal, not the list.
+            var refused = Ajax("GET", "/Customer/GetContactsFirstName", "", SignInPlainUser(1030001));
+            Assert.False((bool)refused.Json("Result"));
+            Assert.Equal("098", (string)refused.Json("Code"));
+        }
+
+        // job 3: the agency areas by name, recycled ones left out, each parent as its id
+        [Fact]
+        public void TheAgencyAreasAreListedByNameWithTheirParentsId()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var parent = Convert.ToInt64(Sql("INSERT INTO ChannelArea (Name, Sort, InRecycleBin) VALUES (@p0, 1, 0); SELECT LAST_INSERT_ID()", tag + "north"));
+            Sql("INSERT INTO ChannelArea (Name, Parent, Sort, InRecycleBin) VALUES (@p0, @p1, 2, 0), (@p2, @p1, 3, 1)", tag + "east", parent, tag + "gone");
+            var areas = (JArray)Get("/Customer/GetProxyArea", "name=" + tag).Json("Data");
+            Assert.Equal(new[] { tag + "east", tag + "north" }, areas.Select(a => (string)a["Name"]).OrderBy(n => n));
+            Assert.Equal(parent, (long)areas.Single(a => (string)a["Name"] == tag + "east")["Parent"]);
+        }
+
+        // job 2: the desk counts are PostgreSQL (ARRAY[…] &&), the desk charts read another schema's columns: both answer with the program's error
+        [Fact]
+        public void TheDeskCountsAndChartsAnswerWithTheProgramsErrorOnMariaDb()
+        {
+            Assert.Equal("098", (string)Ajax("GET", "/Customer/TopCount", "").Json("Code"));
+            Assert.Equal("098", (string)Ajax("GET", "/Customer/TopCharts", "").Json("Code"));
+        }
+
+        // job 7: the lists of the page "my customers" and the filter of the same-column conditions
+        [Fact]
+        public void TheMyCustomersListsGiveTheirDictionariesAndTheFilterKeepsTheFirstSameColumnCondition()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, InRecycleBin) VALUES (100162, @p0, 2, 1, 0), (100162, @p1, 1, 1, 0), (100162, @p2, 0, 0, 0), (100163, @p3, 0, 1, 0)", tag + "b", tag + "a", tag + "off", tag + "city");
+            var dicts = Post("/Customer/Mines", "").Json("Data");
+            Assert.Equal(new[] { tag + "a", tag + "b" }, ((JArray)dicts["100162"]).Select(d => (string)d["Data"]).Where(d => d.StartsWith(tag)));
+            Assert.Contains(tag + "city", ((JArray)dicts["100163"]).Select(d => (string)d["Data"]));
+            Assert.NotNull(dicts["100010"]);
+            Assert.Equal(" 1=1 and SameColumn:Name", (string)Post("/Customer/GetFilterDter", "conditions=Owner:1;SameColumn:Name;SameColumn:Code").Json("Data"));
+            Assert.Equal(" 1=1", (string)Post("/Customer/GetFilterDter", "conditions=Owner:1").Json("Data"));
+            Assert.Equal("098", (string)Ajax("POST", "/Customer/GetFilterDter", "").Json("Code"));
+        }
+
+        /// <summary>An ajax request (the site answers its errors as JSON) behind the licence in the signed-in session.</summary>
+        private Answer Ajax(string method, string path, string form, string session = null)
+        {
+            return new Answer(_site.Installed.Request(method, path, "", form, new[] { session ?? _session, "X-Requested-With: XMLHttpRequest" }, true));
+        }
+
         [Fact]
         public void TheCustomerPagesShowTheSearchPanelOnlyWhereTheActionAsksForIt()
         {
             Assert.DoesNotContain("name=\"keyword\"", Get("/Customer/Mine").Body);
             Assert.Contains("name=\"keyword\"", Get("/Customer/RemindList").Body);
             Assert.Contains("name=\"keyword\"", Get("/Customer/RemindBirth").Body);
+            Assert.Contains("客户管理", Get("/Customer/CustomerView").Body);
         }
     }
 }

@@ -468,5 +468,67 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM OutsideResume WHERE ResumeName = @p0", tag)));
             Assert.True((bool)PostOutsideResume(SignInPlainUser(6040105), tag, "1").Json("Result"));
         }
+
+        // job 31: the month's attendance statistics list each employee's row of that month with his department and post
+        [Fact]
+        public void TheAttendanceStatisticsListTheEmployeesOfTheMonthWithTheirDepartmentAndPost()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var year = 3000 + new Random().Next(5000);
+            var group = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, Level, InRecycleBin) VALUES (@p0, 1, 0); SELECT LAST_INSERT_ID()", tag + "g"));
+            var post = Convert.ToInt64(Sql("INSERT INTO Post (Name, Sort, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID()", tag + "p"));
+            foreach (var n in new[] { "a", "b" })
+            {
+                var archive = Convert.ToInt64(Sql("INSERT INTO EmployeeArchive (Name, FileNumber, IsDefault, `Group`, Post, InRecycleBin) VALUES (@p0, @p0, 0, @p1, @p2, 0); SELECT LAST_INSERT_ID()", tag + n, group, post));
+                Sql("INSERT INTO AttendanceCount (EmployeeArchive, DepartmentId, Year, Month, WorkingDays, TotalBasicPay, InRecycleBin) VALUES (@p0, @p1, @p2, 7, 21, @p3, 0)", archive, group, year, n == "a" ? 3000 : 3500);
+            }
+            Sql("INSERT INTO AttendanceCount (EmployeeArchive, Year, Month, InRecycleBin) SELECT Id, @p0, 8, 0 FROM EmployeeArchive WHERE Name = @p1", year, tag + "a");
+
+            var rows = JArray.Parse(Post("/HR/GenerateAttendanceStatistics", "YearValue=" + year + "&MonthValue=7").Body).OrderBy(r => (string)r["FullName"]).ToList();
+            Assert.Equal(new[] { tag + "a", tag + "b" }, rows.Select(r => (string)r["LoginName"]));
+            Assert.All(rows, r => Assert.Equal(tag + "g " + tag + "p", (string)r["DepartmentName"] + " " + (string)r["PositionName"]));
+            Assert.Equal(new[] { 3000m, 3500m }, rows.Select(r => (decimal)r["TotalBasicPay"]));
+            Assert.Empty(JArray.Parse(Post("/HR/GenerateAttendanceStatistics", "YearValue=" + year + "&MonthValue=9").Body));
+
+            var dates = Get("/HR/GetQueryAttendanceDates");
+            Assert.Equal("获取考勤信息成功", (string)dates.Json("Message"));
+            Assert.Equal(12, dates.Json("Data")["monthListValues"].Count());
+        }
+
+        // job 27: the motivation factors' chart gives each mark's share of all satisfaction surveys
+        [Fact]
+        public void TheMotivationChartGivesEachMarksShareOfTheSurveys()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var archive = Convert.ToInt64(Sql("INSERT INTO EmployeeArchive (Name, FileNumber, IsDefault, InRecycleBin) VALUES (@p0, @p0, 0, 0); SELECT LAST_INSERT_ID()", tag));
+            foreach (var mark in new[] { 1, 1, 4 })
+            {
+                Sql("INSERT INTO EstimateArchive (EmployeeArchive, Happily, Talent, Merit, Target, Base, Dev, Recognition, Overtime, PositionUp, Subsidy, Relationship, Atmosphere, Opportunity, InRecycleBin) VALUES (@p0, @p1, 2, 2, 2, 2, 2, 2, 2, 2, 2, 2, 2, 2, 0)", archive, mark);
+            }
+            var count = Convert.ToInt32(Sql("SELECT COUNT(*) FROM EstimateArchive"));
+            var happy = Convert.ToInt32(Sql("SELECT COUNT(*) FROM EstimateArchive WHERE Happily = 1"));
+
+            var chart = JObject.Parse(Post("/HR/MotivationFactorSatisfaction", "").Body);
+            Assert.Equal(count, (int)chart["count"]);
+            var shares = chart["series"][0]["data"].Select(v => (double)v).ToArray();
+            Assert.Equal((double)happy / count, shares[0], 5);
+            Assert.Equal(13, ((JArray)chart["datax1"]).Count);
+        }
+
+        // job 27: personal data posted for an archive is saved onto the archive's user; an archive without a user is refused
+        [Fact]
+        public void PersonalDataIsSavedOntoTheArchivesUser()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            SignInPlainUser();
+            var archive = Convert.ToInt64(Sql("INSERT INTO EmployeeArchive (Name, FileNumber, IsDefault, UserId, InRecycleBin) VALUES (@p0, @p0, 0, @p1, 0); SELECT LAST_INSERT_ID()", tag, PlainUserId));
+
+            var saved = Post("/HR/UserInformation_Update__Form", "entityId=" + archive + "&Csrq=2000-01-01&User.FullName=" + tag + "&User.Email=" + tag + "@example.org");
+            Assert.True((bool)saved.Json("Result"));
+            Assert.Equal(tag + " " + tag + "@example.org", Sql("SELECT CONCAT(FullName, ' ', Email) FROM `User` WHERE Id = @p0", PlainUserId));
+
+            var none = Convert.ToInt64(Sql("INSERT INTO EmployeeArchive (Name, FileNumber, IsDefault, InRecycleBin) VALUES (@p0, @p0, 0, 0); SELECT LAST_INSERT_ID()", tag + "x"));
+            Assert.Equal("档案不存在", (string)Post("/HR/UserInformation_Update__Form", "entityId=" + none + "&User.FullName=x").Json("Message"));
+        }
     }
 }

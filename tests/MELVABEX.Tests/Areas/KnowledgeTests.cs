@@ -297,5 +297,125 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(false, (bool)Post("/Knowledge/onDocCategoryDel2", "id=" + child).Json("Result"));
             Sql("DELETE FROM DocCategory WHERE Id = @p0", parent);
         }
+
+        private static long Document(string name, object category = null)
+        {
+            return Convert.ToInt64(Sql("INSERT INTO Documents (Name, Path, Category, InRecycleBin, Isdelete) VALUES (@p0, '', @p1, 0, 0); SELECT LAST_INSERT_ID();", name, category ?? DBNull.Value));
+        }
+
+        private static long LastLog()
+        {
+            return Convert.ToInt64(Sql("SELECT COALESCE(MAX(Id), 0) FROM Logs"));
+        }
+
+        [Fact]
+        public void TheDocumentRecycleBinTakesDocumentsInGivesThemBackAndDeletesThemForGood()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var a = Document(tag + "a");
+            var b = Document(tag + "b");
+            var log = LastLog();
+
+            Assert.Equal(true, (bool)Get("/Knowledge/DeleteDocumentsByIds", "idsString=" + a + "," + b).Json("Result"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Documents WHERE Name LIKE @p0 AND Isdelete = 1 AND Uptime IS NOT NULL", tag + "%")));
+            // Each document's end is logged with the count the operation has taken up so far.
+            Assert.Equal(new[] { "1个文档已移除回收站。", "2个文档已移除回收站。" }, new[] { log + 1, log + 2 }.Select(id => (string)Sql("SELECT ClientInfo FROM Logs WHERE Id = @p0 AND ActionDescription = '知识库管理'", id)).ToArray());
+
+            Assert.Equal(true, (bool)Get("/Knowledge/RestoreDocumentByIds", "idString=" + a).Json("Result"));
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT Isdelete FROM Documents WHERE Id = @p0", a)));
+
+            Assert.Equal(true, (bool)Get("/Knowledge/CompletelyDeleteDocumentsByIds", "idString=" + b).Json("Result"));
+            Assert.Equal(new[] { a }, new[] { a, b }.Where(id => Convert.ToInt64(Sql("SELECT COUNT(*) FROM Documents WHERE Id = @p0", id)) == 1).ToArray());
+            Sql("DELETE FROM Documents WHERE Id = @p0", a);
+        }
+
+        [Fact]
+        public void DeletingACategorysDocumentsLeavesOthersAndNoIdsCompleteNothing()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var category = Convert.ToInt64(Sql("INSERT INTO DocCategory (Name, Sort, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 1, 0, 0, 0, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            Document(tag + "1", category);
+            Document(tag + "2", category);
+            var other = Document(tag + "3");
+            var log = LastLog();
+
+            Assert.Equal(true, (bool)Get("/Knowledge/DelDocuments", "id=" + category).Json("Result"));
+            Assert.Equal(new[] { tag + "3" }, new[] { "1", "2", "3" }.Where(n => Convert.ToInt64(Sql("SELECT COUNT(*) FROM Documents WHERE Name = @p0", tag + n)) == 1).Select(n => tag + n).ToArray());
+            Assert.Equal("已删除2个文档。", (string)Sql("SELECT ClientInfo FROM Logs WHERE Id > @p0 AND ActionDescription = '知识库管理' ORDER BY Id LIMIT 1", log));
+
+            // No ids: the operation never runs, so nothing is completed.
+            Assert.Equal(false, (bool)Get("/Knowledge/DeleteDocumentsByIds", "idsString=").Json("Result"));
+            Sql("DELETE FROM Documents WHERE Id = @p0", other);
+            Sql("DELETE FROM DocCategory WHERE Id = @p0", category);
+        }
+
+        private static long KnowledgeCategory(string name)
+        {
+            return Convert.ToInt64(Sql("INSERT INTO KnowledgeCategory (Name, Sort, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID();", name));
+        }
+
+        [Fact]
+        public void AKnowledgeCategorySavedThroughItsFormReadsBackWithTheMembersRights()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var editor = SignInPlainUser(8020003);
+            var saved = PostAs(editor, "/Knowledge/SaveFormJson", "id=new&name=" + tag);
+            Assert.Equal(true, (bool)saved.Json("Result"));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM KnowledgeCategory WHERE Name = @p0 AND Creator = @p1 AND Updator = @p1 AND CrtTime IS NOT NULL AND Parent IS NULL", tag, PlainUserId));
+
+            var form = Get("/Knowledge/FormJson", "id=" + id);
+            Assert.Equal(tag, (string)form.Json("Data")["Name"]);
+            Assert.Equal(true, (bool)form.Json("Data")["isAuthEdit"]);
+            Assert.Equal(false, (bool)Get("/Knowledge/FormJson", "id=x").Json("Result"));
+
+            // Without the edit right the form saves nothing.
+            PostAs(SignInPlainUser(), "/Knowledge/SaveFormJson", "id=new&name=" + tag + "x");
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeCategory WHERE Name = @p0", tag + "x")));
+            Sql("DELETE FROM KnowledgeCategory WHERE Id = @p0", id);
+        }
+
+        [Fact]
+        public void ACategorysKnowledgeDocumentsAreListedByAcceptanceAndDeleted()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var category = KnowledgeCategory(tag);
+            Sql("INSERT INTO KnowledgeDocument (Name, Parent, IsAccept, InRecycleBin) VALUES (@p0, @p3, 1, 0), (@p1, @p3, 1, 0), (@p2, @p3, 0, 0)", tag + "a", tag + "b", tag + "c", category);
+
+            var accepted = Get("/Knowledge/MainInfoJsonByCategory", "id=" + category + "&$flag=1&sidx=Name");
+            Assert.Equal(2, (int)accepted.Json("Data")["RecordCount"]);
+            Assert.Equal(new[] { tag + "a", tag + "b" }, accepted.Json("Data")["Entity"].Select(d => (string)d["Name"]).ToArray());
+            Assert.Equal(1, (int)Get("/Knowledge/MainInfoJsonByCategory", "id=" + category + "&$flag=4").Json("Data")["RecordCount"]);
+            Assert.Equal(false, (bool)Get("/Knowledge/MainInfoJsonByCategory", "id=x").Json("Result"));
+
+            var ids = string.Join(",", new[] { "a", "b" }.Select(n => Convert.ToInt64(Sql("SELECT Id FROM KnowledgeDocument WHERE Name = @p0", tag + n))));
+            var deleted = Get("/Knowledge/DeleteByIdsDocGird", "ids=" + ids);
+            Assert.Equal(true, (bool)deleted.Json("Result"));
+            Assert.Equal(2, (int)deleted.Json("Data")["DeleteCount"]);
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeDocument WHERE Parent = @p0", category)));
+            Assert.Equal("删除", (string)Sql("SELECT ActionDescription FROM Logs WHERE ClientInfo = @p0", ids + ";\r\n"));
+            Sql("DELETE FROM KnowledgeDocument WHERE Parent = @p0", category);
+            Sql("DELETE FROM KnowledgeCategory WHERE Id = @p0", category);
+        }
+
+        [Fact]
+        public void DeletingKnowledgeCategoriesMarksThemAndNeedsTheDeleteRight()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var a = KnowledgeCategory(tag + "a");
+            var b = KnowledgeCategory(tag + "b");
+
+            PostAs(SignInPlainUser(8020003), "/Knowledge/DeleteByIds", "ids=" + a);
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeCategory WHERE Id = @p0 AND Deleted = 1", a)));
+
+            var deleted = Post("/Knowledge/DeleteByIds", "ids=" + a + "," + b);
+            Assert.Equal(true, (bool)deleted.Json("Result"));
+            Assert.Equal(2, (int)deleted.Json("Data")["DeleteCount"]);
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeCategory WHERE Name LIKE @p0 AND Deleted = 1 AND dispose = 1", tag + "%")));
+
+            var none = Post("/Knowledge/DeleteByIds", "ids=");
+            Assert.Equal(false, (bool)none.Json("Result"));
+            Assert.Equal("没有指定更新/删除任何实体", (string)none.Json("Message"));
+            Sql("DELETE FROM KnowledgeCategory WHERE Name LIKE @p0", tag + "%");
+        }
     }
 }

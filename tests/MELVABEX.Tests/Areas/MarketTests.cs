@@ -349,5 +349,70 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("添加成功", (string)PostAs(SignInPlainUser(2020102), "/Market/CampaignAdd", "CampaignTheme=" + tag).Json("Message"));
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MarketingCampaign WHERE CampaignTheme = @p0", tag)));
         }
+
+        [Fact]
+        public void ACampaignClosesWhenThirtyPercentOfItsCluesShowIntent()
+        {
+            var tag = Tag();
+            var closing = Insert("INSERT INTO MarketingCampaign (CampaignTheme, State, ClueQuantity, InRecycleBin) VALUES (@p0, 1, 10, 0)", tag);
+            var open = Insert("INSERT INTO MarketingCampaign (CampaignTheme, State, ClueQuantity, InRecycleBin) VALUES (@p0, 1, 7, 0)", tag + "-open");
+            Sql("INSERT INTO Clues (RelationSource, RelationSourceObject, Progress, CustomerId, Channel, InRecycleBin) VALUES (2, @p0, 3, 0, 0, 0), (2, @p0, 4, 0, 0, 0), (2, @p0, 5, 0, 0, 0), (2, @p0, 1, 0, 0, 0), "
+                + "(2, @p1, 3, 0, 0, 0), (2, @p1, 5, 0, 0, 0), (1, @p1, 3, 0, 0, 0)", closing, open);
+
+            var closed = Get("/Market/UpdateFinishedByCluesIf", "marketingCampaignId=" + closing);
+            Assert.Equal("具有业务意向客户数：3", (string)closed.Json("Message"));
+            Assert.Equal("2/1", Convert.ToString(Sql("SELECT CONCAT(State, '/', LastStatus) FROM MarketingCampaign WHERE Id = @p0", closing)));
+
+            var kept = Get("/Market/UpdateFinishedByCluesIf", "marketingCampaignId=" + open);
+            Assert.True((bool)kept.Json("Result"));
+            Assert.Null((string)kept.Json("Message"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT State FROM MarketingCampaign WHERE Id = @p0", open)));
+        }
+
+        [Fact]
+        public void AnActivityCountsItsPostedContractsAndTheirAuditPassedAmounts()
+        {
+            var tag = Tag();
+            var activity = Insert("INSERT INTO MarketActivity (ActivityTheme, InRecycleBin) VALUES (@p0, 0)", tag);
+            var a = Insert("INSERT INTO Contract (ContractName, MarketActivity, IsMyContractPosted, State, CurrentStage, InRecycleBin) VALUES (@p0, @p1, 1, 0, 0, 0)", tag, activity);
+            var b = Insert("INSERT INTO Contract (ContractName, MarketActivity, IsMyContractPosted, State, CurrentStage, InRecycleBin) VALUES (@p0, @p1, 1, 0, 0, 0)", tag, activity);
+            var gone = Insert("INSERT INTO Contract (ContractName, MarketActivity, IsMyContractPosted, State, CurrentStage, InRecycleBin) VALUES (@p0, @p1, 1, 0, 0, 1)", tag, activity);
+            var draft = Insert("INSERT INTO Contract (ContractName, MarketActivity, IsMyContractPosted, State, CurrentStage, InRecycleBin) VALUES (@p0, @p1, 0, 0, 0, 0)", tag, activity);
+            Sql("INSERT INTO ContractDetails (Contract, Money, MoneyStatisticsType, InRecycleBin) VALUES (@p0, 100, 1, 0), (@p0, 50, NULL, 0), (@p1, 30, 1, 0), (@p1, 999, 1, 1), (@p2, 7, 1, 0), (@p3, 9, 1, 0)", a, b, gone, draft);
+
+            Assert.True((bool)Get("/Market/PostContract", "marketActivityId=" + activity).Json("Result"));
+            Assert.Equal("2/130.00000", Convert.ToString(Sql("SELECT CONCAT(ContractCount, '/', ContractAmount) FROM MarketActivity WHERE Id = @p0", activity)));
+        }
+
+        [Fact]
+        public void AClueWithContractsAddsItsChannelAmountAndRateToItsCampaignOnce()
+        {
+            var tag = Tag();
+            var campaign = Insert("INSERT INTO MarketingCampaign (CampaignTheme, ClueQuantity, RelevanceCustomers, RelevanceCustomer, RelevanceMoney, InRecycleBin) VALUES (@p0, 40, '7;8', 2, 0, 0)", tag);
+            var clue = Insert("INSERT INTO Clues (RelationSource, RelationSourceObject, Progress, CustomerId, Channel, InRecycleBin) VALUES (2, @p0, 1, 5, 9, 0)", campaign);
+            var noCustomer = Insert("INSERT INTO Clues (RelationSource, RelationSourceObject, Progress, CustomerId, Channel, InRecycleBin) VALUES (2, @p0, 1, 0, 10, 0)", campaign);
+            Sql("INSERT INTO Contract (ContractName, Clue, Amount, State, CurrentStage, InRecycleBin) VALUES (@p0, @p1, 100, 0, 0, 0), (@p0, @p1, 50, 0, 0, 0), (@p0, @p1, 1000, 0, 0, 1), (@p0, @p2, 70, 0, 0, 0)", tag, clue, noCustomer);
+
+            var first = Get("/Market/PostMarketingCampaign", "clueId=" + clue);
+            Assert.Equal("营销活动关联销售机会数量，增加渠道资源数以及转化率", (string)first.Json("Message"));
+            Assert.Equal("7;8;9/3/150.00000/0.075", Convert.ToString(Sql("SELECT CONCAT(RelevanceCustomers, '/', RelevanceCustomer, '/', RelevanceMoney, '/', ConversionRate) FROM MarketingCampaign WHERE Id = @p0", campaign)));
+
+            Get("/Market/PostMarketingCampaign", "clueId=" + clue);
+            Assert.Equal("7;8;9/3/150.00000", Convert.ToString(Sql("SELECT CONCAT(RelevanceCustomers, '/', RelevanceCustomer, '/', RelevanceMoney) FROM MarketingCampaign WHERE Id = @p0", campaign)));
+            Assert.Null((string)Get("/Market/PostMarketingCampaign", "clueId=" + noCustomer).Json("Message"));
+        }
+
+        [Fact]
+        public void ACooperatingCustomerCountsOnTheCampaignsItsCluesLeadTo()
+        {
+            var tag = Tag();
+            var campaign = Insert("INSERT INTO MarketingCampaign (CampaignTheme, RelevancePerson, InRecycleBin) VALUES (@p0, 4, 0)", tag);
+            var other = Insert("INSERT INTO MarketingCampaign (CampaignTheme, RelevancePerson, InRecycleBin) VALUES (@p0, 4, 0)", tag);
+            var customer = campaign * 1000 + 17;
+            Sql("INSERT INTO Clues (RelationSource, RelationSourceObject, Progress, CustomerId, Channel, InRecycleBin) VALUES (2, @p0, 1, @p1, 0, 0), (1, @p2, 1, @p1, 0, 0)", campaign, customer, other);
+
+            Assert.True((bool)Get("/Market/HasCooperated", "CustomerId=" + customer + "&Role=").Json("Result"));
+            Assert.Equal("5/4", Convert.ToString(Sql("SELECT CONCAT((SELECT RelevancePerson FROM MarketingCampaign WHERE Id = @p0), '/', (SELECT RelevancePerson FROM MarketingCampaign WHERE Id = @p1))", campaign, other)));
+        }
     }
 }

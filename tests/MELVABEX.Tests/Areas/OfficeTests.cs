@@ -171,6 +171,23 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT AddBy FROM GoodsPurchaseConfig ORDER BY Id DESC LIMIT 1")));
         }
 
+        // job 37: a storage bill needs lines and a number; its lines are saved with the bill's fields and adder in one submit
+        [Fact]
+        public void AStorageBillNeedsLinesAndANumberAndSavesItsLinesWithTheBillsFields()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Func<string, string> bill = json => "Json=" + Uri.EscapeDataString(json);
+            Assert.Equal("请至少选择一件物品!", (string)Post("/Office/SaveBill", bill("{\"BillNo\":\"" + tag + "\",\"StorageList\":[]}")).Json("Message"));
+            Assert.Equal("请保留单据号！", (string)Post("/Office/SaveBill", bill("{\"StorageList\":[{\"Name\":\"a\"}]}")).Json("Message"));
+            var saved = Post("/Office/SaveBill", bill("{\"BillNo\":\"" + tag + "\",\"BusinessType\":\"in\",\"ReMark\":\"r\",\"StorageList\":[{\"Name\":\"a\",\"Type\":2}]}"));
+            Assert.True((bool)saved.Json("Result"));
+            Assert.Equal("a/2/in/r/admin", Sql("SELECT CONCAT(s.Name, '/', s.Type, '/', s.BusinessType, '/', s.ReMark, '/', u.UserName) FROM GoodsStorage s JOIN `User` u ON u.Id = s.AddBy WHERE s.BillNo = @p0", tag));
+            // Two lines run the given SQL over GoodsStorageEntity, which this schema has not: nothing of the bill is saved.
+            var two = Post("/Office/SaveBill", bill("{\"BillNo\":\"" + tag + "x\",\"StorageList\":[{\"Name\":\"a\",\"GoodsNo\":\"" + tag + "\"},{\"Name\":\"b\"}]}"));
+            Assert.False((bool)two.Json("Result"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM GoodsStorage WHERE BillNo = @p0", tag + "x")));
+        }
+
         // job 39: an insurance is shown with the car's other insurances and the insurers' dictionary
         [Fact]
         public void ACarInsuranceIsShownWithTheCarsOtherInsurances()

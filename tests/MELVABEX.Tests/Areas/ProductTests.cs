@@ -391,6 +391,40 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("", (string)Get("/Product/GetCategory", "id=999999999999").Json("Data"));
         }
 
+        // job 22: the customer special-price list to Excel: the first rows show the nth sale price of their product,
+        // the later ones the customer's own price or else the grade's price in the grade's column
+        [Fact]
+        public void TheCustomerSpecialPriceListGoesToExcelWithTheCustomersOrTheGradesPrice()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var grade = Convert.ToInt64(Sql("INSERT INTO MemberGrade (Name, Sort, InRecycleBin) VALUES (@p0, 1, 0); SELECT LAST_INSERT_ID()", tag + "g"));
+            var customer = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, SuperiorCategoryId) VALUES (@p0, 0, 0, 10107); SELECT LAST_INSERT_ID()", tag));
+            Func<string, decimal, decimal, decimal?, long> product = (n, general, gradePrice, own) =>
+            {
+                var id = Convert.ToInt64(Sql("INSERT INTO Product (Name, No, GeneralCustomerPrice, CurrentStockNum, CostPrice, CostMoney, Weight, HighestStockNum, LowestStockNum, InRecycleBin) VALUES (@p0, @p0, @p1, 0, 0, 0, 0, 0, 0, 0); SELECT LAST_INSERT_ID()", tag + n, general));
+                Sql("INSERT INTO SpecialPrice (ProductId, Type, MemberGrade, Prints, Value, `to`, InRecycleBin) VALUES (@p0, 1, @p1, @p2, 1, 0, 0)", id, grade, gradePrice);
+                if (own != null)
+                    Sql("INSERT INTO SpecialPrice (ProductId, Type, CustomerId, Prints, Value, `to`, InRecycleBin) VALUES (@p0, 0, @p1, @p2, 1, 0, 0)", id, customer, own);
+                return id;
+            };
+            product("a", 100, 90, 80);
+            product("b", 50, 45, null);
+            product("c", 40, 30, null);
+            product("d", 20, 18, 15);
+            product("e", 10, 9, null);
+
+            var answer = _site.Installed.Request("GET", "/Product/GetCustomerPrintListExcel", "name=" + tag + "&gradeId=" + grade + "&customerId=" + customer, "", new[] { _session }, true);
+            var sheet = new NPOI.HSSF.UserModel.HSSFWorkbook(new System.IO.MemoryStream(Convert.FromBase64String(answer[3]))).GetSheetAt(0);
+            Assert.Equal(tag + "g", sheet.GetRow(1).GetCell(0).StringCellValue);
+            Assert.Equal("100.00000", sheet.GetRow(2).GetCell(0).StringCellValue);
+            Assert.Equal(NPOI.SS.UserModel.CellType.Blank, sheet.GetRow(3).GetCell(0).CellType);
+            Assert.Equal(15d, sheet.GetRow(5).GetCell(0).NumericCellValue);
+            Assert.Equal(9d, sheet.GetRow(6).GetCell(0).NumericCellValue);
+            Assert.Equal(6, sheet.LastRowNum);
+
+            Assert.Contains("gradeId with value-1 not found", Get("/Product/GetCustomerPrintListExcel", "name=" + tag + "&gradeId=-1&customerId=" + customer).Body);
+        }
+
         // job 21: the product statistics are refused without their right; with it they reach the given SQL of another schema
         [Fact]
         public void ProductStatisticsAreRefusedToAMemberWithoutTheirRight()

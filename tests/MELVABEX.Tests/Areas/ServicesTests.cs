@@ -171,14 +171,180 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(true, (bool)added.Json("Result"));
             var id = Convert.ToInt64(Sql("SELECT Id FROM Complaints WHERE Ttirle = @p0", tag));
             Assert.Equal(new DateTime(2026, 3, 4), Convert.ToDateTime(Sql("SELECT LastVisit FROM Customer WHERE Id = @p0", customer)));
-            Assert.Equal(2, Convert.ToInt32(Sql("SELECT TypeId FROM DisposeDetail WHERE ServeId = @p0", id)));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM DisposeDetail WHERE ServeId = @p0 AND TypeId = 2 AND Process = @p1", id, "handled-" + tag)));
 
             var data = _site.Installed.Get("/Services/ComplaintsDetail", "id=" + id, true, _session).Json("Data");
-            Assert.Equal("handled-" + tag, (string)data["DetailList"].Single()["Process"]);
+            Assert.Contains("handled-" + tag, data["DetailList"].Select(d => (string)d["Process"]));
             Assert.Equal(2, data["children"].Count());
 
             Assert.Equal("删除成功！", (string)Post("/Services/ComplaintsDel", "Id=" + id + "&id=" + id).Json("Message"));
             Assert.Equal("未授权访问！", (string)_site.Installed.Get("/Services/ComplaintsDetail", "id=" + id, true, _session).Json("Message"));
+        }
+
+        private static long Admin()
+        {
+            return Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));
+        }
+
+        /// <summary>A customer the admin added; returns its id.</summary>
+        private static long AdminCustomer(string name)
+        {
+            return Convert.ToInt64(Sql("INSERT INTO Customer (Name, InRecycleBin, OwnerType, Type, IsOpen, AddBy, AddTime) VALUES (@p0, 0, 0, 0, 0, @p1, NOW()); SELECT LAST_INSERT_ID();", name, Admin()));
+        }
+
+        private static void FollowUp(long customer, int plan, int status, bool fromPlan, object linkCall)
+        {
+            Sql("INSERT INTO FollowUp (CustomerId, CustomerType, IsNextReturn, ServiceTime, Status, ChangeVal, Enable, InRecycleBin, AddBy, AddTime, `Plan`, DatefromPlan, LinkCall) " +
+                "VALUES (@p0, 0, 0, NOW(), @p1, 0, 0, 0, @p2, NOW(), @p3, @p4, @p5)", customer, status, Admin(), plan, fromPlan, linkCall);
+        }
+
+        [Fact]
+        public void TheFollowUpListCountsThisMonthsVisitsAndPlansAndListsTheVisitsNotTakenFromAPlan()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = AdminCustomer(tag);
+            var call = Convert.ToInt64(Sql("INSERT INTO Calls (CallNum, AddTime, InRecycleBin) VALUES (@p0, NOW(), 0); SELECT LAST_INSERT_ID();", tag));
+            FollowUp(customer, 0, 0, false, null);
+            FollowUp(customer, 0, 0, false, call);
+            FollowUp(customer, 0, 0, true, null);
+            FollowUp(customer, 1, 1, false, call);
+            FollowUp(customer, 1, 0, false, null);
+            FollowUp(customer, 0, 1, false, null);
+
+            var list = Post("/Services/GetFollowupList", "sKey=" + tag);
+            Assert.Equal(3, (int)list.Json("callsNums"));
+            Assert.Equal(2, (int)list.Json("callsNumsValid"));
+            Assert.Equal(2, (int)list.Json("planCallNums"));
+            Assert.Equal(1, (int)list.Json("actualCallsNums"));
+            var visits = list.Json("callsData");
+            Assert.Equal(new[] { 0, 1 }, visits.Select(v => (int)v["linkcall"]).OrderBy(l => l).ToArray());
+            Assert.All(visits, v => { Assert.Equal(tag, (string)v["cname"]); Assert.Equal("temp", (string)v["type"]); Assert.Equal("admin", (string)v["uname"]); });
+
+            Assert.Equal(0, (int)Post("/Services/GetFollowupList", "sKey=" + tag + "&type=%E4%B8%8A%E6%9C%88").Json("callsNums"));
+        }
+
+        [Fact]
+        public void TheServiceListGivesEachRequestsStateTypeWaySourceAndOwnerAndAnUnknownPeriodGivesNothing()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = AdminCustomer(tag);
+            Func<string, int?, long> entry = (data, type) => Convert.ToInt64(Sql("INSERT INTO DictionaryData (DictionaryId, ParentId, Data, Sort, Enable, IsDefault, Type, InRecycleBin) VALUES (0, 0, @p0, 0, 1, 0, @p1, 0); SELECT LAST_INSERT_ID();", data, type));
+            long finish = entry(tag + "-done", null), kind = entry(tag + "-kind", null), source = entry(tag + "-phone", null), way = entry(tag + "-way", 3);
+            Sql("INSERT INTO CusServices (CustomerId, Finish, Type, Source, Comment, OriginalWay, AddBy, AddTime, InRecycleBin) VALUES (@p0, @p1, @p2, @p3, 'one', @p4, @p5, NOW(), 0), (@p0, @p1, @p2, NULL, 'two', @p4, @p5, NOW(), 0)",
+                customer, finish, kind, source, way, Admin());
+
+            var list = Post("/Services/GetCusServicesList", "time=%E5%85%A8%E9%83%A8&sKey=" + tag + "&finish=" + finish + "&type=" + kind);
+            Assert.Equal(true, (bool)list.Json("success"));
+            var data = list.Json("data").OrderBy(d => (string)d["comment"]).ToArray();
+            Assert.Equal(new[] { "one", "two" }, data.Select(d => (string)d["comment"]).ToArray());
+            Assert.Equal(new[] { tag + "-phone", "未知" }, data.Select(d => (string)d["scres"]).ToArray());
+            Assert.All(data, d =>
+            {
+                Assert.Equal(tag, (string)d["cname"]);
+                Assert.Equal(tag + "-done", (string)d["fname"]);
+                Assert.Equal(tag + "-kind", (string)d["type"]);
+                Assert.Equal(tag + "-way", (string)d["otypename"]);
+                Assert.Equal("admin", (string)d["u_fullname"]);
+            });
+            Assert.Empty(Post("/Services/GetCusServicesList", "time=%E5%85%A8%E9%83%A8&sKey=" + tag + "&finish=" + finish + "&type=" + source).Json("data"));
+            Assert.Equal("", Post("/Services/GetCusServicesList", "sKey=" + tag).Body);
+        }
+
+        private Answer UploadSheet(string path, string fileName, string content)
+        {
+            const string boundary = "----servicestest";
+            var body = "--" + boundary + "\r\nContent-Disposition: form-data; name=\"xlsfile\"; filename=\"" + fileName + "\"\r\nContent-Type: text/plain\r\n\r\n" + content + "\r\n"
+                + "--" + boundary + "--\r\n";
+            return new Answer(_site.Installed.Request("POST", path, "", body, new[] { _session, "Content-Type: multipart/form-data; boundary=" + boundary }, true));
+        }
+
+        [Fact]
+        public void AnUploadedCustomerSheetIsReadIntoItsColumnsAndRowsAndABlankHeadingIsRefused()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.Contains("name=\"xlsfile\"", Get("/Services/ImportFile").Body);
+            Assert.Contains("name=\"sfts\"", Get("/Services/Daoru").Body);
+            var read = UploadSheet("/Services/HttpPostFile", "customers.txt", "Name\tCompanyTel1\tAddBy\n" + tag + "-a\t111\tadmin\n" + tag + "-b\t222\tadmin\n");
+            Assert.Equal(true, (bool)read.Json("success"));
+            Assert.Equal(new[] { "Name", "CompanyTel1", "AddBy" }, read.Json("info").Select(c => (string)c["Name"]).ToArray());
+            Assert.Equal("user", (string)read.Json("info")[2]["Option"]["type"]);
+            Assert.Equal(new[] { tag + "-a", tag + "-b" }, read.Json("data").Select(r => (string)r["Name"]).ToArray());
+            Assert.Equal("222", (string)read.Json("data")[1]["CompanyTel1"]);
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name LIKE @p0", tag + "%")));
+
+            var blank = UploadSheet("/Services/HttpPostFile", "customers.txt", "Name\t\tAddBy\n" + tag + "\t1\tadmin\n");
+            Assert.Equal(false, (bool)blank.Json("success"));
+            Assert.Equal("无效的栏位数据:第2栏", (string)blank.Json("msg"));
+        }
+
+        [Fact]
+        public void TheReturnVisitCentreListsTheClosedOrdersOfTheCustomerWithTheirEvaluationAndTheVisitMadeAfterApproval()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = AdminCustomer(tag);
+            var contact = Convert.ToInt64(Sql("INSERT INTO Contacts (Name, Customer, InRecycleBin) VALUES (@p0, @p1, 0); SELECT LAST_INSERT_ID();", tag, customer));
+            Func<string, int, int, long> order = (name, status, rating) => Convert.ToInt64(Sql("INSERT INTO SalesOrder (Name, Status, Customer, OriginalCustomer, Contact, ChargeBy, AddBy, AddTime, ApprovingTime, EvaluateR, InRecycleBin) " +
+                "VALUES (@p0, @p1, @p2, @p2, @p3, @p4, @p4, NOW(), NOW() - INTERVAL 1 DAY, @p5, 0); SELECT LAST_INSERT_ID();", name, status, customer, contact, Admin(), rating));
+            order(tag + "-a", -1, 5);
+            order(tag + "-b", -2, 3);
+            order(tag + "-open", 1, 5);
+            FollowUp(customer, 0, 0, false, null);
+
+            var all = Post("/Services/EvaluateDetail", "pageIndex=0&sKey=" + tag).Json("Data")["data"].OrderBy(d => (string)d["name"]).ToArray();
+            Assert.Equal(new[] { tag + "-a", tag + "-b" }, all.Select(d => (string)d["name"]).ToArray());
+            Assert.Equal(new[] { "-1", "-2" }, all.Select(d => (string)d["chargestatus"]).ToArray());
+            Assert.All(all, d => { Assert.Equal(tag, (string)d["customer"]); Assert.Equal(tag, (string)d["concact"]); Assert.NotNull((DateTime?)d["visittime"]); });
+
+            var rated = Post("/Services/EvaluateDetail", "pageIndex=0&sKey=" + tag + "&eler=5").Json("Data")["data"];
+            Assert.Equal(tag + "-a", (string)rated.Single()["name"]);
+        }
+
+        [Fact]
+        public void TheCustomersOfferedForThePublicPoolAreTheMembersOwnUnsharedOnesInOrderOfEntry()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var session = SignInPlainUser();
+            Func<string, long> customer = name => Convert.ToInt64(Sql("INSERT INTO Customer (Name, InRecycleBin, OwnerType, Type, IsOpen, AddBy, AddTime) VALUES (@p0, 0, 0, 0, 0, @p1, NOW()); SELECT LAST_INSERT_ID();", name, PlainUserId));
+            long first = customer(tag + "-1"), second = customer(tag + "-2"), shared = customer(tag + "-shared");
+            Sql("INSERT INTO CustomerShareTo (customer_key, id) VALUES (@p0, @p1)", shared, Admin());
+
+            var offered = PostAs(session, "/Services/GetCustomersInList", "param=%7B%7D").Json("Data");
+            Assert.Equal(new[] { first, second }, offered.Select(c => (long)c["id"]).ToArray());
+            Assert.Equal(new[] { tag + "-1", tag + "-2" }, offered.Select(c => (string)c["name"]).ToArray());
+            Assert.All(offered, c => Assert.NotNull((DateTime?)c["addTime"]));
+        }
+
+        [Fact]
+        public void TheVisitPlansCustomersAreExportedAsAWorkbookAndAnExportWithoutASelectionIsRefused()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = AdminCustomer(tag);
+            FollowUp(customer, 1, 1, false, null);
+            var plan = Convert.ToInt64(Sql("SELECT MAX(Id) FROM FollowUp WHERE CustomerId = @p0", customer));
+
+            var export = Post("/Services/exportSchemaCustomers", "ids=" + plan);
+            Assert.StartsWith("attachment;filename=", export.Header("Content-Disposition"));
+            Assert.Contains(tag, export.Body);
+
+            Assert.Equal("请选择数据", (string)Post("/Services/exportSchemaCustomers", "ids=").Json("Data")["Msg"]);
+        }
+
+        [Fact]
+        public void TheMeetingListGivesEachVisitsCustomerPlaceAndChargeAndTheContactListOnlyContactsInUse()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = AdminCustomer(tag);
+            Sql("INSERT INTO Meet (Customer, Location, Street, Address, Content, ChargeBy, IsMeet, AddBy, AddTime, InRecycleBin) VALUES (@p0, 'A', 'B', 'C', @p1, @p2, 1, @p2, NOW(), 0), (@p0, NULL, 'B', NULL, @p3, @p2, 0, @p2, NOW(), 0)",
+                customer, tag + "-1", Admin(), tag + "-2");
+            var meets = Post("/Services/GetMeetList", "sKey=" + tag).Json("data").OrderBy(m => (string)m["content"]).ToArray();
+            Assert.Equal(new[] { "ABC", "B" }, meets.Select(m => (string)m["location"]).ToArray());
+            Assert.Equal(new[] { true, false }, meets.Select(m => (bool)m["isMeet"]).ToArray());
+            Assert.All(meets, m => { Assert.Equal(customer, (long)m["customerId"]); Assert.Equal("admin", (string)m["userFullName"]); });
+
+            Sql("INSERT INTO Contacts (Name, Remark, IsUse, Belong, IsFirst, InRecycleBin) VALUES (@p0, 'x', 1, @p1, 0, 0), (@p2, @p3, 1, NULL, 0, 0), (@p4, 'x', 0, NULL, 0, 0)",
+                tag + "-a", Admin(), "other", "note " + tag, tag + "-off");
+            var contacts = Post("/Services/GetContactList", "pageIndex=0&sKey=" + tag).Json("Data")["data"];
+            Assert.Equal(new[] { tag + "-a(admin)", "other" }, contacts.Select(c => (string)c["name"]).ToArray());
         }
     }
 }

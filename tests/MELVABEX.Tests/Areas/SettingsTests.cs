@@ -477,6 +477,66 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("<h4>Z</h4>", body);
         }
 
+        // job 31: check-in configs are added, edited and deleted; a check-in area is added and edited
+        [Fact]
+        public void CheckInConfigsAndAreasAreSavedEditedAndDeleted()
+        {
+            var tag = Tag();
+            var added = Post("/Settings/SaveCheckInConfig", "isAdd=true&WeekDays=a" + tag + "&WorkStartHour=9");
+            Assert.Equal(true, (bool)added.Json("success"));
+            Assert.Equal(true, (bool)added.Json("isNameValid"));
+            Post("/Settings/SaveCheckInConfig", "isAdd=true&WeekDays=b" + tag + "&WorkStartHour=8");
+            var id = Convert.ToInt64(Sql("SELECT Id FROM CheckInConfig WHERE WeekDays = @p0 AND AddBy IS NOT NULL", "a" + tag));
+            var edited = Post("/Settings/SaveCheckInConfig", "isAdd=false&Id=" + id + "&WeekDays=c" + tag + "&WorkStartHour=10");
+            Assert.Equal(false, (bool)edited.Json("isNameValid"));
+            Assert.Equal(10L, Convert.ToInt64(Sql("SELECT WorkStartHour FROM CheckInConfig WHERE Id = @p0 AND WeekDays = @p1 AND AddBy IS NOT NULL", id, "c" + tag)));
+            Assert.Equal(true, (bool)Post("/Settings/DeleteCheckInConfig", "Id=" + id).Json("success"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM CheckInConfig WHERE WeekDays IN (@p0, @p1) AND InRecycleBin = 0", "b" + tag, "c" + tag)));
+
+            Post("/Settings/SaACheckInArea", "isAdd=true&Province=p" + tag + "&City=c1");
+            Post("/Settings/SaACheckInArea", "isAdd=true&Province=p" + tag + "&City=c2");
+            var area = Convert.ToInt64(Sql("SELECT Id FROM CheckInArea WHERE Province = @p0 AND City = 'c1'", "p" + tag));
+            Post("/Settings/SaACheckInArea", "isAdd=false&Id=" + area + "&Province=p" + tag + "&City=c3");
+            Assert.Equal("c2,c3", (string)Sql("SELECT GROUP_CONCAT(City ORDER BY City) FROM CheckInArea WHERE Province = @p0", "p" + tag));
+        }
+
+        // job 49: the members' expanded fields are saved, listed with the member's rights, opened to edit and deleted
+        [Fact]
+        public void MembersExpandedFieldsAreSavedListedWithRightsAndDeleted()
+        {
+            var tag = Tag();
+            foreach (var name in new[] { "a", "b" })
+            {
+                var saved = Post("/Settings/MemberExpand", "module=settings&tag=save&data=" + Uri.EscapeDataString("{\"DefaultView\":{\"Name\":\"" + name + tag + "\",\"Type\":\"text\"}}"));
+                Assert.Equal(true, (bool)saved.Json("Result"));
+                Assert.Equal(true, (bool)saved.Json("Data")["DefaultView"]["isRenderPower"]);
+            }
+            var listed = ((JArray)Get("/Settings/MemberExpand", "module=settings&tag=load").Json("Data")).Where(f => ((string)f["Name"]).EndsWith(tag)).ToList();
+            Assert.Equal(new[] { "a" + tag, "b" + tag }, listed.Select(f => (string)f["Name"]).OrderBy(n => n));
+            Assert.All(listed, f => Assert.Equal(true, (bool)f["isEditPower"]));
+            var plain = JObject.Parse(PostAs(SignInPlainUser(), "/Settings/MemberExpand", "module=settings&tag=load").Body)["Data"];
+            Assert.Equal(new[] { false, false }, plain.Where(f => ((string)f["Name"]).EndsWith(tag)).Select(f => (bool)f["isEditPower"]));
+
+            var id = (long)listed[0]["Id"];
+            Assert.Equal("a" + tag, (string)Post("/Settings/MemberExpand", "module=settings&tag=edit&data=" + Uri.EscapeDataString("[" + id + "]")).Json("Data")["Name"]);
+            Post("/Settings/MemberExpand", "module=settings&tag=delete&data=" + Uri.EscapeDataString("[" + id + "]"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM ExpandoFields WHERE Module = 'Member' AND InRecycleBin = 0 AND Name LIKE @p0", "%" + tag)));
+        }
+
+        // job 46: the system actions operators can be given are listed
+        [Fact]
+        public void TheSystemActionsAreListed()
+        {
+            var tag = Tag();
+            Sql("INSERT INTO Base_Action (ActionName, AddTime, InRecycleBin) VALUES (@p0, NOW(), 0), (@p1, NOW(), 0), (@p0, NOW(), 1)", "a" + tag, "b" + tag);
+            var names = ((JArray)Get("/Settings/QueryAction").Json("Data")).Select(a => (string)a["ActionName"]).Where(n => n.EndsWith(tag)).ToList();
+            Assert.Equal(new[] { "a" + tag, "b" + tag }, names.OrderBy(n => n));
+            // An operator's rights are read from tables of another schema (T-SQL names): the program's error here.
+            var rights = _site.Installed.Get("/Settings/QueryAuth", "args=" + Uri.EscapeDataString("Id=1"), true, _session, "X-Requested-With: XMLHttpRequest");
+            Assert.Equal("098", (string)rights.Json("Code"));
+            Assert.Contains("SQL syntax", (string)rights.Json("Message"));
+        }
+
         // job 46: adding a post needs its right (9040202)
         [Fact]
         public void AddingAPostIsRefusedToAMemberWithoutItsRight()

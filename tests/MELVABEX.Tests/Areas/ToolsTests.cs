@@ -400,5 +400,178 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("098", (string)bad.Json("Code"));
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name=@p0", name)));
         }
+
+        private long Category(string name, long parent = 0)
+        {
+            // a parent id of 1 or below means the first level: on a new database a first category takes id 1
+            if (Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageTmplCategory")) == 0)
+                Post("/Tools/MessageTmplCategoryAdd", "Name=first&Sort=0");
+            Post("/Tools/MessageTmplCategoryAdd", "Name=" + name + "&Sort=0" + (parent > 0 ? "&ParentId=" + parent + "&Parent.Id=" + parent : ""));
+            return Id(name);
+        }
+
+        // job 43: message templates, kept in their category, listed by it, moved to another and deleted (ToolsController.14)
+        [Fact]
+        public void TemplatesAreAddedToACategoryListedByItMovedAndDeleted()
+        {
+            var name = "tm" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            long first = Category(name + "a"), second = Category(name + "b");
+            var added = Post("/Tools/MessageTmplAdd", "Category=" + first);
+            Assert.True((bool)added.Json("Result"), added.Body);
+            Assert.Equal(name + "a", (string)added.Json("Data")["Category"]);
+            var one = (long)added.Json("Data")["Id"];
+            Post("/Tools/MessageTmplAdd", "Category=" + first);
+            var listed = (JArray)Get("/Tools/MessageTmpl", "Category=" + first).Json("Data");
+            Assert.Equal(2, listed.Count);
+
+            var edited = Post("/Tools/MessageTmplEdit", "Id=" + one + "&Category=" + second);
+            Assert.Equal(second, (long)edited.Json("Data")["Category"]["CategoryId"]);
+            Assert.Equal(second, Convert.ToInt64(Sql("SELECT Category FROM MessageTmpl WHERE Id=@p0", one)));
+
+            Assert.True((bool)Post("/Tools/MessageTmplDelete", "Id=" + one).Json("Result"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageTmpl WHERE Id=@p0", one)));
+        }
+
+        // a template needs a category that exists; an edit or delete needs a template that exists
+        [Fact]
+        public void ATemplateWithoutAnExistingCategoryOrRecordIsRefused()
+        {
+            var before = Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageTmpl"));
+            var none = Post("/Tools/MessageTmplAdd", "x=1");
+            Assert.False((bool)none.Json("Result"));
+            Assert.Equal("NoEntity", (string)none.Json("Message"));
+            Assert.Equal("NoEntity", (string)Post("/Tools/MessageTmplAdd", "Category=999999999").Json("Message"));
+            Assert.Equal(before, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageTmpl")));
+            Assert.False((bool)Post("/Tools/MessageTmplEdit", "Id=999999999&Category=1").Json("Result"));
+            Assert.Equal("NoEntity", (string)Post("/Tools/MessageTmplDelete", "Id=999999999").Json("Message"));
+        }
+
+        // job 43: announcements and organisation notices are added, listed and deleted
+        [Fact]
+        public void AnnouncementsAndOrganisationNoticesAreAddedListedAndDeleted()
+        {
+            var a = (long)Post("/Tools/AnnouncementAdd", "x=1").Json("Data")["Id"];
+            var b = (long)Post("/Tools/AnnouncementAdd", "x=1").Json("Data")["Id"];
+            var ids = ((JArray)Get("/Tools/Announcement").Json("Data")).Select(r => (long)r["Id"]).ToList();
+            Assert.Contains(a, ids);
+            Assert.Contains(b, ids);
+            Assert.True((bool)Post("/Tools/AnnouncementDelete", "Id=" + a).Json("Result"));
+            Assert.DoesNotContain(a, ((JArray)Get("/Tools/Announcement").Json("Data")).Select(r => (long)r["Id"]));
+
+            SignInPlainUser();
+            var user = PlainUserId;
+            var notice = Post("/Tools/OrgNotifyAdd", "User=" + Uri.EscapeDataString("{\"Id\":" + user + "}"));
+            Assert.True((bool)notice.Json("Result"), notice.Body);
+            var id = Convert.ToInt64(Sql("SELECT MAX(Id) FROM OrgNotify WHERE User=@p0", user));
+            var row = ((JArray)Get("/Tools/OrgNotify", "Id=" + id).Json("Data")).Single();
+            Assert.Equal(Sql("SELECT FullName FROM `User` WHERE Id=@p0", user), (string)row["User"]);
+            Assert.False((bool)Post("/Tools/OrgNotifyAdd", "User=999999999").Json("Result"));
+            Assert.True((bool)Post("/Tools/OrgNotifyDelete", "Id=" + id).Json("Result"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM OrgNotify WHERE Id=@p0", id)));
+        }
+
+        // job 43: a category moved under another parent; a parent that doesn't exist is the no-parent message
+        [Fact]
+        public void ACategoryMovesUnderAnotherParentThatMustExist()
+        {
+            var name = "tu" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            long from = Category(name + "p"), to = Category(name + "q");
+            var child = Category(name + "c", from);
+            var moved = Post("/Tools/MessageTmplCategoryUp", "Id=" + child + "&Parent=" + to);
+            Assert.True((bool)moved.Json("Result"), moved.Body);
+            Assert.Equal(name + "q", (string)moved.Json("Data")["Parent"]["Name"]);
+            Assert.Equal(to, Convert.ToInt64(Sql("SELECT Parent FROM MessageTmplCategory WHERE Id=@p0", child)));
+
+            var refused = Post("/Tools/MessageTmplCategoryUp", "Id=" + child + "&Parent=999999999");
+            Assert.False((bool)refused.Json("Result"));
+            Assert.Equal("MessageTmplCategoryNoParent", (string)refused.Json("Message"));
+            Assert.Equal(to, Convert.ToInt64(Sql("SELECT Parent FROM MessageTmplCategory WHERE Id=@p0", child)));
+        }
+
+        // job 43: the category moved to the top is sorted first among its siblings, the others after it in order
+        [Fact]
+        public void ACategoryMovedToTheTopIsSortedFirstAmongItsSiblings()
+        {
+            var name = "tt" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var parent = Category(name + "p");
+            long a = Category(name + "a", parent), b = Category(name + "b", parent), c = Category(name + "c", parent);
+            var top = Post("/Tools/MessageTmplCategoryToTop", "Id=" + c);
+            Assert.True((bool)top.Json("Result"), top.Body);
+            Func<long, int> sort = id => Convert.ToInt32(Sql("SELECT Sort FROM MessageTmplCategory WHERE Id=@p0", id));
+            Assert.Equal(new[] { 1, 2, 3 }, new[] { sort(c), sort(a), sort(b) });
+        }
+
+        // the category list flags each row with the member's add/delete/edit rights
+        [Fact]
+        public void TheCategoryListFlagsEachRowWithTheMembersRights()
+        {
+            var name = "tr" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Category(name);
+            Func<string, JToken> row = session => ((JArray)new Answer(_site.Installed.Request("GET", "/Tools/MessageTmplCategory", "", "", new[] { session }, true)).Json("Data"))
+                .First(r => (string)r["Name"] == name);
+            var admin = row(_session);
+            Assert.True((bool)admin["canAdd"] && (bool)admin["canDelete"] && (bool)admin["canEdit"]);
+            var plain = row(SignInPlainUser(9904202));
+            Assert.True((bool)plain["canAdd"]);
+            Assert.False((bool)plain["canDelete"] || (bool)plain["canEdit"]);
+        }
+
+        // job 8 (tools part): the contact import reads a workbook of the site's; its header must hold the import's columns
+        [Fact]
+        public void TheContactImportReadsAWorkbookWhoseHeaderHoldsItsColumns()
+        {
+            Sql("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, IsDefault, InRecycleBin) VALUES (207, 'tc', 0, 1, 1, 0)");
+            Func<string[], string> workbook = headings =>
+            {
+                var book = new NPOI.HSSF.UserModel.HSSFWorkbook();
+                var sheet = book.CreateSheet("s");
+                var rows = new[] { headings, new[] { "王一", "", "", "" }, new[] { "李二", "男", "", "" } };
+                for (var r = 0; r < rows.Length; r++)
+                    for (var c = 0; c < headings.Length; c++)
+                        (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
+                var name = "Uploads/ci" + Guid.NewGuid().ToString("N") + ".xls";
+                using (var file = File.Create(Path.Combine(_site.WebRoot, name)))
+                    book.Write(file);
+                return name;
+            };
+            var good = workbook(new[] { "Name", "Sex", "IdCardType", "ContactRoleId" });
+            var lacking = workbook(new[] { "Name", "Sex", "Mobile", "Email" });
+            try
+            {
+                var read = Post("/Tools/Member2Excel", "file=~/" + good);
+                Assert.Equal(200, read.Status);
+                Assert.Equal("", read.Body);
+                var refused = Post("/Tools/Member2Excel", "file=~/" + lacking);
+                // the program's error page, with the missing column's name
+                Assert.Contains("<h1>", refused.Body);
+                Assert.Contains("IdCardType", refused.Body);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(_site.WebRoot, good));
+                File.Delete(Path.Combine(_site.WebRoot, lacking));
+            }
+        }
+
+        // the API actions: the template-category list, and an assessment effect saved with its users' names
+        [Fact]
+        public void TheApiListsTemplateCategoriesAndAddsAnAssessmentEffectWithItsUsersNames()
+        {
+            var name = "ta" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Category(name);
+            var listed = (JArray)Get("/Tools/APIListMessageTmplCategory", "Name=" + name).Json("Data");
+            Assert.Equal(name, (string)listed.Single()["Name"]);
+
+            SignInPlainUser();
+            var one = PlainUserId;
+            SignInPlainUser();
+            var two = PlainUserId;
+            var added = Post("/Tools/AddAssEffect", "uids=" + one + ";" + two + "&uid=" + two);
+            Assert.True((bool)added.Json("Result"), added.Body);
+            string first = (string)Sql("SELECT FullName FROM `User` WHERE Id=@p0", one), second = (string)Sql("SELECT FullName FROM `User` WHERE Id=@p0", two);
+            Assert.Equal(first + "," + second, (string)added.Json("Data")["uList"]);
+            Assert.Equal(second, (string)added.Json("Data")["uName"]);
+            Assert.Equal(one + ";" + two, Sql("SELECT uids FROM AssEffect WHERE Id=@p0", (long)added.Json("Data")["Id"]));
+        }
     }
 }

@@ -7,6 +7,10 @@ namespace MELVABEX.Models.Entity
     {
         public virtual string Name { get; set; }
         public virtual long? Belong { get; set; }
+        public virtual bool? IsUse { get; set; }
+        public virtual string Remark { get; set; }
+        // The full name of the user the contact belongs to, "" without one (not mapped).
+        internal virtual string UserRealName { get { var user = Belong == null ? null : (User)GetRepository().FindById(typeof(User), Belong.Value); return user == null ? "" : user.FullName ?? ""; } }
         public virtual string MobileNumber1 { get; set; }
         public virtual string MobileNumber2 { get; set; }
         public virtual string OfficeTel { get; set; }
@@ -14,6 +18,7 @@ namespace MELVABEX.Models.Entity
         public virtual IList<long> ShareTo { get; set; }
         public virtual DateTime? BirthDay { get; set; }
         public virtual string FirstName { get; set; }
+        public virtual string FirstNameLetter { get; set; }
         public virtual string JobName { get; set; }
         public virtual int? Sex { get; set; }
         public virtual long? ContactRoleId { get; set; }

@@ -27,6 +27,8 @@ namespace MELVABEX.Models.Entity
         private List<PlanOfPay> shownPlans = new List<PlanOfPay>();
         public virtual long? MarketingCampaign { get; set; }
         public virtual long? MarketActivity { get; set; }
+        public virtual bool? IsMyContractPosted { get; set; }
+        public virtual long? Clue { get; set; }
 
         // Not stored: the detail lines and receivables/payables posted with the contract, and those taken off.
         public List<ContractDetails> ContractDetailsList;

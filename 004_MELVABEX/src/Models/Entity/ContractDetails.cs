@@ -14,6 +14,7 @@ namespace MELVABEX.Models.Entity
         public virtual DateTime? FirstAt { get; set; }
         public virtual int? Remainder { get; set; }
         public virtual int? Total { get; set; }
+        public virtual MoneyStatisticsType? MoneyStatisticsType { get; set; }
 
         /// <summary>
         /// Duplicate check before adding or editing a detail line: 1 when no other line of the same

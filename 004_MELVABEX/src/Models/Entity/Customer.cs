@@ -35,6 +35,10 @@ namespace MELVABEX.Models.Entity
         /// <summary>Owner type of the company pool: the type between the private (0) and centre-expert (2) pools.</summary>
         public const int COMPANYTYPE = 1;
 
+        /// <summary>Type of the customers of the public pool (国际区), which `.31` keeps from being transferred: no file gives
+        /// its value, chosen here after the owner types above.</summary>
+        public const int INTERNATIONALTYPE = 3;
+
         /// <summary>
         /// Releases the customer from its owner to the public pool (国际区) after protectDays without a
         /// signing; the protection count stops. Saved through Repository.

@@ -20,6 +20,15 @@ namespace MELVABEX.Models.Entity
         public virtual string Icon { get; set; }
         public virtual bool TreeDropDown { get; set; }
         public virtual bool TreeDragDrop { get; set; }
+        /// <summary>1 while the category is in the recycle bin, else 0 (KnowledgeController.10).</summary>
+        public virtual int? Isdelete { get; set; }
+        /// <summary>The kind of tree the category belongs to (KnowledgeController.10 lists a tree by it).</summary>
+        public virtual long? TypeCode { get; set; }
+        public virtual string Treeicon { get; set; }
+        /// <summary>What the tree node does when clicked, handed to the page with it.</summary>
+        public virtual string Action { get; set; }
+        /// <summary>The members whose documents the category holds, as GetDocCategory counts them (not stored).</summary>
+        public IList<User> Users;
         /// <summary>The sub-categories as shown with it (not stored).</summary>
         public IList<DocCategory> children;
 

@@ -12,6 +12,8 @@ namespace MELVABEX.Models.Entity
         public virtual int CommentCount { get; set; }
         public virtual long? DocumentaryEmployee { get; set; }
         public virtual bool IsSign { get; set; }
+        public virtual long? SalesOpportunities { get; set; }
+        public virtual int? DiscoverStatus { get; set; }
 
         // Not stored: the quotation's product lines as posted with it.
         public virtual List<DocumentaryOfferProducts> DocumentaryOfferProductList { get { return postedProducts; } }

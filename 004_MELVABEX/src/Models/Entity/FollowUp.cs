@@ -29,6 +29,14 @@ namespace MELVABEX.Models.Entity
         public virtual bool Enable { get; set; }
         public virtual List<Contacts> children { get { return shownContacts; } }
         private List<Contacts> shownContacts = new List<Contacts>();
+        public virtual bool? Plan { get; set; }
+        public virtual Calls LinkCall { get; set; }
+        public virtual bool? DatefromPlan { get; set; }
+        public virtual DictionaryData CusFollowLevel { get; set; }
+        public virtual int? TemplateVisitTimes { get; set; }
+        public virtual int? VisitTimes { get; set; }
+        // The customer of CustomerId (not mapped; read where the service lists name it).
+        internal virtual Customer Customer { get { return (Customer)GetRepository().FindById(typeof(Customer), CustomerId); } }
 
         /// <summary>新建时补上添加人和添加时间</summary>
         public virtual void FillBasicInfo(FollowUp model, long userId)

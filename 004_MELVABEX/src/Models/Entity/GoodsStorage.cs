@@ -10,5 +10,17 @@ namespace MELVABEX.Models.Entity
         public virtual string Name { get; set; }
 
         public virtual int? Type { get; set; }
+
+        public virtual string BusinessType { get; set; }
+
+        public virtual string ReMark { get; set; }
+
+        public virtual string OutStorageOperator { get; set; }
+
+        public virtual long TemporaryId { get; set; }
+
+        public virtual string GoodsNo { get; set; }
+
+        public virtual long? PurchaseId { get; set; }
     }
 }

@@ -26,5 +26,9 @@ namespace MELVABEX.Models.Entity
         public virtual string RoleGroup { get; set; }
         public virtual string Path { get; set; }
         public virtual string Acl { get; set; }
+        /// <summary>1 for a department that is final (HRController.39's statistics over the organisation).</summary>
+        public virtual int? IsFinal { get; set; }
+        /// <summary>1 for a bottom department (HRController.39).</summary>
+        public virtual int? IsBottom { get; set; }
     }
 }

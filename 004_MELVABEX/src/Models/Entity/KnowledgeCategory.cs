@@ -14,6 +14,12 @@ namespace MELVABEX.Models.Entity
         public virtual string Parents { get; set; }
         public virtual Group Dept { get; set; }
         public virtual User OwnUser { get; set; }
+        public virtual User Creator { get; set; }
+        public virtual User Updator { get; set; }
+        public virtual DateTime? CrtTime { get; set; }
+        /// <summary>Set, with dispose 1, when the category is deleted (KnowledgeController.9's DeleteByIds keeps the row).</summary>
+        public virtual bool? Deleted { get; set; }
+        public virtual int? dispose { get; set; }
         /// <summary>The sub-categories as shown with it (not stored).</summary>
         public IList<KnowledgeCategory> children;
 

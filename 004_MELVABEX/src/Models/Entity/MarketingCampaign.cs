@@ -11,6 +11,32 @@ namespace MELVABEX.Models.Entity
         public virtual string PromotionalProducts { get; set; }
         public virtual long? State { get; set; }
         public virtual decimal? ActualSales { get; set; }
+        public virtual int? ClueQuantity { get; set; }
+        public virtual long? LastStatus { get; set; }
+        public virtual string RelevanceCustomers { get; set; }
+        public virtual int? RelevanceCustomer { get; set; }
+        public virtual decimal? RelevanceMoney { get; set; }
+        public virtual double? ConversionRate { get; set; }
+        public virtual int? RelevancePerson { get; set; }
+
+        /// <summary>True for a stored campaign (one that was found).</summary>
+        public virtual bool HasData { get { return Id > 0; } }
+
+        /// <summary>
+        /// Hands each campaign the customer's campaign clues lead to to update (a customer with no such clue
+        /// leads to none) and stores it. The role and the key text are not read: no file says what they select.
+        /// </summary>
+        public static void HasCooperated(Brivenex.QDF.IDAL.IRepository repository, long customerId, string role, Action<MarketingCampaign> update, string key)
+        {
+            var campaignIds = repository.Queryable<Clues>().Where(c => c.CustomerId == customerId && c.RelationSource == ClueRelationSource.RelationSource_MarketingCampaign).ToList().Select(c => c.RelationSourceObject).Distinct().ToList();
+            foreach (var id in campaignIds)
+            {
+                var campaign = repository.FindById(typeof(MarketingCampaign), id) as MarketingCampaign;
+                if (campaign == null) continue;
+                update(campaign);
+                repository.Update(campaign);
+            }
+        }
 
         // Not stored: the campaign's resources and equipment, material gear, matching training and tasks as posted.
         public List<ResourcesAndEquipment> resEquList;

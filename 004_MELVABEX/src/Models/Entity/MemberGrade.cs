@@ -5,6 +5,7 @@ namespace MELVABEX.Models.Entity
     public class MemberGrade : Basic<long>
     {
         public virtual string Name { get; set; }
+        public virtual decimal? Discount { get; set; }
         public virtual string GonghuiOnJob { get; set; }
         public virtual string BusinessOnJob { get; set; }
         public virtual long StatusId { get; set; }
@@ -12,5 +13,7 @@ namespace MELVABEX.Models.Entity
 
         public virtual string Description { get; set; }
         public virtual string Title { get; set; }
+        /// <summary>The area of the grade (ProductController.26 matches a sale price's AreaOrMemberGrade to it).</summary>
+        public virtual long? Area { get; set; }
     }
 }

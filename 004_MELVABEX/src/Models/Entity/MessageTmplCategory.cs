@@ -8,5 +8,7 @@ namespace MELVABEX.Models.Entity
         public virtual int Sort { get; set; }
         public virtual MessageTmplCategory Parent { get; set; }
         public virtual long? ParentId { get; set; }
+        public virtual User User { get; set; }
+        public virtual int? Level { get; set; }
     }
 }

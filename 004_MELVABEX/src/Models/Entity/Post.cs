@@ -14,6 +14,7 @@ namespace MELVABEX.Models.Entity
         /// <summary>The post's department (a Group id).</summary>
         public virtual long? Group { get; set; }
         public virtual string Descrip { get; set; }
+        public virtual string Code { get; set; }
         public virtual Rank Rank { get; set; }
 
         /// <summary>Stores a new post under its leader's post (bossId: the superior post, none when null).</summary>

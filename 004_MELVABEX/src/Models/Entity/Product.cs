@@ -18,6 +18,12 @@ namespace MELVABEX.Models.Entity
         public virtual decimal HighestStockNum { get; set; }
         public virtual decimal LowestStockNum { get; set; }
         public virtual decimal? MarketPrice { get; set; }
+        /// <summary>Not stored: the special prices of the product list it is exported in (ProductService, for ProductController.26).</summary>
+        public List<MELVABEX.Models.Entity.SpecialPrice> PriceList;
+        /// <summary>Not stored: its general price and its grades' special prices (ProductService).</summary>
+        public List<MELVABEX.Models.SalePrice> SalePrice;
+        /// <summary>Not stored: the sale prices of the customer price list (ProductController.26).</summary>
+        public List<MELVABEX.Models.SalePrice> SpecialPrice;
 
         /// <summary>Deletes the product: into the recycle bin when asked, else for good.</summary>
         public virtual void Delete(bool toRecycleBin)

@@ -8,6 +8,7 @@ namespace MELVABEX.Models.Entity
     {
         public virtual int Version { get; set; }
         public virtual bool IsAutoRelease { get; set; }
+        public virtual bool IsShareEnabled { get; set; }
         /// <summary>Days a private customer is kept without signing before it is released.</summary>
         public virtual int? CustomerProtectDays { get; set; }
         public virtual int? NoVisitRecoveryDays { get; set; }

@@ -8,6 +8,8 @@ namespace MELVABEX.Models.Entity
     {
         public virtual string UserName { get; set; }
         public virtual string FullName { get; set; }
+        /// <summary>The member's documents as GetDocCategory reads them (not stored).</summary>
+        public IList<Documents> Documentses;
         public virtual bool IsReviewed { get; set; }
         public virtual string Name { get; set; }
         public virtual string Password { get; set; }
@@ -18,6 +20,10 @@ namespace MELVABEX.Models.Entity
         public virtual string WeChat { get; set; }
         public virtual long? OrganizationId { get; set; }
         public virtual IList<EmployeeArchive> EmployeeArchives { get; set; }
+        /// <summary>Not stored: the head image's path shown in HRController.39's grids.</summary>
+        public string HeadImg;
+        /// <summary>Not stored: the archive whose personal data is posted (HRController.39).</summary>
+        public EmployeeArchive EmployeeArchive;
         public virtual IList<EmployeeEducation> EmployeeEducations { get; set; }
         public virtual string Account { get; set; }
         public virtual int Sort { get; set; }
@@ -29,6 +35,8 @@ namespace MELVABEX.Models.Entity
         public virtual string FirstNameLetter { get; set; }
         public virtual long? PositionId { get; set; }
         public virtual string PositionName { get; set; }
+        public virtual int? GenderResult { get; set; }
+        public virtual int? StateResult { get; set; }
         public virtual int ClientModel { get; set; }
         public virtual Group Group { get; set; }
         public virtual IList<Group> Groups { get; set; }

@@ -1,0 +1,9 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A global announcement (ToolsController.14); the code names none of its fields beyond the common ones.</summary>
+    public class Announcement : Basic<long>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>An organisation notice for a user (ToolsController.14).</summary>
+    public class OrgNotify : Basic<long>
+    {
+        public virtual User User { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using NHibernate.Engine;
+
+namespace MELVABEX.Utils
+{
+    /// <summary>The kinds of database `CustomerController.6.cs` tells apart by name.</summary>
+    public static class DatabaseType
+    {
+        public const string SQLServer = "sqlserver";
+        public const string MySql = "mysql";
+    }
+
+    /// <summary>
+    /// The database the site runs on, as `CustomerController.6.cs` reads it: its kind, from the dialect of the
+    /// application's session factory, and the prefix of the tables' names (the entities' tables carry none).
+    /// </summary>
+    public static class Global
+    {
+        public const string DATABASE_PREFIX = "";
+
+        public static string DATABASE_TYPE
+        {
+            get
+            {
+                var sf = MELVABEXAppContext.App.GetObject("SessionFactory") as ISessionFactoryImplementor;
+                var dialect = sf == null ? "" : sf.Dialect.GetType().Name;
+                if (dialect.StartsWith("MsSql")) return DatabaseType.SQLServer;
+                if (dialect.StartsWith("MySQL")) return DatabaseType.MySql;
+                return dialect.ToLowerInvariant();
+            }
+        }
+    }
+}
