@@ -530,6 +530,7 @@ namespace MELVABEX.Tests.Areas
                     for (var c = 0; c < headings.Length; c++)
                         (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
                 var name = "Uploads/ci" + Guid.NewGuid().ToString("N") + ".xls";
+                Directory.CreateDirectory(Path.Combine(_site.WebRoot, "Uploads"));
                 using (var file = File.Create(Path.Combine(_site.WebRoot, name)))
                     book.Write(file);
                 return name;
