@@ -25,7 +25,7 @@ namespace MELVABEX.Controllers
             List<Customer> items = new List<Customer>();
             // The count query is built by putting a select in front of hql, so hql must begin at
             // its from clause and carry no select of its own.
-            string hql2 = " select count(c.Id) " + hql;
+            string hql2 = " select count(*) " + hql;
             hql += "  ";//查询
             object count = factory.NRepository.Find<object>(hql2, parameters).FirstOrDefault();
             int totalCount = Convert.ToInt32(count);

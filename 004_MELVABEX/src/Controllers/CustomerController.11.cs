@@ -68,20 +68,33 @@ namespace MELVABEX.Controllers
             };
 
 
+            NPOI.SS.UserModel.ICellStyle headStyle = null, titleStyle = null;
+            var columns = fieldSet.Keys.ToList();
             excel.OnCreateSheet += (o, e) =>
             {
-                e.HeadStyle(e.Bold());
-                e.TitleStyle(e.Border().SetAlignment(NPOI.SS.UserModel.HorizontalAlignment.LEFT));
-                e.SetColumnWidth("Id", 50);
-                e.SetColumnWidth("Name", pnameWidth);
-                e.SetColumnWidth("Status", 20);
-                e.SetColumnWidth("Eventtype",20);
+                headStyle = e.WorkBook.CreateCellStyle();
+                var bold = e.WorkBook.CreateFont();
+                bold.Boldweight = 700;
+                headStyle.SetFont(bold);
+                titleStyle = e.WorkBook.CreateCellStyle();
+                titleStyle.BorderTop = titleStyle.BorderBottom = titleStyle.BorderLeft = titleStyle.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
+                titleStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Left;
+                e.Sheet.SetColumnWidth(columns.IndexOf("Id"), 50 * 256);
+                e.Sheet.SetColumnWidth(columns.IndexOf("Name"), pnameWidth * 256);
+                e.Sheet.SetColumnWidth(columns.IndexOf("Status"), 20 * 256);
+                e.Sheet.SetColumnWidth(columns.IndexOf("Eventtype"), 20 * 256);
             };
+            // The column names (row 1) are written without a hook, so they get their style when
+            // the first record's row starts.
             excel.OnSet += (o, e) =>
             {
-                var fieldName = (string)e.Args[0];
-                var fieldInfo = e.Info;
-                var cellValue = e.Args[1];
+                if (e.RowIndex == 2) foreach (var cell in e.Row.Sheet.GetRow(1).Cells) cell.CellStyle = titleStyle;
+            };
+            excel.OnSetMember += (o, e) =>
+            {
+                var fieldName = e.Member;
+                var fieldInfo = e.Prop;
+                var cellValue = e.Val;
                 // A null value leaves the cell as Excel produced it.
                 if (cellValue == null) return;
                 switch (fieldName)
@@ -98,8 +111,9 @@ namespace MELVABEX.Controllers
             //另一种重写单元格的效果示例
             excel.OnSetMember += (o, e) =>
             {
-                var memberName = (string)e.Args[0];
-                var data2 = e.Args[1];
+                if (e.RowIndex == 0) { e.Cell.CellStyle = headStyle; return; }
+                var memberName = e.Member;
+                var data2 = o;
                 // Reads the member by name through reflection, so memberName must match a public
                 // property of the row object.
                 var cellValue = data2.GetType().GetProperty(memberName).GetValue(data2, null);
@@ -118,26 +132,26 @@ namespace MELVABEX.Controllers
                                 // Every tag is followed by a comma, so tags A and B give "A,B,".
                                 tagList += tag.Name + ",";
                             }
-                            e.Value = tagList;
+                            e.Cell.SetCellValue(tagList); e.Handled = true;
                             break;
                         }
                     case "Area":
                         {
                             Area area = (Area)cellValue;
-                            // Shows the area name from the areas list whose Code matches the
+                            // Shows the area name from the areas list whose Id matches the
                             // customer's area.
-                            e.Value = areas.Find(delegate (Area p) { return p.Code == area.Code; }).Name;
+                            e.Cell.SetCellValue(areas.Find(delegate (Area p) { return p.Id == area.Id; }).Data); e.Handled = true;
                             break;
                         }
                     case "BirthDate":
                         {
-                            e.Value = ((DateTime)cellValue).ToString("yyyy年M月d日");
+                            e.Cell.SetCellValue(((DateTime)cellValue).ToString("yyyy年M月d日")); e.Handled = true;
                             break;
                         }
                     case "Typestr":
                         {
                             // The number indexes the types array, so only 0 to 4 have a name.
-                            e.Value = types[Convert.ToInt32(e.Value)];
+                            e.Cell.SetCellValue(types[Convert.ToInt32(e.Val)]); e.Handled = true;
                             break;
                         }
 

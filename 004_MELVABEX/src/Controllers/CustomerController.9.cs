@@ -94,7 +94,7 @@ namespace MELVABEX.Controllers
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             // The "true = true" seed lets every later filter start with " and " whether or not any
             // earlier clause was added.
-            hsql.Append("select x from Customer x where true = true ");
+            hsql.Append("from Customer x where true = true ");
             hsql.AppendFormat(" and x.OwnerType={0} ", Customer.PERSONOWNERTYPE);
             Customer customer = new Customer
             {
@@ -116,7 +116,7 @@ namespace MELVABEX.Controllers
 
 
 
-            var ul = CommonMethod.GetLongs(uids);
+            var ul = CommonMethod.GetLongs(uids, ",");
 
             if (setBelong != null && setBelong.Value)
             {
@@ -187,7 +187,7 @@ namespace MELVABEX.Controllers
             // 客户地区切换
             if (setArea != null && setArea.Value)
             {
-                var ctls = CommonMethod.GetLongs(ctIds);
+                var ctls = CommonMethod.GetLongs(ctIds, ",");
                 if (ctls != null && ctls.Count > 0)
                 {
                     // Duplicate ids are removed before joining. A null or empty list adds no
@@ -195,18 +195,18 @@ namespace MELVABEX.Controllers
                     hsql.AppendFormat(" and x.CustomerCountry.Id in ({0}) ", string.Join(",", ctls.Distinct().ToList()));
                 }
 
-                var pls = CommonMethod.GetLongs(pIds);
+                var pls = CommonMethod.GetLongs(pIds, ",");
                 if (pls != null && pls.Count > 0)
                 {
                     hsql.AppendFormat(" and x.Province.Id in ({0}) ", string.Join(",", pls.Distinct().ToList()));
                 }
 
-                var cls = CommonMethod.GetLongs(cIds);
+                var cls = CommonMethod.GetLongs(cIds, ",");
                 if (cls != null && cls.Count > 0)
                 {
                     hsql.AppendFormat(" and x.City.Id in ({0}) ", string.Join(",", cls.Distinct().ToList()));
                 }
-                var als = CommonMethod.GetLongs(aIds);
+                var als = CommonMethod.GetLongs(aIds, ",");
                 if (als != null && als.Count > 0)
                 {
                     hsql.AppendFormat(" and x.CAreaId.Id in ({0}) ", string.Join(",", als.Distinct().ToList()));
@@ -242,7 +242,7 @@ namespace MELVABEX.Controllers
 
             Excel management = new Excel();
             // The width is clamped to between 10 and 200 characters. An empty list uses 10.
-            var pnameWidth = xList.Count == 0 ? 10 : xList.Max(i => i.CName) * 2;
+            var pnameWidth = xList.Count == 0 ? 10 : xList.Max(i => i.Name.Length) * 2;
             pnameWidth = Math.Max(pnameWidth, 10);
             pnameWidth = Math.Min(pnameWidth, 200);
             //表头
@@ -291,13 +291,8 @@ namespace MELVABEX.Controllers
             management.OnCreateSheet += (o, e) =>
             {
                 var sheet = e.Sheet;
-                var row = e.Sheet.GetRow(e.Sheet.FirstRowNum);
-                // NPOI row heights are in twentieths of a point, so 32 * 20 = 640 means 32 pt.
-                row.Height = 32 * 20;
-
-                e.SheetName = sheetName;
-                e.TitleCount = titles.Count;
-                sheet.SetDefaultColumnWidth(18);
+                e.WorkBook.SetSheetName(0, sheetName);
+                sheet.DefaultColumnWidth = 18;
                 // Column widths are in 1/256 of a character, so 9 * 256 is nine characters wide.
                 // The column indexes follow the insertion order of titles, e.g. 0 is Id and 19 is
                 // ROE. Reordering titles changes which column gets each width.
@@ -308,17 +303,17 @@ namespace MELVABEX.Controllers
                 sheet.SetColumnWidth(25, pnameWidth * 256);
                 sheet.SetColumnWidth(31, 14 * 256);
 
-                // Title rows are 30 pt and data rows 20 pt, in the same twentieth-of-a-point
-                // units.
-                e.TitleHeight = 30 * 20;
-                e.DataHeight = 20 * 20;
             };
-            management.OnSet += (o, e) =>
+            // NPOI row heights are in twentieths of a point: the first row 32 pt, the column names
+            // 30 pt and data rows 20 pt.
+            management.OnSet += (o, e) => e.Row.Height = (short)(e.RowIndex == 0 ? 32 * 20 : e.RowIndex == 1 ? 30 * 20 : 20 * 20);
+            management.OnSetMember += (o, e) =>
             {
                 // Keys are the member names used in titles. A new column needs a matching case
                 // here, or it falls to the default branch.
-                var key = e.Member.Name;
-                var xitem = (Customer)e.Data;
+                var key = e.Member;
+                var xitem = o as Customer;
+                if (xitem == null) return;
 
                 Func<string> format = () =>
                 {
@@ -360,11 +355,11 @@ namespace MELVABEX.Controllers
                         case "CreditRating":
                             // The indexer reads a dotted path on the related object. When the
                             // related object is null, the cell is empty instead of reading DcName.
-                            return xitem[key] == null ? "" : xitem[key + ".DcName"].ToString();
+                            return Toolkit.GetPath(xitem, key) == null ? "" : Toolkit.GetPath(xitem, key + ".DcName").ToString();
                         case "Scale":
-                            return xitem[key] == null ? "" : xitem[key + ".ScaleName"].ToString();
+                            return Toolkit.GetPath(xitem, key) == null ? "" : Toolkit.GetPath(xitem, key + ".ScaleName").ToString();
                         case "Country":
-                            return xitem[key] == null ? "" : xitem[key + ".CountryName"].ToString();
+                            return Toolkit.GetPath(xitem, key) == null ? "" : Toolkit.GetPath(xitem, key + ".CountryName").ToString();
                         case "Category":
 
                             // Both lookups are queried again for every Category cell. Each
@@ -373,17 +368,17 @@ namespace MELVABEX.Controllers
                             var dict = factory.Query<DictionaryData>(false, null);
                             var user = factory.Query<User>(false, null);
                             var sb = new StringBuilder();
-                            foreach (var item in xitem.Category)
+                            foreach (var item in new[] { xitem.SuperiorCategoryId, xitem.CategoryId }.Where(c => c != null).Select(c => c.Value))
                             {
                                 var p = dict.Where(x => x.Id == item).FirstOrDefault();
                                 var u = user.Where(x => x.Id.ToString() == item.ToString()).FirstOrDefault();
                                 if (p != null)
                                 {
-                                    sb.AppendFormat("{0},", p.Name);
+                                    sb.AppendFormat("{0},", p.Data);
                                 }
                                 if (u != null)
                                 {
-                                    sb.AppendFormat("{0},", u.CName);
+                                    sb.AppendFormat("{0},", u.Name);
                                 }
                             }
                             var str = sb.ToString();
@@ -403,34 +398,40 @@ namespace MELVABEX.Controllers
                         case "RevenueSales":
                             return e.Val == null ? "" : Math.Round(((decimal)e.Val) / (decimal)10000, 2) + "万";
                         case "RegionRelation":
-                            return xitem[key] == null ? "" : xitem[key + ".DcCode"].ToString();
+                            return Toolkit.GetPath(xitem, key) == null ? "" : Toolkit.GetPath(xitem, key + ".DcCode").ToString();
                         default:
                             // Any other member is treated as a related object and shown by its
                             // Name. A null reference gives an empty cell.
-                            if (xitem[key] != null)
+                            if (Toolkit.GetPath(xitem, key) != null)
                             {
 
-                                return xitem[key] == null ? "" : xitem[key + ".Name"].ToString();
+                                return Toolkit.GetPath(xitem, key) == null ? "" : Toolkit.GetPath(xitem, key + ".Name").ToString();
 
                             }
                             return "";
                     }
                 };
-                e.Val = format();
+                e.Cell.SetCellValue(format());
+                e.Handled = true;
             };
             ICellStyle hstyle = null;
             ICellStyle tstyle = null;
+            var cellStyles = new Dictionary<string, ICellStyle>();
             List<DictionaryData> dicts = factory.Query<DictionaryData>(false, null).ToList();
             List<User> users = factory.Query<User>(false, null).ToList();
             management.OnSetMember += (o, e) =>
             {
-                string data = e.Data;
+                string data = e.StrVal;
                 var data2 = data == null ? "" : data.Trim();
-                var style = e.CellStyle;
+                // One style per column for the header rows and one for the data rows, as the
+                // workbook holds a limited number of styles.
+                ICellStyle style;
+                if (!cellStyles.TryGetValue((e.RowIndex <= 1) + e.Member, out style)) cellStyles[(e.RowIndex <= 1) + e.Member] = style = e.WorkBook.CreateCellStyle();
+                e.Cell.CellStyle = style;
                 // If reading the member fails, the cell falls back to left and bottom alignment.
                 try
                 {
-                    var key = e.Member.Name;
+                    var key = e.Member;
                     switch (key)
                     {
                         case "Id":
@@ -504,15 +505,15 @@ namespace MELVABEX.Controllers
                     style.Alignment = HorizontalAlignment.Left;
                     style.VerticalAlignment = VerticalAlignment.Bottom;
                 }
-                if (e.IsHeader)
+                if (e.RowIndex <= 1)
                 {
                     // Header and body styles are created only once per workbook and then cloned
                     // into each cell. HSSF workbooks hold a limited number of cell styles, so
                     // creating one per cell would exhaust them on large exports.
                     if (hstyle == null)
                     {
-                        hstyle = management.Workbook.CreateCellStyle();
-                        var hfont = management.Workbook.CreateFont();
+                        hstyle = e.WorkBook.CreateCellStyle();
+                        var hfont = e.WorkBook.CreateFont();
                         hfont.FontName = "微软雅黑";
                         hfont.FontHeightInPoints = 16;
                         hfont.Color = HSSFColor.White.Index;
@@ -535,8 +536,8 @@ namespace MELVABEX.Controllers
                 {
                     if (tstyle == null)
                     {
-                        tstyle = management.Workbook.CreateCellStyle();
-                        var tfont = management.Workbook.CreateFont();
+                        tstyle = e.WorkBook.CreateCellStyle();
+                        var tfont = e.WorkBook.CreateFont();
                         tfont.FontName = "微软雅黑";
                         tfont.FontHeightInPoints = 16;
                         tfont.Color = HSSFColor.White.Index;

@@ -29,19 +29,19 @@ namespace MELVABEX.Controllers
                 argsScope.ehv = this;
                 argsScope.args = args;
                 // Method names that match no case add nothing and leave Handled unchanged.
-                switch (args.Method)
+                switch (args.PropName)
                 {
                     case "reason":
-                        var reason = args.Source as User;
+                        var reason = args.Val as User;
                         if (reason != null)
                         {
                             var user = new JObject();
-                            user["account"] = reason.JALRINEXUserName;
-                            user["name"] = reason.JALRINEXUserRealName;
+                            user["account"] = reason.UserName;
+                            user["name"] = reason.FullName;
                             user["id"] = reason.Id;
                             // Nothing is written when the source is not a User, so the client sees
                             // no "reason" object rather than an empty one.
-                            args.Result[args.Method] = user;
+                            args.JObject[args.PropName] = user;
                         }
                         // Only this case marks the event handled; every other case leaves Handled
                         // false, so the default serialization of the field still runs alongside
@@ -52,87 +52,87 @@ namespace MELVABEX.Controllers
                         var categoryName = string.Empty;
                         // Null and empty sources skip the lookup but still write an empty name, so
                         // the client always receives the display key.
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             // Only the first matching dictionary entry is used; duplicates with
                             // the same key are ignored.
                             var category = dicts.Where(argsScope.ehw).FirstOrDefault();
                             if (category != null)
                             {
-                                categoryName = category.DictData;
+                                categoryName = category.Data;
                             }
                         }
                         // The result key differs from the method name, so clients read
                         // "categoryName", not "category".
-                        args.Result["categoryName"] = categoryName;
+                        args.JObject["categoryName"] = categoryName;
                         break;
                     case "priority":
                         var priorityName = string.Empty;
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             var priority = dicts.Where(argsScope.ehx).FirstOrDefault();
                             if (priority != null)
                             {
-                                priorityName = priority.DictData;
+                                priorityName = priority.Data;
                             }
                         }
-                        args.Result["priorityName"] = priorityName;
+                        args.JObject["priorityName"] = priorityName;
                         break;
                     case "source":
                         var sourceName = string.Empty;
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             var source = dicts.Where(argsScope.ehy).FirstOrDefault();
                             if (source != null)
                             {
-                                sourceName = source.DictData;
+                                sourceName = source.Data;
                             }
                         }
-                        args.Result["sourceName"] = sourceName;
+                        args.JObject["sourceName"] = sourceName;
                         break;
                     case "opportunitystage":
                         var stageName = string.Empty;
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             var opportunityStage = dicts.Where(argsScope.ehz).FirstOrDefault();
                             if (opportunityStage != null)
                             {
-                                stageName = opportunityStage.DictData;
+                                stageName = opportunityStage.Data;
                             }
                         }
-                        args.Result["stageName"] = stageName;
+                        args.JObject["stageName"] = stageName;
                         break;
                     case "customerkind":
                         var kindName = string.Empty;
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             var customerKind = dicts.Where(argsScope.eia).FirstOrDefault();
                             if (customerKind != null)
                             {
-                                kindName = customerKind.DictData;
+                                kindName = customerKind.Data;
                             }
                         }
-                        args.Result["kindName"] = kindName;
+                        args.JObject["kindName"] = kindName;
                         break;
                     // The method name does not match the data: this case looks up an opportunity
                     // in sales and returns its name.
                     case "customergrade":
                         var opportunityName = string.Empty;
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             var opportunity = sales.Where(argsScope.eib).FirstOrDefault();
                             if (opportunity != null)
                             {
-                                opportunityName = opportunity.OpportunityName;
+                                opportunityName = opportunity.Title;
                             }
                         }
-                        args.Result["opportunityName"] = opportunityName;
+                        args.JObject["opportunityName"] = opportunityName;
                         break;
                     // This case resolves a customer and, when present, its member grade, although
                     // the method name says contract type.
                     case "contracttype":
                         var customerName = string.Empty;
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             // The nested scope carries both the outer argument scope and the found
                             // customer, because the grade predicate compares against the
@@ -143,7 +143,7 @@ namespace MELVABEX.Controllers
                             customerScope.customer = customers.Where(argsScope.eic).FirstOrDefault();
                             if (customerScope.customer != null)
                             {
-                                customerName = customerScope.customer.CustomerName;
+                                customerName = customerScope.customer.Name;
                                 // The grade lookup runs only when MemberGrade has a value;
                                 // customers without a grade get no gradeId or gradeName keys at
                                 // all, unlike customerName, which is always written.
@@ -154,74 +154,74 @@ namespace MELVABEX.Controllers
                                     var grade = gradeList.Find(customerScope.eil);
                                     if (grade != null)
                                     {
-                                        args.Result["gradeId"] = grade.Id;
-                                        args.Result["gradeName"] = grade.GradeName;
+                                        args.JObject["gradeId"] = grade.Id;
+                                        args.JObject["gradeName"] = grade.Name;
                                     }
                                 }
                             }
                         }
                         // customerName is written even when the customer is not found, so it
                         // arrives as an empty string in that case.
-                        args.Result["customerName"] = customerName;
+                        args.JObject["customerName"] = customerName;
                         break;
                     // Despite the method name, this resolves the owning user from users and
                     // returns the real name.
                     case "paymentperiod":
                         var userName = string.Empty;
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             var owner = users.Where(argsScope.eie).FirstOrDefault();
                             if (owner != null)
                             {
-                                userName = owner.JALRINEXUserRealName;
+                                userName = owner.FullName;
                             }
                         }
-                        args.Result["userName"] = userName;
+                        args.JObject["userName"] = userName;
                         break;
                     // This resolves an employee from userEmps, a different list than the users one
                     // used for paymentperiod.
                     case "paymentmethod":
                         var employeeName = string.Empty;
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             var employee = userEmps.Where(argsScope.eif).FirstOrDefault();
                             if (employee != null)
                             {
-                                employeeName = employee.JALRINEXUserRealName;
+                                employeeName = employee.FullName;
                             }
                         }
-                        args.Result["employeeName"] = employeeName;
+                        args.JObject["employeeName"] = employeeName;
                         break;
                     // This returns the marketing activity name for the referenced id.
                     case "targettype":
                         var activityName = string.Empty;
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             var marketingActivity = activitys.Where(argsScope.eig).FirstOrDefault();
                             if (marketingActivity != null)
                             {
-                                activityName = marketingActivity.ActivityName;
+                                activityName = marketingActivity.ActivityTheme;
                             }
                         }
-                        args.Result["activityName"] = activityName;
+                        args.JObject["activityName"] = activityName;
                         break;
                     // This returns the campaign name for the referenced id.
                     case "goaltype":
                         var campaignName = string.Empty;
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             var campaign = campaigns.Where(argsScope.eih).FirstOrDefault();
                             if (campaign != null)
                             {
-                                campaignName = campaign.CampaignName;
+                                campaignName = campaign.CampaignTheme;
                             }
                         }
-                        args.Result["campaignName"] = campaignName;
+                        args.JObject["campaignName"] = campaignName;
                         break;
                     // This returns the contract name for the referenced id.
                     case "customerverified":
                         var contractName = string.Empty;
-                        if (args.Source != null && args.Source.ToString() != "")
+                        if (args.Val != null && args.Val.ToString() != "")
                         {
                             var contract = contracts.Where(argsScope.eii).FirstOrDefault();
                             if (contract != null)
@@ -229,7 +229,7 @@ namespace MELVABEX.Controllers
                                 contractName = contract.ContractName;
                             }
                         }
-                        args.Result["contractName"] = contractName;
+                        args.JObject["contractName"] = contractName;
                         break;
                 }
             }

@@ -62,15 +62,15 @@ namespace MELVABEX.Controllers
             /// </summary>
             public void OnParseArrayEntity(object sender, ParseArrayEntityEventArgs args)
             {
-                string key = args.Key;
+                string key = args.PropName;
                 if (key.Contains("attachment"))
                 {
                     AttachmentFilter filter = new AttachmentFilter();
                     filter.Owner = this;
-                    JObject jObj = (JObject)args.JsonObject;
+                    JObject jObj = args.JObject;
                     // A null value becomes an empty string, which fails the numeric parse and
                     // takes the path branch below.
-                    string obj = args.PropValue == null ? "" : args.PropValue.ToString();
+                    string obj = args.Entity == null ? "" : args.Entity.ToString();
                     // A numeric value is treated as an attachment id and looked up in the
                     // preloaded files list, so that list must already hold every referenced
                     // attachment.
@@ -82,9 +82,9 @@ namespace MELVABEX.Controllers
                         if (file != null)
                         {
                             jObj.Add("id", file.Id.ToString());
-                            jObj.Add("name", file.Name);
+                            jObj.Add("name", file.FileName);
                             jObj.Add("url", "/Upload/" + file.Path);
-                            jObj.Add("extension", file.Extension);
+                            jObj.Add("extension", Path.GetExtension(file.FileName));
                             jObj.Add("size", file.Size);
                         }
                         else
@@ -109,7 +109,7 @@ namespace MELVABEX.Controllers
                         jObj.Add("extension", "");
                         jObj.Add("size", "");
                     }
-                    args.Array.Add(jObj);
+                    args.JArray.Add(jObj);
                     args.Handled = true;
                 }
             }
@@ -121,14 +121,14 @@ namespace MELVABEX.Controllers
             /// </summary>
             public void OnParseEntity(object sender, ParseEntityEventArgs args)
             {
-                if (args.Key.Contains("Contract"))
+                if (args.PropName.Contains("Contract"))
                 {
-                    args.JsonObject.Add("canEdit", curr.HasAuthorize(2020602L, 0L, AuthCheckBehavior.Return));
-                    args.JsonObject.Add("canDelete", curr.HasAuthorize(2020604L, 0L, AuthCheckBehavior.Return));
-                    // Audit is also denied to read-only members, even when the permission is
+                    args.JObject.Add("canEdit", curr.HasAuthorize(2020602L, 0L, AuthCheckBehavior.Return));
+                    args.JObject.Add("canDelete", curr.HasAuthorize(2020604L, 0L, AuthCheckBehavior.Return));
+                    // Audit is also denied to trial (read-only) accounts, even when the permission is
                     // granted.
-                    args.JsonObject.Add("canAudit", !curr.IsReadOnly && curr.HasAuthorize(2020609L, 0L, AuthCheckBehavior.Return));
-                    args.JsonObject.Add("canLinkSchedule", curr.HasAuthorize(5020007L, 0L, AuthCheckBehavior.Return));
+                    args.JObject.Add("canAudit", !curr.Current.IsTryAccount && curr.HasAuthorize(2020609L, 0L, AuthCheckBehavior.Return));
+                    args.JObject.Add("canLinkSchedule", curr.HasAuthorize(5020007L, 0L, AuthCheckBehavior.Return));
                     // Prev/next links are added only when a contract id above zero was given, so
                     // list views without an id skip both queries.
                     if (id > 0)
@@ -139,15 +139,15 @@ namespace MELVABEX.Controllers
                         Contract next = (from w in factory.Query<Contract>(true, new DataAuthAdapterMetaData(2020601L, "Contract", "")) where w.Id > id && w.InRecycleBin == false orderby w.Id select w).Take(1).First();
                         Contract prev = (from w in factory.Query<Contract>(true, new DataAuthAdapterMetaData(2020601L, "Contract", "")) where w.Id < id && w.InRecycleBin == false orderby w.Id descending select w).Take(1).First();
 
-                        args.JsonObject.Add("hasNext", next != null);
-                        args.JsonObject.Add("nextId", next == null ? 0L : next.Id);
-                        args.JsonObject.Add("nextTitle", next == null ? "" : next.Title);
-                        args.JsonObject.Add("hasPrev", prev != null);
-                        args.JsonObject.Add("prevId", prev == null ? 0L : prev.Id);
-                        args.JsonObject.Add("prevTitle", prev == null ? "" : prev.Title);
+                        args.JObject.Add("hasNext", next != null);
+                        args.JObject.Add("nextId", next == null ? 0L : next.Id);
+                        args.JObject.Add("nextTitle", next == null ? "" : next.ContractName);
+                        args.JObject.Add("hasPrev", prev != null);
+                        args.JObject.Add("prevId", prev == null ? 0L : prev.Id);
+                        args.JObject.Add("prevTitle", prev == null ? "" : prev.ContractName);
                     }
                 }
-                if (args.Key.Contains("Details"))
+                if (args.PropName.Contains("Details"))
                 {
                     DetailFilter filter = new DetailFilter();
                     filter.Owner = this;
@@ -156,12 +156,12 @@ namespace MELVABEX.Controllers
                     filter.obj = args.Entity as Contract;
                     if (filter.obj != null)
                     {
-                        args.JsonObject.Add("canAdd", curr.HasAuthorize(2020603L, 0L, AuthCheckBehavior.Return));
-                        args.JsonObject.Add("canDelete", curr.HasAuthorize(2020604L, 0L, AuthCheckBehavior.Return));
+                        args.JObject.Add("canAdd", curr.HasAuthorize(2020603L, 0L, AuthCheckBehavior.Return));
+                        args.JObject.Add("canDelete", curr.HasAuthorize(2020604L, 0L, AuthCheckBehavior.Return));
                         // The DetailFilter matches entries in the preloaded des list against this
                         // contract.
                         bool hasDetails = des.Where(filter.Matches).Count() > 0;
-                        args.JsonObject.Add("hasDetails", hasDetails);
+                        args.JObject.Add("hasDetails", hasDetails);
                     }
                 }
             }

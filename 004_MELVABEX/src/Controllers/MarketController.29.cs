@@ -28,15 +28,15 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public ActionResult LegalEntityBillType(dynamic args)
+        public ActionResult LegalEntityBillType(ICBCRMQueryFactory factory, dynamic args)
         {
             // Val is parsed with long.Parse, so a missing Val throws a null reference error, and
             // text that is not a whole number in the Int64 range throws before any lookup runs.
             var num = long.Parse(args.Val.ToString());
-            var res = DictionaryDataStore.Store.Where(w => w.Id == num).FirstOrDefault();
+            var res = factory.Query<DictionaryData>().ToList().Where(w => w.Id == num).FirstOrDefault();
             // FirstOrDefault gives null when no entry has this Id, and res.Data then throws; an Id
             // that is not present therefore does not produce an empty result.
-            return sendResult(res.Data);
+            return ToJson(true, "", "", res.Data);
         }
         #endregion
 
@@ -61,31 +61,31 @@ namespace MELVABEX.Controllers
             // user parsing step as they arrived.
             ret.OnParseProp += OnParseUser(Val => { return args; }, null, null);
             //解析实体类型对象属性
-            ret.OnParseEntity += new EventHandler<ParseEntityEventArgs>(ema);
+            ret.OnParseEntity += new EventHandler<ParseEntityEventArgs>(OnParseGroupEntity);
 
-            return sendResult(ret);
+            return ret;
         }
 
         /// <summary>
         /// 检索客户信息
         /// </summary>
         /// <returns></returns>
-        public ActionResult FindCustomer(dynamic args)
+        public ActionResult FindCustomer(ICBCRMQueryFactory factory, dynamic args)
         {
             // The Id is parsed again for every customer the Where clause tests; with no match the
             // client receives Customer as null instead of an error.
-            return sendResult(new { Customer =  CustomerStore.Store.Where(c=>c.Id == long.Parse(args.Val.ToString()) ).FirstOrDefault()});
+            return ToJson(true, "", "", new { Customer =  factory.Query<Customer>().ToList().Where(c=>c.Id == long.Parse(args.Val.ToString()) ).FirstOrDefault()});
         }
         
         /// <summary>
         /// 检索联系人信息
         /// </summary>
         /// <returns></returns>
-        public ActionResult FindPersonInfo(dynamic args)
+        public ActionResult FindPersonInfo(ICBCRMQueryFactory factory, dynamic args)
         {
             // The lookup matches FindCustomer: with no match Contacts is sent as null, and a Val
             // that is not numeric throws from long.Parse.
-            return sendResult(new { Contacts = ContactsStore.Store.Where(c => c.Id == long.Parse(args.Val.ToString())).FirstOrDefault() });
+            return ToJson(true, "", "", new { Contacts = factory.Query<Contacts>().ToList().Where(c => c.Id == long.Parse(args.Val.ToString())).FirstOrDefault() });
         }
 
         #region 检索会计信息
@@ -93,14 +93,14 @@ namespace MELVABEX.Controllers
         /// 检索会计信息
         /// </summary>
         /// <returns></returns>
-        public ActionResult GetAccountantDropDownList()
+        public ActionResult GetAccountantDropDownList(ICBCRMQueryFactory factory)
         {
             ExpandoObject obj = new ExpandoObject();
             // Distinct compares the anonymous Id/Name pairs by value, so only rows that repeat
             // both fields are merged; two users who share a name but have different Ids both stay
             // in the list.
             obj.Add("Data", (
-                    from m in UserStore.Store
+                    from m in factory.Query<User>().ToList()
                     select new
                     {
                         Id = m.Id,
@@ -109,7 +109,7 @@ namespace MELVABEX.Controllers
                     }).Distinct()
                 );
 
-            return sendResult(obj);
+            return ToJson(true, "", "", obj);
         }
         #endregion
         #region 检索跟单人信息
@@ -118,11 +118,11 @@ namespace MELVABEX.Controllers
         /// 检索跟单人信息
         /// </summary>
         /// <returns></returns>
-        public ActionResult GetFollowerDropDownList()
+        public ActionResult GetFollowerDropDownList(ICBCRMQueryFactory factory)
         {
             ExpandoObject obj = new ExpandoObject();
             obj.Add("Data", (
-                    from m in UserStore.Store
+                    from m in factory.Query<User>().ToList()
                     select new
                     {
                         Id = m.Id,
@@ -130,15 +130,15 @@ namespace MELVABEX.Controllers
                     }).Distinct()
                 );
 
-            return sendResult(obj);
+            return ToJson(true, "", "", obj);
         }
         
         //检索部门信息
-        public ActionResult GetDepartMentDropDownList()
+        public ActionResult GetDepartMentDropDownList(ICBCRMQueryFactory factory)
         {
             ExpandoObject obj = new ExpandoObject();
             obj.Add("Data", (
-                    from d in DepartMentStore.Store
+                    from d in factory.Query<Group>().ToList()
                     select new
                     {
                         Id = d.Id,
@@ -146,11 +146,11 @@ namespace MELVABEX.Controllers
                     }).Distinct()
                 );
 
-            return sendResult(obj);
+            return ToJson(true, "", "", obj);
         }
         #endregion
         //根据部门ID加载用户名
-        public ActionResult GetUserNameByDepartMentIDs(dynamic args)
+        public ActionResult GetUserNameByDepartMentIDs(ICBCRMQueryFactory factory, dynamic args)
         {
             // A Val that is not numeric throws here, before the filtered list is built.
             var DepartMentID = long.Parse(args.Val.ToString());
@@ -158,94 +158,94 @@ namespace MELVABEX.Controllers
             // Users with no department are filtered out before the department Id is read, which
             // keeps d.DepartMent.Id from being read on a null department.
             obj.Add("Data", (
-                    from d in UserStore.Store
-                    where d.DepartMent != null && d.DepartMent.Id == DepartMentID
+                    from d in factory.Query<User>().ToList()
+                    where d.Group != null && d.Group.Id == DepartMentID
                     select new
                     {
                         Id = d.Id,
                         Name = d.UserName,
                     }).Distinct()
                 );
-            return sendResult(obj);
+            return ToJson(true, "", "", obj);
         }
 
 
      
         //检索会员等级信息
-        public ActionResult GetMemberGradeDropDownList()
+        public ActionResult GetMemberGradeDropDownList(ICBCRMQueryFactory factory)
         {
             ExpandoObject obj = new ExpandoObject();
             obj.Add("Data", (
-                    from m in MemberGradeStore.Store
+                    from m in factory.Query<MemberGrade>().ToList()
                     select new
                     {
                         Id = m.Id,
                         Name = m.Name,
                     }).Distinct()
                 );
-            return sendResult(obj);
+            return ToJson(true, "", "", obj);
         }
 
         //检索所有营销计划
-        public ActionResult GetAllMarkeActivities()
+        public ActionResult GetAllMarkeActivities(ICBCRMQueryFactory factory)
         {
             ExpandoObject obj = new ExpandoObject();
             obj.Add("Data", (
-                    from c in MarketActivityStore.Store
+                    from c in factory.Query<MarketActivity>().ToList()
                     select new
                     {
                         Id = c.Id,
                         Name = c.ActivityTheme,
                     }).Distinct()
                 );
-            return sendResult(obj);
+            return ToJson(true, "", "", obj);
         }
 
 
         //检索所有营销活动
-        public ActionResult GetAllMarketingCampaigns()
+        public ActionResult GetAllMarketingCampaigns(ICBCRMQueryFactory factory)
         {
             ExpandoObject obj = new ExpandoObject();
             obj.Add("Data", (
-                    from c in MarketingCampaignStore.Store
+                    from c in factory.Query<MarketingCampaign>().ToList()
                     select new
                     {
                         Id = c.Id,
                         Name = c.CampaignTheme,
                     }).Distinct()
                 );
-            return sendResult(obj);
+            return ToJson(true, "", "", obj);
         }
         
 
         //检索所有销售机会
-        public ActionResult GetAllSalesOpportunities()
+        public ActionResult GetAllSalesOpportunities(ICBCRMQueryFactory factory)
         {
             ExpandoObject obj = new ExpandoObject();
             obj.Add("Data", (
-                    from s in SalesOpportunitiesStore.Store
+                    from s in factory.Query<SalesOpportunities>().ToList()
                     select new
                     {
                         Id = s.Id,
                         Name = s.Title,
                     }).Distinct()
                 );
-            return sendResult(obj);
+            return ToJson(true, "", "", obj);
         }
 
         //检索所有营销文案
-        public ActionResult GetAllMarketingCopyWriting()
+        public ActionResult GetAllMarketingCopyWriting(ICBCRMQueryFactory factory)
         {
             ExpandoObject obj = new ExpandoObject();
             obj.Add("Data", (
-                    from m in DocumentaryOfferStore.Store
+                    from m in factory.Query<DocumentaryOffer>().ToList()
                     select new
                     {
                         Id = m.Id,
                         Name = m.Title,
                     }).Distinct()
                 );
-            return sendResult(obj);
+            return ToJson(true, "", "", obj);
         }
 
         #endregion
@@ -265,8 +265,8 @@ namespace MELVABEX.Controllers
             // Unlike Basic, the selector here returns null, so no request arguments reach the user
             // parsing step.
             ret.OnParseProp += OnParseUser(Val => { return null; }, null, null);
-            ret.OnParseEntity += new EventHandler<ParseEntityEventArgs>(ema);
-            return sendResult(ret);
+            ret.OnParseEntity += new EventHandler<ParseEntityEventArgs>(OnParseGroupEntity);
+            return ret;
         }
         #endregion
 
@@ -293,20 +293,20 @@ namespace MELVABEX.Controllers
 
 
         //获得菜单栏的数量
-        public ActionResult NuFind(dynamic args)
+        public ActionResult NuFind(ICBCRMQueryFactory factory, dynamic args)
         {
             ExpandoObject obj = new ExpandoObject();
             // Every matching row is projected to an object wrapping Data, and at most one is kept;
             // when no Id matches, the Data key holds null.
             obj.Add("Data", (
-                    from d in DictionaryDataStore.Store
+                    from d in factory.Query<DictionaryData>().ToList()
                     where d.Id == long.Parse(args.Val.ToString())
                     select new
                     {
                         Data = d.Data,
                     }).FirstOrDefault()
                 );
-            return sendResult(obj);
+            return ToJson(true, "", "", obj);
         }
     }
 }

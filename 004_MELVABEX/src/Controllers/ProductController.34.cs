@@ -27,7 +27,7 @@ namespace MELVABEX.Controllers
                     String type = args.PropName;
                     if (type == "s")
                     {
-                        var model = DictDataSrc.Instance.Storages.Find(m => m.Id.Equals(args.Val));
+                        var model = DictDataSrc.Instance.Storages.Find(m => m.Id.Equals(Convert.ToInt64(args.Val)));
                         if (model != null)
                         {
                             args.JObject.Add(type, model.Name);
@@ -39,7 +39,7 @@ namespace MELVABEX.Controllers
                     }
                     if (type == "spaces")
                     {
-                        var model = DictDataSrc.Instance.StorageSpaces.Find(m => m.Id.Equals(args.Val));
+                        var model = DictDataSrc.Instance.StorageSpaces.Find(m => m.Id.Equals(Convert.ToInt64(args.Val)));
                         if (model != null)
                         {
                             args.JObject.Add(type, model.Name);
@@ -58,14 +58,14 @@ namespace MELVABEX.Controllers
             {
                 OnParseProp = (sender, args) =>
                 {
-                    String val = args.Val;
+                    String val = args.Val as String;
                     String type = args.PropName;
                     if (type == "s")
                     {
                         var model = DictDataSrc.Instance.Storages.Find(m => m.Id.Equals(Convert.ToInt64(val)));
                         if (model != null)
                         {
-                            if (this.CheckHasAuth(DictDataSrc.Instance.SubSystem("storage"), OpLevel.UPDATE,model.ID))
+                            if (this.CheckHasAuth(DictDataSrc.Instance.SubSystem("storage"), OpLevel.UPDATE,model.Id))
                             {
                                 args.JObject.Add("s", val);
                             }
@@ -77,7 +77,7 @@ namespace MELVABEX.Controllers
                         var model = DictDataSrc.Instance.StorageSpaces.Find(m => m.Id.Equals(Convert.ToInt64(val)));
                         if (model != null)
                         {
-                            if (this.CheckHasAuth(DictDataSrc.Instance.SubSystem("storage"), OpLevel.UPDATE, model.Storage.ID))
+                            if (this.CheckHasAuth(DictDataSrc.Instance.SubSystem("storage"), OpLevel.UPDATE, model.StorageId))
                             {
                                 args.JObject.Add("spaces", val);
                             }
@@ -111,12 +111,12 @@ namespace MELVABEX.Controllers
                     model.LeadTime = DateTime.Now;
                     model.LeadBillNo = model.BillNo;
                     //入库型入库单，对应入库库区的库管可以操作
-                    StorageSpace space = factory.CreateQuery<StorageSpace>()
-                        .Where(m => m.Id == model.StorageSpace.Id).Fetch<StorageSpace>()
+                    StorageSpace space = factory.Create<StorageSpace>()
+                        .Where(m => m.Id == model.StorageSpace.Id)
                         .FirstOrDefault<StorageSpace>();
                     //库管有在此库区更新此库房入库单的权限
                     if (space != null &&
-                        this.CheckHasAuth(DictDataSrc.Instance.SubSystem("storage"), OpLevel.UPDATE, space.ID))
+                        this.CheckHasAuth(DictDataSrc.Instance.SubSystem("storage"), OpLevel.UPDATE, space.Id))
                     {
                         model.Keeper = space.Keeper;
                     }
@@ -161,12 +161,12 @@ namespace MELVABEX.Controllers
                 {
                     //出库型出库单，对应出库库区的库管可以操作
                     StorageSpace space = model.StorageSpace == null ? null :
-                        factory.CreateQuery<StorageSpace>()
-                        .Where(m => m.Id == model.StorageSpace.Id).Fetch<StorageSpace>()
+                        factory.Create<StorageSpace>()
+                        .Where(m => m.Id == model.StorageSpace.Id)
                         .FirstOrDefault<StorageSpace>();
                     //库管有在此库区更新此库房出库单的权限
                     if (space != null &&
-                        this.CheckHasAuth(DictDataSrc.Instance.SubSystem("storage"), OpLevel.UPDATE, space.ID))
+                        this.CheckHasAuth(DictDataSrc.Instance.SubSystem("storage"), OpLevel.UPDATE, space.Id))
                     {
                         model.Keeper = space.Keeper;
                     }
@@ -202,19 +202,19 @@ namespace MELVABEX.Controllers
                 {
                     OnParseProp = (senter, args) =>
                     {
-                        ProductSetbtainMaterialBill p = (ProductSetbtainMaterialBill)args.Obj;
+                        ProductSetbtainMaterialBill p = (ProductSetbtainMaterialBill)args.Entity;
                         string sx = (args.PropName == "treetext") ? "batchno" : args.PropName;
                         try
                         {
                             //属性值覆盖(可编辑)
-                            PropertyInfo p2 = p.GetType().GetProperty(sx);
-                            if (!p2.DeclaringType.IsClass)//值类型
+                            PropertyInfo p2 = p.GetType().GetProperty(sx, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                            if (!p2.PropertyType.IsClass)//值类型
                             {
-                                p.SetValue<long>(sx, Convert.ToInt64(args.Val));
+                                p2.SetValue(p, Convert.ToInt64(args.Val));
                             }
                             else
                             {
-                                p.SetValue(sx, args.Val);
+                                p2.SetValue(p, args.Val);
                             }
                         }
                         catch (Exception ex)

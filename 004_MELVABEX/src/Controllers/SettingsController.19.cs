@@ -271,25 +271,25 @@ namespace MELVABEX.Controllers {
                 if(sys.CountryId != null) {
                     var m = areaList.FirstOrDefault(a => a.Id == sys.CountryId.Value);
                     if(m != null) {
-                        CountryDisplay = m.AreaName;
+                        CountryDisplay = m.Data;
                     }
                 }
                 if(sys.ProvinceId != null) {
                     var m = areaList.FirstOrDefault(a => a.Id == sys.ProvinceId.Value);
                     if(m != null) {
-                        ProvinceDisplay = m.AreaName;
+                        ProvinceDisplay = m.Data;
                     }
                 }
                 if(sys.CityId != null) {
                     var m = areaList.FirstOrDefault(a => a.Id == sys.CityId.Value);
                     if(m != null) {
-                        CityDisplay = m.AreaName;
+                        CityDisplay = m.Data;
                     }
                 }
                 if(sys.AreaId != null) {
                     var m = areaList.FirstOrDefault(a => a.Id == sys.AreaId.Value);
                     if(m != null) {
-                        AreaDisplay = m.AreaName;
+                        AreaDisplay = m.Data;
                     }
                 }
             }

@@ -15,7 +15,7 @@ namespace MELVABEX.Controllers
     public partial class SettingsController : BaseController
     {
         #region users
-        public ICBCRMQueryFactory<User, IUsers> userQueryFactory { get; set; }
+        public ICBCRMQueryFactory<User, IUsers> userQueryFactory { get; set; } = new CBCRMQueryFactory<User, IUsers>();
 
         /// <summary>
         /// Entry point for the user list. It resets the shared query factory before choosing which
@@ -76,7 +76,7 @@ namespace MELVABEX.Controllers
                 .SetOwner(owner).SetOwnerInDpt(inDpt)
                 .SetCategoryId(categoryId).SetStageId(stageId).SetTypeId(type)
                 .SetDepartmentId(inDpt ? null : department)
-                .SetStatus((Enums.StatusEnum)status).SetName(key)
+                .SetStatus((Enums.StatusEnum?)status).SetName(key)
                 .SetKeyType(Enums.KeyTypeEnum.Name)
                 .SetSort(Sorter.GetDefaultSort())
                 .SetNeedOwnerDptInfo(true)

@@ -38,7 +38,7 @@ namespace MELVABEX.Controllers
                 if (e.PropName == "Password")
                 {
                     // 解析详情
-                    e.ParseDetail = true;
+                    e.Handled = true;
                 }
             };
         }
@@ -53,7 +53,7 @@ namespace MELVABEX.Controllers
             {
                 if (args.PropName == "Password")
                 {
-                    args.ParseDetail = true;
+                    args.Handled = true;
                 }
             };
         }
@@ -66,36 +66,36 @@ namespace MELVABEX.Controllers
         {
             ((SysActionResult)ret).OnParseEntity += (sender, args) =>
             {
-                var contacts = args.Value as Contacts;
+                var contacts = args.Entity as Contacts;
                 if (contacts != null)
                 {
-                    contacts.CreateUser = null;
+                    contacts.AddBy = null;
                 }
                 else
                 {
                     // Contacts are checked before Customer and User, so each entity matches at
                     // most one branch; back-references are nulled on the entity itself, which the
                     // serializer then sees instead of the related objects.
-                    var customer = args.Value as Customer;
+                    var customer = args.Entity as Customer;
                     if (customer != null)
                     {
                         // Nulling Contacts, Owner and CreateUser cuts the customer → contact →
                         // user loop, so serializing a customer never walks back into itself.
                         customer.Contacts = null;
                         customer.Owner = null;
-                        customer.CreateUser = null;
+                        customer.AddBy = null;
                     }
                     else
                     {
-                        var user = args.Value as User;
+                        var user = args.Entity as User;
                         if (user != null)
                         {
                             // Department, Roles, CreateUser and Manager all lead to further users
                             // or role sets; clearing them keeps a user to its own scalar fields.
-                            user.Department = null;
+                            user.Group = null;
                             user.Roles = null;
-                            user.CreateUser = null;
-                            user.Manager = null;
+                            user.AddBy = null;
+                            user.Parent = null;
                         }
                     }
                 }
@@ -104,7 +104,7 @@ namespace MELVABEX.Controllers
                 // collapsed.
                 if (args.PropName == "Detail")
                 {
-                    args.Result["Expanded"] = false;
+                    args.JObject["Expanded"] = false;
                 }
             };
         }
@@ -117,29 +117,27 @@ namespace MELVABEX.Controllers
         {
             ((SysActionResult)ret).OnParseEntity += (sender, args) =>
             {
-                var c = args.Value as User;
+                var c = args.Entity as User;
                 if (c != null)
                 {
-                    c.Department = null;
+                    c.Group = null;
                     c.Roles = null;
-                    c.Manager = null;
+                    c.Parent = null;
                 }
                 else
                 {
-                    // Roles lose CreateUser, Users and RoleAuths for the same reason: each links
-                    // back to users that link back to roles.
-                    var r = args.Value as Role;
+                    // Roles lose their adder for the same reason; a role holds no users or rights of its
+                    // own to clear (they are queried where read).
+                    var r = args.Entity as Role;
                     if (r != null)
                     {
-                        r.CreateUser = null;
-                        r.Users = null;
-                        r.RoleAuths = null;
+                        r.AddBy = null;
                     }
                 }
 
                 if (args.PropName == "Detail")
                 {
-                    args.Result["Expanded"] = false;
+                    args.JObject["Expanded"] = false;
                 }
             };
 
@@ -148,17 +146,17 @@ namespace MELVABEX.Controllers
                 if (args.PropName == "Password")
                 {
                     // The "Password" property is replaced by a small object of Id, LoginName and
-                    // RealName only when its value is a User; any other value gets ParseDetail set
+                    // RealName only when its value is a User; any other value gets Handled set
                     // by no branch here.
-                    var u = args.Value as User;
+                    var u = args.Val as User;
                     if (u != null)
                     {
                         var user = new JObject();
                         user["Id"] = u.Id;
-                        user["LoginName"] = u.LoginName;
-                        user["RealName"] = u.RealName;
-                        args.Result["Password"] = user;
-                        args.ParseDetail = true;
+                        user["LoginName"] = u.UserName;
+                        user["RealName"] = u.FullName;
+                        args.JObject["Password"] = user;
+                        args.Handled = true;
                     }
                 }
 
@@ -166,14 +164,14 @@ namespace MELVABEX.Controllers
                 {
                     // Only a Group value under "Roles" is cut down to Id and Name; other values
                     // pass through unchanged.
-                    var group = args.Value as Group;
+                    var group = args.Val as Group;
                     if (group != null)
                     {
                         var role = new JObject();
                         role["Id"] = group.Id;
                         role["Name"] = group.Name;
-                        args.Result[args.PropName] = role;
-                        args.ParseDetail = true;
+                        args.JObject[args.PropName] = role;
+                        args.Handled = true;
                     }
                 }
             };

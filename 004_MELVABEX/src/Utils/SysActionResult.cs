@@ -144,6 +144,23 @@ namespace MELVABEX.Utils
         public string Message { get; set; }
         public string Code { get; set; }
         public object Data { get; set; }
+        /// <summary>Result under the name the record services (SettingsController.19) use.</summary>
+        public bool Success { get { return Result; } set { Result = value; } }
+        /// <summary>The record a record service found or saved (also the data written).</summary>
+        public object Entity { get { return entity; } set { entity = value; Data = value; } }
+        private object entity;
+        /// <summary>The record, its members read by name.</summary>
+        public dynamic Record { get { return Entity; } }
+        /// <summary>A list a record service answers with, beside the data.</summary>
+        public object Extra { get; set; }
+        /// <summary>The data written (a result's further data).</summary>
+        public object ExResult { get { return Data; } set { Data = value; } }
+        /// <summary>This result's data with its entity handlers: set on another result, that one writes them.</summary>
+        public object PureData
+        {
+            get { return this; }
+            set { var from = value as SysActionResult; if (from == null) { Data = value; return; } Data = from.Data; OnParseEntity += from.onParseEntity; }
+        }
 
         [JsonIgnore]
         public JsonSerializer JsonSerializer { get; set; }

@@ -30,5 +30,16 @@ namespace MELVABEX.Utils
             var prop = source == null ? null : source.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
             return prop == null ? defaultValue : prop.GetValue(source, null) ?? defaultValue;
         }
+
+        /// <summary>The value at a dotted property path ("MemberGrade.Name"), null where a step is missing or null (CustomerController.9).</summary>
+        public static object GetPath(object source, string path)
+        {
+            foreach (var name in path.Split('.'))
+            {
+                if (source == null) return null;
+                source = GetParameter(source, name, (object)null);
+            }
+            return source;
+        }
     }
 }

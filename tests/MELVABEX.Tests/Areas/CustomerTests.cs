@@ -292,6 +292,42 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
+        public void TheAllAndSocialListsGiveTheMatchingCustomersOfTheirCategoryWithTheRightOnly()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = EndCustomer(tag, Admin());
+            var second = EndCustomer(tag, Admin());
+            Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, SuperiorCategoryId, Owner, AddTime) VALUES (@p0, 0, 0, 11170, @p1, NOW()), (@p0, 0, 0, 11170, @p1, NOW())", tag + "s", Admin());
+
+            var all = Get("/Customer/All", "name=" + tag).Json("Data");
+            Assert.Equal(4L, (long)all["total"]);
+            Assert.Equal(new[] { first, second }, ((JArray)Get("/Customer/All", "name=" + tag + "&categoryId=10107").Json("Data")["rows"]).Select(r => (long)r["Id"]).OrderBy(i => i));
+            var social = (JArray)Get("/Customer/Sociall", "name=" + tag).Json("Data")["rows"];
+            Assert.Equal(new[] { tag + "s", tag + "s" }, social.Select(r => (string)r["Name"]));
+
+            // The customer module opens the list, its data authority is that of the member's category modules, and a
+            // category of its own asks for that category's module.
+            Assert.Equal(0L, (long)_site.Installed.Get("/Customer/All", "name=" + tag, true, SignInPlainUser(1020000)).Json("Data")["total"]);
+            var member = SignInPlainUser(1020000, 1020100);
+            Assert.Equal(4L, (long)_site.Installed.Get("/Customer/All", "name=" + tag, true, member).Json("Data")["total"]);
+            Assert.False((bool)_site.Installed.Get("/Customer/All", "name=" + tag + "&categoryId=10131", true, member).Json("Result"));
+            Assert.False((bool)_site.Installed.Get("/Customer/All", "name=" + tag, true, SignInPlainUser(1020100)).Json("Result"));
+        }
+
+        [Fact]
+        public void TheExportOfChosenCustomersGivesThemAndAnEmptyChoiceGivesNone()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = EndCustomer(tag, Admin());
+            var second = EndCustomer(tag, Admin());
+            EndCustomer(tag, Admin());
+            var export = Post("/Customer/ExportToExcel", "setBelong=true&uids=" + first + "," + second).Json("Data");
+            Assert.Equal(2, (int)export["totalCount"]);
+            Assert.Equal(new[] { first, second }, ((JArray)export["rows"]).Select(r => (long)r["Id"]).OrderBy(i => i));
+            Assert.Equal(0, (int)Post("/Customer/ExportToExcel", "setBelong=true").Json("Data")["totalCount"]);
+        }
+
+        [Fact]
         public void CustomersAreTransferredToAnotherOwnerOnlyWithTheRight()
         {
             var tag = Guid.NewGuid().ToString("N");

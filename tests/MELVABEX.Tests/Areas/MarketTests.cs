@@ -414,5 +414,25 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)Get("/Market/HasCooperated", "CustomerId=" + customer + "&Role=").Json("Result"));
             Assert.Equal("5/4", Convert.ToString(Sql("SELECT CONCAT((SELECT RelevancePerson FROM MarketingCampaign WHERE Id = @p0), '/', (SELECT RelevancePerson FROM MarketingCampaign WHERE Id = @p1))", campaign, other)));
         }
+
+        /// <summary>The rows a look-up's reply holds under its one entry "Data" (the reply writes its ExpandoObject as key/value pairs) whose names start with tag.</summary>
+        private System.Collections.Generic.IEnumerable<JToken> LookUp(string path, string tag)
+        {
+            return Get(path).Json("Data").Single(e => (string)e["Key"] == "Data")["Value"].Where(c => ((string)c["Name"] ?? "").StartsWith(tag));
+        }
+
+        [Fact]
+        public void TheLookUpsListTheCampaignsAndActivitiesByIdAndName()
+        {
+            var tag = Tag();
+            var a = Insert("INSERT INTO MarketingCampaign (CampaignTheme, InRecycleBin) VALUES (@p0, 0)", tag + "-a");
+            var b = Insert("INSERT INTO MarketingCampaign (CampaignTheme, InRecycleBin) VALUES (@p0, 0)", tag + "-b");
+            var act = Insert("INSERT INTO MarketActivity (ActivityTheme, MarketingCampaignId, InRecycleBin) VALUES (@p0, @p1, 0)", tag + "-x", a);
+
+            var campaigns = LookUp("/Market/GetAllMarketingCampaigns", tag);
+            Assert.Equal(new[] { a + "=" + tag + "-a", b + "=" + tag + "-b" }, campaigns.Select(c => (long)c["Id"] + "=" + (string)c["Name"]).OrderBy(x => x).ToArray());
+            var activities = LookUp("/Market/GetAllMarkeActivities", tag);
+            Assert.Equal(new[] { act + "=" + tag + "-x" }, activities.Select(c => (long)c["Id"] + "=" + (string)c["Name"]).ToArray());
+        }
     }
 }

@@ -425,6 +425,56 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("gradeId with value-1 not found", Get("/Product/GetCustomerPrintListExcel", "name=" + tag + "&gradeId=-1&customerId=" + customer).Body);
         }
 
+        // job 24: a stock bill saved as final books its waiting lines into the stock (put-in) or out of it (take-out), once
+        [Fact]
+        public void StockBillsSavedAsFinalBookTheirWaitingLinesInOrOutOnce()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Storage/Save", "No=" + tag + "&Name=" + tag);
+            var storage = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", tag));
+            long p1 = 900000 + storage * 2, p2 = p1 + 1;
+            Func<int, long> bill = direction => Convert.ToInt64(Sql("INSERT INTO StorageOutAndInBill (BillNo, StorageId, Direction, ActionTime, InRecycleBin) VALUES (@p0, @p1, @p2, NOW(), 0); SELECT LAST_INSERT_ID()", tag, storage, direction));
+            Action<long, long, int> line = (b, product, number) => Sql("INSERT INTO StorageOutAndIn (BillId, StorageId, ProductId, Number, State, Direction, InRecycleBin) VALUES (@p0, @p1, @p2, @p3, 3, 0, 0)", b, storage, product, number);
+            Func<string, string> json = extra => "jsondata=" + Uri.EscapeDataString("{\"BillNo\":\"" + tag + "\",\"StorageId\":" + storage + ",\"ActionTime\":\"2026-03-01\"" + extra + "}");
+
+            var put = bill(0); line(put, p1, 10); line(put, p2, 4);
+            Assert.True((bool)Post("/Product/SaveInWork", "id=" + put + "&" + json(",\"Ex\":\"stock\",\"Del\":\"T\"")).Json("Success"));
+            Assert.Equal(0m, Stock(storage, p1));
+            Assert.True((bool)Post("/Product/SaveInWork", "id=" + put + "&" + json(",\"Ex\":\"stock\"")).Json("Success"));
+            Post("/Product/SaveInWork", "id=" + put + "&" + json(",\"Ex\":\"stock\""));
+            Assert.Equal(new[] { 10m, 4m }, new[] { Stock(storage, p1), Stock(storage, p2) });
+
+            var take = bill(1); line(take, p1, 3);
+            Assert.True((bool)Post("/Product/SaveOutWork", "id=" + take + "&" + json(",\"Ex\":\"stock\"")).Json("Success"));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT Direction FROM StorageOutAndInBill WHERE Id = @p0", take)));
+            var later = bill(1); line(later, p2, 1);
+            Assert.Contains("\"Success\":true", Post("/Product/OutStorage", "outbill_id=" + later).Body);
+            Assert.Equal(new[] { 7m, 3m }, new[] { Stock(storage, p1), Stock(storage, p2) });
+        }
+
+        // job 24: a space's put-in bill (type R) is booked by a member with the storage update right, who records its lead
+        // bill; without that right it is refused and nothing is saved
+        [Fact]
+        public void ASpacesPutInBillIsRefusedToAMemberWithoutTheStorageRight()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Product/ProductStorageAdd", "No=" + tag + "&Name=" + tag + "&spacelist[0].No=S1&spacelist[0].Name=" + tag);
+            var storage = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", tag));
+            var space = Convert.ToInt64(Sql("SELECT Id FROM StorageSpace WHERE StorageId = @p0", storage));
+            var form = "jsondata=" + Uri.EscapeDataString("{\"BillNo\":\"" + tag + "\",\"StorageId\":" + storage + ",\"ActionTime\":\"2026-03-01\",\"Type\":\"R\",\"StorageSpace\":{\"Id\":" + space + "}}");
+
+            var refused = PostAs(SignInPlainUser(), "/Product/SaveInWork", form);
+            Assert.False((bool)refused.Json("Success"));
+            Assert.StartsWith("入库单单号：" + tag + " DETAIL：", (string)refused.Json("Message"));
+            Assert.Null(Sql("SELECT Id FROM StorageOutAndInBill WHERE BillNo = @p0", tag));
+
+            Assert.True((bool)PostAs(SignInPlainUser(5061003), "/Product/SaveInWork", form).Json("Success"));
+            Assert.Equal(tag, (string)Sql("SELECT LeadBillNo FROM StorageOutAndInBill WHERE BillNo = @p0", tag));
+            Assert.Equal(space, Convert.ToInt64(Sql("SELECT StorageSpace FROM StorageOutAndInBill WHERE BillNo = @p0", tag)));
+            Assert.Equal("{\"s\":\"" + storage + "\"}", PostAs(SignInPlainUser(5061003), "/Product/GetChangeStorageInfo", "s=" + storage).Body);
+            Assert.Equal("{}", PostAs(SignInPlainUser(), "/Product/GetChangeStorageInfo", "s=" + storage).Body);
+        }
+
         // job 21: the product statistics are refused without their right; with it they reach the given SQL of another schema
         [Fact]
         public void ProductStatisticsAreRefusedToAMemberWithoutTheirRight()

@@ -546,6 +546,62 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Post WHERE Name = @p0", "p" + tag)));
         }
 
+        // job 46: users are disabled, restored and deleted in a batch; a batch holding the signed-in account is refused,
+        // and a member without the disable right is refused
+        [Fact]
+        public void UsersAreDisabledRestoredAndDeletedInABatchButNeverTheSignedInOne()
+        {
+            SignInPlainUser(); var a = PlainUserId;
+            SignInPlainUser(); var b = PlainUserId;
+            Func<long, object> available = id => Convert.ToInt32(Sql("SELECT IsAvailable FROM `User` WHERE Id = @p0", id));
+            var ids = "deleteIds=" + a + "&deleteIds=" + b;
 
+            var disabled = Post("/Settings/DelUsers", ids);
+            Assert.True((bool)disabled.Json("Result"));
+            Assert.Equal("Success", (string)disabled.Json("Code"));
+            Assert.Equal(new object[] { 0, 0 }, new[] { available(a), available(b) });
+            Assert.True((bool)Post("/Settings/RestoreUsers", "restoreIds=" + a).Json("Result"));
+            Assert.Equal(new object[] { 1, 0 }, new[] { available(a), available(b) });
+
+            var admin = Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));
+            Assert.False((bool)Post("/Settings/DelUsers", "deleteIds=" + a + "&deleteIds=" + admin).Json("Result"));
+            Assert.Equal(1, available(a));
+            Assert.Equal("AuthRefused", (string)PostAs(SignInPlainUser(9100004), "/Settings/DelUsers", ids).Json("Code"));
+
+            Assert.True((bool)Post("/Settings/DeleteUsers", "deleteIds=" + b).Json("Result"));
+            Assert.Equal(1, Convert.ToInt32(Sql("SELECT InRecycleBin FROM `User` WHERE Id = @p0", b)));
+        }
+
+        // job 47: a setting is saved new, then updated by its name; a cycle setting also keeps a view row with its name and
+        // value; the company's info is saved and shown with the names of its places
+        [Fact]
+        public void SettingsAreSavedByNameAndTheCompanyInfoWithItsPlaceNames()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var saved = Post("/Settings/DaySave", "Cname=" + tag + "&Name=day&Value=1");
+            Assert.True((bool)saved.Json("Result"));
+            Assert.Equal("保存成功", (string)saved.Json("Message"));
+            Post("/Settings/DaySave", "Cname=" + tag + "&Name=day&Value=2");
+            Assert.Equal("2", (string)Sql("SELECT GROUP_CONCAT(Value) FROM SettingConfigs WHERE Cname = @p0", tag));
+
+            Assert.True((bool)Post("/Settings/DaySave", "Cname=BonusCycle&Name=bonus&Value=" + tag + "&isView=" + tag + "v").Json("Result"));
+            Assert.Equal("BonusCycle " + tag, (string)Sql("SELECT CONCAT(Attr1, ' ', Attr2) FROM SettingConfigs WHERE Cname = @p0 AND IsView = 1", tag + "v"));
+
+            var province = Convert.ToInt64(Sql("INSERT INTO Area (Data, ParentId, Sort, Number, ChildCount, `Rank`, InRecycleBin) VALUES (@p0, 0, 0, 0, 0, 0, 0); SELECT LAST_INSERT_ID()", tag + "p"));
+            try
+            {
+                var info = Post("/Settings/SaveInfo", "CompanyName=" + tag + "&ProvinceId=" + province + "&CityId=-1");
+                Assert.True((bool)info.Json("Result"));
+                Assert.Equal(tag + "p", (string)info.Json("Data")["ProvinceDisplay"]);
+                Assert.Equal("", (string)info.Json("Data")["CityDisplay"]);
+                Assert.Equal(tag, (string)Post("/Settings/GetInfo", "id=" + info.Json("Data")["Id"]).Json("Data")["CompanyName"]);
+            }
+            finally
+            {
+                // The company's info is one row other tests read: this one goes again, with its place.
+                Sql("DELETE FROM CompanyInfo WHERE CompanyName = @p0", tag);
+                Sql("DELETE FROM Area WHERE Id = @p0", province);
+            }
+        }
     }
 }

@@ -21,5 +21,9 @@ namespace MELVABEX.Models.Entity
         public virtual long UploadId { get; set; }
         public virtual bool IsHasAttachment { get; set; }
         public virtual DateTime? MailSendTime { get; set; }
+        /// <summary>The sender: a user's id for local mail, else an address (ToolsController.6).</summary>
+        public virtual string MailFrom { get; set; }
+        /// <summary>Local mail, whose MailTo holds user ids separated by ';' (ToolsController.6).</summary>
+        public virtual bool IsLocal { get; set; }
     }
 }

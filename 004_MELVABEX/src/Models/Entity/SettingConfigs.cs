@@ -10,6 +10,10 @@ namespace MELVABEX.Models.Entity
         public virtual string Cname { get; set; }
         public virtual string Name { get; set; }
         public virtual string Value { get; set; }
+        /// <summary>A setting's second row (shown in a view) and the setting's name and value it keeps.</summary>
+        public virtual bool? IsView { get; set; }
+        public virtual string Attr1 { get; set; }
+        public virtual string Attr2 { get; set; }
 
         /// <summary>The setting filed under cname and name, or null; read through Repository.</summary>
         public virtual SettingConfigs GetConfig(string cname, string name)

@@ -34,6 +34,12 @@ namespace MELVABEX.Models.Entity
         public virtual decimal TotalMoney { get; set; }
         public virtual string Type { get; set; }
         public virtual int Version { get; set; }
+        /// <summary>When and by which bill the stock was finally put in.</summary>
+        public virtual DateTime? LeadTime { get; set; }
+        public virtual string LeadBillNo { get; set; }
+        /// <summary>The storage space of the bill and its keeper.</summary>
+        public virtual StorageSpace StorageSpace { get; set; }
+        public virtual User Keeper { get; set; }
 
         /// <summary>The answer AddList and Del give when they are done.</summary>
         private const string DONE = "正在初始化...";
@@ -129,6 +135,18 @@ namespace MELVABEX.Models.Entity
             GetRepository().Update(trans);
         }
 
+        /// <summary>Books the bill's waiting lines (state 3, as AddTransInUnTotal leaves them) into the stock, in or out by the
+        /// bill's direction, and leaves them in the state AddList's lines have (0), so a bill is booked once.</summary>
+        public virtual void ChangeToFinalState()
+        {
+            var billId = Id;
+            foreach (var line in GetRepository().Queryable<StorageOutAndIn>().Where(l => l.BillId == billId && l.State == 3 && l.InRecycleBin == false).ToList())
+            {
+                Move(line, Direction == 0 ? line.Number : -line.Number);
+                line.State = 0;
+                GetRepository().Update(line);
+            }
+        }
         private void Fill(User user, StorageTrans trans, int direction, long? storageId)
         {
             Direction = direction;

@@ -9,5 +9,7 @@ namespace MELVABEX.Models.Entity
         public virtual long StorageId { get; set; }
         public virtual string No { get; set; }
         public virtual string Name { get; set; }
+        /// <summary>The keeper of the space, who books its stock bills.</summary>
+        public virtual User Keeper { get; set; }
     }
 }
