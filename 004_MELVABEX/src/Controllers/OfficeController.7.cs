@@ -54,8 +54,8 @@ namespace MELVABEX.Controllers
             switch (reportTypeId)
             {
                 case 3: //月报（日志类型 1 日报、2 周报、3 月报）
-                    lastStartTime = startTime.AddMonths(-4);
-                    lastEndTime = endTime.AddMonths(-4);
+                    lastStartTime = startTime.AddMonths(-1);
+                    lastEndTime = endTime.AddMonths(-1);
                     break;
 
                 case 4: //年报

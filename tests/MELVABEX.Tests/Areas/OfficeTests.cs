@@ -46,6 +46,29 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)missing.Json("Result"));
         }
 
+        // job 33: the month summary counts the member's customers of the month and of the month before
+        [Fact]
+        public void TheMonthSummaryCountsTheMembersCustomersOfTheMonthAndOfTheMonthBefore()
+        {
+            var year = new Random().Next(2100, 2900);
+            Sql("INSERT INTO Customer (Name, Owner, OwnerType, AddTime, InRecycleBin) VALUES ('s', @p0, 0, @p1, 0), ('s', @p0, 0, @p1, 0), ('s', @p0, 0, @p1, 1), ('s', @p0, 0, @p2, 0)",
+                AdminId(), new DateTime(year, 5, 10), new DateTime(year, 4, 10));
+            var records = Get("/Office/DailyReportGetRelatedSumData", "startTime=" + year + "-05-01&endTime=" + year + "-05-31&reportTypeId=3").Json("Data")["records"];
+            Assert.Equal(2, (int)records["totalCustomers"]);
+            Assert.Equal(1, (int)records["LastTotalCustomers"]);
+        }
+
+        // job 35: the news columns list their newest live articles
+        [Fact]
+        public void TheNewsColumnsListTheirLiveArticlesNewestFirst()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var type = Convert.ToInt64(Sql("INSERT INTO ArticlesType (Name, IsInner, ParentId, IsSystem, Sort, InRecycleBin) VALUES (@p0, 0, 0, 0, 1, 0); SELECT LAST_INSERT_ID();", tag));
+            Sql("INSERT INTO Articles (Title, TypeId, CanPublish, AddTime, InRecycleBin) VALUES ('old', @p0, 1, '2020-01-01', 0), ('new', @p0, 1, '2021-01-01', 0), ('bin', @p0, 1, '2022-01-01', 1)", type);
+            var column = Get("/Office/Articles").Json("Data").Single(t => (string)t["Name"] == tag);
+            Assert.Equal(new[] { "new", "old" }, column["Articles"].Select(a => (string)a["Title"]));
+        }
+
         [Fact]
         public void CarsAreRegisteredAppliedForAndDispatchedOnlyOnceApproved()
         {
