@@ -70,17 +70,7 @@ namespace MELVABEX.Utils
                         item[column.ColumnName] = r[column] == DBNull.Value ? null : r[column];
                     return (T)item;
                 }).ToList();
-            return rows.Select(r =>
-            {
-                var item = Activator.CreateInstance<T>();
-                foreach (DataColumn column in r.Table.Columns)
-                {
-                    var property = typeof(T).GetProperty(column.ColumnName);
-                    if (property != null && property.CanWrite && r[column] != DBNull.Value)
-                        property.SetValue(item, Convert.ChangeType(r[column], Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType));
-                }
-                return item;
-            }).ToList();
+            return rows.Select(SqlQuery.RowTo<T>).ToList();
         }
 
         /// <summary>The first item of each key, in order.</summary>

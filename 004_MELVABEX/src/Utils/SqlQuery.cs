@@ -39,17 +39,20 @@ namespace MELVABEX.Utils
             var rows = _repository.Find(parameters, text).Tables[0].Rows.Cast<DataRow>();
             if (typeof(T) == typeof(object))
                 return rows.Select(r => (T)r[0]).ToList();
-            return rows.Select(r =>
+            return rows.Select(RowTo<T>).ToList();
+        }
+
+        /// <summary>A row as T, each column filling T's property of its name.</summary>
+        public static T RowTo<T>(DataRow r)
+        {
+            var item = Activator.CreateInstance<T>();
+            foreach (DataColumn column in r.Table.Columns)
             {
-                var item = Activator.CreateInstance<T>();
-                foreach (DataColumn column in r.Table.Columns)
-                {
-                    var property = typeof(T).GetProperty(column.ColumnName);
-                    if (property != null && property.CanWrite && r[column] != DBNull.Value)
-                        property.SetValue(item, Convert.ChangeType(r[column], Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType));
-                }
-                return item;
-            }).ToList();
+                var property = typeof(T).GetProperty(column.ColumnName);
+                if (property != null && property.CanWrite && r[column] != DBNull.Value)
+                    property.SetValue(item, Convert.ChangeType(r[column], Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType));
+            }
+            return item;
         }
     }
 
