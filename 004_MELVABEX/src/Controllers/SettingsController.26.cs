@@ -35,6 +35,7 @@ namespace MELVABEX.Controllers
             return FindUsers(false, department, key, type,
                     stageId, categoryId, status, owner, null, 0);
         }
+        [NonAction]
         public ActionResult FindUsers(bool inDpt, long? department, string key, 
             int? type, int? stageId, long? categoryId, int? status, long? owner)
         {
@@ -45,6 +46,7 @@ namespace MELVABEX.Controllers
         /// Returns one page of 25 users, starting at row start. Each row gets permission flags and
         /// an owner display name added while it is serialised.
         /// </summary>
+        [NonAction]
         public ActionResult FindUsers(bool inDpt, long? department, string key, 
             int? type, int? stageId, long? categoryId, 
             int? status, long? owner,List<long> inDptDepart,int start)

@@ -546,6 +546,19 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Post WHERE Name = @p0", "p" + tag)));
         }
 
+        // job 46: the user list finds the users whose name holds the key, a page in id order
+        [Fact]
+        public void TheUserListFindsTheUsersWhoseNameHoldsTheKey()
+        {
+            var tag = Tag();
+            Func<string, long> user = name => Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, InRecycleBin) VALUES (@p0, @p0, 1, 0, 0, 1, 0, 0, 0); SELECT LAST_INSERT_ID()", name));
+            long first = user(tag + "a"), second = user(tag + "b");
+            Sql("UPDATE `User` SET InRecycleBin = 1 WHERE Id = @p0", user(tag + "c"));
+            var found = Get("/Settings/FindUsers", "key=" + tag).Json("Data");
+            Assert.Equal(2, (int)found["total"]);
+            Assert.Equal(new[] { first, second }, found["rows"].Select(u => (long)u["Id"]));
+        }
+
         // job 46: users are disabled, restored and deleted in a batch; a batch holding the signed-in account is refused,
         // and a member without the disable right is refused
         [Fact]
