@@ -46,7 +46,7 @@ namespace MELVABEX.Controllers
         /// <summary>The entries under the dictionary entries coded code, in their order.</summary>
         protected List<DictionaryData> GetChildsByCode(string code)
         {
-            var all = MELVABEXAppContext.GetQueryFactory().Query<DictionaryData>().Where(d => d.InRecycleBin == false).ToList();
+            var all = new EntityBiz<DictionaryData>().FindAll();
             var parents = all.Where(d => d.Code == code).Select(d => d.Id).ToList();
             return all.Where(d => d.ParentId.HasValue && parents.Contains(d.ParentId.Value)).OrderBy(d => d.Sort).ToList();
         }

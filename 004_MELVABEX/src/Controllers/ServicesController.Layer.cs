@@ -212,7 +212,7 @@ namespace MELVABEX.Controllers
         {
             public IList<T> AccordingTimeSearch(Expression<Func<T, bool>> where, IDictionary<string, object> search = null)
             {
-                IEnumerable<T> list = Factory.Query<T>(false).Where(t => t.InRecycleBin == false).ToList();
+                IEnumerable<T> list = new EntityBiz<T>().FindAll();
                 // A condition over a reference the record lacks (no customer, no state) selects it
                 // not, as the join of a query would not.
                 if (where != null)
@@ -259,7 +259,7 @@ namespace MELVABEX.Controllers
         {
             public User Load(long id) { return (User)MELVABEXAppContext.GetQueryFactory().NRepository.FindById(typeof(User), id); }
             public User GetSObjectById(long id) { return Load(id); }
-            public IList<User> getAllUser() { return MELVABEXAppContext.GetQueryFactory().Query<User>(false).Where(u => u.InRecycleBin == false).ToList(); }
+            public IList<User> getAllUser() { return new EntityBiz<User>().FindAll(); }
         }
 
         public class CustomerService
@@ -322,7 +322,7 @@ namespace MELVABEX.Controllers
             /// <summary>An order whose customer was visited after it was approved carries that visit's time.</summary>
             public void FillEvaluate(IList<SalesOrder> orders)
             {
-                var visits = MELVABEXAppContext.GetQueryFactory().Query<FollowUp>(false).Where(f => f.InRecycleBin == false).ToList();
+                var visits = new EntityBiz<FollowUp>().FindAll();
                 foreach (var order in orders.Where(o => o.Customer != null && o.VisitTime == null))
                 {
                     var visit = visits.Where(f => f.CustomerId == order.Customer.Id && f.AddTime >= order.ApprovingTime).OrderBy(f => f.AddTime).FirstOrDefault();

@@ -77,7 +77,7 @@ namespace MELVABEX.Controllers
         /// <summary>The first record outside the recycle bin that matches (matched in memory: the LINQ provider takes no composed predicates).</summary>
         public SysActionResult FindOneByCondition(Expression<Func<T, bool>> condition)
         {
-            return Answer(Factory.Query<T>().Where(e => e.InRecycleBin == false).ToList().AsQueryable().FirstOrDefault(condition));
+            return Answer(new EntityBiz<T>().FindAll().AsQueryable().FirstOrDefault(condition));
         }
 
         public SysActionResult Add(T record)
@@ -109,7 +109,7 @@ namespace MELVABEX.Controllers
         /// <summary>The system settings: every setting row outside the recycle bin.</summary>
         public SysActionResult SearchSysSetting()
         {
-            return new SysActionResult { Success = true, Data = Factory.Query<SettingConfigs>().Where(e => e.InRecycleBin == false).ToList() };
+            return new SysActionResult { Success = true, Data = new EntityBiz<SettingConfigs>().FindAll() };
         }
     }
 
@@ -130,7 +130,7 @@ namespace MELVABEX.Controllers
     {
         public PagedQueryResult QueryByCondition(int size, int page, ExpandoFieldsQuery condition)
         {
-            var fields = Factory.Query<ExpandoFields>().Where(e => e.InRecycleBin == false).ToList();
+            var fields = new EntityBiz<ExpandoFields>().FindAll();
             if (condition.IsView.HasValue)
                 fields = fields.Where(e => e.IsAvailable == condition.IsView.Value).ToList();
             return new PagedQueryResult { Total = fields.Count, Data = fields.OrderBy(e => e.Module).ThenBy(e => e.Order).Skip((page - 1) * size).Take(size).ToList() };

@@ -164,7 +164,7 @@ namespace MELVABEX.Controllers
 
         public IList getList(int limit = 0)
         {
-            IEnumerable<User> users = MELVABEXAppContext.GetQueryFactory().Query<User>().Where(u => u.InRecycleBin == false).ToList();
+            IEnumerable<User> users = new EntityBiz<User>().FindAll();
             if (departmentId.HasValue)
                 users = users.Where(u => u.Group != null && u.Group.Id == departmentId.Value);
             if (ids != null)

@@ -15,7 +15,7 @@ namespace MELVABEX.Utils
 
         public List<Storage> Storages
         {
-            get { return MELVABEXAppContext.GetQueryFactory().Query<Storage>().Where(s => s.InRecycleBin == false).ToList(); }
+            get { return new EntityBiz<Storage>().FindAll(); }
         }
 
         public List<StorageSpace> StorageSpaces
