@@ -3,7 +3,6 @@ using MELVABEX.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Brivenex.QDF.LinqToHqlProvider;
 
 namespace MELVABEX.Controllers
 {
@@ -98,7 +97,7 @@ namespace MELVABEX.Controllers
         /// <summary>The enabled entries of each dictionary of ids, by the dictionary's id, in their order.</summary>
         private static Dictionary<long, List<DictionaryData>> GetDicts(MemberShip curr, params long[] ids)
         {
-            var list = MELVABEXAppContext.GetQueryFactory().Query<DictionaryData>().Where(d => d.DictionaryId.In(ids) && d.Enable).OrderBy(d => d.Sort).ToList();
+            var list = DictionaryEntries.Enabled(ids);
             return ids.ToDictionary(id => id, id => list.Where(d => d.DictionaryId == id).ToList());
         }
     }

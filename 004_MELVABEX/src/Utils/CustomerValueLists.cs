@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Brivenex.QDF.LinqToHqlProvider;
 using MELVABEX.Models.Entity;
 
 namespace MELVABEX.Utils
@@ -9,6 +10,15 @@ namespace MELVABEX.Utils
     {
         public T Value { get; set; }
         public string Text { get; set; }
+    }
+
+    /// <summary>The enabled entries of the dictionaries of ids, in their order.</summary>
+    public static class DictionaryEntries
+    {
+        public static List<DictionaryData> Enabled(params long[] ids)
+        {
+            return MELVABEXAppContext.GetQueryFactory().Query<DictionaryData>().Where(d => d.DictionaryId.In(ids) && d.Enable).OrderBy(d => d.Sort).ToList();
+        }
     }
 
     /// <summary>
@@ -22,7 +32,7 @@ namespace MELVABEX.Utils
 
         public static List<CustomerValueItem<object>> GetReasons()
         {
-            return MELVABEXAppContext.GetQueryFactory().Query<DictionaryData>().Where(d => d.DictionaryId == DictionaryId && d.Enable).OrderBy(d => d.Sort).ToList()
+            return DictionaryEntries.Enabled(DictionaryId)
                 .Select(d => new CustomerValueItem<object> { Value = d.Code, Text = d.Data }).ToList();
         }
     }
@@ -39,7 +49,7 @@ namespace MELVABEX.Utils
         {
             var list = new List<CustomerValueItem<int>>();
             int value;
-            foreach (var d in MELVABEXAppContext.GetQueryFactory().Query<DictionaryData>().Where(d => d.DictionaryId == DictionaryId && d.Enable).OrderBy(d => d.Sort).ToList())
+            foreach (var d in DictionaryEntries.Enabled(DictionaryId))
                 if (int.TryParse(d.Code, out value))
                     list.Add(new CustomerValueItem<int> { Value = value, Text = d.Data });
             return list;
