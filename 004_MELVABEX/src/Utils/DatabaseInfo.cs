@@ -1,3 +1,4 @@
+using NHibernate.Dialect;
 using NHibernate.Engine;
 
 namespace MELVABEX.Utils
@@ -22,10 +23,10 @@ namespace MELVABEX.Utils
             get
             {
                 var sf = MELVABEXAppContext.App.GetObject("SessionFactory") as ISessionFactoryImplementor;
-                var dialect = sf == null ? "" : sf.Dialect.GetType().Name;
-                if (dialect.StartsWith("MsSql")) return DatabaseType.SQLServer;
-                if (dialect.StartsWith("MySQL")) return DatabaseType.MySql;
-                return dialect.ToLowerInvariant();
+                var dialect = sf == null ? null : sf.Dialect;
+                if (dialect is MsSql2000Dialect) return DatabaseType.SQLServer;
+                if (dialect is MySQLDialect) return DatabaseType.MySql;
+                return dialect == null ? "" : dialect.GetType().Name.ToLowerInvariant();
             }
         }
     }
