@@ -16,8 +16,6 @@ using MELVABEX.Utils;
 using MELVABEX.Models.Exceptions;
 using NHibernate;
 
-using ExpressionType = Brivenex.QDF.LinqToHqlProvider.Visitor.Filters.ExpressionType;
-using LinqReportDefinitionVisitor = Brivenex.QDF.LinqToHqlProvider.Visitor.Projections.LinqReportDefinitionVisitor;
 using ActiveUp.Net.Mail;
 using System.Data;
 
@@ -47,7 +45,7 @@ namespace MELVABEX.Controllers
 
             ICBCRMQueryFactory queryFactory;
             queryFactory = MELVABEXAppContext.GetQueryFactory("commonQueryTemplate");
-            SettingConfigs config = new SettingConfigs(queryFactory.Repository).GetConfig("Customer", "ExpandoValidate");
+            SettingConfigs config = new SettingConfigs().GetConfig("Customer", "ExpandoValidate");
             if (config == null)
                 return;
             // The value "0" turns the extra-field check off. A missing setting does the same. In
@@ -60,12 +58,12 @@ namespace MELVABEX.Controllers
             ExpandoFields phoneField = list.FirstOrDefault(brm);
             if (model.Expandos == null)
                 return;
-            // The phone field is checked by format against model.Phone, not by its extra-field
+            // The phone field is checked by format against model.CompanyTel1, not by its extra-field
             // value. It is then removed from the list so the loop below does not check it again as
             // empty.
             if (phoneField != null)
             {
-                if (phoneField.IsRequired && !ValidateHelper.IsTelephone(model.Phone) && !ValidateHelper.IsMobile(model.Phone))
+                if (phoneField.IsRequire && !ValidateHelper.IsTelephone(model.CompanyTel1) && !ValidateHelper.IsMobile(model.CompanyTel1))
                     throw new MELVABEXException("联系电话格式不正确！");
                 list.Remove(phoneField);
             }
@@ -78,13 +76,13 @@ namespace MELVABEX.Controllers
             // are never required here, even when marked required.
             foreach (var kv in model.Expandos)
             {
-                ExpandoFields item = list.Where(a => a.FieldName == kv.Key).FirstOrDefault();
+                ExpandoFields item = list.Where(a => a.Name == kv.Key).FirstOrDefault();
                 if (item == null)
                     continue;
-                else if (item.IsSystem && fields.Contains(item.FieldName))
+                else if (item.IsInner && fields.Contains(item.Name))
                     continue;
-                else if (item.IsRequired && string.IsNullOrEmpty(kv.Value))
-                    throw new MELVABEXException(item.Diaplay + "不能为空！");
+                else if (item.IsRequire && string.IsNullOrEmpty(kv.Value))
+                    throw new MELVABEXException(item.Name + "不能为空！");
             }
         }
         #endregion
@@ -132,7 +130,7 @@ namespace MELVABEX.Controllers
 
             if (!model.LastEditer.HasValue)
             {
-                model.LastEditer = memberShip.User.Id;
+                model.LastEditer = memberShip.Current.Id;
             }
             ExpandoValidate(model);
 
@@ -144,11 +142,11 @@ namespace MELVABEX.Controllers
                         item.Belong = model.Owner;
                     }
 
-                    if (!string.IsNullOrEmpty(item.Surname) || string.IsNullOrEmpty(item.Name))
+                    if (!string.IsNullOrEmpty(item.FirstName) || string.IsNullOrEmpty(item.Name))
                         continue;
 
-                    item.Surname = item.Name.Substring(0, 1);
-                    item.Spell = PinyinHelper.GetPinyin(item.Surname);
+                    item.FirstName = item.Name.Substring(0, 1);
+                    item.FirstNameLetter = MELVABEX.Utility.GetFirstChineseSpell.Get(item.FirstName);
                 }
 
             CustomerUpdateHandler(model);
@@ -163,16 +161,16 @@ namespace MELVABEX.Controllers
             // Creation is checked against owner 0, so only the right on the resource itself is
             // checked.
             curr.HasAuthorize(resourceId, 0, AuthCheckBehavior.ThrowException);
-            if (curr.User.Department != null)
+            if (curr.Current.Group != null)
             {
-                model.DepartmentId = curr.User.Department.Id;
+                model.DepartmentId = curr.Current.Group.Id;
             }
             ExpandoValidate(model);
 
             // The sequence generator is asked for one number, which becomes the customer number.
             // This runs after validation, so a rejected customer does not take a number.
             var noSeq = noSeqGenerator.Generator((uint)1).ToString();
-            model.No = noSeq;
+            model.Code = noSeq;
 
             var typeValue = model.Type;
             // A default main contact is built from the customer's own contact fields when the
@@ -191,19 +189,19 @@ namespace MELVABEX.Controllers
                 // The surname is the first character of the trimmed name. ExpandoValidate has
                 // already rejected a blank contact name, so the name has at least one character
                 // here.
-                nc.Surname = contactName.Substring(0, 1);
-                nc.Spell = PinyinHelper.GetInitials(contactName);
-                nc.IsMain = true;
+                nc.FirstName = contactName.Substring(0, 1);
+                nc.FirstNameLetter = MELVABEX.Utility.GetFirstChineseSpell.Get(contactName);
+                nc.IsFirst = true;
                 nc.Belong = model.Owner;
-                nc.Phone = model.Phone;
+                nc.OfficeTel = model.CompanyTel1;
                 nc.IsDecisionMaker = model.IsDecisionMaker;
-                nc.Role = model.ContactRole_cus;
+                nc.ContactRoleId = model.ContactRole_cus;
                 nc.Sex = 0;
                 nc.AppellationId = 10040;
                 nc.Email = model.Email;
                 nc.IdCardType = 10049;
                 nc.AddTime = DateTime.Now;
-                nc.Creator = curr.User;
+                nc.AddBy = curr.Current;
                 model.Contacts.Add(nc);
             }
 
@@ -213,15 +211,15 @@ namespace MELVABEX.Controllers
                     item.Belong = model.Owner;
                 // Only new main contacts (Id below 1) get this role. Existing contacts keep the
                 // role they have.
-                if (item.Id < 1 && item.IsMain)
+                if (item.Id < 1 && item.IsFirst)
                     item.ContactRoleId = 10046;
                 // A contact is skipped if it already has a surname or has no name to take one
                 // from. Otherwise the surname is the first character of the name, and its pinyin
                 // is stored in Spell.
-                if (!string.IsNullOrEmpty(item.Surname) || string.IsNullOrEmpty(item.Name))
+                if (!string.IsNullOrEmpty(item.FirstName) || string.IsNullOrEmpty(item.Name))
                     continue;
-                item.Surname = item.Name.Substring(0, 1);
-                item.Spell = PinyinHelper.GetPinyin(item.Surname);
+                item.FirstName = item.Name.Substring(0, 1);
+                item.FirstNameLetter = MELVABEX.Utility.GetFirstChineseSpell.Get(item.FirstName);
             }
 
             // New customers always start with the default owner source and no parent, whatever the
@@ -229,13 +227,13 @@ namespace MELVABEX.Controllers
             model.OwnerFrom = default(CustomerOwnerFrom);
             model.Parent = null;
 
-            MessageFlow customerFlow = MessageFlow.Create(curr.User, model, "新建客户");
+            MessageFlow customerFlow = MessageFlow.CreateModel(curr.Current, model, "新建客户");
             model.FlowQueue.Add(customerFlow, null, "");
             // A "新建客户" flow entry is queued for the customer and for each contact. Commit runs
             // only after the number and contacts are set, so every entry sees the final data.
             foreach (Contacts item in model.Contacts)
             {
-                MessageFlow contactFlow = MessageFlow.Create(curr.User, item, "新建客户");
+                MessageFlow contactFlow = MessageFlow.CreateModel(curr.Current, item, "新建客户");
                 model.FlowQueue.Add(contactFlow, null, "");
             }
             model.FlowQueue.Commit();

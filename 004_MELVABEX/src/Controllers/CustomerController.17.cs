@@ -78,8 +78,8 @@ namespace MELVABEX.Controllers
             //绑定结果
             var al = area.Select(d => new
             {
-                AreaId = d.AreaId,
-                Name = d.AreaName,
+                AreaId = d.Id,
+                Name = d.Data,
                 ParentId = d.ParentId
             }).ToList();
 
@@ -92,7 +92,7 @@ namespace MELVABEX.Controllers
             var data = dictData1.OrderBy(d => d.Sort).OrderByDescending(d => d.IsSystem).Select(d => new
             {
                 DictionaryId = d.DictionaryId,
-                Name = d.Name,
+                Name = d.Data,
                 ParentId = d.ParentId
             }).ToList();
 
@@ -107,7 +107,7 @@ namespace MELVABEX.Controllers
                           // ParentId is cast to long? so every list carries the same nullable
                           // field type.
                           DictionaryId = d.DictionaryId,
-                          Name = d.Name,
+                          Name = d.Data,
                           ParentId = (long?)d.ParentId
                       }).ToList();
 
@@ -122,7 +122,7 @@ namespace MELVABEX.Controllers
                            // interestIndex, so it does not share the shape of the other dictionary
                            // lists.
                            DictionaryId = d.DictionaryId,
-                           Name = d.Name,
+                           Name = d.Data,
                            ParentId = (long?)d.ParentId,
                            interestIndex = d.Sort
                        }).ToList();
@@ -136,7 +136,7 @@ namespace MELVABEX.Controllers
                        {
                            // Like EducationDegree, this list adds interestIndex from Sort.
                            DictionaryId = d.DictionaryId,
-                           Name = d.Name,
+                           Name = d.Data,
                            ParentId = (long?)d.ParentId,
                            interestIndex = d.Sort
                        }).ToList();
@@ -149,7 +149,7 @@ namespace MELVABEX.Controllers
                        select new
                        {
                            DictionaryId = d.DictionaryId,
-                           Name = d.Name,
+                           Name = d.Data,
                            ParentId = (long?)d.ParentId
                        }).ToList();
 
@@ -161,7 +161,7 @@ namespace MELVABEX.Controllers
                        select new
                        {
                            DictionaryId = d.DictionaryId,
-                           Name = d.Name,
+                           Name = d.Data,
                            ParentId = (long?)d.ParentId
                        }).ToList();
 
@@ -172,7 +172,7 @@ namespace MELVABEX.Controllers
                        select new
                        {
                            DictionaryId = d.DictionaryId,
-                           Name = d.Name,
+                           Name = d.Data,
                            ParentId = (long?)d.ParentId
                        }).ToList();
 
@@ -185,7 +185,7 @@ namespace MELVABEX.Controllers
                        select new
                        {
                            DictionaryId = d.DictionaryId,
-                           Name = d.Name,
+                           Name = d.Data,
                            ParentId = (long?)d.ParentId
                        }).ToList();
 
@@ -198,7 +198,7 @@ namespace MELVABEX.Controllers
                        select new
                        {
                            DictionaryId = d.DictionaryId,
-                           Name = d.Name,
+                           Name = d.Data,
                            ParentId = (long?)d.ParentId
                        }).ToList();
 
@@ -211,7 +211,7 @@ namespace MELVABEX.Controllers
                        select new
                        {
                            DictionaryId = d.DictionaryId,
-                           Name = d.Name,
+                           Name = d.Data,
                            ParentId = (long?)d.ParentId
                        }).ToList();
 
@@ -223,7 +223,7 @@ namespace MELVABEX.Controllers
                         select new
                         {
                             DictionaryId = d.DictionaryId,
-                            Name = d.Name,
+                            Name = d.Data,
                             ParentId = (long?)d.ParentId
                         }).ToList();
 
@@ -234,7 +234,7 @@ namespace MELVABEX.Controllers
                         select new
                         {
                             DictionaryId = d.DictionaryId,
-                            Name = d.Name,
+                            Name = d.Data,
                             ParentId = (long?)d.ParentId
                         }).ToList();
 
@@ -245,7 +245,7 @@ namespace MELVABEX.Controllers
                         select new
                         {
                             DictionaryId = d.DictionaryId,
-                            Name = d.Name,
+                            Name = d.Data,
                             ParentId = (long?)d.ParentId
                         }).ToList();
 
@@ -256,7 +256,7 @@ namespace MELVABEX.Controllers
                         select new
                         {
                             DictionaryId = d.DictionaryId,
-                            Name = d.Name,
+                            Name = d.Data,
                             ParentId = (long?)d.ParentId
                         }).ToList();
 
@@ -268,7 +268,7 @@ namespace MELVABEX.Controllers
                         select new
                         {
                             DictionaryId = d.DictionaryId,
-                            Name = d.Name,
+                            Name = d.Data,
                             ParentId = (long?)d.ParentId
                         }).ToList();
 
@@ -279,7 +279,7 @@ namespace MELVABEX.Controllers
                         select new
                         {
                             DictionaryId = d.DictionaryId,
-                            Name = d.Name,
+                            Name = d.Data,
                             ParentId = (long?)d.ParentId
                         }).ToList();
 
@@ -291,7 +291,7 @@ namespace MELVABEX.Controllers
                         select new
                         {
                             DictionaryId = d.DictionaryId,
-                            Name = d.Name,
+                            Name = d.Data,
                             ParentId = (long?)d.ParentId
                         }).ToList();
 
@@ -303,7 +303,7 @@ namespace MELVABEX.Controllers
                         select new
                         {
                             DictionaryId = d.DictionaryId,
-                            Name = d.Name,
+                            Name = d.Data,
                             ParentId = (long?)d.ParentId
                         }).ToList();
 
@@ -313,7 +313,7 @@ namespace MELVABEX.Controllers
             var memberGrade = factory.Query<MemberGrade>().OrderBy(p => p.Sort).ToList();
             var memberGradeViewModel = memberGrade.Select(d => new
             {
-                MemberGradeId = d.MemberGradeId,
+                MemberGradeId = d.Id,
                 Name = d.Title,
                 MemberUpgradeValue = d.MemberUpgradeValue,
 
@@ -332,7 +332,7 @@ namespace MELVABEX.Controllers
                 select new
                 {
                     DictionaryId = d.DictionaryId,
-                    Name = d.Name,
+                    Name = d.Data,
                     ParentId = (long?)d.ParentId
                 }).ToList();
 

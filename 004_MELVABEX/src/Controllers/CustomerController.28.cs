@@ -62,14 +62,14 @@ namespace MELVABEX.Controllers
             // AreaDis takes areadis, not a matching id argument.
             Customer cust = new Customer();
             ////地址
-            cust.Country = long.Parse(countryid);
-            cust.Province = long.Parse(provinceid);
-            cust.City = long.Parse(cityid);
+            cust.CompanyCountryId = long.Parse(countryid);
+            cust.CompanyProvinceId = long.Parse(provinceid);
+            cust.CompanyCityId = long.Parse(cityid);
             cust.AreaDis = long.Parse(areadis);
-            cust.Area = long.Parse(areaid);
-            cust.CreateName = LoginInfo.Name;
-            cust.OwnerName = LoginInfo.Name;
-            cust.CreateDate = System.DateTime.Now;
+            cust.CompanyAreaId = long.Parse(areaid);
+            cust.AddBy = new EntityBiz<User>().FindById(LoginInfo.UserId);
+            cust.Owner = LoginInfo.UserId;
+            cust.AddTime = System.DateTime.Now;
             string result;
             // Only errors from ParseEntity or ParseEntities are turned into a FormatError result
             // here; any failure is caught and its detail is dropped.
@@ -79,7 +79,7 @@ namespace MELVABEX.Controllers
                 result = ParseEntity(customerStr, cust);
 
                 // 创建联系方式
-                result = ParseEntities(customerStr, "lstContact", c => c.Attributes = cust);
+                result = ParseEntities(customerStr, "lstContact", c => c.Customer = cust);
             }
             catch
             {
@@ -89,7 +89,7 @@ namespace MELVABEX.Controllers
                 result = JsonConvert.SerializeObject(new SysActionResult
                 {
                     Success = false,
-                    ResultCode = (int)RequestCustomerActionResultCode.FormatError,
+                    Code = ((int)RequestCustomerActionResultCode.FormatError).ToString(),
                     Data = null
                 });
             }
@@ -166,7 +166,7 @@ namespace MELVABEX.Controllers
                 {
                     Success = false,
                     Message = str,
-                    ResultCode = (int)RequestCustomerActionResultCode.QueryParamError,
+                    Code = ((int)RequestCustomerActionResultCode.QueryParamError).ToString(),
                     Data = null
                 };
                 return Json(result, JsonRequestBehavior.AllowGet);
@@ -215,7 +215,7 @@ namespace MELVABEX.Controllers
                 {
                     Success = false,
                     Message = str,
-                    ResultCode = (int)RequestCustomerActionResultCode.QueryParamError,
+                    Code = ((int)RequestCustomerActionResultCode.QueryParamError).ToString(),
                     Data = null
                 };
                 return Json(result, JsonRequestBehavior.AllowGet);
@@ -231,6 +231,7 @@ namespace MELVABEX.Controllers
         /// <param name="entUserIdStr"></param>
         /// <param name="customerIdStr"></param>
         /// <returns></returns>
+        [NonAction]
         public ActionResult AssignCustomers(long empUserId, string customerChangeOwnersIdStr)
         {
             // A null IsSuperRole throws on the cast before the service runs. The last three

@@ -12,6 +12,7 @@ using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
 using Newtonsoft.Json.Linq;
 using MELVABEX.Utils;
+using Brivenex.QDF;
 
 namespace MELVABEX.Controllers
 {
@@ -23,7 +24,6 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 保存客户。
         /// </summary>
-        [Action(CommonModelGUID.CUSTOMER, ActionType.Edit, 400000)]
         public ActionResult SaveCustomer(CustomerParam param)
         {
             long? customerId = param.Id;
@@ -33,9 +33,9 @@ namespace MELVABEX.Controllers
           {
               args.JObject.Add("hasEditRight", curr.HasAuthorize(1050202, 0, AuthCheckBehavior.Return));
               args.JObject.Add("hasChangeOwner", curr.HasAuthorize(1050203, 0, AuthCheckBehavior.Return));
-              if (args.ClassName == "Entity.Customer")
+              if (args.Entity is Customer)
               {
-                  if (((Customer)args.Entity).IsPubSeaCustomer == true)
+                  if (((Customer)args.Entity).Owner == null)
                       //判断是否有收回公海的权限
                       args.JObject.Add("hasCallBackRight", curr.HasAuthorize(1050207, 0, AuthCheckBehavior.Return));
               }
@@ -53,7 +53,7 @@ namespace MELVABEX.Controllers
                         User_Name = u.FullName;
                     }
 
-                    args.JToken = User_Name;
+                    args.JObject[args.PropName] = User_Name;
                     args.Handled = true;
                 }
             };
@@ -68,34 +68,33 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 查询客户。
         /// </summary>
-        [Action(CommonModelGUID.CUSTOMER, ActionType.View, 400000)]
-        public ViewResult SelectCustomers(CustomerParam customerParam, int page)
+        public ActionResult SelectCustomers(CustomerParam customerParam, int page)
         {
             IDictionary<string, IList<string>> filters = customerParam.GenFilters();
-            long uid = curr.User.Id;
+            long uid = curr.Current.Id;
             if (!curr.HasAuthorize(1050201))
-                filters.Add("Owner.Id", new string[] { uid.ToString() });
+                filters.Add("Owner", new string[] { uid.ToString() });
 
             if (!curr.HasAuthorize(1050201))
             {
 
-                var mycustomers = RepositoryFactory.CustomerRepository.FindAll(GeneralConstants.BIG_PAGE_SIZE - 1, 0, new List<string> { "CustomerTime.ModifyDate:desc" }, new RetrieveFromDB<Customer>(filters: filters));
+                var mycustomers = RepositoryFactory.CustomerRepository.FindAll(GeneralConstants.BIG_PAGE_SIZE - 1, 0, new List<string> { "AddTime:desc" }, new RetrieveFromDB<Customer>(filters: filters));
                 List<Customer> items = new List<Customer>();
                 items.AddRange(mycustomers);
                 bool HasOpenSeaRight = curr.HasAuthorize(1050301, (long)DataRangeEnum.SelfDep6, AuthCheckBehavior.Return);
                 if (HasOpenSeaRight)
                 {
-                    var opencustomers = RepositoryFactory.CustomerRepository.FindAll(1, 0, new List<string> { "CustomerTime.ModifyDate:desc" }, new RetrieveFromDB<Customer>(filters: filters));
+                    var opencustomers = RepositoryFactory.CustomerRepository.FindAll(1, 0, new List<string> { "AddTime:desc" }, new RetrieveFromDB<Customer>(filters: filters));
                     items.AddRange(opencustomers);
                 }
-                SysActionResult ret = SysActionResult.Success();
+                SysActionResult ret = new SysActionResult { Success = true };
                 ret.OnParseEntity += (sender, args) =>
                 {
                     args.JObject.Add("hasEditRight", curr.HasAuthorize(1050202, 0, AuthCheckBehavior.Return));
                     args.JObject.Add("hasChangeOwner", curr.HasAuthorize(1050203, 0, AuthCheckBehavior.Return));
-                    if (args.ClassName == "Entity.Customer")
+                    if (args.Entity is Customer)
                     {
-                        if (((Customer)args.Entity).IsPubSeaCustomer == true)
+                        if (((Customer)args.Entity).Owner == null)
                             //判断是否有收回公海的权限
                             args.JObject.Add("hasCallBackRight", curr.HasAuthorize(1050207, 0, AuthCheckBehavior.Return));
                     }
@@ -113,7 +112,7 @@ namespace MELVABEX.Controllers
                             User_Name = u.FullName;
                         }
 
-                        args.JToken = User_Name;
+                        args.JObject[args.PropName] = User_Name;
                         args.Handled = true;
                     }
                 };
@@ -128,15 +127,15 @@ namespace MELVABEX.Controllers
             }
             else
             {
-                var items = RepositoryFactory.CustomerRepository.FindAll(GeneralConstants.BIG_PAGE_SIZE - 1, 0, new List<string> { "CustomerTime.ModifyDate:desc" }, new RetrieveFromDB<Customer>(filters: filters));
-                SysActionResult ret = SysActionResult.Success();
+                var items = RepositoryFactory.CustomerRepository.FindAll(GeneralConstants.BIG_PAGE_SIZE - 1, 0, new List<string> { "AddTime:desc" }, new RetrieveFromDB<Customer>(filters: filters));
+                SysActionResult ret = new SysActionResult { Success = true };
                 ret.OnParseEntity += (sender, args) =>
                 {
                     args.JObject.Add("hasEditRight", curr.HasAuthorize(1050202, 0, AuthCheckBehavior.Return));
                     args.JObject.Add("hasChangeOwner", curr.HasAuthorize(1050203, 0, AuthCheckBehavior.Return));
-                    if (args.ClassName == "Entity.Customer")
+                    if (args.Entity is Customer)
                     {
-                        if (((Customer)args.Entity).IsPubSeaCustomer == true)
+                        if (((Customer)args.Entity).Owner == null)
                             //判断是否有收回公海的权限
                             args.JObject.Add("hasCallBackRight", curr.HasAuthorize(1050207, 0, AuthCheckBehavior.Return));
                     }
@@ -153,7 +152,7 @@ namespace MELVABEX.Controllers
                             User_Name = u.FullName;
                         }
 
-                        args.JToken = User_Name;
+                        args.JObject[args.PropName] = User_Name;
                         args.Handled = true;
                     }
                 };
@@ -175,18 +174,17 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 删除客户。
         /// </summary>
-        [Action(CommonModelGUID.CUSTOMER, ActionType.Delete, 400000)]
-        public ViewResult DeleteCustomers(IList<long> ids)
+        public ActionResult DeleteCustomers(IList<long> ids)
         {
             ids.ForEach(id => { RepositoryFactory.CustomerRepository.Delete(id); });
 
             //删除对应客户的联系人
             var delpers=RepositoryFactory.CustomerContactsRepository.FindAllByExpression(p => ids.Contains(p.Customer.Id));
             delpers.ForEach(p=>RepositoryFactory.CustomerContactsRepository.Delete(p.Id));
-            return this.JsonResult(SysActionResult.SuccessWithKeys(new
+            return this.JsonResult(new SysActionResult { Success = true, Data = new
             {
                 customerIDs = ids
-            }));
+            } });
         }
         #endregion
 
@@ -194,11 +192,10 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 根据客户id查询客户。
         /// </summary>
-        [Action(CommonModelGUID.CUSTOMER, ActionType.View, 400000)]
-        public ViewResult ViewCustomer(long id)
+        public ActionResult ViewCustomer(long id)
         {
             Customer customer = RepositoryFactory.CustomerRepository.Get(id);
-            SysActionResult ret = SysActionResult.Success();
+            SysActionResult ret = new SysActionResult { Success = true };
             //准备客户每日一句;
             string todaysentence = "A journey of a thousand miles must begin with a single step --Lao Tzu";
             object obj = RepositoryFactory.DailySentenceRepository.FindSingle(sentence => sentence.Type.Id == 0, null);
@@ -211,9 +208,9 @@ namespace MELVABEX.Controllers
  {
      args.JObject.Add("hasEditRight", curr.HasAuthorize(1050202, 0, AuthCheckBehavior.Return));
      args.JObject.Add("hasChangeOwner", curr.HasAuthorize(1050203, 0, AuthCheckBehavior.Return));
-     if (args.ClassName == "Entity.Customer")
+     if (args.Entity is Customer)
      {
-         if (((Customer)args.Entity).IsPubSeaCustomer == true)
+         if (((Customer)args.Entity).Owner == null)
              //判断是否有收回公海的权限
              args.JObject.Add("hasCallBackRight", curr.HasAuthorize(1050207, 0, AuthCheckBehavior.Return));
      }
@@ -230,7 +227,7 @@ namespace MELVABEX.Controllers
                         User_Name = u.FullName;
                     }
 
-                    args.JToken = User_Name;
+                    args.JObject[args.PropName] = User_Name;
                     args.Handled = true;
                 }
             };
@@ -246,11 +243,10 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 绑定自己客户，绑定时修改客户的拥有者为自己，并修改客户的客户状态为“绑定”状态。
         /// </summary>
-        [Action(CommonModelGUID.MYCUSTOMER, ActionType.Edit)]
-        public ViewResult BandingMyCustomer(long id)
+        public ActionResult BandingMyCustomer(long id)
         {
-            RepositoryFactory.BussinessRepository.BandingMyCustomer(curr.User.Id, id);
-            return this.JsonResult(SysActionResult.Success());
+            RepositoryFactory.BussinessRepository.BandingMyCustomer(curr.Current.Id, id);
+            return this.JsonResult(new SysActionResult { Success = true });
         }
         #endregion
 
@@ -259,11 +255,10 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 解绑客户，解绑的时候，将客户放入公海客户，客户状态设置为“非公海客户状态”
         /// </summary>
-        [Action(CommonModelGUID.MYCUSTOMER, ActionType.Edit)]
-        public ViewResult UnbandingMyCustomer(long id)
+        public ActionResult UnbandingMyCustomer(long id)
         {
-            RepositoryFactory.BussinessRepository.UnbandingMyCustomer(curr.User.Id, id);
-            return this.JsonResult(SysActionResult.Success());
+            RepositoryFactory.BussinessRepository.UnbandingMyCustomer(curr.Current.Id, id);
+            return this.JsonResult(new SysActionResult { Success = true });
         }
 
         #endregion
@@ -273,12 +268,11 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 将多个客户放入公海客户名单。
         /// </summary>
-        [Action(CommonModelGUID.MYCUSTOMER, ActionType.Edit)]
-        public ViewResult ChangeToOpenSeaCustomers(IList<long> ids)
+        public ActionResult ChangeToOpenSeaCustomers(IList<long> ids)
         {
             ids.ForEach(id => { RepositoryFactory.CustomerRepository.Delete(id); });
             RepositoryFactory.BussinessRepository.UnBandingPerson(ids);
-            return this.JsonResult(SysActionResult.Success());
+            return this.JsonResult(new SysActionResult { Success = true });
         }
 
         #endregion
@@ -291,22 +285,21 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 将共享者加入到共享名单中
         /// </summary>
-        [Action(CommonModelGUID.OCUSTOMER, ActionType.Edit)]
-        public ViewResult AddSeaCustomerSharedUser(SharedParam param)
+        public ActionResult AddSeaCustomerSharedUser(SharedParam param)
         {
             param.ids.ForEach(id =>
             {
                 RepositoryFactory.BussinessRepository.ShareSeaCustomerToOthers(id, param.sharedUsers);
             });
 
-            SysActionResult ret = SysActionResult.Success();
+            SysActionResult ret = new SysActionResult { Success = true };
             ret.OnParseEntity += (sender, args) =>
             {
                 args.JObject.Add("hasEditRight", curr.HasAuthorize(1050202, 0, AuthCheckBehavior.Return));
                 args.JObject.Add("hasChangeOwner", curr.HasAuthorize(1050203, 0, AuthCheckBehavior.Return));
-                if (args.ClassName == "Entity.Customer")
+                if (args.Entity is Customer)
                 {
-                    if (((Customer)args.Entity).IsPubSeaCustomer == true)
+                    if (((Customer)args.Entity).Owner == null)
                         //判断是否有收回公海的权限
                         args.JObject.Add("hasCallBackRight", curr.HasAuthorize(1050207, 0, AuthCheckBehavior.Return));
                 }
@@ -324,7 +317,7 @@ namespace MELVABEX.Controllers
                         User_Name = u.FullName;
                     }
 
-                    args.JToken = User_Name;
+                    args.JObject[args.PropName] = User_Name;
                     args.Handled = true;
                 }
             };
@@ -337,14 +330,13 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 共享者删除共享名单中的部分成员
         /// </summary>
-        [Action(CommonModelGUID.OCUSTOMER, ActionType.Delete)]
-        public ViewResult RemoveSeaCustomerSharedUser(SharedParam param)
+        public ActionResult RemoveSeaCustomerSharedUser(SharedParam param)
         {
             param.ids.ForEach(id =>
             {
                 RepositoryFactory.BussinessRepository.RemoveSeaCustomerSharedUser(id, param.sharedUsers);
             });
-            return this.JsonResult(SysActionResult.Success());
+            return this.JsonResult(new SysActionResult { Success = true });
         }
         #endregion
 

@@ -339,7 +339,7 @@ namespace MELVABEX.Controllers
                 });
             });
 
-            var calList = dalCalender.GettListByCustomerId(cid);
+            var calList = dalCalender.GetListByCustomerId(cid);
             calList.ForEach(m =>
             {
                 dlist.Add(new DynamicList
@@ -368,7 +368,7 @@ namespace MELVABEX.Controllers
                     DateTime = m.CallsTime.Value,
                     Date = m.CallsTime.Value.Date,
                     TimeStr = m.CallsTime.Value.ToString(DateFormat.Time),
-                    Title = m.CallsName + m.CallsMobile,
+                    Title = m.Name + m.CallsMobile,
                     Url = "/Calls/Details" + "?id=" + m.Id,
                     UserId = m.AddBy.Id,
                     UserName = m.AddBy.FullName
@@ -383,9 +383,9 @@ namespace MELVABEX.Controllers
                     Type = "回访",
                     CustomerId = cid,
                     Customer = model.Name,
-                    DateTime = m.ReturnTime,
-                    Date = m.ReturnTime.Date,
-                    TimeStr = m.ReturnTime.ToString(DateFormat.Time),
+                    DateTime = m.ReturnTime.Value,
+                    Date = m.ReturnTime.Value.Date,
+                    TimeStr = m.ReturnTime.Value.ToString(DateFormat.Time),
                     Title = m.Theme,
                     Url = "/FollowUp/Details" + "?id=" + m.Id,
                     UserId = m.AddBy.Id,

@@ -71,7 +71,7 @@ namespace MELVABEX.Controllers
             var contracts = from co in table.CurrentSession.Query<MELVABEX.Models.Entity.Contract>() select co;
             if (customerid.HasValue)
             {
-                contracts = contracts.Where(x => x.CustomerID == customerid);
+                contracts = contracts.Where(x => x.Customer.Id == customerid);
             }
 
             if (type.HasValue)
@@ -81,7 +81,7 @@ namespace MELVABEX.Controllers
 
             if (status.HasValue)
             {
-                contracts = contracts.Where(x => x.Status == status);
+                contracts = contracts.Where(x => x.State == status);
             }
 
             if (string.IsNullOrEmpty(keyword) == false)
@@ -89,11 +89,11 @@ namespace MELVABEX.Controllers
                 int IntKey = 0;
                 if (int.TryParse(keyword, out IntKey))
                 {
-                    contracts = contracts.Where(x => x.ContractNo.Contains(keyword)||x.Code.Contains(keyword)||x.Amount==IntKey);
+                    contracts = contracts.Where(x => x.ContractNum.Contains(keyword)||x.Code.Contains(keyword)||x.Amount==IntKey);
                 }
                 else
                 {
-                    contracts = contracts.Where(x => x.ContractNo.Contains(keyword) || x.Code.Contains(keyword));
+                    contracts = contracts.Where(x => x.ContractNum.Contains(keyword) || x.Code.Contains(keyword));
                 }
 
             }
@@ -127,7 +127,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public JsonResult GetContractProject(long? id, MemberShip memberShip)
         {
-            var project = sessionFactory.CurrentSession.Query<ReceiptsBill>().Where(A => A.Contract.ID == id).Select(A => A.Project).Distinct().ToList();
+            var project = sessionFactory.CurrentSession.Query<ReceiptsBill>().Where(A => A.Contract.Id == id).Select(A => A.Project).Distinct().ToList();
             return QueryJsonResult(project.FmtJsonResult(SessionOperator.ParseTransforms.Auth(memberShip)));
         }
 
@@ -192,7 +192,7 @@ namespace MELVABEX.Controllers
 
             if (contractid.HasValue)
             {
-                receipts = receipts.Where(x => x.Contract.ID.Equals(contractid));
+                receipts = receipts.Where(x => x.Contract.Id.Equals(contractid));
             }
 
             if (begindate.HasValue)
@@ -204,7 +204,7 @@ namespace MELVABEX.Controllers
             {
                 receipts =
                     receipts.Where(
-                        x => x.Assets.Any(a => a.ID.Equals(assetsid)));
+                        x => x.Assets.Any(a => a.Id.Equals(assetsid)));
             }
 
             if (enddate.HasValue)
@@ -214,12 +214,12 @@ namespace MELVABEX.Controllers
 
             if (keyword != null)
             {
-                receipts = receipts.Where(x => x.BillingNo.Contains(keyword));
+                receipts = receipts.Where(x => x.No.Contains(keyword));
             }
 
             pager.TotalRows = receipts.Count();
             receipts = (from v in receipts
-                        orderby v.CreatedDate descending
+                        orderby v.AddTime descending
                         select v).Skip(pager.Index * pager.Size).Take(pager.Size);
 
             var jarr = new JArray();
@@ -257,7 +257,7 @@ namespace MELVABEX.Controllers
 
             if (contractid.HasValue)
             {
-                receipts = receipts.Where(x => x.Contract.ID.Equals(contractid));
+                receipts = receipts.Where(x => x.Contract.Id.Equals(contractid));
             }
 
             if (begindate.HasValue)
@@ -269,7 +269,7 @@ namespace MELVABEX.Controllers
             {
                 receipts =
                     receipts.Where(
-                        x => x.Assets.Any(a => a.ID.Equals(assetsid)));
+                        x => x.Assets.Any(a => a.Id.Equals(assetsid)));
             }
 
             if (enddate.HasValue)
@@ -290,8 +290,8 @@ namespace MELVABEX.Controllers
                 if (category.Equals("sjjn") || category.Equals("yfyj"))
                 {
 
-                    var list = receipts.Select(x => x.ID).ToList();
-                    var billlist = sessionFactory.CurrentSession.Query<MELVABEX.Models.Entity.Bill>().Where(x => list.Contains(x.ReceiptsBill.ID));
+                    var list = receipts.Select(x => x.Id).ToList();
+                    var billlist = sessionFactory.CurrentSession.Query<MELVABEX.Models.Entity.Bill>().Where(x => list.Contains(x.ReceiptsBill.Id));
                     if (category.Equals("sjjn"))
                     {
                         billlist = billlist.Where(x => x.BillAmount > 0);
@@ -300,11 +300,11 @@ namespace MELVABEX.Controllers
                     {
                         billlist = billlist.Where(x => x.BillAmount < 0);
                     }
-                    receipts = receipts.Distinct().ToList().Where(x => billlist.Select(y => y.ReceiptsBill.ID).Contains(x.ID)).AsQueryable();
+                    receipts = receipts.Distinct().ToList().Where(x => billlist.Select(y => y.ReceiptsBill.Id).Contains(x.Id)).AsQueryable();
                 }
             }
 
-            receipts = receipts.OrderByDescending(x => x.CreatedDate);
+            receipts = receipts.OrderByDescending(x => x.AddTime);
 
             var jarr = new JArray();
             foreach (var v in receipts)
@@ -338,18 +338,18 @@ namespace MELVABEX.Controllers
                 list.Add(GetValue(it, "ReceiptAmount"));
                 list.Add(GetValue(it, "CustomerName"));
                 list.Add(GetValue(it, "SalesManName"));
-                QueryBuilder<string> table1 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.ReceiptsBill>().Where((Term)"Contract.ID", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
+                QueryBuilder<string> table1 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.ReceiptsBill>().Where((Term)"Contract.Id", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
                                                 .SelectProperty(x => x.Contract.Code); ;
                 string contractcode = table1.List().FirstOrDefault();
                 list.Add(contractcode);
-                QueryBuilder<string> table2 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"ID", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
+                QueryBuilder<string> table2 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"Id", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
                                                 .SelectProperty(x => x.AClassSortCode); ;
                 string aclasscode = table2.List().FirstOrDefault();
                 list.Add(aclasscode);
-                QueryBuilder<decimal> table3 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"ID", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
+                QueryBuilder<decimal> table3 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"Id", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
                                                 .SelectProperty(x => x.ClearAccountsType); ;
                 decimal contracttype = table3.List().FirstOrDefault();
-                QueryBuilder<decimal> table4 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"ID", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
+                QueryBuilder<decimal> table4 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"Id", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
                                                 .SelectProperty(x => x.Type); ;
                 decimal type = table4.List().FirstOrDefault();
                 if (sqlpars.Count != 0)
@@ -414,7 +414,7 @@ namespace MELVABEX.Controllers
 
             if (contractid.HasValue)
             {
-                receipts = receipts.Where(x => x.Contract.ID.Equals(contractid));
+                receipts = receipts.Where(x => x.Contract.Id.Equals(contractid));
             }
 
             if (begindate.HasValue)
@@ -426,7 +426,7 @@ namespace MELVABEX.Controllers
             {
                 receipts =
                     receipts.Where(
-                        x => x.Assets.Any(a => a.ID.Equals(assetsid)));
+                        x => x.Assets.Any(a => a.Id.Equals(assetsid)));
             }
 
             if (enddate.HasValue)
@@ -448,8 +448,8 @@ namespace MELVABEX.Controllers
                 if (category.Equals("sjjn") || category.Equals("yfyj"))
                 {
 
-                    var list = receipts.Select(x => x.ID).ToList();
-                    var billlist = sessionFactory.CurrentSession.Query<MELVABEX.Models.Entity.Bill>().Where(x => list.Contains(x.ReceiptsBill.ID));
+                    var list = receipts.Select(x => x.Id).ToList();
+                    var billlist = sessionFactory.CurrentSession.Query<MELVABEX.Models.Entity.Bill>().Where(x => list.Contains(x.ReceiptsBill.Id));
                     if (category.Equals("sjjn"))
                     {
                         billlist = billlist.Where(x => x.BillAmount > 0);
@@ -458,11 +458,11 @@ namespace MELVABEX.Controllers
                     {
                         billlist = billlist.Where(x => x.BillAmount < 0);
                     }
-                    receipts = receipts.Distinct().ToList().Where(x => billlist.Select(y => y.ReceiptsBill.ID).Contains(x.ID)).AsQueryable();
+                    receipts = receipts.Distinct().ToList().Where(x => billlist.Select(y => y.ReceiptsBill.Id).Contains(x.Id)).AsQueryable();
                 }
             }
 
-            receipts = receipts.OrderByDescending(x => x.CreatedDate);
+            receipts = receipts.OrderByDescending(x => x.AddTime);
 
             var jarr = new JArray();
             foreach (var v in receipts)
@@ -515,18 +515,18 @@ namespace MELVABEX.Controllers
                 list.Add(GetValue(it, "ReceiptAmount"));
                 list.Add(GetValue(it, "CustomerName"));
                 list.Add(GetValue(it, "SalesManName"));
-                QueryBuilder<string> table1 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.ReceiptsBill>().Where((Term)"Contract.ID", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
+                QueryBuilder<string> table1 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.ReceiptsBill>().Where((Term)"Contract.Id", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
                                                 .SelectProperty(x => x.Contract.Code); ;
                 string contractcode = table1.List().FirstOrDefault();
                 list.Add(contractcode);
-                QueryBuilder<string> table2 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"ID", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
+                QueryBuilder<string> table2 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"Id", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
                                                 .SelectProperty(x => x.AClassSortCode); ;
                 string aclasscode = table2.List().FirstOrDefault();
                 list.Add(aclasscode);
-                QueryBuilder<decimal> table3 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"ID", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
+                QueryBuilder<decimal> table3 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"Id", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
                                                 .SelectProperty(x => x.ClearAccountsType); ;
                 decimal contracttype = table3.List().FirstOrDefault();
-                QueryBuilder<decimal> table4 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"ID", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
+                QueryBuilder<decimal> table4 = sessionFactory.CreateQuery().From<MELVABEX.Models.Entity.Contract>().Where((Term)"Id", QueryOperator.Eq, it.Value<long>("ContractID")).Take(1)
                                                 .SelectProperty(x => x.Type); ;
                 decimal type = table4.List().FirstOrDefault();
                 if (sqlpars.Count != 0)
@@ -617,7 +617,7 @@ namespace MELVABEX.Controllers
                         }
                         if (projectBelong == (int)MELVABEX.Utils.ProjectBelong.个人)
                         {
-                            query = from v in query where v.ProjectBelong == projectBelong && v.ProjectUser.ID == memberShip.UserId select v;
+                            query = from v in query where v.ProjectBelong == projectBelong && v.ProjectUser.Id == memberShip.Current.Id select v;
                         }
                     }
                     if (begindate != null)
@@ -630,18 +630,18 @@ namespace MELVABEX.Controllers
                     }
                     if (coefficientid != null)
                     {
-                        query = from v in query where v.CoefficientLevel.ID == coefficientid select v;
+                        query = from v in query where v.CoefficientLevel.Id == coefficientid select v;
                     }
                     if (dictid != null)
                     {
-                        query = from v in query where v.DataDictionary.ID == dictid select v;
+                        query = from v in query where v.DataDictionary.Id == dictid select v;
                     }
                     if (scaleid != null)
                     {
-                        query = from v in query where v.ProjectScaleLevel.ID == scaleid select v;
+                        query = from v in query where v.ProjectScaleLevel.Id == scaleid select v;
                     }
                     pager.TotalRows = query.Count();
-                    query = (from v in query orderby v.ID descending select v).Skip(pager.Index * pager.Size).Take(pager.Size);
+                    query = (from v in query orderby v.Id descending select v).Skip(pager.Index * pager.Size).Take(pager.Size);
                     var jarr = new JArray();
                     foreach (var v in query)
                     {
@@ -663,11 +663,11 @@ namespace MELVABEX.Controllers
                         }
                         if (projectBelong == (int)MELVABEX.Utils.ProjectBelong.个人)
                         {
-                            query = from v in query where v.ProjectBelong == projectBelong && v.ProjectUser.ID == memberShip.UserId select v;
+                            query = from v in query where v.ProjectBelong == projectBelong && v.ProjectUser.Id == memberShip.Current.Id select v;
                         }
                     }
                     pager.TotalRows = query.Count();
-                    query = (from v in query orderby v.ID descending select v).Skip(pager.Index * pager.Size).Take(pager.Size);
+                    query = (from v in query orderby v.Id descending select v).Skip(pager.Index * pager.Size).Take(pager.Size);
                     var jarr = new JArray();
                     foreach (var v in query)
                     {
@@ -693,11 +693,11 @@ namespace MELVABEX.Controllers
                         }
                         if (projectBelong == (int)MELVABEX.Utils.ProjectBelong.个人)
                         {
-                            query = from v in query where v.ProjectBelong == projectBelong && v.ProjectUser.ID == memberShip.UserId select v;
+                            query = from v in query where v.ProjectBelong == projectBelong && v.ProjectUser.Id == memberShip.Current.Id select v;
                         }
                     }
                     pager.TotalRows = query.Count();
-                    query = (from v in query orderby v.ID descending select v).Skip(pager.Index * pager.Size).Take(pager.Size);
+                    query = (from v in query orderby v.Id descending select v).Skip(pager.Index * pager.Size).Take(pager.Size);
                     var jarr = new JArray();
                     foreach (var v in query)
                     {
@@ -719,11 +719,11 @@ namespace MELVABEX.Controllers
                         }
                         if (projectBelong == (int)MELVABEX.Utils.ProjectBelong.个人)
                         {
-                            query = from v in query where v.ProjectBelong == projectBelong && v.ProjectUser.ID == memberShip.UserId select v;
+                            query = from v in query where v.ProjectBelong == projectBelong && v.ProjectUser.Id == memberShip.Current.Id select v;
                         }
                     }
                     pager.TotalRows = query.Count();
-                    query = (from v in query orderby v.ID descending select v).Skip(pager.Index * pager.Size).Take(pager.Size);
+                    query = (from v in query orderby v.Id descending select v).Skip(pager.Index * pager.Size).Take(pager.Size);
                     var jarr = new JArray();
                     foreach (var v in query)
                     {
@@ -745,7 +745,7 @@ namespace MELVABEX.Controllers
                         }
                         if (projectBelong == (int)MELVABEX.Utils.ProjectBelong.个人)
                         {
-                            query = from v in query where v.ProjectBelong == projectBelong && v.ProjectUser.ID == memberShip.UserId select v;
+                            query = from v in query where v.ProjectBelong == projectBelong && v.ProjectUser.Id == memberShip.Current.Id select v;
                         }
                     }
                     if (begindate != null)
@@ -758,18 +758,18 @@ namespace MELVABEX.Controllers
                     }
                     if (coefficientid != null)
                     {
-                        query = from v in query where v.CoefficientLevel.ID == coefficientid select v;
+                        query = from v in query where v.CoefficientLevel.Id == coefficientid select v;
                     }
                     if (dictid != null)
                     {
-                        query = from v in query where v.DataDictionary.ID == dictid select v;
+                        query = from v in query where v.DataDictionary.Id == dictid select v;
                     }
                     if (scaleid != null)
                     {
-                        query = from v in query where v.ProjectScaleLevel.ID == scaleid select v;
+                        query = from v in query where v.ProjectScaleLevel.Id == scaleid select v;
                     }
                     pager.TotalRows = query.Count();
-                    query = (from v in query orderby v.ID descending select v).Skip(pager.Index * pager.Size).Take(pager.Size);
+                    query = (from v in query orderby v.Id descending select v).Skip(pager.Index * pager.Size).Take(pager.Size);
                     var jarr = new JArray();
                     foreach (var v in query)
                     {
@@ -795,17 +795,17 @@ namespace MELVABEX.Controllers
 
             if (id != null)
             {
-                query = from mm in query where mm.Project.ID == id select mm;
+                query = from mm in query where mm.Project.Id == id select mm;
             }
             if (projectBelong != null)
             {
                 if (projectBelong == (int)MELVABEX.Utils.ProjectBelong.公司)
                 {
-                    query = from v in query where v.HasValue == projectBelong orderby v.ID descending select v;
+                    query = from v in query where v.HasValue == projectBelong orderby v.Id descending select v;
                 }
                 if (projectBelong == (int)MELVABEX.Utils.ProjectBelong.个人)
                 {
-                    query = from v in query where v.HasValue == projectBelong && v.QuotationUser.ID == memberShip.UserId orderby v.ID descending select v;
+                    query = from v in query where v.HasValue == projectBelong && v.QuotationUser.Id == memberShip.Current.Id orderby v.Id descending select v;
                 }
             }
             if (!string.IsNullOrEmpty(keyword))
@@ -814,7 +814,7 @@ namespace MELVABEX.Controllers
             }
 
             page.TotalRows = query.Count();
-            query = (from v in query orderby v.ID descending select v).Skip(page.Index * page.Size).Take(page.Size);
+            query = (from v in query orderby v.Id descending select v).Skip(page.Index * page.Size).Take(page.Size);
 
             var jarr = new JArray();
             foreach (var v in query)
@@ -836,7 +836,7 @@ namespace MELVABEX.Controllers
             memberShip.HasAuthorize(7010201);
             sessionFactory.CurrentSession.Save(model);
             string sql = @"select p from Projects p where  p.ID =?";
-            var param = sessionFactory.CurrentSession.CreateParam("1", model.Project.ID);
+            var param = sessionFactory.CurrentSession.CreateParam("1", model.Project.Id);
             var project = table.Query<Project>(sql, param).First();
             project.QuotationSate = true;
 
@@ -853,7 +853,7 @@ namespace MELVABEX.Controllers
             foreach (long id in ids)
             {
                 var query = sessionFactory.CurrentSession.Query<MELVABEX.Models.Entity.Faithful>()
-                    .Where(A => A.QuotationLonger.ID == id).Count();
+                    .Where(A => A.QuotationLonger.Id == id).Count();
                 if (query > 0)
                 {
                     return JsonMessage(false, "报价单已挂载忠诚客户！");
@@ -910,30 +910,30 @@ namespace MELVABEX.Controllers
             var query = from vv in sessionFactory.CurrentSession.Query<Contract>() select vv;
             if (id != null)
             {
-                query = from mm in query where mm.Quotation.Project.ID == id select mm;
+                query = from mm in query where mm.Quotation.Project.Id == id select mm;
             }
             if (projectBelong != null)
             {
                 if (projectBelong == (int)MELVABEX.Utils.ProjectBelong.公司)
                 {
-                    query = from v in query where v.HasValue == projectBelong orderby v.ID descending select v;
+                    query = from v in query where v.HasValue == projectBelong orderby v.Id descending select v;
                 }
                 if (projectBelong == (int)MELVABEX.Utils.ProjectBelong.个人)
                 {
-                    query = from v in query where v.HasValue == projectBelong && v.ContractUser.ID == memberShip.UserId orderby v.ID descending select v;
+                    query = from v in query where v.HasValue == projectBelong && v.ContractUser.Id == memberShip.Current.Id orderby v.Id descending select v;
                 }
             }
             if (status != null)
             {
-                query = from v in query where v.Status == status select v;
+                query = from v in query where v.State == status select v;
             }
             if (!string.IsNullOrEmpty(keyword))
             {
-                query = from m in query where m.ContractNo.Contains(keyword) || m.Quotation.Project.Code.Contains(keyword) select m;
+                query = from m in query where m.ContractNum.Contains(keyword) || m.Quotation.Project.Code.Contains(keyword) select m;
             }
 
             page.TotalRows = query.Count();
-            query = (from v in query orderby v.ID descending select v).Skip(page.Index * page.Size).Take(page.Size);
+            query = (from v in query orderby v.Id descending select v).Skip(page.Index * page.Size).Take(page.Size);
 
             var jarr = new JArray();
             foreach (var v in query)
@@ -958,15 +958,15 @@ namespace MELVABEX.Controllers
 
             if (id != null)
             {
-                query = from mm in query where mm.Contract.ID == id select mm;
+                query = from mm in query where mm.Contract.Id == id select mm;
             }
             if (		!string.IsNullOrEmpty(keyword))
             {
-                query = from m in query where m.User.Trueame.Contains(keyword) select m;
+                query = from m in query where m.User.FullName.Contains(keyword) select m;
             }
 
             page.TotalRows = query.Count();
-            query = (from v in query orderby v.ID descending select v).Skip(page.Index * page.Size).Take(page.Size);
+            query = (from v in query orderby v.Id descending select v).Skip(page.Index * page.Size).Take(page.Size);
 
             var jarr = new JArray();
             foreach (var v in query)

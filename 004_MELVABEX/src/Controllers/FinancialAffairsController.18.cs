@@ -14,8 +14,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using FileStream = System.IO.FileStream;
-using File = MELVABEX.Models.Entity.File;
-using Label = MELVABEX.Models.Entity.Label;
 using NPOI.XSSF.UserModel;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -57,7 +55,7 @@ namespace MELVABEX.Controllers
                 ret.OnParseProp += (sender, args) =>
                 {
                     bool autoSetPropVal = true;
-                    switch (args.Prop.ToLower())
+                    switch (args.PropName.ToLower())
                     {
                         case "id": id = long.Parse(args.Val.ToString()); break;
                         case "item": item = args.Val.ToString(); break;
@@ -88,7 +86,7 @@ namespace MELVABEX.Controllers
                                     receipt.ChargeDate = DateTime.Now;
                                     receipt.ExpireDate = DateTime.Now.AddMonths(1);
                                     receipt.ChargeWho = CurrentSession.StaffId;
-                                    receipt.ReceiptNo = number.No;
+                                    receipt.ReceiptNo = number.Code;
                                     receipt.ChargeState = 8;
                                     receipts.Add(receipt);
                                 }
@@ -117,7 +115,7 @@ namespace MELVABEX.Controllers
                     }
                     if (autoSetPropVal)
                     {
-                        args.EntityManager.SetPropVal(args.Entity, args.Prop, args.Val);
+                        SetPropVal(args.Entity, args.PropName, args.Val);
                         args.Handled = true;
                     }
                 };
@@ -125,7 +123,7 @@ namespace MELVABEX.Controllers
                 {
                     string dicType = "";
                     if ((string)args.JObject["_type"] ==
-                        MELVABEXContext.CreateType<Dictionary>().FullName)
+                        typeof(DictionaryData).FullName)
                     {
                         dicType = args.JObject["type"].ToString();
                         args.JObject.Remove("type");
@@ -155,7 +153,7 @@ namespace MELVABEX.Controllers
                         {
                             foreach (var notedetail in receipt.ReceiptDetail)
                             {
-                                var unusedReceipt = Users.FirstOrDefault(u => u.ReceiptNumber == notedetail.ReceiptNumber);
+                                var unusedReceipt = Receipts.FirstOrDefault(u => u.ReceiptNumber == notedetail.ReceiptNumber);
                                 if (unusedReceipt != null)
                                 {
                                     planOfPay.Receipt.Add(unusedReceipt);
@@ -342,7 +340,7 @@ namespace MELVABEX.Controllers
                 r.OnParseProp += (sender, args) =>
                 {
                     bool autoSetPropVal = true;
-                    switch (args.Prop.ToLower())
+                    switch (args.PropName.ToLower())
                     {
                         case "id": id = Convert.ToInt64(args.Val.ToString()); break;
                         case "title": title = args.Val.ToString(); break;
@@ -350,7 +348,7 @@ namespace MELVABEX.Controllers
                         case "work":
                         case "collect":
                             var blobId = Convert.ToInt64(args.Val.ToString());
-                            args.EntityManager.SetPropVal(args.Entity, args.Prop,
+                            SetPropVal(args.Entity, args.PropName,
                                 blobMgr.FindById(Constant.REQUEST_ARGS_KEY_REF_BY_ID, blobId).FirstOrDefault());
                             args.Handled = true;
                             autoSetPropVal = false;
@@ -359,7 +357,7 @@ namespace MELVABEX.Controllers
 
                     if (autoSetPropVal)
                     {
-                        args.EntityManager.SetPropVal(args.Entity, args.Prop, args.Val);
+                        SetPropVal(args.Entity, args.PropName, args.Val);
                         args.Handled = true;
                     }
                 };
@@ -465,7 +463,7 @@ namespace MELVABEX.Controllers
             {
                 ret.OnParseProp += (sender, args) =>
                 {
-                    switch (args.Prop.ToLower())
+                    switch (args.PropName.ToLower())
                     {
                         case "id": id = long.Parse((args.Val.ToString())); break;
                         case "accountingno": accountingNo = args.Val.ToString(); break;
@@ -490,13 +488,13 @@ namespace MELVABEX.Controllers
                 }
                 if (ids != null)
                 {
-                    ids.AddRange(from a in delAdm.Student select a.Id);
-                    woIds.AddRange(from adm in ARAPWriteOffs where ids.Contains(adm.ARAPId) && adm.ModelCode == "Admission" select adm.Id);
+                    ids.AddRange(from a in delAdm.Student select long.Parse(a.Id));
+                    woIds.AddRange(from adm in ARAPWriteOffs where adm.ARAPId.In(ids) && adm.ModelCode == "Admission" select adm.Id);
                 }
                 if (aids!=null)
                 {
-                    aids.AddRange(from a in delAdm.Student where a.IsDelete == false select a.Id);
-                    woIds.AddRange(from arp in ARAPWriteOffs where aids.Contains(arp.ARAPId) && arp.ModelCode == "Admission" select arp.Id);
+                    aids.AddRange(from a in delAdm.Student where a.IsDelete == false select long.Parse(a.Id));
+                    woIds.AddRange(from arp in ARAPWriteOffs where arp.ARAPId.In(aids) && arp.ModelCode == "Admission" select arp.Id);
                 }
                 var delIds = new List<long>();
                 foreach (var m in ARAPs)
@@ -654,7 +652,7 @@ namespace MELVABEX.Controllers
             {
                 ret.OnParseProp += (sender, args) =>
                 {
-                    switch (args.Prop.ToLower())
+                    switch (args.PropName.ToLower())
                     {
                         case "id": id = long.Parse((args.Val.ToString())); break;
                         case "accountingno": accountingNo = args.Val.ToString(); break;
@@ -678,13 +676,13 @@ namespace MELVABEX.Controllers
                 }
                 if (ids != null)
                 {
-                    ids.AddRange(from a in delAdm.Student select a.Id);
-                    woIds.AddRange(from adm in ARAPWriteOffs where ids.Contains(adm.ARAPId) && adm.ModelCode == "Admission" select adm.Id);
+                    ids.AddRange(from a in delAdm.Student select long.Parse(a.Id));
+                    woIds.AddRange(from adm in ARAPWriteOffs where adm.ARAPId.In(ids) && adm.ModelCode == "Admission" select adm.Id);
                 }
                 if (aids != null)
                 {
-                    aids.AddRange(from a in delAdm.Student where a.IsDelete == false select a.Id);
-                    woIds.AddRange(from arp in ARAPWriteOffs where aids.Contains(arp.ARAPId) && arp.ModelCode == "Admission" select arp.Id);
+                    aids.AddRange(from a in delAdm.Student where a.IsDelete == false select long.Parse(a.Id));
+                    woIds.AddRange(from arp in ARAPWriteOffs where arp.ARAPId.In(aids) && arp.ModelCode == "Admission" select arp.Id);
                 }
                 var delIds = new List<long>();
                 foreach (var m in ARAPs)

@@ -23,9 +23,9 @@ namespace MELVABEX.Controllers
             {
                 //添加
                 case Action.insert:
-                    return await BaseSaveChanges(Request.Body, base.OnParseEntity, deleteIds => Method.Delete(arapType), arg =>
+                    return await BaseSaveChanges(Request.InputStream, OnParseEntity, deleteIds => Method.Delete(arapType), arg =>
                     {
-                        var dicts = UnitWork.Find<DictionaryData>(m => m.Dict.Id == 1000);
+                        var dicts = UnitWork.Find<DictionaryData>(m => m.DictionaryId == 1000);
                         arg.OnParseProp += (sender, args) =>
                         {
                             switch (args.PropName)
@@ -64,9 +64,9 @@ namespace MELVABEX.Controllers
                     });
                 //修改
                 case Action.update:
-                    return await BaseSaveChanges(Request.Body, base.OnParseEntity, deleteIds => Method.Delete(arapType), arg =>
+                    return await BaseSaveChanges(Request.InputStream, OnParseEntity, deleteIds => Method.Delete(arapType), arg =>
                     {
-                        var dicts = UnitWork.Find<DictionaryData>(m => m.Dict.Id == 1000);
+                        var dicts = UnitWork.Find<DictionaryData>(m => m.DictionaryId == 1000);
                         arg.OnParseProp += (sender, args) =>
                         {
                             switch (args.PropName)
@@ -105,7 +105,7 @@ namespace MELVABEX.Controllers
                     });
                 //删除
                 case Action.delete:
-                    return await BaseDeleteChanges(Request.Body, deleteIds => Method.Delete(arapType), arg =>
+                    return await BaseDeleteChanges(Request.InputStream, deleteIds => Method.Delete(arapType), arg =>
                     {
                     });
             }
@@ -121,7 +121,7 @@ namespace MELVABEX.Controllers
             switch (act)
             {
                 case Action.insert://添加
-                    return await BaseSaveChanges(Request.Body, onCallback: (args) =>
+                    return await BaseSaveChanges(Request.InputStream, onCallback: (args) =>
                     {
                         var id = Common.Logic.EnumItemsProvider.GetId("SubjectType.HTYS");
                         var subjects = UnitWork.Find<Models.Entity.Subject>(m => m.Type.Id == id);
@@ -177,7 +177,7 @@ namespace MELVABEX.Controllers
                         model.Type = Models.Entity.Subject.SubjectType.HTYS;
                     }, deleteIds => Method.Delete("HTYS"));
                 case Action.update: //修改
-                    return await BaseSaveChanges(Request.Body, onCallback: (args) =>
+                    return await BaseSaveChanges(Request.InputStream, onCallback: (args) =>
                     {
                         var id = Common.Logic.EnumItemsProvider.GetId("SubjectType.HTYS");
                         var subjects = UnitWork.Find<Models.Entity.Subject>(m => m.Type.Id == id);
@@ -230,7 +230,7 @@ namespace MELVABEX.Controllers
                         };
                     }, onDeleteIds: deleteIds => Method.Delete("HTYS"));
                 case Action.delete: //删除
-                    return await BaseDeleteChanges(Request.Body, onCallback: arg =>
+                    return await BaseDeleteChanges(Request.InputStream, onCallback: arg =>
                     {
 
                     }, onDeleteIds: deleteIds => Method.Delete("HTYS"));
@@ -246,7 +246,7 @@ namespace MELVABEX.Controllers
             switch (act)
             {
                 case Action.insert://添加
-                    return await BaseSaveChanges(Request.Body, onCallback: (args) =>
+                    return await BaseSaveChanges(Request.InputStream, onCallback: (args) =>
                     {
                         var id = Common.Logic.EnumItemsProvider.GetId("SubjectType.HTYF");
                         var subjects = UnitWork.Find<Models.Entity.Subject>(m => m.Type.Id == id);
@@ -302,7 +302,7 @@ namespace MELVABEX.Controllers
                         model.Type = Models.Entity.Subject.SubjectType.HTYF;
                     }, deleteIds => Method.Delete("HTYF"));
                 case Action.update://修改
-                    return await BaseSaveChanges(Request.Body, onCallback: (args) =>
+                    return await BaseSaveChanges(Request.InputStream, onCallback: (args) =>
                     {
                         var id = Common.Logic.EnumItemsProvider.GetId("SubjectType.HTYF");
                         var subjects = UnitWork.Find<Models.Entity.Subject>(m => m.Type.Id == id);
@@ -355,7 +355,7 @@ namespace MELVABEX.Controllers
                         };
                     }, onDeleteIds: deleteIds => Method.Delete("HTYF"));
                 case Action.delete://删除
-                    return await BaseDeleteChanges(Request.Body, onCallback: arg =>
+                    return await BaseDeleteChanges(Request.InputStream, onCallback: arg =>
                     {
 
                     }, onDeleteIds: deleteIds => Method.Delete("HTYF"));
@@ -372,17 +372,17 @@ namespace MELVABEX.Controllers
             switch (act)
             {
                 case Action.insert://添加
-                    return await BaseSaveChanges(Request.Body, onCallback: (args) =>
+                    return await BaseSaveChanges(Request.InputStream, onCallback: (args) =>
                     {
 
                     }, onDeleteIds: deleteIds => Method.Delete("QSQR"));
                 case Action.update://修改
-                    return await BaseSaveChanges(Request.Body, onCallback: (args) =>
+                    return await BaseSaveChanges(Request.InputStream, onCallback: (args) =>
                     {
 
                     }, onDeleteIds: deleteIds => Method.Delete("QSQR"));
                 case Action.delete://删除
-                    return await BaseDeleteChanges(Request.Body, onCallback: arg =>
+                    return await BaseDeleteChanges(Request.InputStream, onCallback: arg =>
                     {
                     }, onDeleteIds: deleteIds => Method.Delete("QSQR"));
             }
@@ -449,7 +449,7 @@ namespace MELVABEX.Controllers
                 }
             }
             var cids = new List<long>();
-            if (auditId == null && !curr.IsAdmin)
+            if (auditId == null && !curr.IsSuperAdmin)
             {
                 UnitWork.FindByFilter<Models.Entity.Contract>(m => m.Finished == false).ForEach(m =>
                 {
@@ -486,7 +486,7 @@ namespace MELVABEX.Controllers
                         if (id2 != null)
                         {
                             
-                            var arap = UnitWork.Find<ARAP>(m => m.ContractId == id2 && m.Type =="calnorex-ysk" &&
+                            var arap = UnitWork.Find<ARAP>(m => m.Contract.Id == id2 && m.Type == (int)ARAPType.Receiveable &&
                             m.Auditor.Id == auditId && m.AuditStep == auditstep
                             );
                             a.JObject.Add("ArapList", JsonData(arap));
@@ -524,7 +524,7 @@ namespace MELVABEX.Controllers
 
             var curr = new Utils.MemberShip();
             var cids = new List<long>();
-            if (auditId == null && !curr.IsAdmin)
+            if (auditId == null && !curr.IsSuperAdmin)
             {
                 UnitWork.FindByFilter<Models.Entity.Contract>(m => m.Finished == false).ForEach(m =>
                 {
@@ -560,7 +560,7 @@ namespace MELVABEX.Controllers
                         var id2 = a.Id;
                         if (id2 != null)
                         {
-                            var arap = UnitWork.Find<ARAP>(m => m.ContractId == id2 && m.Type == "calnorex-yfk" 
+                            var arap = UnitWork.Find<ARAP>(m => m.Contract.Id == id2 && m.Type == (int)ARAPType.Payable 
                             && m.Auditor.Id == auditId && m.AuditStep == auditstep
                             );
                             a.JObject.Add("ArapList", JsonData(arap));
@@ -594,7 +594,7 @@ namespace MELVABEX.Controllers
             if (type != null && id != null)
             {
                 var list = UnitWork.FindByFilter<Models.Entity.Contract>(m => m.Finished == true
-                && (auditId != null && auditstep != null ? true:m.Auditor.Id==curr.Member.Id )
+                && (auditId != null && auditstep != null ? true:m.Auditor.Id==curr.Current.Id )
                 && ((auditId != null && auditstep != null) ? m.Id == id : true)
                 && (type != 1001 ? m.Id == id : true));
                 // 1001  项目合同    1002 框架合同  此处无 1002 框架合同 一说
@@ -616,7 +616,7 @@ namespace MELVABEX.Controllers
                         var id2 = a.Id;
                         if (id2 != null)
                         {
-                            var arap = UnitWork.Find<ARAP>(m => m.ContractId == id2
+                            var arap = UnitWork.Find<ARAP>(m => m.Contract.Id == id2
                             && m.Auditor.Id == auditId && m.AuditStep == auditstep
                             );
                             a.JObject.Add("ArapList", JsonData(arap));
@@ -639,7 +639,7 @@ namespace MELVABEX.Controllers
             var cids = new List<long>();
              
 
-            var list = UnitWork.FindByFilter<Models.Entity.Contract>(m => m.Finished &&
+            var list = UnitWork.FindByFilter<Models.Entity.Contract>(m => m.Finished == true &&
             auditId == null ? cids.IndexOf(m.Id) > -1 : true && 
             ((auditId != null && auditstep != null) ? (m.Id == id) : true
                 && ((type != 1001 ? m.Id == id : true)))); // 1001  项目合同    1002 框架合同  此处无 1002 框架合同 一说
@@ -661,7 +661,7 @@ namespace MELVABEX.Controllers
                     var id2 = a.Id;
                     if (id2 != null)
                     {
-                        var arap = UnitWork.Find<ARAP>(m => m.ContractId == id2 && m.Type == "calnorex-yfk"
+                        var arap = UnitWork.Find<ARAP>(m => m.Contract.Id == id2 && m.Type == (int)ARAPType.Payable
                         && m.Auditor.Id == auditId && m.AuditStep == auditstep
                         );
                         a.JObject.Add("ArapList", JsonData(arap));
@@ -700,7 +700,7 @@ namespace MELVABEX.Controllers
                     var id2 = a.Id;
                     if (id2 != null)
                     {
-                        var arap = UnitWork.Find<ARAP>(m => m.ContractId == id2 && m.Type == "calnorex-ysk"
+                        var arap = UnitWork.Find<ARAP>(m => m.Contract.Id == id2 && m.Type == (int)ARAPType.Receiveable
                         && m.Auditor.Id == auditId && m.AuditStep == auditstep
                         );
                         a.JObject.Add("ArapList", JsonData(arap));

@@ -9,7 +9,6 @@ using MELVABEX.Models.Entity;
 using NHibernate;
 using MELVABEX.Utils;
 using Newtonsoft.Json.Linq;
-using System.Text.RegularExpressions;
 
 namespace MELVABEX.Controllers
 {
@@ -65,10 +64,10 @@ namespace MELVABEX.Controllers
             var education = Servicebase.Linq<Dictionaries>().Where(w => w.Vcode == "eduLevel").OrderBy(w => w.Number).ToList();
             var depart= Servicebase.Linq<Group>().OrderBy(w => w.Number).ToList();
             var position= Servicebase.Linq<Recruling>().OrderBy(w => w.Number).ToList();
-            var channel= Servicebase.Linq<DictionaryData>().Where(c => c.Dictionary.Vcode == "ResumeSource").OrderBy(w => w.Number).ToList();
+            var channel= Servicebase.Linq<DictionaryData>().Where(c => c.Dictionary.Vcode == "ResumeSource").OrderBy(w => w.Sort).ToList();
             var user= Servicebase.Linq<User>().ToList();
-            user.Insert(0, new User() { Id=-1,TrueName = "全部员工" });
-            user.Insert(0, new User() { Id=0,TrueName = "选择员工"});
+            user.Insert(0, new User() { Id=-1,FullName = "全部员工" });
+            user.Insert(0, new User() { Id=0,FullName = "选择员工"});
             var applySource= Servicebase.Linq<Dictionaries>().Where(w => w.Vcode == "SOURCE").OrderBy(w => w.Number).ToList();
             var resumePost = Servicebase.Linq<Dictionaries>().Where(w => w.Vcode == "RLING").OrderBy(w => w.Number).ToList();
             applySource.Insert(0, new Dictionaries() { Id=0, Data = "应聘来源"});
@@ -213,7 +212,7 @@ namespace MELVABEX.Controllers
                         }
                     case 9:
                         {
-                            filterResume = (c) => (c.FullName.Contains(curPage.FilterEntity.keyword));
+                            filterResume = (c) => (c.Name.Contains(curPage.FilterEntity.keyword));
                             break;
                         }
                 }
@@ -314,11 +313,11 @@ namespace MELVABEX.Controllers
             Expression<Func<Resume, bool>> filterResumePost = (a) => true;
             if (c.filterPost != null)
             {
-                filterResumePost = (a) => c.filterPost.Contains(a.parsestatus + "");
+                filterResumePost = (a) => c.filterPost.Contains(a.ParseProcess + "");
             }
             if (c.recruitprop!=null)
             {
-                filterResumePost = (a) => c.filterPost.Contains(a.parsestatus + "");
+                filterResumePost = (a) => c.filterPost.Contains(a.ParseProcess + "");
             }
             //简历沟通状态
             Expression<Func<Resume, bool>> filterStatus = (a) => true;
@@ -330,17 +329,17 @@ namespace MELVABEX.Controllers
             Expression<Func<Resume, bool>> filterresourceID = (a) => true;
             if (c.resourceID != null)
             {
-                filterresourceID = (a) => c.resourceID.Contains(a.ResourceId + "");
+                filterresourceID = (a) => c.resourceID.Contains(a.SourceId + "");
             }
             //简历职位
             Expression<Func<Resume, bool>> filterRLING = (a) => true;
             if (c.RLING != null)
             {
-                filterRLING = (a) => c.RLING.Contains(a.PositionId + "");
+                filterRLING = (a) => c.RLING.Contains(a.PostId + "");
             }
             if (c.postprop != null)
             {
-                filterRLING = (a) => a.PositionId == c.postprop;
+                filterRLING = (a) => a.PostId == c.postprop;
             }
             //简历部门
             Expression<Func<Resume, bool>> filterdeparts = (a) => true;
@@ -351,7 +350,7 @@ namespace MELVABEX.Controllers
                 for (int i = 0; i < depart.Count; i++)
                 {
                     ds.Add(depart[i].Id);
-                    var zk = Servicebase.Linq<Group>().ToList().Where(j => j.SuperiorId == depart[i].Id).ToList();
+                    var zk = Servicebase.Linq<Group>().ToList().Where(j => j.ParentId == depart[i].Id).ToList();
                     for (int j = 0; j < zk.Count; j++)
                     {
                         ds.Add(zk[j].Id);
@@ -380,7 +379,7 @@ namespace MELVABEX.Controllers
             Expression<Func<Resume, bool>> filtersex = (a) => true;
             if (c.sex != "sexaging" && c.sex!=null)
             {
-                filtersex = (a) => a.Gender.Number == int.Parse(c.sex);
+                filtersex = (a) => a.Sex == int.Parse(c.sex);
             }
             //简历学历
             Expression<Func<Resume, bool>> filterDegree = (a) => true;
@@ -449,9 +448,9 @@ namespace MELVABEX.Controllers
             var depart= Servicebase.Linq<Group>().OrderBy(w => w.Number).ToList();
             var position = Servicebase.Linq<Recruling>().OrderBy(w => w.Number).ToList();
             var recruits = Servicebase.Linq<RecruitCategory>().OrderBy(w => w.Number) .ToList();
-            var channel = Servicebase.Linq<DictionaryData>().Where(c => c.Dictionary.Vcode == "ResumeSource").OrderBy(w => w.Number).ToList();
+            var channel = Servicebase.Linq<DictionaryData>().Where(c => c.Dictionary.Vcode == "ResumeSource").OrderBy(w => w.Sort).ToList();
             var resume = Servicebase.Find<Resume>(resumeId);
-            var cons = Servicebase.Linq<ContractManagement>().Where(o => o.Resume.ResumeId == resumeId).ToList();
+            var cons = Servicebase.Linq<ContractManagement>().Where(o => o.Resume.Id == resumeId).ToList();
             var trails=Servicebase.Linq<Tracker>().Where(o => o.ResumeId == resumeId).OrderByDescending(c=>c.Number).OrderByDescending(o => o.Id).ToList();
             var ris = Servicebase.Linq<Recruling>().Where(o => o.Recruiting == 1).OrderByDescending(c => c.Id).ToList();
             parseprocs.RemoveAll(c => (long)c.Id == long.Parse( resume.ParseProcess.ToString()));
@@ -484,18 +483,19 @@ namespace MELVABEX.Controllers
                 foreach (var id in ids)
                 {
                     var resume = Servicebase.Linq<Resume>().Where(c => c.Id == id).FirstOrDefault();
-                    var user = (SessionLogin)Session[MELVABEX.Utils.Constant.SESSION_LOGIN];
+                    var user = (SessionLogin)Session[SessionLogin.SESSION_LOGIN];
+                    var assignee = u != null ? long.Parse(u) : 0;
                     if (at != 0)
                     {
-                        resume.User = Servicebase.Linq<User>().Where(c => c.Id == (u != null ? long.Parse(u) : 0)).FirstOrDefault();
+                        resume.User = Servicebase.Linq<User>().Where(c => c.Id == assignee).FirstOrDefault();
                         resume.IMPortant = Servicebase.Linq<DictionaryData>().Where(c => c.Id == at).FirstOrDefault();
                     }
                     else
                     {
-                        resume.User = Servicebase.Linq<User>().Where(c => c.Id == (u != null ? long.Parse(u) : 0)).FirstOrDefault();
+                        resume.User = Servicebase.Linq<User>().Where(c => c.Id == assignee).FirstOrDefault();
                         if (resume.IMPortant == null)
                         {
-                            var depart = Servicebase.Linq<Group>().Where(c => c.Id == resume.User.Depart.Id).FirstOrDefault();
+                            var depart = Servicebase.Linq<Group>().Where(c => c.Id == resume.User.Group.Id).FirstOrDefault();
                             if(null!=depart)
                             resume.IMPortant = Servicebase.Linq<DictionaryData>().Where(c => c.Id == long.Parse(depart.ManagerSum.Split(']')[0])).FirstOrDefault();
                         }
@@ -521,7 +521,7 @@ namespace MELVABEX.Controllers
                         tracker.AddTime = DateTime.Now;
                         tracker.IsRead = "未阅读";
                         tracker.Operationer = Servicebase.Find<User>(long.Parse(user.Id));
-                        string level = Servicebase.Get<DictionaryData>(resume.ParseProcess).Number.ToString();
+                        string level = Servicebase.Get<DictionaryData>(resume.ParseProcess).Sort.ToString();
                         tracker.ParseProcess = long.Parse(level);
                         tracker.ResumeId = resume.Id;
                         Servicebase.Save<Tracker>(tracker);
@@ -552,7 +552,7 @@ namespace MELVABEX.Controllers
                 foreach (var id in ids)
                 {
                     var resume = Servicebase.Linq<Resume>().Where(c => c.Id == id).FirstOrDefault();
-                    var user = (SessionLogin)Session[MELVABEX.Utils.Constant.SESSION_LOGIN];
+                    var user = (SessionLogin)Session[SessionLogin.SESSION_LOGIN];
                     Servicebase.CurrentInfo = MELVABEX.Utils.Security.CurrentInfo;
                     resume.UnSeleReason = d;
                     resume.UpdeductionTime = DateTime.Now;
@@ -572,7 +572,7 @@ namespace MELVABEX.Controllers
                         tracker.AddTime = DateTime.Now;
                         tracker.IsRead = "未阅读";
                         tracker.Operationer = Servicebase.Find<User>(long.Parse(user.Id));
-                        string level = Servicebase.Get<DictionaryData>(10).Number.ToString();
+                        string level = Servicebase.Get<DictionaryData>(10).Sort.ToString();
                         tracker.ParseProcess = long.Parse(level);
                         tracker.ResumeId = resume.Id;
                         Servicebase.Save<Tracker>(tracker);
@@ -604,9 +604,9 @@ namespace MELVABEX.Controllers
                 {
                     var currentResume = Servicebase.Find<Resume>(id);
                     var process = Servicebase.Find<Dictionaries>(c => c.Id == long.Parse(parseProcess));
-                    currentResume.ParseProcess = Servicebase.Find<DictionaryData>(ri.Id).Number;
-                    string level = Servicebase.Get<DictionaryData>(Servicebase.Find<DictionaryData>(ri.Id).Number).Name;
-                    var user = (SessionLogin)Session[MELVABEX.Utils.Constant.SESSION_LOGIN];
+                    currentResume.ParseProcess = Servicebase.Find<DictionaryData>(ri.Id).Sort;
+                    string level = Servicebase.Get<DictionaryData>(Servicebase.Find<DictionaryData>(ri.Id).Sort).Data;
+                    var user = (SessionLogin)Session[SessionLogin.SESSION_LOGIN];
                     Servicebase.CurrentInfo = MELVABEX.Utils.Security.CurrentInfo;
                     Servicebase.Update<Resume>(currentResume);
                     //添加进展跟踪
@@ -614,7 +614,7 @@ namespace MELVABEX.Controllers
                     trackerProgress.AddTime = DateTime.Now;
                     trackerProgress.IsRead = "未阅读";
                     trackerProgress.Operationer = Servicebase.Find<User>(long.Parse(user.Id));
-                    trackerProgress.ParseProcess = Servicebase.Find<DictionaryData>(ri.Id).Number;
+                    trackerProgress.ParseProcess = Servicebase.Find<DictionaryData>(ri.Id).Sort;
                     trackerProgress.ResumeId = currentResume.Id;
                     Servicebase.Save<Tracker>(trackerProgress);
                     if (!string.IsNullOrEmpty(Scheduleremark))
@@ -686,7 +686,7 @@ namespace MELVABEX.Controllers
                 foreach (long id in ids)
                 {
                     var entity = Servicebase.Find<Resume>(id);
-                    var user = (SessionLogin)Session[MELVABEX.Utils.Constant.SESSION_LOGIN];
+                    var user = (SessionLogin)Session[SessionLogin.SESSION_LOGIN];
                     Servicebase.CurrentInfo = MELVABEX.Utils.Security.CurrentInfo;
                     entity.UpdeductionTime = DateTime.Now;
                     entity.UnSeleReason = Servicebase.Find<DictionaryData>(resumeDictData.Id);
@@ -695,7 +695,7 @@ namespace MELVABEX.Controllers
                     trackerProgress.AddTime = DateTime.Now;
                     trackerProgress.IsRead = "未阅读";
                     trackerProgress.Operationer = Servicebase.Find<User>(long.Parse(user.Id));
-                    string level = Servicebase.Get<DictionaryData>(10).Number.ToString();
+                    string level = Servicebase.Get<DictionaryData>(10).Sort.ToString();
                     trackerProgress.ParseProcess = long.Parse(level);
                     trackerProgress.ResumeId = entity.Id;
                     Servicebase.Save<Tracker>(trackerProgress);

@@ -10,6 +10,7 @@ using System.Data;
 using System.IO;
 using MELVABEX.Utils;
 using Brivenex.QDF.Core;
+using NHibernate.Criterion;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using Newtonsoft.Json;
@@ -607,7 +608,7 @@ namespace MELVABEX.Controllers
             int k = 0;
             for (int j = 0; j < newdata.Length; j++)
             {
-                newdata[j] = newdata[j].Replace("\"", "");//替换掉双引号
+                newdata[j] = newdata[j].Replace("\"", "").Trim(ch);//替换掉双引号
                 newdata[j] = newdata[j].ToString().Substring(3, 32);
                 Post post = _postBo.Get(newdata[j]);
                 if (_postBo.Delete(post))
@@ -725,7 +726,7 @@ namespace MELVABEX.Controllers
             int k = 0;
             for (int j = 0; j < newdata.Length; j++)
             {
-                newdata[j] = newdata[j].Replace("\"", "");//替换掉双引号
+                newdata[j] = newdata[j].Replace("\"", "").Trim(ch);//替换掉双引号
                 newdata[j] = newdata[j].ToString().Substring(3, 32);
                 PostStaff post = _poststaffBO.Get(newdata[j]);
                 if (_poststaffBO.Delete(post))

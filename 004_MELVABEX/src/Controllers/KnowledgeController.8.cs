@@ -17,6 +17,11 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Data;
 using Ionic.Zip;
+using FileInfo = MELVABEX.Models.Entity.KnowledgeFileInfo;
+using File = MELVABEX.Models.Entity.KnowledgeFile;
+using BusinessException = MELVABEX.Models.Exceptions.MELVABEXException;
+using SqlQuery = Brivenex.QDF.SqlQuery;
+using GroupPost = MELVABEX.Models.Entity.GroupPostEntry;
 
 namespace MELVABEX.Controllers
 {
@@ -33,9 +38,9 @@ namespace MELVABEX.Controllers
             SysActionResult ret = new SysActionResult();
             ret.OnParseEntity += (s, e) =>
             {
-                if (e.Name == PropName.Posts)
+                if (e.PropName == PropName.Posts)
                 {
-                    JObject entity = e.TargetObj as JObject;
+                    JObject entity = e.Entity as JObject;
 
                     JObject info = new JObject(new JProperty(PropName.Id, entity != null ? entity.Value<string>(PropName.Id) : ""));
                     if (curr.HasAuthorize(PublicInfo.KnowledgeIndex, 0, AuthCheckBehavior.Return))
@@ -46,25 +51,25 @@ namespace MELVABEX.Controllers
                         info.Add(new JProperty(PropName.Edit, true));
                     info.Add(new JProperty(PropName.Format, Config.KnowledgeFile));
 
-                    e.JsonInfo.Add(new JProperty(ret.ObjName, info));
+                    e.JObject.Add(new JProperty(e.PropName, info));
                 }
 
-                if (e.Name == PropName.Posts)
+                if (e.PropName == PropName.Posts)
                 {
-                    JObject entity = e.TargetObj as JObject;
-                    KnowledgeCategory category = e.Tag as KnowledgeCategory;
+                    JObject entity = e.Entity as JObject;
+                    KnowledgeCategory category = e.Entity as KnowledgeCategory;
 
                     JObject info = new JObject(
                         new JProperty(PropName.Id, category != null ? category.Id.ToString() : ""));
                     if (curr.HasAuthorize(PublicInfo.KnowledgeManage, 0, AuthCheckBehavior.Return))
                         info.Add(new JProperty(PropName.Delete, true));
 
-                    e.JsonInfo.Add(new JProperty(ret.ObjName, info));
+                    e.JObject.Add(new JProperty(e.PropName, info));
                 }
-                if (e.Name == PropName.Group)
+                if (e.PropName == PropName.Group)
                 {
-                    JObject entity = e.TargetObj as JObject;
-                    KnowledgeCategory category = e.Tag as KnowledgeCategory;
+                    JObject entity = e.Entity as JObject;
+                    KnowledgeCategory category = e.Entity as KnowledgeCategory;
 
                     JObject info = new JObject(
                         new JProperty(PropName.Id, category != null ? category.Id.ToString() : ""));
@@ -75,21 +80,21 @@ namespace MELVABEX.Controllers
                     if (curr.HasAuthorize(PublicInfo.KnowledgeManage, 0, AuthCheckBehavior.Return))
                         info.Add(new JProperty(PropName.Authorize, true));
 
-                    e.JsonInfo.Add(new JProperty(ret.ObjName, info));
+                    e.JObject.Add(new JProperty(e.PropName, info));
                 }
-                if (e.Name == PropName.Node)
+                if (e.PropName == PropName.Node)
                 {
-                    JObject entity = e.TargetObj as JObject;
+                    JObject entity = e.Entity as JObject;
                     if (curr.HasAuthorize(PublicInfo.KnowledgeManage, 0, AuthCheckBehavior.Return))
                         entity.Add(PropName.Delete, true);
                     if (curr.HasAuthorize(PublicInfo.KnowledgeManage, 0, AuthCheckBehavior.Return))
                         entity.Add(PropName.Edit, true);
 
-                    e.JsonInfo.Add(new JProperty(ret.ObjName, Config.KnowledgeFile));
+                    e.JObject.Add(new JProperty(e.PropName, Config.KnowledgeFile));
                 }
-                else if (e.Name == PropName.Post)
+                else if (e.PropName == PropName.Post)
                 {
-                    JObject entity = e.TargetObj as JObject;
+                    JObject entity = e.Entity as JObject;
                     User user = curr.GetMembershipObject<User>(new List<long>() { entity.Value<long>("Uid") });
                     Post post = curr.GetMembershipObject<Post>(new List<long>() { entity.Value<long>("Pid") });
                     Group group = curr.GetMembershipObject<Group>(new List<long>() { entity.Value<long>("Gid") });
@@ -100,7 +105,7 @@ namespace MELVABEX.Controllers
                     if (curr.HasAuthorize(PublicInfo.KnowledgeManage, 0, AuthCheckBehavior.Return))
                         info.Add(new JProperty(PropName.Delete, true));
 
-                    e.JsonInfo.Add(new JProperty(ret.ObjName, info));
+                    e.JObject.Add(new JProperty(e.PropName, info));
                 }
 
             };
@@ -109,7 +114,7 @@ namespace MELVABEX.Controllers
                 User currUser = curr.CurrentDbUser(repo);
                 List<long> postIds = new List<long>();
 
-                if (!currUser.IsAdmin)
+                if (!currUser.IsInnerUser)
                 {
                     foreach (UserPost item in currUser.UserPosts)
                     {
@@ -121,7 +126,7 @@ namespace MELVABEX.Controllers
                     }
                 }
 
-                ret.Data.Add(Json.KnowledgeController.IndexProp(repo, postIds, (post) =>
+                ret.Datas().Add(IndexPropJson(repo, postIds, (post) =>
                 {
                     return post.Posts.Any() == false;
                 }, (post) =>
@@ -141,7 +146,7 @@ namespace MELVABEX.Controllers
                 User currUser = curr.CurrentDbUser(repo);
                 Xml xml = new Xml();
 
-                if (currUser.IsAdmin)
+                if (currUser.IsInnerUser)
                 {
                     foreach (Group g in curr.Tree<Group>(1, repo))
                     {
@@ -171,7 +176,7 @@ namespace MELVABEX.Controllers
                     }
                 }
 
-                ret.Data.Add(Json.Xml.Serialize(xml));
+                ret.Datas().Add(JsonConvert.SerializeXNode(xml));
 
                 return new SerializeActionResult(ret);
             }
@@ -189,7 +194,7 @@ namespace MELVABEX.Controllers
 
                 Xml xml = new Xml();
 
-                if (currUser.IsAdmin)
+                if (currUser.IsInnerUser)
                 {
                     foreach (Group g in curr.Tree<Group>(1, repo))
                     {
@@ -217,7 +222,7 @@ namespace MELVABEX.Controllers
                     }
                 }
 
-                ret.Data.Add(Json.Xml.Serialize(xml));
+                ret.Datas().Add(JsonConvert.SerializeXNode(xml));
 
                 return new SerializeActionResult(ret);
             }
@@ -236,7 +241,7 @@ namespace MELVABEX.Controllers
                 User currUser = curr.CurrentDbUser(repo);
                 Xml xml = new Xml();
 
-                if (currUser.IsAdmin)
+                if (currUser.IsInnerUser)
                 {
                     foreach (Group g in curr.Tree<Group>(1, repo))
                     {
@@ -266,7 +271,7 @@ namespace MELVABEX.Controllers
                     }
                 }
 
-                ret.Data.Add(Json.Xml.Serialize(xml));
+                ret.Datas().Add(JsonConvert.SerializeXNode(xml));
 
                 return new SerializeActionResult(ret);
             }
@@ -299,8 +304,8 @@ namespace MELVABEX.Controllers
                     }
                 }
 
-                ret.Data.Add(Json.Xml.Serialize(xelementParents));
-                ret.Data.Add(Json.Xml.Serialize(xelementChilds));
+                ret.Datas().Add(JsonConvert.SerializeXNode(xelementParents));
+                ret.Datas().Add(JsonConvert.SerializeXNode(xelementChilds));
 
                 return new SerializeActionResult(ret);
             }
@@ -340,7 +345,7 @@ namespace MELVABEX.Controllers
                             }
                         }
 
-                        ret.Data.Add(ids.Join());
+                        ret.Datas().Add(ids.Join());
                     }
                 }
 
@@ -469,7 +474,7 @@ namespace MELVABEX.Controllers
                 {
                     if (ids.Contains(p.Id.ToString()))
                     {
-                        string dId = p.DepartmentId.ToString();
+                        string dId = p.Group.ToString();
                         string uId = p.UnitId.ToString();
                         string pId = p.Id.ToString();
 
@@ -489,7 +494,7 @@ namespace MELVABEX.Controllers
                 {
                     long knowledgeId = Request.Params["OldCategoryId"].ToLong(repo.User.Identity);
                     KnowledgeCategory deleteCategory = Knowledge.Category(knowledgeId, repo);
-                    deleteCategory.Delete<KnowledgeCategory>(c => c.Children, repo);
+                    deleteCategory.Delete<KnowledgeCategory>(c => Knowledge.Children(c, repo), repo);
                 }
 
                 Xml();
@@ -512,87 +517,87 @@ namespace MELVABEX.Controllers
 
                     ret.OnParseEntity += (s, e) =>
                     {
-                        if (e.Name == PropName.KnowledgeCategory)
+                        if (e.PropName == PropName.KnowledgeCategory)
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName
+                            e.JObject.Add(new JProperty(e.PropName
                                 , category != null ? category.Name : ""));
                         }
-                        if (e.Name == PropName.Data)
+                        if (e.PropName == PropName.Data)
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName
+                            e.JObject.Add(new JProperty(e.PropName
                                 , category != null ? category.Id.ToString() : ""));
                         }
-                        if (e.Name == PropName.Xml)
+                        if (e.PropName == PropName.Xml)
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName, xml.Datas[0]));
+                            e.JObject.Add(new JProperty(e.PropName, xml.Datas[0]));
                         }
-                        if (e.Name == PropName.Ids)
+                        if (e.PropName == PropName.Ids)
                         {
-                            JObject entity = e.TargetObj as JObject;
+                            JObject entity = e.Entity as JObject;
 
-                            e.JsonInfo.Add(new JProperty(ret.ObjName, entity != null ? entity.Value<string>(PropName.Id) : ""));
+                            e.JObject.Add(new JProperty(e.PropName, entity != null ? entity.Value<string>(PropName.Id) : ""));
                         }
-                        if (e.Name == "Parent")
+                        if (e.PropName == "Parent")
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName
+                            e.JObject.Add(new JProperty(e.PropName
                                 , category != null ? this.Entity<KnowledgeCategory>(c => c.Id == category.ParentId).Name : ""));
                         }
-                        if (e.Name == "ParentId")
+                        if (e.PropName == "ParentId")
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName
+                            e.JObject.Add(new JProperty(e.PropName
                                 , category != null ? this.Entity<KnowledgeCategory>(c => c.Id == category.ParentId).Id.ToString() : ""));
                         }
-                        if (e.Name == PropName.Type)
+                        if (e.PropName == PropName.Type)
                         {
-                            if (currUser.IsAdmin)
+                            if (currUser.IsInnerUser)
                             {
-                                e.JsonInfo.Add(new JProperty(ret.ObjName, "1"));
+                                e.JObject.Add(new JProperty(e.PropName, "1"));
 
                             }
                             else
                             {
                                 if (category != null)
                                 {
-                                    e.JsonInfo.Add(new JProperty(ret.ObjName, category.Type));
+                                    e.JObject.Add(new JProperty(e.PropName, category.Type));
                                 }
                                 else
                                 {
-                                    e.JsonInfo.Add(new JProperty(ret.ObjName,""));
+                                    e.JObject.Add(new JProperty(e.PropName,""));
                                 }
                             }
                         }
-                        if (e.Name == PropName.UserType)
+                        if (e.PropName == PropName.UserType)
                         {
                             if (category != null)
                             {
-                                e.JsonInfo.Add(new JProperty(ret.ObjName, category.UserType=="self"? "1" : "2"));
+                                e.JObject.Add(new JProperty(e.PropName, category.UserType=="self"? "1" : "2"));
                             }
                             else
                             {
-                                e.JsonInfo.Add(new JProperty(ret.ObjName, ""));
+                                e.JObject.Add(new JProperty(e.PropName, ""));
                             }
                             
                         }
-                        if (e.Name == PropName.UserOrPost)
+                        if (e.PropName == PropName.UserOrPost)
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName,(category==null?true:category.Children.Count>0?false:true)));
+                            e.JObject.Add(new JProperty(e.PropName,(category==null?true:Knowledge.Children(category, repo).Count>0?false:true)));
                         }                       
-                        if (e.Name == "Confirm")
+                        if (e.PropName == "Confirm")
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName, "确认父节点"));
+                            e.JObject.Add(new JProperty(e.PropName, "确认父节点"));
                         }
-                        if (e.Name == "CategoryType")
+                        if (e.PropName == "CategoryType")
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName, category.UserType == "self" ? true : false));
+                            e.JObject.Add(new JProperty(e.PropName, category.UserType == "self" ? true : false));
                         }
-                        if (e.Name == "CategorySubType")
+                        if (e.PropName == "CategorySubType")
                         {
                             if (category.UserType == "self")
                             {
-                                e.JsonInfo.Add(new JProperty(ret.ObjName, true));
+                                e.JObject.Add(new JProperty(e.PropName, true));
                             }
                             else
-                                e.JsonInfo.Add(new JProperty(ret.ObjName, category.Type == "subordinate" ? true : false));
+                                e.JObject.Add(new JProperty(e.PropName, category.Type == "subordinate" ? true : false));
                         }
                     };
 
@@ -602,13 +607,13 @@ namespace MELVABEX.Controllers
                 {
                     ret.OnParseEntity += (s, e) =>
                     {
-                        if (e.Name == PropName.KnowledgeCategory)
+                        if (e.PropName == PropName.KnowledgeCategory)
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName, ""));
+                            e.JObject.Add(new JProperty(e.PropName, ""));
                         }
-                        if (e.Name == PropName.Xml)
+                        if (e.PropName == PropName.Xml)
                         {
-                            var json = Json.Xml.Deserialize(JObject.Parse((e.Target as SerializeActionResult).Datas[1] as string).Value<string>(PropName.Xml));
+                            var json = JsonConvert.DeserializeXNode(JObject.Parse((e.Entity as SerializeActionResult).Datas[1] as string).Value<string>(PropName.Xml));
                             int count = 0;
                             
                             string pname = "";
@@ -646,39 +651,39 @@ namespace MELVABEX.Controllers
                             }
                             string val = json.ToString().Replace("\r\n", "\\r\\n");
 
-                            e.JsonInfo.Add(new JProperty("Parents", Json.Xml.Serialize(Json.Xml.Parse(val))));
+                            e.JObject.Add(new JProperty("Parents", JsonConvert.SerializeXNode(XDocument.Parse(val))));
                         }
-                        if (e.Name == PropName.Ids)
+                        if (e.PropName == PropName.Ids)
                         {
-                            JObject entity = e.TargetObj as JObject;
+                            JObject entity = e.Entity as JObject;
 
-                            e.JsonInfo.Add(new JProperty(ret.ObjName, entity != null ? entity.Value<string>(PropName.Id) : ""));
+                            e.JObject.Add(new JProperty(e.PropName, entity != null ? entity.Value<string>(PropName.Id) : ""));
                         }
-                        if (e.Name == "Parent")
+                        if (e.PropName == "Parent")
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName, ""));
+                            e.JObject.Add(new JProperty(e.PropName, ""));
                         }
-                        if (e.Name == "ParentId")
+                        if (e.PropName == "ParentId")
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName, ""));
+                            e.JObject.Add(new JProperty(e.PropName, ""));
                         }
-                        if (e.Name == PropName.Type)
+                        if (e.PropName == PropName.Type)
                         {
-                            if (currUser.IsAdmin)
+                            if (currUser.IsInnerUser)
                             {
-                                e.JsonInfo.Add(new JProperty(ret.ObjName, "1"));
+                                e.JObject.Add(new JProperty(e.PropName, "1"));
 
                             }
                             else
                             {   
 
-                                e.JsonInfo.Add(new JProperty(ret.ObjName,""));
+                                e.JObject.Add(new JProperty(e.PropName,""));
 
                             }
                         }
-                        if (e.Name == "Confirm")
+                        if (e.PropName == "Confirm")
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName, "下级知识类型"));
+                            e.JObject.Add(new JProperty(e.PropName, "下级知识类型"));
                         }
                     };
 
@@ -732,7 +737,7 @@ namespace MELVABEX.Controllers
                             new JProperty(PropName.Id, fi.Id),
                             new JProperty(PropName.Name, fi.OriginalName),
                             new JProperty(PropName.FormattedSize, fi.FormattedSize),
-                            new JProperty(PropName.ReadOnly, currUser.IsAdmin || category.Type == KnowledgeCategory.USER ? false : true));
+                            new JProperty(PropName.ReadOnly, currUser.IsInnerUser || category.Type == KnowledgeCategory.USER ? false : true));
                     }
 
                     fis.Add(fi);
@@ -766,7 +771,7 @@ namespace MELVABEX.Controllers
 
                 KnowledgeCategory category = Knowledge.Category(fileInfos[0].CategoryId, repo);
 
-                if (!currUser.IsAdmin && category.Type == KnowledgeCategory.SUBORDINATE)
+                if (!currUser.IsInnerUser && category.Type == KnowledgeCategory.SUBORDINATE)
                     throw new BusinessException("下属部门的文件只能查看！");
 
                 try
@@ -789,7 +794,7 @@ namespace MELVABEX.Controllers
                 SysActionResult ret = new SysActionResult();
                 ret.OnParseEntity += (s, e) =>
                 {
-                    if (e.Name == PropName.Xml)
+                    if (e.PropName == PropName.Xml)
                     {
                         Xml xml = new Xml();
                         Brivenex.QDF.ISearcher<FileInfo> searcher = repo.Set<FileInfo>().BeginSearch();
@@ -889,7 +894,7 @@ namespace MELVABEX.Controllers
                                     )));
                         }
 
-                        e.JsonInfo.Add(new JProperty(PropName.Xml, Json.Xml.Serialize(xml)));
+                        e.JObject.Add(new JProperty(PropName.Xml, JsonConvert.SerializeXNode(xml)));
                     }
                 };
 
@@ -931,8 +936,8 @@ namespace MELVABEX.Controllers
                                                            fi.OriginalName.GetRecommendIcon(fi.Status)))
                                                    ));
                             }
-                            q.JsonInfo.Add(new JProperty(PropName.Xml,
-                                                                Json.Xml.Serialize(xml)));
+                            q.JObject.Add(new JProperty(PropName.Xml,
+                                                                JsonConvert.SerializeXNode(xml)));
                         });
                     }
                     else
@@ -940,8 +945,8 @@ namespace MELVABEX.Controllers
                         return new ParseActionResult(q =>
                         {
                             Xml xml = new Xml();
-                            q.JsonInfo.Add(new JProperty(PropName.Xml,
-                                                                Json.Xml.Serialize(xml)));
+                            q.JObject.Add(new JProperty(PropName.Xml,
+                                                                JsonConvert.SerializeXNode(xml)));
                         });
                     }
                 }
@@ -958,46 +963,46 @@ namespace MELVABEX.Controllers
                 SysActionResult ret = new SysActionResult();
                 ret.OnParseEntity += (s, e) =>
                 {
-                    if (e.Name == PropName.FileInfo)
+                    if (e.PropName == PropName.FileInfo)
                     {
                         var fileinfo = repo.Id<FileInfo>(id);
                         if (fileinfo == null) fileinfo.Throw(repo.User.Identity);
-                        e.JsonInfo.Add(new JProperty(ret.ObjName,
+                        e.JObject.Add(new JProperty(e.PropName,
                                             fileinfo != null ? fileinfo.OriginalName : ""));
                     }
-                    else if (e.Name == "fileInfo")
+                    else if (e.PropName == "fileInfo")
                     {
                         var fileinfo = repo.Id<FileInfo>(id);
                         if (fileinfo == null) fileinfo.Throw(repo.User.Identity);
 
                         JArray ja = this.Knowledge(fileinfo);
 
-                        e.JsonInfo.Add(new JProperty(ret.ObjName,
+                        e.JObject.Add(new JProperty(e.PropName,
                                         ja[0]));
                     }
-                    else if (e.Name == PropName.Views)
+                    else if (e.PropName == PropName.Views)
                     {
-                        e.JsonInfo.Add(new JProperty(ret.ObjName,
+                        e.JObject.Add(new JProperty(e.PropName,
                                                 Config.VirtualPath + "KnowledgeFile/htmlLookup?id=" + id));
                     }
-                    else if (e.Name == PropName.ExpertName)
+                    else if (e.PropName == PropName.ExpertName)
                     {
-                        JObject jo = e.TargetObj as JObject;
+                        JObject jo = e.Entity as JObject;
 
                         if (jo[PropName.ExpertName] != null && jo[PropName.ExpertName].ToString() != "")
                         {
-                            e.JsonInfo.Add(new JProperty(ret.ObjName,
+                            e.JObject.Add(new JProperty(e.PropName,
                                                 jo[PropName.ExpertName].ToString()));
                         }
                         else
                         { 
-                            e.JsonInfo.Add(new JProperty(ret.ObjName,""));
+                            e.JObject.Add(new JProperty(e.PropName,""));
                         }
                     }
-                    else if (e.Name == PropName.Comments)
+                    else if (e.PropName == PropName.Comments)
                     {
 
-                        e.JsonInfo.Add(new JProperty(ret.ObjName,
+                        e.JObject.Add(new JProperty(e.PropName,
                                                 Config.VirtualPath + "KnowledgeFile/commentLookup?id=" + id));
                     }
 
@@ -1018,7 +1023,7 @@ namespace MELVABEX.Controllers
 
                 KnowledgeCategory category = Knowledge.Category(fileInfos[0].CategoryId, repo);
 
-                if (category.Type == KnowledgeCategory.SUBORDINATE && !currUser.IsAdmin)
+                if (category.Type == KnowledgeCategory.SUBORDINATE && !currUser.IsInnerUser)
                     throw new BusinessException("下属部门的文件只可以查看和预览，没有下载权限！");
 
                 return new SerializeActionResult();
@@ -1036,7 +1041,7 @@ namespace MELVABEX.Controllers
 
                 KnowledgeCategory category = Knowledge.Category(fileInfos[0].CategoryId, repo);
 
-                if (category.Type == KnowledgeCategory.SUBORDINATE && !currUser.IsAdmin)
+                if (category.Type == KnowledgeCategory.SUBORDINATE && !currUser.IsInnerUser)
                     throw new BusinessException("下属部门的文件只可以查看和预览，没有下载权限！");
 
                 //更新FileInfo表中记录数目
@@ -1163,7 +1168,7 @@ namespace MELVABEX.Controllers
                     }
                 }
 
-                if (currUser.IsAdmin)
+                if (currUser.IsInnerUser)
                 {
                     foreach (Group g in curr.Tree<Group>(1, repo))
                     {
@@ -1200,7 +1205,7 @@ namespace MELVABEX.Controllers
                     }
                 }
 
-                ret.Data.Add(Json.Xml.Serialize(xml));
+                ret.Datas().Add(JsonConvert.SerializeXNode(xml));
 
                 return new SerializeActionResult(ret);
             }
@@ -1213,10 +1218,10 @@ namespace MELVABEX.Controllers
                 SysActionResult ret = new SysActionResult();
                 KnowledgeCategory category = repo.Set<KnowledgeCategory>().Where(t => t.Id == Id.ToLong(repo.User.Identity)).Future().SingleOrDefault();
 
-                if (category.Children.Count > 0)
-                    ret.ResultStatus = -1;
+                if (Knowledge.Children(category, repo).Count > 0)
+                    ret.Code = "-1";
                 else
-                    ret.ResultStatus = 0;
+                    ret.Code = "0";
 
                 return new SerializeActionResult(ret);
             }

@@ -17,6 +17,7 @@ using System.Data;
 using System.Collections;
 using System.Web.Security;
 using MELVABEX.Models;
+using Group = MELVABEX.Models.Entity.Group;
 namespace MELVABEX.Controllers
 {
     public partial class MarketController : BaseController
@@ -24,9 +25,9 @@ namespace MELVABEX.Controllers
         //创建市场调查问卷
         public ActionResult CreateMarketSurvey(string param)
         {
-            MemberShip m = GetCurrMemberShip();
+            MemberShip m = MELVABEXSessionManager.Identity();
             var result = new SysActionResult();
-            result.OnParseEntity += (d, a) =>
+            result.OnParseProp += (d, a) =>
             {
                 var entity = a.Entity as MarketSurvey;
                 switch (a.PropName)
@@ -107,7 +108,7 @@ namespace MELVABEX.Controllers
                 }
             };
             Create(param, m, result);
-            return Content(JsonConvert.SerializeObject(result));
+            return result;
         }
         //市场调查主列表
         public ActionResult GetMarketSurveyList(string param, bool isload = true)
@@ -135,7 +136,7 @@ namespace MELVABEX.Controllers
         //创建市场调查问卷
         public ActionResult Create(string param)
         {
-            MemberShip m = GetCurrMemberShip();
+            MemberShip m = MELVABEXSessionManager.Identity();
 
             var result = new SysActionResult();
             result.OnParseEntity += (d, a) =>
@@ -206,7 +207,7 @@ namespace MELVABEX.Controllers
                 {
                     case "Survey_state":
                         {
-                            var dictattr = dicts.Where(dict => dict.Dictionary_Type.ToString().Equals(a.Val.ToString())).FirstOrDefault();
+                            var dictattr = dicts.Where(dict => dict.Type.ToString().Equals(a.Val.ToString())).FirstOrDefault();
                             string items = "";
                             if (dictattr != null)
                             {
@@ -234,7 +235,7 @@ namespace MELVABEX.Controllers
                             }
 
                             var departments = EntityList<Group>("all", "and o.Group_AuditState=1");
-                            var department = user == null ? null : departments.Find(u => u.Id.Equals(user.Group_ParentID));
+                            var department = user == null ? null : departments.Find(u => u.Id.Equals(user.Group?.Id));
 
                             if (department == null)
                             {
@@ -242,7 +243,7 @@ namespace MELVABEX.Controllers
                             }
                             else
                             {
-                                a.JObject.Add("Market_Group_ParentName", department.Group_Name);
+                                a.JObject.Add("Market_Group_ParentName", department.Name);
                             }
                             break;
                         }
@@ -260,7 +261,7 @@ namespace MELVABEX.Controllers
                             }
 
                             var departments = EntityList<Group>("all", "and o.Group_AuditState=1");
-                            var department = user == null ? null : departments.Find(u => u.Id.Equals(user.Group_ParentID));
+                            var department = user == null ? null : departments.Find(u => u.Id.Equals(user.Group?.Id));
 
                             if (department == null)
                             {
@@ -268,14 +269,14 @@ namespace MELVABEX.Controllers
                             }
                             else
                             {
-                                a.JObject.Add("Market_Addname_ParentName", department.Group_Name);
+                                a.JObject.Add("Market_Addname_ParentName", department.Name);
                             }
                             break;
                         }
                     case "Survey_probetype":
                         {
 
-                            var dictattr = dicts.Where(dict => dict.Dictionary_Type.ToString().Equals(a.Val.ToString())).FirstOrDefault();
+                            var dictattr = dicts.Where(dict => dict.Type.ToString().Equals(a.Val.ToString())).FirstOrDefault();
                             if (dictattr != null)
                             {
                                 a.JObject.Add("Market_Probetype", dictattr.Data);
@@ -301,7 +302,7 @@ namespace MELVABEX.Controllers
                             }
 
                             var departments = EntityList<Group>("all", "and o.Group_AuditState=1");
-                            var department = user == null ? null : departments.Find(u => u.Id.Equals(user.Group_ParentID));
+                            var department = user == null ? null : departments.Find(u => u.Id.Equals(user.Group?.Id));
 
                             if (department == null)
                             {
@@ -309,13 +310,13 @@ namespace MELVABEX.Controllers
                             }
                             else
                             {
-                                a.JObject.Add("Market_Modifyname_ParentName", department.Group_Name);
+                                a.JObject.Add("Market_Modifyname_ParentName", department.Name);
                             }
                             break;
                         }
                     case "Survey_provincecode":
                         {
-                            var dictattr = dicts.Where(dict => dict.Dictionary_Type.ToString().Equals(a.Val.ToString())).FirstOrDefault();
+                            var dictattr = dicts.Where(dict => dict.Type.ToString().Equals(a.Val.ToString())).FirstOrDefault();
                             if (dictattr == null)
                             {
                                 a.JObject.Add("Market_Provincename", "");
@@ -330,7 +331,7 @@ namespace MELVABEX.Controllers
                     case "Survey_citycode":
                         {
 
-                            var dictattr = dicts.Where(dict => dict.Dictionary_Type.ToString().Equals(a.Val.ToString())).FirstOrDefault();
+                            var dictattr = dicts.Where(dict => dict.Type.ToString().Equals(a.Val.ToString())).FirstOrDefault();
 
                             if (dictattr == null)
                             {
@@ -362,7 +363,7 @@ namespace MELVABEX.Controllers
                 }
             };
             Create(param, m, result);
-            return Content(JsonConvert.SerializeObject(result));
+            return result;
         }
 
         public ActionResult Get(long id)
@@ -457,9 +458,9 @@ namespace MELVABEX.Controllers
                 }
 
             }
-            MemberShip m = GetCurrMemberShip();
+            MemberShip m = MELVABEXSessionManager.Identity();
 
-            var result = new SysActionResult()
+            var result = new
             {
                 List = GetMarketSuveryListByConditionAsList(p, str, m),
                 Total = GetMarketSuveryListByConditionAsCount(p, str, m),
@@ -551,19 +552,19 @@ namespace MELVABEX.Controllers
                                Dealer = o.probe.Dealer,
                                DealerPrice = o.probe.DealerPrice != null ? o.probe.DealerPrice : "",
                                PublishUser = o.probe.PublishUser,
-                               PublishUserValue = o.publishUser.Publish_name,
+                               PublishUserValue = o.publishUser.FullName,
                                PublishDate = o.probe.PublishDate != null ? o.probe.PublishDate.Value.ToString("yyyy-MM-dd") : "",
                                ProValue = o.probe.ProValue,
                                ConnAd = o.probe.ConnAd == null ? "" : o.probe.ConnAd.Data,
-                               ProNeedVail = o.probe.ProNeedVail != null ? o.probe.ProNeedVail.Gz_name : "",
+                               ProNeedVail = o.probe.ProNeedVail != null ? o.probe.ProNeedVail.Data : "",
                                NeedTime = o.probe.NeedTime != null ? o.probe.NeedTime.Data : "",
-                               NeedTimeMust = o.probe.NeedTimeMust != null ? o.probe.NeedTimeMust.Gz_name : "",
+                               NeedTimeMust = o.probe.NeedTimeMust != null ? o.probe.NeedTimeMust.Data : "",
                                DSMvalue = o.probe.DSMvalue == null ? "" : o.probe.DSMvalue.Data,
-                               DSMvalueMust = o.probe.DSMvalueMust != null ? o.probe.DSMvalueMust.Gz_name : "",
+                               DSMvalueMust = o.probe.DSMvalueMust != null ? o.probe.DSMvalueMust.Data : "",
                                PayMoney = o.probe.PayMoney == null ? "" : o.probe.PayMoney.Data,
-                               PayFrequency1 = o.probe.PayFrequency1 != null ? o.probe.PayFrequency1.Gz_name : "",
+                               PayFrequency1 = o.probe.PayFrequency1 != null ? o.probe.PayFrequency1.Data : "",
                                PayFrequency2 = o.probe.PayFrequency2 != null ? o.probe.PayFrequency2.Data : "",
-                               PayFrequency = o.probe.PayFrequency != null ? o.probe.PayFrequency.Gz_name : "",
+                               PayFrequency = o.probe.PayFrequency != null ? o.probe.PayFrequency.Data : "",
                                Firm_name = o.probe.Firm_name != null ? o.probe.Firm_name.Data : "",
                                FirmBelongName = o.probe.FirmBelongName,
                                FirmBeginTime = o.probe.FirmBeginTime != null ? o.probe.FirmBeginTime.Value.ToString("yyyy-MM-dd") : "",
@@ -573,29 +574,29 @@ namespace MELVABEX.Controllers
                                ProvinceValue = o.probe.ProvinceValue == null ? "" : o.probe.ProvinceValue.Data,
                                DssfuseValue = o.probe.DssfuseValue == null ? "" : o.probe.DssfuseValue.Data,
                                Funding = o.probe.Funding == null ? "" : o.probe.Funding.Data,
-                               FundingMust = o.probe.FundingMust != null ? o.probe.FundingMust.Gz_name : "",
+                               FundingMust = o.probe.FundingMust != null ? o.probe.FundingMust.Data : "",
                                PlatfromValue = o.probe.PlatfromValue == null ? "" : o.probe.PlatfromValue.Data,
                                InvestSituationValue = o.probe.InvestSituationValue == null ? "" : o.probe.InvestSituationValue.Data,
-                               InvestSituationMust = o.probe.InvestSituationMust != null ? o.probe.InvestSituationMust.Gz_name : "",
+                               InvestSituationMust = o.probe.InvestSituationMust != null ? o.probe.InvestSituationMust.Data : "",
                                ProPosition1 = o.probe.ProPosition1 != null ? o.probe.ProPosition1.Data : "",
-                               ProPosition1Must = o.probe.ProPosition1Must != null ? o.probe.ProPosition1Must.Gz_name : "",
-                               UserGoalMust = o.probe.UserGoalMust != null ? o.probe.UserGoalMust.Gz_name : "",
+                               ProPosition1Must = o.probe.ProPosition1Must != null ? o.probe.ProPosition1Must.Data : "",
+                               UserGoalMust = o.probe.UserGoalMust != null ? o.probe.UserGoalMust.Data : "",
                                suitableDisease = o.probe.suitableDisease == null ? "" : o.probe.suitableDisease.Data,
-                               suitableDiseaseMust = o.probe.suitableDiseaseMust != null ? o.probe.suitableDiseaseMust.Gz_name : "",
+                               suitableDiseaseMust = o.probe.suitableDiseaseMust != null ? o.probe.suitableDiseaseMust.Data : "",
                                DrugType = o.probe.DrugType == null ? "" : o.probe.DrugType.Data,
-                               DrugTypeMust = o.probe.DrugTypeMust != null ? o.probe.DrugTypeMust.Gz_name : "",
+                               DrugTypeMust = o.probe.DrugTypeMust != null ? o.probe.DrugTypeMust.Data : "",
                                TimeCycle1 = o.probe.TimeCycle1 != null ? o.probe.TimeCycle1.Data : "",
-                               TimeCycle = o.probe.TimeCycle != null ? o.probe.TimeCycle.Gz_name : "",
+                               TimeCycle = o.probe.TimeCycle != null ? o.probe.TimeCycle.Data : "",
                                ScreenDrugTime = o.probe.ScreenDrugTime == null ? "" : o.probe.ScreenDrugTime.Data,
                                TotalTime = o.probe.TotalTime == null ? "" : o.probe.TotalTime.Data,
                                MedicalVail = o.probe.MedicalVail == null ? "" : o.probe.MedicalVail.Data,
                                DrugStatus = o.probe.DrugStatus == null ? "" : o.probe.DrugStatus.Data,
                                PregnantPossible1 = o.probe.PregnantPossible1 != null ? o.probe.PregnantPossible1.Data : "",
-                               PregnantPossible = o.probe.PregnantPossible != null ? o.probe.PregnantPossible.Gz_name : "",
+                               PregnantPossible = o.probe.PregnantPossible != null ? o.probe.PregnantPossible.Data : "",
                                SDKvalue = o.probe.SDKvalue == null ? "" : o.probe.SDKvalue.Data,
-                               SDKvall = o.SDKvall == null ? "" : o.SDKvall.Fd_Name,
+                               SDKvall = o.SDKvall == null ? "" : o.SDKvall.Data,
                                ProjectCode = o.probe.ProjectCode == null ? "" : o.probe.ProjectCode.Data,
-                               RelationShow = o.RelationShow == null ? "" : o.RelationShow.Fd_Name,
+                               RelationShow = o.RelationShow == null ? "" : o.RelationShow.Data,
                                RelationIllus = o.probe.RelationIllus,
                                LimitSDK = o.probe.LimitSDK == null ? "" : o.probe.LimitSDK.Data,
                                SupportSDKvalue = o.probe.SupportSDKvalue == null ? "" : o.probe.SupportSDKvalue.Data,
@@ -960,7 +961,7 @@ namespace MELVABEX.Controllers
             
             try
             {
-                     MemberShip m = GetCurrMemberShip();
+                     MemberShip m = MELVABEXSessionManager.Identity();
                      var result = new SysActionResult();
                     result.OnParseEntity += (d, a) =>
                     {
@@ -1025,7 +1026,7 @@ namespace MELVABEX.Controllers
                                     }
                                     else
                                     {
-                                        a.JObject.Add("Market_MarketCampaign", entity.Market_Name);
+                                        a.JObject.Add("Market_MarketCampaign", entity.CampaignTheme);
                                     }
 
                                     break;
@@ -1033,7 +1034,7 @@ namespace MELVABEX.Controllers
                             #endregion
                             case "ddlProvince":
                                 {
-                                    var dictattr = dicts.Where(dict => dict.Dictionary_Type.ToString().Equals(a.Val.ToString())).FirstOrDefault();
+                                    var dictattr = dicts.Where(dict => dict.Type.ToString().Equals(a.Val.ToString())).FirstOrDefault();
                                     if (dictattr != null)
                                     {
                                         a.JObject.Add("Market_Name",DateTime.Now.Year+dictattr.Data);
@@ -1049,11 +1050,11 @@ namespace MELVABEX.Controllers
 
                     };
                 Create(param, m, result);
-                return Content(JsonConvert.SerializeObject(result));
+                return result;
             }
             catch (Exception ex)
             {
-                return Error("创建市场调查年报出错,ERR：" + ex.Message, -1);
+                return ToJson(false, "创建市场调查年报出错,ERR：" + ex.Message, "-1");
             }
         }
         /// <summary>
@@ -1386,7 +1387,7 @@ namespace MELVABEX.Controllers
             var campaigns = EntityList<MarketingCampaign>("Market_Campagin",where);
             var result = new SysActionResult();
 
-            result.OnParseEntity += (d, a) =>
+            result.OnParseProp += (d, a) =>
             {
                 switch (a.PropName)
                 {
@@ -1404,7 +1405,7 @@ namespace MELVABEX.Controllers
                                 {
 
                                     long userid = long.Parse(p.Substring(p.IndexOf(':') + 1));
-                                    u = E<User>(userid);
+                                    u = Get<User>(userid);
                                     if (u == null)
                                     {
                                         a.JObject.Add(a.PropName, "指定用户不存在");
@@ -1505,7 +1506,7 @@ namespace MELVABEX.Controllers
                                                         select new
                                                         {
                                                             Id = o.Id,
-                                                            Name = o.UserName + "(" + o.User_No + "/" + o.Group_ParentName + "/" + o.Group_Name + ")"
+                                                            Name = o.UserName + "(" + o.Account + "/" + (o.Group == null ? null : Get<Group>(o.Group.ParentId ?? 0)?.Name) + "/" + o.Group?.Name + ")"
 
                                                         });
                             a.JObject.Add(a.PropName, json);
@@ -1514,7 +1515,7 @@ namespace MELVABEX.Controllers
                 }
             };
             Create(param, result);
-            return Content(JsonConvert.SerializeObject(result));
+            return result;
         }
         public ActionResult GetMarketCampaignList(long approve_state)
         {
@@ -1527,9 +1528,9 @@ namespace MELVABEX.Controllers
                     select new
                     {
                         Id = o.Id,
-                        Market_Name = o.Market_Name,
-                        Productgroupcode = o.marketProductgroupcodeValue != null ? o.marketProductgroupcodeValue.Producttype_code : "",
-                        Producttype = o.marketProducttype != null ? o.marketProducttype.Producttype_name : "",
+                        Market_Name = o.CampaignTheme,
+                        Productgroupcode = o.marketProductgroupcodeValue != null ? o.marketProductgroupcodeValue.Code : "",
+                        Producttype = o.marketProducttype != null ? o.marketProducttype.Data : "",
                         BigProduct=o.marketProbetype !=null?o.marketProbetype.Data:"",
                     }
                  ));

@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using static MELVABEX.Utils.Constant;
 
 namespace MELVABEX.Controllers
 {
@@ -24,11 +23,11 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult MarketLook()
         {
-            var curr = GetMSAndAuthCache();
-            SysActionResult ret = MarketManager.GetMarketActivityInit(curr.User.Id);
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = MarketManager.GetMarketActivityInit(curr.Current.Id);
             ret.OnParseEntity += (sender, args) =>
             {
-                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.Current.FullName), curr.Current.FullName);
                 args.Handled = curr.HasAuthorize(20203022) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasAddAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasAddAuth), "false");
                 args.Handled = curr.HasAuthorize(20203023) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasEditAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasEditAuth), "false");
                 args.Handled = curr.HasAuthorize(20203024) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasOutIntoAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasOutIntoAuth), "false");
@@ -43,13 +42,13 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult ListMarketActivity()
         {
-            var curr = GetMSAndAuthCache();
+            var curr = MELVABEXSessionManager.Identity();
             bool authAll = curr.HasAuthorize(2020301);
             long userId = Utils.Web.GetRequest("QueryParam[UserId]").ConvertTo<long>();
             bool onlyMa = false;
             if (userId > 0)
             {
-                if (userId != curr.User.Id)
+                if (userId != curr.Current.Id)
                 {
                     if (authAll)
                     {
@@ -57,18 +56,18 @@ namespace MELVABEX.Controllers
                     }
                     else
                     {
-                        return new SysJsonResult(null);
+                        return new SysActionResult(null);
                     }
                 }
                 else
                 {
-                    userId = curr.User.Id;
+                    userId = curr.Current.Id;
                     var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
                     if (!string.IsNullOrWhiteSpace(sUserId))
                     {
-                        var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                        var users = UserManager.FindUserSpread(curr.Current.OrganizationId, sUserId);
                         IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
-                        userIds.Add(curr.User.Id);
+                        userIds.Add(curr.Current.Id);
                         if (userIds.Contains(userId))
                         {
                             onlyMa = true;
@@ -79,13 +78,13 @@ namespace MELVABEX.Controllers
             }
             else
             {
-                userId = curr.User.Id;
+                userId = curr.Current.Id;
                 var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
                 if (!string.IsNullOrWhiteSpace(sUserId))
                 {
-                    var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                    var users = UserManager.FindUserSpread(curr.Current.OrganizationId, sUserId);
                     IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
-                    userIds.Add(curr.User.Id);
+                    userIds.Add(curr.Current.Id);
                     if (!userIds.Contains(userId))
                     {
                         onlyMa = true;
@@ -101,11 +100,11 @@ namespace MELVABEX.Controllers
             int? stage = query.QueryParam["Stage"] == null ? (int?)null : query.QueryParam["Stage"].ConvertTo<int>();
             DateTime? beginDate = query.QueryParam["BeginDate"] == null ? (DateTime?)null : query.QueryParam["BeginDate"].ConvertTo<DateTime>();
             DateTime? endDate = query.QueryParam["EndDate"] == null ? (DateTime?)null : query.QueryParam["EndDate"].ConvertTo<DateTime>();
-            var ret = MarketManager.ListMarketActivity(userId, curr.User.Org, name, stage, beginDate, endDate, query.PageParam, onlyMa);
+            var ret = MarketManager.ListMarketActivity(userId, curr.Current.OrganizationId, name, stage, beginDate, endDate, query.PageParam, onlyMa);
             ret.OnParseEntity += (sender, args) =>
               {
-                  MarketActivity p = args.Data as MarketActivity;
-                  switch (args.PropertyName)
+                  MarketActivity p = args.Entity as MarketActivity;
+                  switch (args.PropName)
                   {
                       case "Children":
                           if (p.Children != null && p.Children.Count > 0)
@@ -146,16 +145,16 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult CreateMarketActivity()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () => {
-                MarketActivity obj = WebUtils.GetFormObject<MarketActivity>("Fields");
-                curr.HasAuthorize(2020301, obj.Campaign.Id);
-                return MarketManager.CreateMarketActivity(obj, curr.User);
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () => {
+                MarketActivity obj = Utils.Web.GetFormObject<MarketActivity>("Fields");
+                curr.HasAuthorize(2020301, obj.Campaign.Id, AuthCheckBehavior.ThrowException);
+                return MarketManager.CreateMarketActivity(obj, curr.Current);
             } );
             ret.OnParseEntity += (sender, args) =>
             {
-                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
-                switch (args.PropertyName)
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.Current.FullName), curr.Current.FullName);
+                switch (args.PropName)
                 {
                     case nameof(MarketActivity.Users):
                         args.Handled = true;
@@ -172,19 +171,19 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult UpdateMarketActivity()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
-                MarketActivity obj = WebUtils.GetFormObject<MarketActivity>("Fields");
+                MarketActivity obj = Utils.Web.GetFormObject<MarketActivity>("Fields");
                 long id = obj.Id;
-                curr.HasAuthorize(2020301, id);
-                curr.HasAuthorize(2020303, obj.Master.Id);
+                curr.HasAuthorize(2020301, id, AuthCheckBehavior.ThrowException);
+                curr.HasAuthorize(2020303, obj.Master.Id, AuthCheckBehavior.ThrowException);
                 return MarketManager.UpdateMarketActivity(obj);
             });
             ret.OnParseEntity += (sender, args) =>
             {
-                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
-                switch (args.PropertyName)
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.Current.FullName), curr.Current.FullName);
+                switch (args.PropName)
                 {
                     case nameof(MarketActivity.Users):
                         args.Handled = true;
@@ -201,20 +200,20 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult DeleteMarketActivity()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
                 JArray ja = Utils.Web.GetRequest();
                 var args = ja[0];
                 var ids = args["Entity"].Select(n => n.ConvertTo<long>()).ToList();
-                curr.HasAuthorize(2020301, ids);
-                curr.HasAuthorize(2020303, ids);
+                curr.HasAuthorize(2020301, ids, AuthCheckBehavior.ThrowException);
+                curr.HasAuthorize(2020303, ids, AuthCheckBehavior.ThrowException);
                 return MarketManager.DeleteMarketActivity(ids);
             });
             ret.OnParseEntity += (sender, args) =>
             {
-                MarketActivity u = args.Data as MarketActivity;
-                switch (args.PropertyName)
+                MarketActivity u = args.Entity as MarketActivity;
+                switch (args.PropName)
                 {
                     case nameof(MarketActivity.Master):
                         args.Handled = false;
@@ -252,15 +251,15 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult CreateMarketActivityMembers()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
                 IList<long> ids = Utils.Web.GetFormObject<IList<long>>("Ids");
                 IList<long> uIds = Utils.Web.GetFormObject<IList<long>>("uIds");
                 long id = Utils.Web.GetFormObject<long>("Id");
 
-                curr.HasAuthorize(2020301, new List<long>() { id });
-                curr.HasAuthorize(2020304, id);
+                curr.HasAuthorize(2020301, new List<long>() { id }, AuthCheckBehavior.ThrowException);
+                curr.HasAuthorize(2020304, id, AuthCheckBehavior.ThrowException);
 
                 return MarketManager.CreateMarketActivityMembers(id, uIds);
             });
@@ -276,12 +275,12 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult DeleteMarketActivityMembers(long id)
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
                 IList<long> ids = Utils.Web.GetFormObject<IList<long>>("Ids");
-                curr.HasAuthorize(2020301, new List<long>() { id });
-                curr.HasAuthorize(2020304, id);
+                curr.HasAuthorize(2020301, new List<long>() { id }, AuthCheckBehavior.ThrowException);
+                curr.HasAuthorize(2020304, id, AuthCheckBehavior.ThrowException);
 
                 return MarketManager.DeleteMarketActivityMembers(id, ids);
             });
@@ -297,7 +296,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult OutForExcel()
         {
-            return new FileResult("外部活动" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx", XHttpContext.OfficeApp.OutForExcel(Request["args"]));
+            return File(XHttpContext.OfficeApp.OutForExcel(Request["args"]), ExcelDefine.EXCEL_CONTENT_TYPE_APPLICATION_XLSX, "外部活动" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx");
         }
         /// <summary>
         /// 转入市场营销活动
@@ -310,15 +309,15 @@ namespace MELVABEX.Controllers
             {
                 if (XHttpContext.OfficeApp.IsConvexact(request.Files[0].InputStream))
                 {
-                    var curr = GetMSAndAuthCache();
-                    long importId = WebUtils.GetRequest("Id").ConvertTo<long>();
-                    SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+                    var curr = MELVABEXSessionManager.Identity();
+                    long importId = Utils.Web.GetRequest("Id").ConvertTo<long>();
+                    SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
                     {
-                        curr.HasAuthorize(2020301, importId);
+                        curr.HasAuthorize(2020301, importId, AuthCheckBehavior.ThrowException);
                         
-                        curr.HasAuthorize(2020306, importId);
+                        curr.HasAuthorize(2020306, importId, AuthCheckBehavior.ThrowException);
 
-                        return MarketManager.ParseFromExcel(request.Files[0].InputStream, importId, curr.User.Id);
+                        return MarketManager.ParseFromExcel(request.Files[0].InputStream, importId, curr.Current.Id);
                     });
                     ret.OnParseEntity += (sender, args) =>
                     {
@@ -335,10 +334,10 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult DownTemplate()
         {
-            string path = Utils.Constant.XlePath + "/外部活动导入模板.xlsx";
+            string path = OfficeApp.XlePath + "/外部活动导入模板.xlsx";
             if (!System.IO.File.Exists(path))
             {
-                path = XHttpContext.OfficeApp.CreateExportTemplate(Utils.Constant.XlePath, "外部活动导入模板.xlsx", ex =>
+                path = XHttpContext.OfficeApp.CreateExportTemplate(OfficeApp.XlePath, "外部活动导入模板.xlsx", ex =>
                 {
                     ex.SetValue("A1", "活动名称", true);
                     ex.SetValue("B1", "活动主题", true);
@@ -369,10 +368,10 @@ namespace MELVABEX.Controllers
                     ex.NewSheet("活动类型", e =>
                     {
                         var list = new List<string>();
-                        var d = BasicManager.GetDicData(1);
+                        var d = DictionaryEntries.Enabled(1);
                         foreach (var item in d)
                         {
-                            list.Add(item.Name);
+                            list.Add(item.Data);
                         }
                         e.SetValue("A1", "类型名称");
                         e.GroupStyle("$A$1:$XFD$1", (dt, st) =>
@@ -387,10 +386,10 @@ namespace MELVABEX.Controllers
                     ex.NewSheet("宣传方式", e =>
                     {
                         var list = new List<string>();
-                        var d = BasicManager.GetDicData(2);
+                        var d = DictionaryEntries.Enabled(2);
                         foreach (var item in d)
                         {
-                            list.Add(item.Name);
+                            list.Add(item.Data);
                         }
                         e.SetValue("A1", "方式名称");
                         e.GroupStyle("$A$1:$XFD$1", (dt, st) =>
@@ -403,7 +402,7 @@ namespace MELVABEX.Controllers
                     }, true);
                 });
             }
-            return new FileResult("外部活动导入模板.xlsx", XHttpContext.OfficeApp.Read(path));
+            return File(XHttpContext.OfficeApp.Read(path), ExcelDefine.EXCEL_CONTENT_TYPE_APPLICATION_XLSX, "外部活动导入模板.xlsx");
         }
         #endregion
 
@@ -412,13 +411,14 @@ namespace MELVABEX.Controllers
         /// 市场营销计划的首页
         /// </summary>
         /// <returns></returns>
-        public ActionResult MarketingCampaign()
+        [ActionName("MarketingCampaign")]
+        public ActionResult MarketingCampaignPage()
         {
-            var curr = GetMSAndAuthCache();
-            SysActionResult ret = MarketManager.GetMarketingCampaignInit(curr.User.Id);
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = MarketManager.GetMarketingCampaignInit(curr.Current.Id);
             ret.OnParseEntity += (sender, args) =>
             {
-                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.Current.FullName), curr.Current.FullName);
             };
             return View("MarketCampaign", ret);
         }
@@ -428,19 +428,19 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult ListMarketingCampaign()
         {
-            var curr = GetMSAndAuthCache();
+            var curr = MELVABEXSessionManager.Identity();
             QueryInfo query = Utils.Web.GetRequest("Query").ToObject<QueryInfo>();
             string name = query.QueryParam["Name"];
             int? stage = query.QueryParam["Stage"] == null ? (int?)null : query.QueryParam["Stage"].ConvertTo<int>();
             DateTime? beginDate = query.QueryParam["BeginDate"] == null ? (DateTime?)null : query.QueryParam["BeginDate"].ConvertTo<DateTime>();
             DateTime? endDate = query.QueryParam["EndDate"] == null ? (DateTime?)null : query.QueryParam["EndDate"].ConvertTo<DateTime>();
-            var ret = MarketManager.ListMarketingCampaign(curr.User.Id, name, stage, beginDate, endDate, query.PageParam);
+            var ret = MarketManager.ListMarketingCampaign(curr.Current.Id, name, stage, beginDate, endDate, query.PageParam);
             ret.OnParseEntity += (sender, args) =>
               {
-                  switch (args.PropertyName)
+                  switch (args.PropName)
                   {
                       case "Children":
-                          MarketingCampaign p = args.Data as MarketingCampaign;
+                          MarketingCampaign p = args.Entity as MarketingCampaign;
                           if (p.Children != null && p.Children.Count > 0)
                           {
                               args.Handled = true;
@@ -462,17 +462,17 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult CreateMarketingCampaign()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
-                MarketingCampaign obj = WebUtils.GetFormObject<MarketingCampaign>("Fields");
+                MarketingCampaign obj = Utils.Web.GetFormObject<MarketingCampaign>("Fields");
                 obj.Master = new User();
-                obj.Master.Id = curr.User.Id;
+                obj.Master.Id = curr.Current.Id;
                 return MarketManager.CreateMarketingCampaign(obj);
             });
             ret.OnParseEntity += (sender, args) =>
             {
-                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.Current.FullName), curr.Current.FullName);
             };
             return ret;
         }
@@ -482,12 +482,12 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult UpdateMarketingCampaign()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
-                MarketingCampaign obj = WebUtils.GetFormObject<MarketingCampaign>("Fields");
+                MarketingCampaign obj = Utils.Web.GetFormObject<MarketingCampaign>("Fields");
                 
-                curr.HasAuthorize(2020403, new List<long>() { obj.Id });
+                curr.HasAuthorize(2020403, new List<long>() { obj.Id }, AuthCheckBehavior.ThrowException);
                 
                 return MarketManager.UpdateMarketingCampaign(obj);
             });
@@ -503,21 +503,21 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult DeleteMarketingCampaign()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
                 JArray ja = Utils.Web.GetRequest();
                 var args = ja[0];
                 var ids = args["Entity"].Select(n => n.ConvertTo<long>()).ToList();
                 
-                curr.HasAuthorize(2020403, ids);
+                curr.HasAuthorize(2020403, ids, AuthCheckBehavior.ThrowException);
                 
                 return MarketManager.DeleteMarketingCampaign(ids);
             });
             ret.OnParseEntity += (sender, args) =>
             {
-                MarketingCampaign u = args.Data as MarketingCampaign;
-                switch (args.PropertyName)
+                MarketingCampaign u = args.Entity as MarketingCampaign;
+                switch (args.PropName)
                 {
                     case nameof(MELVABEX.Models.Entity.MarketingCampaign.Master):
                         args.Handled = false;
@@ -549,13 +549,13 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult DeleteMarketingCampaignMembers(long id)
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
                 IList<long> ids = Utils.Web.GetFormObject<IList<long>>("Ids");
                 
-                curr.HasAuthorize(2020401, new List<long>() { id });
-                curr.HasAuthorize(2020404, id);
+                curr.HasAuthorize(2020401, new List<long>() { id }, AuthCheckBehavior.ThrowException);
+                curr.HasAuthorize(2020404, id, AuthCheckBehavior.ThrowException);
                 
                 return MarketManager.DeleteMarketingCampaignMembers(id, ids);
             });
@@ -572,13 +572,13 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult CreateMarketingCampaignMember()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
                 IList<long> uIds = Utils.Web.GetFormObject<IList<long>>("uIds");
                 long id = Utils.Web.GetFormObject<long>("Id");
-                curr.HasAuthorize(2020401, new List<long>() { id });
-                curr.HasAuthorize(2020404, id);
+                curr.HasAuthorize(2020401, new List<long>() { id }, AuthCheckBehavior.ThrowException);
+                curr.HasAuthorize(2020404, id, AuthCheckBehavior.ThrowException);
                 return MarketManager.CreateMarketingCampaignMember(id, uIds);
             });
             ret.OnParseEntity += (sender, args) =>
@@ -596,11 +596,11 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult MarketProbe()
         {
-            var curr = GetMSAndAuthCache();
+            var curr = MELVABEXSessionManager.Identity();
             SysActionResult ret = MarketManager.GetMarketProbeInit();
             ret.OnParseEntity += (sender, args) =>
             {
-                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.Current.FullName), curr.Current.FullName);
                 args.Handled = curr.HasAuthorize(2020502) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasAddAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasAddAuth), "false");
                 args.Handled = curr.HasAuthorize(2020503) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasEditAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasEditAuth), "false");
                 args.Handled = curr.HasAuthorize(2020504) ? Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasOutIntoAuth), "true") : Utils.Json.CreateJsonText(args, nameof(UserAuthMap.HasOutIntoAuth), "false");
@@ -618,13 +618,13 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult ListMarketProbe()
         {
-            var curr = GetMSAndAuthCache();
+            var curr = MELVABEXSessionManager.Identity();
             bool authAll = curr.HasAuthorize(2020501);
             long userId = Utils.Web.GetRequest("QueryParam[UserId]").ConvertTo<long>();
             bool onlyMa = false;
             if (userId > 0)
             {
-                if (userId != curr.User.Id)
+                if (userId != curr.Current.Id)
                 {
                     if (authAll)
                     {
@@ -632,18 +632,18 @@ namespace MELVABEX.Controllers
                     }
                     else
                     {
-                        return new SysJsonResult(null);
+                        return new SysActionResult(null);
                     }
                 }
                 else
                 {
-                    userId = curr.User.Id;
+                    userId = curr.Current.Id;
                     var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
                     if (!string.IsNullOrWhiteSpace(sUserId))
                     {
-                        var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                        var users = UserManager.FindUserSpread(curr.Current.OrganizationId, sUserId);
                         IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
-                        userIds.Add(curr.User.Id);
+                        userIds.Add(curr.Current.Id);
                         if (userIds.Contains(userId))
                         {
                             onlyMa = true;
@@ -654,13 +654,13 @@ namespace MELVABEX.Controllers
             }
             else
             {
-                userId = curr.User.Id;
+                userId = curr.Current.Id;
                 var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
                 if (!string.IsNullOrWhiteSpace(sUserId))
                 {
-                    var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                    var users = UserManager.FindUserSpread(curr.Current.OrganizationId, sUserId);
                     IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
-                    userIds.Add(curr.User.Id);
+                    userIds.Add(curr.Current.Id);
                     if (!userIds.Contains(userId))
                     {
                         onlyMa = true;
@@ -678,11 +678,11 @@ namespace MELVABEX.Controllers
             int? status = query.QueryParam["Status"] == null ? (int?)null : query.QueryParam["Status"].ConvertTo<int>();
             DateTime? beginDate = query.QueryParam["BeginDate"] == null ? (DateTime?)null : query.QueryParam["BeginDate"].ConvertTo<DateTime>();
             DateTime? endDate = query.QueryParam["EndDate"] == null ? (DateTime?)null : query.QueryParam["EndDate"].ConvertTo<DateTime>();
-            var ret = MarketManager.ListMarketProbe(userId, curr.User.Org, campaignid,campaigntheme,status, beginDate, endDate, query.PageParam, onlyMa);
+            var ret = MarketManager.ListMarketProbe(userId, curr.Current.OrganizationId, campaignid,campaigntheme,status, beginDate, endDate, query.PageParam, onlyMa);
             ret.OnParseEntity += (sender, args) =>
             {
-                MarketProbe p = args.Data as MarketProbe;
-                switch (args.PropertyName)
+                MarketProbe p = args.Entity as MarketProbe;
+                switch (args.PropName)
                 {
                     case "Children":
                         if (p.Children != null && p.Children.Count > 0)
@@ -723,19 +723,19 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult CreateMarketProbe()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
-                MarketProbe obj = WebUtils.GetFormObject<MarketProbe>("Fields");
+                MarketProbe obj = Utils.Web.GetFormObject<MarketProbe>("Fields");
 
-                curr.HasAuthorize(2020501, obj.Campaign.Id);
+                curr.HasAuthorize(2020501, obj.Campaign.Id, AuthCheckBehavior.ThrowException);
 
-                return MarketManager.CreateMarketProbe(obj, curr.User);
+                return MarketManager.CreateMarketProbe(obj, curr.Current);
             });
             ret.OnParseEntity += (sender, args) =>
             {
-                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
-                switch (args.PropertyName)
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.Current.FullName), curr.Current.FullName);
+                switch (args.PropName)
                 {
                     case nameof(MELVABEX.Models.Entity.MarketProbe.Users):
                         args.Handled = true;
@@ -753,20 +753,20 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult UpdateMarketProbe()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
-                MarketProbe obj = WebUtils.GetFormObject<MarketProbe>("Fields");
+                MarketProbe obj = Utils.Web.GetFormObject<MarketProbe>("Fields");
                 long id = obj.Id;
-                curr.HasAuthorize(2020501, id);
-                curr.HasAuthorize(2020503, obj.Master.Id);
+                curr.HasAuthorize(2020501, id, AuthCheckBehavior.ThrowException);
+                curr.HasAuthorize(2020503, obj.Master.Id, AuthCheckBehavior.ThrowException);
 
                 return MarketManager.UpdateMarketProbe(obj);
             });
             ret.OnParseEntity += (sender, args) =>
             {
-                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.User.FullName), curr.User.FullName);
-                switch (args.PropertyName)
+                args.Handled = Utils.Json.CreateJsonText(args, nameof(curr.Current.FullName), curr.Current.FullName);
+                switch (args.PropName)
                 {
                     case nameof(MELVABEX.Models.Entity.MarketProbe.Users):
                         args.Handled = true;
@@ -783,15 +783,15 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult CreateMarketProbeMembers()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
                 IList<long> ids = Utils.Web.GetFormObject<IList<long>>("Ids");
                 IList<long> uIds = Utils.Web.GetFormObject<IList<long>>("uIds");
                 long id = Utils.Web.GetFormObject<long>("Id");
 
-                curr.HasAuthorize(2020501, new List<long>() { id });
-                curr.HasAuthorize(2020504, id);
+                curr.HasAuthorize(2020501, new List<long>() { id }, AuthCheckBehavior.ThrowException);
+                curr.HasAuthorize(2020504, id, AuthCheckBehavior.ThrowException);
 
                 return MarketManager.CreateMarketProbeMembers(id, uIds);
             });
@@ -807,12 +807,12 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult DeleteMarketProbeMembers(long id)
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
                 IList<long> ids = Utils.Web.GetFormObject<IList<long>>("Ids");
-                curr.HasAuthorize(2020501, new List<long>() { id });
-                curr.HasAuthorize(2020504, id);
+                curr.HasAuthorize(2020501, new List<long>() { id }, AuthCheckBehavior.ThrowException);
+                curr.HasAuthorize(2020504, id, AuthCheckBehavior.ThrowException);
 
                 return MarketManager.DeleteMarketProbeMembers(id, ids);
             });
@@ -828,20 +828,20 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult DeleteMarketProbe()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
                 JArray ja = Utils.Web.GetRequest();
                 var args = ja[0];
                 var ids = args["Entity"].Select(n => n.ConvertTo<long>()).ToList();
-                curr.HasAuthorize(2020501, ids);
-                curr.HasAuthorize(2020503, ids);
+                curr.HasAuthorize(2020501, ids, AuthCheckBehavior.ThrowException);
+                curr.HasAuthorize(2020503, ids, AuthCheckBehavior.ThrowException);
                 return MarketManager.DeleteMarketProbe(ids);
             });
             ret.OnParseEntity += (sender, args) =>
             {
-                MarketProbe u = args.Data as MarketProbe;
-                switch (args.PropertyName)
+                MarketProbe u = args.Entity as MarketProbe;
+                switch (args.PropName)
                 {
                     case nameof(MELVABEX.Models.Entity.MarketProbe.Master):
                         args.Handled = false;
@@ -879,7 +879,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult MarketProbeOutForExcel()
         {
-            return new FileResult("市场调研" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx", XHttpContext.OfficeApp.MarketProbeOutForExcel(Request["args"]));
+            return File(XHttpContext.OfficeApp.MarketProbeOutForExcel(Request["args"]), ExcelDefine.EXCEL_CONTENT_TYPE_APPLICATION_XLSX, "市场调研" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx");
         }
         /// <summary>
         /// 转入市场调研
@@ -892,22 +892,22 @@ namespace MELVABEX.Controllers
             {
                 if (XHttpContext.OfficeApp.IsConvexact(request.Files[0].InputStream))
                 {
-                    var curr = GetMSAndAuthCache();
-                    long importId = WebUtils.GetRequest("Id").ConvertTo<long>();
-                    SysJsonResult ret;
-                    ret = WebUtils.SaveOperator(invoker: () =>
+                    var curr = MELVABEXSessionManager.Identity();
+                    long importId = Utils.Web.GetRequest("Id").ConvertTo<long>();
+                    SysActionResult ret;
+                    ret = Utils.Web.SaveOperator(invoker: () =>
                     {
-                        curr.HasAuthorize(2020501, importId);
+                        curr.HasAuthorize(2020501, importId, AuthCheckBehavior.ThrowException);
 
-                        curr.HasAuthorize(2020507, importId);
+                        curr.HasAuthorize(2020507, importId, AuthCheckBehavior.ThrowException);
 
-                        return MarketManager.ParseMarketProbeFromExcel(request.Files[0].InputStream, importId, curr.User.Id);
+                        return MarketManager.ParseMarketProbeFromExcel(request.Files[0].InputStream, importId, curr.Current.Id);
                     });
                     ret.OnParseEntity += (sender, args) =>
                     {
                         args.Handled = true;
                     };
-                    return Json(ret);
+                    return new SysJsonResult { Inner = ret };
                 }
             }
             var set = "请选择符合的Excel文件！";
@@ -921,10 +921,10 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult MarketProbeDownTemplate()
         {
-            string path = Utils.Constant.XlePath + "/市场调研导入模板.xlsx";
+            string path = OfficeApp.XlePath + "/市场调研导入模板.xlsx";
             if (!System.IO.File.Exists(path))
             {
-                path = XHttpContext.OfficeApp.CreateExportTemplate(Utils.Constant.XlePath, "市场调研导入模板.xlsx", ex =>
+                path = XHttpContext.OfficeApp.CreateExportTemplate(OfficeApp.XlePath, "市场调研导入模板.xlsx", ex =>
                 {
                     ex.SetValue("A1", "序号", true);
                     ex.SetValue("B1", "姓名", true);
@@ -968,7 +968,7 @@ namespace MELVABEX.Controllers
                     });
                 });
             }
-            return new FileResult("市场调研导入模板.xlsx", XHttpContext.OfficeApp.Read(path));
+            return File(XHttpContext.OfficeApp.Read(path), ExcelDefine.EXCEL_CONTENT_TYPE_APPLICATION_XLSX, "市场调研导入模板.xlsx");
         }
         /// <summary>
         /// 获取市场调研反馈的List
@@ -976,13 +976,13 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult ListProbeReply()
         {
-            var curr = GetMSAndAuthCache();
+            var curr = MELVABEXSessionManager.Identity();
             bool authAll = curr.HasAuthorize(2020508);
             long userId = Utils.Web.GetRequest("QueryParam[UserId]").ConvertTo<long>();
             bool onlyMa = false;
             if (userId > 0)
             {
-                if (userId != curr.User.Id)
+                if (userId != curr.Current.Id)
                 {
                     if (authAll)
                     {
@@ -990,18 +990,18 @@ namespace MELVABEX.Controllers
                     }
                     else
                     {
-                        return new SysJsonResult(null);
+                        return new SysActionResult(null);
                     }
                 }
                 else
                 {
-                    userId = curr.User.Id;
+                    userId = curr.Current.Id;
                     var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
                     if (!string.IsNullOrWhiteSpace(sUserId))
                     {
-                        var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                        var users = UserManager.FindUserSpread(curr.Current.OrganizationId, sUserId);
                         IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
-                        userIds.Add(curr.User.Id);
+                        userIds.Add(curr.Current.Id);
                         if (userIds.Contains(userId))
                         {
                             onlyMa = true;
@@ -1012,13 +1012,13 @@ namespace MELVABEX.Controllers
             }
             else
             {
-                userId = curr.User.Id;
+                userId = curr.Current.Id;
                 var sUserId = Utils.Web.GetRequest(HandlerJsonAttribute.REQUEST_KEY).FirstOrDefault(j => (string)j["key"] == "QueryParam[UserId]")["extCfg"]["userId"].ConvertTo<string>();
                 if (!string.IsNullOrWhiteSpace(sUserId))
                 {
-                    var users = this.UserManager.FindUserSpread(curr.User.Org, sUserId);
+                    var users = UserManager.FindUserSpread(curr.Current.OrganizationId, sUserId);
                     IList<long> userIds = users.AsEnumerable().Select(u => u.Id).ToList();
-                    userIds.Add(curr.User.Id);
+                    userIds.Add(curr.Current.Id);
                     if (!userIds.Contains(userId))
                     {
                         onlyMa = true;
@@ -1040,8 +1040,8 @@ namespace MELVABEX.Controllers
             var ret = MarketManager.ListProbeReply(campaignid, campaigntheme, status, beginDate, endDate, probeId, query.PageParam);
             ret.OnParseEntity += (sender, args) =>
             {
-                MarketProbeFeedback p = args.Data as MarketProbeFeedback;
-                switch (args.PropertyName)
+                MarketProbeFeedback p = args.Entity as MarketProbeFeedback;
+                switch (args.PropName)
                 {
                     case "Children":
                         if (p.Children != null && p.Children.Count > 0)
@@ -1083,12 +1083,12 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult CreateProbeReply()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
-                MarketProbeFeedback obj = WebUtils.GetFormObject<MarketProbeFeedback>("Fields");
+                MarketProbeFeedback obj = Utils.Web.GetFormObject<MarketProbeFeedback>("Fields");
 
-                curr.HasAuthorize(2020501, obj.Probe.Id);
+                curr.HasAuthorize(2020501, obj.Probe.Id, AuthCheckBehavior.ThrowException);
 
                 return MarketManager.CreateProbeReply(obj);
             });
@@ -1106,12 +1106,12 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult UpdateProbeReply()
         {
-            var curr = GetMSAndAuthCache();
-            SysJsonResult ret = WebUtils.SaveOperator(invoker: () =>
+            var curr = MELVABEXSessionManager.Identity();
+            SysActionResult ret = Utils.Web.SaveOperator(invoker: () =>
             {
-                MarketProbeFeedback obj = WebUtils.GetFormObject<MarketProbeFeedback>("Fields");
-                curr.HasAuthorize(2020501, obj.Probe.Id);
-                curr.HasAuthorize(2020503, obj.Probe.Id);
+                MarketProbeFeedback obj = Utils.Web.GetFormObject<MarketProbeFeedback>("Fields");
+                curr.HasAuthorize(2020501, obj.Probe.Id, AuthCheckBehavior.ThrowException);
+                curr.HasAuthorize(2020503, obj.Probe.Id, AuthCheckBehavior.ThrowException);
 
                 return MarketManager.UpdateProbeReply(obj);
             });
@@ -1129,7 +1129,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult ProbeReplyOutForExcel()
         {
-            return new FileResult("市场调研反馈" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx", XHttpContext.OfficeApp.ProbeReplyOutForExcel(Request["args"]));
+            return File(XHttpContext.OfficeApp.ProbeReplyOutForExcel(Request["args"]), ExcelDefine.EXCEL_CONTENT_TYPE_APPLICATION_XLSX, "市场调研反馈" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xlsx");
         }
 
         #endregion

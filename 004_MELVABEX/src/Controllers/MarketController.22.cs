@@ -17,14 +17,13 @@ namespace MELVABEX.Controllers {
     /// 优惠券
     /// </summary>
     public partial class MarketController : BaseController {
-        private static readonly ILog log = LogManager.GetLogger(typeof(MarketController));
 
         /// <summary>
         /// 营销活动列表过滤器
         /// </summary>
         /// <param name="request"></param>
         protected void MarketActivity_ParseConditions(UserRequest request) {
-            var p = m_services.UserService.GetUserPower(curr.Id,request.ViewID);
+            var p = m_services.UserService.GetUserPower(curr.Current.Id,request.ViewID);
             var users = m_services.UserService.GetEmployeesofLeADERInAuthority(curr, p);
             request.Conditions.Add(new Expr("UserId", BinaryBehavior.I, users.Select(s => (object)s.Id).ToArray()));
         }
@@ -34,8 +33,8 @@ namespace MELVABEX.Controllers {
         /// </summary>
         /// <param name="request"></param>
         protected void MarketActivity_SqlBuilder( UserRequest request ) {
-            var p = m_services.UserService.GetUserPower(curr.Id, request.ViewID); 
-            User curUser = m_services.UserService.FindDefault(curr.Id);
+            var p = m_services.UserService.GetUserPower(curr.Current.Id, request.ViewID); 
+            User curUser = m_services.UserService.FindDefault(curr.Current.Id);
             var users = m_services.UserService.SkipUsersInAuthority(p, curUser);
             var childs = m_services.UserService.GetChildUser(curUser);
 
@@ -56,7 +55,7 @@ namespace MELVABEX.Controllers {
                 request.QueryScope.setValues.Add("ChildsList", childs.Select(s=>s.Id).ToList());
             }
 
-            request.QueryScope.setValues.Add("UserId",curr.Id);
+            request.QueryScope.setValues.Add("UserId",curr.Current.Id);
         }
 
         /// <summary>
@@ -67,7 +66,7 @@ namespace MELVABEX.Controllers {
         public ActionResult MarketActivity_Delete(long id) {
             return Json(ReSet(() => {
                 var info = m_services.MarketActivityService.Get(id);
-                if (info.Status != 0) {
+                if (info.State != 0) {
                     throw new ValidateError(FormatBusinessErrMsg("营销活动","删除","不为[未发布]状态"));
                 }   
                 return m_services.MarketActivityService.DeleteTranslate(id);
@@ -96,9 +95,9 @@ namespace MELVABEX.Controllers {
                         ,new ParamItem<DateTime?>(model.PlanEndDate, "计划结束日期")
                         ,new ParamItem<long>(model.CustomerType, "客户类型")
                         ,new ParamItem<long>(model.Customer, "客户名称")
-                        ,new ParamItem<long>(model.ActivityType, "活动类型")
+                        ,new ParamItem<long>(model.Type, "活动类型")
                         ,new ParamItem<long>(model.SalesType, "销售类型")
-                        ,new ParamItem<long>(model.MarketingCampaign, "营销活动")
+                        ,new ParamItem<long>(model.MarketingCampaignId, "营销活动")
                         ,new ParamItem<long>(model.Position, "客户职位")
                         );
             } else {
@@ -108,8 +107,8 @@ namespace MELVABEX.Controllers {
                         , new ParamItem<DateTime?>(model.PlanEndDate, "计划结束日期")
                         , new ParamItem<long>(model.CustomerType, "客户类型")
                         , new ParamItem<long>(model.Customer, "客户名称")
-                        , new ParamItem<long>(model.ActivityType, "活动类型")
-                        , new ParamItem<long>(model.MarketingCampaign, "营销活动")
+                        , new ParamItem<long>(model.Type, "活动类型")
+                        , new ParamItem<long>(model.MarketingCampaignId, "营销活动")
                         , new ParamItem<long>(model.Position, "客户职位")
                     );
             }
@@ -124,7 +123,7 @@ namespace MELVABEX.Controllers {
             return Json(ReSet(() => {
                 AllowSaveMarketActivity(model,true);
                 ObjectUtil.SetPropDefVal(model);
-                return MService.MarketActivityService.AddTranslate(curr,model);
+                return m_services.MarketActivityService.AddTranslate(curr,model);
             }),JsonRequestBehavior.AllowGet);
         }
      
@@ -146,15 +145,15 @@ namespace MELVABEX.Controllers {
         SysActionResult<SalesOpportunities> TransationShow(long id) {
             return ReSet<SalesOpportunities>(()=> { 
                 var model = m_services.SalesOpportunitiesService.Get(id);
-                MService.SalesOpportunitiesService.ConveringSalesOpportunities(model);
+                m_services.SalesOpportunitiesService.ConveringSalesOpportunities(model);
                 var d = LookupData(GetAllSalesChanceExtParams(),model.Cancel);
-                model.CancelStr = d != null ? d.Title : "";
+                model.CancelStr = d != null ? d.Data : "";
 
 
-                var users = m_services.CustomerService.GetLowerOrSingleKeyCustomers( m_services.UserService.FindDefault(model.UserId),
-                                m_services.UserService.GetUserPower(curr.Id, C_READ_SALE)
+                var users = m_services.CustomerService.GetLowerOrSingleKeyCustomers( m_services.UserService.FindDefault(model.AddBy.Id),
+                                m_services.UserService.GetUserPower(curr.Current.Id, C_READ_SALE)
                     ).Select(s=>s.Value).ToArray();
-                var userss = new string[]{ model.UserName };
+                var userss = new string[]{ model.AddBy.FullName };
                 return JoinArray(userss,users);
                 
             });
@@ -186,13 +185,13 @@ namespace MELVABEX.Controllers {
         /// <param name="dictTypes"></param>
         /// <returns></returns>
         private IList<DictionaryData> GetUserdictsByDictType(long viewId, DictionaryData[] dictTypes) {
-            var p = m_services.UserService.GetUserPower(curr.Id, viewId);
+            var p = m_services.UserService.GetUserPower(curr.Current.Id, viewId);
             var users = m_services.UserService.GetEmployeesofLeADERInAuthority(curr, p);
             
 
             var dicts = new List<DictionaryData>();
             foreach (var dictType in dictTypes) {
-                dicts.AddRange(m_services.DictionaryService.GetDictsbyDicttypeAndIds(dictType.Title, users.Select(s => s.Id).ToArray()));
+                dicts.AddRange(m_services.DictionaryService.GetDictsbyDicttypeAndIds(dictType.Data, users.Select(s => s.Id).ToArray()));
             }
 
             return dicts;
@@ -205,7 +204,7 @@ namespace MELVABEX.Controllers {
         /// <param name="dictType"></param>
         /// <returns></returns>
         private IList<DictionaryData> GetUserdictsByDictType(long viewId, string dictType) {
-            var p = m_services.UserService.GetUserPower(curr.Id, viewId);
+            var p = m_services.UserService.GetUserPower(curr.Current.Id, viewId);
             var users = m_services.UserService.GetEmployeesofLeADERInAuthority(curr,p);
             return m_services.DictionaryService.GetDictsbyDicttypeAndIds(dictType, curr,C_SALES_VIEW);
         }
@@ -215,7 +214,7 @@ namespace MELVABEX.Controllers {
         /// <param name="dictType"></param>
         /// <returns></returns>
         private IList<DictionaryData> GetUserdictsByDictType(string dictType) {
-            var p = m_services.UserService.GetUserPower(curr.Id, C_SALES_VIEW);
+            var p = m_services.UserService.GetUserPower(curr.Current.Id, C_SALES_VIEW);
             var users = m_services.UserService.GetEmployeesofLeADERInAuthority(curr, p);
             return m_services.DictionaryService.GetDictsbyDicttypeAndIds(dictType, curr, C_SALES_VIEW);
         }
@@ -354,13 +353,13 @@ namespace MELVABEX.Controllers {
             ViewData["Show"] = curr.HasAuthorize(C_SHOW, 0, AuthCheckBehavior.Return);   
             ViewData["Publish"] = curr.HasAuthorize(C_PUBLISH, 0, AuthCheckBehavior.Return);   
 
-            User curUser = m_services.UserService.FindDefault(curr.Id);
+            User curUser = m_services.UserService.FindDefault(curr.Current.Id);
 
             return ResetPageQuery<MarketActivity>(request, () => {
 
                 var default_result = m_services.MarketActivityService.FindAllByPageAndCondition(request) as DataTablesPageQuery;
                 var activity = m_services.MarketActivityService.GetAllActivityList(request).AsQueryable()
-                    .Where(s => s.UserId == curUser.Id || (s.Status >= 1 && s.Status <= 3))
+                    .Where(s => s.UserId == curUser.Id || (s.State >= 1 && s.State <= 3))
                     .OrderByDescending(s => s.Id)
                     .Take(default_result.ReadPageSize().Item1);
 
@@ -388,13 +387,13 @@ namespace MELVABEX.Controllers {
                     ViewData["Name"] = m_services.CustomerService.Get(m.Customer).Name;
                 }
                 //活动类型
-                if (m.ActivityType != null) {
-                    var t = m_services.DictionaryService.Get((long)m.ActivityType);
+                if (m.Type != null) {
+                    var t = m_services.DictionaryService.Get((long)m.Type);
                     ViewData["ActivityTypeName"] = t.Data;
                 }
                 //营销活动
-                if (m.MarketingCampaign != null) {
-                    var t = m_services.MarketingCampaignService.Get(m.MarketingCampaign);
+                if (m.MarketingCampaignId != null) {
+                    var t = m_services.MarketingCampaignService.Get(m.MarketingCampaignId);
                     ViewData["MarketingCampaignName"] = t.CampaignTheme;
                 }
                 //销售机会
@@ -421,8 +420,8 @@ namespace MELVABEX.Controllers {
         /// </summary>
         /// <param name="request"></param>
         protected void MarketActivity_MarketActivity2_ParseConditions2(UserRequest request) {
-            var p = m_services.UserService.GetUserPower(curr.Id, request.ViewID);
-            User curUser = m_services.UserService.FindDefault(curr.Id);
+            var p = m_services.UserService.GetUserPower(curr.Current.Id, request.ViewID);
+            User curUser = m_services.UserService.FindDefault(curr.Current.Id);
             var users = m_services.UserService.SkipUsersInAuthority(p, curUser);
             var childs = m_services.UserService.GetChildUser(curUser);
             List<long> useridlist = new List<long>();
@@ -448,8 +447,8 @@ namespace MELVABEX.Controllers {
 
             return ResetPageQuery<MarketActivity>(request, () => {
                 var default_result = m_services.MarketActivityService.FindAllByPageAndCondition(request) as DataTablesPageQuery;
-                var p = m_services.UserService.GetUserPower(curr.Id, request.ViewID);
-                User curUser = m_services.UserService.FindDefault(curr.Id);
+                var p = m_services.UserService.GetUserPower(curr.Current.Id, request.ViewID);
+                User curUser = m_services.UserService.FindDefault(curr.Current.Id);
                 var users = m_services.UserService.SkipUsersInAuthority(p, curUser);
                 var childs = m_services.UserService.GetChildUser(curUser);
                 List<long> useridlist = new List<long>();
@@ -477,11 +476,11 @@ namespace MELVABEX.Controllers {
                 var model = m_services.SalesOpportunitiesService.Get(id);
 
                 var d = LookupData(GetAllSalesChanceExtParams(), model.Cancel);
-                model.CancelStr = d != null ? d.Title : "";
+                model.CancelStr = d != null ? d.Data : "";
 
 
-                var users = m_services.CustomerService.GetLowerOrSingleKeyCustomers(m_services.UserService.FindDefault(model.UserId),
-                                m_services.UserService.GetUserPower(curr.Id, C_READ_SALE)
+                var users = m_services.CustomerService.GetLowerOrSingleKeyCustomers(m_services.UserService.FindDefault(model.AddBy.Id),
+                                m_services.UserService.GetUserPower(curr.Current.Id, C_READ_SALE)
                     ).Select(s => s.Value).ToArray();
 
                 return users;

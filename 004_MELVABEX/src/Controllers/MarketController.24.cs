@@ -42,23 +42,23 @@ namespace MELVABEX.Controllers
             ViewBag.customerName = customer.Name;
             ViewBag.customerContactTel = customer.ContactTel;
             ViewBag.customerAcceptor = customer.Acceptor;
-            ViewBag.customerSource = dicts.Where(d => d.Code == customer.CustomerSource).Select(d => d.Name).FirstOrDefault();
+            ViewBag.customerSource = dicts.Where(d => d.Code == customer.CustomerSource).Select(d => d.Data).FirstOrDefault();
             // The cast requires Owner to be set. A missing user simply leaves customerOwner unset
             // in the ViewBag.
             User user = users.Where(u => u.Id == (long)customer.Owner).FirstOrDefault();
             if (user != null)
             {
-                ViewBag.customerOwner = user.Name;
+                ViewBag.customerOwner = user.FullName;
             }
             // AcceptTime must be non-null for this cast.
             ViewBag.customerDate = ((DateTime)customer.AcceptTime).ToString("yyyy-MM-dd HH:mm");
-            ViewBag.customerSpec = dicts.Where(d => d.Code == customer.CustomerSpec).Select(d => d.Name).FirstOrDefault();
+            ViewBag.customerSpec = dicts.Where(d => d.Code == customer.CustomerSpec).Select(d => d.Data).FirstOrDefault();
             // The specialist owner is looked up in userEmps, while the owner above is looked up in
             // users.
             User owner = userEmps.Where(u => u.Id == (long)customer.CustomerOwner).FirstOrDefault();
             if (owner != null)
             {
-                ViewBag.customerSpecmajor = owner.Name;
+                ViewBag.customerSpecmajor = owner.FullName;
             }
             if (customer.MemberGrade != null)
             {
@@ -67,7 +67,7 @@ namespace MELVABEX.Controllers
                 if (member != null)
                 {
                     ViewBag.Grade = member.Id;
-                    ViewBag.customerGrade = member.GradeName;
+                    ViewBag.customerGrade = member.Name;
                 }
                     
             }
@@ -143,7 +143,7 @@ namespace MELVABEX.Controllers
                     MemberGrade member = gradeList.Find(m => m.Id == (Int64)customer.MemberGrade);
                     if (member != null)
                     {
-                        ViewBag.customerGrade = member.GradeName;
+                        ViewBag.customerGrade = member.Name;
                     }
 
                 }
@@ -153,19 +153,19 @@ namespace MELVABEX.Controllers
             // no customer matches.
             ViewBag.CustomerName = customers.Where(c => c.Id == so.Customer).Select(c => c.Name).FirstOrDefault();
             // Number of contracts held by this customer.
-            ViewBag.AsOwner = contracts.Where(u => u.CustomerId == customer.Id).Count();
+            ViewBag.AsOwner = contracts.Where(u => u.Customer == customer).Count();
             // "0" stands for "no owner" in the view.
             ViewBag.AsOwnerId = customer.Owner != null ? ((long)customer.Owner).ToString() : "0";
             // Counts the customer only when its acceptor is the user who created the opportunity.
-            ViewBag.AsAcceptor = customers.Where(c => c.Id == so.Customer && c.Acceptor == so.CreateUser).Count();
-            ViewBag.SaleOppName = so.Name;
-            ViewBag.CustomerSource = dicts.Where(d => d.Code == so.Source).Select(d => d.Name).FirstOrDefault();
+            ViewBag.AsAcceptor = customers.Where(c => c.Id == so.Customer && c.Acceptor == so.AddBy.Id).Count();
+            ViewBag.SaleOppName = so.Title;
+            ViewBag.CustomerSource = dicts.Where(d => d.Code == so.Source).Select(d => d.Data).FirstOrDefault();
             ViewBag.SaleOppCode = so.Id;
-            ViewBag.SaleOppOwner = users.Where(u => u.Id == so.SaleOwner).Select(u => u.Name).FirstOrDefault();
+            ViewBag.SaleOppOwner = users.Where(u => u.Id == so.SaleOwner).Select(u => u.FullName).FirstOrDefault();
             DictionaryData dict = dicts.Where(d => d.Code == so.Status).FirstOrDefault();
             // The dictionary name is passed through NameRegex before it is compared with the
             // status labels.
-            string name = (string)dict.Name.RegReplaceMatch(new NameRegex());
+            string name = (string)dict.Data.RegReplaceMatch(new NameRegex());
             // The status label is mapped to an English status key. Any label not listed here
             // becomes an empty string.
             ViewBag.SaleOppStatus = name == "无效" ? "Invalid" : name == "关闭" ? "Closed" : name == "成功" ? "Success" : name == "失败" ? "Failed" : name == "执行中" ? "Executing" : name == "未确认" ? "New" : "";
@@ -175,7 +175,7 @@ namespace MELVABEX.Controllers
             // accept time shows as "0001-01-01".
             ViewBag.AcceptTime = Convert.ToDateTime(customer.AcceptTime).ToString("yyyy-MM-dd");
             // Null when the customer has no specialist owner or that owner is not in users.
-            ViewBag.CustomerOwner = customer.CustomerOwner != null ? users.Where(u => u.Id == (Int64)customer.CustomerOwner).Select(u => u.Name).FirstOrDefault() : null;
+            ViewBag.CustomerOwner = customer.CustomerOwner != null ? users.Where(u => u.Id == (Int64)customer.CustomerOwner).Select(u => u.FullName).FirstOrDefault() : null;
 
             return View("SalesOpportunityManage");
         }
@@ -194,9 +194,9 @@ namespace MELVABEX.Controllers
             // Name is read through TryGetProperty and then cleaned with NameRegex before it is
             // shown.
             ViewBag.ActivityName=(string)activit.TryGetProperty("Name").ToString().RegReplaceMatch(new NameRegex());
-            ViewBag.Theme=activit.Theme;
+            ViewBag.Theme=activit.ActivityTheme;
             // The cast requires CampaignId to be set on the activity.
-            ViewBag.CampaignName=campaigns.Where(c => c.Id==(long)activit.CampaignId).Select(c => c.Name).FirstOrDefault();
+            ViewBag.CampaignName=campaigns.Where(c => c.Id==(long)activit.MarketingCampaignId).Select(c => c.CampaignTheme).FirstOrDefault();
             return View("ActivityCustomers");
         }
 
@@ -212,13 +212,13 @@ namespace MELVABEX.Controllers
             // check.
             AppointmentCustomer appoint = ac.Where(a => a.Id==Convert.ToInt64(id)).FirstOrDefault();
             ViewBag.CustomerName = appoint.Customer.Name;
-            ViewBag.CampaignName = campaigns.Where(c => c.Id==(long)appoint.MarketActivity.CampaignId).Select(c => c.Name).FirstOrDefault(); ;
-            var customer=customers.Where(c => c.Id == (long)appoint.Customer).FirstOrDefault();
+            ViewBag.CampaignName = campaigns.Where(c => c.Id==(long)appoint.MarketActivity.MarketingCampaignId).Select(c => c.CampaignTheme).FirstOrDefault(); ;
+            var customer=customers.Where(c => c.Id == appoint.Customer.Id).FirstOrDefault();
             // The cast requires the customer's Owner to be set.
-            ViewBag.Owner = users.Where(u => u.Id == (long)customer.Owner).Select(u => u.Name).FirstOrDefault();
+            ViewBag.Owner = users.Where(u => u.Id == (long)customer.Owner).Select(u => u.FullName).FirstOrDefault();
             ViewBag.Acceptor = customer.Acceptor;
             // The view receives the activity's theme under the name ActivityName.
-            ViewBag.ActivityName = activitys.Where(a => a.Id==(long)appoint.MarketActivity).Select(a => a.Theme).FirstOrDefault();
+            ViewBag.ActivityName = activitys.Where(a => a.Id==appoint.MarketActivity.Id).Select(a => a.ActivityTheme).FirstOrDefault();
             return View();
         }
 
@@ -290,7 +290,7 @@ namespace MELVABEX.Controllers
             {
                 // A value counts as present unless it is null or its string form is empty. "0"
                 // counts as present and goes on to a lookup.
-                return args.Value != null && args.Value.ToString() != "";
+                return args.Val != null && args.Val.ToString() != "";
             }
 
             /// <summary>
@@ -310,17 +310,17 @@ namespace MELVABEX.Controllers
                 {
                     case "PROP_01":
                         {
-                            User user = args.Value as User;
+                            User user = args.Val as User;
                             if (user != null)
                             {
                                 JObject userJson = new JObject();
-                                userJson.Add("KEY_01", user.LoginName);
-                                userJson.Add("KEY_02", user.Name);
+                                userJson.Add("KEY_01", user.UserName);
+                                userJson.Add("KEY_02", user.FullName);
                                 userJson.Add("KEY_03", user.Id);
                                 // The user's login name, name and id are written as one nested
                                 // object under the property's own name rather than as separate
                                 // top-level keys.
-                                args.Json.Add(args.PropName, userJson);
+                                args.JObject.Add(args.PropName, userJson);
                             }
                             // Handled is set even when the value is not a User, so a null or
                             // mistyped value adds nothing for this property.
@@ -335,13 +335,13 @@ namespace MELVABEX.Controllers
                             // key is always added, so the page can rely on it existing.
                             if (HasValue(args))
                             {
-                                DictionaryData dict = dicts.Where(d => d.Code == args.Value.ToString()).FirstOrDefault();
+                                DictionaryData dict = dicts.Where(d => d.Code == args.Val.ToString()).FirstOrDefault();
                                 if (dict != null)
                                 {
-                                    dictName = dict.Name;
+                                    dictName = dict.Data;
                                 }
                             }
-                            args.Json.Add("KEY_04", dictName);
+                            args.JObject.Add("KEY_04", dictName);
                             break;
                         }
                     case "PROP_03":
@@ -349,13 +349,13 @@ namespace MELVABEX.Controllers
                             string dictName = "";
                             if (HasValue(args))
                             {
-                                DictionaryData dict = dicts.Where(d => d.Code == args.Value.ToString()).FirstOrDefault();
+                                DictionaryData dict = dicts.Where(d => d.Code == args.Val.ToString()).FirstOrDefault();
                                 if (dict != null)
                                 {
-                                    dictName = dict.Name;
+                                    dictName = dict.Data;
                                 }
                             }
-                            args.Json.Add("KEY_05", dictName);
+                            args.JObject.Add("KEY_05", dictName);
                             break;
                         }
                     case "PROP_04":
@@ -363,13 +363,13 @@ namespace MELVABEX.Controllers
                             string dictName = "";
                             if (HasValue(args))
                             {
-                                DictionaryData dict = dicts.Where(d => d.Code == args.Value.ToString()).FirstOrDefault();
+                                DictionaryData dict = dicts.Where(d => d.Code == args.Val.ToString()).FirstOrDefault();
                                 if (dict != null)
                                 {
-                                    dictName = dict.Name;
+                                    dictName = dict.Data;
                                 }
                             }
-                            args.Json.Add("KEY_06", dictName);
+                            args.JObject.Add("KEY_06", dictName);
                             break;
                         }
                     case "PROP_05":
@@ -377,13 +377,13 @@ namespace MELVABEX.Controllers
                             string dictName = "";
                             if (HasValue(args))
                             {
-                                DictionaryData dict = dicts.Where(d => d.Code == args.Value.ToString()).FirstOrDefault();
+                                DictionaryData dict = dicts.Where(d => d.Code == args.Val.ToString()).FirstOrDefault();
                                 if (dict != null)
                                 {
-                                    dictName = dict.Name;
+                                    dictName = dict.Data;
                                 }
                             }
-                            args.Json.Add("KEY_07", dictName);
+                            args.JObject.Add("KEY_07", dictName);
                             break;
                         }
                     case "PROP_06":
@@ -391,13 +391,13 @@ namespace MELVABEX.Controllers
                             string dictName = "";
                             if (HasValue(args))
                             {
-                                DictionaryData dict = dicts.Where(d => d.Code == args.Value.ToString()).FirstOrDefault();
+                                DictionaryData dict = dicts.Where(d => d.Code == args.Val.ToString()).FirstOrDefault();
                                 if (dict != null)
                                 {
-                                    dictName = dict.Name;
+                                    dictName = dict.Data;
                                 }
                             }
-                            args.Json.Add("KEY_08", dictName);
+                            args.JObject.Add("KEY_08", dictName);
                             break;
                         }
                     case "PROP_07":
@@ -408,13 +408,13 @@ namespace MELVABEX.Controllers
                                 // HasValue only filters out null and empty values. A non-numeric
                                 // value makes Convert.ToInt64 throw a FormatException here and in
                                 // the other id lookups below.
-                                SalesOpportunities so = sales.Where(s => s.Id == Convert.ToInt64(args.Value)).FirstOrDefault();
+                                SalesOpportunities so = sales.Where(s => s.Id == Convert.ToInt64(args.Val)).FirstOrDefault();
                                 if (so != null)
                                 {
-                                    saleOppName = so.Name;
+                                    saleOppName = so.Title;
                                 }
                             }
-                            args.Json.Add("KEY_09", saleOppName);
+                            args.JObject.Add("KEY_09", saleOppName);
                             break;
                         }
                     case "PROP_08":
@@ -422,7 +422,7 @@ namespace MELVABEX.Controllers
                             string customerName = "";
                             if (HasValue(args))
                             {
-                                Customer customer = customers.Where(c => c.Id == Convert.ToInt64(args.Value)).FirstOrDefault();
+                                Customer customer = customers.Where(c => c.Id == Convert.ToInt64(args.Val)).FirstOrDefault();
                                 if (customer != null)
                                 {
                                     customerName = customer.Name;
@@ -434,13 +434,13 @@ namespace MELVABEX.Controllers
                                         MemberGrade member = gradeList.Find(m => m.Id == (Int64)customer.MemberGrade);
                                         if (member != null)
                                         {
-                                            args.Json.Add("KEY_10", member.Id);
-                                            args.Json.Add("KEY_11", member.GradeName);
+                                            args.JObject.Add("KEY_10", member.Id);
+                                            args.JObject.Add("KEY_11", member.Name);
                                         }
                                     }
                                 }
                             }
-                            args.Json.Add("KEY_12", customerName);
+                            args.JObject.Add("KEY_12", customerName);
                             break;
                         }
                     case "PROP_09":
@@ -448,13 +448,13 @@ namespace MELVABEX.Controllers
                             string userName = "";
                             if (HasValue(args))
                             {
-                                User user = users.Where(u => u.Id == Convert.ToInt64(args.Value)).FirstOrDefault();
+                                User user = users.Where(u => u.Id == Convert.ToInt64(args.Val)).FirstOrDefault();
                                 if (user != null)
                                 {
-                                    userName = user.Name;
+                                    userName = user.FullName;
                                 }
                             }
-                            args.Json.Add("KEY_13", userName);
+                            args.JObject.Add("KEY_13", userName);
                             break;
                         }
                     case "PROP_10":
@@ -464,13 +464,13 @@ namespace MELVABEX.Controllers
                             {
                                 // Employees come from userEmps, not users, the same way as the
                                 // specialist owner on the customer page.
-                                User emp = userEmps.Where(u => u.Id == Convert.ToInt64(args.Value)).FirstOrDefault();
+                                User emp = userEmps.Where(u => u.Id == Convert.ToInt64(args.Val)).FirstOrDefault();
                                 if (emp != null)
                                 {
-                                    empName = emp.Name;
+                                    empName = emp.FullName;
                                 }
                             }
-                            args.Json.Add("KEY_14", empName);
+                            args.JObject.Add("KEY_14", empName);
                             break;
                         }
                     case "PROP_11":
@@ -478,13 +478,13 @@ namespace MELVABEX.Controllers
                             string activityTheme = "";
                             if (HasValue(args))
                             {
-                                MarketActivity activity = activitys.Where(a => a.Id == Convert.ToInt64(args.Value)).FirstOrDefault();
+                                MarketActivity activity = activitys.Where(a => a.Id == Convert.ToInt64(args.Val)).FirstOrDefault();
                                 if (activity != null)
                                 {
-                                    activityTheme = activity.Theme;
+                                    activityTheme = activity.ActivityTheme;
                                 }
                             }
-                            args.Json.Add("KEY_15", activityTheme);
+                            args.JObject.Add("KEY_15", activityTheme);
                             break;
                         }
                     case "PROP_12":
@@ -492,13 +492,13 @@ namespace MELVABEX.Controllers
                             string campaignName = "";
                             if (HasValue(args))
                             {
-                                MarketingCampaign campaign = campaigns.Where(c => c.Id == Convert.ToInt64(args.Value)).FirstOrDefault();
+                                MarketingCampaign campaign = campaigns.Where(c => c.Id == Convert.ToInt64(args.Val)).FirstOrDefault();
                                 if (campaign != null)
                                 {
-                                    campaignName = campaign.Name;
+                                    campaignName = campaign.CampaignTheme;
                                 }
                             }
-                            args.Json.Add("KEY_16", campaignName);
+                            args.JObject.Add("KEY_16", campaignName);
                             break;
                         }
                     case "PROP_13":
@@ -506,13 +506,13 @@ namespace MELVABEX.Controllers
                             string contractName = "";
                             if (HasValue(args))
                             {
-                                Contract contract = contracts.Where(c => c.Id == Convert.ToInt64(args.Value)).FirstOrDefault();
+                                Contract contract = contracts.Where(c => c.Id == Convert.ToInt64(args.Val)).FirstOrDefault();
                                 if (contract != null)
                                 {
-                                    contractName = contract.Name;
+                                    contractName = contract.ContractName;
                                 }
                             }
-                            args.Json.Add("KEY_17", contractName);
+                            args.JObject.Add("KEY_17", contractName);
                             break;
                         }
                 }

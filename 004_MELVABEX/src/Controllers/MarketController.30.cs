@@ -14,6 +14,8 @@ using Brivenex.QDF.Core;
 
 namespace MELVABEX.Controllers
 {
+    using Business = MELVABEX.Models.Entity.Subscription;
+
     public partial class MarketController :BaseController
     {
         #region 楼盘/车库
@@ -28,7 +30,7 @@ namespace MELVABEX.Controllers
                 data.Add("Id", emp.Id);
                 args.JObject.Add("Val", data);
             };
-            return Content(ret.ToJson());
+            return ret;
 
 
         }
@@ -44,7 +46,7 @@ namespace MELVABEX.Controllers
                 data.Add("Id", emp.Id);
                 args.JObject.Add("Val", data);
             };
-            return Content(ret.ToJson());
+            return ret;
 
 
         }
@@ -60,7 +62,7 @@ namespace MELVABEX.Controllers
                 data.Add("Id", emp.Id);
                 args.JObject.Add("Val", data);
             };
-            return Content(ret.ToJson());
+            return ret;
 
 
         }
@@ -80,7 +82,7 @@ namespace MELVABEX.Controllers
                 
                 args.JObject.Add("Val", data);
             };
-            return Content(ret.ToJson());
+            return ret;
 
         }
         #endregion
@@ -96,7 +98,7 @@ namespace MELVABEX.Controllers
                 data.Add("Id", emp.Id);
                 args.JObject.Add("Val", data);
             };
-            return Content(ret.ToJson());
+            return ret;
 
 
         }
@@ -114,7 +116,7 @@ namespace MELVABEX.Controllers
                 data.Add("Id", emp.Id);
                 args.JObject.Add("Val", data);
             };
-            return Content(ret.ToJson());
+            return ret;
         }
         #endregion
 
@@ -141,7 +143,7 @@ namespace MELVABEX.Controllers
                 }
                 args.JObject.Add("Val", data);
             };
-            return Content(ret.ToJson());
+            return ret;
 
         }
         #endregion
@@ -159,7 +161,7 @@ namespace MELVABEX.Controllers
                    data.Add("ContractNum", emp.ContractNum);
                    args.JObject.Add("Val", data);
                };
-            return Content(ret.ToJson());
+            return ret;
         }
         #endregion
 
@@ -176,13 +178,13 @@ namespace MELVABEX.Controllers
                 args.JObject.Add("Val", data);
 
             };
-            return Content(ret.ToJson());
+            return ret;
         }
 
         public ActionResult GetCertOwnerbyCertId(long certId) {
             if (certId <= 0)
             {
-                BadRequest("参数[houseId]值不正确：" + certId);
+                return BadRequest("参数[houseId]值不正确：" + certId);
             }
 
             SysActionResult ret = marketFacade.GetCertOwnerbyCertId(certId);
@@ -193,8 +195,8 @@ namespace MELVABEX.Controllers
                     var val = args.Val;
                     if (val == null) return;
 
-                    var role = roles.Get((long)val);
-                    string roleName = role.RoleName;
+                    var role = new EntityBiz<Role>().FindById((long)val);
+                    string roleName = role.Name;
                     args.JObject.Add("RoleName", roleName);
                 }
                 else if (args.PropName == "PeriodId")
@@ -218,7 +220,7 @@ namespace MELVABEX.Controllers
                 }
             };
 
-            return Content(ret.ToJson());
+            return ret;
         }
         #endregion
 
@@ -231,7 +233,7 @@ namespace MELVABEX.Controllers
             Newtonsoft.Json.Linq.JObject data = GetJson();
 
             Business business = new Business();
-            business.Id = GetDecimal(data, "Id");
+            business.Id = (long)GetDecimal(data, "Id");
             business.SubscriptionDate = GetDate(data, "SubscriptionDate");
             business.ContractDate = GetDate(data, "ContractDate");
            
@@ -255,7 +257,7 @@ namespace MELVABEX.Controllers
             business.AttachmentStatus = GetDecimal(data, "AttachmentStatus");
             SysActionResult ret = marketFacade.UpdateSubscriptions(business);
 
-            return Content(ret.ToJson());
+            return ret;
         }
         public ActionResult iDeleteSubscriptions()
         {
@@ -264,7 +266,7 @@ namespace MELVABEX.Controllers
             decimal id = GetDecimal(data, "Id");
 
             SysActionResult ret = marketFacade.DeleteSubscriptions(id);
-            return Content(ret.ToJson());
+            return ret;
         }
 
         public ActionResult iUpdateContracts()
@@ -273,19 +275,19 @@ namespace MELVABEX.Controllers
             Newtonsoft.Json.Linq.JObject data = GetJson();
 
             Contract contract = marketFacade.GetContract(GetDecimal(data, "ParentId"));
-            contract.SignDate =GetDate(data, "SignDate");
+            contract.SignAContractDate = GetDate(data, "SignDate");
             
             contract.HouseholdId = GetDecimal(data, "HouseholdId");
             contract.HouseholdName = GetString(data, "HouseholdName");
             
-            contract.CustomerId = GetDecimal(data, "CustomerId");
+            contract.Customer = marketFacade.GetCustomer(GetDecimal(data, "CustomerId"));
             contract.CustomerName = GetString(data, "CustomerName");
             contract.OwnerId = GetDecimal(data, "OwnerId");
             contract.OwnerName = GetString(data, "OwnerName");
             contract.Remarks = GetString(data, "Remarks");
             contract.Area = GetDecimal(data, "Area");
             contract.Price = GetDecimal(data, "Price");
-            contract.TotalAmount = GetDecimal(data, "TotalAmount");
+            contract.Amount = GetDecimal(data, "TotalAmount");
             contract.Offerprice = GetDecimal(data, "Offerprice");
             contract.ReducePrice = GetDecimal(data, "ReducePrice");
             contract.NetDiscount = GetDecimal(data, "NetDiscount");
@@ -295,7 +297,7 @@ namespace MELVABEX.Controllers
             contract.AttachmentStatus = GetDecimal(data, "AttachmentStatus");
             SysActionResult ret = marketFacade.UpdateContract(contract);
 
-            return Content(ret.ToJson());
+            return ret;
         }
         public ActionResult iDeleteContract()
         {
@@ -304,7 +306,7 @@ namespace MELVABEX.Controllers
             decimal id = GetDecimal(data, "Id");
 
             SysActionResult ret = marketFacade.DeleteContract(id);
-            return Content(ret.ToJson());
+            return ret;
         }
         #endregion
 
@@ -315,7 +317,7 @@ namespace MELVABEX.Controllers
             //SubscriptionDate,ContractDate,IsNet,IsMortages,TheAppointedDate,ParentId,BuildId,BuildName,HouseholdId,HouseholdName,CustomerId,CustomerName,OwnerId,OwnerName,Area,Price,TotalAmount,Offerprice,ReducePrice,NetDiscount,AttachmentVersion,AttachmentStatus,          
             Newtonsoft.Json.Linq.JObject data = GetJson();
             Business business = new Business();
-            business.Id = GetDecimal(data, "Id");
+            business.Id = (long)GetDecimal(data, "Id");
             business.SubscriptionDate = GetDate(data, "SubscriptionDate");
             business.ContractDate = GetDate(data, "ContractDate");
             business.HouseholdId = GetDecimal(data, "HouseholdId");
@@ -336,7 +338,7 @@ namespace MELVABEX.Controllers
             business.AttachmentStatus = GetDecimal(data, "AttachmentStatus");
             SysActionResult ret = marketFacade.UpdateSubscriptions(business);
 
-            return Content(ret.ToJson());
+            return ret;
         }
         public ActionResult DeleteSubscriptions()
         {
@@ -345,7 +347,7 @@ namespace MELVABEX.Controllers
             decimal id = GetDecimal(data, "Id");
 
             SysActionResult ret = marketFacade.DeleteSubscriptions(id);
-            return Content(ret.ToJson());
+            return ret;
         }
 
         public ActionResult UpdateContract()
@@ -354,19 +356,19 @@ namespace MELVABEX.Controllers
             Newtonsoft.Json.Linq.JObject data = GetJson();
             Contract contract = marketFacade.GetContract(GetDecimal(data, "ParentId"));
 
-            contract.SignDate = GetDate(data, "SignDate");
+            contract.SignAContractDate = GetDate(data, "SignDate");
 
             contract.HouseholdId = GetDecimal(data, "HouseholdId");
             contract.HouseholdName = GetString(data, "HouseholdName");
 
-            contract.CustomerId = GetDecimal(data, "CustomerId");
+            contract.Customer = marketFacade.GetCustomer(GetDecimal(data, "CustomerId"));
             contract.CustomerName = GetString(data, "CustomerName");
             contract.OwnerId = GetDecimal(data, "OwnerId");
             contract.OwnerName = GetString(data, "OwnerName");
             contract.Remarks = GetString(data, "Remarks");
             contract.Area = GetDecimal(data, "Area");
             contract.Price = GetDecimal(data, "Price");
-            contract.TotalAmount = GetDecimal(data, "TotalAmount");
+            contract.Amount = GetDecimal(data, "TotalAmount");
             contract.Offerprice = GetDecimal(data, "Offerprice");
             contract.ReducePrice = GetDecimal(data, "ReducePrice");
             contract.NetDiscount = GetDecimal(data, "NetDiscount");
@@ -376,7 +378,7 @@ namespace MELVABEX.Controllers
             contract.AttachmentStatus = GetDecimal(data, "AttachmentStatus");
             SysActionResult ret = marketFacade.UpdateContract(contract);
 
-            return Content(ret.ToJson());
+            return ret;
         }
         public ActionResult DeleteContract()
         {
@@ -385,7 +387,7 @@ namespace MELVABEX.Controllers
             decimal id = GetDecimal(data, "Id");
 
             SysActionResult ret = marketFacade.DeleteContract(id);
-            return Content(ret.ToJson());
+            return ret;
         }
         #endregion
 
@@ -406,7 +408,7 @@ namespace MELVABEX.Controllers
 
             if (filterType == "1")//按字典数据查询
             {
-                if (IsNotEmpty(search))
+                if (!string.IsNullOrEmpty(search))
                 {
                     where = "and dicdata.data like '%" + search.Replace("'", "''") + "%'";
                 }
@@ -419,10 +421,10 @@ namespace MELVABEX.Controllers
                 data.Add("Id", emp.Id);
                 args.JObject.Add("Val", data);
             };
-            return Content(ret.ToJson());
+            return ret;
         }
 
-        public ActionResult UpdateDictionaryData()
+        public ActionResult UpdateDictionaryData(MemberShip user)
         {
             Newtonsoft.Json.Linq.JObject data = GetJson();
 
@@ -440,12 +442,12 @@ namespace MELVABEX.Controllers
             dicData.Data = text;
             dicData.ParentId = pid;
 
-            dicData.Sort = sort;
+            dicData.Sort = (int)sort;
             dicData.Remarks = remarks;
             dicData.Attachment = attachment;
-            SysActionResult ret = user.HasAuthorize(1000201, pid) ? marketFacade.UpdateDictionaryData(dicData) : new SysActionResult { IsValid = false };
+            SysActionResult ret = user.HasAuthorize(1000201, pid) ? marketFacade.UpdateDictionaryData(dicData) : new SysActionResult { Result = false };
 
-            return Content(ret.ToJson());
+            return ret;
         }
 
         public ActionResult DeleteDictionaryData()
@@ -456,7 +458,7 @@ namespace MELVABEX.Controllers
 
 
             SysActionResult ret = marketFacade.DeleteDictionaryData(id);
-            return Content(ret.ToJson());
+            return ret;
         }
         #endregion
 
@@ -482,7 +484,7 @@ namespace MELVABEX.Controllers
 
                 args.JObject.Add("Val", data);
             };
-            return Content(ret.ToJson());
+            return ret;
 
         }
 
@@ -519,7 +521,7 @@ namespace MELVABEX.Controllers
             }
 
             SysActionResult ret = marketFacade.SavePhaseProblemRecords(emp);
-            return Content(ret.ToJson());
+            return ret;
         }
         #endregion
     }

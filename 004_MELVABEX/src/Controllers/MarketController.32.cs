@@ -34,7 +34,7 @@ namespace MELVABEX.Controllers
                     // Associate holds a user id. It is replaced by that user's real name, or an
                     // empty string when no user is found. A non-numeric value makes Convert throw.
                     var userDto = ServiceContainer.Resolve<ICommonService>().GetModelById<User>(Convert.ToInt32(c.Associate));
-                    c.IssuedEmployeeName = userDto == null ? "" : userDto.RealName;
+                    c.IssuedEmployeeName = userDto == null ? "" : userDto.FullName;
                     // TargetCompany holds a contact id and is replaced by the contact's customer
                     // name. CustomerRankId and TargetAreaId are likewise swapped for dictionary
                     // text below.
@@ -154,7 +154,7 @@ namespace MELVABEX.Controllers
             List<Contacts> contacts = new List<Contacts>();
             List<User> users = new List<User>();
             var dicts = ((IDictionaryService)MELVABEX.Data.ServiceFactory.CreateDicDataService()).GetAll();
-            var curr = new MELVABEX.Utils.MemberShip();
+            var curr = MELVABEXSessionManager.Identity();
             // These handlers only shape how each returned row is serialized. They run when
             // rs.Query executes below, not at registration.
             rs.OnResult += ret =>
@@ -399,7 +399,7 @@ namespace MELVABEX.Controllers
             };
             // The customers visible to the current user under their permissions drive both the
             // contact list and the default row filter.
-            var cuss = new MELVABEX.Utils.MemberShip().Customers(); //根据权限查客户
+            var cuss = MELVABEXSessionManager.Identity().Customers(); //根据权限查客户
             var users2 = cuss.Models != null && cuss.Models.Length > 0
                 ? ServiceFactory.CreateCommonService().GetAllById("MELVABEX.Models.Entity.Customer", cuss.Models.Select(c => c.UserId))
                 : null;
@@ -420,8 +420,8 @@ namespace MELVABEX.Controllers
                 q.AddSortOrder(Order.Desc("Id"));
                 // Deleted rows are hidden unless Actived is set. Setting Deleted shows only
                 // deleted rows.
-                if (!Actived) q.AddCriterion(Restrictions.Eq("Deleted", false));
-                if (Deleted) q.AddCriterion(Restrictions.Eq("Deleted", true));
+                if (!Actived) q.AddCriterion(Restrictions.Eq("InRecycleBin", false));
+                if (Deleted) q.AddCriterion(Restrictions.Eq("InRecycleBin", true));
                 // The buyer, company and contact id filters collected above apply only together
                 // with a search term. Without one they are ignored.
                 if (!string.IsNullOrEmpty(sSearch))
@@ -451,7 +451,7 @@ namespace MELVABEX.Controllers
                     }
                     else if (cuss.Datas != null && int.TryParse(cuss.Datas.FirstOrDefault(), out stamp))
                         q.AddCriterion(Expression.Sql("Id < 0"));
-                    else if (!new MELVABEX.Utils.MemberShip().IsAdmin)
+                    else if (!MELVABEXSessionManager.Identity().IsSuperAdmin)
                     {
                         if (users.Count <= 0 && cusIds.Count <= 0 && conIds.Count <= 0 && usIds.Count <= 0)
                             q.AddCriterion(Expression.Sql("Id < 0"));

@@ -18,8 +18,8 @@ namespace MELVABEX.Controllers
         {
             // The handler runs once per parsed property. Each branch adds a display name next to
             // an id. A null id gets an empty name, so the client always receives the key.
-            SysActionResult ret=new SysActionResult();
-            ret.OnParseEntity += (sender, args) => {
+            MarketUseResult ret = new MarketUseResult();
+            ret.OnParseProp += (sender, args) => {
                 if (args.PropName == "Customer") {
                     
                         if (args.Val == null) {
@@ -31,7 +31,7 @@ namespace MELVABEX.Controllers
                         long uid = long.Parse(args.Val.ToString());
                         // Loads every customer for each property parsed. The sort order does not
                         // change which record matches, because ids are compared exactly.
-                        List<Customer> customes = Models.MELVABEX.Customer.All().OrderByDescending(o => o.Id).ToList();
+                        List<Customer> customes = new EntityBiz<Customer>().FindAll().OrderByDescending(o => o.Id).ToList();
 
                         Customer cusObj=customes.Where(c=>c.Id==uid).FirstOrDefault();
                         // An id with no matching customer still adds "CustomerName" as "", the
@@ -54,7 +54,7 @@ namespace MELVABEX.Controllers
                         return;
                     }
                     long uid = long.Parse(args.Val.ToString());
-                    List<User> users = Models.MELVABEX.User.All().OrderByDescending(o=>o.Id).ToList();
+                    List<User> users = new EntityBiz<User>().FindAll().OrderByDescending(o=>o.Id).ToList();
                     User user = users.Where(d=>d.Id==uid).FirstOrDefault();
                     if (user == null) {
                         args.JObject.Add("UsernameName", "");
@@ -74,7 +74,7 @@ namespace MELVABEX.Controllers
                     long contractid =long.Parse(args.Val.ToString());
                     // Contacts are matched by Id. The local is named contractid but holds a
                     // contact id.
-                    List<Contacts> contacts = Models.MELVABEX.Contacts.All().ToList();
+                    List<Contacts> contacts = new EntityBiz<Contacts>().FindAll().ToList();
                     var enObj = contacts.Where(c => c.Id == contractid).FirstOrDefault();
                     if (enObj == null)
                     {
@@ -94,9 +94,7 @@ namespace MELVABEX.Controllers
                         return;
                     }
                     long gid = long.Parse(args.Val.ToString());
-                    // Gifts come from the equipment data layer, not from the MELVABEX model set
-                    // that supplies customers and contacts.
-                    List<MaterialsGift> gifts = Equipment.Models.DAL.MaterialsGift.GetAllData();
+                    List<MaterialsGift> gifts = new EntityBiz<MaterialsGift>().FindAll();
                     var enObj = gifts.Where(c => c.Id == gid).FirstOrDefault();
                     if (enObj == null)
                     {
@@ -120,9 +118,9 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult Read(string paramJson)
         {
-            // Read uses OnParseProp rather than OnParseEntity. Property names arrive as
+            // Property names arrive as
             // "Entity.Property" paths, and the added keys replace the dot with an underscore.
-            SysActionResult ret = new SysActionResult();
+            MarketUseResult ret = new MarketUseResult();
             // Every branch keeps the same contract: it adds exactly one name key, and the value is
             // "" when the id is null or unknown.
             ret.OnParseProp += (sender, args) => {
@@ -134,7 +132,7 @@ namespace MELVABEX.Controllers
                         return;
                     }
                     long uid = long.Parse(args.Val.ToString());
-                    List<Customer> customes = Models.MELVABEX.Customer.All().OrderByDescending(o => o.Id).ToList();
+                    List<Customer> customes = new EntityBiz<Customer>().FindAll().OrderByDescending(o => o.Id).ToList();
 
                     Customer cusObj = customes.Where(c => c.Id == uid).FirstOrDefault();
                     if (cusObj == null) {
@@ -153,7 +151,7 @@ namespace MELVABEX.Controllers
                         return;
                     }
                     long contractid = long.Parse(args.Val.ToString());
-                    List<Contacts> contacts = Models.MELVABEX.Contacts.All().ToList();
+                    List<Contacts> contacts = new EntityBiz<Contacts>().FindAll().ToList();
                     var enObj = contacts.Where(c => c.Id == contractid).FirstOrDefault();
                     if (enObj == null)
                     {
@@ -173,7 +171,7 @@ namespace MELVABEX.Controllers
                         return;
                     }
                     long gid = long.Parse(args.Val.ToString());
-                    List<MaterialsGift> gifts = Equipment.Models.DAL.MaterialsGift.GetAllData();
+                    List<MaterialsGift> gifts = new EntityBiz<MaterialsGift>().FindAll();
                     var enObj = gifts.Where(c => c.Id == gid).FirstOrDefault();
                     if (enObj == null)
                     {
@@ -192,7 +190,7 @@ namespace MELVABEX.Controllers
                         return;
                     }
                     long uid = long.Parse(args.Val.ToString());
-                    List<User> users = Models.MELVABEX.User.All().OrderByDescending(o => o.Id).ToList();
+                    List<User> users = new EntityBiz<User>().FindAll().OrderByDescending(o => o.Id).ToList();
                     User user = users.Where(d => d.Id == uid).FirstOrDefault();
                     if (user == null) {
                         args.JObject.Add("MarketUseInfo_UsePeople_Name", "");
@@ -211,15 +209,15 @@ namespace MELVABEX.Controllers
                     // Dictionary entries are matched by their string Key, so this value is not
                     // parsed as a number.
                     string key= args.Val.ToString();
-                    List<DictionaryData> dicts = Models.MELVABEX.DictionaryData.All().ToList();
+                    List<DictionaryData> dicts = new EntityBiz<DictionaryData>().FindAll().ToList();
                     // If several dictionary rows share a Key, the first one in load order supplies
                     // the displayed Value.
-                    var dictdataObj = dicts.Where(d => d.Key == key).FirstOrDefault();
+                    var dictdataObj = dicts.Where(d => d.Code == key).FirstOrDefault();
                     if (dictdataObj == null) {
                         args.JObject.Add("MarketUseInfo_MaterialTypeConfigName", "");
                         return;
                     }
-                    args.JObject.Add("MarketUseInfo_MaterialTypeConfigName", dictdataObj.Value);
+                    args.JObject.Add("MarketUseInfo_MaterialTypeConfigName", dictdataObj.Data);
                 }
                 else if (args.PropName == "MarketUseInfo.CountUnitConfig")
                 {
@@ -230,14 +228,14 @@ namespace MELVABEX.Controllers
                         return;
                     }
                     string key = args.Val.ToString();
-                    List<DictionaryData> dicts = Models.MELVABEX.DictionaryData.All().ToList();
-                    var dictdataObj = dicts.Where(d => d.Key == key).FirstOrDefault();
+                    List<DictionaryData> dicts = new EntityBiz<DictionaryData>().FindAll().ToList();
+                    var dictdataObj = dicts.Where(d => d.Code == key).FirstOrDefault();
                     if (dictdataObj == null)
                     {
                         args.JObject.Add("MarketUseInfo_CountUnitConfigName", "");
                         return;
                     }
-                    args.JObject.Add("MarketUseInfo_CountUnitConfigName", dictdataObj.Value);
+                    args.JObject.Add("MarketUseInfo_CountUnitConfigName", dictdataObj.Data);
                 }
                 else if (args.PropName == "MarketInfo.MarketPeople")
                 {
@@ -250,7 +248,7 @@ namespace MELVABEX.Controllers
                     // Market people and leaders are both user ids. They resolve to the user's
                     // FullName, the same as MarketUseInfo.UsePeople.
                     long marketpeople = long.Parse(args.Val.ToString());
-                    List<User> users = Models.MELVABEX.User.All().OrderByDescending(o => o.Id).ToList();
+                    List<User> users = new EntityBiz<User>().FindAll().OrderByDescending(o => o.Id).ToList();
                     User user = users.Where(d => d.Id == marketpeople).FirstOrDefault();
                     if (user == null)
                     {
@@ -268,7 +266,7 @@ namespace MELVABEX.Controllers
                         return;
                     }
                     long marketleader = long.Parse(args.Val.ToString());
-                    List<User> users = Models.MELVABEX.User.All().OrderByDescending(o => o.Id).ToList();
+                    List<User> users = new EntityBiz<User>().FindAll().OrderByDescending(o => o.Id).ToList();
                     User user = users.Where(d => d.Id == marketleader).FirstOrDefault();
                     if (user == null)
                     {
@@ -288,7 +286,7 @@ namespace MELVABEX.Controllers
 
         public ActionResult Delete(string paramJson)
         {
-            SysActionResult ret = new SysActionResult();
+            MarketUseResult ret = new MarketUseResult();
 
             // "MarketUseInfo" names the table that DeleteReplace works on. The customer-log
             // cleanup below runs only when DeleteReplace reports success.
@@ -307,7 +305,7 @@ namespace MELVABEX.Controllers
 
                 // Log entries are removed by record id together with the MarketUseInfo log type,
                 // so logs of other record kinds with the same id are left alone.
-                this.DelelteCusLog(deleteIds,MarketUseInfo.Type);
+                this.DelelteCusLog(deleteIds,CusLogColumn.MarketUseInfo);
               
                 ret.Succeeded = true;
             }
@@ -328,7 +326,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult Edit(string paramJson)
         {
-            SysActionResult ret = new SysActionResult();
+            MarketUseResult ret = new MarketUseResult();
             // isNew is captured by the handler below and shared across every item in the request.
             // Once any item has a Contacts value, every log written in this request uses the "new"
             // description.
@@ -337,17 +335,17 @@ namespace MELVABEX.Controllers
      
             // Lookups are loaded once per request so the parse handler does not reload them for
             // every item, unlike Format and Read.
-            List<DictionaryData> dicts = Models.MELVABEX.DictionaryData.All().ToList();
+            List<DictionaryData> dicts = new EntityBiz<DictionaryData>().FindAll().ToList();
 
-            List<Customer> customes =Models.MELVABEX.Customer.All().OrderByDescending(o => o.Id).ToList();
-            List<Contacts> contacts = Models.MELVABEX.Contacts.All().ToList();
-            List<User> users = Models.MELVABEX.User.All().OrderByDescending(o => o.Id).ToList();
-            MemberShip curr = LoginProvider.Security.CurrentUser;
+            List<Customer> customes =new EntityBiz<Customer>().FindAll().OrderByDescending(o => o.Id).ToList();
+            List<Contacts> contacts = new EntityBiz<Contacts>().FindAll().ToList();
+            List<User> users = new EntityBiz<User>().FindAll().OrderByDescending(o => o.Id).ToList();
+            MemberShip curr = MELVABEXSessionManager.Identity();
             List<long> usIds = new List<long>();
 
             List<long> cusIds = new List<long>();
             List<long> conIds = new List<long>();
-            ret.OnParseEntity += (sender, args) => {
+            ret.OnParseProp += (sender, args) => {
                 if (args.PropName == "Customer")
                 {
 
@@ -494,12 +492,12 @@ namespace MELVABEX.Controllers
         /// </summary>
         public ActionResult Query(string paramJson)
         {
-            List<Customer> customes = Models.MELVABEX.Customer.All().OrderByDescending(o => o.Id).ToList();
-            List<Contacts> contacts = Models.MELVABEX.Contacts.All().ToList();
-            List<User> users = Models.MELVABEX.User.All().OrderByDescending(o => o.Id).ToList();
-            List<MaterialsGift> gifts = Equipment.Models.DAL.MaterialsGift.GetAllData();
+            List<Customer> customes = new EntityBiz<Customer>().FindAll().OrderByDescending(o => o.Id).ToList();
+            List<Contacts> contacts = new EntityBiz<Contacts>().FindAll().ToList();
+            List<User> users = new EntityBiz<User>().FindAll().OrderByDescending(o => o.Id).ToList();
+            List<MaterialsGift> gifts = new EntityBiz<MaterialsGift>().FindAll();
       
-            SysActionResult ret = new SysActionResult();
+            MarketUseResult ret = new MarketUseResult();
             List<long> gIdList = new List<long>();
             // Handlers run in the order they were subscribed. This one runs first and collects the
             // gift id for the stock report before the next handler marks the property handled.
@@ -509,7 +507,7 @@ namespace MELVABEX.Controllers
                     // The gift id is read from the query filter, not from args.Val. A null GiftId
                     // becomes 0 before the lookup.
                     MarketCensusQuery qObj = JToken.FromObject(ret.QueryParamInfo.Filter).ToObject<MarketCensusQuery>();
-                    List<long> giftIds = Equipment.Models.DAL.MaterialsGift.GetDataByEnable(true, qObj.MarketCensus.GiftId??0).Select(d=>d.Id).ToList();
+                    List<long> giftIds = new EntityBiz<MaterialsGift>().FastFindWhere("Id", qObj.MarketCensus.GiftId??0).Select(d=>d.Id).ToList();
                     // FirstOrDefault yields 0 when no enabled gift matches, so 0 can end up in
                     // gIdList.
                     if (!gIdList.Contains(giftIds.FirstOrDefault()))
@@ -611,11 +609,11 @@ namespace MELVABEX.Controllers
                 obj.Add("Succeeded", true);
                 obj.Add("Count", ret.Count);
                 obj.Add("Data", new JArray(ret.Data.ToArray()));
-                List<MaterialType> mTypeList = Equipment.Models.DAL.MaterialType.GetAllData();
+                List<MaterialType> mTypeList = new EntityBiz<MaterialType>().FindAll();
                 GiftFormData giftForm = new GiftFormData();
                 // Stock counts are limited to the gift ids collected during parsing. If none were
                 // collected, the list is empty.
-                giftForm.count = Equipment.Models.DAL.Warehouse.GetListByGiftIds(gIdList).Select(d => new {GiftId=d.GiftId,AccountCount=d.AccountCount }).ToList();
+                giftForm.count = new EntityBiz<Warehouse>().FindAll().Where(d => gIdList.Contains(d.GiftId)).Select(d => new {GiftId=d.GiftId,AccountCount=d.AccountCount }).ToList();
                 // types and listTypeId come from the same list in the same order, so index i in
                 // one matches index i in the other.
                 giftForm.types = mTypeList.Select(d => d.TypeName).ToList();
@@ -637,17 +635,17 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult Add(string paramJson)
         {
-            SysActionResult ret = new SysActionResult();
+            MarketUseResult ret = new MarketUseResult();
 
-            List<Customer> customes = Models.MELVABEX.Customer.All().OrderByDescending(o => o.Id).ToList();
-            List<Contacts> contacts = Models.MELVABEX.Contacts.All().ToList();
-            List<User> users = Models.MELVABEX.User.All().OrderByDescending(o => o.Id).ToList();
-            MemberShip curr = LoginProvider.Security.CurrentUser;
+            List<Customer> customes = new EntityBiz<Customer>().FindAll().OrderByDescending(o => o.Id).ToList();
+            List<Contacts> contacts = new EntityBiz<Contacts>().FindAll().ToList();
+            List<User> users = new EntityBiz<User>().FindAll().OrderByDescending(o => o.Id).ToList();
+            MemberShip curr = MELVABEXSessionManager.Identity();
             List<long> usIds = new List<long>();
 
             List<long> cusIds = new List<long>();
             List<long> conIds = new List<long>();
-            ret.OnParseEntity += (sender, args) => {
+            ret.OnParseProp += (sender, args) => {
                 if (args.PropName == "Customer")
                 {
 

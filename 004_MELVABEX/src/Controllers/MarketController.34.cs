@@ -11,6 +11,10 @@ using MELVABEX.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MELVABEX.Utils;
+using Campaign = MELVABEX.Models.Entity.MarketingCampaign;
+using CustomerCalendar = MELVABEX.Models.Entity.Calendars;
+using Notice = MELVABEX.Models.Entity.Announcement;
+using Task = MELVABEX.Models.Entity.AssignTask;
 
 namespace MELVABEX.Controllers
 {
@@ -55,7 +59,8 @@ namespace MELVABEX.Controllers
         /// 合同View
         /// </summary>
         /// <returns></returns>
-        public ActionResult Contract()
+        [ActionName("Contract")]
+        public ActionResult ContractPage()
         {
             return View("Contract/Contract");
         }
@@ -72,7 +77,7 @@ namespace MELVABEX.Controllers
                 var dicts = service.BaseService<DictionaryData>().ToList();
                 var customes = service.BaseService<Customer>().ToList();
                 var contacts = service.BaseService<Contacts>().ToList();
-                var curr = CurrentMemberShip;
+                var curr = CurrentMembership;
                 parserHandl = (sender, args) =>
                 {
                     if (args.PropName == "CreateUserName")
@@ -195,7 +200,7 @@ namespace MELVABEX.Controllers
             var customers = redisService.GetServicerByName("customerService").Query<Customer>(delegate(IQueryable<Customer> querable)
             {
                 return from a in querable
-                       where a.MarketRepUser.Id == CurrentMemberShip.UID
+                       where a.MarketRepUser.Id == CurrentMembership.Current.Id
                        select a;
 
             });
@@ -217,13 +222,13 @@ namespace MELVABEX.Controllers
             var MyContract = redisService.GetServicerByName("contractService").Query<Contract>(delegate(IQueryable<Contract> querable)
             {
                 return from a in querable
-                       where a.CreateUserId == CurrentMemberShip.UID
+                       where a.AddBy.Id == CurrentMembership.Current.Id
                        select a;
             });
             var MyCommittedContract = redisService.GetServicerByName("contractService").Query<Contract>(delegate(IQueryable<Contract> querable)
             {
                 return from a in querable
-                       where a.CreateUserId == CurrentMemberShip.UID && a.Status == ContractStatus.Submitted
+                       where a.AddBy.Id == CurrentMembership.Current.Id && a.Status == ContractStatus.Submitted
                        select a;
             });
             var allCommittedContract = redisService.GetServicerByName("contractService").Query<Contract>(delegate(IQueryable<Contract> querable)
@@ -235,7 +240,7 @@ namespace MELVABEX.Controllers
             var MyApprovedstatuscontract = redisService.GetServicerByName("contractService").Query<Contract>(delegate(IQueryable<Contract> querable)
             {
                 return from a in querable
-                       where a.CreateUserId == CurrentMemberShip.UID && a.ApprovalStatus == ContractApprovalStatus.Passed
+                       where a.AddBy.Id == CurrentMembership.Current.Id && a.ApprovalStatus == ContractApprovalStatus.Passed
                        select a;
             });
             var allApprovedstatuscontract = redisService.GetServicerByName("contractService").Query<Contract>(delegate(IQueryable<Contract> querable)
@@ -247,7 +252,7 @@ namespace MELVABEX.Controllers
             var MyPendsigncontract = redisService.GetServicerByName("contractService").Query<Contract>(delegate(IQueryable<Contract> querable)
             {
                 return from item in querable
-                       where item.CreateUserId == CurrentMemberShip.UID && item.ApprovalStatus == ContractApprovalStatus.Waiting
+                       where item.AddBy.Id == CurrentMembership.Current.Id && item.ApprovalStatus == ContractApprovalStatus.Waiting
                        select item;
             });
             var allPendsigncontract = redisService.GetServicerByName("contractService").Query<Contract>(delegate(IQueryable<Contract> querable)
@@ -260,13 +265,13 @@ namespace MELVABEX.Controllers
             var newCustomerTaskState = redisService.GetServicerByName("customerTaskService").Query<CustomerTask>(delegate(IQueryable<CustomerTask> querable)
             {
                 return from a in querable
-                       where a.MarketRepUser.Id == CurrentMemberShip.UID && a.Status != MELVABEX.Utils.TaskStatus.Completed && a.Name.Contains(DateTime.Now.ToString("MM/dd/yyyy"))
+                       where a.MarketRepUser.Id == CurrentMembership.Current.Id && a.Status != MELVABEX.Utils.TaskStatus.Completed && a.Name.Contains(DateTime.Now.ToString("MM/dd/yyyy"))
                        select a;
             }).Count();
             var outDateCustomerTask = redisService.GetServicerByName("customerTaskService").Query<CustomerTask>(delegate(IQueryable<CustomerTask> querable)
             {
                 return from a in querable
-                       where a.MarketRepUser.Id == CurrentMemberShip.UID && a.Status != MELVABEX.Utils.TaskStatus.Completed && a.CreateTime.TrimHMS() != DateTime.Now.TrimHMS()
+                       where a.MarketRepUser.Id == CurrentMembership.Current.Id && a.Status != MELVABEX.Utils.TaskStatus.Completed && a.AddTime.TrimHMS() != DateTime.Now.TrimHMS()
                        select a;
             }).Count();
             var notice = redisService.Query<Notice>(delegate(IQueryable<Notice> querable)
@@ -278,25 +283,25 @@ namespace MELVABEX.Controllers
             var newNotice = redisService.Query<Notice>(delegate(IQueryable<Notice> querable)
             {
                 return from a in querable
-                       where a.Type == NoticeType.CommonNotice && a.CreateTime.TrimHMS() == DateTime.Now.TrimHMS()
+                       where a.Type == NoticeType.CommonNotice && a.AddTime.TrimHMS() == DateTime.Now.TrimHMS()
                        select a;
             }).Count();
             var task = redisService.Query<Task>(delegate(IQueryable<Task> querable)
             {
                 return from item in querable
-                       where item.ServicerEmp.Id == CurrentMemberShip.UID
+                       where item.UserId == CurrentMembership.Current.Id
                        select item;
             });
             var newTask = redisService.Query<Task>(delegate(IQueryable<Task> querable)
             {
                 return from item in querable
-                       where item.ServicerEmp.Id == CurrentMemberShip.UID && item.CreateTime.TrimHMS() == DateTime.Now.TrimHMS()
+                       where item.UserId == CurrentMembership.Current.Id && item.AddTime.TrimHMS() == DateTime.Now.TrimHMS()
                        select item;
             }).Count();
             var outDateTask = redisService.Query<Task>(delegate(IQueryable<Task> querable)
             {
                 return from item in querable
-                       where item.ServicerEmp.Id == CurrentMemberShip.UID
+                       where item.UserId == CurrentMembership.Current.Id
                        select item;
             }).Count();
             var departMentNotice = redisService.Query<Notice>(delegate(IQueryable<Notice> querable)
@@ -308,7 +313,7 @@ namespace MELVABEX.Controllers
             var newDepartmentNotice = redisService.Query<Notice>(delegate(IQueryable<Notice> querable)
             {
                 return from item in querable
-                       where item.Type == NoticeType.DepartmentNotice && item.CreateTime.TrimHMS() == DateTime.Now.TrimHMS()
+                       where item.Type == NoticeType.DepartmentNotice && item.AddTime.TrimHMS() == DateTime.Now.TrimHMS()
                        select item;
             }).Count();
             var invalidDepartmentNotice = redisService.Query<Notice>(delegate(IQueryable<Notice> querable)
@@ -320,14 +325,14 @@ namespace MELVABEX.Controllers
             var customerCalendar = redisService.GetServicerByName("customerCalendarService").Query<CustomerCalendar>(delegate(IQueryable<CustomerCalendar> querable)
             {
                 return from a in querable
-                       where a.MarketRepUser.Id == CurrentMemberShip.UID && a.RemindTime == DateTime.Now
+                       where a.Performer.Id == CurrentMembership.Current.Id && a.StartTime == DateTime.Now
                        select a;
             });
             var singleDateRangeBeg = DateTime.Now.Date;
             var singleDateRange = redisService.Query<Campaign>(delegate(IQueryable<Campaign> querable)
             {
                 return from a in querable
-                       where a.Owner.Id == CurrentMemberShip.UID && a.StartDate >= singleDateRangeBeg
+                       where a.Master.Id == CurrentMembership.Current.Id && a.PerformTime >= singleDateRangeBeg
                        select a;
             });
             DateTime now = DateTime.Now;
@@ -339,19 +344,19 @@ namespace MELVABEX.Controllers
             var futureWeekRange = redisService.GetServicerByName("campaignService").Query<Campaign>(delegate(IQueryable<Campaign> querable)
             {
                 return from item in querable
-                       where item.Owner.Id == CurrentMemberShip.UID && item.StartDate > whichDay
+                       where item.Master.Id == CurrentMembership.Current.Id && item.PerformTime > whichDay
                        select item;
             });
             var futureMonthRange = redisService.GetServicerByName("campaignService").Query<Campaign>(delegate(IQueryable<Campaign> querable)
             {
                 return from item in querable
-                       where item.Owner.Id == CurrentMemberShip.UID && item.StartDate > whichDay.AddMonths(-1)
+                       where item.Master.Id == CurrentMembership.Current.Id && item.PerformTime > whichDay.AddMonths(-1)
                        select item;
             });
             var historyDateRange = redisService.GetServicerByName("campaignService").Query<Campaign>(delegate(IQueryable<Campaign> querable)
             {
                 return from item in querable
-                       where item.Owner.Id == CurrentMemberShip.UID && item.StartDate < yesterday
+                       where item.Master.Id == CurrentMembership.Current.Id && item.PerformTime < yesterday
                        select item;
             });
             var testData = new MarketDashboardView()
@@ -387,13 +392,13 @@ namespace MELVABEX.Controllers
         public ActionResult UserContracts()
         {
             var service = this.GetWCFService<WcfMarkertServiceClient>();
-            var result = service.GetConsumerContactInfo((int)CurrentMemberShip.UID);
+            var result = service.GetConsumerContactInfo((int)CurrentMembership.Current.Id);
             return Json(result, JsonRequestBehavior.AllowGet);
         }
         public ActionResult NonUserContracts()
         {
             var service = this.GetWCFService<WcfMarkertServiceClient>();
-            var result = service.GetNonConsumerContactInfo((int)CurrentMemberShip.UID);
+            var result = service.GetNonConsumerContactInfo((int)CurrentMembership.Current.Id);
             return Json(result, JsonRequestBehavior.AllowGet);
         }
 

@@ -135,7 +135,7 @@ namespace MELVABEX.Controllers
             {
                 long id = long.Parse(Request.QueryString["id"].ToString());
                 var coupon = this.materialsService.Load(id);
-                ViewBag.Name = coupon.MaterialsName;
+                ViewBag.Name = coupon.CouponName;
                 ViewBag.ConbinationName = coupon.ConbinationName;
                 ViewBag.url = coupon.Photo;
                 ViewBag.editmoney = coupon.TotalAmount;
@@ -210,7 +210,7 @@ namespace MELVABEX.Controllers
                 return Json(new { IsSuccess = false, Msg = ResourceCommon.BU_NO_Authorization }, JsonRequestBehavior.AllowGet);
             }
 
-            log.InfoFormat("USER:{0},编辑优惠券，form:{1}", CurrentMembership.UserName, Request.Form);
+            log.InfoFormat("USER:{0},编辑优惠券，form:{1}", CurrentMembership.Current.UserName, Request.Form);
             return Json(_EditMaterialsCoupon(result), JsonRequestBehavior.AllowGet);
         }
 
@@ -255,7 +255,7 @@ namespace MELVABEX.Controllers
                     return Json(new { IsSuccess = false, Msg = ResourceCommon.BU_NO_Authorization }, JsonRequestBehavior.AllowGet);
                 }
             }
-            log.InfoFormat("USER:{0},删除优惠券，form:{1}", CurrentMembership.UserName, Request.Form);
+            log.InfoFormat("USER:{0},删除优惠券，form:{1}", CurrentMembership.Current.UserName, Request.Form);
             return Json(_DeleteMaterialsCoupons(materialsList, 1), JsonRequestBehavior.AllowGet);
         }
 
@@ -322,7 +322,7 @@ namespace MELVABEX.Controllers
                     ViewBag.materialsName = "";
                 }
                 ViewBag.nums = materials.MaterialsNumber.ToString();
-                ViewBag.Name = materials.MaterialsName;
+                ViewBag.Name = materials.CouponName;
                 ViewBag.url = materials.Photo;
                 ViewBag.ConbinationName = materials.ConbinationName;
                 ViewBag.money = materials.TotalAmount;
@@ -350,7 +350,7 @@ namespace MELVABEX.Controllers
                 ViewBag.type = materials.MaterialsType == null ? "" : EnumMaterialsCouponTypeExt.FindNameByValue(EnumMaterialsCouponTypeExt.GetValues(), materials.MaterialsType.Value);
                 ViewBag.Status = materials.Status == 1 ? "开启" : "关闭";
                 ViewBag.notes = materials.Note;
-                ViewBag.number = materials.NumberCode;
+                ViewBag.number = materials.CouponNumber;
                 ViewBag.effectivepath = EnumWriteOffTypeExt.FindNameByValue(EnumWriteOffTypeExt.GetValues(), materials.ValidityPathType);
                 ViewBag.gettype = EnumGetRewardTypeExt.FindNameByValue(EnumGetRewardTypeExt.GetValues(), materials.GetRewardType);
                 ViewBag.componey = materials.Suppliers == null ? "" : materials.Suppliers.Name;

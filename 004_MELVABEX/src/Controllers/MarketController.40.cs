@@ -211,7 +211,7 @@ namespace MELVABEX.Controllers
 				MemberShip curr = FindCurrUsertMemberShip(CurrUser.Id);
 				if (curr != null)
 				{
-					grp = groups.FirstOrDefault(g => g.Id.Equals(curr.OrganizationId));
+					grp = groups.FirstOrDefault(g => g.Id.Equals(curr.Current.OrganizationId));
 				}
 				if (grp != null)
 				{
@@ -401,7 +401,7 @@ namespace MELVABEX.Controllers
 							args.JObject.Add("EmpCount", empids.Count);
 						}
 					}
-					args.JObject.Add("ChannelId", args.Val);
+					args.JObject.Add("ChannelId", new JValue(args.Val));
 				}
 				if (args.PropName == "Customer")
 				{
@@ -579,7 +579,7 @@ namespace MELVABEX.Controllers
 
 		private void OnParseAgentRelCurPropEvent(object sender, ParsePropEventArgs args)
 		{
-			string type = ((ParseEntityEventArgs)args.Args).Type;
+			string type = args.EntityId;
 			Object o = args.Val;
 			if (type == typeof(EmployeeChannelRel).Name)
 			{
@@ -652,7 +652,7 @@ namespace MELVABEX.Controllers
 		}
 		public void OnParseRecordsCurEntityEvent(object sender, ParseEntityEventArgs args)
 		{
-			string type = args.Type;
+			string type = args.EntityId;
 			object obj = args.Entity;
 			if (type == typeof(ChannelRelHis).Name)
 			{
@@ -678,7 +678,7 @@ namespace MELVABEX.Controllers
 		}
 		private void OnParseAgentRelRecordEntityEvent(object sender, ParseEntityEventArgs args)
 		{
-			string type = args.Type;
+			string type = args.EntityId;
 			object obj = args.Entity;
 			if (type == typeof(ChannelRelHis).Name)
 			{
@@ -712,7 +712,7 @@ namespace MELVABEX.Controllers
 
 		private void OnParseAgentRelCurEntityEvent(object sender, ParseEntityEventArgs args)
 		{
-			string type = args.Type;
+			string type = args.EntityId;
 			object obj = args.Entity;
 			if (type == typeof(EmployeeChannelRel).Name)
 			{
@@ -849,7 +849,7 @@ namespace MELVABEX.Controllers
 
 		public void OnParseChannelListPropEvent(object sender, ParsePropEventArgs args)
 		{
-			string type = ((ParseEntityEventArgs)args.Args).Type;
+			string type = args.EntityId;
 			Object o = args.Val;
 			if (type == typeof(SaleTarget).Name)
 			{
@@ -897,7 +897,7 @@ namespace MELVABEX.Controllers
 		}
 		public void OnParseChannelApplyEntityEvent(object sender, ParseEntityEventArgs args)
 		{
-			string type = args.Type;
+			string type = args.EntityId;
 			Object o = args.Entity;
 			if (type == typeof(ChannelApply).Name)
 			{
@@ -929,7 +929,7 @@ namespace MELVABEX.Controllers
 		}
 		public void OnParseChannelListEntityEvent(object sender, ParseEntityEventArgs args)
 		{
-			string type = args.Type;
+			string type = args.EntityId;
 			Object o = args.Entity;
 			if (type == typeof(SaleTarget).Name)
 			{

@@ -33,7 +33,7 @@ namespace MELVABEX.Controllers
         {
             SysActionResult ret = new SysActionResult();
             
-            ret.Json = CommServiceT.Op.Save<Books,BooksList>(user, "Office", jOfficePropParent, jGroupProp ?? "",
+            ret.Data = CommServiceT.Op.Save<Books,BooksList>(user, "Office", jOfficePropParent, jGroupProp ?? "",
                  delegate(SysActionResult result, Books books, ref bool handled)
                  {
                      // Users holding authorization 4053003 skip the normal save when
@@ -98,13 +98,13 @@ namespace MELVABEX.Controllers
                                          // Message 30037 is added when there are no detail rows,
                                          // and 30039 when there are more than 20; both name the
                                          // book.
-                                         ret.PromptMsg.Add(DbService.GetDbContext(), 30037, books.Name);
-                                         ret.HasError = true;
+                                         ret.Code = "30037";
+                                         ret.Result = false;
                                      }
                                      else if (count > 20)
                                      {
-                                         ret.PromptMsg.Add(DbService.GetDbContext(), 30039, books.Name);
-                                         ret.HasError = true;
+                                         ret.Code = "30039";
+                                         ret.Result = false;
                                      }
                                  }
                                  // This save runs whether or not the detail-row check added an
@@ -119,7 +119,7 @@ namespace MELVABEX.Controllers
                                      // further rows are left as they are.
                                      IList<BooksList> old = IBookListService.GetByHQL("from BooksList f where f.BooksId = ? ", books.Id);
                                      BooksList list;
-                                     decimal totalMoney;
+                                     decimal? totalMoney;
                                      // A book with no list row yet gets one seeded from its own
                                      // Number and TotalMoney.
                                      if (old.Count == 0)
@@ -151,13 +151,13 @@ namespace MELVABEX.Controllers
                                      int count = bl.Count();
                                      if (count == 0)
                                      {
-                                         ret.PromptMsg.Add(DbService.GetDbContext(), 30037, books.Name);
-                                         ret.HasError = true;
+                                         ret.Code = "30037";
+                                         ret.Result = false;
                                      }
                                      else if (count > 20)
                                      {
-                                         ret.PromptMsg.Add(DbService.GetDbContext(), 30039, books.Name);
-                                         ret.HasError = true;
+                                         ret.Code = "30039";
+                                         ret.Result = false;
                                      }
                                  }
                                  break;
@@ -178,7 +178,7 @@ namespace MELVABEX.Controllers
                      SaveLog<Books>("删除图书列表(" + obooks.Name + ")", obooks);
                  });
             
-            return ret.ToJsonResult(user);
+            return Json(ret);
         }
         #endregion
 
@@ -195,8 +195,8 @@ namespace MELVABEX.Controllers
             SysActionResult ret = new SysActionResult();
             // The book-list save uses the shared save helper with no custom handlers; a null
             // jGroupProp is passed on as an empty string.
-            ret.Json = CommServiceT.Op.Save<BooksList,BookType>(user, "OfficeList", jGroupPropParent, jGroupProp ?? "" );
-            return ret.ToJsonResult(user);
+            ret.Data = CommServiceT.Op.Save<BooksList,BookType>(user, "OfficeList", jGroupPropParent, jGroupProp ?? "" );
+            return Json(ret);
         }
         #endregion
 

@@ -30,7 +30,7 @@ namespace MELVABEX.Controllers
         [ValidateInput(false)]
         public ContentResult SaveGoods(IDictionary<string, string> model, int index)
         {
-            var dicts = DataDictUtil.GetDicts(DataDictUtil.GetKeys().stock.goodsType) as List<DictionaryData>;
+            var dicts = DictionaryEntries.Enabled(goodsDids["计算机"]);
             EventMonitor.Instance().Bind(typeof(Goods))
                  .OnParseProp((sender, args) =>
                  {
@@ -63,15 +63,15 @@ namespace MELVABEX.Controllers
         [ValidateInput(false)]
         public ContentResult SaveGoodsInventory(List<Goods> model, int index)
         {
-            SysActionResult res;
-            var user = MemberShip.Instance();
+            EventResult res;
+            var user = MELVABEXSessionManager.Identity();
             ICBCRMQueryFactory goodsIvtFactory = new MELVABEXQueryFactory<GoodsInventory.Query>();
             var goodsFactory = new MELVABEXQueryFactory<Goods.Query>();
-            var types = DataDictUtil.GetDicts(DataDictUtil.GetKeys().stock.goodsType) as List<DictionaryData>;
+            var types = DictionaryEntries.Enabled(goodsDids["计算机"]);
             var gids = new List<long>();
 
             model.ForEach(m => gids.Add(m.Id));
-            var glist = goodsFactory.Find<Goods>().Where(g => g.In(gids)).ToList();
+            var glist = goodsFactory.Find<Goods>().Where(g => g.Id.In(gids)).ToList();
             model.ForEach(m =>
             {
                 var now = new GoodsInventory();
@@ -107,6 +107,7 @@ namespace MELVABEX.Controllers
                     }
                 }
             });
+            goodsIvtFactory.Repository.SubmitChange();
             res = BindEvent(model, (ret) => { ret.Goods = glist; });
             var add = Json(res);
             return add;
@@ -119,10 +120,10 @@ namespace MELVABEX.Controllers
             var goodsIvtFactory = new MELVABEXQueryFactory<GoodsInventory.Query>();
             var goodsFactory = new MELVABEXQueryFactory<Goods.Query>();
             var goodsIvt = goodsIvtFactory.Find<GoodsInventory>();
-            var goodsIvts = goodsIvt.Where(g => g.In(deleteIds)).ToList();
+            var goodsIvts = goodsIvt.Where(g => g.Id.In(deleteIds)).ToList();
             var goods = goodsFactory.Find<Goods>();
             var gids = goodsIvts.ConvertAll<long>(gi => gi.Id);
-            goods = goods.Where(g => g.In(gids));
+            goods = goods.Where(g => g.Id.In(gids));
             var glist = goods.ToList();
             goodsIvts.ForEach(ivt =>
             {
@@ -139,7 +140,7 @@ namespace MELVABEX.Controllers
         [ValidateInput(false)]
         public ContentResult PurchaseQuery(int? state, DateTime? purchaseDate1, DateTime? purchaseDate2, string billNo, string name)
         {
-            var user = MemberShip.Instance();
+            var user = MELVABEXSessionManager.Identity();
             EventMonitor.Instance()
                 .Bind(typeof(User)).OnParseEntity((sender, args) =>
                 {
@@ -153,9 +154,9 @@ namespace MELVABEX.Controllers
                     }
                     args.JObject.Add("token", AccountInfoUtil.GetPowerToken(m.Id));
                 })
-            .Bind(typeof(Purchase)).OnParseEntity((sender, args) =>
+            .Bind(typeof(GoodsPurchase)).OnParseEntity((sender, args) =>
                 {
-                    var m = (Purchase)args.Entity;
+                    var m = (GoodsPurchase)args.Entity;
                     foreach (var pur in args.JObject.Properties().ToList())
                     {
                         if (pur.Name.Contains("Goods"))
@@ -193,7 +194,7 @@ namespace MELVABEX.Controllers
                     }
                     args.JObject.Add("token", AccountInfoUtil.GetPowerToken(m.Id, Permission.Purchase));
                 });
-            var purchases = user.Current.FindPowerToken<Purchase>(q => q.Where(q.Equal("billNo", billNo), q.Like("name", name), q.Equal("state", state), q.GTE("purchaseDate", purchaseDate1), q.LTE("purchaseDate", purchaseDate2))).ToList();
+            var purchases = user.Current.FindPowerToken<GoodsPurchase>(q => q.Where(q.Equal("billNo", billNo), q.Like("name", name), q.Equal("state", state), q.GTE("purchaseDate", purchaseDate1), q.LTE("purchaseDate", purchaseDate2))).ToList();
             var ret = BindEvent(new { Result = true, Purchase = purchases }, (res) =>
             {
                 res.OnParseEntity += (sender, args) =>
@@ -248,17 +249,17 @@ namespace MELVABEX.Controllers
         [ValidateInput(false)]
         public ContentResult GoodsQuery(string billNo, string name, int? state, DateTime? enterDate1, DateTime? enterDate2)
         {
-            var user = MemberShip.Instance();
+            var user = MELVABEXSessionManager.Identity();
             var goodsFactory = new MELVABEXQueryFactory<Goods.Query>();
             Func<Goods.Query, IHqlJuncQ<Goods.Query>> findSpec = null;
             if (state == null)
             {
                 state = 0;
             }
-            findSpec = q => q.Where(q.Equal("GoodsNo", billNo), q.Like("Name", name), q.Equal("State", state), q.GTE("AddDate", enterDate1), q.LTE("AddDate", enterDate2));
+            findSpec = q => q.Where(q.Equal("GoodsNo", billNo), q.Like("Name", name), q.Equal("State", state), q.GTE("AddTime", enterDate1), q.LTE("AddTime", enterDate2));
             var queryable = goodsFactory.Find<Goods>(findSpec);
             var gl = queryable.ToList();
-            var dicts = DataDictUtil.GetDicts(DataDictUtil.GetKeys().stock.goodsType) as List<DictionaryData>;
+            var dicts = DictionaryEntries.Enabled(goodsDids["计算机"]);
             gl.ForEach(m => {
                 DictionaryData d = dicts.Where(c => c.Id.Equals(m.TypeId)).FirstOrDefault();
                 m.Type = d.Data;

@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 using MELVABEX.Models;
+using Brivenex.QDF.LinqToHqlProvider;
 
 namespace MELVABEX.Controllers
 {
@@ -23,7 +24,7 @@ namespace MELVABEX.Controllers
 
         public ActionResult GoodsPurchase()
         {
-            var user = (MemberShip)Current;
+            var user = MELVABEXSessionManager.Identity();
 
             ViewBag.PurchaseSetting = user.HasAuthorize(230, 0, 0);
 
@@ -47,16 +48,16 @@ namespace MELVABEX.Controllers
 
         public JsonResult SaveGoodsPurchase(string data, DateTime AddTime, string ReMark)
         {
-            var user = (MemberShip)Current;
-            var factory = ICBCRMQueryFactory.GetQueryFactory();
+            var user = MELVABEXSessionManager.Identity();
+            var factory = MELVABEXAppContext.GetQueryFactory();
 
-            var billNo = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<BillNum>().Where(c => c.ModuleID == 1).UniqueResult();
+            var billNo = MELVABEXAppContext.GetQueryFactory().CreateQuery<BillNum>().Where(c => c.ModuleID == 1).UniqueResult();
             string bill = billNo.Value;
 
-            var results = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsPurchase>()
+            var results = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsPurchase>()
                 .CreateEntities(data, m =>
                 {
-                    m.Repository = factory.Repository;
+                    m.Repository = factory.NRepository;
                     m.BillNo = bill;
                     m.ReMark = ReMark;
                     m.PurchaseDate = AddTime.Date;
@@ -66,7 +67,7 @@ namespace MELVABEX.Controllers
                 });
 
             var json = results.ToJsonResult();
-            json.OnParseEntity += (sender, args) =>
+            json.OnParseProp += (sender, args) =>
             {
                 if (args.PropName == "GoodsNo")
                 {
@@ -84,7 +85,7 @@ namespace MELVABEX.Controllers
 
         public JsonResult ListGoodsPurchase(bool IsToday, string SearchKey)
         {
-            var query = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsPurchase>();
+            var query = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsPurchase>();
             if (IsToday)
             {
                 var day = DateTime.Now.Date;
@@ -103,12 +104,12 @@ namespace MELVABEX.Controllers
             })
             .Search(SearchKey);
 
-            return query.ListResult().ToJsonResult();
+            return Json(query.ListResult().ToJsonResult());
         }
 
         public JsonResult ListGoodsPurchase2(bool IsToday, string SearchKey)
         {
-            var query = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsPurchase>();
+            var query = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsPurchase>();
             if (IsToday)
             {
                 var day = DateTime.Now.Date;
@@ -136,7 +137,7 @@ namespace MELVABEX.Controllers
                 filter.Add(m.GoodsNo);
             }
 
-            foreach (GoodsPurchase m in ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsPurchase>().Where(i => i.State == 0 && i.GoodsNo.In(filter)).List())
+            foreach (GoodsPurchase m in MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsPurchase>().Where(i => i.State == 0 && i.GoodsNo.In(filter)).List())
             {
                 goodspur.Add(m);
             }
@@ -149,7 +150,7 @@ namespace MELVABEX.Controllers
                     if (argss.PropName == "GoodsNo")
                     {
                         argss.Handled = true;
-                        argss.JObject.Add(argss.PropName, MemcachedHelper.GetGoodsNo((string)argss.PropVal));
+                        argss.JObject.Add(argss.PropName, MemcachedHelper.GetGoodsNo((string)argss.Entity));
                     }
                 };
                 ret.OnParseProp += (senders, argss) =>
@@ -174,7 +175,7 @@ namespace MELVABEX.Controllers
                 if (args.PropName == "GoodsNo")
                 {
                     args.JObject.Add(new JProperty("HistoricalPrice", TwiceData.Get(String.Concat("resi:article:", (string)((JValue)args.Val).Value), () =>
-                            ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsPurchase>()
+                            MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsPurchase>()
                                 .Where(c => c.State == 1 && c.GoodsNo == (string)((JValue)args.Val).Value)
                                 .OrderBy(c => c.Id, false)
                                 .Top(1)
@@ -184,7 +185,7 @@ namespace MELVABEX.Controllers
 
                 if (args.PropName == "Goods")
                 {
-                    args.JObject.Add(new JProperty("Liablers", System.Web.Security.Membership.GetUser((string)((JObject)args.Val)["LiablePerson"]).FullName()));
+                    args.JObject.Add(new JProperty("Liablers", UserFullName((string)((JObject)args.Val)["LiablePerson"])));
                     args.JObject.Add(new JProperty("IsProductionGood", ((bool)((JObject)args.Val)["ConsumableType"]) == true ? "是" : "否"));
                     args.JObject.Add(new JProperty("Guaranty", ((DateTime)((JObject)args.Val)["GuarantyPeriod"]).ToString("yyyy-MM-dd")));
                 }
@@ -195,7 +196,7 @@ namespace MELVABEX.Controllers
 
         public JsonResult GetGoodsPurchaseSingle(string searchKey)
         {
-            var json = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsPurchase>()
+            var json = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsPurchase>()
                     .SearchColumn(c =>
                     {
                         c.Set(i => ((GoodsPurchase)i).BillNo);
@@ -215,7 +216,7 @@ namespace MELVABEX.Controllers
         public JsonResult UpdateGoodsPurchase(string data, DateTime? AddTime, string ReMark)
         {
             {
-                var results = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsPurchase>()
+                var results = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsPurchase>()
                     .CreateEntities(data, m =>
                     {
                         if (AddTime != null)
@@ -236,7 +237,7 @@ namespace MELVABEX.Controllers
 
         public JsonResult ModifyGoodsPurchaseStat(string nos, int stat)
         {
-            var results = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsPurchase>()
+            var results = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsPurchase>()
                        .Where(c => c.GoodsNo.In(nos.Split(',')))
                        .CreateEntities(m =>
                        {
@@ -244,7 +245,7 @@ namespace MELVABEX.Controllers
                            if (stat == 1)
                            {
                                m.PurchaseDate = DateTime.Now.Date;
-                               m.Repository = ICBCRMQueryFactory.GetQueryFactory().Repository;
+                               m.Repository = MELVABEXAppContext.GetQueryFactory().NRepository;
                                m.Update();
                            }
                        });
@@ -264,16 +265,16 @@ namespace MELVABEX.Controllers
         public JsonResult ModifyGoodsPurchaseToExisting(string data, int stat)
         {
             var nos = new List<string>();
-            var config = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsPurchaseConfig>().UniqueResult();
+            var config = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsPurchaseConfig>().UniqueResult();
 
-            var results = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsPurchase>()
+            var results = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsPurchase>()
                     .CreateEntities(data, m =>
                     {
                         nos.Add(m.GoodsNo);
                     });
 
             var glist = new List<Goods>();
-            foreach (Goods gm in ICBCRMQueryFactory.GetQueryFactory().CreateQuery<Goods>().Where(c => c.GoodsNo.In(nos)).List())
+            foreach (Goods gm in MELVABEXAppContext.GetQueryFactory().CreateQuery<Goods>().Where(c => c.GoodsNo.In(nos)).List())
             {
                 glist.Add(gm);
             }
@@ -286,12 +287,12 @@ namespace MELVABEX.Controllers
             ).CreateEntities(m =>
             {
                 m.State = stat;
-                m.Repository = ICBCRMQueryFactory.GetQueryFactory().Repository;
+                m.Repository = MELVABEXAppContext.GetQueryFactory().NRepository;
                 m.Update();
             });
 
             var json = nresults.ToJsonResult();
-            json.OnParseEntity += (sender, args) =>
+            json.OnParseProp += (sender, args) =>
             {
                 if (args.PropName == "AddDate")
                     args.JObject[args.PropName] = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -315,7 +316,7 @@ namespace MELVABEX.Controllers
                         if (config != null && config.AutoStorage == true)
                         {
                             GoodsStorageMiddleTable gsm = new GoodsStorageMiddleTable();
-                            gsm.Repository = ICBCRMQueryFactory.GetQueryFactory().Repository;
+                            gsm.Repository = MELVABEXAppContext.GetQueryFactory().NRepository;
                             gsm.AddTime = System.DateTime.Now;
                             gsm.Count = ((Goods)args.Val).Quantity;
                             gsm.GoodsNo = ((Goods)args.Val).GoodsNo;
@@ -340,7 +341,7 @@ namespace MELVABEX.Controllers
         public ActionResult GoodsSign(bool isAll = false)
         {
             //判断是不是商务办
-            if (!((MemberShip)Current).HasAuthorize(262, 36, 0))
+            if (!(MELVABEXSessionManager.Identity()).HasAuthorize(262, 36, 0))
             {
                 {
                     ViewBag.data2 = "";
@@ -380,7 +381,7 @@ namespace MELVABEX.Controllers
         public JsonResult ListGoodsSign(string keyword)
         {
             {
-                var re = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsRequisition>()
+                var re = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsRequisition>()
                 .SearchColumn(c =>
                 {
                     c.Set(i => ((GoodsRequisition)i).Process);
@@ -404,7 +405,7 @@ namespace MELVABEX.Controllers
                             switch (args.PropName)
                             {
                                 case "RequisitionPeople":
-                                    args.JObject.Add("RequisitionPeople", System.Web.Security.Membership.GetUser((string)((JValue)args.Val).Value).FullName());
+                                    args.JObject.Add("RequisitionPeople", UserFullName((string)((JValue)args.Val).Value));
                                     break;
                             }
                         }
@@ -417,7 +418,7 @@ namespace MELVABEX.Controllers
 
         public JsonResult GetGoodsSign(string no)
         {
-            var json = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsRequisition>()
+            var json = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsRequisition>()
             .Where(c => c.No == no)
             .ListResult().ToJsonResult().OnParsePropVal((sender, args) =>
             {
@@ -427,7 +428,7 @@ namespace MELVABEX.Controllers
                         args.JObject.Add("Process", MemberShip.TranslateProcess((string)((JValue)args.Val).Value));
                         break;
                     case "RequisitionPeople":
-                        args.JObject.Add("RequisitionPeople", System.Web.Security.Membership.GetUser((string)((JValue)args.Val).Value).FullName());
+                        args.JObject.Add("RequisitionPeople", UserFullName((string)((JValue)args.Val).Value));
                         break;
                 }
             });
@@ -437,7 +438,7 @@ namespace MELVABEX.Controllers
 
         public JsonResult GetGoodsSignSingle(string searchKey)
         {
-            var re = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsRequisition>()
+            var re = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsRequisition>()
             .SearchColumn(c =>
             {
                 c.Set(i => ((GoodsRequisition)i).Process);
@@ -458,16 +459,16 @@ namespace MELVABEX.Controllers
 
         public JsonResult SaveGoodsSign(string data, string goods)
         {
-            var session = (MemberShip)Current;
-            var result = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsRequisition>()
+            var session = MELVABEXSessionManager.Identity();
+            var result = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsRequisition>()
                     .CreateEntities(data, m =>
                     {
                         m.AddTime = DateTime.Now;
-                        m.RequisitionPeople = session.Login;
-                        m.No = session.ID.ToString() + "-" + DateTime.Now.ToString("yyyyMMddHHmmss");
+                        m.RequisitionPeople = session.Current.UserName;
+                        m.No = session.Current.Id.ToString() + "-" + DateTime.Now.ToString("yyyyMMddHHmmss");
                         m.GoodsRequisitions.Clear();
                         m.Save();
-                        ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsRequisitionDetail>()
+                        MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsRequisitionDetail>()
                         .CreateEntities(goods, mm =>
                         {
                             mm.AddTime = DateTime.Now;
@@ -485,7 +486,7 @@ namespace MELVABEX.Controllers
 
         public JsonResult ConfirmRequisition(string nos, string captains, int captain, DateTime planbacktime, int operate = 0)
         {
-            ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsRequisition>()
+            MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsRequisition>()
             .Where(c => c.No.In(nos.Split(',')))
             .Take(m =>
             {
@@ -545,14 +546,14 @@ namespace MELVABEX.Controllers
                 {
                     m.Select = captain;
                     m.AffirmTime = DateTime.Now;
-                    m.AffirmPeople = ((MemberShip)Current).Current.TrueName;
+                    m.AffirmPeople = (MELVABEXSessionManager.Identity()).Current.FullName;
                     m.Process = m.Process.Substring(0, 11).Replace(m.Process.Substring(4, 1), "2");
                     m.Update(c => new { c.Select, c.AffirmTime, c.AffirmPeople, c.Process });
                 }
             });
 
             //配备物品
-            ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsRequisition>()
+            MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsRequisition>()
             .Where(c => c.No.In(nos.Split(',')))
             .Take(m =>
             {
@@ -572,7 +573,7 @@ namespace MELVABEX.Controllers
         public JsonResult RejectRequisition(string nos, string captains, bool back = false)
         {
             {
-                ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsRequisition>()
+                MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsRequisition>()
                 .Where(c => c.No.In(nos.Split(',')))
                 .Take(m =>
                 {
@@ -617,7 +618,7 @@ namespace MELVABEX.Controllers
         public JsonResult ListReturn(string keyword)
         {
             {
-                var re = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsReturn>()
+                var re = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsReturn>()
                 .SearchColumn(c =>
                 {
                     c.Set(i => ((GoodsReturn)i).Process);
@@ -641,7 +642,7 @@ namespace MELVABEX.Controllers
                             switch (args.PropName)
                             {
                                 case "RequisitionPeople":
-                                    args.JObject.Add("RequisitionPeople", System.Web.Security.Membership.GetUser((string)((JValue)args.Val).Value).FullName());
+                                    args.JObject.Add("RequisitionPeople", UserFullName((string)((JValue)args.Val).Value));
                                     break;
                             }
                         }
@@ -655,7 +656,7 @@ namespace MELVABEX.Controllers
         public JsonResult GetReturn(string no)
         {
             {
-                var re = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsReturn>()
+                var re = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsReturn>()
                 .Where(c => c.No == no)
                 .ListResult().ToJsonResult().OnParsePropVal((sender, args) =>
                 {
@@ -665,13 +666,13 @@ namespace MELVABEX.Controllers
                             args.JObject.Add("Process", MemberShip.TranslateProcess((string)((JValue)args.Val).Value));
                             break;
                         case "WT_Id":
-                            args.JObject.Add("WT_Id", ((JValue)args.Val).Value);
+                            args.JObject.Add("WT_Id", new JValue(((JValue)args.Val).Value));
                             break;
                         case "RequisitionPeople":
-                            args.JObject.Add("RequisitionPeople", System.Web.Security.Membership.GetUser((string)((JValue)args.Val).Value).FullName());
+                            args.JObject.Add("RequisitionPeople", UserFullName((string)((JValue)args.Val).Value));
                             break;
                         case "Department":
-                            args.JObject.Add("WorkUnit", MemberShip.QueryFirstProject((long)((JValue)args.Val).Value) == "" ? ICBCRMQueryFactory.GetQueryFactory().CreateQuery<ConstructionDept>().UniqueResult((long)((JValue)args.Val).Value).WorkUnit.Name : ICBCRMQueryFactory.GetQueryFactory().CreateQuery<ConstructionDept>().UniqueResult(MemberShip.QueryFirstProject((long)((JValue)args.Val).Value)).WorkUnit.Name);
+                            args.JObject.Add("WorkUnit", MemberShip.QueryFirstProject((long)((JValue)args.Val).Value) == "" ? MELVABEXAppContext.GetQueryFactory().CreateQuery<ConstructionDept>().UniqueResult((long)((JValue)args.Val).Value).WorkUnit.Name : MELVABEXAppContext.GetQueryFactory().CreateQuery<ConstructionDept>().UniqueResult(MemberShip.QueryFirstProject((long)((JValue)args.Val).Value)).WorkUnit.Name);
                             break;
                     }
                 });
@@ -683,7 +684,7 @@ namespace MELVABEX.Controllers
         public JsonResult GetReturnSingle(string searchKey)
         {
             {
-                var re = ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsReturn>()
+                var re = MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsReturn>()
                 .SearchColumn(c =>
                 {
                     c.Set(i => ((GoodsReturn)i).Process);
@@ -706,7 +707,7 @@ namespace MELVABEX.Controllers
         public JsonResult ConfirmReturn(string nos, string captains, int captain, bool WorkUnit)
         {
             //物品归还
-            ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsReturn>()
+            MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsReturn>()
                 .Where(c => c.No.In(nos.Split(',')))
                 .Where(c => c.IsThird == true || c.IsThirdTenancy == false)
                 .Take(m =>
@@ -746,7 +747,7 @@ namespace MELVABEX.Controllers
                 });
 
             //物品第三方出租归还
-            ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsReturn>()
+            MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsReturn>()
                 .Where(c => c.No.In(nos.Split(',')))
                 .Where(c => c.IsThird == true || c.IsThirdTenancy == true)
                 .Take(m =>
@@ -772,7 +773,7 @@ namespace MELVABEX.Controllers
 
 
             //预约去取
-            ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsReturn>()
+            MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsReturn>()
                 .Where(c => c.No.In(nos.Split(',')))
                 .Where(c => c.Captain == true)
                 .Where(c => c.IsDelete == false)
@@ -794,7 +795,7 @@ namespace MELVABEX.Controllers
         public JsonResult RejectReturn(string nos, string captains, bool back = false)
         {
             {
-                ICBCRMQueryFactory.GetQueryFactory().CreateQuery<GoodsReturn>()
+                MELVABEXAppContext.GetQueryFactory().CreateQuery<GoodsReturn>()
                     .Where(c => c.No.In(nos.Split(',')))
                     .Take(m =>
                     {

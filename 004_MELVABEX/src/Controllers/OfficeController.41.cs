@@ -7,6 +7,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using MELVABEX.Models.Entity;
+using Brivenex.QDF.LinqToHqlProvider;
 namespace MELVABEX.Controllers
 {
     public partial class OfficeController:BaseController
@@ -17,8 +18,8 @@ namespace MELVABEX.Controllers
               MELVABEX.Utils.SysActionResult ret = new MELVABEX.Utils.SysActionResult ();
               ret.OnParseEntity += (s, a) =>
               {
-                  FixedAssetsUse model = (FixedAssetsUse)a.Model;
-                  a.DestModel =new
+                  FixedAssetsUse model = (FixedAssetsUse)a.Entity;
+                  a.Entity =new
                   {
                       id = model.Id,
                       state=model.State,
@@ -27,14 +28,14 @@ namespace MELVABEX.Controllers
               };
               ret.OnParseProp += (s, a) =>
               {
-                  a.Property = a.Property.ToLower();
-                  if (a.Property == "assets")
+                  var prop = a.PropName.ToLower();
+                  if (prop == "assets")
                   {
-                      FixedAssets f = (FixedAssets)a.Value;
-                      a.Value = new
+                      FixedAssets f = (FixedAssets)a.Val;
+                      a.Val = new
                        {
                            id=f.Id,
-                           number = f.Number,
+                           number = f.AssetsNo,
                            name = f.Name
                        };
                   }
@@ -50,7 +51,7 @@ namespace MELVABEX.Controllers
         [HttpPost]
         public RedirectResult Save(FixedAssetsUseModel m,string url)
         {
-            User user = MELVABEX.Utils.MemberShip.Current;
+            User user = MELVABEXSessionManager.Identity().Current;
             if (m != null && m.AssetsId!=0)
             {
                 FixedAssetsUse model = new FixedAssetsUse();
@@ -74,19 +75,19 @@ namespace MELVABEX.Controllers
                 object maxUseNumber = model.Repository.ExecuteScalar("select max(cast(Number as Int)) from FixedAssetsUse");//固定资产调拨或领用申请最大编号
                 model.Number = maxUseNumber == null || maxUseNumber == DBNull.Value ? "1" : (Convert.ToInt32(maxUseNumber) + 1).ToString();
                 #endregion
-                EmployeeInfo employee = assets.UsesBy;
+                User employee = assets.UsesBy;
                 #region 待办
-                model.Repository.Save(new ToBeDone
+                MELVABEXAppContext.GetQueryFactory().NRepository.Save(new ToBeDone
                  {
-                     From = user.EmployeeInfo,
-                     FromName = user.EmployeeInfo.Name,
+                     From = user,
+                     FromName = user.FullName,
                      To = employee,
-                     ToName = employee.Name,
+                     ToName = employee.FullName,
                      AddTime = DateTime.Now,
                      RelationType = 3,
                      Title = "固定资产" + new StateFieldHelper().GetRelationFieldInfo("MELVABEX.Models", "FixedAssetsUse", "state", model.State.ToString()) + "通知",
                      Content = "待办描述",
-                     IsDelete = false,
+                     InRecycleBin = false,
                      RelationId = model.Id
                  });
                 #endregion                
@@ -107,8 +108,8 @@ namespace MELVABEX.Controllers
          /// <returns></returns>
          public JsonResult GetFixedAssets(string  name)
           {
-              User user = MELVABEX.Utils.MemberShip.Current;
-              IList<FixedAssets> list= user.Repository.CreateObjQuery<FixedAssets>().Where(c => (bool)MELVABEX.Utils.SysFunctions.Contains(c.Name, name)&&(c.State==2||c.State==5)).All();
+              User user = MELVABEXSessionManager.Identity().Current;
+              IList<FixedAssets> list= user.Repository.CreateObjQuery<FixedAssets>().Where(c => c.Name.Contains(name)&&(c.State==2||c.State==5)).All();
               return Json(list);
           }
          /// <summary>
@@ -117,12 +118,12 @@ namespace MELVABEX.Controllers
          /// <returns></returns>
          public JsonResult GetMyFixedAssets()
          {
-             User user = MELVABEX.Utils.MemberShip.Current;
-             IList<FixedAssets> list = user.Repository.CreateObjQuery<FixedAssets>().Where(c => c.UsesBy.Id == user.EmployeeInfo.Id).All();
+             User user = MELVABEXSessionManager.Identity().Current;
+             IList<FixedAssets> list = user.Repository.CreateObjQuery<FixedAssets>().Where(c => c.UsesBy.Id == user.Id).All();
              return Json(list.Select(c => new FixedAssetsModel
              {
                  Id = c.Id,
-                 Number = c.Number,
+                 Number = c.AssetsNo,
                  Name = c.Name
              }));
          }
@@ -136,11 +137,11 @@ namespace MELVABEX.Controllers
             SysActionResult ret = new SysActionResult();
             ret.OnParseEntity += (s, a) =>
             {
-                User model = (User)a.Model;
-                a.DestModel = new
+                User model = (User)a.Entity;
+                a.Entity = new
                 {
-                    id = model.EmployeeInfo.Id,
-                    name = model.EmployeeInfo.Name
+                    id = model.Id,
+                    name = model.FullName
                 };
             };
             return new JsonResult { Data =Execute<User>(filter, ret) };
@@ -163,14 +164,14 @@ namespace MELVABEX.Controllers
              if (ids != null)
              {
                  FixedAssetsUse model = null;
-                 IList<FixedAssetsUse> all = Repository.FindAll<FixedAssetsUse>(c => ids.Contains(c.Id));
-                 IList<IPersistentObject> olds = new List<IPersistentObject>();
+                 IList<FixedAssetsUse> all = Repository.FindAll<FixedAssetsUse>(c => c.Id.In(ids));
+                 IList<Basic<long>> olds = new List<Basic<long>>();
                  foreach (var item in ids)
                  {
                      if (all.Any(c => c.Id == item))
                      {
                          model = all.First(c => c.Id == item);
-                         model.IsDelete = true  ;
+                         model.InRecycleBin = true  ;
                          olds.Add(model);
                      }
                  }
@@ -189,8 +190,8 @@ namespace MELVABEX.Controllers
              SysActionResult ret = new SysActionResult();
              ret.OnParseEntity += (s, a) =>
              {
-                 FixedAssetsScrap model = (FixedAssetsScrap)a.Model;
-                 a.DestModel = new
+                 FixedAssetsScrap model = (FixedAssetsScrap)a.Entity;
+                 a.Entity = new
                  {
                      id = model.Id,
                      assetsid=model.Assets.Id,
@@ -207,13 +208,13 @@ namespace MELVABEX.Controllers
              FixedAssetsScrap fixedAssetsScrap = (FixedAssetsScrap)Repository.FindFirst<FixedAssetsScrap>(new Condition("BillNo", billno, ConditionType.Equal));
             
              m.Id = fixedAssetsScrap.Id;
-             m.State = (int)fixedAssetsScrap.State;
+             m.State = fixedAssetsScrap.State.ToString();
              m.BillNo = fixedAssetsScrap.BillNo;
              m.Assets = new FixedAssetsModel();
              m.Assets.Id = fixedAssetsScrap.Assets.Id;
              m.Assets.BillMoney = fixedAssetsScrap.Assets.BillMoney;
              m.Assets.EntryTime = fixedAssetsScrap.Assets.EntryTime;  
-             m.Assets.Number = fixedAssetsScrap.Assets.Number;
+             m.Assets.Number = fixedAssetsScrap.Assets.AssetsNo;
              m.Assets.Name = fixedAssetsScrap.Assets.Name;
              m.ScrapTime = fixedAssetsScrap.ScrapTime;
              m.Pic = fixedAssetsScrap.Pic;
@@ -232,7 +233,7 @@ namespace MELVABEX.Controllers
          [HttpPost]
          public void Save(FixedAssetsScrapModel m,string url)
          {
-             User user = MELVABEX.Utils.MemberShip.Current;
+             User user = MELVABEXSessionManager.Identity().Current;
              if (m != null && m.Id != null)
              {
                  FixedAssetsScrap model = new FixedAssetsScrap();
@@ -249,19 +250,19 @@ namespace MELVABEX.Controllers
                  model.iCloud=m.iCloud;//回收再利用
                  model.ReMark = m.ReMark;//备注
                  model.Save();
-                 EmployeeInfo employee = assets.UsesBy;
+                 User employee = assets.UsesBy;
                  #region 待办
-                 model.Repository.Save(new ToBeDone
+                 MELVABEXAppContext.GetQueryFactory().NRepository.Save(new ToBeDone
                  {
-                     From = user.EmployeeInfo,
-                     FromName = user.EmployeeInfo.Name,
+                     From = user,
+                     FromName = user.FullName,
                      To = employee,
-                     ToName = employee.Name,
+                     ToName = employee.FullName,
                      AddTime = DateTime.Now,
                      RelationType =2 ,
                      Title = "固定资产" + new StateFieldHelper().GetRelationFieldInfo("MELVABEX.Models", "FixedAssetsScrap", "state", model.State.ToString()) + "通知",
                      Content = "待办描述",
-                     IsDelete = false,
+                     InRecycleBin = false,
                      RelationId = model.Id
                  });
                  #endregion                
@@ -274,7 +275,7 @@ namespace MELVABEX.Controllers
          [HttpPost]
          public void Edit(FixedAssetsScrapModel m)
          {    
-             FixedAssetsScrap fixedAssetsScrap = (FixedAssetsScrap)Repository.Find(typeof(FixedAssetsScrap), m.Id);
+             FixedAssetsScrap fixedAssetsScrap = (FixedAssetsScrap)Repository.FindById(typeof(FixedAssetsScrap), m.Id);
              MapperHelper.Copy<FixedAssetsScrapModel>(m, fixedAssetsScrap);
              fixedAssetsScrap.Repository.Modify(fixedAssetsScrap );
          }
@@ -286,28 +287,28 @@ namespace MELVABEX.Controllers
         public void EditState(FixedAssetsScrapModel m)
          {
               
-             User user = MELVABEX.Utils.MemberShip.Current;
-             FixedAssetsScrap fixedAssetsScrap = (FixedAssetsScrap)Repository.Find(typeof(FixedAssetsScrap), m.Id);
+             User user = MELVABEXSessionManager.Identity().Current;
+             FixedAssetsScrap fixedAssetsScrap = (FixedAssetsScrap)Repository.FindById(typeof(FixedAssetsScrap), m.Id);
              #region 待办
              if ((int)fixedAssetsScrap.State == 1)
              {
                  if (m.State == "资产管理部审核中")
                  {
                      fixedAssetsScrap.State = 2;
-                     List<User> users = m.Repository.CreateObjQuery<User>().Where(c =>c.Role.RoleType==3).Where(c => c.IsValid == true).All().ToList();
+                     List<User> users = MELVABEXAppContext.GetQueryFactory().NRepository.CreateObjQuery<User>().Where(c =>c.Role.RoleType==3).Where(c => c.IsAvailable == true).All().ToList();
                      foreach (var item in users)
                      {
-                         m.Repository.Save(new ToBeDone
+                         MELVABEXAppContext.GetQueryFactory().NRepository.Save(new ToBeDone
                          {
-                             From = user.EmployeeInfo,
-                             FromName = user.EmployeeInfo.Name,
-                             To = item.EmployeeInfo,
-                             ToName = item.EmployeeInfo.Name,
+                             From = user,
+                             FromName = user.FullName,
+                             To = item,
+                             ToName = item.FullName,
                              AddTime = DateTime.Now,
                              RelationType = 2,
                              Title = "固定资产报废待办",
                              Content = "待办描述",
-                             IsDelete = false,
+                             InRecycleBin = false,
                              RelationId = fixedAssetsScrap.Id
                          });
                      }
@@ -321,20 +322,20 @@ namespace MELVABEX.Controllers
                      fixedAssetsScrap.State = m.State == "审批通过" ? 3 : 4;
                      fixedAssetsScrap.Result = m.Result;//是否允许报废
                      fixedAssetsScrap.BillNo =m.BillNo;//固定资产报废单编号
-                     List<User> users = m.Repository.CreateObjQuery<User>().Where(c => c.Role.RoleType == 2).Where(c => c.IsValid == true).All().ToList();
+                     List<User> users = MELVABEXAppContext.GetQueryFactory().NRepository.CreateObjQuery<User>().Where(c => c.Role.RoleType == 2).Where(c => c.IsAvailable == true).All().ToList();
                      foreach (var item in users)
                      {
-                         m.Repository.Save(new ToBeDone
+                         MELVABEXAppContext.GetQueryFactory().NRepository.Save(new ToBeDone
                          {
-                             From = user.EmployeeInfo,
-                             FromName = user.EmployeeInfo.Name,
-                             To = item.EmployeeInfo,
-                             ToName = item.EmployeeInfo.Name,
+                             From = user,
+                             FromName = user.FullName,
+                             To = item,
+                             ToName = item.FullName,
                              AddTime = DateTime.Now,
                              RelationType = 2,
                              Title = "固定资产报废待办",
                              Content = "待办描述",
-                             IsDelete = false,
+                             InRecycleBin = false,
                              RelationId = fixedAssetsScrap.Id
                          });
                      }
@@ -371,14 +372,14 @@ namespace MELVABEX.Controllers
              if (ids != null)
              {
                  FixedAssetsScrap model = null;
-                 IList<FixedAssetsScrap> all = Repository.FindAll<FixedAssetsScrap>(c => ids.Contains(c.Id));
-                 IList<IPersistentObject> olds = new List<IPersistentObject>();
+                 IList<FixedAssetsScrap> all = Repository.FindAll<FixedAssetsScrap>(c => c.Id.In(ids));
+                 IList<Basic<long>> olds = new List<Basic<long>>();
                  foreach (var item in ids)
                  {
                      if (all.Any(c => c.Id == item))
                      {
                          model = all.First(c => c.Id == item);
-                         model.IsDelete = true;
+                         model.InRecycleBin = true;
                          olds.Add(model);
                      }
                  }
@@ -395,7 +396,7 @@ namespace MELVABEX.Controllers
         /// <param name="type">生产用或非生产用0：非生产用，1：生產用</param>
         public void SaveDepreciation(int year,int month,string type)
         {
-            User user = MELVABEX.Utils.MemberShip.Current;
+            User user = MELVABEXSessionManager.Identity().Current;
             Condition[] cons = null;
             if (type=="1")
             {
@@ -413,7 +414,7 @@ namespace MELVABEX.Controllers
             }
             List<FixedAssets> list = user.Repository.FindAll<FixedAssets>(cons).ToList();//获取不是停止折旧的所有固定资产
             List<long> ids = list.Select(c => c.Id).ToList();//需要计算折旧的固定资产ID
-            List<FixedAssetsDepreciation> dplist = Repository.FindAll<FixedAssetsDepreciation>(c => ids.Contains(c.Assets.Id) && c.Type == type && c.CurMonth == new DateTime(year, month, 1)).ToList();//该月份已有的折旧情况
+            List<FixedAssetsDepreciation> dplist = Repository.FindAll<FixedAssetsDepreciation>(c => c.Assets.Id.In(ids) && c.Type == type && c.CurMonth == new DateTime(year, month, 1)).ToList();//该月份已有的折旧情况
             list.ForEach(m => {//批量保存到折旧情况表
                 if (dplist.Exists(dm => dm.Assets.Id == m.Id))//存在该设备该月份的折旧情况则不进行保存操作
                 {

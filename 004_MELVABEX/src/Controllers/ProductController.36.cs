@@ -41,7 +41,7 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             foreach (var key in AssociatedMenuKeys)
             {
-                memberShip.Authorize(key, 0L);
+                memberShip.HasAuthorize(key, 0L, AuthCheckBehavior.ThrowException);
             }
             switch (regMe.GetKeys(keyword))
             {
@@ -66,7 +66,7 @@ namespace MELVABEX.Controllers
                     args.Handled = true;
                 }
             };
-            return JsonResult(ret);
+            return Json(ret);
         }
         /// <summary>
         /// 新建采购询价
@@ -100,22 +100,20 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public JsonResult DeletePurchaseEnquirys(List<long> deleteIds)
         {
-            factory.UnitWork.BeginTransaction(Brivenex.QDF.IDAL.EN_TransactionLevel.RepeatableReading);
-            SysActionResult ret = new SysActionResult();
+            SysActionResult ret = new SysActionResult { Result = true };
             try
             {
-                factory.Repository.Query<PurchaseEnquirys>().Where(m => deleteIds.Contains(m.Id)).ToList().ForEach(m =>
+                factory.Create<PurchaseEnquirys>().Where(m => m.Id.In(deleteIds)).ToList().ForEach(m =>
                 {
                     m.InRecycleBin = true;
                     factory.Repository.Update(m, "", null);
                 });
-                factory.UnitWork.Commit();
+                factory.Repository.SubmitChange();
             }
             catch (Exception ex)
             {
-                ret.Result = ex.Message;
+                ret.Message = ex.Message;
                 ret.Success = false;
-                factory.UnitWork.Rollback();
             }
             return Json(ret);
         }
@@ -170,7 +168,7 @@ namespace MELVABEX.Controllers
             DateTime end_theYear = new DateTime(now.Year, 12, 31);
 
             String Template = reg.GetStatement((int)EN_Statement.StatProduct);
-            var dt = ((Basic<long>)memberShip.BizModel).Id;
+            var dt = ((Basic<long>)memberShip.Current).Id;
             var fomart_Template_theMonth = string.Format(Template, dt, begin_theMonth, end_theMonth);
             var fomart_Template_lastMonth = string.Format(Template, dt, begin_lastMonth, end_lastMonth);
             var fomart_Template_threeMonth = string.Format(Template, dt, begin_threeMonth, end_threeMonth);
@@ -178,15 +176,15 @@ namespace MELVABEX.Controllers
             var fomart_Template_perYear = string.Format(Template, dt, begin_perYear, end_perYear);
             var fomart_Template_theYear = string.Format(Template, dt, begin_theYear, end_theYear);
 
-            var resultQuery_theMonth = factory.Repository.ExecuteSqlQuery(fomart_Template_theMonth);
-            var resultQuery_lastMonth = factory.Repository.ExecuteSqlQuery(fomart_Template_lastMonth);
-            var resultQuery_threeMonth = factory.Repository.ExecuteSqlQuery(fomart_Template_threeMonth);
-            var resultQuery_sixMonth = factory.Repository.ExecuteSqlQuery(fomart_Template_sixMonth);
+            var resultQuery_theMonth = factory.NRepository.Find(fomart_Template_theMonth);
+            var resultQuery_lastMonth = factory.NRepository.Find(fomart_Template_lastMonth);
+            var resultQuery_threeMonth = factory.NRepository.Find(fomart_Template_threeMonth);
+            var resultQuery_sixMonth = factory.NRepository.Find(fomart_Template_sixMonth);
 
-            var resultQuery_perYear = factory.Repository.ExecuteSqlQuery(fomart_Template_perYear);
-            var resultQuery_theYear = factory.Repository.ExecuteSqlQuery(fomart_Template_theYear);
+            var resultQuery_perYear = factory.NRepository.Find(fomart_Template_perYear);
+            var resultQuery_theYear = factory.NRepository.Find(fomart_Template_theYear);
 
-            ret.Result = new
+            ret.Data = new
             {
                 //所有产品信息（价格范围）
                 theMonth = resultQuery_theMonth,
@@ -204,6 +202,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="oids"></param>
         /// <returns></returns>
+        [HttpPost]
         public JsonResult GetPurchaseOrderProducts(List<long> oids)
         {
             var ret = new SysActionResult();
@@ -305,10 +304,10 @@ namespace MELVABEX.Controllers
                     PurchaseEnquirys model = args.Entity as PurchaseEnquirys;
                     args.JObject.Add("tmp_bizDate", string.Format("{0:D}", model.BizDate));
                     args.JObject.Add("demander", model.Member == null ? null : model.Member.FullName);
-                    args.JObject.Add("demanderUserName", model.Member == null ? null : ((User)model.Member.User).UserName);
+                    args.JObject.Add("demanderUserName", model.Member == null ? null : model.Member.UserName);
                     args.JObject.Add("projectName", model.Project == null ? null : model.Project.Name);
                     args.JObject.Add("auditor", model.CheckMan == null ? null : model.CheckMan.Name);
-                    args.JObject.Add("auditorUserName", model.CheckMan == null ? null : ((User)model.CheckMan.User).UserName);
+                    args.JObject.Add("auditorUserName", model.CheckMan == null ? null : model.CheckMan.UserName);
                     args.Handled = true;
                 }
             };
@@ -322,7 +321,7 @@ namespace MELVABEX.Controllers
             {
                 case "I":
                     ret = bllproduct.UpdateByChangeEnquirysContainDetails(isCombine, model, memberShip);//修改成一条
-                    PurchaseOrder m1 = ret.Result as PurchaseOrder;
+                    PurchaseOrder m1 = ret.Data as PurchaseOrder;
                     long nId = m1.Id;
                     ret.OnParseEntity += (sender, args) =>
                     {

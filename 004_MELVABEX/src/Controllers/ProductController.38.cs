@@ -29,14 +29,6 @@ namespace MELVABEX.Controllers
 
         #region 产品分类
 
-        /// <summary>
-        /// 产品分类
-        /// </summary>
-        /// <returns></returns>
-        public ActionResult Category()
-        {
-            return View();
-        }
 
         #endregion
 
@@ -71,15 +63,15 @@ namespace MELVABEX.Controllers
                     ViewBag.Enable = 0;
                 if (model != null && model.BuyerAccount != null && model.BuyerAccount.Id != 0)
                 {
-                    ViewBag.client = Factory.Repository.QueryOne<UserInfo>(o => o.User.Id == model.BuyerAccount.Id);
+                    ViewBag.client = Factory.Repository.QueryOne<User>(o => o.Id == model.BuyerAccount.Id);
                 }
                 if (model.Client != null && model.Client.Id != 0)
                 {
-                    ViewBag.Linkman = Factory.Repository.QueryOne<CrmPerson>(o => o.Client.Id == model.Client.Id);
+                    ViewBag.Linkman = Factory.Repository.QueryOne<Contacts>(o => o.Customer.Id == model.Client.Id);
                 }
                 if (model.BuyerAccount != null && model.BuyerAccount.Id != 0)
                 {
-                    ViewBag.HandledBy = Factory.Repository.QueryOne<UserInfo>(o => o.User.Id == model.BuyerAccount.Id);
+                    ViewBag.HandledBy = Factory.Repository.QueryOne<User>(o => o.Id == model.BuyerAccount.Id);
                 }
             }
             else
@@ -94,7 +86,7 @@ namespace MELVABEX.Controllers
                 model.Rate = 1;
                 model.AdvanceDiscount = 0;
                 model.TotalOrderAmount = 0;
-                model.No = GetNewNo(date);
+                model.BillNo = GetNewNo(date);
             }
             return View(model);
         }
@@ -105,7 +97,7 @@ namespace MELVABEX.Controllers
         [HttpPost]
         public ActionResult SavePO(string items, PurchaseOrder model)
         {
-            model.Client = Factory.Repository.Load<Client>(model.Client.Id);
+            model.Client = Factory.Repository.Load<Customer>(model.Client.Id);
             model.BuyerAccount = Factory.Repository.Load<User>(model.BuyerAccount.Id);
             if (model.Id == 0)
             {
@@ -120,7 +112,7 @@ namespace MELVABEX.Controllers
             {
                 PartStorageBll(model);
                 PurchaseOrder oldModel = Factory.Repository.Load<PurchaseOrder>(model.Id);
-                var oldProducts = Factory.Repository.Query<PurchaseOrderProducts>(o => o.PurchaseOrder.Id == model.Id && o.InRecycleBin == false);
+                var oldProducts = Factory.Repository.Query<PurchaseOrderProducts>(o => o.OrderId == model.Id && o.InRecycleBin == false);
                 Hashtable htItems = FormatHelper.DetailsUpdate<PurchaseOrderProducts>(items, (mo) =>
                 {
                     CalcProCount(mo);
@@ -158,7 +150,7 @@ namespace MELVABEX.Controllers
         public ActionResult GridPOList()
         {
             ViewModels viewModels = JsonConvert.DeserializeObject<ViewModels>(Request.GetQueryString("filter"));
-            var memberShip = new MELVABEX.Utils.MemberShip(UserName);
+            var memberShip = this.memberShip;
 
             var pageData = new DataGridJson<PurchaseOrder>();
             DateTime date = DateTime.Now;
@@ -175,17 +167,17 @@ namespace MELVABEX.Controllers
                 p.OutOfStock,
                 p.DerateMonry,
                 p.TaxMonry,
-                p.DateCreated,
-                p.No,//合同单号
+                p.AddTime,
+                p.BillNo,//合同单号
                 ClientName = p.Client.Name,//客户  
-                CreatorAccountTrueName = p.CreatorAccount.TrueName,//经办人
+                CreatorAccountTrueName = p.AddBy.FullName,//经办人
                 p.InvoiceType,//开票状态0为没开票，1已开票
                 p.RemittanceStatus,//收款状态 0没收款，2已收款，1部分收款
                 p.ProductionStatus,//生产状态  0没生产，1生产中，2已生产
                 p.SignStatus,//签收状态  0没签收，1部分签收，2已签收
                 p.TotalOrderAmount//合同金额
-            }, o => (o.ContractNumber.Contains(viewModels.keyword)
-                || o.Client.Name.Contains(viewModels.keyword)) && oids.Contains(o.BuyerAccount.Id) == false
+            }, o => (o.ContractName.Contains(viewModels.keyword)
+                || o.Client.Name.Contains(viewModels.keyword)) && o.BuyerAccount.Id.NotIn(oids)
             , p => p.OrderBy(viewModels.sortOrders, true)
                 .Where(o => o.DispatchInfo.StorageRecordCount != o.DispatchInfo.ProductCount)
                 , pageData.page, pageData.pageSize
@@ -193,38 +185,38 @@ namespace MELVABEX.Controllers
             ret.OnParseEntity += new EventHandler<ParseEntityEventArgs>((sender, args) =>
             {
                 if (args.PropName == "Grid")
-                    args.Add("CanAdd", memberShip.HasAuthorize(5053002L, 0L, AuthCheckBehavior.Return));
+                    args.JObject.Add("CanAdd", memberShip.HasAuthorize(5053002L, 0L, AuthCheckBehavior.Return));
 
                 if (args.PropName == "Row")
                 {
                     PurchaseOrder m = args.Entity as PurchaseOrder;
                     if (m != null)
                     {
-                        args.Add("CanEdit", memberShip.HasAuthorize(5053003L, m.Id, AuthCheckBehavior.Return));
-                        args.Add("CanDelete", memberShip.HasAuthorize(5053004L, m.Id, AuthCheckBehavior.Return));
+                        args.JObject.Add("CanEdit", memberShip.HasAuthorize(5053003L, m.Id, AuthCheckBehavior.Return));
+                        args.JObject.Add("CanDelete", memberShip.HasAuthorize(5053004L, m.Id, AuthCheckBehavior.Return));
                     }
                 }
             });
-            ret.AddResult("InvoicingStateFilter", MELVABEX.Utils.FormatHelper.EnumToST<Products.Invoicing>());//开票状态
-            ret.AddResult("ReceivablesFilter", MELVABEX.Utils.FormatHelper.EnumToST<Products.Receivables>());//收款状态
-            ret.AddResult("PrductFilter", MELVABEX.Utils.FormatHelper.EnumToST<Products.Prudction>());//生产状态
-            ret.AddResult("SignForFilter", MELVABEX.Utils.FormatHelper.EnumToST<Products.SignFor>());//签收状态
+            ret.SetData("InvoicingStateFilter", MELVABEX.Utils.FormatHelper.EnumToST<Products.Invoicing>());//开票状态
+            ret.SetData("ReceivablesFilter", MELVABEX.Utils.FormatHelper.EnumToST<Products.Receivables>());//收款状态
+            ret.SetData("PrductFilter", MELVABEX.Utils.FormatHelper.EnumToST<Products.Prudction>());//生产状态
+            ret.SetData("SignForFilter", MELVABEX.Utils.FormatHelper.EnumToST<Products.SignFor>());//签收状态
             ret.OnParseProp += new EventHandler<ParsePropEventArgs>((sender, args) =>
             {
                 if (args.PropName == "CreatorAccount")
                 {
-                    User user = args.PropValue as User;
+                    User user = args.Val as User;
                     if (user == null)
                         user = new User();
-                    args.Add(args.PropName, new JObject(new JProperty("Id", user.Id), new JProperty("TrueName", user.TrueName)));
-                    args.IsHandled = true;
+                    args.JObject.Add(args.PropName, new JObject(new JProperty("Id", user.Id), new JProperty("TrueName", user.FullName)));
+                    args.Handled = true;
                 }
                 else if (args.PropName == "BuyerAccount")
                 {
-                    User user = args.PropValue as User;
+                    User user = args.Val as User;
                     if (user != null)
-                        args.Add(args.PropName, new JObject(new JProperty("UserName", user.UserName), new JProperty("TrueName", user.TrueName), new JProperty("Id", user.Id)));
-                    args.IsHandled = true;
+                        args.JObject.Add(args.PropName, new JObject(new JProperty("UserName", user.UserName), new JProperty("TrueName", user.FullName), new JProperty("Id", user.Id)));
+                    args.Handled = true;
                 }
             });
             return Json(ret, JsonRequestBehavior.AllowGet);
@@ -243,14 +235,14 @@ namespace MELVABEX.Controllers
             {
                 p.Id,
                 p.ContractDate,
-                p.No,
+                p.BillNo,
                 p.IsProduct,
                 p.DeliveryPlanDate,
                 p.DerateMonry,
                 p.PaymentWay,
                 p.Linkman,
                 client = new { KeyValue = p.Client.Name, DataValue = p.Client.Id },
-                BuyerAccount = new { KeyValue = p.BuyerAccount.TrueName, DataValue = p.BuyerAccount.Id },
+                BuyerAccount = new { KeyValue = p.BuyerAccount.FullName, DataValue = p.BuyerAccount.Id },
                 p.Rate,
                 p.TaxMonry,
                 p.Clew,
@@ -283,14 +275,14 @@ namespace MELVABEX.Controllers
                 pId = o.Id,
                 o.ProductName,
                 o.Standard,
-                o.Units,
+                o.Unit,
                 o.Price,
                 o.DiscountRate,
                 o.DiscountMoney,
                 o.TaxRate,
                 o.TaxMonry,
                 o.Money
-            }, o => o.PurchaseOrder.Id == id && o.InRecycleBin == false).ToList();
+            }, o => o.OrderId == id && o.InRecycleBin == false).ToList();
             return Json(model, JsonRequestBehavior.AllowGet);
         }
         #endregion
@@ -304,10 +296,10 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult GetClientLinkManById(long clientId)
         {
-            SysActionResult ret = Factory.LinqQuery<CrmPerson>(p => new
+            SysActionResult ret = Factory.LinqQuery<Contacts>(p => new
             {
-                p.PersonName
-            }, o => o.Client.Id == clientId);
+                p.Name
+            }, o => o.Customer.Id == clientId);
             return Json(ret, JsonRequestBehavior.AllowGet);
         }
         #endregion
@@ -320,7 +312,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult GetIndustryByClientId(long clientId)
         {
-            SysActionResult ret = Factory.LinqQuery<Client>(p => new
+            SysActionResult ret = Factory.LinqQuery<Customer>(p => new
             {
                 p.IndustryBusiness
             }, o => o.Id == clientId);
@@ -369,10 +361,10 @@ namespace MELVABEX.Controllers
             var list =
                 from ent in Factory.Repository.Query<PurchaseOrder>()
                 where ent.InRecycleBin == false
-                orderby ent.DateCreated descending
+                orderby ent.AddTime descending
                 select ent;
             //Excel中在导出栏里面插入文件二级表头及表内容
-            dynamicEntity.DataSourceList = list.Select(o => CreateStringTwoHead(dynamicEntity, o)).ToList().Concat(new[] { CreateStringTitle(dynamicEntity) }).ToArray();
+            dynamicEntity.DataSourceList = list.AsEnumerable().Select(o => CreateStringTwoHead(dynamicEntity, o)).ToList().Concat(new[] { CreateStringTitle(dynamicEntity) }).ToArray();
             //插入table到excel的方法
             CreateTable(dynamicEntity);
             return dynamicEntity.Export();
@@ -392,7 +384,7 @@ namespace MELVABEX.Controllers
             {
                 //如果是第一期则不需要上一次的公式来做依据
                 var haveToFormula = "AM3=IF(AD3=0,0,IF(AD3>AE2,(AD3-AE2)/20000*10000+10000,AE2)+AL2)/20000*10000+10000,AE2)))";
-                row.CreateCell(26, NPOI.SS.UserModel.CellType.FORMULA).SetCellFormula(
+                row.CreateCell(26, NPOI.SS.UserModel.CellType.Formula).SetCellFormula(
                     "IF(AC" + index + "<=1,IF(AC" + index + "=1,IF(AD" + index + "=0,0,IF(AD" + index + ">AE3-1,(AD" + index + "-AE" + (index - 1) + ")/20000*10000+10000,AE" + (index - 1) + ")+AL" + (index - 1) + ")/20000*10000+10000,AE" + (index - 1) + ")),IF(AC" + index + "=0,0," + haveToFormula
                     );
             }
@@ -555,7 +547,7 @@ namespace MELVABEX.Controllers
         public ActionResult DelPOList(List<long> deleteIds)
         {
             var factory = Factory;
-            factory.Repository.Query<PurchaseOrder>(o => deleteIds.Contains(o.Id)).ForEach(m =>
+            factory.Repository.Query<PurchaseOrder>(o => o.Id.In(deleteIds)).ForEach(m =>
             {
                 if (m.State == 0)
                 {
@@ -563,6 +555,7 @@ namespace MELVABEX.Controllers
                     factory.Repository.Update(m);
                 }
             });
+            factory.Repository.SubmitChange();
             return Json(true);
         }
         #endregion
@@ -598,6 +591,7 @@ namespace MELVABEX.Controllers
                         upload.FileExt = "." + uploadedFile.ContentType.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries)[1];
                         upload.FilePath = uploadedFile.SaveAs(folderName, "/Content/UpFiles/");
                         Factory.Repository.Save(upload);
+                        Factory.Repository.SubmitChange();
                         #endregion
 
                     }
@@ -633,12 +627,12 @@ namespace MELVABEX.Controllers
         public ActionResult POGetProductNumber(long orderId)
         {
             var mode = from ent in Factory.Repository.Query<PurchaseOrderProducts>()
-                       where ent.PurchaseOrder.Id == orderId
+                       where ent.OrderId == orderId
                        select new
                        {
                            ent.ProductName,
                            ent.Standard,
-                           ent.Units,
+                           ent.Unit,
                            ent.Number,
                            ent.Price
                        };
@@ -665,7 +659,7 @@ namespace MELVABEX.Controllers
             {
                 int ProductCount = 0;
                 int PutStorageCount = 0;
-                var details = Factory.Repository.Query<PurchaseOrderProducts>(o => o.PurchaseOrder.Id == model.Id && o.InRecycleBin == false);
+                var details = Factory.Repository.Query<PurchaseOrderProducts>(o => o.OrderId == model.Id && o.InRecycleBin == false);
                 details.ForEach(mo =>
                 {
                     ProductCount += Convert.ToInt32(mo.Number);

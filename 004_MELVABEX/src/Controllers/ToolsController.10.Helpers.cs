@@ -27,6 +27,33 @@ namespace MELVABEX.Controllers
                     fail(column);
                 }
             }
+
+            /// <summary>The file's code: the MD5 of its content, which tells a file already on record.</summary>
+            public static string Code(System.IO.FileInfo file)
+            {
+                using (var md5 = System.Security.Cryptography.MD5.Create())
+                using (var stream = file.OpenRead())
+                {
+                    return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", "");
+                }
+            }
+
+            /// <summary>The size in the largest unit of which it is at least one (B, KB, MB, GB).</summary>
+            public static string GenterateFileSize(long length)
+            {
+                var units = new[] { "B", "KB", "MB", "GB" };
+                double size = length;
+                var unit = 0;
+                for (; size >= 1024 && unit < units.Length - 1; unit++) size /= 1024;
+                return Math.Round(size, 2) + units[unit];
+            }
+
+            /// <summary>The site path of a file under the web root.</summary>
+            public static string GenterateDownloadUrl(string fullName)
+            {
+                var root = System.Web.HttpRuntime.AppDomainAppPath.TrimEnd('/', '\\');
+                return fullName.Substring(root.Length).Replace('\\', '/');
+            }
         }
     }
 }

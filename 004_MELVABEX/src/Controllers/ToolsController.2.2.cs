@@ -9,6 +9,7 @@ using MELVABEX.Models.Entity;
 using NHibernate.Criterion;
 using Spring.Transaction.Interceptor;
 using System.Linq.Expressions;
+using Brivenex.QDF.LinqToHqlProvider;
 using Spring.Data.NHibernate;
 using System.IO;
 using NHibernate.SqlCommand;
@@ -30,7 +31,7 @@ namespace MELVABEX.Controllers
         public ActionResult Resume()
         {
             var ret = new SysActionResult();
-            if (!Doing()) { ret.Success(memberShip.Current.Alias+"咋啦 *_* ~"); return Content(ret.ToString()); }
+            if (!Doing()) { ret.Message = _memberShip.Current.FullName+"咋啦 *_* ~"; return Content(ret.ToString()); }
 
             if (System.IO.File.Exists(@"c:\test.txt"))
             {
@@ -52,16 +53,16 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult QuerySubjectCompanys(int id, string key, int order = 0, int offset = 0, int limit = 10)
         {
-            var predicate = PredicateBuilder.True<SubjectCompany>().Label(
+            var predicate = PredicateBuilder.New<SubjectCompany>().Label(
                 "竞争分析关联"
                 );
             if (!string.IsNullOrEmpty(key))
             {
-                predicate = predicate.Append(d => d.Name.Contains(key));
+                predicate = predicate.And(d => d.Name.Contains(key));
             }
             if (id > 0)
             {
-                predicate = predicate.Append(d => d.Department.Id == id);
+                predicate = predicate.And(d => d.Department.Id == id);
             }
             Paging<SubjectCompany.Binding> items;
             switch (order)
@@ -92,7 +93,7 @@ namespace MELVABEX.Controllers
         {
             var ret = new SysActionResult();
             var receip = MailReceiptFileHelper.Items;
-            var mails = Mail.List();
+            var mails = Query<Mail>(m => true);
             var mailPaths = new List<string>
             {
                 HttpContext.Server.MapPath("/Download"),
@@ -140,10 +141,10 @@ namespace MELVABEX.Controllers
                         if (!mails.Any(m => m.EnterpriseCode == code))
                         {
                             SubjectCompany sc = null;
-                            var paper = Paper.Find(m => m.Code == name);
+                            var paper = Query<Paper>(m => m.Code == name).FirstOrDefault();
                             if (paper != null)
                             {
-                                var ap = Applyproduct.List(m => m.Type == 0 || m.Type == 1 ? m.AddTime >= paper.CreateTime : false).ToList();
+                                var ap = Query<Applyproduct>(m => m.Type == 0 || m.Type == 1 ? m.AddTime >= paper.CreateTime : false).ToList();
                                 if (ap.Any(m => m.Client != null))
                                 {
                                     sc = ap.Find(m => m.Client != null).Client;
@@ -163,7 +164,7 @@ namespace MELVABEX.Controllers
                                 DocumentNumber = d.Length.ToString(),
                                 PhotoNumber = path,
                                 Remark = JsonHelper.ToJsonString(new { FullName = d.FullName })
-                            }.Insert();
+                            }.Save();
                         }
                     }
                 });
@@ -196,20 +197,20 @@ namespace MELVABEX.Controllers
                     var n = v.Value as List<object>;
                     var m = n.First() as Dictionary<string, object>;
                     if (m == null) { break; }
-                    var list = Company.List(d=>d.Type==3)
+                    var value = m["Value"].ToString();
+                    var list = Query<Company>(d=>d.Type==3)
                         .ToList()
                         .Where(d => Regex.IsMatch(d.Name, Regex.Escape(v.Key)))
                         .ToList();
                     if (list.Any())
                     {
-                        SUserCompanyItem
-                            .Collection()
-                            .Where(f => list.Select(d => d.Id).ToList().Contains(f.Company.Id) && f.SUser.RealName == m["Value"].ToString())
-                            .CommandDestory(d => d.Destroy(), 50);
-                        SalesAreaItem
-                            .Collection()
-                            .Where(f => list.Select(d => d.Id).ToList().Contains(f.Company.Id) && f.SUser.RealName == m["Value"].ToString())
-                            .CommandDestory(d => d.Destroy(), 50);
+                        var ids = list.Select(d => d.Id).ToList();
+                        EntityFactory.Create<SUserCompanyItem>()
+                            .Where(f => f.Company.Id.In(ids) && f.SUser.FullName == value)
+                            .ToList().ForEach(d => d.Delete());
+                        EntityFactory.Create<SalesAreaItem>()
+                            .Where(f => f.Company.Id.In(ids) && f.SUser.FullName == value)
+                            .ToList().ForEach(d => d.Delete());
                         list.ForEach(d =>
                         {
                             var flag = false;
@@ -261,25 +262,25 @@ namespace MELVABEX.Controllers
                             d.ChangeDate = Convert.ToDateTime(m["Time"]);
                             if (flag)
                             {
-                                d.Commit(f => f.Update());
+                                d.Update();
                             }
-                            var user = MELVABEX.Models.Entity.User.List(f => f.RealName == m["Value"].ToString()).ToList().First();
+                            var user = Query<MELVABEX.Models.Entity.User>(f => f.FullName == value).ToList().First();
                             var ss = new SalesAreaItem
                             {
                                 Company = d,
                                 SUser = user,
                                 AddTime = DateTime.Now
                             };
-                            var isexit = SalesAreaItem.Find(f => f.SUser.Id == user.Id && f.Company.Id == d.Id);
+                            var isexit = Query<SalesAreaItem>(f => f.SUser == user && f.Company == d).FirstOrDefault();
                             if (isexit == null)
                             {
 
-                                ss.Commit(f => f.Create());
+                                ss.Save();
                             }
                             else
                             {
                                 isexit.SUser = user;
-                                isexit.Commit(f => f.Update());
+                                isexit.Update();
 
                             }
                             var ss1 = new SUserCompanyItem
@@ -288,14 +289,14 @@ namespace MELVABEX.Controllers
                                 SUser = user,
                                 AddTime = DateTime.Now
                             };
-                            var isexit1 = SUserCompanyItem.Find(f => f.SUser.Id == user.Id && f.Company.Id == d.Id);
+                            var isexit1 = Query<SUserCompanyItem>(f => f.SUser == user && f.Company == d).FirstOrDefault();
                             if (isexit1 == null)
                             {
-                                ss1.Commit(f => f.Create());
+                                ss1.Save();
                             }
                             else
                             {
-                                isexit1.Commit(f => f.Update());
+                                isexit1.Update();
                             }
                         });
                     }
@@ -328,36 +329,35 @@ namespace MELVABEX.Controllers
             {
                 var m = v as Dictionary<string, object>;
                 if (m == null) { break; }
-                var list = Company.List(d => d.Id == Convert.ToInt64(m["Y"])).ToList();
+                long x = Convert.ToInt64(m["X"]), y = Convert.ToInt64(m["Y"]);
+                var list = Query<Company>(d => d.Id == y).ToList();
                 if (list.Any())
                 {
-                    SUserCompanyItem
-                        .Collection()
-                        .Where(f => list.Select(d => d.Id).ToList().Contains(f.Company.Id) 
-                        && f.SUser.Id == Convert.ToInt64(m["X"]))
-                        .CommandDestory(d => d.Destroy(), 50);
-                    SalesAreaItem
-                        .Collection()
-                        .Where(f => list.Select(d => d.Id).ToList().Contains(f.Company.Id) 
-                        && f.SUser.Id == Convert.ToInt64(m["X"]))
-                        .CommandDestory(d => d.Destroy(), 50);
+                    EntityFactory.Create<SUserCompanyItem>()
+                        .Where(f => f.Company.In(list) 
+                        && f.SUser.Id == x)
+                        .ToList().ForEach(d => d.Delete());
+                    EntityFactory.Create<SalesAreaItem>()
+                        .Where(f => f.Company.In(list) 
+                        && f.SUser.Id == x)
+                        .ToList().ForEach(d => d.Delete());
                     list.ForEach(d =>
                     {
-                        var user = MELVABEX.Models.Entity.User.List(f => f.Id == Convert.ToInt64(m["X"])).ToList().First();
+                        var user = Query<MELVABEX.Models.Entity.User>(f => f.Id == x).ToList().First();
                         var ss = new SalesAreaItem
                         {
                             Company = d,
                             SUser = user,
                             AddTime = DateTime.Now
                         };
-                        ss.Commit(f => f.Create());
+                        ss.Save();
                         var ss1 = new SUserCompanyItem
                         {
                             Company = d,
                             SUser = user,
                             AddTime = DateTime.Now
                         };
-                        ss1.Commit(f => f.Create());
+                        ss1.Save();
                     });
                 }
             }

@@ -72,11 +72,11 @@ namespace MELVABEX.Controllers
                         {
                             if (string.IsNullOrEmpty(value))
                             {
-                                subCategory = category.Child.Find(m => ynQ1Tx1xe9KOF3opD1I6(m));
+                                subCategory = category.Child.FirstOrDefault(m => ynQ1Tx1xe9KOF3opD1I6(m));
                             }
                             else
                             {
-                                subCategory = category.Child.Find(scope.hsf);
+                                subCategory = category.Child.FirstOrDefault(scope.hsf);
                             }
                             if (subCategory == null)
                             {

@@ -27,6 +27,12 @@ namespace MELVABEX.Utils
         {
             return (T)(object)JsonConvert.SerializeObject(value);
         }
+
+        /// <summary>The JSON text of the object (a page's model, MarketController.MarketGiftCTUD).</summary>
+        public static string stringify(object value)
+        {
+            return JsonConvert.SerializeObject(value);
+        }
     }
 }
 

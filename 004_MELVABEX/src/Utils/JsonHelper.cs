@@ -12,6 +12,12 @@ namespace MELVABEX.Utils
     /// </summary>
     public static class JsonHelper
     {
+        /// <summary>The record of type T the JSON text holds.</summary>
+        public static T JsonToEntity<T>(string json)
+        {
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(json);
+        }
+
         /// <summary>Hands each posted record of type T to <paramref name="each"/>.</summary>
         public static void JsonForeach<T>(HttpRequestBase request, Action<T> each, object shape)
         {
@@ -25,6 +31,31 @@ namespace MELVABEX.Utils
         public static List<object> JsonForeach(HttpRequestBase request, Func<object, object> each, object shape)
         {
             return Records(request, shape).Select(each).ToList();
+        }
+
+        /// <summary>The object as JSON text.</summary>
+        public static string ToJsonString(object value)
+        {
+            return Newtonsoft.Json.JsonConvert.SerializeObject(value);
+        }
+
+        /// <summary>A JSON object's properties, objects read as dictionaries and arrays as lists.</summary>
+        public static Dictionary<string, object> ParseMap(string json)
+        {
+            return (Dictionary<string, object>)Plain(JToken.Parse(json));
+        }
+
+        /// <summary>A JSON array's items, objects read as dictionaries and arrays as lists.</summary>
+        public static List<object> ParseCollection(string json)
+        {
+            return (List<object>)Plain(JToken.Parse(json));
+        }
+
+        private static object Plain(JToken token)
+        {
+            if (token is JObject) return ((JObject)token).Properties().ToDictionary(p => p.Name, p => Plain(p.Value));
+            if (token is JArray) return token.Select(Plain).ToList();
+            return ((JValue)token).Value;
         }
 
         private static IEnumerable<object> Records(HttpRequestBase request, object shape)

@@ -115,6 +115,12 @@ namespace MELVABEX.Utils
             return hasAuthorize;
         }
 
+        /// <summary>The right on each of the records (MarketController.18): all must pass.</summary>
+        public bool HasAuthorize(long resourceId, IEnumerable<long> data, AuthCheckBehavior behavior = AuthCheckBehavior.Return)
+        {
+            return data.All(d => HasAuthorize(resourceId, d, behavior));
+        }
+
         /// <summary>The member's own right of kind 1 (HR statistics), 2 (offers) or 3 (recipients)
         /// on the record dataId (HRController.30); keyword is the list's search word and doesn't change it.</summary>
         public bool SelfHasAuth(int kind, long? dataId, string keyword)
@@ -227,6 +233,16 @@ namespace MELVABEX.Utils
                 return false;
             CurrRole = role;
             return true;
+        }
+
+        public static string TranslateProcess(string process)
+        {
+            return process;
+        }
+
+        public static string QueryFirstProject(long departmentId)
+        {
+            throw new NotSupportedException();
         }
     }
 }

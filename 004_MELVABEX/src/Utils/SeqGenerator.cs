@@ -46,7 +46,7 @@ namespace MELVABEX.Utils
         /// 静态成员初始化
         /// </summary>
         private static object _lock = new object();
-        private static bool _init = false;
+        private bool _init = false;
 
         /// <summary>
         /// 生成TXT文件序列值
@@ -66,8 +66,7 @@ namespace MELVABEX.Utils
                 {
                     this.Path = HttpContext.Current.Server.MapPath(this.Path);
                 }
-                // The flag is static, so only the first instance to call Generator maps its path,
-                // and later instances keep their unmapped Path.
+                // Each instance maps its own path once.
                 _init = true;
             }
             bool lockTaken = false;
@@ -83,6 +82,7 @@ namespace MELVABEX.Utils
                     // A new file starts at start; start is only used for the first number written.
                     if (!File.Exists(this.Path))
                     {
+                        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(this.Path));
                         fs = File.Create(this.Path);
                         sw = new StreamWriter(fs);
                         sw.WriteLine(result.ToString());

@@ -153,19 +153,35 @@ namespace MELVABEX.Utils
         public dynamic Record { get { return Entity; } }
         /// <summary>A list a record service answers with, beside the data.</summary>
         public object Extra { get; set; }
+
+        /// <summary>The size of the whole list a page in Data is taken from (not written out).</summary>
+        public int Count { get; set; }
+
+        /// <summary>The handlers a page may take off before adding its own: the result subscribes its own when it is written (ExecuteResult), so none stands before.</summary>
+        public void DefaultParseEntiryEvent(object sender, ParseEntityEventArgs args) { }
+
+        public void DefaultParsePropEvent(object sender, ParsePropEventArgs args) { }
+
+        /// <summary>Hands the data back with the result (CustomerController.38).</summary>
+        public SysActionResult WithExtraData(object data) { Data = data; return this; }
         /// <summary>The data written (a result's further data).</summary>
         public object ExResult { get { return Data; } set { Data = value; } }
+        /// <summary>The data (ToolsController.2.2).</summary>
+        public object Obj { get { return Data; } set { Data = value; } }
+        /// <summary>The result as the action's answer (ToolsController.2.2).</summary>
+        public SysActionResult ToContent() { return this; }
         /// <summary>This result's data with its entity handlers: set on another result, that one writes them.</summary>
+        [System.Web.Script.Serialization.ScriptIgnore]
         public object PureData
         {
             get { return this; }
             set { var from = value as SysActionResult; if (from == null) { Data = value; return; } Data = from.Data; OnParseEntity += from.onParseEntity; }
         }
 
-        [JsonIgnore]
+        [JsonIgnore, System.Web.Script.Serialization.ScriptIgnore]
         public JsonSerializer JsonSerializer { get; set; }
         /// <summary>The application's query factory, for the handlers given to ToJson that read more records.</summary>
-        [JsonIgnore]
+        [JsonIgnore, System.Web.Script.Serialization.ScriptIgnore]
         public ICBCRMQueryFactory Factory { get { return MELVABEXAppContext.GetQueryFactory(); } }
         /// <summary>An extra object handed along with the reply (not written).</summary>
         [JsonIgnore]
@@ -202,6 +218,22 @@ namespace MELVABEX.Utils
         public SysActionResult(object data, HttpResponseBase response = null) : this()
         {
             Data = data;
+        }
+        /// <summary>A result of the model with its property and entity handlers (FinancialAffairsController.19).</summary>
+        public SysActionResult(object data, EventHandler<ParsePropEventArgs> onProp, EventHandler<ParseEntityEventArgs> onEntity) : this(data)
+        {
+            OnParseProp += onProp;
+            OnParseEntity += onEntity;
+        }
+        /// <summary>The JSON text of the model, written as ExecuteResult writes an object in Data, through the handlers.</summary>
+        public string LoadModel()
+        {
+            this.OnParseProp += this.ParsePagers;
+            this.OnParseProp += this.ParseObj;
+            this.OnParseProp += this.ParseComman;
+            var data = new JObject();
+            CreateObj(data, this.Data, DATA, this.GetType().GetProperty(DATA));
+            return data.ToString(Formatting.None);
         }
         public SysActionResult()
         {

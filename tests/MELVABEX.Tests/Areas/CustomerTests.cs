@@ -558,6 +558,180 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("098", (string)Ajax("POST", "/Customer/GetFilterDter", "").Json("Code"));
         }
 
+        /// <summary>An uploaded .xls (an attachment under /Uploads/) of the heading row and the rows; gives its id.</summary>
+        private long UploadedSheet(params string[][] rows)
+        {
+            var book = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            var sheet = book.CreateSheet("s");
+            for (var r = 0; r < rows.Length; r++)
+                for (var c = 0; c < rows[r].Length; c++)
+                    (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
+            var name = "ci" + Guid.NewGuid().ToString("N") + ".xls";
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(_site.WebRoot, "Uploads"));
+            using (var file = System.IO.File.Create(System.IO.Path.Combine(_site.WebRoot, "Uploads", name)))
+                book.Write(file);
+            return Convert.ToInt64(Sql("INSERT INTO Attachmet (FileName, Path, InRecycleBin) VALUES (@p0, @p0, 0); SELECT LAST_INSERT_ID()", name));
+        }
+
+        // job 8: the customers of an uploaded sheet (the template's name column, a customer property) are previewed, then saved
+        [Fact]
+        public void TheCustomersOfAnUploadedSheetArePreviewedThenSavedAndAnEmptySheetImportsNone()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var file = UploadedSheet(new[] { "客户名称", "Email" }, new[] { tag + "a", "a@x" }, new[] { tag + "b", "b@x" });
+            var preview = Post("/Customer/GetCustomerImportInfo", "fileId=" + file);
+            Assert.Equal(new[] { tag + "a", tag + "b" }, ((JArray)preview.Json("Data")).Select(c => (string)c["name"]));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name LIKE CONCAT(@p0, '%')", tag)));
+
+            var imported = Post("/Customer/ImportCustomer2", "fileId=" + file);
+            Assert.True((bool)imported.Json("Result"));
+            Assert.Equal(2, ((JArray)imported.Json("Data")).Count);
+            Assert.Equal("a@x,b@x", Convert.ToString(Sql("SELECT GROUP_CONCAT(c.Email ORDER BY c.Name) FROM Customer c JOIN `User` u ON u.Id = c.Owner AND u.UserName = 'admin' WHERE c.Name LIKE CONCAT(@p0, '%')", tag)));
+
+            var empty = Post("/Customer/ImportCustomer2", "fileId=" + UploadedSheet(new[] { "客户名称", "Email" }));
+            Assert.False((bool)empty.Json("Result"));
+            Assert.Empty((JArray)empty.Json("Data"));
+            Assert.Equal("098", (string)Ajax("POST", "/Customer/ImportCustomer2", "fileId=-1").Json("Code"));
+        }
+
+        // job 8: the import template is written into /excel/ with the import's columns, the name first
+        [Fact]
+        public void TheImportTemplateIsWrittenWithTheNameColumnFirst()
+        {
+            Assert.True((bool)Post("/Customer/CreateCustomerImportTemplate", "").Json("Result"));
+            using (var file = System.IO.File.OpenRead(System.IO.Path.Combine(_site.WebRoot, "excel", "customer_import_template.xls")))
+                Assert.Equal("客户名称", new NPOI.HSSF.UserModel.HSSFWorkbook(file).GetSheetAt(0).GetRow(0).GetCell(0).StringCellValue);
+        }
+
+        // job 5: the assignment hands over the chosen customers; a member who isn't an administrator only his own
+        [Fact]
+        public void AssignedCustomersGoToTheMemberAndAPlainMemberAssignsOnlyHisOwn()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var plain = SignInPlainUser(1020000);
+            var own = EndCustomer(tag, PlainUserId);
+            var other = EndCustomer(tag, 5);
+            var refused = PostAs(plain, "/Customer/AssignCustomers", "entUserIdStr=9&customerIdStr=" + own + "," + other);
+            Assert.Equal(new[] { own }, ((JArray)refused.Json("Data")).Select(i => (long)i));
+            Assert.Equal(5L, Convert.ToInt64(Sql("SELECT Owner FROM Customer WHERE Id = @p0", other)));
+
+            var assigned = Post("/Customer/AssignCustomers", "entUserIdStr=7&customerIdStr=" + own + "," + other);
+            Assert.True((bool)assigned.Json("Result"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name = @p0 AND Owner = 7", tag)));
+        }
+
+        // job 4: the public pool (customers without an owner) is searched by name and paged
+        [Fact]
+        public void ThePublicPoolIsSearchedByNameAndPaged()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, AddTime) VALUES (@p0, 0, 0, NOW()); SELECT LAST_INSERT_ID()", tag + "1"));
+            Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, AddTime) VALUES (@p0, 0, 0, NOW())", tag + "2");
+            EndCustomer(tag + "3", 5);
+            var page = Post("/Customer/getPublicCustomers", "keyword=" + tag + "&page=1&limit=1").Json("Data");
+            Assert.Equal(2, (int)page["total"]);
+            Assert.Equal(new[] { first }, ((JArray)page["results"]).Select(c => (long)c["id"]));
+        }
+
+        // job 4: a pool customer is taken by the member; a member releases only his own customer to the pool, which keeps its former owner
+        [Fact]
+        public void APoolCustomerIsTakenAndOnlyItsOwnerReleasesIt()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var pooled = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID()", tag));
+            Assert.True((bool)Post("/Customer/BandingMyCustomer", "id=" + pooled).Json("Result"));
+            Assert.Equal(Admin(), Convert.ToInt64(Sql("SELECT Owner FROM Customer WHERE Id = @p0", pooled)));
+
+            PostAs(SignInPlainUser(), "/Customer/UnbandingMyCustomer", "id=" + pooled);
+            Assert.Equal(Admin(), Convert.ToInt64(Sql("SELECT Owner FROM Customer WHERE Id = @p0", pooled)));
+            Post("/Customer/UnbandingMyCustomer", "id=" + pooled);
+            Assert.Equal(DBNull.Value, Sql("SELECT Owner FROM Customer WHERE Id = @p0", pooled));
+            Assert.Equal(Admin(), Convert.ToInt64(Sql("SELECT FormerOwner FROM InternationalWaters WHERE Customer = @p0", pooled)));
+        }
+
+        // job 5: pool customers are shared with members added to and removed from their list
+        [Fact]
+        public void PoolCustomersAreSharedWithMembersAddedToAndRemovedFromTheirList()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = EndCustomer(tag, 5);
+            var second = EndCustomer(tag, 5);
+            Post("/Customer/AddSeaCustomerSharedUser", "ids=" + first + "&ids=" + second + "&sharedUsers=7&sharedUsers=8");
+            Post("/Customer/RemoveSeaCustomerSharedUser", "ids=" + second + "&sharedUsers=7");
+            Assert.Equal("7,8", Convert.ToString(Sql("SELECT GROUP_CONCAT(id ORDER BY id) FROM CustomerShareTo WHERE customer_key = @p0", first)));
+            Assert.Equal("8", Convert.ToString(Sql("SELECT GROUP_CONCAT(id) FROM CustomerShareTo WHERE customer_key = @p0", second)));
+        }
+
+        // job 7: a customer's activity lists its addition and its records by day, the latest first
+        [Fact]
+        public void ACustomersActivityListsItsAdditionAndItsContactsByDay()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, AddBy, AddTime) VALUES (@p0, 0, 0, @p1, '2020-03-01 09:00:00'); SELECT LAST_INSERT_ID()", tag, Admin()));
+            Sql("INSERT INTO Contacts (Name, Customer, InRecycleBin, AddBy, AddTime) VALUES ('c1', @p0, 0, @p1, '2020-03-01 10:00:00'), ('c2', @p0, 0, @p1, '2020-03-02 08:00:00')", customer, Admin());
+            var days = (JArray)Post("/Customer/DynamicList", "cid=" + customer).Json("rows");
+            Assert.Equal(new[] { 1, 2 }, days.Select(d => ((JArray)d["List"]).Count).OrderBy(n => n));
+            var first = (JArray)days.Single(d => ((JArray)d["List"]).Count == 2)["List"];
+            Assert.Equal(new[] { "c1", tag }, first.Select(e => (string)e["Title"]));
+            Assert.Equal(new[] { "联系人", "新增" }, first.Select(e => (string)e["Type"]));
+        }
+
+        // job 5: customers are assigned to members once each; an assigned customer leaves the assignment list and can't be deleted
+        [Fact]
+        public void CustomersAreAssignedOnceAndAnAssignedCustomerIsKeptFromDeletion()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var first = EndCustomer(tag, 5);
+            var second = EndCustomer(tag, 5);
+            Assert.Contains("value=\"" + first + "," + second + "\"", Get("/Customer/AssignCustomerView", "ids=" + first + "&ids=" + second).Body);
+            Assert.Equal(0, (int)Post("/Customer/GetAssignCustomerQty", "uid=77&idss=" + first + "," + second).Json("qty"));
+            Assert.Equal("执行成功", (string)Post("/Customer/AssignCustomer", "uids=77&uids=78&ids=" + first).Json("msg"));
+            Post("/Customer/AssignCustomer", "uids=77&uids=78&ids=" + first + "," + first);
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM AssignTask WHERE CustomerId = @p0", first)));
+            Assert.Equal(1, (int)Post("/Customer/GetAssignCustomerQty", "uid=77&idss=" + first + "," + second).Json("qty"));
+            Assert.False((bool)Post("/Customer/GetAssignCustomerQty", "uid=77&idss=" + first).Json("success"));
+
+            var open = (JArray)Post("/Customer/GetAssignCustomerList", "Name=" + tag).Json("rows");
+            Assert.Equal(new[] { second }, open.Select(c => (long)c["Id"]));
+            Assert.Equal("客户正在任务中，无法删除", (string)Post("/Customer/Delete", "id=" + first).Json("msg"));
+        }
+
+        // job 6: a customer's phone numbers are listed, a number is required to update one, and one is deleted
+        [Fact]
+        public void ACustomersPhonesAreListedUpdatedWithANumberOnlyAndDeleted()
+        {
+            var customer = new Random().Next(100000000, 999999999);
+            var phone = Convert.ToInt64(Sql("INSERT INTO CustomerPhone (Number, ParentId, InRecycleBin, AddTime) VALUES ('111', @p0, 0, NOW()); SELECT LAST_INSERT_ID()", customer));
+            Sql("INSERT INTO CustomerPhone (Number, ParentId, InRecycleBin, AddTime) VALUES ('222', @p0, 0, NOW())", customer);
+            Assert.Equal(2, (int)Post("/Customer/PhoneList", "cid=" + customer).Json("total"));
+
+            Assert.NotEmpty((string)Post("/Customer/UpdatePhone", "Id=" + phone + "&Number=").Json("msg"));
+            Assert.True((bool)Post("/Customer/UpdatePhone", "Id=" + phone + "&Number=333&ParentId=" + customer).Json("success"));
+            Assert.Equal("333", Convert.ToString(Sql("SELECT Number FROM CustomerPhone WHERE Id = @p0", phone)));
+
+            Post("/Customer/DeletePhone", "id=" + phone);
+            Assert.Equal("222", (string)((JArray)Post("/Customer/PhoneList", "cid=" + customer).Json("rows")).Single()["Number"]);
+        }
+
+        // job 3: a new customer gets its code from the sequence and a first contact of its contact name; its category and the right are checked
+        [Fact]
+        public void ANewCustomerGetsASequenceCodeAndItsFirstContactWithTheRightOnly()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var form = "Name=" + tag + "&SuperiorCategoryId=10107&CategoryId=5&ContactorName=" + tag.Substring(0, 8) + "&CompanyTel1=010-1234567&Email=a@x";
+            var added = Post("/Customer/SetCustomer", form);
+            Assert.True((bool)added.Json("Result"));
+            var id = (long)added.Json("Data");
+            Assert.False(string.IsNullOrEmpty(Convert.ToString(Sql("SELECT Code FROM Customer WHERE Id = @p0", id))));
+            Assert.Equal(tag.Substring(0, 6) + "|1|010-1234567", Convert.ToString(Sql("SELECT CONCAT(Name, '|', IsFirst, '|', OfficeTel) FROM Contacts WHERE Customer = @p0", id)));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageFlow WHERE (ModelName = 'Customer' AND ModelId = @p0) OR (ModelName = 'Contacts' AND ModelId IN (SELECT Id FROM Contacts WHERE Customer = @p0))", id)));
+
+            Assert.Equal("客户类别不能为空！", (string)Ajax("POST", "/Customer/SetCustomer", "Name=" + tag + "&SuperiorCategoryId=10107&ContactorName=x").Json("Message"));
+            // A member without the right to add end customers (1020102) is refused with the program's message.
+            Assert.False((bool)Ajax("POST", "/Customer/SetCustomer", form, SignInPlainUser(1020100)).Json("Result"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name = @p0", tag)));
+        }
+
         /// <summary>An ajax request (the site answers its errors as JSON) behind the licence in the signed-in session.</summary>
         private Answer Ajax(string method, string path, string form, string session = null)
         {

@@ -279,5 +279,101 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("\"RecordTotal\": 0", Get("/FinancialAffairs/ARAPCollect", "key=" + tag + "&employees=-1").Body);
             Assert.Contains("\"RecordTotal\": 0", Get("/FinancialAffairs/ARAPCollect", "key=" + tag + "&enddate=" + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd")).Body);
         }
+
+        [Fact]
+        public void AStudentsConfirmationIsSubmittedAndTheStudentTakesTheCheckedValues()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var student = Convert.ToInt64(Sql("SELECT IFNULL(MAX(CAST(Id AS UNSIGNED)), 0) + 1000 FROM Student"));
+            Sql("INSERT INTO Student (Id, Name, Sex) VALUES (@p0, @p1, 0)", student.ToString(), tag);
+            var confirm = Convert.ToInt64(Sql("INSERT INTO StudentInfoConfirm (StudentId, InputWho, SheetState, CheckSex, Title, CheckIDNumber, InRecycleBin) VALUES (@p0, 0, 0, 0, @p1, 'old', 0); SELECT LAST_INSERT_ID();", student, tag));
+            var entity = "{\"_type\":\"MELVABEX.Models.Entity.StudentInfoConfirm\",\"id\":" + confirm + ",\"CheckIDNumber\":\"" + tag + "\",\"CheckSex\":1,\"CheckCountry\":\"CN\",\"CheckBirthday\":\"2001-02-03\"}";
+
+            var answer = Post("/FinancialAffairs/SaveStudentInfoConfirms", "entity=" + Uri.EscapeDataString(entity));
+            Assert.Equal(true, (bool)answer.Json("Success"));
+            Assert.Equal(tag, (string)answer.Json("Entity")["CheckIDNumber"]);
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT SheetState FROM StudentInfoConfirm WHERE Id = @p0", confirm)));
+            Assert.Equal(tag, (string)Sql("SELECT Title FROM StudentInfoConfirm WHERE Id = @p0", confirm));
+            Assert.Equal(tag + "|1|CN|2001-02-03", (string)Sql("SELECT CONCAT(IDNumber, '|', Sex, '|', Country, '|', DATE(BirthDate)) FROM Student WHERE Id = @p0", student.ToString()));
+
+            // Submitted already: the confirmation keeps its values (the student is written from them again).
+            Post("/FinancialAffairs/SaveStudentInfoConfirms", "entity=" + Uri.EscapeDataString(entity.Replace(tag, "changed")));
+            Assert.Equal(tag, (string)Sql("SELECT CheckIDNumber FROM StudentInfoConfirm WHERE Id = @p0", confirm));
+            Assert.Equal(tag, (string)Sql("SELECT IDNumber FROM Student WHERE Id = @p0", student.ToString()));
+
+            // A new confirmation posted as another kind of record is refused.
+            Assert.Equal(false, (bool)Post("/FinancialAffairs/SaveStudentInfoConfirms", "entity=" + Uri.EscapeDataString("{\"_type\":\"MELVABEX.Models.Entity.Receipt\",\"id\":0}")).Json("Success"));
+        }
+
+        [Fact]
+        public void APlanOfPayListsItsChildrenNotDeletedAndTheChargeItemTemplatesAreListed()
+        {
+            var parent = Convert.ToInt64(Sql("INSERT INTO PlanOfPay (DelFlag, InRecycleBin) VALUES (0, 0); SELECT LAST_INSERT_ID();"));
+            var children = new[] { false, false, true }.Select(del => Convert.ToInt64(Sql("INSERT INTO PlanOfPay (DelFlag, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", del))).ToList();
+            foreach (var child in children)
+            {
+                Sql("INSERT INTO PlanOfPayPlanOfPay (PlanOfPayId, ChildrenId) VALUES (@p0, @p1)", parent, child);
+            }
+            var listed = Post("/FinancialAffairs/PlanOfPayChildrenite", "itemid=" + parent).Json("List").Select(p => (long)p["Id"]).ToList();
+            Assert.Equal(children.Take(2), listed.OrderBy(i => i));
+
+            var templates = new[] { 47, 47, 12 }.Select(c => Convert.ToInt64(Sql("INSERT INTO PayNoticeTemplate (Category, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", c))).ToList();
+            var shown = Post("/FinancialAffairs/getPayNoticeTemplate", "").Json("List").Select(t => (long)t["Id"]).ToList();
+            Assert.Contains(templates[0], shown);
+            Assert.Contains(templates[1], shown);
+            Assert.DoesNotContain(templates[2], shown);
+        }
+
+        [Fact]
+        public void AContractIsCreatedAndFoundByNumberOrCodeWithTheMembersRightsAsFlags()
+        {
+            var tag = "k" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            Assert.Equal(true, (bool)Post("/FinancialAffairs/CreateContract", "ContractName=" + tag + "&ContractNum=" + tag + "-1").Json("Result"));
+            Sql("INSERT INTO Contract (ContractName, Code, InRecycleBin, State, CurrentStage) VALUES (@p0, @p1, 0, 0, 0), (@p0, 'other', 0, 0, 0)", tag, tag + "-2");
+
+            var found = Post("/FinancialAffairs/QueryContract", "keyword=" + tag + "&Index=0&Size=10");
+            Assert.Equal(2, (int)found.Json("Total"));
+            var rows = found.Json("Rows");
+            Assert.Equal(new[] { tag + "-1", null }, rows.Select(r => (string)r["ContractNum"]).OrderBy(n => n == null));
+            Assert.True(rows.All(r => (bool)r["Interest"] && (bool)r["Cost"]));
+
+            var session = SignInPlainUser(7040302);
+            var rights = PostAs(session, "/FinancialAffairs/QueryContract", "keyword=" + tag + "&Index=0&Size=10").Json("Rows")[0];
+            Assert.Equal(new[] { true, false, false }, new[] { (bool)rights["Interest"], (bool)rights["Cost"], (bool)rights["PaymentCriteria"] });
+        }
+
+        [Fact]
+        public void QuotationsAreListedByNumberAndOneHungOnALoyalCustomerIsNotDeleted()
+        {
+            var tag = "q" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            var project = Convert.ToInt64(Sql("INSERT INTO Project (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            var quotations = new[] { "-1", "-2" }.Select(n => Convert.ToInt64(Sql("INSERT INTO Quotation (QuotationNo, Project, InRecycleBin) VALUES (@p0, @p1, 0); SELECT LAST_INSERT_ID();", tag + n, project))).ToList();
+            Sql("INSERT INTO Faithful (QuotationLonger, InRecycleBin) VALUES (@p0, 0)", quotations[0]);
+
+            var listed = Post("/FinancialAffairs/QueryAllQuotations", "keyword=" + tag + "&Index=0&Size=10");
+            Assert.Equal(2, (int)listed.Json("Total"));
+            Assert.Equal(quotations.OrderByDescending(q => q), listed.Json("Rows").Select(r => (long)r["Id"]));
+
+            Assert.Equal("报价单已挂载忠诚客户！", (string)Post("/FinancialAffairs/DelectQuotation", "ids=" + quotations[0]).Json("Message"));
+            Assert.Equal(true, (bool)Post("/FinancialAffairs/DelectQuotation", "ids=" + quotations[1]).Json("Result"));
+            Assert.Equal(new[] { quotations[0] }, new[] { Convert.ToInt64(Sql("SELECT GROUP_CONCAT(Id) FROM Quotation WHERE QuotationNo LIKE @p0", tag + "%")) });
+        }
+
+        [Fact]
+        public void AFinishedContractsReceivablesAtTheAuditStepAreLoadedWithIt()
+        {
+            var tag = "r" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            var contract = Convert.ToInt64(Sql("INSERT INTO Contract (ContractName, Finished, InRecycleBin, State, CurrentStage) VALUES (@p0, 1, 0, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            Sql("INSERT INTO ARAP (Type, Contract, CustomerName, NotSettleMoney, InRecycleBin, AuditStep) VALUES (1, @p0, @p1, 30, 0, 2), (1, @p0, @p1, 20, 0, 2), (2, @p0, @p1, 10, 0, 2), (1, @p0, @p1, 5, 0, 3)", contract, tag);
+
+            var loaded = Newtonsoft.Json.Linq.JObject.Parse(Post("/FinancialAffairs/LoadIntentionforReceivableList", "id=" + contract + "&type=1002&auditstep=2").Body);
+            Assert.Equal(tag, (string)loaded["ContractName"]);
+            var receivables = Newtonsoft.Json.Linq.JArray.Parse((string)loaded["ArapList"]);
+            Assert.Equal(new[] { 20m, 30m }, receivables.Select(a => (decimal)a["NotSettleMoney"]).OrderBy(m => m));
+
+            // Not finished: nothing is loaded.
+            Sql("UPDATE Contract SET Finished = 0 WHERE Id = @p0", contract);
+            Assert.Equal("", Post("/FinancialAffairs/LoadIntentionforReceivableList", "id=" + contract + "&type=1002&auditstep=2").Body);
+        }
     }
 }

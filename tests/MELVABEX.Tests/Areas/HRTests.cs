@@ -530,5 +530,226 @@ namespace MELVABEX.Tests.Areas
             var none = Convert.ToInt64(Sql("INSERT INTO EmployeeArchive (Name, FileNumber, IsDefault, InRecycleBin) VALUES (@p0, @p0, 0, 0); SELECT LAST_INSERT_ID()", tag + "x"));
             Assert.Equal("档案不存在", (string)Post("/HR/UserInformation_Update__Form", "entityId=" + none + "&User.FullName=x").Json("Message"));
         }
+
+        private static string Uid()
+        {
+            return Guid.NewGuid().ToString("N");
+        }
+
+        /// <summary>Signs in a new member (named name) who is the staff member staff.</summary>
+        private string SignInStaff(string staff, string name)
+        {
+            var user = "staff" + Uid().Substring(0, 10);
+            var role = Convert.ToInt64(Sql("INSERT INTO Role (Name, Description, IsAvailable, IsInnerRole, AddTime, InRecycleBin) VALUES (@p0, '', 1, 0, NOW(), 0); SELECT LAST_INSERT_ID();", user));
+            var id = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, Name, Staff, Password, Email, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, Role, MasterRole, AddTime, InRecycleBin) " +
+                "VALUES (@p0, @p0, @p1, @p2, UPPER(MD5(CONCAT('SALT_PLACEHOLDER', @p0, 'pw'))), '', 1, 0, 0, 1, 0, 0, @p3, @p3, NOW(), 0); SELECT LAST_INSERT_ID();", user, name, staff, role));
+            Sql("INSERT INTO RoleUser (UserId, RoleId) VALUES (@p0, @p1)", id, role);
+            return "Cookie: _MELVABEX_TK=" + _site.Installed.SignIn(user, "pw")[1];
+        }
+
+        private static string Enc(string text)
+        {
+            return Uri.EscapeDataString(text);
+        }
+
+        // job 64: the competition items are listed with the grid's filter on their name
+        [Fact]
+        public void CompetitionItemsAreListedByTheGridsNameFilter()
+        {
+            var tag = Uid();
+            string a = Uid(), b = Uid();
+            Sql("INSERT INTO GameType (Id, Name, OrderIndex, InRecycleBin) VALUES (@p0, @p1, 1, 0), (@p2, @p3, 2, 0), (@p4, 'other', 3, 0)", a, tag + "a", b, tag + "b", Uid());
+            var list = Post("/HR/SpotItemsRootNodeList", "filters=" + Enc("[{\"field\":\"Name\",\"value\":\"" + tag + "\"}]"));
+            Assert.True((bool)list.Json("success"));
+            Assert.Equal(new[] { a + " " + tag + "a", b + " " + tag + "b" }, list.Json("data").Select(i => (string)i["id"] + " " + (string)i["text"]).OrderBy(t => t.Substring(33)).ToArray());
+        }
+
+        // job 62: a department's tree holds its departments below it, in their order
+        [Fact]
+        public void TheDepartmentTreeHoldsTheDepartmentsBelowTheChosenOne()
+        {
+            string top = Uid(), b = Uid(), c = Uid();
+            Sql("INSERT INTO SectDepartment (Id, Name, ParentId, OrderIndex, InRecycleBin) VALUES (@p0, 'top', '-1', 0, 0), (@p1, 'b', @p0, 2, 0), (@p2, 'c', @p0, 1, 0), (@p3, 'd', @p1, 0, 0)", top, b, c, Uid());
+            var tree = JArray.Parse(Get("/HR/DepartListByTree", "id=" + top).Body);
+            Assert.Equal(top, (string)tree[0]["id"]);
+            Assert.Equal(new[] { "c", "b" }, tree[0]["children"].Select(d => (string)d["text"]).ToArray());
+            Assert.Equal("leaf", (string)tree[0]["children"][0]["cls"]);
+        }
+
+        // job 64: a student's entry in a competition is recorded once for the signed-in staff member
+        [Fact]
+        public void AStudentsCompetitionEntryIsRecordedOnceForTheStaffMember()
+        {
+            var tag = Uid().Substring(0, 12);
+            string dept = Uid(), staff = Uid(), game = Uid(), s1 = Uid(), s2 = Uid();
+            Sql("INSERT INTO SectDepartment (Id, Name, Sect, OrderIndex, InRecycleBin) VALUES (@p0, @p1, @p1, 0, 0)", dept, tag);
+            Sql("INSERT INTO Staff (Id, Name, State, Department, InRecycleBin) VALUES (@p0, @p1, 1, @p2, 0)", staff, tag, dept);
+            Sql("INSERT INTO GameType (Id, Name, OrderIndex, InRecycleBin) VALUES (@p0, @p1, 0, 0)", game, tag);
+            Sql("INSERT INTO Student (Id, Code, Name, Sex, InRecycleBin) VALUES (@p0, '21001', 'x', 1, 0), (@p1, '20002', 'y', 0, 0)", s1, s2);
+            var session = SignInStaff(staff, tag);
+            Func<string, string, Answer> enter = (student, num) => PostAs(session, "/HR/UpdateEventInfo", "args=" + Enc("{\"Student\":{\"Id\":\"" + student + "\"},\"GameType\":{\"Id\":\"" + game + "\"},\"RegistNum\":\"" + num + "\",\"Prize\":\"P\"}"));
+
+            Assert.Equal("新增成功!", (string)enter(s1, "R1").Json("message"));
+            Assert.Equal("新增成功!", (string)enter(s2, "R2").Json("message"));
+            Assert.Equal("重复录入!", (string)enter(s1, "R3").Json("message"));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT COUNT(*) FROM Event WHERE GameType = @p0 AND Staff = @p1 AND CreateBy = @p2", game, staff, tag)));
+            Assert.Equal("OKR1P", (string)Sql("SELECT Remark FROM Event WHERE Student = @p0", s1));
+        }
+
+        // job 62: the students chosen are declared for the year's innovator selection once, in the staff member's department
+        [Fact]
+        public void ChosenStudentsAreDeclaredOnceInTheStaffMembersDepartment()
+        {
+            var tag = Uid().Substring(0, 12);
+            string dept = Uid(), staff = Uid(), s1 = Uid(), s2 = Uid();
+            Sql("INSERT INTO SectDepartment (Id, Name, Sect, OrderIndex, InRecycleBin) VALUES (@p0, @p1, @p1, 0, 0)", dept, tag);
+            Sql("INSERT INTO Staff (Id, Name, State, Department, InRecycleBin) VALUES (@p0, @p1, 1, @p2, 0)", staff, tag, dept);
+            Sql("INSERT INTO Student (Id, Code, Name, Idcard, Sex, InRecycleBin) VALUES (@p0, '21001', @p2, '1', 1, 0), (@p1, '19002', @p2, '2', 0, 0)", s1, s2, tag);
+            var session = SignInStaff(staff, tag);
+            var args = "args=" + Enc("[{\"Student\":{\"Id\":\"" + s1 + "\",\"Code\":\"21001\"}},{\"Student\":{\"Id\":\"" + s2 + "\",\"Code\":\"19002\"}}]") + "&Files=none.jpg";
+
+            Assert.Equal("1", PostAs(session, "/HR/Declare", args).Body);
+            Assert.Equal("1", PostAs(session, "/HR/Declare", args).Body);
+            Assert.Equal("2019 2021", Sql("SELECT GROUP_CONCAT(StartYear ORDER BY StartYear SEPARATOR ' ') FROM AnnualPerson WHERE Department = @p0 AND Sect = @p1 AND Name = @p1", dept, tag));
+        }
+
+        // job 62: posts' staff entries are deleted by the grid's rows; an unknown one is reported
+        [Fact]
+        public void PostStaffEntriesAreDeletedAndAnUnknownOneIsReported()
+        {
+            string a = Uid(), b = Uid();
+            Sql("INSERT INTO PostStaff (Id, InRecycleBin) VALUES (@p0, 0), (@p1, 0)", a, b);
+            var deleted = Post("/HR/DeletePostStaff", "args=" + Enc("[{\"Id\":\"" + a + "\"},{\"Id\":\"" + b + "\"}]"));
+            Assert.True((bool)deleted.Json("Success"));
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM PostStaff WHERE Id IN (@p0, @p1)", a, b)));
+            Assert.Equal("删除失败！", (string)Post("/HR/DeletePostStaff", "args=" + Enc("[{\"Id\":\"" + a + "\"}]")).Json("Message"));
+        }
+
+        // job 64: the award details list the entries of the filter with their student; a student's data is updated, an unknown one refused
+        [Fact]
+        public void AwardDetailsListTheEntriesWithTheirStudentsAndStudentsAreUpdated()
+        {
+            var tag = Uid();
+            string s1 = Uid(), s2 = Uid();
+            Sql("INSERT INTO VStudent (Id, Name, Sect, Department, InRecycleBin) VALUES (@p0, 'x', 'S', 'D1', 0), (@p1, 'y', 'S', 'D2', 0)", s1, s2);
+            Sql("INSERT INTO VEvent (Id, Student, Remark, SortNum, InRecycleBin) VALUES (@p0, @p1, @p2, 1, 0), (@p3, @p4, @p2, 2, 0)", Uid(), s1, tag, Uid(), s2);
+            var list = Post("/HR/QueryStudentDetailedInfo", "start=0&limit=10&filters=" + Enc("[{\"field\":\"Remark\",\"value\":\"" + tag + "\"}]"));
+            Assert.Equal(2, (int)list.Json("total"));
+            Assert.Equal(new[] { "x SD1", "y SD2" }, list.Json("data").Select(e => (string)e["stuName"] + " " + (string)e["ssdept"]).OrderBy(t => t).ToArray());
+
+            Assert.Equal("操作成功!", (string)Post("/HR/UpdateStudentInfo", "args=" + Enc("{\"Id\":\"" + s1 + "\",\"Name\":\"z\",\"Sect\":\"S\",\"Department\":\"D3\"}")).Json("message"));
+            Assert.Equal("z D3", Sql("SELECT CONCAT(Name, ' ', Department) FROM VStudent WHERE Id = @p0", s1));
+            Assert.Equal("操作失败!", (string)Post("/HR/UpdateStudentInfo", "args=" + Enc("{\"Id\":\"" + Uid() + "\",\"Name\":\"z\"}")).Json("message"));
+        }
+
+        // job 62: the student lists run stored procedures no script holds: the database's error is the answer
+        [Fact]
+        public void TheStudentListsAnswerTheDatabasesErrorForTheirProcedures()
+        {
+            var answer = Get("/HR/Student_Data_Select", "start=0&limit=10");
+            Assert.Contains("SP_GETSTUDENT", answer.Body);
+        }
+
+        private static long NewResume(string name, long process)
+        {
+            return Convert.ToInt64(Sql("INSERT INTO Resume (Name, ParseProcess, IsArchived, IsEmployee, InRecycleBin) VALUES (@p0, @p1, 0, 0, 0); SELECT LAST_INSERT_ID()", name, process));
+        }
+
+        // job 28: a résumé's merge records are listed
+        [Fact]
+        public void AResumesMergeRecordsAreListed()
+        {
+            var resume = NewResume(Uid(), 1);
+            Sql("INSERT INTO MergeRecord (ResumeId, InRecycleBin) VALUES (@p0, 0), (@p0, 0), (@p1, 0)", resume, resume + 1000000);
+            var merged = Get("/HR/FindMergeRecords", "resumeId=" + resume);
+            Assert.True((bool)merged.Json("success"));
+            Assert.Equal(new[] { resume, resume }, merged.Json("data").Select(m => (long)m["ResumeId"]).ToArray());
+        }
+
+        // job 28: the résumé list page offers the entries of its dictionaries and the sources of the résumé source dictionary
+        [Fact]
+        public void TheResumeListPageOffersItsDictionaryEntries()
+        {
+            var tag = Uid();
+            Sql("INSERT INTO Dictionaries (Vcode, Number, Data, InRecycleBin) VALUES ('applySex', 1, @p0, 0), ('applySex', 2, @p1, 0)", tag + "m", tag + "f");
+            var source = Convert.ToInt64(Sql("INSERT INTO Dictionaries (Vcode, Number, Data, InRecycleBin) VALUES ('ResumeSource', 0, '', 0); SELECT LAST_INSERT_ID()"));
+            Sql("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, IsDefault, Dictionary, InRecycleBin) VALUES (0, @p0, 1, 1, 0, @p1, 0)", tag + "web", source);
+            var page = Get("/HR/HRResumeList").Body;
+            Assert.Contains(tag + "m", page);
+            Assert.Contains(tag + "f", page);
+            Assert.Contains(tag + "web", page);
+        }
+
+        // job 28: a résumé's tracking page lists its tracking steps
+        [Fact]
+        public void AResumesTrackingPageListsItsSteps()
+        {
+            var tag = Uid();
+            var resume = NewResume(tag, 2);
+            Sql("INSERT INTO Tracker (ResumeId, Number, IsRead, ParseProcess, InRecycleBin) VALUES (@p0, 1, @p1, 1, 0), (@p0, 2, @p2, 2, 0)", resume, tag + "x", tag + "y");
+            var page = Get("/HR/TrackerRecord", "resumeId=" + resume + "&resumePath=p").Body;
+            Assert.Contains(tag + "x", page);
+            Assert.Contains(tag + "y", page);
+        }
+
+        // job 28: assigning résumés stores the assignee, then answers the failure of the missing login of the other program's session
+        [Fact]
+        public void AssigningResumesStoresTheAssigneeAndReportsTheMissingSessionLogin()
+        {
+            var tag = Uid();
+            long a = NewResume(tag, 1), b = NewResume(tag, 1);
+            var importance = Convert.ToInt64(Sql("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, IsDefault, InRecycleBin) VALUES (0, @p0, 1, 1, 0, 0); SELECT LAST_INSERT_ID()", tag));
+            SignInPlainUser();
+            var answer = Post("/HR/AssignUser", "ids=" + a + "&ids=" + b + "&u=" + PlainUserId + "&at=" + importance + "&r=isresumepage");
+            Assert.False((bool)answer.Json("success"));
+            Assert.False(string.IsNullOrEmpty((string)answer.Json("msg")));
+            Assert.Equal(PlainUserId + " " + importance, Sql("SELECT CONCAT(`User`, ' ', IMPortant) FROM Resume WHERE Id = @p0", a));
+            Assert.Equal(DBNull.Value, Sql("SELECT `User` FROM Resume WHERE Id = @p0", b));
+        }
+
+        // job 28: the résumé list's query is HQL held by name in no file: the list's own catch answers an empty answer
+        [Fact]
+        public void TheResumeListWhoseQueryIsInNoFileAnswersEmpty()
+        {
+            var list = Post("/HR/GetResumeList", "PageSize=10&CurrentPage=1&FilterEntity.filterise=1&FilterEntity.keyword=x");
+            Assert.False((bool)list.Json("Result"));
+            Assert.Equal("", (string)list.Json("Message"));
+            Assert.Null((string)list.Json("Data"));
+        }
+
+        // job 62: a staff member of state 0 is added, a stored one updated; updating an unknown one is refused
+        [Fact]
+        public void StaffMembersAreAddedAndUpdated()
+        {
+            var tag = Uid();
+            Assert.Equal("true", Post("/HR/AddStaff", "args=" + Enc("{\"Name\":\"" + tag + "a\",\"State\":0}")).Body);
+            Assert.Equal("true", Post("/HR/AddStaff", "args=" + Enc("{\"Name\":\"" + tag + "b\",\"State\":0}")).Body);
+            var id = (string)Sql("SELECT Id FROM Staff WHERE Name = @p0", tag + "a");
+            Assert.Equal(32, id.Length);
+            Assert.Equal("true", Post("/HR/AddStaff", "args=" + Enc("{\"Id\":\"" + id + "\",\"Name\":\"" + tag + "c\",\"State\":1}")).Body);
+            Assert.Equal(tag + "b " + tag + "c", Sql("SELECT GROUP_CONCAT(Name ORDER BY Name SEPARATOR ' ') FROM Staff WHERE Name LIKE CONCAT(@p0, '%')", tag));
+            Assert.Equal("操作失败!", (string)Post("/HR/UpdateStaffInfo", "args=" + Enc("{\"Id\":\"" + Uid() + "\",\"State\":1}")).Json("message"));
+        }
+
+        // job 64: the award summary export gives each filtered entry with its student, item, item group, year, rank and prize
+        [Fact]
+        public void TheAwardSummaryExportGivesEachEntryWithItsNames()
+        {
+            var tag = Uid();
+            string group = Uid(), item = Uid(), year = Uid(), comment = Uid(), level = Uid(), s1 = Uid(), s2 = Uid();
+            Sql("INSERT INTO GameType (Id, Name, OrderIndex, InRecycleBin) VALUES (@p0, 'group', 0, 0)", group);
+            Sql("INSERT INTO GameType (Id, Name, OrderIndex, Parent, InRecycleBin) VALUES (@p0, 'item', 0, @p1, 0)", item, group);
+            Sql("INSERT INTO StudyYear (Id, Name, InRecycleBin) VALUES (@p0, '2026', 0)", year);
+            Sql("INSERT INTO PrizeComment (Id, Name, InRecycleBin) VALUES (@p0, 'c', 0)", comment);
+            Sql("INSERT INTO PrizeLevel (Id, Name, Num, InRecycleBin) VALUES (@p0, 'first', 1, 0)", level);
+            var rank = Convert.ToInt64(Sql("INSERT INTO `Rank` (Name, InRecycleBin) VALUES ('gold', 0); SELECT LAST_INSERT_ID()"));
+            Sql("INSERT INTO Student (Id, Code, Name, Sex, InRecycleBin) VALUES (@p0, '1', 'x', 1, 0), (@p1, '2', 'y', 0, 0)", s1, s2);
+            Sql(@"INSERT INTO Event (Id, Student, GameType, StudyYear, `Rank`, Comment, PrizeLevel, Remark, CtsZnum, Sort, TsSort, InRecycleBin)
+                  VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, 1, 1, 1, 0), (@p8, @p9, @p2, @p3, @p4, @p5, @p6, @p7, 2, 2, 2, 0)", Uid(), s1, item, year, rank, comment, level, tag, Uid(), s2);
+            var export = Post("/HR/QueryStudentSummarizeInfo", "filters=" + Enc("[{\"field\":\"Remark\",\"value\":\"" + tag + "\"}]"));
+            var rows = JArray.Parse((string)JToken.Parse(export.Body));
+            Assert.Equal(new[] { "x item group 2026 gold first 1", "y item group 2026 gold first 0" },
+                rows.Select(r => string.Join(" ", r["StudentName"], r["GameTypeName"], r["GameTypeName_One"], r["StudyYear"], r["RankName"], r["PrizeLevelName"], r["Gender"])).OrderBy(t => t).ToArray());
+        }
     }
 }

@@ -417,5 +417,132 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("没有指定更新/删除任何实体", (string)none.Json("Message"));
             Sql("DELETE FROM KnowledgeCategory WHERE Name LIKE @p0", tag + "%");
         }
+
+        /// <summary>Uploads one knowledge-base file under the field the upload answers for ("Id").</summary>
+        private Answer UploadKnowledgeFile(string fileName, string content)
+        {
+            const string boundary = "----knowledgefile";
+            var body = "--" + boundary + "\r\nContent-Disposition: form-data; name=\"Id\"; filename=\"" + fileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n" + content + "\r\n--" + boundary + "--\r\n";
+            return Post("/Knowledge/UploadFiles", body, "", "Content-Type: multipart/form-data; boundary=" + boundary);
+        }
+
+        private void RemoveKnowledgeFiles(params long[] ids)
+        {
+            foreach (var id in ids)
+            {
+                RemoveUploads("KnowledgeFile/" + (string)Sql("SELECT Name FROM KnowledgeFileInfo WHERE Id = @p0", id));
+                Sql("DELETE FROM KnowledgeFileInfo WHERE Id = @p0", id);
+            }
+        }
+
+        [Fact]
+        public void TwoUploadedKnowledgeFilesComeBackTogetherInOneZip()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var contents = new[] { "first 知识 " + tag, "second " + tag };
+            var first = UploadKnowledgeFile(tag + "a.txt", contents[0]);
+            var second = UploadKnowledgeFile(tag + "b.txt", contents[1]);
+            var ids = new[] { (long)first.Json("Id"), (long)second.Json("Id") };
+            try
+            {
+                Assert.Equal(tag + "a.txt", (string)first.Json("Name"));
+                Assert.Equal(false, (bool)first.Json("ReadOnly"));
+
+                var answer = _site.Installed.Request("POST", "/Knowledge/ZipDownload", "", "Id=" + ids[0] + "," + ids[1] + "&ClassType=0,0&FileName=" + tag + ".zip", new[] { _session }, true);
+                Assert.Equal("200", answer[0]);
+                using (var zip = Ionic.Zip.ZipFile.Read(new MemoryStream(Convert.FromBase64String(answer[3]))))
+                {
+                    for (var i = 0; i < 2; i++)
+                    {
+                        var entry = zip[(string)Sql("SELECT Name FROM KnowledgeFileInfo WHERE Id = @p0", ids[i])];
+                        var bytes = new MemoryStream();
+                        entry.Extract(bytes);
+                        Assert.Equal(System.Text.Encoding.UTF8.GetBytes(contents[i]), bytes.ToArray());
+                    }
+                }
+                Assert.Equal(2L, Convert.ToInt64(Sql("SELECT SUM(AccessCount) FROM KnowledgeFileInfo WHERE Id IN (@p0, @p1)", ids[0], ids[1])));
+
+                // The file search finds both by a part of their names.
+                var found = Newtonsoft.Json.Linq.JObject.Parse((string)Get("/Knowledge/SelectedFileInfo", "ids=" + tag).Json("Data")["Xml"])["Xml"]["Node"];
+                Assert.Equal(ids.Select(i => i.ToString()), found.Select(n => (string)n["@Id"]).OrderBy(i => long.Parse(i)));
+            }
+            finally
+            {
+                RemoveKnowledgeFiles(ids);
+            }
+        }
+
+        [Fact]
+        public void AFileOfASubordinatesCategoryIsOnlyDownloadedByAnAdministrator()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO KnowledgeCategory (Name, Sort, Type, InRecycleBin) VALUES (@p0, 0, 'subordinate', 0)", tag);
+            var category = Convert.ToInt64(Sql("SELECT Id FROM KnowledgeCategory WHERE Name = @p0", tag));
+            Sql("INSERT INTO KnowledgeFileInfo (Name, OriginalName, CategoryId, UploadTime, Status, AccessCount, InRecycleBin) VALUES (@p0, @p0, @p1, NOW(), 0, 0, 0)", tag, category);
+            var file = Convert.ToInt64(Sql("SELECT Id FROM KnowledgeFileInfo WHERE Name = @p0", tag));
+            Directory.CreateDirectory(Path.Combine(_site.WebRoot, "KnowledgeFile"));
+            File.WriteAllText(Path.Combine(_site.WebRoot, "KnowledgeFile", tag), "stored " + tag);
+            try
+            {
+                Assert.Equal(true, (bool)Post("/Knowledge/Check", "id=" + file).Json("Result"));
+                var download = _site.Installed.Request("POST", "/Knowledge/Download", "", "id=" + file + "&read=false", new[] { _session }, true);
+                Assert.Contains("filename=" + tag, new Answer(download).Header("Content-Disposition"));
+                Assert.Equal(System.Text.Encoding.UTF8.GetBytes("stored " + tag), Convert.FromBase64String(download[3]));
+                Assert.Equal(1L, Convert.ToInt64(Sql("SELECT AccessCount FROM KnowledgeFileInfo WHERE Id = @p0", file)));
+                var session = SignInPlainUser();
+                Assert.Contains("下属部门的文件只可以查看和预览，没有下载权限！", PostAs(session, "/Knowledge/Check", "id=" + file).Body);
+                Assert.Contains("下属部门的文件只能查看！", PostAs(session, "/Knowledge/DeleteFile", "id=" + file).Body);
+                Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeFileInfo WHERE Id = @p0", file)));
+                Assert.Equal("subordinate", (string)Post("/Knowledge/IsSubordinate", "id=" + category).Json("Message"));
+            }
+            finally
+            {
+                RemoveUploads("KnowledgeFile/" + tag);
+                Sql("DELETE FROM KnowledgeFileInfo WHERE Id = @p0", file);
+                Sql("DELETE FROM KnowledgeCategory WHERE Id = @p0", category);
+            }
+        }
+
+        [Fact]
+        public void OnlyAKnowledgeCategoryWithoutChildrenIsValidToDelete()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO KnowledgeCategory (Name, Sort, InRecycleBin) VALUES (@p0, 0, 0)", tag);
+            var parent = Convert.ToInt64(Sql("SELECT Id FROM KnowledgeCategory WHERE Name = @p0", tag));
+            Sql("INSERT INTO KnowledgeCategory (Name, Sort, ParentId, InRecycleBin) VALUES (@p0, 0, @p1, 0)", tag + "c", parent);
+            try
+            {
+                Assert.Equal("-1", (string)Post("/Knowledge/ValidCategory", "Id=" + parent).Json("Code"));
+                Assert.Equal("0", (string)Post("/Knowledge/ValidCategory", "Id=" + Sql("SELECT Id FROM KnowledgeCategory WHERE Name = @p0", tag + "c")).Json("Code"));
+            }
+            finally
+            {
+                Sql("DELETE FROM KnowledgeCategory WHERE Name LIKE @p0", tag + "%");
+            }
+        }
+
+        [Fact]
+        public void AKnowledgeNodeIsSavedWithItsAccessListAndDeletedWithItsFiles()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Assert.Equal(true, (bool)Post("/Knowledge/KnowledgeCategoryEdit", "Name=" + tag + "&Type=subordinate&UserType=self&ParentId=0&Ids=").Json("Result"));
+            var category = Convert.ToInt64(Sql("SELECT Id FROM KnowledgeCategory WHERE Name = @p0 AND Type = 'subordinate' AND UserType = 'self' AND ParentId = 0", tag));
+            try
+            {
+                Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM UserGroups WHERE KnowledgeCategoryId = @p0", category)));
+                Assert.Contains("\\\"@Id\\\":\\\"" + category + "\\\",\\\"@Value\\\":\\\"" + tag, Get("/Knowledge/KnowledgeCategoryEdit").Body);
+                Sql("INSERT INTO KnowledgeFileInfo (Name, OriginalName, CategoryId, UploadTime, Status, AccessCount, InRecycleBin) VALUES (@p0, @p0, @p1, NOW(), 0, 0, 0)", tag, category);
+
+                Assert.Equal(true, (bool)Post("/Knowledge/KnowledgeCategoryDelete", "id=" + category).Json("Result"));
+                Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeCategory WHERE Id = @p0", category)));
+                Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeFileInfo WHERE CategoryId = @p0", category)));
+            }
+            finally
+            {
+                Sql("DELETE FROM UserGroups WHERE KnowledgeCategoryId = @p0", category);
+                Sql("DELETE FROM KnowledgeFileInfo WHERE CategoryId = @p0", category);
+                Sql("DELETE FROM KnowledgeCategory WHERE Id = @p0", category);
+            }
+        }
     }
 }

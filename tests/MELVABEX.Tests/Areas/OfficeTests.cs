@@ -515,5 +515,129 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0, Convert.ToInt32(Sql("SELECT State FROM FixedAssets WHERE Id = @p0", first)));
             Assert.Equal(4, Convert.ToInt32(Sql("SELECT State FROM FixedAssets WHERE Id = @p0", second)));
         }
+
+        // job 37: a requisition is saved with its lines, shown with its requester's name, confirmed and rejected step by step
+        [Fact]
+        public void AGoodsRequisitionIsSavedWithItsLinesAndConfirmedAndRejectedStepByStep()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var data = Uri.EscapeDataString("{\"Process\":\"11110111111\",\"CaptainType\":\"" + tag + "\"}");
+            Assert.True((bool)JObject.Parse(Post("/Office/SaveGoodsSign", "data=" + data + "&goods=" + Uri.EscapeDataString("[{},{}]")).Body)["success"]);
+            var id = Convert.ToInt64(Sql("SELECT Id FROM GoodsRequisition WHERE CaptainType = @p0", tag));
+            var no = (string)Sql("SELECT No FROM GoodsRequisition WHERE Id = @p0", id);
+            Assert.StartsWith(AdminId() + "-", no);
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM GoodsRequisitionDetail WHERE GoodsRequisition = @p0", id)));
+            var shown = Get("/Office/GetGoodsSign", "no=" + no).Json("Data").Single(r => (long)r["Id"] == id);
+            Assert.Equal(Sql("SELECT FullName FROM `User` WHERE UserName = 'admin'"), (string)shown["RequisitionPeople"]);
+            Assert.Equal(2, shown["GoodsRequisitions"].Count());
+            Assert.Equal("11110111111", (string)shown["Process"]);
+
+            Post("/Office/ConfirmRequisition", "nos=" + no + "&captains=&captain=3&planbacktime=2030-01-02&operate=0");
+            Assert.Equal("11115111111", (string)Sql("SELECT Process FROM GoodsRequisition WHERE Id = @p0", id));
+            Assert.Equal("领用物品", (string)Sql("SELECT CaptainType FROM GoodsRequisition WHERE Id = @p0", id));
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT `Select` FROM GoodsRequisition WHERE Id = @p0", id)));
+            Assert.Equal(new DateTime(2030, 1, 2), Convert.ToDateTime(Sql("SELECT PlanBackTime FROM GoodsRequisition WHERE Id = @p0", id)));
+
+            // A captain's requisition is rejected back to step 3, with the named captains kept.
+            Sql("UPDATE GoodsRequisition SET Captain = 1 WHERE Id = @p0", id);
+            Post("/Office/RejectRequisition", "nos=" + no + "&captains=" + tag);
+            Assert.Equal("11113111111", (string)Sql("SELECT Process FROM GoodsRequisition WHERE Id = @p0", id));
+            Assert.Equal(tag, (string)Sql("SELECT MessageSelect FROM GoodsRequisition WHERE Id = @p0", id));
+        }
+
+        // job 37: goods returns move on by who returns them (own unit or not) and whether they were let to a third party
+        [Fact]
+        public void GoodsReturnsAreConfirmedByWorkUnitAndThirdPartyTenancy()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 16);
+            Sql("INSERT INTO GoodsReturn (No, Process, Captain, `Select`, WorkUnit, IsThird, IsThirdTenancy, IsDelete, InRecycleBin) VALUES " +
+                "(@p0, '11110111111', 0, 0, 1, 0, 0, 0, 0), (@p1, '11110111111', 0, 0, 0, 0, 1, 0, 0)", tag + "a", tag + "b");
+            Assert.True((bool)JObject.Parse(Post("/Office/ConfirmReturn", "nos=" + tag + "a," + tag + "b&captains=&captain=2&WorkUnit=true").Body)["success"]);
+            Assert.Equal("11114111111", (string)Sql("SELECT Process FROM GoodsReturn WHERE No = @p0", tag + "a"));
+            Assert.Equal("11111111111", (string)Sql("SELECT Process FROM GoodsReturn WHERE No = @p0", tag + "b"));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT `Select` FROM GoodsReturn WHERE No = @p0", tag + "b")));
+            Assert.Single(Get("/Office/GetReturn", "no=" + tag + "a").Json("Data"));
+
+            Post("/Office/RejectReturn", "nos=" + tag + "a&captains=c");
+            Assert.Equal("11110111111", (string)Sql("SELECT Process FROM GoodsReturn WHERE No = @p0", tag + "a"));
+        }
+
+        // job 37: a stock count records each counted goods' first and last numbers and type, and sets its stock to the count
+        [Fact]
+        public void AStockCountRecordsEachGoodsAndSetsItsStockToTheCount()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var type = NewId("INSERT INTO DictionaryData (DictionaryId, Data, Enable, Sort, InRecycleBin) VALUES (1290, @p0, 1, 1, 0)", tag);
+            var first = NewId("INSERT INTO Goods (GoodsNo, Name, TypeId, InventoryQuantity, InRecycleBin) VALUES (@p0, 'a', @p1, 5, 0)", tag + "a", type);
+            var second = NewId("INSERT INTO Goods (GoodsNo, Name, TypeId, InventoryQuantity, InRecycleBin) VALUES (@p0, 'b', @p1, 7, 0)", tag + "b", type);
+            var form = "index=0&model[0].Id=" + first + "&model[0].GoodsNo=" + tag + "a&model[0].Name=a&model[0].TypeId=" + type + "&model[0].InventoryQuantity=5&model[0].LastNumber=3"
+                + "&model[1].Id=" + second + "&model[1].GoodsNo=" + tag + "b&model[1].Name=b&model[1].TypeId=" + type + "&model[1].InventoryQuantity=7&model[1].LastNumber=9";
+            var counted = Post("/Office/SaveGoodsInventory", form);
+            Assert.Equal(2, counted.Json("Data")["Goods"].Count());
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT InventoryQuantity FROM Goods WHERE Id = @p0", first)));
+            Assert.Equal(9, Convert.ToInt32(Sql("SELECT InventoryQuantity FROM Goods WHERE Id = @p0", second)));
+            Assert.Equal(tag, (string)Sql("SELECT Type FROM GoodsInventory WHERE GoodsNo = @p0 AND FirstNumber = 5 AND LastNumber = 3", tag + "a"));
+            var inventory = Convert.ToInt64(Sql("SELECT Id FROM GoodsInventory WHERE GoodsNo = @p0", tag + "b"));
+
+            Post("/Office/DeleteGoodsInventory", "invIds[0]=" + inventory + "&invIds[1]=");
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM GoodsInventory WHERE GoodsNo LIKE @p0", tag + "%")));
+        }
+
+        // job 37: purchase lines are searched by goods number and, once bought, marked bought on the day
+        [Fact]
+        public void PurchaseLinesAreSearchedByGoodsNumberAndMarkedBought()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var goods = NewId("INSERT INTO Goods (GoodsNo, Name, InRecycleBin) VALUES (@p0, 'g', 0)", tag);
+            Sql("INSERT INTO GoodsPurchase (GoodsNo, Name, Goods, State, InRecycleBin) VALUES (@p0, 'a', @p3, 0, 0), (@p1, 'b', @p3, 0, 0), (@p2, 'c', @p3, 1, 0)", tag + "a", tag + "b", tag + "c", goods);
+            var open = Get("/Office/ListGoodsPurchase", "IsToday=false&SearchKey=" + tag).Json("Data");
+            Assert.Equal(new[] { tag + "a", tag + "b" }, open.Select(p => (string)p["GoodsNo"]).OrderBy(n => n));
+
+            Post("/Office/ModifyGoodsPurchaseStat", "nos=" + tag + "a," + tag + "b&stat=1");
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM GoodsPurchase WHERE GoodsNo LIKE @p0 AND State = 1 AND PurchaseDate = CURDATE()", tag + "%")));
+        }
+
+        // job 38: a scrap request goes to the asset department, is approved, and scrapping it scraps its asset
+        [Fact]
+        public void AScrapRequestIsReviewedApprovedAndScrapsItsAsset()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            SignInPlainUser();
+            var reviewer = PlainUserId;
+            Sql("UPDATE Role SET RoleType = 3 WHERE Id = (SELECT Role FROM `User` WHERE Id = @p0)", reviewer);
+            var asset = NewId("INSERT INTO FixedAssets (AssetsNo, Name, State, InRecycleBin) VALUES (@p0, 'a', 2, 0)", tag);
+            var scrap = NewId("INSERT INTO FixedAssetsScrap (Assets, BillNo, State, InRecycleBin) VALUES (@p0, @p1, 1, 0)", asset, tag);
+
+            Post("/Office/EditState", "Id=" + scrap + "&State=" + Uri.EscapeDataString("资产管理部审核中") + "&IsStopDepreciation=true");
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT State FROM FixedAssetsScrap WHERE Id = @p0", scrap)));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM ToBeDone WHERE RelationId = @p0 AND `To` = @p1 AND RelationType = 2", scrap, reviewer)));
+            Assert.True(Convert.ToBoolean(Sql("SELECT IsStopDepreciation FROM FixedAssets WHERE Id = @p0", asset)));
+
+            Post("/Office/EditState", "Id=" + scrap + "&State=" + Uri.EscapeDataString("审批通过") + "&Result=true&BillNo=" + tag + "b");
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT State FROM FixedAssetsScrap WHERE Id = @p0", scrap)));
+            Assert.Equal(tag + "b", (string)Sql("SELECT BillNo FROM FixedAssetsScrap WHERE Id = @p0", scrap));
+
+            Post("/Office/EditState", "Id=" + scrap + "&State=" + Uri.EscapeDataString("报废"));
+            Assert.Equal(5, Convert.ToInt32(Sql("SELECT State FROM FixedAssetsScrap WHERE Id = @p0", scrap)));
+            Assert.Equal(6, Convert.ToInt32(Sql("SELECT State FROM FixedAssets WHERE Id = @p0", asset)));
+
+            Post("/Office/DelScrap", "ids[0]=" + scrap + "&ids[1]=987654321");
+            Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM FixedAssetsScrap WHERE Id = @p0", scrap)));
+        }
+
+        // job 38: a month's depreciation is booked once per asset from its start month, lowering its net worth
+        [Fact]
+        public void AMonthsDepreciationIsBookedOncePerAssetFromItsStartMonth()
+        {
+            var year = new Random().Next(2100, 2900);
+            var asset = NewId("INSERT INTO FixedAssets (Name, BillMoney, ResidualValueRate, DepreciationPeriod, DepreciationStart, NetWorth, IsStopDepreciation, StopDepreciation, InRecycleBin) VALUES ('d', 1200, 0, 1, @p0, 1200, 0, @p0, 0)", new DateTime(year, 1, 15));
+            Post("/Office/SaveDepreciation", "year=" + year + "&month=3&type=1");
+            Post("/Office/SaveDepreciation", "year=" + year + "&month=3&type=1");
+            Post("/Office/SaveDepreciation", "year=" + (year - 1) + "&month=12&type=1");
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsDepreciation WHERE Assets = @p0", asset)));
+            Assert.Equal(200m, Convert.ToDecimal(Sql("SELECT TotalValue FROM FixedAssetsDepreciation WHERE Assets = @p0", asset)));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT TotalMonth FROM FixedAssetsDepreciation WHERE Assets = @p0", asset)));
+            Assert.Equal(1100m, Convert.ToDecimal(Sql("SELECT NetWorth FROM FixedAssets WHERE Id = @p0", asset)));
+        }
     }
 }

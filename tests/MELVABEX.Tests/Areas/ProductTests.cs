@@ -486,5 +486,139 @@ namespace MELVABEX.Tests.Areas
             // The statistics read D_Clue, T_CLUE, T_CUSTOMER of another schema (README); MariaDB refuses them.
             Assert.Contains("系统错误", PostAs(SignInPlainUser(5080001), "/Product/ProductStat", form).Body);
         }
+        // job 23 (.36): enquiries made from their JSON are listed by keyword and state, as a page when asked, and by state alone
+        [Fact]
+        public void PurchaseEnquiriesAreListedByKeywordAndStateAndAsAPage()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var member = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, InRecycleBin) VALUES (@p0, @p0, 1, 0, 0, 1, 0, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            Func<string, long> add = json => (long)Post("/Product/CreatePurchaseEnquirys", "askPrice=" + Uri.EscapeDataString("{\"SupplyName\":\"" + tag + "\"," + json + "}")).Json("Data")["Id"];
+            var first = add("\"State\":1,\"Member\":{\"Id\":" + member + "}");
+            var second = add("\"State\":2");
+            Func<string, long[]> ids = query => Post("/Product/ListPurchaseEnquirys", "keyword=" + tag + query).Json("Data").Select(e => (long)e["Id"]).ToArray();
+
+            Assert.Equal(new[] { second, first }, ids(""));
+            Assert.Equal(new[] { first }, ids("&state=1"));
+            Assert.Equal(tag, (string)Post("/Product/ListPurchaseEnquirys", "keyword=" + tag + "&state=1").Json("Data")[0]["Member"]["FullName"]);
+            var page = Post("/Product/ListPurchaseEnquirys", "keyword=" + tag + "&auto_page=1&search_meta.PageSize=1").Json("Data");
+            Assert.Equal(new[] { second }, page["Source"].Select(e => (long)e["Id"]).ToArray());
+            Assert.Equal(new[] { first }, Post("/Product/ListPurchaseEnquirysByMaxPStatus", "keyword=" + tag + "&State=1").Json("Data").Select(e => (long)e["Id"]).ToArray());
+        }
+
+        // job 23 (.36): a state change goes to the whole batch of an entire order, else to the one enquiry; deleted ones go to the recycle bin
+        [Fact]
+        public void AnEnquirysStateGoesToItsBatchForAnEntireOrderAndDeletedOnesLeaveTheList()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Func<long> add = () => (long)Post("/Product/CreatePurchaseEnquirys", "askPrice=" + Uri.EscapeDataString("{\"SupplyName\":\"" + tag + "\",\"EnquiryBatch\":\"" + tag + "\",\"State\":0}")).Json("Data")["Id"];
+            var a = add(); var b = add();
+            Func<string> states = () => (string)Sql("SELECT GROUP_CONCAT(State ORDER BY Id) FROM PurchaseEnquirys WHERE SupplyName = @p0", tag);
+
+            Assert.True((bool)Post("/Product/UpdatePurchaseEnquirys", "Id=" + a + "&EntireOrder=false&state=3").Json("Result"));
+            Assert.Equal("3,0", states());
+            Post("/Product/UpdatePurchaseEnquirys", "Id=" + b + "&EntireOrder=true&state=5");
+            Assert.Equal("5,5", states());
+            Assert.Equal("404", (string)Post("/Product/UpdatePurchaseEnquirys", "Id=-1&EntireOrder=false&state=1").Json("Code"));
+
+            Assert.True((bool)Post("/Product/DeletePurchaseEnquirys", "deleteIds[0]=" + a + "&deleteIds[1]=" + b).Json("Result"));
+            Assert.Empty(Post("/Product/ListPurchaseEnquirys", "keyword=" + tag).Json("Data"));
+        }
+
+        // job 23 (.36): an order made with its lines carries their total; the lines of orders are compared by product and price;
+        // an enquiry combined ("I") becomes an order with its lines; an order's state is updated
+        [Fact]
+        public void PurchaseOrdersAreMadeWithTheirLinesComparedAndUpdated()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Func<string, long> order = lines => (long)Post("/Product/CreatePurchaseOrder", "resultJson=" + Uri.EscapeDataString("{\"SupplyName\":\"" + tag + "\"}") + "&product=" + Uri.EscapeDataString(lines)).Json("Data")["Id"];
+            var o1 = order("[{\"ProductName\":\"bolt\",\"Money\":12},{\"ProductName\":\"nut\",\"Money\":3}]");
+            var o2 = order("[{\"ProductName\":\"bolt\",\"Money\":10}]");
+            Assert.Equal("15.00000", Sql("SELECT Purchase_Money FROM PurchaseOrder WHERE Id = @p0", o1).ToString());
+
+            var lines = Post("/Product/GetPurchaseOrderProducts", "oids[0]=" + o1 + "&oids[1]=" + o2).Json("Data");
+            Assert.Equal(new[] { "bolt:10", "bolt:12", "nut:3" }, lines.Select(l => (string)l["ProductName"] + ":" + (int)(decimal)l["Money"]).ToArray());
+            Assert.Equal("参数错误", (string)Post("/Product/GetPurchaseOrderProducts", "").Json("Message"));
+
+            Assert.True((bool)Post("/Product/UpdatePurchaseOrders", "Id=" + o2 + "&state=2").Json("Result"));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT Purchase_State FROM PurchaseOrder WHERE Id = @p0", o2)));
+
+            var enquiry = Convert.ToInt64(Post("/Product/PurchaseEnquiryAdd", "SupplyName=" + tag + "e&poductList[0].productName=washer&poductList[0].number=7&poductList[1].productName=pin&poductList[1].number=2").Json("Message"));
+            var combined = Post("/Product/UpdatePuchaseEnquirysContainDetails", "Id=" + enquiry + "&SupplyName=" + tag + "e&EnquiryTag=" + tag + "&isCombine=I").Json("Data");
+            Assert.Equal(tag, (string)combined["PurchaseOrderTag"]);
+            Assert.Equal("pin,washer", (string)Sql("SELECT GROUP_CONCAT(ProductName ORDER BY ProductName) FROM PurchaseOrderProducts WHERE OrderId = @p0", (long)combined["Id"]));
+        }
+
+        // job 23 (.36): the enquiry list needs the enquiry module's right (the program's error otherwise), making one its add right
+        [Fact]
+        public void TheEnquiryListAndItsAddAreRefusedToAMemberWithoutTheirRights()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var refused = new Answer(_site.Installed.Request("POST", "/Product/ListPurchaseEnquirys", "", "keyword=" + tag, new[] { SignInPlainUser(5051002), "X-Requested-With: XMLHttpRequest" }, true));
+            Assert.Equal("您没有权限执行此操作", (string)refused.Json("Message"));
+            Assert.Equal("你没有权限", (string)PostAs(SignInPlainUser(5051000), "/Product/CreatePurchaseEnquirys", "askPrice=" + Uri.EscapeDataString("{\"SupplyName\":\"" + tag + "\"}")).Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM PurchaseEnquirys WHERE SupplyName = @p0", tag)));
+            Assert.False((bool)PostAs(SignInPlainUser(5051000), "/Product/AuthorityUserOper", "Oper=4").Json("Result"));
+            Assert.True((bool)PostAs(SignInPlainUser(5051004), "/Product/AuthorityUserOper", "Oper=4").Json("Result"));
+        }
+
+        // job 21 (.36): the products of one kind (production parts or fittings) are listed whole with their kind's name
+        [Fact]
+        public void TheProductsOfOneKindAreListedWhole()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Sql("INSERT INTO Product (Name, Spec, ProdType, CurrentStockNum, CostPrice, CostMoney, Weight, GeneralCustomerPrice, HighestStockNum, LowestStockNum, InRecycleBin) VALUES (@p0, 'M6', 1, 0, 0, 0, 0, 0, 0, 0, 0), (@p1, 'M8', 1, 0, 0, 0, 0, 0, 0, 0, 0), (@p2, 'x', 0, 0, 0, 0, 0, 0, 0, 0, 0)", tag + "a", tag + "b", tag + "c");
+            Assert.Equal(new[] { tag + "a:M6", tag + "b:M8" }, Post("/Product/ListProduct", "keyword=" + tag + "&type=Yes").Json("Data").Select(p => (string)p["Name"] + ":" + (string)p["Spec"]).ToArray());
+            Assert.Equal(new[] { tag + "c" }, Post("/Product/ListProduct", "keyword=" + tag + "&type=No").Json("Data").Select(p => (string)p["Name"]).ToArray());
+        }
+
+        // job 23 (.38): an order saved with two lines carries their amounts; it is loaded with its lines and client, listed in the
+        // grid with the member's add right, and its lines' numbers are shown; a saved order's lines are updated in place
+        [Fact]
+        public void AnOrderIsSavedWithItsLinesLoadedAndListedInTheGrid()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var client = Convert.ToInt64(Sql("INSERT INTO Customer (Name, IndustryBusiness, InRecycleBin) VALUES (@p0, 'steel', 0); SELECT LAST_INSERT_ID()", tag));
+            Sql("INSERT INTO Contacts (Name, Customer, InRecycleBin) VALUES (@p0, @p1, 0)", tag + "-c", client);
+            var buyer = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, InRecycleBin) VALUES (@p0, @p0, 1, 0, 0, 1, 0, 0, 0); SELECT LAST_INSERT_ID();", tag + "-b"));
+            var items = Uri.EscapeDataString("[{\"ProductName\":\"bolt\",\"Number\":4,\"Price\":2.5},{\"ProductName\":\"nut\",\"Number\":10,\"Price\":0.3}]");
+            var saved = Post("/Product/SavePO", "items=" + items + "&Client.Id=" + client + "&BuyerAccount.Id=" + buyer + "&ContractName=" + tag + "&TotalOrderAmount=100&DerateMonry=10&TaxMonry=5&State=3");
+            var order = (long)saved.Json("Data")["Id"];
+            Assert.Equal("bolt:10.00000,nut:3.00000", (string)Sql("SELECT GROUP_CONCAT(CONCAT(ProductName, ':', Money) ORDER BY ProductName) FROM PurchaseOrderProducts WHERE OrderId = @p0", order));
+            Assert.Equal("审核通过", (string)Sql("SELECT Status FROM PurchaseOrder WHERE Id = @p0", order));
+
+            var loaded = JObject.Parse(Get("/Product/GetPOById", "id=" + order).Body);
+            Assert.Equal(tag, (string)loaded["client"]["KeyValue"]);
+            Assert.Equal(0.1m, (decimal)loaded["DiscountRate"]);
+            Assert.Equal(new[] { "bolt", "nut" }, loaded["PurchaseOrderItems"].Select(i => (string)i["ProductName"]).OrderBy(n => n).ToArray());
+            Assert.Equal(new[] { tag + "-c" }, Get("/Product/GetClientLinkManById", "clientId=" + client).Json("Data").Select(c => (string)c["Name"]).ToArray());
+            Assert.Equal("steel", (string)Get("/Product/GetIndustryByClientId", "clientId=" + client).Json("Data")[0]["IndustryBusiness"]);
+            Assert.Equal(new[] { "bolt:4", "nut:10" }, JArray.Parse(Get("/Product/POGetProductNumber", "orderId=" + order).Body).Select(l => (string)l["ProductName"] + ":" + (int)(decimal)l["Number"]).OrderBy(l => l).ToArray());
+
+            var dispatch = Convert.ToInt64(Sql("INSERT INTO DispatchInfo (ProductCount, StorageRecordCount, InRecycleBin) VALUES (14, 4, 0); SELECT LAST_INSERT_ID()"));
+            Sql("UPDATE PurchaseOrder SET DispatchInfo = @p0 WHERE Id = @p1", dispatch, order);
+            var filter = Uri.EscapeDataString("{\"keyword\":\"" + tag + "\",\"condition\":{\"clientId\":0}}");
+            var grid = Get("/Product/GridPOList", "filter=" + filter).Json("Data")["Grid"];
+            Assert.Equal(order, (long)grid["Row"].Single()["Id"]);
+            Assert.True((bool)grid["CanAdd"]);
+            Assert.False((bool)_site.Installed.Get("/Product/GridPOList", "filter=" + filter, true, SignInPlainUser()).Json("Data")["Grid"]["CanAdd"]);
+
+            var line = Convert.ToInt64(Sql("SELECT Id FROM PurchaseOrderProducts WHERE OrderId = @p0 AND ProductName = 'bolt'", order));
+            Post("/Product/SavePO", "Id=" + order + "&items=" + Uri.EscapeDataString("[{\"Id\":" + line + ",\"ProductName\":\"bolt\",\"Number\":6,\"Price\":2.5}]") + "&Client.Id=" + client + "&BuyerAccount.Id=" + buyer + "&ContractName=" + tag + "&State=0");
+            Assert.Equal("15.00000", Sql("SELECT Money FROM PurchaseOrderProducts WHERE Id = @p0", line).ToString());
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM PurchaseOrderProducts WHERE OrderId = @p0", order)));
+        }
+
+        // job 23 (.38): only orders still in their first state (0) go to the recycle bin; the order page shows a new order's number
+        [Fact]
+        public void OnlyOrdersInTheirFirstStateAreDeletedAndANewOrderGetsItsNumber()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var first = Convert.ToInt64(Sql("INSERT INTO PurchaseOrder (SupplyName, State, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            var audited = Convert.ToInt64(Sql("INSERT INTO PurchaseOrder (SupplyName, State, InRecycleBin) VALUES (@p0, 3, 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.Equal("true", Post("/Product/DelPOList", "deleteIds[0]=" + first + "&deleteIds[1]=" + audited).Body);
+            Assert.Equal("1,0", (string)Sql("SELECT GROUP_CONCAT(InRecycleBin ORDER BY Id) FROM PurchaseOrder WHERE SupplyName = @p0", tag));
+            Assert.Contains("value=\"po" + DateTime.Now.ToString("yyyyMMdd"), Get("/Product/POAdd").Body);
+            Assert.Contains("<p class=\"status\">" + tag + "</p>", Get("/Product/OrderDetail", "Status=" + tag).Body);
+        }
     }
 }

@@ -574,5 +574,80 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(second, (string)added.Json("Data")["uName"]);
             Assert.Equal(one + ";" + two, Sql("SELECT uids FROM AssEffect WHERE Id=@p0", (long)added.Json("Data")["Id"]));
         }
+
+        // ToolsController.2.2: company name suggestions within a department, in the order asked
+        [Fact]
+        public void SubjectCompaniesAreSuggestedByNameWithinTheirDepartmentInTheOrderAsked()
+        {
+            var tag = "sc" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var dep = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID()", tag));
+            var other = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID()", tag + "o"));
+            var insert = "INSERT INTO SubjectCompany (Name, Department, Debt, ContractNo, Paid, EnterpriseCode, InRecycleBin) VALUES (@p0, @p1, @p2, @p3, 0, @p4, 0)";
+            Sql(insert, tag + "a", dep, 5, "C2", "E1");
+            Sql(insert, tag + "b", dep, 9, "C3", "E2");
+            Sql(insert, tag + "c", dep, 1, "C1", "E3");
+            Sql(insert, tag + "d", other, 7, "C0", "E4");
+
+            var byDebt = Get("/Tools/QuerySubjectCompanys", "id=" + dep + "&key=" + tag + "&order=1").Json("data");
+            Assert.Equal(3, (int)byDebt["Total"]);
+            Assert.Equal(new[] { "b", "a", "c" }, byDebt["Items"].Select(i => ((string)i["Name"]).Substring(tag.Length)));
+            var byContract = Get("/Tools/QuerySubjectCompanys", "id=" + dep + "&key=" + tag + "&order=2&limit=2").Json("data");
+            Assert.Equal(new[] { "C1", "C2" }, byContract["Items"].Select(i => (string)i["ContractNo"]));
+        }
+
+        // ToolsController.2.2: the company-user file of the web root relinks each listed company to its user
+        [Fact]
+        public void CompanyUserLinksAreRebuiltFromTheCompanyUserFile()
+        {
+            SignInPlainUser();
+            var user = PlainUserId;
+            var tag = "cu" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var one = Convert.ToInt64(Sql("INSERT INTO Company (Name, Type, InRecycleBin) VALUES (@p0, 1, 0); SELECT LAST_INSERT_ID()", tag + "1"));
+            var two = Convert.ToInt64(Sql("INSERT INTO Company (Name, Type, InRecycleBin) VALUES (@p0, 1, 0); SELECT LAST_INSERT_ID()", tag + "2"));
+            Sql("INSERT INTO SalesAreaItem (Company, SUser, InRecycleBin) VALUES (@p0, @p1, 0)", one, user);
+            var folder = Path.Combine(_site.WebRoot, "Download", "image");
+            Directory.CreateDirectory(folder);
+            var file = Path.Combine(folder, "company-user561.json");
+            File.WriteAllText(file, "[{\"X\":" + user + ",\"Y\":" + one + "},{\"X\":" + user + ",\"Y\":" + two + "}]");
+            try
+            {
+                Assert.Equal("OK", Get("/Tools/RESERVEDDep2").Body);
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(_site.WebRoot, "Download"), true);
+            }
+            foreach (var table in new[] { "SalesAreaItem", "SUserCompanyItem" })
+            {
+                Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM " + table + " WHERE SUser=@p0", user)));
+                Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM " + table + " WHERE SUser=@p0 AND Company=@p1", user, two)));
+            }
+        }
+
+        // ToolsController.2.2: the company-number file names a name part and a user: the number left is the code, the user is linked
+        [Fact]
+        public void CompanyNumbersAreTakenFromTheirNamesAndTheNamedUserIsLinked()
+        {
+            SignInPlainUser();
+            var user = PlainUserId;
+            var fullName = (string)Sql("SELECT FullName FROM `User` WHERE Id=@p0", user);
+            var tag = "cn" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var numbered = Convert.ToInt64(Sql("INSERT INTO Company (Name, Type, InRecycleBin) VALUES (@p0, 3, 0); SELECT LAST_INSERT_ID()", tag + "12-3"));
+            var named = Convert.ToInt64(Sql("INSERT INTO Company (Name, Type, InRecycleBin) VALUES (@p0, 3, 0); SELECT LAST_INSERT_ID()", tag + "x"));
+            var folder = Path.Combine(_site.WebRoot, "Download", "image");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "公司注册号.json"), new JObject { { tag, new JArray(new JObject { { "Value", fullName }, { "Time", "2021-03-04" } }) } }.ToString());
+            try
+            {
+                Assert.Equal("OK", Get("/Tools/RESERVEDDep").Body);
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(_site.WebRoot, "Download"), true);
+            }
+            Assert.Equal("12-3", Sql("SELECT Code FROM Company WHERE Id=@p0", numbered));
+            Assert.Equal(DBNull.Value, Sql("SELECT Code FROM Company WHERE Id=@p0", named));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM SUserCompanyItem WHERE SUser=@p0 AND Company IN (@p1, @p2)", user, numbered, named)));
+        }
     }
 }

@@ -170,6 +170,18 @@ namespace MELVABEX.Tests.Host
                 }
                 return true;
             }
+
+            // As MVC's asynchronous invoker on the site: an action's task is awaited for its value.
+            protected override ActionResult CreateActionResult(ControllerContext controllerContext, ActionDescriptor actionDescriptor, object actionReturnValue)
+            {
+                var task = actionReturnValue as System.Threading.Tasks.Task;
+                if (task != null)
+                {
+                    task.GetAwaiter().GetResult();
+                    actionReturnValue = task.GetType().GetProperty("Result").GetValue(task);
+                }
+                return base.CreateActionResult(controllerContext, actionDescriptor, actionReturnValue);
+            }
         }
 
         /// <summary>A request with its method, body and headers; keeps the response's status and headers.</summary>

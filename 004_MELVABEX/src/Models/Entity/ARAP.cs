@@ -7,6 +7,13 @@ namespace MELVABEX.Models.Entity
         public virtual Contract Contract { get; set; }
         public virtual string CustomerName { get; set; }
         public virtual decimal NotSettleMoney { get; set; }
+        public virtual int? State { get; set; }
+        public virtual bool? DelFlag { get; set; }
+        public virtual System.Collections.Generic.IList<ARAPWriteOff> ArapWriteOff { get; set; }
+        public virtual string Colligate { get; set; }
+        public virtual string Unit { get; set; }
+        public virtual User Auditor { get; set; }
+        public virtual int? AuditStep { get; set; }
 
         /// <summary>Readies a posted receivable/payable to be added as a new record.</summary>
         public virtual void ParseValue()

@@ -6,5 +6,11 @@ namespace MELVABEX.Models.Entity
         public virtual long? ARAPId { get; set; }
         public virtual long? ReceiptBill { get; set; }
         public virtual decimal? Amount { get; set; }
+        public virtual string AccountingNo { get; set; }
+        public virtual int? Type { get; set; }
+        public virtual string ModelCode { get; set; }
+        public virtual System.Collections.Generic.IList<Apply> Apply { get; set; }
+        public virtual string FlowState { get; set; }
+        public virtual string ExamName { get; set; }
     }
 }

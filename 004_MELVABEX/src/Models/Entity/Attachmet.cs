@@ -13,6 +13,12 @@ namespace MELVABEX.Models.Entity
         public virtual string MD5 { get; set; }
         public virtual string Ip { get; set; }
         public virtual long Size { get; set; }
+        public virtual int? YearFlag { get; set; }
+        public virtual bool? DelFlag { get; set; }
+        public virtual string DataSource { get; set; }
+        public virtual int? Type { get; set; }
+        public virtual long? BlobId { get; set; }
+        public virtual string Name { get; set; }
 
         /// <summary>Deletes the record.</summary>
         public virtual void Del()

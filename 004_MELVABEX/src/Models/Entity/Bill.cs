@@ -10,6 +10,8 @@ namespace MELVABEX.Models.Entity
         public virtual DateTime? CreateDate { get; set; }
         public virtual long? CustomId { get; set; }
         public virtual string YuQiFeilv { get; set; }
+        public virtual ReceiptsBill ReceiptsBill { get; set; }
+        public virtual decimal? BillAmount { get; set; }
 
         // Not stored: the bill's project lines shown with its detail (BillDetail).
         public virtual List<BillProject> BillProjectList { get { return shownProjects; } }

@@ -20,5 +20,11 @@ namespace MELVABEX.Models.Entity
         public virtual string Name { get; set; }
 
         public virtual long? TypeId { get; set; }
+
+        public virtual int? IsSync { get; set; }
+
+        public virtual int? Number { get; set; }
+
+        public virtual decimal? TotalMoney { get; set; }
     }
 }

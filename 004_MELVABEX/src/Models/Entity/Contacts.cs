@@ -31,5 +31,8 @@ namespace MELVABEX.Models.Entity
         public virtual string Relationship { get; set; }
         public virtual string Address { get; set; }
         public virtual long? IdCardType { get; set; }
+        /// <summary>The contact's appellation (a dictionary entry) and whether he decides (CustomerController.14).</summary>
+        public virtual long? AppellationId { get; set; }
+        public virtual bool IsDecisionMaker { get; set; }
     }
 }

@@ -29,6 +29,33 @@ namespace MELVABEX.Models.Entity
         public virtual long? MarketActivity { get; set; }
         public virtual bool? IsMyContractPosted { get; set; }
         public virtual long? Clue { get; set; }
+        // The real-estate contract's household, owner, prices and attachment (MarketController.30).
+        public virtual decimal? HouseholdId { get; set; }
+        public virtual string HouseholdName { get; set; }
+        public virtual string CustomerName { get; set; }
+        public virtual decimal? OwnerId { get; set; }
+        public virtual string OwnerName { get; set; }
+        public virtual string Remarks { get; set; }
+        public virtual decimal? Area { get; set; }
+        public virtual decimal? Price { get; set; }
+        public virtual decimal? Offerprice { get; set; }
+        public virtual decimal? ReducePrice { get; set; }
+        public virtual decimal? NetDiscount { get; set; }
+        public virtual decimal? AttachmentVersion { get; set; }
+        public virtual string AttachmentContract { get; set; }
+        public virtual decimal? AttachmentStatus { get; set; }
+        public virtual string Code { get; set; }
+        public virtual int? Type { get; set; }
+        public virtual string AClassSortCode { get; set; }
+        public virtual int? ClearAccountsType { get; set; }
+        public virtual int? HasValue { get; set; }
+        public virtual Quotation Quotation { get; set; }
+        public virtual ContractUser ContractUser { get; set; }
+        public virtual ContractStatus? Status { get; set; }
+        public virtual ContractApprovalStatus? ApprovalStatus { get; set; }
+        public virtual bool? Finished { get; set; }
+        public virtual User Member { get; set; }
+        public virtual User Auditor { get; set; }
 
         // Not stored: the detail lines and receivables/payables posted with the contract, and those taken off.
         public List<ContractDetails> ContractDetailsList;

@@ -20,6 +20,8 @@ namespace MELVABEX.Models.Entity
         public virtual long? CompanyProvinceId { get; set; }
         public virtual long? CompanyCityId { get; set; }
         public virtual long? CompanyAreaId { get; set; }
+        /// <summary>The district of the address (CustomerController.28's new customer).</summary>
+        public virtual long? AreaDis { get; set; }
         public virtual DateTime? FirstSign { get; set; }
         public virtual DateTime? DocumentaryDate { get; set; }
         public virtual DateTime? LastVisit { get; set; }
@@ -135,6 +137,14 @@ namespace MELVABEX.Models.Entity
         public virtual long? ServiceLabel { get; set; }
         public virtual long? SupplierLevel { get; set; }
         public virtual long? ChannelArea { get; set; }
+        // The customer page of the market (MarketController.24): contact phone, who accepted it and when, source and kind codes, the specialist owner, birthday.
+        public virtual string ContactTel { get; set; }
+        public virtual long? Acceptor { get; set; }
+        public virtual DateTime? AcceptTime { get; set; }
+        public virtual string CustomerSource { get; set; }
+        public virtual string CustomerSpec { get; set; }
+        public virtual long? CustomerOwner { get; set; }
+        public virtual DateTime? Birthday { get; set; }
         public virtual CustomerOwnerFrom? OwnerFrom { get; set; }
         public virtual Customer Parent { get; set; }
         public virtual bool IsOpen { get; set; }
@@ -147,5 +157,29 @@ namespace MELVABEX.Models.Entity
         /// <summary>The name's first character and its first letter in pinyin (the customer import sets them).</summary>
         public virtual string FirstName { get; set; }
         public virtual string FirstNameLetter { get; set; }
+        /// <summary>The add form's contact name, decision maker and contact role (its first contact's), extended values, service labels, last editor and department (CustomerController.14).</summary>
+        public virtual string ContactorName { get; set; }
+        public virtual bool IsDecisionMaker { get; set; }
+        public virtual long? ContactRole_cus { get; set; }
+        public virtual IDictionary<string, string> Expandos { get; set; }
+        public virtual IList<long> ServerLabel { get; set; }
+        public virtual long? LastEditer { get; set; }
+        public virtual long? DepartmentId { get; set; }
+        /// <summary>The market representative and the lead status (a dictionary entry's id) the market dashboard reads.</summary>
+        public virtual User MarketRepUser { get; set; }
+        public virtual string LeadStatus { get; set; }
+        /// <summary>The flows kept until the new customer is saved (a field: not stored).</summary>
+        internal readonly MELVABEX.Controllers.FlowQueue FlowQueue;
+
+        public Customer()
+        {
+            FlowQueue = new MELVABEX.Controllers.FlowQueue(this);
+        }
+        public virtual string IndustryBusiness { get; set; }
+        /// <summary>The dictionary entries of the industry, relation, scale and source (ToolsController.9).</summary>
+        public virtual long? IndustryId { get; set; }
+        public virtual long? RelationId { get; set; }
+        public virtual long? ScaleId { get; set; }
+        public virtual long? SourceId { get; set; }
     }
 }

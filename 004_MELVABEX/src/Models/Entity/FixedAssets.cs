@@ -41,6 +41,10 @@ namespace MELVABEX.Models.Entity
 
         public virtual DateTime? EntryTime { get; set; }
 
+        public virtual bool? IsStopDepreciation { get; set; }
+
+        public virtual DateTime? StopDepreciation { get; set; }
+
         /// <summary>
         /// 保存资产的配置清单：每行记下所属资产与新增人
         /// </summary>

@@ -18,5 +18,7 @@ namespace MELVABEX.Models.Entity
         public virtual decimal? TotalValue { get; set; }
 
         public virtual decimal? CurNetWorth { get; set; }
+
+        public virtual string Type { get; set; }
     }
 }

@@ -18,5 +18,19 @@ namespace MELVABEX.Models.Entity
         public virtual long? TypeId { get; set; }
 
         public virtual string Unit { get; set; }
+
+        public virtual string IntroCode { get; set; }
+
+        public virtual string Encoder { get; set; }
+
+        public virtual int? Quantity { get; set; }
+
+        public virtual string Type { get; set; }
+
+        public virtual int? State { get; set; }
+
+        public class Query : MELVABEX.Utils.HqlQuery<Goods, Query>
+        {
+        }
     }
 }

@@ -30,5 +30,11 @@ namespace MELVABEX.Models.Entity
         public virtual string StatusText1 { get; set; }
 
         public virtual string StatusText2 { get; set; }
+
+        public virtual Goods Goods { get; set; }
+
+        public virtual string ReMark { get; set; }
+
+        public virtual decimal? Price { get; set; }
     }
 }

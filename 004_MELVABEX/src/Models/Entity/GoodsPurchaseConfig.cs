@@ -6,5 +6,7 @@ namespace MELVABEX.Models.Entity
     public class GoodsPurchaseConfig : Basic<long>
     {
         public virtual bool IsLocked { get; set; }
+
+        public virtual bool? AutoStorage { get; set; }
     }
 }

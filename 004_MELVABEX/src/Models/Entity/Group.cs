@@ -11,6 +11,7 @@ namespace MELVABEX.Models.Entity
         public virtual int? NumberOfPeoples { get; set; }
         public virtual IList<Group> Children { get; set; }
         public virtual IList<Post> Posts { get; set; }
+        public virtual IList<GroupPostEntry> GroupPosts { get; set; }
         /// <summary>The department's staff as shown with it (not stored).</summary>
         public List<dynamic> Emps;
         /// <summary>The number of child departments and the tree node's state ("open"/"closed") as shown in the tree (not stored).</summary>
@@ -30,5 +31,7 @@ namespace MELVABEX.Models.Entity
         public virtual int? IsFinal { get; set; }
         /// <summary>1 for a bottom department (HRController.39).</summary>
         public virtual int? IsBottom { get; set; }
+        public virtual string Number { get; set; }
+        public virtual string ManagerSum { get; set; }
     }
 }

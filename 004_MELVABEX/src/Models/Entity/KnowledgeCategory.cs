@@ -20,6 +20,11 @@ namespace MELVABEX.Models.Entity
         /// <summary>Set, with dispose 1, when the category is deleted (KnowledgeController.9's DeleteByIds keeps the row).</summary>
         public virtual bool? Deleted { get; set; }
         public virtual int? dispose { get; set; }
+        /// <summary>Who the category is kept for (KnowledgeController.8: USER, SUBORDINATE) and whose it is ("self" or another's).</summary>
+        public virtual string Type { get; set; }
+        public virtual string UserType { get; set; }
+        public const string USER = "user";
+        public const string SUBORDINATE = "subordinate";
         /// <summary>The sub-categories as shown with it (not stored).</summary>
         public IList<KnowledgeCategory> children;
 

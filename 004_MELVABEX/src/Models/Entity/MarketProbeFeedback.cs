@@ -9,5 +9,9 @@ namespace MELVABEX.Models.Entity
         public virtual long? MarketingCampaignId { get; set; }
         public virtual long? State { get; set; }
         public virtual long? Level { get; set; }
+        public virtual MarketProbe Probe { get; set; }
+
+        // Not stored: sub-feedback as posted.
+        public IList<MarketProbeFeedback> Children;
     }
 }

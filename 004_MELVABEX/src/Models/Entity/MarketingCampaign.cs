@@ -18,6 +18,12 @@ namespace MELVABEX.Models.Entity
         public virtual decimal? RelevanceMoney { get; set; }
         public virtual double? ConversionRate { get; set; }
         public virtual int? RelevancePerson { get; set; }
+        public virtual User Master { get; set; }
+        public virtual DateTime? PerformTime { get; set; }
+        public virtual IList<User> Users { get; set; }
+        public virtual DictionaryData marketProductgroupcodeValue { get; set; }
+        public virtual DictionaryData marketProducttype { get; set; }
+        public virtual DictionaryData marketProbetype { get; set; }
 
         /// <summary>True for a stored campaign (one that was found).</summary>
         public virtual bool HasData { get { return Id > 0; } }
@@ -43,6 +49,11 @@ namespace MELVABEX.Models.Entity
         public List<MaterialGear> matGearList;
         public List<MatingTrain> matTraList;
         public List<CombatMmissions> comMmisList;
+        // Not stored: the campaign's parent, sub-campaigns, departments and activities as posted.
+        public MarketingCampaign Parent;
+        public IList<MarketingCampaign> Children;
+        public IList<Group> Departments;
+        public IList<MarketActivity> MarketActivities;
 
         /// <summary>Saves the posted related lines under this campaign.</summary>
         public virtual void RelevanceAdd()

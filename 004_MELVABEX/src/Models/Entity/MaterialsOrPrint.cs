@@ -7,5 +7,6 @@ namespace MELVABEX.Models.Entity
     {
         public virtual string Name { get; set; }
         public virtual long? SupliersId { get; set; }
+        public virtual string Company { get; set; }
     }
 }

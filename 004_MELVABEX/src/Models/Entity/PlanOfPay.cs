@@ -5,5 +5,13 @@ namespace MELVABEX.Models.Entity
     {
         public virtual long? Contract { get; set; }
         public virtual int? Num { get; set; }
+        public virtual long? StudentId { get; set; }
+        public virtual System.DateTime? CreateDate { get; set; }
+        public virtual long? CreateOpId { get; set; }
+        public virtual System.Collections.Generic.IList<Receipt> Receipt { get; set; }
+        public virtual System.Collections.Generic.IList<PlanOfPay> Children { get; set; }
+        public virtual bool? DelFlag { get; set; }
+        public virtual PeroidReflect PeroidReflect { get; set; }
+        public virtual long? Which { get; set; }
     }
 }

@@ -18,6 +18,8 @@ namespace MELVABEX.Models.Entity
         public virtual decimal HighestStockNum { get; set; }
         public virtual decimal LowestStockNum { get; set; }
         public virtual decimal? MarketPrice { get; set; }
+        public virtual string Spec { get; set; }
+        public virtual int? ProdType { get; set; }
         /// <summary>Not stored: the special prices of the product list it is exported in (ProductService, for ProductController.26).</summary>
         public List<MELVABEX.Models.Entity.SpecialPrice> PriceList;
         /// <summary>Not stored: its general price and its grades' special prices (ProductService).</summary>

@@ -9,5 +9,13 @@ namespace MELVABEX.Models.Entity
         public virtual string Parents { get; set; }
         public virtual bool? Hide { get; set; }
         public virtual Project ParentProject { get; set; }
+        public virtual int? ProjectBelong { get; set; }
+        public virtual string Code { get; set; }
+        public virtual System.DateTime? StartTime { get; set; }
+        public virtual User ProjectUser { get; set; }
+        public virtual bool? QuotationSate { get; set; }
+        public virtual DictionaryData ProjectScaleLevel { get; set; }
+        public virtual DictionaryData DataDictionary { get; set; }
+        public virtual DictionaryData CoefficientLevel { get; set; }
     }
 }

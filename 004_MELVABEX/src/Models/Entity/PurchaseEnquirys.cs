@@ -18,5 +18,11 @@ namespace MELVABEX.Models.Entity
         public virtual decimal TaxRate { get; set; }
         public virtual decimal Total { get; set; }
         public virtual decimal TotalMoney { get; set; }
+        public virtual Project Project { get; set; }
+        public virtual User Member { get; set; }
+        public virtual User CheckMan { get; set; }
+        public virtual DateTime? BizDate { get; set; }
+        public virtual bool? EntireOrder { get; set; }
+        public virtual int? State { get; set; }
     }
 }

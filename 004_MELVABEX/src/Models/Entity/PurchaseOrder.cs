@@ -47,5 +47,41 @@ namespace MELVABEX.Models.Entity
         public virtual int Purchase_Status { get; set; }
         public virtual decimal Purchase_PayMoney { get; set; }
         public virtual decimal Purchase_Money { get; set; }
+        public virtual bool? Enable { get; set; }
+        public virtual User BuyerAccount { get; set; }
+        public virtual Customer Client { get; set; }
+        public virtual int? InvoiceType { get; set; }
+        public virtual int? RemittanceStatus { get; set; }
+        public virtual int? ProductionStatus { get; set; }
+        public virtual int? SignStatus { get; set; }
+        public virtual int? State { get; set; }
+        public virtual int? StorageState { get; set; }
+        public virtual string Status { get; set; }
+        public virtual decimal? Rate { get; set; }
+        public virtual decimal? AdvanceDiscount { get; set; }
+        public virtual decimal? TotalOrderAmount { get; set; }
+        public virtual decimal? ReceiptOfGoods { get; set; }
+        public virtual decimal? OutOfStock { get; set; }
+        public virtual decimal? DerateMonry { get; set; }
+        public virtual decimal? TaxMonry { get; set; }
+        public virtual DispatchInfo DispatchInfo { get; set; }
+        public virtual DateTime? ContractDate { get; set; }
+        public virtual DateTime? DeliveryPlanDate { get; set; }
+        public virtual bool? IsProduct { get; set; }
+        public virtual bool? WheatherTicket { get; set; }
+        public virtual string PaymentWay { get; set; }
+        public virtual string PaymentType { get; set; }
+        public virtual string Linkman { get; set; }
+        public virtual string Contacts { get; set; }
+        public virtual string Clew { get; set; }
+        public virtual string Cause { get; set; }
+        public virtual string Product { get; set; }
+        public virtual string Warranty { get; set; }
+        public virtual string Desc { get; set; }
+        public virtual string Items { get; set; }
+        public virtual string ExpressOut { get; set; }
+        public virtual string ExpressIn { get; set; }
+        /// <summary>Not stored: the order's receipts (ProductController.38's export); nothing fills them.</summary>
+        public List<ReceiptsBill> Receipts = new List<ReceiptsBill>();
     }
 }

@@ -18,5 +18,12 @@ namespace MELVABEX.Models.Entity
         public virtual decimal Money { get; set; }
         public virtual decimal noOfDelivered { get; set; }
         public virtual decimal Discount { get; set; }
+        public virtual string Standard { get; set; }
+        public virtual decimal? Price { get; set; }
+        public virtual decimal? DiscountRate { get; set; }
+        public virtual decimal? DiscountMoney { get; set; }
+        public virtual decimal? TaxRate { get; set; }
+        public virtual decimal? TaxMonry { get; set; }
+        public virtual decimal? PutStorageNumber { get; set; }
     }
 }

@@ -10,6 +10,12 @@ namespace MELVABEX.Models.Entity
         public virtual string No { get; set; }
         public virtual long? OrderId { get; set; }
         public virtual string DepartmentName { get; set; }
+        public virtual System.DateTime? ReceiptDate { get; set; }
+        public virtual decimal? ReceiptAmount { get; set; }
+        public virtual Contract Contract { get; set; }
+        public virtual long? CustomerID { get; set; }
+        public virtual System.Collections.Generic.IList<Assets> Assets { get; set; }
+        public virtual Project Project { get; set; }
 
         // Not stored: the bill's lines as shown or posted, the lines taken off, the write-offs
         // made with it and the write-offs taken back.

@@ -35,5 +35,18 @@ namespace MELVABEX.Models.Entity
         public virtual string Position { get; set; }
         public virtual string Worktime { get; set; }
         public virtual int? Height { get; set; }
+        public virtual string Teleplone { get; set; }
+        public virtual string Wechat { get; set; }
+        public virtual int? CommunicateStatus { get; set; }
+        public virtual Tracker Tracker { get; set; }
+        public virtual Recruit Recruit { get; set; }
+        public virtual bool? TerminationStatus { get; set; }
+        public virtual DictionaryData UnSeleReason { get; set; }
+        public virtual DateTime? UpdeductionTime { get; set; }
+        public virtual long? ParseProcess { get; set; }
+        public virtual DictionaryData IMPortant { get; set; }
+        public virtual Group ILikeDepart { get; set; }
+        public virtual DictionaryData Channel { get; set; }
+        public virtual Group Depart { get; set; }
     }
 }

@@ -10,6 +10,7 @@ namespace MELVABEX.Models.Entity
         public virtual bool IsAvailable { get; set; }
         public virtual bool IsInnerRole { get; set; }
         public virtual string Description { get; set; }
+        public virtual int? RoleType { get; set; }
 
         /// <summary>Replaces the role's stored rights (and their data authorities) by the given ones.</summary>
         public virtual void SetRoleAuthorize(IList<RoleAuths> roleAuths)

@@ -39,10 +39,13 @@ namespace MELVABEX.Models.Entity
         public virtual int? StateResult { get; set; }
         public virtual int ClientModel { get; set; }
         public virtual Group Group { get; set; }
+        /// <summary>The member's places in group posts (KnowledgeController.8).</summary>
+        public virtual IList<UserPost> UserPosts { get; set; }
         public virtual IList<Group> Groups { get; set; }
         public virtual IList<Post> Posts { get; set; }
         public virtual User Parent { get; set; }
         public virtual Role Role { get; set; }
+        public virtual Staff Staff { get; set; }
         public virtual IList<Role> Roles { get; set; }
         public virtual string Email { get; set; }
         public virtual bool IsJoin { get; set; }

@@ -6,7 +6,7 @@
 //   MappingAssemblies, EntityNamespace  the entity mapping: every concrete, non-nested class of
 //                        EntityNamespace in those assemblies that NHibernate can create (it has a
 //                        parameterless constructor), mapped by one convention (table =
-//                        class name, column = property name, "Id" generated natively, a property
+//                        class name, column = property name, "Id" generated natively (a text one as uuid.hex), a property
 //                        of a mapped class type is a many-to-one; a list of a mapped class is a
 //                        one-to-many on the element's own reference back to the owner (or, for a
 //                        tree, its ParentId), else a many-to-many through the table named by the
@@ -83,7 +83,11 @@ namespace Spring.Data.NHibernate
             var mapper = new ConventionModelMapper();
             mapper.IsEntity((type, declared) => entities.Contains(type));
             mapper.IsRootEntity((type, declared) => entities.Contains(type) && !entities.Contains(type.BaseType));
-            mapper.BeforeMapClass += (inspector, type, map) => map.Id(id => id.Generator(Generators.Native));
+            mapper.BeforeMapClass += (inspector, type, map) => map.Id(id =>
+            {
+                if (type.GetProperty("Id")?.PropertyType == typeof(string)) { id.Generator(Generators.UUIDHex()); id.Length(32); }
+                else id.Generator(Generators.Native);
+            });
             // Text the code stores (notes, article bodies, mails) is often longer than the default
             // VARCHAR(255): a string property is a TEXT column.
             mapper.BeforeMapProperty += (inspector, member, map) =>

@@ -1,0 +1,55 @@
+using System.Web.Mvc;
+using MELVABEX.Utils;
+
+namespace MELVABEX.Controllers
+{
+    /// <summary>The request's member, query factory, purchasing business object and answers `.36` reads (menu key 5051000 chosen here).</summary>
+    public partial class ProductController
+    {
+        private static readonly long[] AssociatedMenuKeys = { 5051000L };
+
+        private MemberShip memberShip { get { return MELVABEXSessionManager.Identity(); } }
+
+        private ICBCRMQueryFactory requestFactory;
+
+        private ICBCRMQueryFactory factory
+        {
+            get
+            {
+                if (requestFactory == null)
+                {
+                    requestFactory = MELVABEXAppContext.GetQueryFactory();
+                    requestFactory.ControllerContext = ControllerContext;
+                    requestFactory.MemberShip = memberShip;
+                }
+                return requestFactory;
+            }
+        }
+
+        private ProductBll bllproduct { get { return new ProductBll(this, factory); } }
+
+        private ProductBll bll { get { return bllproduct; } }
+
+        private readonly GcRegex regMe = new GcRegex();
+
+        private readonly StatementRegistry reg = new StatementRegistry();
+
+        private readonly DebugTimer debugTimer = new DebugTimer();
+
+        protected override JsonResult Json(object data, string contentType, System.Text.Encoding contentEncoding, JsonRequestBehavior behavior)
+        {
+            var ret = data as SysActionResult;
+            return ret == null ? base.Json(data, contentType, contentEncoding, behavior) : new SysActionJsonResult { Ret = ret };
+        }
+
+        private class SysActionJsonResult : JsonResult
+        {
+            public SysActionResult Ret;
+
+            public override void ExecuteResult(ControllerContext context)
+            {
+                Ret.ExecuteResult(context);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A record of HRController.27 (AllGirlStudentInfor: the code reads its id only).</summary>
+    public class AllGirlStudentInfor : Basic<string>
+    {
+    }
+}

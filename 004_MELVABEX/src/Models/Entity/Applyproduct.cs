@@ -1,0 +1,9 @@
+// A product application of a company (ToolsController.2.2's RESERVED).
+namespace MELVABEX.Models.Entity
+{
+    public class Applyproduct : Basic<long>
+    {
+        public virtual int Type { get; set; }
+        public virtual SubjectCompany Client { get; set; }
+    }
+}

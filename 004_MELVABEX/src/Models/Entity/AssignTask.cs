@@ -1,0 +1,10 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A customer or contact assigned to a member (CustomerController.39's dalTask).</summary>
+    public class AssignTask : Basic<long>
+    {
+        public virtual long UserId { get; set; }
+        public virtual long? CustomerId { get; set; }
+        public virtual long? ContactsId { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A stored upload of a student's work (FinancialAffairsController.18).</summary>
+    public class Blob : Basic<long>
+    {
+    }
+}

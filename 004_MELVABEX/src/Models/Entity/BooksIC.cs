@@ -1,0 +1,9 @@
+namespace MELVABEX.Models.Entity
+{
+    public class BooksIC : Basic<long>
+    {
+        public virtual long BId { get; set; }
+
+        public virtual long ICID { get; set; }
+    }
+}

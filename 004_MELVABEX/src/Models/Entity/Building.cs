@@ -1,0 +1,7 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A building or garage of the real-estate pieces (MarketController.30).</summary>
+    public class Building : Basic<long>
+    {
+    }
+}

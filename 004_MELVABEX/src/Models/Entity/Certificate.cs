@@ -1,0 +1,8 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A certificate of the real-estate pieces under its project (MarketController.30).</summary>
+    public class Certificate : Basic<long>
+    {
+        public virtual long? ParentId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A past relation of an agent to a channel (MarketController.40).</summary>
+    public class ChannelRelHis : Basic<long>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A channel manager: the user who manages channels (MarketController.40).</summary>
+    public class ChannelUser : Basic<long>
+    {
+        public virtual long User { get; set; }
+    }
+}

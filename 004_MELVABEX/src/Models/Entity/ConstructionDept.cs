@@ -1,0 +1,7 @@
+namespace MELVABEX.Models.Entity
+{
+    public class ConstructionDept : Basic<long>
+    {
+        public virtual WorkUnit WorkUnit { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A member of a contract (FinancialAffairsController.11).</summary>
+    public class ContractUser : Basic<long>
+    {
+        public virtual Contract Contract { get; set; }
+        public virtual User User { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A number imported for a coupon definition (MarketController.36: CBDID is the coupon's id).</summary>
+    public class CouponDefinitionDetail : Basic<long>
+    {
+        public virtual long? CBDID { get; set; }
+        public virtual string DetailNumber { get; set; }
+    }
+}

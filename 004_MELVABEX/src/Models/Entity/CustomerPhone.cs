@@ -1,0 +1,9 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A phone number of a customer (ParentId) (CustomerController.39).</summary>
+    public class CustomerPhone : Basic<long>
+    {
+        public virtual string Number { get; set; }
+        public virtual long? ParentId { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A channel's employee (MarketController.40).</summary>
+    public class Employee : Basic<long>
+    {
+        public virtual string Name { get; set; }
+    }
+}

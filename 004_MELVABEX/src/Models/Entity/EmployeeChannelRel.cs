@@ -1,0 +1,11 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>An employee (agent) in a channel (MarketController.40).</summary>
+    public class EmployeeChannelRel : Basic<long>
+    {
+        public virtual long Channel { get; set; }
+        public virtual long Employee { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A loyal customer (忠诚客户) hung on a quotation (FinancialAffairsController.11).</summary>
+    public class Faithful : Basic<long>
+    {
+        public virtual Quotation QuotationLonger { get; set; }
+    }
+}

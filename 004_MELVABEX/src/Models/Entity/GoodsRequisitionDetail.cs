@@ -1,0 +1,7 @@
+namespace MELVABEX.Models.Entity
+{
+    public class GoodsRequisitionDetail : Basic<long>
+    {
+        public virtual GoodsRequisition GoodsRequisition { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A hospital a market survey is made in (MarketController.17).</summary>
+    public class Hospital : Basic<long>
+    {
+        public virtual string Hospital_Name { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A household (property or garage) of the real-estate pieces with its contract number (MarketController.30).</summary>
+    public class HouseHold : Basic<long>
+    {
+        public virtual string ContractNum { get; set; }
+    }
+}

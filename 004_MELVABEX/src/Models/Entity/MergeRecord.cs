@@ -1,0 +1,8 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A record of résumés merged into one (HRController.25).</summary>
+    public class MergeRecord : Basic<long>
+    {
+        public virtual long ResumeId { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>How a note was handled, and by whom (FinancialAffairsController.18).</summary>
+    public class NotesState : Basic<long>
+    {
+        public virtual string Description { get; set; }
+        public virtual int HandleType { get; set; }
+        public virtual long HandleWho { get; set; }
+    }
+}

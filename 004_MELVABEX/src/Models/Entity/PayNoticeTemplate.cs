@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A template of payment notices; Category 47 is the charge items' (FinancialAffairsController.18).</summary>
+    public class PayNoticeTemplate : Basic<long>
+    {
+        public virtual int Category { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A record of HRController.27 (PostStaff: the code reads its id only).</summary>
+    public class PostStaff : Basic<string>
+    {
+    }
+}

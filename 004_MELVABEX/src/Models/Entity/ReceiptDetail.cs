@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A receipt number taken by a receipt (FinancialAffairsController.18).</summary>
+    public class ReceiptDetail : Basic<long>
+    {
+        public virtual string ReceiptNumber { get; set; }
+    }
+}

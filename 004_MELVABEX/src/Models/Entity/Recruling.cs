@@ -1,0 +1,9 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A post being recruited for (HRController.25).</summary>
+    public class Recruling : Basic<long>
+    {
+        public virtual int Number { get; set; }
+        public virtual int Recruiting { get; set; }
+    }
+}

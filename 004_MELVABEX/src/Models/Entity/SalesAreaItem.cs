@@ -1,0 +1,9 @@
+// A user linked to a company (ToolsController.2.2's RESERVEDDep).
+namespace MELVABEX.Models.Entity
+{
+    public class SalesAreaItem : Basic<long>
+    {
+        public virtual Company Company { get; set; }
+        public virtual User SUser { get; set; }
+    }
+}

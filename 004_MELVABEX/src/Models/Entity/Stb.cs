@@ -1,0 +1,10 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A unit of the real-estate pieces with its prices (MarketController.30).</summary>
+    public class Stb : Basic<long>
+    {
+        public virtual string Remarks { get; set; }
+        public virtual decimal? RentalPricing { get; set; }
+        public virtual decimal? SellPricing { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A team's award (HRController.27: its state).</summary>
+    public class TeamPrize : Basic<string>
+    {
+        public virtual string State { get; set; }
+    }
+}

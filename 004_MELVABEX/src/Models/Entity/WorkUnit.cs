@@ -1,0 +1,7 @@
+namespace MELVABEX.Models.Entity
+{
+    public class WorkUnit : Basic<long>
+    {
+        public virtual string Name { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+// The goods-number look-up OfficeController.34 calls in a memcached server: no file says what it answers.
+using System;
+
+namespace MELVABEX.Utils
+{
+    public static class MemcachedHelper
+    {
+        public static string GetGoodsNo(string goodsNo)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
