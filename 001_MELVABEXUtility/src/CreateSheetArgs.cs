@@ -21,6 +21,9 @@ namespace MELVABEX.Utility
             set { _Sheet = value; }
         }
 
+        /// <summary>Called for each cell the export writes; a handler that sets Handled has written the cell.</summary>
+        public EventHandler<CellDataArgs> COD { get; set; }
+
         /// <summary>
         /// Starts with a new binary .xls workbook holding one sheet, which Sheet refers to until it
         /// is replaced.

@@ -41,7 +41,7 @@ namespace MELVABEX.Controllers
                         if (hstyle == null)
                         {
                             hstyle = e.WorkBook.CreateCellStyle();
-                            hstyle.Alignment = HorizontalAlignment.LEFT;
+                            hstyle.Alignment = HorizontalAlignment.Left;
                             IFont headFont = e.WorkBook.CreateFont();
                             headFont.Boldweight = 700;
                             headFont.FontHeightInPoints = 16;
@@ -92,7 +92,7 @@ namespace MELVABEX.Controllers
                         case 0:
                             // A type index outside the two entries of types, like a null type,
                             // gives an empty cell instead of throwing.
-                            e.Cell.SetCellValue(cu.Type.HasValue ? (cu.Type >= types.Length ? "" : types[(int)cu.Type]) : "");
+                            e.Cell.SetCellValue(cu.Type >= types.Length ? "" : types[cu.Type]);
                             e.Handled = true;
                             break;
                         case 1:
@@ -102,7 +102,7 @@ namespace MELVABEX.Controllers
                                 // against customers in this same export. If that customer is not
                                 // in the list, the cell is left blank.
                                 Customer found = list.Find(x => x.Id.ToString() == (string)e.Value);
-                                if (found != null) e.Cell.SetCellValue(found.CustomerName);
+                                if (found != null) e.Cell.SetCellValue(found.Name);
                             }
                             e.Handled = true;
                             break;
@@ -111,7 +111,7 @@ namespace MELVABEX.Controllers
                             e.Handled = true;
                             break;
                         case 3:
-                            e.Cell.SetCellValue(cu.IsDelete ? "是" : "否");
+                            e.Cell.SetCellValue(cu.InRecycleBin ? "是" : "否");
                             e.Handled = true;
                             break;
                         case 4:
@@ -136,7 +136,7 @@ namespace MELVABEX.Controllers
                                     foreach (long id in ids)
                                     {
                                         dict = dicts.Find(d => d.Id == id);
-                                        if (dict != null) names.Add(dict.DicKey);
+                                        if (dict != null) names.Add(dict.Data);
                                     }
                                 }
                                 // When no id resolves, the result is an empty string, which still
@@ -152,7 +152,7 @@ namespace MELVABEX.Controllers
                                 foreach (long id in cu.ServerLabel)
                                 {
                                     dict = dicts.Find(d => d.Id == id);
-                                    if (dict != null) labels.Add(dict.DicKey);
+                                    if (dict != null) labels.Add(dict.Data);
                                 }
                                 e.Cell.SetCellValue(string.Join(", ", labels));
                             }
@@ -180,10 +180,10 @@ namespace MELVABEX.Controllers
                             // "A///".
                             areas.ForEach(a =>
                             {
-                                if (a.TreeLevel == 1) area[0] = a.Code;
-                                else if (a.TreeLevel == 2) area[1] = a.Code;
-                                else if (a.TreeLevel == 3) area[2] = a.Code;
-                                else if (a.TreeLevel == 4) area[3] = a.Code;
+                                if (a.Rank == 1) area[0] = a.Id.ToString();
+                                else if (a.Rank == 2) area[1] = a.Id.ToString();
+                                else if (a.Rank == 3) area[2] = a.Id.ToString();
+                                else if (a.Rank == 4) area[3] = a.Id.ToString();
                             });
                             e.Cell.SetCellValue(string.Join("/", area));
                             e.Handled = true;
@@ -198,12 +198,12 @@ namespace MELVABEX.Controllers
                             // Cases 12 to 18 all resolve a dictionary id. An empty or unknown
                             // value writes an empty cell.
                             dict = dicts.Find(d => d.Id.ToString() == (string)e.Value);
-                            e.Cell.SetCellValue(dict != null ? dict.DicKey : "");
+                            e.Cell.SetCellValue(dict != null ? dict.Data : "");
                             e.Handled = true;
                             break;
                         case 19:
                             User user = users.Find(u => u.Id.ToString() == (string)e.Value);
-                            e.Cell.SetCellValue(user != null ? user.RealName : "");
+                            e.Cell.SetCellValue(user != null ? user.FullName : "");
                             e.Handled = true;
                             break;
                         case 20:
@@ -213,7 +213,7 @@ namespace MELVABEX.Controllers
                             if (ouid.HasValue)
                             {
                                 User owner = users.Find(u => u.Id == ouid);
-                                e.Cell.SetCellValue(owner == null || owner.Department == null ? "" : owner.Department.Name);
+                                e.Cell.SetCellValue(owner == null || owner.Group == null ? "" : owner.Group.Name);
                             }
                             e.Handled = true;
                             break;

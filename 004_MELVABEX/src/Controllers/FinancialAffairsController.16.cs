@@ -2,6 +2,7 @@ using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
+using File = MELVABEX.Models.Entity.Attachmet;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;
@@ -31,7 +32,7 @@ namespace MELVABEX.Controllers
             }
             query.Add(new Query("IsDeleted", QueryCondition.EQ, (long)2));
             int total = 0;
-            List<Bill> bills = base.QueryPaged<Bill>(query, ref total, 1, 10000, "id");
+            List<Bill> bills = base.QueryPaged<Bill>(query, ref total, 0, 10000, "id");
             Dictionary<string, List<Bill>> billsByMonth = new Dictionary<string, List<Bill>>();
             Dictionary<string, int> countByMonth = new Dictionary<string, int>();
             Dictionary<string, decimal?> debitByMonth = new Dictionary<string, decimal?>();
@@ -105,7 +106,7 @@ namespace MELVABEX.Controllers
             query.Add(new Query("IsDeleted", QueryCondition.EQ, (long)2));
             int total = 0;
             List<AccountBook> accountBooks = base.QueryPaged<AccountBook>(query, ref total, (page - 1) * pageSize, pageSize, "id desc");
-            List<long> ids = accountBooks.Select((AccountBook ret) => ret.Contract.Id).Distinct().ToList();
+            List<long> ids = accountBooks.Select((AccountBook ret) => ret.Contract.GetValueOrDefault()).Distinct().ToList();
             query = new List<Query>();
             query.Add(new Query("Id", QueryCondition.IN, ids));
             List<Contract> contract = base.QueryPaged<Contract>(query, ref total, 0, 10000, "id desc");
@@ -114,7 +115,7 @@ namespace MELVABEX.Controllers
             query.Add(new Query("Id", QueryCondition.IN, billIds));
             query.Add(new Query("IsDeleted", QueryCondition.EQ, (long)2));
             List<Bill> bills = base.QueryPaged<Bill>(query, ref total, 0, 10000, "id desc");
-            MemberShip memberShip = new MemberShip(base.factory, base.context);
+            MemberShip memberShip = MELVABEXSessionManager.Identity();
             int num = page;
             int num2 = pageSize;
             int num3 = total / pageSize;
@@ -170,7 +171,7 @@ namespace MELVABEX.Controllers
             int total = 0;
             AccountBook model = base.QueryList<AccountBook>(query, ref total).FirstOrDefault();
             query = new List<Query>();
-            query.Add(new Query("Id", QueryCondition.EQ, model.Contract.Id));
+            query.Add(new Query("Id", QueryCondition.EQ, model.Contract.GetValueOrDefault()));
             Contract contract = base.QueryList<Contract>(query, ref total).FirstOrDefault();
             query = new List<Query>();
             query.Add(new Query("Id", QueryCondition.EQ, contract.Bill.Id));
@@ -240,7 +241,7 @@ namespace MELVABEX.Controllers
             base.ApplyRowState<AccountBook>(RowState.Compare, list, delegate(Basic<long> con)
             {
                 AccountBook accountBook = (AccountBook)con;
-                accountBook.Contract = GetById<Contract>(accountBook.Contract.Id);
+                accountBook.Contract = GetById<Contract>(accountBook.Contract)?.Id;
                 return true;
             }, null);
             return Success(new
@@ -258,7 +259,7 @@ namespace MELVABEX.Controllers
             {
                 new Query("Id", QueryCondition.IN, deleteIds)
             }, ref total);
-            List<long> relatedId = list.Select((AccountBook ret) => ret.Contract.Id).ToList();
+            List<long> relatedId = list.Select((AccountBook ret) => ret.Contract.GetValueOrDefault()).ToList();
             base.ApplyRowState<AccountBook>(RowState.Delete, list, null, delegate
             {
                 base.ApplyRowState<Contract>(RowState.Delete, new List<Query>
@@ -277,7 +278,7 @@ namespace MELVABEX.Controllers
                                     select ret).ToList()
                        select new
                        {
-                           contract = row.Contract.Id
+                           contract = row.Contract.GetValueOrDefault()
                        }
             });
         }
@@ -328,7 +329,7 @@ namespace MELVABEX.Controllers
                 }
                 bill.Contract = contract2.Id;
                 bill.RowState = RowState.Modify;
-                modelIn.Contract = contract2;
+                modelIn.Contract = contract2.Id;
                 modelIn.AccountBookInfo = modelOut.AccountBookInfo;
                 modelIn.AccountBookTime = modelOut.AccountBookTime;
                 modelIn.AccountBookType = item;
@@ -390,7 +391,7 @@ namespace MELVABEX.Controllers
                 }
                 bill.Contract = contract2.Id;
                 bill.RowState = RowState.Modify;
-                modelIn.Contract = contract2;
+                modelIn.Contract = contract2.Id;
                 modelIn.AccountBookInfo = modelOut.AccountBookInfo;
                 modelIn.AccountBookTime = modelOut.AccountBookTime;
                 modelIn.AccountBookType = item;
@@ -438,7 +439,7 @@ namespace MELVABEX.Controllers
             }
             Customer customer = new Customer();
             List<Query> query = new List<Query>();
-            query.Add(new Query("Contract", new Query("Id", QueryCondition.EQ, (long?)modelIn.Contract.Id)));
+            query.Add(new Query("Contract", new Query("Id", QueryCondition.EQ, (long?)modelIn.Contract.GetValueOrDefault())));
             query.Add(new Query("Type", QueryCondition.EQ, (long?)bill.Type.Value));
             query.Add(new Query("IsDeleted", QueryCondition.EQ, (long)2));
             List<long> billIds = base.QueryList<Bill>(query, ref total, 0, 10000, "id desc").Select((Bill ret) => ret.Id).ToList();
@@ -484,13 +485,13 @@ namespace MELVABEX.Controllers
             modelIn.AccountBookInput = files.ToString();
             if (val == true)
             {
-                if (modelIn.Contract.Id != default(long) && modelIn.Contract.Id > 0)
+                if (modelIn.Contract.GetValueOrDefault() != default(long) && modelIn.Contract.GetValueOrDefault() > 0)
                 {
                     base.ApplyRowState<AccountBook>(RowState.Modify, new List<AccountBook>
                     {
                         modelIn
                     }, null, null);
-                    customer = base.GetById<Customer>(base.GetById<Contract>(modelIn.Contract.Id).Customer);
+                    customer = base.GetById<Customer>(base.GetById<Contract>(modelIn.Contract.GetValueOrDefault()).Customer);
                 }
                 else
                 {
@@ -500,16 +501,16 @@ namespace MELVABEX.Controllers
                         modelIn
                     });
                     bill.RowState = RowState.Modify;
-                    modelIn.Contract.RowState = RowState.Compare;
-                    modelIn.Contract.Bill = bill;
-                    customer = base.GetById<Customer>(modelIn.Contract.Customer);
+                    base.GetById<Contract>(modelIn.Contract).RowState = RowState.Compare;
+                    base.GetById<Contract>(modelIn.Contract).Bill = bill;
+                    customer = base.GetById<Customer>(base.GetById<Contract>(modelIn.Contract).Customer);
                 }
             }
             else
             {
-                modelIn.Contract.RowState = RowState.Compare;
-                modelIn.Contract.Bill = bill;
-                customer = base.GetById<Customer>(modelIn.Contract.Customer);
+                base.GetById<Contract>(modelIn.Contract).RowState = RowState.Compare;
+                base.GetById<Contract>(modelIn.Contract).Bill = bill;
+                customer = base.GetById<Customer>(base.GetById<Contract>(modelIn.Contract).Customer);
                 modelIn.Contract = null;
                 base.SaveAll<AccountBook>(new List<AccountBook>
                 {
@@ -546,7 +547,7 @@ namespace MELVABEX.Controllers
             }
             Customer customer = new Customer();
             List<Query> query = new List<Query>();
-            query.Add(new Query("Contract", new Query("Id", QueryCondition.EQ, (long?)modelOut.Contract.Id)));
+            query.Add(new Query("Contract", new Query("Id", QueryCondition.EQ, (long?)modelOut.Contract.GetValueOrDefault())));
             query.Add(new Query("Type", QueryCondition.EQ, (long?)bill.Type.Value));
             query.Add(new Query("IsDeleted", QueryCondition.EQ, (long)2));
             List<long> billIds = base.QueryList<MELVABEX.Models.Entity.Bill>(query, ref total, 0, 10000, "id desc").Select((MELVABEX.Models.Entity.Bill ret) => ret.Id).ToList();
@@ -592,13 +593,13 @@ namespace MELVABEX.Controllers
             modelOut.AccountBookOutput = files.ToString();
             if (val == true)
             {
-                if (modelOut.Contract.Id != default(long) && modelOut.Contract.Id > 0)
+                if (modelOut.Contract.GetValueOrDefault() != default(long) && modelOut.Contract.GetValueOrDefault() > 0)
                 {
                     base.ApplyRowState<AccountBook>(RowState.Modify, new List<AccountBook>
                     {
                         modelOut
                     }, null, null);
-                    customer = base.GetById<Customer>(base.GetById<Contract>(modelOut.Contract.Id).Customer);
+                    customer = base.GetById<Customer>(base.GetById<Contract>(modelOut.Contract.GetValueOrDefault()).Customer);
                 }
                 else
                 {
@@ -608,16 +609,16 @@ namespace MELVABEX.Controllers
                         modelOut
                     });
                     bill.RowState = RowState.Modify;
-                    modelOut.Contract.RowState = RowState.Compare;
-                    modelOut.Contract.Bill = bill;
-                    customer = base.GetById<Customer>(modelOut.Contract.Customer);
+                    base.GetById<Contract>(modelOut.Contract).RowState = RowState.Compare;
+                    base.GetById<Contract>(modelOut.Contract).Bill = bill;
+                    customer = base.GetById<Customer>(base.GetById<Contract>(modelOut.Contract).Customer);
                 }
             }
             else
             {
-                modelOut.Contract.RowState = RowState.Compare;
-                modelOut.Contract.Bill = bill;
-                customer = base.GetById<Customer>(modelOut.Contract.Customer);
+                base.GetById<Contract>(modelOut.Contract).RowState = RowState.Compare;
+                base.GetById<Contract>(modelOut.Contract).Bill = bill;
+                customer = base.GetById<Customer>(base.GetById<Contract>(modelOut.Contract).Customer);
                 modelOut.Contract = null;
                 base.SaveAll<AccountBook>(new List<AccountBook>
                 {
@@ -654,7 +655,7 @@ namespace MELVABEX.Controllers
             }, ref total).FirstOrDefault();
             if (accountBook != null)
             {
-                Contract contract = base.GetById<Contract>(accountBook.Contract.Id);
+                Contract contract = base.GetById<Contract>(accountBook.Contract.GetValueOrDefault());
                 if (ET == 0)
                 {
                     if (accountBook.AccountBookOutput != null)
@@ -831,7 +832,7 @@ namespace MELVABEX.Controllers
                 }
                 Contract con = base.QueryList<Contract>(new List<Query>
                 {
-                    new Query("Id", QueryCondition.EQ, accountBook.Contract.Id)
+                    new Query("Id", QueryCondition.EQ, accountBook.Contract.GetValueOrDefault())
                 }, ref total).FirstOrDefault();
                 return Success(new
                 {
@@ -842,7 +843,7 @@ namespace MELVABEX.Controllers
                     conffirms = conffirmer
                 });
             }
-            return Success(new SysActionResult
+            return Success(new
             {
                 success = false
             });
@@ -1015,7 +1016,7 @@ namespace MELVABEX.Controllers
                 }
                 Contract con = base.QueryList<Contract>(new List<Query>
                 {
-                    new Query("Id", QueryCondition.EQ, accountBook.Contract.Id)
+                    new Query("Id", QueryCondition.EQ, accountBook.Contract.GetValueOrDefault())
                 }, ref total).FirstOrDefault();
                 return Success(new
                 {
@@ -1026,7 +1027,7 @@ namespace MELVABEX.Controllers
                     conffirms = conffirmer
                 });
             }
-            return Success(new SysActionResult
+            return Success(new
             {
                 success = false
             });

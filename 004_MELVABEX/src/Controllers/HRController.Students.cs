@@ -239,6 +239,7 @@ namespace MELVABEX.Controllers
 
     public class QueryCondition
     {
+        public const string EQ = "=", IN = "in", GE = ">=", LE = "<=";
         public IList<ICriterion> Criterions { get; } = new List<ICriterion>();
         public QueryOption QueryOption { get; } = new QueryOption();
     }

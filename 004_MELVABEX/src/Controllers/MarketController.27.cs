@@ -2211,7 +2211,7 @@ namespace MELVABEX.Controllers
             // The key is the concatenation of the sequence and the time, for example "12" and
             // "0930" give "120930". Both parts are needed to set it.
             if (args.NumberSquence != null && args.NumberSquence.ToString() != "" && args.Time != null && args.Time.ToString() != "")
-                of.Id = ((string)args.NumberSquence + (string)args.Time);
+                of.Id = Convert.ToInt64((string)args.NumberSquence + (string)args.Time);
             else
             {
                 LogHelper.Info("参数序号和时间不能为空");
@@ -2280,7 +2280,7 @@ namespace MELVABEX.Controllers
 
                 if (args.NumberSquence != null && args.NumberSquence.ToString() != "")
                 {
-                    one.Id = (string)args.NumberSquence;
+                    one.Id = Convert.ToInt64((string)args.NumberSquence);
                 }
 
             // When Time is given, the key is rebuilt as sequence plus time, replacing the line
@@ -2288,7 +2288,7 @@ namespace MELVABEX.Controllers
             if (args.Time != null && args.Time.ToString() != "")
             {
                 string New = (string)args.NumberSquence + (string)args.Time;
-                one.Id = New;
+                one.Id = Convert.ToInt64(New);
             }
 
             if (args.Type != null && args.Type.ToString() != "")

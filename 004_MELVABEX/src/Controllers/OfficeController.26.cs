@@ -41,7 +41,7 @@ namespace MELVABEX.Controllers
         public virtual ActionResult CommonUserLst()
         {
 
-            var id = Convert.ToInt64(Session["UserId"]);
+            var id = MELVABEXSessionManager.Identity().Current.Id;
             var list = threeManageService.GetCommonUser(new Brivenex.QDF.Core.QueryAction.NowhereNode("1=1"),id);
 
             var args = new ParseEntityEventArgs();
@@ -66,7 +66,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public virtual ActionResult GetDailReportUserLst()
         {
-            var id = Convert.ToInt64(Session["UserId"]);
+            var id = MELVABEXSessionManager.Identity().Current.Id;
           
 
             var list = threeManageService.GetUserWorkData(new Brivenex.QDF.Core.QueryAction.NowhereNode("1=1"),id);
@@ -101,7 +101,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public virtual ActionResult DailyReportAddAllot()
         {
-            var id = Convert.ToInt64(Session["UserId"]);
+            var id = MELVABEXSessionManager.Identity().Current.Id;
             var tomorrowWorkPlan = "记工作日报："+Request["daily.TodayWorkPlan"]; ;
             var todayWorkDone = "今日完成工作：" + Request["daily.TodayWorkDone"];
             var items = Request["data"];
@@ -181,7 +181,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public virtual ActionResult DailyReportAllot()
         {
-            var id = Convert.ToInt64(Session["UserId"]);
+            var id = MELVABEXSessionManager.Identity().Current.Id;
             var tomorrowWorkPlan = Request["daily.TomorrowWorkPlan"]; ;
             var todayWorkDone = Request["daily.TodayWorkDone"];
             var items = Request["data"];
@@ -325,7 +325,7 @@ namespace MELVABEX.Controllers
 
             var content = todayWorkPlan + todayWorkDone+ tomorrowWorkPlan;
 
-            var id = Convert.ToInt64(Session["UserId"]);
+            var id = MELVABEXSessionManager.Identity().Current.Id;
 
             var items = Request["data"];
             var JSONObj = (JArray)JsonConvert.DeserializeObject(items);
@@ -396,7 +396,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public virtual ActionResult DailyReportCancel()
         {
-            var id = Convert.ToInt64(Session["UserId"]);
+            var id = MELVABEXSessionManager.Identity().Current.Id;
 
             var items = Request["data"];
             var JSONObj = (JArray)JsonConvert.DeserializeObject(items);
@@ -418,7 +418,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public virtual ActionResult GetMyDailReport()
         {
-            var id = Convert.ToInt64(Session["UserId"]);
+            var id = MELVABEXSessionManager.Identity().Current.Id;
 
             var items = Request["data"];
             var JSONObj = (JArray)JsonConvert.DeserializeObject(items);
@@ -447,7 +447,7 @@ namespace MELVABEX.Controllers
                 startTime = Convert.ToDateTime(Request["startTime"]);
                 endTime = Convert.ToDateTime(Request["endTime"]);
             }
-            var id = Convert.ToInt64(Session["UserId"]);
+            var id = MELVABEXSessionManager.Identity().Current.Id;
             
             var list = threeManageService.GetMyReportList(new Brivenex.QDF.Core.QueryAction.NowhereNode("1=1"),id,userId,startTime,endTime);
 
@@ -536,7 +536,7 @@ namespace MELVABEX.Controllers
                 startTime = Convert.ToDateTime(Request["startTime"]);
                 endTime = Convert.ToDateTime(Request["endTime"]);
             }
-            var id = Convert.ToInt64(Session["UserId"]);
+            var id = MELVABEXSessionManager.Identity().Current.Id;
 
             var list = threeManageService.GetMyReportList(new Brivenex.QDF.Core.QueryAction.NowhereNode("1=1"),id,null,startTime,endTime);
 

@@ -13,6 +13,9 @@ namespace MELVABEX.Controllers
 
         protected override JsonResult Json(object data, string contentType, System.Text.Encoding contentEncoding, JsonRequestBehavior behavior)
         {
+            var rows = data as IEnumerable<Newtonsoft.Json.Linq.JObject>;
+            if (rows != null)
+                data = rows.Select(row => row.ToObject<Dictionary<string, object>>()).ToList();
             var ret = data as SysActionResult;
             return ret == null ? base.Json(data, contentType, contentEncoding, behavior) : new SysJsonResult { Inner = ret, JsonRequestBehavior = behavior };
         }

@@ -393,13 +393,6 @@ namespace MELVABEX.Controllers
         /// <param name="len"></param>
         /// <param name="filStr"></param>
         /// <returns></returns>
-        [P_Note(Note = "产品列表基本数据", Result = "EntityTable", ParaNote = "filStr|Json字符串{\"言\":\"名称\","
-            + "\"品牌\":\"品牌名称\",\"部门ID\":部门ID,\"品类ID\":品类ID,"
-            + "\"供应商\":\"供应商名称\",\"开始时间\":\"开始时间\",\"截止时间\":\"截止时间\","
-            + "\"供应商ID\":供应商ID,\"品牌ID\":品牌ID,\"一级品类ID\":一级品类ID,"
-            + "\"二级品类ID\":二级品类ID,\"三级品类ID\":三级品类ID,\"四级品类ID\":四级品类ID,"
-            + "\"是否手机板块\":是否手机板块:TRUE/FALSE,\"价格备案方式ID\":价格备案方式ID,"
-            + "\"开始时间格式\":\"0:表示当周\"|\"1:表示上周\"}")]
         public JsonResult ProductList(string cookies, int pageIndex, int len, string filStr, int orderType = 0, string sortItem = "")
         {
             return InvokeFunction(delegate(ref SysActionResult ret)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web.Mvc;
 using MELVABEX.Models;
 using MELVABEX.Utility;
-using NhibernateHelper = MELVABEX.NhibernateExt.NHibernateHelper;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 using Brivenex.QDF.IDAL;

@@ -22,6 +22,7 @@ using NHibernate;
 using System.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Group = MELVABEX.Models.Entity.Group;
 
 namespace MELVABEX.Controllers
 {
@@ -83,7 +84,7 @@ namespace MELVABEX.Controllers
                 }).ToList());
                 int count = mService.SelectMembersCount(m);
                 ret.SetData("total", count);
-                return ret.Result;
+                return ret;
             });
         }
         [HttpPost]
@@ -290,11 +291,11 @@ namespace MELVABEX.Controllers
                 Post p = pService.SelectPost(id);
                 if (p == null)
                 {
-                    ret = ActionResult.NF(SiteLocalize.MELVABEX_Settings_Post_NotFind);
+                    ret = MELVABEX.Business.BusinessMessage.NF(SiteLocalize.MELVABEX_Settings_Post_NotFind);
                 }
-                else if (p.Deleted)
+                else if (p.InRecycleBin)
                 {
-                    ret = ActionResult.AF(SiteLocalize.MELVABEX_Settings_Post_CantDel);
+                    ret = MELVABEX.Business.BusinessMessage.AF(SiteLocalize.MELVABEX_Settings_Post_CantDel);
                 }
                 else
                 {
@@ -313,16 +314,16 @@ namespace MELVABEX.Controllers
                 IPostService pService = WebContextManager.GetService<IPostService>();
                 Post p = pService.SelectPost(id);
                 if (p == null)
-                    return Result(ActionResult.NF(SiteLocalize.MELVABEX_Settings_Post_NotFind));
+                    return Result(MELVABEX.Business.BusinessMessage.NF(SiteLocalize.MELVABEX_Settings_Post_NotFind));
 
                 long postid = p.Id;
                 long postCode = postid % 10000;
                 if (postCode < 512)
-                    return Result(ActionResult.AF(SiteLocalize.MELVABEX_Settings_Post_CantUp));
+                    return Result(MELVABEX.Business.BusinessMessage.AF(SiteLocalize.MELVABEX_Settings_Post_CantUp));
                 long newid = getNewId(postid);
                 if (newid == -1)
                 {
-                    return Result(ActionResult.AF(SiteLocalize.MELVABEX_Settings_Post_CantUp));
+                    return Result(MELVABEX.Business.BusinessMessage.AF(SiteLocalize.MELVABEX_Settings_Post_CantUp));
                 }
                 else
                 {
@@ -364,22 +365,22 @@ namespace MELVABEX.Controllers
                 Post p1 = pService.SelectPost(id1);
                 Post p2 = pService.SelectPost(id2);
                 if (p1 == null || p2 == null)
-                    return Result(ActionResult.NF(SiteLocalize.MELVABEX_Settings_Post_NotFind));
+                    return Result(MELVABEX.Business.BusinessMessage.NF(SiteLocalize.MELVABEX_Settings_Post_NotFind));
 
                 long postid1 = p1.Id;
                 long postid2 = p2.Id;
                 long postid1_0 = postid1;
                 long postCode1 = postid1 % 10000;
                 if (postCode1 < 256)
-                    return Result(ActionResult.AF(SiteLocalize.MELVABEX_Settings_Post_CantUp));
+                    return Result(MELVABEX.Business.BusinessMessage.AF(SiteLocalize.MELVABEX_Settings_Post_CantUp));
                 long postCode2 = postid2 % 10000;
                 if (postCode2 < 256)
-                    return Result(ActionResult.AF(SiteLocalize.MELVABEX_Settings_Post_CantUp));
+                    return Result(MELVABEX.Business.BusinessMessage.AF(SiteLocalize.MELVABEX_Settings_Post_CantUp));
 
                 long newid1 = getPrevId(postid2);
                 long newid2 = getPrevId(newid1);
                 if (newid1 == -1 || newid2 == -1)
-                    return Result(ActionResult.AF(SiteLocalize.MELVABEX_Settings_Post_CantUp));
+                    return Result(MELVABEX.Business.BusinessMessage.AF(SiteLocalize.MELVABEX_Settings_Post_CantUp));
 
                 pService.SavePost(p2);
                 pService.RemovePostByToken(token2, id2);
@@ -469,14 +470,14 @@ namespace MELVABEX.Controllers
 
                 if (p == null)
                 {
-                    ret = ActionResult.NF(SiteLocalize.MELVABEX_Settings_Role_NotFind);
+                    ret = MELVABEX.Business.BusinessMessage.NF(SiteLocalize.MELVABEX_Settings_Role_NotFind);
                 }
-                else if (p.IsBuildIn){
-                    ret = ActionResult.AF(SiteLocalize.MELVABEX_Settings_Role_CantBuildIn);
+                else if (p.IsInnerRole){
+                    ret = MELVABEX.Business.BusinessMessage.AF(SiteLocalize.MELVABEX_Settings_Role_CantBuildIn);
                 }
                 else if (rService.CheckRoleHasUser(id))
                 {
-                    ret = ActionResult.AF(SiteLocalize.MELVABEX_Settings_Role_InUse);
+                    ret = MELVABEX.Business.BusinessMessage.AF(SiteLocalize.MELVABEX_Settings_Role_InUse);
                 }
                 else 
                 {
@@ -490,6 +491,7 @@ namespace MELVABEX.Controllers
 
         [HttpGet]
         [AcceptVerbs(HttpVerbs.Get)]
+        [NonAction]
         public ActionResult Roles(RoleQuery r, int? page, int? rows, string sort, string order)
         {
             return ServiceView(delegate()
@@ -520,7 +522,7 @@ namespace MELVABEX.Controllers
                             role.AddBy = null;
                             if (memberShip.Role != null)
                             {
-                                if (role.IsBuildIn)
+                                if (role.IsInnerRole)
                                 {
                                     editRole = grantPower = checkAsset = memberShip.IsAdmin;
                                     removeRole = memberShip.IsAdmin && memberShip.Role.Id != role.Id;
@@ -541,7 +543,7 @@ namespace MELVABEX.Controllers
                     }
                 };
                 ret.SetData("rows", roles.Select(e=>ret.Represent(e)).ToList());
-                return ret.Result;
+                return ret;
             });
         }
         [HttpGet]
@@ -564,7 +566,7 @@ namespace MELVABEX.Controllers
                 };
                 IList<Role> rows = rService.AllRoles();
                 ret.SetData("rows", rows);
-                return ret.Result;
+                return ret;
             });
         }
 

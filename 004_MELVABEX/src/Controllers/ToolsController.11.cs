@@ -19,6 +19,7 @@ using System.Net.Mail;
 using System.Text;
 using System.Xml.Linq;
 using Ionic.Zip;
+using Brivenex.QDF.LinqToHqlProvider;
 namespace MELVABEX.Controllers
 {
     /// <summary>
@@ -32,25 +33,25 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             if (file == null)
             {
-                ret.Error("未选择文件");
+                ret.Message = ("未选择文件");
                 return ret.ToContent();
             }
-            var tab = NPOIHelper.Import(file.InputStream, file.ContentType);
+            var tab = NPOIHelper.Import<Product>(file.InputStream, file.ContentType);
             if (tab == null)
             {
-                ret.Error("文件解析出错");
+                ret.Message = ("文件解析出错");
                 return ret.ToContent();
             }
-            var brands = Brand.List();
+            var brands = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Brand>().ToList();
             var errors = new List<string>();
             var names = new HashSet<string>();
-            var categorys = Category.ProductValues();
+            var categorys = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Category>().ToList();
             #region 表格导入模板数据设置
             tab.SetArg += (sender, arg) =>
             {
                 var item = sender as Product;
                 item.CurrentStockNum = 0; item.InitStockNum = 0; item.CostPrice = 0; item.CostMoney = 0;
-                item.AddBy = memberShip.Current;
+                item.AddBy = _memberShip.Current;
                 item.AddTime = DateTime.Now;
             };
             #endregion
@@ -68,7 +69,7 @@ namespace MELVABEX.Controllers
                     case "Brand": {
                         var m = arg.StrVal;
                         var brand = brands.Find(d => d.Name == m);
-                        item.Brand = brand;
+                        item.Brand = brand == null ? null : brand.Name;
                         break;
                     }
                     case "Category": {
@@ -116,6 +117,7 @@ namespace MELVABEX.Controllers
             {
                 m.Insert(tab.List);
             }
+            ret.OnParseProp += OnParseUser("AddBy");
             ret.Obj = tab.List;
             return ret.ToContent();
         }
@@ -126,7 +128,7 @@ namespace MELVABEX.Controllers
 
             if (!string.IsNullOrEmpty(key))
             {
-                var customers = Customer.Collection(d => d.Belong==MELVABEX.Models.Entity.Customer.CustomerBelong.CD && d.Name.Contains(key));
+                var customers = Query<Customer>(d => d.Belong==MELVABEX.Models.Entity.Customer.CustomerBelong.CD && d.Name.Contains(key));
                 foreach (var c in customers)
                 {
                     if (c != null)
@@ -146,7 +148,7 @@ namespace MELVABEX.Controllers
             var items = new List<MD.Entity.CustomerContacter>();
             if (id != 0)
             {
-                items.AddRange(from c in Contacts.Collection(d => d.Customer.Id == id)
+                items.AddRange(from c in Query<Contacts>(d => d.Customer.Id == id)
                                where string.IsNullOrEmpty(key) || c.Name.Contains(key)
                                select new MD.Entity.CustomerContacter { Value = c.Id, Label = c.Name });
             }
@@ -156,8 +158,8 @@ namespace MELVABEX.Controllers
         public ActionResult LoadCustomerContacter(long id) 
         {
             var ret = new SysActionResult();
-            var obj = Contacts.Find(id);
-            ret.Obj = new { Tel = obj.Tel, Mobile = obj.Mobile };
+            var obj = Query<Contacts>(d => d.Id == id).FirstOrDefault();
+            ret.Obj = new { Tel = obj.OfficeTel, Mobile = obj.MobileNumber1 };
             return ret.ToContent();
         }
 
@@ -171,35 +173,32 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             if (item.Customer != null)
             {
-                var con = Contacts.Find(d=>d.Customer.Id==item.Customer.Id && d.Name.Trim() == item.Name.Trim());
+                var con = Query<Contacts>(d=>d.Customer.Id==item.Customer.Id && d.Name.Trim() == item.Name.Trim()).FirstOrDefault();
                 if (con != null) {
-                    ret.Success(new {Id=con.Id,Name=con.Name });
-                    ret.Error("已经存在的客户了");
+                    ret.Data = new {Id=con.Id,Name=con.Name };
+                    ret.Message = ("已经存在的客户了");
                 }
                 else
                 {
                     item.Name = item.Name.Trim();
-                    item.Mobile = (item.Mobile ?? "").Trim();
-                    item.Tel = (item.Tel ?? "").Trim();
+                    item.MobileNumber1 = (item.MobileNumber1 ?? "").Trim();
+                    item.OfficeTel = (item.OfficeTel ?? "").Trim();
                     item.Fax = (item.Fax ?? "").Trim();
                     item.Email = (item.Email ?? "").Trim();
 
-                    using (var mem = new MembershipHelper())
+                    item.AddBy = _memberShip.Current;
+                    item.Delete();
+                    if (Query<Customer>(d => d.Parent.Id == item.Customer.Id).Count > 0)
                     {
-                        item.AddBy = mem.CurrentUser;
-                    }
-                    item.Destroy();
-                    if (Customer.Find(item.Customer.Id).HasChildren)
-                    {
-                        ret.Error("客户已有子公司，不能修改为公司");
+                        ret.Message = ("客户已有子公司，不能修改为公司");
                     }
                     ContactBLL.AddContactLogic(item);
-                    ret.Success(new { Id = item.Id, Name = item.Name });
+                    ret.Data = new { Id = item.Id, Name = item.Name };
                 }
             }
             else
             {
-                ret.Error("该客户尚未录入系统");
+                ret.Message = ("该客户尚未录入系统");
             }
             return ret.ToContent();
         }
@@ -221,13 +220,13 @@ namespace MELVABEX.Controllers
         [HttpPost, HttpPut, HttpGet]
         public ActionResult DictionaryType_list()
         {
-            var items = Dictionary.Collection(d => d.ParentDictionary == null);
-            var dicCate = items.Select(d=>d.DictionaryTypeName).ToList().Distinct();
+            var items = Query<DictionaryData>(d => d.ParentId == null);
+            var dicCate = items.Select(d=>d.Dictionary?.Data).ToList().Distinct();
             return this.ToJsonContentResult(new {res=dicCate});
         }
         public ActionResult WorkType_list()
         {
-            var items = WorkType.Collection();
+            var items = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<WorkType>().ToList();
             return this.ToJsonContentResult(new { res = items });
         }
     
@@ -244,11 +243,11 @@ namespace MELVABEX.Controllers
             if (id > 0) {
                 try
                 {
-                    Customer.Find(id).GraspDestroy();
+                    Query<Customer>(d => d.Id == id).First().Delete();
                 }
                 catch (Exception ex)
                 {
-                    ret.Error(ex.Message);
+                    ret.Message = (ex.Message);
                     return ret.ToContent();
                 }
             }
@@ -256,15 +255,15 @@ namespace MELVABEX.Controllers
                 var ids = codes.Split(',').ToList();
                 var idsLong = new List<long>();
                 foreach (var item in ids) { idsLong.Add(Convert.ToInt64(item)); }
-                var customers = Customer.Collection(d => idsLong.Contains(d.Id));
+                var customers = Query<Customer>(d => d.Id.In(idsLong));
                 foreach (var item in customers) {
                     try
                     {
-                        item.GraspDestroy();
+                        item.Delete();
                     }
                     catch (Exception ex)
                     {
-                        ret.Error(ex.Message);
+                        ret.Message = (ex.Message);
                         return ret.ToContent();
                     }
                 }
@@ -286,19 +285,19 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             if (file == null)
             {
-                ret.Error("未选择文件");
+                ret.Message = ("未选择文件");
                 return ret.ToContent();
             }
-            var tab = NPOIHelper.Import(file.InputStream, file.ContentType);
+            var tab = NPOIHelper.Import<Product>(file.InputStream, file.ContentType);
             if (tab == null)
             {
-                ret.Error("文件解析出错");
+                ret.Message = ("文件解析出错");
                 return ret.ToContent();
             }
-            var brands = Brand.List();
+            var brands = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Brand>().ToList();
             var errors = new List<string>();
             var names = new HashSet<string>();
-            var categorys = ProductCategory.Collection();
+            var categorys = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Category>().ToList();
             #region 表格导入模板数据设置
             tab.SetArg += (sender, arg) =>
             {
@@ -307,7 +306,7 @@ namespace MELVABEX.Controllers
                 item.InitStockNum = 0; 
                 item.CostPrice = 0; 
                 item.CostMoney = 0;
-                item.AddBy = memberShip.Current;
+                item.AddBy = _memberShip.Current;
                 item.AddTime = DateTime.Now;
                 item.State = 1;
                 item.InitStockNum = 0; 
@@ -330,7 +329,7 @@ namespace MELVABEX.Controllers
                         {
                             var m = arg.StrVal;
                             var brand = brands.Find(d => d.Name == m);
-                            item.Brand = brand;
+                            item.Brand = brand == null ? null : brand.Name;
                             break;
                         }
                     case "Category":
@@ -353,7 +352,7 @@ namespace MELVABEX.Controllers
                         {
                             string m = arg.StrVal;
 
-                            var suppliers = Supplier.List();
+                            var suppliers = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Supplier>().ToList();
                             var supplier = suppliers.Find(d => d.Name == m);
                             if (supplier != null)
                             {
@@ -396,6 +395,7 @@ namespace MELVABEX.Controllers
             {
                 m.Insert(tab.List);
             }
+            ret.OnParseProp += OnParseUser("AddBy");
             ret.Obj = tab.List;
             return ret.ToContent();
         }
@@ -411,25 +411,25 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             if (file == null)
             {
-                ret.Error("未选择文件");
+                ret.Message = ("未选择文件");
                 return ret.ToContent();
             }
-            var tab = NPOIHelper.Import(file.InputStream, file.ContentType);
+            var tab = NPOIHelper.Import<Product>(file.InputStream, file.ContentType);
             if (tab == null)
             {
-                ret.Error("文件解析出错");
+                ret.Message = ("文件解析出错");
                 return ret.ToContent();
             }
-            var brands = Brand.List();
+            var brands = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Brand>().ToList();
             var errors = new List<string>();
             var names = new HashSet<string>();
-            var categorys = ProductCategory.Collection();
+            var categorys = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Category>().ToList();
             #region 表格导入模板数据设置
             tab.SetArg += (sender, arg) =>
             {
                 var item = sender as Product;
                 item.CurrentStockNum = 0; item.InitStockNum = 0; item.CostPrice = 0; item.CostMoney = 0;
-                item.AddBy = memberShip.Current;
+                item.AddBy = _memberShip.Current;
                 item.AddTime = DateTime.Now;
                 item.State = 1;
                 item.InitStockNum = 0; item.CostPrice = 0; item.CostMoney = 0;
@@ -450,7 +450,7 @@ namespace MELVABEX.Controllers
                         {
                             var m = arg.StrVal;
                             var brand = brands.Find(d => d.Name == m);
-                            item.Brand = brand;
+                            item.Brand = brand == null ? null : brand.Name;
                             break;
                         }
                     case "Category":
@@ -501,6 +501,7 @@ namespace MELVABEX.Controllers
             {
                 m.Insert(tab.List);
             }
+            ret.OnParseProp += OnParseUser("AddBy");
             ret.Obj = tab.List;
             return ret.ToContent();
         }
@@ -518,13 +519,13 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             if (file == null)
             {
-                ret.Error("未选择文件");
+                ret.Message = ("未选择文件");
                 return ret.ToContent();
             }
-            var tab = NPOIHelper.Import(file.InputStream, file.ContentType);
+            var tab = NPOIHelper.Import<Customer>(file.InputStream, file.ContentType);
             if (tab == null)
             {
-                ret.Error("文件解析出错");
+                ret.Message = ("文件解析出错");
                 return ret.ToContent();
             }
             var errors = new List<string>();
@@ -533,7 +534,7 @@ namespace MELVABEX.Controllers
             {
                 var item = sender as Customer;
                 item.Belong = MELVABEX.Models.Entity.Customer.CustomerBelong.CD;
-                item.AddBy = memberShip.Current;
+                item.AddBy = _memberShip.Current;
                 item.AddTime = DateTime.Now;
             };
             #endregion
@@ -547,7 +548,7 @@ namespace MELVABEX.Controllers
                 {
                     case "Name":
                        {
-                            var tmp = Customer.Find(arg.StrVal);
+                            var tmp = Query<Customer>(d => d.Name == arg.StrVal).FirstOrDefault();
                             if (tmp != null)
                             {
                                 errors.Add(string.Format("第【{0}】行 客户名【{1}】已存在", arg.RowIndex + 1, arg.StrVal));
@@ -580,6 +581,7 @@ namespace MELVABEX.Controllers
             {
                 m.Insert(tab.List);
             }
+            ret.OnParseProp += OnParseUser("AddBy");
             ret.Obj = tab.List;
             return ret.ToContent();
         }
@@ -595,23 +597,23 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             if (file == null)
             {
-                ret.Error("未选择文件");
+                ret.Message = ("未选择文件");
                 return ret.ToContent();
             }
-            var tab = NPOIHelper.Import(file.InputStream, file.ContentType);
+            var tab = NPOIHelper.Import<Contacts>(file.InputStream, file.ContentType);
             if (tab == null)
             {
-                ret.Error("文件解析出错");
+                ret.Message = ("文件解析出错");
                 return ret.ToContent();
             }
             var errors = new List<string>();
-            var customers = Customer.List();
-            var contacts = Contacts.List();
+            var customers = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Customer>().ToList();
+            var contacts = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Contacts>().ToList();
 
             tab.SetArg += (sender, arg) =>
             {
                 var item = sender as Contacts;
-                item.AddBy = memberShip.Current;
+                item.AddBy = _memberShip.Current;
             };
 
             #region 表格导入单元格值自定义设置
@@ -672,7 +674,7 @@ namespace MELVABEX.Controllers
                             {
                                 if (contact == null)
                                 {
-                                    m.Insert(item);
+                                    m.Insert(new[] { item });
                                     contacts.Add(item);
                                 }
                             }
@@ -680,6 +682,7 @@ namespace MELVABEX.Controllers
                     }
                 }
             }
+            ret.OnParseProp += OnParseUser("AddBy");
             ret.Obj = tab.List;
             return ret.ToContent();
         }
@@ -689,7 +692,7 @@ namespace MELVABEX.Controllers
         public ActionResult Product2Excel()
         {
             var ret = new SysActionResult();
-            var list = Product.List();
+            var list = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Product>().ToList();
             var tab = new NPOIHelper<Product>();
             tab.SetEach += (sender, args) =>
             {
@@ -712,14 +715,14 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             var str = Server.MapPath("/Doc/File/积压库存清理 - 医院人员.xlsx");
             var file = new FileInfo(str);
-            var tab = NPOIHelper.Import(file.OpenRead());
-            var hospitals = Hospital.List();
-            var customers = Customer.List();
+            var tab = NPOIHelper.Import<HospitalCustomer>(file.OpenRead());
+            var hospitals = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Hospital>().ToList();
+            var customers = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Customer>().ToList();
 
             tab.SetArg += (sender, arg) =>
             {
                 var item = sender as HospitalCustomer;
-                item.AddBy = memberShip.Current;
+                item.AddBy = _memberShip.Current;
                 item.AddTime = DateTime.Now;
             };
 
@@ -733,7 +736,7 @@ namespace MELVABEX.Controllers
                     case "Hospital":
                         {
                             var m = arg.StrVal;
-                            var obj = hospitals.Find(d => d.Name == m);
+                            var obj = hospitals.Find(d => d.Hospital_Name == m);
                             if (obj != null)
                             {
                                 item.Hospital = obj;
@@ -777,7 +780,7 @@ namespace MELVABEX.Controllers
                             var m = arg.StrVal;
                             if (ridlist.Values.Any(d => d.Rid == m))
                             {
-                                arg.Cancel = true;
+                                arg.Handled = true;
                             }
                             else
                             {
@@ -798,8 +801,8 @@ namespace MELVABEX.Controllers
         {
             var ret = new SysActionResult();
             var file = @"E:\Works\3qgit\melvabex\CBCRMV3\DataBak\初始化.xlsx";
-            var tab = NPOIHelper.Import(new FileStream(file, FileMode.Open, FileAccess.Read));
-            var products = Product.List();
+            var tab = NPOIHelper.Import<ProductStock>(new FileStream(file, FileMode.Open, FileAccess.Read));
+            var products = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Product>().ToList();
             tab.SetMember += (sender, arg) =>
             {
                 var item = sender as ProductStock;
@@ -925,7 +928,7 @@ namespace MELVABEX.Controllers
             path = ResolveSitePath(path);
             if (path == null)
             {
-                ret.Error("路径无效");
+                ret.Message = ("路径无效");
                 return ret.ToContent();
             }
             var di = new DirectoryInfo(path);
@@ -967,7 +970,7 @@ namespace MELVABEX.Controllers
             path = ResolveSitePath(path);
             if (path == null)
             {
-                ret.Error("路径无效");
+                ret.Message = ("路径无效");
                 return ret.ToContent();
             }
             var info = new DirectoryInfo(path);
@@ -1035,7 +1038,7 @@ namespace MELVABEX.Controllers
             }
             if (!single)
             {
-                ret.Success("修复完成");
+                ret.Result = true;
                 return ret.ToContent();
             }
             et.ExecuteNotifys();
@@ -1157,8 +1160,8 @@ namespace MELVABEX.Controllers
         public ActionResult HospitalCalcOriginNew(int offset,int length) 
         {
             var ret = new SysActionResult();
-            var list = Hospital.Page(offset, length).List;
-            if (!list.Any()) { ret.Error(); return ret.ToContent(); }
+            var list = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Hospital>().Skip(offset).Take(length).ToList();
+            if (!list.Any()) { ret.Result = false; return ret.ToContent(); }
             foreach (var item in list)
             {
                 if (item.Customer != null)
@@ -1209,7 +1212,7 @@ namespace MELVABEX.Controllers
             string shz = System.Web.HttpContext.Current.Request.MapPath("/Download/image/1111/示例工程师和医院中间表.json");
             JsonToInsert(shz, d =>
             {
-                var item = Hospital.Find(Convert.ToInt64(d["OMS系统Id"]));
+                var item = Query<Hospital>(h => h.Id == Convert.ToInt64(d["OMS系统Id"])).FirstOrDefault();
                 item.Customer = (d["客户名"] as string).ToCustomer();
                 return item;
             }, m => m.Commit(d => d.BySql(string.Format("update hospital set cus_id={0} where id={1}", d.Customer.Id, d.Id))));
@@ -1225,7 +1228,7 @@ namespace MELVABEX.Controllers
             string shz = System.Web.HttpContext.Current.Request.MapPath("/Download/image/1111/客户名和联系人复制为医院的客户和联系人.json");
             JsonToInsert(shz, d =>
             {
-                var item = Hospital.Find(Convert.ToInt64(d["OMS系统Id"]));
+                var item = Query<Hospital>(h => h.Id == Convert.ToInt64(d["OMS系统Id"])).FirstOrDefault();
                 item.Customer = (d["客户名"] as string).ToCustomer();
                 return item.Commit(m => m.BySql(string.Format("update hospital set cus_id={0} where id={1}", (d["客户名"] as string).ToCustomer().Id, item.Id)));
             }, m => m.Commit(d => d.BySql(string.Format("update hospital set cus_id={0} where id={1}", d.Customer.Id, d.Id))));
@@ -1242,7 +1245,7 @@ namespace MELVABEX.Controllers
             string shz = System.Web.HttpContext.Current.Request.MapPath("/Download/image/1111/医院表的客户可以更改为新的客户.json");
             JsonToInsert(shz, d =>
             {
-                var item = Hospital.Find(Convert.ToInt64(d["OMS系统Id"]));
+                var item = Query<Hospital>(h => h.Id == Convert.ToInt64(d["OMS系统Id"])).FirstOrDefault();
                 item.Customer = (d["客户名"] as string).ToCustomer();
                 return item.Commit(m => m.BySql(string.Format("update hospital set cus_id={0} where id={1}", (d["客户名"] as string).ToCustomer().Id, item.Id)));
             },m=> m.Commit(d => d.BySql(string.Format("update hospital set cus_id={0} where id={1}", d.Customer.Id, d.Id))));
@@ -1252,12 +1255,12 @@ namespace MELVABEX.Controllers
         public ActionResult HospitalApplyPaperCalc()
         {
             int page = 20;
-            int size = Hospital.Obj(d=>d.Count(m=>true));
+            int size = MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Hospital>().ToList().Count;
             for (int i = 0; i < page; i++)
             {
                 HospitalCommit(i);
             }
-            size=Applyproduct.Obj(d => d.Count(m => true));
+            size=MELVABEXAppContext.GetQueryFactory().NRepository.Queryable<Applyproduct>().ToList().Count;
             for (int i = 0; i < page; i++)
             {
                 ApplyPaperCommit(i);
@@ -1267,7 +1270,7 @@ namespace MELVABEX.Controllers
 
         static void HospitalCommit(int o)
         {
-            var list = Hospital.List(q => q.Offset(o).Limit(1000));
+            var list = MELVABEXAppContext.GetQueryFactory().Query<Hospital>().Skip(o).Take(1000).ToList();
             foreach(var item in list)
             {
                 if (item.OriginCustomer != null)
@@ -1283,7 +1286,7 @@ namespace MELVABEX.Controllers
         }
         static void ApplyPaperCommit(int o)
         {
-            var list = Applyproduct.List(q => q.Offset(o).Limit(1000));
+            var list = MELVABEXAppContext.GetQueryFactory().Query<Applyproduct>().Skip(o).Take(1000).ToList();
             foreach (var item in list)
             {
                 if (item.Remark == "15")

@@ -28,6 +28,7 @@ namespace MELVABEX.Utils
     {
         Return = 0,
         ThrowException = 1,
+        Throw = ThrowException,
     }
 
     public enum BelongType

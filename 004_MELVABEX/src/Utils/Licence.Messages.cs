@@ -29,6 +29,11 @@ namespace MELVABEX.Utils
     public static class ConfigHelper
     {
         /// <summary>appSettings "IsSupportSNBind" (true/false, default false).</summary>
+        public static string GetValueByKey(string key)
+        {
+            return ConfigurationManager.AppSettings[key];
+        }
+
         public static bool IsSupportSNBind()
         {
             bool value;

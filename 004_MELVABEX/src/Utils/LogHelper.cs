@@ -7,6 +7,12 @@ namespace MELVABEX.Utils
     /// <summary>Writes an operation into the action log (the rows SysLogFilter writes, type 0: an operation).</summary>
     public static class LogHelper
     {
+        /// <summary>Writes a message to the application's log (Common.Logging).</summary>
+        public static void Info(string text)
+        {
+            global::Common.Logging.LogManager.GetLogger(typeof(LogHelper)).Info(text);
+        }
+
         /// <summary>Logs what the module did, in the name of the given member, else the request's.</summary>
         public static void ActionInfo(string module, string text, User user = null)
         {

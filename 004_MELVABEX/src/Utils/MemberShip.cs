@@ -37,6 +37,9 @@ namespace MELVABEX.Utils
         public IEnumerable<RoleAuths> Auths { get; set; }
 
         public Role CurrRole { get; set; }
+        public Role Role { get { return CurrRole; } }
+        public bool IsAdmin { get { return IsSuperAdmin; } }
+        public static MemberShip GetMemberShip() { return MELVABEXSessionManager.Identity(); }
 
         public bool HasAuthorize(long resourceId = 0, long data = 0, AuthCheckBehavior behavior = AuthCheckBehavior.Return)
         {

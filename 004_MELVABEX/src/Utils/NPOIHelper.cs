@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -11,36 +12,131 @@ namespace MELVABEX.Utils
     /// </summary>
     public static class NPOIHelper
     {
-        /// <summary>The rows read from the file.</summary>
-        public class Table<T>
+        /// <summary>The rows read from the file, read when first asked for, through the handlers attached by then.</summary>
+        public class Table<T> where T : new()
         {
-            public List<T> List { get; set; }
+            internal string Path;
+            private List<T> list;
+            public event EventHandler<SetArgs> SetArg;
+            public event EventHandler<SetMemberArgs> SetMember;
+            public event EventHandler<SetArgs> SetEachRow;
+
+            public List<T> List
+            {
+                get
+                {
+                    if (list == null)
+                    {
+                        list = Read();
+                        File.Delete(Path);
+                    }
+                    return list;
+                }
+            }
+
+            internal List<T> Read()
+            {
+                var names = typeof(T).GetProperties().Select(p => p.Name).Distinct().ToDictionary(n => n, n => n);
+                var excel = new Excel();
+                excel.OnSetMember += (sender, args) =>
+                {
+                    // A cell's value of the member's type is set first; a handler may replace it.
+                    if (args.Prop != null && args.Prop.PropertyType.IsInstanceOfType(args.Val))
+                        args.Prop.SetValue(sender, args.Val);
+                    if (SetMember != null)
+                        SetMember(sender, args);
+                    args.UseDefault = false;
+                };
+                if (SetArg != null)
+                    excel.OnSet += SetArg;
+                if (SetEachRow != null)
+                    excel.OnSetAfter += SetEachRow;
+                return excel.Read<T>(Path, names).ToList();
+            }
         }
 
         /// <summary>The file's rows as records of T; null when the file can't be read.</summary>
-        public static Table<T> Import<T>(Stream stream, string contentType) where T : new()
+        public static Table<T> Import<T>(Stream stream, string contentType = null) where T : new()
         {
-            var path = Path.GetTempFileName();
+            var path = System.IO.Path.GetTempFileName();
+            using (var file = File.Create(path))
+            {
+                stream.CopyTo(file);
+            }
+            stream.Dispose();
+            var table = new Table<T> { Path = path };
             try
             {
-                using (var file = File.Create(path))
-                {
-                    stream.CopyTo(file);
-                }
-                var names = typeof(T).GetProperties().Select(p => p.Name).Distinct().ToDictionary(n => n, n => n);
-                var excel = new Excel();
-                // The reader sets a member only where a handler asks for its default conversion.
-                excel.OnSetMember += (sender, args) => args.UseDefault = true;
-                return new Table<T> { List = excel.Read<T>(path, names).ToList() };
+                table.Read();
+                return table;
             }
-            catch (System.Exception)
+            catch (Exception)
             {
                 return null;
             }
-            finally
+        }
+    }
+}
+
+namespace MELVABEX.Utils
+{
+    /// <summary>Writes records of T to an .xls file through part 001's Excel writer, a handler per record naming cell texts.</summary>
+    public class NPOIHelper<T>
+    {
+        public class EachArgs : EventArgs
+        {
+            internal readonly Dictionary<string, string> Members = new Dictionary<string, string>();
+            public void SetMember(string member, string text) { Members[member] = text; }
+        }
+
+        public event EventHandler<EachArgs> SetEach;
+
+        /// <summary>The path of the file written (one column per property of T).</summary>
+        public string Exports(IList<T> list)
+        {
+            var names = typeof(T).GetProperties().Select(p => p.Name).Distinct().ToDictionary(n => n, n => n);
+            var each = new Dictionary<object, EachArgs>();
+            var excel = new Excel();
+            excel.OnSetMember += (sender, args) =>
             {
-                File.Delete(path);
+                if (!(sender is T) || SetEach == null) return;
+                EachArgs e;
+                if (!each.TryGetValue(sender, out e))
+                {
+                    each[sender] = e = new EachArgs();
+                    SetEach(sender, e);
+                }
+                string text;
+                if (e.Members.TryGetValue(args.Member, out text))
+                {
+                    args.Cell.SetCellValue(text);
+                    args.Handled = true;
+                }
+            };
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), typeof(T).Name + DateTime.Now.Ticks + ".xls");
+            using (var file = File.Create(path))
+            {
+                excel.Write(list, names, System.IO.Path.GetFileName(path), file);
             }
+            return path;
+        }
+    }
+
+    public static class SetArgsSource
+    {
+        /// <summary>The text of the row's cell in the column the sheet's heading row names so; "" when there is none.</summary>
+        public static string GetSourceValue(this SetArgs args, string heading)
+        {
+            var sheet = args.Row.Sheet;
+            for (var r = sheet.FirstRowNum; r < args.Row.RowNum; r++)
+            {
+                var head = sheet.GetRow(r);
+                if (head == null || head.Cells.All(c => c == null || string.IsNullOrEmpty(c.ToString()))) continue;
+                var col = head.Cells.FirstOrDefault(c => c != null && c.ToString().Trim() == heading);
+                var cell = col == null ? null : args.Row.GetCell(col.ColumnIndex);
+                return cell == null ? "" : cell.ToString().Trim();
+            }
+            return "";
         }
     }
 }

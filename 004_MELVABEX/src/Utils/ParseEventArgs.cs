@@ -77,6 +77,11 @@ namespace MELVABEX.Utils
         /// <summary>The key of the entity parsed (FinancialAffairsController.19).</summary>
         public long? Id { get { var entity = Entity as MELVABEX.Models.Entity.Basic<long>; return entity == null ? (long?)null : entity.Id; } }
 
+        public ParseEntityEventArgs()
+            : base(null, null)
+        {
+        }
+
         public ParseEntityEventArgs(string propName, PropertyInfo propInfo)
             : base(propName, propInfo)
         {

@@ -65,6 +65,26 @@ namespace MELVABEX.Utils
                     to.SetValue(target, prop.GetValue(source, null), null);
             }
         }
+
+        /// <summary>The records as JSON: their plain values, a linked record as its id (MarketController.27).</summary>
+        public static Newtonsoft.Json.Linq.JArray GetJArrayFromList(System.Collections.IEnumerable list)
+        {
+            var array = new Newtonsoft.Json.Linq.JArray();
+            foreach (var item in list ?? new object[0])
+            {
+                var row = new Newtonsoft.Json.Linq.JObject();
+                foreach (var prop in NHibernate.NHibernateUtil.GetClass(item).GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
+                {
+                    var type = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                    if (type.IsPrimitive || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime))
+                        row[prop.Name] = Newtonsoft.Json.Linq.JToken.FromObject(prop.GetValue(item, null) ?? Newtonsoft.Json.Linq.JValue.CreateNull());
+                    else if (typeof(MELVABEX.Models.Entity.Basic<long>).IsAssignableFrom(type))
+                        row[prop.Name] = ((MELVABEX.Models.Entity.Basic<long>)prop.GetValue(item, null))?.Id;
+                }
+                array.Add(row);
+            }
+            return array;
+        }
     }
 
     public class StateFieldHelper

@@ -235,6 +235,13 @@ namespace MELVABEX.Utils
             CreateObj(data, this.Data, DATA, this.GetType().GetProperty(DATA));
             return data.ToString(Formatting.None);
         }
+        /// <summary>The JSON object of one entity, written through this result's handlers.</summary>
+        public JObject Represent(object entity)
+        {
+            this.OnParseProp += this.ParsePagers; this.OnParseProp += this.ParseObj; this.OnParseProp += this.ParseComman;
+            try { var data = new JObject(); CreateObj(data, entity, DATA, null); return data; }
+            finally { this.OnParseProp -= this.ParsePagers; this.OnParseProp -= this.ParseObj; this.OnParseProp -= this.ParseComman; }
+        }
         public SysActionResult()
         {
             // Converters registered here are also used by both GetValue overloads. Only the first
@@ -421,6 +428,8 @@ namespace MELVABEX.Utils
             string propName,
             PropertyInfo propInfo)
         {
+            // An object already represented (Represent) is written as its properties.
+            if (data is JObject) { foreach (var p in ((JObject)data).Properties()) wrapper[p.Name] = p.Value; return; }
             // The generic dictionary is tested before the non-generic one, and both before plain
             // reflection. Each dictionary entry becomes a property keyed by its key, and the
             // dictionary's own members are not written.

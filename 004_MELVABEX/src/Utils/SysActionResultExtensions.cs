@@ -22,6 +22,9 @@ namespace MELVABEX.Utils
             };
         }
 
+        /// <summary>Hands a list along beside the reply's data (Extra).</summary>
+        public static void SetJsonExData(this SysActionResult ret, object data) { ret.Extra = data; }
+
         /// <summary>
         /// Writes only the named properties of each T in the reply; its other properties are left
         /// out. A path such as p => p.Parent.Name keeps Parent and, inside it, Name.

@@ -382,6 +382,26 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
+        public void TheAddAndEditFormsGiveTheDictionariesAndTheShareAndOpenFlagsOfTheMembersRights()
+        {
+            var form = Get("/Customer/AddCustomer").Json("Data");
+            Assert.True(((JObject)form["dict"]).Count > 1);
+            Assert.True((bool)form["opts"]["HiddenShare"]);
+            var member = (JObject)_site.Installed.Get("/Customer/AddCustomer", "", true, SignInPlainUser(1020107)).Json("Data")["opts"];
+            Assert.True((bool)member["HiddenShare"]);
+            Assert.False((bool)member["HiddenOpenStatus"]);
+            Assert.False((bool)_site.Installed.Get("/Customer/AddSupply", "", true, SignInPlainUser(1020107)).Json("Data")["opts"]["HiddenShare"]);
+
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = EndCustomer(tag, Admin());
+            var edit = _site.Installed.Get("/Customer/EditCollaborate", "id=" + customer, true, SignInPlainUser(1020305)).Json("Data");
+            Assert.Equal(tag, (string)edit["customer"]["Name"]);
+            Assert.False((bool)edit["opts"]["HiddenShare"]);
+            Assert.True((bool)edit["opts"]["HiddenOpenStatus"]);
+            Assert.Equal("客户不存在", (string)Get("/Customer/EditCustomer", "id=0").Json("Message"));
+        }
+
+        [Fact]
         public void ACustomersCredentialsAreAddedListedEditedAndBinnedWithTheirRights()
         {
             var tag = Guid.NewGuid().ToString("N");

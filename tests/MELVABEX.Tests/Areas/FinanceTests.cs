@@ -375,5 +375,41 @@ namespace MELVABEX.Tests.Areas
             Sql("UPDATE Contract SET Finished = 0 WHERE Id = @p0", contract);
             Assert.Equal("", Post("/FinancialAffairs/LoadIntentionforReceivableList", "id=" + contract + "&type=1002&auditstep=2").Body);
         }
+
+        [Fact]
+        public void TheBillsChartSumsEachMonthAndCarriesTheBalanceOfTheLaterBills()
+        {
+            var customer = DateTime.Now.Ticks;
+            Sql("INSERT INTO Bill (CustomId, BillDate, BillDebit, BillCredit, InRecycleBin) VALUES (@p0, '2025-01-10', 100, 30, 0), (@p0, '2025-01-20', 50, 0, 0), (@p0, '2025-02-05', 10, 40, 0), (@p0, '2025-02-07', 99, 0, 1)", customer);
+
+            var chart = Get("/FinancialAffairs/billInfo", "customerId=" + customer + "&startTime=2025-01-01&endTime=2025-12-31").Json("Data");
+            Assert.Equal(new[] { "2025-1", "2025-2" }, chart["xAxis"]["data"].Select(d => (string)d));
+            var series = chart["series"].ToList();
+            Assert.Equal(new[] { 2, 1 }, series.Select(m => (int)m["Count"]));
+            Assert.Equal(new[] { 150m, 10m }, series.Select(m => (decimal)m["sums"]));
+            Assert.Equal(new[] { 30m, 40m }, series.Select(m => (decimal)m["sumc"]));
+            // The bills after the month's first day: (50 - 0) + (10 - 40), at the chart's rate 1.1; none after February's.
+            Assert.Equal(new[] { 22m, 0m }, series.Select(m => (decimal)m["diff"]));
+        }
+
+        [Fact]
+        public void AnAccountBooksNotesAreSavedWithItAndItsTaggedEntriesJoinItsContract()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var contract = Convert.ToInt64(Sql("INSERT INTO Contract (ContractName, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            var book = Convert.ToInt64(Sql("INSERT INTO AccountBook (IsTransfer, InRecycleBin) VALUES (0, 0); SELECT LAST_INSERT_ID();"));
+            var easytag = "[{\"id\":0,\"content\":\"" + tag + "-1\",\"itime\":\"2025-03-01\"},{\"id\":0,\"content\":\"" + tag + "-2\",\"itime\":\"2025-03-02\"}]";
+
+            var saved = Post("/FinancialAffairs/accountBookAdd", "Id=" + book + "&AccountBookInfo=" + tag + "&AccountBookTime=2025-03-03&Contract=" + contract + "&easytag=" + Uri.EscapeDataString(easytag));
+            Assert.Equal(book, (long)saved.Json("Data")["id"]);
+            Assert.Equal(tag, (string)Sql("SELECT AccountBookInfo FROM AccountBook WHERE Id = @p0", book));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM AccountBook WHERE AccountBookInfo LIKE @p0 AND Contract = @p1", tag + "-%", contract)));
+        }
+
+        [Fact]
+        public void AnAccountBookThatDoesNotExistIsAnsweredAsNotFound()
+        {
+            Assert.Equal(false, (bool)Get("/FinancialAffairs/accountBookInView", "id=" + long.MaxValue).Json("Data")["success"]);
+        }
     }
 }

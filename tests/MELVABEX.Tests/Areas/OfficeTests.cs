@@ -639,5 +639,43 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2, Convert.ToInt32(Sql("SELECT TotalMonth FROM FixedAssetsDepreciation WHERE Assets = @p0", asset)));
             Assert.Equal(1100m, Convert.ToDecimal(Sql("SELECT NetWorth FROM FixedAssets WHERE Id = @p0", asset)));
         }
+
+        // job 33 (.26): the work-report lists give a member's live reports, the subordinate's within the period asked
+        [Fact]
+        public void TheWorkReportListsGiveAMembersLiveReportsWithinThePeriod()
+        {
+            var session = SignInPlainUser();
+            var me = PlainUserId;
+            Sql("INSERT INTO DailReportDetail (AddEmpId, AddEmpName, AddTime, TomorrowWorkPlan, TodayWorkPlan, State, ReadMark, InRecycleBin) VALUES " +
+                "(@p0, 'n', '2031-03-02', 'a', 'p', 0, 'r1', 0), (@p0, 'n', '2031-03-05', 'b', NULL, 1, 'r2', 0), (@p0, 'n', '2031-04-01', 'c', NULL, 0, 'r3', 0), (@p0, 'n', '2031-03-03', 'd', NULL, 0, 'r4', 1)", me);
+            var mine = JArray.Parse(PostAs(session, "/Office/GetMySubordinate", "flag=true").Body);
+            Assert.Equal(new[] { "a", "b", "c" }, mine.Select(r => (string)r["TomorrowWorkPlan"]));
+            Assert.Equal(new[] { "已提交", "已批阅", "已提交" }, mine.Select(r => (string)r["State"]));
+            Assert.Equal("2031年03月02日", (string)mine[0]["Time"]);
+            var march = JArray.Parse(Get("/Office/GetSubordinateDailReport", "flag=false&userId=" + me + "&startTime=2031-03-01&endTime=2031-03-31").Body);
+            Assert.Equal(new[] { "r1", "r2" }, march.Select(r => (string)r["ReadMark"]));
+        }
+
+        // job 33 (.26): approvers added to a report are kept as approval records, one per approver; sending is not written
+        [Fact]
+        public void ApproversAddedToAReportAreKeptAsApprovalRecords()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var group = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            var session = SignInPlainUser();
+            var me = PlainUserId;
+            Sql("UPDATE `User` SET `Group` = @p0 WHERE Id = @p1", group, me);
+            var report = new Random().Next(100000000, 999999999);
+            var data = Uri.EscapeDataString("[{\"DailReportId\":" + report + ",\"UserId\":" + me + ",\"Auditind\":true},{\"DailReportId\":" + (report + 1) + ",\"UserId\":" + AdminId() + ",\"Auditind\":false}]");
+            var saved = PostAs(session, "/Office/DailyReportAddAllot", "daily.TodayWorkPlan=plan&daily.TodayWorkDone=done&data=" + data);
+            Assert.True((bool)saved.Json("Result"));
+            Assert.Equal(2, saved.Json("Data").Count());
+            var expected = string.Join("|", Sql("SELECT FullName FROM `User` WHERE Id = @p0", me), Sql("SELECT FullName FROM `User` WHERE Id = @p0", AdminId()));
+            Assert.Equal(expected, (string)Sql("SELECT GROUP_CONCAT(CP ORDER BY SystemPk SEPARATOR '|') FROM WorkAndFinance WHERE SystemPk IN (@p0, @p1) AND SystemName = 2 AND Code = 'UserDaily' AND Adept = @p2 AND CreateBy = @p3", report, report + 1, tag, me));
+            Assert.Equal("今日完成工作：done;记工作日报：plan", (string)Sql("SELECT PurchaseContent FROM WorkAndFinance WHERE SystemPk = @p0", report));
+            var sent = new Answer(_site.Installed.Request("POST", "/Office/DailyReportAddAllot", "", "btnflag=1&data=" + Uri.EscapeDataString("[{\"DailReportId\":" + (report + 2) + ",\"UserId\":" + me + ",\"Auditind\":true}]"), new[] { session, "X-Requested-With: XMLHttpRequest" }, true));
+            Assert.Equal("098", (string)sent.Json("Code"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM WorkAndFinance WHERE SystemPk = @p0", report + 2)));
+        }
     }
 }

@@ -616,5 +616,63 @@ namespace MELVABEX.Tests.Areas
                 Sql("DELETE FROM Area WHERE Id = @p0", province);
             }
         }
-    }
+    
+        // job 46 (piece .27): roles saved through the role service, removed unless missing or in use
+        [Fact]
+        public void RolesAreSavedAndRemovedUnlessMissingOrInUse()
+        {
+            var tag = Tag();
+            var a = Convert.ToInt64(Post("/Settings/SaveRole", "Name=s" + tag + "a").Json("Data")["Id"]);
+            var b = Convert.ToInt64(Post("/Settings/SaveRole", "Name=s" + tag + "b").Json("Data")["Id"]);
+            Assert.NotEqual(a, b);
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Role WHERE Name LIKE @p0", "s" + tag + "%")));
+            Assert.Equal(true, (bool)Post("/Settings/RemoveRole", "id=" + a).Json("Result"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Role WHERE Name LIKE @p0", "s" + tag + "%")));
+            Assert.Equal("MELVABEX_Settings_Role_NotFind", (string)Post("/Settings/RemoveRole", "id=-5").Json("Message"));
+            SignInPlainUser();
+            var used = Convert.ToInt64(Sql("SELECT Role FROM `User` WHERE Id = @p0", PlainUserId));
+            Assert.Equal("MELVABEX_Settings_Role_InUse", (string)Post("/Settings/RemoveRole", "id=" + used).Json("Message"));
+        }
+
+        // job 46 (piece .27): a role's rights listed; saving a role needs its right
+        [Fact]
+        public void ARolesRightsAreListedAndSavingARoleNeedsItsRight()
+        {
+            var session = SignInPlainUser(9050005, 9050006);
+            var role = Convert.ToInt64(Sql("SELECT Role FROM `User` WHERE Id = @p0", PlainUserId));
+            var powers = (JArray)Get("/Settings/SelectRoleAuth", "RoleId=" + role).Json("Data")["powers"];
+            Assert.Equal(new[] { 9050005L, 9050006L }, powers.Select(p => (long)p["id"]).OrderBy(p => p));
+            var name = "n" + Tag();
+            Assert.Contains("您没有权限执行此操作", PostAs(session, "/Settings/SaveRole", "Name=" + name).Body);
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Role WHERE Name = @p0", name)));
+        }
+
+        // job 46 (piece .27): a member removed through the member service goes to the recycle bin; a missing one is named
+        [Fact]
+        public void AMemberIsRemovedToTheRecycleBinAndAMissingMemberIsNamed()
+        {
+            SignInPlainUser();
+            var first = PlainUserId;
+            SignInPlainUser();
+            var second = PlainUserId;
+            Assert.Equal(true, (bool)Post("/Settings/RemoveMember", "id=" + first).Json("Result"));
+            Assert.Equal(true, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM `User` WHERE Id = @p0", first)));
+            Assert.Equal(false, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM `User` WHERE Id = @p0", second)));
+            Assert.Equal("MELVABEX_Settings_Member_NotFind", (string)Post("/Settings/RemoveMember", "id=-5").Json("Message"));
+        }
+
+        // job 46 (piece .27): posts saved through the post service and removed; a missing one is named
+        [Fact]
+        public void PostsAreSavedAndRemovedAndAMissingPostIsNamed()
+        {
+            var tag = Tag();
+            var a = Convert.ToInt64(Post("/Settings/SavePost", "Name=q" + tag + "a").Json("Data")["id"]);
+            var b = Convert.ToInt64(Post("/Settings/SavePost", "Name=q" + tag + "b").Json("Data")["id"]);
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Post WHERE Name LIKE @p0", "q" + tag + "%")));
+            Assert.Equal(true, (bool)Post("/Settings/RemovePost", "id=" + a).Json("Result"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Post WHERE Id = @p0", a)));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Post WHERE Id = @p0", b)));
+            Assert.Equal("MELVABEX_Settings_Post_NotFind", (string)Post("/Settings/RemovePost", "id=-5").Json("Message"));
+        }
+}
 }

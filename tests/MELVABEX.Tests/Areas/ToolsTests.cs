@@ -649,5 +649,53 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(DBNull.Value, Sql("SELECT Code FROM Company WHERE Id=@p0", named));
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM SUserCompanyItem WHERE SUser=@p0 AND Company IN (@p1, @p2)", user, numbered, named)));
         }
+
+        /// <summary>Posts an .xls workbook made with NPOI (a heading row, then the rows) as the form's file.</summary>
+        private Answer PostWorkbook(string path, params string[][] rows)
+        {
+            var book = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            var sheet = book.CreateSheet("s");
+            for (var r = 0; r < rows.Length; r++)
+                for (var c = 0; c < rows[r].Length; c++)
+                    (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
+            var body = new MemoryStream();
+            var head = Encoding.ASCII.GetBytes("--b\r\nContent-Disposition: form-data; name=\"file\"; filename=\"w.xls\"\r\nContent-Type: application/vnd.ms-excel\r\n\r\n");
+            body.Write(head, 0, head.Length);
+            book.Write(body);
+            var tail = Encoding.ASCII.GetBytes("\r\n--b--\r\n");
+            body.Write(tail, 0, tail.Length);
+            return new Answer(_site.Installed.Request("POST", path, "", body.ToArray(), new[] { _session, "Content-Type: multipart/form-data; boundary=b" }, true));
+        }
+
+        // job 58: brands and suppliers are imported from a workbook, one record per row
+        [Fact]
+        public void BrandsAndSuppliersAreImportedFromAWorkbook()
+        {
+            var tag = "im" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var brands = PostWorkbook("/Tools/BrandImp", new[] { "Name" }, new[] { tag + "b1" }, new[] { tag + "b2" });
+            Assert.True((bool)brands.Json("Result"), brands.Body);
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Brand WHERE Name LIKE @p0", tag + "b%")));
+            var suppliers = PostWorkbook("/Tools/SupplierImp", new[] { "Name" }, new[] { tag + "s1" }, new[] { tag + "s2" });
+            Assert.True((bool)suppliers.Json("Result"), suppliers.Body);
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Supplier WHERE Name LIKE @p0", tag + "s%")));
+        }
+
+        // job 58 (ToolsController.11): products are imported from a workbook; a brand or supplier is taken by its name, the state from its text
+        [Fact]
+        public void ProductsAreImportedWithTheirBrandSupplierAndState()
+        {
+            var tag = "pi" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Sql("INSERT INTO Brand (Name, InRecycleBin) VALUES (@p0, 0)", tag + "b");
+            var supplier = Convert.ToInt64(Sql("INSERT INTO Supplier (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID()", tag + "s"));
+            var answer = PostWorkbook("/Tools/ProductImp",
+                new[] { "Name", "Brand", "Supplier", "State", "有效期" },
+                new[] { " " + tag + "1 ", tag + "b", tag + "s", "在售", "2027-01-01" },
+                new[] { tag + "2", "nobrand", "nosupplier", "停售", "" });
+            Assert.Equal(2, ((JArray)answer.Json("Data")).Count);
+            var one = Sql("SELECT CONCAT_WS('|', Brand, Supplier, State, EnableDate, CurrentStockNum) FROM Product WHERE Name=@p0", tag + "1");
+            Assert.Equal(tag + "b|" + supplier + "|0|2027-01-01|0.00000", one);
+            var two = Sql("SELECT CONCAT_WS('|', IFNULL(Brand,'-'), IFNULL(Supplier,'-'), State) FROM Product WHERE Name=@p0", tag + "2");
+            Assert.Equal("-|-|1", two);
+        }
     }
 }

@@ -29,7 +29,7 @@ namespace MELVABEX.Tests.Host
         }
 
         /// <summary>Answers one request: { status, response headers ("Name: value" lines), body, the body's bytes in base64 }.</summary>
-        public string[] Request(string method, string path, string query, string body, string[] headers, bool behindLicence)
+        public string[] Request(string method, string path, string query, object body, string[] headers, bool behindLicence)
         {
             if (!(ControllerBuilder.Current.GetControllerFactory() is BehindLicenceFactory))
             {
@@ -191,11 +191,11 @@ namespace MELVABEX.Tests.Host
             private readonly byte[] _body;
             private readonly Dictionary<string, string> _headers;
 
-            public WorkerRequest(string method, string path, string query, string body, string[] headers, bool behindLicence, TextWriter output)
+            public WorkerRequest(string method, string path, string query, object body, string[] headers, bool behindLicence, TextWriter output)
                 : base(path.TrimStart('/'), query ?? "", output)
             {
                 _method = method;
-                _body = Encoding.UTF8.GetBytes(body ?? "");
+                _body = body as byte[] ?? Encoding.UTF8.GetBytes((string)body ?? "");
                 _headers = headers.Select(h => h.Split(new[] { ':' }, 2)).ToDictionary(h => h[0].Trim(), h => h[1].Trim(), StringComparer.OrdinalIgnoreCase);
                 if (_body.Length > 0 && !_headers.ContainsKey("Content-Type"))
                 {

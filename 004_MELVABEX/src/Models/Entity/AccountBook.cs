@@ -38,6 +38,12 @@ namespace MELVABEX.Models.Entity
 
         public virtual decimal? BefoceAmount { get; set; }
         public virtual long? TransferAccountId { get; set; }
+        public virtual long? Type { get; set; }
+        public virtual string AccountBookInput { get; set; }
+        public virtual string AccountBookOutput { get; set; }
+        public virtual DictionaryData AccountBookType { get; set; }
+        public virtual DateTime? AccountBookTime { get; set; }
+        public virtual string AccountBookInfo { get; set; }
         public virtual decimal? TransferAmount { get; set; }
 
         // Not stored: the user booking the entry and the records shown with the entry's detail.

@@ -20,6 +20,12 @@ namespace MELVABEX.Models.Entity
         public virtual long? BlobId { get; set; }
         public virtual string Name { get; set; }
 
+        // Not stored: the file's path, type, readable size and content code (its MD5) under the names the account book reads.
+        public virtual string FilePath { get { return Path; } }
+        public virtual string Extension { get { return FileType; } }
+        public virtual string HumanSize { get { return Size < 1024 ? Size + " B" : Size < 1048576 ? (Size / 1024m).ToString("0.##") + " KB" : (Size / 1048576m).ToString("0.##") + " MB"; } }
+        public virtual string Code { get { return MD5; } }
+
         /// <summary>Deletes the record.</summary>
         public virtual void Del()
         {

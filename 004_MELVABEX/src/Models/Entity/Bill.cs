@@ -12,6 +12,13 @@ namespace MELVABEX.Models.Entity
         public virtual string YuQiFeilv { get; set; }
         public virtual ReceiptsBill ReceiptsBill { get; set; }
         public virtual decimal? BillAmount { get; set; }
+        public virtual long? Type { get; set; }
+        public virtual DateTime? BillDate { get; set; }
+        public virtual decimal? BillDebit { get; set; }
+        public virtual decimal? BillCredit { get; set; }
+        public virtual long? Contract { get; set; }
+        public virtual long? PitchType { get; set; }
+        public RowState RowState;
 
         // Not stored: the bill's project lines shown with its detail (BillDetail).
         public virtual List<BillProject> BillProjectList { get { return shownProjects; } }

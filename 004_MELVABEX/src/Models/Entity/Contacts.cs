@@ -34,5 +34,17 @@ namespace MELVABEX.Models.Entity
         /// <summary>The contact's appellation (a dictionary entry) and whether he decides (CustomerController.14).</summary>
         public virtual long? AppellationId { get; set; }
         public virtual bool IsDecisionMaker { get; set; }
+        public virtual string Fax { get; set; }
+        /// <summary>A follow-up contact's record (MarketController.27).</summary>
+        public virtual SalesOpportunities SalesOpportunities { get; set; }
+        public virtual User Seller { get; set; }
+        public virtual DateTime? ContactsTime { get; set; }
+        public virtual string ContactMode { get; set; }
+        public virtual string ContactsResults { get; set; }
+        public virtual string NextContactPurpose { get; set; }
+        public virtual DateTime? NextContactTime { get; set; }
+        public virtual string ContactsPurpose { get; set; }
+        public virtual string CallStatus { get; set; }
+        public virtual string FollowStatus { get; set; }
     }
 }

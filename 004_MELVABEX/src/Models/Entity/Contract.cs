@@ -13,6 +13,8 @@ namespace MELVABEX.Models.Entity
         public virtual DateTime? SignAContractDate { get; set; }
         public virtual decimal? Amount { get; set; }
         public virtual Customer Customer { get; set; }
+        public virtual Bill Bill { get; set; }
+        public RowState RowState;
         public virtual DateTime? StartDate { get; set; }
         public virtual DateTime? EndDate { get; set; }
         public virtual long State { get; set; }

@@ -8,7 +8,11 @@ namespace MELVABEX.Models.Entity
     {
         public virtual DateTime? LastSign { get; set; }
         public virtual string Name { get; set; }
+        public virtual int ContractCount { get; set; }
         public virtual long? Owner { get; set; }
+        /// <summary>Whom the customer belongs to (ToolsController.11's imports set CD; the value is chosen here).</summary>
+        public virtual long? Belong { get; set; }
+        public static class CustomerBelong { public const long CD = 1; }
         public virtual DateTime? OwnerTime { get; set; }
         public virtual int OwnerType { get; set; }
         public virtual int? State { get; set; }
@@ -148,6 +152,7 @@ namespace MELVABEX.Models.Entity
         public virtual CustomerOwnerFrom? OwnerFrom { get; set; }
         public virtual Customer Parent { get; set; }
         public virtual bool IsOpen { get; set; }
+        public virtual bool IsOpenWx { get; set; }
         public virtual string Email { get; set; }
         public virtual string QQ { get; set; }
         public virtual string Wangwang { get; set; }

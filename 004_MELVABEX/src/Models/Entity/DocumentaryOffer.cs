@@ -7,6 +7,10 @@ namespace MELVABEX.Models.Entity
     public class DocumentaryOffer : Basic<long>
     {
         public virtual string Title { get; set; }
+        /// <summary>The quotation's kind, theme and body as MarketController.27 keeps them.</summary>
+        public virtual string Type { get; set; }
+        public virtual string TheTheme { get; set; }
+        public virtual string BodyFilling { get; set; }
         public virtual Customer Customer { get; set; }
         public virtual DateTime? OfferDate { get; set; }
         public virtual int CommentCount { get; set; }

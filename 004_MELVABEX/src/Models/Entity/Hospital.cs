@@ -4,5 +4,8 @@ namespace MELVABEX.Models.Entity
     public class Hospital : Basic<long>
     {
         public virtual string Hospital_Name { get; set; }
+        public virtual Customer Customer { get; set; }
+        public virtual Customer Cus { get; set; }
+        public virtual Customer OriginCustomer { get; set; }
     }
 }

@@ -9,6 +9,15 @@ namespace MELVABEX.Models.Entity
         public virtual string Title { get; set; }
         public virtual string Name { get; set; }
         public virtual long? MarketingCampaignId { get; set; }
+        /// <summary>The activity's record as MarketController.27 keeps it.</summary>
+        public virtual MarketingCampaign MarketingCampaign { get; set; }
+        public virtual User ActivityManager { get; set; }
+        public virtual string ActivityName { get; set; }
+        public virtual DateTime? ActivityTime { get; set; }
+        public virtual string ActivityObjective { get; set; }
+        public virtual string ActivityresultsDesc { get; set; }
+        public virtual string Venue { get; set; }
+        public virtual string ActivityStatus { get; set; }
         public virtual long? State { get; set; }
         public virtual long? Type { get; set; }
         public virtual int? SalesOpportunitiesCount { get; set; }

@@ -7,6 +7,23 @@ namespace MELVABEX.Models.Entity
     public class MarketingCampaign : Basic<long>
     {
         public virtual string CampaignTheme { get; set; }
+        /// <summary>The campaign's plan and figures as MarketController.27 keeps them.</summary>
+        public virtual string Name { get; set; }
+        public virtual DateTime? Start { get; set; }
+        public virtual DateTime? End { get; set; }
+        public virtual User MarketCampaignManager { get; set; }
+        public virtual string MarketCampaignType { get; set; }
+        public virtual string ActivityType { get; set; }
+        public virtual decimal? Budget { get; set; }
+        public virtual decimal? EstimatedCost { get; set; }
+        public virtual decimal? ActualCost { get; set; }
+        public virtual decimal? ExpectedRevenue { get; set; }
+        public virtual decimal? ActualIncomeequest { get; set; }
+        public virtual string ClientsNumberequest { get; set; }
+        public virtual bool? SearchMarketing { get; set; }
+        public virtual bool? DirectControl { get; set; }
+        public virtual string Methodology { get; set; }
+        public virtual string ActualDuration { get; set; }
         public virtual string AudienceTargetGroup { get; set; }
         public virtual string PromotionalProducts { get; set; }
         public virtual long? State { get; set; }

@@ -20,6 +20,11 @@ namespace MELVABEX.Models.Entity
         public virtual decimal? MarketPrice { get; set; }
         public virtual string Spec { get; set; }
         public virtual int? ProdType { get; set; }
+        public virtual int State { get; set; }
+        public virtual decimal InitStockNum { get; set; }
+        public virtual bool IsDate { get; set; }
+        public virtual Supplier Supplier { get; set; }
+        public virtual string EnableDate { get; set; }
         /// <summary>Not stored: the special prices of the product list it is exported in (ProductService, for ProductController.26).</summary>
         public List<MELVABEX.Models.Entity.SpecialPrice> PriceList;
         /// <summary>Not stored: its general price and its grades' special prices (ProductService).</summary>

@@ -22,5 +22,19 @@ namespace MELVABEX.Models.Entity
         /// <summary>The cancel reason (a look-up entry's id) and its text (MarketController.22).</summary>
         public virtual long? Cancel { get; set; }
         public virtual string CancelStr { get; set; }
+        /// <summary>The opportunity's product, person in charge and purchase figures (MarketController.27).</summary>
+        public virtual string Name { get; set; }
+        public virtual Commodity Commodity { get; set; }
+        public virtual User PersonCharge { get; set; }
+        public virtual int? LifeTime { get; set; }
+        public virtual int? NumberOfPurchaseCurrent { get; set; }
+        public virtual DateTime? LatestBuyDate { get; set; }
+        public virtual decimal? AmountOfcurrentpurchase { get; set; }
+        public virtual decimal? AvgPersOnsellingPriceOfPastYear { get; set; }
+        public virtual string CommonSalesChannelsInPastYear { get; set; }
+        public virtual string Phone { get; set; }
+        public virtual string Weighting { get; set; }
+        public virtual string Probability { get; set; }
+        public virtual string Scale { get; set; }
     }
 }

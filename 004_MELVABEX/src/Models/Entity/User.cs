@@ -8,6 +8,9 @@ namespace MELVABEX.Models.Entity
     {
         public virtual string UserName { get; set; }
         public virtual string FullName { get; set; }
+        public virtual string FirstName { get; set; }
+        public virtual string LastName { get; set; }
+        public virtual Group Belongs { get; set; }
         /// <summary>The member's documents as GetDocCategory reads them (not stored).</summary>
         public IList<Documents> Documentses;
         public virtual bool IsReviewed { get; set; }

@@ -1,0 +1,11 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>An activity's material (MarketController.27).</summary>
+    public class ActivityMaterial : Basic<long>
+    {
+        public virtual string Name { get; set; }
+        public virtual string Campaign { get; set; }
+        public virtual string ActivityFrom { get; set; }
+        public virtual string Description { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>An activity's sales staff (MarketController.27).</summary>
+    public class ActivityRang : Basic<long>
+    {
+        public virtual MarketActivity MarketActivity { get; set; }
+        public virtual User MarketSales { get; set; }
+        public virtual string EmployeeNumber { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>The product an opportunity is about (MarketController.27).</summary>
+    public class Commodity : Basic<long>
+    {
+        public virtual string Name { get; set; }
+    }
+}

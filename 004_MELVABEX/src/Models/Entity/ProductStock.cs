@@ -1,0 +1,10 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A product's requested stock at a location, imported by ToolsController.11's ProductStock.</summary>
+    public class ProductStock : Basic<long>
+    {
+        public virtual Product Product { get; set; }
+        public virtual decimal RequsetNum { get; set; }
+        public virtual string LocNo { get; set; }
+    }
+}
