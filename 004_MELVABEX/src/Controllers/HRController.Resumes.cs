@@ -209,18 +209,8 @@ namespace MELVABEX.Controllers
             var parameter = conditions[0].Parameters[0];
             var body = conditions[0].Body;
             foreach (var condition in conditions.Skip(1))
-                body = Expression.AndAlso(body, new Rebind { From = condition.Parameters[0], To = parameter }.Visit(condition.Body));
+                body = Expression.AndAlso(body, new ParameterSwap(condition.Parameters[0], parameter).Visit(condition.Body));
             return Expression.Lambda<Func<T, bool>>(body, parameter);
-        }
-
-        private class Rebind : ExpressionVisitor
-        {
-            public ParameterExpression From, To;
-
-            protected override Expression VisitParameter(ParameterExpression node)
-            {
-                return node == From ? To : node;
-            }
         }
     }
 

@@ -165,24 +165,9 @@ namespace MELVABEX.Controllers
 
         public static Expression<Func<T, bool>> And<T>(this Expression<Func<T, bool>> left, Expression<Func<T, bool>> right)
         {
-            var body = new Rebind(right.Parameters[0], left.Parameters[0]).Visit(right.Body);
+            var body = new ParameterSwap(right.Parameters[0], left.Parameters[0]).Visit(right.Body);
             return Expression.Lambda<Func<T, bool>>(Expression.AndAlso(left.Body, body), left.Parameters);
         }
 
-        private class Rebind : ExpressionVisitor
-        {
-            private readonly ParameterExpression from, to;
-
-            public Rebind(ParameterExpression from, ParameterExpression to)
-            {
-                this.from = from;
-                this.to = to;
-            }
-
-            protected override Expression VisitParameter(ParameterExpression node)
-            {
-                return node == from ? to : node;
-            }
-        }
     }
 }

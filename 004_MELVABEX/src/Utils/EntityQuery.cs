@@ -146,21 +146,22 @@ namespace MELVABEX.Utils
             }
             return query.Where(Expression.Lambda<Func<T, bool>>(match, row));
         }
+    }
 
-        private class ParameterSwap : ExpressionVisitor
+    /// <summary>Puts one lambda parameter in place of another (the queries that join or rewrite predicates).</summary>
+    internal class ParameterSwap : ExpressionVisitor
+    {
+        private readonly ParameterExpression from, to;
+
+        public ParameterSwap(ParameterExpression from, ParameterExpression to)
         {
-            private readonly ParameterExpression from, to;
+            this.from = from;
+            this.to = to;
+        }
 
-            public ParameterSwap(ParameterExpression from, ParameterExpression to)
-            {
-                this.from = from;
-                this.to = to;
-            }
-
-            protected override Expression VisitParameter(ParameterExpression node)
-            {
-                return node == from ? to : node;
-            }
+        protected override Expression VisitParameter(ParameterExpression node)
+        {
+            return node == from ? to : node;
         }
     }
 
