@@ -20,7 +20,7 @@ namespace MELVABEX.Controllers
 			// memory rather than a query per record.
 			SysActionResult ret = new SysActionResult();
 
-			MemberShip memberShip = new MemberShip(operLog);
+			MemberShip memberShip = MELVABEXSessionManager.Identity();
 			List<Contract> contract = sysService.LoadEntities<Contract>();
 			List<Bill> bills = sysService.LoadEntities<Bill>();
 			List<DictionaryData> dicts = sysService.LoadEntities<DictionaryData>();

@@ -74,6 +74,8 @@ namespace MELVABEX.Utils
         public string Event { get; set; }
         /// <summary>The name of the parsed entity's class (a proxy's entity class), which handlers tell the entities apart by.</summary>
         public string EntityId { get { return Entity == null ? null : NHibernate.NHibernateUtil.GetClass(Entity).Name; } }
+        /// <summary>The name of the set the entity is read from, set by the action service that reads it (FinancialAffairsController.17).</summary>
+        public string EntityName { get; set; }
         /// <summary>The key of the entity parsed (FinancialAffairsController.19).</summary>
         public long? Id { get { var entity = Entity as MELVABEX.Models.Entity.Basic<long>; return entity == null ? (long?)null : entity.Id; } }
 
