@@ -26,10 +26,16 @@ namespace MELVABEX.Controllers
             public string FilterType { get; set; }
         }
 
-        private JObject GetJson()
+        /// <summary>The posted body's text, read from its start.</summary>
+        private string PostedText()
         {
             Request.InputStream.Position = 0;
-            var text = new StreamReader(Request.InputStream).ReadToEnd();
+            return new StreamReader(Request.InputStream).ReadToEnd();
+        }
+
+        private JObject GetJson()
+        {
+            var text = PostedText();
             return string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
         }
 

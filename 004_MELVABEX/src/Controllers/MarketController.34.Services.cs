@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using MELVABEX.Models.Entity;
@@ -20,8 +19,7 @@ namespace MELVABEX.Controllers
         /// <summary>The posted JSON body, handed to build.</summary>
         private JToken getPostJson(Func<JToken, JToken> build)
         {
-            Request.InputStream.Position = 0;
-            return build(JToken.Parse(new StreamReader(Request.InputStream).ReadToEnd()));
+            return build(JToken.Parse(PostedText()));
         }
 
         private object GetData(string serviceName, string funName, long? id, Func<Func<JToken, JToken>, JToken> postJson, Action init)

@@ -47,7 +47,7 @@ namespace MELVABEX.Utils
     {
         public User GetUserById(long id)
         {
-            return (User)MELVABEXAppContext.GetQueryFactory().NRepository.FindById(typeof(User), id);
+            return new EntityBiz<User>().FindById(id);
         }
     }
 
@@ -112,7 +112,7 @@ namespace MELVABEX.Utils
 
         public DailReportDetail GetDetailInfo(long id)
         {
-            return (DailReportDetail)MELVABEXAppContext.GetQueryFactory().NRepository.FindById(typeof(DailReportDetail), id);
+            return new EntityBiz<DailReportDetail>().FindById(id);
         }
     }
 

@@ -257,14 +257,14 @@ namespace MELVABEX.Controllers
 
         public class UserService
         {
-            public User Load(long id) { return (User)MELVABEXAppContext.GetQueryFactory().NRepository.FindById(typeof(User), id); }
+            public User Load(long id) { return new EntityBiz<User>().FindById(id); }
             public User GetSObjectById(long id) { return Load(id); }
             public IList<User> getAllUser() { return new EntityBiz<User>().FindAll(); }
         }
 
         public class CustomerService
         {
-            public Customer GetCusById(long id) { return (Customer)MELVABEXAppContext.GetQueryFactory().NRepository.FindById(typeof(Customer), id); }
+            public Customer GetCusById(long id) { return new EntityBiz<Customer>().FindById(id); }
 
             public object getOneByHql(string hql)
             {
