@@ -8,7 +8,9 @@
 # Web.config appSetting: UpdateServer = http://127.0.0.1:8093/ (the client posts "/api/check" with a
 # leading slash, so a path in UpdateServer would be dropped). Paths:
 #   POST /api/check     JSON AppId,AppKey,SN,UKey,Version,VersionName -> 200 {"IsUpdateEbale", "CheckUserStatus",
-#                       "UpdatePackageInfo": {"Version","ApplyVersion","FileName","Description","Assembly"} or null}
+#                       "UpdatePackageInfo": {"_version","_applyversion","_FileName","_description","_assembly"} or null}
+#                       (the client's UpdatePackageInfo is [Serializable], so its JSON reader reads these fields,
+#                       a version as System.Version's fields _Major, _Minor, _Build, _Revision)
 #   POST /api/download  same JSON -> 200 the package (application/zip), or 404 text why (no newer package)
 #   a post lacking AppId, AppKey, VersionName or a version in Version -> 401 text naming the fields
 #   GET  /_requests     the requests so far and what each was answered, as a JSON list. Anything else -> 404.
@@ -35,9 +37,10 @@ def package_info(version, path, applies_to):
     description = os.path.splitext(path)[0] + ".txt"
     with zipfile.ZipFile(path) as z:
         files = [i.filename for i in z.infolist() if not i.is_dir()]
-    return {"Version": version, "ApplyVersion": applies_to, "FileName": os.path.basename(path),
-            "Description": open(description, encoding="utf-8").read().strip() if os.path.exists(description) else "",
-            "Assembly": ";".join(files)}
+    fields = lambda v: dict(zip(("_Major", "_Minor", "_Build", "_Revision"), (list(version_key(v)) + [-1, -1])[:4]))
+    return {"_version": fields(version), "_applyversion": fields(applies_to), "_FileName": os.path.basename(path),
+            "_description": open(description, encoding="utf-8").read().strip() if os.path.exists(description) else "",
+            "_assembly": ";".join(files)}
 
 def wrong_fields(f):
     bad = {n: "missing" for n in ("AppId", "AppKey", "VersionName", "Version") if not str(f.get(n) or "")}

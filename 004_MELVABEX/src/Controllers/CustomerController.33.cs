@@ -1,4 +1,6 @@
+using MELVABEX.Models;
 using MELVABEX.Models.Entity;
+using MELVABEX.Utils;
 using MELVABEX.Utility;
 using Brivenex.QDF.Core;
 using Brivenex.QDF.IDAL;
@@ -21,6 +23,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Mvc;
+using Spring.Transaction.Interceptor;
 
 namespace MELVABEX.Controllers
 {
@@ -33,14 +36,14 @@ namespace MELVABEX.Controllers
             Expression<Func<User, bool>> lamb = u => u.LastActiveTime >= Kit.FirstDayOfMonth(now)
                     && u.LastActiveTime <= Kit.LastDayOfMonth(now)
                     && u.OrganType.Equals(OrganType.SaleUnit)
-                    && (u.Status == null || u.Status == false);// 销售单位且非离职
+                    && u.IsAvailable;// 销售单位且非离职
             if (!CurrentUser.OrganType.Equals(OrganType.SaleUnit))
             {// 商务员
                 lamb = lamb.And(u => u.Provinces == CurrentUser.Provinces && u.Citys == CurrentUser.Citys);
             }
-            else if (!CurrentUser.Position.Equals(Kit.Name(SaleUnitPosition.Admin)))
+            else if (!CurrentUser.PositionName.Equals(Kit.Name(SaleUnitPosition.Admin)))
             {// 销售单位非管理员
-                lamb = lamb.And(u => u.SaleUnit == CurrentUser.SaleUnitId);
+                lamb = lamb.And(u => u.OrganizationId == CurrentUser.OrganizationId);
             }
             var check = now.AddMonths(-1);
             lamb = lamb.And(u => u.LastActiveTime >= Kit.FirstDayOfMonth(check)
@@ -52,7 +55,7 @@ namespace MELVABEX.Controllers
                 rows = r.Select(u => new
                 {
                     u.Id,
-                    u.UID,
+                    u.UserName,
                     u.FullName
                 })
             });
@@ -61,18 +64,18 @@ namespace MELVABEX.Controllers
         public JsonResult Search(string name, string o,
             DateTime? sdate, DateTime? edate, long? did, string province, string city)
         {
-            StringBuilder sb = new StringBuilder("Customer c where c.Deleted=false");
+            StringBuilder sb = new StringBuilder("Customer c where c.InRecycleBin=false");
             var HsqlParams = new List<string>();
             var HsqlValues = new List<object>();
 
             var page = (o == "edit") ? requestPage("edit").Page : requestPage().Page;
             var pagesize = (o == "edit") ? requestPage("edit").PageSize : requestPage().PageSize;
-            Expression<Func<Customer, bool>> l = c => c.Deleted == false;
+            Expression<Func<Customer, bool>> l = c => c.InRecycleBin == false;
             IQueryable<Customer> q = CustomerService.CurrentSession.Query<Customer>().Where(l);
             switch (o)
             {
                 case "guys"://搜索中间人
-                    l = l.And(c => c.UpdateUser == CurrentUser.Id
+                    l = l.And(c => c.LastEditer == CurrentUser.Id
                         && c.LastActiveTime <= sdate && c.LastActiveTime >= edate);
                     break;
                 case "add":
@@ -90,7 +93,7 @@ namespace MELVABEX.Controllers
                             case OrganType.SaleUnit://销售单位级
 
                                 // 取出中间人
-                                sb.Append(" and (c.SaleUnitId=:saleUnitId or c.UpdateUser is not null)");
+                                sb.Append(" and (c.SaleUnitId=:saleUnitId or c.LastEditer is not null)");
   
                                 break;
                             case OrganType.City:// 市级
@@ -114,7 +117,7 @@ namespace MELVABEX.Controllers
                     break;
                 default://查询
                     l = l
-                        .And(c => did.HasValue ? c.Dictionary == did : c.Dictionary != null)
+                        .And(c => did.HasValue ? c.Dictionary.Id == did : c.Dictionary != null)
                         .And(c => name == null || c.Name.Contains(name))
                         .And(c => string.IsNullOrEmpty(province) || c.Province == province)
                         .And(c => string.IsNullOrEmpty(city) || c.City == city);
@@ -142,15 +145,15 @@ namespace MELVABEX.Controllers
 
             if (name != null)
             {
-                q = q.Where(c => c.Name.Contains(name) || c.AliasName.Contains(name) || c.RefName.Contains(name) || c.SpellAll.Contains(name) || c.ShortSpell.Contains(name) || c.Credentials.Contains(name) || c.Phone1.Contains(name) || c.Phone2.Contains(name) || c.Email.Contains(name) || c.QQ.Contains(name));
+                q = q.Where(c => c.Name.Contains(name) || c.AliasName.Contains(name) || c.RefName.Contains(name) || c.SpellAll.Contains(name) || c.ShortSpell.Contains(name) || c.Credentials.Contains(name) || c.CompanyTel1.Contains(name) || c.CompanyTel2.Contains(name) || c.Email.Contains(name) || c.QQ.Contains(name));
                 sb.Append(" and (c.Name like :name");
                 sb.Append(" or c.AliasName like :name");
                 sb.Append(" or c.RefName like :name");
                 sb.Append(" or c.SpellAll like :name");
                 sb.Append(" or c.ShortSpell like :name");
                 sb.Append(" or c.Credentials like :name");
-                sb.Append(" or c.Phone1 like :name");
-                sb.Append(" or c.Phone2 like :name");
+                sb.Append(" or c.CompanyTel1 like :name");
+                sb.Append(" or c.CompanyTel2 like :name");
                 sb.Append(" or c.Email like :name");
                 sb.Append(" or c.QQ like :name)");
                 HsqlParams.Add("name");
@@ -176,8 +179,8 @@ namespace MELVABEX.Controllers
                     var sidlist = new List<long>();
                     var cidlist = new List<long>();
 
-                    var supplies = (o == "sendfile_supply") ? CustomerService.Find<Supply>(w => w.Deleted == false && w.Source.Id == did) : null;
-                    var changes = (o == "sendfile_change") ? CustomerService.Find<ChannelAgent>(w => w.Deleted == false && w.Dictionary.Id == did) : null;
+                    var supplies = (o == "sendfile_supply") ? CustomerService.Find<Supply>(w => w.InRecycleBin == false && w.Source.Id == did) : null;
+                    var changes = (o == "sendfile_change") ? CustomerService.Find<ChannelAgent>(w => w.InRecycleBin == false && w.Dictionary.Id == did) : null;
                     if (o == "sendfile_supply") supplies.ForEach(m => sidlist.Add(m.Id));
                     if (o == "sendfile_change") changes.ForEach(m => cidlist.Add(m.Id));
 
@@ -196,11 +199,11 @@ namespace MELVABEX.Controllers
                             break;
                     };
                     st.Stop();
-                    LogUtil.Debug("Send timing:" + st.ElapsedMilliseconds);
+                    LogHelper.Info("Send timing:" + st.ElapsedMilliseconds);
                 }
                 catch (Exception)
                 {
-                    LogUtil.Debug("Send file error.");
+                    LogHelper.Info("Send file error.");
                 }
             };
 
@@ -217,23 +220,23 @@ namespace MELVABEX.Controllers
                     c.RefName,
                     c.SpellAll,
                     c.ShortSpell,
-                    Company = c.IsCompany == null ? "" : Kit.Name(CompanyType.Company).Equals(c.IsCompany.Kind) ? Kit.Name(CompanyType.Company) : Kit.Name(CompanyType.Personal),
+                    Company = c.IsCompany == null ? "" : Kit.Name(CompanyType.Company).Equals(c.IsCompany.Code) ? Kit.Name(CompanyType.Company) : Kit.Name(CompanyType.Personal),
                     IsCompany = c.IsCompany == null ? "" : c.IsCompany.Data,
                     c.MemberGrade,
                     Dic = c.Dictionary == null ? "" : c.Dictionary.Data,
                     DicId = c.Dictionary == null ? 0 : c.Dictionary.Id,
                     c.Credentials,
-                    c.Phone1,
-                    c.Phone2,
+                    Phone1 = c.CompanyTel1,
+                    Phone2 = c.CompanyTel2,
                     c.Email,
                     c.QQ,
-                    BornDate = c.BornDate == null ? "" : ((DateTime)c.BornDate).ToShortDateString(),
+                    BornDate = c.Birthday == null ? "" : ((DateTime)c.Birthday).ToShortDateString(),
                     c.Country,
                     Province = c.Province == null ? "" : c.Province,
                     City = c.City == null ? "" : c.City, 
-                    c.CreateUser,
-                    c.CreateTime,
-                    c.UpdateUser,
+                    CreateUser = c.AddBy == null ? 0 : c.AddBy.Id,
+                    CreateTime = c.AddTime,
+                    UpdateUser = c.LastEditer,
                     c.UpdateTime,
                     c.AutoContactType,
                     c.AutoContactTime,
@@ -268,18 +271,18 @@ namespace MELVABEX.Controllers
                 sb.Append(m.SpellAll + "\t");
                 sb.Append(m.ShortSpell + "\t");
                 sb.Append((m.IsCompany == null ? "" : m.IsCompany.Data) + "\t");// is_company
-                sb.Append((Kit.Name(CompanyType.Company).Equals((m.IsCompany == null ? "" : m.IsCompany.Kind)) ? Kit.Name(CompanyType.Company) : Kit.Name(CompanyType.Personal)) + "\t" );
-                sb.Append((m.MemberGrade == null ? Kit.Name(CompanyType.Personal) : m.MemberGrade.Data) + "\t");
+                sb.Append((Kit.Name(CompanyType.Company).Equals((m.IsCompany == null ? "" : m.IsCompany.Code)) ? Kit.Name(CompanyType.Company) : Kit.Name(CompanyType.Personal)) + "\t" );
+                sb.Append((m.MemberGrade == null ? Kit.Name(CompanyType.Personal) : new EntityBiz<MemberGrade>().FindById(m.MemberGrade).Name) + "\t");
                 sb.Append((m.Dictionary == null ? "" : m.Dictionary.Data) + "\t");// 客户类型
                 sb.Append(m.Credentials + "\t");// 证件号码
                 sb.Append("\t");
-                sb.Append(m.Phone1 + "\t");// 联系电话
-                sb.Append(m.Phone2 + "\t");// 联系电话
+                sb.Append(m.CompanyTel1 + "\t");// 联系电话
+                sb.Append(m.CompanyTel2 + "\t");// 联系电话
                 sb.Append(m.Email + "\t");// 电子邮件
                 sb.Append(m.QQ + "\t");// QQ
-                sb.Append(m.CreateTime + "\t");// 添加时间
+                sb.Append(m.AddTime + "\t");// 添加时间
                 sb.Append(m.UpdateTime + "\t");// 更新时间
-                sb.Append(m.BornDate + "\t");// 出生日期
+                sb.Append(m.Birthday + "\t");// 出生日期
                 sb.Append(((m.Country == null || m.Country.Length.Equals(2)) ? "GB" : m.Country) + ":"
                     + (m.Province == null ? "GD" : m.Province) + ":"
                     + (m.City == null ? "SZ" : m.City) + "\t");// 地址
@@ -311,7 +314,7 @@ namespace MELVABEX.Controllers
                 sb.Append(m.Phone1 + "\t");
                 sb.Append(m.FetchType + "\t");
                 sb.Append((m.UpdateUser == null ? "0" : m.UpdateUser.Id.ToString()) + "\t");
-                sb.Append(m.CreateTime + "\t");
+                sb.Append(m.AddTime + "\t");
                 sb.Append(m.UpdateTime + "\t");
                 sb.Append(m.FetchType + "\t");
                 sb.Append((m.UpdateUser == null ? "0" : m.UpdateUser.Id.ToString()) + "\n");
@@ -334,8 +337,8 @@ namespace MELVABEX.Controllers
                 sb.Append(m.Model + "\t");
                 sb.Append(m.SaleMode + "\t");
                 sb.Append(m.FastFetch + "\t");
-                sb.Append(m.CreateUser + "\t");
-                sb.Append(m.CreateTime + "\t");
+                sb.Append((m.AddBy == null ? 0 : m.AddBy.Id) + "\t");
+                sb.Append(m.AddTime + "\t");
                 sb.Append(m.UpdateTime + "\n");
             }
 
@@ -346,7 +349,7 @@ namespace MELVABEX.Controllers
         [Transaction(ReadOnly = true)]
         public JsonResult SearchCustomerKins(string name, string doc, int? type)
         {
-            StringBuilder sb = new StringBuilder("BusinessOpportunity b where b.Deleted=false ");
+            StringBuilder sb = new StringBuilder("BusinessOpportunity b where b.InRecycleBin=false ");
             if (type.HasValue && type != 0)
             {
                 sb.Append(" and b.Dictionary.Id=:tid");
@@ -356,7 +359,7 @@ namespace MELVABEX.Controllers
                 sb.Append(" and b.Customer.Name=:cname");
             }
 
-            sb.Append(" and b.Customer.Id=:cid order by b.CreateTime desc");
+            sb.Append(" and b.Customer.Id=:cid order by b.AddTime desc");
 
             int count = this.CustomerService.FindLengthByHql(sb.ToString(), new[] { "cname", "tid", "cid" }, new object[] { name, type, doc });
             var list = this.CustomerService.Find<BusinessOpportunity>(sb.ToString(), requestPage().Page, requestPage().PageSize, new[] { "cname", "tid", "cid" }, new object[] { name, type, doc });
@@ -373,7 +376,7 @@ namespace MELVABEX.Controllers
                     c.Descript,
                     c.Dealed,
                     c.DealResult,
-                    c.CreateTime,
+                    CreateTime = c.AddTime,
                     c.UpdateTime
                 })
             });
@@ -384,7 +387,7 @@ namespace MELVABEX.Controllers
         {
             var mm = CustomerService.Find<Customer>(c => c.Name == m.Name).FirstOrDefault();
             if (mm == null) return null;
-            mm.UpdateUser = m.UpdateUser;
+            mm.LastEditer = m.LastEditer;
             mm.UpdateTime = DateTime.Now;
             mm.SaleUnitId = m.SaleUnitId;
             CustomerService.Update(mm);
@@ -398,12 +401,12 @@ namespace MELVABEX.Controllers
             var isNew = m.Id == 0;
             if (isNew)
             {
-                m.CreateTime = DateTime.Now;
-                m.CreateUser = CurrentUser.Id;
+                m.AddTime = DateTime.Now;
+                m.AddBy = CurrentUser;
             }
 
             m.UpdateTime = DateTime.Now;
-            m.UpdateUser = CurrentUser.Id;
+            m.LastEditer = CurrentUser.Id;
 
             if (m.Province == "" || m.Province == null || m.Province == "0")
             {
@@ -417,19 +420,19 @@ namespace MELVABEX.Controllers
             try
             {
                 uids = (from C in CustomerService.CurrentSession.Query<Customer>()
-                        where C.Deleted == false
-                        select C.UID).ToList<string>();
+                        where C.InRecycleBin == false
+                        select C.Code).ToList<string>();
             }
             catch (Exception) { };
 
 
 
-            if (string.IsNullOrEmpty(m.UID))
+            if (string.IsNullOrEmpty(m.Code))
             {
                 while (true)
                 {
-                    m.UID = "C" + m.Country + m.Province + m.City + Kit.GenerateRandomString(4);
-                    if (!uids.Contains(m.UID))
+                    m.Code = "C" + m.Country + m.Province + m.City + Kit.GenerateRandomString(4);
+                    if (!uids.Contains(m.Code))
                     {
                         break;
                     }
@@ -454,24 +457,24 @@ namespace MELVABEX.Controllers
                 var mm = CustomerService.FindBy(c => c.Id.Equals(m.Id));
 
                 var now = DateTime.Now;
-                MemberGradeService updateMGrade = new MemberGradeService();
-                var profitInfoes = DictionaryService.Find<DictionaryData>(t => t.DTKind == DTKind.ProfitRatio && t.IsActive == true && t.IsDefault == true);
+                var updateMGrade = new SessionService<MemberGrade>();
+                var profitInfoes = DictionaryService.Find<DictionaryData>(t => t.DictionaryId == DTKind.ProfitRatio && t.Enable == true && t.IsDefault == true);
 
                 decimal? profit = profitInfoes.Count > 0 ? Convert.ToDecimal(profitInfoes.First().Data) : 1;
                 MemberGrade mg;
-                var isComp = m.IsCompany.Kind == CompanyType.Company;
+                var isComp = m.IsCompany.Code == Kit.Name(CompanyType.Company);
                 if (isComp && m.Dictionary.Data.Contains(Kit.Name(SaleUnitPosition.Official)))
                 {
-                    mg = updateMGrade.FindBy(g => g.Deleted == false && g.MinSales == 2 && g.MaxSales == 999 && g.IsDefault == true);
+                    mg = updateMGrade.FindBy(g => g.InRecycleBin == false && g.MinSales == 2 && g.MaxSales == 999 && g.IsDefault == true);
                 }
                 else if (isComp && m.Dictionary.Data.Contains(Kit.Name(SaleUnitPosition.Dealer)))
                 {
-                    mg = updateMGrade.FindBy(g => g.Deleted == false && g.MinSales == 2 && g.MaxSales == 10 && g.IsDefault == true);
+                    mg = updateMGrade.FindBy(g => g.InRecycleBin == false && g.MinSales == 2 && g.MaxSales == 10 && g.IsDefault == true);
 
                 }
                 else if (isComp && m.Dictionary.Data.Contains(Kit.Name(SaleUnitPosition.Association)))
                 {
-                    mg = updateMGrade.FindBy(g => g.Deleted == false && g.MinSales == 30 && g.MaxSales == 50 && g.IsDefault == true);
+                    mg = updateMGrade.FindBy(g => g.InRecycleBin == false && g.MinSales == 30 && g.MaxSales == 50 && g.IsDefault == true);
 
                 }
 
@@ -489,12 +492,12 @@ namespace MELVABEX.Controllers
                  m.Dictionary.Data.Contains(Kit.Name(CustomerType.AdvertisingCompany)) ||
                  m.Dictionary.Data.Contains(Kit.Name(CustomerType.AdvertisingFirm))))
                 {
-                    mg = updateMGrade.FindBy(g => g.Deleted == false && g.MinSales == 70 && g.MaxSales == 150 && g.IsDefault == true);
+                    mg = updateMGrade.FindBy(g => g.InRecycleBin == false && g.MinSales == 70 && g.MaxSales == 150 && g.IsDefault == true);
 
                 }
                 else
                 {
-                    mg = updateMGrade.FindBy(g => g.Deleted == false && g.MinSales == 2 && g.MaxSales == 3 && g.IsDefault == true);
+                    mg = updateMGrade.FindBy(g => g.InRecycleBin == false && g.MinSales == 2 && g.MaxSales == 3 && g.IsDefault == true);
 
                 }
                 if (mg != null)
@@ -504,19 +507,19 @@ namespace MELVABEX.Controllers
                     mg.ActiveTime = DateTime.Now;
                     updateMGrade.Update(mg);
                     var CIDList = (from c in CustomerService.CurrentSession.Query<Customer>()
-                                   where c.Deleted == false && c.Id == m.Id
+                                   where c.InRecycleBin == false && c.Id == m.Id
                                    select c.Id).ToList<long>();
-                    if (mm.MemberGrade == null || mm.MemberGrade.Id != mg.Id)
+                    if (mm.MemberGrade != mg.Id)
                     {
 
-                        mm.MemberGrade = mg;
+                        mm.MemberGrade = mg.Id;
                         CustomerService.Update(mm);
 
                         MemberGradeHisService save = new MemberGradeHisService();
                         foreach (var cid in CIDList)
                         {
 
-                            common.warpInvoke<MemberGradeHisService>(save, "Save", new MemberGradeHis()
+                            save.Save(new MemberGradeHis()
                             {
                                 MemberGrade = mg,
                                 Customer = CustomerService.Find(cid),
@@ -544,7 +547,7 @@ namespace MELVABEX.Controllers
                     Otime = m.UpdateTime ?? DateTime.Now,
                     Type = isNew ? BImportType.Create : BImportType.Modcify,
                     ActionUser = CurrentUser,
-                    Customer_UID = m.UID
+                    Customer_UID = m.Code
                 });
             }
 
@@ -560,7 +563,7 @@ namespace MELVABEX.Controllers
                 m.Name = NClone.Clone(CustomerService.FindBy(c => c.Id == m.Id).Name);
             }
 
-            return Ds(new { success = true, id = m.Id, name = m.Name });
+            return Json(new { success = true, id = m.Id, name = m.Name });
         }
 
         public ActionResult Import()
@@ -572,7 +575,7 @@ namespace MELVABEX.Controllers
                 using (var file = attachment.InputStream)
                 {
                     int index = 0, k = 0;
-                    var dictPhone = DictionaryService.Find(m => m.Deleted == false && m.DTKind == DTKind.Gender);
+                    var dictPhone = DictionaryService.Find(m => m.InRecycleBin == false && m.DictionaryId == DTKind.Gender);
 
                     IList<Million.Models.Customer> batchs = new List<Million.Models.Customer>();
                     foreach (var line in file.ToEnumerableLine())
@@ -586,7 +589,7 @@ namespace MELVABEX.Controllers
                         if (cells[1].Length > 128)
                         {
                             errMsg.AppendFormat("第{0}行：姓名过长!\r\n", index);
-                            return Ds(new { success = false, msg = errMsg.ToString() });
+                            return Json(new { success = false, msg = errMsg.ToString() });
                         }
 
                         var pflags =  DictionaryService.IsExist(cells[8], DTKind.MemberGrade);
@@ -597,7 +600,7 @@ namespace MELVABEX.Controllers
 
                         try
                         {
-                            m.IsCompany = DictionaryService.FindList<Dictionary>("from Dictionary where DTKind=? and Data like ?", new object[] { DTKind.IsCompany, "%" + cells[7] }).FirstOrDefault();
+                            m.IsCompany = DictionaryService.FindList<DictionaryData>("from DictionaryData where DictionaryId=? and Data like ?", new object[] { DTKind.IsCompany, "%" + cells[7] }).FirstOrDefault();
                         }
                         catch
                         {
@@ -605,21 +608,21 @@ namespace MELVABEX.Controllers
                             break;
                         }
 
-                        var memberGrade = DictionaryService.FindList<Dictionary>("from Dictionary where DTKind=:DTKind and Data=:Name and Deleted=False", new[] { "DTKind", "Name" }, new object[] { DTKind.MemberGrade, cells[8] }).FirstOrDefault();
+                        var memberGrade = DictionaryService.FindList<DictionaryData>("from DictionaryData where DictionaryId=:DTKind and Data=:Name and InRecycleBin=False", new[] { "DTKind", "Name" }, new object[] { DTKind.MemberGrade, cells[8] }).FirstOrDefault();
                         if (memberGrade != null)
                         {
-                            m.MemberGrade = memberGrade;
+                            m.MemberGrade = memberGrade.Id;
                         }
                         else
                         {
                             errMsg.AppendFormat("第{0}行：会员等级异常!\r\n", index);
                         }
-                        m.Dictionary = DictionaryService.FindList<Dictionary>("from Dictionary where DTKind=:DTKind and Data=:Name and Deleted=False", new[] { "DTKind", "Name" }, new object[] { DTKind.CustomerType, cells[9] }).FirstOrDefault();
+                        m.Dictionary = DictionaryService.FindList<DictionaryData>("from DictionaryData where DictionaryId=:DTKind and Data=:Name and InRecycleBin=False", new[] { "DTKind", "Name" }, new object[] { DTKind.CustomerType, cells[9] }).FirstOrDefault();
                         var a =DictionaryService.IsExist(cells[10], DTKind.Gender);
                         if (!a)
                         {
                             errMsg.AppendFormat("第{0}行：性别类型异常!", index);
-                            return Ds(new { success = false, msg = errMsg.ToString() });
+                            return Json(new { success = false, msg = errMsg.ToString() });
                         }
                         else
                         {
@@ -637,8 +640,8 @@ namespace MELVABEX.Controllers
                             Name = cells[0],
                             AliasName = cells[1],
                             RefName =cells[2] ,
-                            IsCompany = dictPhone.Where(t => sex(cells[7],t)).FirstOrDefault().Id,
-                            CustomerType = cells[9],
+                            IsCompany = m.IsCompany.Id,
+                            CustomerType = m.Dictionary == null ? (long?)null : m.Dictionary.Id,
                             Sex = dictPhone.Where(t => sex(cells[10],t)).FirstOrDefault().Id,
                             Credentials = cells[11],
                             Phone1 = cells[12],
@@ -660,7 +663,7 @@ namespace MELVABEX.Controllers
                     }
                     ry(batchs);
 
-                    return Ds(new
+                    return Json(new
                     {
                         success = true,
                         msg = errMsg.ToString()
@@ -668,7 +671,7 @@ namespace MELVABEX.Controllers
                 }
             };
 
-            return Ds(new { success = false, msg = "FILE" });
+            return Json(new { success = false, msg = "FILE" });
         }
 
         private void ry(IList<Million.Models.Customer> cusls)
@@ -692,18 +695,18 @@ namespace MELVABEX.Controllers
                     cus.AliasName = m.AliasName;
                     cus.RefName = m.RefName;
                     cus.IsCompany = new DictionaryService().FindBy(c=>c.Id==m.IsCompany);
-                    cus.MemberGrade =new DictionaryService().FindBy(d=>d.DTKind==DTKind.MemberGrade&&d.Code==m.MemberGrade);
+                    cus.MemberGrade =new DictionaryService().FindBy(d=>d.DictionaryId==DTKind.MemberGrade&&d.Code==m.MemberGrade)?.Id;
                     cus.Dictionary =new DictionaryService().FindBy(e=>e.Id==m.CustomerType);
                     cus.Gender = new DictionaryService().FindBy(f => f.Id == m.Sex);
-                    cus.Phone1 = m.Phone1;
-                    cus.Phone2 = m.Phone2;
+                    cus.CompanyTel1 = m.Phone1;
+                    cus.CompanyTel2 = m.Phone2;
                     cus.Email = m.Email;
                     cus.QQ = m.QQ;
                     cus.Country = m.Country;
                     cus.Province = m.Province;
                     cus.City = m.City;
                     cus.UpdateTime = DateTime.Now;
-                    cus.UpdateUser = CurrentUser.Id;
+                    cus.LastEditer = CurrentUser.Id;
                    
                 };
                 new CustomerService().SaveOrUpdate(cus);
@@ -715,17 +718,17 @@ namespace MELVABEX.Controllers
                     Name = m.Name,
                     AliasName = m.AliasName,
                     RefName = m.RefName,
-                    CreateUser = CurrentUser.Id,
-                    CreateTime = DateTime.Now,
-                    UpdateUser = CurrentUser.Id,
+                    AddBy = CurrentUser,
+                    AddTime = DateTime.Now,
+                    LastEditer = CurrentUser.Id,
                     UpdateTime = DateTime.Now,
                     IsCompany = new DictionaryService().FindBy(c => c.Id == m.IsCompany),
-                    MemberGrade = new DictionaryService().FindBy(d => d.DTKind == DTKind.MemberGrade && d.Code == m.MemberGrade),
+                    MemberGrade = new DictionaryService().FindBy(d => d.DictionaryId == DTKind.MemberGrade && d.Code == m.MemberGrade)?.Id,
                     Dictionary = new DictionaryService().FindBy(e => e.Id == m.CustomerType),
                     Gender = new DictionaryService().FindBy(f => f.Id == m.Sex),
                     Credentials = m.Credentials,
-                    Phone1 = m.Phone1,
-                    Phone2 = m.Phone2,
+                    CompanyTel1 = m.Phone1,
+                    CompanyTel2 = m.Phone2,
                     Email = m.Email,
                     QQ = m.QQ,
                     Country = m.Country,
@@ -749,14 +752,14 @@ namespace MELVABEX.Controllers
 
             var cu = CurrentUser;
             StringBuilder sb = new StringBuilder();
-            sb.Append(" from Customer c where c.Deleted=false");
+            sb.Append(" from Customer c where c.InRecycleBin=false");
             var HsqlParams = new List<string>();
             var HsqlValues = new List<System.Object>();
 
             int pnameWidth = 20;
             if (name != null)
             {
-                sb.Append(" and (c.Name like :name or c.AliasName like :name or c.RefName like :name or c.SpellAll like :name or c.ShortSpell like :name or c.Credentials like :name or c.Phone1 like :name or c.Phone2 like :name or c.Email like :name or c.QQ like :name)");
+                sb.Append(" and (c.Name like :name or c.AliasName like :name or c.RefName like :name or c.SpellAll like :name or c.ShortSpell like :name or c.Credentials like :name or c.CompanyTel1 like :name or c.CompanyTel2 like :name or c.Email like :name or c.QQ like :name)");
                 HsqlParams.Add("name");
                 HsqlValues.Add("%" + name + "%");
             }
@@ -786,14 +789,14 @@ namespace MELVABEX.Controllers
                     case OrganType.SaleUnit:
                         sb.Append(" and (c.SaleUnitId=:saleUnitId or c.LastActiveTime>=:date)");
                         HsqlParams.Add("saleUnitId");
-                        HsqlValues.Add(cu.SaleUnitId);
+                        HsqlValues.Add(cu.OrganizationId);
                         HsqlParams.Add("date");
                         HsqlValues.Add(DateTime.Now.AddDays(-90));
                         break;
                     case OrganType.City:// 市级
                         sb.Append(" and (c.SaleUnitId=:saleUnitId or c.LastActiveTime>=:date)");
                         HsqlParams.Add("saleUnitId");
-                        HsqlValues.Add(cu.SaleUnitId);
+                        HsqlValues.Add(cu.OrganizationId);
                         HsqlParams.Add("date");
                         HsqlValues.Add(DateTime.Now.AddDays(-90));
 
@@ -804,7 +807,7 @@ namespace MELVABEX.Controllers
                     case OrganType.Province://省级
                         sb.Append(" and (c.SaleUnitId=:saleUnitId or c.LastActiveTime>=:date)");
                         HsqlParams.Add("saleUnitId");
-                        HsqlValues.Add(cu.SaleUnitId);
+                        HsqlValues.Add(cu.OrganizationId);
                         HsqlParams.Add("date");
                         HsqlValues.Add(DateTime.Now.AddDays(-90));
 
@@ -824,12 +827,12 @@ namespace MELVABEX.Controllers
             ICellStyle hstyle = null;
             ICellStyle tstyle = null;
 
-            var dicts = CurrentUser.DicDatas;
-            var users = DictionaryService.Find<User>(w => w.Deleted == false);
-            var memberGrades = DictionaryService.Find<MemberGrade>(w => w.Deleted == false);
-            var areas = DictionaryService.Find<Area>(w => w.Deleted == false && w.DeletedYN == false);
-            var types = dicts.Where(w => w.Kind == DTKind.CustomerType).Select(w => w.Data).ToArray();
-            var dict = dicts.FirstOrDefault(w => w.Kind == DTKind.IsCompany);
+            var dicts = new EntityBiz<DictionaryData>().FindAll();
+            var users = DictionaryService.Find<User>(w => w.InRecycleBin == false);
+            var memberGrades = DictionaryService.Find<MemberGrade>(w => w.InRecycleBin == false);
+            var areas = DictionaryService.Find<Area>(w => w.InRecycleBin == false);
+            var types = dicts.Where(w => w.DictionaryId == DTKind.CustomerType).Select(w => w.Data).ToArray();
+            var dict = dicts.FirstOrDefault(w => w.DictionaryId == DTKind.IsCompany);
 
             var sheet = NPOIKit.ExportObjectToExcel<Customer>(workbook, list, file,
                 (sender, e) =>
@@ -887,7 +890,7 @@ namespace MELVABEX.Controllers
                             {
                                 var cell = e.Cell.Sheet.GetRow(e.RowIndex).CreateCell(e.ColIndex + 1);
                                 var f = memberGrades.Find(d => d.Id.Equals(e.Val));
-                                cell.SetCellValue(f == null ? "" : f.Data);
+                                cell.SetCellValue(f == null ? "" : f.Name);
 
                                 e.Handled = true;
                                 break;
@@ -992,15 +995,15 @@ namespace MELVABEX.Controllers
         /// </summary>
         public JsonResult MoveRStock(long ccid, long ncid)
         {
-            var q = CustomerService.CurrentSession.CreateQuery("from RStock where Customer=:ccid and Deleted=:b and IsSelled=:bb")
+            var q = CustomerService.CurrentSession.CreateQuery("from RStock where Customer=:ccid and InRecycleBin=:b and IsSelled=:bb")
                 .SetParameter("ccid", ccid)
                 .SetParameter("b", false)
                 .SetParameter("bb", false);
             var list = q.List<RStock>();
             foreach (var s in list)
             {
-                s.Customer = getTM<Customer>(ncid);
-                RStockService.Update(s);
+                s.Customer = DataFacade.GetById<Customer>(ncid);
+                CustomerService.Update(s);
             }
 
             return Json(new { success = true, status = list.Count > 0 ? true : false });
@@ -1030,7 +1033,7 @@ namespace MELVABEX.Controllers
         [Transaction(ReadOnly = true)]
         public JsonResult PrptDetail(long cid)
         {
-            var q = CustomerService.CurrentSession.Query<PrptHis>().Where(p => p.Deleted == false && p.Customer.Id == cid);
+            var q = CustomerService.CurrentSession.Query<PrptHis>().Where(p => p.InRecycleBin == false && p.Customer.Id == cid);
 
             var objs = q.ToList();
 

@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
+using System.Security;
+using System.Data;
 using MELVABEX.Models;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
@@ -28,14 +30,13 @@ namespace MELVABEX.Controllers
     {
         #region 列表
 
-        [NoAuthAttribute]
+        [NonAction]
         public ActionResult List()
         {
             this.ViewData["entityTypeName"] = EntityType.ENTITY_CUSTOMER;
             return View();
         }
 
-        [NoAuthAttribute]
         public ActionResult ListLeads()
         {
             this.ViewData["entityTypeName"] = EntityType.ENTITY_LEADS;
@@ -46,15 +47,14 @@ namespace MELVABEX.Controllers
         /// 隐私客户列表
         /// </summary>
         /// <returns></returns>
-        [NoAuthAttribute]
         public ActionResult HiddenCustomer()
         {
             this.ViewData["entityTypeName"] = EntityType.ENTITY_HIDDEN;
             return View("List");
         }
 
+        [NonAction]
         [HttpPost]
-        [NoAuthAttribute]
         public ActionResult List(JObject jobj)
         {
 
@@ -66,25 +66,25 @@ namespace MELVABEX.Controllers
                     JObject jex = new JObject();
                     foreach (var item in expando)
                     {
-                        if (item.FieldValue == "options")
+                        if (item.DefaultVal == "options")
                         {
                             JArray ja = new JArray();
-                            if (!string.IsNullOrEmpty(item.FieldValue))
+                            if (!string.IsNullOrEmpty(item.DefaultVal))
                             {
-                                ja.Add(item.FieldValue);
+                                ja.Add(item.DefaultVal);
                             }
-                            jex.Add(item.FieldNo, ja);
+                            jex.Add(item.Name, ja);
                         }
                         else
                         {
-                            jex.Add(item.FieldNo, item.FieldValue ?? string.Empty);
+                            jex.Add(item.Name, item.DefaultVal ?? string.Empty);
                         }
                     }
                     jobj.Add(e.PropName, jex);
                 }
             };
-            ret.OnParseProp += (s, e) => e.Handled = e.Member is ExpandoFields && e.PropName.ToLower() == "fieldno";
-            return ret.ToJsonResult(jobj);
+            ret.OnParseProp += (s, e) => e.Handled = e.Entity is ExpandoFields && e.PropName.ToLower() == "fieldno";
+            return ret.WithExtraData(jobj);
         }
 
         List<ExpandoFields> expando;
@@ -107,7 +107,7 @@ namespace MELVABEX.Controllers
             {
 
                 Customer customer = customerQueryService.Customer(id);
-                customer.OwnerId = 0;
+                customer.Owner = 0;
                 customerService.ChangeLevel(customer, 20);
                 customerService.UpdateCustomer(customer);
 
@@ -131,12 +131,12 @@ namespace MELVABEX.Controllers
 
                 if (customerService.IsLockToUpdate(cust))
                 {
-                    throw new ActionPermitException("客户已被其他业务员领取");
+                    throw new MELVABEX.Models.Exceptions.MELVABEXException("客户已被其他业务员领取");
                 }
 
 
-                cust.OwnerId = CurrentUser.Id.Value;
-                cust.OwnerGroupId = CurrentUser.Group.Id.Value;
+                cust.Owner = CurrentUser.Id;
+                cust.DepartmentId = CurrentUser.Group.Id;
                 customerService.UpdateCustomer(cust);
 
             });
@@ -152,20 +152,20 @@ namespace MELVABEX.Controllers
         public ActionResult Allocate(long id, long userId)
         {
             var returnObj = new SysActionResult();
-            var u = userService.Users.Where(r => r.Id == userId)
-                .Select(r => new { r.Id, r.AutoFlag, Group = new { r.Group.Id, r.Group.AutoFlag }, r.IsDel })
+            var u = userService.GetList().Where(r => r.Id == userId)
+                .Select(r => new { r.Id, r.AutoFlag, Group = new { r.Group.Id, r.Group.AutoFlag }, r.InRecycleBin })
                 .SingleOrDefault();
             tran.TransactionExecute(() =>
             {
                 var cus = customerQueryService.Customer(id);
                 if (customerService.IsLockToUpdate(cus))
                 {
-                    throw new ActionPermitException("客户已存在跟进人");
+                    throw new MELVABEX.Models.Exceptions.MELVABEXException("客户已存在跟进人");
                 }
 
 
-                cus.OwnerId = u.Id;
-                cus.OwnerGroupId = u.Group.Id;
+                cus.Owner = u.Id;
+                cus.DepartmentId = u.Group.Id;
 
                 if (u.AutoFlag != 1 || u.Group.AutoFlag != 1)
                 {
@@ -191,7 +191,7 @@ namespace MELVABEX.Controllers
             tran.TransactionExecute(() =>
             {
                 var customer = customerQueryService.Customer(id);
-                customer.OwnerId = 0;
+                customer.Owner = 0;
                 customer.IsBlackList = true;
                 customer.StatusText = "黑名单";
                 customer.StatusFieldId = dictionaryDataService.Search()
@@ -277,6 +277,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
+        [NonAction]
         public ActionResult Delete(long id)
         {
             var returnObj = new SysActionResult();
@@ -296,7 +297,7 @@ namespace MELVABEX.Controllers
 
         public ActionResult GetBespeakStatus()
         {
-            var result = CCDAL.Search<MELVABEX.Common.DictionaryData>().Where(m => m.DictDataKey == MELVABEX.Common.Const.BespeakStatus.DictionaryDataKey);
+            var result = CCDAL.Search<DictionaryData>().Where(m => m.DictDataKey == MELVABEX.Common.Const.BespeakStatus.DictionaryDataKey);
             return Json(new { success = true, data = result }, JsonRequestBehavior.AllowGet);
         }
 
@@ -306,7 +307,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult GetProject()
         {
-            var result = projDAL.QueryAll(user.Id.Value);
+            var result = projDAL.QueryAll(user.Id);
             return Json(new { success = true, data = result }, JsonRequestBehavior.AllowGet);
         }
 
@@ -319,21 +320,21 @@ namespace MELVABEX.Controllers
                 if (p.Id == 0)
                 {
                     var entity = new Bespeak();
-                    entity.LifeCycleStateId = MELVABEX.Common.DictionaryData.TryGetDictionaryData("bespeakStatus", "等待实施").Id;
+                    entity.LifeCycleStateId = DictionaryData.TryGetDictionaryData("bespeakStatus", "等待实施").Id;
                     entity.BeginTime = p.BeginTime;
                     entity.EndTime = p.EndTime;
-                    entity.Project = CCDAL.Get<MELVABEX.Common.Project>(p.Project.Id);
-                    entity.Customer = CCDAL.Get<MELVABEX.Common.Customer>(p.Customer.Id ?? 0);
+                    entity.Project = CCDAL.Get<Project>(p.Project.Id);
+                    entity.Customer = CCDAL.Get<Customer>(p.Customer.Id);
                     entity.ModifyTime = DateTime.Now;
 
                     CCDAL.SaveOrUpdate(entity);
                 }
                 else
                 {
-                    var entity = CCDAL.Get<MELVABEX.Common.Bespeak>(p.Id.Value);
+                    var entity = CCDAL.Get<Bespeak>(p.Id);
                     entity.BeginTime = p.BeginTime;
                     entity.EndTime = p.EndTime;
-                    entity.Project = CCDAL.Get<MELVABEX.Common.Project>(p.Project.Id);
+                    entity.Project = CCDAL.Get<Project>(p.Project.Id);
                     entity.ModifyTime = DateTime.Now;
 
                     CCDAL.SaveOrUpdate(entity);
@@ -357,7 +358,7 @@ namespace MELVABEX.Controllers
 
             tran.TransactionExecute(() =>
             {
-                var currCust = CCDAL.Get<MELVABEX.Common.Customer>(id);
+                var currCust = CCDAL.Get<Customer>(id);
                 var mergeQueryService = CCContainer.Resolve<ICustomerMergeQueryService>();
                 returnObj.Extra = mergeQueryService.GetRelativeCustomers(currCust);
 
@@ -375,13 +376,13 @@ namespace MELVABEX.Controllers
         {
             var returnObj = new SysActionResult();
             var param = GetRequestParams();
-            var currId = param("id", 0L);
-            var dictId = param("customerScr", 0L);
+            var currId = param["id", 0L];
+            var dictId = param["customerScr", 0L];
 
             tran.TransactionExecute(() =>
             {
-                var curr = CCDAL.Get<MELVABEX.Common.Customer>(currId);
-                var dict = CCDAL.Get<MELVABEX.Common.Customer>(dictId);
+                var curr = CCDAL.Get<Customer>(currId);
+                var dict = CCDAL.Get<Customer>(dictId);
                 var mergeCommand = CCContainer.Resolve<ICustomerMergeCommand>();
                 mergeCommand.MergeCustomer(curr, dict);
 
@@ -399,15 +400,15 @@ namespace MELVABEX.Controllers
         {
             var returnObj = new SysActionResult();
             var param = GetRequestParams();
-            var contIdsStr = param("checkIds", "");
+            var contIdsStr = param["checkIds", ""];
             tran.TransactionExecute(() =>
             {
-                var iContacts = new List<MELVABEX.Common.Contacts>();
+                var iContacts = new List<Contacts>();
                 foreach (var str in contIdsStr.Split(','))
                 {
                     var ids = str.Split('_');
-                    var sourCont = CCDAL.Get<MELVABEX.Common.Contacts>(long.Parse(ids[0]));
-                    var targCont = CCDAL.Get<MELVABEX.Common.Contacts>(long.Parse(ids[1]));
+                    var sourCont = CCDAL.Get<Contacts>(long.Parse(ids[0]));
+                    var targCont = CCDAL.Get<Contacts>(long.Parse(ids[1]));
                     var mergeCommand = CCContainer.Resolve<ICustomerMergeCommand>();
                     var mergeCont = mergeCommand.MergeContact(sourCont, targCont);
                     iContacts.Add(mergeCont);
@@ -432,16 +433,16 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult ShareUserList(long id)
         {
-            var custShared = CCDAL.Get<MELVABEX.Common.CustomerShared>(id);
-            var qNames = new HqlBasicQueryNames(typeof(MELVABEX.Common.User));
+            var custShared = CCDAL.Get<CustomerShared>(id);
+            var qNames = new HqlBasicQueryNames(typeof(User));
             var query = new QDetachedHqlQuery(qNames);
 
             query.OpenWhere()
-                .HqlAndCriteria(Restrictions.Where<MELVABEX.Common.User>(m => m.AutoFlag == 1))
-                .HqlAndCriteria(Restrictions.Where<MELVABEX.Common.User>(m => m.IsDel == true))
+                .HqlAndCriteria(Restrictions.Where<User>(m => m.AutoFlag == 1))
+                .HqlAndCriteria(Restrictions.Where<User>(m => m.InRecycleBin == true))
                 .CloseWhere();
             query.HqlSelect.OrderBy(new OrderMarkEntity[] { OrderMark.Asc("Code") });
-            var users = CCDAL.Query<MELVABEX.Common.User>(query);
+            var users = CCDAL.Query<User>(query);
 
             return Json(users);
         }
@@ -454,7 +455,7 @@ namespace MELVABEX.Controllers
         {
             var returnObj = new SysActionResult();
             var param = GetRequestParams();
-            var currIdStr = param("currId", "");
+            var currIdStr = param["currId", ""];
             //截取最后的','
             if (currIdStr.Length > 0 && currIdStr[currIdStr.Length - 1] == ',')
             {
@@ -466,7 +467,7 @@ namespace MELVABEX.Controllers
             {
                 custs.Add(long.Parse(cust));
             }
-            var useIdStr = param("userIds", "");
+            var useIdStr = param["userIds", ""];
             //截取最后的','
             if (useIdStr.Length > 0 && useIdStr[useIdStr.Length - 1] == ',')
             {
@@ -483,7 +484,7 @@ namespace MELVABEX.Controllers
             {
                 foreach (var cust in custs)
                 {
-                    var currCust = CCDAL.Get<MELVABEX.Common.Customer>(cust);
+                    var currCust = CCDAL.Get<Customer>(cust);
 
                     #region 更新该客户该天分享次数
 
@@ -508,24 +509,24 @@ namespace MELVABEX.Controllers
                     #endregion 更新该客户该天分享次数
 
                     //过滤掉与客户自己跟进人相同的，以及在客户共享表中已存在的user
-                    var queryCust = new QDetachedHqlQuery(new HqlBasicQueryNames(typeof(MELVABEX.Common.CustomerShared)));
+                    var queryCust = new QDetachedHqlQuery(new HqlBasicQueryNames(typeof(CustomerShared)));
                     queryCust.OpenWhere()
-                        .HqlAndCriteria(Restrictions.Where<MELVABEX.Common.CustomerShared>(m => m.Customer.Id == cust && uids1.Contains(m.User.Id.Value)))
+                        .HqlAndCriteria(Restrictions.Where<CustomerShared>(m => m.Customer.Id == cust && uids1.Contains(m.User.Id)))
                         .CloseWhere();
-                    var sharedCus = CCDAL.Query<MELVABEX.Common.CustomerShared>(queryCust);
+                    var sharedCus = CCDAL.Query<CustomerShared>(queryCust);
 
                     foreach (var uid in uids1)
                     {
-                        if (currCust.Owner.Id == uid || sharedCus.Any(m => m.User.Id == uid))
+                        if (currCust.Owner == uid || sharedCus.Any(m => m.User.Id == uid))
                         {
                             returnObj.Msg = "failed";
                             continue;
                         }
 
                         //分享已通过权限检查
-                        var custShared = new MELVABEX.Common.CustomerShared();
+                        var custShared = new CustomerShared();
                         custShared.Customer = currCust;
-                        custShared.User = CCDAL.Get<MELVABEX.Common.User>(uid);
+                        custShared.User = CCDAL.Get<User>(uid);
                         custShared.ShareDate = DateTime.Now;
                         CCDAL.SaveOrUpdate(custShared);
                     }
@@ -534,9 +535,9 @@ namespace MELVABEX.Controllers
             });
 
             var cid = long.Parse(currIdStr);
-            var entity = CCDAL.Get<MELVABEX.Common.Customer>(cid);
+            var entity = CCDAL.Get<Customer>(cid);
             var fullname = CurrentUser.FullName;
-            var username = QAppManager.Invoke(() => Brivenex.QDF.Context.CurrLoginer.GetDisplayName());
+            var username = curr.Current.FullName;
             string dataStr = string.Empty;
             if (returnObj.Msg == "Out Flow")
             {
@@ -554,7 +555,7 @@ namespace MELVABEX.Controllers
                 Data = dataStr,
                 State = entity.LifeCycle.State,
                 Level = entity.LifeCycle.Level,
-                Oper = new { ID = entity.OwnerId, Name = fullname }.ToJsonString()
+                Oper = new { ID = entity.Owner, Name = fullname }.ToJsonString()
             };
             customerLifeCycleHistoryService.AddOperHistory(customerLifeCycleHistory);
 
@@ -585,7 +586,7 @@ namespace MELVABEX.Controllers
                 customer.SecretReason = msg;
                 customerService.UpdateCustomer(customer);
 
-                long log_id = customer.Id.Value;
+                long log_id = customer.Id;
                 var log_summary = "客户隐私请求";
                 var log_detail = "客户端隐私化请求成功";
                 var log_name = MELVABEX.Common.SystemConfig.Config.Admin.Name;
@@ -609,7 +610,7 @@ namespace MELVABEX.Controllers
             tran.TransactionExecute(() =>
             {
                 var customer = customerQueryService.Customer(id);
-                customer.OwnerId = 0;
+                customer.Owner = 0;
                 customerService.ChangeLevel(customer, 20);
                 customerService.UpdateCustomer(customer);
 
@@ -668,6 +669,7 @@ namespace MELVABEX.Controllers
         /// 客户批量导入
         /// </summary>
         /// <returns></returns>
+        [NonAction]
         public ActionResult ImportCustomer()
         {
             System.GC.Collect(); //回收资源
@@ -689,13 +691,13 @@ namespace MELVABEX.Controllers
             IniFont(fontRW);
             var styleRW = MELVABEX.Common.HSSFClass.CreateCellStyle(wbLog);
             styleRW.SetFont(fontRW);
-            styleRW.Alignment = HorizontalAlignment.CENTER;
+            styleRW.Alignment = HorizontalAlignment.Center;
             //绿色文字
             var fontGW = wbLog.CreateFont();
             IniFont(fontGW);
             var styleGW = MELVABEX.Common.HSSFClass.CreateCellStyle(wbLog);
             styleGW.SetFont(fontGW);
-            styleGW.Alignment = HorizontalAlignment.CENTER;
+            styleGW.Alignment = HorizontalAlignment.Center;
             if (wbLog.GetSheet(MELVABEX.Common.Const.ImportFile.Sheet_CustomerMsg_Name) == null)
             {
                 var sheetMsg = wbLog.CreateSheet(MELVABEX.Common.Const.ImportFile.Sheet_CustomerMsg_Name);
@@ -704,7 +706,7 @@ namespace MELVABEX.Controllers
                 row0MsgCell0.CellStyle = styleRW;
                 row0MsgCell0.SetCellValue("导入提示");
                 sheetMsg.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(0, 0, 0, 1));
-                var setMemberArgs = new SetMemberArgs()
+                var setMemberArgs = new MELVABEX.Common.HSSFClass.SetMemberArgs()
                 {
                     Sheet = sheetMsg,
                     RowOffset = 0,
@@ -718,7 +720,7 @@ namespace MELVABEX.Controllers
                 row0MsgCell4.CellStyle = styleRW;
                 row0MsgCell4.SetCellValue("导入结果");
                 sheetMsg.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(0, 0, 4, 6));
-                var setMemberArgs2 = new SetMemberArgs()
+                var setMemberArgs2 = new MELVABEX.Common.HSSFClass.SetMemberArgs()
                 {
                     Sheet = sheetMsg,
                     RowOffset = 0,
@@ -1012,7 +1014,7 @@ namespace MELVABEX.Controllers
                 }
                 //添加提示
                 var rowIndex = 0;
-                    styleGW.Alignment = HorizontalAlignment.CENTER;
+                    styleGW.Alignment = HorizontalAlignment.Center;
                     sheetMsg.CreateRow(rowIndex).CreateCell(0).CellStyle = styleGW;
                 //添加最后提示
                 var htmlCHROczt = sheetMsg.CreateRow(msgInfoCount + lastRows + 0).CreateCell(0);
@@ -1132,10 +1134,10 @@ namespace MELVABEX.Controllers
             if (cellN == null) cellN = sheet.GetRow(1).CreateCell(38);
 
             cellG.CellStyle.FillPattern = FillPattern.NoFill;
-            if (cellG.StringCellValue == "有验证错误") cellG.CellStyle.FillForegroundColor = HSSFColor.LimeGreen.Index;
+            if (cellG.StringCellValue == "有验证错误") cellG.CellStyle.FillForegroundColor = HSSFColor.Lime.Index;
             cellG.CellStyle.FillPattern = FillPattern.SolidForeground;
             cellN.CellStyle.FillPattern = FillPattern.NoFill;
-            if (cellN.StringCellValue != "已有区域") cellN.CellStyle.FillForegroundColor = HSSFColor.LimeGreen.Index;
+            if (cellN.StringCellValue != "已有区域") cellN.CellStyle.FillForegroundColor = HSSFColor.Lime.Index;
             cellN.CellStyle.FillPattern = FillPattern.SolidForeground;
         }
 
@@ -1298,7 +1300,7 @@ namespace MELVABEX.Controllers
                     return Json(new { suc = returnObj.Msg, msg = returnObj.Message });
                 }
             }
-            returnObj.Msg = this.Validate(lst.GetType(), lst.Id.Value) == true ? "true" : "false";
+            returnObj.Msg = this.Validate(lst.GetType(), lst.Id) == true ? "true" : "false";
             return Json(new { suc = returnObj.Msg, msg = returnObj.Message });
         }
 
@@ -1321,7 +1323,7 @@ namespace MELVABEX.Controllers
         public ActionResult ChkBackCustomerHasOpportunity(long id)
         {
             var returnObj = new SysActionResult();
-            var list = this.opportunityService.Opportunitys(id).ToList<Opportunity>();
+            var list = this.opportunityService.Opportunitys(id).ToList<SalesOpportunities>();
             returnObj.Msg = list.Count > 0 ? "true" : "false";
             return Json(new { suc = returnObj.Msg, msg = returnObj.Message });
         }
@@ -1367,8 +1369,8 @@ namespace MELVABEX.Controllers
         {
             tran.TransactionExecute(() =>
             {
-                var dict = dictionaryDataService.Find(m => m.DictDataKey == DictionaryDataKey.BespeakStatus)
-                    .Where(r => r.DictDataKey == DictionaryDataKey.Customer_Type_Bl && r.DictDataValue == MELVABEX.Common.SystemConfig.Config.Contacts.BlacklistFirstName)
+                var dict = dictionaryDataService.Find(m => m.DictDataKey == MELVABEX.Common.DictionaryDataKey.BespeakStatus)
+                    .Where(r => r.DictDataKey == MELVABEX.Common.DictionaryDataKey.Customer_Type_Bl && r.DictDataValue == MELVABEX.Common.SystemConfig.Config.Contacts.BlacklistFirstName)
                     .SingleOrDefault();
 
                 if (dict != null && customer.TypeFieldId == dict.Id)
@@ -1377,7 +1379,7 @@ namespace MELVABEX.Controllers
                 }
             });
 
-            return base.add(customer, "Edit");
+            return add(customer, "Edit");
         }
 
         #endregion
@@ -1397,10 +1399,10 @@ namespace MELVABEX.Controllers
         {
             var returnObj = new SysActionResult();
             var param = GetRequestParams();
-            var sortField = param("sort", "");
-            var sortOrder = param("order", "desc");
-            var pageIndex = param("offset", 0);
-            var customerId = param("customerId", 0);
+            var sortField = param["sort", ""];
+            var sortOrder = param["order", "desc"];
+            var pageIndex = param["offset", 0];
+            var customerId = param["customerId", 0];
             //orderby
             string orderby = QString.OrderBy.Desc("Id");
             if (sortField != "" && sortField != null)
@@ -1437,7 +1439,7 @@ namespace MELVABEX.Controllers
                 entity.CreatedDate = DateTime.Now;
                 entity.UpdatedBy = user.FullName;
                 entity.UpdatedDate = DateTime.Now;
-                entity.DataOwnerId = CurrentUser.Id.Value; //和ABM数据隔离保持一致
+                entity.DataOwnerId = CurrentUser.Id; //和ABM数据隔离保持一致
                 var customer = customerQueryService.Customer(customerId);
                 if (customer != null)
                 {
@@ -1553,7 +1555,7 @@ namespace MELVABEX.Controllers
             tran.TransactionExecute(() =>
             {
                 var cus = customerQuestionService.CustomerQuestion(consultationId);
-                var customer = customerService.Customer(cus.Customer.Id.Value);
+                var customer = customerService.Customer(cus.Customer.Id);
                 this.customerService.ChangeLevel(customer, 30, StateIds: customer.LifeCycle.State.ToString());
                 returnObj.Msg = "success";
 

@@ -151,7 +151,7 @@ namespace MELVABEX.Controllers
         }
     }
 
-    public static class CustomerService
+    public partial class CustomerService
     {
         /// <summary>The customer module, whose data authority is the customers'.</summary>
         public const long CustomerModule = 1020000L;
@@ -334,7 +334,7 @@ namespace MELVABEX.Controllers
         }
     }
 
-    public static class UserService
+    public partial class UserService
     {
         /// <summary>The live members.</summary>
         public static List<User> GetUsers()

@@ -125,6 +125,10 @@ namespace MELVABEX.Controllers
     public class PageInfo<T> : PageInfo
     {
         public T FilterEntity { get; set; }
+        /// <summary>The first record's offset, the page's size and its records (ProductController.24's product pages).</summary>
+        public int Start { get; set; }
+        public int Limit { get; set; }
+        public IList<T> List { get; set; }
     }
 
     public class ResumeListFilter

@@ -117,12 +117,12 @@ namespace MELVABEX.Controllers
                     // Category is a dictionary id of type FTDLX. categoryName is added only when a
                     // matching entry exists.
                     y.JObject.Add(ParseEventArgs.category, ((MarketingCampaign)y.Val).Category);
-                    var dicts = models.R.D.CreateFilter<DictionaryData>().List<DictionaryData>().Where(w => w.DictCategory == "FTDLX").ToList();
+                    var dicts = models.R.D.CreateFilter<DictionaryData>().List<DictionaryData>().Where(w => w.Dictionary != null && w.Dictionary.Vcode == "FTDLX").ToList();
                     foreach (var d in dicts)
                     {
                         if (((MarketingCampaign)y.Val).Category == d.Id)
                         {
-                            y.JObject.Add("categoryName", d.NameCH);
+                            y.JObject.Add("categoryName", d.Data);
                         }
                     }
                     y.Handled = true;
@@ -172,10 +172,10 @@ namespace MELVABEX.Controllers
                     y.JObject.Add("companyPosition", ((MarketActivity)y.Entity).Customer);
                     var c = models.R.E.拿到One<Customer>(((MarketActivity)y.Entity).Customer);
                     y.JObject.Add("customerId", c.Id);
-                    y.JObject.Add(ParseEventArgs.name, c.FullName);
+                    y.JObject.Add(ParseEventArgs.name, c.Name);
                     y.JObject.Add(ParseEventArgs.relevance, c.Relevance);
                     // -1 marks a customer with no owning employee or group.
-                    y.JObject.Add("customerEmpId", c.OwnerEmp?.Id??-1);
+                    y.JObject.Add("customerEmpId", c.Owner??-1);
                     y.JObject.Add(ParseEventArgs.sponsorslabel, c.ConditionOwnerEmp);
                     y.JObject.Add("customerGroupId", c.OwnerGroup?.Id??-1);
                     y.JObject.Add("customerGroup", c.OwnerGroup?.Name);
@@ -187,14 +187,14 @@ namespace MELVABEX.Controllers
                         .List<MarketProbeFeedback>().FirstOrDefault();
                     if (lastSave != null)
                     {
-                        y.JObject.Add(ParseEventArgs.lastSaveDate, lastSave.ModifyDateTime.ToString("yyyy-MM-dd"));
+                        y.JObject.Add(ParseEventArgs.lastSaveDate, lastSave.ModifyDateTime?.ToString("yyyy-MM-dd"));
                         y.JObject.Add("lastSaveByCustomer", lastSave.Customer);
                         // Signing equal to 1 means signed.
                         y.JObject.Add(ParseEventArgs.isSigned, lastSave.Signing.Equals(1));
                     }
                     y.JObject.Add("customerById", ((MarketActivity)y.Entity).Customer);
                     // An Event of 0 means no linked event, and the event keys are omitted.
-                    if (((MarketActivity)y.Entity).Event != 0)
+                    if ((((MarketActivity)y.Entity).Event ?? 0) != 0)
                     {
                         var _e = models.R.E.拿到One<MarketingEvent>(((MarketActivity)y.Entity).Event);
                         y.JObject.Add("eventTitle", _e.Title);
@@ -223,7 +223,7 @@ namespace MELVABEX.Controllers
             pager.PageIndex = currPage;
             long campaignId = Convert.ToInt64(Request["campaignId"] ?? "-1");
             // A sort already on the pager is kept. Otherwise rows come newest id first.
-            if (pager.OrderBy.Count > 0)
+            if (pager.Sorts.Count > 0)
             {
             }
             else
@@ -241,7 +241,7 @@ namespace MELVABEX.Controllers
                     // campaignType here carries the Category id, and the type name is looked up
                     // from that same id.
                     y.JObject.Add(ParseEventArgs.campaignType, ((MarketingCampaign)y.Entity).Category);
-                    y.JObject.Add(ParseEventArgs.startDateTime, m.StartDateTime.ToString("yyyy-MM-dd"));
+                    y.JObject.Add(ParseEventArgs.startDateTime, m.Start?.ToString("yyyy-MM-dd"));
                     y.JObject.Add(ParseEventArgs.sponsorslabel, SysCacheService.拿到One<User>(((MarketingCampaign)y.Entity).Sponsor)?.FullName);
                     var type = models.R.E.拿到One<MarketCampaignType>(m.Category);
                     y.JObject.Add("categoryName", type.Name);
@@ -304,7 +304,7 @@ namespace MELVABEX.Controllers
             if (Request["rows"] != null)
                 pager.PageSize = Convert.ToInt32(Request["rows"]);
             pager.PageIndex = currPage;
-            if (pager.OrderBy.Count == 0)
+            if (pager.Sorts.Count == 0)
             {
                 // A client sort is applied only when both sort and order are given. Any order
                 // other than "asc" sorts descending.
@@ -417,10 +417,10 @@ namespace MELVABEX.Controllers
         {
             SetCommJson();
             ViewBag.IsCanSave = CurrMbr.HasAuthorize(2020602L);
-            ViewBag.IsCanDel = CurrMbr.HasAuthorize(id, MELVABEX.Utils.AuthCheckBehavior.Return);
+            ViewBag.IsCanDel = CurrMbr.HasAuthorize(id, behavior: MELVABEX.Utils.AuthCheckBehavior.Return);
 
             var target = SysCacheService.拿到One<CompetitorAnalysis>(id);
-            var result = string.Empty;
+            dynamic result = string.Empty;
             // The cached analysis is used when present. Otherwise it is loaded through the query.
             if (target == null)
             {
@@ -606,8 +606,8 @@ namespace MELVABEX.Controllers
                     y.JObject.Add("targetobjectName", s.TargetObjectTypeName);
                     y.JObject.Add("addby", s.AddBy.UserName);
 
-                    y.JObject.Add(ParseEventArgs.AddTime, s.AddTime.ToString("yyyy/MM/dd hh:mm"));
-                    y.JObject.Add(ParseEventArgs.lastSaveDate, s.AddTime.ToString("yyyy/MM/dd hh:mm"));
+                    y.JObject.Add(ParseEventArgs.AddTime, s.AddTime?.ToString("yyyy/MM/dd hh:mm"));
+                    y.JObject.Add(ParseEventArgs.lastSaveDate, s.AddTime?.ToString("yyyy/MM/dd hh:mm"));
                 }
             };
             // An id of -1 means no template exists yet. A new unsent bulk email is created from

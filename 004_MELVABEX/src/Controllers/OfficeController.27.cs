@@ -25,7 +25,7 @@ namespace MELVABEX.Controllers
             long user = GetUserId();
 
             string userHql = "";
-            userHql = new MemberShip(user, 4).ToHQL("*", 1);
+            userHql = MELVABEXSessionManager.Identity().ToHQL("*", 1);
 
             long uid = model.LoggedUserId;
 
@@ -118,7 +118,7 @@ namespace MELVABEX.Controllers
                         User uu = us.Where(e => e.Id == tmp).FirstOrDefault();
                         if (uu != null)
                         {
-                            args.JObject.Add("Sex", string.Format("Stringer", uu.Sex == 0 ? "man" : "women"));
+                            args.JObject.Add("Sex", string.Format("Stringer", uu.GenderResult == 0 ? "man" : "women"));
                         }
                     }
                 }
@@ -289,7 +289,7 @@ namespace MELVABEX.Controllers
 
                     if (m.State != null)
                     {
-                        uids.Add(m.State.Value);
+                        uids.Add(m.State);
                     }
 
                 }
@@ -414,7 +414,7 @@ namespace MELVABEX.Controllers
             //搜索顾客服务数据交给linq处理
             object jjret = oService.Search<User>(this, prop3);
             object retS1 = ((ExtFilteringResult)jjret).Data;
-            return Json(new JsonResult(true, retS1), JsonRequestBehavior.AllowGet);
+            return Json(ToJson(true, "", "", retS1), JsonRequestBehavior.AllowGet);
 
         }
         public JsonResult GetTypesOfContacts()
@@ -432,9 +432,9 @@ namespace MELVABEX.Controllers
                 if (m != null)
                 {
 
-                    if (m.TypeDicId != null)
+                    if (m.Type != null)
                     {
-                        dids.Add(m.TypeDicId.Value);
+                        dids.Add(m.Type.Id);
                     }
 
                 }
@@ -451,7 +451,7 @@ namespace MELVABEX.Controllers
                 {
                     if (dids.Contains(u.Id))
                     {
-                        unames.Add(u.FullName);
+                        unames.Add(u.Data);
                         model.SendToList.Add(u);
                         args.Handled = true;
                     }
@@ -506,7 +506,7 @@ namespace MELVABEX.Controllers
                 {
                     if (dids.Contains(u.Id))
                     {
-                        unames.Add(u.FullName);
+                        unames.Add(u.Data);
                         model.SendToList.Add(u);
                         args.Handled = true;
                     }
@@ -539,7 +539,7 @@ namespace MELVABEX.Controllers
                 if (args.PropName.Equals("text"))
                 {
 
-                    args.JObject.Add("text", jbv((args.Val is Email) ? ((Email)args.Val).Id : (((Contact)args.Val).Id)));
+                    args.JObject.Add("text", jbv((args.Val is Email) ? ((Email)args.Val).Id : (((Contacts)args.Val).Id)));
 
                     args.Handled = true;
                 }
@@ -650,7 +650,7 @@ namespace MELVABEX.Controllers
                 SalesOpportunities u = args.Val as SalesOpportunities;
                 if (u != null)
                 {
-                    args.JObject.Add(Lang.Instance.All("PipelineNode"), u.State != null ? new JValue(u.State.Value) : null);
+                    args.JObject.Add(Lang.Instance.All("PipelineNode"), u.State != null ? new JValue(u.State) : null);
                     args.JObject.Add(Lang.Instance.All("ChanceProcess"), string.Format(Lang.Instance.All("Download"), u.State == 1 ? Lang.Instance.All("Awaitexamination") : Lang.Instance.All("Ex"), u.State == 1 ? new JValue(u.IsBval.Value) : null));
 
 
@@ -902,7 +902,7 @@ namespace MELVABEX.Controllers
                     if (u != null)
                     {
 
-                        args.JObject.Add("RemarkName", u.FullName);
+                        args.JObject.Add("RemarkName", u.Data);
                         args.Handled = true;
 
 
@@ -948,7 +948,7 @@ namespace MELVABEX.Controllers
                     if (u != null)
                     {
 
-                        args.JObject.Add("RemarkName", u.FullName);
+                        args.JObject.Add("RemarkName", u.Data);
                         args.Handled = true;
 
 
@@ -995,7 +995,7 @@ namespace MELVABEX.Controllers
                     if (u != null)
                     {
 
-                        args.JObject.Add("RemarkName", u.FullName);
+                        args.JObject.Add("RemarkName", u.Data);
                         args.Handled = true;
 
 
@@ -1148,35 +1148,35 @@ namespace MELVABEX.Controllers
                             JObject js = new JObject();
                             js.Add("CreateUser", m.CreateUser.FullName != null ? (JToken)m.CreateUser.FullName : "");
                             args.Handled = true;
-                            args.SetJObject(Lang.Instance.All("CreateUser"), js);
+                            args.JObject[Lang.Instance.All("CreateUser")] = js;
                         }
                         if (m.UpdateUser != null)
                         {
                             JObject js = new JObject();
                             js.Add("UpdateUserName", m.UpdateUser.FullName != null ? (JToken)m.UpdateUser.FullName : "");
                             args.Handled = true;
-                            args.SetJObject(Lang.Instance.All("UpdateUser"), js);
+                            args.JObject[Lang.Instance.All("UpdateUser")] = js;
                         }
                         if (m.DownloadCount != null)
                         {
                             JObject js = new JObject();
                             js.Add("DownloadCount", m.DownloadCount != null ? (JToken)m.DownloadCount : "");
                             args.Handled = true;
-                            args.SetJObject(Lang.Instance.All("DownloadCount"), js);
+                            args.JObject[Lang.Instance.All("DownloadCount")] = js;
                         }
                         if (m.Age != null)
                         {
                             JObject js = new JObject();
                             js.Add("Age", m.Age != null ? m.Age : "");
                             args.Handled = true;
-                            args.SetJObject(Lang.Instance.All("Age"), js);
+                            args.JObject[Lang.Instance.All("Age")] = js;
                         }
                         if (m.Size != null)
                         {
                             JObject js = new JObject();
                             js.Add("Size", m.Size != null ? m.Size : "");
                             args.Handled = true;
-                            args.SetJObject(Lang.Instance.All("Size"), js);
+                            args.JObject[Lang.Instance.All("Size")] = js;
                         }
 
                     }
@@ -1195,7 +1195,7 @@ namespace MELVABEX.Controllers
                             uids.Add(u.Id);
                             js.Add("CreateUser", u != null ? (JToken)u.UserName : "");
                             args.Handled = true;
-                            args.SetJObject(Lang.Instance.All("CreateUser"), js);
+                            args.JObject[Lang.Instance.All("CreateUser")] = js;
                         }
 
                     }
@@ -1270,10 +1270,10 @@ namespace MELVABEX.Controllers
                 {
                     args.JObject.Add(Lang.Instance.All("Email"), m.Email != null ? (JToken)m.Email : "");
                     args.JObject.Add(Lang.Instance.All("Motto"), m.Motto != null ? (JToken)m.Motto : "");
-                    args.JObject.Add(Lang.Instance.All("Sex"), (m.Sex != null) ? new JValue(m.Sex) : null);
-                    args.JObject.Add(Lang.Instance.All("MobilePhoneNumber"), m.MobileNumber != null ? m.MobileNumber : "");
+                    args.JObject.Add(Lang.Instance.All("Sex"), (m.GenderResult != null) ? new JValue(m.GenderResult) : null);
+                    args.JObject.Add(Lang.Instance.All("MobilePhoneNumber"), m.Mobile != null ? m.Mobile : "");
                     args.JObject.Add(Lang.Instance.All("Fmobile1"), m.Phone != null ? (JToken)m.Phone : "");
-                    args.JObject.Add(Lang.Instance.All("JobPosition"), m.JobPosition != null ? (JToken)m.JobPosition : "");
+                    args.JObject.Add(Lang.Instance.All("JobPosition"), m.PositionName != null ? (JToken)m.PositionName : "");
                     args.JObject.Add(Lang.Instance.All("Fax"), m.Fax != null ? (JToken)m.Fax : "");
                     args.JObject.Add(Lang.Instance.All("RemoteAddress"), m.RemoteAddress != null ? (JToken)m.RemoteAddress : "");
                     args.JObject.Add(Lang.Instance.All("Address"), m.Address != null ? m.Address : "");
@@ -1309,13 +1309,13 @@ namespace MELVABEX.Controllers
             prop.Range = SearchRange.Global;
             if (dictdatalist.Count > 0)
             {
-                prop.AddCondition(e => ((DictionaryData)e).DicTypeId == dictdatalist[0].DicTypeId);
+                prop.AddCondition(e => ((DictionaryData)e).DictionaryId == dictdatalist[0].DictionaryId);
                 prop.AddParse(delegate(object sender, ParsePropEventArgs args)
                 {
                     DictionaryData d = args.Val as DictionaryData;
                     if (d != null)
                     {
-                        args.JObject.Add("DictionaryData", d.FullName != null ? (JToken)d.FullName : "");
+                        args.JObject.Add("DictionaryData", d.Data != null ? (JToken)d.Data : "");
                         args.Handled = true;
                     }
                 });
@@ -1334,7 +1334,7 @@ namespace MELVABEX.Controllers
         {
             string hql = "from Arrange where State=1 ";
 
-            hql = new MemberShip(model.LoggedUserId, 4).ToHQL(hql, 1);
+            hql = MELVABEXSessionManager.Identity().ToHQL(hql, 1);
 
             SearchProp prop = new SearchProp(model.LoggedUserId, 1);
             prop.WhereHql = hql;
@@ -1476,7 +1476,7 @@ namespace MELVABEX.Controllers
                     long userid = (long)ClassHelper.GetPropertyValue(createusername, "Id");
                     if (dic.ContainsKey(userid))
                     {
-                        ((JToken)ret.Data[iii + ""]).SelectToken(NameHelper<User>.Name(e => e.CreateUser)).FirstOrDefault().Last.Parent["UserName"] = JToken.FromObject(dic[userid]);
+                        ((JToken)ret.Data[iii + ""]).SelectToken(NameHelper<Campaign>.Name(e => e.CreateUser)).FirstOrDefault().Last.Parent["UserName"] = JToken.FromObject(dic[userid]);
 
                     }
                     iii++;
@@ -1508,7 +1508,7 @@ namespace MELVABEX.Controllers
 
                 SysActionResult sar = this.oService.SearchUEmail<SendedBox>(this, SearchTarget.User, state);
 
-                List<long> emails = sar.Total > 0 ? sar.Queryable.Cast<SendedBox>().Where(t=>t.EFromUser!=null).Select(t => t.EFromUser.Id).ToList() : new List<long>() { -100L };
+                List<long> emails = sar.Count > 0 ? ((IQueryable)sar.Data).Cast<SendedBox>().Where(t=>t.EFromUser!=null).Select(t => t.EFromUser.Id).ToList() : new List<long>() { -100L };
 
 
                 return data.Cast<Email>().Where(t => !(emails.Contains(t.Id)));
@@ -1570,7 +1570,7 @@ namespace MELVABEX.Controllers
             {
 
                 SysActionResult sar = this.oService.SearchUEmail<SendedBox>(this, SearchTarget.User);
-                mids = sar.Total > 0 ? sar.Queryable.Cast<SendedBox>().Select(t => t.EFromUser.Id).ToList() : new List<long>(new long[] { -10010L });
+                mids = sar.Count > 0 ? ((IQueryable)sar.Data).Cast<SendedBox>().Select(t => t.EFromUser.Id).ToList() : new List<long>(new long[] { -10010L });
 
                 if (b == null)
                     return data.Cast<Email>().Where(t => mids.Contains(t.Id));
@@ -1581,7 +1581,7 @@ namespace MELVABEX.Controllers
                 if (!inbox)
                 {
                     SysActionResult sar1 = this.oService.SearchDelEmail(this, target: SearchTarget.Delete, ps: PersonState.validDelete);
-                    List<long> dmids = sar1.Total > 0 ? sar1.Queryable.Cast<ToEmail>().Where(t => t.UserId == GetLoginUser().Id).Select(t => t.EmailId).ToList() : null;
+                    List<long> dmids = sar1.Count > 0 ? ((IQueryable)sar1.Data).Cast<ToEmail>().Where(t => t.UserId == GetLoginUser().Id).Select(t => t.EmailId).ToList() : null;
 
                     if (dmids == null)
                         return data.Cast<Email>().Where(t => mids.Contains(t.Id));
@@ -1591,7 +1591,7 @@ namespace MELVABEX.Controllers
                 else
                 {
                     SysActionResult sar1 = this.oService.SearchDelEmail(this, target: SearchTarget.Delete, ps: PersonState.validDelete);
-                    List<long> dmids = sar1.Total > 0 ? sar1.Queryable.Cast<ToEmail>().Where(t => t.UserId == GetLoginUser().Id).Select(t => t.EmailId).ToList() : null;
+                    List<long> dmids = sar1.Count > 0 ? ((IQueryable)sar1.Data).Cast<ToEmail>().Where(t => t.UserId == GetLoginUser().Id).Select(t => t.EmailId).ToList() : null;
 
                     if (dmids == null)
                         return data;

@@ -16,6 +16,8 @@ namespace MELVABEX.Controllers
             var rows = data as IEnumerable<Newtonsoft.Json.Linq.JObject>;
             if (rows != null)
                 data = rows.Select(row => row.ToObject<Dictionary<string, object>>()).ToList();
+            var ext = data as ExtFilteringResult;
+            if (ext != null) { ext.JsonRequestBehavior = behavior; return ext; }
             var ret = data as SysActionResult;
             return ret == null ? base.Json(data, contentType, contentEncoding, behavior) : new SysJsonResult { Inner = ret, JsonRequestBehavior = behavior };
         }

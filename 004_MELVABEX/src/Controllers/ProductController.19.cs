@@ -54,7 +54,7 @@ namespace MELVABEX.Controllers
                     {
                         jo = new JObject();
                         jo["v_n"] = prodUsr.Name;
-                        jo["v_cn"] = prodUsr.CNName;
+                        jo["v_cn"] = prodUsr.FullName;
                         jo["v_i"] = prodUsr.Id;
                         // A null User is marked handled without writing anything, so the key is
                         // left out of the output.
@@ -125,7 +125,7 @@ namespace MELVABEX.Controllers
                         {
                             JObject jo = new JObject();
                             jo["v_n"] = prodUsr.Name;
-                            jo["v_cn"] = prodUsr.CNName;
+                            jo["v_cn"] = prodUsr.FullName;
                             jo["v_i"] = prodUsr.Id;
                             args.TargetObject[args.CurrKey] = jo;
                         }
@@ -164,9 +164,9 @@ namespace MELVABEX.Controllers
                 htm = htm.Where(m => m.ProviderIds != null && m.ProviderIds != "");
                 if (user.RoleId == 7)
                 {
-                    List<Users> a = new List<Users>();
+                    List<dynamic> a = new List<dynamic>();
                     var s = ServiceContract.Users(user.Id);
-                    a = s.Data as List<Users>;
+                    a = s.Data as List<dynamic>;
 
                     // Each customer linked to the user is handled in turn, and each pass narrows
                     // htm further. The order of customers therefore affects what the later passes
@@ -277,7 +277,7 @@ namespace MELVABEX.Controllers
                 User user = ret.item as User;
                 if (user != null)
                 {
-                    Users userProd = ServiceContract.Users(user.Id);
+                    var userProd = ServiceContract.Users(user.Id);
 
                    bool isGM = SysOrgan.GetUserRoleIdByDeptId(user.Id, deptid) == ROLEID.总经理;
                    List<long> deptIds = new List<long> { deptid };
@@ -334,6 +334,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="cookies"></param>
         /// <returns></returns>
+        [HttpPost]
         public JsonResult ProductMenu(string cookies, long pid, string isready)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)
@@ -657,7 +658,7 @@ namespace MELVABEX.Controllers
             return InvokeFunction(delegate(ref SysActionResult ret)
             {
                 User user = ret.item as User;
-                IEnumerable<BigBrand> bbs = null;
+                IEnumerable<Brand> bbs = null;
                 if (user != null)
                     bbs = SysProduct.Brands(user.Id, categoryIds);
                 else bbs = SysProduct.Brands(0, categoryIds);
@@ -760,6 +761,7 @@ namespace MELVABEX.Controllers
                                                       select new CompetitorPrice()
                                                       {
                                                           ProductId = lpa.Count() == 0 ? 0 : lpa.First(),
+                                                          ProductName = l.ProductName,
                                                           Name = l.Name,
                                                           ProductSpec = l.ProductSpec,
                                                           Money = l.Money,
@@ -862,6 +864,7 @@ namespace MELVABEX.Controllers
             });
         }
 
+        [HttpPost]
         public JsonResult CompetitorPriceAdd(string cookies, string name, string Spec, decimal money, decimal actual, DateTime date)
         {
             return InvokeFunction(delegate(ref SysActionResult ret)

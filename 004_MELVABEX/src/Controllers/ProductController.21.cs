@@ -121,7 +121,7 @@ namespace MELVABEX.Controllers
                 // number. The client reads these fields in swapped form.
                 SOAIBview.ContractNum = item.SupplyName;
                 SOAIBview.FromNo = item.ContractNum;
-                SOAIBview.BillId = item.ID;
+                SOAIBview.BillId = item.Id;
                 SOAIBview.FromId = item.ContractId == null ? 0 : Convert.ToInt64(item.ContractId);
                 SOAIBview.StorageId = item.StorageId;
                 SOAIBview.InId = item.SupplyId;
@@ -209,7 +209,7 @@ namespace MELVABEX.Controllers
                 data.InitializeFromJObject(JObject.Parse(record));
                 StorageOutAndInBill StorageOutAndInBills = new StorageOutAndInBill();
                 StorageOutAndInBills.BillNo = data.String("BillNo");
-                StorageOutAndInBills.Type = data.Int32("Type");
+                StorageOutAndInBills.Type = data.String("Type");
                 StorageOutAndInBills.StorageId = data.Int64("StorageId");
                 StorageOutAndInBills.StorageNo = data.String("StorageNo");
                 StorageOutAndInBills.StorageName = data.String("StorageName");
@@ -220,12 +220,12 @@ namespace MELVABEX.Controllers
                 StorageOutAndInBills.Remark = data.String("Remark");
                 // ActionTime is set again at 209 with a fresh DateTime.Now.
                 StorageOutAndInBills.ActionTime = DateTime.Now;
-                StorageOutAndInBills.ActionUserName = MemberShip.Current.LoginNo;
+                StorageOutAndInBills.ActionUserName = MemberShip.Current.UserName;
                 StorageOutAndInBills.ActionTime = DateTime.Now;
                 StorageOutAndInBills.ActionByName = MemberShip.Current.FullName;
-                StorageOutAndInBills.ActionBy = MemberShip.Current.ID;
-                StorageOutAndInBills.ActionByGroupName = CategoryHelper.GetName(MemberShip.Current.GroupID);
-                StorageOutAndInBills.ActionByGroup = MemberShip.Current.GroupID;
+                StorageOutAndInBills.ActionBy = MemberShip.Current;
+                StorageOutAndInBills.ActionByGroupName = MemberShip.Current.Group?.Name;
+                StorageOutAndInBills.ActionByGroup = MemberShip.Current.Group?.Id.ToString();
                 decimal inventoryNumber = data.Decimal("InventoryNumber");
                 // The stored InventoryNumber never exceeds Number. For example, 12 posted against
                 // a Number of 10 stores 10.
@@ -247,7 +247,7 @@ namespace MELVABEX.Controllers
                     soai.StorageId = data1.Int64("StorageId");
                     // The bill was saved above so that its ID is set and can be copied onto every
                     // line.
-                    soai.BillId = StorageOutAndInBills.ID;
+                    soai.BillId = StorageOutAndInBills.Id;
                     soai.BillNo = StorageOutAndInBills.BillNo;
                     soai.ProductCategory = data1.String("ProductCategory");
                     soai.ProductNo = data1.String("ProductNo");
@@ -270,13 +270,13 @@ namespace MELVABEX.Controllers
                     soai.FromNo = StorageOutAndInBills.FromNo;
                     soai.Number = data1.Decimal("Number");
                     soai.InventoryNumber = data1.Decimal("InventoryNumber");
-                    soai.StorageName = CategoryHelper.GetName(StorageOutAndInBills.StorageId);
+                    soai.StorageName = new EntityBiz<Storage>().FindById(StorageOutAndInBills.StorageId)?.Name;
                     soai.Direction = StorageOutAndInBills.Direction;
                     soai.Type = StorageOutAndInBills.Type;
                     soai.ActionByGroup = StorageOutAndInBills.ActionByGroup;
                     soai.ActionTime = data1.DateTime("ActionTime");
                     soai.ActionUserName = StorageOutAndInBills.ActionUserName;
-                    soai.ActionBy = StorageOutAndInBills.ActionBy;
+                    soai.ActionBy = StorageOutAndInBills.ActionBy.Id.ToString();
                     soai.ActionByName = StorageOutAndInBills.ActionByName;
                     soai.ActionByGroupName = StorageOutAndInBills.ActionByGroupName;
                     soai.Remark = data1.String("Remark");
@@ -340,7 +340,7 @@ namespace MELVABEX.Controllers
                             Expression c1 = Expression.Constant(itemValue);
                             // Standard, Name and UnitOfWeight match by exact equality, not
                             // containment.
-                            Expression n1 = Expression.Convert(Expression.Property(parameter0, "Standard"), typeof(string));
+                            Expression n1 = Expression.Convert(Expression.Property(parameter0, "Spec"), typeof(string));
                             var lambda1 = Expression.Lambda<Func<Product, bool>>(Expression.Equal(n1, c1), parameter0);
                             wherelambda = wherelambda.And(lambda1);
                             break;
@@ -370,16 +370,16 @@ namespace MELVABEX.Controllers
 
                 ProductId PI = new ProductId();
                 PI.HigherTead = item.HigherTead;
-                PI.LowerLimit = item.LowerLimit;
-                PI.TopLimit = item.TopLimit;
+                PI.LowerLimit = item.LowestStockNum;
+                PI.TopLimit = item.HighestStockNum;
                 PI.LowerTead = item.LowerTead;
-                PI.Standard = item.Standard;
+                PI.Standard = item.Spec;
                 PI.UnitOfWeight = item.UnitOfWeight;
-                PI.Name = CategoryHelper.GetName(item.NameID);
-                PI.CategoryName = CategoryHelper.GetName(item.Category);
-                PI.CategoryNo = CategoryHelper.GetCode(item.Category);
-                PI.Code = item.Code;
-                PI.ID = item.ID;
+                PI.Name = new EntityBiz<DictionaryData>().FindById(item.NameID)?.Data;
+                PI.CategoryName = new EntityBiz<Category>().FindById(item.CategoryId)?.Name;
+                PI.CategoryNo = item.CategoryId;
+                PI.Code = item.No;
+                PI.ID = item.Id;
                 PIlist.Add(PI);
             }
 
@@ -414,21 +414,21 @@ namespace MELVABEX.Controllers
                 Product P = new Product();
                 // Category is read as a decimal and cast to int, so a fractional value is
                 // truncated.
-                P.Category = (int)data.Decimal("Category");
+                P.CategoryId = (int)data.Decimal("Category");
                 P.NameID = data.Int32("Name");
-                P.Name = CategoryHelper.GetName(P.NameID);
-                P.Code = data.String("Code");
-                P.Units = data.String("Units");
-                P.Price = data.Decimal("Price");
+                P.Name = new EntityBiz<DictionaryData>().FindById(P.NameID)?.Data;
+                P.No = data.String("Code");
+                P.Units = data.Int32("Units");
+                P.GeneralCustomerPrice = data.Decimal("Price");
                 P.Tax = data.Decimal("Tax");
                 P.UnitOfWeight = data.String("UnitOfWeight");
                 P.Purpose = data.String("Purpose");
                 P.Others = data.String("Others");
-                P.Standard = data.String("Standard");
+                P.Spec = data.String("Standard");
                 P.LowerTead = data.Decimal("LowerTead");
                 P.HigherTead = data.Decimal("HigherTead");
-                P.LowerLimit = data.Decimal("LowerLimit");
-                P.TopLimit = data.Decimal("TopLimit");
+                P.LowestStockNum = data.Decimal("LowerLimit");
+                P.HighestStockNum = data.Decimal("TopLimit");
                 // Missing image fields are stored as empty strings. SaveProduct stores them as
                 // they come, so null stays null there.
                 P.Img1 = data.String("Img1") == null ? "" : data.String("Img1");
@@ -464,21 +464,21 @@ namespace MELVABEX.Controllers
             // first assignment throws.
             Product P = this.ProductService.SelectProductByID(data.Int0("ID"));
 
-            P.Category = Convert.ToInt32(data.Decimal("Category"));
+            P.CategoryId = Convert.ToInt32(data.Decimal("Category"));
             P.NameID = data.Int32("Name");
-            P.Name = CategoryHelper.GetName(P.NameID);
-            P.Code = data.String("Code");
-            P.Units = data.String("Units");
-            P.Price = data.Decimal("Price");
+            P.Name = new EntityBiz<DictionaryData>().FindById(P.NameID)?.Data;
+            P.No = data.String("Code");
+            P.Units = data.Int32("Units");
+            P.GeneralCustomerPrice = data.Decimal("Price");
             P.Tax = data.Decimal("Tax");
             P.UnitOfWeight = data.String("UnitOfWeight");
             P.Purpose = data.String("Purpose");
-            P.Standard = data.String("Standard");
+            P.Spec = data.String("Standard");
             P.Others = data.String("Others");
             P.LowerTead = data.Decimal("LowerTead");
             P.HigherTead = data.Decimal("HigherTead");
-            P.LowerLimit = data.Decimal("LowerLimit");
-            P.TopLimit = data.Decimal("TopLimit");
+            P.LowestStockNum = data.Decimal("LowerLimit");
+            P.HighestStockNum = data.Decimal("TopLimit");
             P.Img1 = data.String("Img1");
             P.Img2 = data.String("Img2");
             P.Img3 = data.String("Img3");
@@ -502,11 +502,11 @@ namespace MELVABEX.Controllers
             Product product = this.ProductService.SelectProductByID(IDvalue);
             // A product counts as in use if any contract item has the same Name, compared by text
             // rather than ID. Every contract item is loaded to check this.
-            IList<ContractItem> list = this.ContractService.SelectContractItemList(p => true);
+            IList<ContractDetails> list = this.ContractService.SelectContractItemList(p => true);
             string Msg;
-            foreach (ContractItem item in list)
+            foreach (ContractDetails item in list)
             {
-                if (item.Name == product.Name)
+                if (item.Product?.Name == product.Name)
                 {
                     Msg = product.Name + "已经被使用，删除失败";
 
@@ -516,8 +516,8 @@ namespace MELVABEX.Controllers
                     });
                 }
             }
-            // A soft delete: the row is kept and flagged IsDeleted.
-            product.IsDeleted = true;
+            // A soft delete: the row is kept and put into the recycle bin.
+            product.InRecycleBin = true;
             this.ProductService.InsertOrUpdateProduct(product);
             Msg = product.Name + "删除成功";
             return this.Json(new
@@ -536,20 +536,20 @@ namespace MELVABEX.Controllers
             // "Category" is required: a missing key gives null here and ToString() throws.
             string category = jo["Category"].ToString();
             IList<Product> plist = this.ProductService.SelectProductAll();
-            MemberShip ms = MemberShip.Current;
+            User ms = MemberShip.Current;
             // The product code is generated from the current user's login and all existing
             // products.
-            string code = Code.CodeProduct<Product>(ms.LoginNo, plist, category);
+            string code = Code.CodeProduct<Product>(ms.UserName, plist, category);
             DictionaryData dd = this.CodeTableService.FindDictionaryDataByValue(category);
             // FindDictionaryDataByValue with an empty Units string may give null, and reading
-            // du.Text then throws.
+            // du.Data then throws.
             DictionaryData du = this.CodeTableService.FindDictionaryDataByValue(Units);
             return this.Json(new
             {
-                name = dd.Text,
+                name = dd.Data,
                 code = code,
-                nameID = dd.ID,
-                units = du.Text,
+                nameID = dd.Id,
+                units = du.Data,
                 standard = Standard
             });
         }
@@ -669,7 +669,7 @@ namespace MELVABEX.Controllers
             st.ArrivalTime = data.DateTime("ArrivalTime");
             // TransMoney is read as Int32, so any fractional amount in the request is not kept.
             st.TransMoney = data.Int32("TransMoney");
-            st.InNum = data.String("InNum");
+            st.InNum = data.Decimal("InNum");
             st.State = data.Int32("State");
             st.Remark = data.String("Remark");
             st.EditTime = DateTime.Now;
@@ -692,8 +692,8 @@ namespace MELVABEX.Controllers
                     msg = "调用于存储的运输单据需要确认！"
                 });
             }
-            st.OutStorageId = soaib.ID;
-            st.OutNum = data.String("OutNum");
+            st.OutStorageId = soaib.Id;
+            st.OutNum = data.Decimal("OutNum");
 
             //保存入库管理stList
             this.ProductService.InsertOrUpdateStorageTrans(st);  
@@ -703,10 +703,10 @@ namespace MELVABEX.Controllers
             msgOfAddStorageProduct = "";
 
             //创建存储单单号
-            MemberShip ms = MemberShip.Current;
+            User ms = MemberShip.Current;
             // The storage code is generated only from transport bills already in state 2 or
             // higher. The bill saved just above has not yet reached state 2, so it is not counted.
-            string storageCode = StorageCode.CodeProduct<StorageTrans>(ms.LoginNo, this.ProductService.SelectStorageTransList().Where(o => o.State >= 2).ToList(),"StorageTrans");
+            string storageCode = StorageCode.CodeProduct<StorageTrans>(ms.UserName, this.ProductService.SelectStorageTransList().Where(o => o.State >= 2).ToList(),"StorageTrans");
             //保存到存储单
             this.ProcessTransToStorageTotal(st, JArray.Parse(jdata), storageCode, soaib);
 
@@ -756,7 +756,7 @@ namespace MELVABEX.Controllers
                     st2.Standard = storageProduct.Standard;
                     st2.Units = storageProduct.Units;
                     st2.CheckState = Convert.ToInt32(State.未删除);
-                    st2.OutId = soaib.ID;
+                    st2.OutId = soaib.Id;
                     st2.OutNo = soaib.BillNo;
                     // The ordered quantity as posted, read before the else branch lowers
                     // A["Number"]. The over-storage override below uses this original figure.
@@ -825,7 +825,7 @@ namespace MELVABEX.Controllers
                     st2.ProductNo = storageProduct.ProductNo;                   
                     st2.Standard = storageProduct.Standard;
                     st2.Units = storageProduct.Units;
-                    st2.OutId = soaib.ID;
+                    st2.OutId = soaib.Id;
                     st2.OutNo = soaib.BillNo;
                     st2.CheckState = Convert.ToInt32(State.未删除);
                     st2.GroupCode = storageCode + base0 +"000" +1;//存储批次
@@ -877,7 +877,7 @@ namespace MELVABEX.Controllers
             st.TransNo = data.String("TransNo");
             st.ArrivalTime = data.DateTime("ArrivalTime");
             st.TransMoney = data.Int32("TransMoney");
-            st.InNum = data.String("InNum");
+            st.InNum = data.Decimal("InNum");
             st.Remark = data.String("Remark");
 
             //判断此单据状态是否为"待确认"
@@ -925,15 +925,15 @@ namespace MELVABEX.Controllers
             StorageOutAndInBill soaib = this.ProductService.SelectStorageOutAndInBillById(st.OutStorageId);
                      
             // Loaded but not used by the checks that follow.
-            StorageTotal ssss = this.ProductService.FindStorageTotalByItemID(soaib.ID);
-            // FirstOrDefault() returns null when no code table entry has this Text, and reading
+            StorageTotal ssss = this.ProductService.FindStorageTotalByItemID(soaib.Id);
+            // FirstOrDefault() returns null when no code table entry has this Data, and reading
             // ChildID1 then throws. The same applies to "有出入库" below.
-            var state1 = this.CodeTableService.SelectCodeTableAll(wleft => true, 1, 1, "ASC", "ID").Where(a => a.Text == "存储").FirstOrDefault().ChildID1;
+            var state1 = this.CodeTableService.SelectCodeTableAll(wleft => true, 1, 1, "ASC", "ID").Where(a => a.Data == "存储").FirstOrDefault().ChildID1;
             var parameter = Expression.Parameter(typeof(DictionaryData), "slinq");
             var right = Expression.Equal(Expression.Property(parameter, "ChildID1"), Expression.Constant(state1));
             var lamb = Expression.Lambda<Func<DictionaryData, bool>>(right, parameter);
             var resul = CodeTableService.SelectDictionaryDataByWhere(lamb);
-            var state2 = this.CodeTableService.SelectCodeTableAll(wleft => true, 1, 1, "ASC", "ID").Where(a => a.Text == "有出入库").FirstOrDefault().ChildID2;
+            var state2 = this.CodeTableService.SelectCodeTableAll(wleft => true, 1, 1, "ASC", "ID").Where(a => a.Data == "有出入库").FirstOrDefault().ChildID2;
             var parameter2 = Expression.Parameter(typeof(DictionaryData), "slinq");
             var right2 = Expression.Equal(Expression.Property(parameter2, "ChildID2"), Expression.Constant(state2));
             var lamb2 = Expression.Lambda<Func<DictionaryData, bool>>(right2, parameter2);
@@ -942,7 +942,7 @@ namespace MELVABEX.Controllers
             // Collects the dictionary entries whose Value names a master table, leaving out
             // "remark". Each one is then checked for rows that still reference this transport
             // bill.
-            var diss = CodeTableService.SelectDictionaryDataByWhere(a => a.Value != "remark"
+            var diss = CodeTableService.SelectDictionaryDataByWhere(a => a.Value.ToString() != "remark"
                                               && (resul.Select(p => p.Value).Contains(a.Value) || res.Select(p => p.Value).Contains(a.Value)));
 
 
@@ -955,7 +955,7 @@ namespace MELVABEX.Controllers
             {
                 // Single quotes in the table name are doubled so the name stays inside the SQL
                 // string literal.
-                IList<DBRelation> Dblist = this.RecordService.SelectDBRelationList("SelfMasterTableName = '" + (item.Value == null ? null : item.Value.Replace("'", "''")) + "'", "", "Asc");
+                IList<DBRelation> Dblist = this.RecordService.SelectDBRelationList("SelfMasterTableName = '" + (item.Value == null ? null : item.Value.ToString().Replace("'", "''")) + "'", "", "Asc");
 
                 int isRelated = 0;
                 resultMessage = "";
@@ -997,7 +997,7 @@ namespace MELVABEX.Controllers
             IList<DictionaryData> list = this.CodeTableService.SelectDictionaryDataAll();
             foreach (DictionaryData item in list)
             {
-                if (item.Text == "调用于存储")
+                if (item.Data == "调用于存储")
                 {
                     // Deletion is refused while the bill's State equals DetailValue3 of the
                     // "调用于存储" dictionary entry.
@@ -1011,7 +1011,7 @@ namespace MELVABEX.Controllers
                     }
                     else if (dd.DetailValue1 == item.ChildID1 || dd.DetailValue2 == item.ChildID2 || dd.DetailValue3 == item.ChildID3)
                     {
-                        Msg = item.Text.ToString() + "+" + item.Value.ToString();
+                        Msg = item.Data.ToString() + "+" + item.Value.ToString();
                         return this.Json(new
                         {
                             msg = Msg
@@ -1028,7 +1028,7 @@ namespace MELVABEX.Controllers
             //删除StorageTrans表信息
             this.AddOtherValueFromRequest(st);
             st.State = 0;
-            st.IsDeleted = true;
+            st.InRecycleBin = true;
             this.ProductService.InsertOrUpdateStorageTrans(st);
             Msg = "删除成功";
 
@@ -1039,7 +1039,7 @@ namespace MELVABEX.Controllers
             hAction.ActionNo = recordconfig.RecordNo;
             hAction.MasterDataTableName = recordconfig.MasterTableName;
             hAction.DataDetailtableName = recordconfig.DetailTableName;
-            hAction.MasterDataId = st.ID;
+            hAction.MasterDataId = st.StorageTransId;
             hAction.DataDetailId = st.InNum;
             hAction.AddBy = MemberShip.Current;
             hAction.EditBy = MemberShip.Current;

@@ -117,7 +117,7 @@ namespace MELVABEX.Controllers
                 OperateTime = DateTime.Now,
                 OperatePeople = curr.Account,
                 Remark = "",
-                ProductId = contractdetails.Product,
+                ProductId = contractdetails.Product.Id,
                 StorageName = storageInventory.StorageName
             };
             factory.Delegator.Save(storageOutAndIn);
@@ -312,7 +312,7 @@ namespace MELVABEX.Controllers
             using (var tran = factory.Delegator.BeginTransaction())
             {
                 (ret.Entity as ReceiptsBill).Bulid(factory);
-                (ret.Entity as ReceiptsBill).DoDeleteDatail();
+                (ret.Entity as ReceiptsBill).DoDeleteDetail();
             }
         }
 
@@ -410,7 +410,7 @@ namespace MELVABEX.Controllers
                         }
                     }
                 });
-                PublicHelper.OutQueryExcel<StorageOutAndIn>(tran, "出入库记录一览", true, ret.OnParseProp + PublicHelper.ObjResolver_AddLeft("__", PropIndex.MakerIDName, PropIndex.Auditor));
+                PublicHelper.OutQueryExcel<StorageOutAndIn>(tran, "出入库记录一览", true, ret.ParsePropHandlers() + PublicHelper.ObjResolver_AddLeft("__", PropIndex.MakerIDName, PropIndex.Auditor));
                 var idsList = new List<long>();
                 // The list shown by the export above supplies the check ids. Its items must be
                 // awx<StorageCheck, Group, User, User>, or the foreach cast throws.
@@ -474,7 +474,7 @@ namespace MELVABEX.Controllers
                         factory.Delegator.Update(sCheck);
                     }
                 });
-                PublicHelper.OutQueryExcel<StorageOutAndIn>(tran, "出入库记录一览", true, ret.OnParseProp + PublicHelper.ObjResolver_AddLeft("__", PropIndex.MakerIDName, PropIndex.Auditor));
+                PublicHelper.OutQueryExcel<StorageOutAndIn>(tran, "出入库记录一览", true, ret.ParsePropHandlers() + PublicHelper.ObjResolver_AddLeft("__", PropIndex.MakerIDName, PropIndex.Auditor));
                 var idsList = new List<long>();
                 foreach (awx<StorageCheck, Group, User, User> item in ret.AnyShow["list"])
                 {
@@ -573,7 +573,7 @@ namespace MELVABEX.Controllers
                 Array HeadData = Request.QueryString["sortArray"].Split(',');
                 // Only bb equal to "1" turns traversal on; any other value turns it off.
                 bool Traversal = Request.QueryString["bb"].ToString() == "1" ? true : false;
-                PublicHelper.OutQueryExcel<SpecialPrice>(tran, FileName, Traversal, ret.OnParseProp + PublicHelper.ObjResolver_AddLeft("__", PropIndex.StorageID, PropIndex.COID), HeadData);
+                PublicHelper.OutQueryExcel<SpecialPrice>(tran, FileName, Traversal, ret.ParsePropHandlers() + PublicHelper.ObjResolver_AddLeft("__", PropIndex.StorageID, PropIndex.COID), HeadData);
                 var list = ret.AnyShow["list"];
                 IDataSource dataSource = new AnyShowDataSource() { Source = list };
                 // The CSV is written from the same shown list and headers as the spreadsheet query

@@ -26,27 +26,27 @@ namespace MELVABEX.Controllers
         /// <param name="args"></param>
         private void BuildComplexQuery(ParsePropEventArgs args)
         {
-            if (args.Prop == "Brand")
+            if (args.PropName == "Brand")
             {
                 args.Handled = true;
                 args.Action(Base.Equal("Brand.Id", args.Val));
             }
-            else if (args.Prop == "Category")
+            else if (args.PropName == "Category")
             {
                 args.Handled = true;
-                args.Action(Base.Equal("Category.Id", args.Val));
+                args.Action(Base.Equal("CategoryId", args.Val));
             }
-            else if (args.Prop == "Supplier")
+            else if (args.PropName == "Supplier")
             {
                 args.Handled = true;
                 args.Action(Base.Equal("Supplier.Id", args.Val));
             }
-            else if (args.Prop == "ProductProperty")
+            else if (args.PropName == "ProductProperty")
             {
                 args.Handled = true;
-                args.Action(Base.Equal("ProductProperty.Id", args.Val));
+                args.Action(Base.Equal("ProductProperty", args.Val));
             }
-            else if (args.Prop == "productdate")  //产品资料发布日期查询
+            else if (args.PropName == "productdate")  //产品资料发布日期查询
             {
                 args.Handled = true;
 
@@ -55,9 +55,9 @@ namespace MELVABEX.Controllers
                 DateTime.TryParse(dates[0], out start);
                 DateTime.TryParse(dates[1], out end);
                 end = end.AddDays(1);
-                args.Action(Base.Between("CreateTime", new object[] { start, end }));
+                args.Action(Base.Between("AddTime", new object[] { start, end }));
             }
-            else if (args.Prop == "ProName")
+            else if (args.PropName == "ProName")
             {
                 args.Handled = true;
                 args.Action(Base.InsensitiveLike("Name", args.Val));
@@ -74,14 +74,16 @@ namespace MELVABEX.Controllers
             PageInfo<Product> pageInfo = new PageInfo<Product>();
 
             string hql = string.Empty;
+            var hqlParams = new Dictionary<string, object>();
 
             if (Params["Query"] != null && Base.Any(Params["Query"]["Name"]))
             {
-                hql = "from Product where ProductStatus!=3 and  (Name like :productName or ProductSn like :productName) " + HqlMk.BuildByParams(Params["Query"], this.BuildComplexQuery);
+                hqlParams["productName"] = "%" + Params["Query"]["Name"] + "%";
+                hql = "from Product where ProductStatus!=3 and  (Name like :productName or ProductSn like :productName) " + HqlMk.BuildByParams((ParameterBag)Params["Query"], this.BuildComplexQuery, hqlParams);
             }
             else
             {
-                hql = "from Product where ProductStatus!=3  " + HqlMk.BuildByParams(Params["Query"], this.BuildComplexQuery);
+                hql = "from Product where ProductStatus!=3  " + HqlMk.BuildByParams((ParameterBag)Params["Query"], this.BuildComplexQuery, hqlParams);
             }
 
 
@@ -91,19 +93,19 @@ namespace MELVABEX.Controllers
             else if (Params["order"] == "asc") { hql += " order by " + SortProperty(Params["property"]) + " asc"; }
             else { hql += " order by ModifyTime desc"; }
 
-            pageInfo = productService.QueryByHQL(hql, pageInfo);
+            pageInfo = productService.QueryByHQL(hql, pageInfo, hqlParams);
             var proList = pageInfo.List;
             List<long> pids = proList.Select((p) => { return p.Id; }).ToList();
 
             //显示客户对应产品售价,组装客户信息
-            List<MemberGrade> memberGrade = memberGradeService.QueryAll().ToList();
+            List<MemberGrade> memberGrade = gradeService.GetAllGradesList();
             long? customerId = Params["customerId"] == null ? (long?)null : (long)Params["customerId"];
-            Customer customer = new Customer();
+            Customer customer = (customerId.HasValue ? new EntityBiz<Customer>().FindById(customerId) : null) ?? new Customer();
             Dictionary<long, string> grades = new Dictionary<long, string>();
 
             memberGrade.ForEach((m) =>
             {
-                grades.Add(m.Id, m.Grade);
+                grades.Add(m.Id, m.Name);
             });
             var isMember = memberGrade.Any((m) =>
             {
@@ -122,24 +124,24 @@ namespace MELVABEX.Controllers
 
             ret.OnParseEntity += (sender, args) =>
             {
-                if (customerId.HasValue && args.Path == "Product")
+                if (customerId.HasValue && args.EntityId == "Product")
                 {
                     long mid = (customer.Id != 0 && customer.MemberGrade.HasValue) ? customer.MemberGrade.Value : -1;
                     long cid = customer.Id == 0 ? -1 : customer.Id;
-                    var product = args.Auto as Product;
+                    var product = args.Entity as Product;
 
                     if (product != null)
                     {
-                        var retPrice = gradePriceList.Where((p) => { return p.MemberGrade == mid; }).Select((p) => { return p.Price; }).FirstOrDefault();
-                        args.Result.Add("现价", retPrice);
-                        args.Result.Add("彩标售价", cu.MemberGradeDisplay);
-                        var speprice = specialPriceList.Where((p) => { return p.Customer.Id == cid && p.Product.Id == product.Id; }).Select((p) => { return p.Price; }).FirstOrDefault();
-                        args.Result.Add("成本价", speprice);
+                        var retPrice = gradePriceList.Where((p) => { return p.MemberGrade == mid; }).Select((p) => { return p.Prints; }).FirstOrDefault();
+                        args.JObject.Add("现价", retPrice);
+                        args.JObject.Add("彩标售价", cu.MemberGradeDisplay);
+                        var speprice = specialPriceList.Where((p) => { return p.CustomerId == cid && p.Product.Id == product.Id; }).Select((p) => { return p.Prints; }).FirstOrDefault();
+                        args.JObject.Add("成本价", speprice);
                     }
                 }
             };
 
-            return ret.Success(pageInfo.List, (long)pageInfo.TotalCount);
+            return ret.Succeed(pageInfo.List, (long)pageInfo.TotalCount);
         }
 
         /// <summary>
@@ -202,7 +204,7 @@ namespace MELVABEX.Controllers
             if (Params["order"] != null && Params["order"] == "desc") { hql += " order by " + SortProperty(Params["property"]) + " desc"; }
             else if (Params["order"] != null && Params["order"] == "asc") { hql += " order by " + SortProperty(Params["property"]) + " asc"; }
             pageInfo = productService.QueryByHQL(hql, pageInfo);
-            return ret.Success(pageInfo.List, pageInfo.TotalCount);
+            return ret.Succeed(pageInfo.List, pageInfo.TotalCount);
         }
 
         /// <summary>
@@ -223,7 +225,7 @@ namespace MELVABEX.Controllers
             if (Params["order"] != null && Params["order"] == "desc") { hql += " order by " + SortProperty(Params["property"]) + " desc"; }
             else if (Params["order"] != null && Params["order"] == "asc") { hql += " order by " + SortProperty(Params["property"]) + " asc"; }
             pageInfo = productService.QueryByHQL(hql, pageInfo);
-            return ret.Success(pageInfo.List, pageInfo.TotalCount);
+            return ret.Succeed(pageInfo.List, pageInfo.TotalCount);
         }
 
         /// <summary>
@@ -242,7 +244,7 @@ namespace MELVABEX.Controllers
             else if (Params["order"] != null && Params["order"] == "asc") { hql += " order by " + SortProperty(Params["property"]) + " asc"; }
             else { hql += " order by Id asc"; }
             pageInfo = productService.QueryByHQL(hql, pageInfo);
-            return ret.Success(pageInfo.List, pageInfo.TotalCount);
+            return ret.Succeed(pageInfo.List, pageInfo.TotalCount);
         }
 
         /// <summary>
@@ -259,9 +261,9 @@ namespace MELVABEX.Controllers
             hql = "from Product where ProductStatus=3 ";
             if (Params["order"] != null && Params["order"] == "desc") { hql += " order by " + SortProperty(Params["property"]) + " desc"; }
             else if (Params["order"] != null && Params["order"] == "asc") { hql += " order by " + SortProperty(Params["property"]) + " asc"; }
-            else { hql += " order by CreateTime desc"; }
+            else { hql += " order by AddTime desc"; }
             pageInfo = productService.QueryByHQL(hql, pageInfo);
-            return ret.Success(pageInfo.List, pageInfo.TotalCount);
+            return ret.Succeed(pageInfo.List, pageInfo.TotalCount);
         }
 
         /// <summary>
@@ -280,7 +282,7 @@ namespace MELVABEX.Controllers
             else if (Params["order"] != null && Params["order"] == "asc") { hql += " order by " + SortProperty(Params["property"]) + " asc"; }
             else { hql += " order by Id asc"; }
             pageInfo = productService.QueryByHQL(hql, pageInfo);
-            return ret.Success(pageInfo.List, pageInfo.TotalCount);
+            return ret.Succeed(pageInfo.List, pageInfo.TotalCount);
         }
 
         /// <summary>
@@ -297,9 +299,9 @@ namespace MELVABEX.Controllers
             hql = "from Product where ProductStatus=5 ";
             if (Params["order"] != null && Params["order"] == "desc") { hql += " order by " + SortProperty(Params["property"]) + " desc"; }
             else if (Params["order"] != null && Params["order"] == "asc") { hql += " order by " + SortProperty(Params["property"]) + " asc"; }
-            else { hql += " order by CreateTime desc"; }
+            else { hql += " order by AddTime desc"; }
             pageInfo = productService.QueryByHQL(hql, pageInfo);
-            return ret.Success(pageInfo.List, pageInfo.TotalCount);
+            return ret.Succeed(pageInfo.List, pageInfo.TotalCount);
         }
 
         /// <summary>
@@ -320,9 +322,9 @@ namespace MELVABEX.Controllers
             pageInfo.Limit = Params["Limit"] == null ? DEF_PAGE_LIMIT : (int)Params["Limit"];
             if (Params["order"] == "desc") { hql += " order by " + SortProperty(Params["property"]) + " desc"; }
             else if (Params["order"] == "asc") { hql += " order by " + SortProperty(Params["property"]) + " asc"; }
-            else { hql += " order by CreateTime desc"; }
+            else { hql += " order by AddTime desc"; }
             pageInfo = productService.QueryByHQL(hql, pageInfo);
-            return ret.Success(pageInfo.List, (long)pageInfo.TotalCount);
+            return ret.Succeed(pageInfo.List, (long)pageInfo.TotalCount);
         }
 
         /// <summary>
@@ -338,9 +340,9 @@ namespace MELVABEX.Controllers
             pageInfo.Limit = Params["Limit"] == null ? DEF_PAGE_LIMIT : (int)Params["Limit"];
             if (Params["order"] == "desc") { hql += " order by " + SortProperty(Params["property"]) + " desc"; }
             else if (Params["order"] == "asc") { hql += " order by " + SortProperty(Params["property"]) + " asc"; }
-            else { hql += " order by CreateTime desc"; }
+            else { hql += " order by AddTime desc"; }
             pageInfo = productService.QueryByHQL(hql, pageInfo);
-            return ret.Success(pageInfo.List, (long)pageInfo.TotalCount);
+            return ret.Succeed(pageInfo.List, (long)pageInfo.TotalCount);
         }
 
         /// <summary>
@@ -367,7 +369,7 @@ namespace MELVABEX.Controllers
                     productService.Update(c);
                 }
             }
-            return ret.Success();
+            return ret.Succeed();
         }
 
         /// <summary>
@@ -384,9 +386,9 @@ namespace MELVABEX.Controllers
             }
             else
             {
-                ret.ScriptContent = @"DelTips();"; //返回错误描述
+                ret.Code = @"DelTips();"; //返回错误描述
             }
-            return ret.Success();
+            return ret.Succeed();
         }
 
         /// <summary>
@@ -395,7 +397,7 @@ namespace MELVABEX.Controllers
         public ActionResult Create(Product p, string productProperty)
         {
             SysActionResult ret = new SysActionResult();
-            IList<Product> pro = productService.QueryBy("ProductSn", p.ProductSn, session.Ower.Depart.Id);
+            IList<Product> pro = productService.QueryBy("ProductSn", p.ProductSn, memberShip.Current.Depart.Id);
             if (pro.Count == 0)
             {
                 IList<Product> list = productService.QueryAll();     //查找数据库中编号列表
@@ -418,7 +420,7 @@ namespace MELVABEX.Controllers
                         l.PCName = p.ModifyPerson.Name + "创建产品";
                         p.DProId.LEId.Add(l);
                         DepartmentPro d = new DepartmentPro();
-                        d.Department = session.Ower.Depart;
+                        d.Department = memberShip.Current.Depart;
                         d.PW = 1;
                         d.LEId.Add(l);
                         IList<DepartmentPro> dp = new List<DepartmentPro>().ToList();
@@ -447,26 +449,26 @@ namespace MELVABEX.Controllers
                                 }
                             }
                         }
-                        return ret.Success();
+                        return ret.Succeed();
                     }
                     else
                     {
-                        ret.ScriptContent = @"BooTip();";
-                        return ret.Success();
+                        ret.Code = @"BooTip();";
+                        return ret.Succeed();
                     }  //返回错误描述
                 }
                 else
                 {
-                    ret.ContentData("编号已被使用");
-                    ret.ScriptContent = @"Akey();";  //返回错误描述
-                    return ret.Success();
+                    ret.Message = "编号已被使用";
+                    ret.Code = @"Akey();";  //返回错误描述
+                    return ret.Succeed();
                 }
             }
             else
             {
-                ret.ContentData("编号已被使用");
-                ret.ScriptContent = @"Akey();";
-                return ret.Success();
+                ret.Message = "编号已被使用";
+                ret.Code = @"Akey();";
+                return ret.Succeed();
             }
         }
 
@@ -478,7 +480,7 @@ namespace MELVABEX.Controllers
 
             SysActionResult ret = new SysActionResult();
             Product old = productService.Query(p.Id);
-            if (session.Ower == null)
+            if (memberShip.Current == null)
             {
                 p.Department = old.Department;
             }
@@ -488,8 +490,8 @@ namespace MELVABEX.Controllers
             {
                 if (old.UseCapacity < 0)
                 {
-                    ret.ScriptContent = @"NoCapacity()";
-                    return ret.Success();
+                    ret.Code = @"NoCapacity()";
+                    return ret.Succeed();
                 }
                 //发生修改时，更新
                 TaskContents task = ApplicationContainer.MailTasker.CreateNewTask(SubProductTaskHelper.TaskTemplate);
@@ -525,7 +527,7 @@ namespace MELVABEX.Controllers
                 old.ProductSn = p.ProductSn;
                 old.ProductImg = p.ProductImg;
                 old.MaxImg = p.MaxImg;
-                old.Category = p.Category;
+                old.CategoryId = p.CategoryId;
                 old.Brand = p.Brand;
                 old.Supplier = p.Supplier;
                 old.Spec = p.Spec;
@@ -535,11 +537,11 @@ namespace MELVABEX.Controllers
                 old.PackageLinkRel = p.PackageLinkRel;
                 old.ProductStatus = p.ProductStatus;
                 old.Desc = p.Desc;
-                old.CreateTime = p.CreateTime;
+                old.AddTime = p.AddTime;
                 old.ModifyTime = DateTime.Now;
                 old.PlanProductDate = p.PlanProductDate;
                 old.ModifyPerson = p.ModifyPerson;
-                old.ProductUnit = p.ProductUnit;
+                old.Units = p.Units;
                 old.ProductProperty = p.ProductProperty;
                 old.SearchKeyWords = p.SearchKeyWords;
                 old.BasePrice = p.BasePrice;
@@ -566,12 +568,12 @@ namespace MELVABEX.Controllers
                     }
 
                 }
-                return ret.Success();
+                return ret.Succeed();
             }
             else
             {
-                ret.ScriptContent = @"BooTip();";
-                return ret.Success();
+                ret.Code = @"BooTip();";
+                return ret.Succeed();
             }  //返回错误描述,库存数量不能为负
 
         }
@@ -618,14 +620,14 @@ namespace MELVABEX.Controllers
             if (email == "")
             {
 
-                ret.ContentData("邮箱地址不能为空");
-                return ret.Success();
+                ret.Message = "邮箱地址不能为空";
+                return ret.Succeed();
 
             }
 
-            ret.ContentData("订阅成功");
+            ret.Message = "订阅成功";
 
-            return ret.Success();
+            return ret.Succeed();
         }
 
         /// <summary>

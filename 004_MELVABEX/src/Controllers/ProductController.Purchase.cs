@@ -10,15 +10,15 @@ namespace MELVABEX.Controllers
 
         private MemberShip memberShip { get { return MELVABEXSessionManager.Identity(); } }
 
-        private ICBCRMQueryFactory requestFactory;
+        private ProductQueryFactory requestFactory;
 
-        private ICBCRMQueryFactory factory
+        private ProductQueryFactory factory
         {
             get
             {
                 if (requestFactory == null)
                 {
-                    requestFactory = MELVABEXAppContext.GetQueryFactory();
+                    requestFactory = new ProductQueryFactory(MELVABEXAppContext.GetQueryFactory());
                     requestFactory.ControllerContext = ControllerContext;
                     requestFactory.MemberShip = memberShip;
                 }

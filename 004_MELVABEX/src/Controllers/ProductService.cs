@@ -41,6 +41,67 @@ namespace MELVABEX.Controllers
             return products;
         }
 
+        /// <summary>The page (Start, Limit) of the HQL's products with the count of all of them (ProductController.24); parameters are its named values.</summary>
+        public PageInfo<Product> QueryByHQL(string hql, PageInfo<Product> page, IDictionary<string, object> parameters = null)
+        {
+            var repository = MELVABEXAppContext.GetQueryFactory().NRepository;
+            parameters = parameters ?? new Dictionary<string, object>();
+            int order = hql.LastIndexOf(" order by ", System.StringComparison.Ordinal);
+            page.TotalCount = (int)repository.Find<long>("select count(*) " + (order < 0 ? hql : hql.Substring(0, order)), parameters).First();
+            page.List = repository.Find<Product>(hql, parameters, page.Start / page.Limit + 1, page.Limit).ToList();
+            return page;
+        }
+
+        public Product Query(long id)
+        {
+            return new EntityBiz<Product>().FindById(id);
+        }
+
+        public IList<Product> QueryAll()
+        {
+            return new EntityBiz<Product>().FindAll();
+        }
+
+        /// <summary>The products of the department whose property of that name holds the value.</summary>
+        public IList<Product> QueryBy(string property, string value, long departmentId)
+        {
+            return MELVABEXAppContext.GetQueryFactory().NRepository.Find<Product>("from Product where " + property + " = :value and Department.Id = :department",
+                new Dictionary<string, object> { { "value", value }, { "department", departmentId } }).ToList();
+        }
+
+        /// <summary>The package links the product stands in.</summary>
+        public IList<ProductPackageLink> StructPackage(long id)
+        {
+            return MELVABEXAppContext.GetQueryFactory().Query<ProductPackageLink>().Where(m => m.InRecycleBin == false && m.Product.Id == id).ToList();
+        }
+
+        /// <summary>Saves a new product with its department link and that link's records.</summary>
+        public void Create(Product product)
+        {
+            var factory = MELVABEXAppContext.GetQueryFactory();
+            if (product.DProId != null)
+            {
+                foreach (var link in product.DProId.LEId)
+                    factory.Repository.Save(link);
+                factory.Repository.Save(product.DProId);
+            }
+            factory.Repository.Save(product);
+            factory.Repository.SubmitChange();
+        }
+
+        public void Update(Product product)
+        {
+            new EntityBiz<Product>().SaveOrUpdate(product);
+        }
+
+        /// <summary>Deletes the product for good.</summary>
+        public void Del(Product product)
+        {
+            var factory = MELVABEXAppContext.GetQueryFactory();
+            factory.Repository.Delete(product);
+            factory.Repository.SubmitChange();
+        }
+
         private ICollection<Product> GetSpecialProducts(string name, long? productGroup, long? gradeId, long? customerId)
         {
             var factory = MELVABEXAppContext.GetQueryFactory();

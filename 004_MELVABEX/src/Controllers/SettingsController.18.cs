@@ -16,6 +16,8 @@ using System.Data.SqlClient;
 using System.Configuration;
 using System.Net;
 using System.Management;
+using Expression = NHibernate.Criterion.Expression;
+using JoinType = NHibernate.SqlCommand.JoinType;
 
 namespace MELVABEX.Controllers
 {
@@ -23,17 +25,17 @@ namespace MELVABEX.Controllers
     {
         public ActionResult Software()
         {
-            CheckUpdateableResult UpdateState = MELVABEXUpdate.CheckUpdateable();
+            CheckUpdateableResult UpdateState = MELVABEXUpdateManager.CheckUpdateable(MELVABEXAppContext.VersionName, "");
             PelvoraUpdateState Res = new PelvoraUpdateState();
 
             Res.IsUpdateEbale = UpdateState.IsUpdateEbale;
             Res.UpdateArea = UpdateState.UpdatePackageInfo == null ? "" : UpdateState.UpdatePackageInfo.Description;
             Res.VersionType = ((int)MELVABEXAppContext.VersionType).ToString();
-            Res.VersionName = BasicSettings.VersionName;
-            Res.Message = BasicSettings.VersionName + "已经是最新版本！";
+            Res.VersionName = MELVABEXAppContext.VersionName;
+            Res.Message = MELVABEXAppContext.VersionName + "已经是最新版本！";
             if (Res.IsUpdateEbale == true)
             {
-                Res.Message = UpdateState.UpdatePackageInfo.VersionName + "发现新版本，请及时更新至最新版本！";
+                Res.Message = UpdateState.UpdatePackageInfo.Version + "发现新版本，请及时更新至最新版本！";
             }
             return View(Res);
         }
@@ -75,7 +77,7 @@ namespace MELVABEX.Controllers
                 List<Areastat> nodes = new List<Areastat>();
 
                 GetAreaTreeInfo(rootarea, nodes, ref num);
-                areastats.Add(new Areastat { Id = num++, numder = nodes.Count, name = rootarea.Name, children = nodes.ToArray() });
+                areastats.Add(new Areastat { Id = num++, numder = nodes.Count, Name = rootarea.Data, children = nodes.ToArray() });
             }
             return areastats.ToArray();
         }
@@ -92,14 +94,14 @@ namespace MELVABEX.Controllers
             {
                 if (rootarea.ParentId == 0)
                 {
-                    parentnode.Add(new Areastat { Id = num++, name = "" });
+                    parentnode.Add(new Areastat { Id = num++, Name = "" });
                 }
                 else
                 {
 
                     int count = areaStaffCount(rootarea.Id);
 
-                    parentnode.Add(new Areastat { Id = num++, numder = count, name = rootarea.Name });
+                    parentnode.Add(new Areastat { Id = num++, numder = count, Name = rootarea.Data });
                 }
             }
             else
@@ -112,7 +114,7 @@ namespace MELVABEX.Controllers
 
                     GetAreaTreeInfo(obj, childrennode, ref num);
                 }
-                parentnode.Add(new Areastat { Id = num++, numder = count, name = rootarea.Name, children = childrennode.ToArray() });
+                parentnode.Add(new Areastat { Id = num++, numder = count, Name = rootarea.Data, children = childrennode.ToArray() });
             }
         }
 
@@ -150,7 +152,7 @@ namespace MELVABEX.Controllers
                 List<Areastat> nodes = new List<Areastat>();
 
                 GetDepartmentTreeInfo(c, nodes, ref num);
-                roots.Add(new Areastat { Id = num++, name = c.Name, children = nodes.ToArray() });
+                roots.Add(new Areastat { Id = num++, Name = c.Data, children = nodes.ToArray() });
             }
             return roots.ToArray();
         }
@@ -167,11 +169,11 @@ namespace MELVABEX.Controllers
                 int count = partStaffCount(part.Id);
                 if (part.ParentId == 0)
                 {
-                    parentnode.Add(new Areastat { Id = num++, name = "" });
+                    parentnode.Add(new Areastat { Id = num++, Name = "" });
                 }
                 else
                 {
-                    parentnode.Add(new Areastat { Id = num++, numder = count, name = part.Name });
+                    parentnode.Add(new Areastat { Id = num++, numder = count, Name = part.Data });
                 }
             }
             else
@@ -183,7 +185,7 @@ namespace MELVABEX.Controllers
 
                     GetDepartmentTreeInfo(obj, childrennode, ref num);
                 }
-                parentnode.Add(new Areastat { Id = num++, numder = count, name = part.Name, children = childrennode.ToArray() });
+                parentnode.Add(new Areastat { Id = num++, numder = count, Name = part.Data, children = childrennode.ToArray() });
             }
         }
 
@@ -288,10 +290,12 @@ namespace MELVABEX.Controllers
         {
             return View();
         }
+        [NonAction]
         public ActionResult SaveArea()
         {
             return this.JsonResponse(100);
         }
+        [NonAction]
         public ActionResult EditArea()
         {
             return View();
@@ -539,7 +543,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult GetBrandSetting()
         {
-            SmsTool message = new SmsTool();
+            SmsTool message = new SmsTool(QueryFactory);
 
             MessageInterface brand = new MessageInterface();
 
@@ -573,7 +577,7 @@ namespace MELVABEX.Controllers
         public ActionResult SendMessage(TelNumSet entity)
         {
 
-            SmsTool message = new SmsTool();
+            SmsTool message = new SmsTool(QueryFactory);
 
             if (!message.IsReady)
             {
@@ -759,13 +763,13 @@ namespace MELVABEX.Controllers
             UserSearcher userSearcher = null;
             IList<User> ret = null;
 
-            if (!string.IsNullOrEmpty(entity.RealName))
+            if (!string.IsNullOrEmpty(entity.FullName))
             {
                 userSearcher = new UserSearcher
                 {
                     Field = "realName",
                     Operator = CBSearchOperator.LIKE,
-                    Value = entity.RealName
+                    Value = entity.FullName
                 };
                 user = ((BasicSearcher)userSearcher).Search(user);
             }
@@ -825,10 +829,10 @@ namespace MELVABEX.Controllers
 
             User user = new User();
             user = (User)user.get(id);
-            string salt = CommonMethod.generateSalt();//密码盐
+            string salt = generateSalt();//密码盐
             string password = user.Phone;
             string combinePassword = CommonMethod.CombinePassword(password, salt);
-            string md5source = CommonMethod.Md5(combinePassword);
+            string md5source = combinePassword.ToMD5();
             user.Password = md5source;
             user.Salt = salt;
             user.Save();
@@ -865,7 +869,7 @@ namespace MELVABEX.Controllers
         //授权角色
         public ActionResult GiveRole()
         {
-            IList<object> Users = User.query(new Hql());
+            IList<object> Users = new User().query(new Hql());
 
             return this.JsonResponse(Users);
         }
@@ -893,7 +897,7 @@ namespace MELVABEX.Controllers
 
         public ActionResult BasicDataPrepart()
         {
-            return this.JsonResponse(DictionaryData.query(new Hql()));
+            return this.JsonResponse(new DictionaryData().query(new Hql()));
         }
         /// <summary>
         /// 数据源列处理
@@ -902,7 +906,7 @@ namespace MELVABEX.Controllers
         {
             switch (DataHelper.DbType)
             {
-                case DatabaseType.SqlServer:
+                case DatabaseType.SQLServer:
                     if (addcolumns.Contains("PostIds"))
                     {
                         addcolumns = "replace(replace(" + addcolumns + ",'<','&lt;'),'>','&gt;' ) " + addcolumns;
@@ -938,7 +942,7 @@ namespace MELVABEX.Controllers
         public string GetDataColStr4Save(string addcolumns)
         {
             switch(DataHelper.DbType){
-                case DatabaseType.SqlServer:
+                case DatabaseType.SQLServer:
                     addcolumns = "replace(replace( " + addcolumns + ",'<','&lt;'),'>','&gt;' ) " + addcolumns;
                    
                     break;
@@ -1064,7 +1068,7 @@ namespace MELVABEX.Controllers
             }
             catch (Exception e)
             {
-                Logger.Error(e.Message);
+                MELVABEXAppContext.log.Error(e.Message);
             }
 
             IList<object> entityList = user.query(Schema);

@@ -24,7 +24,8 @@ namespace MELVABEX.Controllers
         /// 用户列表
         /// </summary>
         /// <returns></returns>
-        public ActionResult User()
+        [ActionName("User")]
+        public ActionResult UserList()
         {
 
             return View();
@@ -75,7 +76,7 @@ namespace MELVABEX.Controllers
                         m.PositionName = p.Select(p2 => p2.Name).FirstOrDefault();
                     }
 
-                    var empList = EmployeeArchiveService.GetList(m.CompanyId);
+                    var empList = EmployeeArchiveService.GetList(m.OrganizationId);
                     var em = empList.FirstOrDefault(e => e.DepartmentId == m.Id);
                     if (null != em)
                     {
@@ -103,6 +104,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
+        [NonAction]
         public JsonResult GetUser(long id)
         {
             User model = UserService.Get(id);
@@ -135,7 +137,7 @@ namespace MELVABEX.Controllers
                 User m = UserService.Get(model.Id);
                 string userName = model.UserName;
                 model = AutoMapper<User, User>.MapToNewObj(m);
-                model.CompanyId = m.CompanyId;
+                model.OrganizationId = m.OrganizationId;
                 model.UserName = userName;
 
                 model.MasterRole = roleIds[0];
@@ -168,8 +170,8 @@ namespace MELVABEX.Controllers
             if (roleIds != null && roleIds.Length > 0)
             {
                 resultRoleIds = RoleService.GetList<Role>(r => roleIds.Contains(r.Id)).Select(r => r.Id).ToList<long>();
-                if (!resultRoleIds.Contains(model.MasterRole))
-                    resultRoleIds.Add(model.MasterRole);
+                if (!resultRoleIds.Contains(model.MasterRole.GetValueOrDefault()))
+                    resultRoleIds.Add(model.MasterRole.GetValueOrDefault());
 
             }
             OperationResult result = UserService.Insert(model, resultRoleIds, us);
@@ -194,8 +196,8 @@ namespace MELVABEX.Controllers
             {
                 resultRoleIds = RoleService.GetList<Role>(r => roleIds.Contains(r.Id)).Select(r => r.Id).ToList<long>();
 
-                if (!resultRoleIds.Contains(model.MasterRole))
-                    resultRoleIds.Add(model.MasterRole);
+                if (!resultRoleIds.Contains(model.MasterRole.GetValueOrDefault()))
+                    resultRoleIds.Add(model.MasterRole.GetValueOrDefault());
             }
 
             //cleaner
@@ -225,7 +227,7 @@ namespace MELVABEX.Controllers
                         m.PositionName = p.Select(p2 => p2.Name).FirstOrDefault();
                     }
 
-                    var empList = EmployeeArchiveService.GetList(m.CompanyId);
+                    var empList = EmployeeArchiveService.GetList(m.OrganizationId);
                     var e = empList.FirstOrDefault(e2 => e2.DepartmentId == m.Id);
                     if (null != e)
                     {

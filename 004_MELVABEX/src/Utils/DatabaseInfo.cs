@@ -8,6 +8,7 @@ namespace MELVABEX.Utils
     {
         public const string SQLServer = "sqlserver";
         public const string MySql = "mysql";
+        public const string Oracle = "oracle";
     }
 
     /// <summary>

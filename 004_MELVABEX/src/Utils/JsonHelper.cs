@@ -34,7 +34,7 @@ namespace MELVABEX.Utils
         }
 
         /// <summary>The object as JSON text.</summary>
-        public static string ToJsonString(object value)
+        public static string ToJsonString(this object value)
         {
             return Newtonsoft.Json.JsonConvert.SerializeObject(value);
         }

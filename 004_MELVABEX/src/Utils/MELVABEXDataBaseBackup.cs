@@ -44,6 +44,29 @@ namespace MELVABEX.Utils
             }
         }
 
+        /// <summary>Whether the backups go to the default folder: the newest saved backup setting's, else true (SettingsController.18).</summary>
+        public static bool IsDefaultPath
+        {
+            get
+            {
+                var last = MELVABEXAppContext.GetQueryFactory().Query<DatabaseBackup>().OrderByDescending(b => b.Id).Take(1).ToList().FirstOrDefault();
+                return last == null || last.IsDefaultPath;
+            }
+        }
+
+        /// <summary>Where the last manual backup went (SettingsController.18).</summary>
+        public static string backdirPath;
+
+        /// <summary>Backs up now (SettingsController.18 asks for a backup only): the folder it went to, else BackupNow's message.</summary>
+        public static string ReductionDataBase(bool backup)
+        {
+            if (!backup) throw new NotSupportedException();
+            string path;
+            if (!BackupNow(out path)) return path;
+            backdirPath = path;
+            return "备份文件已备份至：" + path;
+        }
+
         //update the backup paths
         public static void SetDatabaseBackupLocalPath()
         {

@@ -61,6 +61,22 @@ namespace MELVABEX.Utils
         {
             return Dictionary.GetDictionaryByID(id.Value);
         }
+
+        /// <summary>The entries outside the recycle bin; those the condition takes; the entry of a code in the dictionary of a key (CustomerController.35).</summary>
+        public IEnumerable<DictionaryData> Search()
+        {
+            return new EntityBiz<DictionaryData>().FindAll();
+        }
+
+        public IEnumerable<DictionaryData> Find(Func<DictionaryData, bool> predicate)
+        {
+            return Search().Where(predicate);
+        }
+
+        public DictionaryData DictionaryDatas(string key, int code)
+        {
+            return Search().FirstOrDefault(d => d.DictDataKey == key && d.Value == code);
+        }
     }
 
     /// <summary>Writes an entity as its own values (text, numbers, dates, flags), not the records it links to.</summary>

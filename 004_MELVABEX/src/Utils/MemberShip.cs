@@ -11,6 +11,9 @@ namespace MELVABEX.Utils
     {
 
         public User Current { get; set; }
+        /// <summary>The id of the member's department (0 when none) and the member's account (ProductController.22).</summary>
+        public long Group { get { return Current != null && Current.Group != null ? Current.Group.Id : 0; } }
+        public string Account { get { return Current == null ? null : Current.Account; } }
 
         /// <summary>Ids of the current user's department and of the departments above it.</summary>
         public List<long> BelongDeptTree

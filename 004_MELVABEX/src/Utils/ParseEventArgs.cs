@@ -7,6 +7,13 @@ namespace MELVABEX.Utils
 {
     public class ParseEventArgs : EventArgs
     {
+        /// <summary>Names the MarketController.16 handlers match and write (no file gives them: each its own name; a record's
+        /// own property by this program's name, the written entity as the result's data).</summary>
+        public const string Entity = "Data", id = "Id", sponsor = "Sponsor", year = "Year", marketingCampaign = "MarketingCampaign", AddTime = "AddTime",
+            isSaveAs = "isSaveAs", isNew = "isNew", addBy = "addBy", addEmpId = "addEmpId", lastSaveBy = "lastSaveBy", lastSaveEmpId = "lastSaveEmpId",
+            isEdit = "isEdit", sponsorid = "sponsorid", category = "category", campaignType = "campaignType", name = "name", relevance = "relevance",
+            sponsorslabel = "sponsorslabel", lastSaveDate = "lastSaveDate", isSigned = "isSigned", startDateTime = "startDateTime", title = "title";
+
         public string PropName { get; private set; }
  
         public Boolean Handled { get; set; }

@@ -153,6 +153,16 @@ namespace MELVABEX.Utils
         public dynamic Record { get { return Entity; } }
         /// <summary>A list a record service answers with, beside the data.</summary>
         public object Extra { get; set; }
+        /// <summary>Lists shown with the answer, by name (ProductController.22 reads "list"; not written out).</summary>
+        public IDictionary<string, IEnumerable> AnyShow { get; } = new Dictionary<string, IEnumerable>();
+        /// <summary>The property handlers subscribed so far, to be combined with others (ProductController.22).</summary>
+        public EventHandler<ParsePropEventArgs> ParsePropHandlers() { return onParseProp; }
+        /// <summary>ProductController.19's answer parts: the signed-in member's user (not written), the data, the values handed back and the page's values.</summary>
+        [JsonIgnore, System.Web.Script.Serialization.ScriptIgnore]
+        public object item { get; set; }
+        public object result { get { return Data; } set { Data = value; } }
+        public string[] back_args { get; set; }
+        public object ViewBag { get; set; }
 
         /// <summary>The size of the whole list a page in Data is taken from (not written out).</summary>
         public int Count { get; set; }
@@ -168,6 +178,7 @@ namespace MELVABEX.Utils
         public object ExResult { get { return Data; } set { Data = value; } }
         /// <summary>The data (ToolsController.2.2).</summary>
         public object Obj { get { return Data; } set { Data = value; } }
+        public string Msg { get { return Message; } set { Message = value; } }
         /// <summary>The result as the action's answer (ToolsController.2.2).</summary>
         public SysActionResult ToContent() { return this; }
         /// <summary>This result's data with its entity handlers: set on another result, that one writes them.</summary>
@@ -629,9 +640,9 @@ namespace MELVABEX.Utils
             this.OnParseProp += this.ParseComman;
             JObject data;
             bool handled = false;
-            if (this.Data is string)
+            if (this.Data is string || (this.Data != null && (this.Data.GetType().IsPrimitive || this.Data is decimal)))
             {
-                // A text is written as itself, not as the list of its characters.
+                // A text is written as itself, not as the list of its characters; a number or flag as itself, not as an empty object.
                 jObj.Add(new JProperty(DATA, this.Data));
                 handled = true;
             }

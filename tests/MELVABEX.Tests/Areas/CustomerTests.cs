@@ -766,5 +766,108 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("name=\"keyword\"", Get("/Customer/RemindBirth").Body);
             Assert.Contains("客户管理", Get("/Customer/CustomerView").Body);
         }
+
+        private static long Entry(long dictionary, string data, string code = null)
+        {
+            return Convert.ToInt64(Sql("INSERT INTO DictionaryData (DictionaryId, Data, Code, Sort, Enable, InRecycleBin) VALUES (@p0, @p1, @p2, 0, 1, 0); SELECT LAST_INSERT_ID()", dictionary, data, code));
+        }
+
+        // job 3 (.33): the search lists the live customers whose names, spellings or phones hold the text, last changed first
+        [Fact]
+        public void TheSearchListsTheLiveCustomersHoldingTheTextLastChangedFirst()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO Customer (Name, AliasName, OwnerType, InRecycleBin, UpdateTime, IsDealed) VALUES (@p0, 'a', 0, 0, '2024-01-01', 1), ('b', @p1, 0, 0, '2024-02-01', 0), (@p2, 'c', 0, 1, NULL, 0)", tag + "1", "x" + tag, tag + "3");
+            var found = Post("/Customer/Search", "name=" + tag);
+            Assert.Equal(2, (int)found.Json("total"));
+            var rows = (JArray)found.Json("rows");
+            Assert.Equal(new[] { "b", tag + "1" }, rows.Select(r => (string)r["Name"]));
+            Assert.Equal(new[] { false, true }, rows.Select(r => (bool)r["red"]));
+        }
+
+        // job 3 (.33): a saved customer takes its type and company kind from the dictionary, gets a code and a change record
+        [Fact]
+        public void ASavedCustomerGetsItsEntriesACodeAndAChangeRecordAndNeedsAType()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var type = Entry(100172, "t" + tag);
+            var kind = Entry(100171, "k" + tag, "Company");
+            var saved = Post("/Customer/Save", "Name=" + tag + "&Dictionary.Id=" + type + "&IsCompany.Id=" + kind);
+            Assert.True((bool)saved.Json("success"));
+            var id = (long)saved.Json("id");
+            Assert.Equal(tag + "|" + type + "|" + kind + "|GB", Convert.ToString(Sql("SELECT CONCAT(Name, '|', Dictionary, '|', IsCompany, '|', Country) FROM Customer WHERE Id = @p0", id)));
+            Assert.StartsWith("CGB", Convert.ToString(Sql("SELECT Code FROM Customer WHERE Id = @p0", id)));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM HisBy27SList WHERE Customer = @p0", id)));
+
+            var updated = Post("/Customer/Save", "Id=" + id + "&Name=" + tag + "2&Dictionary.Id=" + type + "&IsCompany.Id=" + kind);
+            Assert.Equal(tag + "2", (string)updated.Json("name"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM HisBy27SList WHERE Customer = @p0", id)));
+            // The auto-save sets the editor and sales unit of the customer of that name.
+            Post("/Customer/AutoSave", "Name=" + tag + "2&LastEditer=7&SaleUnitId=9");
+            Assert.Equal("7|9", Convert.ToString(Sql("SELECT CONCAT(LastEditer, '|', SaleUnitId) FROM Customer WHERE Id = @p0", id)));
+            // Without a type the save answers with the program's error.
+            Assert.Equal("098", (string)Ajax("POST", "/Customer/Save", "Name=" + tag).Json("Code"));
+        }
+
+        private Answer PostTextFile(string path, string text)
+        {
+            var body = "--b\r\nContent-Disposition: form-data; name=\"file\"; filename=\"c.txt\"\r\nContent-Type: text/plain\r\n\r\n" + text + "\r\n--b--\r\n";
+            return new Answer(_site.Installed.Request("POST", path, "", System.Text.Encoding.UTF8.GetBytes(body), new[] { _session, "Content-Type: multipart/form-data; boundary=b" }, true));
+        }
+
+        // job 8 (.33): the text import adds new customers and updates the one of the same credentials; a bad gender stops it
+        [Fact]
+        public void ImportedRowsAddNewCustomersUpdateTheOneOfTheSameCredentialsAndABadGenderStops()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var kind = Entry(100171, "k" + tag);
+            Entry(100170, "g" + tag);
+            var type = Entry(100172, "t" + tag);
+            Entry(100173, "男");
+            var old = Convert.ToInt64(Sql("INSERT INTO Customer (Name, Credentials, OwnerType, InRecycleBin) VALUES ('old', @p0, 0, 0); SELECT LAST_INSERT_ID()", "c1" + tag));
+            Func<string, string, string, string> row = (name, credentials, gender) => string.Join("\t", new[] { name, "a", "r", "", "", "", "", "k" + tag, "g" + tag, "t" + tag, gender, credentials, "010-1", "", "", "", "", "", "" });
+            var text = "head\n" + row("n1" + tag, "c1" + tag, "男") + "\n" + row("n2" + tag, "c2" + tag, "男") + "\n";
+            var imported = PostTextFile("/Customer/Import", text);
+            Assert.True((bool)imported.Json("success"));
+            Assert.Equal("n1" + tag + "|010-1", Convert.ToString(Sql("SELECT CONCAT(Name, '|', CompanyTel1) FROM Customer WHERE Id = @p0", old)));
+            Assert.Equal(kind + "|" + type + "|GD|SZ", Convert.ToString(Sql("SELECT CONCAT(IsCompany, '|', Dictionary, '|', Province, '|', City) FROM Customer WHERE Name = @p0", "n2" + tag)));
+
+            var refused = PostTextFile("/Customer/Import", "head\n" + row("n3" + tag, "c3" + tag, "x") + "\n");
+            Assert.False((bool)refused.Json("success"));
+            Assert.Contains("第2行", (string)refused.Json("msg"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name = @p0", "n3" + tag)));
+        }
+
+        // job 5 (.33): a merge moves the customer's unsold retail stock to the other customer
+        [Fact]
+        public void AMergeMovesTheUnsoldRetailStockToTheOtherCustomer()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var from = NewCustomer(tag);
+            var to = NewCustomer(tag);
+            Sql("INSERT INTO RStock (Customer, IsSelled, InRecycleBin) VALUES (@p0, 0, 0), (@p0, 0, 0), (@p0, 1, 0)", from);
+            Assert.True((bool)Post("/Customer/MoveRStock", "ccid=" + from + "&ncid=" + to).Json("status"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM RStock WHERE Customer = @p0", to)));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM RStock WHERE Customer = @p0", from)));
+            Assert.False((bool)Post("/Customer/MoveRStock", "ccid=" + from + "&ncid=" + to).Json("status"));
+        }
+
+        // jobs 3, 4 (.33): a customer's business opportunities and its sales protection periods are listed, live ones only
+        [Fact]
+        public void ACustomersOpportunitiesAndSalesProtectionPeriodsAreListedLiveOnly()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = NewCustomer(tag);
+            var other = NewCustomer(tag);
+            Sql("INSERT INTO BusinessOpportunity (Customer, Title, AddTime, InRecycleBin) VALUES (@p0, 'first', '2024-01-01', 0), (@p0, 'second', '2024-02-01', 0), (@p0, 'binned', '2024-03-01', 1), (@p1, 'other', '2024-01-01', 0)", customer, other);
+            var opportunities = Post("/Customer/SearchCustomerKins", "doc=" + customer);
+            Assert.Equal(2, (int)opportunities.Json("total"));
+            Assert.Equal(new[] { "second", "first" }, ((JArray)opportunities.Json("rows")).Select(r => (string)r["Title"]));
+
+            Sql("INSERT INTO PrptHis (Customer, SPTime, SPUser, EPTime, InRecycleBin) VALUES (@p0, '2024-01-02 03:04:05', @p1, '2024-02-02', 0), (@p0, '2024-03-01', NULL, '2024-04-01', 0), (@p0, '2024-05-01', NULL, '2024-06-01', 1)", customer, Admin());
+            var periods = (JArray)Post("/Customer/PrptDetail", "cid=" + customer).Json("rows");
+            Assert.Equal(new[] { "2024-01-02 03:04:05", "2024-03-01 12:00:00" }, periods.Select(p => (string)p["STime"]).OrderBy(t => t));
+            Assert.Equal(new[] { "-", "admin" }, periods.Select(p => (string)p["SU"]).OrderBy(u => u));
+        }
     }
 }

@@ -430,9 +430,66 @@ namespace MELVABEX.Tests.Areas
             var act = Insert("INSERT INTO MarketActivity (ActivityTheme, MarketingCampaignId, InRecycleBin) VALUES (@p0, @p1, 0)", tag + "-x", a);
 
             var campaigns = LookUp("/Market/GetAllMarketingCampaigns", tag);
-            Assert.Equal(new[] { a + "=" + tag + "-a", b + "=" + tag + "-b" }, campaigns.Select(c => (long)c["Id"] + "=" + (string)c["Name"]).OrderBy(x => x).ToArray());
+            Assert.Equal(new[] { a + "=" + tag + "-a", b + "=" + tag + "-b" }, campaigns.OrderBy(c => (long)c["Id"]).Select(c => (long)c["Id"] + "=" + (string)c["Name"]).ToArray());
             var activities = LookUp("/Market/GetAllMarkeActivities", tag);
             Assert.Equal(new[] { act + "=" + tag + "-x" }, activities.Select(c => (long)c["Id"] + "=" + (string)c["Name"]).ToArray());
+        }
+        // job 16 (MarketController.16): a campaign's planned activities, newest first, with their customers and last signed feedback
+        [Fact]
+        public void ACampaignsPlannedActivitiesComeWithTheirCustomersAndLastFeedback()
+        {
+            var tag = Tag();
+            var campaign = Insert("INSERT INTO MarketingCampaign (CampaignTheme, InRecycleBin) VALUES (@p0, 0)", tag);
+            var c1 = Insert("INSERT INTO Customer (Name, InRecycleBin) VALUES (@p0, 0)", tag + "-c1");
+            var c2 = Insert("INSERT INTO Customer (Name, InRecycleBin) VALUES (@p0, 0)", tag + "-c2");
+            var a1 = Insert("INSERT INTO MarketActivity (ActivityTheme, MarketingCampaignId, Customer, InRecycleBin) VALUES (@p0, @p1, @p2, 0)", tag + "-a", campaign, c1);
+            Insert("INSERT INTO MarketActivity (ActivityTheme, MarketingCampaignId, Customer, InRecycleBin) VALUES (@p0, @p1, @p2, 0)", tag + "-b", campaign, c2);
+            Insert("INSERT INTO MarketProbeFeedback (Title, MarketActivity, ModifyDateTime, Signing, InRecycleBin) VALUES (@p0, @p1, '2026-03-04', 1, 0)", tag + "-f", a1);
+
+            var grid = Get("/Market/PlanMarketActivityListDataPager", "isAct=0&page=1&rows=10&campaignId=" + campaign);
+            Assert.Equal(2, (int)grid.Json("total"));
+            var rows = (JArray)grid.Json("rows");
+            Assert.Equal(new[] { tag + "-c2", tag + "-c1" }, rows.Select(r => (string)r["name"]).ToArray());
+            Assert.Equal(c1, (long)rows[1]["customerId"]);
+            Assert.Equal("2026-03-04", (string)rows[1]["lastSaveDate"]);
+            Assert.True((bool)rows[1]["isSigned"]);
+            Assert.Null(rows[0]["isSigned"]);
+        }
+
+        // job 16 (MarketController.16): the campaigns of the same type as the chosen one, without it, with the type's name
+        [Fact]
+        public void TheRelatedCampaignsAreThoseOfTheSameTypeWithItsName()
+        {
+            var tag = Tag();
+            var type = Insert("INSERT INTO MarketCampaignType (Name, InRecycleBin) VALUES (@p0, 0)", tag + "-t");
+            var chosen = Insert("INSERT INTO MarketingCampaign (CampaignTheme, Category, Start, InRecycleBin) VALUES (@p0, @p1, '2026-05-06', 0)", tag + "-a", type);
+            var b = Insert("INSERT INTO MarketingCampaign (CampaignTheme, Category, Start, InRecycleBin) VALUES (@p0, @p1, '2026-05-07', 0)", tag + "-b", type);
+            var c = Insert("INSERT INTO MarketingCampaign (CampaignTheme, Category, Start, InRecycleBin) VALUES (@p0, @p1, '2026-05-08', 0)", tag + "-c", type);
+            Insert("INSERT INTO MarketingCampaign (CampaignTheme, Category, InRecycleBin) VALUES (@p0, @p1, 0)", tag + "-other", type + 1000000);
+
+            var rows = (JArray)Get("/Market/RelativeToMarketActivityPager", "page=1&rows=10&campaignId=" + chosen).Json("rows");
+            Assert.Equal(new[] { c, b }, rows.Select(r => (long)r["Id"]).ToArray());
+            Assert.Equal(tag + "-t", (string)rows[0]["categoryName"]);
+            Assert.Equal("2026-05-07", (string)rows[1]["startDateTime"]);
+        }
+
+        // job 19 (MarketController.16): all the channels with their names; the channel page tells a member without the rights he may not save
+        [Fact]
+        public void TheChannelsAreListedAndTheChannelPageTellsTheRights()
+        {
+            var tag = Tag();
+            var a = Insert("INSERT INTO Channel (FullName, InRecycleBin) VALUES (@p0, 0)", tag + "-a");
+            var b = Insert("INSERT INTO Channel (FullName, InRecycleBin) VALUES (@p0, 0)", tag + "-b");
+            var all = JArray.Parse(Get("/Market/QueryAllChannels").Body);
+            Assert.Equal(new[] { a + "=" + tag + "-a", b + "=" + tag + "-b" },
+                all.Where(c => ((string)c["itemname"] ?? "").StartsWith(tag)).Select(c => (long)c["id"] + "=" + (string)c["itemname"]).ToArray());
+
+            var page = Get("/Market/ChannelAddOrEdit", "id=" + a).Body;
+            Assert.Contains("<dd class=\"IsCanSave\">True</dd>", page);
+            Assert.Contains(tag + "-a", page);
+            var plain = _site.Installed.Get("/Market/ChannelAddOrEdit", "id=" + a, true, SignInPlainUser()).Body;
+            Assert.Contains("<dd class=\"IsCanSave\">False</dd>", plain);
+            Assert.Contains("<dd class=\"IsMaintain\">False</dd>", plain);
         }
     }
 }

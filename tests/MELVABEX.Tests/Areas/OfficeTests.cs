@@ -677,5 +677,56 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("098", (string)sent.Json("Code"));
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM WorkAndFinance WHERE SystemPk = @p0", report + 2)));
         }
+
+        private static string[] Rows(Answer answer, Func<JToken, string> value)
+        {
+            return ((JObject)answer.Json("Data")).Properties().Select(p => value(p.Value)).ToArray();
+        }
+
+        // job 60 (.27): the document query lists the live users the member added (his own range), paged by start and limit
+        [Fact]
+        public void TheDocumentQueryListsTheMembersOwnRecordsPagedByStartAndLimit()
+        {
+            var session = SignInPlainUser();
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 10);
+            Sql("INSERT INTO `User` (UserName, FullName, Email, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, AddBy, InRecycleBin) VALUES " +
+                "(CONCAT(@p0, 'a'), 'a', '', 1, 0, 0, 0, 0, 0, @p1, 0), (CONCAT(@p0, 'b'), 'b', '', 1, 0, 0, 0, 0, 0, @p1, 0), (CONCAT(@p0, 'c'), 'c', '', 1, 0, 0, 0, 0, 0, @p1, 1), (CONCAT(@p0, 'd'), 'd', '', 1, 0, 0, 0, 0, 0, @p2, 0)",
+                tag, PlainUserId, AdminId());
+            var all = _site.Installed.Get("/Office/DocumentManagement", "", true, session);
+            Assert.Equal(2, (int)all.Json("Total"));
+            Assert.Equal(new[] { tag + "a", tag + "b" }, Rows(all, r => (string)r["UserName"]));
+            var page = _site.Installed.Get("/Office/DocumentManagement", "start=1&limit=1", true, session);
+            Assert.Equal(new[] { tag + "b" }, Rows(page, r => (string)r["UserName"]));
+            Assert.Equal(2, (int)page.Json("Total"));
+            Assert.Equal(4L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Logs WHERE UserId = @p0 AND ActionDescription = 'queryDocument'", PlainUserId)));
+        }
+
+        // job 60 (.27): the recently-viewed query lists the records of today or of the week; another period is no answer
+        [Fact]
+        public void TheRecentlyViewedQueryListsTodaysOrTheWeeksRecordsAndAnswersNothingForAnotherPeriod()
+        {
+            var session = SignInPlainUser();
+            var me = PlainUserId.ToString();
+            Sql("INSERT INTO LogBrowse (UpdateDate, UpdateBy, InRecycleBin) VALUES (NOW(), @p0, 0), (NOW(), @p0, 0), (@p1, @p0, 0), (@p2, @p0, 0)", PlainUserId, DateTime.Today.AddDays(-3), DateTime.Today.AddDays(-30));
+            Func<string, Answer> viewed = period => new Answer(_site.Installed.Request("POST", "/Office/GetMRecentlyViewResult", "filterperson=" + period, "", new[] { session }, true));
+            var today = viewed("today");
+            Assert.Equal(2, Rows(today, r => (string)r["UpdateBy"]["text"]).Count(id => id == me));
+            var week = viewed("week");
+            Assert.Equal(3, Rows(week, r => (string)r["UpdateBy"]["text"]).Count(id => id == me));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Logs WHERE UserId = @p0 AND ActionDescription = 'pv'", PlainUserId)));
+            Assert.Equal("", viewed("year").Body);
+        }
+
+        // job 60 (.27): the personal archive gives the member's own fields, and only his
+        [Fact]
+        public void ThePersonalArchiveGivesTheMembersOwnFields()
+        {
+            var session = SignInPlainUser();
+            Sql("UPDATE `User` SET Motto = 'carpe diem', Address = 'road 1', Mobile = '13800000000' WHERE Id = @p0", PlainUserId);
+            var archive = PostAs(session, "/Office/GetBasicInformationOfPersonalDocuments", "");
+            Assert.Equal(1, (int)archive.Json("Total"));
+            var row = archive.Json("Data")["0"];
+            Assert.Equal(new[] { "carpe diem", "road 1", "13800000000" }, new[] { (string)row["Motto"], (string)row["Address"], (string)row["MobilePhoneNumber"] });
+        }
     }
 }

@@ -620,5 +620,97 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("value=\"po" + DateTime.Now.ToString("yyyyMMdd"), Get("/Product/POAdd").Body);
             Assert.Contains("<p class=\"status\">" + tag + "</p>", Get("/Product/OrderDetail", "Status=" + tag).Body);
         }
+
+        // job 22 (.19): a member's competitor prices are imported against the earlier ones of each product, listed newest first and updated by product and day
+        [Fact]
+        public void CompetitorPricesAreImportedAgainstTheEarlierOnesListedAndUpdated()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var product = Convert.ToInt64(Sql("INSERT INTO Product (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            var member = SignInPlainUser();
+            Func<decimal, string, Answer> import = (actual, day) => PostAs(member, "/Product/CompetitorPriceIn", "date=" + day + "&strJson=" + Uri.EscapeDataString("[{\"ProductName\":\"" + tag + "\",\"Name\":\"rival\",\"Money\":40,\"ActualMoney\":" + actual + "}]"));
+            Assert.Equal(1, (int)import(30, "2026-01-04").Json("Data"));
+            Assert.Equal("2," + tag, (string)import(-40, "2026-01-05").Json("Data"));
+            Assert.Equal(1, (int)import(-20, "2026-01-05").Json("Data"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM CompetitorPrice WHERE ProductId = @p0 AND UserId = @p1", product, PlainUserId)));
+
+            Assert.Equal(1, (int)PostAs(member, "/Product/CompetitorPriceUpdata", "prodname=" + tag + "&bay=45&act=-10&date=2026-01-05").Json("Data"));
+            var list = PostAs(member, "/Product/CompetitorPrice", "pageIndex=1&len=30").Json("Data");
+            Assert.Equal(2, (int)list["total"]);
+            Assert.Equal(new[] { "45:-10", "40:30" }, list["Data"].Select(p => (decimal)p["Money"] + ":" + (decimal)p["ActualMoney"]).ToArray());
+            Assert.Equal(2, (int)Get("/Product/Competitor", "pid=" + product).Json("Data"));
+        }
+
+        // job 21 (.19): a brand's products of a department, counted before those without suppliers are left out; an unknown department is refused
+        [Fact]
+        public void ABrandsProductsAreListedForADepartmentAndAnUnknownDepartmentIsRefused()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var brand = Convert.ToInt64(Sql("INSERT INTO Brand (Name, CategoryIds, InRecycleBin) VALUES (@p0, '', 0); SELECT LAST_INSERT_ID();", tag));
+            Sql("INSERT INTO Product (Name, Brand, ProviderIds, InRecycleBin) VALUES ('a', @p0, '3', 0), ('b', @p0, '4,5', 0), ('c', @p0, NULL, 0), ('d', 'other', '6', 0)", tag);
+            var dept = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, Level, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID();", tag));
+            var answer = Get("/Product/ProductListByBrand", "id=" + brand + "&pageIndex=1&len=10&cateids=&deptid=" + dept).Json("Data");
+            Assert.Equal("3", (string)answer["back_args"][0]);
+            Assert.Equal(new[] { "a:3", "b:4,5" }, answer["result"].Select(p => (string)p["name"] + ":" + (string)p["ProviderIds"]).ToArray());
+
+            var refused = Get("/Product/ProductListByBrand", "id=" + brand + "&pageIndex=1&len=10&cateids=&deptid=-5");
+            Assert.False((bool)refused.Json("Result"));
+            Assert.Equal("主部门信息不存在.", (string)refused.Json("Message"));
+        }
+
+        // job 21 (.19): the brands filed under a category
+        [Fact]
+        public void TheBrandsOfACategoryAreListed()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var category = Convert.ToInt64(Sql("INSERT INTO Category (Name, Sort, Enabled, InRecycleBin) VALUES (@p0, 0, 1, 0); SELECT LAST_INSERT_ID();", tag));
+            Sql("INSERT INTO Brand (Name, CategoryIds, InRecycleBin) VALUES (@p0, @p1, 0), (@p2, @p1, 1), (@p3, '', 0)", tag + "in", category + ",", tag + "gone", tag + "out");
+            var brands = Get("/Product/Brands", "categoryIds=" + category).Json("Data")["result"].Select(b => (string)b["Name"]).Where(n => n.StartsWith(tag)).ToArray();
+            Assert.Equal(new[] { tag + "in" }, brands);
+        }
+
+        // job 24 (.22): an issue on a contract line takes its number out of the inventory line's stock into its issued count and records the outbound movement
+        [Fact]
+        public void AnIssueTakesItsNumberOutOfTheInventoryLineAndRecordsTheMovement()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var line = Convert.ToInt64(Sql("INSERT INTO StorageInventory (ProductName, Stock, RealityOut, InRecycleBin) VALUES (@p0, 10, 2, 0); SELECT LAST_INSERT_ID();", tag));
+            Post("/Product/UpdateStorageInventory", "storageInventory.StorageId=" + line + "&storageInventory.StorageName=" + tag + "&contractdetails.OutNum=3&contractdetails.BillId.BillId=77&contractdetails.Product.Id=5");
+            Assert.Equal("7.00000/5.00000", (string)Sql("SELECT CONCAT(Stock, '/', RealityOut) FROM StorageInventory WHERE Id = @p0", line));
+            Assert.Equal(line + "/77/5/3.00000/0.00000/0", (string)Sql("SELECT CONCAT(StorageId, '/', BillId, '/', ProductId, '/', OutNum, '/', InNum, '/', InOrOut) FROM StorageOutAndIn WHERE StorageName = @p0", tag));
+            Assert.Contains("<h1>系统错误：</h1>", Post("/Product/UpdateStorageInventory", "storageInventory.StorageId=-1&contractdetails.OutNum=3&contractdetails.Product.Id=5").Body);
+        }
+
+        // job 23 (.22): a sales order's deposit is its pay percentage of what its paid or closed receipts' deposit and cooperation-fee payments leave unpaid
+        [Fact]
+        public void ASalesOrdersDepositIsItsPercentageOfWhatItsCountedPaymentsLeaveUnpaid()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var order = Convert.ToInt64(Sql("INSERT INTO SalesOrder (Name, TotalPrice, PayMoney, InRecycleBin) VALUES (@p0, 1000, 30, 0); SELECT LAST_INSERT_ID();", tag));
+            Func<int, int, long> bill = (state, deleted) => Convert.ToInt64(Sql("INSERT INTO ReceiptsBill (No, SourceBillId, BillState, IsDelete, InRecycleBin) VALUES (@p0, @p1, @p2, @p3, 0); SELECT LAST_INSERT_ID();", tag, order, state, deleted));
+            long paid = bill(2, 0), closed = bill(3, 0), draft = bill(1, 0), deleted = bill(2, 1);
+            Sql("INSERT INTO ReceiptsBillPay (ReceiptsBill, IsDelete, PaymentType, PaymentMoney, InRecycleBin) VALUES (@p0, 0, '订金', 200, 0), (@p0, 0, '运费', 50, 0), (@p0, 1, '订金', 70, 0), (@p1, 0, '合作费', 100, 0), (@p2, 0, '订金', 400, 0), (@p3, 0, '订金', 500, 0)", paid, closed, draft, deleted);
+            Assert.Equal(210m, decimal.Parse(Post("/Product/CalculateSalesOrderDeposit", "Id=" + order + "&TotalPrice=1000&PayMoney=30").Body.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal(300m, decimal.Parse(Post("/Product/CalculateSalesOrderDeposit", "Id=-1&TotalPrice=1000&PayMoney=30").Body.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        // job 21 (.22): a new model type takes the number after the highest one, written XH and the number in letters
+        [Fact]
+        public void ANewModelTypeTakesTheNextNumberWrittenInLetters()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Product/ExhibitionSave", "ModelName=" + tag);
+            Post("/Product/ExhibitionSave", "ModelName=" + tag);
+            var types = ((string)Sql("SELECT GROUP_CONCAT(CONCAT(TypeId, ':', TypeNo) ORDER BY Id) FROM ModelTypeID WHERE ModelName = @p0", tag)).Split(',');
+            int first = int.Parse(types[0].Split(':')[0]);
+            Assert.Equal(new[] { first + ":XH" + Letters(first), (first + 1) + ":XH" + Letters(first + 1) }, types);
+        }
+
+        private static string Letters(int n)
+        {
+            var text = "";
+            for (; n > 0; n = (n - 1) / 26) text = (char)('A' + (n - 1) % 26) + text;
+            return text;
+        }
     }
 }

@@ -674,5 +674,159 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Post WHERE Id = @p0", b)));
             Assert.Equal("MELVABEX_Settings_Post_NotFind", (string)Post("/Settings/RemovePost", "id=-5").Json("Message"));
         }
+
+        // job 46 (.18): job positions are saved, found by the fields given, edited and deleted
+        [Fact]
+        public void PositionsAreSavedFoundByTheirGivenFieldsUpdatedAndDeleted()
+        {
+            var tag = Tag();
+            var a = Convert.ToInt64(Post("/Settings/SavePosition", "Name=x" + tag + "&Description=p" + tag + "&AreaId=-7").Json("Data")["Id"]);
+            var b = Convert.ToInt64(Post("/Settings/SavePosition", "Name=y" + tag + "&Description=p" + tag + "&AreaId=-7").Json("Data")["Id"]);
+            Assert.Equal(new[] { a, b }, ((JArray)Post("/Settings/SearchPosition", "Description=p" + tag).Json("Data")).Select(p => (long)p["Id"]).OrderBy(i => i));
+            Assert.Equal(new[] { b }, ((JArray)Post("/Settings/SearchPosition", "Description=p" + tag + "&Name=y" + tag).Json("Data")).Select(p => (long)p["Id"]));
+            Post("/Settings/UpdatePosition", "Id=" + b + "&Name=z" + tag + "&Description=p" + tag + "&AreaId=-7");
+            Assert.Equal("z" + tag, (string)Sql("SELECT Name FROM Position WHERE Id = @p0", b));
+            Post("/Settings/DeleteBasic", "areaId=" + a + "&table=Position");
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Position WHERE Id = @p0", a)));
+        }
+
+        // job 46 (.18): sub-departments are counted on their parent and nested in the department tree
+        [Fact]
+        public void SubDepartmentsAreCountedOnTheirParentAndTreed()
+        {
+            var tag = Tag();
+            var root = Convert.ToInt64(Sql("INSERT INTO Area (Data, ParentId, ChildCount, InRecycleBin) VALUES (@p0, 0, 0, 0); SELECT LAST_INSERT_ID();", "r" + tag));
+            Post("/Settings/SaveArea", "ParentId=" + root + "&Data=a" + tag);
+            Post("/Settings/SaveArea", "ParentId=" + root + "&Data=b" + tag);
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT ChildCount FROM Area WHERE Id = @p0", root)));
+            var node = ((JArray)Get("/Settings/GetDepartmentTree").Json("Data")).Single(n => (string)n["Name"] == "r" + tag)["children"][0];
+            Assert.Equal(2, (int)node["numder"]);
+            Assert.Equal(new[] { "a" + tag, "b" + tag }, ((JArray)node["children"]).Select(c => (string)c["Name"]).OrderBy(n => n));
+        }
+
+        // job 46 (.18): editing a sub-department gives its parent department the two default positions once
+        [Fact]
+        public void EditingASubDepartmentGivesItsParentTheDefaultPositionsOnce()
+        {
+            var tag = Tag();
+            var root = Convert.ToInt64(Sql("INSERT INTO Area (Data, ParentId, ChildCount, InRecycleBin) VALUES (@p0, 0, 1, 0); SELECT LAST_INSERT_ID();", "r" + tag));
+            var child = Convert.ToInt64(Sql("INSERT INTO Area (Data, ParentId, ChildCount, InRecycleBin) VALUES (@p0, @p1, 0, 0); SELECT LAST_INSERT_ID();", "c" + tag, root));
+            for (var i = 0; i < 2; i++)
+            {
+                Post("/Settings/UpdateArea", "Id=" + child + "&ParentId=" + root + "&Data=d" + tag + "&FirstLetter=d");
+            }
+            Assert.Equal("d" + tag + "|D", (string)Sql("SELECT CONCAT(Data, '|', Letter) FROM Area WHERE Id = @p0", child));
+            Assert.Equal("总经理,董事长", (string)Sql("SELECT GROUP_CONCAT(Name ORDER BY Id) FROM Position WHERE AreaId = @p0", root));
+            Assert.Equal(8L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Positionpost pp JOIN Position p ON p.Id = pp.position_key WHERE p.AreaId = @p0", root)));
+        }
+
+        // job 48 (.18): an entry becomes its dictionary's default, the former default no longer is
+        [Fact]
+        public void AnEntryBecomesItsDictionarysOnlyDefault()
+        {
+            var dict = 700000000L + new Random().Next(1000000);
+            var a = Convert.ToInt64(Sql("INSERT INTO DictionaryData (DictionaryId, Data, IsDefault, Enable, InRecycleBin) VALUES (@p0, 'a', 1, 1, 0); SELECT LAST_INSERT_ID();", dict));
+            var b = Convert.ToInt64(Sql("INSERT INTO DictionaryData (DictionaryId, Data, IsDefault, Enable, InRecycleBin) VALUES (@p0, 'b', 0, 1, 0); SELECT LAST_INSERT_ID();", dict));
+            Post("/Settings/AddDefault", "areaId=" + b + "&table=DictionaryData&set=true");
+            Assert.Equal(b, Convert.ToInt64(Sql("SELECT GROUP_CONCAT(Id) FROM DictionaryData WHERE DictionaryId = @p0 AND IsDefault = 1", dict)));
+            Assert.NotEqual(a, b);
+        }
+
+        // job 42 (.18): a gateway is set up as the default with its account decrypted, and the test message
+        // goes through it; no number is the code's own refusal
+        [Fact]
+        public void AGatewaySetAsDefaultSendsTheTestMessageAndNoNumberIsRefused()
+        {
+            var account = "sms" + Tag();
+            var encrypted = (string)MELVABEX.Utility.Cryptography.DESCrypto.DESEncrypt(account, "promise", "promise");
+            var set = Post("/Settings/AddMsgSetting", "Name=" + account + "&Channel=2&Password=pw&CompanyNumber=+" + account + "+&Account=" + Uri.EscapeDataString(encrypted));
+            Assert.Equal("设置成功", (string)set.Json("Message"));
+            Assert.Equal(account + "|" + account + "|1", (string)Sql("SELECT CONCAT(Account, '|', CompanyNumber, '|', IsDefault) FROM MessageInterface WHERE Name = @p0", account));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageInterface WHERE IsDefault = 1 AND Name <> @p0", account)));
+            var mobile = "139" + new Random().Next(10000000, 99999999);
+            Assert.Equal("发送成功", (string)Post("/Settings/SendMessage", "TelNum=" + mobile.Substring(0, 3) + "-" + mobile.Substring(3) + "&Message=t" + account).Json("Message"));
+            var received = JArray.Parse(new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString("http://127.0.0.1:8100/_received"));
+            Assert.Contains(received, r => (string)r["account"] == account && (string)r["mobile"] == mobile && (string)r["content"] == "t" + account);
+            var none = Post("/Settings/SendMessage", "TelNum=&Message=x");
+            Assert.Equal(false, (bool)none.Json("Result"));
+            Assert.Equal("接收号码不能为空！", (string)none.Json("Message"));
+        }
+
+        // job 51 (.18): the backup settings are saved; a backup now has only SQL Server's statement, so it
+        // answers the failure and records no backup
+        [Fact]
+        public void BackupSettingsAreSavedAndABackupNowAnswersItsFailure()
+        {
+            var tag = Tag();
+            Assert.Equal("设置成功", (string)Post("/Settings/SaveDataBacic", "IsDefaultPath=true&IsAuto=true&FileName=b" + tag).Json("Message"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM DatabaseBackup WHERE FileName = @p0 AND IsAuto = 1 AND createTime IS NOT NULL", "b" + tag)));
+            var before = Convert.ToInt64(Sql("SELECT MAX(Id) FROM DatabaseBackup"));
+            var backup = JToken.Parse(Post("/Settings/BackupDatabase", "").Body);
+            Assert.DoesNotContain("备份文件已备份至", (string)backup);
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM DatabaseBackup WHERE Id > @p0 AND FileName IS NULL", before)));
+        }
+
+        // job 46 (.18): members are put into a department; choosing none is refused
+        [Fact]
+        public void MembersArePutIntoADepartmentAndChoosingNoneIsRefused()
+        {
+            var tag = Tag();
+            var group = Convert.ToInt64(Post("/Settings/SaveGroup", "Name=g" + tag).Json("Data")["Id"]);
+            SignInPlainUser();
+            var u1 = PlainUserId;
+            SignInPlainUser();
+            var u2 = PlainUserId;
+            Assert.Equal(2L, (long)Post("/Settings/AddGroupUser", "userIds=" + u1 + "&userIds=" + u2 + "&groupId=" + group).Json("Data")["data"]);
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM `User` WHERE `Group` = @p0", group)));
+            Sql("UPDATE `User` SET `Group` = NULL WHERE `Group` = @p0", group);
+            var none = Post("/Settings/AddGroupUser", "groupId=" + group);
+            Assert.Equal(false, (bool)none.Json("Result"));
+            Assert.Equal("请选择用户！", (string)none.Json("Message"));
+        }
+
+        // job 46 (.18): a member's password is reset to his phone number, salted
+        [Fact]
+        public void AMembersPasswordIsResetToHisPhoneSalted()
+        {
+            SignInPlainUser();
+            var user = PlainUserId;
+            var phone = "138" + new Random().Next(10000000, 99999999);
+            Sql("UPDATE `User` SET Phone = @p0 WHERE Id = @p1", phone, user);
+            Assert.Equal(phone, (string)Post("/Settings/ResetPasswword", "id=" + user).Json("Data"));
+            var salt = (string)Sql("SELECT Salt FROM `User` WHERE Id = @p0", user);
+            Assert.False(string.IsNullOrEmpty(salt));
+            Assert.Equal(MELVABEX.Utility.Extensions.ToMD5(MELVABEX.Utility.CommonMethod.CombinePassword(phone, salt)), (string)Sql("SELECT Password FROM `User` WHERE Id = @p0", user));
+        }
+
+        // job 54 (.18): the software page asks the update server and names the newer package it has
+        [Fact]
+        public void TheSoftwarePageNamesTheNewerPackageOfTheUpdateServer()
+        {
+            var folder = Path.Combine(_site.WebRoot, "..", "stubs", "UpdateServer", "packages");
+            var package = Path.Combine(folder, "9." + new Random().Next(1000, 9999) + ".0.0");
+            var tag = Tag();
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(package + ".zip", new byte[] { 0x50, 0x4B, 5, 6, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 });
+            File.WriteAllText(package + ".txt", "d" + tag);
+            try
+            {
+                var body = Get("/Settings/Software").Body;
+                Assert.Contains(Path.GetFileName(package) + "发现新版本", body);
+                Assert.Contains("d" + tag, body);
+            }
+            finally
+            {
+                File.Delete(package + ".zip");
+                File.Delete(package + ".txt");
+            }
+        }
+
+        // job 50 (.18): the server's own IPv4 address
+        [Fact]
+        public void TheServersAddressIsItsOwnIPv4()
+        {
+            var expected = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName()).AddressList.LastOrDefault(ip => ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+            Assert.Equal(expected == null ? "" : expected.ToString(), (string)Get("/Settings/GetAddressIP").Json("Data"));
+        }
 }
 }

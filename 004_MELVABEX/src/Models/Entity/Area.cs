@@ -17,5 +17,11 @@ namespace MELVABEX.Models.Entity
         public virtual int Rank { get; set; }
         /// <summary>The sub-areas as the area lists show them (not stored).</summary>
         public List<Area> children;
+
+        /// <summary>Counts the new sub-area among this area's children (SettingsController.18).</summary>
+        public virtual void SetTotal(Area child)
+        {
+            ChildCount++;
+        }
     }
 }

@@ -7,6 +7,7 @@ namespace MELVABEX.Models.Entity
     public class Category : Basic<long>
     {
         public virtual string Name { get; set; }
+        public virtual string Code { get; set; }
         public virtual Category Parent { get; set; }
         public virtual long? ParentId { get; set; }
         public virtual int Sort { get; set; }

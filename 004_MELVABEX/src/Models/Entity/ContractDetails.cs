@@ -6,6 +6,8 @@ namespace MELVABEX.Models.Entity
 {
     public class ContractDetails : Basic<long>
     {
+        public virtual decimal OutNum { get; set; }
+        public virtual BillProject BillId { get; set; }
         public virtual Contract Contract { get; set; }
         public virtual Product Product { get; set; }
         public virtual decimal? Money { get; set; }

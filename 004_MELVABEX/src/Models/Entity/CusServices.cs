@@ -23,6 +23,7 @@ namespace MELVABEX.Models.Entity
         public virtual DateTime? Time { get; set; }
         public virtual long? OriginalWay { get; set; }
         public virtual bool? RepeatCus { get; set; }
+        public virtual long? ReceiveUser { get; set; }
         // The customer of CustomerId (not mapped; read where the service lists name it).
         internal virtual Customer Customer { get { return CustomerId == null ? null : (Customer)GetRepository().FindById(typeof(Customer), CustomerId.Value); } }
 

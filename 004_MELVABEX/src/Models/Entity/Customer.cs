@@ -31,6 +31,10 @@ namespace MELVABEX.Models.Entity
         public virtual DateTime? LastVisit { get; set; }
         /// <summary>Start of the private protection count: released once CustomerProtectDays pass unsigned.</summary>
         public virtual DateTime? IwCountTime { get; set; }
+        /// <summary>The customer's relevance, owner's condition and owning department as a clue's row shows them (MarketController.16).</summary>
+        public virtual string Relevance { get; set; }
+        public virtual string ConditionOwnerEmp { get; set; }
+        public virtual Group OwnerGroup { get; set; }
 
         /// <summary>Owner type of the centre-expert pool (专管), whose customers get service rows (BaseController.9).</summary>
         public const int CENTEREXPERTOWNERTYPE = 2;
@@ -136,6 +140,8 @@ namespace MELVABEX.Models.Entity
         public virtual string CompanyTel2 { get; set; }
         public virtual long? StageId { get; set; }
         public virtual long? MemberGrade { get; set; }
+        /// <summary>Not stored: the name of its member grade (ProductController.24).</summary>
+        public string MemberGradeDisplay;
         public virtual int? Nature { get; set; }
         public virtual long? BusinessType { get; set; }
         public virtual long? ServiceLabel { get; set; }
@@ -186,5 +192,53 @@ namespace MELVABEX.Models.Entity
         public virtual long? RelationId { get; set; }
         public virtual long? ScaleId { get; set; }
         public virtual long? SourceId { get; set; }
+        /// <summary>The blacklist, status, privacy, data owner, type, sharing, life-cycle and question fields CustomerController.35 reads.</summary>
+        public virtual bool IsBlackList { get; set; }
+        public virtual string StatusText { get; set; }
+        public virtual long? StatusFieldId { get; set; }
+        public virtual bool IsSecret { get; set; }
+        public virtual string SecretReason { get; set; }
+        public virtual long? DataOwnerId { get; set; }
+        public virtual long? TypeFieldId { get; set; }
+        public virtual int? ShareCountOnSameDay { get; set; }
+        public virtual int? ShareDayKey { get; set; }
+        public virtual string Data { get; set; }
+        public virtual CustomerLifeCycle LifeCycle { get; set; }
+        public virtual int MyQuestionCount { get; set; }
+        /// <summary>The type, company kind and gender entries, names, spellings, address, contact, deal and sales-protection fields (CustomerController.33).</summary>
+        public virtual DictionaryData Dictionary { get; set; }
+        public virtual DictionaryData IsCompany { get; set; }
+        public virtual DictionaryData Gender { get; set; }
+        public virtual string AliasName { get; set; }
+        public virtual string RefName { get; set; }
+        public virtual string SpellAll { get; set; }
+        public virtual string ShortSpell { get; set; }
+        public virtual string Credentials { get; set; }
+        public virtual string Country { get; set; }
+        public virtual string Province { get; set; }
+        public virtual string City { get; set; }
+        public virtual DateTime? UpdateTime { get; set; }
+        public virtual DateTime? LastActiveTime { get; set; }
+        public virtual long? SaleUnitId { get; set; }
+        public virtual SendStatus? SendStatus { get; set; }
+        public virtual long? ProductId { get; set; }
+        public virtual string AutoContactType { get; set; }
+        public virtual DateTime? AutoContactTime { get; set; }
+        public virtual string ContactUser { get; set; }
+        public virtual DateTime? ContactDate { get; set; }
+        public virtual string ContactContent { get; set; }
+        public virtual int? ContactTimes { get; set; }
+        public virtual bool? IsDealed { get; set; }
+        public virtual string DealUser { get; set; }
+        public virtual DateTime? DealedTime { get; set; }
+        public virtual string DealResult { get; set; }
+        public virtual bool? IsRetail { get; set; }
+        public virtual User ProtectUser { get; set; }
+
+        /// <summary>The time the sales protection counts from: no file says it.</summary>
+        public virtual DateTime? AddProtect()
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace MELVABEX.Models.Entity
 {
@@ -22,6 +23,47 @@ namespace MELVABEX.Models.Entity
         public virtual int? Value { get; set; }
         public virtual Dictionaries Dictionary { get; set; }
         public virtual string Remarks { get; set; }
+        /// <summary>The category (an entry's id) a channel entry counts under (MarketController.16).</summary>
+        public virtual long? Category { get; set; }
         public virtual string Attachment { get; set; }
+        /// <summary>A code-table entry's linked codes and detail values (ProductController.21).</summary>
+        public virtual string ChildID1 { get; set; }
+        public virtual string ChildID2 { get; set; }
+        public virtual string ChildID3 { get; set; }
+        public virtual string DetailValue1 { get; set; }
+        public virtual string DetailValue2 { get; set; }
+        public virtual string DetailValue3 { get; set; }
+        public static readonly DictionaryData Instance = new DictionaryData();
+        /// <summary>The code of the entry's dictionary and the entry's text (CustomerController.35); not stored.</summary>
+        internal virtual string DictDataKey { get { var type = GetRepository().FindById(typeof(DictionaryData), DictionaryId) as DictionaryData; return type == null ? null : type.Code; } }
+        internal virtual string DictDataValue { get { return Data; } }
+        /// <summary>The entry of that text in the dictionary of that code.</summary>
+        public static DictionaryData TryGetDictionaryData(string key, string value)
+        {
+            return Instance.FindDataByTypeName(key).FirstOrDefault(d => d.Data == value);
+        }
+        /// <summary>The entries of the dictionary whose entry has that code.</summary>
+        public virtual List<DictionaryData> FindDataByTypeName(string name)
+        {
+            var type = GetRepository().Queryable<DictionaryData>().Where(d => d.Code == name).ToList().FirstOrDefault();
+            if (type == null) return new List<DictionaryData>();
+            long id = type.Id;
+            return GetRepository().Queryable<DictionaryData>().Where(d => d.DictionaryId == id && d.Id != id).ToList();
+        }
+
+        /// <summary>Makes the entry the default of its dictionary, the others no longer default (SettingsController.18).</summary>
+        public virtual void SetDefault(DictionaryData data)
+        {
+            var repository = GetRepository();
+            long dictionaryId = data.DictionaryId;
+            foreach (var other in repository.Queryable<DictionaryData>().Where(d => d.DictionaryId == dictionaryId && d.IsDefault == true).ToList())
+            {
+                if (other.Id == data.Id) continue;
+                other.IsDefault = false;
+                repository.Update(other);
+            }
+            data.IsDefault = true;
+            repository.Update(data);
+        }
     }
 }

@@ -6,6 +6,8 @@ namespace MELVABEX.Models.Entity
 {
     public class DocumentaryOffer : Basic<long>
     {
+        public virtual long Group { get; set; }
+        public virtual int State { get; set; }
         public virtual string Title { get; set; }
         /// <summary>The quotation's kind, theme and body as MarketController.27 keeps them.</summary>
         public virtual string Type { get; set; }

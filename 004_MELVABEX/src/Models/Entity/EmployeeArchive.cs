@@ -18,6 +18,7 @@ namespace MELVABEX.Models.Entity
         public virtual Resume Resume { get; set; }
         public virtual int? Status { get; set; }
         public virtual DateTime? Birthday { get; set; }
+        public virtual string Myinfo { get; set; }
         public virtual bool IsDefault { get; set; }
         public virtual long? CTypeId { get; set; }
         public virtual long? OrganizationId { get; set; }

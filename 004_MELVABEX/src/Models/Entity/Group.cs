@@ -33,5 +33,7 @@ namespace MELVABEX.Models.Entity
         public virtual int? IsBottom { get; set; }
         public virtual string Number { get; set; }
         public virtual string ManagerSum { get; set; }
+        /// <summary>1 for a department whose customers are assigned automatically (CustomerController.35).</summary>
+        public virtual int AutoFlag { get; set; }
     }
 }

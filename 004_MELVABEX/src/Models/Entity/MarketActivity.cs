@@ -30,6 +30,8 @@ namespace MELVABEX.Models.Entity
         public virtual long UserId { get; set; }
         public virtual long? Customer { get; set; }
         public virtual long? CustomerType { get; set; }
+        /// <summary>The event the activity is linked to (its id; MarketController.16).</summary>
+        public virtual long? Event { get; set; }
         public virtual long? Position { get; set; }
         public virtual long? SalesType { get; set; }
         public virtual DateTime? PlanStartDate { get; set; }

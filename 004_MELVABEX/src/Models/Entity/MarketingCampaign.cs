@@ -41,6 +41,12 @@ namespace MELVABEX.Models.Entity
         public virtual DictionaryData marketProductgroupcodeValue { get; set; }
         public virtual DictionaryData marketProducttype { get; set; }
         public virtual DictionaryData marketProbetype { get; set; }
+        /// <summary>The campaign's type (a dictionary entry's id), state, sponsor (a user's id), last editor and projects (MarketController.16).</summary>
+        public virtual long? Category { get; set; }
+        public virtual string Status { get; set; }
+        public virtual long? Sponsor { get; set; }
+        public virtual User ModifyBy { get; set; }
+        public virtual IList<MarketingCampaignProject> MarketingCampaignProjects { get; set; }
 
         /// <summary>True for a stored campaign (one that was found).</summary>
         public virtual bool HasData { get { return Id > 0; } }

@@ -22,5 +22,12 @@ namespace MELVABEX.Models.Entity
         public virtual int? ValidityPeriod { get; set; }
         /// <summary>The area of the grade (ProductController.26 matches a sale price's AreaOrMemberGrade to it).</summary>
         public virtual long? Area { get; set; }
+        /// <summary>The sales range, default flag, profit bounds and activation (CustomerController.33).</summary>
+        public virtual int? MinSales { get; set; }
+        public virtual int? MaxSales { get; set; }
+        public virtual bool IsDefault { get; set; }
+        public virtual decimal? LowProfit { get; set; }
+        public virtual decimal? HighProfit { get; set; }
+        public virtual DateTime? ActiveTime { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace MELVABEX.Models.Entity
 {
@@ -13,5 +14,18 @@ namespace MELVABEX.Models.Entity
         public virtual string CompanyNumber { get; set; }
         public virtual bool IsDefault { get; set; }
         public virtual bool IsEnable { get; set; }
+
+        /// <summary>Makes this gateway the default one SmsTool loads, the others no longer default (SettingsController.18).</summary>
+        public virtual void setDefault(MessageInterface entity)
+        {
+            var repository = GetRepository();
+            foreach (var other in repository.Queryable<MessageInterface>().Where(m => m.IsDefault == true).ToList())
+            {
+                if (other.Id == entity.Id) continue;
+                other.IsDefault = false;
+                repository.Update(other);
+            }
+            entity.IsDefault = true;
+        }
     }
 }

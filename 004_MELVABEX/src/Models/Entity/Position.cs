@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
@@ -7,5 +8,9 @@ namespace MELVABEX.Models.Entity
     {
         public virtual string Name { get; set; }
         public virtual long Customer_Id { get; set; }
+        /// <summary>A job position's description, its department (an Area) and the ids of its posts (SettingsController.18).</summary>
+        public virtual string Description { get; set; }
+        public virtual long AreaId { get; set; }
+        public virtual IList<long> post { get; set; }
     }
 }

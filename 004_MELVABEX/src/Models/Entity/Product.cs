@@ -5,6 +5,8 @@ namespace MELVABEX.Models.Entity
 {
     public class Product : Basic<long>
     {
+        /// <summary>The product's supplier ids, separated by commas (ProductController.19).</summary>
+        public virtual string ProviderIds { get; set; }
         public virtual string Name { get; set; }
         public virtual decimal CurrentStockNum { get; set; }
         public virtual decimal CostPrice { get; set; }
@@ -25,6 +27,47 @@ namespace MELVABEX.Models.Entity
         public virtual bool IsDate { get; set; }
         public virtual Supplier Supplier { get; set; }
         public virtual string EnableDate { get; set; }
+        /// <summary>The stock pieces' product fields (ProductController.21): the name's dictionary entry, tax, weight unit, use, limits, pictures.</summary>
+        public virtual long? NameID { get; set; }
+        public virtual decimal Tax { get; set; }
+        public virtual string UnitOfWeight { get; set; }
+        public virtual string Purpose { get; set; }
+        public virtual string Others { get; set; }
+        public virtual decimal LowerTead { get; set; }
+        public virtual decimal HigherTead { get; set; }
+        public virtual string Img1 { get; set; }
+        public virtual string Img2 { get; set; }
+        public virtual string Img3 { get; set; }
+        public virtual string Img4 { get; set; }
+        public virtual string Img5 { get; set; }
+        public virtual string Img6 { get; set; }
+        public virtual string ImgN { get; set; }
+        /// <summary>The catalogue's number, state, stock, prices, pictures and departments (ProductController.24).</summary>
+        public virtual string ProductSn { get; set; }
+        public virtual int? ProductStatus { get; set; }
+        public virtual decimal? UseStock { get; set; }
+        public virtual decimal? UseCapacity { get; set; }
+        public virtual decimal? Volume { get; set; }
+        public virtual decimal? AlertLessStockSetup { get; set; }
+        public virtual decimal? AlertMoreStockSetup { get; set; }
+        public virtual decimal? CringePrice { get; set; }
+        public virtual decimal? BasePrice { get; set; }
+        public virtual long? ProductProperty { get; set; }
+        public virtual string ProductImg { get; set; }
+        public virtual string MaxImg { get; set; }
+        public virtual int? MaxImgFlag { get; set; }
+        public virtual int? MinImgFlag { get; set; }
+        public virtual string PackageLinkRel { get; set; }
+        public virtual string Desc { get; set; }
+        public virtual DateTime? ModifyTime { get; set; }
+        public virtual DateTime? PlanProductDate { get; set; }
+        public virtual User ModifyPerson { get; set; }
+        public virtual string SearchKeyWords { get; set; }
+        public virtual int? StockType { get; set; }
+        public virtual Department Department { get; set; }
+        public virtual DepartmentPro DProId { get; set; }
+        public virtual ProductPackageLink ProductPackageLink { get; set; }
+        public virtual IList<Project> Project { get; set; }
         /// <summary>Not stored: the special prices of the product list it is exported in (ProductService, for ProductController.26).</summary>
         public List<MELVABEX.Models.Entity.SpecialPrice> PriceList;
         /// <summary>Not stored: its general price and its grades' special prices (ProductService).</summary>

@@ -5,6 +5,7 @@ namespace MELVABEX.Models.Entity
 {
     public class PurchaseOrder : Basic<long>
     {
+        public virtual IList<PurchAccessory> PurchAccessory { get; set; }
         public virtual DateTime? ActionTime { get; set; }
         public virtual string Address { get; set; }
         public virtual decimal BeReceivedMoney { get; set; }

@@ -7,6 +7,10 @@ namespace MELVABEX.Models.Entity
     /// <summary>Receipt or payment bill (收款单/支出单); its lines are account-book entries, booked as such.</summary>
     public class ReceiptsBill : Basic<long>
     {
+        public virtual bool IsDelete { get; set; }
+        public virtual int BillState { get; set; }
+        public virtual SalesOrder SourceBillId { get; set; }
+        public virtual IList<ReceiptsBillPay> ReceiptsBillPay { get; set; }
         public virtual string No { get; set; }
         public virtual long? OrderId { get; set; }
         public virtual string DepartmentName { get; set; }
@@ -24,6 +28,9 @@ namespace MELVABEX.Models.Entity
         public List<AccountBook> ReceiptsDetailDel;
         public List<ARAPWriteOff> WriteOff;
         public List<long> WriteOffIdsDel;
+
+        /// <summary>Reads the bill's lines (outside the recycle bin) through the given factory.</summary>
+        public virtual void Bulid(ICBCRMQueryFactory factory) { var bill = Id; lines = factory.Create<AccountBook>().Where(l => l.ReceiptBill == bill && l.InRecycleBin == false).ToList(); }
 
         /// <summary>Books the posted lines and write-offs of a new bill.</summary>
         public virtual void DoSaveDetail()

@@ -11,6 +11,7 @@ namespace MELVABEX.Models.Entity
         public virtual DateTime? DiscoverDate { get; set; }
         public virtual DateTime? ExpectSigningDate { get; set; }
         public virtual long State { get; set; }
+        public virtual bool? IsBval { get; set; }
         public virtual long? MarketActivity { get; set; }
         public virtual DateTime? UpdateTime { get; set; }
         public virtual long? CustomerSource { get; set; }

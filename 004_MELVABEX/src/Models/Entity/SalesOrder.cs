@@ -5,6 +5,8 @@ namespace MELVABEX.Models.Entity
 {
     public class SalesOrder : Basic<long>
     {
+        public virtual decimal? TotalPrice { get; set; }
+        public virtual decimal? PayMoney { get; set; }
         public virtual string Name { get; set; }
         public virtual int? Status { get; set; }
         public virtual Customer Customer { get; set; }

@@ -5,6 +5,7 @@ namespace MELVABEX.Models.Entity
 {
     public class SpecialPrice : Basic<long>
     {
+        public virtual decimal Unit { get; set; }
         public virtual long? CustomerId { get; set; }
         public virtual long? GradepriceId { get; set; }
         public virtual long? MemberGrade { get; set; }
@@ -17,5 +18,7 @@ namespace MELVABEX.Models.Entity
         public virtual decimal Value { get; set; }
         public virtual decimal to { get; set; }
         public virtual decimal? Prints { get; set; }
+        /// <summary>Not stored: the name of its member grade (ProductController.24).</summary>
+        public string MemberGradeDisplay;
     }
 }

@@ -5,6 +5,8 @@ namespace MELVABEX.Models.Entity
 {
     public class StorageCheck : Basic<long>
     {
+        public virtual DateTime? EndTime { get; set; }
+        public virtual bool IsCheck { get; set; }
         public virtual decimal AccountNumber { get; set; }
         public virtual string ActionBy { get; set; }
         public virtual string ActionByGroup { get; set; }

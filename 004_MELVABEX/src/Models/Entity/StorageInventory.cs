@@ -5,6 +5,14 @@ namespace MELVABEX.Models.Entity
 {
     public class StorageInventory : Basic<long>
     {
+        public virtual decimal RealityOut { get; set; }
+        public virtual decimal Stock { get; set; }
+        public virtual long StorageId { get; set; }
+        public virtual string StorageName { get; set; }
+        public virtual StorageInventorySN SN { get; set; }
+        public virtual User Maker { get; set; }
+        public virtual long? SID { get; set; }
+        public virtual bool RecycleBin { get; set; }
         public virtual decimal AccountNumber { get; set; }
         public virtual string ActionBy { get; set; }
         public virtual DateTime? ActionTime { get; set; }
@@ -21,5 +29,7 @@ namespace MELVABEX.Models.Entity
         public virtual string Remark { get; set; }
         public virtual string Standard { get; set; }
         public virtual string Units { get; set; }
+        /// <summary>A finished count (ProductController.21); false for a planned one.</summary>
+        public virtual bool IsDeleted { get; set; }
     }
 }

@@ -6,6 +6,11 @@ namespace MELVABEX.Models.Entity
     /// <summary>One product line of a stock in/out bill.</summary>
     public class StorageOutAndIn : Basic<long>
     {
+        public virtual decimal OutNum { get; set; }
+        public virtual decimal InNum { get; set; }
+        public virtual bool InOrOut { get; set; }
+        public virtual DateTime? OperateTime { get; set; }
+        public virtual string OperatePeople { get; set; }
         public virtual long StorageId { get; set; }
         public virtual long? SpaceId { get; set; }
         public virtual string ActionBy { get; set; }

@@ -6,6 +6,9 @@ namespace MELVABEX.Models.Entity
     {
         public virtual long EmployeeId { get; set; }
         public virtual string Ext { get; set; }
+        /// <summary>The numbers and the text of a test message (SettingsController.18).</summary>
+        public virtual string TelNum { get; set; }
+        public virtual string Message { get; set; }
 
     }
 }

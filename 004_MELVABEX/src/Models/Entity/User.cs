@@ -27,6 +27,12 @@ namespace MELVABEX.Models.Entity
         public string HeadImg;
         /// <summary>Not stored: the archive whose personal data is posted (HRController.39).</summary>
         public EmployeeArchive EmployeeArchive;
+        /// <summary>Not stored: the member's role, department, organisation and granted resources as ProductController.19 reads them (set when it runs), and its SLA authorisation model, which nothing here has.</summary>
+        public long RoleId;
+        public long DeptId;
+        public long CompanyId;
+        public List<long> FunIds;
+        public dynamic AuthorizedResourceObjectModel;
         public virtual IList<EmployeeEducation> EmployeeEducations { get; set; }
         public virtual string Account { get; set; }
         public virtual int Sort { get; set; }
@@ -38,10 +44,16 @@ namespace MELVABEX.Models.Entity
         public virtual string FirstNameLetter { get; set; }
         public virtual long? PositionId { get; set; }
         public virtual string PositionName { get; set; }
+        /// <summary>The password's salt, the member's department area and post ids (SettingsController.18).</summary>
+        public virtual string Salt { get; set; }
+        public virtual long? AreaId { get; set; }
+        public virtual string PostIds { get; set; }
         public virtual int? GenderResult { get; set; }
         public virtual int? StateResult { get; set; }
         public virtual int ClientModel { get; set; }
         public virtual Group Group { get; set; }
+        /// <summary>The member's department of the product catalogue (ProductController.24).</summary>
+        public virtual Department Depart { get; set; }
         /// <summary>The member's places in group posts (KnowledgeController.8).</summary>
         public virtual IList<UserPost> UserPosts { get; set; }
         public virtual IList<Group> Groups { get; set; }
@@ -60,6 +72,27 @@ namespace MELVABEX.Models.Entity
         public virtual string Nick { get; set; }
         public virtual string UnionId { get; set; }
         public virtual DateTime? Birthday { get; set; }
+        /// <summary>The member's last activity, organisation level, province and city (CustomerController.33).</summary>
+        public virtual DateTime? LastActiveTime { get; set; }
+        public virtual OrganType OrganType { get; set; }
+        public virtual string Provinces { get; set; }
+        public virtual string Citys { get; set; }
+        /// <summary>The code of the category the user works in, who last changed him, the copy's serial, his own note (SettingsController.25).</summary>
+        public virtual string WorkAreaCode { get; set; }
+        public virtual long? UpdateBy { get; set; }
+        public virtual Guid? Serial { get; set; }
+        public virtual string Myinfo { get; set; }
+        /// <summary>Not stored: whether reminders lead to the page, the names of his departments.</summary>
+        public bool Remind;
+        public string DepartmentNames;
+
+        /// <summary>The ids of the user's department and of the groups he is in.</summary>
+        public virtual List<long> GetDepartmentIds()
+        {
+            var ids = (Groups ?? new List<Group>()).Select(g => g.Id).ToList();
+            if (Group != null) ids.Insert(0, Group.Id);
+            return ids.Distinct().ToList();
+        }
 
         /// <summary>Adds the given users to the address book (act true) or takes them out of it.</summary>
         public virtual void SetContact(List<long> ids, bool act)
@@ -74,12 +107,27 @@ namespace MELVABEX.Models.Entity
         }
 
 
+        /// <summary>1 for a member customers are assigned to automatically (CustomerController.35).</summary>
+        public virtual int AutoFlag { get; set; }
         public virtual string IdCard { get; set; }
         public virtual decimal? Wages { get; set; }
         /// <summary>The member's account on the instant-messaging server and the app's push channel.</summary>
         public virtual string EasemobUser { get; set; }
         public virtual string EasemobPassword { get; set; }
         public virtual string PushChannelId { get; set; }
+        /// <summary>The personal archive's fields (OfficeController.27).</summary>
+        public virtual string Motto { get; set; }
+        public virtual string Fax { get; set; }
+        public virtual string RemoteAddress { get; set; }
+        public virtual string Address { get; set; }
+        public virtual string PhysicalAddress { get; set; }
+        public virtual string AreaName { get; set; }
+        public virtual string OrgAreaName { get; set; }
+        public virtual string FName { get; set; }
+        public virtual string MaillAddress { get; set; }
+        public virtual string BackupsMail { get; set; }
+        public virtual string Remarks { get; set; }
+        public virtual string AttPath { get; set; }
 
         /// <summary>Records a bound device: its serial and name (DeviceSnList).</summary>
         public virtual void AddDevice(string deviceSn, string deviceName)

@@ -1,0 +1,6 @@
+namespace MELVABEX.Models.Entity
+{
+    public class ConditionExpression : Basic<long>
+    {
+    }
+}

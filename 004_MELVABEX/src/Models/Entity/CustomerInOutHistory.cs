@@ -1,0 +1,9 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A customer import file (CustomerController.35).</summary>
+    public class CustomerInOutHistory : Basic<long>
+    {
+        public virtual string FileName { get; set; }
+        public virtual string OwnerDel { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MELVABEX.Models.Entity
+{
+    public class Email : Basic<long>
+    {
+        public virtual bool haveRead { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A goods cross-reference: the special price its goods are valued at (ProductController.22).</summary>
+    public class GoodsContrast : Basic<long>
+    {
+        public virtual long AccountNumber { get; set; }
+    }
+}

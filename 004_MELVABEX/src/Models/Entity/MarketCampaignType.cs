@@ -1,0 +1,8 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A type of marketing campaign (MarketController.16).</summary>
+    public class MarketCampaignType : Basic<long>
+    {
+        public virtual string Name { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace MELVABEX.Models.Entity
+{
+    /// <summary>A project of a marketing campaign (MarketController.16).</summary>
+    public class MarketingCampaignProject : Basic<long>
+    {
+        public virtual string Name { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MELVABEX.Models.Entity
+{
+    public class SalesPlan : Basic<long>
+    {
+    }
+}
