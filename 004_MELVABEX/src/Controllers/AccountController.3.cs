@@ -60,27 +60,27 @@ namespace MELVABEX.Controllers
                     Mails m = new Mails();
                     m.TargetType = Mails.IN_TARGET_CALENDAR;
                     m.TargetId = c.Id;
-                    m.MailContent = c.Content + ", 请按时处理，谢谢。" + " 系统邮件，请勿回复。";
+                    m.BodyPlainText = c.Subject + ", 请按时处理，谢谢。" + " 系统邮件，请勿回复。";
                     // PushTime and MailSendTime take the server's local clock at the moment each
                     // record is built, so records in one run can differ slightly.
                     m.PushTime = DateTime.Now;
                     m.MailSendTime = DateTime.Now;
                     m.Sender = uid;
                     m.MailReceiver = data.mobile;
-                    m.MailTitle = "客户关怀管理系统系统通知";
+                    m.MailSubject = "客户关怀管理系统系统通知";
                     m.MailSending = 2;//不发送邮件
-                    // The source entity is passed along with the new record in the same save call.
-                    factory.SaveOrUpdate(m, c);
+                    // The source record is named by TargetType/TargetId.
+                    factory.Repository.SaveOrUpdate(m);
                     // Pending records are committed every 100 saves. The counter restarts at zero
                     // for each entity type, so batches never span two types.
                     if (i % 100 == 0)
                     {
-                        factory.SubmitData();
+                        factory.Repository.SubmitChange();
                     }
                 }
                 // Commits the last partial batch of fewer than 100. With an empty list there is
                 // nothing new to commit.
-                factory.SubmitData();
+                factory.Repository.SubmitChange();
                 i = 0;
                 //跟进计划
                 var fup = factory.Query<FollowUp>().Where(x => x.ReturnExecutor == uid && x.ReturnTime >= tStart && x.ReturnTime <= tEnd && x.InRecycleBin == false).ToList();
@@ -89,44 +89,44 @@ namespace MELVABEX.Controllers
                     Mails m = new Mails();
                     m.TargetType = Mails.IN_TARGET_FOLLOWUP;
                     m.TargetId = f.Id;
-                    m.MailContent = f.Content + ", 请按时处理，谢谢。" + " 系统邮件，请勿回复。";
+                    m.BodyPlainText = f.Theme + ", 请按时处理，谢谢。" + " 系统邮件，请勿回复。";
                     m.PushTime = DateTime.Now;
                     m.MailSendTime = DateTime.Now;
                     m.Sender = uid;
                     m.MailReceiver = data.mobile;
-                    m.MailTitle = "客户关怀管理系统系统通知";
+                    m.MailSubject = "客户关怀管理系统系统通知";
                     m.MailSending = 2;//不发送邮件
-                    factory.SaveOrUpdate(m, f);
+                    factory.Repository.SaveOrUpdate(m);
                     i = i + 1;
                     if (i % 100 == 0)
                     {
-                        factory.SubmitData();
+                        factory.Repository.SubmitChange();
                     }
                 }
-                factory.SubmitData();
+                factory.Repository.SubmitChange();
                 i = 0;
                 //业务
-                var services = factory.Query<CusServices>().Where(x => x.FirstEmpId == uid && x.ByTime >= tStart && x.ByTime <= tEnd && x.InRecycleBin == false).ToList();
+                var services = factory.Query<CusServices>().Where(x => x.ReceiveUser == uid && x.ByTime >= tStart && x.ByTime <= tEnd && x.InRecycleBin == false).ToList();
                 foreach (var s in services)
                 {
                     Mails m = new Mails();
                     m.TargetType = Mails.IN_TARGET_CUSSERVICE;
                     m.TargetId = s.Id;
-                    m.MailContent = s.SellOpport + ", 请按时处理，谢谢。" + " 系统邮件，请勿回复。";
+                    m.BodyPlainText = s.Title + ", 请按时处理，谢谢。" + " 系统邮件，请勿回复。";
                     m.PushTime = DateTime.Now;
                     m.MailSendTime = DateTime.Now;
                     m.Sender = uid;
                     m.MailReceiver = data.mobile;
-                    m.MailTitle = "客户关怀管理系统系统通知";
+                    m.MailSubject = "客户关怀管理系统系统通知";
                     m.MailSending = 2;//不发送邮件
-                    factory.SaveOrUpdate(m, s);
+                    factory.Repository.SaveOrUpdate(m);
                     i = i + 1;
                     if (i % 100 == 0)
                     {
-                        factory.SubmitData();
+                        factory.Repository.SubmitChange();
                     }
                 }
-                factory.SubmitData();
+                factory.Repository.SubmitChange();
                 i = 0;
                 //投诉
                 var complains = factory.Query<Complaints>().Where(x => x.ComplainByEmployeeId == uid && x.BeginTime >= tStart && x.BeginTime <= tEnd && x.InRecycleBin == false).ToList();
@@ -135,22 +135,22 @@ namespace MELVABEX.Controllers
                     Mails m = new Mails();
                     m.TargetType = Mails.IN_TARGET_COMPLAIN;
                     m.TargetId = p.Id;
-                    m.MailContent = p.ComplainTheme + ", 请按时处理，谢谢。" + " 系统邮件，请勿回复。";
+                    m.BodyPlainText = p.Ttirle + ", 请按时处理，谢谢。" + " 系统邮件，请勿回复。";
                     m.PushTime = DateTime.Now;
                     m.MailSendTime = DateTime.Now;
                     m.Sender = uid;
                     m.MailReceiver = data.mobile;
-                    m.MailTitle = "客户关怀管理系统系统通知";
+                    m.MailSubject = "客户关怀管理系统系统通知";
                     m.MailSending = 2;//不发送邮件
-                    factory.SaveOrUpdate(m, p);
+                    factory.Repository.SaveOrUpdate(m);
                     i = i + 1;
                     if (i % 100 == 0)
                     {
-                        factory.SubmitData();
+                        factory.Repository.SubmitChange();
                     }
                 }
-                factory.SubmitData();
-                factory.SubmitData();
+                factory.Repository.SubmitChange();
+                factory.Repository.SubmitChange();
             }
             finally
             {

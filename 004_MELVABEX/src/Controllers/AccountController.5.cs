@@ -30,6 +30,10 @@ namespace MELVABEX.Controllers
             /// Non-nullable, so an unset date stays DateTime.MinValue rather than null.
             /// </summary>
             public DateTime FindDate { get; set; }
+            /// <summary>The reminders' member id as text, day start and mobile number (AccountController.3).</summary>
+            public string uid { get; set; }
+            public DateTime time { get; set; }
+            public string mobile { get; set; }
         }
 
         #endregion 最新消息提醒

@@ -20,7 +20,7 @@ namespace MELVABEX.Controllers
             {
                 var msgData = state as MsgData;
 
-                var uid = Convert.ToInt64(msgData.CurrentUserId);
+                var uid = Convert.ToInt64(msgData.Id);
                 // Calendars stores attendees as text, so this string form is compared there, while
                 // the other three sections compare the numeric id.
                 var strUid = uid.ToString();
@@ -91,18 +91,18 @@ namespace MELVABEX.Controllers
 
                     foreach (var v in study)
                     {
-                        var dao = iMelvabexQueryFactory.Dao;
+                        var dao = iMelvabexQueryFactory.Repository;
                         var j = new Mails();
                         j.isAutoPush = true;
-                        j.Subject = "《习》提醒";
+                        j.MailSubject = "《习》提醒";
                         j.PushContent = String.Format("您的《习》事项<objectTag id=\"{0}\" type=\"4991904\">“{1}”</objectTag>截止时间快到了，请速回复", v.Id, v.Subject);
                         j.PushTime = DateTime.Now;
                         j.MailSendTime = DateTime.Now;
                         j.PushStaffId = uid;
-                        j.PushStaffName = msgData.CurrentUserName;
+                        j.PushStaffName = msgData.Name;
                         j.UserHeadPhoto = "";
                         j.AppType = 2;
-                        dao.Insert(j, null, "");
+                        dao.Save(j, null, "");
 
                         // Pre-increment makes the first submit come after the 100th insert, not
                         // before the first one.
@@ -119,7 +119,6 @@ namespace MELVABEX.Controllers
                     index = 0;
 
                     #region “跟进”提醒
-                    // ReturnTime is compared without .Value, unlike the other three date fields.
                     var followUpQuery = from p in iMelvabexQueryFactory.Query<FollowUp>(false, null) where p.ReturnExecutor == uid select p;
 
                     if (isLunty)
@@ -127,16 +126,16 @@ namespace MELVABEX.Controllers
                         // Same window rules as the calendar section, applied to the return visit
                         // time.
                         followUpQuery = from p in followUpQuery
-                                        where (p.ReturnTime.Year == year && p.ReturnTime.Month == month && p.ReturnTime.Day == day && p.AddTime < now)
-                                              || (p.ReturnTime.Year == tomorrow.Year && p.ReturnTime.Month == tomorrow.Month && p.ReturnTime.Day == tomorrow.Day)
+                                        where (p.ReturnTime.Value.Year == year && p.ReturnTime.Value.Month == month && p.ReturnTime.Value.Day == day && p.AddTime < now)
+                                              || (p.ReturnTime.Value.Year == tomorrow.Year && p.ReturnTime.Value.Month == tomorrow.Month && p.ReturnTime.Value.Day == tomorrow.Day)
                                               || (p.ReturnTime >= nextWeekStart && p.ReturnTime <= nextWeekEnd)
                                         select p;
                     }
                     else
                     {
                         followUpQuery = from p in followUpQuery
-                                        where (p.ReturnTime.Year == year && p.ReturnTime.Month == month && p.ReturnTime.Day == day && p.AddTime < now)
-                                              || (p.ReturnTime.Year == tomorrow.Year && p.ReturnTime.Month == tomorrow.Month && p.ReturnTime.Day == tomorrow.Day)
+                                        where (p.ReturnTime.Value.Year == year && p.ReturnTime.Value.Month == month && p.ReturnTime.Value.Day == day && p.AddTime < now)
+                                              || (p.ReturnTime.Value.Year == tomorrow.Year && p.ReturnTime.Value.Month == tomorrow.Month && p.ReturnTime.Value.Day == tomorrow.Day)
                                         select p;
                     }
 
@@ -144,18 +143,18 @@ namespace MELVABEX.Controllers
 
                     foreach (var v in followUps)
                     {
-                        var dao = iMelvabexQueryFactory.Dao;
+                        var dao = iMelvabexQueryFactory.Repository;
                         var j = new Mails();
                         j.isAutoPush = true;
-                        j.Subject = "提醒";
-                        j.PushContent = String.Format("您的跟进客户 <objectTag id=\"{0}\" type=\"10067000\">“{1}”</objectTag>到了预约时间了，记得进行回访哟！", v.Id, v.CustomerName);
+                        j.MailSubject = "提醒";
+                        j.PushContent = String.Format("您的跟进客户 <objectTag id=\"{0}\" type=\"10067000\">“{1}”</objectTag>到了预约时间了，记得进行回访哟！", v.Id, v.Customer?.Name);
                         j.PushTime = DateTime.Now;
                         j.MailSendTime = DateTime.Now;
                         j.PushStaffId = uid;
-                        j.PushStaffName = msgData.CurrentUserName;
+                        j.PushStaffName = msgData.Name;
                         j.UserHeadPhoto = "";
                         j.AppType = 2;
-                        dao.Insert(j, null, "");
+                        dao.Save(j, null, "");
 
                         if (++index % 100 == 0)
                         {
@@ -171,7 +170,7 @@ namespace MELVABEX.Controllers
                     #region "售后"提醒
                     // This section and the complaints section build their queries through Create,
                     // while the first two use Query.
-                    var cusServiceQuery = from p in iMelvabexQueryFactory.Create<CusServices>(false, null) where p.FirstEmpId == uid select p;
+                    var cusServiceQuery = from p in iMelvabexQueryFactory.Create<CusServices>(false, null) where p.ReceiveUser == uid select p;
 
                     if (isLunty)
                     {
@@ -194,18 +193,18 @@ namespace MELVABEX.Controllers
 
                     foreach (var v in cusServices)
                     {
-                        var dao = iMelvabexQueryFactory.Dao;
+                        var dao = iMelvabexQueryFactory.Repository;
                         var j = new Mails();
                         j.isAutoPush = true;
-                        j.Subject = "客户“售后”提醒";
-                        j.PushContent = String.Format("您的客户 <objectTag id=\"{0}\" type=\"10068000\">“{1}”</objectTag>下次“售后”时间到了，请您及时跟进哟！", v.Id, v.CustomerName);
+                        j.MailSubject = "客户“售后”提醒";
+                        j.PushContent = String.Format("您的客户 <objectTag id=\"{0}\" type=\"10068000\">“{1}”</objectTag>下次“售后”时间到了，请您及时跟进哟！", v.Id, v.Customer?.Name);
                         j.PushTime = DateTime.Now;
                         j.MailSendTime = DateTime.Now;
                         j.PushStaffId = uid;
-                        j.PushStaffName = msgData.CurrentUserName;
+                        j.PushStaffName = msgData.Name;
                         j.UserHeadPhoto = "";
                         j.AppType = 2;
-                        dao.Insert(j, null, "");
+                        dao.Save(j, null, "");
 
                         if (++index % 100 == 0)
                         {
@@ -243,18 +242,18 @@ namespace MELVABEX.Controllers
 
                     foreach (var v in complaints)
                     {
-                        var dao = iMelvabexQueryFactory.Dao;
+                        var dao = iMelvabexQueryFactory.Repository;
                         var j = new Mails();
                         j.isAutoPush = true;
-                        j.Subject = "投诉提示";
-                        j.PushContent = String.Format("您的投诉事项<objectTag id=\"{0}\" type=\"10039000\">“{1}”</objectTag>已超过该阶段设置的天数 请尽快处理！", v.Id, v.ComplaintSubject);
+                        j.MailSubject = "投诉提示";
+                        j.PushContent = String.Format("您的投诉事项<objectTag id=\"{0}\" type=\"10039000\">“{1}”</objectTag>已超过该阶段设置的天数 请尽快处理！", v.Id, v.Ttirle);
                         j.PushTime = DateTime.Now;
                         j.MailSendTime = DateTime.Now;
                         j.PushStaffId = uid;
-                        j.PushStaffName = msgData.CurrentUserName;
+                        j.PushStaffName = msgData.Name;
                         j.UserHeadPhoto = "";
                         j.AppType = 2;
-                        dao.Insert(j, null, "");
+                        dao.Save(j, null, "");
 
                         if (++index % 100 == 0)
                         {
