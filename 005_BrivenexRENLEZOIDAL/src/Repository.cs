@@ -318,7 +318,7 @@ namespace Brivenex.QDF.IDAL
         /// Runs work in the session's transaction, or in a new one committed at once when none is
         /// active (rolled back by Dispose if work throws).
         /// </summary>
-        private object Write(Func<ISession, object> work)
+        public object Write(Func<ISession, object> work)
         {
             var session = Session;
             if (session.Transaction.IsActive)

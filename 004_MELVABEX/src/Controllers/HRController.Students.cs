@@ -53,29 +53,21 @@ namespace MELVABEX.Controllers
 
     public class BusinessObject<T> where T : class
     {
-        protected static ISession Session
+        protected static Repository Repo
         {
-            get { return ((Repository)MELVABEXAppContext.GetQueryFactory().NRepository).SessionFactory.GetCurrentSession(); }
+            get { return (Repository)MELVABEXAppContext.GetQueryFactory().NRepository; }
         }
 
-        protected static TR Write<TR>(Func<ISession, TR> work)
+        protected static ISession Session
         {
-            var session = Session;
-            if (session.Transaction.IsActive)
-                return work(session);
-            using (var transaction = session.BeginTransaction())
-            {
-                var result = work(session);
-                transaction.Commit();
-                return result;
-            }
+            get { return Repo.SessionFactory.GetCurrentSession(); }
         }
 
         protected static bool Store(Func<ISession, object> work)
         {
             try
             {
-                Write(work);
+                Repo.Write(work);
                 return true;
             }
             catch (HibernateException)
@@ -111,7 +103,7 @@ namespace MELVABEX.Controllers
         public void SaveUpdate<TE>(ref TE entity)
         {
             var record = entity;
-            entity = Write(s => (TE)s.Merge((object)record));
+            entity = (TE)Repo.Write(s => s.Merge((object)record));
         }
 
         public IList<T> FindAll(QueryCondition qc)
