@@ -23,6 +23,7 @@ namespace MELVABEX
             ModelBinders.Binders.Add(typeof(MemberShip), new MELVABEXMemberShipBinder());
             ModelBinders.Binders.Add(typeof(ISeqGenerator), new MELVABEXComponentBinder());
             ModelBinders.Binders.DefaultBinder = new MELVABEXModelBinder();
+            ModelBinders.Binders.Add(typeof(object), new MELVABEXDynamicBinder());
         }
 
         public static void RegisterRoutes(RouteCollection routes)

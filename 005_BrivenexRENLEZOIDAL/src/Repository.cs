@@ -8,6 +8,7 @@ using System.Linq.Expressions;
 using System.Text.RegularExpressions;
 using NHibernate;
 using NHibernate.Persister.Entity;
+using NHibernate.Engine;
 using Brivenex.QDF.LinqToHqlProvider;
 using Brivenex.QDF.LinqToHqlProvider.Provider;
 
@@ -64,7 +65,11 @@ namespace Brivenex.QDF.IDAL
         {
             Write(s =>
             {
-                if (string.IsNullOrEmpty(entityName))
+                if (Held(s, obj, entityName) != null)
+                {
+                    obj = string.IsNullOrEmpty(entityName) ? s.Merge(obj) : s.Merge(entityName, obj);
+                }
+                else if (string.IsNullOrEmpty(entityName))
                 {
                     s.Update(obj);
                 }
@@ -178,6 +183,7 @@ namespace Brivenex.QDF.IDAL
         {
             Write(s =>
             {
+                obj = Held(s, obj, entityName) ?? obj;
                 if (mode != null)
                 {
                     s.Lock(obj, mode);
@@ -200,7 +206,7 @@ namespace Brivenex.QDF.IDAL
             {
                 foreach (var obj in removeObjs)
                 {
-                    s.Delete(obj);
+                    s.Delete(Held(s, obj, "") ?? obj);
                 }
                 return removeObjs;
             });
@@ -210,6 +216,10 @@ namespace Brivenex.QDF.IDAL
         {
             Write(s =>
             {
+                if (Held(s, obj, "") != null)
+                {
+                    return s.Merge(obj);
+                }
                 s.SaveOrUpdate(obj);
                 return obj;
             });
@@ -331,6 +341,27 @@ namespace Brivenex.QDF.IDAL
                 transaction.Commit();
                 return result;
             }
+        }
+
+        /// <summary>
+        /// The record of obj's id that the session already holds when it is another object than obj
+        /// (a posted copy of a record the request has loaded): writes of obj go to that record.
+        /// </summary>
+        private static object Held(ISession s, object obj, string entityName)
+        {
+            var session = s.GetSessionImplementation();
+            if (s.Contains(obj))
+            {
+                return null;
+            }
+            var persister = session.GetEntityPersister(string.IsNullOrEmpty(entityName) ? null : entityName, obj);
+            var id = persister.GetIdentifier(obj);
+            if (id == null || persister.IsTransient(obj, session) == true)
+            {
+                return null;
+            }
+            var held = session.PersistenceContext.GetEntity(session.GenerateEntityKey(id, persister));
+            return held != null && !ReferenceEquals(held, obj) ? held : null;
         }
 
         private static IQuery Bind(IQuery query, IDictionary<string, object> parameters)

@@ -126,10 +126,12 @@ namespace MELVABEX.Controllers
         }
 
         //通用字典树型列表读取!
+        [NonAction]
         public List<DictionaryDetail> GetDictionaryListByParentId(long parentId)
         {
             return MELVABEXAppContext.GetQueryFactory().Query<DictionaryDetail>().Where(m => m.Parent.Id == parentId).ToList<DictionaryDetail>();
         }
+        [NonAction]
         public List<DictionaryDetail> GetDictionaryListByParentId(List<long> parentIds)
         {
             // The fixed parent 22 check means only parent 22 can match, whatever else the list

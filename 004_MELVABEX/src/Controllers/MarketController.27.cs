@@ -392,6 +392,7 @@ namespace MELVABEX.Controllers
         /// 营销活动，修改活动
         /// </summary>
         /// <param name="args"></param>
+        [NonAction]
         public void UpdateMarketActivity(dynamic args)
         {
             ISession session = null;
@@ -472,6 +473,7 @@ namespace MELVABEX.Controllers
         /// 营销活动，删除活动
         /// </summary>
         /// <param name="args"></param>
+        [NonAction]
         public void DeleteMarketActivity(dynamic args)
         {
             var url = "MarketActivity(" + (long)args.Id + ")";
@@ -1280,6 +1282,7 @@ namespace MELVABEX.Controllers
         /// 营销计划，修改计划
         /// </summary>
         /// <param name="args"></param>
+        [NonAction]
         public void UpdateMarketingCampaign(dynamic args)
         {
             ISession session = null;
@@ -1436,6 +1439,7 @@ namespace MELVABEX.Controllers
         /// 营销计划，删除计划
         /// </summary>
         /// <param name="args"></param>
+        [NonAction]
         public void DeleteMarketingCampaign(dynamic args)
         {
             var url = "MarketingCampaign(" + (long)args.Id + ")";

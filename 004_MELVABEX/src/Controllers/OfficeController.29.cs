@@ -28,7 +28,7 @@ namespace MELVABEX.Controllers
         /// <param name="jOfficePropParent"></param>
         /// <param name="jGroupProp"></param>
         /// <returns></returns>
-        [HttpPost]
+        [HttpPost, Posted("jOfficePropParent")]
         public JsonResult Save(JObject jOfficePropParent, string jGroupProp)
         {
             SysActionResult ret = new SysActionResult();

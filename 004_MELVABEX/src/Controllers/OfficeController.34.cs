@@ -22,6 +22,7 @@ namespace MELVABEX.Controllers
 
         #region 物品购入
 
+        [HttpGet]
         public ActionResult GoodsPurchase()
         {
             var user = MELVABEXSessionManager.Identity();

@@ -48,7 +48,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="m"></param> 
         /// <returns></returns>
-        [HttpPost]
+        [HttpPost, Posted("AssetsId")]
         public RedirectResult Save(FixedAssetsUseModel m,string url)
         {
             User user = MELVABEXSessionManager.Identity().Current;
@@ -146,7 +146,7 @@ namespace MELVABEX.Controllers
             };
             return new JsonResult { Data =Execute<User>(filter, ret) };
         }
-         [HttpPost]
+         [HttpPost, Posted("NewDept", "NewReason", "NewPlace", "LeaveData")]
         public void Edit(FixedAssetsUse m)
         {
             FixedAssetsUse old = m.Get<FixedAssetsUse>(m.Id);
@@ -230,7 +230,7 @@ namespace MELVABEX.Controllers
          /// </summary>
          /// <param name="m"></param> 
         /// <returns></returns>
-         [HttpPost]
+         [HttpPost, Posted("ScrapTime", "BillNo")]
          public void Save(FixedAssetsScrapModel m,string url)
          {
              User user = MELVABEXSessionManager.Identity().Current;
@@ -272,7 +272,7 @@ namespace MELVABEX.Controllers
          /// 报废申请修改
          /// </summary>
          /// <param name="m"></param>
-         [HttpPost]
+         [HttpPost, Posted("ScrapTime", "BillNo")]
          public void Edit(FixedAssetsScrapModel m)
          {    
              FixedAssetsScrap fixedAssetsScrap = (FixedAssetsScrap)Repository.FindById(typeof(FixedAssetsScrap), m.Id);

@@ -34,8 +34,81 @@ namespace MELVABEX.Utils
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override object BindModel(ControllerContext controllerContext, ModelBindingContext bindingContext)
         {
+            var stored = Stored(controllerContext, bindingContext);
+            if (stored != null)
+            {
+                bindingContext.ModelMetadata.Model = stored;
+            }
             object o = base.BindModel(controllerContext, bindingContext);
+            var entity = o as Models.Entity.Basic<long>;
+            var entities = o as IEnumerable<Models.Entity.Basic<long>>;
+            if ((entity != null || entities != null) && MELVABEXAppContext.Installed)
+            {
+                SetEvents(entities ?? new[] { entity }, MELVABEXAppContext.App);
+            }
             return o;
+        }
+
+        /// <summary>
+        /// Where the request names a stored record of an entity type (its Id posted under the model's
+        /// prefix, or the route's id), a copy of that record, so that the posted fields are applied to
+        /// it and the fields not posted keep their stored values; an action that reads the record
+        /// itself to compare gets it as stored. Null for a new record (no id, or 0).
+        /// </summary>
+        private static object Stored(ControllerContext controllerContext, ModelBindingContext bindingContext)
+        {
+            var type = bindingContext.ModelType;
+            var basic = type;
+            while (basic != null && !(basic.IsGenericType && basic.GetGenericTypeDefinition() == typeof(Basic<>)))
+            {
+                basic = basic.BaseType;
+            }
+            if (basic == null || type.IsAbstract || !MELVABEXAppContext.Installed)
+            {
+                return null;
+            }
+            var prefix = bindingContext.ValueProvider.ContainsPrefix(bindingContext.ModelName) ? bindingContext.ModelName : "";
+            var posted = bindingContext.ValueProvider.GetValue(string.IsNullOrEmpty(prefix) ? "Id" : prefix + ".Id");
+            if (posted == null || string.IsNullOrWhiteSpace(posted.AttemptedValue))
+            {
+                return null;
+            }
+            object id;
+            try
+            {
+                id = posted.ConvertTo(basic.GetGenericArguments()[0]);
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
+            if (id == null || id.Equals(Activator.CreateInstance(id.GetType())))
+            {
+                return null;
+            }
+            var session = Models.DataFacade.CurrentSession;
+            var record = session.Get(type, id);
+            if (record == null)
+            {
+                return null;
+            }
+            var copy = Activator.CreateInstance(type);
+            foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                {
+                    var value = property.GetValue(record);
+                    // A list of its own, so that posted items don't change the stored record's list.
+                    if (value is IList && property.PropertyType.IsGenericType && !property.PropertyType.IsArray)
+                    {
+                        value = Activator.CreateInstance(typeof(List<>).MakeGenericType(property.PropertyType.GetGenericArguments()[0]), value);
+                    }
+                    property.SetValue(copy, value);
+                }
+            }
+            // The copy stands for the record in this request: an update of it doesn't meet the loaded one.
+            session.Evict(record);
+            return copy;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -115,6 +188,36 @@ namespace MELVABEX.Utils
                 }
             }
             return instance;
+        }
+    }
+}
+namespace MELVABEX.Utils
+{
+    /// <summary>
+    /// Binds a dynamic (object) parameter: the request's JSON body as a JSON object, else its form
+    /// and query fields as one.
+    /// </summary>
+    public class MELVABEXDynamicBinder : IModelBinder
+    {
+        public object BindModel(ControllerContext controllerContext, ModelBindingContext bindingContext)
+        {
+            var request = controllerContext.HttpContext.Request;
+            request.InputStream.Position = 0;
+            var body = new System.IO.StreamReader(request.InputStream).ReadToEnd().Trim();
+            request.InputStream.Position = 0;
+            if (body.StartsWith("{") || body.StartsWith("["))
+            {
+                return Newtonsoft.Json.Linq.JToken.Parse(body);
+            }
+            var fields = new Newtonsoft.Json.Linq.JObject();
+            foreach (var values in new[] { request.QueryString, request.Form })
+            {
+                foreach (string key in values.AllKeys)
+                {
+                    if (key != null) fields[key] = values[key];
+                }
+            }
+            return fields;
         }
     }
 }

@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
+using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.Mvc;
@@ -433,7 +434,20 @@ namespace MELVABEX.Utils
             // propName.
             wrapper.Add(new JProperty(propName, jarray));
         }
-        private void CreateObj(
+        /// <summary>The objects being written, outermost first.</summary>
+        private readonly List<object> writing = new List<object>();
+        /// <summary>
+        /// Writes data through WriteObj; an object that is already being written further out (a
+        /// record that leads back to itself, as a customer through its contacts) is written empty.
+        /// </summary>
+        private void CreateObj(JObject wrapper, object data, string propName, PropertyInfo propInfo)
+        {
+            if (writing.Any(o => ReferenceEquals(o, data))) return;
+            writing.Add(data);
+            try { WriteObj(wrapper, data, propName, propInfo); }
+            finally { writing.RemoveAt(writing.Count - 1); }
+        }
+        private void WriteObj(
             JObject wrapper,
             object data,
             string propName,

@@ -23,7 +23,8 @@ namespace MELVABEX.Tests.Areas
 
         private void Run(string eventName, string handler)
         {
-            Assert.Equal("", _site.Installed.RunSubscribed(eventName, handler));
+            var failure = _site.Installed.RunSubscribed(eventName, handler);
+            Assert.True(failure == "", failure);
         }
 
         // start-up: the system article types are seeded (or marked system again) once each

@@ -414,7 +414,7 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)CreateEmployee(tag + "a", team, out user).Json("success"));
             long other;
             Assert.True((bool)CreateEmployee(tag + "b", dept, out other).Json("success"));
-            var archive = Convert.ToInt64(Sql("SELECT Id FROM EmployeeArchive WHERE Name = @p0 AND UserId = @p1 AND `Group` = @p2 AND GroupId = @p2", tag + "a", user, team));
+            var archive = Convert.ToInt64(Sql("SELECT Id FROM EmployeeArchive WHERE Name = @p0 AND UserId = @p1 AND GroupId = @p2", tag + "a", user, team));
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM EmployeeArchiveUser WHERE EmployeeArchiveId = @p0 AND UserId = @p1", archive, user)));
 
             var rows = ((JArray)Post("/HR/EmployeeDataSource", "groupId=" + company).Json("Data")).Select(n => n["data"]).ToList();
@@ -423,7 +423,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(tag + "c > " + tag + "d > " + tag + "t", (string)a["departFullname"]);
             Assert.Equal(tag + "ap", (string)a["postname"]);
             Assert.Equal(tag + "as", (string)a["staffTypeName"]);
-            Assert.Single((JArray)Post("/HR/EmployeeDataSource", "groupId=" + dept + "&postId=" + Sql("SELECT Post FROM EmployeeArchive WHERE Id = @p0", archive)).Json("Data"));
+            Assert.Single((JArray)Post("/HR/EmployeeDataSource", "groupId=" + dept + "&postId=" + Sql("SELECT PostionId FROM EmployeeArchive WHERE Id = @p0", archive)).Json("Data"));
 
             var emp = Post("/HR/GetEmp", "id=" + archive).Json("content");
             Assert.Equal(tag + "t", (string)emp["department"]);
@@ -447,8 +447,8 @@ namespace MELVABEX.Tests.Areas
             var team = GroupUnder(tag + "t");
             long user;
             Assert.True((bool)CreateEmployee(tag, team, out user).Json("success"));
-            var twice = Post("/HR/CreateEmployee", "Name=" + tag + "x&group=" + team + "&rank=" + Sql("SELECT `Rank` FROM EmployeeArchive WHERE UserId = @p0", user)
-                + "&post=" + Sql("SELECT Post FROM EmployeeArchive WHERE UserId = @p0", user) + "&stafftype=" + Sql("SELECT StaffType FROM EmployeeArchive WHERE UserId = @p0", user) + "&userId=" + user);
+            var twice = Post("/HR/CreateEmployee", "Name=" + tag + "x&group=" + team + "&rank=" + Sql("SELECT RankId FROM EmployeeArchive WHERE UserId = @p0", user)
+                + "&post=" + Sql("SELECT PostionId FROM EmployeeArchive WHERE UserId = @p0", user) + "&stafftype=" + Sql("SELECT StaffTypeId FROM EmployeeArchive WHERE UserId = @p0", user) + "&userId=" + user);
             Assert.False((bool)twice.Json("success"));
             Assert.Equal("User账户" + tag + "u已经绑定了用户档案！", (string)twice.Json("msg"));
 
@@ -479,7 +479,7 @@ namespace MELVABEX.Tests.Areas
             var post = Convert.ToInt64(Sql("INSERT INTO Post (Name, Sort, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID()", tag + "p"));
             foreach (var n in new[] { "a", "b" })
             {
-                var archive = Convert.ToInt64(Sql("INSERT INTO EmployeeArchive (Name, FileNumber, IsDefault, `Group`, Post, InRecycleBin) VALUES (@p0, @p0, 0, @p1, @p2, 0); SELECT LAST_INSERT_ID()", tag + n, group, post));
+                var archive = Convert.ToInt64(Sql("INSERT INTO EmployeeArchive (Name, FileNumber, IsDefault, GroupId, PostionId, InRecycleBin) VALUES (@p0, @p0, 0, @p1, @p2, 0); SELECT LAST_INSERT_ID()", tag + n, group, post));
                 Sql("INSERT INTO AttendanceCount (EmployeeArchive, DepartmentId, Year, Month, WorkingDays, TotalBasicPay, InRecycleBin) VALUES (@p0, @p1, @p2, 7, 21, @p3, 0)", archive, group, year, n == "a" ? 3000 : 3500);
             }
             Sql("INSERT INTO AttendanceCount (EmployeeArchive, Year, Month, InRecycleBin) SELECT Id, @p0, 8, 0 FROM EmployeeArchive WHERE Name = @p1", year, tag + "a");
@@ -673,7 +673,7 @@ namespace MELVABEX.Tests.Areas
             var tag = Uid();
             Sql("INSERT INTO Dictionaries (Vcode, Number, Data, InRecycleBin) VALUES ('applySex', 1, @p0, 0), ('applySex', 2, @p1, 0)", tag + "m", tag + "f");
             var source = Convert.ToInt64(Sql("INSERT INTO Dictionaries (Vcode, Number, Data, InRecycleBin) VALUES ('ResumeSource', 0, '', 0); SELECT LAST_INSERT_ID()"));
-            Sql("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, IsDefault, Dictionary, InRecycleBin) VALUES (0, @p0, 1, 1, 0, @p1, 0)", tag + "web", source);
+            Sql("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, IsDefault, InRecycleBin) VALUES (@p1, @p0, 1, 1, 0, 0)", tag + "web", source);
             var page = Get("/HR/HRResumeList").Body;
             Assert.Contains(tag + "m", page);
             Assert.Contains(tag + "f", page);
@@ -738,7 +738,7 @@ namespace MELVABEX.Tests.Areas
             var tag = Uid();
             string group = Uid(), item = Uid(), year = Uid(), comment = Uid(), level = Uid(), s1 = Uid(), s2 = Uid();
             Sql("INSERT INTO GameType (Id, Name, OrderIndex, InRecycleBin) VALUES (@p0, 'group', 0, 0)", group);
-            Sql("INSERT INTO GameType (Id, Name, OrderIndex, Parent, InRecycleBin) VALUES (@p0, 'item', 0, @p1, 0)", item, group);
+            Sql("INSERT INTO GameType (Id, Name, OrderIndex, ParentId, InRecycleBin) VALUES (@p0, 'item', 0, @p1, 0)", item, group);
             Sql("INSERT INTO StudyYear (Id, Name, InRecycleBin) VALUES (@p0, '2026', 0)", year);
             Sql("INSERT INTO PrizeComment (Id, Name, InRecycleBin) VALUES (@p0, 'c', 0)", comment);
             Sql("INSERT INTO PrizeLevel (Id, Name, Num, InRecycleBin) VALUES (@p0, 'first', 1, 0)", level);

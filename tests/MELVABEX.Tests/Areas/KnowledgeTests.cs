@@ -164,7 +164,7 @@ namespace MELVABEX.Tests.Areas
             // Id 1 is the tree's root (a request for it lists the top level), so the parent comes second.
             Sql("INSERT INTO KnowledgeCategory (Name, Sort, InRecycleBin) VALUES (@p0, 0, 1), (@p1, 1, 0)", tag + "x", tag + "p");
             var parent = Convert.ToInt64(Sql("SELECT Id FROM KnowledgeCategory WHERE Name = @p0", tag + "p"));
-            Sql("INSERT INTO KnowledgeCategory (Name, Sort, Parent, InRecycleBin) VALUES (@p0, 2, @p2, 0), (@p1, 3, @p2, 0), (@p3, 4, @p2, 1)", tag + "c1", tag + "c2", parent, tag + "gone");
+            Sql("INSERT INTO KnowledgeCategory (Name, Sort, ParentId, InRecycleBin) VALUES (@p0, 2, @p2, 0), (@p1, 3, @p2, 0), (@p3, 4, @p2, 1)", tag + "c1", tag + "c2", parent, tag + "gone");
 
             var level = Get("/Knowledge/KnowledgeSubList", "pid=" + parent).Json("Data").Select(c => (string)c["Name"]).ToList();
             Assert.Equal(new[] { tag + "c1", tag + "c2" }, level);
@@ -208,7 +208,7 @@ namespace MELVABEX.Tests.Areas
             var tag = Guid.NewGuid().ToString("N");
             Sql("INSERT INTO DocCategory (Name, Sort, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 1, 0, 0, 0, 0, 0)", tag + "p");
             var parent = Convert.ToInt64(Sql("SELECT Id FROM DocCategory WHERE Name = @p0", tag + "p"));
-            Sql("INSERT INTO DocCategory (Name, Sort, Parent, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 2, @p1, 0, 0, 0, 0, 0)", tag + "c", parent);
+            Sql("INSERT INTO DocCategory (Name, Sort, ParentId, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 2, @p1, 0, 0, 0, 0, 0)", tag + "c", parent);
 
             var del = Post("/Knowledge/DocCategoryDel", "Id=" + parent + "&id=" + parent);
             Assert.Equal(true, (bool)del.Json("Result"));
@@ -361,7 +361,7 @@ namespace MELVABEX.Tests.Areas
             var editor = SignInPlainUser(8020003);
             var saved = PostAs(editor, "/Knowledge/SaveFormJson", "id=new&name=" + tag);
             Assert.Equal(true, (bool)saved.Json("Result"));
-            var id = Convert.ToInt64(Sql("SELECT Id FROM KnowledgeCategory WHERE Name = @p0 AND Creator = @p1 AND Updator = @p1 AND CrtTime IS NOT NULL AND Parent IS NULL", tag, PlainUserId));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM KnowledgeCategory WHERE Name = @p0 AND Creator = @p1 AND Updator = @p1 AND CrtTime IS NOT NULL AND ParentId IS NULL", tag, PlainUserId));
 
             var form = Get("/Knowledge/FormJson", "id=" + id);
             Assert.Equal(tag, (string)form.Json("Data")["Name"]);

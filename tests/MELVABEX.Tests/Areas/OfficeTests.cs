@@ -91,7 +91,9 @@ namespace MELVABEX.Tests.Areas
             // An application not yet approved (state 0) is not dispatched.
             var refused = Post("/Office/CarAppointAdd", "Id=" + apply + "&id=" + apply + "&Car.Id=" + car + "&State=0");
             Assert.Equal("申请尚未审批", (string)refused.Json("Message"));
-            Assert.Equal("请选择车辆", (string)Post("/Office/CarAppointAdd", "Id=" + apply + "&id=" + apply + "&State=2").Json("Message"));
+            // The stored application keeps its car when only the approval is posted: the car is dispatched.
+            Assert.Equal("派车成功", (string)Post("/Office/CarAppointAdd", "Id=" + apply + "&id=" + apply + "&State=2").Json("Message"));
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT State FROM Car WHERE Id = @p0", car)));
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace MELVABEX.Tests.Areas
             var grade = Convert.ToInt64(Sql("INSERT INTO MemberGrade (Name, Sort, StatusId, InRecycleBin) VALUES (@p0, 0, 0, 0); SELECT LAST_INSERT_ID();", tag));
             var customer = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, MemberGrade, InRecycleBin) VALUES (@p0, 0, @p1, 0); SELECT LAST_INSERT_ID();", tag, grade));
             Sql("INSERT INTO SpecialPrice (Type, MemberGrade, Prints, Value, `to`, InRecycleBin) VALUES (1, @p0, 9.5, 0, 0, 0)", grade);
-            Sql("INSERT INTO SpecialPrice (Type, CustomerId, Product, ProductId, Prints, Value, `to`, InRecycleBin) VALUES (0, @p0, @p1, @p1, 8, 0, 0, 0)", customer, a);
+            Sql("INSERT INTO SpecialPrice (Type, CustomerId, ProductId, Prints, Value, `to`, InRecycleBin) VALUES (0, @p0, @p1, 8, 0, 0, 0)", customer, a);
 
             var answer = Get("/Product/Query", "Query[Category]=" + category + "&customerId=" + customer);
             Assert.True((bool)answer.Json("Result"));

@@ -47,7 +47,7 @@ namespace MELVABEX.Tests.Areas
             var rootId = Id(name);
             var child = Post("/Tools/MessageTmplCategoryAdd", "Name=" + name + "c&Sort=2&ParentId=" + rootId + "&Parent.Id=" + rootId);
             var childId = Id(name + "c");
-            Assert.Equal(rootId, Convert.ToInt64(Sql("SELECT Parent FROM MessageTmplCategory WHERE Id=@p0", childId)));
+            Assert.Equal(rootId, Convert.ToInt64(Sql("SELECT ParentId FROM MessageTmplCategory WHERE Id=@p0", childId)));
 
             var list = _site.Installed.Get("/Tools/MessageTmplCategorySublist", "id=" + rootId, true, _session);
             var rows = (JArray)list.Json("Data")["Item2"];
@@ -65,7 +65,6 @@ namespace MELVABEX.Tests.Areas
             Post("/Tools/MessageTmplCategoryAdd", "Name=" + name + "&ParentId=1&Parent.Id=1");
             var id = Id(name);
             Assert.Equal(DBNull.Value, Sql("SELECT ParentId FROM MessageTmplCategory WHERE Id=@p0", id));
-            Assert.Equal(DBNull.Value, Sql("SELECT Parent FROM MessageTmplCategory WHERE Id=@p0", id));
             var roots = (JArray)_site.Installed.Get("/Tools/MessageTmplCategorySublist", "id=0", true, _session).Json("Data")["Item2"];
             Assert.Contains(roots, r => (string)r["Name"] == name);
             Assert.DoesNotContain(roots, r => r["ParentId"].Type == JTokenType.Integer);
@@ -480,12 +479,12 @@ namespace MELVABEX.Tests.Areas
             var moved = Post("/Tools/MessageTmplCategoryUp", "Id=" + child + "&Parent=" + to);
             Assert.True((bool)moved.Json("Result"), moved.Body);
             Assert.Equal(name + "q", (string)moved.Json("Data")["Parent"]["Name"]);
-            Assert.Equal(to, Convert.ToInt64(Sql("SELECT Parent FROM MessageTmplCategory WHERE Id=@p0", child)));
+            Assert.Equal(to, Convert.ToInt64(Sql("SELECT ParentId FROM MessageTmplCategory WHERE Id=@p0", child)));
 
             var refused = Post("/Tools/MessageTmplCategoryUp", "Id=" + child + "&Parent=999999999");
             Assert.False((bool)refused.Json("Result"));
             Assert.Equal("MessageTmplCategoryNoParent", (string)refused.Json("Message"));
-            Assert.Equal(to, Convert.ToInt64(Sql("SELECT Parent FROM MessageTmplCategory WHERE Id=@p0", child)));
+            Assert.Equal(to, Convert.ToInt64(Sql("SELECT ParentId FROM MessageTmplCategory WHERE Id=@p0", child)));
         }
 
         // job 43: the category moved to the top is sorted first among its siblings, the others after it in order

@@ -31,9 +31,31 @@ namespace MELVABEX.Models.Entity
             Repository = repository;
         }
 
+        /// <summary>
+        /// Inserts a new record, its adder and time being the signed-in member and now where the code
+        /// set none; a record of a stored id (and no id given) is updated instead.
+        /// </summary>
         public virtual object Save(object id = null)
         {
-            return (Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository).Save(this, id);
+            var repository = Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository;
+            if (id == null && !Equals(Id, default(T)) && repository.FindById(GetType(), Id) != null)
+            {
+                repository.Update(this);
+                return Id;
+            }
+            SetAdded();
+            return repository.Save(this, id);
+        }
+
+        /// <summary>A new record's adder and time where the code set none: the signed-in member and now.</summary>
+        public virtual void SetAdded()
+        {
+            AddTime = AddTime ?? DateTime.Now;
+            var member = AddBy == null && System.Web.HttpContext.Current != null ? MELVABEX.Utils.MELVABEXSessionManager.Identity(null) : null;
+            if (member != null)
+            {
+                AddBy = (User)GetRepository().FindById(typeof(User), member.Current.Id);
+            }
         }
 
         public virtual void Update()

@@ -101,6 +101,29 @@ namespace Spring.Data.NHibernate
             };
             Func<Type, Type, PropertyInfo> back = (owner, item) =>
                 item.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).FirstOrDefault(p => p.PropertyType == owner) ?? (owner == item ? item.GetProperty("ParentId") : null);
+            // A reference and its id side by side (Parent and ParentId, Product and ProductId; an
+            // archive's Post and PostionId) are one foreign key: the reference is read from the id's
+            // column, and ReferenceIds writes whichever of the two the code set.
+            Func<PropertyInfo, PropertyInfo> idOf = p =>
+            {
+                var id = p == null || !entities.Contains(p.PropertyType) ? null : p.ReflectedType.GetProperty(p.Name == "Post" ? "PostionId" : p.Name + "Id");
+                return id != null && !entities.Contains(id.PropertyType) ? id : null;
+            };
+            var pairs = entities.ToDictionary(t => t, t => t.GetProperties().Where(p => idOf(p) != null).Select(p => Tuple.Create(p.Name, idOf(p).Name)).ToArray());
+            mapper.BeforeMapManyToOne += (inspector, member, map) =>
+            {
+                var id = idOf(member.LocalMember as PropertyInfo);
+                if (id == null) return;
+                map.Column(id.Name);
+                map.Insert(false);
+                map.Update(false);
+                map.ForeignKey("none");
+                map.NotFound(NotFoundMode.Ignore);
+            };
+            var listener = new ReferenceIds(pairs);
+            configuration.AppendListeners(global::NHibernate.Event.ListenerType.PreInsert, new global::NHibernate.Event.IPreInsertEventListener[] { listener });
+            configuration.AppendListeners(global::NHibernate.Event.ListenerType.PreUpdate, new global::NHibernate.Event.IPreUpdateEventListener[] { listener });
+            configuration.SetListeners(global::NHibernate.Event.ListenerType.FlushEntity, new global::NHibernate.Event.IFlushEntityEventListener[] { listener, new global::NHibernate.Event.Default.DefaultFlushEntityEventListener() });
             mapper.IsOneToMany((m, declared) => element(m) != null && back(m.ReflectedType, element(m)) != null);
             mapper.IsManyToMany((m, declared) => element(m) != null && back(m.ReflectedType, element(m)) == null);
             mapper.BeforeMapBag += (inspector, path, map) =>
@@ -117,7 +140,7 @@ namespace Spring.Data.NHibernate
                 var reference = back(owner, item);
                 if (reference != null)
                 {
-                    map.Key(k => { k.Column(reference.Name); k.ForeignKey("none"); });
+                    map.Key(k => { k.Column((idOf(reference) ?? reference).Name); k.ForeignKey("none"); });
                     map.Inverse(true);
                     return;
                 }
@@ -130,6 +153,94 @@ namespace Spring.Data.NHibernate
                 map.Column(element(path.LocalMember) == path.LocalMember.ReflectedType ? path.LocalMember.Name + "Id" : element(path.LocalMember).Name + "Id");
             configuration.AddMapping(mapper.CompileMappingFor(entities));
             return configuration;
+        }
+    }
+
+    /// <summary>
+    /// Before a record is written, the id of each reference/id pair takes the reference's id where the
+    /// reference is set and the id is not, or where the id was not changed since the record was read;
+    /// an id set by the code is kept.
+    /// </summary>
+    class ReferenceIds : global::NHibernate.Event.IPreInsertEventListener, global::NHibernate.Event.IPreUpdateEventListener, global::NHibernate.Event.IFlushEntityEventListener
+    {
+        private readonly System.Collections.Generic.Dictionary<Type, Tuple<string, string>[]> _pairs;
+
+        public ReferenceIds(System.Collections.Generic.Dictionary<Type, Tuple<string, string>[]> pairs)
+        {
+            _pairs = pairs;
+        }
+
+        public bool OnPreInsert(global::NHibernate.Event.PreInsertEvent e)
+        {
+            Sync(e.Entity, e.Persister, e.State, null, e.Session);
+            return false;
+        }
+
+        public bool OnPreUpdate(global::NHibernate.Event.PreUpdateEvent e)
+        {
+            Sync(e.Entity, e.Persister, e.State, e.OldState, e.Session);
+            return false;
+        }
+
+        /// <summary>
+        /// Before a loaded record is checked for changes: a reference the code changed (set to another
+        /// record, or to none) while it left the id as loaded gives the id its new value.
+        /// </summary>
+        public void OnFlushEntity(global::NHibernate.Event.FlushEntityEvent e)
+        {
+            var loaded = e.EntityEntry.LoadedState;
+            if (loaded == null || e.EntityEntry.Status != global::NHibernate.Engine.Status.Loaded) return;
+            var persister = e.EntityEntry.Persister;
+            var state = persister.GetPropertyValues(e.Entity);
+            var names = persister.PropertyNames.ToList();
+            Tuple<string, string>[] pairs;
+            if (!_pairs.TryGetValue(persister.MappedClass, out pairs)) return;
+            foreach (var pair in pairs)
+            {
+                int reference = names.IndexOf(pair.Item1), id = names.IndexOf(pair.Item2);
+                if (reference < 0 || id < 0 || !Equals(state[id], loaded[id])) continue;
+                if (state[reference] == null && loaded[reference] != null)
+                {
+                    var type = persister.PropertyTypes[id].ReturnedClass;
+                    persister.SetPropertyValue(e.Entity, id, type.IsValueType ? Activator.CreateInstance(type) : null);
+                }
+            }
+            Sync(e.Entity, persister, state, loaded, e.Session);
+        }
+
+        public System.Threading.Tasks.Task OnFlushEntityAsync(global::NHibernate.Event.FlushEntityEvent e, System.Threading.CancellationToken token)
+        {
+            OnFlushEntity(e);
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
+
+        public System.Threading.Tasks.Task<bool> OnPreInsertAsync(global::NHibernate.Event.PreInsertEvent e, System.Threading.CancellationToken token)
+        {
+            return System.Threading.Tasks.Task.FromResult(OnPreInsert(e));
+        }
+
+        public System.Threading.Tasks.Task<bool> OnPreUpdateAsync(global::NHibernate.Event.PreUpdateEvent e, System.Threading.CancellationToken token)
+        {
+            return System.Threading.Tasks.Task.FromResult(OnPreUpdate(e));
+        }
+
+        private void Sync(object entity, global::NHibernate.Persister.Entity.IEntityPersister persister, object[] state, object[] oldState, global::NHibernate.Event.IEventSource session)
+        {
+            Tuple<string, string>[] pairs;
+            if (!_pairs.TryGetValue(persister.MappedClass, out pairs)) return;
+            var names = persister.PropertyNames.ToList();
+            foreach (var pair in pairs)
+            {
+                int reference = names.IndexOf(pair.Item1), id = names.IndexOf(pair.Item2);
+                if (reference < 0 || id < 0 || state[reference] == null) continue;
+                var value = global::NHibernate.Engine.ForeignKeys.GetEntityIdentifierIfNotUnsaved(persister.EntityMetamodel.Properties[reference].Type is global::NHibernate.Type.EntityType entityType ? entityType.GetAssociatedEntityName() : null, state[reference], session.GetSessionImplementation());
+                var type = Nullable.GetUnderlyingType(persister.PropertyTypes[id].ReturnedClass) ?? persister.PropertyTypes[id].ReturnedClass;
+                value = value == null ? null : Convert.ChangeType(value, type);
+                bool unset = state[id] == null || (type.IsValueType && state[id].Equals(Activator.CreateInstance(type)));
+                if (Equals(state[id], value) || !(unset || oldState == null || Equals(oldState[id], state[id]))) continue;
+                state[id] = value;
+                persister.SetPropertyValue(entity, id, value);
+            }
         }
     }
 }
