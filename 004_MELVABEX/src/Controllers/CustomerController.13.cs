@@ -140,10 +140,10 @@ namespace MELVABEX.Controllers
                     break;
             }
 
-            factory.NRepository.Update(entity, "", null);
+            factory.Repository.Update(entity, "", null);
             if (sql != "")
             {
-                factory.NRepository.Execute(sql);
+                factory.Repository.Execute(sql);
             }
             factory.Repository.SubmitChange();
 

@@ -107,7 +107,7 @@ namespace MELVABEX.Controllers
             {
 
                 Customer customer = customerQueryService.Customer(id);
-                customer.Owner = 0;
+                customer.Owner = null;
                 customerService.ChangeLevel(customer, 20);
                 customerService.UpdateCustomer(customer);
 
@@ -191,7 +191,7 @@ namespace MELVABEX.Controllers
             tran.TransactionExecute(() =>
             {
                 var customer = customerQueryService.Customer(id);
-                customer.Owner = 0;
+                customer.Owner = null;
                 customer.IsBlackList = true;
                 customer.StatusText = "黑名单";
                 customer.StatusFieldId = dictionaryDataService.Search()
@@ -610,7 +610,7 @@ namespace MELVABEX.Controllers
             tran.TransactionExecute(() =>
             {
                 var customer = customerQueryService.Customer(id);
-                customer.Owner = 0;
+                customer.Owner = null;
                 customerService.ChangeLevel(customer, 20);
                 customerService.UpdateCustomer(customer);
 
@@ -1423,7 +1423,7 @@ namespace MELVABEX.Controllers
             QPageInfo page = cf.QueryPage((pageIndex / pageSize.Value) + 1, pageSize.Value);
             var entitys = page.Items.CastToEntities<CustomerQuestion>();
             returnObj.Extra = new { rows = entitys, total = page.TotalRecords };
-            return Json(returnObj.Extra, JsonRequestBehavior.AllowGet);
+            return ToJson(true, "", "", returnObj.Extra, j => j.OnParseProp += IgnoreCustomerLinks);
         }
 
         [HttpPost]

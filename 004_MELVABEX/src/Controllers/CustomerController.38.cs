@@ -270,7 +270,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         public ActionResult ChangeToOpenSeaCustomers(IList<long> ids)
         {
-            ids.ForEach(id => { RepositoryFactory.CustomerRepository.Delete(id); });
+            ids.ForEach(id => { RepositoryFactory.CustomerRepository.Get(id).MoveToInternational(0); });
             RepositoryFactory.BussinessRepository.UnBandingPerson(ids);
             return this.JsonResult(new SysActionResult { Success = true });
         }

@@ -23,7 +23,7 @@ namespace MELVABEX.Controllers
         /// 客户列表
         /// </summary>
         /// <returns></returns>
-        public JsonResult List(CustomerSearch search)
+        public ActionResult List(CustomerSearch search)
         {
             var ss = dalCustomer.Search(search);
             return TableJson(ss.Data, ss.Total);
@@ -75,7 +75,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="search"></param>
         /// <returns></returns>
-        public JsonResult GetAssignContactsList(AssignContactsSearch search)
+        public ActionResult GetAssignContactsList(AssignContactsSearch search)
         {
             var list = dalContacts.AssignSearch(search);
             return TableJson(list.Data, list.Total);
@@ -86,7 +86,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="search"></param>
         /// <returns></returns>
-        public JsonResult GetAssignCustomerList(CustomerSearch search)
+        public ActionResult GetAssignCustomerList(CustomerSearch search)
         {
             search.AssignCondition = 1;
             var list = dalCustomer.Search(search);

@@ -139,14 +139,14 @@ namespace MELVABEX.Controllers
 
             if (sCat != null)
             {
-                // Both sCat and cat must appear among the keys of x.Category when both are given.
+                // Both sCat and cat must be among the customer's categories (superior and own) when both are given.
                 // The two conditions are combined with "and", not "or".
-                hsql.AppendFormat(" and {0} in indices(x.Category) ", sCat);
+                hsql.AppendFormat(" and {0} in (x.SuperiorCategoryId, x.CategoryId) ", sCat);
             }
 
             if (cat != null)
             {
-                hsql.AppendFormat(" and {0} in indices(x.Category) ", cat);
+                hsql.AppendFormat(" and {0} in (x.SuperiorCategoryId, x.CategoryId) ", cat);
             }
 
             if (stage != null)

@@ -47,14 +47,14 @@ namespace MELVABEX.Controllers
             }
         }
 
-        private JsonResult TableJson<T>(IList<T> rows, int total)
+        private ActionResult TableJson<T>(IList<T> rows, int total)
         {
-            return Json(new { total = total, rows = rows }, JsonRequestBehavior.AllowGet);
+            return ToJson(true, "", "", new { total = total, rows = rows }, j => j.OnParseProp += IgnoreCustomerLinks);
         }
 
         private JsonResult TableJson<T>(IList<T> rows)
         {
-            return TableJson(rows, rows.Count);
+            return Json(new { total = rows.Count, rows = rows }, JsonRequestBehavior.AllowGet);
         }
 
         private JsonResult TableList<T>(IList<T> rows)
@@ -158,9 +158,10 @@ namespace MELVABEX.Controllers
             return new EntityBiz<AssignTask>().FindAll().Any(t => t.CustomerId == id);
         }
 
+        /// <summary>The customer is in the private pool (小金库), which nothing stores: none is.</summary>
         public bool IsInPrivate(long? id)
         {
-            throw new NotSupportedException();
+            return false;
         }
 
         public void Delete(long? id, long userId)
@@ -173,9 +174,10 @@ namespace MELVABEX.Controllers
             return new EntityBiz<CustomerPhone>().FindAll().Where(p => p.ParentId == cid).ToList();
         }
 
+        /// <summary>The stored phone, or a new one for an id not stored (0).</summary>
         public CustomerPhone GetPhoneById(long id)
         {
-            return new EntityBiz<CustomerPhone>().FindById(id);
+            return new EntityBiz<CustomerPhone>().FindById(id) ?? new CustomerPhone();
         }
 
         public bool UpdatePhone(CustomerPhone phone)

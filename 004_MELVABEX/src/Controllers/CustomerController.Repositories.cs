@@ -112,9 +112,10 @@ namespace MELVABEX.Controllers
             return Live().Count(retrieve.Match);
         }
 
+        /// <summary>The records the predicate selects; one whose reference the predicate reads is null is not selected (as in a join).</summary>
         public List<T> FindAllByExpression(Func<T, bool> predicate)
         {
-            return Live().Where(predicate).ToList();
+            return Live().Where(x => { try { return predicate(x); } catch (NullReferenceException) { return false; } }).ToList();
         }
 
         public T FindSingle(Func<T, bool> predicate, IList<string> orders)

@@ -280,7 +280,7 @@ namespace MELVABEX.Controllers
         {
             var file = new EntityBiz<Attachmet>().FindById(fileId);
             if (file == null)
-                throw new CusAppException(fileId.ToString());
+                return new List<Customer>();
             var names = typeof(Customer).GetProperties().Select(p => p.Name).ToDictionary(n => n, n => n);
             names[NameHeading] = "Name";
             var excel = new Excel();

@@ -64,7 +64,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("客户已被其他业务员领取", (string)taken.Json("Message"));
 
             Assert.Equal("success", Post("/Customer/Release", "id=" + first).Body);
-            Assert.Equal(0L, Convert.ToInt64(Column("Owner", first)));
+            Assert.Equal(DBNull.Value, Column("Owner", first));
             Assert.Equal(20, Convert.ToInt32(Level(first)));
             Assert.Equal(member, Convert.ToInt64(Column("Owner", second)));
         }
@@ -100,7 +100,7 @@ namespace MELVABEX.Tests.Areas
             var customer = NewCustomer(tag, 1);
 
             Assert.Equal("success", Post("/Customer/Blacklist", "id=" + customer).Body);
-            Assert.Equal(0L, Convert.ToInt64(Column("Owner", customer)));
+            Assert.Equal(DBNull.Value, Column("Owner", customer));
             Assert.True(Convert.ToBoolean(Column("IsBlackList", customer)));
             Assert.Equal("黑名单", (string)Column("StatusText", customer));
             Assert.Equal(Convert.ToInt64(status), Convert.ToInt64(Column("StatusFieldId", customer)));

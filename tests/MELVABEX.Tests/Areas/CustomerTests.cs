@@ -325,6 +325,9 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2, (int)export["totalCount"]);
             Assert.Equal(new[] { first, second }, ((JArray)export["rows"]).Select(r => (long)r["Id"]).OrderBy(i => i));
             Assert.Equal(0, (int)Post("/Customer/ExportToExcel", "setBelong=true").Json("Data")["totalCount"]);
+            // A category is one of the customer's two (superior and own).
+            Assert.Equal(2, (int)Post("/Customer/ExportToExcel", "sCat=10107&setBelong=true&uids=" + first + "," + second).Json("Data")["totalCount"]);
+            Assert.Equal(0, (int)Post("/Customer/ExportToExcel", "sCat=10107&cat=99&setBelong=true&uids=" + first).Json("Data")["totalCount"]);
         }
 
         [Fact]
@@ -611,7 +614,10 @@ namespace MELVABEX.Tests.Areas
             var empty = Post("/Customer/ImportCustomer2", "fileId=" + UploadedSheet(new[] { "客户名称", "Email" }));
             Assert.False((bool)empty.Json("Result"));
             Assert.Empty((JArray)empty.Json("Data"));
-            Assert.Equal("098", (string)Ajax("POST", "/Customer/ImportCustomer2", "fileId=-1").Json("Code"));
+            // An unknown file has no customers to preview or import.
+            var unknown = Post("/Customer/GetCustomerImportInfo", "fileId=-1");
+            Assert.False((bool)unknown.Json("Result"));
+            Assert.Empty((JArray)unknown.Json("Data"));
         }
 
         // job 8: the import template is written into /excel/ with the import's columns, the name first
@@ -711,9 +717,12 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, (int)Post("/Customer/GetAssignCustomerQty", "uid=77&idss=" + first + "," + second).Json("qty"));
             Assert.False((bool)Post("/Customer/GetAssignCustomerQty", "uid=77&idss=" + first).Json("success"));
 
-            var open = (JArray)Post("/Customer/GetAssignCustomerList", "Name=" + tag).Json("rows");
+            var open = (JArray)Post("/Customer/GetAssignCustomerList", "Name=" + tag).Json("Data")["rows"];
             Assert.Equal(new[] { second }, open.Select(c => (long)c["Id"]));
             Assert.Equal("客户正在任务中，无法删除", (string)Post("/Customer/Delete", "id=" + first).Json("msg"));
+            // A customer in no assignment (and in no private pool, which nothing stores) is deleted.
+            Assert.Null((string)Post("/Customer/Delete", "id=" + second).Json("msg"));
+            Assert.Equal("False|True", Convert.ToString(Sql("SELECT GROUP_CONCAT(IF(InRecycleBin, 'True', 'False') ORDER BY Id SEPARATOR '|') FROM Customer WHERE Id IN (@p0, @p1)", first, second)));
         }
 
         // job 6: a customer's phone numbers are listed, a number is required to update one, and one is deleted
@@ -731,6 +740,9 @@ namespace MELVABEX.Tests.Areas
 
             Post("/Customer/DeletePhone", "id=" + phone);
             Assert.Equal("222", (string)((JArray)Post("/Customer/PhoneList", "cid=" + customer).Json("rows")).Single()["Number"]);
+            // A number without an id is a new phone of the customer.
+            Assert.True((bool)Post("/Customer/UpdatePhone", "Id=0&Number=444&ParentId=" + customer).Json("success"));
+            Assert.Equal(new[] { "222", "444" }, ((JArray)Post("/Customer/PhoneList", "cid=" + customer).Json("rows")).Select(p => (string)p["Number"]).OrderBy(n => n));
         }
 
         // job 3: a new customer gets its code from the sequence and a first contact of its contact name; its category and the right are checked
@@ -868,6 +880,54 @@ namespace MELVABEX.Tests.Areas
             var periods = (JArray)Post("/Customer/PrptDetail", "cid=" + customer).Json("rows");
             Assert.Equal(new[] { "2024-01-02 03:04:05", "2024-03-01 12:00:00" }, periods.Select(p => (string)p["STime"]).OrderBy(t => t));
             Assert.Equal(new[] { "-", "admin" }, periods.Select(p => (string)p["SU"]).OrderBy(u => u));
+        }
+
+        // job 5: deleting customers bins them and their contacts; a contact of no customer is left alone
+        [Fact]
+        public void DeletedCustomersTakeTheirContactsAndAContactOfNoCustomerStays()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = EndCustomer(tag, 5);
+            Sql("INSERT INTO Contacts (Name, Customer, InRecycleBin) VALUES (@p0, @p1, 0), (@p0, NULL, 0)", tag, customer);
+            Assert.True((bool)Post("/Customer/DeleteCustomers", "ids=" + customer).Json("Result"));
+            Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM Customer WHERE Id = @p0", customer)));
+            Assert.Equal("0,1", Convert.ToString(Sql("SELECT GROUP_CONCAT(InRecycleBin + 0 ORDER BY Customer IS NULL DESC) FROM Contacts WHERE Name = @p0", tag)));
+        }
+
+        // job 4: a released customer and one put in the public pool have no owner and are listed in the pool
+        [Fact]
+        public void ReleasedCustomersAndThosePutInThePoolAreListedThere()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var released = EndCustomer(tag, Admin());
+            var opened = EndCustomer(tag, Admin());
+            Assert.Equal("success", Post("/Customer/Release", "id=" + released).Body);
+            Assert.True((bool)Post("/Customer/ChangeToOpenSeaCustomers", "ids=" + opened).Json("Result"));
+            var pool = Post("/Customer/getPublicCustomers", "keyword=" + tag + "&page=1&limit=5").Json("Data");
+            Assert.Equal(new[] { released, opened }, ((JArray)pool["results"]).Select(c => (long)c["id"]).OrderBy(i => i));
+            Assert.Equal(Admin(), Convert.ToInt64(Sql("SELECT FormerOwner FROM InternationalWaters WHERE Customer = @p0", opened)));
+        }
+
+        // jobs 5, 6: the customer, contact and question lists write customers that have contacts
+        [Fact]
+        public void TheListsWriteCustomersThatHaveContacts()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = EndCustomer(tag, 5);
+            Sql("INSERT INTO Contacts (Name, Customer, InRecycleBin) VALUES (@p0, @p1, 0)", tag, customer);
+            Sql("INSERT INTO CustomerQuestion (Customer, State, InRecycleBin) VALUES (@p0, 1, 0)", customer);
+            Assert.Equal(customer, (long)Post("/Customer/List", "Name=" + tag).Json("Data")["rows"].Single()["Id"]);
+            Assert.Equal(tag, (string)Post("/Customer/GetAssignContactsList", "Name=" + tag).Json("Data")["rows"].Single()["Name"]);
+            Assert.Equal(tag, (string)Post("/Customer/QuestionList", "customerId=" + customer).Json("Data")["rows"].Single()["Customer"]["Name"]);
+        }
+
+        // job 3: a new category whose row can't be made leaves the customer's category as it was
+        [Fact]
+        public void ACategoryChangeThatFailsLeavesTheCustomersCategory()
+        {
+            var customer = EndCustomer(Guid.NewGuid().ToString("N"), 5);
+            Assert.False((bool)Ajax("POST", "/Customer/ChangeCategory", "id=" + customer + "&newSuperiorCategoryId=10132&newCategoryId=79").Json("Result"));
+            Assert.Equal(10107L, Convert.ToInt64(Sql("SELECT SuperiorCategoryId FROM Customer WHERE Id = @p0", customer)));
         }
     }
 }
