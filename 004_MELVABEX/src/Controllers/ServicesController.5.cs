@@ -64,6 +64,7 @@ namespace MELVABEX.Controllers
                     followup.ServiceWay = model.ServiceWay;
                     followup.Dealer = model.Dealer;
                     followup.Status = 1;
+                    followup.Plan = true;
                     followup.ChangeVal = 0;
                     followup.AddBy = model.AddBy;
                     followup.AddTime = model.AddTime;

@@ -110,7 +110,7 @@ namespace MELVABEX.Controllers
 
         private dynamic ImportCusData(IQueryable<RowNoHeader> sheet, bool preview, int optionExists, char split, bool canSea, IEnumerable<string> userColumns, bool isTest)
         {
-            return CustomerImport.Import(sheet, preview || isTest, canSea, userColumns, null, 0, 0);
+            return CustomerImport.Import(sheet, isTest, canSea, userColumns, null, 0, 0);
         }
 
         private dynamic ImportCusData(IQueryable<RowNoHeader> sheet, bool preview, int optionExists, char split, bool canSea, IEnumerable<string> fields, float telType, string[] userColumns, long removeRepetitive)

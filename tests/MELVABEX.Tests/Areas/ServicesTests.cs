@@ -86,6 +86,26 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
+        public void ThePlannedNextVisitOfAFollowUpIsCountedAsAPlan()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = AdminCustomer(tag);
+            Post("/Services/FollowUpAdd", "CustomerId=" + customer + "&Theme=" + tag + "&ServiceTime=2026-01-05&IsNextReturn=true&NextReturnTime=2030-01-02&NextReturnContent=plan");
+            Assert.Equal(1, (int)Post("/Services/GetFollowupList", "sKey=" + tag).Json("planCallNums"));
+        }
+
+        [Fact]
+        public void AnEditedComplaintGivesItsCustomerTheLatestComplaintTime()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = AdminCustomer(tag);
+            var id = Convert.ToInt64(Sql("INSERT INTO Complaints (Ttirle, CustomerId, IsDelete, AddTime, InRecycleBin) VALUES (@p0, @p1, 0, '2026-01-01', 0); SELECT LAST_INSERT_ID();", tag, customer));
+            var edited = Post("/Services/ComplaintsEdit", "Id=" + id + "&id=" + id + "&CustomerId=" + customer + "&Ttirle=" + tag + "&AddTime=2026-02-03");
+            Assert.Equal("保存成功！", (string)edited.Json("Message"));
+            Assert.Equal(new DateTime(2026, 2, 3), Convert.ToDateTime(Sql("SELECT LastVisit FROM Customer WHERE Id = @p0", customer)));
+        }
+
+        [Fact]
         public void FollowUpWritesNeedTheirPermissionAndABatchDeleteNeedsASelection()
         {
             var tag = Guid.NewGuid().ToString("N");
@@ -250,12 +270,12 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("", Post("/Services/GetCusServicesList", "sKey=" + tag).Body);
         }
 
-        private Answer UploadSheet(string path, string fileName, string content)
+        private Answer UploadSheet(string path, string fileName, string content, string query = "")
         {
             const string boundary = "----servicestest";
             var body = "--" + boundary + "\r\nContent-Disposition: form-data; name=\"xlsfile\"; filename=\"" + fileName + "\"\r\nContent-Type: text/plain\r\n\r\n" + content + "\r\n"
                 + "--" + boundary + "--\r\n";
-            return new Answer(_site.Installed.Request("POST", path, "", body, new[] { _session, "Content-Type: multipart/form-data; boundary=" + boundary }, true));
+            return new Answer(_site.Installed.Request("POST", path, query, body, new[] { _session, "Content-Type: multipart/form-data; boundary=" + boundary }, true));
         }
 
         [Fact]
@@ -275,6 +295,10 @@ namespace MELVABEX.Tests.Areas
             var blank = UploadSheet("/Services/HttpPostFile", "customers.txt", "Name\t\tAddBy\n" + tag + "\t1\tadmin\n");
             Assert.Equal(false, (bool)blank.Json("success"));
             Assert.Equal("无效的栏位数据:第2栏", (string)blank.Json("msg"));
+
+            // Not a test run: the rows are saved.
+            var saved = UploadSheet("/Services/HttpPostFile", "customers.txt", "Name\tCompanyTel1\tAddBy\n" + tag + "-c\t333\tadmin\n", "istest=false");
+            Assert.Equal(Convert.ToInt64(Sql("SELECT Id FROM Customer WHERE Name = @p0 AND CompanyTel1 = '333'", tag + "-c")), (long)saved.Json("data").Single()["id"]);
         }
 
         [Fact]

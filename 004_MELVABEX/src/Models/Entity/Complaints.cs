@@ -34,11 +34,11 @@ namespace MELVABEX.Models.Entity
         public virtual void CustomerComplaintUpdateBySql(string customerIds)
         {
             var customerId = CustomerId ?? 0;
+            var id = Id;
             var customer = GetRepository().Queryable<Customer>("Customer", "Customer", "").FirstOrDefault(c => c.Id == customerId);
             if (customer != null)
             {
-                var id = Id;
-                customer.LastVisit = GetRepository().Queryable<Complaints>("Complaints", "Complaints", "").Where(c => c.CustomerId == customerId && c.Id != id && c.IsDelete == false).Max(c => c.AddTime);
+                customer.LastVisit = GetRepository().Queryable<Complaints>("Complaints", "Complaints", "").Where(c => c.CustomerId == customerId && c.Id != id && c.IsDelete == false).ToList().Max(c => c.AddTime);
                 if (!IsDelete && (customer.LastVisit == null || AddTime > customer.LastVisit))
                 {
                     customer.LastVisit = AddTime;
