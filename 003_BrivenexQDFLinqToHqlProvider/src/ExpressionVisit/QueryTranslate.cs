@@ -253,6 +253,8 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 var types = single.Method.GetGenericArguments();
                 expression = Expression.Call(typeof(Queryable), single.Method.Name, types, Expression.Call(typeof(Queryable), WHERE, types, single.Arguments.ToArray()));
             }
+            // Captured values and calls on them are evaluated before anything is translated.
+            expression = new PartialEvaluateVisit().Visit(expression);
             // The argument stacks must be filled first, because the FROM clause and every visitor
             // below read them.
             MergeSameMethod(expression);

@@ -82,6 +82,15 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
             _extensionMethodCallVisits.Add(new StringContainsVisit());
             _extensionMethodCallVisits.Add(new StringStartsWithVisit());
             _extensionMethodCallVisits.Add(new StringEndsWithVisit());
+            _extensionMethodCallVisits.Add(new StringIsNullOrEmptyVisit(false));
+            _extensionMethodCallVisits.Add(new StringIsNullOrEmptyVisit(true));
+            // A subquery's Any, and its FirstOrDefault/SingleOrDefault compared with null, read
+            // "exists (...)"; their "Not" forms "not exists (...)".
+            foreach (var name in new[] { "Any", "FirstOrDefault", "SingleOrDefault" })
+            {
+                _extensionMethodCallVisits.Add(new ExistsMethodVisit(name, false));
+                _extensionMethodCallVisits.Add(new ExistsMethodVisit(name, true));
+            }
 
             // Maps a member to the query function applied to its owner: "x.Name.Length" becomes
             // "len(alias.Name)".
@@ -192,6 +201,15 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
         /// </summary>
         protected virtual void ConstantHelper(string operation, Expression leftExp, Expression rightExp, StringBuilder builder)
         {
+            // A member of a query's parameter on the right is a column: of this query when the
+            // left member has the same parameter, else of the outer query (renamed to its alias).
+            var rightMember = (rightExp is UnaryExpression ? ((UnaryExpression)rightExp).Operand : rightExp) as MemberExpression;
+            var rightParameter = RootParameter(rightMember);
+            if (rightParameter != null)
+            {
+                builder.Append(operation).Append(rightParameter == RootParameter(leftExp) ? MemberNameFormat(rightMember.ToString()) : rightMember.ToString());
+                return;
+            }
 
             if (rightExp is MemberExpression || rightExp is ConstantExpression || rightExp is UnaryExpression)
             {
@@ -362,7 +380,8 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
         /// </summary>
         protected virtual Expression BinaryAccessHelper(Expression exp)
         {
-            string expStr = exp.ToString();
+            // As seeded: a nested lambda's AndAlso/OrElse (a subquery's predicate) reads AND/OR there too.
+            string expStr = exp.ToString().Replace(ANDALSO, AND).Replace(ORELSE, OR);
             StringBuilder hqlContext = new StringBuilder(expStr.Length);
 
             BinaryExpression binaryExp = exp as BinaryExpression;
@@ -376,7 +395,14 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                     {
                         mu = Visit(unary) as MemberExpression;
                     }
-                    if (mu != null)
+                    var call = binaryExp.Left as MethodCallExpression;
+                    var right = binaryExp.Right as ConstantExpression;
+                    if (call != null && right != null && (right.Value == null || right.Value is bool))
+                    {
+                        MethodCompareHelper(call, Equals(right.Value, true) == (exp.NodeType == System.Linq.Expressions.ExpressionType.Equal), hqlContext);
+                        _sb.Replace(expStr, hqlContext.ToString());
+                    }
+                    else if (mu != null)
                     {
                         MemberAccessHelper(mu, hqlContext, true);
                         string operation = string.Empty;
@@ -437,6 +463,11 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 NotMemberHelper((UnaryExpression)exp, hqlContext);
                 _sb.Replace(expStr, hqlContext.ToString());
             }
+            else if (exp.NodeType == System.Linq.Expressions.ExpressionType.Not && ((UnaryExpression)exp).Operand is MethodCallExpression)
+            {
+                MethodCompareHelper((MethodCallExpression)((UnaryExpression)exp).Operand, false, hqlContext);
+                _sb.Replace(expStr, hqlContext.ToString());
+            }
             else
             {
                 Visit(exp);
@@ -475,6 +506,34 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
 
             }
             throw new TranslateException(node);
+        }
+
+        private static ParameterExpression RootParameter(Expression e)
+        {
+            while (e is MemberExpression || e is UnaryExpression)
+            {
+                e = e is MemberExpression ? ((MemberExpression)e).Expression : ((UnaryExpression)e).Operand;
+            }
+            return e as ParameterExpression;
+        }
+
+        /// <summary>
+        /// A call compared with true/false/null (IsNullOrEmpty(x.A) == false, q.SingleOrDefault(...) == null)
+        /// reads as the call or, through its "Not" visitor, as its negation.
+        /// </summary>
+        private void MethodCompareHelper(MethodCallExpression call, bool positive, StringBuilder text)
+        {
+            if (positive)
+            {
+                MethodAccessHelper(call, text);
+                return;
+            }
+            IExtensionMethodCallVisit callVisit = _extensionMethodCallVisits.Where(ecall => ecall.MethodName.Equals("Not" + call.Method.Name)).FirstOrDefault();
+            if (callVisit == null)
+            {
+                throw new NotSupportMethodException(call.Method);
+            }
+            callVisit.MethodHandler(_ailasName, call, text, _parameters);
         }
 
         private void NotMemberHelper(UnaryExpression node, StringBuilder text)

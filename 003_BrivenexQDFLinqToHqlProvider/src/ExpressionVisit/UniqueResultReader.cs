@@ -29,8 +29,7 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
             if (ReadBefore != null)
                 ReadBefore(query);
             object obj = query.UniqueResult();
-            // A missing result becomes "" for string and the integer 0 for other non-enum value
-            // types; that boxed int can fail to unbox for callers expecting another numeric type.
+            // A missing result becomes "" for string and the default value of a value type.
             if (obj == null)
             {
                 if (returnType.Equals(typeof(string)))
@@ -38,10 +37,10 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                     //string 返回空字符串
                     return string.Empty;
                 }
-                if (returnType.IsValueType && !returnType.IsEnum)
+                if (returnType.IsValueType)
                 {
                     //int,float, double,byte 返回 0
-                    return 0;
+                    return Activator.CreateInstance(returnType);
                 }
                 return null;
             }

@@ -44,7 +44,15 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 // The binary state is reset for each lambda so a fragment is never affected by the
                 // one before it.
                 _binaryStart = false;
-                Visit((LambdaExpression)StripQuotes(q));
+                var lambda = (LambdaExpression)StripQuotes(q);
+                // A condition evaluated to a constant (a captured flag) keeps every row or none.
+                var constant = lambda.Body as ConstantExpression;
+                if (constant != null)
+                {
+                    HqlContext.Append((bool)constant.Value ? "1=1" : "1=0");
+                    continue;
+                }
+                Visit(lambda);
 
             }
         }

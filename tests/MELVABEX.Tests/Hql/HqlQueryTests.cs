@@ -200,5 +200,65 @@ namespace MELVABEX.Tests
                 Assert.Equal(new[] { 25, 28, 35, 45 }, Repo(ctx).Select(x => x.Age).Distinct().ToList().OrderBy(a => a));
             }
         }
+
+        [Fact]
+        public void FirstOrDefault_OfAProjection_NoRow_GivesDefault()
+        {
+            using (var ctx = _f.Context())
+            {
+                Assert.Equal(default(DateTime), Repo(ctx).Where(x => x.Name == "Nobody").Select(x => x.Created).FirstOrDefault());
+                Assert.Null(Repo(ctx).Where(x => x.Name == "Nobody").Select(x => x.Salary).FirstOrDefault());
+                Assert.Equal(0, Repo(ctx).Where(x => x.Name == "Nobody" && x.Dept != null).Select(x => x.Dept.Id).FirstOrDefault());
+            }
+        }
+
+        private static T Of<T>(HqlEmp e, Func<HqlEmp, T> f)
+        {
+            return f(e);
+        }
+
+        [Fact]
+        public void CapturedValues_AndCallsOnThem_AreEvaluated()
+        {
+            int all = 0, age = 35;
+            string text = "45";
+            using (var ctx = _f.Context())
+            {
+                Assert.Equal("Alan,Alice,Bob,Dave", Names(Repo(ctx).Where(x => x.Retired == false && (all == 0 || x.Id == all || x.Age == all))));
+                Assert.Equal("Bob,Dave", Names(Repo(ctx).Where(x => x.Retired == false && (age == 0 || x.Id == age || x.Age == age))));
+                Assert.Equal(5, Repo(ctx).Where(x => all == 0 || x.Age == all).Count());
+                Assert.Equal("Carol", Names(Repo(ctx).Where(x => x.Age == int.Parse(text))));
+                Assert.Equal("Alice", Names(Repo(ctx).Where(x => x.Age == Of(_f.Alice, e => e.Age) && x.Id > 0)));
+            }
+        }
+
+        [Fact]
+        public void SubqueryAny_AndNullComparedFirstOrDefault_AreExists()
+        {
+            using (var ctx = _f.Context())
+            {
+                Assert.Equal("Bob,Dave", Names(Repo(ctx).Where(x => x.Age > 30 && ctx.CreateQuery<HqlDept>().Any(d => d.Id == x.Dept.Id && d.Name == "Dev"))));
+                Assert.Equal("Alice", Names(Repo(ctx).Where(x => x.Name != "Carol" && !ctx.CreateQuery<HqlDept>().Any(d => d.Id == x.Dept.Id && d.Name == "Dev"))));
+                Assert.Equal("Alan,Bob,Dave", Names(Repo(ctx).Where(x => ctx.CreateQuery<HqlDept>().SingleOrDefault(d => d.Id == x.Dept.Id && d.Name == "Sales") == null)));
+            }
+        }
+
+        [Fact]
+        public void StringIsNullOrEmpty()
+        {
+            using (var s = _f.Factory.OpenSession())
+            using (var tx = s.BeginTransaction())
+            using (var ctx = new QueryHqlContext(s))
+            {
+                foreach (var name in new[] { null, "", "Tmp" })
+                {
+                    s.Save(HqlFixture.Emp(name, 77, null, null, null));
+                }
+                s.Flush();
+                Assert.Equal(2, Repo(ctx).Where(x => x.Age == 77 && string.IsNullOrEmpty(x.Name)).Count());
+                Assert.Equal("Tmp", Names(Repo(ctx).Where(x => x.Age == 77 && string.IsNullOrEmpty(x.Name) == false)));
+                Assert.Equal("Tmp", Names(Repo(ctx).Where(x => !string.IsNullOrEmpty(x.Name) && x.Age == 77)));
+            }
+        }
     }
 }
