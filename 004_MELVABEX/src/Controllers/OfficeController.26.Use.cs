@@ -55,7 +55,7 @@ namespace MELVABEX.Utils
     {
         public WorkAndFinance Get(int systemName, long systemPk)
         {
-            return MELVABEXAppContext.GetQueryFactory().Query<WorkAndFinance>().Where(w => w.SystemName == systemName && w.SystemPk == systemPk).ToList().First();
+            return MELVABEXAppContext.GetQueryFactory().Query<WorkAndFinance>().Where(w => w.SystemName == systemName && w.SystemPk == systemPk).ToList().FirstOrDefault();
         }
 
         public void Delete(WorkAndFinance work)

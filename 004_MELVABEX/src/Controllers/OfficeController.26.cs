@@ -120,7 +120,7 @@ namespace MELVABEX.Controllers
                 var wo = new WorkAndFinance();
                 try
                 {
-                    wo = workService.Get(work.SystemName, work.SystemPk);
+                    wo = workService.Get(work.SystemName, work.SystemPk) ?? wo;
                     if (wo != null)
                     {
                         using (var txt = new TranScopeWrapper(TranStrategy.AlwaysCreateNew))
@@ -223,7 +223,7 @@ namespace MELVABEX.Controllers
                     var wo = new WorkAndFinance();
                     try
                     {
-                        wo = workService.Get(work.SystemName, work.SystemPk);
+                        wo = workService.Get(work.SystemName, work.SystemPk) ?? wo;
                         if (wo != null)
                         {
                             using (var txt = new TranScopeWrapper(TranStrategy.AlwaysCreateNew))
@@ -340,7 +340,7 @@ namespace MELVABEX.Controllers
                 work.SystemName = 2;
                 work.SystemPk = Convert.ToInt64(item["DailReportId"]);
                 var wo = new WorkAndFinance();
-                wo = workService.Get(work.SystemName, work.SystemPk);
+                wo = workService.Get(work.SystemName, work.SystemPk) ?? wo;
                 if (wo != null)
                 {
                     using (var txt = new TranScopeWrapper(TranStrategy.AlwaysCreateNew))

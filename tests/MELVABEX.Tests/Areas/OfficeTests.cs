@@ -728,5 +728,17 @@ namespace MELVABEX.Tests.Areas
             var row = archive.Json("Data")["0"];
             Assert.Equal(new[] { "carpe diem", "road 1", "13800000000" }, new[] { (string)row["Motto"], (string)row["Address"], (string)row["MobilePhoneNumber"] });
         }
+
+        // B7.5: a report with no work item yet gets a new one (the work look-up answers null, not an error)
+        [Fact]
+        public void AReportWithoutAWorkItemGetsANewOne()
+        {
+            var session = SignInPlainUser();
+            var report = DateTime.Now.Ticks;
+            Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES ('g', 0); UPDATE `User` SET `Group` = LAST_INSERT_ID() WHERE Id = @p0", PlainUserId);
+            var data = Uri.EscapeDataString("[{\"DailReportId\":" + report + ",\"Auditind\":true,\"UserId\":" + PlainUserId + "}]");
+            Assert.True((bool)PostAs(session, "/Office/DailyReport", "data=" + data).Json("Result"));
+            Assert.Equal("UserDaily", (string)Sql("SELECT Code FROM WorkAndFinance WHERE SystemName = 2 AND SystemPk = @p0", report));
+        }
     }
 }
