@@ -7,5 +7,7 @@ namespace MELVABEX.Models.Entity
     {
         /// <summary>For everyone or for a department (the market dashboard counts them).</summary>
         public virtual NoticeType? Type { get; set; }
+        public virtual string Title { get; set; }
+        public virtual string Content { get; set; }
     }
 }

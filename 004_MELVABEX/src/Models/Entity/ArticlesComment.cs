@@ -8,5 +8,7 @@ namespace MELVABEX.Models.Entity
         public virtual long? ArticlesId { get; set; }
 
         public virtual long? EmpId { get; set; }
+
+        public virtual string Content { get; set; }
     }
 }

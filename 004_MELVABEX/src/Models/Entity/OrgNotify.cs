@@ -6,5 +6,6 @@ namespace MELVABEX.Models.Entity
     public class OrgNotify : Basic<long>
     {
         public virtual User User { get; set; }
+        public virtual string Content { get; set; }
     }
 }
