@@ -47,7 +47,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [HttpPost]
         [SysLogFilter("新增车辆档案")]
-        public ActionResult CarAdd(MemberShip user, ICBCRMQueryFactory factory, Car model)
+        public ActionResult CarAdd(MemberShip user, ICBCRMQueryFactory factory, [Bind(Prefix = "")] Car model)
         {
             if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {
@@ -93,7 +93,7 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         [HttpPost]
         [SysLogFilter("编辑车辆档案")]
-        public ActionResult CarUpdate(MemberShip user, ICBCRMQueryFactory factory, Car model, long id)
+        public ActionResult CarUpdate(MemberShip user, ICBCRMQueryFactory factory, [Bind(Prefix = "")] Car model, long id)
         {
             if (!user.HasAuthorize(0, 0, AuthCheckBehavior.Return))
             {

@@ -740,5 +740,31 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)PostAs(session, "/Office/DailyReport", "data=" + data).Json("Result"));
             Assert.Equal("UserDaily", (string)Sql("SELECT Code FROM WorkAndFinance WHERE SystemName = 2 AND SystemPk = @p0", report));
         }
+
+        // B7.7: categories, comments and notices store the name and text posted with them
+        [Fact]
+        public void CategoriesCommentsAndNoticesStoreTheirNameAndText()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Post("/Office/CategoryAdd", "Name=" + tag + "&CategoryColor=red");
+            Assert.Equal("red", (string)Sql("SELECT CategoryColor FROM CalCategory WHERE Name = @p0", tag));
+            Post("/Office/ArticlesCommentAdd", "ArticlesId=1&Content=" + tag);
+            Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT EmpId FROM ArticlesComment WHERE Content = @p0", tag)));
+            Post("/Tools/AnnouncementAdd", "Title=" + tag + "&Content=" + tag);
+            Assert.Equal(tag, (string)Sql("SELECT Content FROM Announcement WHERE Title = @p0", tag));
+            Post("/Tools/OrgNotifyAdd", "User=" + AdminId() + "&Content=" + tag);
+            Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT User FROM OrgNotify WHERE Content = @p0", tag)));
+        }
+
+        // B7.8: a car is bound from the unprefixed form, so its Model field no longer takes the parameter's place
+        [Fact]
+        public void ACarWithAModelIsAddedAndEdited()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var car = (long)Post("/Office/CarAdd", "CarNo=" + tag + "&Model=m1").Json("Data")["Id"];
+            Assert.Equal("m1", (string)Sql("SELECT Model FROM Car WHERE Id = @p0", car));
+            Assert.Equal("已更新车辆信息", (string)Post("/Office/CarUpdate", "Id=" + car + "&id=" + car + "&CarNo=" + tag + "&Model=m2").Json("Message"));
+            Assert.Equal("m2", (string)Sql("SELECT Model FROM Car WHERE Id = @p0", car));
+        }
     }
 }
