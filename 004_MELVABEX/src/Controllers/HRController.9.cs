@@ -44,13 +44,16 @@ namespace MELVABEX.Controllers
             // The profile link is driven by ResumeId alone; the navigation reference is cleared so
             // only ResumeId drives the linking below.
             model.Resume = null;
+            // The rows the archive lists are stored before it (its save refuses unsaved ones) and keyed to it below.
+            foreach (var item in (model.EmployeeFamily ?? new EmployeeFamily[0]).Cast<object>().Concat(model.EmployeeKinsfolk ?? new EmployeeKinsfolk[0]))
+                factory.NRepository.Save(item);
             factory.NRepository.Save(model);
 
             if (model.EmployeeFamily != null)
             {
                 foreach (var item in model.EmployeeFamily)
                 {
-                    item.EmployeeId = model.Id;
+                    item.ArchiveId = model.Id;
                     factory.Repository.Save(item, null, "");
                 }
             }

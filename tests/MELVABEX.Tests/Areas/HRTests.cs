@@ -751,5 +751,17 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "x item group 2026 gold first 1", "y item group 2026 gold first 0" },
                 rows.Select(r => string.Join(" ", r["StudentName"], r["GameTypeName"], r["GameTypeName_One"], r["StudyYear"], r["RankName"], r["PrizeLevelName"], r["Gender"])).OrderBy(t => t).ToArray());
         }
+
+        // B7.3: family and emergency rows posted with a new archive are stored under it, and its detail lists them
+        [Fact]
+        public void FamilyRowsPostedWithANewArchiveAreStoredUnderItAndListed()
+        {
+            var number = Guid.NewGuid().ToString("N");
+            var add = Post("/HR/ArchiveAdd", "Name=" + number + "&FileNumber=" + number + "&EmployeeFamily[0].InRecycleBin=false&EmployeeKinsfolk[0].InRecycleBin=false");
+            Assert.True((bool)add.Json("Result"));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM EmployeeArchive WHERE FileNumber = @p0", number));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM EmployeeFamily WHERE ArchiveId = @p0", id)));
+            Assert.Single((JArray)Get("/HR/ArchiveDetail", "id=" + id).Json("Data")["EmployeeFamily"]);
+        }
     }
 }
