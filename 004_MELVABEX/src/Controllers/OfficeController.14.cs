@@ -124,6 +124,10 @@ namespace MELVABEX.Controllers
             });
             // The bill's rows are stored under the bill's date, which the next number is taken from.
             list.ForEach(res => { res.AddTime = AddTime; factory.Repository.Save(res); });
+            // The number is the purchase module's (1) current bill, the one SaveGoodsPurchase puts its rows under.
+            var billNum = factory.Create<BillNum>(false, null).Where(b => b.ModuleID == 1).FirstOrDefault() ?? new BillNum { ModuleID = 1 };
+            billNum.Value = BillNo;
+            factory.Repository.SaveOrUpdate(billNum);
             factory.Repository.SubmitChange();
 
             return ToJson(true, "采购申请成功！", "", null, null);

@@ -766,5 +766,16 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("已更新车辆信息", (string)Post("/Office/CarUpdate", "Id=" + car + "&id=" + car + "&CarNo=" + tag + "&Model=m2").Json("Message"));
             Assert.Equal("m2", (string)Sql("SELECT Model FROM Car WHERE Id = @p0", car));
         }
+
+        // B7.9: a purchase request's bill is the purchase module's current bill, the one the purchase save puts its rows under
+        [Fact]
+        public void APurchaseSaveJoinsTheBillTheLastRequestNumbered()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Post("/Office/GoodsPurchaseAdd", "AddTime=2030-01-03&list[0].Name=" + tag);
+            var bill = (string)Sql("SELECT BillNo FROM GoodsPurchase WHERE Name = @p0", tag);
+            Post("/Office/SaveGoodsPurchase", "AddTime=2030-01-03&ReMark=r&data=" + Uri.EscapeDataString("[{\"Name\":\"s" + tag + "\"}]"));
+            Assert.Equal(bill, (string)Sql("SELECT BillNo FROM GoodsPurchase WHERE Name = @p0", "s" + tag));
+        }
     }
 }
