@@ -126,7 +126,13 @@ namespace MELVABEX.Controllers
         {
             if (checkSettingAuth(memberShip, 9040102L))
             {
+                // Its line of departments from the top down to itself (ids) and their names, as the HR lists read them.
+                var parent = group.ParentId.HasValue ? MELVABEXAppContext.GetQueryFactory().NRepository.FindById(typeof(Group), group.ParentId.Value) as Group : null;
+                group.Parents = parent == null ? new List<long>() : parent.Parents.ToList();
+                group.Path = parent == null ? group.Name : parent.Path + " > " + group.Name;
                 CreateBasic(group, null);
+                group.Parents.Add(group.Id);
+                MELVABEXAppContext.GetQueryFactory().NRepository.Update(group);
                 return ToJson(true, "新增部门成功", "", null, null);
             }
             else

@@ -763,5 +763,20 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM EmployeeFamily WHERE ArchiveId = @p0", id)));
             Assert.Single((JArray)Get("/HR/ArchiveDetail", "id=" + id).Json("Data")["EmployeeFamily"]);
         }
+
+        // B7.10: a department added under another gets the departments above it and its path, which the HR lists read
+        [Fact]
+        public void ADepartmentAddedUnderAnotherIsListedUnderItWithItsPath()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Post("/Settings/AddGroup", "Name=a" + tag);
+            var top = Convert.ToInt64(Sql("SELECT Id FROM `Group` WHERE Name = @p0", "a" + tag));
+            Post("/Settings/AddGroup", "Name=b" + tag + "&ParentId=" + top);
+            Post("/Settings/AddGroup", "Name=c" + tag + "&ParentId=" + Sql("SELECT Id FROM `Group` WHERE Name = @p0", "b" + tag));
+            var depts = JObject.Parse(Post("/HR/GetDepts", "").Body);
+            Assert.Equal("a" + tag + " > b" + tag + " > c" + tag, (string)depts.Descendants().OfType<JObject>().Single(d => (string)d["name"] == "c" + tag)["path"]);
+            var under = JArray.Parse(Post("/HR/OrgSelect", "groupId=" + top).Body).Select(g => (string)g["text"]).OrderBy(n => n);
+            Assert.Equal(new[] { "a" + tag, "b" + tag, "c" + tag }, under);
+        }
     }
 }

@@ -341,7 +341,7 @@ namespace MELVABEX.Tests.Areas
             var other = Convert.ToInt64(Sql("SELECT Id FROM Post WHERE Name = @p0", "p" + tag + "b"));
             Assert.Equal("删除成功", (string)Post("/Settings/DelPost", "Id=" + other + "&Name=p" + tag + "b").Json("Message"));
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Post WHERE Id = @p0", other)));
-            Sql("DELETE FROM GroupPost WHERE PostId = @p0; DELETE FROM Post WHERE Id = @p0; DELETE FROM `Group` WHERE Id = @p1", boss, gid);
+            Sql("DELETE FROM GroupPost WHERE PostId = @p0; DELETE FROM Post WHERE Id = @p0; DELETE FROM GroupParents WHERE group_key = @p1; DELETE FROM `Group` WHERE Id = @p1", boss, gid);
         }
 
         // job 46: the department tree nests departments under their parents; the superior department's users are those of the member's department's parent
