@@ -116,7 +116,12 @@ namespace MELVABEX.Controllers
 
             if (result&&(deleteIds.Count() > 0))
             {
-                factory.Repository.Find(new string[] { string.Format("select * from RecruitPost where InRecycleBin='false' and Id in({0})", string.Join(",", deleteIds)) });
+                // The posts the statement finds go to the recycle bin, as RecruitPostDel does with one.
+                foreach (System.Data.DataRow row in factory.Repository.Find(new string[] { string.Format("select * from RecruitPost where InRecycleBin='false' and Id in({0})", string.Join(",", deleteIds)) }).Tables[0].Rows)
+                {
+                    var rid = Convert.ToInt64(row["Id"]);
+                    factory.NRepository.Update<RecruitPost>(a => new RecruitPost { InRecycleBin = true }, a => a.Id == rid);
+                }
             }
 
             return ToJson(result, result ? "删除成功" : "删除失败", "", null, null);

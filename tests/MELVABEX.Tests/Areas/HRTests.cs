@@ -778,5 +778,16 @@ namespace MELVABEX.Tests.Areas
             var under = JArray.Parse(Post("/HR/OrgSelect", "groupId=" + top).Body).Select(g => (string)g["text"]).OrderBy(n => n);
             Assert.Equal(new[] { "a" + tag, "b" + tag, "c" + tag }, under);
         }
+
+        // B7.14: deleting several recruitment posts moves them to the recycle bin
+        [Fact]
+        public void DeletingSeveralRecruitmentPostsBinsThem()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var a = Convert.ToInt64(Sql("INSERT INTO RecruitPost (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            var b = Convert.ToInt64(Sql("INSERT INTO RecruitPost (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.Equal("删除成功", (string)Post("/HR/RecruitPostDelAll", "deleteIds[0]=" + a + "&deleteIds[1]=" + b).Json("Message"));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT SUM(InRecycleBin) FROM RecruitPost WHERE Name = @p0", tag)));
+        }
     }
 }
