@@ -751,5 +751,43 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "x item group 2026 gold first 1", "y item group 2026 gold first 0" },
                 rows.Select(r => string.Join(" ", r["StudentName"], r["GameTypeName"], r["GameTypeName_One"], r["StudyYear"], r["RankName"], r["PrizeLevelName"], r["Gender"])).OrderBy(t => t).ToArray());
         }
+
+        // B7.3: family and emergency rows posted with a new archive are stored under it, and its detail lists them
+        [Fact]
+        public void FamilyRowsPostedWithANewArchiveAreStoredUnderItAndListed()
+        {
+            var number = Guid.NewGuid().ToString("N");
+            var add = Post("/HR/ArchiveAdd", "Name=" + number + "&FileNumber=" + number + "&EmployeeFamily[0].InRecycleBin=false&EmployeeKinsfolk[0].InRecycleBin=false");
+            Assert.True((bool)add.Json("Result"));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM EmployeeArchive WHERE FileNumber = @p0", number));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM EmployeeFamily WHERE ArchiveId = @p0", id)));
+            Assert.Single((JArray)Get("/HR/ArchiveDetail", "id=" + id).Json("Data")["EmployeeFamily"]);
+        }
+
+        // B7.10: a department added under another gets the departments above it and its path, which the HR lists read
+        [Fact]
+        public void ADepartmentAddedUnderAnotherIsListedUnderItWithItsPath()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Post("/Settings/AddGroup", "Name=a" + tag);
+            var top = Convert.ToInt64(Sql("SELECT Id FROM `Group` WHERE Name = @p0", "a" + tag));
+            Post("/Settings/AddGroup", "Name=b" + tag + "&ParentId=" + top);
+            Post("/Settings/AddGroup", "Name=c" + tag + "&ParentId=" + Sql("SELECT Id FROM `Group` WHERE Name = @p0", "b" + tag));
+            var depts = JObject.Parse(Post("/HR/GetDepts", "").Body);
+            Assert.Equal("a" + tag + " > b" + tag + " > c" + tag, (string)depts.Descendants().OfType<JObject>().Single(d => (string)d["name"] == "c" + tag)["path"]);
+            var under = JArray.Parse(Post("/HR/OrgSelect", "groupId=" + top).Body).Select(g => (string)g["text"]).OrderBy(n => n);
+            Assert.Equal(new[] { "a" + tag, "b" + tag, "c" + tag }, under);
+        }
+
+        // B7.14: deleting several recruitment posts moves them to the recycle bin
+        [Fact]
+        public void DeletingSeveralRecruitmentPostsBinsThem()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var a = Convert.ToInt64(Sql("INSERT INTO RecruitPost (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            var b = Convert.ToInt64(Sql("INSERT INTO RecruitPost (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.Equal("删除成功", (string)Post("/HR/RecruitPostDelAll", "deleteIds[0]=" + a + "&deleteIds[1]=" + b).Json("Message"));
+            Assert.Equal(2, Convert.ToInt32(Sql("SELECT SUM(InRecycleBin) FROM RecruitPost WHERE Name = @p0", tag)));
+        }
     }
 }

@@ -730,5 +730,54 @@ namespace MELVABEX.Tests.Areas
             var row = archive.Json("Data")["0"];
             Assert.Equal(new[] { "carpe diem", "road 1", "13800000000" }, new[] { (string)row["Motto"], (string)row["Address"], (string)row["MobilePhoneNumber"] });
         }
+
+        // B7.5: a report with no work item yet gets a new one (the work look-up answers null, not an error)
+        [Fact]
+        public void AReportWithoutAWorkItemGetsANewOne()
+        {
+            var session = SignInPlainUser();
+            var report = DateTime.Now.Ticks;
+            Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES ('g', 0); UPDATE `User` SET `Group` = LAST_INSERT_ID() WHERE Id = @p0", PlainUserId);
+            var data = Uri.EscapeDataString("[{\"DailReportId\":" + report + ",\"Auditind\":true,\"UserId\":" + PlainUserId + "}]");
+            Assert.True((bool)PostAs(session, "/Office/DailyReport", "data=" + data).Json("Result"));
+            Assert.Equal("UserDaily", (string)Sql("SELECT Code FROM WorkAndFinance WHERE SystemName = 2 AND SystemPk = @p0", report));
+        }
+
+        // B7.7: categories, comments and notices store the name and text posted with them
+        [Fact]
+        public void CategoriesCommentsAndNoticesStoreTheirNameAndText()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Post("/Office/CategoryAdd", "Name=" + tag + "&CategoryColor=red");
+            Assert.Equal("red", (string)Sql("SELECT CategoryColor FROM CalCategory WHERE Name = @p0", tag));
+            Post("/Office/ArticlesCommentAdd", "ArticlesId=1&Content=" + tag);
+            Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT EmpId FROM ArticlesComment WHERE Content = @p0", tag)));
+            Post("/Tools/AnnouncementAdd", "Title=" + tag + "&Content=" + tag);
+            Assert.Equal(tag, (string)Sql("SELECT Content FROM Announcement WHERE Title = @p0", tag));
+            Post("/Tools/OrgNotifyAdd", "User=" + AdminId() + "&Content=" + tag);
+            Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT User FROM OrgNotify WHERE Content = @p0", tag)));
+        }
+
+        // B7.8: a car is bound from the unprefixed form, so its Model field no longer takes the parameter's place
+        [Fact]
+        public void ACarWithAModelIsAddedAndEdited()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var car = (long)Post("/Office/CarAdd", "CarNo=" + tag + "&Model=m1").Json("Data")["Id"];
+            Assert.Equal("m1", (string)Sql("SELECT Model FROM Car WHERE Id = @p0", car));
+            Assert.Equal("已更新车辆信息", (string)Post("/Office/CarUpdate", "Id=" + car + "&id=" + car + "&CarNo=" + tag + "&Model=m2").Json("Message"));
+            Assert.Equal("m2", (string)Sql("SELECT Model FROM Car WHERE Id = @p0", car));
+        }
+
+        // B7.9: a purchase request's bill is the purchase module's current bill, the one the purchase save puts its rows under
+        [Fact]
+        public void APurchaseSaveJoinsTheBillTheLastRequestNumbered()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Post("/Office/GoodsPurchaseAdd", "AddTime=2030-01-03&list[0].Name=" + tag);
+            var bill = (string)Sql("SELECT BillNo FROM GoodsPurchase WHERE Name = @p0", tag);
+            Post("/Office/SaveGoodsPurchase", "AddTime=2030-01-03&ReMark=r&data=" + Uri.EscapeDataString("[{\"Name\":\"s" + tag + "\"}]"));
+            Assert.Equal(bill, (string)Sql("SELECT BillNo FROM GoodsPurchase WHERE Name = @p0", "s" + tag));
+        }
     }
 }
