@@ -233,7 +233,7 @@ namespace MELVABEX.Controllers
                 }
                 groups = noHaveUsers;
             }
-            return ToJson(true, "", Resource.settingsControler, groups, d => d.OnParseProp += (s, a) => a.Handled = a.Handled || a.PropName == "Posts");
+            return ToJson(true, "", Resource.settingsControler, groups, d => d.OnParseProp += (s, a) => a.Handled = a.Handled || (a.PropName == "Posts" && !(a.Entity is Group)) || (a.Entity is User && a.PropName != "Id" && a.PropName != "FullName" && a.PropName != "UserName"));
         }
 
         /// <summary>
@@ -272,7 +272,7 @@ namespace MELVABEX.Controllers
                 }
                 groups = noHaveUsers;
             }
-            return ToJson(true, "", Resource.settingsControler, groups, d => d.OnParseProp += (s, a) => a.Handled = a.Handled || a.PropName == "Posts");
+            return ToJson(true, "", Resource.settingsControler, groups, d => d.OnParseProp += (s, a) => a.Handled = a.Handled || (a.PropName == "Posts" && !(a.Entity is Group)) || (a.Entity is User && a.PropName != "Id" && a.PropName != "FullName" && a.PropName != "UserName"));
         }
 
         public ActionResult GetGroupPostUsersJoin(ICBCRMQueryFactory factory, MemberShip curr, long? id, string empName)
@@ -303,7 +303,7 @@ namespace MELVABEX.Controllers
                 }
                 groups = noHaveUsers;
             }
-            return ToJson(true, "", Resource.settingsControler, groups, d => d.OnParseProp += (s, a) => a.Handled = a.Handled || a.PropName == "Posts");
+            return ToJson(true, "", Resource.settingsControler, groups, d => d.OnParseProp += (s, a) => a.Handled = a.Handled || (a.PropName == "Posts" && !(a.Entity is Group)) || (a.Entity is User && a.PropName != "Id" && a.PropName != "FullName" && a.PropName != "UserName"));
         }
     }
 }

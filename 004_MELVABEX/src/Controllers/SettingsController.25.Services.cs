@@ -157,9 +157,12 @@ namespace MELVABEX.Controllers
             stored.WorkAreaCode = model.WorkAreaCode ?? stored.WorkAreaCode;
             stored.PositionId = model.PositionId ?? stored.PositionId;
             stored.MasterRole = model.MasterRole ?? stored.MasterRole;
+            stored.Password = model.Password == null ? stored.Password : MELVABEX.Utility.CommonMethod.CombinePassword(stored.UserName, model.Password);
             if (roleIds.Count > 0) SetRoles(stored, roleIds);
             if (groupId.HasValue) stored.Group = new EntityBiz<Group>().FindById(groupId);
             new EntityBiz<User>().SaveOrUpdate(stored);
+            if (model.PositionId.HasValue) MELVABEXAppContext.GetQueryFactory().NRepository.Execute(new Dictionary<string, object> { { "id", stored.Id }, { "post", model.PositionId } },
+                "DELETE FROM PostUser WHERE UserId = @id", "INSERT INTO PostUser (PostId, UserId) SELECT Id, @id FROM Post WHERE Id = @post");
             return new OperationResult(OperationResultType.Success, "", stored);
         }
 

@@ -174,6 +174,7 @@ namespace MELVABEX.Controllers
                     resultRoleIds.Add(model.MasterRole.GetValueOrDefault());
 
             }
+            model.Password = MELVABEX.Utility.CommonMethod.CombinePassword(model.UserName, model.Password);
             OperationResult result = UserService.Insert(model, resultRoleIds, us);
             //operate_log表数据插入
             foreach (var user in result.Tag as IList<User>)

@@ -51,6 +51,40 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(id, Convert.ToInt64(Post("/Settings/CheckUserName", "userName=u" + tag).Body));
         }
 
+        // job 46: a user added with a role signs in with his password, and with the one an edit gives him
+        [Fact]
+        public void AnAddedUserSignsInWithHisPasswordAndTheEditedOne()
+        {
+            var tag = Tag();
+            var role = Role("r" + tag);
+            var id = (long)Post("/Settings/SaveUser", "UserName=u" + tag + "&Password=pw&IsAvailable=true&MasterRole=" + role + "&roleIds=" + role).Json("Data")["Id"];
+            Assert.Equal("True", _site.Installed.SignIn("u" + tag, "pw")[0]);
+            Post("/Settings/UpdateUser", "Id=" + id + "&Password=pw2");
+            Assert.Equal("True", _site.Installed.SignIn("u" + tag, "pw2")[0]);
+            Assert.Equal("False", _site.Installed.SignIn("u" + tag, "pw")[0]);
+        }
+
+        // job 46, address book: a member put in a post by the user edit is listed under the post of his department
+        [Fact]
+        public void TheAddressBookListsAMemberUnderHisPost()
+        {
+            var tag = Tag();
+            var group = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID();", "g" + tag));
+            Post("/Settings/AddPost", "Name=p" + tag + "&Group=" + group);
+            var post = Convert.ToInt64(Sql("SELECT Id FROM Post WHERE Name = @p0", "p" + tag));
+            var id = User("u" + tag);
+            Post("/Settings/UpdateUser", "Id=" + id + "&PositionId=" + post + "&groupId=" + group);
+            try
+            {
+                var book = (JArray)Get("/Settings/GetGroupPostUserNoAuth", "id=" + group + "&empName=u" + tag).Json("Data");
+                Assert.Equal("u" + tag, (string)book.Single()["Posts"].Single()["Users"].Single()["UserName"]);
+            }
+            finally
+            {
+                Sql("DELETE FROM PostUser WHERE PostId = @p0; DELETE FROM GroupPost WHERE PostId = @p0; UPDATE `User` SET `Group` = NULL WHERE Id = @p1", post, id);
+            }
+        }
+
         // job 46: users are disabled and enabled again together; no user of the ids is the service's error
         [Fact]
         public void UsersAreDisabledAndEnabledTogether()
