@@ -1,13 +1,13 @@
 namespace MELVABEX.Utils
 {
-    /// <summary>Names of the settings in ~/structure/backup-config.xml.</summary>
+    /// <summary>Names of the settings in ~/structure/backup-config.xml, as SettingsController.7's DatabaseBackupSaveConfig writes them.</summary>
     public static class Constants
     {
-        public const string BACKUP_CONFIG_IsAutoBackup = "IsAutoBackup";
-        public const string BACKUP_CONFIG_Type = "Type";
-        public const string BACKUP_CONFIG_DayOfWeek = "DayOfWeek";
-        public const string BACKUP_CONFIG_LessHour = "LessHour";
-        public const string BACKUP_CONFIG_LessMinute = "LessMinute";
+        public const string BACKUP_CONFIG_IsAutoBackup = "auto";
+        public const string BACKUP_CONFIG_Type = "type";
+        public const string BACKUP_CONFIG_DayOfWeek = "week";
+        public const string BACKUP_CONFIG_LessHour = "hour";
+        public const string BACKUP_CONFIG_LessMinute = "minute";
     }
 
     /// <summary>Texts of the messages, by area.</summary>

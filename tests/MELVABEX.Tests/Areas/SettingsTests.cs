@@ -148,6 +148,25 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("你没有权限进行此操作", (string)answer.Json("Message"));
         }
 
+        // job 51: the backup settings are read back as saved (the shipped file is put back after)
+        [Fact]
+        public void TheBackupSettingsAreReadBackAsSaved()
+        {
+            var session = SignInPlainUser(9090010);
+            try
+            {
+                PostAs(session, "/Settings/DatabaseBackupSaveConfig", "type=week&hour=3&minute=30&week=2&auto=true");
+                var config = Get("/Settings/DatabaseBackupGetConfig").Json("Data")["config"];
+                // The writer gives a dictionary as its Key/Value pairs; as an object, its properties.
+                var pairs = config is JArray ? config.Select(p => p["Key"] + "=" + p["Value"]) : ((JObject)config).Properties().Select(p => p.Name + "=" + p.Value);
+                Assert.Equal("auto=True,hour=03,minute=30,type=week,week=2", string.Join(",", pairs.OrderBy(p => p)));
+            }
+            finally
+            {
+                PostAs(session, "/Settings/DatabaseBackupSaveConfig", "type=day&hour=0&minute=1&week=0&auto=true");
+            }
+        }
+
         // job 31: the check-in areas kept outside the recycle bin
         [Fact]
         public void CheckInAreasAreListedWithoutThoseInTheRecycleBin()
