@@ -253,6 +253,10 @@ namespace MELVABEX.Tests.Areas
                 var html = File.ReadAllText(form);
                 Assert.Contains("name=\"f" + tag + "\"", html);
                 Assert.Contains("name=\"f" + tag + "1\"", html);
+
+                // the system default form puts the shipped templates back in their place
+                Post("/Settings/RenderSysDefault", "");
+                Assert.Equal(File.ReadAllText(Path.Combine(_site.WebRoot, "App_Data", "Templates", "_ExpandoDetail.default.txt")), File.ReadAllText(Path.Combine(Path.GetDirectoryName(form), "_ExpandoDetail.cshtml")));
             }
             finally
             {
