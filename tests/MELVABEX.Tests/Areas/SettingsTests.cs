@@ -167,6 +167,19 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
+        // job 50: an error of the site lands in the day's application log, which the log page lists and reads
+        [Fact]
+        public void AnErrorOfTheSiteLandsInTheApplicationLog()
+        {
+            var day = DateTime.Now.ToString("yyyy-MM-dd");
+            Func<int> logged = () => ((string)Get("/Settings/APPLogs", "logsName=" + day).Json("Data")["content"] ?? "").Split(new[] { "SaveMemberNote" }, StringSplitOptions.None).Length;
+            Post("/Settings/SaveMemberNote", "userId=1&note=x");
+            var before = logged();
+            Post("/Settings/SaveMemberNote", "userId=1&note=x");
+            Assert.True(logged() > before);
+            Assert.Contains(day + ".log", ((JArray)Get("/Settings/APPLogs", "logsName=" + day).Json("Data")["fileLogs"]).Select(f => (string)f));
+        }
+
         // job 31: the check-in areas kept outside the recycle bin
         [Fact]
         public void CheckInAreasAreListedWithoutThoseInTheRecycleBin()
