@@ -129,7 +129,7 @@ namespace MELVABEX.Controllers {
                 Success = true,
                 Message = "system error!"
             };
-            var sysconfigs = _SettingConfigsService.SearchSysSetting();
+            ret = _SettingConfigsService.SearchSysSetting();
             return ToJsonContentResult(ret);
         }
         #region 结算周期时间设置

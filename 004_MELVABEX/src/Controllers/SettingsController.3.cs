@@ -301,10 +301,10 @@ namespace MELVABEX.Controllers
 			{
 				return base.ToJson(false, "没有操作权限", "", null, null);
 			}
-			// An empty list is refused with a message saying the mailbox must be configured first.
+			// An empty list, or none posted (the binder then gives null), is refused with a message saying the mailbox must be configured first.
 			// SetGlobals is called through the first item but receives the whole list, so every
 			// posted entry is saved in a single call.
-			if (globals.Count > 0)
+			if (globals?.Count > 0)
 			{
 				globals[0].SetGlobals(globals);
 				return base.ToJson(true, "保存成功", "", null, null);

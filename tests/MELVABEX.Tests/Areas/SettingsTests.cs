@@ -110,6 +110,16 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
+        // job 47: no settings posted is refused by the code's own message; the related settings list the stored ones
+        [Fact]
+        public void NoGlobalSettingsAreRefusedAndTheRelatedSettingsAreListed()
+        {
+            var tag = Tag();
+            Assert.Equal("保存失败，修改系统全局设置前请先配置邮箱!", (string)Post("/Settings/SiteGolbal", "").Json("Message"));
+            Post("/Settings/UpdateSettingConfigsOne", "Cname=c" + tag + "&Name=n&Value=v");
+            Assert.Contains("c" + tag, Get("/Settings/GetSet").Body);
+        }
+
         // job 48: dictionary entries are trimmed and listed in their order
         [Fact]
         public void DictionaryEntriesAreTrimmedAndListedInTheirOrder()
