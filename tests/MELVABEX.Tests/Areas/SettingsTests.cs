@@ -158,7 +158,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("你没有权限进行此操作", (string)answer.Json("Message"));
         }
 
-        // job 51: the backup settings are read back as saved (the shipped file is put back after)
+        // job 51: the backup settings are read back as saved, and the start-up's AutoBackup reads them (the shipped file is put back after)
         [Fact]
         public void TheBackupSettingsAreReadBackAsSaved()
         {
@@ -170,6 +170,7 @@ namespace MELVABEX.Tests.Areas
                 // The writer gives a dictionary as its Key/Value pairs; as an object, its properties.
                 var pairs = config is JArray ? config.Select(p => p["Key"] + "=" + p["Value"]) : ((JObject)config).Properties().Select(p => p.Name + "=" + p.Value);
                 Assert.Equal("auto=True,hour=03,minute=30,type=week,week=2", string.Join(",", pairs.OrderBy(p => p)));
+                Assert.Equal("", _site.Installed.RunSubscribed("OnInitTaskStart", "AutoBackup"));
             }
             finally
             {
