@@ -110,6 +110,16 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
+        // job 47: no settings posted is refused by the code's own message; the related settings list the stored ones
+        [Fact]
+        public void NoGlobalSettingsAreRefusedAndTheRelatedSettingsAreListed()
+        {
+            var tag = Tag();
+            Assert.Equal("保存失败，修改系统全局设置前请先配置邮箱!", (string)Post("/Settings/SiteGolbal", "").Json("Message"));
+            Post("/Settings/UpdateSettingConfigsOne", "Cname=c" + tag + "&Name=n&Value=v");
+            Assert.Contains("c" + tag, Get("/Settings/GetSet").Body);
+        }
+
         // job 48: dictionary entries are trimmed and listed in their order
         [Fact]
         public void DictionaryEntriesAreTrimmedAndListedInTheirOrder()
@@ -146,6 +156,39 @@ namespace MELVABEX.Tests.Areas
             var answer = Get("/Settings/DatabaseBackup");
             Assert.Equal(false, (bool)answer.Json("Result"));
             Assert.Equal("你没有权限进行此操作", (string)answer.Json("Message"));
+        }
+
+        // job 51: the backup settings are read back as saved, and the start-up's AutoBackup reads them (the shipped file is put back after)
+        [Fact]
+        public void TheBackupSettingsAreReadBackAsSaved()
+        {
+            var session = SignInPlainUser(9090010);
+            try
+            {
+                PostAs(session, "/Settings/DatabaseBackupSaveConfig", "type=week&hour=3&minute=30&week=2&auto=true");
+                var config = Get("/Settings/DatabaseBackupGetConfig").Json("Data")["config"];
+                // The writer gives a dictionary as its Key/Value pairs; as an object, its properties.
+                var pairs = config is JArray ? config.Select(p => p["Key"] + "=" + p["Value"]) : ((JObject)config).Properties().Select(p => p.Name + "=" + p.Value);
+                Assert.Equal("auto=True,hour=03,minute=30,type=week,week=2", string.Join(",", pairs.OrderBy(p => p)));
+                Assert.Equal("", _site.Installed.RunSubscribed("OnInitTaskStart", "AutoBackup"));
+            }
+            finally
+            {
+                PostAs(session, "/Settings/DatabaseBackupSaveConfig", "type=day&hour=0&minute=1&week=0&auto=true");
+            }
+        }
+
+        // job 50: an error of the site lands in the day's application log, which the log page lists and reads
+        [Fact]
+        public void AnErrorOfTheSiteLandsInTheApplicationLog()
+        {
+            var day = DateTime.Now.ToString("yyyy-MM-dd");
+            Func<int> logged = () => ((string)Get("/Settings/APPLogs", "logsName=" + day).Json("Data")["content"] ?? "").Split(new[] { "SaveMemberNote" }, StringSplitOptions.None).Length;
+            Post("/Settings/SaveMemberNote", "userId=1&note=x");
+            var before = logged();
+            Post("/Settings/SaveMemberNote", "userId=1&note=x");
+            Assert.True(logged() > before);
+            Assert.Contains(day + ".log", ((JArray)Get("/Settings/APPLogs", "logsName=" + day).Json("Data")["fileLogs"]).Select(f => (string)f));
         }
 
         // job 31: the check-in areas kept outside the recycle bin
@@ -234,6 +277,10 @@ namespace MELVABEX.Tests.Areas
                 var html = File.ReadAllText(form);
                 Assert.Contains("name=\"f" + tag + "\"", html);
                 Assert.Contains("name=\"f" + tag + "1\"", html);
+
+                // the system default form puts the shipped templates back in their place
+                Post("/Settings/RenderSysDefault", "");
+                Assert.Equal(File.ReadAllText(Path.Combine(_site.WebRoot, "App_Data", "Templates", "_ExpandoDetail.default.txt")), File.ReadAllText(Path.Combine(Path.GetDirectoryName(form), "_ExpandoDetail.cshtml")));
             }
             finally
             {
