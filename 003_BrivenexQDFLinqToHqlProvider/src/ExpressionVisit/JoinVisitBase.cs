@@ -59,8 +59,9 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 {
                     var mmExpress = lambda.Body as MemberExpression;
                     // Only a plain member access such as c => c.Orders is joined. Any other lambda
-                    // body is skipped silently.
-                    if(mmExpress != null)
+                    // body, and a plain value (c => c.ParentId: no association to join), is skipped
+                    // silently.
+                    if(mmExpress != null && !mmExpress.Type.IsValueType && mmExpress.Type != typeof(string))
                     {
                         str.AppendFormat("{1} {0} ", MemberNameFormat(mmExpress.ToString()), _joinType);
                     }

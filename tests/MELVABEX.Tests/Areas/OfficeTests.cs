@@ -117,6 +117,8 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT AddBy FROM BookType WHERE BookName = @p0", tag)));
             Assert.Equal("分类名称不能为空", (string)Post("/Office/BooksTypeAdd", "BookName=&Sort=1").Json("Message"));
             Assert.Equal("序号必须大于0", (string)Post("/Office/BooksTypeAdd", "BookName=" + tag).Json("Message"));
+            var type = Convert.ToInt64(Sql("SELECT Id FROM BookType WHERE BookName = @p0", tag));
+            Assert.Equal(tag, (string)Get("/Office/BooksType", "id=" + type).Json("Data").Single()["BookName"]);
 
             var book = Post("/Office/BooksAdd", "Name=" + tag + "&BuyCount=5&BorrowCount=3&InventoryQuantity=1");
             Assert.True((bool)book.Json("Result"));

@@ -268,9 +268,11 @@ namespace MELVABEX.Tests.Areas
             var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
             Func<string, long> add = form => { Post("/Product/CategoryAdd", form); return Convert.ToInt64(Sql("SELECT MAX(Id) FROM Category WHERE Name = @p0", form.Split('&')[0].Substring(5))); };
             var top = add("Name=" + tag + "&ParentId=1&Sort=1");
-            var a = add("Name=" + tag + "-a&ParentId=" + top + "&Parent.Id=" + top + "&Sort=2");
-            var b = add("Name=" + tag + "-b&ParentId=" + top + "&Parent.Id=" + top + "&Sort=1");
-            var leaf = add("Name=" + tag + "-c&ParentId=" + a + "&Parent.Id=" + a);
+            // A parent set by its id is read by the reference, and one set by the reference is stored as its id.
+            var a = add("Name=" + tag + "-a&ParentId=" + top + "&Sort=2");
+            var b = add("Name=" + tag + "-b&Parent.Id=" + top + "&Sort=1");
+            var leaf = add("Name=" + tag + "-c&ParentId=" + a);
+            Assert.Equal(top, Convert.ToInt64(Sql("SELECT ParentId FROM Category WHERE Id = @p0", b)));
             var list = Get("/Product/CategorySublist", "id=" + top).Json("Data");
             Assert.Equal(new[] { tag, tag + "-b", tag + "-a" }, list["DataList"].Select(c => (string)c["Name"]).ToArray());
             Assert.True((bool)list["DataAuth"]);
