@@ -337,7 +337,7 @@ namespace MELVABEX.Controllers
                                 where ((dynamic)item).customerLevel == CreDiffLevels.BD
                                 select item);
             var customers = (from item in q2
-                             select ((dynamic)item).id);
+                             select (long)((dynamic)item).id);
             List<long> customerId = new List<long>();
             foreach (var item in customers)
             {
@@ -349,7 +349,7 @@ namespace MELVABEX.Controllers
             foreach (var item in q2)
             {
                 // A customer with no worker record keeps the redBell false added in Fill above.
-                var customerWorker = q.FirstOrDefault(w => w.Customer == ((dynamic)item).id);
+                var customerWorker = q.FirstOrDefault(w => w.Customer == (long)((dynamic)item).id);
                 if (customerWorker != null)
                 {
                     //设置红色小铃铛

@@ -78,9 +78,15 @@ namespace MELVABEX.Controllers
             }
             survey.AddBy = m == null ? null : m.Current;
             survey.AddTime = DateTime.Now;
-            SurveyRepository.Save(survey);
-            result.Result = true;
-            result.Data = survey;
+            // The save and the answer's handlers are one change: a failure of either leaves no survey.
+            using (var transaction = ((Brivenex.QDF.IDAL.Repository)SurveyRepository).SessionFactory.GetCurrentSession().BeginTransaction())
+            {
+                SurveyRepository.Save(survey);
+                result.Result = true;
+                result.Data = survey;
+                result.Represent(survey);
+                transaction.Commit();
+            }
         }
 
         private void Create(string param, SysActionResult result)

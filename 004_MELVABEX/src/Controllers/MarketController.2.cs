@@ -191,6 +191,7 @@ namespace MELVABEX.Controllers
             var flag = curr.HasAuthorize((long)Authorize.Market_Campaign_AddCampaign, 0, AuthCheckBehavior.Return);
             if (flag)
             {
+                model.ModifyBy = curr.Current;
                 model.Save();
                 model.resEquList = REList;
                 model.matGearList = MGList;
@@ -217,6 +218,7 @@ namespace MELVABEX.Controllers
             var flag = curr.HasAuthorize((long)Authorize.Market_Campaign_EditCampaign, 0, AuthCheckBehavior.Return);
             if (flag)
             {
+                model.ModifyBy = curr.Current;
                 model.Update();
                 model.resEquList = REList;
                 model.matGearList = MGList;

@@ -111,6 +111,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetCustomers();
             ret.OnParseEntity += (sender, args) =>
             {
+                if (args.PropName != ParseEventArgs.Entity) return;
                 Customer emp = args.Entity as Customer;
                 var data = new JObject();
                 data.Add("Id", emp.Id);

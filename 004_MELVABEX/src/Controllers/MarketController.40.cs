@@ -67,66 +67,66 @@ namespace MELVABEX.Controllers
 			_saleTargetDao.Bulkupdate(newTargets);
 
 			_marketService.Trigger(this);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 		
 		public ActionResult AcceptChanel(long[]cuIds, long[] uIds)
 		{
 			_marketService.AcceptChanel(CurrUser, cuIds, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult RejectChanel(long id, string reason)
 		{
 			_marketService.RejectChanel(CurrUser, id, reason);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult RejectAgent(long id, string reason)
 		{
 			_marketService.RejectAgent(CurrUser, id, reason);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult PassChannelApply(long id)
 		{
 			_marketService.PassChannelApply(CurrUser, id);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult RejectChannelApply(long id)
 		{
 			_marketService.RejectChannelApply(CurrUser, id);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 		public ActionResult BatchRevoke(long[] cuIds, long[] uIds)
 		{
 			_marketService.BatchRevoke(CurrUser, cuIds, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 		public ActionResult Revoke(long id, long[] uIds)
 		{
 			_marketService.Revoke(CurrUser, id, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 
 		public ActionResult BatchRestart(long[] cuIds, long[] uIds)
 		{
 			_marketService.BatchRestart(CurrUser, cuIds, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult Restart(long id, long[] uIds)
 		{
 			_marketService.Restart(CurrUser, id, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult RestartAgent(long caId, long auId, string reason)
 		{
 			long nId = _marketService.RestartAgent(CurrUser, caId, auId, reason);
-			SysActionResult ret = new SysActionResult(true);
+			SysActionResult ret = new SysActionResult { Result = true };
 			ret.OnParseProp -= ret.DefaultParsePropEvent;
 			ret.OnParseProp += OnParsePropEvent;
 			ret.Data = nId;
@@ -136,68 +136,68 @@ namespace MELVABEX.Controllers
 		public ActionResult RemoveAgent(long id, long[] uIds)
 		{
 			_marketService.RemoveAgent(CurrUser, id, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult DeleteChannelRecord(long[] ids,Entity entity)
 		{
 			_marketService.DeleteChannelRecord(ids,entity);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult BatchRemoveAgent(long[] cuIds, long[] uIds)
 		{
 			_marketService.BatchRemoveAgent(CurrUser, cuIds, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult BatchConfirm(long[] cuIds, long[] uIds)
 		{
 			_marketService.BatchConfirm(CurrUser, cuIds, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult Confirm(long id, long[] uIds)
 		{
 			_marketService.Confirm(CurrUser, id, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult BatchRefuse(long[] cuIds, long[] uIds, string reason)
 		{
 			_marketService.BatchRefuse(CurrUser, cuIds, uIds, reason);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult BatchRefuseSend(long[] cuIds, long[] uIds, string reason)
 		{
 			_marketService.BatchRefuseSend(CurrUser, cuIds, uIds, reason);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult Accept(long id, long[] uIds)
 		{
 			_marketService.Accept(CurrUser, id, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult Remove(long id, long[] uIds)
 		{
 			_marketService.Remove(CurrUser, id, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 
 		public ActionResult Restore(long id, long[] uIds)
 		{
 			_marketService.Restore(CurrUser, id, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult BatchRestore(long[] cuIds, long[] uIds)
 		{
 			_marketService.BatchRestore(CurrUser, cuIds, uIds);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult ChannelMemberLi(int page, int start, int limit, string orderBy, int isAsc, string search)
@@ -225,7 +225,7 @@ namespace MELVABEX.Controllers
 
 			int c;
 			List<User> items = _userService.getMelvabexUserPage(grpIds, start, limit, out c, orderBy, isAsc == 1, search);
-			SysActionResult ret = new SysActionResult(true) { Data = items, Count = c };
+			SysActionResult ret = new SysActionResult { Result = true, Data = items, Count = c };
 			ret.OnParseEntity -= ret.DefaultParseEntiryEvent;
 			ret.OnParseEntity += OnParseManagerListEntityEvent;
 			ret.OnParseProp -= ret.DefaultParsePropEvent;
@@ -255,14 +255,14 @@ namespace MELVABEX.Controllers
 			{
 				int c;
 				List<EmployeeChannelRel> items = _channelService.QueryAgentPage(did,null,limitInfo, search, orderBy, isAsc == 1, start, limit, out c);
-				ret = new SysActionResult(true) { Data = items, Count = c };
+				ret = new SysActionResult { Result = true, Data = items, Count = c };
 			}
 			else
 			{
 				int c;
 				List<ChannelUser> items = _channelService.GetChannelUserChannelPage(channelAgentId, limitInfo, search, orderBy,
 						isAsc == 1, start, limit, out c);
-				ret = new SysActionResult(true) { Data = items, Count = c };
+				ret = new SysActionResult { Result = true, Data = items, Count = c };
 			}
 
 
@@ -382,7 +382,7 @@ namespace MELVABEX.Controllers
 				}
 			}
 			
-			SysActionResult ret = new SysActionResult(true) { Data = channelUsers, Count = c };
+			SysActionResult ret = new SysActionResult { Result = true, Data = channelUsers, Count = c };
 			ret.OnParseEntity -= ret.DefaultParseEntiryEvent;
 			ret.OnParseEntity += OnParseAgentListEntityEvent;
 			ret.OnParseProp -= ret.DefaultParsePropEvent;
@@ -428,7 +428,7 @@ namespace MELVABEX.Controllers
 
 		public ActionResult ContactTemplate()
 		{
-			SysActionResult ret = new SysActionResult(true) { Data = CurrIsAdmin };
+			SysActionResult ret = new SysActionResult { Result = true, Data = CurrIsAdmin };
 			return Json(ret, JsonRequestBehavior.AllowGet);
 		}
 
@@ -442,15 +442,15 @@ namespace MELVABEX.Controllers
 				Directory.CreateDirectory(path);
 			}
 			string url = _marketService.AggregationDelegate(new ChannelArea());
-			SysActionResult ret = new SysActionResult(true) { Data = url };
+			SysActionResult ret = new SysActionResult { Result = true, Data = url };
 			return Json(ret, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult AgentTemplate()
 		{
 			Employee por = new Employee();
-			SysActionResult ret = new SysActionResult(true)
-			{
+			SysActionResult ret = new SysActionResult
+			{ Result = true,
 				Data = _employeeService.GetExportEmployeeTemplate(CurrUser, por)
 			};
 			return Json(ret, JsonRequestBehavior.AllowGet);
@@ -460,7 +460,7 @@ namespace MELVABEX.Controllers
 		{
 			List<ChannelArea> cas = _channelService.GetAllChannelChilds();
 			string url = _marketService.AggregationDelegate(cas);
-			SysActionResult ret = new SysActionResult(true) { Data = url };
+			SysActionResult ret = new SysActionResult { Result = true, Data = url };
 			return Json(ret, JsonRequestBehavior.AllowGet);
 		}
 
@@ -468,7 +468,7 @@ namespace MELVABEX.Controllers
 		{
 			List<EmployeeChannelRel> rels = _channelService.GetAllEmployeeChannelRels();
 			string url = _marketService.AggregationDelegate(rels);
-			SysActionResult ret = new SysActionResult(true) { Data = url };
+			SysActionResult ret = new SysActionResult { Result = true, Data = url };
 			return Json(ret, JsonRequestBehavior.AllowGet);
 		}
 
@@ -525,7 +525,7 @@ namespace MELVABEX.Controllers
 			List<SaleTarget> items = _saleTargetService.GetSaleTargetPage(CurrUser.Id, limitInfo, search, orderBy,
 					isAsc == 1, start, limit, out c);
 
-			SysActionResult ret = new SysActionResult(true) { Data = items, Count = c };
+			SysActionResult ret = new SysActionResult { Result = true, Data = items, Count = c };
 			ret.OnParseEntity -= ret.DefaultParseEntiryEvent;
 			ret.OnParseEntity += OnParseChannelListEntityEvent;
 			ret.OnParseProp -= ret.DefaultParsePropEvent;
@@ -542,7 +542,7 @@ namespace MELVABEX.Controllers
 			List<ChannelApply> items = _marketService.QueryChannelApplyPage(limitInfo, search, orderBy,
 					isAsc == 1, start, limit, out c);
 
-			SysActionResult ret = new SysActionResult(true) { Data = items, Count = c };
+			SysActionResult ret = new SysActionResult { Result = true, Data = items, Count = c };
 			ret.OnParseEntity -= ret.DefaultParseEntiryEvent;
 			ret.OnParseEntity += OnParseChannelApplyEntityEvent;
 			return Json(ret, JsonRequestBehavior.AllowGet);
@@ -556,7 +556,7 @@ namespace MELVABEX.Controllers
 			int c;
 			List<ChannelRelHis> items = _marketService.QueryChannelRelHisPage(id, status, limitInfo, search, orderBy,
 					isAsc == 1, start, limit, out c);
-			SysActionResult ret = new SysActionResult(true) { Data = items, Count = c };
+			SysActionResult ret = new SysActionResult { Result = true, Data = items, Count = c };
 
 			ret.OnParseEntity -= ret.DefaultParseEntiryEvent;
 			ret.OnParseEntity += OnParseAgentRelRecordEntityEvent;
@@ -569,7 +569,7 @@ namespace MELVABEX.Controllers
 			int c;
 			List<EmployeeChannelRel> items = _marketService.QueryChannelRelCurPage(id, limitInfo, search, orderBy,
 					isAsc == 1, start, limit, out c);
-			SysActionResult ret = new SysActionResult(true) { Data = items, Count = c };
+			SysActionResult ret = new SysActionResult { Result = true, Data = items, Count = c };
 			ret.OnParseEntity -= ret.DefaultParseEntiryEvent;
 			ret.OnParseEntity += OnParseAgentRelCurEntityEvent;
 			ret.OnParseProp -= ret.DefaultParsePropEvent;
@@ -600,41 +600,41 @@ namespace MELVABEX.Controllers
 		{
 			List<EmployeeChannelRel> rels = _employeeDao.FindByIds<EmployeeChannelRel>(ids);
 			_marketService.BatchHang(CurrUser, rels);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult Hang(long id)
 		{
 			EmployeeChannelRel rel = _employeeDao.FindById<EmployeeChannelRel>(id);
 			_marketService.Hang(CurrUser, rel);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 		public ActionResult BatchApply(long[] ids)
 		{
 			List<EmployeeChannelRel> rels = _employeeDao.FindByIds<EmployeeChannelRel>(ids);
 			_marketService.BatchApply(CurrUser, rels);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult Apply(long id)
 		{
 			EmployeeChannelRel rel = _employeeDao.FindById<EmployeeChannelRel>(id);
 			_marketService.Apply(CurrUser, rel);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult BatchCancel(long[] ids)
 		{
 			List<EmployeeChannelRel> rels = _employeeDao.FindByIds<EmployeeChannelRel>(ids);
 			_marketService.BatchCancel(CurrUser, rels);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult Cancel(long id)
 		{
 			EmployeeChannelRel rel = _employeeDao.FindById<EmployeeChannelRel>(id);
 			_marketService.Cancel(CurrUser, rel);
-			return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult QueryCurRecords(int page, int start, int limit, string orderBy, int isAsc, string search)
@@ -645,7 +645,7 @@ namespace MELVABEX.Controllers
 			long channelid = channel == null ? 0 : channel.Id;
 
 			List<ChannelRelHis> items = _marketService.QueryChannelRelHisPage(CurrUser.Id, limitInfo, search, orderBy,
-					isAsc == 1, start, limit, out c); SysActionResult ret = new SysActionResult(true) { Data = items, Count = c };
+					isAsc == 1, start, limit, out c); SysActionResult ret = new SysActionResult { Result = true, Data = items, Count = c };
 			ret.OnParseEntity -= ret.DefaultParseEntiryEvent;
 			ret.OnParseEntity += OnParseRecordsCurEntityEvent;
 			return Json(ret, JsonRequestBehavior.AllowGet);
@@ -738,7 +738,7 @@ namespace MELVABEX.Controllers
 			{
 				_marketService.DoUploadChannelTarget(file);
 			}
-			return Json(new SysActionResult(true));
+			return Json(new SysActionResult { Result = true });
 		}
 
 		public ActionResult DoLoadingChanel(string file)
@@ -749,7 +749,7 @@ namespace MELVABEX.Controllers
 				ret.OnParseProp += this.OnParsePropEvent;
 				return Json(ret, JsonRequestBehavior.AllowGet);
 			}
-			return Json(new SysActionResult(true));
+			return Json(new SysActionResult { Result = true });
 		}
 
 		public ActionResult DoUploadChannelArea(string file)
@@ -758,7 +758,7 @@ namespace MELVABEX.Controllers
 			{
 				_marketService.DoUploadChannelArea(file);
 			}
-			return Json(new SysActionResult(true));
+			return Json(new SysActionResult { Result = true });
 		}
 
 		public ActionResult DoLoadingChannelArea(string file)
@@ -769,7 +769,7 @@ namespace MELVABEX.Controllers
 				ret.OnParseProp += this.OnParsePropEvent;
 				return Json(ret, JsonRequestBehavior.AllowGet);
 			}
-			return Json(new SysActionResult(true));
+			return Json(new SysActionResult { Result = true });
 		}
 
 		public ActionResult DoUploadAgent(string file)
@@ -778,7 +778,7 @@ namespace MELVABEX.Controllers
 			{
 				_marketService.DoUploadAgent(file);
 			}
-			return Json(new SysActionResult(true));
+			return Json(new SysActionResult { Result = true });
 		}
 
 		public ActionResult DoLoadingAgent(string file)
@@ -789,7 +789,7 @@ namespace MELVABEX.Controllers
 				ret.OnParseProp += this.OnParsePropEvent;
 				return Json(ret, JsonRequestBehavior.AllowGet);
 			}
-			return Json(new SysActionResult(true));
+			return Json(new SysActionResult { Result = true });
 		}
 
 		public ActionResult DoLoadingManage(string file)
@@ -800,7 +800,7 @@ namespace MELVABEX.Controllers
 				ret.OnParseProp += this.OnParsePropEvent;
 				return Json(ret, JsonRequestBehavior.AllowGet);
 			}
-			return Json(new SysActionResult(true));
+			return Json(new SysActionResult { Result = true });
 		}
 		public ActionResult DoUploadManage(string file)
 		{
@@ -808,7 +808,7 @@ namespace MELVABEX.Controllers
 			{
 				_marketService.DoUploadManagers(file);
 			}
-			return Json(new SysActionResult(true));
+			return Json(new SysActionResult { Result = true });
 		}
 
 		public ActionResult DoLoadingExcel(string file)
@@ -827,7 +827,7 @@ namespace MELVABEX.Controllers
 					return Json(ret, JsonRequestBehavior.AllowGet);
 				}
 			}
-			return Json(new SysActionResult(true));
+			return Json(new SysActionResult { Result = true });
 		}
 
 		public ActionResult DoUploadExcel(string file)
@@ -844,7 +844,7 @@ namespace MELVABEX.Controllers
 					return Json(ret, JsonRequestBehavior.AllowGet);
 				}
 			}
-			return Json(new SysActionResult(true));
+			return Json(new SysActionResult { Result = true });
 		}
 
 		public void OnParseChannelListPropEvent(object sender, ParsePropEventArgs args)
@@ -879,9 +879,9 @@ namespace MELVABEX.Controllers
 
 			if (rel == null)
 			{
-				return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+				return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 			}
-			return Json(new SysActionResult(false), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = false }, JsonRequestBehavior.AllowGet);
 		}
 
 		public ActionResult BatchCheckChannelManagerInUse(long[] ids)
@@ -891,9 +891,9 @@ namespace MELVABEX.Controllers
 
 			if (rel == null || rel.Count == 0)
 			{
-				return Json(new SysActionResult(true), JsonRequestBehavior.AllowGet);
+				return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 			}
-			return Json(new SysActionResult(false), JsonRequestBehavior.AllowGet);
+			return Json(new SysActionResult { Result = false }, JsonRequestBehavior.AllowGet);
 		}
 		public void OnParseChannelApplyEntityEvent(object sender, ParseEntityEventArgs args)
 		{

@@ -51,9 +51,10 @@ namespace MELVABEX.Controllers
                 }
                 #endregion
 
-                // Deletion, the contract count update and the customer sign refresh run only after
+                // Recycling, the contract count update and the customer sign refresh run only after
                 // the permission and stock checks pass, in this order.
-                Delete(model);
+                Delete(model, true);
+                UpdateWithModel(model);
                 updateContractCount(factory, model, true);
                 model.CustomerSignUpdateBySql(null);
             }

@@ -200,6 +200,7 @@ namespace MELVABEX.Tests.Areas
 
             var page = Get("/Market/QueryChannelRelAgentCur", "page=1&start=0&limit=1&orderBy=&isAsc=1&search=&id=" + channel);
             Assert.Equal(2, (int)page.Json("Count"));
+            Assert.True((bool)page.Json("Result"));
             Assert.Equal(new[] { second }, page.Json("Data").Select(r => (long)r["Id"]).ToArray());
             var next = Get("/Market/QueryChannelRelAgentCur", "page=2&start=1&limit=1&orderBy=&isAsc=1&search=&id=" + channel);
             Assert.Equal(new[] { 11L }, next.Json("Data").Select(r => (long)r["Employee"]).ToArray());

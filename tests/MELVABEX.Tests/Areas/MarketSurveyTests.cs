@@ -163,6 +163,16 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
+        public void ASurveyWhoseAnswerFailsIsNotKept()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var param = "param=" + HttpUtility.UrlEncode(JToken.FromObject(new { Survey_name = tag }).ToString());
+            Assert.Contains("AuditState", Post("/Market/CreateMarketSurvey", param).Body);
+            Assert.StartsWith("创建市场调查年报出错", (string)Post("/Market/MarketYearReportSave", param).Json("Message"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MarketSurvey WHERE Survey_name = @p0", tag)));
+        }
+
+        [Fact]
         public void ASurveyIsRefusedToAMemberWithoutItsRightAndAnotherMembersSurveysAreNotListed()
         {
             var tag = Guid.NewGuid().ToString("N");

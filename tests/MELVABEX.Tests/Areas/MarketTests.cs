@@ -177,18 +177,31 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
-        public void AContractWithStockMovementsIsKeptAndOneWithoutIsDeleted()
+        public void AContractWithStockMovementsIsKeptAndOneWithoutGoesToTheRecycleBinWithItsLines()
         {
             var tag = Tag();
             var kept = Insert("INSERT INTO Contract (ContractName, State, CurrentStage, InRecycleBin) VALUES (@p0, 0, 0, 0)", tag);
             var gone = Insert("INSERT INTO Contract (ContractName, State, CurrentStage, InRecycleBin) VALUES (@p0, 0, 0, 0)", tag);
             Insert("INSERT INTO StorageOutAndInBill (FromId, Type, InRecycleBin) VALUES (@p0, 'Contract', 0)", kept);
+            Insert("INSERT INTO ContractDetails (Contract, InRecycleBin) VALUES (@p0, 0)", gone);
 
             var refused = Post("/Market/ContractDel", "id=" + kept);
             Assert.Equal(false, (bool)refused.Json("Result"));
             Assert.Equal("已出入库，不可删除", (string)refused.Json("Message"));
             Assert.Equal("删除成功", (string)Post("/Market/ContractDel", "id=" + gone).Json("Message"));
-            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Contract WHERE ContractName = @p0", tag)));
+            Assert.Equal("0/1", (string)Sql("SELECT GROUP_CONCAT(InRecycleBin ORDER BY Id SEPARATOR '/') FROM Contract WHERE Id IN (@p0, @p1)", kept, gone));
+        }
+
+        [Fact]
+        public void TheClueGridRingsTheBellOfACustomerWhoseWorkerRecordHasIt()
+        {
+            var tag = Tag();
+            var rung = Insert("INSERT INTO Customer (Name, OwnerType, InRecycleBin) VALUES (@p0, 0, 0)", tag);
+            var quiet = Insert("INSERT INTO Customer (Name, OwnerType, InRecycleBin) VALUES (@p0, 0, 0)", tag);
+            Insert("INSERT INTO CustomerWorker (Customer, HasRedBell, InRecycleBin) VALUES (@p0, 1, 0)", rung);
+            var rows = Get("/Market/ClueDataPager", "page=1&rows=2").Json("rows");
+            Assert.Equal(true, (bool)rows.Single(r => (long)r["id"] == rung)["redBell"]);
+            Assert.Equal(false, (bool)rows.Single(r => (long)r["id"] == quiet)["redBell"]);
         }
 
         [Fact]
@@ -329,6 +342,7 @@ namespace MELVABEX.Tests.Areas
 
             var edited = Post("/Market/CampaignUpdate", "Id=" + campaign + "&id=" + campaign + "&CampaignTheme=" + tag + "&MTList[0].Id=0&CMList[0].CostMin=5&CMList[1].CostMin=7&CMList[2].CostMin=9");
             Assert.Equal("修改成功", (string)edited.Json("Message"));
+            Assert.Equal(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"), Sql("SELECT ModifyBy FROM MarketingCampaign WHERE Id = @p0", campaign));
             var relevance = Get("/Market/GetRelevance", "Id=" + campaign).Json("Data");
             Assert.Equal(21m, (decimal)relevance["Sum"]);
             Assert.Empty(relevance["resEquList"]);
