@@ -93,7 +93,7 @@ namespace MELVABEX.Controllers
             decimal? remaining = null;
             if (modelIn.Amount != null && modelIn.BefoceAmount != null)
             {
-                remaining = modelIn.Amount.Value + modelIn.BefoceAmount.Value;  //转账的余额
+                remaining = modelIn.Amount.Value - modelIn.BefoceAmount.Value;  //转账的余额
             }
             amount = remaining;
 

@@ -186,7 +186,7 @@ namespace MELVABEX.Controllers
 
         protected SysActionResult Success(object data = null)
         {
-            return new SysActionResult(data);
+            return new SysActionResult(data) { Result = true };
         }
 
         protected ActionResult View1()

@@ -26,6 +26,8 @@ namespace MELVABEX.Controllers
             if (entity != null)
             {
                 entity.InRecycleBin = true;
+                factory.Repository.Update(entity, "", null);
+                factory.Repository.SubmitChange();
                 myData = true;
             }
             return ToJson(myData, myData == true ? "删除成功" : "删除失败");

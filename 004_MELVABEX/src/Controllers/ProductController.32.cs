@@ -77,6 +77,7 @@ namespace MELVABEX.Controllers
         {
             m.InRecycleBin = true;
             factory.Repository.Update(m);
+            factory.Repository.SubmitChange();
         }
 
         public void Dbable(MELVABEX.Utils.ICBCRMQueryFactory factory, Category m, Category cmodel, long targetId)
@@ -86,6 +87,7 @@ namespace MELVABEX.Controllers
             m.ParentId = targetId;
             m.Parent = cmodel;
             factory.Repository.Update(m);
+            factory.Repository.SubmitChange();
         }
 
         void AddSuplier(List<string> arrSuplier, string m)

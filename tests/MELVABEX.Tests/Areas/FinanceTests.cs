@@ -91,6 +91,24 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(to, (long)detail.Json("Data")["TransferAccountId"]);
             Assert.Equal(40m, (decimal)detail.Json("Data")["TransferAmount"]);
             Assert.Equal(tag + "-from", (string)detail.Json("Data")["assets"][0]["AccountName"]);
+
+            // An edit from 40 to 30 moves the difference back, not the two amounts' sum.
+            Post("/FinancialAffairs/TransferEdit", "Id=" + outId + "&AccountId=" + from + "&TargetAccountId=" + to + "&Amount=30&BefoceAmount=40&Remark=" + outId + "," + inId);
+            Assert.Equal(70m, Balance(from));
+            Assert.Equal(40m, Balance(to));
+        }
+
+        [Fact]
+        public void AReceiptsWriteOffLowersItsReceivablesUnsettledMoneyAndTakingItBackRaisesIt()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var arap = Convert.ToInt64(Sql("INSERT INTO ARAP (Type, NotSettleMoney, InRecycleBin) VALUES (1, 500, 0); SELECT LAST_INSERT_ID();"));
+            Post("/FinancialAffairs/ReceiptsAdd", "No=" + tag + "&writeOffList[0].ARAPId=" + arap + "&writeOffList[0].Amount=200");
+            Assert.Equal(300m, Convert.ToDecimal(Sql("SELECT NotSettleMoney FROM ARAP WHERE Id = @p0", arap)));
+            var bill = Convert.ToInt64(Sql("SELECT Id FROM ReceiptsBill WHERE No = @p0", tag));
+            var writeOff = Convert.ToInt64(Sql("SELECT Id FROM ARAPWriteOff WHERE ReceiptBill = @p0", bill));
+            Post("/FinancialAffairs/ReceiptsUpdate", "Id=" + bill + "&No=" + tag + "&delWOIdList[0]=" + writeOff);
+            Assert.Equal(500m, Convert.ToDecimal(Sql("SELECT NotSettleMoney FROM ARAP WHERE Id = @p0", arap)));
         }
 
         [Fact]
@@ -402,6 +420,7 @@ namespace MELVABEX.Tests.Areas
 
             var saved = Post("/FinancialAffairs/accountBookAdd", "Id=" + book + "&AccountBookInfo=" + tag + "&AccountBookTime=2025-03-03&Contract=" + contract + "&easytag=" + Uri.EscapeDataString(easytag));
             Assert.Equal(book, (long)saved.Json("Data")["id"]);
+            Assert.Equal(true, (bool)saved.Json("Result"));
             Assert.Equal(tag, (string)Sql("SELECT AccountBookInfo FROM AccountBook WHERE Id = @p0", book));
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM AccountBook WHERE AccountBookInfo LIKE @p0 AND Contract = @p1", tag + "-%", contract)));
         }

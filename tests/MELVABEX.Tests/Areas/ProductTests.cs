@@ -68,6 +68,30 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
+        public void TheStorageLibraryKeepsThePostedSpacesOfAStoredStorage()
+        {
+            var no = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Product/ProductStorageAdd", "No=" + no + "&Name=" + no + "&spacelist[0].No=D1&spacelist[1].No=D2");
+            var id = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", no));
+            var kept = Convert.ToInt64(Sql("SELECT MIN(Id) FROM StorageSpace WHERE StorageId = @p0", id));
+            Assert.True((bool)Post("/Storage/Save", "Id=" + id + "&No=" + no + "&Name=" + no + "&Spaces[0].Id=" + kept + "&Spaces[0].No=D9").Json("Result"));
+            Assert.Equal("D9", Sql("SELECT GROUP_CONCAT(No) FROM StorageSpace WHERE StorageId = @p0", id));
+        }
+
+        [Fact]
+        public void ABillDeletedByIdAndACategoryMovedUnderAnotherAreStored()
+        {
+            var bill = Convert.ToInt64(Sql("INSERT INTO ReceiptsBill (IsDelete, BillState, InRecycleBin) VALUES (0, 0, 0); SELECT LAST_INSERT_ID();"));
+            Assert.Equal("删除成功", (string)Post("/Product/ReceiptsDelById", "id=" + bill).Json("Message"));
+            Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM ReceiptsBill WHERE Id = @p0", bill)));
+
+            var moved = Convert.ToInt64(Sql("INSERT INTO Category (Name, InRecycleBin) VALUES ('m', 0); SELECT LAST_INSERT_ID();"));
+            var target = Convert.ToInt64(Sql("INSERT INTO Category (Name, InRecycleBin) VALUES ('t', 0); SELECT LAST_INSERT_ID();"));
+            Post("/Product/Dbable", "Id=" + moved + "&Name=m&targetId=" + target);
+            Assert.Equal(target, Convert.ToInt64(Sql("SELECT ParentId FROM Category WHERE Id = @p0", moved)));
+        }
+
+        [Fact]
         public void DeletingAStorageFlagsItAndTakesItOffTheList()
         {
             var no = Guid.NewGuid().ToString("N").Substring(0, 12);

@@ -47,6 +47,7 @@ namespace MELVABEX.Models.Entity
             foreach (var writeOff in WriteOff ?? new List<ARAPWriteOff>())
             {
                 writeOff.ReceiptBill = Id;
+                if (writeOff.Id < 1) Settle(factory, writeOff.ARAPId, writeOff.Amount);
                 factory.Repository.SaveOrUpdate(writeOff);
             }
             factory.Repository.SubmitChange();
@@ -60,7 +61,10 @@ namespace MELVABEX.Models.Entity
             TakeOff(factory, removed.SelectMany(id => factory.Create<AccountBook>().Where(l => l.Id == id && l.InRecycleBin == false).ToList()).ToList());
             var writeOffs = WriteOffIdsDel ?? new List<long>();
             foreach (var id in writeOffs)
+            {
+                factory.Create<ARAPWriteOff>().Where(w => w.Id == id).ToList().ForEach(w => Settle(factory, w.ARAPId, -w.Amount));
                 factory.NRepository.Delete(factory.Create<ARAPWriteOff>().Where(w => w.Id == id));
+            }
             DoSaveDetail();
         }
 
@@ -70,6 +74,16 @@ namespace MELVABEX.Models.Entity
             var factory = MELVABEXAppContext.GetQueryFactory();
             var bill = Id;
             TakeOff(factory, factory.Create<AccountBook>().Where(l => l.ReceiptBill == bill && l.InRecycleBin == false).ToList());
+        }
+
+        /// <summary>Lowers the receivable/payable's unsettled money by a write-off's amount (raises it for a negative one).</summary>
+        private static void Settle(ICBCRMQueryFactory factory, long? arapId, decimal? amount)
+        {
+            var key = arapId ?? 0;
+            var arap = factory.Create<ARAP>().Where(a => a.Id == key).FirstOrDefault();
+            if (arap == null) return;
+            arap.NotSettleMoney -= amount ?? 0;
+            factory.Repository.Update(arap);
         }
 
         private static void TakeOff(ICBCRMQueryFactory factory, List<AccountBook> lines)

@@ -16,8 +16,9 @@ namespace MELVABEX.Models.Entity
         public virtual int IsOpen { get; set; }
         public virtual long? TypeId { get; set; }
 
-        /// <summary>Spaces submitted with the warehouse (not stored; the spaces are rows of StorageSpace).</summary>
-        public List<StorageSpace> Spaces = new List<StorageSpace>();
+        /// <summary>Spaces submitted with the warehouse (not stored; the spaces are rows of StorageSpace); a property, so that the binder fills it.</summary>
+        public virtual List<StorageSpace> Spaces { get { return submitted; } }
+        private List<StorageSpace> submitted = new List<StorageSpace>();
         public virtual bool MultipleSpace { get; set; }
     }
 }
