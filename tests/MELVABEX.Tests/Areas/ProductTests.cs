@@ -396,6 +396,19 @@ namespace MELVABEX.Tests.Areas
 
         // job 21: a category is shown with the brands filed under it; an unknown id shows nothing
         [Fact]
+        public void TheSeededAdministratorsTransferRecordsHisDepartment()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Storage/Save", "No=" + tag + "a&Name=" + tag);
+            Post("/Storage/Save", "No=" + tag + "b&Name=" + tag);
+            long a = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", tag + "a")), b = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", tag + "b"));
+            Post("/Product/ProductStorageInitAdd", "StorageId=" + a + "&ActionTime=2026-01-05&list[0].ProductId=" + (700000 + a * 2) + "&list[0].Number=10");
+            var form = "OutStorageId=" + a + "&InStorageId=" + b + "&outlist[0].ProductId=" + (700000 + a * 2) + "&outlist[0].Number=4&inlist[0].ProductId=" + (700000 + a * 2) + "&inlist[0].Number=4&TransType=0&Remark=" + tag;
+            Assert.True((bool)Post("/Product/ProductStorageTransAdd", form).Json("Result"));
+            Assert.Equal(Sql("SELECT `Group` FROM `User` WHERE UserName = 'admin'"), Sql("SELECT ActionGroupId FROM StorageTrans WHERE Remark = @p0", tag));
+        }
+
+        [Fact]
         public void ACategoryIsShownWithItsBrandsAndAnUnknownIdShowsNothing()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
@@ -495,8 +508,9 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)PostAs(SignInPlainUser(5061003), "/Product/SaveInWork", form).Json("Success"));
             Assert.Equal(tag, (string)Sql("SELECT LeadBillNo FROM StorageOutAndInBill WHERE BillNo = @p0", tag));
             Assert.Equal(space, Convert.ToInt64(Sql("SELECT StorageSpace FROM StorageOutAndInBill WHERE BillNo = @p0", tag)));
-            Assert.Equal("{\"s\":\"" + storage + "\"}", PostAs(SignInPlainUser(5061003), "/Product/GetChangeStorageInfo", "s=" + storage).Body);
-            Assert.Equal("{}", PostAs(SignInPlainUser(), "/Product/GetChangeStorageInfo", "s=" + storage).Body);
+            // A space not asked for is answered with the record's spaces (a new record's: none).
+            Assert.Equal("{\"s\":\"" + storage + "\",\"spaces\":[]}", PostAs(SignInPlainUser(5061003), "/Product/GetChangeStorageInfo", "s=" + storage).Body);
+            Assert.Equal("{\"spaces\":[]}", PostAs(SignInPlainUser(), "/Product/GetChangeStorageInfo", "s=" + storage).Body);
         }
 
         // job 21: the product statistics are refused without their right; with it they reach the given SQL of another schema
