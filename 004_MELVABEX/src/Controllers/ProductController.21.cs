@@ -26,9 +26,8 @@ namespace MELVABEX.Controllers
         //展示出库单
         public Object GetOutAndInList(string page, string rows, string action)
         {
-            // Keeps as many leading characters of the absolute URI as AbsolutePath minus Query is
-            // long. The result is returned to the client as getServer.
-            string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsolutePath.Length - Request.Url.Query.Length);
+            // The absolute URI without its query, returned to the client as getServer.
+            string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsoluteUri.Length - Request.Url.Query.Length);
             IList<StorageOutAndInBillView> SOAIBlist = new List<StorageOutAndInBillView>();
             //actionType为出库(0)
             string actType = Request.Params["actType"] == null ? null : Request.Params["actType"].ToString();
@@ -142,7 +141,7 @@ namespace MELVABEX.Controllers
                 SOAIBlist.Add(SOAIBview);
             }
 
-            return new { total = total, rows = SOAIBlist, getServer };
+            return Json(new { total = total, rows = SOAIBlist, getServer }, JsonRequestBehavior.AllowGet);
         }
 
         //根据出库单号展示出库单明细
@@ -173,25 +172,25 @@ namespace MELVABEX.Controllers
                     // gives 0.
                     amount = amount + soai.TotalMony;
                 }
-                string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsolutePath.Length - Request.Url.Query.Length);
-                return new
+                string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsoluteUri.Length - Request.Url.Query.Length);
+                return Json(new
                 {
                     total = SOAIlist.Count(),
                     rows = SOAIlist,
                     getServer,
                     amount
-                };
+                }, JsonRequestBehavior.AllowGet);
             }
             else
             {
-                string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsolutePath.Length - Request.Url.Query.Length);
-                return new
+                string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsoluteUri.Length - Request.Url.Query.Length);
+                return Json(new
                 {
                     total = 0,
                     rows = new List<StorageOutAndIn>(),
                     getServer,
                     amount
-                };
+                }, JsonRequestBehavior.AllowGet);
             }
         }
 
@@ -322,7 +321,7 @@ namespace MELVABEX.Controllers
         //获取商品列表
         public object GetProductList(string page, string rows, string action)
         {
-            string url = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsolutePath.Length - Request.Url.Query.Length);
+            string url = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsoluteUri.Length - Request.Url.Query.Length);
             int total;
             //初始化条件
             Expression<Func<Product, bool>> wherelambda = wmiddle => true;
@@ -384,13 +383,13 @@ namespace MELVABEX.Controllers
             }
 
             total = P4.RecordTotal;
-            return new
+            return Json(new
             {
                 total,
                 rows = PIlist,
                 url
 
-            };
+            }, JsonRequestBehavior.AllowGet);
         }
 
         /// <summary>
@@ -565,7 +564,7 @@ namespace MELVABEX.Controllers
         //展示入库单
         public Object GetTransList(string page, string rows, string action)
         {
-            string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsolutePath.Length - Request.Url.Query.Length);
+            string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsoluteUri.Length - Request.Url.Query.Length);
             int total;
             //初始化条件
             Expression<Func<StorageTrans, bool>> wherelambda = wleft => true;
@@ -611,12 +610,12 @@ namespace MELVABEX.Controllers
             // The rows are returned as stored entities, without being mapped to a view model.
             IPagers<StorageTrans> list = this.ProductService.SelectStorageTransList(wherelambda, int.Parse(page), int.Parse(rows), "Asc", "ID");
             total = list.RecordTotal;
-            return new
+            return Json(new
             {
                 total = total,
                 rows = list,
                 getServer
-            };
+            }, JsonRequestBehavior.AllowGet);
         }
 
         //根据运输单号查询运输明细
@@ -635,25 +634,25 @@ namespace MELVABEX.Controllers
                 {
                     amount = amount + st.TotalMony;
                 }
-                string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsolutePath.Length - Request.Url.Query.Length);
-                return new
+                string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsoluteUri.Length - Request.Url.Query.Length);
+                return Json(new
                 {
                     total = STlist.Count,
                     rows = STlist,
                     getServer,
                     amount
-                };
+                }, JsonRequestBehavior.AllowGet);
             }
             else
             {
-                string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsolutePath.Length - Request.Url.Query.Length);
-                return new
+                string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsoluteUri.Length - Request.Url.Query.Length);
+                return Json(new
                 {
                     total = 0,
                     rows = new List<StorageOutAndIn>(),
                     getServer,
                     amount
-                };
+                }, JsonRequestBehavior.AllowGet);
             }
         }
 
@@ -1070,7 +1069,7 @@ namespace MELVABEX.Controllers
         //根据条件查询出库明细单
         public object GetStorageTotalList(string page, string rows, string action)
         {
-            string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsolutePath.Length - Request.Url.Query.Length);
+            string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsoluteUri.Length - Request.Url.Query.Length);
 
             int total;
             //初始化条件
@@ -1131,12 +1130,12 @@ namespace MELVABEX.Controllers
             }
             IPagers<StorageTotal> list = this.ProductService.SelectStorageTotalList(wherelambda, int.Parse(page), int.Parse(rows), "Asc", "ID");
             total = list.RecordTotal;
-            return new
+            return Json(new
             {
                 total = total,
                 rows = list,
                 getServer
-            };
+            }, JsonRequestBehavior.AllowGet);
         }
 
         //存储单管理条件查询
@@ -1244,7 +1243,7 @@ namespace MELVABEX.Controllers
         //展示盘点列表
         public object GetStorageInventoryList(string page, string rows, string action)
         {
-            string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsolutePath.Length - Request.Url.Query.Length);
+            string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsoluteUri.Length - Request.Url.Query.Length);
             
             //初始化条件
             Expression<Func<StorageInventory, bool>> wherelambda = wleft => wleft.IsDeleted == true;
@@ -1298,18 +1297,18 @@ namespace MELVABEX.Controllers
             //进行筛选查询
             IPagers<StorageInventory> list = this.ProductService.SelectStorageInventoryList(wherelambda, int.Parse(page), int.Parse(rows), "Asc", "ID");
             int total = list.RecordTotal;
-            return new
+            return Json(new
             {
                 total = total,
                 rows = list,
                 getServer
-            };
+            }, JsonRequestBehavior.AllowGet);
         }
 
         //展示盘点计划
         public object GetStorageInventoryPlanList(string page, string rows, string action)
         {
-            string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsolutePath.Length - Request.Url.Query.Length);
+            string getServer = Request.Url.AbsoluteUri.Substring(0, Request.Url.AbsoluteUri.Length - Request.Url.Query.Length);
 
             //初始化条件
             Expression<Func<StorageInventory, bool>> wherelambda = wleft => wleft.IsDeleted == false;
@@ -1317,12 +1316,12 @@ namespace MELVABEX.Controllers
             //进行所有数据查询
             IPagers<StorageInventory> list = this.ProductService.SelectStorageInventoryAll(wherelambda, int.Parse(page), int.Parse(rows), "Asc", "ID");
             int total = list.RecordTotal;
-            return new
+            return Json(new
             {
                 total = total,
                 rows = list,
                 getServer
-            };
+            }, JsonRequestBehavior.AllowGet);
         }
 
         //取消盘点计划
@@ -1402,11 +1401,11 @@ namespace MELVABEX.Controllers
                     item.InventoryName = "(入库批号不匹配总仓批次)";
                 }
             }
-            return new
+            return Json(new
             {
                 total = total,
                 rows = list,
-            };
+            }, JsonRequestBehavior.AllowGet);
         }
         #endregion
     }

@@ -21,7 +21,7 @@ namespace MELVABEX.Tests.Areas
             return "record=" + Uri.EscapeDataString(record) + (jdata == null ? "" : "&jdata=" + Uri.EscapeDataString(jdata));
         }
 
-        /// <summary>A list's page posted, its filter in the query (the lists cut their address by the query's length, so it stays short).</summary>
+        /// <summary>A list's page posted, its filter in the query.</summary>
         private string List(string path, string query)
         {
             return _site.Installed.Request("POST", path, query, "page=1&rows=10", new[] { _session }, true)[2];
@@ -65,11 +65,12 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM StorageOutAndIn WHERE BillId = @p0 AND StorageName = @p1", bill, "s" + tag)));
 
             var detail = Post("/Product/GetOutAndInDetalList", "byGroupNo=" + group + "&searchKey=" + tag).Body;
-            Assert.Contains("total = 2,", detail);
-            Assert.Contains("amount = 35.50000 }", detail);
-            Assert.Contains("total = 0,", Get("/Product/GetOutAndInDetalList", "").Body);
+            Assert.Contains("\"total\":2,", detail);
+            Assert.Contains("\"amount\":35.5", detail);
+            Assert.Contains("\"total\":0,", Get("/Product/GetOutAndInDetalList", "").Body);
+            Assert.Equal(0, (int)Get("/Product/GetOutAndInDetalList", "long=" + new string('q', 80)).Json("total"));
             Sql("UPDATE StorageOutAndIn SET ByGroup = @p0 WHERE BillId = @p1", "b" + tag, bill);
-            Assert.Contains("total = 1,", Post("/Product/GetOutAndInList", "page=1&rows=10&byGroupNo=b" + tag).Body);
+            Assert.Contains("\"total\":1,", Post("/Product/GetOutAndInList", "page=1&rows=10&byGroupNo=b" + tag).Body);
         }
 
         [Fact]
@@ -113,8 +114,8 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("创建盘点计划单成功！", (string)Post("/Product/CreateStorageInventory", Form(count.ToString()) + "&checkType=1").Json("msg"));
             Assert.Equal(4m, Convert.ToDecimal(Sql("SELECT Inventory FROM StorageTotal WHERE ProductNo = @p0", tag)));
             Assert.False(Convert.ToBoolean(Sql("SELECT IsDeleted FROM StorageTotal WHERE ProductNo = @p0", tag)));
-            Assert.Contains("total = 1,", List("/Product/GetStorageInventoryList", "InventoryNo=i" + tag));
-            Assert.Contains("total = 1,", List("/Product/GetStorageTotalList", "GroupCode=g" + tag));
+            Assert.Contains("\"total\":1,", List("/Product/GetStorageInventoryList", "InventoryNo=i" + tag));
+            Assert.Contains("\"total\":1,", List("/Product/GetStorageTotalList", "GroupCode=g" + tag));
 
             Assert.Equal("必须保证盘点的记录与库存一致！", (string)Post("/Product/CreateStorageInventory", Form(count.ToString()) + "&checkType=1").Json("msg"));
         }
@@ -147,8 +148,8 @@ namespace MELVABEX.Tests.Areas
                 Assert.Equal("添加成功！", (string)Post("/Product/CreateNewProduct", Form(product.ToString())).Json("msg"));
             }
             Assert.Equal("n" + tag, Sql("SELECT Name FROM Product WHERE No = @p0", tag + "1"));
-            Assert.Contains("total = 2,", List("/Product/GetProductList", "Name=n" + tag));
-            Assert.Contains("total = 1,", List("/Product/GetProductList", "Standard=" + tag + "2"));
+            Assert.Contains("\"total\":2,", List("/Product/GetProductList", "Name=n" + tag));
+            Assert.Contains("\"total\":1,", List("/Product/GetProductList", "Standard=" + tag + "2"));
 
             var used = Convert.ToInt64(Sql("SELECT Id FROM Product WHERE No = @p0", tag + "1"));
             Sql("INSERT INTO ContractDetails (Product, InRecycleBin) VALUES (@p0, 0)", used);
