@@ -269,7 +269,7 @@ namespace MELVABEX.Controllers
         {
             long id = Convert.ToInt64(Request.QueryString["Id"]);
             var payNotice = WebUtils.CreateMgr<PayNoticeMgr>(Session).Get(id);
-            return Json(new { Success = true, Entity = IXDERAEntityInfo(payNotice, pr => pr.HasAuthority = false) });
+            return Json(new { Success = true, Entity = IXDERAEntityInfo(payNotice, pr => pr.HasAuthority = false) }, JsonRequestBehavior.AllowGet);
         }
 
         /// <summary>

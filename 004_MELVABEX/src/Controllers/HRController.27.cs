@@ -212,6 +212,8 @@ namespace MELVABEX.Controllers
             int pageIndex = Convert.ToInt32(HttpContext.Request.Params["start"]) / Convert.ToInt32(HttpContext.Request.Params["limit"]) + 1;
             int pageSize = Convert.ToInt32(HttpContext.Request.Params["limit"]);
             IDbDataParameter[] a = null;
+            // The student shown is the one the student-payment pieces (FinancialAffairsController.18) work on.
+            Session[Constant.SESSION_KEY_STUDENT_ID] = Request.Params["id"];
             var dt = mapper.RunProcedure("SP_GET_STUDENT_INFO", out a, Request.Params["id"]);
             DataSet ds = new DataSet();
             ds.Tables.Add(dt);

@@ -426,6 +426,17 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
+        public void AStudentShownInHRIsTheOneWhosePaymentPlanIsSaved()
+        {
+            var student = DateTime.Now.Ticks % 1000000000;
+            var shown = Get("/HR/GetStudentData", "id=" + student + "&start=0&limit=10");
+            var session = _session + "; ASP.NET_SessionId=" + shown.Cookie("ASP.NET_SessionId");
+            var entity = "{\"_type\":\"MELVABEX.Models.Entity.PlanOfPay\",\"Num\":3}";
+            Assert.True((bool)PostAs(session, "/FinancialAffairs/SavePlanOfPay", "entity=" + Uri.EscapeDataString(entity)).Json("Success"));
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT Num FROM PlanOfPay WHERE StudentId = @p0", student)));
+        }
+
+        [Fact]
         public void AnAccountBookThatDoesNotExistIsAnsweredAsNotFound()
         {
             Assert.Equal(false, (bool)Get("/FinancialAffairs/accountBookInView", "id=" + long.MaxValue).Json("Data")["success"]);
