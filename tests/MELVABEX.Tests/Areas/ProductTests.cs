@@ -68,6 +68,30 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
+        public void TheStorageLibraryKeepsThePostedSpacesOfAStoredStorage()
+        {
+            var no = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Product/ProductStorageAdd", "No=" + no + "&Name=" + no + "&spacelist[0].No=D1&spacelist[1].No=D2");
+            var id = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", no));
+            var kept = Convert.ToInt64(Sql("SELECT MIN(Id) FROM StorageSpace WHERE StorageId = @p0", id));
+            Assert.True((bool)Post("/Storage/Save", "Id=" + id + "&No=" + no + "&Name=" + no + "&Spaces[0].Id=" + kept + "&Spaces[0].No=D9").Json("Result"));
+            Assert.Equal("D9", Sql("SELECT GROUP_CONCAT(No) FROM StorageSpace WHERE StorageId = @p0", id));
+        }
+
+        [Fact]
+        public void ABillDeletedByIdAndACategoryMovedUnderAnotherAreStored()
+        {
+            var bill = Convert.ToInt64(Sql("INSERT INTO ReceiptsBill (IsDelete, BillState, InRecycleBin) VALUES (0, 0, 0); SELECT LAST_INSERT_ID();"));
+            Assert.Equal("删除成功", (string)Post("/Product/ReceiptsDelById", "id=" + bill).Json("Message"));
+            Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM ReceiptsBill WHERE Id = @p0", bill)));
+
+            var moved = Convert.ToInt64(Sql("INSERT INTO Category (Name, InRecycleBin) VALUES ('m', 0); SELECT LAST_INSERT_ID();"));
+            var target = Convert.ToInt64(Sql("INSERT INTO Category (Name, InRecycleBin) VALUES ('t', 0); SELECT LAST_INSERT_ID();"));
+            Post("/Product/Dbable", "Id=" + moved + "&Name=m&targetId=" + target);
+            Assert.Equal(target, Convert.ToInt64(Sql("SELECT ParentId FROM Category WHERE Id = @p0", moved)));
+        }
+
+        [Fact]
         public void DeletingAStorageFlagsItAndTakesItOffTheList()
         {
             var no = Guid.NewGuid().ToString("N").Substring(0, 12);
@@ -374,6 +398,19 @@ namespace MELVABEX.Tests.Areas
 
         // job 21: a category is shown with the brands filed under it; an unknown id shows nothing
         [Fact]
+        public void TheSeededAdministratorsTransferRecordsHisDepartment()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            Post("/Storage/Save", "No=" + tag + "a&Name=" + tag);
+            Post("/Storage/Save", "No=" + tag + "b&Name=" + tag);
+            long a = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", tag + "a")), b = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", tag + "b"));
+            Post("/Product/ProductStorageInitAdd", "StorageId=" + a + "&ActionTime=2026-01-05&list[0].ProductId=" + (700000 + a * 2) + "&list[0].Number=10");
+            var form = "OutStorageId=" + a + "&InStorageId=" + b + "&outlist[0].ProductId=" + (700000 + a * 2) + "&outlist[0].Number=4&inlist[0].ProductId=" + (700000 + a * 2) + "&inlist[0].Number=4&TransType=0&Remark=" + tag;
+            Assert.True((bool)Post("/Product/ProductStorageTransAdd", form).Json("Result"));
+            Assert.Equal(Sql("SELECT `Group` FROM `User` WHERE UserName = 'admin'"), Sql("SELECT ActionGroupId FROM StorageTrans WHERE Remark = @p0", tag));
+        }
+
+        [Fact]
         public void ACategoryIsShownWithItsBrandsAndAnUnknownIdShowsNothing()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
@@ -473,8 +510,9 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)PostAs(SignInPlainUser(5061003), "/Product/SaveInWork", form).Json("Success"));
             Assert.Equal(tag, (string)Sql("SELECT LeadBillNo FROM StorageOutAndInBill WHERE BillNo = @p0", tag));
             Assert.Equal(space, Convert.ToInt64(Sql("SELECT StorageSpace FROM StorageOutAndInBill WHERE BillNo = @p0", tag)));
-            Assert.Equal("{\"s\":\"" + storage + "\"}", PostAs(SignInPlainUser(5061003), "/Product/GetChangeStorageInfo", "s=" + storage).Body);
-            Assert.Equal("{}", PostAs(SignInPlainUser(), "/Product/GetChangeStorageInfo", "s=" + storage).Body);
+            // A space not asked for is answered with the record's spaces (a new record's: none).
+            Assert.Equal("{\"s\":\"" + storage + "\",\"spaces\":[]}", PostAs(SignInPlainUser(5061003), "/Product/GetChangeStorageInfo", "s=" + storage).Body);
+            Assert.Equal("{\"spaces\":[]}", PostAs(SignInPlainUser(), "/Product/GetChangeStorageInfo", "s=" + storage).Body);
         }
 
         // job 21: the product statistics are refused without their right; with it they reach the given SQL of another schema
