@@ -135,6 +135,9 @@ namespace Spring.Data.NHibernate
                     // A list of values gets a table of its own per owner (Customer.ShareTo and
                     // Contacts.ShareTo would otherwise share one table with two required keys).
                     map.Table(owner.Name + path.LocalMember.Name);
+                    // Loaded with its owner: a signed-in member's record outlives its session
+                    // (a department's Parents are read from it).
+                    map.Lazy(CollectionLazy.NoLazy);
                     return;
                 }
                 var reference = back(owner, item);
