@@ -20,13 +20,11 @@ namespace MELVABEX.Utility.ResumeTextAnalyse
         public string Email { get; set; }
         public int? HightInt { get; set; }
         public string Marry { get; set; }
-        public long? MarryId { get; set; }
         public string Address { get; set; }
         public string HomePlace { get; set; }
         public string JobAddr { get; set; }
         public string Salary { get; set; }
         public string DegreeText { get; set; }
-        public long? DegreeId { get; set; }
         public string GraduateSchool { get; set; }
         public DateTime? Graduate { get; set; }
         public string Professional { get; set; }

@@ -119,6 +119,7 @@ namespace MELVABEX.Controllers
             }
             ret.OnParseProp += OnParseUser("AddBy");
             ret.Obj = tab.List;
+            ret.Result = true;
             return ret.ToContent();
         }
         #region 模糊查询
@@ -160,6 +161,7 @@ namespace MELVABEX.Controllers
             var ret = new SysActionResult();
             var obj = Query<Contacts>(d => d.Id == id).FirstOrDefault();
             ret.Obj = new { Tel = obj.OfficeTel, Mobile = obj.MobileNumber1 };
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -268,6 +270,7 @@ namespace MELVABEX.Controllers
                     }
                 }
             }
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -397,6 +400,7 @@ namespace MELVABEX.Controllers
             }
             ret.OnParseProp += OnParseUser("AddBy");
             ret.Obj = tab.List;
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -503,6 +507,7 @@ namespace MELVABEX.Controllers
             }
             ret.OnParseProp += OnParseUser("AddBy");
             ret.Obj = tab.List;
+            ret.Result = true;
             return ret.ToContent();
         }
         #endregion
@@ -583,6 +588,7 @@ namespace MELVABEX.Controllers
             }
             ret.OnParseProp += OnParseUser("AddBy");
             ret.Obj = tab.List;
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -684,6 +690,7 @@ namespace MELVABEX.Controllers
             }
             ret.OnParseProp += OnParseUser("AddBy");
             ret.Obj = tab.List;
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -703,6 +710,7 @@ namespace MELVABEX.Controllers
             };
             var file = tab.Exports(list);
             ret.Obj = file;
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -794,6 +802,7 @@ namespace MELVABEX.Controllers
             {
                 m.Insert(tab.List);
             }
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -831,6 +840,7 @@ namespace MELVABEX.Controllers
                 }
             }
             new DevPubNhibernateHelper().Insert(keys.Values.ToList());
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -855,6 +865,7 @@ namespace MELVABEX.Controllers
                     });
                 }
             });
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -919,6 +930,7 @@ namespace MELVABEX.Controllers
                 items.Add(item);
             }
             ret.Obj = items;
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -961,6 +973,7 @@ namespace MELVABEX.Controllers
                 });
             }
             ret.Obj = items;
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -975,6 +988,7 @@ namespace MELVABEX.Controllers
             }
             var info = new DirectoryInfo(path);
             ret.Obj = info.GetFiles().Select(d => new { Name=d.Name,Type=d.Extension,Modified=d.LastWriteTime}).ToList();
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -1046,6 +1060,7 @@ namespace MELVABEX.Controllers
             et.ExecutePapers();
             et.ExecuteFiles();
             et.ExecuteFees();
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -1079,6 +1094,7 @@ namespace MELVABEX.Controllers
                 new {B=""}
             };
             ret.Obj = items;
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -1114,6 +1130,7 @@ namespace MELVABEX.Controllers
                 new {A="化妆品",B="",C="对市场进行了解，帮助这些品牌对接终端市场，寻求合作机会"}
             };
             ret.Obj = items;
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -1138,6 +1155,7 @@ namespace MELVABEX.Controllers
                 new {A="新产品研发（沉淀一部分有市场需求价值的模块）",B="",C="对市场进行了解，市场需要，加强度官网宣传力度，市场研发的网站配置要求",D=""}
             };
             ret.Obj = items;
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -1154,6 +1172,7 @@ namespace MELVABEX.Controllers
                 new {A="教培行业--示例教育",B="11月8日",C="讨论合作模式，满足双方需求",D=""}
             };
             ret.Obj = items;
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -1180,6 +1199,7 @@ namespace MELVABEX.Controllers
                     item.Update();
                 }
             }
+            ret.Result = true;
             return ret.ToContent();
         }
 
@@ -1199,6 +1219,7 @@ namespace MELVABEX.Controllers
                 new {A="第二医院妇科二[5656]、静53[9677]", B="",C="falase"}
             };
             ret.Obj = items;
+            ret.Result = true;
             return ret.ToContent();
         }
 

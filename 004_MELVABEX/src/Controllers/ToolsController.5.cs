@@ -176,17 +176,17 @@ namespace MELVABEX.Controllers
             {
                 r.Sex = 1;
             }
-            // The parsed degree id is kept only if it exists in the loaded dictionaries; an
-            // unknown id leaves Degree unset instead of storing a dangling reference.
-            dictionaryData = dictionaryList.Find(m => m.Id == data.DegreeId);
+            // The parsed degree text is looked up among the degree entries; a text with no entry
+            // leaves Degree unset.
+            dictionaryData = dictionaryList.Find(m => m.DictionaryId == DEGREEID && m.Data == data.DegreeText);
             if (dictionaryData != null)
             {
                 r.Degree = dictionaryData.Id;
             }
             r.Birthday = data.Birthday;
             r.Graduate = data.Graduate?.Year;
-            // Same check for marital status: only an id present in the loaded entries is copied.
-            dictionaryData = dictionaryList.Find(m => m.Id == data.MarryId);
+            // Same lookup for marital status among the marriage entries.
+            dictionaryData = dictionaryList.Find(m => m.DictionaryId == MARRYID && m.Data == data.Marry);
             if (dictionaryData != null)
             {
                 r.IsMarry = dictionaryData.Id;

@@ -157,8 +157,8 @@ namespace MELVABEX.Controllers
             }
 
             string uploadPath = Server.MapPath("/Uploads/");
-            string fileType = "file";
             SiteGolbal config = Golbal.GConfig;
+            string fileType = config.FileExt ?? "";
             decimal maxSize = config.FileSize > 0 ? config.FileSize.Value : 20;
             UploadFile upload = new UploadFile(file, uploadPath, fileType, maxSize);
             if (!upload.StatrUpFile())
@@ -189,7 +189,7 @@ namespace MELVABEX.Controllers
         public ActionResult Down(ICBCRMQueryFactory factory,MemberShip memberShip, string path, string fileName)
         {
             if (string.IsNullOrEmpty(path)) throw new MELVABEXException("参数错误.");
-            path = path.ToLower().Replace("/Uploads/".ToLower(), "");
+            path = path.Replace("/Uploads/", "");
             //安全验证，禁止路径跳转
             if (path.Contains("..")) throw new MELVABEXException("参数错误.");
             string filePath = Server.MapPath("/Uploads/" + path);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
 
 namespace MELVABEX.Utils
@@ -36,13 +37,17 @@ namespace MELVABEX.Utils
 
             internal List<T> Read()
             {
-                var names = typeof(T).GetProperties().Select(p => p.Name).Distinct().ToDictionary(n => n, n => n);
+                // An id member XxxId is offered as Xxx too: the handlers set the id from that column's text.
+                var names = typeof(T).GetProperties().SelectMany(p => p.Name.Length > 2 && p.Name.EndsWith("Id") ? new[] { p.Name, p.Name.Remove(p.Name.Length - 2) } : new[] { p.Name }).Distinct().ToDictionary(n => n, n => n);
                 var excel = new Excel();
                 excel.OnSetMember += (sender, args) =>
                 {
-                    // A cell's value of the member's type is set first; a handler may replace it.
+                    // A cell's value of the member's type is set first, a reference is the stored record of
+                    // the cell's name; a handler may replace it.
                     if (args.Prop != null && args.Prop.PropertyType.IsInstanceOfType(args.Val))
                         args.Prop.SetValue(sender, args.Val);
+                    else if (args.Prop != null && typeof(Basic<long>).IsAssignableFrom(args.Prop.PropertyType) && args.Prop.PropertyType.GetProperty("Name") != null && !string.IsNullOrEmpty(args.StrVal))
+                        args.Prop.SetValue(sender, MELVABEXAppContext.GetQueryFactory().NRepository.Find<object>("from " + args.Prop.PropertyType.Name + " where Name = :name", new Dictionary<string, object> { { "name", args.StrVal } }).FirstOrDefault());
                     if (SetMember != null)
                         SetMember(sender, args);
                     args.UseDefault = false;

@@ -56,19 +56,25 @@ namespace MELVABEX.Tests.Areas
             var token = Post("/Upload/Token", "");
             Assert.Equal(true, (bool)token.Json("success"));
             var content = "knowledge 知识 " + Guid.NewGuid().ToString("N");
-
-            var upload = Upload("/Upload/Start", "note.file", content, (string)token.Json("key"), (string)token.Json("token"));
+            // The site's list of extensions decides what is taken.
+            Post("/Settings/SiteGolbal", "globals[0].Id=" + Sql("SELECT MIN(Id) FROM Golbal") + "&globals[0].FileExt=txt");
+            Assert.Contains("txt", (string)Upload("/Upload/Start", "note.file", content, (string)token.Json("key"), (string)token.Json("token")).Json("msg"));
+            var upload = Upload("/Upload/Start", "note.txt", content, (string)token.Json("key"), (string)token.Json("token"));
+            Post("/Settings/SiteGolbal", "globals[0].Id=" + Sql("SELECT MIN(Id) FROM Golbal") + "&globals[0].FileExt=");
             Assert.Equal(true, (bool)upload.Json("success"));
             var id = (long)upload.Json("data")["id"];
-            Assert.Equal("note.file", (string)Sql("SELECT FileName FROM Attachmet WHERE Id = @p0", id));
+            Assert.Equal("note.txt", (string)Sql("SELECT FileName FROM Attachmet WHERE Id = @p0", id));
 
             try
             {
                 var answer = _site.Installed.Request("GET", "/Upload/DownAttachmet", "id=" + id, "", new[] { _session }, true);
                 var down = new Answer(answer);
                 Assert.Equal(200, down.Status);
-                Assert.Contains("filename=note.file", down.Header("Content-Disposition"));
+                Assert.Contains("filename=note.txt", down.Header("Content-Disposition"));
                 Assert.Equal(System.Text.Encoding.UTF8.GetBytes(content), Convert.FromBase64String(answer[3]));
+                // A download by the path the upload answered finds the stored file.
+                var byPath = _site.Installed.Request("GET", "/Upload/Down", "path=" + Uri.EscapeDataString((string)upload.Json("path")), "", new[] { _session }, true);
+                Assert.Equal(System.Text.Encoding.UTF8.GetBytes(content), Convert.FromBase64String(byPath[3]));
 
                 // A download by path refuses one that climbs out of the uploads.
                 Assert.Contains("参数错误.", Get("/Upload/Down", "path=../Web.config").Body);

@@ -28,11 +28,20 @@ namespace MELVABEX.Tests.Areas
         [Fact]
         public void ResumeTextIsParsedIntoTheResumeFields()
         {
-            var text = "姓名：王小明\n性别：男    婚姻状况：未婚\n出生日期：1990年5月12日";
-            var answer = Post("/Tools/GetResumeByTextAnalyse", "personResumeText=" + Uri.EscapeDataString(text));
-            var data = answer.Json("Data");
-            Assert.Equal("王小明", (string)data["name"]);
-            Assert.Equal(0, (int)data["sex"]);
+            var text = "姓名：王小明\n性别：男    婚姻状况：未婚\n出生日期：1990年5月12日\n学历：本科";
+            // Degree and marriage are the entries of their dictionaries (100004, 100203) named by the parsed text.
+            var degree = Sql("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, InRecycleBin) VALUES (100004, '本科', 0, 1, 0), (100203, '未婚', 0, 1, 0); SELECT LAST_INSERT_ID()");
+            try
+            {
+                var data = Post("/Tools/GetResumeByTextAnalyse", "personResumeText=" + Uri.EscapeDataString(text)).Json("Data");
+                Assert.Equal("王小明", (string)data["name"]);
+                Assert.Equal(0, (int)data["sex"]);
+                Assert.Equal("本科|未婚", Sql("SELECT GROUP_CONCAT(Data ORDER BY DictionaryId SEPARATOR '|') FROM DictionaryData WHERE Id IN (@p0, @p1)", (long)data["degree"], (long)data["isMarry"]));
+            }
+            finally
+            {
+                Sql("DELETE FROM DictionaryData WHERE Id IN (@p0, @p0 + 1)", degree);
+            }
         }
 
         [Fact]
@@ -680,6 +689,17 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Supplier WHERE Name LIKE @p0", tag + "s%")));
         }
 
+        // job 58: a customer's suppliers are imported by the customer's name, each new supplier linked to the stored customer
+        [Fact]
+        public void CustomerSuppliersAreImportedForTheCustomerNamed()
+        {
+            var tag = "cs" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var customer = Convert.ToInt64(Sql("INSERT INTO Customer (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID()", tag));
+            var answer = PostWorkbook("/Tools/SupplierCustomerImp", new[] { "Customer", "Suppliers" }, new[] { tag, tag + "s1," + tag + "s2" });
+            Assert.True((bool)answer.Json("Result"), answer.Body);
+            Assert.Equal(tag + "s1," + tag + "s2", Sql("SELECT GROUP_CONCAT(s.Name ORDER BY s.Name) FROM CustomerSupplier c JOIN Supplier s ON s.Id = c.Supplier WHERE c.Customer=@p0", customer));
+        }
+
         // job 58 (ToolsController.11): products are imported from a workbook; a brand or supplier is taken by its name, the state from its text
         [Fact]
         public void ProductsAreImportedWithTheirBrandSupplierAndState()
@@ -687,13 +707,15 @@ namespace MELVABEX.Tests.Areas
             var tag = "pi" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Sql("INSERT INTO Brand (Name, InRecycleBin) VALUES (@p0, 0)", tag + "b");
             var supplier = Convert.ToInt64(Sql("INSERT INTO Supplier (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID()", tag + "s"));
+            var category = Convert.ToInt64(Sql("INSERT INTO Category (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID()", tag + "c"));
             var answer = PostWorkbook("/Tools/ProductImp",
-                new[] { "Name", "Brand", "Supplier", "State", "有效期" },
-                new[] { " " + tag + "1 ", tag + "b", tag + "s", "在售", "2027-01-01" },
-                new[] { tag + "2", "nobrand", "nosupplier", "停售", "" });
+                new[] { "Name", "Brand", "Supplier", "State", "有效期", "Category" },
+                new[] { " " + tag + "1 ", tag + "b", tag + "s", "在售", "2027-01-01", tag + "c" },
+                new[] { tag + "2", "nobrand", "nosupplier", "停售", "", "" });
+            Assert.True((bool)answer.Json("Result"));
             Assert.Equal(2, ((JArray)answer.Json("Data")).Count);
-            var one = Sql("SELECT CONCAT_WS('|', Brand, Supplier, State, EnableDate, CurrentStockNum) FROM Product WHERE Name=@p0", tag + "1");
-            Assert.Equal(tag + "b|" + supplier + "|0|2027-01-01|0.00000", one);
+            var one = Sql("SELECT CONCAT_WS('|', Brand, Supplier, State, EnableDate, CurrentStockNum, CategoryId) FROM Product WHERE Name=@p0", tag + "1");
+            Assert.Equal(tag + "b|" + supplier + "|0|2027-01-01|0.00000|" + category, one);
             var two = Sql("SELECT CONCAT_WS('|', IFNULL(Brand,'-'), IFNULL(Supplier,'-'), State) FROM Product WHERE Name=@p0", tag + "2");
             Assert.Equal("-|-|1", two);
         }
