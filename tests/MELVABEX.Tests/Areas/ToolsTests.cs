@@ -360,8 +360,8 @@ namespace MELVABEX.Tests.Areas
         [Fact]
         public void TheExcelExportIsAnXlsxOfThePostedTable()
         {
-            // The posted part carries no markup: the site's request validation refuses a form field with tags.
-            var form = "fileName=m&ext=.xlsx&html=" + Uri.EscapeDataString("1 王");
+            // The posted part is markup, taken as the action's [ValidateInput(false)] says.
+            var form = "fileName=m&ext=.xlsx&html=" + Uri.EscapeDataString("<tr><td>1</td><td>王</td></tr>");
             var answer = new Answer(_site.Installed.Request("POST", "/Tools/ExportExcel", "", form, new[] { _session, "User-Agent: Mozilla/5.0 Firefox/90.0" }, true));
             Assert.Equal(200, answer.Status);
             Assert.StartsWith("PK", answer.Body.Substring(0, Math.Min(300, answer.Body.Length)));
