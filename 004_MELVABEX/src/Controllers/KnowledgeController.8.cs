@@ -1262,9 +1262,9 @@ namespace MELVABEX.Controllers
                         }
 
                         repo.Delete<UsersToUserGroups>(deleteIds);
+                        repo.Delete<UserGroups>(userGroups.Id);
                     }
 
-                    repo.Delete<UserGroups>(category.Id);
                     // 删除知识库文件与之关联的数据
                     var fileInfos = repo.Set<FileInfo>(i => i.CategoryId == category.Id, 0, null);
                     List<long> deleteFileInfoIds = new List<long>();
