@@ -469,7 +469,7 @@ namespace MELVABEX.Controllers
         {
             var reminder = new Reminder();
             reminder.Title = d.MessageFlowType;
-            reminder.Content = "您的申请已通过，点击查看详细信息";
+            reminder.Content = d.state == 3 ? "您的申请未通过，点击查看详细信息" : "您的申请已通过，点击查看详细信息";
             reminder.IsUrgent = false;
             reminder.ReferenceID = d.Id;
             reminder.Type = ZALTEVO.ReminderType.TravelNotify;//代表提醒

@@ -55,8 +55,8 @@ namespace MELVABEX.Tests.Areas
 
             foreach (var request in new[] { approved, rejected })
             {
-                Assert.Equal("员工车辆变更|Users/Users|Sys/" + (request == approved ? "UpdateByMessage" : "FailByMessage"),
-                    Sql("SELECT CONCAT(Title, '|', EntryUrl, '|', Entry) FROM Reminder WHERE ReferenceID=@p0 AND AcceptBy=@p1", request, employee[0]));
+                Assert.Equal("员工车辆变更|Users/Users|Sys/" + (request == approved ? "UpdateByMessage|您的申请已通过" : "FailByMessage|您的申请未通过") + "，点击查看详细信息",
+                    Sql("SELECT CONCAT(Title, '|', EntryUrl, '|', Entry, '|', Content) FROM Reminder WHERE ReferenceID=@p0 AND AcceptBy=@p1", request, employee[0]));
             }
         }
 
