@@ -334,6 +334,12 @@ namespace MELVABEX.Controllers
 
             model.Owner = owner;
             model.Save();
+            // The contacts posted with the customer are stored as its own (the list is not cascaded).
+            foreach (var contact in model.Contacts ?? new List<Contacts>())
+            {
+                contact.Customer = model;
+                contact.Save();
+            }
             return ToJson(true, "", "操作成功", null, null);
         }
         #endregion

@@ -60,7 +60,8 @@ namespace MELVABEX.Controllers
 
             ret.OnParseProp += (sender, args) =>
             {
-                if (fild.Contains((string)args.PropName))
+                // The names listed are the customer's: the page's own members are written as they are.
+                if (fild.Contains((string)args.PropName) || !(args.Entity is Customer))
                 {
                     return;
                 }
@@ -78,6 +79,7 @@ namespace MELVABEX.Controllers
                         json.Add("Id", user.Id);
                         json.Add("RealName", user.FullName);
                         args.JObject.Add(args.PropName, json);
+                        args.Handled = true;
                     }
                     return;
                 }
@@ -95,6 +97,7 @@ namespace MELVABEX.Controllers
                         json.Add("Id", customer.Id);
                         json.Add("Name", customer.Name);
                         args.JObject.Add(args.PropName, json);
+                        args.Handled = true;
                     }
                     return;
                 }
@@ -102,6 +105,7 @@ namespace MELVABEX.Controllers
                 args.Handled = true;
             };
             ret.Data = MELVABEXAppContext.GetQueryFactory().Create<Customer>().Where(c => c.InRecycleBin == false).OrderByDescending(c => c.Id).ToPagers(page_index, page_count);
+            ret.Result = true;
             return ret;
         }
 
@@ -160,6 +164,7 @@ namespace MELVABEX.Controllers
                         json.Add("Id", user.Id);
                         json.Add("RealName", user.FullName);
                         args.JObject.Add(args.PropName, json);
+                        args.Handled = true;
                     }
                     return;
                 }
@@ -177,6 +182,7 @@ namespace MELVABEX.Controllers
                         json.Add("Id", customer.Id);
                         json.Add("Name", customer.Name);
                         args.JObject.Add(args.PropName, json);
+                        args.Handled = true;
                     }
                     return;
                 }
@@ -185,6 +191,7 @@ namespace MELVABEX.Controllers
             };
 
             ret.Data = MELVABEXAppContext.GetQueryFactory().NRepository.FindById(typeof(Customer), customer_id);
+            ret.Result = true;
             return ret;
         }
     }

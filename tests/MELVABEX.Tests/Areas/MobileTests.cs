@@ -116,9 +116,23 @@ namespace MELVABEX.Tests.Areas
             var names = ((JArray)list.Json("Data")["Source"] ?? (JArray)list.Json("Data")["Items"]).Select(c => (string)c["Name"]).ToList();
             Assert.Equal(new[] { "b" + tag, "a" + tag }, names);
 
-            Assert.True((bool)Post("/Mobile/CustomerAdd", "Name=d" + tag).Json("Result"));
+            Assert.True((bool)Post("/Mobile/CustomerAdd", "Name=d" + tag + "&Contacts[0].Name=k" + tag + "&Contacts[0].JobName=Boss").Json("Result"));
             Assert.Equal("100027|10107|100122", (string)Sql("SELECT CONCAT(CategoryId, '|', SuperiorCategoryId, '|', StateGrade) FROM Customer WHERE Name = @p0", "d" + tag));
             Assert.Equal(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"), Sql("SELECT Owner FROM Customer WHERE Name = @p0", "d" + tag));
+            // the contact posted with it is stored as its first contact
+            Assert.Equal("B|10046|1", Sql("SELECT CONCAT(k.FirstName, '|', k.ContactRoleId, '|', k.IsFirst) FROM Contacts k JOIN Customer c ON c.Id = k.Customer WHERE c.Name = @p0 AND k.Name = @p1", "d" + tag, "k" + tag));
+        }
+
+        // job 56: the app's customer list pages the customers with their listed members; a customer's details answer
+        [Fact]
+        public void TheAppPagesCustomersAndAnswersACustomer()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var id = Convert.ToInt64(Sql("INSERT INTO Customer (Name, QQ, OwnerType, InRecycleBin, AddTime) VALUES (@p0, '42', 0, 0, NOW()); SELECT LAST_INSERT_ID()", tag));
+            var list = Get("/Mobile/CustomerList", "page_count=500&page_index=1");
+            Assert.True((bool)list.Json("Result"));
+            Assert.Contains(list.Json("Data")["Source"], c => (long)c["Id"] == id && (string)c["Name"] == tag && (string)c["QQ"] == "42" && c["AddTime"] == null);
+            Assert.True((bool)Get("/Mobile/CustomerInfo", "customer_id=" + id).Json("Result"));
         }
 
         // job 32: a position is stored, refreshed while the member stays within 20 m and added again
@@ -340,5 +354,6 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("你没有权限", (string)GetAs(session, "/Mobile/UserTrackLast").Json("Message"));
             Assert.Equal("你没有权限", (string)GetAs(session, "/Mobile/UserTrackCurrent").Json("Message"));
         }
+
     }
 }
