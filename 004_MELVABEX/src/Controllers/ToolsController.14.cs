@@ -92,7 +92,7 @@ namespace MELVABEX.Controllers
                     obj.Add(new JProperty("Id", val != null ? val.Id : 0));
                     obj.Add(new JProperty(parentIdKey, val != null ? val.Parent.Id : 0));
                     obj.Add(new JProperty("Name", val != null ? val.Parent.Name : ""));
-                    obj.Add(new JProperty("User", val != null ? val.Parent.User.Id.ToString() : ""));
+                    obj.Add(new JProperty("User", val != null && val.Parent.User != null ? val.Parent.User.Id.ToString() : ""));
                     e1.Val = obj;
                     e1.Handled = true;
                 }
@@ -119,7 +119,7 @@ namespace MELVABEX.Controllers
                 obj.Add(new JProperty("Id", val != null?val.Id:0));
                 obj.Add(new JProperty("ParentId", val != null ? val.Parent.Id : 0));
                 obj.Add(new JProperty("Name", val != null ? val.Parent.Name : ""));
-                obj.Add(new JProperty("User", val != null ? val.Parent.User.Id.ToString() : ""));
+                obj.Add(new JProperty("User", val != null && val.Parent.User != null ? val.Parent.User.Id.ToString() : ""));
                 e1.Val = obj;
                 e1.Handled = true;
             };

@@ -57,13 +57,17 @@ namespace MELVABEX.Tests.Areas
             var child = Post("/Tools/MessageTmplCategoryAdd", "Name=" + name + "c&Sort=2&ParentId=" + rootId + "&Parent.Id=" + rootId);
             var childId = Id(name + "c");
             Assert.Equal(rootId, Convert.ToInt64(Sql("SELECT Parent FROM MessageTmplCategory WHERE Id=@p0", childId)));
+            // .14's add (GET) and edit reply with the parent, whose user is none
+            var added = Get("/Tools/MessageTmplCategoryAdd", "Name=" + name + "g&ParentId=" + rootId + "&Parent.Id=" + rootId + "&User=" + Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));
+            Assert.Equal(name + "|", (string)added.Json("Data")["Parent"]["Name"] + "|" + (string)added.Json("Data")["Parent"]["User"]);
 
             var list = _site.Installed.Get("/Tools/MessageTmplCategorySublist", "id=" + rootId, true, _session);
             var rows = (JArray)list.Json("Data")["Item2"];
-            Assert.Equal(new[] { name, name + "c" }, rows.Select(r => (string)r["Name"]).OrderBy(n => n));
+            Assert.Equal(new[] { name, name + "c", name + "g" }, rows.Select(r => (string)r["Name"]).OrderBy(n => n));
             Assert.True((bool)list.Json("Data")["Item1"]["add"]);
 
             Post("/Tools/MessageTmplCategoryUpdate", "Id=" + childId + "&id=" + childId + "&Name=" + name + "d&Sort=3");
+            Assert.Equal(name, (string)Post("/Tools/MessageTmplCategoryEdit", "Id=" + childId + "&Name=" + name + "d&Sort=3&ParentId=" + rootId + "&Parent.Id=" + rootId).Json("Data")["Parent"]["Name"]);
             Assert.Equal(name + "d", Sql("SELECT Name FROM MessageTmplCategory WHERE Id=@p0", childId));
         }
 
