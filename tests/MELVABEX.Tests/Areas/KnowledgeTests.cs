@@ -39,6 +39,12 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
+        /// <summary>Sets the site's list of upload extensions.</summary>
+        private void FileExt(string list)
+        {
+            Post("/Settings/SiteGolbal", "globals[0].Id=" + Sql("SELECT MIN(Id) FROM Golbal") + "&globals[0].FileExt=" + list);
+        }
+
         /// <summary>Posts one file as multipart/form-data with the token fields.</summary>
         private Answer Upload(string path, string fileName, string content, string key, string token)
         {
@@ -57,10 +63,10 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(true, (bool)token.Json("success"));
             var content = "knowledge 知识 " + Guid.NewGuid().ToString("N");
             // The site's list of extensions decides what is taken.
-            Post("/Settings/SiteGolbal", "globals[0].Id=" + Sql("SELECT MIN(Id) FROM Golbal") + "&globals[0].FileExt=txt");
+            FileExt("txt");
             Assert.Contains("txt", (string)Upload("/Upload/Start", "note.file", content, (string)token.Json("key"), (string)token.Json("token")).Json("msg"));
             var upload = Upload("/Upload/Start", "note.txt", content, (string)token.Json("key"), (string)token.Json("token"));
-            Post("/Settings/SiteGolbal", "globals[0].Id=" + Sql("SELECT MIN(Id) FROM Golbal") + "&globals[0].FileExt=");
+            FileExt("");
             Assert.Equal(true, (bool)upload.Json("success"));
             var id = (long)upload.Json("data")["id"];
             Assert.Equal("note.txt", (string)Sql("SELECT FileName FROM Attachmet WHERE Id = @p0", id));
@@ -230,13 +236,15 @@ namespace MELVABEX.Tests.Areas
             string path = null;
             try
             {
-                var upload = Upload("/Upload/UserPic", "face.file", "face", (string)token.Json("key"), (string)token.Json("token"));
+                FileExt("jpg");
+                var upload = Upload("/Upload/UserPic", "face.jpg", "face", (string)token.Json("key"), (string)token.Json("token"));
                 Assert.Equal(true, (bool)upload.Json("success"));
                 path = (string)upload.Json("path");
                 Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM EmployeeArchive WHERE DepartmentId = @p0 AND Picture = @p1", admin, path)));
             }
             finally
             {
+                FileExt("");
                 RemoveUploads(path);
             }
         }
