@@ -39,6 +39,12 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
+        /// <summary>Sets the site's list of upload extensions.</summary>
+        private void FileExt(string list)
+        {
+            Post("/Settings/SiteGolbal", "globals[0].Id=" + Sql("SELECT MIN(Id) FROM Golbal") + "&globals[0].FileExt=" + list);
+        }
+
         /// <summary>Posts one file as multipart/form-data with the token fields.</summary>
         private Answer Upload(string path, string fileName, string content, string key, string token)
         {
@@ -56,19 +62,25 @@ namespace MELVABEX.Tests.Areas
             var token = Post("/Upload/Token", "");
             Assert.Equal(true, (bool)token.Json("success"));
             var content = "knowledge 知识 " + Guid.NewGuid().ToString("N");
-
-            var upload = Upload("/Upload/Start", "note.file", content, (string)token.Json("key"), (string)token.Json("token"));
+            // The site's list of extensions decides what is taken.
+            FileExt("txt");
+            Assert.Contains("txt", (string)Upload("/Upload/Start", "note.file", content, (string)token.Json("key"), (string)token.Json("token")).Json("msg"));
+            var upload = Upload("/Upload/Start", "note.txt", content, (string)token.Json("key"), (string)token.Json("token"));
+            FileExt("");
             Assert.Equal(true, (bool)upload.Json("success"));
             var id = (long)upload.Json("data")["id"];
-            Assert.Equal("note.file", (string)Sql("SELECT FileName FROM Attachmet WHERE Id = @p0", id));
+            Assert.Equal("note.txt", (string)Sql("SELECT FileName FROM Attachmet WHERE Id = @p0", id));
 
             try
             {
                 var answer = _site.Installed.Request("GET", "/Upload/DownAttachmet", "id=" + id, "", new[] { _session }, true);
                 var down = new Answer(answer);
                 Assert.Equal(200, down.Status);
-                Assert.Contains("filename=note.file", down.Header("Content-Disposition"));
+                Assert.Contains("filename=note.txt", down.Header("Content-Disposition"));
                 Assert.Equal(System.Text.Encoding.UTF8.GetBytes(content), Convert.FromBase64String(answer[3]));
+                // A download by the path the upload answered finds the stored file.
+                var byPath = _site.Installed.Request("GET", "/Upload/Down", "path=" + Uri.EscapeDataString((string)upload.Json("path")), "", new[] { _session }, true);
+                Assert.Equal(System.Text.Encoding.UTF8.GetBytes(content), Convert.FromBase64String(byPath[3]));
 
                 // A download by path refuses one that climbs out of the uploads.
                 Assert.Contains("参数错误.", Get("/Upload/Down", "path=../Web.config").Body);
@@ -224,13 +236,15 @@ namespace MELVABEX.Tests.Areas
             string path = null;
             try
             {
-                var upload = Upload("/Upload/UserPic", "face.file", "face", (string)token.Json("key"), (string)token.Json("token"));
+                FileExt("jpg");
+                var upload = Upload("/Upload/UserPic", "face.jpg", "face", (string)token.Json("key"), (string)token.Json("token"));
                 Assert.Equal(true, (bool)upload.Json("success"));
                 path = (string)upload.Json("path");
                 Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM EmployeeArchive WHERE DepartmentId = @p0 AND Picture = @p1", admin, path)));
             }
             finally
             {
+                FileExt("");
                 RemoveUploads(path);
             }
         }
@@ -532,10 +546,13 @@ namespace MELVABEX.Tests.Areas
                 Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM UserGroups WHERE KnowledgeCategoryId = @p0", category)));
                 Assert.Contains("\\\"@Id\\\":\\\"" + category + "\\\",\\\"@Value\\\":\\\"" + tag, Get("/Knowledge/KnowledgeCategoryEdit").Body);
                 Sql("INSERT INTO KnowledgeFileInfo (Name, OriginalName, CategoryId, UploadTime, Status, AccessCount, InRecycleBin) VALUES (@p0, @p0, @p1, NOW(), 0, 0, 0)", tag, category);
+                // The access list's category as one column (B2: KnowledgeCategory/KnowledgeCategoryId).
+                Sql("UPDATE UserGroups SET KnowledgeCategory = KnowledgeCategoryId WHERE KnowledgeCategoryId = @p0", category);
 
                 Assert.Equal(true, (bool)Post("/Knowledge/KnowledgeCategoryDelete", "id=" + category).Json("Result"));
                 Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeCategory WHERE Id = @p0", category)));
                 Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeFileInfo WHERE CategoryId = @p0", category)));
+                Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM UserGroups WHERE KnowledgeCategoryId = @p0", category)));
             }
             finally
             {
