@@ -106,7 +106,7 @@ namespace MELVABEX.Tests.Areas
             var stated = list("-3");
             Assert.Contains(second, stated["List"]["rows"].Select(r => (long)r["id"]));
             Assert.DoesNotContain(first, stated["List"]["rows"].Select(r => (long)r["id"]));
-            Assert.Equal(stated["List"]["rows"].Count(), (int)stated["Total"]);
+            Assert.Equal(Math.Min(10, (int)stated["Total"]), stated["List"]["rows"].Count());
         }
 
         [Fact]

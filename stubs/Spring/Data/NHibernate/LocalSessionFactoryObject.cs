@@ -240,7 +240,7 @@ namespace Spring.Data.NHibernate
                 var type = Nullable.GetUnderlyingType(persister.PropertyTypes[id].ReturnedClass) ?? persister.PropertyTypes[id].ReturnedClass;
                 value = value == null ? null : Convert.ChangeType(value, type);
                 bool unset = state[id] == null || (type.IsValueType && state[id].Equals(Activator.CreateInstance(type)));
-                if (Equals(state[id], value) || !(unset || oldState == null || Equals(oldState[id], state[id]))) continue;
+                if (Equals(state[id], value) || !(unset || (oldState != null && Equals(oldState[id], state[id])))) continue;
                 state[id] = value;
                 persister.SetPropertyValue(entity, id, value);
             }
