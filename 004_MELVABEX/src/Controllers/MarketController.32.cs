@@ -401,7 +401,7 @@ namespace MELVABEX.Controllers
             // contact list and the default row filter.
             var cuss = MELVABEXSessionManager.Identity().Customers(); //根据权限查客户
             var users2 = cuss.Models != null && cuss.Models.Length > 0
-                ? ServiceFactory.CreateCommonService().GetAllById("MELVABEX.Models.Entity.Customer", cuss.Models.Select(c => c.UserId))
+                ? ServiceFactory.CreateCommonService().GetAllById("MELVABEX.Models.Entity.User", cuss.Models.Select(c => c.UserId))
                 : null;
             var uids = users2 != null && users2.Length > 0
                 ? users2.Cast<User>().Where(c => c.Level != UserLevel.Employee).Select(c => c.Id).ToArray()
