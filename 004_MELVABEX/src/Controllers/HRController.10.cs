@@ -109,7 +109,8 @@ namespace MELVABEX.Controllers
                         factory.Repository.Update(resume, "", null);
                     }
                 }
-                // One flush covers the re-inserts, the user update and the resume changes.
+                factory.Repository.Update(model);
+                // One flush covers the archive, the re-inserts, the user update and the resume changes.
                 factory.Repository.SubmitChange();
             }
             // A failed permission check returns the failure message without touching any data.

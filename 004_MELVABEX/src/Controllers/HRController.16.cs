@@ -127,6 +127,7 @@ namespace MELVABEX.Controllers
                 }
                 factory.Repository.SubmitChange();
             }
+            factory.Repository.Update(model);
             // Also commits the update branch, which queues UpdateAsync calls without saving them
             // itself.
             factory.Repository.SubmitChange();

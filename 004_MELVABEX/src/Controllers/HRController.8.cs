@@ -32,6 +32,7 @@ namespace MELVABEX.Controllers
                 // TrainingProgram has the submitted Id, so a stale id fails the request instead of
                 // returning a JSON error.
                 model.TrainingProgram = factory.Create<TrainingProgram>().First(a => a.Id == model.TrainingProgram.Id);
+                model.Update();
             }
 
             return ToJson(flag, flag ? null : "编辑培训记录失败！");
