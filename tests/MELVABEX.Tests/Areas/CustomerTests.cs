@@ -133,6 +133,23 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)check("/Customer/CheckContactsTel", "tel=" + tel + "&id=" + contact).Json("Data")["isOk"]);
         }
 
+        // B1: a customer the add made is listed; edits post a few fields of the stored customer and contact, the rest stay
+        [Fact]
+        public void EditsOfACustomerAndItsContactKeepWhatTheyDidNotPost()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var id = (long)Post("/Customer/SetCustomer", "Name=" + tag + "&SuperiorCategoryId=10107&CategoryId=5&ContactorName=" + tag.Substring(0, 8) + "&CompanyTel1=010-7654321").Json("Data");
+            Assert.Equal("新增", (string)Post("/Customer/DynamicList", "cid=" + id).Json("rows")[0]["List"][0]["Type"]);
+            var contact = Convert.ToInt64(Sql("SELECT Id FROM Contacts WHERE Customer = @p0", id));
+            Assert.Equal(tag.Substring(0, 6), (string)Get("/Customer/InitContacts", "id=" + contact).Json("Data")["Contacts"]["Name"]);
+
+            Post("/Customer/UpdateContact", "id=" + contact + "&Id=" + contact + "&Name=" + tag + "&Customer.Id=" + id);
+            Assert.Equal(tag + "010-7654321", Sql("SELECT CONCAT(Name, OfficeTel) FROM Contacts WHERE Id = @p0", contact));
+            var other = Convert.ToInt64(Sql("SELECT MAX(Id) FROM `User` WHERE Id <> @p0", Admin()));
+            Assert.True((bool)Post("/Customer/UpdateCustomer", "id=" + id + "&Id=" + id + "&SuperiorCategoryId=10107&Owner=" + other + "&Email=b@x").Json("Result"));
+            Assert.Equal(tag + "010-7654321b@x" + other, Sql("SELECT CONCAT(Name, CompanyTel1, Email, Owner) FROM Customer WHERE Id = @p0 AND Code <> '' AND AddBy = @p1", id, Admin()));
+        }
+
         private static long Admin()
         {
             return Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));

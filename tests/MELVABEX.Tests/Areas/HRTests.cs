@@ -531,6 +531,33 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("档案不存在", (string)Post("/HR/UserInformation_Update__Form", "entityId=" + none + "&User.FullName=x").Json("Message"));
         }
 
+        // B1: edits post a few fields of the stored archive, reward, training record or resume, the rest stay; details give the stored records
+        [Fact]
+        public void HREditsKeepTheFieldsNotPostedAndDetailsGiveTheStoredRecords()
+        {
+            var tag = Uid();
+            var archive = Convert.ToInt64(Sql("INSERT INTO EmployeeArchive (Name, FileNumber, Mobile, IsDefault, InRecycleBin) VALUES (@p0, @p0, '139', 0, 0); SELECT LAST_INSERT_ID()", tag));
+            Assert.Equal("139", (string)Get("/HR/ArchiveDetail", "id=" + archive).Json("Data")["Mobile"]);
+            Post("/HR/ArchiveUpdate", "Id=" + archive + "&id=" + archive + "&Name=" + tag + "x");
+            Assert.Equal(tag + "x" + tag + "139", Sql("SELECT CONCAT(Name, FileNumber, Mobile) FROM EmployeeArchive WHERE Id = @p0", archive));
+
+            var reward = Convert.ToInt64(Sql("INSERT INTO Reward (Name, Comment, EmployeeName, InRecycleBin) VALUES (@p0, 'a', 'e', 0); SELECT LAST_INSERT_ID()", tag));
+            Post("/HR/RewardUpdate", "Id=" + reward + "&id=" + reward + "&Comment=b");
+            Assert.Equal(tag + "be", Sql("SELECT CONCAT(Name, Comment, EmployeeName) FROM Reward WHERE Id = @p0", reward));
+
+            var program = Convert.ToInt64(Sql("INSERT INTO TrainingProgram (InRecycleBin) VALUES (0); SELECT LAST_INSERT_ID()"));
+            var record = Convert.ToInt64(Sql("INSERT INTO TrainedRecord (EmployeeId, IsEstimate, InRecycleBin) VALUES (7, 0, 0); SELECT LAST_INSERT_ID()"));
+            Post("/HR/TrainRecordUpdate", "Id=" + record + "&id=" + record + "&TrainingProgram.Id=" + program);
+            Assert.Equal("7/" + program, Sql("SELECT CONCAT(EmployeeId, '/', TrainingProgram) FROM TrainedRecord WHERE Id = @p0", record));
+
+            var resume = Convert.ToInt64(Sql("INSERT INTO Resume (Name, FileNumber, State, Teleplone, IsArchived, IsBack, IsEmployee, InRecycleBin) VALUES (@p0, 'f', 1, '138', 0, 0, 0, 0); SELECT LAST_INSERT_ID()", tag));
+            Post("/HR/ResumeEditState", "Id=" + resume + "&id=" + resume + "&State=2");
+            Assert.Equal(tag + "2138", Sql("SELECT CONCAT(Name, State, Teleplone) FROM Resume WHERE Id = @p0", resume));
+
+            var plan = Convert.ToInt64(Sql("INSERT INTO HRPlan (Title, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID()", tag));
+            Assert.Equal(tag, (string)Get("/HR/PlanningDetial", "id=" + plan).Json("Data")["Title"]);
+        }
+
         private static string Uid()
         {
             return Guid.NewGuid().ToString("N");

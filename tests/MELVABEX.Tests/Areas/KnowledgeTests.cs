@@ -298,6 +298,30 @@ namespace MELVABEX.Tests.Areas
             Sql("DELETE FROM DocCategory WHERE Id = @p0", parent);
         }
 
+        // B1: edits and deletes post a few fields of the stored knowledge or document, the rest stay; details and my uploads give the stored records
+        [Fact]
+        public void EditsKeepTheFieldsNotPostedAndDetailsAndUploadsGiveTheStoredRecords()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var category = KnowledgeCategory(tag);
+            Assert.Equal(tag, (string)Get("/Knowledge/KnowledgeCategoryDetail", "id=" + category).Json("Data")["Name"]);
+            var id = (long)Post("/Knowledge/KnowledgeAdd", "Title=" + tag + "&CategoryId=" + category).Json("Data");
+            Post("/Knowledge/KnowledgeUpdate", "Id=" + id + "&id=" + id + "&Title=" + tag + "x");
+            Post("/Knowledge/KnowledgeDel", "Id=" + id + "&id=" + id);
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Knowledges WHERE Id = @p0 AND Title = @p1 AND CategoryId = @p2 AND InRecycleBin = 1 AND AddBy IS NOT NULL AND AddTime IS NOT NULL", id, tag + "x", category)));
+
+            var doc = Convert.ToInt64(Sql("INSERT INTO Documents (Name, Path, InRecycleBin, Isdelete) VALUES (@p0, '/d.txt', 0, 0); SELECT LAST_INSERT_ID();", tag));
+            Post("/Knowledge/DocumentsUpdate", "Id=" + doc + "&id=" + doc + "&Name=" + tag + "x");
+            Assert.Equal("/d.txt", (string)Get("/Knowledge/DocumentDetail", "id=" + doc).Json("Data")["Path"]);
+
+            var token = Post("/Upload/Token", "");
+            var file = (long)Upload("/Upload/Start", tag + ".file", "x", (string)token.Json("key"), (string)token.Json("token")).Json("data")["id"];
+            var path = (string)Sql("SELECT Path FROM Attachmet WHERE Id = @p0", file);
+            Assert.Contains(file, Get("/Upload/Center").Json("Data").Select(a => (long)a["Id"]));
+            Post("/Upload/Delete", "Id=" + file);
+            Assert.False(File.Exists(Path.Combine(_site.WebRoot, "Uploads", path)));
+        }
+
         private static long Document(string name, object category = null)
         {
             return Convert.ToInt64(Sql("INSERT INTO Documents (Name, Path, Category, InRecycleBin, Isdelete) VALUES (@p0, '', @p1, 0, 0); SELECT LAST_INSERT_ID();", name, category ?? DBNull.Value));

@@ -24,6 +24,18 @@ namespace MELVABEX.Tests.Areas
             return Tuple.Create(PlainUserId, (string)Sql("SELECT UserName FROM `User` WHERE Id = @p0", PlainUserId));
         }
 
+        // B1: the mobile details give the stored calendar entry and notice
+        [Fact]
+        public void TheMobileDetailsGiveTheStoredRecords()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var calendar = Convert.ToInt64(Sql("INSERT INTO Calendars (Subject, Color, InRecycleBin) VALUES (@p0, 'red', 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.Equal("red", (string)Get("/Mobile/CalendarDetail", "id=" + calendar).Json("Data")["Color"]);
+            var notice = Convert.ToInt64(Sql("INSERT INTO Articles (Title, Content, Hits, InRecycleBin) VALUES (@p0, 'c', 0, 0); SELECT LAST_INSERT_ID();", tag));
+            var data = Get("/Mobile/NoticeDetail", "id=" + notice).Json("Data");
+            Assert.Equal(tag + "c", (string)data["Title"] + (string)data["Content"]);
+        }
+
         private static JArray Served(string url)
         {
             using (var client = new WebClient())

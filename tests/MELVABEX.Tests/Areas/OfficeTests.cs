@@ -157,6 +157,31 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, (int)Get("/Office/FixedAssets", "assetsNo=" + tag + "&state=1").Json("Data")["RecordTotal"]);
         }
 
+        // B1: edits and deletes post a few fields of the stored record, the rest stay; a detail gives the stored article
+        [Fact]
+        public void OfficeEditsKeepTheFieldsNotPostedAndTheArticleDetailGivesTheStoredArticle()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var article = Convert.ToInt64(Sql("INSERT INTO Articles (Title, Content, Hits, InRecycleBin) VALUES (@p0, 'c', 3, 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.Equal("c", (string)Get("/Office/ArticlesDetail", "id=" + article).Json("Data")["Content"]);
+            Get("/Office/ArticlesDel", "id=" + article);
+            Assert.Equal(tag + "c41", Sql("SELECT CONCAT(Title, Content, Hits, InRecycleBin) FROM Articles WHERE Id = @p0", article));
+
+            var calendar = Convert.ToInt64(Sql("INSERT INTO Calendars (Subject, StartTime, EndTime, InRecycleBin) VALUES (@p0, '2026-01-01 10:00', '2026-01-01 11:00', 0); SELECT LAST_INSERT_ID();", tag));
+            Post("/Office/CalendarChange", "id=" + calendar + "&dayDelta=1&minuteDelta=0");
+            Assert.Equal(tag + "2026-01-02 11:00:00", Sql("SELECT CONCAT(Subject, EndTime) FROM Calendars WHERE Id = @p0", calendar));
+
+            var goods = Convert.ToInt64(Sql("INSERT INTO Goods (GoodsNo, Name, Unit, TypeId, InRecycleBin) VALUES (@p0, 'g', 'box', 1, 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.Equal("修改成功", (string)Post("/Office/GoodsUpdate", "Id=" + goods + "&id=" + goods + "&GoodsNo=" + tag + "&Name=h").Json("Message"));
+            Assert.Equal("hbox", Sql("SELECT CONCAT(Name, Unit) FROM Goods WHERE Id = @p0", goods));
+
+            var car = Convert.ToInt64(Sql("INSERT INTO Car (CarNo, Brand, State, InRecycleBin) VALUES (@p0, 'a', 1, 0), (@p0, 'b', 1, 0); SELECT LAST_INSERT_ID();", tag));
+            var service = (long)Post("/Office/CarServiceAdd", "Car.Id=" + car + "&Type=t&ServerTime=2026-01-01").Json("Data")["Id"];
+            Post("/Office/CarServiceUpdate", "Id=" + service + "&id=" + service + "&Car.Id=" + (car + 1) + "&Type=t");
+            Assert.Equal(new[] { "a5", "b5" }, ((string)Sql("SELECT GROUP_CONCAT(CONCAT(Brand, State) ORDER BY Id) FROM Car WHERE CarNo = @p0", tag)).Split(','));
+            Assert.Equal(car + 1, Convert.ToInt64(Sql("SELECT Car FROM CarService WHERE Id = @p0", service)));
+        }
+
         private static long Dict(long dictionaryId, string data, int sort)
         {
             return Convert.ToInt64(Sql("INSERT INTO DictionaryData (DictionaryId, ParentId, Data, Sort, Enable, AddTime, InRecycleBin) VALUES (@p0, 0, @p1, @p2, 1, NOW(), 0); SELECT LAST_INSERT_ID();", dictionaryId, data, sort));

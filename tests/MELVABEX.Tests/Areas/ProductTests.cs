@@ -107,6 +107,19 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)Post("/Product/SpecialpriceDel", "id=" + gold + "&Id=" + gold + "&ProductId=" + product + "&Type=1").Json("Result"));
             Assert.Equal(new[] { "silver" }, Get("/Product/getGradePricelist", "productId=" + product).Json("Data").Select(g => (string)g["priceName"]).ToArray());
         }
+        // B1: a storage edit, state change or delete posts a few fields of the stored storage, the rest stay
+        [Fact]
+        public void AStorageEditStateChangeOrDeleteKeepsTheFieldsNotPosted()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 16);
+            var id = Convert.ToInt64(Sql("INSERT INTO Storage (No, Name, Remark, IsOpen, AddBy, AddTime, InRecycleBin) VALUES (@p0, @p0, 'r', 1, (SELECT Id FROM `User` WHERE UserName = 'admin'), NOW(), 0); SELECT LAST_INSERT_ID()", tag));
+            Assert.True((bool)Post("/Product/ProductStorageUpdate", "Id=" + id + "&id=" + id + "&No=" + tag + "&Name=n").Json("Result"));
+            Assert.True((bool)Post("/Product/ProductStorageUpdateState", "Id=" + id + "&id=" + id + "&state=0").Json("Result"));
+            Assert.True((bool)Post("/Product/ProductStorageUpdate", "Id=" + id + "&id=" + id + "&No=" + tag + "&Remark=s").Json("Result"));
+            Assert.True((bool)Post("/Product/ProductStorageDel", "Id=" + id + "&id=" + id).Json("Result"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Storage WHERE Id = @p0 AND Name = 'n' AND Remark = 's' AND IsOpen = 0 AND InRecycleBin = 1 AND AddBy = (SELECT Id FROM `User` WHERE UserName = 'admin') AND AddTime IS NOT NULL", id)));
+        }
+
         private static decimal Stock(long storage, long product)
         {
             return Convert.ToDecimal(Sql("SELECT COALESCE(SUM(Inventory), 0) FROM StorageTotal WHERE StorageId = @p0 AND ProductId = @p1", storage, product));

@@ -201,6 +201,29 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("未授权访问！", (string)_site.Installed.Get("/Services/ComplaintsDetail", "id=" + id, true, _session).Json("Message"));
         }
 
+        // B1: an edit or delete posts a few fields of a stored record, the rest stay; a detail gives the stored record
+        [Fact]
+        public void AServiceEditOrDeleteKeepsTheFieldsNotPostedAndADetailTheStoredOnes()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var customer = AdminCustomer(tag);
+            Post("/Services/CServicesAdd", "CustomerId=" + customer + "&Title=" + tag + "&Comment=a");
+            var id = Convert.ToInt64(Sql("SELECT Id FROM CusServices WHERE Title = @p0 AND AddBy = @p1 AND AddTime IS NOT NULL", tag, Admin()));
+            Post("/Services/CServicesEdit", "Id=" + id + "&id=" + id + "&Comment=b");
+            Post("/Services/CServicesDel", "Id=" + id + "&id=" + id);
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM CusServices WHERE Id = @p0 AND Title = @p1 AND CustomerId = @p2 AND Comment = 'b' AND InRecycleBin = 1 AND AddBy IS NOT NULL", id, tag, customer)));
+
+            FollowUp(customer, 0, 0, false, null);
+            FollowUp(customer, 0, 0, false, null);
+            var follow = Convert.ToInt64(Sql("SELECT MAX(Id) FROM FollowUp WHERE CustomerId = @p0", customer));
+            Assert.Equal("修改成功", (string)Post("/Services/FollowUpEdit", "Id=" + follow + "&Theme=" + tag).Json("Message"));
+            Assert.Equal("删除成功", (string)Post("/Services/FollowUpDel", "Id=" + follow + "&id=" + follow).Json("Message"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FollowUp WHERE Id = @p0 AND Theme = @p1 AND CustomerId = @p2 AND Enable = 1 AND AddBy IS NOT NULL AND AddTime IS NOT NULL", follow, tag, customer)));
+
+            var detail = Convert.ToInt64(Sql("INSERT INTO DisposeDetail (ServeId, Process, EmployeeId, InRecycleBin) VALUES (5, @p0, 1, 0); SELECT LAST_INSERT_ID();", tag));
+            Assert.Equal(tag, (string)Post("/Services/CServicesDisposeDetail", "id=" + detail).Json("Data")["Process"]);
+        }
+
         private static long Admin()
         {
             return Convert.ToInt64(Sql("SELECT Id FROM `User` WHERE UserName = 'admin'"));

@@ -57,6 +57,31 @@ namespace MELVABEX.Tests.Areas
             Assert.DoesNotContain(groups, g => (string)g["Name"] == "g" + tag);
         }
 
+        // B1: a settings edit changes the one stored row; a user, department or check-in time posted with its id keeps the rest
+        [Fact]
+        public void SettingsEditsChangeTheStoredRowAndKeepTheFieldsNotPosted()
+        {
+            var tag = Tag();
+            var gateway = Convert.ToInt64(Sql("INSERT INTO MessageInterface (Name, Channel, Account, Password, IsDefault, IsEnable, InRecycleBin) VALUES (@p0, 2, 'a', 'pw', 0, 0, 0); SELECT LAST_INSERT_ID()", tag));
+            Assert.Equal("自定义成功", (string)Post("/Settings/EditMsgSetting", "Id=" + gateway + "&Account=b").Json("Message"));
+            Assert.Equal("b/pw/1", Sql("SELECT GROUP_CONCAT(CONCAT(Account, '/', Password, '/', IsDefault)) FROM MessageInterface WHERE Name = @p0", tag));
+
+            var user = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, Password, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, Role, InRecycleBin) VALUES (@p0, @p0, 'pw', 1, 0, 0, 1, 0, 0, 1, 0); SELECT LAST_INSERT_ID()", tag));
+            Post("/Settings/changeinformationUpdate", "Id=" + user + "&FullName=f" + tag);
+            Post("/Settings/UsersDelete", "Id=" + user + "&id=" + user);
+            Assert.Equal(tag + "_deleted/f" + tag + "/pw/1/1", Sql("SELECT GROUP_CONCAT(CONCAT(UserName, '/', FullName, '/', Password, '/', Role, '/', InRecycleBin)) FROM `User` WHERE UserName LIKE @p0", tag + "%"));
+
+            var group = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, Descrip, InRecycleBin) VALUES (@p0, 'd', 0); SELECT LAST_INSERT_ID()", tag));
+            Post("/Settings/GroupToRecycleBin", "Id=" + group + "&id=" + group);
+            Assert.Equal(tag + "d1", Sql("SELECT CONCAT(Name, Descrip, InRecycleBin) FROM `Group` WHERE Id = @p0", group));
+
+            var time = Convert.ToInt64(Sql("INSERT INTO CheckInConfig (WeekDays, WorkStartHour, InRecycleBin) VALUES (@p0, 9, 0); SELECT LAST_INSERT_ID()", tag));
+            // Every stored time is posted back by its id (the submit removes those left out), this one with a new hour.
+            var rows = ((JArray)Get("/Settings/CheckInTime").Json("Data")).Select(c => (long)c["Id"]).ToList();
+            Post("/Settings/CheckInTimeSubmit", string.Join("&", rows.Select((r, i) => "list[" + i + "].Id=" + r + (r == time ? "&list[" + i + "].WorkStartHour=8" : ""))));
+            Assert.Equal(tag + "8", Sql("SELECT CONCAT(WeekDays, WorkStartHour) FROM CheckInConfig WHERE Id = @p0 AND InRecycleBin = 0", time));
+        }
+
         // job 1: own password, the checks before anything is read
         [Theory]
         [InlineData("x", "y", "z", "两次输入的密码不一致")]
