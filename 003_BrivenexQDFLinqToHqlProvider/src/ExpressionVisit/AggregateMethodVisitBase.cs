@@ -33,9 +33,14 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 {
                     throw new ArgumentNullException("query");
                 }
-                // A nullable return type converts to its underlying type. Convert.ChangeType throws
-                // when the result is null, which happens for Sum or Max over no rows.
-                return Convert.ChangeType(query.UniqueResult(), Nullable.GetUnderlyingType(returnType) ?? returnType);
+                // A nullable return type converts to its underlying type; over no rows (a null
+                // result) it stays null, as LINQ gives Max of a nullable member.
+                var value = query.UniqueResult();
+                if (value == null && Nullable.GetUnderlyingType(returnType) != null)
+                {
+                    return null;
+                }
+                return Convert.ChangeType(value, Nullable.GetUnderlyingType(returnType) ?? returnType);
             }
         }
 

@@ -76,6 +76,7 @@ namespace MELVABEX.Tests
                 Assert.Equal(168, Repo(ctx).Sum(x => x.Age));
                 Assert.Equal(45, Repo(ctx).Max(x => x.Age));
                 Assert.Equal(7000m, Repo(ctx).Max(x => x.Salary));
+                Assert.Null(Repo(ctx).Where(x => x.Age > 100).Max(x => x.Salary));
             }
         }
 
