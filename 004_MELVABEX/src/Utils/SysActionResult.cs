@@ -344,6 +344,8 @@ namespace MELVABEX.Utils
                 args.Handled = true;
                 return;
             }
+            // JSON the code built (a JObject, a JArray) is written as itself, not walked as a list of its tokens.
+            if (args.Val is JToken) { ((JObject)args.JObject).Add(new JProperty(args.PropName, args.Val)); args.Handled = true; return; }
             // Strings are IEnumerable of char, so they are excluded here to keep them as plain
             // values rather than character arrays.
             IEnumerable src = args.Val as IEnumerable;
@@ -654,9 +656,9 @@ namespace MELVABEX.Utils
             this.OnParseProp += this.ParseComman;
             JObject data;
             bool handled = false;
-            if (this.Data is string || (this.Data != null && (this.Data.GetType().IsPrimitive || this.Data is decimal)))
+            if (this.Data is string || this.Data is JToken || (this.Data != null && (this.Data.GetType().IsPrimitive || this.Data is decimal)))
             {
-                // A text is written as itself, not as the list of its characters; a number or flag as itself, not as an empty object.
+                // A text is written as itself, not as the list of its characters; a number or flag as itself, not as an empty object; JSON as itself.
                 jObj.Add(new JProperty(DATA, this.Data));
                 handled = true;
             }

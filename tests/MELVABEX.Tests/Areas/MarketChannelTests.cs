@@ -213,5 +213,17 @@ namespace MELVABEX.Tests.Areas
             var plain = new Answer(_site.Installed.Request("GET", "/Market/ContactTemplate", "", "", new[] { SignInPlainUser() }, true));
             Assert.False((bool)plain.Json("Data"));
         }
+
+        // B3: .18's activity edit and delete are reached (.27's void ones of the same names are no actions)
+        [Fact]
+        public void An18ActivityIsEditedAndDeletedThroughItsOwnActions()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var id = Convert.ToInt64(Sql("INSERT INTO MarketActivity (ActivityTheme, Master, InRecycleBin) VALUES (@p0, 1, 0); SELECT LAST_INSERT_ID()", tag));
+            var fields = Uri.EscapeDataString("{\"Id\":" + id + ",\"ActivityTheme\":\"" + tag + "x\",\"Master\":{\"Id\":1}}");
+            Assert.Equal(tag + "x", (string)Post("/Market/UpdateMarketActivity", "Fields=" + fields).Json("Data")["ActivityTheme"]);
+            Assert.True((bool)Post("/Market/DeleteMarketActivity", "Request=" + Uri.EscapeDataString("[{\"Entity\":[" + id + "]}]")).Json("Result"));
+            Assert.Equal(tag + "x 1", Sql("SELECT CONCAT(ActivityTheme, ' ', InRecycleBin) FROM MarketActivity WHERE Id = @p0", id));
+        }
     }
 }

@@ -491,5 +491,21 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("<dd class=\"IsCanSave\">False</dd>", plain);
             Assert.Contains("<dd class=\"IsMaintain\">False</dd>", plain);
         }
+
+        // B3: a dynamic args action reads the posted fields; the customer is written with its contacts, each contact's customer cut
+        [Fact]
+        public void AddContactStoresThePostedContactAndFindCustomerShowsIt()
+        {
+            var tag = Tag();
+            var customer = Insert("INSERT INTO Customer (Name, ContractCount, OwnerType, Type, InRecycleBin) VALUES (@p0, 0, 0, 0, 0)", tag);
+            var chance = Insert("INSERT INTO SalesOpportunities (Title, InRecycleBin) VALUES (@p0, 0)", tag);
+            var seller = Insert("INSERT INTO `User` (UserName, Account, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, InRecycleBin) VALUES (@p0, @p0, 1, 0, 0, 1, 0, 0, 0)", tag);
+            var form = "CustomerId=" + customer + "&SellerOpportunitiesId=" + chance + "&Seller=" + tag + "&ContactsTime=2026-12-10&ContactMode=" + tag + "&ContactsResults=r"
+                + "&NextContactPurpose=n&NextContactTime=2026-12-20&ContactsPurpose=p&CallStatus=c&FollowStatus=f";
+            Assert.Equal(200, Post("/Market/AddContact", form).Status);
+            Assert.Equal(customer + " " + chance + " " + seller + " 2026-12-20", Sql("SELECT CONCAT(Customer, ' ', SalesOpportunities, ' ', Seller, ' ', DATE(NextContactTime)) FROM Contacts WHERE ContactMode = @p0", tag));
+            var contact = Post("/Market/FindCustomer", "Val=" + customer).Json("Data")["Customer"]["Contacts"].Single();
+            Assert.Equal(new[] { tag, "{}" }, new[] { (string)contact["ContactMode"], contact["Customer"].ToString() });
+        }
     }
 }

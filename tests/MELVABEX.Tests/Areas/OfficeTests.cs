@@ -730,5 +730,17 @@ namespace MELVABEX.Tests.Areas
             var row = archive.Json("Data")["0"];
             Assert.Equal(new[] { "carpe diem", "road 1", "13800000000" }, new[] { (string)row["Motto"], (string)row["Address"], (string)row["MobilePhoneNumber"] });
         }
+
+        // B3: a result whose data is JSON the code built is written as it is (it was walked token by token until the stack overflowed)
+        [Fact]
+        public void TheDailyReportDetailAndTheContactOwnersAnswerTheJsonTheyBuild()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var id = Convert.ToInt64(Sql("INSERT INTO DailReportDetail (AddEmpName, TomorrowWorkPlan, State, AddTime, InRecycleBin) VALUES (@p0, 'c', 0, NOW(), 0); SELECT LAST_INSERT_ID()", tag));
+            var detail = Post("/Office/GetSubDailReport", "data=" + id).Json("Data");
+            Assert.Equal(new[] { tag, "c" }, new[] { (string)detail["UserName"], (string)detail["TomorrowWorkPlan"] });
+            var owners = (JObject)Post("/Office/GetOwnerOfContacts", "").Json("Data");
+            Assert.Contains(owners.Properties(), p => (string)p.Value["User"]["text"] == "admin");
+        }
     }
 }
