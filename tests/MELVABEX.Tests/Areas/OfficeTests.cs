@@ -806,5 +806,17 @@ namespace MELVABEX.Tests.Areas
             Post("/Office/SaveGoodsPurchase", "AddTime=2030-01-03&ReMark=r&data=" + Uri.EscapeDataString("[{\"Name\":\"s" + tag + "\"}]"));
             Assert.Equal(bill, (string)Sql("SELECT BillNo FROM GoodsPurchase WHERE Name = @p0", "s" + tag));
         }
+
+        // B3: a result whose data is JSON the code built is written as it is (it was walked token by token until the stack overflowed)
+        [Fact]
+        public void TheDailyReportDetailAndTheContactOwnersAnswerTheJsonTheyBuild()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var id = Convert.ToInt64(Sql("INSERT INTO DailReportDetail (AddEmpName, TomorrowWorkPlan, State, AddTime, InRecycleBin) VALUES (@p0, 'c', 0, NOW(), 0); SELECT LAST_INSERT_ID()", tag));
+            var detail = Post("/Office/GetSubDailReport", "data=" + id).Json("Data");
+            Assert.Equal(new[] { tag, "c" }, new[] { (string)detail["UserName"], (string)detail["TomorrowWorkPlan"] });
+            var owners = (JObject)Post("/Office/GetOwnerOfContacts", "").Json("Data");
+            Assert.Contains(owners.Properties(), p => (string)p.Value["User"]["text"] == "admin");
+        }
     }
 }
