@@ -329,7 +329,9 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("/d.txt", (string)Get("/Knowledge/DocumentDetail", "id=" + doc).Json("Data")["Path"]);
 
             var token = Post("/Upload/Token", "");
-            var file = (long)Upload("/Upload/Start", tag + ".file", "x", (string)token.Json("key"), (string)token.Json("token")).Json("data")["id"];
+            FileExt("txt");
+            var file = (long)Upload("/Upload/Start", tag + ".txt", "x", (string)token.Json("key"), (string)token.Json("token")).Json("data")["id"];
+            FileExt("");
             var path = (string)Sql("SELECT Path FROM Attachmet WHERE Id = @p0", file);
             Assert.Contains(file, Get("/Upload/Center").Json("Data").Select(a => (long)a["Id"]));
             Post("/Upload/Delete", "Id=" + file);
