@@ -44,6 +44,16 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
         protected override Expression VisitBinary(BinaryExpression node)
         {
             var b = base.VisitBinary(node);
+            // list.IndexOf(x) != -1 (== -1) on a captured list reads as x.In(list) (x.NotIn(list)).
+            var call = b is BinaryExpression ? ((BinaryExpression)b).Left as MethodCallExpression : null;
+            var minusOne = b is BinaryExpression ? ((BinaryExpression)b).Right as ConstantExpression : null;
+            if ((b.NodeType == ExpressionType.NotEqual || b.NodeType == ExpressionType.Equal) && call != null && call.Method.Name == "IndexOf"
+                && call.Object is ConstantExpression && call.Arguments.Count == 1 && minusOne != null && Equals(minusOne.Value, -1))
+            {
+                var marker = System.Linq.Enumerable.First(typeof(QueryOptionExtension).GetMethods(), m => m.Name == (b.NodeType == ExpressionType.NotEqual ? "In" : "NotIn")
+                    && m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(IEnumerable<>));
+                return Expression.Call(marker.MakeGenericMethod(call.Arguments[0].Type), Expression.Convert(call.Arguments[0], typeof(object)), call.Object);
+            }
             if (b.NodeType == ExpressionType.AndAlso || b.NodeType == ExpressionType.OrElse)
             {
                 var binary = (BinaryExpression)b;

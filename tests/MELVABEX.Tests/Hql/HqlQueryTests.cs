@@ -60,6 +60,7 @@ namespace MELVABEX.Tests
             using (var ctx = _f.Context())
             {
                 Assert.Equal("Alice,Bob", Names(Repo(ctx).Where(x => x.Id.In(ids))));
+                Assert.Equal("Alice,Bob", Names(Repo(ctx).Where(x => ids.IndexOf(x.Id) != -1)));
                 Assert.Equal("Alan,Alice", Names(Repo(ctx).Where(x => x.Age.NotIn(ages))));
                 var sales = ctx.CreateQuery<HqlDept>().Where(d => d.Name == "Sales").Select(d => d.Id);
                 Assert.Equal("Carol", Names(Repo(ctx).Where(x => x.Age > 30 && x.Dept.Id.In(sales))));
