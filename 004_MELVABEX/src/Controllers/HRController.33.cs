@@ -283,7 +283,10 @@ namespace MELVABEX.Controllers
                 var text = form.Get(key);
                 try
                 {
-                    prop.SetValue(model, string.IsNullOrEmpty(text) && type != typeof(string) ? null : Convert.ChangeType(text, type));
+                    // A reference (the archive's group) is posted as its id: it is the stored record.
+                    prop.SetValue(model, string.IsNullOrEmpty(text) && type != typeof(string) ? null
+                        : typeof(Basic<long>).IsAssignableFrom(type) ? MELVABEXAppContext.GetQueryFactory().NRepository.FindById(type, long.Parse(text))
+                        : Convert.ChangeType(text, type));
                 }
                 catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
                 {

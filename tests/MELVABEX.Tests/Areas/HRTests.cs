@@ -268,6 +268,10 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2, (int)update.Json("Data")["Status"]);
             Assert.Equal(2, Convert.ToInt32(Sql("SELECT Status FROM EmployeeArchive WHERE Id = @p0", id)));
             Assert.Equal(tag.Substring(0, 11), (string)Sql("SELECT Mobile FROM EmployeeArchive WHERE Id = @p0", id));
+            // The group is posted as its id and stored as the archive's department.
+            var group = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, Level, InRecycleBin) VALUES (@p0, 1, 0); SELECT LAST_INSERT_ID()", tag));
+            Assert.True((bool)Post("/HR/UpdateEmployeeLeaveHandle", "id=" + id + "&group=" + group).Json("Result"));
+            Assert.Equal(group, Convert.ToInt64(Sql("SELECT GroupId FROM EmployeeArchive WHERE Id = @p0", id)));
 
             var wrong = Post("/HR/UpdateEmployeeLeaveHandle", "id=" + id + "&Status=x");
             Assert.False((bool)wrong.Json("Result"));
