@@ -14,11 +14,16 @@ INSERT INTO RoleUser (UserId, RoleId)
 SELECT u.Id, u.Role FROM `User` u
 WHERE u.UserName = 'admin'
   AND NOT EXISTS (SELECT 1 FROM RoleUser ru WHERE ru.UserId = u.Id AND ru.RoleId = u.Role);
--- The administrator's department (User.Group): the code reads the member's department without a
--- check (ProductController.13, Office's calendar), so the administrator is given one while he has
--- none.
+-- The administrator's department (User.Group, and the catalogue's User.Depart): the code reads the
+-- member's department without a check (ProductController.13 and .24), so the administrator is given
+-- one while he has none.
 INSERT INTO `Group` (Name, Level, AutoFlag, AddTime, InRecycleBin)
 SELECT '系统管理员', 0, 0, NOW(), 0 FROM DUAL
 WHERE EXISTS (SELECT 1 FROM `User` WHERE UserName = 'admin' AND `Group` IS NULL);
 UPDATE `User` SET `Group` = (SELECT MAX(g.Id) FROM `Group` g WHERE g.Name = '系统管理员')
 WHERE UserName = 'admin' AND `Group` IS NULL;
+INSERT INTO Department (Type, AddTime, InRecycleBin)
+SELECT 0, NOW(), 0 FROM DUAL
+WHERE EXISTS (SELECT 1 FROM `User` WHERE UserName = 'admin' AND Depart IS NULL);
+UPDATE `User` SET Depart = (SELECT MAX(d.Id) FROM Department d WHERE d.Type = 0)
+WHERE UserName = 'admin' AND Depart IS NULL;
