@@ -39,14 +39,7 @@ namespace MELVABEX.Controllers
         /// <summary>The request's fields: its JSON body's properties, or its form and query-string fields.</summary>
         private Dictionary<string, JToken> GetJObject()
         {
-            Request.InputStream.Position = 0;
-            var body = new System.IO.StreamReader(Request.InputStream).ReadToEnd();
-            if (body.TrimStart().StartsWith("{"))
-                return JObject.Parse(body).Properties().ToDictionary(p => p.Name, p => p.Value);
-            var fields = new Dictionary<string, JToken>();
-            foreach (var key in Request.Params.AllKeys.Where(k => k != null && (Request.Form[k] != null || Request.QueryString[k] != null)))
-                fields[key] = Request.Params[key];
-            return fields;
+            return (MELVABEX.Utils.MELVABEXDynamicBinder.Posted(Request) as JObject ?? new JObject()).Properties().ToDictionary(p => p.Name, p => p.Value);
         }
 
         /// <summary>Marks the property written by the handler (or not).</summary>

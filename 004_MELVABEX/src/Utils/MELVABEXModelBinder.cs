@@ -201,7 +201,12 @@ namespace MELVABEX.Utils
     {
         public object BindModel(ControllerContext controllerContext, ModelBindingContext bindingContext)
         {
-            var request = controllerContext.HttpContext.Request;
+            return Posted(controllerContext.HttpContext.Request);
+        }
+
+        /// <summary>The request's JSON body, else its form and query fields as a JSON object.</summary>
+        public static Newtonsoft.Json.Linq.JToken Posted(System.Web.HttpRequestBase request)
+        {
             request.InputStream.Position = 0;
             var body = new System.IO.StreamReader(request.InputStream).ReadToEnd().Trim();
             request.InputStream.Position = 0;

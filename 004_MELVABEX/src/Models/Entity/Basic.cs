@@ -37,7 +37,7 @@ namespace MELVABEX.Models.Entity
         /// </summary>
         public virtual object Save(object id = null)
         {
-            var repository = Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository;
+            var repository = GetRepository();
             if (id == null && !Equals(Id, default(T)) && repository.FindById(GetType(), Id) != null)
             {
                 repository.Update(this);
@@ -60,18 +60,18 @@ namespace MELVABEX.Models.Entity
 
         public virtual void Update()
         {
-            (Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository).Update(this);
+            GetRepository().Update(this);
         }
 
         /// <summary>Saves a new record or updates a stored one, through the application's repository when none was set.</summary>
         public virtual void SaveOrUpdate()
         {
-            (Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository).SaveOrUpdate(this);
+            GetRepository().SaveOrUpdate(this);
         }
 
         public virtual void Delete()
         {
-            (Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository).Delete(this);
+            GetRepository().Delete(this);
         }
 
         /// <summary>Moves the stored record of this id to the recycle bin (InRecycleBin = true).</summary>
@@ -83,7 +83,7 @@ namespace MELVABEX.Models.Entity
         /// <summary>Moves the stored records of this type with the given ids to the recycle bin.</summary>
         public virtual void MoveToRecycleBin(System.Collections.Generic.IEnumerable<long> ids)
         {
-            var repository = Repository ?? MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory().NRepository;
+            var repository = GetRepository();
             foreach (var id in ids ?? new long[0])
             {
                 var stored = repository.FindById(GetType(), id) as Basic<T>;

@@ -161,8 +161,8 @@ namespace Spring.Data.NHibernate
 
     /// <summary>
     /// Before a record is written, the id of each reference/id pair takes the reference's id where the
-    /// reference is set and the id is not, or where the id was not changed since the record was read;
-    /// an id set by the code is kept.
+    /// reference is set and the id is not, or where the id was not changed since the record was read
+    /// (a reference cleared then clears the id); an id set by the code is kept.
     /// </summary>
     class ReferenceIds : global::NHibernate.Event.IPreInsertEventListener, global::NHibernate.Event.IPreUpdateEventListener, global::NHibernate.Event.IFlushEntityEventListener
     {
@@ -193,22 +193,7 @@ namespace Spring.Data.NHibernate
         {
             var loaded = e.EntityEntry.LoadedState;
             if (loaded == null || e.EntityEntry.Status != global::NHibernate.Engine.Status.Loaded) return;
-            var persister = e.EntityEntry.Persister;
-            var state = persister.GetPropertyValues(e.Entity);
-            var names = persister.PropertyNames.ToList();
-            Tuple<string, string>[] pairs;
-            if (!_pairs.TryGetValue(persister.MappedClass, out pairs)) return;
-            foreach (var pair in pairs)
-            {
-                int reference = names.IndexOf(pair.Item1), id = names.IndexOf(pair.Item2);
-                if (reference < 0 || id < 0 || !Equals(state[id], loaded[id])) continue;
-                if (state[reference] == null && loaded[reference] != null)
-                {
-                    var type = persister.PropertyTypes[id].ReturnedClass;
-                    persister.SetPropertyValue(e.Entity, id, type.IsValueType ? Activator.CreateInstance(type) : null);
-                }
-            }
-            Sync(e.Entity, persister, state, loaded, e.Session);
+            Sync(e.Entity, e.EntityEntry.Persister, e.EntityEntry.Persister.GetPropertyValues(e.Entity), loaded, e.Session);
         }
 
         public System.Threading.Tasks.Task OnFlushEntityAsync(global::NHibernate.Event.FlushEntityEvent e, System.Threading.CancellationToken token)
@@ -235,10 +220,13 @@ namespace Spring.Data.NHibernate
             foreach (var pair in pairs)
             {
                 int reference = names.IndexOf(pair.Item1), id = names.IndexOf(pair.Item2);
-                if (reference < 0 || id < 0 || state[reference] == null) continue;
-                var value = global::NHibernate.Engine.ForeignKeys.GetEntityIdentifierIfNotUnsaved(persister.EntityMetamodel.Properties[reference].Type is global::NHibernate.Type.EntityType entityType ? entityType.GetAssociatedEntityName() : null, state[reference], session.GetSessionImplementation());
+                if (reference < 0 || id < 0) continue;
+                // A reference the code cleared (it was loaded) leaves no id.
+                bool cleared = state[reference] == null && oldState != null && oldState[reference] != null;
+                if (state[reference] == null && !cleared) continue;
                 var type = Nullable.GetUnderlyingType(persister.PropertyTypes[id].ReturnedClass) ?? persister.PropertyTypes[id].ReturnedClass;
-                value = value == null ? null : Convert.ChangeType(value, type);
+                var value = cleared ? null : global::NHibernate.Engine.ForeignKeys.GetEntityIdentifierIfNotUnsaved(persister.EntityMetamodel.Properties[reference].Type is global::NHibernate.Type.EntityType entityType ? entityType.GetAssociatedEntityName() : null, state[reference], session.GetSessionImplementation());
+                value = value == null ? (cleared && persister.PropertyTypes[id].ReturnedClass.IsValueType ? Activator.CreateInstance(persister.PropertyTypes[id].ReturnedClass) : null) : Convert.ChangeType(value, type);
                 bool unset = state[id] == null || (type.IsValueType && state[id].Equals(Activator.CreateInstance(type)));
                 if (Equals(state[id], value) || !(unset || (oldState != null && Equals(oldState[id], state[id])))) continue;
                 state[id] = value;
