@@ -79,14 +79,13 @@ namespace MELVABEX.Controllers
             survey.AddBy = m == null ? null : m.Current;
             survey.AddTime = DateTime.Now;
             // The save and the answer's handlers are one change: a failure of either leaves no survey.
-            using (var transaction = ((Brivenex.QDF.IDAL.Repository)SurveyRepository).SessionFactory.GetCurrentSession().BeginTransaction())
+            ((Brivenex.QDF.IDAL.Repository)SurveyRepository).Write(session =>
             {
                 SurveyRepository.Save(survey);
                 result.Result = true;
-                result.Data = survey;
-                result.Represent(survey);
-                transaction.Commit();
-            }
+                result.Data = result.Represent(survey);
+                return survey;
+            });
         }
 
         private void Create(string param, SysActionResult result)
