@@ -572,8 +572,6 @@ namespace MELVABEX.Tests.Areas
                 Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM UserGroups WHERE KnowledgeCategoryId = @p0", category)));
                 Assert.Contains("\\\"@Id\\\":\\\"" + category + "\\\",\\\"@Value\\\":\\\"" + tag, Get("/Knowledge/KnowledgeCategoryEdit").Body);
                 Sql("INSERT INTO KnowledgeFileInfo (Name, OriginalName, CategoryId, UploadTime, Status, AccessCount, InRecycleBin) VALUES (@p0, @p0, @p1, NOW(), 0, 0, 0)", tag, category);
-                // The access list's category as one column (B2: KnowledgeCategory/KnowledgeCategoryId).
-                Sql("UPDATE UserGroups SET KnowledgeCategory = KnowledgeCategoryId WHERE KnowledgeCategoryId = @p0", category);
 
                 Assert.Equal(true, (bool)Post("/Knowledge/KnowledgeCategoryDelete", "id=" + category).Json("Result"));
                 Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeCategory WHERE Id = @p0", category)));

@@ -874,7 +874,7 @@ namespace MELVABEX.Tests.Areas
         [Fact]
         public void TheSoftwarePageNamesTheNewerPackageOfTheUpdateServer()
         {
-            var folder = Path.Combine(_site.WebRoot, "..", "stubs", "UpdateServer", "packages");
+            var folder = Path.Combine(_site.RepoRoot, "stubs", "UpdateServer", "packages");
             var package = Path.Combine(folder, "9." + new Random().Next(1000, 9999) + ".0.0");
             var tag = Tag();
             Directory.CreateDirectory(folder);

@@ -9,7 +9,7 @@ namespace MELVABEX.Tests.Host
     /// </summary>
     public abstract class SignedInTest
     {
-        protected const string Db = "Server=127.0.0.1;Database=melvabex;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None";
+        protected static readonly string Db = SiteFixture.TestDb;
         protected readonly SiteFixture _site;
         protected readonly string _session;
 

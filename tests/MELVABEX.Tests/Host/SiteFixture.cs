@@ -13,7 +13,7 @@ namespace MELVABEX.Tests.Host
 {
     /// <summary>
     /// The built site (004_MELVABEX) hosted in-process as installed (credential/cbxm.cer present,
-    /// database "melvabex" of its objects file), the same site from a web root without
+    /// naming the test database), the same site from a web root without
     /// credential/cbxm.cer (not installed), and the outside servers' stand-ins on the ports the
     /// site's settings name (each started here unless it already runs).
     /// </summary>
@@ -29,8 +29,23 @@ namespace MELVABEX.Tests.Host
             {
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             }
-            var webRoot = WebRoot = Path.Combine(root, "004_MELVABEX");
-            Installed = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", webRoot);
+            RepoRoot = root;
+            var webRoot = Path.Combine(root, "004_MELVABEX");
+            // The installed site runs from a copy of the built web root whose objects file names the test
+            // database (TestDb), so the tests leave the site's own database alone.
+            WebRoot = Path.Combine(Path.GetTempPath(), "melvabex-installed-" + Guid.NewGuid().ToString("N"));
+            foreach (var file in Directory.GetFiles(webRoot, "*", SearchOption.AllDirectories))
+            {
+                var relative = file.Substring(webRoot.Length + 1);
+                if (relative.StartsWith("src" + Path.DirectorySeparatorChar) || relative.StartsWith("obj" + Path.DirectorySeparatorChar))
+                    continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(WebRoot, relative)));
+                File.Copy(file, Path.Combine(WebRoot, relative));
+            }
+            var objects = Path.Combine(WebRoot, "credential", "cbxm.cer");
+            File.WriteAllText(objects, Regex.Replace(File.ReadAllText(objects), "(name=\"ConnectionString\" value=\")[^\"]*",
+                m => m.Groups[1].Value + MELVABEX.Utility.Cryptography.DESCrypto.DESEncrypt(TestDb, "promise", "promise")));
+            Installed = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", WebRoot);
 
             _notInstalledRoot = Path.Combine(Path.GetTempPath(), "melvabex-notinstalled-" + Guid.NewGuid().ToString("N"));
             foreach (var file in Directory.GetFiles(webRoot, "*", SearchOption.AllDirectories))
@@ -75,6 +90,11 @@ namespace MELVABEX.Tests.Host
             Tuple.Create("UpdateServer", 8093),
         };
 
+        /// <summary>The test database (MELVABEX_TEST_DB), which .ci/run makes afresh.</summary>
+        public static readonly string TestDb = Environment.GetEnvironmentVariable("MELVABEX_TEST_DB")
+            ?? "Server=127.0.0.1;Database=melvabex_test;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None";
+
+        public string RepoRoot { get; private set; }
         public string WebRoot { get; private set; }
         public Host Installed { get; private set; }
         public Host NotInstalled { get; private set; }
@@ -86,6 +106,7 @@ namespace MELVABEX.Tests.Host
                 server.Kill();
             }
             Directory.Delete(_notInstalledRoot, true);
+            Directory.Delete(WebRoot, true);
         }
     }
 

@@ -92,7 +92,7 @@ namespace MELVABEX.Tests.Host
         public void TheSeedScriptsAreSafeToRunAgain()
         {
             _site.Installed.Get("/License/Activation");
-            using (var connection = new MySqlConnection("Server=127.0.0.1;Database=melvabex;Uid=melvabex;Pwd=melvabex;CharSet=utf8mb4;SslMode=None"))
+            using (var connection = new MySqlConnection(SiteFixture.TestDb))
             {
                 connection.Open();
                 Func<string, long> count = sql => Convert.ToInt64(new MySqlCommand(sql, connection).ExecuteScalar());
