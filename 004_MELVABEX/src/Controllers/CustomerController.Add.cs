@@ -117,7 +117,6 @@ namespace MELVABEX.Controllers
         public void Commit()
         {
             var factory = MELVABEXAppContext.GetQueryFactory();
-            customer.SetAdded();
             factory.Repository.Save(customer);
             var contacts = (customer.Contacts ?? new List<Contacts>()).ToList();
             foreach (var contact in contacts)

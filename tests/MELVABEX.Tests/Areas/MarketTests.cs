@@ -87,6 +87,9 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, Convert.ToInt32(Sql("SELECT SalesOpportunitiesCount FROM MarketActivity WHERE Id = @p0", activity)));
             Assert.Equal(opportunity, Convert.ToInt64(Sql("SELECT TransformId FROM Calls WHERE Id = @p0", call)));
             Assert.Equal(10053L, Convert.ToInt64(Sql("SELECT StageId FROM Customer WHERE Id = @p0", customer)));
+            // C2: saved through the repository, it is stored with the member as adder and a time, which its page reads.
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM SalesOpportunities WHERE Id = @p0 AND AddBy = 1 AND AddTime > NOW() - INTERVAL 1 HOUR", opportunity)));
+            Assert.Contains("class=\"SaleOppName\">" + tag + "<", Get("/Market/SalesOpportunityManage", "id=" + opportunity).Body);
         }
 
         [Fact]

@@ -297,6 +297,10 @@ namespace MELVABEX.Tests.Areas
                 var list = Source(Get("/Settings/ExpandoField", "module=M" + tag));
                 Assert.Equal(new[] { "f" + tag + "1", "f" + tag }, list.Select(f => (string)f["Name"]).ToArray());
                 Assert.True((bool)list[0]["EditExpandoField"]);
+                // C2: a field the program added has its adder, whose right the edit checks.
+                var field = Convert.ToInt64(Sql("SELECT Id FROM ExpandoFields WHERE Name = @p0 AND AddBy = 1", "f" + tag));
+                Assert.Equal("编辑成功", (string)Post("/Settings/EditExpandoField", "Id=" + field + "&id=" + field + "&Tab=2").Json("Message"));
+                Assert.Equal(2L, Convert.ToInt64(Sql("SELECT Tab FROM ExpandoFields WHERE Id = @p0", field)));
 
                 Assert.Equal(true, (bool)Post("/Settings/RenderTmpl", "module=M" + tag).Json("Result"));
                 var html = File.ReadAllText(form);

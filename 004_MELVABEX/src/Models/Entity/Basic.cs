@@ -7,7 +7,7 @@ namespace MELVABEX.Models.Entity
     /// Common base of the entities: key, who added the record and when, and the recycle-bin flag.
     /// The events let domain handlers (IDomainEvents) follow an entity's life cycle.
     /// </summary>
-    public abstract class Basic<T>
+    public abstract class Basic<T> : NHibernate.Classic.ILifecycle
     {
         public virtual T Id { get; set; }
 
@@ -32,8 +32,7 @@ namespace MELVABEX.Models.Entity
         }
 
         /// <summary>
-        /// Inserts a new record, its adder and time being the signed-in member and now where the code
-        /// set none; a record of a stored id (and no id given) is updated instead.
+        /// Inserts a new record; a record of a stored id (and no id given) is updated instead.
         /// </summary>
         public virtual object Save(object id = null)
         {
@@ -43,19 +42,36 @@ namespace MELVABEX.Models.Entity
                 repository.Update(this);
                 return Id;
             }
-            SetAdded();
             return repository.Save(this, id);
         }
 
-        /// <summary>A new record's adder and time where the code set none: the signed-in member and now.</summary>
-        public virtual void SetAdded()
+        /// <summary>
+        /// Every insert of a record, whichever way the code saves it: its adder and time, where the code
+        /// set none, are the signed-in member (none for start-up and background jobs) and now.
+        /// </summary>
+        NHibernate.Classic.LifecycleVeto NHibernate.Classic.ILifecycle.OnSave(NHibernate.ISession s)
         {
             AddTime = AddTime ?? DateTime.Now;
             var member = AddBy == null && System.Web.HttpContext.Current != null ? MELVABEX.Utils.MELVABEXSessionManager.Identity(null) : null;
             if (member != null)
             {
-                AddBy = (User)GetRepository().FindById(typeof(User), member.Current.Id);
+                AddBy = s.Get<User>(member.Current.Id);
             }
+            return NHibernate.Classic.LifecycleVeto.NoVeto;
+        }
+
+        NHibernate.Classic.LifecycleVeto NHibernate.Classic.ILifecycle.OnUpdate(NHibernate.ISession s)
+        {
+            return NHibernate.Classic.LifecycleVeto.NoVeto;
+        }
+
+        NHibernate.Classic.LifecycleVeto NHibernate.Classic.ILifecycle.OnDelete(NHibernate.ISession s)
+        {
+            return NHibernate.Classic.LifecycleVeto.NoVeto;
+        }
+
+        void NHibernate.Classic.ILifecycle.OnLoad(NHibernate.ISession s, object id)
+        {
         }
 
         public virtual void Update()
