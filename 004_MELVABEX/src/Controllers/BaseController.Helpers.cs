@@ -130,5 +130,43 @@ namespace MELVABEX.Controllers
         {
             return key;
         }
+
+        /// <summary>
+        /// The answers the actions hand to MVC's Json: a SysActionResult is written by the site's own writer (its
+        /// handlers, dates, the cut of an object met again), an ExtFilteringResult as itself, JSON rows the code built
+        /// as their values, and other data as MVC writes it (see SiteJsonResult).
+        /// </summary>
+        protected override JsonResult Json(object data, string contentType, System.Text.Encoding contentEncoding, JsonRequestBehavior behavior)
+        {
+            var rows = data as IEnumerable<JObject>;
+            if (rows != null)
+                data = rows.Select(row => row.ToObject<Dictionary<string, object>>()).ToList();
+            var ext = data as ExtFilteringResult;
+            if (ext != null) { ext.JsonRequestBehavior = behavior; return ext; }
+            var ret = data as SysActionResult;
+            return ret != null ? (JsonResult)new SysJsonResult { Inner = ret, JsonRequestBehavior = behavior }
+                : new SiteJsonResult { Data = data, ContentType = contentType, ContentEncoding = contentEncoding, JsonRequestBehavior = behavior };
+        }
+
+        /// <summary>
+        /// Data as MVC writes it; data that leads back to itself (a member, his department, its adder: the same
+        /// member), which MVC refuses, is written by the site's writer with the same keys, an object met again
+        /// written empty.
+        /// </summary>
+        private class SiteJsonResult : JsonResult
+        {
+            public override void ExecuteResult(ControllerContext context)
+            {
+                try
+                {
+                    base.ExecuteResult(context);
+                }
+                catch (InvalidOperationException e) when (e.Message.IndexOf("circular reference", StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    context.HttpContext.Response.ContentType = string.IsNullOrEmpty(ContentType) ? "application/json" : ContentType;
+                    context.HttpContext.Response.Write(new SysActionResult(Data).LoadModel());
+                }
+            }
+        }
     }
 }

@@ -48,22 +48,28 @@ namespace MELVABEX.Controllers
         private readonly SaleTargetRecords _saleTargetDao = new SaleTargetRecords(), _saleTargetService = new SaleTargetRecords();
         private readonly ChannelRecords _userDao = new ChannelRecords(), _employeeDao = new ChannelRecords(), _groupDao = new ChannelRecords(), _dictDao = new ChannelRecords();
 
-        /// <summary>A user-valued property as {UserName, name, id}, as the agent list writes its creator.</summary>
+        /// <summary>
+        /// A user-valued property as {UserName, name, id}, as the agent list writes its creator; a user's group as
+        /// {id, name}, as the target list writes a target's group.
+        /// </summary>
         private void OnParseManagerListPropEvent(object sender, ParsePropEventArgs args)
         {
+            var group = args.Val as Group;
+            if (group != null && args.PropName == "Group")
+            {
+                args.JObject.Add(args.PropName, new JObject { { "id", group.Id }, { "name", group.Name } });
+                args.Handled = true;
+                return;
+            }
             var user = args.Val as User;
             if (user == null) return;
             args.JObject.Add(args.PropName, new JObject { { "UserName", user.UserName }, { "name", user.FullName }, { "id", user.Id } });
             args.Handled = true;
         }
 
-        /// <summary>A user's group as {id, name}, as the target list writes a target's group.</summary>
+        /// <summary>A member's row needs nothing beyond its properties (OnParseManagerListPropEvent writes his group).</summary>
         private void OnParseManagerListEntityEvent(object sender, ParseEntityEventArgs args)
         {
-            var user = args.Entity as User;
-            if (user == null || args.PropName != "Group" || user.Group == null) return;
-            args.JObject.Add(args.PropName, new JObject { { "id", user.Group.Id }, { "name", user.Group.Name } });
-            args.Handled = true;
         }
 
         /// <summary>A manager's user as {id}, as the agent list writes its users.</summary>

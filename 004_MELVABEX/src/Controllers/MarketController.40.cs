@@ -507,7 +507,7 @@ namespace MELVABEX.Controllers
 			if (args.PropName == "Val")
 			{
 				args.Handled = true;
-				if (users != null && !((string)args.Val + "").Equals(""))
+				if (users != null && !(args.Val + "").Equals(""))
 				{
 					User c = users.FirstOrDefault(d => d.Id.Equals(Convert.ToInt64(args.Val + "")));
 					if (c != null)
@@ -585,9 +585,9 @@ namespace MELVABEX.Controllers
 			{
 				if (args.PropName == "Channel")
 				{
-					if (o != null && !((string)o + "").Equals(""))
+					if (o != null && !(o + "").Equals(""))
 					{
-						long did = long.Parse((string)o);
+						long did = long.Parse(o + "");
 						DictionaryData dict = dicts.FirstOrDefault(d => d.Id == did);
 						args.JObject.Add("Channel", (string)dict.Data);
 					}
@@ -855,7 +855,7 @@ namespace MELVABEX.Controllers
 			{
 				if (args.PropName == "Employee")
 				{
-					if (o != null && ((string)o + "").Equals(""))
+					if (o != null && (o + "").Equals(""))
 					{
 						args.Handled = true;
 						return;

@@ -35,21 +35,5 @@ namespace MELVABEX.Controllers
         private readonly StatementRegistry reg = new StatementRegistry();
 
         private readonly DebugTimer debugTimer = new DebugTimer();
-
-        protected override JsonResult Json(object data, string contentType, System.Text.Encoding contentEncoding, JsonRequestBehavior behavior)
-        {
-            var ret = data as SysActionResult;
-            return ret == null ? base.Json(data, contentType, contentEncoding, behavior) : new SysActionJsonResult { Ret = ret };
-        }
-
-        private class SysActionJsonResult : JsonResult
-        {
-            public SysActionResult Ret;
-
-            public override void ExecuteResult(ControllerContext context)
-            {
-                Ret.ExecuteResult(context);
-            }
-        }
     }
 }

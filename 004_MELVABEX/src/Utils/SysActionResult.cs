@@ -165,8 +165,8 @@ namespace MELVABEX.Utils
         public string[] back_args { get; set; }
         public object ViewBag { get; set; }
 
-        /// <summary>The size of the whole list a page in Data is taken from (not written out).</summary>
-        public int Count { get; set; }
+        /// <summary>The size of the whole list a page in Data is taken from, written before Data where it is set.</summary>
+        public int? Count { get; set; }
 
         /// <summary>The handlers a page may take off before adding its own: the result subscribes its own when it is written (ExecuteResult), so none stands before.</summary>
         public void DefaultParseEntiryEvent(object sender, ParseEntityEventArgs args) { }
@@ -648,6 +648,7 @@ namespace MELVABEX.Utils
                 new JProperty(CODE, this.Code),
                 new JProperty(MESSAGE, this.Message)
                 );
+            if (this.Count.HasValue) jObj.Add(new JProperty("Count", this.Count));
             // Order matters. ParsePagers claims every non-string enumerable first, ParseObj then
             // nests complex objects, and ParseComman sees only what neither of them handled. These
             // subscriptions are made on every call to ExecuteResult.

@@ -193,7 +193,9 @@ namespace MELVABEX.Tests.Areas
         [Fact]
         public void TheAgentsNowInAChannelAreListedAPageAtATimeNewestFirst()
         {
-            var channel = Insert("INSERT INTO Channel (InRecycleBin) VALUES (0)");
+            // An agent's channel is a dictionary entry, which the list writes as its text.
+            var tag = "ch" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var channel = Insert("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, InRecycleBin) VALUES (0, @p0, 0, 1, 0)", tag);
             var first = Insert("INSERT INTO EmployeeChannelRel (Channel, Employee, InRecycleBin) VALUES (@p0, 11, 0)", channel);
             var second = Insert("INSERT INTO EmployeeChannelRel (Channel, Employee, InRecycleBin) VALUES (@p0, 12, 0)", channel);
             Insert("INSERT INTO EmployeeChannelRel (Channel, Employee, InRecycleBin) VALUES (@p0, 13, 0)", channel + 1000000);
@@ -202,9 +204,27 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2, (int)page.Json("Count"));
             Assert.True((bool)page.Json("Result"));
             Assert.Equal(new[] { second }, page.Json("Data").Select(r => (long)r["Id"]).ToArray());
+            Assert.Equal(tag, (string)page.Json("Data")[0]["Channel"]);
             var next = Get("/Market/QueryChannelRelAgentCur", "page=2&start=1&limit=1&orderBy=&isAsc=1&search=&id=" + channel);
             Assert.Equal(new[] { 11L }, next.Json("Data").Select(r => (long)r["Employee"]).ToArray());
             Assert.Equal(first, (long)next.Json("Data")[0]["Id"]);
+        }
+
+        // C3: the members' list is written by the site's writer, a member whose department he added himself included, his group as {id, name}
+        [Fact]
+        public void TheChannelMembersAreListedWithTheirDepartmentAsIdAndName()
+        {
+            var tag = "cm" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var group = Insert("INSERT INTO `Group` (Name, ParentId, AddTime, InRecycleBin) VALUES (@p0, 1, NOW(), 0)", tag);
+            var user = Insert("INSERT INTO `User` (UserName, FullName, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, `Group`, InRecycleBin) VALUES (@p0, @p0, 1, 0, 0, 1, 0, 0, @p1, 0)", tag, group);
+            Sql("UPDATE `Group` SET AddBy = @p0 WHERE Id = @p1", user, group);
+
+            var page = Get("/Market/ChannelMemberLi", "page=1&start=0&limit=5&orderBy=&isAsc=1&search=" + tag);
+            Assert.True((bool)page.Json("Result"));
+            Assert.Equal(1, (int)page.Json("Count"));
+            var row = page.Json("Data").Single();
+            Assert.Equal(tag, (string)row["UserName"]);
+            Assert.True(JToken.DeepEquals(new JObject { { "id", group }, { "name", tag } }, row["Group"]), row["Group"].ToString());
         }
 
         [Fact]

@@ -74,6 +74,21 @@ namespace MELVABEX.Tests.Areas
             Sql("UPDATE MessageFlow SET state=2 WHERE Id IN (@p0, @p1)", first, last);
         }
 
+        // C3: the message list answers with a flow whose adder is in a department he added himself (which leads back to him)
+        [Fact]
+        public void TheMessageListAnswersAFlowWhoseAdderAddedHisDepartment()
+        {
+            var name = "sys" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var employee = Employee(name);
+            var group = Insert("INSERT INTO `Group` (Name, AddBy, InRecycleBin) VALUES (@p0, @p1, 0)", name, employee[0]);
+            Sql("UPDATE `User` SET `Group` = @p0 WHERE Id = @p1", group, employee[0]);
+            Request(employee[0], "员工车辆变更", "c3-" + name, DateTime.Now);
+
+            var answer = Get("/Sys/GetMessageFlows1");
+            Assert.Equal(true, (bool)answer.Json("success"));
+            Assert.Contains("\"CarUsageOption\":\"c3-" + name + "\"", answer.Body);
+        }
+
         [Fact]
         public void TheDeskSeriesHelperAnswersThroughItsRoute()
         {
