@@ -43,17 +43,6 @@ namespace MELVABEX.Controllers
             }
             factory.Repository.SubmitChange();
         }
-
-        /// <summary>A category part (a record of its own, not a customer) isn't added or edited as a customer.</summary>
-        private void DoSetCustomer(Basic<long> model, MemberShip curr, ISeqGenerator noSeqGenerator, long resourceId)
-        {
-            throw new NotSupportedException();
-        }
-
-        private void DoUpdateCustomer(Basic<long> model, long resourceId, MemberShip memberShip)
-        {
-            throw new NotSupportedException();
-        }
     }
 
     /// <summary>A posted value of an extended field (the add actions take it and read nothing of it).</summary>
@@ -130,7 +119,7 @@ namespace MELVABEX.Controllers
             foreach (var flow in flows)
             {
                 if (flow.ModelId == 0)
-                    flow.ModelId = flow.ModelName == typeof(Customer).Name ? customer.Id : next.MoveNext() ? next.Current.Id : 0;
+                    flow.ModelId = flow.ModelName == customer.GetType().Name ? customer.Id : next.MoveNext() ? next.Current.Id : 0;
                 factory.Repository.Save(flow);
             }
             factory.Repository.SubmitChange();

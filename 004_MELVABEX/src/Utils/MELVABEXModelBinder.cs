@@ -92,8 +92,9 @@ namespace MELVABEX.Utils
             {
                 return null;
             }
-            var copy = Activator.CreateInstance(type);
-            foreach (var property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            // Of the record's own class (a customer's record may be a channel agent's, ...).
+            var copy = Activator.CreateInstance(NHibernate.NHibernateUtil.GetClass(record));
+            foreach (var property in copy.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
                 {

@@ -1,7 +1,7 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>The Competitor part of a customer of that category: its row has the customer's id (CustomerController.13 adds it when a customer changes to the category).</summary>
-    public class Competitor : Basic<long>
+    /// <summary>A customer of that category, with its Competitor part: the part's row has the customer's id (CustomerController.13 adds it when a customer changes to the category).</summary>
+    public class Competitor : Customer
     {
     }
 }

@@ -6,7 +6,8 @@
 //   MappingAssemblies, EntityNamespace  the entity mapping: every concrete, non-nested class of
 //                        EntityNamespace in those assemblies that NHibernate can create (it has a
 //                        parameterless constructor), mapped by one convention (table =
-//                        class name, column = property name, "Id" generated natively (a text one as uuid.hex), a property
+//                        class name, a class deriving from another entity a joined subclass keyed
+//                        by Id, column = property name, "Id" generated natively (a text one as uuid.hex), a property
 //                        of a mapped class type is a many-to-one; a list of a mapped class is a
 //                        one-to-many on the element's own reference back to the owner (or, for a
 //                        tree, its ParentId), else a many-to-many through the table named by the
@@ -83,6 +84,8 @@ namespace Spring.Data.NHibernate
             var mapper = new ConventionModelMapper();
             mapper.IsEntity((type, declared) => entities.Contains(type));
             mapper.IsRootEntity((type, declared) => entities.Contains(type) && !entities.Contains(type.BaseType));
+            // An entity deriving from another is a joined subclass: its own table, keyed by the base record's Id.
+            mapper.BeforeMapJoinedSubclass += (inspector, type, map) => map.Key(k => k.Column("Id"));
             mapper.BeforeMapClass += (inspector, type, map) => map.Id(id =>
             {
                 if (type.GetProperty("Id")?.PropertyType == typeof(string)) { id.Generator(Generators.UUIDHex()); id.Length(32); }
@@ -102,12 +105,14 @@ namespace Spring.Data.NHibernate
             Func<Type, Type, PropertyInfo> back = (owner, item) =>
                 item.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).FirstOrDefault(p => p.PropertyType == owner) ?? (owner == item ? item.GetProperty("ParentId") : null);
             // A reference and its id side by side (Parent and ParentId, Product and ProductId; an
-            // archive's Post and PostionId) are one foreign key: the reference is read from the id's
-            // column, and ReferenceIds writes whichever of the two the code set.
+            // archive's Post and PostionId) in one table (a joined subclass's own reference pairs only
+            // with its own id) are one foreign key: the reference is read from the id's column, and
+            // ReferenceIds writes whichever of the two the code set.
+            Func<Type, Type> tableOf = t => entities.Contains(t) && entities.Contains(t.BaseType) ? t : null;
             Func<PropertyInfo, PropertyInfo> idOf = p =>
             {
                 var id = p == null || !entities.Contains(p.PropertyType) ? null : p.ReflectedType.GetProperty(p.Name == "Post" ? "PostionId" : p.Name + "Id");
-                return id != null && !entities.Contains(id.PropertyType) ? id : null;
+                return id != null && !entities.Contains(id.PropertyType) && tableOf(id.DeclaringType) == tableOf(p.DeclaringType) ? id : null;
             };
             var pairs = entities.ToDictionary(t => t, t => t.GetProperties().Where(p => idOf(p) != null).Select(p => Tuple.Create(p.Name, idOf(p).Name)).ToArray());
             mapper.BeforeMapManyToOne += (inspector, member, map) =>
