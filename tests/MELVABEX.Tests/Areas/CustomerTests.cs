@@ -671,10 +671,10 @@ namespace MELVABEX.Tests.Areas
             var tag = Guid.NewGuid().ToString("N");
             var plain = SignInPlainUser(1020000);
             var own = EndCustomer(tag, PlainUserId);
-            var other = EndCustomer(tag, 5);
+            var other = EndCustomer(tag, 1);
             var refused = PostAs(plain, "/Customer/AssignCustomers", "entUserIdStr=9&customerIdStr=" + own + "," + other);
             Assert.Equal(new[] { own }, ((JArray)refused.Json("Data")).Select(i => (long)i));
-            Assert.Equal(5L, Convert.ToInt64(Sql("SELECT Owner FROM Customer WHERE Id = @p0", other)));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT Owner FROM Customer WHERE Id = @p0", other)));
 
             var assigned = Post("/Customer/AssignCustomers", "entUserIdStr=7&customerIdStr=" + own + "," + other);
             Assert.True((bool)assigned.Json("Result"));
