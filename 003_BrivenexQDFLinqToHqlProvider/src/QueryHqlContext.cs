@@ -53,6 +53,12 @@ namespace Brivenex.QDF.LinqToHqlProvider
         /// </remarks>
         public Query<TSource> CreateQuery<TSource>(string entityName ="", string aliasName="", string input = "")
         {
+            // "Group" and "Order" (the entity names the callers give as alias) are HQL's GROUP BY and
+            // ORDER BY: right after "(" they open a subquery ("FROM expected"), so the alias gets an underscore.
+            if (string.Equals(aliasName, "Group", System.StringComparison.OrdinalIgnoreCase) || string.Equals(aliasName, "Order", System.StringComparison.OrdinalIgnoreCase))
+            {
+                aliasName += "_";
+            }
             _lingToHqlProvider = new HqlProvider(_session);
             _lingToHqlProvider.EntityName = entityName;
             _lingToHqlProvider.AliasName = aliasName;

@@ -6,7 +6,9 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
     /// <summary>
     /// Inside the quoted lambdas, evaluates every part that uses none of the query's parameters
     /// (captured values, calls such as long.Parse on them, a nested source query) to a constant,
-    /// and drops a constant side of AND/OR. A part whose evaluation throws is left as it is.
+    /// and drops a constant side of AND/OR. A part whose evaluation throws is left as it is (a member
+    /// of a null object reads IS NULL), but a call's failure (long.Parse of a text that is no number)
+    /// is the query's failure.
     /// </summary>
     internal class PartialEvaluateVisit : ExpressionVisitor
     {
@@ -21,9 +23,9 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
             }
             try
             {
-                return Expression.Constant(Expression.Lambda(node).Compile().DynamicInvoke(), node.Type);
+                return Expression.Constant(Expression.Lambda<System.Func<object>>(Expression.Convert(node, typeof(object))).Compile()(), node.Type);
             }
-            catch (System.Exception)
+            catch (System.Exception) when (!(node is MethodCallExpression))
             {
                 return base.Visit(node);
             }

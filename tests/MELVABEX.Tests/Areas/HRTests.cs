@@ -237,6 +237,29 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("系统错误", analysis.Body);
         }
 
+        // job 27: a department's archive tree holds it and the departments under it, with the archives of their posts
+        [Fact]
+        public void ADepartmentsArchiveTreeHoldsItAndItsChildrenWithTheirPostsArchives()
+        {
+            var tag = Uid();
+            var dept = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, InRecycleBin) VALUES (@p0, 0); SELECT LAST_INSERT_ID()", tag + "d"));
+            var child = Convert.ToInt64(Sql("INSERT INTO `Group` (Name, ParentId, InRecycleBin) VALUES (@p0, @p1, 0); SELECT LAST_INSERT_ID()", tag + "c", dept));
+            Sql("INSERT INTO `Group` (Name, ParentId, InRecycleBin) VALUES (@p0, @p1, 1), (@p2, NULL, 0)", tag + "r", dept, tag + "o");
+            var post = Convert.ToInt64(Sql("INSERT INTO Post (Name, Sort, InRecycleBin) VALUES (@p0, 0, 0); SELECT LAST_INSERT_ID()", tag + "p"));
+            Sql("INSERT INTO GroupPost (GroupId, PostId) VALUES (@p0, @p1)", child, post);
+            Sql("INSERT INTO EmployeeArchive (Name, FileNumber, PostionId, InRecycleBin) VALUES (@p0, @p0, @p1, 0)", tag + "a", post);
+            try
+            {
+                var groups = (JArray)Get("/HR/GetGroupPostArchive", "id=" + dept).Json("Data")["data"];
+                Assert.Equal(new[] { tag + "c", tag + "d" }, groups.Select(g => (string)g["Name"]).OrderBy(n => n));
+                Assert.Equal(tag + "a", (string)groups.Single(g => (string)g["Name"] == tag + "c")["Posts"].Single()["Users"].Single()["UserName"]);
+            }
+            finally
+            {
+                Sql("DELETE FROM GroupPost WHERE GroupId = @p0", child);
+            }
+        }
+
         // job 27: rewards move the employee's points by their effect, and deleting one takes its points back
         [Fact]
         public void RewardsMoveTheEmployeesPointsByTheirEffectAndDeletingOneTakesThemBack()

@@ -235,6 +235,20 @@ namespace MELVABEX.Tests
         }
 
         [Fact]
+        public void CapturedValues_UnderTheAliasGroup_AndACallThatFailsOnThem()
+        {
+            long id = _f.Bob.Id;
+            string managers = _f.Alice.Id + "]x", none = "";
+            using (var ctx = _f.Context())
+            {
+                // The web part gives the entity name as alias: "Group" is also HQL's GROUP BY.
+                Assert.Equal("Bob,Dave", Names(ctx.CreateQuery<HqlEmp>("HqlEmp", "Group").Where(x => x.Retired == false && (id == 0 || x.Id == id || x.Age == 35))));
+                Assert.Equal("Alice", Names(ctx.CreateQuery<HqlEmp>("HqlEmp", "Group").Where(x => x.Id == long.Parse(managers.Split(']')[0]))));
+                Assert.Throws<FormatException>(() => Repo(ctx).Where(x => x.Id == long.Parse(none.Split(']')[0])).ToList());
+            }
+        }
+
+        [Fact]
         public void SubqueryAny_AndNullComparedFirstOrDefault_AreExists()
         {
             using (var ctx = _f.Context())
