@@ -157,7 +157,7 @@ namespace MELVABEX.Controllers
             stored.WorkAreaCode = model.WorkAreaCode ?? stored.WorkAreaCode;
             stored.PositionId = model.PositionId ?? stored.PositionId;
             stored.MasterRole = model.MasterRole ?? stored.MasterRole;
-            stored.Password = model.Password == null ? stored.Password : MELVABEX.Utility.CommonMethod.CombinePassword(stored.UserName, model.Password);
+            stored.Password = model.Password == null || model.Password == stored.Password ? stored.Password : MELVABEX.Utility.CommonMethod.CombinePassword(stored.UserName, model.Password);
             if (roleIds.Count > 0) SetRoles(stored, roleIds);
             if (groupId.HasValue) stored.Group = new EntityBiz<Group>().FindById(groupId);
             new EntityBiz<User>().SaveOrUpdate(stored);

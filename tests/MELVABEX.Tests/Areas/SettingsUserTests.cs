@@ -64,6 +64,17 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("False", _site.Installed.SignIn("u" + tag, "pw")[0]);
         }
 
+        // job 46 (C6): an edit that posts no password leaves the user's sign-in as it was
+        [Fact]
+        public void AnEditWithoutAPasswordKeepsTheUsersSignIn()
+        {
+            var tag = Tag();
+            var role = Role("r" + tag);
+            var id = (long)Post("/Settings/SaveUser", "UserName=u" + tag + "&Password=pw&IsAvailable=true&MasterRole=" + role + "&roleIds=" + role).Json("Data")["Id"];
+            Post("/Settings/UpdateUser", "Id=" + id + "&FullName=f" + tag);
+            Assert.Equal("True", _site.Installed.SignIn("u" + tag, "pw")[0]);
+        }
+
         // job 46, address book: a member put in a post by the user edit is listed under the post of his department
         [Fact]
         public void TheAddressBookListsAMemberUnderHisPost()
