@@ -98,6 +98,7 @@ namespace MELVABEX.Controllers
                 }
             };
             ret.Data = MELVABEXAppContext.GetQueryFactory().Create<Contacts>().Where(c => c.InRecycleBin == false).OrderByDescending(c => c.Id).ToPagers(page_index, page_count);
+            ret.Result = true;
             return ret;
         }
 
@@ -174,6 +175,7 @@ namespace MELVABEX.Controllers
             };
 
             ret.Data = MELVABEXAppContext.GetQueryFactory().NRepository.FindById(typeof(Contacts), contact_id);
+            ret.Result = true;
             return ret;
         }
     }

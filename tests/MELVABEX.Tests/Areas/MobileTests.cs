@@ -280,9 +280,12 @@ namespace MELVABEX.Tests.Areas
             var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
             var customer = Convert.ToInt64(Sql("INSERT INTO Customer (Name, OwnerType, InRecycleBin, AddTime) VALUES (@p0, 0, 0, NOW()); SELECT LAST_INSERT_ID();", tag));
             Sql("INSERT INTO Contacts (Name, Customer, InRecycleBin, IsFirst, AddTime) VALUES (@p0, @p2, 0, 1, NOW()), (@p1, @p2, 0, 0, NOW())", "a" + tag, "b" + tag, customer);
-            var list = (JArray)Get("/Mobile/ContactList", "page_count=2&page_index=1").Json("Data")["Source"];
+            var answer = Get("/Mobile/ContactList", "page_count=2&page_index=1");
+            Assert.True((bool)answer.Json("Result"));
+            var list = (JArray)answer.Json("Data")["Source"];
             Assert.Equal(new[] { "b" + tag, "a" + tag }, list.Select(c => (string)c["Name"]));
             Assert.Null(list[0]["Customer"]);
+            Assert.True((bool)Get("/Mobile/ContactInfo", "contact_id=" + Sql("SELECT Id FROM Contacts WHERE Name = @p0", "b" + tag)).Json("Result"));
         }
 
         // job 56: the customer map and the personal statistics, sales ranking and sales items run
