@@ -269,6 +269,7 @@ namespace MELVABEX.Utils
         public IEnumerable<ARAPWriteOff> GetWriteOffsByIds(long[] ids) { return Factory.Query<ARAPWriteOff>().Where(w => w.Id.In(ids.ToList())).ToList(); }
         public void SaveUpdateAll(ARAPWriteOff model, IEnumerable<ARAPWriteOff> others)
         {
+            foreach (var apply in model.Apply.Where(a => a.Id == 0)) Factory.NRepository.Save(apply);
             Factory.NRepository.SaveOrUpdate(model);
             SaveUpdateAll(others.Where(o => o != model));
         }

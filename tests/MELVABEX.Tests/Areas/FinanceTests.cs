@@ -51,6 +51,17 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(true, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM AccountBook WHERE Id = @p0", income)));
         }
 
+        // C6: a new entry of the account book is numbered and booked against its account
+        [Fact]
+        public void ANewAccountEntryIsNumberedAndBooked()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var account = Account(tag, 100m);
+            Assert.Equal("收支记账新增成功", (string)Post("/FinancialAffairs/AccountAdd", "AccountId=" + account + "&ProjectId=1&Amount=50&Summary=" + tag).Json("Message"));
+            Assert.Equal(150m, Balance(account));
+            Assert.NotNull(Sql("SELECT No FROM AccountBook WHERE Summary = @p0", tag) as int?);
+        }
+
         [Fact]
         public void AnEntryOnAProjectCountsAsTheProjectsTypeSays()
         {
@@ -109,6 +120,19 @@ namespace MELVABEX.Tests.Areas
             var writeOff = Convert.ToInt64(Sql("SELECT Id FROM ARAPWriteOff WHERE ReceiptBill = @p0", bill));
             Post("/FinancialAffairs/ReceiptsUpdate", "Id=" + bill + "&No=" + tag + "&delWOIdList[0]=" + writeOff);
             Assert.Equal(500m, Convert.ToDecimal(Sql("SELECT NotSettleMoney FROM ARAP WHERE Id = @p0", arap)));
+        }
+
+        // C6: deleting a receipt takes its write-offs back as the receipt's edit does
+        [Fact]
+        public void DeletingAReceiptTakesBackItsWriteOffs()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var arap = Convert.ToInt64(Sql("INSERT INTO ARAP (Type, NotSettleMoney, InRecycleBin) VALUES (1, 500, 0); SELECT LAST_INSERT_ID();"));
+            Post("/FinancialAffairs/ReceiptsAdd", "No=" + tag + "&writeOffList[0].ARAPId=" + arap + "&writeOffList[0].Amount=200");
+            var bill = Convert.ToInt64(Sql("SELECT Id FROM ReceiptsBill WHERE No = @p0", tag));
+            Assert.Equal("删除成功", (string)Post("/FinancialAffairs/ReceiptsDelById", "id=" + bill).Json("Message"));
+            Assert.Equal(500m, Convert.ToDecimal(Sql("SELECT NotSettleMoney FROM ARAP WHERE Id = @p0", arap)));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM ARAPWriteOff WHERE ReceiptBill = @p0", bill)));
         }
 
         [Fact]
@@ -434,6 +458,25 @@ namespace MELVABEX.Tests.Areas
             var entity = "{\"_type\":\"MELVABEX.Models.Entity.PlanOfPay\",\"Num\":3}";
             Assert.True((bool)PostAs(session, "/FinancialAffairs/SavePlanOfPay", "entity=" + Uri.EscapeDataString(entity)).Json("Success"));
             Assert.Equal(3, Convert.ToInt32(Sql("SELECT Num FROM PlanOfPay WHERE StudentId = @p0", student)));
+        }
+
+        // C6: a write-off's cancel, for the student shown and his admission, is stored with its cancelled application and the flow's state
+        [Fact]
+        public void AWriteOffsCancelIsStoredWithItsCancelledApplication()
+        {
+            var student = (DateTime.Now.Ticks % 1000000000).ToString();
+            Sql("INSERT INTO Student (Id, Name, Sex) VALUES (@p0, @p0, 0)", student);
+            var admission = Convert.ToInt64(Sql("INSERT INTO Admission (IsDelete, InRecycleBin) VALUES (0, 0); SELECT LAST_INSERT_ID();"));
+            Sql("INSERT INTO AdmissionStudent (AdmissionId, StudentId) VALUES (@p0, @p1)", admission, student);
+            Sql("INSERT INTO WorkFlow (BusinessType, FlowState, InRecycleBin) SELECT 'CreditDischangeReturn', 'flow', 0 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM WorkFlow WHERE BusinessType = 'CreditDischangeReturn')");
+            var shown = Get("/HR/GetStudentData", "id=" + student + "&start=0&limit=10");
+            var session = _session + "; ASP.NET_SessionId=" + shown.Cookie("ASP.NET_SessionId");
+            var entity = "{\"_type\":\"MELVABEX.Models.Entity.ARAPWriteOff\",\"ARAPId\":" + admission + "}";
+
+            var answer = new Answer(_site.Installed.Request("POST", "/FinancialAffairs/CancelRemove", "entity=" + Uri.EscapeDataString(entity), "", new[] { session }, true));
+            Assert.True((bool)answer.Json("Success"));
+            Assert.Equal("Cancled|" + Sql("SELECT FlowState FROM WorkFlow WHERE BusinessType = 'CreditDischangeReturn'"),
+                (string)Sql("SELECT CONCAT(p.Value, '|', w.FlowState) FROM ARAPWriteOff w JOIN ARAPWriteOffApply a ON a.ARAPWriteOffId = w.Id JOIN Apply p ON p.Id = a.ApplyId WHERE w.ARAPId = @p0", admission));
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace MELVABEX.Models.Entity
         public virtual string AccountingNo { get; set; }
         public virtual int? Type { get; set; }
         public virtual string ModelCode { get; set; }
-        public virtual System.Collections.Generic.IList<Apply> Apply { get; set; }
+        public virtual System.Collections.Generic.IList<Apply> Apply { get; set; } = new System.Collections.Generic.List<Apply>();
         public virtual string FlowState { get; set; }
         public virtual string ExamName { get; set; }
     }

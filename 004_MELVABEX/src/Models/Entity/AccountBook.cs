@@ -59,6 +59,13 @@ namespace MELVABEX.Models.Entity
         private List<Bill> shownBills = new List<Bill>();
         private List<DictionaryData> shownDicts = new List<DictionaryData>();
 
+        /// <summary>A new entry is numbered and booked against its account (AddAccountBook); a stored one is saved.</summary>
+        public override void SaveOrUpdate()
+        {
+            if (Id == 0) Business.AccountBook.AddAccountBook(MELVABEX.Utils.MELVABEXAppContext.GetQueryFactory(), this);
+            else base.SaveOrUpdate();
+        }
+
         /// <summary>Books the entry to the given customer.</summary>
         public virtual void UpdateCustomerInfo(long? customId)
         {

@@ -68,11 +68,13 @@ namespace MELVABEX.Models.Entity
             DoSaveDetail();
         }
 
-        /// <summary>Takes all the bill's lines off their accounts.</summary>
+        /// <summary>Takes all the bill's lines off their accounts and takes back its write-offs.</summary>
         public virtual void DoDeleteDetail()
         {
             var factory = MELVABEXAppContext.GetQueryFactory();
             var bill = Id;
+            factory.Create<ARAPWriteOff>().Where(w => w.ReceiptBill == bill).ToList().ForEach(w => Settle(factory, w.ARAPId, -w.Amount));
+            factory.NRepository.Delete(factory.Create<ARAPWriteOff>().Where(w => w.ReceiptBill == bill));
             TakeOff(factory, factory.Create<AccountBook>().Where(l => l.ReceiptBill == bill && l.InRecycleBin == false).ToList());
         }
 
