@@ -107,9 +107,12 @@ namespace MELVABEX.Controllers
     {
         public List<SaleTarget> GetTargets(List<long> ids) { return new ChannelRecords().FindByIds<SaleTarget>(ids.ToArray()); }
 
-        public void RemoveAllByIds(long[] ids) { new EntityBiz<SaleTarget>().Deletes(GetTargets(ids.ToList())); }
+        /// <summary>The repository the targets are written through: its writes join the transaction of its Write.</summary>
+        public Brivenex.QDF.IDAL.Repository Repository { get { return (Brivenex.QDF.IDAL.Repository)MELVABEXAppContext.GetQueryFactory().NRepository; } }
 
-        public void Bulkupdate(List<SaleTarget> targets) { targets.ForEach(new EntityBiz<SaleTarget>().SaveOrUpdate); }
+        public void RemoveAllByIds(long[] ids) { GetTargets(ids.ToList()).ForEach(t => { t.InRecycleBin = true; Repository.Update(t); }); }
+
+        public void Bulkupdate(List<SaleTarget> targets) { targets.ForEach(Repository.SaveOrUpdate); }
 
         public List<SaleTarget> GetSaleTargetPage(long userId, LimitInfo limit, string search, string orderBy, bool asc, int start, int size, out int count)
         {

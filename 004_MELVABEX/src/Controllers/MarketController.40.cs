@@ -63,10 +63,15 @@ namespace MELVABEX.Controllers
 				}).Select(t => t.Id).ToList());
 			}
 
-			_saleTargetDao.RemoveAllByIds(dup.ToArray());
-			_saleTargetDao.Bulkupdate(newTargets);
+			// The removal, the update and the trigger are one change: a failure of any leaves the targets as they were.
+			_saleTargetDao.Repository.Write(session =>
+			{
+				_saleTargetDao.RemoveAllByIds(dup.ToArray());
+				_saleTargetDao.Bulkupdate(newTargets);
 
-			_marketService.Trigger(this);
+				_marketService.Trigger(this);
+				return null;
+			});
 			return Json(new SysActionResult { Result = true }, JsonRequestBehavior.AllowGet);
 		}
 		

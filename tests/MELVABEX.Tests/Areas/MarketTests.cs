@@ -253,6 +253,17 @@ namespace MELVABEX.Tests.Areas
             Assert.Empty(Get("/Market/GetSaleTarget", "employees=" + employee + "&StartDate=2031-01-01").Json("Data")["target"]);
         }
 
+        // C6: a target update whose answer fails (at the trigger no file describes) leaves the targets as they were
+        [Fact]
+        public void ATargetUpdateThatFailsLeavesTheTargets()
+        {
+            var employee = new Random().Next(1000000, 9000000);
+            Sql("INSERT INTO SaleTarget (Employee, CompleteDate, InRecycleBin) VALUES (@p0, '2030-01-01', 0), (@p0, '2030-02-01', 0)", employee);
+            var ids = Convert.ToString(Sql("SELECT GROUP_CONCAT(Id ORDER BY Id) FROM SaleTarget WHERE Employee = @p0", employee)).Split(',');
+            Assert.Contains("系统错误", Post("/Market/UpdateTarget", "srcId=" + ids[0] + "&tarId=" + ids[1]).Body);
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM SaleTarget WHERE Employee = @p0 AND InRecycleBin = 1", employee)));
+        }
+
         [Fact]
         public void GiftsAreAddedAndEditedAndRefusedToAMemberWithoutTheRight()
         {
