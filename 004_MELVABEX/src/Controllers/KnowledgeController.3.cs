@@ -106,7 +106,7 @@ namespace MELVABEX.Controllers
 
             var qf = memberShip.HasAuthorize(8040003L, 0L, AuthCheckBehavior.Return);
 
-            model.Id = 1L;
+            model.Id = id;
             if (qf)
             {
                 model.SetAssociationsDefaultValueToSave();
@@ -136,7 +136,7 @@ namespace MELVABEX.Controllers
                 if (resultModel == null)
                 {
                     resultModel = new DocCategory();
-                    model.Id = 1L;
+                    model.Id = id;
                     model.SetAssociationsDefaultValueToSave();//置关联默认值
                 }
                 return ToJson(qf, qf ? "删除成功" : NOAUTHMESSAGE, "200", resultModel, null);//返回Json格式结果,避免模型验证.

@@ -227,6 +227,22 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM DocCategory WHERE Name LIKE @p0", tag + "%")));
         }
 
+        // C6: an edit writes the category it names; a delete without the right leaves the categories as they were
+        [Fact]
+        public void AnEditOfADocumentCategoryWritesThatCategoryAndARefusedDeleteNone()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT INTO DocCategory (Name, Sort, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 1, 0, 0, 0, 0, 0)", tag);
+            var id = Convert.ToInt64(Sql("SELECT Id FROM DocCategory WHERE Name = @p0", tag));
+
+            Assert.Equal(true, (bool)Post("/Knowledge/DocCategoryUpdate", "Id=" + id + "&id=" + id + "&Name=" + tag + "e").Json("Result"));
+            Assert.Equal(id, Convert.ToInt64(Sql("SELECT GROUP_CONCAT(Id) FROM DocCategory WHERE Name = @p0", tag + "e")));
+
+            var refused = PostAs(SignInPlainUser(), "/Knowledge/DocCategoryDel", "Id=" + id + "&id=" + id);
+            Assert.Equal(false, (bool)refused.Json("Result"));
+            Assert.Equal(id, Convert.ToInt64(Sql("SELECT GROUP_CONCAT(Id) FROM DocCategory WHERE Name = @p0", tag + "e")));
+        }
+
         [Fact]
         public void TheAvatarUploadSetsThePictureOfTheEmployeeItFinds()
         {
