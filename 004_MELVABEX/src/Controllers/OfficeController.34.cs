@@ -63,7 +63,7 @@ namespace MELVABEX.Controllers
                     m.ReMark = ReMark;
                     m.PurchaseDate = AddTime.Date;
                     m.AddTime = AddTime;
-                    m.AddBy = user.Current;
+                    m.AddBy = (User)factory.NRepository.FindById(typeof(User), user.Current.Id);
                     m.Save();
                 });
 

@@ -803,8 +803,10 @@ namespace MELVABEX.Tests.Areas
             var tag = Guid.NewGuid().ToString("N");
             Post("/Office/GoodsPurchaseAdd", "AddTime=2030-01-03&list[0].Name=" + tag);
             var bill = (string)Sql("SELECT BillNo FROM GoodsPurchase WHERE Name = @p0", tag);
-            Post("/Office/SaveGoodsPurchase", "AddTime=2030-01-03&ReMark=r&data=" + Uri.EscapeDataString("[{\"Name\":\"s" + tag + "\"}]"));
+            var saved = Post("/Office/SaveGoodsPurchase", "AddTime=2030-01-03&ReMark=r&data=" + Uri.EscapeDataString("[{\"Name\":\"s" + tag + "\"}]"));
             Assert.Equal(bill, (string)Sql("SELECT BillNo FROM GoodsPurchase WHERE Name = @p0", "s" + tag));
+            // C6: the answer writes the request with its adder, loaded in the request's session
+            Assert.Equal("s" + tag, (string)saved.Json("Data")[0]["Name"]);
         }
 
         // B3: a result whose data is JSON the code built is written as it is (it was walked token by token until the stack overflowed)
