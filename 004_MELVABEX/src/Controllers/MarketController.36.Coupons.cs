@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Brivenex.QDF.LinqToHqlProvider;
 using Common.Logging;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;
 
 namespace MELVABEX.Controllers
 {
-    /// <summary>The names MarketController.36 (the coupon pages) reads that no piece held: the member, the record services, the messages, the coupon kinds and the lost save/query bodies.</summary>
+    /// <summary>The names MarketController.36 (the coupon pages) reads that no piece held: the member, the record services, the messages, the coupon kinds, the coupon list and the lost save bodies.</summary>
     public partial class MarketController
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(MarketController));
@@ -83,7 +84,15 @@ namespace MELVABEX.Controllers
 
         private static class CatalogData
         {
-            public static object _QueryCoupons(int page, int rows, string query, SysActionResult ret) { throw new NotSupportedException(); }
+            /// <summary>A page of the coupons outside the recycle bin whose name holds the query, as the result's data.</summary>
+            public static object _QueryCoupons(int page, int rows, string query, SysActionResult ret)
+            {
+                var coupons = MELVABEXAppContext.GetQueryFactory().Create<MaterialsCoupon>().Where(c => c.InRecycleBin == false);
+                if (!string.IsNullOrEmpty(query)) coupons = coupons.Where(c => c.CouponName.Contains(query));
+                ret.Data = coupons.OrderByDescending(c => c.Id).ToPagers(page, rows);
+                ret.Result = true;
+                return ret;
+            }
         }
 
         private object _EditMaterialsCoupon(SysActionResult result) { throw new NotSupportedException(); }

@@ -203,6 +203,20 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("/Market/MaterialsCoupons", Get("/Market/EditMaterialsCoupon").Location);
         }
 
+        // C6: the coupon list pages the coupons outside the recycle bin whose name holds the query
+        [Fact]
+        public void TheCouponListPagesTheLiveCouponsByName()
+        {
+            var tag = Tag();
+            Sql("INSERT INTO MaterialsCoupon (CouponName, Publisher, Status, InRecycleBin) VALUES (@p0, 1, 1, 0), (@p1, 1, 0, 0), (@p2, 1, 1, 1), ('other', 1, 1, 0)", tag + "-a", tag + "-b", tag + "-c");
+            var list = Post("/Market/QueryCoupons", "query=" + tag + "&page=1&rows=20");
+            Assert.Equal(true, (bool)list.Json("Result"));
+            Assert.Contains(tag + "-a", list.Body);
+            Assert.Contains(tag + "-b", list.Body);
+            Assert.DoesNotContain(tag + "-c", list.Body);
+            Assert.DoesNotContain("\"other\"", list.Body);
+        }
+
         [Fact]
         public void ACouponIsDeletedOnlyWithTheRightAndNamedIds()
         {
