@@ -477,6 +477,11 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)answer.Json("Success"));
             Assert.Equal("Cancled|" + Sql("SELECT FlowState FROM WorkFlow WHERE BusinessType = 'CreditDischangeReturn'"),
                 (string)Sql("SELECT CONCAT(p.Value, '|', w.FlowState) FROM ARAPWriteOff w JOIN ARAPWriteOffApply a ON a.ARAPWriteOffId = w.Id JOIN Apply p ON p.Id = a.ApplyId WHERE w.ARAPId = @p0", admission));
+
+            // The removal's write-off is stored with its application beside the admission's others, then the work flow's
+            // business data (unknown) answers the program's error.
+            _site.Installed.Request("POST", "/FinancialAffairs/CreateArapWriteOffRemove", "entity=" + Uri.EscapeDataString(entity), "", new[] { session }, true);
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM ARAPWriteOff w JOIN ARAPWriteOffApply a ON a.ARAPWriteOffId = w.Id WHERE w.ARAPId = @p0", admission)));
         }
 
         [Fact]
