@@ -267,16 +267,22 @@ namespace MELVABEX.Utils
     {
         public ARAPWriteOff GetWriteOffById(long id) { return Get(id); }
         public IEnumerable<ARAPWriteOff> GetWriteOffsByIds(long[] ids) { return Factory.Query<ARAPWriteOff>().Where(w => w.Id.In(ids.ToList())).ToList(); }
-        /// <summary>Each write-off as SaveUpdateAll(model, …) stores its model (a new one with its new applications), in one transaction.</summary>
+        /// <summary>Stores the write-offs in one transaction, a new one with its new applications.</summary>
         public new void SaveUpdateAll(IEnumerable<ARAPWriteOff> entities)
         {
-            ((Brivenex.QDF.IDAL.Repository)Factory.NRepository).Write(s => { foreach (var e in entities.ToList()) SaveUpdateAll(e, new ARAPWriteOff[0]); return null; });
+            ((Brivenex.QDF.IDAL.Repository)Factory.NRepository).Write(s =>
+            {
+                foreach (var e in entities.ToList())
+                {
+                    foreach (var apply in e.Apply.Where(a => a.Id == 0)) Factory.NRepository.Save(apply);
+                    Factory.NRepository.SaveOrUpdate(e);
+                }
+                return null;
+            });
         }
         public void SaveUpdateAll(ARAPWriteOff model, IEnumerable<ARAPWriteOff> others)
         {
-            foreach (var apply in model.Apply.Where(a => a.Id == 0)) Factory.NRepository.Save(apply);
-            Factory.NRepository.SaveOrUpdate(model);
-            SaveUpdateAll(others.Where(o => o != model));
+            SaveUpdateAll(new[] { model }.Concat(others.Where(o => o != model)));
         }
     }
 

@@ -33,30 +33,13 @@ namespace MELVABEX.Tests.Host
             var webRoot = Path.Combine(root, "004_MELVABEX");
             // The installed site runs from a copy of the built web root whose objects file names the test
             // database (TestDb), so the tests leave the site's own database alone.
-            WebRoot = Path.Combine(Path.GetTempPath(), "melvabex-installed-" + Guid.NewGuid().ToString("N"));
-            foreach (var file in Directory.GetFiles(webRoot, "*", SearchOption.AllDirectories))
-            {
-                var relative = file.Substring(webRoot.Length + 1);
-                if (relative.StartsWith("src" + Path.DirectorySeparatorChar) || relative.StartsWith("obj" + Path.DirectorySeparatorChar))
-                    continue;
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(WebRoot, relative)));
-                File.Copy(file, Path.Combine(WebRoot, relative));
-            }
+            WebRoot = Copy(webRoot, "installed", relative => !relative.StartsWith("src" + Path.DirectorySeparatorChar) && !relative.StartsWith("obj" + Path.DirectorySeparatorChar));
             var objects = Path.Combine(WebRoot, "credential", "cbxm.cer");
             File.WriteAllText(objects, Regex.Replace(File.ReadAllText(objects), "(name=\"ConnectionString\" value=\")[^\"]*",
                 m => m.Groups[1].Value + MELVABEX.Utility.Cryptography.DESCrypto.DESEncrypt(TestDb, "promise", "promise")));
             Installed = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", WebRoot);
 
-            _notInstalledRoot = Path.Combine(Path.GetTempPath(), "melvabex-notinstalled-" + Guid.NewGuid().ToString("N"));
-            foreach (var file in Directory.GetFiles(webRoot, "*", SearchOption.AllDirectories))
-            {
-                var relative = file.Substring(webRoot.Length + 1);
-                if (relative.StartsWith("bin") || relative.StartsWith("Views") || relative.StartsWith("sqlscript") || !relative.Contains(Path.DirectorySeparatorChar))
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(_notInstalledRoot, relative)));
-                    File.Copy(file, Path.Combine(_notInstalledRoot, relative));
-                }
-            }
+            _notInstalledRoot = Copy(webRoot, "notinstalled", relative => relative.StartsWith("bin") || relative.StartsWith("Views") || relative.StartsWith("sqlscript") || !relative.Contains(Path.DirectorySeparatorChar));
             NotInstalled = (Host)ApplicationHost.CreateApplicationHost(typeof(Host), "/", _notInstalledRoot);
 
             foreach (var stub in Stubs)
@@ -77,6 +60,20 @@ namespace MELVABEX.Tests.Host
                     }
                 }
             }
+        }
+
+        /// <summary>A new temporary folder holding the files of the web root whose relative path is kept.</summary>
+        private static string Copy(string webRoot, string name, Func<string, bool> keep)
+        {
+            var copy = Path.Combine(Path.GetTempPath(), "melvabex-" + name + "-" + Guid.NewGuid().ToString("N"));
+            foreach (var file in Directory.GetFiles(webRoot, "*", SearchOption.AllDirectories))
+            {
+                var relative = file.Substring(webRoot.Length + 1);
+                if (!keep(relative)) continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(copy, relative)));
+                File.Copy(file, Path.Combine(copy, relative));
+            }
+            return copy;
         }
 
         /// <summary>The outside servers' stand-ins (stubs/&lt;folder&gt;/server.py) and the ports the site's settings name.</summary>

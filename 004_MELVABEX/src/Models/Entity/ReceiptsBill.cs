@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 using MELVABEX.Utils;
 
 namespace MELVABEX.Models.Entity
@@ -62,8 +63,7 @@ namespace MELVABEX.Models.Entity
             var writeOffs = WriteOffIdsDel ?? new List<long>();
             foreach (var id in writeOffs)
             {
-                factory.Create<ARAPWriteOff>().Where(w => w.Id == id).ToList().ForEach(w => Settle(factory, w.ARAPId, -w.Amount));
-                factory.NRepository.Delete(factory.Create<ARAPWriteOff>().Where(w => w.Id == id));
+                TakeBack(factory, w => w.Id == id);
             }
             DoSaveDetail();
         }
@@ -73,9 +73,15 @@ namespace MELVABEX.Models.Entity
         {
             var factory = MELVABEXAppContext.GetQueryFactory();
             var bill = Id;
-            factory.Create<ARAPWriteOff>().Where(w => w.ReceiptBill == bill).ToList().ForEach(w => Settle(factory, w.ARAPId, -w.Amount));
-            factory.NRepository.Delete(factory.Create<ARAPWriteOff>().Where(w => w.ReceiptBill == bill));
+            TakeBack(factory, w => w.ReceiptBill == bill);
             TakeOff(factory, factory.Create<AccountBook>().Where(l => l.ReceiptBill == bill && l.InRecycleBin == false).ToList());
+        }
+
+        /// <summary>Takes back the write-offs the condition picks: settles their negative amount, then deletes them.</summary>
+        private static void TakeBack(ICBCRMQueryFactory factory, Expression<System.Func<ARAPWriteOff, bool>> which)
+        {
+            factory.Create<ARAPWriteOff>().Where(which).ToList().ForEach(w => Settle(factory, w.ARAPId, -w.Amount));
+            factory.NRepository.Delete(factory.Create<ARAPWriteOff>().Where(which));
         }
 
         /// <summary>Lowers the receivable/payable's unsettled money by a write-off's amount (raises it for a negative one).</summary>
