@@ -150,8 +150,7 @@ namespace MELVABEX.Controllers
 
         /// <summary>
         /// Data as MVC writes it; data that leads back to itself (a member, his department, its adder: the same
-        /// member), which MVC refuses, is written by the site's writer with the same keys, an object met again
-        /// written empty.
+        /// member), which MVC refuses, is written by MVC as well, with the object that leads back cut (null).
         /// </summary>
         private class SiteJsonResult : JsonResult
         {
@@ -163,8 +162,40 @@ namespace MELVABEX.Controllers
                 }
                 catch (InvalidOperationException e) when (e.Message.IndexOf("circular reference", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    context.HttpContext.Response.ContentType = string.IsNullOrEmpty(ContentType) ? "application/json" : ContentType;
-                    context.HttpContext.Response.Write(new SysActionResult(Data).LoadModel());
+                    Data = Cut(Data, new List<object>());
+                    base.ExecuteResult(context);
+                }
+            }
+
+            /// <summary>The data as MVC's serializer walks it (dictionaries, lists, public fields and properties), an object met again on its own path null.</summary>
+            private static object Cut(object data, List<object> path)
+            {
+                if (data == null || data is string || data is ValueType || data is Uri) return data;
+                if (path.Any(o => ReferenceEquals(o, data))) return null;
+                path.Add(data);
+                try
+                {
+                    var dictionary = data as System.Collections.IDictionary;
+                    if (dictionary != null)
+                        return dictionary.Keys.Cast<object>().ToDictionary(key => key.ToString(), key => Cut(dictionary[key], path));
+                    var list = data as System.Collections.IEnumerable;
+                    if (list != null)
+                        return list.Cast<object>().Select(item => Cut(item, path)).ToList();
+                    var members = new Dictionary<string, object>();
+                    var flags = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance;
+                    foreach (var member in data.GetType().GetFields(flags).Concat<System.Reflection.MemberInfo>(data.GetType().GetProperties(flags)))
+                    {
+                        var field = member as System.Reflection.FieldInfo;
+                        var prop = member as System.Reflection.PropertyInfo;
+                        if ((field == null && (prop == null || prop.GetGetMethod() == null || prop.GetIndexParameters().Length > 0))
+                            || member.IsDefined(typeof(System.Web.Script.Serialization.ScriptIgnoreAttribute), true)) continue;
+                        members[member.Name] = Cut(field != null ? field.GetValue(data) : prop.GetValue(data, null), path);
+                    }
+                    return members;
+                }
+                finally
+                {
+                    path.RemoveAt(path.Count - 1);
                 }
             }
         }

@@ -25,6 +25,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetBuildings();
             ret.OnParseEntity += (sender, args) =>
             {
+                if (args.PropName != ParseEventArgs.Entity) return;
                 Building emp = args.Entity as Building;
                 var data = new JObject();
                 data.Add("Id", emp.Id);
@@ -41,6 +42,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetBuildingItems();
             ret.OnParseEntity += (sender, args) =>
             {
+                if (args.PropName != ParseEventArgs.Entity) return;
                 NewProd emp = args.Entity as NewProd;
                 var data = new JObject();
                 data.Add("Id", emp.Id);
@@ -57,6 +59,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetProjects();
             ret.OnParseEntity += (sender, args) =>
             {
+                if (args.PropName != ParseEventArgs.Entity) return;
                 Project emp = args.Entity as Project;
                 var data = new JObject();
                 data.Add("Id", emp.Id);
@@ -73,6 +76,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetStbs();
             ret.OnParseEntity += (sender, args) =>
             {
+                if (args.PropName != ParseEventArgs.Entity) return;
                 Stb emp = args.Entity as Stb;
                 var data = new JObject();
                 data.Add("Id", emp.Id);
@@ -93,6 +97,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetOwners();
             ret.OnParseEntity += (sender, args) =>
             {
+                if (args.PropName != ParseEventArgs.Entity) return;
                 Owner emp = args.Entity as Owner;
                 var data = new JObject();
                 data.Add("Id", emp.Id);
@@ -128,6 +133,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetCertificates();
             ret.OnParseEntity += (sender, args) =>
             {
+                if (args.PropName != ParseEventArgs.Entity) return;
                 Certificate emp = args.Entity as Certificate;
                 var data = new JObject();
 
@@ -156,6 +162,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetHouseHolds();
             ret.OnParseEntity += (sender, args) =>
                {
+                   if (args.PropName != ParseEventArgs.Entity) return;
                    HouseHold emp = args.Entity as HouseHold;
                    var data = new JObject();
                    data.Add("Id", emp.Id);
@@ -173,6 +180,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetCertOwners();
             ret.OnParseEntity += (sender, args) =>
             {
+                if (args.PropName != ParseEventArgs.Entity) return;
                 CertOwner emp = args.Entity as CertOwner;
                 var data = new JObject();
                 data.Add("Id", emp.Id);
@@ -191,6 +199,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetCertOwnerbyCertId(certId);
             ret.OnParseProp += (sender, args) =>
             {
+                if (!(args.Entity is CertOwner)) return;
                 if (args.PropName == "Id")
                 {
                     var val = args.Val;
@@ -417,6 +426,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetDictionaryDatas(where);
             ret.OnParseEntity += (sender, args) =>
             {
+                if (args.PropName != ParseEventArgs.Entity) return;
                 DictionaryData emp = args.Entity as DictionaryData;
                 var data = new JObject();
                 data.Add("Id", emp.Id);
@@ -470,6 +480,7 @@ namespace MELVABEX.Controllers
             SysActionResult ret = marketFacade.GetPhaseProblemRecords();
             ret.OnParseEntity += (sender, args) =>
             {
+                if (args.PropName != ParseEventArgs.Entity) return;
                 PhaseProblemRecords emp = args.Entity as PhaseProblemRecords;
                 var data = new JObject();
                 data.Add("Id", emp.Id);

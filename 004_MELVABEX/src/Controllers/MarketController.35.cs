@@ -62,6 +62,7 @@ namespace MELVABEX.Controllers
 
 				ret.OnParseProp += (sender, args) =>
 				{
+					if (!(args.Entity is MaterialsUse)) return;
 					// Starts empty for each property, so an id with no match, or a null or empty
 					// value, still adds its "...Text" field as an empty string.
 					string supliers = "";

@@ -170,7 +170,8 @@ namespace MELVABEX.Controllers
         [HttpGet, SysLogFilter("查看系统全局设置", 0)]
         public ActionResult SiteGolbal(ICBCRMQueryFactory factory)
         {
-            MELVABEX.Models.Entity.SiteGolbal config = MELVABEX.Models.Entity.Golbal.GConfig;
+            // The stored settings of this request's session (the kept copy's adder belongs to the start-up request's closed session).
+            MELVABEX.Models.Entity.SiteGolbal config = factory.Query<MELVABEX.Models.Entity.Golbal>().FirstOrDefault() ?? MELVABEX.Models.Entity.Golbal.GConfig;
             var result = new {info = config};
             return ToJson(true, "", "200", result, null);
         }

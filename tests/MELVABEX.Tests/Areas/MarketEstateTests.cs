@@ -144,6 +144,20 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(true, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM DictionaryData WHERE Id = @p0", second)));
         }
 
+        // D1: lists whose rows have an adder (who has a department) answer their rows: the handlers read only the rows
+        [Fact]
+        public void ListsWhoseRowsHaveAnAdderAnswerTheirRows()
+        {
+            var tag = Tag();
+            const string admin = "(SELECT Id FROM `User` WHERE UserName = 'admin')";
+            var problem = Insert("INSERT INTO PhaseProblemRecords (HouseholdId, ProblemDesc, AddBy, InRecycleBin) VALUES (6, @p0, " + admin + ", 0)", tag);
+            var data = Insert("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, IsDefault, AddBy, InRecycleBin) VALUES (0, @p0, 1, 1, 0, " + admin + ", 0)", tag);
+            var use = Insert("INSERT INTO MaterialsUse (MaterialsId, Num, CustomerId, PostBy, AddBy, InRecycleBin) VALUES (0, 2, 1, 1, " + admin + ", 0)");
+            Assert.Equal(problem, (long)Item(Get("/Market/PhaseProblemRecords"), problem)["Val"]["Id"]);
+            Assert.Equal(data, (long)Get("/Market/DictionaryDatas", "FilterType=1&Search=" + tag).Json("Data").Single()["Val"]["Id"]);
+            Assert.Contains(Post("/Market/MaterialsUseJson", "").Json("Data"), r => (long)r["Id"] == use);
+        }
+
         [Fact]
         public void AHandOverProblemIsRecordedItsChangesLoggedAndItsTypeNamed()
         {

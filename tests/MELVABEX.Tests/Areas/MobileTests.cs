@@ -16,6 +16,24 @@ namespace MELVABEX.Tests.Areas
         {
         }
 
+        // D1: the site settings a member saved are answered after another request (the kept copy's adder belonged to a closed session)
+        [Fact]
+        public void TheSiteSettingsAMemberSavedAreAnsweredAfterAnotherRequest()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var id = Sql("SELECT MIN(Id) FROM Golbal");
+            try
+            {
+                Post("/Settings/SiteGolbal", (id is DBNull ? "" : "globals[0].Id=" + id + "&") + "globals[0].SiteOffMsg=" + tag);
+                Get("/Home/Index");
+                Assert.Equal(tag, (string)Get("/Mobile/SiteGolbal").Json("Data")["info"]["SiteOffMsg"]);
+            }
+            finally
+            {
+                Post("/Settings/SiteGolbal", "globals[0].Id=" + Sql("SELECT MIN(Id) FROM Golbal") + "&globals[0].SiteOffMsg=");
+            }
+        }
+
         /// <summary>A new member with a role (password "pw"), his mobile number and state; gives his id and name.</summary>
         private Tuple<long, string> NewMember(string mobile = null, bool available = true)
         {
