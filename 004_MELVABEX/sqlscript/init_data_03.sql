@@ -16,12 +16,17 @@ WHERE u.UserName = 'admin'
   AND NOT EXISTS (SELECT 1 FROM RoleUser ru WHERE ru.UserId = u.Id AND ru.RoleId = u.Role);
 -- The administrator's department (User.Group, and the catalogue's User.Depart): the code reads the
 -- member's department without a check (ProductController.13 and .24), so the administrator is given
--- one while he has none.
-INSERT INTO `Group` (Name, Level, AutoFlag, AddTime, InRecycleBin)
-SELECT '系统管理员', 0, 0, NOW(), 0 FROM DUAL
+-- one while he has none; as Settings/AddGroup makes a top department, its path is its name and its
+-- parents are itself.
+INSERT INTO `Group` (Name, Path, Level, AutoFlag, AddTime, InRecycleBin)
+SELECT '系统管理员', '系统管理员', 0, 0, NOW(), 0 FROM DUAL
 WHERE EXISTS (SELECT 1 FROM `User` WHERE UserName = 'admin' AND `Group` IS NULL);
 UPDATE `User` SET `Group` = (SELECT MAX(g.Id) FROM `Group` g WHERE g.Name = '系统管理员')
 WHERE UserName = 'admin' AND `Group` IS NULL;
+INSERT INTO GroupParents (group_key, id)
+SELECT g.Id, g.Id FROM `Group` g JOIN `User` u ON u.`Group` = g.Id
+WHERE u.UserName = 'admin' AND g.ParentId IS NULL AND g.Path = g.Name
+  AND NOT EXISTS (SELECT 1 FROM GroupParents p WHERE p.group_key = g.Id);
 INSERT INTO Department (Type, AddTime, InRecycleBin)
 SELECT 0, NOW(), 0 FROM DUAL
 WHERE EXISTS (SELECT 1 FROM `User` WHERE UserName = 'admin' AND Depart IS NULL);

@@ -63,7 +63,7 @@ namespace MELVABEX.Controllers
             try
             {
                 var factory = RequestFactory();
-                var model = parse != null ? parse(jsondata) : JsonConvert.DeserializeObject<T>(jsondata ?? "{}");
+                var model = parse != null ? parse(jsondata) : Bind<T>(JToken.Parse(jsondata ?? "{}"), id);
                 SaveOne(factory, model, id, beforeSave, afterSave);
                 return Answer(true, null, model.Id);
             }
@@ -81,7 +81,7 @@ namespace MELVABEX.Controllers
             {
                 var factory = RequestFactory();
                 var token = JToken.Parse(jsondata ?? "[]");
-                var models = token is JArray ? token.ToObject<T[]>() : new[] { token.ToObject<T>() };
+                var models = token is JArray ? token.Select(item => Bind<T>(item, null)).ToArray() : new[] { Bind<T>(token, id) };
                 foreach (var model in models)
                     SaveOne(factory, model, token is JArray ? null : id, beforeSave, afterSave);
                 return Answer(true, null, models.Select(m => m.Id).ToArray());
@@ -91,6 +91,29 @@ namespace MELVABEX.Controllers
                 logger.Error(ex);
                 return Answer(false, ex.Message, null);
             }
+        }
+
+        /// <summary>
+        /// The posted record: for a stored id (<paramref name="id"/>, else the posted Id) the stored record with the posted
+        /// fields applied, as the site's binder binds a posted entity; else a new record of the posted fields.
+        /// </summary>
+        private static T Bind<T>(JToken posted, string id) where T : Basic<long>
+        {
+            long key;
+            if (!long.TryParse(id, out key) || key <= 0)
+                key = (long?)posted["Id"] ?? 0;
+            var session = Models.DataFacade.CurrentSession;
+            var stored = key > 0 ? session.Get(EntityName(typeof(T)), key) : null;
+            if (stored == null)
+                return posted.ToObject<T>();
+            var model = Activator.CreateInstance<T>();
+            foreach (var property in NHibernate.NHibernateUtil.GetClass(stored).GetProperties())
+                if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                    property.SetValue(model, property.GetValue(stored));
+            // The copy stands for the record in this request: its update doesn't meet the loaded one.
+            session.Evict(stored);
+            JsonConvert.PopulateObject(posted.ToString(), model);
+            return model;
         }
 
         private void SaveOne<T>(ICBCRMQueryFactory factory, T model, string id, Action<T, ICBCRMQueryFactory> beforeSave, Action<T, ICBCRMQueryFactory> afterSave) where T : Basic<long>

@@ -34,6 +34,13 @@ namespace MELVABEX.Utils
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override object BindModel(ControllerContext controllerContext, ModelBindingContext bindingContext)
         {
+            // An entity posted by its members, one of them under the parameter's own name (a record's Model
+            // for the parameter model), is bound by its members: that value is no record.
+            if (bindingContext.FallbackToEmptyPrefix && typeof(Models.Entity.Basic<long>).IsAssignableFrom(bindingContext.ModelType)
+                && bindingContext.ValueProvider.GetValue(bindingContext.ModelName) != null)
+            {
+                bindingContext = new ModelBindingContext(bindingContext) { ModelMetadata = bindingContext.ModelMetadata, ModelName = "", PropertyFilter = bindingContext.PropertyFilter };
+            }
             var stored = Stored(controllerContext, bindingContext);
             if (stored != null)
             {

@@ -151,19 +151,20 @@ namespace MELVABEX.Tests.Areas
         }
 
         // C4: a channel agent is a customer of the channel class with its ChannelAgent row of the same id; edits keep what they did not post; the channel list shows it
+        // D2: its posted Model (a member named as the actions' parameter model) is stored
         [Fact]
         public void AChannelAgentIsACustomerWithItsPartRowEditedAndListedAsOne()
         {
             var tag = Guid.NewGuid().ToString("N");
-            var id = (long)Post("/Customer/SetChannel", "Name=" + tag + "&SuperiorCategoryId=10132&CategoryId=5&ContactorName=" + tag.Substring(0, 8) + "&CompanyTel1=010-7654321&Owner=" + Admin() + "&SaleMode=s1&FastFetch=f1").Json("Data");
-            Func<object> stored = () => Sql("SELECT CONCAT(c.Name, c.SuperiorCategoryId, IFNULL(c.Email, ''), '|', a.SaleMode, a.FastFetch) FROM Customer c JOIN ChannelAgent a ON a.Id = c.Id WHERE c.Id = @p0 AND c.Code <> ''", id);
-            Assert.Equal(tag + "10132|s1f1", stored());
+            var id = (long)Post("/Customer/SetChannel", "Name=" + tag + "&SuperiorCategoryId=10132&CategoryId=5&ContactorName=" + tag.Substring(0, 8) + "&CompanyTel1=010-7654321&Owner=" + Admin() + "&SaleMode=s1&FastFetch=f1&Model=m1").Json("Data");
+            Func<object> stored = () => Sql("SELECT CONCAT(c.Name, c.SuperiorCategoryId, IFNULL(c.Email, ''), '|', a.SaleMode, a.FastFetch, a.Model) FROM Customer c JOIN ChannelAgent a ON a.Id = c.Id WHERE c.Id = @p0 AND c.Code <> ''", id);
+            Assert.Equal(tag + "10132|s1f1m1", stored());
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageFlow WHERE ModelName = 'ChannelAgent' AND ModelId = @p0", id)));
 
-            Assert.True((bool)Post("/Customer/UpdateChannel", "id=" + id + "&Id=" + id + "&SaleMode=s2").Json("Result"));
+            Assert.True((bool)Post("/Customer/UpdateChannel", "id=" + id + "&Id=" + id + "&SaleMode=s2&Model=m2").Json("Result"));
             // The customer edit gets the stored record as the channel agent it is.
             Assert.True((bool)Post("/Customer/UpdateCustomer", "id=" + id + "&Id=" + id + "&SuperiorCategoryId=10132&Email=b@x").Json("Result"));
-            Assert.Equal(tag + "10132b@x|s2f1", stored());
+            Assert.Equal(tag + "10132b@x|s2f1m2", stored());
             var row = ((JArray)Get("/Customer/Channel", "name=" + tag).Json("Data")["rows"]).Single();
             Assert.Equal(id + "s2", (long)row["Id"] + (string)row["SaleMode"]);
         }

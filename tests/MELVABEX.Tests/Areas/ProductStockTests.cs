@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using MELVABEX.Tests.Host;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -73,6 +74,22 @@ namespace MELVABEX.Tests.Areas
             // C3: the bill's adder added his department himself, which leads back to him; the list still answers.
             Sql("UPDATE `Group` SET AddBy = (SELECT AddBy FROM StorageOutAndInBill WHERE Id = @p1) WHERE Id = @p0", group, bill);
             Assert.Contains("\"total\":1,", Post("/Product/GetOutAndInList", "page=1&rows=10&byGroupNo=b" + tag).Body);
+        }
+
+        // D1, D2: the transfer list of an out-storage answers a page whose row leads back to its adder as MVC writes it: an array, MVC's dates, the way back cut
+        [Fact]
+        public void TheTransferListOfAnOutStorageIsWrittenAsMvcWritesItWithTheWayBackToTheAdderCut()
+        {
+            var tag = Tag();
+            var user = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, IsAvailable, InRecycleBin) VALUES (@p0, @p0, 1, 0); SELECT LAST_INSERT_ID();", "t" + tag));
+            Sql("INSERT INTO `Group` (Name, AddBy, InRecycleBin) VALUES (@p0, @p1, 0); UPDATE `User` SET `Group` = LAST_INSERT_ID() WHERE Id = @p1", "t" + tag, user);
+            var outStorage = new Random().Next(100000000, 999999999);
+            Sql("INSERT INTO StorageTrans (TransNo, OutStorageId, State, InNum, OutNum, TransMoney, TransType, ArrivalTime, AddBy, InRecycleBin) VALUES (@p0, @p1, 1, 0, 0, 0, 0, '2026-03-01', @p2, 0)", "t" + tag, outStorage, user);
+            var body = Get("/Product/GetTransList", "page=1&rows=3&OutStorageId=" + outStorage).Body;
+            Assert.Contains("\"ArrivalTime\":\"\\/Date(", body);
+            var row = ((JArray)JObject.Parse(body)["rows"]).Single();
+            Assert.Equal("t" + tag, (string)row["TransNo"]);
+            Assert.Equal(JTokenType.Null, row["AddBy"]["Group"]["AddBy"].Type);
         }
 
         [Fact]

@@ -477,6 +477,18 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("gradeId with value-1 not found", Get("/Product/GetCustomerPrintListExcel", "name=" + tag + "&gradeId=-1&customerId=" + customer).Body);
         }
 
+        // D2: saving a stock bill applies the posted fields to the stored bill; what was not posted stays
+        [Fact]
+        public void SavingAStockBillKeepsTheFieldsNotPosted()
+        {
+            var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
+            var id = Convert.ToInt64(Sql("INSERT INTO StorageOutAndInBill (BillNo, Type, Remark, StorageId, Direction, ActionTime, AddBy, AddTime, InRecycleBin) " +
+                "VALUES (@p0, 'S', @p0, 0, 0, NOW(), (SELECT Id FROM `User` WHERE UserName = 'admin'), NOW(), 0); SELECT LAST_INSERT_ID()", tag));
+            var json = "{\"Id\":" + id + ",\"Ex\":\"stock\",\"BillNo\":\"" + tag + "b\"}";
+            Assert.True((bool)Post("/Product/SaveInWork", "id=" + id + "&jsondata=" + Uri.EscapeDataString(json)).Json("Success"));
+            Assert.Equal(tag + "b|S|" + tag + "|admin", Sql("SELECT CONCAT(b.BillNo, '|', b.Type, '|', b.Remark, '|', u.UserName) FROM StorageOutAndInBill b JOIN `User` u ON u.Id = b.AddBy WHERE b.Id = @p0 AND b.AddTime IS NOT NULL", id));
+        }
+
         // job 24: a stock bill saved as final books its waiting lines into the stock (put-in) or out of it (take-out), once
         [Fact]
         public void StockBillsSavedAsFinalBookTheirWaitingLinesInOrOutOnce()

@@ -45,6 +45,18 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Role WHERE Name = @p0", "r" + tag)));
         }
 
+        // D2: the seeded department is a top department as AddGroup makes one, so one added under it has the whole path and both parents
+        [Fact]
+        public void ADepartmentAddedUnderTheSeededOneHasItsPathAndParents()
+        {
+            var tag = Tag();
+            var seeded = Convert.ToInt64(Sql("SELECT `Group` FROM `User` WHERE UserName = 'admin'"));
+            Post("/Settings/AddGroup", "Name=g" + tag + "&ParentId=" + seeded);
+            var id = Convert.ToInt64(Sql("SELECT Id FROM `Group` WHERE Name = @p0", "g" + tag));
+            Assert.Equal("系统管理员 > g" + tag, Sql("SELECT Path FROM `Group` WHERE Id = @p0", id));
+            Assert.Equal(seeded + "," + id, Sql("SELECT GROUP_CONCAT(id ORDER BY id) FROM GroupParents WHERE group_key = @p0", id));
+        }
+
         // job 46: a department in the recycle bin is left out of the organisation
         [Fact]
         public void ADepartmentMovedToTheRecycleBinLeavesTheOrganisation()

@@ -325,8 +325,8 @@ namespace MELVABEX.Tests.Areas
         [Fact]
         public void ExportFilesAreZippedAndTheZipIsDownloadedOnce()
         {
+            // The site ships its export folder.
             var folder = Path.Combine(_site.WebRoot, "ExportFile");
-            Directory.CreateDirectory(folder);
             var tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             File.WriteAllText(Path.Combine(folder, "a" + tag + "-1.txt"), "a");
             File.WriteAllText(Path.Combine(folder, "b" + tag + "-1.txt"), "b");

@@ -16,7 +16,7 @@ namespace MELVABEX.Models.Entity
         public virtual decimal InNum { get; set; }
         public virtual long? InStorageId { get; set; }
         public virtual decimal OutNum { get; set; }
-        public virtual long? OutStorageId { get; set; }
+        public virtual long OutStorageId { get; set; }
         public virtual string Remark { get; set; }
         public virtual int State { get; set; }
         public virtual long? StorageTransId { get; set; }
