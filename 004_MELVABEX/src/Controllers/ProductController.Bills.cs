@@ -106,12 +106,7 @@ namespace MELVABEX.Controllers
             var stored = key > 0 ? session.Get(EntityName(typeof(T)), key) : null;
             if (stored == null)
                 return posted.ToObject<T>();
-            var model = Activator.CreateInstance<T>();
-            foreach (var property in NHibernate.NHibernateUtil.GetClass(stored).GetProperties())
-                if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
-                    property.SetValue(model, property.GetValue(stored));
-            // The copy stands for the record in this request: its update doesn't meet the loaded one.
-            session.Evict(stored);
+            var model = (T)MELVABEXModelBinder.CopyStored(stored, Activator.CreateInstance<T>(), session);
             JsonConvert.PopulateObject(posted.ToString(), model);
             return model;
         }

@@ -100,8 +100,17 @@ namespace MELVABEX.Utils
                 return null;
             }
             // Of the record's own class (a customer's record may be a channel agent's, ...).
-            var copy = Activator.CreateInstance(NHibernate.NHibernateUtil.GetClass(record));
-            foreach (var property in copy.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            return CopyStored(record, Activator.CreateInstance(NHibernate.NHibernateUtil.GetClass(record)), session);
+        }
+
+        /// <summary>
+        /// Copies a stored record's properties onto <paramref name="copy"/> (of its class or a class deriving from it)
+        /// and takes the record out of the session: the copy stands for it in this request, so an update of the copy
+        /// doesn't meet the loaded one.
+        /// </summary>
+        public static object CopyStored(object record, object copy, NHibernate.ISession session)
+        {
+            foreach (var property in NHibernate.NHibernateUtil.GetClass(record).GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
                 {
@@ -114,7 +123,6 @@ namespace MELVABEX.Utils
                     property.SetValue(copy, value);
                 }
             }
-            // The copy stands for the record in this request: an update of it doesn't meet the loaded one.
             session.Evict(record);
             return copy;
         }
