@@ -53,8 +53,6 @@ namespace MELVABEX.Tests.Areas
         {
             var no = Guid.NewGuid().ToString("N").Substring(0, 12);
             Post("/Product/ProductStorageAdd", "No=" + no + "&Name=" + no + "&spacelist[0].No=B1&spacelist[1].No=B2");
-            var id = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", no));
-            var kept = Convert.ToInt64(Sql("SELECT MIN(Id) FROM StorageSpace WHERE StorageId = @p0", id));
             Post("/Storage/Save", "No=" + no + "-2&Name=other");
             var other = Convert.ToInt64(Sql("SELECT Id FROM Storage WHERE No = @p0", no + "-2"));
 
