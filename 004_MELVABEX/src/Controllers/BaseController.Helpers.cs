@@ -145,11 +145,11 @@ namespace MELVABEX.Controllers
             if (ext != null) { ext.JsonRequestBehavior = behavior; return ext; }
             var ret = data as SysActionResult;
             return ret != null ? (JsonResult)new SysJsonResult { Inner = ret, JsonRequestBehavior = behavior }
-                : new SiteJsonResult { Data = data, ContentType = contentType, ContentEncoding = contentEncoding, JsonRequestBehavior = behavior };
+                : new SiteJsonResult { Data = data, ContentType = contentType, ContentEncoding = contentEncoding, JsonRequestBehavior = behavior, MaxJsonLength = int.MaxValue };
         }
 
         /// <summary>
-        /// Data as MVC writes it; data that leads back to itself (a member, his department, its adder: the same
+        /// Data as MVC writes it, whatever its length; data that leads back to itself (a member, his department, its adder: the same
         /// member), which MVC refuses, is written by MVC as well, with the object that leads back cut (null).
         /// </summary>
         private class SiteJsonResult : JsonResult

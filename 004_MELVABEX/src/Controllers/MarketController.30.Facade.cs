@@ -106,6 +106,9 @@ namespace MELVABEX.Controllers
 
         private static SysActionResult Save<T>(T record) where T : Basic<long>
         {
+            // A stored record keeps its adder and add time, which no form posts.
+            var stored = record.Id > 0 ? DataFacade.CurrentSession.Get<T>(record.Id) : null;
+            if (stored != null) { record.AddBy = stored.AddBy; record.AddTime = stored.AddTime; }
             var saved = record.Id > 0 ? DataFacade.CurrentSession.Merge(record) : record;
             new EntityBiz<T>().SaveOrUpdate(saved);
             return new SysActionResult { Result = true, Data = new Dictionary<string, object> { { "Id", saved.Id } } };

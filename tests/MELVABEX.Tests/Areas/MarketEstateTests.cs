@@ -179,6 +179,17 @@ namespace MELVABEX.Tests.Areas
             Assert.Null(Item(list, other)["Val"]["PhaseTypeIdText"]);
         }
 
+        // E1: an edit builds the record from the posted JSON; the stored adder and add time, which no form posts, stay
+        [Fact]
+        public void EditingAHandOverProblemKeepsItsAdderAndAddTime()
+        {
+            var tag = Tag();
+            var type = Insert("INSERT INTO DictionaryData (DictionaryId, Data, Code, Sort, Enable, IsDefault, InRecycleBin) VALUES (0, @p0, 'P2', 1, 1, 0, 0)", tag + "-type");
+            var problem = Insert("INSERT INTO PhaseProblemRecords (HouseholdId, PhaseTypeId, ProblemDesc, AddBy, AddTime, InRecycleBin) VALUES (6, @p0, @p1, (SELECT Id FROM `User` WHERE UserName = 'admin'), '2026-03-04 16:57:42', 0)", type, tag);
+            Assert.Equal(true, (bool)PostJson("/Market/UpdatePhaseProblemRecords", new { Id = problem, HouseholdId = 6, PhaseTypeId = type, ProblemDesc = tag + "-edited" }).Json("Result"));
+            Assert.Equal(tag + "-edited|admin|2026-03-04 16:57:42", Sql("SELECT CONCAT(p.ProblemDesc, '|', u.UserName, '|', p.AddTime) FROM PhaseProblemRecords p JOIN `User` u ON u.Id = p.AddBy WHERE p.Id = @p0", problem));
+        }
+
         private long Coupon(string tag, long publisher)
         {
             var campaign = Insert("INSERT INTO MarketingCampaign (CampaignTheme, InRecycleBin) VALUES (@p0, 0)", tag + "-campaign");

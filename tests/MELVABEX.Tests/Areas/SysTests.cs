@@ -89,6 +89,26 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("\"CarUsageOption\":\"c3-" + name + "\"", answer.Body);
         }
 
+        // E1: MVC writes the list whatever its length (its own limit is 2,097,152 characters)
+        [Fact]
+        public void TheMessageListAnswersAListLongerThanMvcsLengthLimit()
+        {
+            var name = "sys" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var employee = Employee(name);
+            var flows = Enumerable.Range(0, 40).Select(i => Request(employee[0], "员工车辆变更", name, DateTime.Now)).ToArray();
+            Sql("UPDATE MessageFlow SET CarUsageReason = REPEAT('x', 60000) WHERE CarUsageOption = @p0", name);
+            try
+            {
+                var answer = Get("/Sys/GetMessageFlows1");
+                Assert.True(answer.Body.Length > 2097152);
+                Assert.Equal(true, (bool)answer.Json("success"));
+            }
+            finally
+            {
+                Sql("DELETE FROM MessageFlow WHERE CarUsageOption = @p0", name);
+            }
+        }
+
         [Fact]
         public void TheDeskSeriesHelperAnswersThroughItsRoute()
         {
