@@ -485,11 +485,11 @@ namespace MELVABEX.Utility
                     break;
                 case ChartTimeInterval.w:
                     var weekDayCount = (int)tStart.DayOfWeek;
-                    // Week count: the first partial week takes 7 − DayOfWeek + 1 days off the
+                    // Week count: the first partial week takes 7 − DayOfWeek − 1 days off the
                     // span, then every 7 days or remainder adds one. Example: tStart on a
-                    // Wednesday (3), tEnd 30 days later: spanDay = 30 − 5 = 25, 25 / 7 = 3, +1 =
-                    // 4, remainder 4 adds one, so 5 weeks.
-                    var spanDay = (tEnd - tStart).TotalDays - (7 - weekDayCount + 1);
+                    // Wednesday (3), tEnd 30 days later: spanDay = 30 − 3 = 27, 27 / 7 = 3, +1 =
+                    // 4, remainder 6 adds one, so 5 weeks.
+                    var spanDay = (tEnd - tStart).TotalDays - (7 - weekDayCount - 1);
                     count = (int)(spanDay / 7) + 1;
                     if (spanDay % 7 != 0) count += 1;
                     for (d = 1; d <= count; d++)
