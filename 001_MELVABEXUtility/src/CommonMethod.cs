@@ -131,7 +131,7 @@ namespace MELVABEX.Utility
                 }
                 else if (uids.Count > 0)
                 {
-                    sb.AppendFormat(@" Or (AddBy in ({0}))", string.Join(";", uids));
+                    sb.AppendFormat(@" Or (AddBy in ({0}))", string.Join(",", uids));
                 }
                 else
                 {
@@ -456,7 +456,7 @@ namespace MELVABEX.Utility
                     var exValue = (int)dr[coluname1];
                     var obj = dr[coluname2];
                     var value = obj == DBNull.Value ? 0 : Convert.ToDecimal(obj.ToString());
-                    datas.Add(new { Id = exValue, Value = value, Rate = (value / sum * 100).ToString("#0.00") });
+                    datas.Add(new { Id = exValue, Value = value, Rate = (sum == 0 ? 0M : value / sum * 100).ToString("#0.00") });
                 }
             }
             if (isFull)
@@ -469,7 +469,7 @@ namespace MELVABEX.Utility
                     var data = datas.Find(index => Convert.ToInt32(index.Id) == i);
                     if (data == null)
                     {
-                        datass.Add(new { Id = i, Value = 0M, Rate = "#0.00" });
+                        datass.Add(new { Id = i, Value = 0M, Rate = 0M.ToString("#0.00") });
                     }
                     else
                         datass.Add(data);
