@@ -87,13 +87,18 @@ namespace MELVABEX.Utility
             string[] ary = path.Split(',');
             for (int i = 0; i < ary.Length; i++)
             {
-                Attachment objAtt = new Attachment(ary[i], MediaTypeNames.Application.Octet);
-                ContentDisposition objCD = objAtt.ContentDisposition;
-                objCD.CreationDate = System.IO.File.GetCreationTime(ary[i]);
-                objCD.ModificationDate = System.IO.File.GetLastWriteTime(ary[i]);
-                objCD.ReadDate = System.IO.File.GetLastAccessTime(ary[i]);
-                if (_MailMessage.Attachments.Contains(objAtt))
-                    _MailMessage.Attachments.Remove(objAtt);
+                string fullPath = System.IO.Path.GetFullPath(ary[i]);
+                for (int j = 0; j < _MailMessage.Attachments.Count; j++)
+                {
+                    Attachment objAtt = _MailMessage.Attachments[j];
+                    System.IO.FileStream fs = objAtt.ContentStream as System.IO.FileStream;
+                    if (fs != null && string.Equals(System.IO.Path.GetFullPath(fs.Name), fullPath, StringComparison.OrdinalIgnoreCase))
+                    {
+                        _MailMessage.Attachments.RemoveAt(j);
+                        objAtt.Dispose();
+                        break;
+                    }
+                }
             }
         }
         
