@@ -102,13 +102,13 @@ namespace MELVABEX.Utility
                 return null;
 
             if (type.IsValueType)
-                return t;
+                return propertyInfo.GetValue(t, null);
 
             #endregion
 
-            var orin = Expression.Parameter(type, "orin"); //参数类型
+            var orin = Expression.Parameter(typeof(T), "orin"); //参数类型
 
-            var member = Expression.Property(orin, propertyInfo);
+            var member = Expression.Property(Expression.Convert(orin, type), propertyInfo);
             var convert = Expression.Convert(member, typeof(object));
 
             var func = Expression.Lambda<Func<T, dynamic>>(convert, orin).Compile();
@@ -141,6 +141,10 @@ namespace MELVABEX.Utility
                 propertyInfo.SetValue(t, null, null);
                 return;
             }
+
+            var targetType = Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
+            if (value != null && !targetType.IsInstanceOfType(value))
+                value = targetType.IsEnum ? Enum.ToObject(targetType, value) : Convert.ChangeType(value, targetType);
 
             propertyInfo.SetValue(t, value, null);
         }
