@@ -45,15 +45,16 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.AnalyseItem {
 
         private bool IsQQOnFront(int handlePosition) {
             int qqChecked = 0;
-            // Spaces and punctuation are skipped. A digit, a Chinese character or any other letter
-            // ends the search with false. Exactly two q/Q are needed, so "QQ:" passes and "qqq"
+            // Spaces and punctuation are skipped. A digit or a Chinese character ends the search,
+            // keeping the q/Q count seen so far; any other letter ends it with false. Exactly two
+            // q/Q are needed, so "QQ:" passes and "qqq"
             // fails.
             for (int i = handlePosition; i > 0; i--) {
                 var item = FullChars[i];
                 if (UtilChar.IsChineseChar(item)) {
-                    return false;
+                    return qqChecked == 2;
                 } else if (UtilChar.IsNumber(item)) {
-                    return false;
+                    return qqChecked == 2;
                 } else if (item == 'q') {
                     qqChecked++;
                 } else if (item == 'Q') {
@@ -74,9 +75,9 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.AnalyseItem {
             for (int i = handlePosition; i < FullChars.Length; i++) {
                 var item = FullChars[i];
                 if (UtilChar.IsChineseChar(item)) {
-                    return false;
+                    return qqChecked == 2;
                 } else if (UtilChar.IsNumber(item)) {
-                    return false;
+                    return qqChecked == 2;
                 } else if (item == 'q') {
                     qqChecked++;
                 } else if (item == 'Q') {
