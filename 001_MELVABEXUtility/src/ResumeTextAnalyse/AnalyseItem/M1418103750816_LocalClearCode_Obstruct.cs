@@ -35,6 +35,10 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.AnalyseItem
             // Reading starts two characters past where the label begins, so a label at index 10
             // starts at 12. At most 20 characters are considered.
             int positionBy = FullText.IndexOf("毕业时间:");
+            if (positionBy < 0)
+            {
+                return null;
+            }
             return UtilChar.GetDateOnBack(this.FullChars, positionBy + 2, 20);
         }
 
