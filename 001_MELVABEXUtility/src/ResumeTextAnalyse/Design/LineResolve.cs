@@ -46,6 +46,7 @@ namespace MELVABEX.Utility.ResumeTextAnalyse.Design
         {
             Check();
 
+            _lines.Clear();
             StringReader sr = new StringReader(_originalResumeText);
             // ReadLine splits on \r\n, \r or \n and strips the break.
             string line = sr.ReadLine();
