@@ -133,7 +133,7 @@ namespace MELVABEX.Utility
                 Code = "0";
                 result = "";
             }
-            else if (result.IndexOf("0") > -1)
+            else if (result.IndexOf('/') < 0)
             {
                 decodeResult(result);
                 result = "";

@@ -202,6 +202,9 @@ namespace MELVABEX.Tests.Areas
             var data = Get("/Tools/SMSBalance").Json("Data");
             Assert.True((bool)data["success"]);
             Assert.Equal("標準簡訊：997 , 短網址簡訊：0", (string)data["message"]);
+
+            DefaultGateway(3);
+            Assert.Equal("1000/0", (string)Get("/Tools/SMSBalance").Json("Data")["message"]);
         }
 
         // job 64: the send-message page posts what SmsSend reads; a scan file is the text it is given
