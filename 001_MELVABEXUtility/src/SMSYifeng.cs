@@ -112,9 +112,9 @@ namespace MELVABEX.Utility
                 Message = "网络或服务器异常，请稍后重试";
                 return success;
             }
-            // Setting Code also fills CodeDisplay and the Success flag. The whole response body is
-            // taken as the code.
-            this.Code = result;
+            // Setting Code also fills CodeDisplay and the Success flag. The return value inside the
+            // response envelope is taken as the code.
+            this.Code = ReturnValue(result);
             Message = this.CodeDisplay;
 
             // This local flag matches Success, since both depend only on Code being exactly "0".
@@ -151,7 +151,7 @@ namespace MELVABEX.Utility
                 Message = "网络或服务器异常，请稍后重试";
                 return success;
             }
-            this.Code = result;
+            this.Code = ReturnValue(result);
             Message = this.CodeDisplay;
 
             return success;
@@ -186,6 +186,15 @@ namespace MELVABEX.Utility
             using (Stream stream = req.GetRequestStream()) stream.Write(data, 0, data.Length);
             HttpWebResponse res = (HttpWebResponse)req.GetResponse();
             using (StreamReader sr = new StreamReader(res.GetResponseStream(), Encoding.UTF8)) return sr.ReadToEnd();
+        }
+
+        private static string ReturnValue(string body)
+        {
+            int start = body.IndexOf("<return>", StringComparison.Ordinal);
+            if (start < 0) return body.Trim();
+            start += "<return>".Length;
+            int end = body.IndexOf("</return>", start, StringComparison.Ordinal);
+            return end < 0 ? body.Trim() : body.Substring(start, end - start).Trim();
         }
 
 
