@@ -97,9 +97,9 @@ namespace MELVABEX.Utility
 
         private void decodeRet(string ret)
         {
-            // Only an exact match on a listed code counts as failure; any other reply, including
-            // unlisted codes, sets success to true.
-            if (errCodes.ContainsKey(ret))
+            // Only an exact match on a listed code other than "0" counts as failure; any other reply,
+            // including unlisted codes, sets success to true.
+            if (ret != "0" && errCodes.ContainsKey(ret))
             {
                 success = false;
                 code = ret;
