@@ -101,7 +101,7 @@ namespace MELVABEX.Utility
             // catch-all numeric entity pattern comes last so that #34, #160 and the others are
             // converted first rather than dropped.
             Regex[] myRegexArr = new Regex[] { 
-                new Regex(@"<script[^>]*?>.*?</script>",RegexOptions.IgnoreCase   |   RegexOptions.Multiline), 
+                new Regex(@"<script[^>]*?>.*?</script>",RegexOptions.IgnoreCase   |   RegexOptions.Singleline), 
                 new Regex(@"<(.[^>]*)>",RegexOptions.IgnoreCase   |   RegexOptions.Multiline), 
                 new Regex("([\r][\n])+",RegexOptions.IgnoreCase   |   RegexOptions.Multiline), 
                 new Regex(@"&(quot|#34);",RegexOptions.IgnoreCase   |   RegexOptions.Multiline), 
