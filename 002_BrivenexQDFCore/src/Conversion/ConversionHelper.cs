@@ -30,10 +30,10 @@ namespace Brivenex.QDF.Core.Conversion
                         else  
                         {
                             DateTime dt;
-                            // For any nullable non-enum target, text that parses as a date returns
-                            // a DateTime, even for int? targets. For example, "1/2/2001" is
-                            // returned as a DateTime, not converted to a number.
-                            if (DateTime.TryParse(value.ToString(), out dt))
+                            // For a nullable DateTime target, text that parses as a date returns
+                            // a DateTime. Other nullable targets are converted to their
+                            // underlying type below.
+                            if (type == typeof(DateTime) && DateTime.TryParse(value.ToString(), out dt))
                             {
                                 return dt;
                             }
