@@ -57,7 +57,7 @@ namespace Brivenex.QDF.Core.DynamicExecutors
                 // The message reports the raw value, not its type.
                 throw new InvalidCastException(String.Format(INVALIDCASTEXCEPTION,pInfo.Name,value));
             }
-            catch (Exception) { }
+            catch (NullReferenceException) when (value == null && pInfo.PropertyType.IsValueType) { }
         }
     }
 }
