@@ -75,10 +75,10 @@ namespace Brivenex.QDF.Core.Serializes
         private object _lock = new object();
 
         /// <summary>
-        /// Static and shared by every converter instance, so a type registered by any call stays
-        /// supported by every later converter as well.
+        /// Held by this converter instance only, so each converter supports just the types
+        /// registered on it.
         /// </summary>
-        private static HashSet<Type> _supplorterTypes = new HashSet<Type>();
+        private HashSet<Type> _supplorterTypes = new HashSet<Type>();
 
         public override IEnumerable<Type> SupportedTypes
         {
@@ -99,7 +99,7 @@ namespace Brivenex.QDF.Core.Serializes
         {
             lock (this._lock)
             {
-                JsonConverter._supplorterTypes.Add(type);
+                this._supplorterTypes.Add(type);
             }
         }
 
