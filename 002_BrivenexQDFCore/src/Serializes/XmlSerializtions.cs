@@ -234,12 +234,14 @@ namespace Brivenex.QDF.Core.Serializes
                             XElement subRoot = root.Element(pEntity.Name);
                             if (subRoot != null)
                             {
-                                // Class-typed properties go to EntityDeSerializInvoker before the
-                                // dictionary and collection checks, so those checks only see
-                                // non-class types such as interfaces.
-                                if (pType.IsClass)
+                                // A class that is no collection is built, filled and assigned here;
+                                // collections (class or interface) go on to the dictionary and
+                                // collection checks below.
+                                if (pType.IsClass && !pType.IsExtensionInsterface(typeof(IEnumerable)))
                                 {
-                                    EntityDeSerializInvoker(pEntity, pType, subRoot);
+                                    Object subValue = Activator.CreateInstance(pType);
+                                    EntityDeSerialize(subValue, pEntity.Protocol, subRoot);
+                                    entity.SetPropertyVal(pEntity.PropertyInfo, subValue);
                                 }
                                 else
                                 {
@@ -345,7 +347,7 @@ namespace Brivenex.QDF.Core.Serializes
             }
             Object val;
             var kProtocol = CreateInstanceAndProtocol(type, out val);
-            EntityDeSerialize(val, kProtocol, node);
+            EntityDeSerialize(val, kProtocol, node.Elements().First());
             return val;
         }
 
@@ -413,7 +415,7 @@ namespace Brivenex.QDF.Core.Serializes
                 var root = XElement.Parse(input);
                 // Returns the empty default instance when the root element name differs from the
                 // type name, instead of failing.
-                if (root.Name.LocalName.Equals(instance.GetType().Name))
+                if (root.Name.LocalName.Equals(_genericArgumentReg.Replace(instance.GetType().Name, "")))
                 {
                     EntityDeSerialize(instance, protocol != null ? protocol.IProtocol : new ProtocolImpl(type.GetProperties()), root);
                 }
