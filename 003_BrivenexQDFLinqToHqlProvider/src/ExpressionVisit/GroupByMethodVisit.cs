@@ -50,12 +50,20 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                         {
                             this._groupByInfos.ResultLambda = exp;
                             this._groupByInfos.ResultHandlerName = RESULT;
+                            if (this._groupByInfos.ElementLambda == null)
+                            {
+                                List<Type> types = (List<Type>)this._groupByInfos.GenericTypes;
+                                ParameterExpression element = Expression.Parameter(types[0], "x");
+                                this._groupByInfos.ElementLambda = Expression.Lambda(element, element);
+                                types.Insert(2, types[0]);
+                            }
                         }
                         else
                         {
-                            // An element selector is recorded, but the handler name is left as it
-                            // was.
+                            // An element selector is recorded, and the handler is set to the
+                            // key-and-element helper.
                             this._groupByInfos.ElementLambda = exp;
+                            this._groupByInfos.ResultHandlerName = KEYANDELEMENT;
 
                         }
                     }
