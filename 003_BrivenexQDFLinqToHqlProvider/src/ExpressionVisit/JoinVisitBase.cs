@@ -19,7 +19,7 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
         /// JOIN FETCH".
         /// </summary>
         private string _joinType = string.Empty;
-        private static readonly Regex _whereReg = new Regex("where", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex _whereReg = new Regex("\\bwhere\\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static readonly Regex _join= new Regex("(?:LEFT|RIGHT|INNER\\s+(OUTER\\s)?JOIN\\s+FETCH*?)" ,RegexOptions.IgnoreCase | RegexOptions.Compiled);
         public abstract  string MethodName { get;}
         public JoinVisitBase(string  joinType, StringBuilder hqlContext, Dictionary<string, object> parameters, string aliasName) :
@@ -76,9 +76,10 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
             // was.
             if(str.Length>0)
             {
-                // The regex ignores case, so any "where" text counts, including one inside a name.
-                // With no match, Index is 0 and the joins go at the very start.
-                var index = _whereReg.Match(HqlContext.ToString()).Index;
+                // The regex ignores case and matches "where" only as a whole word.
+                // With no match, the joins go at the end of the query.
+                var match = _whereReg.Match(HqlContext.ToString());
+                var index = match.Success ? match.Index : HqlContext.Length;
                 HqlContext.Insert(index, str);
             }
 
