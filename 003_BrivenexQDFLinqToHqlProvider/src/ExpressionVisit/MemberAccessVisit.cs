@@ -40,10 +40,17 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 case MemberTypes.Property:
                     {
                         PropertyInfo info = (PropertyInfo)m.Member;
-                        _methodInfo = info.GetGetMethod();
-                        // The property getter is recorded first and its owner is visited next; the
-                        // field branch reached through that visit then makes the call.
-                        return Visit(m.Expression);
+                        MethodInfo getter = info.GetGetMethod();
+                        _methodInfo = null;
+                        // The owner is visited first to obtain its value; the property getter is
+                        // then called on that value.
+                        Expression owner = Visit(m.Expression);
+                        if (_instance == null)
+                        {
+                            return owner;
+                        }
+                        _instance = new DynamicMethodExecutor(_instance, getter).Execute(null);
+                        return System.Linq.Expressions.Expression.Constant(_instance);
                     }
                 default:
                     {
