@@ -45,13 +45,14 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                     {
                         // The comma counter is local to one new { } projection, so members from
                         // separate quotes are joined only through gnumIndex.
-                        if(cnt>0)
+                        if(cnt>0 || gnumIndex>0)
                         {
                             groupMember.Append(",");
                         }
                         GroupByHelper(m, groupMember);
                         cnt++;
                     }
+                    gnumIndex++;
                     continue;
                 }
                 if(gnumIndex>0)
