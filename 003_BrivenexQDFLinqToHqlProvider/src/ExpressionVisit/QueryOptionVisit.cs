@@ -128,7 +128,7 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 // The parameter name is taken before the branch so that a constant visited later
                 // under this member uses the same, de-duplicated name.
                 _memberName = Utils.SameParameterNameHelper(m.Member.Name, this._parms);       
-                if (m.Expression.NodeType == ExpressionType.Parameter || m.Expression.NodeType == ExpressionType.MemberAccess)
+                if (m.Expression.NodeType == ExpressionType.Parameter || (m.Expression.NodeType == ExpressionType.MemberAccess && IsParameterRooted(m.Expression)))
                 {
                     string fullMemberName = m.ToString();
                     // Strips the lambda parameter name, so "x.Dept.Name" becomes "Dept.Name" after
@@ -145,8 +145,21 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                         ConstantAccessHelper(obj);
                     }
                 }
+                else if (m.Expression.NodeType == ExpressionType.MemberAccess)
+                {
+                    ConstantAccessHelper(Expression.Lambda(m).Compile().DynamicInvoke());
+                }
             }
             return m;
+        }
+
+        private static bool IsParameterRooted(Expression e)
+        {
+            while (e is MemberExpression)
+            {
+                e = ((MemberExpression)e).Expression;
+            }
+            return e != null && e.NodeType == ExpressionType.Parameter;
         }
 
         /// <summary>
@@ -167,6 +180,8 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
         {
             if (value == null)
             {
+                this._cmd.AppendFormat(":{0})", _memberName);
+                this._parms[_memberName] = value;
                 return;
             }
             // A nested IQueryable is inlined as a subquery, and its parameters are merged into

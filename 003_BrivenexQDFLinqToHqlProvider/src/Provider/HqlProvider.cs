@@ -115,7 +115,7 @@ namespace Brivenex.QDF.LinqToHqlProvider.Provider
             {
                 // Collection values go through SetParameterList so a list can bind to one named
                 // parameter. A string is not an ICollection, so it still binds as one value.
-                if (pair.Value.GetType().IsExtensionInsterfaces(typeof(System.Collections.ICollection)))
+                if (pair.Value != null && pair.Value.GetType().IsExtensionInsterfaces(typeof(System.Collections.ICollection)))
                 {
                     Query.SetParameterList(pair.Key, (System.Collections.ICollection)pair.Value);
                 }
@@ -130,7 +130,7 @@ namespace Brivenex.QDF.LinqToHqlProvider.Provider
         {
             foreach (KeyValuePair<string, object> pair in _parameters)
             {
-                if (pair.Value.GetType().IsExtensionInsterfaces(typeof(System.Collections.ICollection)))
+                if (pair.Value != null && pair.Value.GetType().IsExtensionInsterfaces(typeof(System.Collections.ICollection)))
                 {
                     query.SetParameterList(pair.Key, (System.Collections.ICollection)pair.Value);
                 }
