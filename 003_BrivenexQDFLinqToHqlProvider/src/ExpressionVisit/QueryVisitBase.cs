@@ -150,7 +150,11 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                 if (m.Expression.NodeType == System.Linq.Expressions.ExpressionType.MemberAccess && property != null)
                 {
                     var expression = (MemberExpression) m.Expression;
-                    if (expression.Expression.NodeType != System.Linq.Expressions.ExpressionType.Parameter)
+                    if (expression.Expression == null)
+                    {
+                        val = GetObjVal(expression);
+                    }
+                    else if (expression.Expression.NodeType != System.Linq.Expressions.ExpressionType.Parameter)
                     {
                         var constantE = Visit(m.Expression) as ConstantExpression;
                         if (constantE != null)
@@ -170,11 +174,15 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                         {
                             list.Add(ce.Value);
                         }
+                        else
+                        {
+                            list.Add(Expression.Lambda(argsE).Compile().DynamicInvoke());
+                        }
                         return list;
                     });
 
-                    // Only constant arguments are collected, so a constructor with non-constant
-                    // arguments gets too few arguments and fails.
+                    // Non-constant arguments are evaluated, so the constructor receives every
+                    // argument.
                     val = newE.Constructor.Invoke(args.ToArray());
                 }
                 else if (m.Expression.NodeType == System.Linq.Expressions.ExpressionType.Constant)
@@ -186,6 +194,10 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                     }
                     return cExp.Value;
                 }
+            }
+            else
+            {
+                return Expression.Lambda(m).Compile().DynamicInvoke();
             }
             if (val != null)
             {
@@ -501,6 +513,14 @@ namespace Brivenex.QDF.LinqToHqlProvider.ExpressionVisit
                     .Where(ecall => ecall.MethodName.Equals(NOT + call.Method.Name)).FirstOrDefault();
 
                 if(callVisit!=null){
+                    string nodeText = node.ToString().Replace(ANDALSO, AND).Replace(ORELSE, OR);
+                    if (_binaryStart && _sb.ToString().Contains(nodeText))
+                    {
+                        StringBuilder text = new StringBuilder();
+                        var result = callVisit.MethodHandler(_ailasName, call, text, _parameters);
+                        _sb.Replace(nodeText, text.ToString());
+                        return result;
+                    }
                     return callVisit.MethodHandler(_ailasName, call, _sb, _parameters);
                 }
 
