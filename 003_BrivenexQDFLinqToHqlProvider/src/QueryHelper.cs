@@ -150,7 +150,8 @@ namespace Brivenex.QDF.LinqToHqlProvider
                                         listBool.Add(boolTemp);
                                         continue;
                                     }
-                                    if (DateTime.TryParse(val, out dateVal))
+                                    decimal numTemp;
+                                    if (!decimal.TryParse(val, out numTemp) && DateTime.TryParse(val, out dateVal))
                                     {
                                         listDate.Add(dateVal);
                                         continue;
@@ -179,7 +180,7 @@ namespace Brivenex.QDF.LinqToHqlProvider
                                 break;
                             }
                             bool bVal = false;
-                            // A single value is tried as bool, then date, then Guid; if none
+                            // A single value is tried as bool, then date (text that is no number), then Guid; if none
                             // matches, the original object is passed unchanged.
                             if (bool.TryParse(valStr, out bVal))//布尔类型
                             {
@@ -187,7 +188,8 @@ namespace Brivenex.QDF.LinqToHqlProvider
                                 break;
                             }
                             DateTime dVal = DateTime.Now;
-                            if (DateTime.TryParse(valStr, out dVal))//日期类型
+                            decimal numVal;
+                            if (!decimal.TryParse(valStr, out numVal) && DateTime.TryParse(valStr, out dVal))//日期类型
                             {
                                 Parms[key] = dVal;
                                 break;
