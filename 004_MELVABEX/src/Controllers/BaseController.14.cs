@@ -133,7 +133,7 @@ namespace MELVABEX.Controllers
          public void SaveBegin()
         {
             var begindate = DateTime.Now;
-            AppDomain.CurrentDomain.SetData("BeginTime", begindate);
+            System.Web.HttpContext.Current.Items["BeginTime"] = begindate;
         }
          /// <summary>
          /// 系统监控方法
@@ -144,11 +144,10 @@ namespace MELVABEX.Controllers
          public void SaveSystemLoggDate(object[] target, object  res, NameValueCollection headers,long status,string urlpath,string methodName)
          {
                          var endTime = DateTime.Now;
-                        // The cast throws if SaveBegin has not stored a start time, or if a
-                        // previous call already cleared it to null. The value is shared across the
-                        // whole AppDomain, so concurrent requests overwrite each other's start
-                        // time.
-                        var beginDate = (DateTime)AppDomain.CurrentDomain.GetData("BeginTime");
+                        // The start time is kept per request. If SaveBegin has not stored one, the
+                        // end time is used and the duration is zero.
+                        var beginData = System.Web.HttpContext.Current.Items["BeginTime"];
+                        var beginDate = beginData is DateTime ? (DateTime)beginData : endTime;
                         SaveSystemLog(
                         beginDate,
                         target != null && target.Length > 0 ? CutLength(JsonConvert.SerializeObject(target[0]), 1024) : "",
@@ -161,7 +160,7 @@ namespace MELVABEX.Controllers
                         );
 
                         // Clears the start time so the next request must call SaveBegin again.
-                        AppDomain.CurrentDomain.SetData("BeginTime",null);
+                        System.Web.HttpContext.Current.Items.Remove("BeginTime");
          }
 
          /// <summary>
