@@ -47,10 +47,11 @@ namespace MELVABEX.Controllers
             }
 
             // 验证登陆用户所拥有的序列号列表中是否包含本次请求的序列号
-            var user = MELVABEXSessionManager.Identity().Current;
+            var ship = MELVABEXSessionManager.Identity();
+            var user = ship == null ? null : ship.Current;
             // The device serial from the header must be one of the serials held by the session
             // user, so a request cannot present another device's serial.
-            if (!user.DeviceSnList.ContainsKey(deviceSn))
+            if (user == null || !user.DeviceSnList.ContainsKey(deviceSn))
             {
                 throw new MELVABEXException("请登录系统后再操作！", DEVICESNNOTBINDCODE);
             }
