@@ -52,7 +52,7 @@ namespace MELVABEX.Controllers
             StringBuilder strInsert = new StringBuilder();
             strInsert.Append("insert into MELVABEX_Customer_Service ");
             strInsert.Append(" (OperatorId,CustomerId,ClaimDate,RecycleTime,LastVisitTime,IsRead,Basic_AppId,Basic_CreatedBy,Basic_CreatedDate) ");
-            strInsert.Append(" select OwnerId,CustomerId,GETDATE(),NULL,cv.CreatedTime,0,Basic_AppId,Basic_CreatedBy,GETDATE() from LqMELVABEX_Customer c ");
+            strInsert.Append(" select OwnerId,c.CustomerId,GETDATE(),NULL,cv.CreatedTime,0,Basic_AppId,Basic_CreatedBy,GETDATE() from LqMELVABEX_Customer c ");
             strInsert.Append(" left join ");
             strInsert.Append(" ( ");
             // rn=1 keeps only the newest visit per customer, so each customer yields at most one
