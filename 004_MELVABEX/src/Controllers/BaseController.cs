@@ -230,7 +230,7 @@ namespace MELVABEX.Controllers
                 //下属权限指定用户范围
                 case DataAuthModal.CustomAth:
                     {
-                        var userIds = usersAuth.RoleDataAuth.Users;
+                        var userIds = usersAuth.RoleDataAuth.Users ?? new List<long> { memberShip.Current.Id };
                         // A single user becomes an equality test rather than an IN list. If the
                         // Users list is empty, neither branch runs and an empty string (no filter)
                         // is returned.

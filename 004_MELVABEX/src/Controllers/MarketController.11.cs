@@ -137,7 +137,7 @@ namespace MELVABEX.Controllers
                 Models.Entity.RoleAuths auth = memberShip.GetDataAuth(2020400);
                 if (auth.RoleDataAuth.DataAuthModal == DataAuthModal.CustomAth)
                 {
-                    IList<long> userlist = auth.RoleDataAuth.Users;
+                    IList<long> userlist = auth.RoleDataAuth.Users ?? new List<long> { memberShip.Current.Id };
                     if (userlist.Count == 0)
                         userlist.Add(0);
                     sbSql.Append(" and AssignUser in(" + string.Join(",", userlist) + ")");
