@@ -175,7 +175,7 @@ namespace MELVABEX.Controllers
             var typeValue = model.Type;
             // A default main contact is built from the customer's own contact fields when the
             // customer has no contacts.
-            if ((typeValue != 1 && model.Contacts == null) || model.Contacts.Count == 0)
+            if ((typeValue != 1 && model.Contacts == null) || model.Contacts == null || model.Contacts.Count == 0)
             {
                 var contactName = model.ContactorName.Trim();
                 // The name is cut to its first six characters. For example, a name of nine

@@ -794,6 +794,10 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(tag.Substring(0, 6) + "|1|010-1234567", Convert.ToString(Sql("SELECT CONCAT(Name, '|', IsFirst, '|', OfficeTel) FROM Contacts WHERE Customer = @p0", id)));
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageFlow WHERE (ModelName = 'Customer' AND ModelId = @p0) OR (ModelName = 'Contacts' AND ModelId IN (SELECT Id FROM Contacts WHERE Customer = @p0))", id)));
 
+            var firm = Post("/Customer/SetCustomer", "Name=" + tag + "f&Type=1&SuperiorCategoryId=10107&CategoryId=5&ContactorName=" + tag.Substring(0, 8) + "&CompanyTel1=010-1234567");
+            Assert.True((bool)firm.Json("Result"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Contacts WHERE Customer = @p0 AND IsFirst = 1", (long)firm.Json("Data"))));
+
             Assert.Equal("客户类别不能为空！", (string)Ajax("POST", "/Customer/SetCustomer", "Name=" + tag + "&SuperiorCategoryId=10107&ContactorName=x").Json("Message"));
             // A member without the right to add end customers (1020102) is refused with the program's message.
             Assert.False((bool)Ajax("POST", "/Customer/SetCustomer", form, SignInPlainUser(1020100)).Json("Result"));
