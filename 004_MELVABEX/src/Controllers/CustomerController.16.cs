@@ -151,7 +151,7 @@ namespace MELVABEX.Controllers
                             var list = new List<string>();
 
                             if (ids != null)
-                                foreach (var o in dicts)
+                                foreach (var o in dicts.ProductIds)
                                 {
                                     Predicate<long> predicate = delegate (long id)
                                     {
