@@ -201,6 +201,7 @@ namespace MELVABEX.Controllers
         {
             StringBuilder sb = new StringBuilder(100);
             sb.Append(@" select _customer data from Customer _customer");
+            int selectLength = sb.Length;
             StringBuilder sbCount = new StringBuilder();
             sbCount.Append(@"select Count(*) data from Customer _customer");
             var cParameters = new Dictionary<string, object>();
@@ -265,7 +266,7 @@ namespace MELVABEX.Controllers
             }
 
 
-            sbCount.Append(sb);
+            sbCount.Append(sb.ToString(selectLength, sb.Length - selectLength));
 
             var userComplicatedView = !curr.IsSuperAdmin && curr.HasAuthorize(1020112L, 0L, AuthCheckBehavior.Return);
             if (userComplicatedView)
