@@ -37,6 +37,12 @@ namespace MELVABEX.Controllers
             Customer customer = factory.Create<Customer>().Where(p => p.Id == id).FirstOrDefault();
             // An unknown id stops here, before any SQL text is built.
             if (customer == null) { return ToJson(false, "错误：没有此客户"); }
+            long mid = memberShip.Current.Id;
+            if (!memberShip.HasAuthorize(customer.SuperiorCategoryId ?? 0, customer.Owner ?? 0, AuthCheckBehavior.Return)
+                && !OwnerCustomer(customer) && (customer.ShareTo == null || customer.ShareTo.IndexOf(mid) == -1))
+            {
+                return ToJson(false, "错误：你没有访问权限");
+            }
             // A missing dateType falls back to 1, the monthly branch.
             if (dateType == null) { dateType = 1; }
             DateTime now = DateTime.Now;
@@ -92,9 +98,9 @@ namespace MELVABEX.Controllers
                 INNER JOIN IPS_Product p ON p.id=d.productid
                 LEFT JOIN ips_memberGrade b ON b.id=f.customergrade 
                 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
-                WHERE  d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0} AND f.status=0 AND f.createDate>='{1:yyyy-MM-dd}' AND f.createDate<='{2:yyyy-MM-dd}'
+                WHERE  d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0} AND f.status=0 AND f.createDate>='{1:yyyy-MM-dd}' AND f.createDate<='{2:yyyy-MM-dd} 23:59:59'
                 GROUP BY toYear(f.createDate), toMonth(f.createDate) ,toDayOfMonth(f.createDate)  , bb.realtitle
-                ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC";
+                ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC;";
                     // Statements are appended in a fixed order, and this order is the order of the
                     // result sets. The batch in sql holds status 0 price sums, then status 1 price
                     // sums; sql2 holds the matching order counts. Each one, when comparing, is
@@ -111,9 +117,9 @@ namespace MELVABEX.Controllers
                 INNER JOIN IPS_Product p ON p.id=d.productid
                 LEFT JOIN ips_memberGrade b ON b.id=f.customergrade 
                 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
-                WHERE  d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0} AND f.status=1 AND f.createDate>='{1:yyyy-MM-dd}' AND f.createDate<='{2:yyyy-MM-dd}'
+                WHERE  d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0} AND f.status=1 AND f.createDate>='{1:yyyy-MM-dd}' AND f.createDate<='{2:yyyy-MM-dd} 23:59:59'
                 GROUP BY toYear(f.createDate), toMonth(f.createDate)  , toDayOfMonth(f.createDate), bb.realtitle
-                ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC";
+                ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC;";
                     sql.AppendFormat(data_sql, id, startDate, endDate);
                     if (compare) { sql.AppendFormat(data_sql, id, startDate2, endDate2); }
 
@@ -128,9 +134,9 @@ namespace MELVABEX.Controllers
                 INNER JOIN IPS_Product p ON p.id=d.productid
                 LEFT JOIN ips_memberGrade b ON b.id=f.customergrade 
                 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
-                WHERE  d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0} AND f.status=0 AND f.createDate>='{1:yyyy-MM-dd}' AND f.createDate<='{2:yyyy-MM-dd}'
+                WHERE  d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0} AND f.status=0 AND f.createDate>='{1:yyyy-MM-dd}' AND f.createDate<='{2:yyyy-MM-dd} 23:59:59'
                 GROUP BY toYear(f.createDate), toMonth(f.createDate)  , toDayOfMonth(f.createDate), bb.realtitle
-                ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC";
+                ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC;";
                     sql2.AppendFormat(data_sql, id, startDate, endDate);
                     if (compare) { sql2.AppendFormat(data_sql, id, startDate2, endDate2); }
 
@@ -141,9 +147,9 @@ namespace MELVABEX.Controllers
                 INNER JOIN IPS_Product p ON p.id=d.productid
                 LEFT JOIN ips_memberGrade b ON b.id=f.customergrade 
                 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
-                WHERE  d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0} AND f.status=1 AND f.createDate>='{1:yyyy-MM-dd}' AND f.createDate<='{2:yyyy-MM-dd}'
+                WHERE  d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0} AND f.status=1 AND f.createDate>='{1:yyyy-MM-dd}' AND f.createDate<='{2:yyyy-MM-dd} 23:59:59'
                 GROUP BY toYear(f.createDate), toMonth(f.createDate)  , toDayOfMonth(f.createDate), bb.realtitle
-                ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC";
+                ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC;";
                     sql2.AppendFormat(data_sql, id, startDate, endDate);
                     if (compare) { sql2.AppendFormat(data_sql, id, startDate2, endDate2); }
 
@@ -161,7 +167,7 @@ LEFT JOIN ips_memberGrade b ON b.id=f.customergrade
 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
 WHERE d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0} AND f.status=0 AND toYear(f.createDate) =toYear(now())
 GROUP BY toYear(f.createDate)  , bb.realtitle
-ORDER BY toYear(f.createDate) DESC  ";
+ORDER BY toYear(f.createDate) DESC  ;";
                     // The yearly and multi-year statements only have a {0} placeholder. The extra
                     // date arguments are ignored by the format, so the year comes from now(), not
                     // from startDate or endDate, and the comparison copy repeats the same year.
@@ -177,7 +183,7 @@ LEFT JOIN ips_memberGrade b ON b.id=f.customergrade
 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
 WHERE d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0}  AND f.status=1 AND toYear(f.createDate) =toYear(now())
 GROUP BY toYear(f.createDate)  , bb.realtitle
-ORDER BY toYear(f.createDate) DESC  ";
+ORDER BY toYear(f.createDate) DESC  ;";
                     sql.AppendFormat(data_sql, id);
                     if (compare) { sql.AppendFormat(data_sql, id, startDate2, endDate2); }
 
@@ -194,7 +200,7 @@ LEFT JOIN ips_memberGrade b ON b.id=f.customergrade
 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
 WHERE d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0}  AND f.status=0 AND toYear(f.createDate) =toYear(now())
 GROUP BY toYear(f.createDate)  , bb.realtitle
-ORDER BY toYear(f.createDate) DESC    ";
+ORDER BY toYear(f.createDate) DESC    ;";
                     sql2.AppendFormat(data_sql, id, startDate, endDate);
                     if (compare) { sql2.AppendFormat(data_sql, id, startDate2, endDate2); }
 
@@ -207,7 +213,7 @@ LEFT JOIN ips_memberGrade b ON b.id=f.customergrade
 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
 WHERE d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0}  AND f.status=1 AND toYear(f.createDate) =toYear(now())
 GROUP BY toYear(f.createDate)  , bb.realtitle
-ORDER BY toYear(f.createDate) DESC  ";
+ORDER BY toYear(f.createDate) DESC  ;";
                     sql2.AppendFormat(data_sql, id);
                     if (compare) { sql2.AppendFormat(data_sql, id, startDate2, endDate2); }
 
@@ -234,7 +240,7 @@ LEFT JOIN ips_memberGrade b ON b.id=f.customergrade
 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
 WHERE d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0} AND f.status=0 AND toQuarter(f.createDate)=toQuarter(now()) AND toYear(f.createDate)=toYear(now()) 
 GROUP BY toYear(f.createDate), toMonth(f.createDate)  , toDayOfMonth(f.createDate), bb.realtitle
-ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC";
+ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC;";
                     sql.AppendFormat(data_sql, id);
                     if (compare) { sql.AppendFormat(data_sql, id, startDate2, endDate2); }
 
@@ -247,7 +253,7 @@ LEFT JOIN ips_memberGrade b ON b.id=f.customergrade
 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
 WHERE d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0}  AND f.status=1 AND toQuarter(f.createDate)=toQuarter(now()) AND toYear(f.createDate) =toYear(now())
 GROUP BY toYear(f.createDate), toMonth(f.createDate)  , toDayOfMonth(f.createDate), bb.realtitle
-ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC";
+ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC;";
                     sql.AppendFormat(data_sql, id);
                     if (compare) { sql.AppendFormat(data_sql, id, startDate2, endDate2); }
 
@@ -264,7 +270,7 @@ LEFT JOIN ips_memberGrade b ON b.id=f.customergrade
 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
 WHERE d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0}  AND f.status=0 AND toQuarter(f.createDate)=toQuarter(now()) AND toYear(f.createDate) =toYear(now()) 
 GROUP BY toYear(f.createDate), toMonth(f.createDate)  , toDayOfMonth(f.createDate), bb.realtitle
-ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC";
+ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC;";
                     sql2.AppendFormat(data_sql, id);
                     if (compare) { sql2.AppendFormat(data_sql, id, startDate2, endDate2); }
 
@@ -277,7 +283,7 @@ LEFT JOIN ips_memberGrade b ON b.id=f.customergrade
 LEFT JOIN ips_memberGrade bb ON b.parentid=bb.id AND f.customergrade LIKE bb.path+'/%#' 
 WHERE d.isvalid=1 AND f.isvalid=1 AND bb.isvalid=1 AND b.isvalid=1 AND f.customerId={0}  AND f.status=1 AND toQuarter(f.createDate)=toQuarter(now()) AND toYear(f.createDate) =toYear(now()) 
 GROUP BY toYear(f.createDate), toMonth(f.createDate)  , toDayOfMonth(f.createDate), bb.realtitle
-ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC";
+ORDER BY toYear(f.createDate) DESC, toMonth(f.createDate) DESC ,toDayOfMonth(f.createDate) DESC;";
                     sql2.AppendFormat(data_sql, id);
                     if (compare) { sql2.AppendFormat(data_sql, id, startDate2, endDate2); }
                     break;
