@@ -61,6 +61,7 @@ namespace MELVABEX.Controllers
             StringBuilder sql = new StringBuilder();
             GetSqlIn(memberShip, 6050100, "fsdg", "");
             var qqq = GetCustomerSqlWhere(memberShip);
+            if (string.IsNullOrWhiteSpace(qqq)) qqq = "1=1";
             //计划
             sql.AppendFormat(" SELECT TOP {0} a.n as Name, '计划' as Type, a.Addtime DATETIME, a.Id FROM dbo.MELVABEX_Plan AS a ", top);
             sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", qqq);
@@ -69,7 +70,7 @@ namespace MELVABEX.Controllers
             sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", qqq);
             //诉求
             sql.AppendFormat(" SELECT TOP {0} A.n as Name, '诉求' as Type, A.Addtime DATETIME, A.Id FROM dbo.MELVABEX_Approach AS A ", top);
-            sql.Append(" ORDER BY DATETIME desc; ");
+            sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", qqq);
             //商机
             sql.AppendFormat(" SELECT TOP {0} A.n as Name, '商机' as Type, A.Addtime DATETIME, A.Id FROM dbo.MELVABEX_SalesOpportunities AS A ", top);
             sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", qqq);
