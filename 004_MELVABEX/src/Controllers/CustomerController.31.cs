@@ -141,7 +141,7 @@ namespace MELVABEX.Controllers
                                 HasAuthorize_UpdFlag = curr.HasAuthorize(1020703, customer.Owner.Value, AuthCheckBehavior.Return) || customer.IsOpen;
                                 isAuthorize_TrackFlag = curr.HasAuthorize(1020704, customer.Owner.Value, AuthCheckBehavior.Return);
                                 HasAuthorize_TrackFlag = curr.HasAuthorize(1020705, customer.Owner.Value, AuthCheckBehavior.Return);
-                                HasAuthorize_CalledNumFlag = curr.HasAuthorize(1020307, customer.Owner.Value, AuthCheckBehavior.Return);
+                                HasAuthorize_CalledNumFlag = curr.HasAuthorize(1020707, customer.Owner.Value, AuthCheckBehavior.Return);
                                 // This category never allows a change of owner, whatever the
                                 // settings or the user's rights.
                                 HasAuthorize_ChangeOwnerFlag = false;
