@@ -105,10 +105,10 @@ namespace MELVABEX.Controllers
 
                 if (customerSettings.NoVisitRecoveryDays > 0)
                 {
-                    // Nullable comparison is false when OwnerTime has no value, so the branch then
-                    // reads OwnerTime.Value and throws. The later of the last visit and the owner
+                    // When OwnerTime has no value the last visit is used alone. The later of the
+                    // last visit and the owner
                     // assignment time is the base.
-                    DateTime recoveryDate = customer.LastVisit > customer.OwnerTime ? customer.LastVisit.Value : customer.OwnerTime.Value;
+                    DateTime recoveryDate = !customer.OwnerTime.HasValue || customer.LastVisit > customer.OwnerTime ? customer.LastVisit.Value : customer.OwnerTime.Value;
                     // The reclaim date adds both settings to that base, e.g. a last visit on day 0
                     // with an interval of 30 and recovery days of 15 gives day 45.
                     recoveryDate = recoveryDate.AddDays(customerSettings.NoVisitRecoveryDays.Value + customerSettings.CustomerVisitInterval.Value);
