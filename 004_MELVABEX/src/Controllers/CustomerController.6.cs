@@ -76,7 +76,7 @@ namespace MELVABEX.Controllers
         public ActionResult TopCount(ICBCRMQueryFactory factory, MemberShip memberShip)
         {
             long userId = memberShip.Current.Id;
-            string userIdWhere1 = "WHERE [ownerType] = 2 AND ARRAY[{0}] && ARRAY[owner_id] ";
+            string userIdWhere1 = "where owner_type = 2 and ARRAY[{0}] && ARRAY[owner_id] ";
             string userIdWhere2 = "where owner_type = 2 and ARRAY[{0}] && ARRAY[owner_role_group_id] ";
             string roleGroupIdWhere = " and in_recycle_bin = 0";
             roleGroupIdWhere = string.Format(roleGroupIdWhere, userId);
@@ -94,7 +94,7 @@ namespace MELVABEX.Controllers
             }
             else
             {
-                sql += " select count(Id) from {0}Customer where in_recycle_bin = 1 or is_open = 2 or (owner_type = 2 and '@userId'+',' NOT like '%'+owner_id+'%' and '@roleGroupId'+','  NOT LIKE '%'+owner_role_group_id+'%') ";
+                sql += " select count(Id) from {0}Customer where in_recycle_bin = 1 or is_open = 2 or (owner_type = 2 and '{1}'+',' NOT like '%'+owner_id+'%' and '{1}'+','  NOT LIKE '%'+owner_role_group_id+'%') ";
             }
 
             // {0} adds the table prefix to every Customer table name, and {1} puts the user id
@@ -117,10 +117,10 @@ namespace MELVABEX.Controllers
                 MyPotentialCount = table.Rows[0][0].ToString(),
                 MyCustomerCount = table.Rows[1][0].ToString(),
                 PublicPotentialCount = table.Rows[2][0].ToString(),
-                CustomerCount = table.Rows[3][0].ToString(),
-                DelayCustomerCount = table.Rows[4][0].ToString(),
-                ContractCustomerCount = table.Rows[5][0].ToString(),
-                ORurchaseCustomerCount = table.Rows[6][0].ToString()
+                CustomerCount = table.Rows.Count > 3 ? table.Rows[3][0].ToString() : string.Empty,
+                DelayCustomerCount = table.Rows.Count > 4 ? table.Rows[4][0].ToString() : string.Empty,
+                ContractCustomerCount = table.Rows.Count > 5 ? table.Rows[5][0].ToString() : string.Empty,
+                ORurchaseCustomerCount = table.Rows.Count > 6 ? table.Rows[6][0].ToString() : string.Empty
             };
 
             return this.ToJson(true, "", "", result);
