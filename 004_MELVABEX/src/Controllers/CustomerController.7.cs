@@ -117,7 +117,7 @@ namespace MELVABEX.Controllers
                 {
                     myCount = Convert.ToInt32(dt.Rows[0]["myCustomer"]),
                     memberCount = Convert.ToInt32(dt.Rows[0]["members"]),
-                    amount = Convert.ToDecimal(dtDept.Rows[0]["amount"]),
+                    amount = Convert.ToDecimal(dt.Rows[0]["amount"]),
                     deptCount = Convert.ToDecimal(dtDept.Rows[0]["deptCustomer"])
                 };
 
