@@ -6,6 +6,7 @@ using NHibernate;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Web.Mvc;
@@ -28,15 +29,15 @@ namespace MELVABEX.Controllers
             arr = new List<object>();
             DateTime currentdate = DateTime.Now;
             DateTime twoyear = currentdate.AddYears(-2);
-            // DateTime.ToString() follows the server culture and carries a time part, so the text
-            // handed to the query depends on both.
-            sSql = CreateQuerySQL(twoyear.ToString(), id);
+            // The date is written as yyyy/MM/dd with the invariant culture and no time part, so the
+            // text handed to the query matches the style 111 text it is compared with.
+            sSql = CreateQuerySQL(twoyear.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), id);
             arr.Add(GetItem(factory.NRepository.Find(sSql)));
             // The earlier years are worked out from fresh calls to DateTime.Now, so close to a
             // date boundary the three points may not share one reference instant.
-            sSql = CreateQuerySQL(DateTime.Now.AddYears(-1).ToString(), id);
+            sSql = CreateQuerySQL(DateTime.Now.AddYears(-1).ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), id);
             arr.Add(GetItem(factory.NRepository.Find(sSql)));
-            sSql = CreateQuerySQL(DateTime.Now.ToString(), id);
+            sSql = CreateQuerySQL(DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), id);
             arr.Add(GetItem(factory.NRepository.Find(sSql)));
             // The array goes out under the key DataInfo with success set and an empty message; its
             // order is the order of the Add calls above.
