@@ -176,12 +176,14 @@ namespace MELVABEX.Controllers
 
             if (addTime1 != null)
             {
-                hsql.AppendFormat(" and x.AddTime >= {0} ", addTime1);
+                hsql.Append(" and x.AddTime >= :addTime1 ");
+                parameters["addTime1"] = addTime1.Value;
             }
 
             if (addTime2 != null)
             {
-                hsql.AppendFormat(" and x.AddTime <= {0} ", addTime2);
+                hsql.Append(" and x.AddTime <= :addTime2 ");
+                parameters["addTime2"] = addTime2.Value;
             }
 
             // 客户地区切换
@@ -213,8 +215,8 @@ namespace MELVABEX.Controllers
                 }
             }
 
-            // parameters is still empty here. Every filter above was written straight into the HQL
-            // text.
+            // parameters holds only the add-time bounds. Every other filter above was written
+            // straight into the HQL text.
             return customerQueryToExcel2(factory, memberShip, hsql.ToString(), parameters, pageIndex, pageSize);
         }
 

@@ -360,6 +360,7 @@ namespace MELVABEX.Tests.Areas
             var export = Post("/Customer/ExportToExcel", "setBelong=true&uids=" + first + "," + second).Json("Data");
             Assert.Equal(2, (int)export["totalCount"]);
             Assert.Equal(new[] { first, second }, ((JArray)export["rows"]).Select(r => (long)r["Id"]).OrderBy(i => i));
+            Assert.Equal(2, (int)Post("/Customer/ExportToExcel", "setBelong=true&uids=" + first + "," + second + "&addTime1=2000-01-01&addTime2=2100-01-01").Json("Data")["totalCount"]);
             Assert.Equal(0, (int)Post("/Customer/ExportToExcel", "setBelong=true").Json("Data")["totalCount"]);
             // A category is one of the customer's two (superior and own).
             Assert.Equal(2, (int)Post("/Customer/ExportToExcel", "sCat=10107&setBelong=true&uids=" + first + "," + second).Json("Data")["totalCount"]);
