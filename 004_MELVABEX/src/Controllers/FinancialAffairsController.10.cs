@@ -30,7 +30,7 @@ namespace MELVABEX.Controllers {
 					the_pagers = the_pagers.Where(a => a.Contract.ContractName.Contains(key));
 				}else if (category == "合同编号") {
 					long id; long.TryParse(key, out id);
-					the_pagers = the_pagers.Where(a => a.Id == id);
+					the_pagers = the_pagers.Where(a => a.Contract.Id == id);
 				}else if (category == "客户名称") {
 					the_pagers = the_pagers.Where(a => a.CustomerName.Contains(key));
 				}
