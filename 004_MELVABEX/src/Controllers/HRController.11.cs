@@ -46,6 +46,11 @@ namespace MELVABEX.Controllers
                 }
             }
 
+            if (model == null)
+            {
+                return ToJson(false, "无对应数据", "", null);
+            }
+
             model.EmployeeFamily = factory.Query<EmployeeFamily>().Where(m => m.ArchiveId == id).ToList();
             model.EmployeeEducationHistory = factory.Query<EmployeeEducationHistory>().Where(m => m.EmployeeId == id).ToList();
             model.EmployeeWorkHistory = factory.Query<EmployeeWorkHistory>().Where(m => m.EmployeeId == id).ToList();
