@@ -33,7 +33,7 @@ namespace MELVABEX.Controllers
             {
                 return ToJson(false, "无此记录、无权限", "", null, null);
             }
-            userOneId = entity.Id;
+            userOneId = Convert.ToInt64(entity.UserId);
 
             //用来存放查询的schema
             StringBuilder sbSameQuery = new StringBuilder();
