@@ -72,9 +72,8 @@ namespace MELVABEX.Controllers
                 else
                 {
                     // Clearing RewardNumber removes the points entry, so the delta is zero minus
-                    // the old signed value. The empty old flag keeps the new flag from changing
-                    // the sign of the zero.
-                    i = countIntegral(integral.IntegralNumber, 0, "", model.InRewardName);
+                    // the old signed value. The stored old flag gives the old value its sign.
+                    i = countIntegral(integral.IntegralNumber, 0, integral.InRewardName, model.InRewardName);
                     Integral oldIntegral = factory.Create<Integral>(true, new DataAuthAdapterMetaData(6060101, "DataAuth", "")).Where(p => p.SourceId == model.Id && p.IntegralSource == "n").FirstOrDefault();
                     factory.Repository.Delete(oldIntegral);
                     factory.Repository.SubmitChange();
