@@ -94,7 +94,7 @@ namespace MELVABEX.Controllers
         {
             try
             {
-                if (curPage.FilterEntity.filterise == 9)
+                if (curPage.FilterEntity != null && curPage.FilterEntity.filterise == 9)
                 {
                     curPage.FilterEntity.keyword = HttpUtility.UrlDecode(curPage.FilterEntity.keyword);
                 }
@@ -111,7 +111,7 @@ namespace MELVABEX.Controllers
                     page.sidx = null == curPage.FilterEntity.sidx ? "Id" : curPage.FilterEntity.sidx;
                     page.sord = null == curPage.FilterEntity.sord ? "desc" : curPage.FilterEntity.sord;
                 }
-                var Entities = (Servicebase as HQLSimpleObjectService).ExecNhQuery(MethodBase.GetCurrentMethod().DeclaringType, curPage.FilterEntity, "GetResumeListHQL", null, curPage.FilterEntity.sidx != null);
+                var Entities = (Servicebase as HQLSimpleObjectService).ExecNhQuery(MethodBase.GetCurrentMethod().DeclaringType, curPage.FilterEntity, "GetResumeListHQL", null, curPage.FilterEntity != null && curPage.FilterEntity.sidx != null);
                 var totalrecord = Servicebase.GetTotalCount(curPage.FilterEntity, MethodBase.GetCurrentMethod().DeclaringType, "GetResumeListHQL");
                 page.TotalCount = totalrecord[0];
                 page.TotalPages = (int)Math.Ceiling(Convert.ToDouble(totalrecord[0]) / Convert.ToDouble(curPage.PageSize));
@@ -159,7 +159,7 @@ namespace MELVABEX.Controllers
                     curPage.FilterEntity.HrIdsOrId.Add(7);
                     curPage.FilterEntity.HrIdsOrId.Add(8);
                     curPage.FilterEntity.postprocess = 7;
-                    string ids = curPage.FilterEntity.ids;
+                    string[] ids = curPage.FilterEntity.ids.Split(',');
                     Entities = Entities.Where(c => ids.Contains(c.Id + ""));
                 }
 
@@ -277,16 +277,16 @@ namespace MELVABEX.Controllers
                     {
                         if (args.PropName.Equals("postid"))
                             args.Handled = true;
-                        args.JObject.Add("chinaDate", (long)args.JObject.GetValue("chinaDate"));
-                        args.JObject.Add("modifytime_format", args.JObject.GetValue("modifytime_format").ToString());
+                        args.JObject["chinaDate"] = (long)args.JObject.GetValue("chinaDate");
+                        args.JObject["modifytime_format"] = args.JObject.GetValue("modifytime_format").ToString();
                         if (args.JObject.GetValue("baoguantime_format").ToString() == "")
-                            args.JObject.Add("baoguantime_format", "N");
+                            args.JObject["baoguantime_format"] = "N";
                         else
-                            args.JObject.Add("baoguantime_format", (long)args.JObject.GetValue("baoguantime_format"));
-                        args.JObject.Add("addtime_format", args.JObject.GetValue("addtime_format").ToString());
-                        args.JObject.Add("age", args.JObject.GetValue("age").ToString());
-                        args.JObject.Add("HRtime_format", args.JObject.GetValue("HRtime_format").ToString());
-                        args.JObject.Add("InterviewTime_format", args.JObject.GetValue("InterviewTime_format").ToString());
+                            args.JObject["baoguantime_format"] = (long)args.JObject.GetValue("baoguantime_format");
+                        args.JObject["addtime_format"] = args.JObject.GetValue("addtime_format").ToString();
+                        args.JObject["age"] = args.JObject.GetValue("age").ToString();
+                        args.JObject["HRtime_format"] = args.JObject.GetValue("HRtime_format").ToString();
+                        args.JObject["InterviewTime_format"] = args.JObject.GetValue("InterviewTime_format").ToString();
                         var uss = Servicebase.Linq<User>(l => l.Id == long.Parse(args.JObject.GetValue("userID").ToString())).FirstOrDefault();
                         args.JObject.Add("username", null == uss ?"" : uss.FullName);
                         var pro = Servicebase.Linq<DictionaryData>(c => c.Id == (long)args.JObject.GetValue("postprocess")).FirstOrDefault();
@@ -598,6 +598,7 @@ namespace MELVABEX.Controllers
         [ValidateInput(false)]
         public JsonResult UpdateResumeSchedule(List<long> ids, DictionaryData ri, string parseProcess, string Scheduleremark)
         {
+            ITransaction transaction = MELVABEX.Models.DataFacade.CurrentSession.BeginTransaction();
             try
             {
                 foreach (var id in ids)
@@ -643,10 +644,12 @@ namespace MELVABEX.Controllers
                         Servicebase.SetProperty("Resume", "employeeid", user.Id, "userid", id);
                     }
                 }
+                transaction.Commit();
                 return Json(new { success = true });
             }
             catch (System.Exception e)
             {
+                transaction.Rollback();
                 return Json(new { success = false, msg = e.Message });
             }
         }

@@ -761,6 +761,18 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(DBNull.Value, Sql("SELECT `User` FROM Resume WHERE Id = @p0", b));
         }
 
+        // job 28: a schedule change that fails part-way (no session login here) leaves the résumé as it was
+        [Fact]
+        public void AScheduleChangeThatFailsLeavesTheResumeAsItWas()
+        {
+            var tag = Uid();
+            var resume = NewResume(tag, 1);
+            var step = Convert.ToInt64(Sql("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, IsDefault, InRecycleBin) VALUES (0, @p0, 1, 1, 0, 0); SELECT LAST_INSERT_ID()", tag));
+            var choice = Convert.ToInt64(Sql("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, IsDefault, InRecycleBin) VALUES (0, @p0, @p1, 1, 0, 0); SELECT LAST_INSERT_ID()", tag, step));
+            Assert.False((bool)Post("/HR/UpdateResumeSchedule", "ids=" + resume + "&ri.Id=" + choice + "&parseProcess=0").Json("success"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT ParseProcess FROM Resume WHERE Id = @p0", resume)));
+        }
+
         // job 28: the résumé list's query is HQL held by name in no file: the list's own catch answers an empty answer
         [Fact]
         public void TheResumeListWhoseQueryIsInNoFileAnswersEmpty()
