@@ -421,7 +421,7 @@ namespace MELVABEX.Controllers
             {
                 qc.QueryOption.QueryMode = QueryMode.Normal;
                 string fatherguid = _departmentBO.Get(cbselectid).ParentId;
-                IList<Staff> list1 = _staffBO.FindByCondition<Staff>("[Staff].Department.Name=?", fatherguid);
+                IList<Staff> list1 = _staffBO.FindByCondition<Staff>("[Staff].Department.Id=?", fatherguid);
 
                 string m = "%党总支药学生物系%";
 
@@ -930,6 +930,7 @@ namespace MELVABEX.Controllers
 
             int startNum = 0;
             int endNum = 0;
+            int rowIndex = 0;
             if (pageNum == 0)
             {
                 startNum = 0;
@@ -938,7 +939,7 @@ namespace MELVABEX.Controllers
             foreach(VEvent eve in vevents){
                 startNum = pageNum * pagesize;
                 endNum = startNum + pagesize;
-                if (startNum < endNum)
+                if (rowIndex++ >= startNum && rowIndex <= endNum)
                 {
                     VStudent student = eve.Student;
                     if (student != null)
@@ -999,7 +1000,7 @@ namespace MELVABEX.Controllers
                     }
                 }
 
-                foreach (var OneObj in arrayObj)
+                foreach (var OneObj in arrayObj.ToList())
                 {
 
                     QueryCondition qcs = new QueryCondition();
@@ -1024,8 +1025,7 @@ namespace MELVABEX.Controllers
                     }
                     if (((dynamic)OneObj).children.Count == 0)
                     {
-                        ((dynamic)OneObj).leaf = true;
-                        ((dynamic)OneObj).children = null;
+                        arrayObj[arrayObj.IndexOf(OneObj)] = new { id = ((dynamic)OneObj).id, text = ((dynamic)OneObj).text, leaf = true, children = (List<object>)null };
                     }
                 }
                 return Json(result);
@@ -1058,7 +1058,7 @@ namespace MELVABEX.Controllers
                     }
                 }
 
-                foreach (var OneObj in arrayObj)
+                foreach (var OneObj in arrayObj.ToList())
                 {
 
                     QueryCondition qcs = QueryConditionBuilder.Build<GameTypeDTO>(QueryConditionBuilder.ReSetFilter(Request.Params["filters"], typeof(GameTypeDTO)));
@@ -1083,8 +1083,7 @@ namespace MELVABEX.Controllers
                     }
                     if (((dynamic)OneObj).children.Count == 0)
                     {
-                        ((dynamic)OneObj).leaf = true;
-                        ((dynamic)OneObj).children = null;
+                        arrayObj[arrayObj.IndexOf(OneObj)] = new { id = ((dynamic)OneObj).id, value = ((dynamic)OneObj).value, text = ((dynamic)OneObj).text, leaf = true, children = (List<object>)null };
                     }
                 }
                 return Json(result);
@@ -1317,7 +1316,8 @@ namespace MELVABEX.Controllers
 
                     if (((dynamic)gameObjList[gameObjList.Count - 1]).cls.Equals("file"))
                     {
-                        ((dynamic)gameObjList[gameObjList.Count - 1]).icon = "Images/icons/fam/icon" + (gameObjList.Count - 1).ToString() + ".png";
+                        dynamic lastGame = gameObjList[gameObjList.Count - 1];
+                        gameObjList[gameObjList.Count - 1] = new { text = lastGame.text, id = lastGame.id, cls = lastGame.cls, count = lastGame.count, icon = "Images/icons/fam/icon" + (gameObjList.Count - 1).ToString() + ".png" };
                     }
                 }
 
@@ -1915,7 +1915,7 @@ namespace MELVABEX.Controllers
                 {
                     //该学生取值
                     List<object> context = new List<object>();
-                    foreach (ZipEntry zipEntry in zip)
+                    foreach (ZipEntry zipEntry in zip.Where(e => e.FileName == entryName))
                     {
                         if (System.Text.RegularExpressions.Regex.IsMatch(zip.UseUnicodeAsNecessary ? Dispose(zipEntry.FileName) : zipEntry.FileName, reg_True) == false)
                         {
