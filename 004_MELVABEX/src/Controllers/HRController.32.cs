@@ -80,8 +80,8 @@ namespace MELVABEX.Controllers
             }
 
             /// <summary>
-            /// Matches users whose id appears in eIds. This is a substring test on the id string,
-            /// so with eIds "12,30" the user with id 2 or 3 also matches. eIds must not be null.
+            /// Matches users whose id is one of the ids in the scope's args.Val, the list eIds joins;
+            /// ids are compared whole, so with ids 12 and 30 only users 12 and 30 match.
             /// </summary>
             internal sealed class EmployeeIdMatch
             {
@@ -92,11 +92,11 @@ namespace MELVABEX.Controllers
                 public string eIds;
 
                 /// <summary>
-                /// An empty eIds matches no user, because every id string has at least one digit.
+                /// An empty list matches no user.
                 /// </summary>
                 public bool IsListedUser(User w)
                 {
-                    return this.eIds.Contains(w.Id.ToString());
+                    return ((List<long>)((ValueIdMatch)this.scope).args.Val).Contains(w.Id);
                 }
             }
         }
