@@ -205,8 +205,9 @@ namespace MELVABEX.Controllers
                         //归属组
                         if (args.PropName.Equals("group"))
                         {
-                            // The group value must be numeric text; a null or non-numeric value
-                            // throws here.
+                            // A null or empty group value is skipped; otherwise it must be numeric
+                            // text, and a non-numeric value throws here.
+                            if (args.Val == null || args.Val.ToString() == "") return;
                             var rid = long.Parse(args.Val.ToString());
                             var group = factory.Create<Group>().Where(w => w.Id == rid).FirstOrDefault();
                             // A missing group leaves Handled unset, so default handling applies.
@@ -248,6 +249,7 @@ namespace MELVABEX.Controllers
                     {
                         // The group is looked up by id in the database, one query for each group
                         // property parsed.
+                        if (args.Val == null || args.Val.ToString() == "") return;
                         var rid = long.Parse(args.Val.ToString());
                         var group = factory.Create<Group>().Where(w => w.Id == rid).FirstOrDefault();
                         if (group == null) return;
