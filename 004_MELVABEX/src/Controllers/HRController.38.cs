@@ -38,10 +38,10 @@ namespace MELVABEX.Controllers
                 if (args.PropName.Equals("EntityPropB"))
                 {
                     args.JObject.Add("Auth6060103", memberShip.HasAuthorize(6060103L, 0L, AuthCheckBehavior.Return));
-                    // Auth6060104 is added under both properties; JObject.Add throws on a
-                    // duplicate key, so one entity must not pass through both branches into the
+                    // Auth6060104 is set under both properties; the indexer overwrites an
+                    // existing key, so one entity may pass through both branches into the
                     // same JObject.
-                    args.JObject.Add("Auth6060104", memberShip.HasAuthorize(6060104L, 0L, AuthCheckBehavior.Return));
+                    args.JObject["Auth6060104"] = memberShip.HasAuthorize(6060104L, 0L, AuthCheckBehavior.Return);
                 }
             };
         }
