@@ -72,10 +72,9 @@ namespace MELVABEX.Controllers
         [HttpGet]
         public ActionResult ResumeWithout(ICBCRMQueryFactory factory, MemberShip memberShip, string keyword, int? sex, long? degree, int? graduate, long? ismarry, long? driving, long? vehicle, long? sourceId, int? addtime, long? skilllevel, int? isback, long? id, int pageIndex = 1, int pageSize = 20)
         {
-            // The not-joined page lists state 1, which the state switch labels awaiting interview,
-            // while state 0, labelled not joined, is not listed here.
+            // The not-joined page lists only state 0, which the state switch labels not joined.
             var list = new List<int>();
-            list.Add(1);
+            list.Add(0);
             return this.ResumeBase(factory, memberShip, keyword, sex, degree, graduate, ismarry, driving, vehicle, sourceId, addtime, skilllevel, isback, id, list, "", pageIndex, pageSize);
         }
         /// <summary>
