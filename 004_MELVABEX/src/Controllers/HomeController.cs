@@ -85,9 +85,9 @@ namespace MELVABEX.Controllers
                 // 获取本月最后一天最后一秒
                 var dtEnd = dtStart.AddMonths(1).AddSeconds(-1);
                 var oneMonth = dtStart.AddMonths(-1);
-                // AddMonths clamps to the last valid day of the target month. For a request in
+                // oneMonthEnd is the last second before dtStart. For a request in
                 // May, dtEnd is 31 May 23:59:59 and oneMonthEnd becomes 30 April 23:59:59.
-                var oneMonthEnd = dtEnd.AddMonths(-1);
+                var oneMonthEnd = dtStart.AddSeconds(-1);
                 var monthSql = string.Format("", dtStart, dtEnd);
                 var lastMonthSql = string.Format("", oneMonth, oneMonthEnd);
                 // Each module id gets its own query and round-trip. The builder is cleared at the
