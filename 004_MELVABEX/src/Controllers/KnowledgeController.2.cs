@@ -64,10 +64,18 @@ namespace MELVABEX.Controllers
 
             if (flag)
             {
-                // Selects the category itself plus its direct children only; grandchildren are not
-                // included, so deeper descendants are left in place.
+                // Selects the category itself plus its direct children, then walks down each level
+                // so that deeper descendants are included as well.
                 var parentChilds = factory.Create<KnowledgeCategory>()
                     .Where(w => w.Id == model.Id || w.Parent.Id == model.Id).ToList();
+                for (int i = 0; i < parentChilds.Count; i++)
+                {
+                    var pid = parentChilds[i].Id;
+                    if (pid == model.Id)
+                        continue;
+                    parentChilds.AddRange(factory.Create<KnowledgeCategory>()
+                        .Where(w => w.Parent.Id == pid).ToList());
+                }
                 model.DeleteAll(parentChilds);
             }
 

@@ -187,6 +187,17 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
+        public void DeletingAKnowledgeCategoryDeletesTheCategoriesUnderIt()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var parent = Convert.ToInt64(Sql("INSERT INTO KnowledgeCategory (Name, Sort, InRecycleBin) VALUES (@p0, 1, 0); SELECT LAST_INSERT_ID()", tag + "p"));
+            var child = Convert.ToInt64(Sql("INSERT INTO KnowledgeCategory (Name, Sort, ParentId, InRecycleBin) VALUES (@p0, 2, @p1, 0); SELECT LAST_INSERT_ID()", tag + "c", parent));
+            Sql("INSERT INTO KnowledgeCategory (Name, Sort, ParentId, InRecycleBin) VALUES (@p0, 3, @p1, 0)", tag + "g", child);
+            Assert.Equal(true, (bool)Post("/Knowledge/CategoryDel", "Id=" + parent + "&id=" + parent).Json("Result"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeCategory WHERE Name LIKE @p0", tag + "%")));
+        }
+
+        [Fact]
         public void AKnowledgeEntryIsSavedAndItsDeleteMovesItToTheRecycleBin()
         {
             var tag = Guid.NewGuid().ToString("N");
