@@ -234,6 +234,7 @@ namespace MELVABEX.Controllers
         /// </summary>
         /// <param name="curr">当前用户</param>
         /// <param name="model">信息</param>
+        [HttpPost]
         [SysLogFilter(@"新增优惠券")]
         public ActionResult MaterialsCouponAdd(MemberShip curr, MaterialsCoupon model)
         {
