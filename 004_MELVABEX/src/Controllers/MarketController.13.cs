@@ -29,14 +29,14 @@ namespace MELVABEX.Controllers
             long did = 10132;
 
             DateTime date = DateTime.Now.Date;
-            // dt1 is midnight on the first day of the current month; dt2 is midnight on its last
-            // day, so both ends of the range are inclusive dates.
+            // dt1 is midnight on the first day of the current month; dt2 is midnight on the first
+            // day of the next month, so the range includes dt1 and excludes dt2.
             DateTime dt1 = new DateTime(date.Year, date.Month, 1);
-            DateTime dt2 = dt1.AddMonths(1).AddDays(-1);
+            DateTime dt2 = dt1.AddMonths(1);
             // dt3 and dt4 do the same for the previous month; AddMonths handles January by rolling
             // back to December of the prior year.
             DateTime dt3 = dt1.AddMonths(-1);
-            DateTime dt4 = dt3.AddMonths(1).AddDays(-1);
+            DateTime dt4 = dt3.AddMonths(1);
 
             // 渠道转化率
             var q2 = factory.Create<Customer>(true, new DataAuthAdapterMetaData(2030200L))
@@ -46,8 +46,8 @@ namespace MELVABEX.Controllers
             var q3 = factory.Create<Customer>(true, new DataAuthAdapterMetaData(2030200L))
                 .Where(x => !x.InRecycleBin && x.SuperiorCategoryId == did);
 
-            q2 = q2.Where(x => x.AddTime >= dt1 && x.AddTime <= dt2);
-            q3 = q3.Where(x => x.AddTime >= dt3 && x.AddTime <= dt4); // 上月开发总数
+            q2 = q2.Where(x => x.AddTime >= dt1 && x.AddTime < dt2);
+            q3 = q3.Where(x => x.AddTime >= dt3 && x.AddTime < dt4); // 上月开发总数
             // Count runs each filtered query against the database here.
             int c1 = q2.Count();
             int c2 = q3.Count();
