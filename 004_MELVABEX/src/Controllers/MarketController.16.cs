@@ -285,8 +285,8 @@ namespace MELVABEX.Controllers
             SetCommJson();
             ViewBag.Id = id;
             // The permissions are based on who added the probe project, looked up from the cache.
-            ViewBag.IsCanSave = models.R.CanEdit(CurrUser, SysCacheService.拿到One<MarketProbeProject>(id).AddBy);
-            ViewBag.IsCanDel = models.R.CanDel(CurrUser, SysCacheService.拿到One<MarketProbeProject>(id).AddBy);
+            ViewBag.IsCanSave = models.R.CanEdit(CurrUser, SysCacheService.拿到One<MarketProbeProject>(id)?.AddBy);
+            ViewBag.IsCanDel = models.R.CanDel(CurrUser, SysCacheService.拿到One<MarketProbeProject>(id)?.AddBy);
             var result = B.U.QueryMarketProbeProject(id).List().Cast<MarketProbeProject>().FirstOrDefault().ToJson(this);
             return View(result);
         }
@@ -448,7 +448,7 @@ namespace MELVABEX.Controllers
                     var ns = SysCacheService.拿到All<Channel>().Where(w => DesEncrypt.Decrypt(w.Security) == userId.ToString()).Select(w => w.Id).ToList();
                     // The customer's channel is looked up as a dictionary entry, and its Category
                     // is added as one more notice key.
-                    var cns = SysCacheService.拿到All<DictionaryData>().Where(w => w.Id == result.Channel)?.FirstOrDefault().Category;
+                    var cns = SysCacheService.拿到All<DictionaryData>().Where(w => w.Id == result.Channel)?.FirstOrDefault()?.Category;
                     if ((object)cns != null)
                     {
                         ns.Add(cns.Value);
@@ -500,7 +500,7 @@ namespace MELVABEX.Controllers
                     var result = (dynamic)y.Val;
                     var userId = WebSiteContext.CurrentLoginMember(x).Id;
                     var ns = SysCacheService.拿到All<Channel>().Where(w => DesEncrypt.Decrypt(w.Security) == userId.ToString()).Select(w => w.Id).ToList();
-                    var cns = SysCacheService.拿到All<DictionaryData>().Where(w => w.Id == result.Channel)?.FirstOrDefault().Category;
+                    var cns = SysCacheService.拿到All<DictionaryData>().Where(w => w.Id == result.Channel)?.FirstOrDefault()?.Category;
                     if ((object)cns != null)
                     {
                         ns.Add(cns.Value);
