@@ -83,28 +83,28 @@ namespace MELVABEX.Controllers
                 var user = users.Find(u => u.Id.Equals(a.Val));
                 if (a.Val != null && user == null)
                 {
-                    a.JObject.Add(a.PropName, "找不到“创建人”信息");
+                    a.JObject[a.PropName] = "找不到“创建人”信息";
                 }
 
                 var provinces = EntityList<SysProvince>("Sys_Province");
                 var province = provinces.Find(u => u.Id.Equals(a.Val));
                 if (a.Val != null && province == null)
                 {
-                    a.JObject.Add(a.PropName, "“省份”信息错误");
+                    a.JObject[a.PropName] = "“省份”信息错误";
                 }
 
                 var hospitals = EntityList<Hospital>("EFrame_Hospital");
                 var hospit = hospitals.Find(u => u.Id.Equals(a.Val));
                 if (a.Val != null && hospit == null)
                 {
-                    a.JObject.Add(a.PropName, "“医院ID”信息错误");
+                    a.JObject[a.PropName] = "“医院ID”信息错误";
                 }
 
                 var templates = EntityList<MarketSurveyTemplate>("Market_Survey_Template");
                 var temp = templates.Find(u => u.Id.Equals(a.Val));
                 if (a.Val != null && temp == null)
                 {
-                    a.JObject.Add(a.PropName, "“问卷模版”信息错误");
+                    a.JObject[a.PropName] = "“问卷模版”信息错误";
                 }
             };
             Create(param, m, result);
@@ -478,6 +478,8 @@ namespace MELVABEX.Controllers
         private object GetMarketSuveryListByConditionAsList(Pagination p, string str, MemberShip m)
         {
             int firstindex = (p.page - 1) * p.rp;
+            int qarysValue;
+            if (!Int32.TryParse(str, out qarysValue)) str = "0";
             StringBuilder branch = CreateWhereHql(str, m, null, null, null, null, null, null,null,null,null,null);
             IList<MarketSurvey> list = EntityList<MarketSurvey>("Market_Survey",
                 branch.ToString() + OrderByHql(p),
@@ -803,6 +805,8 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         private int GetMarketSuveryListByConditionAsCount(Pagination p, string str, MemberShip m)
         {
+            int qarysValue;
+            if (!Int32.TryParse(str, out qarysValue)) str = "0";
             StringBuilder branch = CreateWhereHql(str, m, null, null, null, null, null, null,null,null,null,null);
             IList<MarketSurvey> list = EntityList<MarketSurvey>("Market_Survey",
                 branch.ToString(),
@@ -1070,7 +1074,7 @@ namespace MELVABEX.Controllers
             string groupWhere = "";
             for (int i = 0; i < j; i++)
             {
-                if ((j < 2 && itemInfoList[i].DataType == "group") || (j > 1 && itemInfoList[i].DataType == "group" && i + 1 < j))
+                if (j > 1 && itemInfoList[i].DataType == "group" && i + 1 < j)
                 {
                     groupWhere = groupWhere + " o.Group_ParentID in(" + itemInfoList[i].Value + ") or";
                 }
@@ -1139,7 +1143,7 @@ namespace MELVABEX.Controllers
             string groupWhere = "";
             for (int i = 0; i < j; i++)
             {
-                if ((j < 2 && itemInfoList[i].DataType == "group") || (j > 1 && itemInfoList[i].DataType == "group" && i + 1 < j))
+                if (j > 1 && itemInfoList[i].DataType == "group" && i + 1 < j)
                 {
                     groupWhere = groupWhere + " o.Market_ToolGroupID in(" + itemInfoList[i].Value + ") or";
                 }
@@ -1271,7 +1275,7 @@ namespace MELVABEX.Controllers
             string groupWhere = "";
             for (int i = 0; i < j; i++)
             {
-                if ((j < 2 && itemInfoList[i].DataType == "group") || (j > 1 && itemInfoList[i].DataType == "group" && i + 1 < j))
+                if (j > 1 && itemInfoList[i].DataType == "group" && i + 1 < j)
                 {
                     groupWhere = groupWhere + " o.Group_ParentID in(" + itemInfoList[i].Value + ") or";
                 }
@@ -1340,7 +1344,7 @@ namespace MELVABEX.Controllers
             string groupId = "";
             for (int i = 0; i < j; i++)
             {
-                if ((j < 2 && itemInfoList[i].DataType == "group") || (j > 1 && itemInfoList[i].DataType == "group" && i + 1 < j))
+                if (j > 1 && itemInfoList[i].DataType == "group" && i + 1 < j)
                 {
                     groupWhere = groupWhere + " o.Group_ParentID in(" + itemInfoList[i].Value + ") or";
                     groupId = itemInfoList[i].Value;
@@ -1365,7 +1369,7 @@ namespace MELVABEX.Controllers
                 int len = filterUserList.Count;
                 for (int i = 0; i < len; i++)
                 {
-                    if ((len < 2) || (len > 1 && i + 1 < len))
+                    if (len > 1 && i + 1 < len)
                     {
                         groupWhere = groupWhere + " or o.AddBy =" + filterUserList[i].Id + "";
                         userWhere = userWhere + filterUserList[i].Id + ",";
@@ -1383,7 +1387,7 @@ namespace MELVABEX.Controllers
                     }
                 }
             }
-            var where = " and (o.AddBy in(" + userWhere + ") or "+groupWhere+") and o.Marketing_State=0  ";
+            var where = " and (" + (userWhere.Length > 0 ? "o.AddBy in(" + userWhere + ") or " : "") + groupWhere + ") and o.Marketing_State=0  ";
             var campaigns = EntityList<MarketingCampaign>("Market_Campagin",where);
             var result = new SysActionResult();
 
@@ -1408,7 +1412,7 @@ namespace MELVABEX.Controllers
                                     u = Get<User>(userid);
                                     if (u == null)
                                     {
-                                        a.JObject.Add(a.PropName, "指定用户不存在");
+                                        a.JObject[a.PropName] = "指定用户不存在";
                                         return null;
                                     }
                                     else
@@ -1509,7 +1513,7 @@ namespace MELVABEX.Controllers
                                                             Name = o.UserName + "(" + o.Account + "/" + (o.Group == null ? null : Get<Group>(o.Group.ParentId ?? 0)?.Name) + "/" + o.Group?.Name + ")"
 
                                                         });
-                            a.JObject.Add(a.PropName, json);
+                            if (a.JObject[a.PropName] == null) a.JObject.Add(a.PropName, json);
                             break;
                         }
                 }

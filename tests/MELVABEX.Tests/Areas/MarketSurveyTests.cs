@@ -107,6 +107,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains(second, stated["List"]["rows"].Select(r => (long)r["id"]));
             Assert.DoesNotContain(first, stated["List"]["rows"].Select(r => (long)r["id"]));
             Assert.Equal(Math.Min(10, (int)stated["Total"]), stated["List"]["rows"].Count());
+            Assert.Contains(first, list(null)["List"]["rows"].Select(r => (long)r["id"]));
         }
 
         [Fact]
