@@ -49,9 +49,9 @@ namespace MELVABEX.Controllers
                 string cusIds_TabFollow = GetSqlCustomerAuths(memberShip, (long)Authorize.Market_Target_Customer_TabFollow, (long)AuthRecourse.Market_Target_Customer_TabFollow);
                 string cusIds_TabTracked = GetSqlCustomerAuths(memberShip, (long)Authorize.Market_Target_Customer_TabTracked, (long)AuthRecourse.Market_Target_Customer_TabTracked);
                 string cusIds_TabCollaborate = GetSqlCustomerAuths(memberShip, (long)Authorize.Market_Target_Customer_TabCollaborate, (long)AuthRecourse.Market_Target_Customer_TabCollaborate);
-                var auth = " where Id in (" + cusIds_Service + "," + cusIds_TabDetail + ","
-                    + cusIds_TabMaterialGear + "," + cusIds_TabMatingTrain + "," + cusIds_TabPipeline + "," + cusIds_TabFollow + ","
-                    + cusIds_TabTracked + "," + cusIds_TabCollaborate + ")";
+                var auth = " Base_Customer.Id in (" + cusIds_Service + " union " + cusIds_TabDetail + " union "
+                    + cusIds_TabMaterialGear + " union " + cusIds_TabMatingTrain + " union " + cusIds_TabPipeline + " union " + cusIds_TabFollow + " union "
+                    + cusIds_TabTracked + " union " + cusIds_TabCollaborate + ")";
                 strSql.Append(" and " + auth);
             }
             if (departId > 0 && departId != null)
@@ -87,7 +87,7 @@ namespace MELVABEX.Controllers
                 strSql.Append(" ) ");
 
             }
-            var DS = factory.Repository.Find(@"select distinct Base_Customer.Id,Base_Customer.Name from Base_Customer " + strSql.ToString());
+            var DS = factory.Repository.Find(@"select distinct Base_Customer.Id,Base_Customer.Name,Base_Customer.AddTime from Base_Customer " + strSql.ToString());
 
             var lstCustomers = new List<CustomerNameList>();
             if (DS != null && DS.Tables.Count > 0)
@@ -104,15 +104,15 @@ namespace MELVABEX.Controllers
             }
             var allCount = lstCustomers.Count();
             var SucCount = 0;
-            var strSubSql = " and not exists(select customerId from Base_Collaborate where Base_Collaborate.CustomerId=BseCus.Id and Base_Collaborate.IsComplete=1)";//count of成功客户
-            var DsSub = factory.Repository.Find(@" select count(Id) as typeRow from Base_Customer as BseCus " + strSql.ToString() + strSubSql);
+            var strSubSql = " and not exists(select customerId from Base_Collaborate where Base_Collaborate.CustomerId=Base_Customer.Id and Base_Collaborate.IsComplete=1)";//count of成功客户
+            var DsSub = factory.Repository.Find(@" select count(Base_Customer.Id) as typeRow from Base_Customer " + strSql.ToString() + strSubSql);
             if (DsSub != null && DsSub.Tables.Count > 0)
             {
                 SucCount = (int)DsSub.Tables[0].Rows[0][0];
             }
 
-            var strUSucSql = " and exists(select * from Base_Service where Base_Service.CustomerId=BseCus.Id and Base_Service.ResultId=3)";
-            var DsSub1 = factory.Repository.Find(@" select count(Id) as typeRow from Base_Customer as BseCus " + strSql.ToString() + strUSucSql);
+            var strUSucSql = " and exists(select * from Base_Service where Base_Service.CustomerId=Base_Customer.Id and Base_Service.ResultId=3)";
+            var DsSub1 = factory.Repository.Find(@" select count(Base_Customer.Id) as typeRow from Base_Customer " + strSql.ToString() + strUSucSql);
             var ResultCount = 0;
             if (DsSub1 != null && DsSub1.Tables.Count > 0)
             {
