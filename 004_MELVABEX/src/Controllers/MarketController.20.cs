@@ -83,18 +83,18 @@ namespace MELVABEX.Controllers
 
                     DateTime? curdate = obj.DiscoverDate;
 
-                    // Neighbours are ordered by DiscoverDate alone, so records sharing the current
-                    // date can show up as both next and prev; excluding id keeps the current
+                    // Neighbours are ordered by DiscoverDate and then Id, so records sharing the
+                    // current date keep a stable order; excluding id keeps the current
                     // record out.
                     SalesOpportunities next = factory.Create<SalesOpportunities>(true,
                         new DataAuthAdapterMetaData(2020400L, DataAuthAdapterMetaData.NodeData_All, ""))
-                        .Where(t => t.InRecycleBin == false && t.DiscoverDate >= curdate && t.Id != id)
-                        .OrderBy(t => t.DiscoverDate).Take(1).FirstOrDefault();
+                        .Where(t => t.InRecycleBin == false && (t.DiscoverDate > curdate || (t.DiscoverDate == curdate && t.Id > id)) && t.Id != id)
+                        .OrderBy(t => t.DiscoverDate).ThenBy(t => t.Id).Take(1).FirstOrDefault();
 
                     SalesOpportunities prev = factory.Create<SalesOpportunities>(true,
                         new DataAuthAdapterMetaData(2020400L, DataAuthAdapterMetaData.NodeData_All, ""))
-                        .Where(t => t.InRecycleBin == false && t.DiscoverDate <= curdate && t.Id != id)
-                        .OrderByDescending(t => t.DiscoverDate).Take(1).FirstOrDefault();
+                        .Where(t => t.InRecycleBin == false && (t.DiscoverDate < curdate || (t.DiscoverDate == curdate && t.Id < id)) && t.Id != id)
+                        .OrderByDescending(t => t.DiscoverDate).ThenByDescending(t => t.Id).Take(1).FirstOrDefault();
 
                     if (next != null)
                     {
