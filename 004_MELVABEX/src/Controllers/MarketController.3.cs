@@ -58,7 +58,7 @@ namespace MELVABEX.Controllers
         [HttpPost]
         public ActionResult ProbeFeedbackDel(MarketProbeFeedback model, MemberShip curr, long id)
         {
-            bool hasAuth = curr.HasAuthorize(2020304L, 0L, AuthCheckBehavior.Return);
+            bool hasAuth = curr.HasAuthorize(2020204L, 0L, AuthCheckBehavior.Return);
             if (hasAuth)
             {
                 model.Delete();
@@ -102,8 +102,7 @@ namespace MELVABEX.Controllers
         [HttpPost]
         public ActionResult ActivityDel(MarketActivity model, MemberShip curr, long id)
         {
-            // Deleting an activity is checked against the same permission code as deleting
-            // feedback.
+            // Deleting an activity is checked against the activity-delete permission code.
             bool hasAuth = curr.HasAuthorize(2020304L, 0L, AuthCheckBehavior.Return);
             if (hasAuth)
             {
