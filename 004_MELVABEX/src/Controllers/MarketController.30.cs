@@ -461,14 +461,14 @@ namespace MELVABEX.Controllers
             return ret;
         }
 
-        public ActionResult DeleteDictionaryData()
+        public ActionResult DeleteDictionaryData(MemberShip user)
         {
             Newtonsoft.Json.Linq.JObject data = GetJson();
 
             long id = GetIntMust(data, "Id");
 
-
-            SysActionResult ret = marketFacade.DeleteDictionaryData(id);
+            DictionaryData existing = marketFacade.GetDictionaryData(id);
+            SysActionResult ret = existing != null && user.HasAuthorize(1000201, existing.ParentId ?? 0) ? marketFacade.DeleteDictionaryData(id) : new SysActionResult { Result = false };
             return ret;
         }
         #endregion
