@@ -69,7 +69,7 @@ namespace MELVABEX.Controllers
                     {
                         // Id is a long, so Equals against the boxed value matches only when the
                         // value is itself a boxed long. A numeric string or int never matches.
-                        theme = dicts.Where(c => c.Id.Equals(args.Val)).FirstOrDefault().Data;
+                        theme = dicts.Where(c => c.Id.Equals(args.Val)).Select(c => c.Data).FirstOrDefault() ?? "";
                     }
                     args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(301592), theme);
                 }
@@ -78,7 +78,7 @@ namespace MELVABEX.Controllers
                     string mediaType = "";
                     if (args.Val != null && args.Val.ToString() != "")
                     {
-                        mediaType = dicts.Where(c => c.Id.Equals(args.Val)).FirstOrDefault().Data;
+                        mediaType = dicts.Where(c => c.Id.Equals(args.Val)).Select(c => c.Data).FirstOrDefault() ?? "";
                     }
                     args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(301658), mediaType);
                 }
@@ -87,7 +87,7 @@ namespace MELVABEX.Controllers
                     string data = "";
                     if (args.Val != null && args.Val.ToString() != "")
                     {
-                        data = dicts.Where(c => c.Id.Equals(args.Val)).FirstOrDefault().Data;
+                        data = dicts.Where(c => c.Id.Equals(args.Val)).Select(c => c.Data).FirstOrDefault() ?? "";
                     }
                     args.JObject.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(301714), data);
                 }
