@@ -167,9 +167,9 @@ namespace MELVABEX.Controllers
                         // Row rights are checked against the row's buyer, so the same user may
                         // read, edit or delete some gifts and not others. AuthCheckBehavior.Return
                         // yields a flag instead of rejecting the request.
-                        args.JObject.Add("canRead", curr.HasAuthorize(2050103L, gm.BuyerId.Value, MELVABEX.Utils.AuthCheckBehavior.Return));
-                        args.JObject.Add("canEdit", curr.HasAuthorize(2050104L, gm.BuyerId.Value, MELVABEX.Utils.AuthCheckBehavior.Return));
-                        args.JObject.Add("canDelete", curr.HasAuthorize(2050108L, gm.BuyerId.Value, MELVABEX.Utils.AuthCheckBehavior.Return));
+                        args.JObject.Add("canRead", curr.HasAuthorize(2050103L, gm.BuyerId.GetValueOrDefault(), MELVABEX.Utils.AuthCheckBehavior.Return));
+                        args.JObject.Add("canEdit", curr.HasAuthorize(2050104L, gm.BuyerId.GetValueOrDefault(), MELVABEX.Utils.AuthCheckBehavior.Return));
+                        args.JObject.Add("canDelete", curr.HasAuthorize(2050108L, gm.BuyerId.GetValueOrDefault(), MELVABEX.Utils.AuthCheckBehavior.Return));
                     }
                     else
                     {
@@ -185,21 +185,21 @@ namespace MELVABEX.Controllers
                     if (args.PropName.Equals("Buyer"))
                     {
                         var u = args.Val as User;
-                        args.JObject.Add("BuyerId", u.Id);
+                        args.JObject.Add("BuyerId", u == null ? (long?)null : u.Id);
                         // Handled stops the default serializer from also emitting the nested Buyer
                         // object.
                         args.Handled = true;
                         string username = "";
                         if (u != null)
                         {
-                            username = dicts.Where(c => c.Id.Equals(u.Id)).FirstOrDefault().Data;
+                            username = u.FullName;
                         }
                         args.JObject.Add("Froms", username);
                     }
                     if (args.PropName.Equals("StrContacts"))
                     {
                         var u = args.Val as String;
-                        args.JObject.Add("Froms", u);
+                        args.JObject["Froms"] = u;
                     }
                     else if (args.PropName.Equals("SubCustomerRank"))
                     {
@@ -213,9 +213,12 @@ namespace MELVABEX.Controllers
                             // contacts is filled further down, before rs.Query runs, so it is
                             // populated by the time rows are parsed.
                             var c = contacts.FirstOrDefault(c1 => c1.Id.Equals(args.Val));
-                            args.JObject.Add("ContactsId", c.Id);
-                            args.JObject.Add("Positions", c.Name);
-                            args.JObject.Add("CustomerRanks", c.Customer.Name);
+                            if (c != null)
+                            {
+                                args.JObject.Add("ContactsId", c.Id);
+                                args.JObject.Add("Positions", c.Name);
+                                args.JObject.Add("CustomerRanks", c.Customer.Name);
+                            }
                             args.Handled = true;
                         }
                     }
@@ -268,9 +271,9 @@ namespace MELVABEX.Controllers
                     {
                         if (args.Val != null)
                         {
-                            // customes is declared empty and never filled here.
+                            // customes is filled from the contacts' customers before rs.Query runs.
                             var c = customes.FirstOrDefault(c1 => c1.Id.Equals(args.Val));
-                            args.JObject.Add("Customers", c.Name);
+                            args.JObject.Add("Customers", c == null ? "" : c.Name);
                             args.Handled = true;
                         }
                     }
@@ -414,6 +417,7 @@ namespace MELVABEX.Controllers
             // This keeps only contacts whose customer id is in uids, narrowing the recursive
             // lookup to those ids.
             contacts = contacts.Where(c => uids.Contains(c.Customer.Id)).ToList();
+            customes = contacts.Select(c => c.Customer).ToList();
             return ProcessResult(rs.Query<MELVABEX.Models.QueryResult<MELVABEX.Models.Entity.Basic<long>>>("MELVABEX.Models.Entity.MaterialsGift", q =>
             {
                 // Newest records come first.
