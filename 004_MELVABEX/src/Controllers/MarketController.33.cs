@@ -450,10 +450,12 @@ namespace MELVABEX.Controllers
                 // otherwise.
                 foreach (JObject item in JArray.Parse(paramJson))
                 {
-                    // Convert.ToInt64 on a missing "User" gives 0. First() then throws unless a
-                    // user with that id exists, so every item needs a known User.
-                    long uid = Convert.ToInt64(item["User"]);
-                    var user =  users.Where(u => u.Id == uid).First();
+                    // A missing or empty "User" gives 0. An unknown user id gives an empty name
+                    // in the log description.
+                    JToken userToken = item["User"];
+                    long uid = userToken != null && userToken.ToString() != "" ? Convert.ToInt64(userToken) : 0;
+                    var user =  users.Where(u => u.Id == uid).FirstOrDefault();
+                    string userFullName = user != null ? user.FullName : "";
                     // Items flagged LogicDelete == 1 are logged as deletions and skip the edit
                     // log, so each item gets exactly one log entry.
                     if (item["LogicDelete"] != null && Convert.ToInt32(item["LogicDelete"]) == 1)
@@ -462,7 +464,7 @@ namespace MELVABEX.Controllers
                         {
                             CustomerIds = String.Join(",", item["Customers"]),
                             Type = CusLogColumn.MarketUseInfo,
-                            Desc = String.Format("删除{0}使用记录", user.FullName),
+                            Desc = String.Format("删除{0}使用记录", userFullName),
                             LinkId = Convert.ToInt64(item["Id"])
                         });
                         continue;
@@ -471,7 +473,7 @@ namespace MELVABEX.Controllers
                     {
                         CustomerIds = String.Join(",", item["Customers"]),
                         Type = CusLogColumn.MarketUseInfo,
-                        Desc = isNew?"新建市场使用记录":String.Format("修改{0}市场使用记录", user.FullName),
+                        Desc = isNew?"新建市场使用记录":String.Format("修改{0}市场使用记录", userFullName),
                         LinkId = Convert.ToInt64(item["Id"])
                     });
                 }
