@@ -59,11 +59,11 @@ namespace MELVABEX.Controllers
 
                 if (propName == e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(37638))
                 {
-                    // The cast uses "as", but User_Id.Value is then read without checks; a record
-                    // of another type, or one with no user id, throws here.
+                    // The cast uses "as", but the result is then read without checks; a record
+                    // of another type throws here. A record with no user id passes 0 as the owner id.
                     MaterialsCouponUse use = args.Entity as MaterialsCouponUse;
-                    json.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(19932), curr.HasAuthorize(2050503L, use.User_Id.Value, AuthCheckBehavior.Return));
-                    json.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(19944), curr.HasAuthorize(2050504L, use.User_Id.Value, AuthCheckBehavior.Return));
+                    json.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(19932), curr.HasAuthorize(2050503L, use.User_Id.GetValueOrDefault(), AuthCheckBehavior.Return));
+                    json.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(19944), curr.HasAuthorize(2050504L, use.User_Id.GetValueOrDefault(), AuthCheckBehavior.Return));
                 }
             }
 
