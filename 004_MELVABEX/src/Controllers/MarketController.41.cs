@@ -80,10 +80,9 @@ namespace MELVABEX.Controllers
                         if (args.Val.ToString() != "all")
                         {
                             //片区
-                            var areaids = args.Val.ToString();
-                            // Matching is by substring on the raw id text, so an id such as 1 also
-                            // matches a value holding 12 or 21. With the value "3,12" and areas 1,
-                            // 2, 3 and 12, all four names are returned.
+                            var areaids = args.Val.ToString().Split(',').Select(s => s.Trim()).ToList();
+                            // Matching is by whole id within the comma-separated list. With the
+                            // value "3,12" and areas 1, 2, 3 and 12, the names of 3 and 12 are returned.
                             var names = (from c in areas
                                          where areaids.Contains(c.Id.ToString())
                                          select c.Name).ToList();
