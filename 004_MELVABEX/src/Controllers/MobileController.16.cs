@@ -104,7 +104,7 @@ namespace MELVABEX.Controllers
                 // already counts as overdue.
                 noVisit = days >= customerSettings.CustomerVisitInterval.Value;
 
-                l.Add(string.Format("请于 {0} 天内进行一次拜访.", days));
+                l.Add(string.Format("请于 {0} 天内进行一次拜访.", customerSettings.CustomerVisitInterval.Value - days));
 
                 //挽回天数设置
                 if (customerSettings.NoVisitRecoveryDays.HasValue && customerSettings.NoVisitRecoveryDays > 0)
@@ -112,9 +112,8 @@ namespace MELVABEX.Controllers
                     //最近一次访问时间
                     DateTime lastvisit;
 
-                    // If OwnerTime has no value, the lifted comparison is false and the else
-                    // branch needs OwnerTime, so it must be set whenever LastVisit is.
-                    if (c.LastVisit > c.OwnerTime)
+                    // With no OwnerTime the last visit is the base.
+                    if (!c.OwnerTime.HasValue || c.LastVisit > c.OwnerTime)
                         lastvisit = c.LastVisit.Value;
                     else     //如果最近一次拜访时间不晚于负责时间，按负责时间计算
                         lastvisit = c.OwnerTime.Value;
