@@ -61,9 +61,11 @@ namespace MELVABEX.Controllers
             var el = 0.2f;
             var maxLat = lat + el;
             var maxLng = lng + el;
+            var minLat = lat - el;
+            var minLng = lng - el;
             var sb = new System.Text.StringBuilder();
             sb.Append("select id,customer_code,customer_name,lat,lng from Customer ");
-            sb.AppendFormat("where lat <= {0} and lng <= {1}", maxLat, maxLng);
+            sb.AppendFormat("where lat >= {0} and lat <= {1} and lng >= {2} and lng <= {3}", minLat, maxLat, minLng, maxLng);
             var list = new List<object>();
             var ds = factory.NRepository.Find(sb.ToString());
             if (ds != null && ds.Tables[0].Rows.Count > 0)
