@@ -167,7 +167,11 @@ namespace MELVABEX.Controllers
                 return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
             }
             #endregion
-            validBooksReturn(model);
+            var errMsg = validBooksReturn(model);
+            if (errMsg != "")
+            {
+                return ToJson(false, errMsg, "");
+            }
             
             return ToJson(true, "操作成功", "", null, null);
         }
