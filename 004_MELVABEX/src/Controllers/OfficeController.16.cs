@@ -137,7 +137,7 @@ namespace MELVABEX.Controllers
                 int n = (year - m.DepreciationStart.Value.Year) * 12 + (month - m.DepreciationStart.Value.Month);
                 if (n < 0) continue;
                 // The month the depreciation starts counts as the first month.
-                if (n == 0) n = 1;
+                n = n + 1;
                 var model = new FixedAssetsDepreciation { Assets = m, AddBy = addBy, AddTime = DateTime.Now, TotalMonth = n, StartMonth = new DateTime(m.DepreciationStart.Value.Year, m.DepreciationStart.Value.Month, 1), CurMonth = curMonth, DepreciationValue = dpvalue, TotalValue = n * dpvalue, CurNetWorth = m.BillMoney - n * dpvalue };
                 model.Save();
                 m.NetWorth = m.NetWorth - dpvalue;
@@ -174,23 +174,30 @@ namespace MELVABEX.Controllers
                 {
                     return ToJson(false, "该资产编号已存在,请重新设置资产编号", "");
                 }
-                // ResidualValueRate is a percentage. Example: bill 12000 at rate 5 gives 600. A
-                // null bill money leaves ResidualValue null and the next step throws.
+                if (!model.BillMoney.HasValue)
+                {
+                    return ToJson(false, "账面金额不能为空", "");
+                }
+                if (model.DepreciationPeriod.Value == 0)
+                {
+                    return ToJson(false, "折旧期间不能为0", "");
+                }
+                // ResidualValueRate is a percentage. Example: bill 12000 at rate 5 gives 600.
                 model.ResidualValue = model.BillMoney * model.ResidualValueRate / 100;
                 // Whole calendar months between the depreciation start and now, ignoring days.
                 // Example: start 2020-11, now 2023-02 gives 3*12 + (2 - 11) = 27. A start in the
-                // future gives a negative count, so net worth ends up above bill money.
+                // future gives a negative count, which is floored at zero below.
                 systemMonth = DateTime.Now.Year - model.DepreciationStart.Value.Year;
                 systemMonth *= 12;
                 systemMonth += DateTime.Now.Month - model.DepreciationStart.Value.Month;
                 // Monthly charge is (bill money - residual value) / DepreciationPeriod / 12, so
                 // the period is taken in years even though the validator's note says months.
                 // Example: bill 12000, residual 600, period 5 gives 11400 / 5 / 12 = 190 per
-                // month. A period of zero throws DivideByZeroException.
+                // month. A period of zero is rejected above.
                 dayMonery = (model.BillMoney.Value - model.ResidualValue.Value) / model.DepreciationPeriod.Value / 12;//每月折旧费用
-                // Nothing caps the months at the depreciation period, so once the period is past,
-                // net worth drops below the residual value and can go negative.
-                depMonery = dayMonery * systemMonth;
+                // The months are kept between zero and the depreciation period, so net worth stays
+                // between the residual value and the bill money.
+                depMonery = dayMonery * Math.Max(0m, Math.Min((decimal)systemMonth, (decimal)model.DepreciationPeriod.Value * 12));
                 model.NetWorth = model.BillMoney - depMonery;
                 model.Update();
             }

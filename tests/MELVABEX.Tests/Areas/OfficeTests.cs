@@ -424,7 +424,7 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)Post("/Office/FixedAssetsDepreciationAdd", form).Json("Result"));
             Post("/Office/FixedAssetsDepreciationAdd", form);
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsDepreciation WHERE Assets = @p0", ids[0])));
-            Assert.Equal(380m, Convert.ToDecimal(Sql("SELECT TotalValue FROM FixedAssetsDepreciation WHERE Assets = @p0", ids[0])));
+            Assert.Equal(570m, Convert.ToDecimal(Sql("SELECT TotalValue FROM FixedAssetsDepreciation WHERE Assets = @p0", ids[0])));
             Assert.Equal(11810m, Convert.ToDecimal(Sql("SELECT NetWorth FROM FixedAssets WHERE Id = @p0", ids[0])));
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsDepreciation WHERE Assets = @p0", ids[1])));
         }
