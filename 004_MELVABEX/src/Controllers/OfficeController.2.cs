@@ -47,7 +47,7 @@ namespace MELVABEX.Controllers
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         public ActionResult ArticlesList(ICBCRMQueryFactory factory, MemberShip memberShip, string key, long? category, long? type, int pageIndex = 1, int pageSize = 20)
         {
-            IQueryable<Articles> arts=factory.Create<Articles>();
+            IQueryable<Articles> arts=factory.Create<Articles>(authAdapterMetaData:new DataAuthAdapterMetaData(4020100, "New", ""));
             // Reading memberShip.Current.Id requires a non-null membership with a current user; it
             // is evaluated even when no filter needs it.
             var flt = new { memberShip = memberShip, key = key, type = type, uid = memberShip.Current.Id };
