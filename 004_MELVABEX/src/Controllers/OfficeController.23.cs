@@ -124,14 +124,19 @@ namespace MELVABEX.Controllers
                     assetsJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), assets.Name);
                     assetsJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(115458), assets.Code);
                     assetsJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(115478), assets.Specification);
-                    JObject typeJson = new JObject();
-                    // The category and its parent are read without a null check, so this step
-                    // expects every asset to have both set.
-                    typeJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), assets.AssetsType.Name);
-                    JObject parentJson = new JObject();
-                    parentJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), assets.AssetsType.Parent.Name);
-                    typeJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2630), parentJson);
-                    assetsJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(33672), typeJson);
+                    // The category and its parent are written only when they are set.
+                    if (assets.AssetsType != null)
+                    {
+                        JObject typeJson = new JObject();
+                        typeJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), assets.AssetsType.Name);
+                        if (assets.AssetsType.Parent != null)
+                        {
+                            JObject parentJson = new JObject();
+                            parentJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2646), assets.AssetsType.Parent.Name);
+                            typeJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(2630), parentJson);
+                        }
+                        assetsJson.Add(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(33672), typeJson);
+                    }
                     args.JObject.Add(args.PropName, assetsJson);
                 }
                 // As with the user property, a value that is null or not a FixedAssets leaves the
