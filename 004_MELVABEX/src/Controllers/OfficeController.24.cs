@@ -44,11 +44,11 @@ namespace MELVABEX.Controllers
                     // it is added.
                     assetsJson.Add("BillMoney", (JToken)fixedAssets.BillMoney);
                     JObject typeJson = new JObject();
-                    // Expects the asset to have a type and that type a parent; a top-level type
-                    // with a null Parent throws here.
+                    // Expects the asset to have a type; a top-level type with a null Parent gets
+                    // an empty parent Name.
                     typeJson.Add("Name", fixedAssets.FixedAssetsType.Name);
                     JObject parentJson = new JObject();
-                    parentJson.Add("Name", fixedAssets.FixedAssetsType.Parent.Name);
+                    parentJson.Add("Name", fixedAssets.FixedAssetsType.Parent != null ? fixedAssets.FixedAssetsType.Parent.Name : "");
                     typeJson.Add("Parent", parentJson);
                     assetsJson.Add("FixedAssetsType", typeJson);
                     args.JObject.Add(args.PropName, assetsJson);
