@@ -133,11 +133,11 @@ namespace MELVABEX.Controllers
                                      else
                                      {
                                          list = old[0];
-                                         // The stored row's Number is multiplied by the book's
-                                         // TotalMoney, so Number 3 and TotalMoney 10.5 store 31.5;
-                                         // the book's Number is not copied onto an existing row.
-                                         totalMoney = list.Number * books.TotalMoney;
+                                         // The stored row takes the book's Number and TotalMoney,
+                                         // as on the create path.
+                                         totalMoney = books.TotalMoney;
                                          list.TotalMoney = totalMoney;
+                                         list.Number = books.Number;
                                          IBookListService.SaveOrUpdate(list);
                                      }
                                      
