@@ -62,7 +62,7 @@ namespace MELVABEX.Controllers
                         if (item.Id == m.BooksId.Value)
                         {
                             var count = item.InventoryQuantity;
-                            item.InventoryQuantity = count - m.Number;
+                            item.InventoryQuantity = count + m.Number;
                             break;
                         }
                     }
@@ -70,8 +70,8 @@ namespace MELVABEX.Controllers
                     {
                         if (item.Id == m.ParentId)
                         {
-                            item.NotReturnNumber = item.NotReturnNumber + m.Number;
-                            item.ReturnNumber = item.ReturnNumber - m.Number;
+                            item.NotReturnNumber = item.NotReturnNumber - m.Number;
+                            item.ReturnNumber = item.ReturnNumber + m.Number;
                         }
                     }
                 },
@@ -126,14 +126,14 @@ namespace MELVABEX.Controllers
                             continue;
                         }
                         b.Repository = factory.Repository;
-                        b.NotReturnCount += model.ReturnCount;
-                        b.NotReturnMoney += model.ReturnMoney;
+                        b.NotReturnCount -= model.ReturnCount;
+                        b.NotReturnMoney -= model.ReturnMoney;
                         setBorrowState(b);
                         b.Update();
                         break;
                     }
 
-                    model.InRecycleBin = true;
+                    model.InRecycleBin = false;
                     model.Update();
                 });
             factory.Repository.SubmitChange();

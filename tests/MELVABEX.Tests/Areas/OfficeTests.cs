@@ -506,16 +506,16 @@ namespace MELVABEX.Tests.Areas
         {
             var tag = Guid.NewGuid().ToString("N");
             var book = NewId("INSERT INTO Books (Name, InventoryQuantity, InRecycleBin) VALUES (@p0, 5, 0)", tag);
-            var loan = NewId("INSERT INTO BooksBorrow (BillNo, BorrowTotalCount, NotReturnCount, NotReturnMoney, State, InRecycleBin) VALUES (@p0, 3, 1, 1, 1, 0)", tag);
-            var line = NewId("INSERT INTO BooksList (BelongId, BooksId, Number, ReturnNumber, NotReturnNumber, ParentId, InRecycleBin) VALUES (@p0, @p1, 3, 3, 0, 0, 0)", loan, book);
+            var loan = NewId("INSERT INTO BooksBorrow (BillNo, BorrowTotalCount, NotReturnCount, NotReturnMoney, State, InRecycleBin) VALUES (@p0, 3, 3, 4, 1, 0)", tag);
+            var line = NewId("INSERT INTO BooksList (BelongId, BooksId, Number, ReturnNumber, NotReturnNumber, ParentId, InRecycleBin) VALUES (@p0, @p1, 3, 0, 3, 0, 0)", loan, book);
             var returns = Uri.EscapeDataString("[{\"BorrowBillNo\":\"" + tag + "\",\"ReturnCount\":2,\"ReturnMoney\":1.5}]");
             var lines = Uri.EscapeDataString("[{\"BooksId\":" + book + ",\"ParentId\":" + line + ",\"Number\":2}]");
             var answer = Post("/Office/AddEquipReturn", "BookReturnCase=" + returns + "&BooksList=" + lines);
             Assert.True((bool)answer.Json("isSucc"));
-            Assert.Equal(3, Convert.ToInt32(Sql("SELECT InventoryQuantity FROM Books WHERE Id = @p0", book)));
-            Assert.Equal("2/1", Sql("SELECT CONCAT(NotReturnNumber, '/', ReturnNumber) FROM BooksList WHERE Id = @p0", line));
-            Assert.Equal("3/2.50/2", Sql("SELECT CONCAT(NotReturnCount, '/', CAST(NotReturnMoney AS DECIMAL(10,2)), '/', State) FROM BooksBorrow WHERE Id = @p0", loan));
-            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM BooksReturn WHERE BorrowBillNo = @p0", tag)));
+            Assert.Equal(7, Convert.ToInt32(Sql("SELECT InventoryQuantity FROM Books WHERE Id = @p0", book)));
+            Assert.Equal("1/2", Sql("SELECT CONCAT(NotReturnNumber, '/', ReturnNumber) FROM BooksList WHERE Id = @p0", line));
+            Assert.Equal("1/2.50/2", Sql("SELECT CONCAT(NotReturnCount, '/', CAST(NotReturnMoney AS DECIMAL(10,2)), '/', State) FROM BooksBorrow WHERE Id = @p0", loan));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM BooksReturn WHERE BorrowBillNo = @p0 AND InRecycleBin = 0", tag)));
 
             var twice = Uri.EscapeDataString("[{\"BorrowBillNo\":\"" + tag + "\"},{\"BorrowBillNo\":\"" + tag + "\"}]");
             Assert.Equal("操作失败！添加记录数据中有相同的借阅单号！", (string)Post("/Office/AddEquipReturn", "BookReturnCase=" + twice).Json("retMessage"));
