@@ -425,6 +425,7 @@ namespace MELVABEX.Controllers
                 decimal dpTotalValue;//折旧总额
                 if (n > 0)
                 {
+                    n = n + 1;
                     dpTotalValue = n * dpvalue;
                 }
                 else

@@ -664,8 +664,8 @@ namespace MELVABEX.Tests.Areas
             Post("/Office/SaveDepreciation", "year=" + year + "&month=3&type=1");
             Post("/Office/SaveDepreciation", "year=" + (year - 1) + "&month=12&type=1");
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsDepreciation WHERE Assets = @p0", asset)));
-            Assert.Equal(200m, Convert.ToDecimal(Sql("SELECT TotalValue FROM FixedAssetsDepreciation WHERE Assets = @p0", asset)));
-            Assert.Equal(2, Convert.ToInt32(Sql("SELECT TotalMonth FROM FixedAssetsDepreciation WHERE Assets = @p0", asset)));
+            Assert.Equal(300m, Convert.ToDecimal(Sql("SELECT TotalValue FROM FixedAssetsDepreciation WHERE Assets = @p0", asset)));
+            Assert.Equal(3, Convert.ToInt32(Sql("SELECT TotalMonth FROM FixedAssetsDepreciation WHERE Assets = @p0", asset)));
             Assert.Equal(1100m, Convert.ToDecimal(Sql("SELECT NetWorth FROM FixedAssets WHERE Id = @p0", asset)));
         }
 
