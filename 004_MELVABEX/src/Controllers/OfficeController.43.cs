@@ -64,15 +64,15 @@ namespace MELVABEX.Controllers
                 if (args.PropName == "Action")
                 {
                     args.JObject.Add("M_2", user.HasAuthorize(0, 0, AuthCheckBehavior.Return));
-                    args.JObject.Add("M_1", user.HasAuthorize(0, 0, AuthCheckBehavior.Return));
+                    if (args.JObject["M_1"] == null) args.JObject.Add("M_1", user.HasAuthorize(0, 0, AuthCheckBehavior.Return));
                 }
-                // M_1 may already have been added for the Action property; JObject.Add throws if
-                // the same key exists on the same object.
+                // M_1 may already have been added for the Action property; the record's own right
+                // replaces it here.
                 if (args.PropName == "AddBy" && m != null)
                 {
                     // AddBy is dereferenced without a null check, so an insurance record with no
                     // AddBy throws here.
-                    args.JObject.Add("M_1", user.HasAuthorize(0, m.AddBy.Id, AuthCheckBehavior.Return));
+                    args.JObject["M_1"] = user.HasAuthorize(0, m.AddBy.Id, AuthCheckBehavior.Return);
                 }
             });
             ret.OnParseProp += new EventHandler<ParsePropEventArgs>(CarInsureParseProp);
