@@ -217,7 +217,12 @@ namespace MELVABEX.Controllers
             // The receipt is attributed to the logged-in user.
             model.ActionBy = currentUser;
             model.Save();
-            model.AddList(list);
+            var msg = model.AddList(list);
+            if (msg != "正在初始化...")
+            {
+                model.Del();//不成功则删除刚插入的数据 
+                return ToJson(false, msg, "calResult");
+            }
 
             return ToJson(true, "操作成功", "calResult");
         }
@@ -247,16 +252,23 @@ namespace MELVABEX.Controllers
             {
                 return ToJson(false, "请填入库日期", "calResult");
             }
+            if (list == null || list.Count == 0)
+            {
+                return ToJson(false, "请选择产品", "calResult");
+            }
             list.ForEach(
                 delegate(StorageOutAndIn m) { m.Type = "采购入库"; m.StorageId = model.StorageId; }
             );
             model.Type = type;
             model.Direction = 0;//0放1出
             model.Update();
-            // The existing lines are dropped and replaced by the posted list. With an empty list
-            // the bill is left with no lines.
+            // The existing lines are dropped and replaced by the posted list.
             model.DelBill();//删除之前的产品明细
-            model.AddList(list);
+            var msg = model.AddList(list);
+            if (msg != "正在初始化...")
+            {
+                return ToJson(false, msg, "calResult");
+            }
 
             return ToJson(true, "操作成功", "calResult");
         }

@@ -167,6 +167,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT ActionBy FROM StorageOutAndInBill WHERE Id = @p0", putIn)));
 
             Assert.True((bool)Post("/Product/PurchasePutStorageUpdate", "Id=" + putIn + "&StorageId=" + storage + "&ActionTime=2026-01-06&list[0].ProductId=" + p2 + "&list[0].Number=3").Json("Result"));
+            Assert.Equal("请选择产品", (string)Post("/Product/PurchasePutStorageUpdate", "Id=" + putIn + "&StorageId=" + storage + "&ActionTime=2026-01-06").Json("Message"));
             Assert.Equal(new[] { 10m, 7m }, new[] { Stock(storage, p1), Stock(storage, p2) });
 
             Assert.Equal("删除成功", (string)Post("/Product/ProductStorageInitDel", "id=" + openingBill).Json("Message"));
