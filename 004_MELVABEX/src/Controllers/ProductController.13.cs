@@ -42,7 +42,7 @@ namespace MELVABEX.Controllers
                     data.Add(new
                         {
                             id = dataRow["Id"].ToString(),
-                            name = dataRow["Id"].ToString(),
+                            name = dataRow["Name"].ToString(),
                             selected = false
                         });
                 }
@@ -203,7 +203,7 @@ namespace MELVABEX.Controllers
             {
                 return ToJson(false, "调拨仓库为必填项", "");
             }
-            if (outlist.Count == 0)
+            if (outlist == null || outlist.Count == 0)
             {
                 return ToJson(false, "调拨出库为必填项", "");
             }
