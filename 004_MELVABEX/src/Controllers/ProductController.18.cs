@@ -66,7 +66,9 @@ namespace MELVABEX.Controllers
                 myData = myData.Where(q => q.SupplyName.Contains(keyword) || q.BillNo.Contains(keyword));
             }
             int toMonth = DateTime.Now.Month;
+            int toYear = DateTime.Now.Year;
             int yestMonth = DateTime.Now.AddMonths(-1).Month;
+            int yestYear = DateTime.Now.AddMonths(-1).Year;
             #region
             if (dateTimes.HasValue)
             {
@@ -75,10 +77,10 @@ namespace MELVABEX.Controllers
                 switch (dateTimes.Value)
                 {
                     case 0://本月
-                        myData = myData.Where(q => q.ActionTime.Month == toMonth);
+                        myData = myData.Where(q => q.ActionTime.Year == toYear && q.ActionTime.Month == toMonth);
                         break;
                     case 1://上月
-                        myData = myData.Where(q => q.ActionTime.Month == yestMonth);
+                        myData = myData.Where(q => q.ActionTime.Year == yestYear && q.ActionTime.Month == yestMonth);
                         break;
                     case 2://自定义时间
                         if (DateTime.TryParse(begindate, out begin))
