@@ -196,7 +196,7 @@ namespace MELVABEX.Controllers
                             //按照总利润率
                             var lstTotal = GatsServ.GetProdTotalProfitRatio(user.CompanyId, lprodlist, 0);
 
-                            // This selects the rows that stay visible for the role-7 user. A row
+                            // This selects the rows that are hidden from the role-7 user. A row
                             // is dropped only when its atom fee ratio is above 26 and its total
                             // profit ratio is at most 7. Products with no atom-cost or no
                             // total-profit record are never dropped here. A null atom fee ratio
@@ -209,17 +209,17 @@ namespace MELVABEX.Controllers
                                             let temp_con2 = tc.TotalProfitRatio != null ? tc.TotalProfitRatio <= 7 : 0 < 7
                                             let resultBoolean = temp_con && temp_con2 
                                             let resultInt = resultBoolean == true ? 1 : 0
-                                            where resultInt == 0
+                                            where resultInt == 1
                                             select m;
 
                             if (htm_Final != null && htm_Final.Count() > 0)
                             {
-                                // The total count is reduced by the rows kept by this query. It
+                                // The total count is reduced by the rows selected by this query. It
                                 // starts from the count taken before the empty-ProviderIds filter
                                 // was applied.
                                 dataTotal = dataTotal - htm_Final.Count();
-                                // Except removes the kept rows from the result set. The removed
-                                // rows are the ones that passed the ratio test.
+                                // Except removes the selected rows from the result set. The removed
+                                // rows are the ones that failed the ratio test.
                                 htm = htm.Except(htm_Final);
                             }
 
@@ -779,12 +779,10 @@ namespace MELVABEX.Controllers
                         {
                             if (l.ProductId == m.ProductId)
                             {
-                                // Each new row only ever adds the ActualMoney of the first earlier
-                                // record with the same ProductId. The return exits only this inner
-                                // lambda, so later matches in the earlier records overwrite the
-                                // sum again; the row ends up adding the last match's ActualMoney.
-                                // Example: new 50 with earlier 30 then 20 gives 70, not 100.
-                                l.AccActualMoney = l.ActualMoney + m.ActualMoney;
+                                // Each new row adds the ActualMoney of every earlier record with
+                                // the same ProductId. The return exits only this inner lambda.
+                                // Example: new 50 with earlier 30 then 20 gives 100.
+                                l.AccActualMoney = (l.AccActualMoney == -1 ? l.ActualMoney : l.AccActualMoney) + m.ActualMoney;
                                 return;
                             }
                         });

@@ -696,6 +696,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, (int)import(30, "2026-01-04").Json("Data"));
             Assert.Equal("2," + tag, (string)import(-40, "2026-01-05").Json("Data"));
             Assert.Equal(1, (int)import(-20, "2026-01-05").Json("Data"));
+            Assert.Equal("2," + tag, (string)import(-15, "2026-01-06").Json("Data"));
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM CompetitorPrice WHERE ProductId = @p0 AND UserId = @p1", product, PlainUserId)));
 
             Assert.Equal(1, (int)PostAs(member, "/Product/CompetitorPriceUpdata", "prodname=" + tag + "&bay=45&act=-10&date=2026-01-05").Json("Data"));
