@@ -190,10 +190,10 @@ namespace MELVABEX.Controllers
 
                 //添加规格商品价格
                 priceList1 = priceList1.Where(a => a.to >= 0).ToList();
-                // Stored rows of Type 1 for this product are loaded and marked for deletion, then
-                // the posted list is written in their place in the same unit of work.
+                // Stored rows of Type 1 for this product that are not in the posted list are marked
+                // for deletion, then the new posted rows are written in the same unit of work.
                 var dbpriceList1 = factory.Create<SpecialPrice>().Where(a => a.ProductId == model.Id && a.Type == 1).ToList();
-                dbpriceList1.ForEach(a => a.Delete());
+                dbpriceList1.Where(a => !priceList1.Any(p => p.Id == a.Id)).ToList().ForEach(a => a.Delete());
 
                 var cc1 = priceList1.Where(a => a.Id <= 0).ToList();
                 cc1.ForEach(a =>
@@ -205,7 +205,7 @@ namespace MELVABEX.Controllers
                     });
                 //添加特价
                 var dbspecialList = factory.Create<SpecialPrice>().Where(a => a.ProductId == model.Id && (a.Type == 0 || a.Type == null)).ToList();
-                dbspecialList.ForEach(a => a.Delete());
+                dbspecialList.Where(a => !specialList.Any(p => p.Id == a.Id)).ToList().ForEach(a => a.Delete());
 
                 List<SpecialPrice> cc = specialList.Where(a => a.Id <= 0).ToList();
                 cc.ForEach(a =>

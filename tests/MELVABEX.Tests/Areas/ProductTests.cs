@@ -195,6 +195,9 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)Post("/Product/ProductAdd", "Name=" + tag + "&specialList[0].Spec=3&specialList[0].Value=1").Json("Result"));
             var product = Convert.ToInt64(Sql("SELECT Id FROM Product WHERE Name = @p0", tag));
             Assert.Equal(0, Convert.ToInt32(Sql("SELECT Type FROM SpecialPrice WHERE ProductId = @p0", product)));
+            var special = Convert.ToInt64(Sql("SELECT Id FROM SpecialPrice WHERE ProductId = @p0", product));
+            Assert.True((bool)Post("/Product/ProductUpdate", "id=" + product + "&Id=" + product + "&Name=" + tag + "&specialList[0].Id=" + special + "&specialList[0].Spec=3&specialList[0].Value=1").Json("Result"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM SpecialPrice WHERE Id = @p0", special)));
 
             Assert.True((bool)Post("/Product/ProductDel", "id=" + product + "&Id=" + product + "&Name=" + tag).Json("Result"));
             Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM Product WHERE Id = @p0", product)));
