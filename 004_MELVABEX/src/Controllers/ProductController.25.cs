@@ -99,9 +99,9 @@ namespace MELVABEX.Controllers
             {
                 //销售属性
                 var salePropertyName = "";
-                if (args.Val != null && args.Val.ToString() != "")
+                if (args.Val != null && dicts != null && args.Val.ToString() != "")
                 {
-                    // Unlike the unit branch, dicts is not checked for null here.
+                    // As in the unit branch, dicts is checked for null here.
                     var s = dicts.Where(d => d.Id.Equals(args.Val)).FirstOrDefault();
                     if (s != null)
                     {
