@@ -152,6 +152,7 @@ namespace MELVABEX.Controllers
 
             public void CopyAsGeneralPrice(SpecialPrice m)
             {
+                m.Id = 0;
                 m.ProductId = model.Id;
                 m.Type = 0;
                 m.MemberGrade = null;
