@@ -34,6 +34,7 @@ namespace MELVABEX.Controllers
             // distinct keeps each SpecialPrice once even when a join returns several rows for it.
             sBsql.Append("Select distinct(so) from SpecialPrice as so left join fetch so.Product left join fetch so.Customer left join fetch so.GradePrice left join fetch so.LevelPrice");
             sBsql.AppendFormat(" where so.InRecycleBin=false and so.ProductId=:productId", productId);
+            parameters.Add("productId", productId);
             // A blank or whitespace-only name adds no filter, so every price of the product is
             // returned.
             if (!string.IsNullOrWhiteSpace(customerName))
