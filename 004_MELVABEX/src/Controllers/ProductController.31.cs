@@ -124,11 +124,11 @@ namespace MELVABEX.Controllers
             {
                 var bnames = new List<string>();
                 var bids = new List<long>();
-                // A brand matches when its CategoryIds text contains this category's Id as text;
-                // brands with null CategoryIds never match.
+                // A brand matches when one of its comma-separated CategoryIds equals this category's
+                // Id as text; brands with null CategoryIds never match.
                 brands.Where(b => {
                     if (b.CategoryIds != null)
-                        return b.CategoryIds.Contains(((Category)m).Id + "");
+                        return b.CategoryIds.Split(',').Any(x => x.Trim() == ((Category)m).Id + "");
                     return false;
                 }).ToList().ForEach(b => {
                     bnames.Add(b.Name);
