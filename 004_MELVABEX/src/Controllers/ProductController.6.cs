@@ -91,7 +91,7 @@ namespace MELVABEX.Controllers
                                 if (dt.Rows[k]["csrq"] != DBNull.Value)
                                 {
                                     dd = Convert.ToInt32(dt.Rows[k]["csrq"]);
-                                    if (newTime == dd.ToString())
+                                    if (DT.Day == dd)
                                     {
                                         // Only the value in the given column index is read. The
                                         // column must exist in dt, or an IndexOutOfRangeException
@@ -131,7 +131,7 @@ namespace MELVABEX.Controllers
                                     if (dt.Rows[k]["csrq"] != DBNull.Value)
                                     {
                                         dd = Convert.ToInt32(dt.Rows[k]["csrq"]);
-                                        if (newTime == dd.ToString())
+                                        if (DT.Day == dd)
                                         {
                                             num = Convert.ToDecimal(dt.Rows[k][column]);
                                         }
@@ -166,7 +166,7 @@ namespace MELVABEX.Controllers
                                     if (dt.Rows[k]["csrq"] != DBNull.Value)
                                     {
                                         dd = Convert.ToInt32(dt.Rows[k]["csrq"]);
-                                        if (newTime == dd.ToString())
+                                        if (DT.Day == dd)
                                         {
                                             num = Convert.ToDecimal(dt.Rows[k][column]);
                                         }
