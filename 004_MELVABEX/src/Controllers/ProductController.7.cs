@@ -42,7 +42,7 @@ namespace MELVABEX.Controllers
                 + " ,SIGNAGROUPID as GROUPID"
                 + " from t_clue");
             sql.Append(" where isdel=0 and isnewest=1 and SIGNTIME >= '" + SqlText(bTime) + "' and SIGNTIME <='" + SqlText(eTime) + "' and PRODUCTID=" + productId
-                + " AND a.OPERATETYPE <> 'D'"
+                + " AND OPERATETYPE <> 'D'"
                 + " ) a"
                 + " left join V_GROUP b"
                 + " on a.GROUPID=b.GROUPID"
@@ -66,7 +66,7 @@ namespace MELVABEX.Controllers
             else
             {
                 sql.Append("" + productId + ""
-                + "/30 and LASTCALLTIME!='" + time + "' and CUSTSTATE=7");
+                + "*30 and LASTCALLTIME!='" + time + "' and CUSTSTATE=7");
             }
             
              
@@ -84,7 +84,7 @@ namespace MELVABEX.Controllers
             }
             else
             {
-                sql.Append("select * from T_CUSTOMER where LASTCONTACTTIME <= getdate()-" + productId + "" + "" + "" + "" + "/30 and LASTCONTACTTIME!='" + time + "" + "'");
+                sql.Append("select * from T_CUSTOMER where LASTCONTACTTIME <= getdate()-" + productId + "" + "" + "" + "" + "*30 and LASTCONTACTTIME!='" + time + "" + "'");
             }
             return sql.ToString();
         }
@@ -248,7 +248,7 @@ namespace MELVABEX.Controllers
         /// <summary>Hangs on the category the ids and names of the brands of brandlist whose CategoryIds hold its id, as AfterQuery does.</summary>
         private void SetCategoryItem(Category x, long id, string cid, MemberShip curr, List<Brand> brandlist)
         {
-            var bs = brandlist.Where(b => b.CategoryIds != null && b.CategoryIds.Contains(x.Id + "")).ToList();
+            var bs = brandlist.Where(b => b.CategoryIds != null && b.CategoryIds.Split(',').Any(c => c.Trim() == x.Id + "")).ToList();
             x.BrandIds = string.Join(",", bs.Select(b => b.Id));
             x.BrandNames = string.Join(",", bs.Select(b => b.Name));
         }
