@@ -690,11 +690,17 @@ namespace MELVABEX.Controllers
             {
                 try
                 {
-                    string savePath = Server.MapPath("/" + Path.GetFileName(hpf.FileName));
+                    string savePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + Path.GetExtension(hpf.FileName));
                     hpf.SaveAs(savePath);
                     var excel = new ExcelQueryFactory(savePath);
                     var queryex = from line in excel.WorksheetNoHeader("Sheet1")
                                   select line.B.Value;
+                    var sheetInfo = GetWorkSheetByInfo(hpf, split);
+                    if (!string.IsNullOrEmpty(sheetInfo.Error))
+                    {
+                        return Json(new { success = false, msg = "文件读取错误:" + sheetInfo.Error });
+                    }
+                    return Json(new { success = true, info = sheetInfo.Columns });
                 }
                 catch (System.Exception ex)
                 {
@@ -772,7 +778,7 @@ namespace MELVABEX.Controllers
                     return Json(new
                     {
                         success = true,
-                        data = objs.data,
+                        data = objs == null ? null : objs.data,
                         info = sheetInfo.Columns,
                         file = Path.GetFileName(hpf.FileName)
                     });
@@ -823,7 +829,7 @@ namespace MELVABEX.Controllers
             }
 
 
-            var savePath = Server.MapPath("/" + Path.GetFileName(hpf.FileName));
+            var savePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + Path.GetExtension(hpf.FileName));
             hpf.SaveAs(savePath);
             var excel = new ExcelQueryFactory(savePath);
 
@@ -1005,7 +1011,7 @@ namespace MELVABEX.Controllers
                     return Json(new
                     {
                         success = true,
-                        data = objs.data,
+                        data = objs == null ? null : objs.data,
                         info = sheetInfo.Columns,
                         file = Path.GetFileName(hpf.FileName)
                     });
@@ -1054,7 +1060,6 @@ namespace MELVABEX.Controllers
         [HttpPost]
         public ActionResult GetContactList(int pageIndex, string sKey, int? isUse)
         {
-            pageIndex = 0;
             int pageSize = CommHelper.toInt(Request["row"]);
 
             IList<Order> order = new List<Order>();
@@ -1149,7 +1154,6 @@ namespace MELVABEX.Controllers
         [HttpPost]
         public ActionResult EvaluateDetail(int pageIndex, string sKey, int? isUse)
         {
-            pageIndex = 0;
             int pageSize = CommHelper.toInt(Request["row"]);
             Dictionary<string, object> search = new Dictionary<string, object>();
             if (Request["reservestatus"] != "全部" && Request["reservestatus"] != "undefined" && !string.IsNullOrEmpty(Request["reservestatus"]))
