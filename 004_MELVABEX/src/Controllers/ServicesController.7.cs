@@ -217,7 +217,7 @@ namespace MELVABEX.Controllers
             factory.Repository.Save(message);
             factory.Repository.SubmitChange();
 
-            return ToJson(isApprove, isApprove ? "添加成功，但该操作需要审批后才能入库" : "添加成功！", "success");
+            return ToJson(isApprove, isApprove ? "添加成功！" : "添加成功，但该操作需要审批后才能入库", "success");
         }
 
         #endregion
