@@ -32,6 +32,11 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActionResult UnBindAppUser(ICBCRMQueryFactory factory,MemberShip memberShip, long uid, string sn)
         {
+            if (!checkSettingAuth(memberShip, 9040103L))
+            {
+                return ToJson(false, "无权限", "", null, null);
+            }
+
             User curUser = factory.Create<User>(false, null).FirstOrDefault((User m) => m.Id == uid);
             if (curUser == null || curUser.DeviceSnList.Count == 0)
             {
