@@ -92,6 +92,10 @@ namespace MELVABEX.Controllers
                 return ToJson(false, Resource.AccessMeg, Resource.settingsControler);
             }
             bool result = role.udpateRole(role);
+            if (!result)
+            {
+                return ToJson(false, Resource.settingsRoleNotExist, Resource.settingsControler);
+            }
             return ToJson(true, Resource.OperSuccess, Resource.settingsControler);
 
         }
