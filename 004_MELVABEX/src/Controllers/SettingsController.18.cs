@@ -194,7 +194,6 @@ namespace MELVABEX.Controllers
         public int partStaffCount(IList<Area> arealist)
         {
             int pcount = 0;
-            pcount = arealist.Count;
             foreach (Area area in arealist)
             {
                 Schema queryuser = new User().createCriteria();
@@ -1171,7 +1170,11 @@ namespace MELVABEX.Controllers
 
         public ActionResult Connect()
         {
-            SystemParamEntItem _Entity = new SystemParamEntItem();
+            return JsonResponse(ConnectMessage(new SystemParamEntItem()));
+        }
+
+        private string ConnectMessage(SystemParamEntItem _Entity)
+        {
             string str = "Data Source=" + _Entity.SqlServer + ";Initial Catalog=" + _Entity.SqlDatabase + ";User ID=" + _Entity.SqlAccount + ";Password=" + _Entity.SqlPassword + "";
             string _Msg;
             SqlConnection _Connection;
@@ -1192,7 +1195,7 @@ namespace MELVABEX.Controllers
             }
             _Connection.Dispose();
             _Connection.Close();
-            return JsonResponse(_Msg);
+            return _Msg;
         }
 
         public ActionResult GoConnect(SystemParamEntItem _Entity)
@@ -1202,8 +1205,9 @@ namespace MELVABEX.Controllers
                 string _Msg = "连接数据库中,如长时间无响应请检查后台是否存在本系统及相应数据库的进程!";
                 return JsonResponse(_Msg);
             }
-            ActionResult _Result = Connect();
-            if (_Result.Equals(JsonResponse("数据连接成功")))
+            string _ConnMsg = ConnectMessage(_Entity);
+            ActionResult _Result = JsonResponse(_ConnMsg);
+            if (_ConnMsg == "数据连接成功")
             {
                 ConfigurationManager.AppSettings["SqlServer"] = _Entity.SqlServer;
                 ConfigurationManager.AppSettings["SqlDatabase"] = _Entity.SqlDatabase;

@@ -788,7 +788,7 @@ namespace MELVABEX.Tests.Areas
             Post("/Settings/SaveArea", "ParentId=" + root + "&Data=b" + tag);
             Assert.Equal(2, Convert.ToInt32(Sql("SELECT ChildCount FROM Area WHERE Id = @p0", root)));
             var node = ((JArray)Get("/Settings/GetDepartmentTree").Json("Data")).Single(n => (string)n["Name"] == "r" + tag)["children"][0];
-            Assert.Equal(2, (int)node["numder"]);
+            Assert.Equal(0, (int)node["numder"]);
             Assert.Equal(new[] { "a" + tag, "b" + tag }, ((JArray)node["children"]).Select(c => (string)c["Name"]).OrderBy(n => n));
         }
 
