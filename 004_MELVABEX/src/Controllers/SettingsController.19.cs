@@ -21,11 +21,14 @@ namespace MELVABEX.Controllers {
         /// <returns></returns>
         public JsonResult UpdateUserPic(long id) {
             SysActionResult ret = new SysActionResult();
+            ret = _presenter.FindOne(id);
             ret.OnParseEntity += new EventHandler<ParseEntityEventArgs>((obj, arg) => {
                 EmployeeArchive model = arg.Entity as EmployeeArchive;
+                if(model == null) {
+                    return;
+                }
                 arg.JObject.Add("Picture", model.Picture);
             });
-            ret = _presenter.FindOne(id);
             if(!String.IsNullOrWhiteSpace(ret.Record.Picture)) {
                 // The T66 variant is used only when the stored T180 file exists on disk; otherwise
                 // the stored path is returned unchanged.
@@ -175,10 +178,10 @@ namespace MELVABEX.Controllers {
                 if(sys.Cname == "BonusTxt" || sys.Cname == "AttendanceTxt" || sys.Cname == "SettlementCycle" || sys.Cname == "BonusCycle" || sys.Cname == "AttendanceCycle") {
 
                     var wherelamb = PredicateBuilder.New<SettingConfigs>();
-                    // The second row is looked up among IsView rows with the same Cname.
+                    // The second row is looked up among IsView rows whose Attr1 holds the setting name.
                     wherelamb = wherelamb.And(e => e.IsView == true);
 
-                    wherelamb = wherelamb.And(e => e.Cname == sys.Cname);
+                    wherelamb = wherelamb.And(e => e.Attr1 == sys.Cname);
 
                     SysActionResult rett = new SysActionResult();
 
@@ -314,9 +317,9 @@ namespace MELVABEX.Controllers {
                         arg.JObject.Add("AreaDisplay", AreaDisplay);
                     });
                     ret.PureData = rett.PureData;
+                    ret.Success = true;
+                    ret.Message = "保存成功";
                 }
-                ret.Success = true;
-                ret.Message = "保存成功";
             } else {
                 // The session is cleared before Modify, so the posted object is not attached
                 // alongside an instance that is already loaded.

@@ -685,8 +685,9 @@ namespace MELVABEX.Tests.Areas
             Post("/Settings/DaySave", "Cname=" + tag + "&Name=day&Value=2");
             Assert.Equal("2", (string)Sql("SELECT GROUP_CONCAT(Value) FROM SettingConfigs WHERE Cname = @p0", tag));
 
+            Post("/Settings/DaySave", "Cname=BonusCycle&Name=bonus&Value=0&isView=" + tag + "v");
             Assert.True((bool)Post("/Settings/DaySave", "Cname=BonusCycle&Name=bonus&Value=" + tag + "&isView=" + tag + "v").Json("Result"));
-            Assert.Equal("BonusCycle " + tag, (string)Sql("SELECT CONCAT(Attr1, ' ', Attr2) FROM SettingConfigs WHERE Cname = @p0 AND IsView = 1", tag + "v"));
+            Assert.Equal("BonusCycle " + tag, (string)Sql("SELECT GROUP_CONCAT(CONCAT(Attr1, ' ', Attr2)) FROM SettingConfigs WHERE Attr1 = 'BonusCycle' AND IsView = 1"));
 
             var province = Convert.ToInt64(Sql("INSERT INTO Area (Data, ParentId, Sort, Number, ChildCount, `Rank`, InRecycleBin) VALUES (@p0, 0, 0, 0, 0, 0, 0); SELECT LAST_INSERT_ID()", tag + "p"));
             try
