@@ -113,7 +113,7 @@ namespace MELVABEX.Controllers
             StringBuilder a = new StringBuilder();
             // This returns active, non-root areas that have resource rows under table id 1272,
             // sorted by name.
-            a.Append("SELECT DISTINCT A.Name,ARI.resourcevalue,ARI.resourceid FROM dbo.tcore_area A,dbo.tcore_area_resource_info ARI WHERE A.Id=ARI.resourceid and A.InRecycleBin=0 and ARI.resourcetableid=1272 and a.PId<>-1 ORDER BY A.Name");
+            a.Append("SELECT DISTINCT A.Id,A.Name,ARI.resourcevalue,ARI.resourceid FROM dbo.tcore_area A,dbo.tcore_area_resource_info ARI WHERE A.Id=ARI.resourceid and A.InRecycleBin=0 and ARI.resourcetableid=1272 and a.PId<>-1 ORDER BY A.Name");
             DataSet ds = (DataSet)factory.NRepository.Find(a.ToString());
             List<Areastat> CountryData = new List<Areastat>();
             foreach (DataRow item in ds.Tables[0].Rows)
@@ -130,7 +130,7 @@ namespace MELVABEX.Controllers
 ");
             // Each branch returns the active, non-root areas that are not the parent of any active
             // area, tagged with a level label.
-            b.Append(@"select  distinct tcore_area.Id as Id,Name,PId,PName,'Level1'	co3 FROM dbo.tcore_area Left Join
+            b.Append(@"select  distinct tcore_area.Id as Id,Name,tcore_area.PId,PName,'Level1'	co3 FROM dbo.tcore_area Left Join
 						(SELECT Id AS PId,Name AS PName	FROM dbo.tcore_area WHERE InRecycleBin =0  )tcore_area2 
 						On tcore_area2.PId = tcore_area.Id
 						 Where tcore_area.InRecycleBin =0  and tcore_area.PId !=-1
@@ -138,7 +138,7 @@ namespace MELVABEX.Controllers
 ");
             b.Append(@"UNION All
 ");
-            b.Append(@"select distinct tcore_area.Id as Id,Name,PId,PName,'Level2'		co3 FROM dbo.tcore_area Left Join
+            b.Append(@"select distinct tcore_area.Id as Id,Name,tcore_area.PId,PName,'Level2'		co3 FROM dbo.tcore_area Left Join
 						(SELECT Id AS PId,Name  AS PName	FROM dbo.tcore_area WHERE InRecycleBin =0 )tcore_area2 
 						ON tcore_area2.PId = tcore_area.Id
 						Where tcore_area.InRecycleBin =0 and tcore_area.PId !=-1 
@@ -146,19 +146,19 @@ namespace MELVABEX.Controllers
 ");
             b.Append(@"union all
 ");
-            b.Append(@"select distinct tcore_area.Id as Id,Name,PId,PName,'Level3'		co3 FROM dbo.tcore_area Left Join
+            b.Append(@"select distinct tcore_area.Id as Id,Name,tcore_area.PId,PName,'Level3'		co3 FROM dbo.tcore_area Left Join
 						(SELECT Id AS PId,Name AS PName	FROM dbo.tcore_area WHERE InRecycleBin =0)tcore_area2 On tcore_area2.PId = tcore_area.Id
 						Where tcore_area.InRecycleBin =0 and tcore_area.PId !=-1 And tcore_area.Id Not In(Select pid From dbo.tcore_area Where InRecycleBin = 0)
 ");
             b.Append(@"union all
 ");
-            b.Append(@"select distinct tcore_area.Id as Id,Name,PId,PName,'Level4' 	co3 FROM dbo.tcore_area Left Join
+            b.Append(@"select distinct tcore_area.Id as Id,Name,tcore_area.PId,PName,'Level4' 	co3 FROM dbo.tcore_area Left Join
 						(SELECT Id AS PId,Name  AS PName	FROM dbo.tcore_area WHERE InRecycleBin =0 )tcore_area2 
 						 On tcore_area2.PId = tcore_area.Id
 						Where tcore_area.InRecycleBin =0 and tcore_area.PId !=-1 
 						 And tcore_area.Id Not In(Select pid From dbo.tcore_area Where InRecycleBin = 0)
 ) b
-
+where b.co3 = 'Level1'
 order by LEN(b.Id) desc");
             ds = (DataSet)factory.NRepository.Find(b.ToString());
             List<Areastat> AreaData = new List<Areastat>();
