@@ -32,14 +32,15 @@ namespace MELVABEX.Controllers
             var aIdsList = AreaList.ToList();
 
 
-            // Alist gets one entry per area with a positive Id, so a letter shared by several
-            // areas is repeated and its group is built once per occurrence. An empty AreaList
+            // Alist gets one entry per distinct letter of the areas with a positive Id, so each
+            // letter group is built once. An empty AreaList
             // yields an empty grid.
             AreaList.ForEach(m =>
             {
                 if (m.Id > 0)
                 {
-                    Alist.Add(m.FirstLetter);
+                    if (!Alist.Contains(m.FirstLetter))
+                        Alist.Add(m.FirstLetter);
 
                     aIds.Add(m.Id);
                 }
@@ -150,8 +151,8 @@ namespace MELVABEX.Controllers
 
             var AreaArray = new List<OneAreaList>();
 
-            // Adds every positive-Id letter a second time, so each letter now appears at least
-            // twice in Alist and every group below is built and rendered at least twice.
+            // Adds every positive-Id letter a second time; repeated letters are skipped when
+            // the groups below are built, so each group is rendered once.
             foreach(var m in AreaList){
 
                 if (m.Id > 0)
@@ -163,7 +164,7 @@ namespace MELVABEX.Controllers
             }
 
 
-            Alist.ForEach(a =>
+            Alist.Distinct().ToList().ForEach(a =>
             {
                 var TwoList = new List<TwoAreaList>();
 
