@@ -133,10 +133,11 @@ namespace MELVABEX.Controllers
                 JsonRequestBehavior.AllowGet);
             try
             {
-                model.Serial = Guid.NewGuid();
                 User m = UserService.Get(model.Id);
                 string userName = model.UserName;
                 model = AutoMapper<User, User>.MapToNewObj(m);
+                model.Id = 0;
+                model.Serial = Guid.NewGuid();
                 model.OrganizationId = m.OrganizationId;
                 model.UserName = userName;
 
@@ -207,7 +208,11 @@ namespace MELVABEX.Controllers
             {
                 //如果是保洁员
                 if (!string.IsNullOrEmpty(model.WorkAreaCode))
-                    try { ValidateCommunityBelong(long.Parse(model.WorkAreaCode)); } catch { }
+                    try { ValidateCommunityBelong(long.Parse(model.WorkAreaCode)); }
+                    catch (Exception ex)
+                    {
+                        return Json(new OperationResult(OperationResultType.Error, ex.Message), JsonRequestBehavior.AllowGet);
+                    }
             }
 
             OperationResult result = UserService.Update(model, resultRoleIds, groupId);
