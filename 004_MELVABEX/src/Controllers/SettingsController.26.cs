@@ -29,7 +29,7 @@ namespace MELVABEX.Controllers
             factory.SetSearch(e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(323938));
             // This branch passes only the department, key and status, so the type, stage, category
             // and owner filters are dropped. inDpt is always false on both paths.
-            if (department.HasValue && department.Value != 0 || -1L != department)
+            if (department.HasValue && department.Value != 0 && -1L != department)
                 return FindUsers(false, department, key, null,
                      null, null, status, null, null, 0);
             return FindUsers(false, department, key, type,
