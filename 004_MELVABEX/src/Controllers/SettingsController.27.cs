@@ -347,6 +347,8 @@ namespace MELVABEX.Controllers
             while (true)
             {
                 postid = (postid / 10000) * 10000 + (postCode - postCode % 100) + 1;
+                if (postid % 10000 <= 256)
+                    return -1;
                 if (postid % 10000 == postCode - 100)
                     return -1;
                 if (postid % 10000 > 256 && postid != postCode0)
@@ -428,11 +430,11 @@ namespace MELVABEX.Controllers
             {
                 MemberShip memberShip = MemberShip.GetMemberShip();
                 bool EditRole, EditModule, EditUser, GrantPower, CheckAsset;
-                if (HasAuthorize(PowerConstant.Settings_Role_Add, 0, AuthCheckBehavior.Throw))
+                if (HasAuthorize(PowerConstant.Settings_Role_Add, 0, AuthCheckBehavior.Return))
                     EditRole = true;
                 else
                 {
-                    EditRole = memberShip.HasAuthorize(PowerConstant.Settings_Role_Edit, 0, AuthCheckBehavior.Return);
+                    EditRole = memberShip.HasAuthorize(PowerConstant.Settings_Role_Edit, 0, AuthCheckBehavior.Throw);
                 }
 
                 EditModule = EditUser = GrantPower = CheckAsset = EditRole || memberShip.IsAdmin;
@@ -572,7 +574,7 @@ namespace MELVABEX.Controllers
 
 //end of others_method
 //start of others_method
-        [HttpGet]
+        [HttpPost]
         [AcceptVerbs(HttpVerbs.Post)]
         public ActionResult RoleAuth()
         {
@@ -648,7 +650,7 @@ namespace MELVABEX.Controllers
             return ServiceView(delegate()
             {
                 IRoleService rService = WebContextManager.GetService<IRoleService>();
-                String auth = Request.Form["auth"];
+                String auth = Request["auth"];
                 List<long> authList = new List<long>();
                 if (!string.IsNullOrEmpty(auth))
                 {
@@ -657,7 +659,7 @@ namespace MELVABEX.Controllers
                 Role role = rService.SelectRole(Id);
                 bool EditRole, EditModule, EditUser, GrantPower, CheckAsset;
 
-                if (HasAuthorize(PowerConstant.Settings_Role_Add, 0, AuthCheckBehavior.Throw))
+                if (HasAuthorize(PowerConstant.Settings_Role_Add, 0, AuthCheckBehavior.Return))
                     EditRole = true;
                 else
                 {

@@ -734,6 +734,9 @@ namespace MELVABEX.Tests.Areas
             var name = "n" + Tag();
             Assert.Contains("您没有权限执行此操作", PostAs(session, "/Settings/SaveRole", "Name=" + name).Body);
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Role WHERE Name = @p0", name)));
+            // The right to edit roles (9050003) is enough to save one.
+            PostAs(SignInPlainUser(9050003), "/Settings/SaveRole", "Name=" + name);
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Role WHERE Name = @p0", name)));
         }
 
         // job 46 (piece .27): a member removed through the member service goes to the recycle bin; a missing one is named
