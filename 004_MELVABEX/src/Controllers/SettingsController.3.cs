@@ -20,7 +20,7 @@ namespace MELVABEX.Controllers
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.Append("WITH cte_select AS (SELECT ArEaID, AreaName, isocode, AreaNumber, upid, isenabled, ");
-			stringBuilder.Append("sortnumber FROM area as a where inrecyclebin =0 and isavailable=1 ORDER BY a.sortnumber,a.id");
+			stringBuilder.Append("sortnumber, a.id FROM area as a where inrecyclebin =0 and isavailable=1) SELECT * FROM cte_select ORDER BY sortnumber,id");
 			DataSet dataSet = factory.NRepository.Find(new string[]
 			{
 				stringBuilder.ToString()
@@ -36,7 +36,7 @@ namespace MELVABEX.Controllers
 			}
 			// Only this second query feeds the Areastats list that is sent back to the client.
 			StringBuilder stringBuilder2 = new StringBuilder();
-			stringBuilder2.Append("SELECT AreaID,IsoCode,AreaNumber,AreaName,Description,SortNumber, IsLocation, isavaliable,");
+			stringBuilder2.Append("SELECT AreaID,IsoCode,AreaNumber,AreaName,Description,SortNumber, IsLocation, isavailable,");
 			// accountCount counts live accounts whose cnoCode is the area number with a leading
 			// '1'. For example, AreaNumber "0203" matches cnoCode "10203". In the LIKE pattern '_'
 			// matches exactly one character, so ancestor paths such as "0,1,7" qualify; fatherid=0
@@ -52,7 +52,7 @@ namespace MELVABEX.Controllers
 				Areastat areastat2 = new Areastat();
 				areastat2.Uid = Convert.ToInt64(dataRow2["ArEaID"].ToString());
 				areastat2.Label = Convert.ToString(dataRow2["AreaName"]);
-				areastat2.Type = dataRow2["Type"].ToString();
+				areastat2.Type = "";
 				list2.Add(areastat2);
 			}
 			List<string> alist = new List<string>();
@@ -152,7 +152,7 @@ namespace MELVABEX.Controllers
 				AddUserActionFieldByDefault(d, 470073u);
 				AddUserActionFieldByDefault(d, 470074u);
 				AddUserActionFieldByDefault(d, 470075u);
-				AddUserActionFieldByDefault(d, 470068u);
+				AddUserActionFieldByDefault(d, 470076u);
 				AddUserActionFieldByDefault(d, 470077u);
 				AddUserActionFieldByDefault(d, 470078u);
 				AddUserActionFieldByDefault(d, 470079u);
