@@ -186,7 +186,7 @@ namespace MELVABEX.Controllers
                     if (args.PropName == "DefaultView")
                     {
                         args.JObject.Add("isRenderPower", (JToken)curr.HasAuthorize(9200002L));
-                        args.JObject.Add("isDeletePower", (JToken)curr.HasAuthorize(9200003L));
+                        args.JObject.Add("isDeletePower", (JToken)curr.HasAuthorize(9200004L));
                         return;
                     }
                     ExpandoFields entity = args.Entity as ExpandoFields;
