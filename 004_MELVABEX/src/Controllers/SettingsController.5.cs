@@ -20,9 +20,8 @@ namespace MELVABEX.Controllers
 		public ActionResult GetHotCitys(ICBCRMQueryFactory factory)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.Append("  select top " + 6 + "a.AMAreaNAME as Name,");
+			stringBuilder.Append("  select top " + 6 + " a.AMAreaNAME as Name");
 			stringBuilder.Append("   from t_Area as a ");
-			stringBuilder.Append("       h.Name,");
 			stringBuilder.Append(" where a.InRecycleBin=0 and a.AMParentId=0 ");
 			List<object> obj = ((IRepository)factory.Repository).Find(stringBuilder.ToString()).Tables[0].ToList<object>();
 			return ToJson(true, "", "操作成功！", obj);
@@ -45,9 +44,7 @@ namespace MELVABEX.Controllers
 			stringBuilder.Append("select a.AMParentId as AreaPid,");
 			stringBuilder.Append("count(a.AMAreaNAME) as TOTALS ");
 			stringBuilder.Append("from t_Area as a ");
-			stringBuilder.Append("count(a.AMAreaNAME) as TOTALS ");
 			stringBuilder.Append("where a.InRecycleBin=0 ");
-			stringBuilder.Append("count(a.AMAreaNAME) as TOTALS ");
 			stringBuilder.Append("group by a.AMParentId");
 			List<object> list = ((IRepository)factory.Repository).Find(stringBuilder.ToString()).Tables[0].ToList<object>();
 			// Absolute expiry 20 seconds after the query, with no sliding window. Areas added or
@@ -83,7 +80,7 @@ namespace MELVABEX.Controllers
 			List<Area> list = factory.Create<Area>(false).Where((Area p) => p.ParentId == parentId && p.InRecycleBin == false && p.FirstLetter != null).ToList();
 			list.ForEach(delegate(Area row)
 			{
-				row.ChildCount = list.Where((Area obj) => obj.ParentId == row.Id).Count();
+				row.ChildCount = factory.Create<Area>(false).Where((Area obj) => obj.ParentId == row.Id && obj.InRecycleBin == false).Count();
 			});
 			return ToJson(true, "", "操作成功！", list, ParseAddByAction);
 		}
