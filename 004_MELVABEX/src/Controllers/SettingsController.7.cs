@@ -153,7 +153,7 @@ namespace MELVABEX.Controllers {
 		[HttpGet]
         [AllowAnonymous]
 		public ActionResult StartAutoBackup() {
-            DateTime back = DateTime.Now;
+            DateTime back = MELVABEXDataBaseBackup.lastAutoBackupTime;
             if (back != DateTime.MinValue) {        //说明已经自动启动过定时器
 				return ToJson(true, "正在进行自动备份服务", "", null, null);
 			}
