@@ -108,7 +108,7 @@ namespace MELVABEX.Controllers
         [IgnoreValidateFilter]
         public ActionResult SetContact(User model, MemberShip memberShip, List<long> ids, bool act)
         {
-            if (memberShip.Current.IsTryAccount && memberShip.HasAuthorize(9060003))
+            if (memberShip.Current.IsTryAccount || !memberShip.HasAuthorize(9060003))
             {
                 return ToJson(false, "操作失败", "");
             }
