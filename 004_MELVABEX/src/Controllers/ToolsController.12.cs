@@ -96,16 +96,19 @@ namespace MELVABEX.Controllers
                     string fullNames = "";
                     if (args.Val != null && args.Val.ToString() != "")
                     {
-                        // The whole value is compared with each ID, so a list of several IDs never
-                        // matches. When two users match, the last one wins.
+                        // The value is split on semicolons and each user whose ID is one of the
+                        // tokens is listed, in the order of the users list.
+                        string[] ids = args.Val.ToString().Split(new char[] { ';' });
+                        List<string> names = new List<string>();
                         foreach (User user in users)
                         {
                             long id = user.Id;
-                            if (id.ToString() == args.Val.ToString())
+                            if (Array.IndexOf(ids, id.ToString()) > -1)
                             {
-                                fullNames = user.FullName;
+                                names.Add(user.FullName);
                             }
                         }
+                        fullNames = string.Join("; ", names);
                     }
                     args.JObject.Add(".fullname", (Newtonsoft.Json.Linq.JToken)fullNames);
                 }
