@@ -105,7 +105,7 @@ namespace MELVABEX.Controllers
             foreach(var path in mailPaths)
             {
                 var dic = new DirectoryInfo(path);
-                var files = dic.GetFiles();
+                var files = path == mailPaths[2] ? dic.GetFiles("*", SearchOption.AllDirectories) : dic.GetFiles();
                 files.ToList().ForEach(d =>
                 {
                     var name = "";
@@ -189,6 +189,7 @@ namespace MELVABEX.Controllers
                 }
             }
             var items = JsonHelper.ParseMap(tmp);
+            var errors = new List<string>();
 
             foreach (var v in items)
             {
@@ -304,10 +305,11 @@ namespace MELVABEX.Controllers
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message);
-                    break;
+                    errors.Add(v.Key + ": " + ex.Message);
+                    continue;
                 }
             }
-            return Content("OK");
+            return Content(errors.Any() ? string.Join("\n", errors) : "OK");
         }
 
         /// <summary>
