@@ -155,12 +155,12 @@ namespace MELVABEX.Controllers
                     {
                         errors.Add(string.Format("行号为{0}，第{1}的数据已存在", index, index2));
                     }
-                    else if(customers.Exists(d => d.Name == item.Customer.Name && !suppliers.Exists(f=>f.Name==s) && d.Name != s))
+                    else if(customers.Exists(d => d.Name == item.Customer.Name && d.Name != s))
                     {
                         blist.Add(new CustomerSupplier
                         {
                             Customer = item.Customer,
-                            Supplier = new Supplier { Name = s },
+                            Supplier = suppliers.Find(f => f.Name == s) ?? new Supplier { Name = s },
                         });
                     }
                 }
