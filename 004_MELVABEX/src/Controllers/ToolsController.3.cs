@@ -44,7 +44,7 @@ namespace MELVABEX.Controllers
             if (businessType.HasValue) sql.AppendFormat(" and b.BusinessTypeID={0} ", businessType);
             // This adds a third positional '?' and a "scope" entry, so the caller must bind
             // parameters in SQL order. param.Add throws if "scope" is already present.
-            if (serviceLabel.HasValue) { sql.Append(" and b.id IN (select e.CorpID from melvabex_serviceMarkDetail e where e.ServiceMarkItemID=? and e.SType=0) "); param.Add("scope", "{" + serviceLabel.Value + "{"); }
+            if (serviceLabel.HasValue) { sql.Append(" and b.id IN (select e.CorpID from melvabex_serviceMarkDetail e where e.ServiceMarkItemID=? and e.SType=0) "); param.Add("scope", serviceLabel.Value); }
             if (memberGrade.HasValue) sql.AppendFormat(" and b.membergradeid={0} ", memberGrade);
             // The date goes into the SQL text through the current culture's DateTime format, so
             // the database must parse that format.
