@@ -252,9 +252,9 @@ namespace MELVABEX.Controllers
 
                         catch (Exception ex)
                         {
-                            // Unlike the IMAP branch, this message is not masked with the account
-                            // password before being logged and returned.
-                            string message = "设备：" + item.AccountCollect + "邮件收取失败!原因：" + ex.Message;
+                            // As in the IMAP branch, the account password is masked in the
+                            // exception text before it is logged and returned.
+                            string message = "设备：" + item.AccountCollect + "邮件收取失败!原因：" + (string.IsNullOrEmpty(item.AccountPassword) ? ex.Message : ex.Message.Replace(item.AccountPassword, "******"));
                             strListExceptionMsg.Add(message);
                             MELVABEXAppContext.log.Error(message, ex);
                         }
