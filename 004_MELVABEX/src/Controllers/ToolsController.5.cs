@@ -87,10 +87,10 @@ namespace MELVABEX.Controllers
 
             var parentId = model.ParentId;
             //如果添加的不是一级分类则判断父级id对应的节点等级是否是一级节点
-            if (parentId.Value <= 1)
+            if (parentId.Value <= 0)
             {
-                // A parent id of 1 or below is treated as "no parent", so the category is stored
-                // as first level; ids 0 and 1 can never be used as a parent here.
+                // A parent id of 0 or below is treated as "no parent", so the category is stored
+                // as first level; id 0 can never be used as a parent here.
                 model.ParentId = null;
                 model.Parent = null;
             }
@@ -125,9 +125,9 @@ namespace MELVABEX.Controllers
 
             var parentId = model.ParentId;
             //如果添加的不是一级分类则判断父级id对应的节点等级是否是一级节点
-            if (parentId.Value <= 1)
+            if (parentId.Value <= 0)
             {
-                // Same rule as on add: a parent id of 1 or below clears both the id and the
+                // Same rule as on add: a parent id of 0 or below clears both the id and the
                 // navigation property, turning the node into a first-level category.
                 model.ParentId = null;
                 model.Parent = null;

@@ -48,8 +48,7 @@ namespace MELVABEX.Tests.Areas
         public void TemplateCategoriesAreAddedListedWithTheirChildrenAndUpdated()
         {
             var name = "tc" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            // A parent id of 1 or below means the first level: on a new database the first
-            // category takes id 1, so one is added before the categories under test.
+            // A parent id of 0 or below means the first level.
             Post("/Tools/MessageTmplCategoryAdd", "Name=" + name + "z&Sort=0");
             var root = Post("/Tools/MessageTmplCategoryAdd", "Name=" + name + "&Sort=1");
             Assert.True((bool)root.Json("Result"));
@@ -72,10 +71,10 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
-        public void AParentIdOfOneOrBelowStoresAFirstLevelCategoryListedAmongTheRoots()
+        public void AParentIdOfZeroOrBelowStoresAFirstLevelCategoryListedAmongTheRoots()
         {
             var name = "tc" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Post("/Tools/MessageTmplCategoryAdd", "Name=" + name + "&ParentId=1&Parent.Id=1");
+            Post("/Tools/MessageTmplCategoryAdd", "Name=" + name + "&ParentId=0&Parent.Id=0");
             var id = Id(name);
             Assert.Equal(DBNull.Value, Sql("SELECT ParentId FROM MessageTmplCategory WHERE Id=@p0", id));
             var roots = (JArray)_site.Installed.Get("/Tools/MessageTmplCategorySublist", "id=0", true, _session).Json("Data")["Item2"];
@@ -418,7 +417,7 @@ namespace MELVABEX.Tests.Areas
 
         private long Category(string name, long parent = 0)
         {
-            // a parent id of 1 or below means the first level: on a new database a first category takes id 1
+            // a parent id of 0 or below means the first level
             if (Convert.ToInt64(Sql("SELECT COUNT(*) FROM MessageTmplCategory")) == 0)
                 Post("/Tools/MessageTmplCategoryAdd", "Name=first&Sort=0");
             Post("/Tools/MessageTmplCategoryAdd", "Name=" + name + "&Sort=0" + (parent > 0 ? "&ParentId=" + parent + "&Parent.Id=" + parent : ""));
