@@ -278,6 +278,8 @@ namespace MELVABEX.Controllers
             {
                 if (ext == null || ext == "")
                     ext = ExcelDefine.EXCEL_EXT_XLS;//设置导出扩展名为.xls
+                if (contentType == null || contentType == "")
+                    contentType = MIMEAssistant.GetMIMEType(ext);
 
                 data = Encoding.UTF8.GetBytes(bc.ToString());
             }
