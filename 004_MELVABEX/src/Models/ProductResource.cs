@@ -24,9 +24,9 @@ namespace MELVABEX.Models
             public const long EditPrice = 5020 * 1000 + 8; 
             public const long Share = 5020 * 1000 + 9; 
             /// <summary>
-            /// 50200010 has eight digits, so it is not 5020 * 1000 + 10 (5020010).
+            /// Copy uses suffix 10: 5020 * 1000 + 10 (5020010).
             /// </summary>
-            public const long Copy = 50200010; 
+            public const long Copy = 5020 * 1000 + 10; 
             public const long Export = 5020 * 1000 + 11; 
         }
 
