@@ -33,17 +33,22 @@ namespace MELVABEX.Utils
         /// </summary>
         private static EasemobToken _token;
 
+        private static readonly object _tokenLock = new object();
+
         public static EasemobToken Token
         {
             get
             {
-                // Refreshes when nothing is cached, the cached token has expired, or its
-                // access_token is empty; an expires_time equal to now counts as expired.
-                if (_token == null || _token.expires_time <= DateTime.Now || string.IsNullOrEmpty(_token.access_token))
+                lock (_tokenLock)
                 {
-                    RequestToken();
+                    // Refreshes when nothing is cached, the cached token has expired, or its
+                    // access_token is empty; an expires_time equal to now counts as expired.
+                    if (_token == null || _token.expires_time <= DateTime.Now || string.IsNullOrEmpty(_token.access_token))
+                    {
+                        RequestToken();
+                    }
+                    return _token;
                 }
-                return _token;
             }
         }
 
