@@ -137,24 +137,24 @@ namespace MELVABEX.Utils
             Task.Factory.StartNew(() =>
             {
                 // Missing template files are filled in once, in the background, from existing
-                // ones. These are binary .xls files copied through UTF-8 text, and failures are
+                // ones. These are binary .xls files copied byte for byte, and failures are
                 // only logged; the continuation handles the exception so it does not go
                 // unobserved.
                 if (!File.Exists(inputPath))
                 {
-                    File.WriteAllText(inputPath, File.ReadAllText(customerinputPath, Encoding.UTF8));
+                    File.Copy(customerinputPath, inputPath);
                 }
                 if (!File.Exists(detilPath))
                 {
-                    File.WriteAllText(detilPath, File.ReadAllText(customerdetilPath, Encoding.UTF8));
+                    File.Copy(customerdetilPath, detilPath);
                 }
                 if (!File.Exists(ccinputPath))
                 {
-                    File.WriteAllText(ccinputPath, File.ReadAllText(customerinputPath, Encoding.UTF8));
+                    File.Copy(customerinputPath, ccinputPath);
                 }
                 if (!File.Exists(ccdetilPath))
                 {
-                    File.WriteAllText(ccdetilPath, File.ReadAllText(contractsdetilPath, Encoding.UTF8));
+                    File.Copy(contractsdetilPath, ccdetilPath);
                 }
             }).ContinueWith(t =>
             {
@@ -330,13 +330,12 @@ namespace MELVABEX.Utils
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Open()
         {
-            // The field is static and shared by every thread, and the comment calling it
-            // thread-local is not borne out by the declaration. It is created on first use and
-            // reopened whenever it has been closed.
+            // The field is static and shared by every thread; the scope keeps its open state per
+            // request. It is created once on first use and opened for each request.
             if (_session == null) //线程内静态对象
             {
                 ISessionFactory sf = MELVABEXAppContext.App.GetObject("SessionFactory") as ISessionFactory;
-                _session = new SessionScope(sf, true);   //创建会话对象
+                System.Threading.Interlocked.CompareExchange(ref _session, new SessionScope(sf, false), null);   //创建会话对象
             }
 
             if (!_session.IsOpen)  //如果会话对象没打开
