@@ -204,7 +204,7 @@ namespace MELVABEX.Utils
             SetDatabaseBackupLocalPath();
             // If the factory object cannot be obtained, nothing is attempted and the "cannot get
             // database object" message is returned.
-            Spring.Data.NHibernate.LocalSessionFactoryObject lsfo = MELVABEXAppContext.App.GetObject("NHSessionFactory") as Spring.Data.NHibernate.LocalSessionFactoryObject;
+            Spring.Data.NHibernate.LocalSessionFactoryObject lsfo = MELVABEXAppContext.App.GetObject("&NHSessionFactory") as Spring.Data.NHibernate.LocalSessionFactoryObject;
             IDbConnection con = null;
             if (lsfo != null)
             {
@@ -340,12 +340,12 @@ namespace MELVABEX.Utils
             {
                 bacupPath += "\\";
             }
-            Spring.Data.NHibernate.LocalSessionFactoryObject lsfo = MELVABEXAppContext.App.GetObject("NHSessionFactory") as Spring.Data.NHibernate.LocalSessionFactoryObject;
+            Spring.Data.NHibernate.LocalSessionFactoryObject lsfo = MELVABEXAppContext.App.GetObject("&NHSessionFactory") as Spring.Data.NHibernate.LocalSessionFactoryObject;
             ISessionFactory lsession;
             SessionScope session;
             if(lsfo!=null)
             {
-                lsession = MELVABEXAppContext.App.GetObject("NHSessionFactory") as ISessionFactory;
+                lsession = lsfo.GetObject() as ISessionFactory;
                 session = new SessionScope(lsession, true);
                 try
                 {
