@@ -35,7 +35,7 @@ namespace MELVABEX.Utils
                         {"text",1},
                         {"checkbox",2},
                         {"datetime",3},
-                        {"select",4},
+                        {"select",9},
                         {"textarea",5},
                         {"richtext",6},
                         {"image",7},
