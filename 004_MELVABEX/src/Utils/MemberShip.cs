@@ -193,7 +193,7 @@ namespace MELVABEX.Utils
                 if (auth != null && auth.RoleDataAuth != null && auth.RoleDataAuth.DataAuthModal == DataAuthModal.NoLimitAuth)
                     return null;
 
-                if (auth != null && auth.RoleDataAuth != null)
+                if (auth != null && auth.RoleDataAuth != null && auth.RoleDataAuth.Users != null)
                 {
                     userIds.AddRange(auth.RoleDataAuth.Users);
                 }
@@ -220,7 +220,7 @@ namespace MELVABEX.Utils
             if (auth != null && auth.RoleDataAuth != null && auth.RoleDataAuth.DataAuthModal == DataAuthModal.NoLimitAuth)
                 return null;
 
-            if (auth != null && auth.RoleDataAuth != null)
+            if (auth != null && auth.RoleDataAuth != null && auth.RoleDataAuth.Users != null)
             {
                 userIds.AddRange(auth.RoleDataAuth.Users);
             }
