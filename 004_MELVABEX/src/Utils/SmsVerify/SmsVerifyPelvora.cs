@@ -81,6 +81,7 @@ namespace MELVABEX.Utils.SmsVerify
             }
 
             HttpRuntime.Cache.Insert(key, code, null, now.AddMinutes(validMin), System.Web.Caching.Cache.NoSlidingExpiration);
+            HttpRuntime.Cache.Remove(key + "_tries");
             HttpRuntime.Cache.Insert(sendingKey, 0, null, now.AddSeconds(exp), System.Web.Caching.Cache.NoSlidingExpiration);
             sendMsg = "验证码已发送";
             return true;
@@ -106,6 +107,12 @@ namespace MELVABEX.Utils.SmsVerify
             }
             else
             {
+                // Five wrong codes end the code, so a new one must be sent.
+                var tries = (HttpRuntime.Cache[key + "_tries"] as int? ?? 0) + 1;
+                if (tries >= 5)
+                    HttpRuntime.Cache.Remove(key);
+                else
+                    HttpRuntime.Cache.Insert(key + "_tries", tries, null, DateTime.Now.AddMinutes(10), System.Web.Caching.Cache.NoSlidingExpiration);
                 verifyMsg = "验证码不正确";
                 return false;
             }
