@@ -257,10 +257,10 @@ namespace MELVABEX.Utils
                 args.Handled = true;
                 return;
             }
-            // Only a property named exactly USER_PROPERTY is altered. The User object itself is
+            // A User value under any property name, or a property named USER_PROPERTY, is altered. The User object itself is
             // changed in place, so the blanked password and cleared links stay cleared on that
             // instance after the reply is written.
-            if (!args.PropName.Equals("USER_PROPERTY")) return;
+            if (!args.PropName.Equals("USER_PROPERTY") && !(args.Val is User)) return;
             if (args.Val == null) return;
             User o = args.Val as User;
             if (o == null) return;
@@ -394,8 +394,8 @@ namespace MELVABEX.Utils
                     parseArrayEntityArgs.JObject = jObject;
                     parseArrayEntityArgs.Entity = o;
                     //区分不同类型
-                    Type type = o.GetType();
-                    if (type.IsPrimitive || type.IsValueType || o is String || o is DBNull)
+                    Type type = o == null ? null : o.GetType();
+                    if (o == null || type.IsPrimitive || type.IsValueType || o is String || o is DBNull)
                     {
                         this.SetParseArrayEntity(parseArrayEntityArgs);
                         if (parseArrayEntityArgs.Handled) continue;
