@@ -96,7 +96,7 @@ namespace Brivenex.QDF.IDAL
         }
 
         /// <summary>
-        /// Queued; unlike the dictionary overload below, this passes the caller's executor through.
+        /// Queued; like the dictionary overload below, this passes the caller's executor through.
         /// </summary>
         public void Update<TEntity>(Expression<Func<TEntity, TEntity>> props, Expression<Func<TEntity, bool>> predicate = null, string entityName = "", Executor executor = Executor.AdoNet)
         {
@@ -213,12 +213,15 @@ namespace Brivenex.QDF.IDAL
         }
 
         /// <summary>
-        /// Runs at once rather than being queued, and always uses Executor.AdoNet, ignoring the
-        /// executor argument.
+        /// Queued, and passes the caller's executor through.
         /// </summary>
         public void Update<TEntity>(IDictionary<string, object> props, Expression<Func<TEntity, bool>> predicate = null, string entityName = "", Executor executor = Executor.AdoNet)
         {
-            Repository.Update(props, predicate, entityName, Executor.AdoNet);
+            _invokers += () =>
+            {
+                Repository.Update(props, predicate, entityName, executor);
+                return 0;
+            };
         }
 
 
