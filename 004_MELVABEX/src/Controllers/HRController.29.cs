@@ -122,11 +122,11 @@ namespace MELVABEX.Controllers
                         if (args.Val != null && args.Val.ToString() != "")
                         {
                             // The ids are joined into one comma string, for example 3, 7 and 9
-                            // become "3,7,9", and user ids are then searched for inside that text.
+                            // become "3,7,9", and each user id is compared whole with the listed ids.
                             string eIds = string.Join<long>(",", args.Val as List<long>);
                             // Names come out in the order of the users list, not the order of the
                             // stored ids, and each matching user appears once.
-                            List<string> nameList = users.Where(w => eIds.Contains(w.Id.ToString())).Select(u => u.FullName).ToList();
+                            List<string> nameList = users.Where(w => eIds.Split(',').Contains(w.Id.ToString())).Select(u => u.FullName).ToList();
                             if (nameList != null)
                                 names = string.Join(",", nameList);
                         }
