@@ -36,7 +36,9 @@ namespace MELVABEX.Controllers
             }
 
             int toMonth = DateTime.Now.Month;//本月 
+            int toYear = DateTime.Now.Year;
             int yestMonth = DateTime.Now.AddMonths(-1).Month;//上月   
+            int yestYear = DateTime.Now.AddMonths(-1).Year;
             // A null value or one outside 0 to 2 applies no date filter.
             if (dateTimes != null)
             {
@@ -45,12 +47,10 @@ namespace MELVABEX.Controllers
                 switch (dateTimes)
                 {
                     case 0://本月
-                        // This compares only the month number, so matching months from any year
-                        // are included.
-                        query = query.Where(n => n.EnquiryTime.Value.Month == toMonth);
+                        query = query.Where(n => n.EnquiryTime.Value.Year == toYear && n.EnquiryTime.Value.Month == toMonth);
                         break;
                     case 1://上月
-                        query = query.Where(n => n.EnquiryTime.Value.Month == yestMonth);
+                        query = query.Where(n => n.EnquiryTime.Value.Year == yestYear && n.EnquiryTime.Value.Month == yestMonth);
                         break;
                     case 2://自定义
                         // If begindate cannot be parsed, no lower bound is applied.
