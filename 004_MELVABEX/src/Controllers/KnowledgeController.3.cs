@@ -131,6 +131,13 @@ namespace MELVABEX.Controllers
                 {
                     resultModel = model;
                     var subList = factory.Create<DocCategory>(false, null).Where(p => p.Id == model.Id || p.Parent.Id == model.Id).ToList();//查出本分类及下属文档分类
+                    for (int i = 0; i < subList.Count; i++)
+                    {
+                        var pid = subList[i].Id;
+                        if (pid == model.Id)
+                            continue;
+                        subList.AddRange(factory.Create<DocCategory>(false, null).Where(p => p.Parent.Id == pid).ToList());
+                    }
                     model.DeleteAll(subList);//删除本分类及下属分类
                 }
                 if (resultModel == null)

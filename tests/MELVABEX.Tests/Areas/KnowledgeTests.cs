@@ -226,12 +226,14 @@ namespace MELVABEX.Tests.Areas
         }
 
         [Fact]
-        public void DeletingADocumentCategoryDeletesItsDirectChildren()
+        public void DeletingADocumentCategoryDeletesTheCategoriesUnderIt()
         {
             var tag = Guid.NewGuid().ToString("N");
             Sql("INSERT INTO DocCategory (Name, Sort, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 1, 0, 0, 0, 0, 0)", tag + "p");
             var parent = Convert.ToInt64(Sql("SELECT Id FROM DocCategory WHERE Name = @p0", tag + "p"));
             Sql("INSERT INTO DocCategory (Name, Sort, ParentId, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 2, @p1, 0, 0, 0, 0, 0)", tag + "c", parent);
+            var child = Convert.ToInt64(Sql("SELECT Id FROM DocCategory WHERE Name = @p0", tag + "c"));
+            Sql("INSERT INTO DocCategory (Name, Sort, ParentId, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 3, @p1, 0, 0, 0, 0, 0)", tag + "g", child);
 
             var del = Post("/Knowledge/DocCategoryDel", "Id=" + parent + "&id=" + parent);
             Assert.Equal(true, (bool)del.Json("Result"));
