@@ -133,7 +133,7 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)check("/Customer/CheckContactsTel", "tel=" + tel + "&id=" + contact).Json("Data")["isOk"]);
         }
 
-        // B1: a customer the add made is listed; edits post a few fields of the stored customer and contact, the rest stay
+        // A customer the add made is listed; edits post a few fields of the stored customer and contact, the rest stay
         [Fact]
         public void EditsOfACustomerAndItsContactKeepWhatTheyDidNotPost()
         {
@@ -150,8 +150,8 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(tag + "010-7654321b@x" + other, Sql("SELECT CONCAT(Name, CompanyTel1, Email, Owner) FROM Customer WHERE Id = @p0 AND Code <> '' AND AddBy = @p1", id, Admin()));
         }
 
-        // C4: a channel agent is a customer of the channel class with its ChannelAgent row of the same id; edits keep what they did not post; the channel list shows it
-        // D2: its posted Model (a member named as the actions' parameter model) is stored
+        // A channel agent is a customer of the channel class with its ChannelAgent row of the same id; edits keep what they did not post; the channel list shows it
+        // Its posted Model (a member named as the actions' parameter model) is stored
         [Fact]
         public void AChannelAgentIsACustomerWithItsPartRowEditedAndListedAsOne()
         {
@@ -383,7 +383,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name = @p0 AND Owner = 9", tag)));
         }
 
-        // job 5: each customer is shared with the members named for it, once each
+        // Each customer is shared with the members named for it, once each
         [Fact]
         public void CustomersAreSharedWithTheMembersNamedForEach()
         {
@@ -396,7 +396,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("9", Convert.ToString(Sql("SELECT GROUP_CONCAT(id) FROM CustomerShareTo WHERE customer_key = @p0", second)));
         }
 
-        // job 3: the change of category keeps the customer and, where its category row exists, runs no statement
+        // The change of category keeps the customer and, where its category row exists, runs no statement
         [Fact]
         public void ACustomerChangesItsCategoryWhereTheNewCategoryNeedsNoNewRow()
         {
@@ -522,7 +522,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Empty((JArray)_site.Installed.Get("/Customer/GetGroupPostUser", "", true, SignInPlainUser(1050202)).Json("Data")["groups"]);
         }
 
-        // job 6: a contact is added to its customer and edited; the customer's other contacts become "other"
+        // A contact is added to its customer and edited; the customer's other contacts become "other"
         [Fact]
         public void AContactIsAddedToItsCustomerAndEditedWithTheRight()
         {
@@ -558,14 +558,14 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(3L, Convert.ToInt64(Sql("SELECT SUM(InRecycleBin) FROM Contacts WHERE Customer = @p0", customer)));
         }
 
-        // job 9: the distribution by city needs its province
+        // The distribution by city needs its province
         [Fact]
         public void TheCityDistributionRefusesAMissingProvince()
         {
             Assert.Equal("参数错误！", (string)Get("/Customer/MapGroupCity", "pid=0").Json("Message"));
         }
 
-        // job 6: the initials of the contacts of open customers, each name once, within the member's data authority
+        // The initials of the contacts of open customers, each name once, within the member's data authority
         [Fact]
         public void TheContactInitialsListEachNameOnceOnlyWithTheRight()
         {
@@ -583,7 +583,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("098", (string)refused.Json("Code"));
         }
 
-        // job 3: the agency areas by name, recycled ones left out, each parent as its id
+        // The agency areas by name, recycled ones left out, each parent as its id
         [Fact]
         public void TheAgencyAreasAreListedByNameWithTheirParentsId()
         {
@@ -595,7 +595,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(parent, (long)areas.Single(a => (string)a["Name"] == tag + "east")["Parent"]);
         }
 
-        // job 2: the desk counts are PostgreSQL (ARRAY[…] &&), the desk charts read another schema's columns: both answer with the program's error
+        // The desk counts are PostgreSQL (ARRAY[…] &&), the desk charts read another schema's columns: both answer with the program's error
         [Fact]
         public void TheDeskCountsAndChartsAnswerWithTheProgramsErrorOnMariaDb()
         {
@@ -603,7 +603,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("098", (string)Ajax("GET", "/Customer/TopCharts", "").Json("Code"));
         }
 
-        // job 7: the lists of the page "my customers" and the filter of the same-column conditions
+        // The lists of the page "my customers" and the filter of the same-column conditions
         [Fact]
         public void TheMyCustomersListsGiveTheirDictionariesAndTheFilterKeepsTheFirstSameColumnCondition()
         {
@@ -633,7 +633,7 @@ namespace MELVABEX.Tests.Areas
             return Convert.ToInt64(Sql("INSERT INTO Attachmet (FileName, Path, InRecycleBin) VALUES (@p0, @p0, 0); SELECT LAST_INSERT_ID()", name));
         }
 
-        // job 8: the customers of an uploaded sheet (the template's name column, a customer property) are previewed, then saved
+        // The customers of an uploaded sheet (the template's name column, a customer property) are previewed, then saved
         [Fact]
         public void TheCustomersOfAnUploadedSheetArePreviewedThenSavedAndAnEmptySheetImportsNone()
         {
@@ -657,7 +657,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Empty((JArray)unknown.Json("Data"));
         }
 
-        // job 8: the import template is written into /excel/ with the import's columns, the name first
+        // The import template is written into /excel/ with the import's columns, the name first
         [Fact]
         public void TheImportTemplateIsWrittenWithTheNameColumnFirst()
         {
@@ -666,7 +666,7 @@ namespace MELVABEX.Tests.Areas
                 Assert.Equal("客户名称", new NPOI.HSSF.UserModel.HSSFWorkbook(file).GetSheetAt(0).GetRow(0).GetCell(0).StringCellValue);
         }
 
-        // job 5: the assignment hands over the chosen customers; a member who isn't an administrator only his own
+        // The assignment hands over the chosen customers; a member who isn't an administrator only his own
         [Fact]
         public void AssignedCustomersGoToTheMemberAndAPlainMemberAssignsOnlyHisOwn()
         {
@@ -683,7 +683,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name = @p0 AND Owner = 7", tag)));
         }
 
-        // job 4: the public pool (customers without an owner) is searched by name and paged
+        // The public pool (customers without an owner) is searched by name and paged
         [Fact]
         public void ThePublicPoolIsSearchedByNameAndPaged()
         {
@@ -696,7 +696,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { first }, ((JArray)page["results"]).Select(c => (long)c["id"]));
         }
 
-        // job 4: a pool customer is taken by the member; a member releases only his own customer to the pool, which keeps its former owner
+        // A pool customer is taken by the member; a member releases only his own customer to the pool, which keeps its former owner
         [Fact]
         public void APoolCustomerIsTakenAndOnlyItsOwnerReleasesIt()
         {
@@ -712,7 +712,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(Admin(), Convert.ToInt64(Sql("SELECT FormerOwner FROM InternationalWaters WHERE Customer = @p0", pooled)));
         }
 
-        // job 5: pool customers are shared with members added to and removed from their list
+        // Pool customers are shared with members added to and removed from their list
         [Fact]
         public void PoolCustomersAreSharedWithMembersAddedToAndRemovedFromTheirList()
         {
@@ -725,7 +725,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("8", Convert.ToString(Sql("SELECT GROUP_CONCAT(id) FROM CustomerShareTo WHERE customer_key = @p0", second)));
         }
 
-        // job 7: a customer's activity lists its addition and its records by day, the latest first
+        // A customer's activity lists its addition and its records by day, the latest first
         [Fact]
         public void ACustomersActivityListsItsAdditionAndItsContactsByDay()
         {
@@ -739,7 +739,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "联系人", "新增" }, first.Select(e => (string)e["Type"]));
         }
 
-        // job 5: customers are assigned to members once each; an assigned customer leaves the assignment list and can't be deleted
+        // Customers are assigned to members once each; an assigned customer leaves the assignment list and can't be deleted
         [Fact]
         public void CustomersAreAssignedOnceAndAnAssignedCustomerIsKeptFromDeletion()
         {
@@ -762,7 +762,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("False|True", Convert.ToString(Sql("SELECT GROUP_CONCAT(IF(InRecycleBin, 'True', 'False') ORDER BY Id SEPARATOR '|') FROM Customer WHERE Id IN (@p0, @p1)", first, second)));
         }
 
-        // job 6: a customer's phone numbers are listed, a number is required to update one, and one is deleted
+        // A customer's phone numbers are listed, a number is required to update one, and one is deleted
         [Fact]
         public void ACustomersPhonesAreListedUpdatedWithANumberOnlyAndDeleted()
         {
@@ -782,7 +782,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "222", "444" }, ((JArray)Post("/Customer/PhoneList", "cid=" + customer).Json("rows")).Select(p => (string)p["Number"]).OrderBy(n => n));
         }
 
-        // job 3: a new customer gets its code from the sequence and a first contact of its contact name; its category and the right are checked
+        // A new customer gets its code from the sequence and a first contact of its contact name; its category and the right are checked
         [Fact]
         public void ANewCustomerGetsASequenceCodeAndItsFirstContactWithTheRightOnly()
         {
@@ -825,7 +825,7 @@ namespace MELVABEX.Tests.Areas
             return Convert.ToInt64(Sql("INSERT INTO DictionaryData (DictionaryId, Data, Code, Sort, Enable, InRecycleBin) VALUES (@p0, @p1, @p2, 0, 1, 0); SELECT LAST_INSERT_ID()", dictionary, data, code));
         }
 
-        // job 3 (.33): the search lists the live customers whose names, spellings or phones hold the text, last changed first
+        // The search lists the live customers whose names, spellings or phones hold the text, last changed first
         [Fact]
         public void TheSearchListsTheLiveCustomersHoldingTheTextLastChangedFirst()
         {
@@ -838,7 +838,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { false, true }, rows.Select(r => (bool)r["red"]));
         }
 
-        // job 3 (.33): a saved customer takes its type and company kind from the dictionary, gets a code and a change record
+        // A saved customer takes its type and company kind from the dictionary, gets a code and a change record
         [Fact]
         public void ASavedCustomerGetsItsEntriesACodeAndAChangeRecordAndNeedsAType()
         {
@@ -868,7 +868,7 @@ namespace MELVABEX.Tests.Areas
             return new Answer(_site.Installed.Request("POST", path, "", System.Text.Encoding.UTF8.GetBytes(body), new[] { _session, "Content-Type: multipart/form-data; boundary=b" }, true));
         }
 
-        // job 8 (.33): the text import adds new customers and updates the one of the same credentials; a bad gender stops it
+        // The text import adds new customers and updates the one of the same credentials; a bad gender stops it
         [Fact]
         public void ImportedRowsAddNewCustomersUpdateTheOneOfTheSameCredentialsAndABadGenderStops()
         {
@@ -891,7 +891,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Customer WHERE Name = @p0", "n3" + tag)));
         }
 
-        // job 5 (.33): a merge moves the customer's unsold retail stock to the other customer
+        // A merge moves the customer's unsold retail stock to the other customer
         [Fact]
         public void AMergeMovesTheUnsoldRetailStockToTheOtherCustomer()
         {
@@ -905,7 +905,7 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)Post("/Customer/MoveRStock", "ccid=" + from + "&ncid=" + to).Json("status"));
         }
 
-        // jobs 3, 4 (.33): a customer's business opportunities and its sales protection periods are listed, live ones only
+        // A customer's business opportunities and its sales protection periods are listed, live ones only
         [Fact]
         public void ACustomersOpportunitiesAndSalesProtectionPeriodsAreListedLiveOnly()
         {
@@ -923,7 +923,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "-", "admin" }, periods.Select(p => (string)p["SU"]).OrderBy(u => u));
         }
 
-        // job 5: deleting customers bins them and their contacts; a contact of no customer is left alone
+        // Deleting customers bins them and their contacts; a contact of no customer is left alone
         [Fact]
         public void DeletedCustomersTakeTheirContactsAndAContactOfNoCustomerStays()
         {
@@ -935,7 +935,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("0,1", Convert.ToString(Sql("SELECT GROUP_CONCAT(InRecycleBin + 0 ORDER BY Customer IS NULL DESC) FROM Contacts WHERE Name = @p0", tag)));
         }
 
-        // job 4: a released customer and one put in the public pool have no owner and are listed in the pool
+        // A released customer and one put in the public pool have no owner and are listed in the pool
         [Fact]
         public void ReleasedCustomersAndThosePutInThePoolAreListedThere()
         {
@@ -949,7 +949,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(Admin(), Convert.ToInt64(Sql("SELECT FormerOwner FROM InternationalWaters WHERE Customer = @p0", opened)));
         }
 
-        // jobs 5, 6: the customer, contact and question lists write customers that have contacts
+        // The customer, contact and question lists write customers that have contacts
         [Fact]
         public void TheListsWriteCustomersThatHaveContacts()
         {
@@ -962,7 +962,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(tag, (string)Post("/Customer/QuestionList", "customerId=" + customer).Json("Data")["rows"].Single()["Customer"]["Name"]);
         }
 
-        // job 3: a new category whose row can't be made leaves the customer's category as it was
+        // A new category whose row can't be made leaves the customer's category as it was
         [Fact]
         public void ACategoryChangeThatFailsLeavesTheCustomersCategory()
         {

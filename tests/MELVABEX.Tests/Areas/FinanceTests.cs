@@ -51,7 +51,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(true, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM AccountBook WHERE Id = @p0", income)));
         }
 
-        // C6: a new entry of the account book is numbered and booked against its account
+        // A new entry of the account book is numbered and booked against its account
         [Fact]
         public void ANewAccountEntryIsNumberedAndBooked()
         {
@@ -122,7 +122,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(500m, Convert.ToDecimal(Sql("SELECT NotSettleMoney FROM ARAP WHERE Id = @p0", arap)));
         }
 
-        // C6: deleting a receipt takes its write-offs back as the receipt's edit does
+        // Deleting a receipt takes its write-offs back as the receipt's edit does
         [Fact]
         public void DeletingAReceiptTakesBackItsWriteOffs()
         {
@@ -460,7 +460,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(3, Convert.ToInt32(Sql("SELECT Num FROM PlanOfPay WHERE StudentId = @p0", student)));
         }
 
-        // C6: a write-off's cancel, for the student shown and his admission, is stored with its cancelled application and the flow's state
+        // A write-off's cancel, for the student shown and his admission, is stored with its cancelled application and the flow's state
         [Fact]
         public void AWriteOffsCancelIsStoredWithItsCancelledApplication()
         {

@@ -174,7 +174,7 @@ namespace MELVABEX.Tests.Areas
             Sql("UPDATE CheckInConfig SET InRecycleBin = 1 WHERE WeekDays = @p0 AND ValidStartHour = @p1", weekDay, now.Hour);
         }
 
-        // job 30: training records join the first record's plan
+        // Training records join the first record's plan
         [Fact]
         public void TrainingRecordsJoinTheFirstRecordsPlanAndAreDeletedAndARightIsNeeded()
         {
@@ -208,7 +208,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { tag + "t" }, ((JArray)data["type"]).Select(d => (string)d["Data"]).Where(d => d.StartsWith(tag)).ToArray());
         }
 
-        // job 27: labour contracts are added and edited, and the next contract code counts this month's contracts
+        // Labour contracts are added and edited, and the next contract code counts this month's contracts
         [Fact]
         public void LabourContractsAreAddedAndEditedAndTheNextCodeCountsThisMonthsContracts()
         {
@@ -237,7 +237,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("系统错误", analysis.Body);
         }
 
-        // job 27: a department's archive tree holds it and the departments under it, with the archives of their posts
+        // A department's archive tree holds it and the departments under it, with the archives of their posts
         [Fact]
         public void ADepartmentsArchiveTreeHoldsItAndItsChildrenWithTheirPostsArchives()
         {
@@ -260,7 +260,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // job 27: rewards move the employee's points by their effect, and deleting one takes its points back
+        // Rewards move the employee's points by their effect, and deleting one takes its points back
         [Fact]
         public void RewardsMoveTheEmployeesPointsByTheirEffectAndDeletingOneTakesThemBack()
         {
@@ -278,7 +278,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM Integral WHERE SourceId = @p0 AND IntegralSource = 'n'", first)));
         }
 
-        // job 27: a leave update puts the posted fields onto the archive and stores them; a value that doesn't convert fails
+        // A leave update puts the posted fields onto the archive and stores them; a value that doesn't convert fails
         [Fact]
         public void ALeaveUpdateStoresThePostedFieldsOnTheArchiveAndAWrongNumberIsRefused()
         {
@@ -302,7 +302,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2, Convert.ToInt32(Sql("SELECT Status FROM EmployeeArchive WHERE Id = @p0", id)));
         }
 
-        // job 27: the leave form names a known group and leaves an unknown one as posted
+        // The leave form names a known group and leaves an unknown one as posted
         [Fact]
         public void TheLeaveFormNamesAKnownGroupAndLeavesAnUnknownOneAsPosted()
         {
@@ -496,7 +496,7 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)PostOutsideResume(SignInPlainUser(6040105), tag, "1").Json("Result"));
         }
 
-        // job 31: the month's attendance statistics list each employee's row of that month with his department and post
+        // The month's attendance statistics list each employee's row of that month with his department and post
         [Fact]
         public void TheAttendanceStatisticsListTheEmployeesOfTheMonthWithTheirDepartmentAndPost()
         {
@@ -522,7 +522,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(12, dates.Json("Data")["monthListValues"].Count());
         }
 
-        // job 27: the motivation factors' chart gives each mark's share of all satisfaction surveys
+        // The motivation factors' chart gives each mark's share of all satisfaction surveys
         [Fact]
         public void TheMotivationChartGivesEachMarksShareOfTheSurveys()
         {
@@ -542,7 +542,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(13, ((JArray)chart["datax1"]).Count);
         }
 
-        // job 27: personal data posted for an archive is saved onto the archive's user; an archive without a user is refused
+        // Personal data posted for an archive is saved onto the archive's user; an archive without a user is refused
         [Fact]
         public void PersonalDataIsSavedOntoTheArchivesUser()
         {
@@ -558,7 +558,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("档案不存在", (string)Post("/HR/UserInformation_Update__Form", "entityId=" + none + "&User.FullName=x").Json("Message"));
         }
 
-        // B1: edits post a few fields of the stored archive, reward, training record or resume, the rest stay; details give the stored records
+        // Edits post a few fields of the stored archive, reward, training record or resume, the rest stay; details give the stored records
         [Fact]
         public void HREditsKeepTheFieldsNotPostedAndDetailsGiveTheStoredRecords()
         {
@@ -606,7 +606,7 @@ namespace MELVABEX.Tests.Areas
             return Uri.EscapeDataString(text);
         }
 
-        // job 64: the competition items are listed with the grid's filter on their name
+        // The competition items are listed with the grid's filter on their name
         [Fact]
         public void CompetitionItemsAreListedByTheGridsNameFilter()
         {
@@ -618,7 +618,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { a + " " + tag + "a", b + " " + tag + "b" }, list.Json("data").Select(i => (string)i["id"] + " " + (string)i["text"]).OrderBy(t => t.Substring(33)).ToArray());
         }
 
-        // job 62: a department's tree holds its departments below it, in their order
+        // A department's tree holds its departments below it, in their order
         [Fact]
         public void TheDepartmentTreeHoldsTheDepartmentsBelowTheChosenOne()
         {
@@ -630,7 +630,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("leaf", (string)tree[0]["children"][0]["cls"]);
         }
 
-        // job 64: a student's entry in a competition is recorded once for the signed-in staff member
+        // A student's entry in a competition is recorded once for the signed-in staff member
         [Fact]
         public void AStudentsCompetitionEntryIsRecordedOnceForTheStaffMember()
         {
@@ -650,7 +650,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("OKR1P", (string)Sql("SELECT Remark FROM Event WHERE Student = @p0", s1));
         }
 
-        // job 62: the students chosen are declared for the year's innovator selection once, in the staff member's department
+        // The students chosen are declared for the year's innovator selection once, in the staff member's department
         [Fact]
         public void ChosenStudentsAreDeclaredOnceInTheStaffMembersDepartment()
         {
@@ -667,7 +667,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("2019 2021", Sql("SELECT GROUP_CONCAT(StartYear ORDER BY StartYear SEPARATOR ' ') FROM AnnualPerson WHERE Department = @p0 AND Sect = @p1 AND Name = @p1", dept, tag));
         }
 
-        // job 62: posts' staff entries are deleted by the grid's rows; an unknown one is reported
+        // Posts' staff entries are deleted by the grid's rows; an unknown one is reported
         [Fact]
         public void PostStaffEntriesAreDeletedAndAnUnknownOneIsReported()
         {
@@ -679,7 +679,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("删除失败！", (string)Post("/HR/DeletePostStaff", "args=" + Enc("[{\"Id\":\"" + a + "\"}]")).Json("Message"));
         }
 
-        // job 64: the award details list the entries of the filter with their student; a student's data is updated, an unknown one refused
+        // The award details list the entries of the filter with their student; a student's data is updated, an unknown one refused
         [Fact]
         public void AwardDetailsListTheEntriesWithTheirStudentsAndStudentsAreUpdated()
         {
@@ -696,7 +696,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("操作失败!", (string)Post("/HR/UpdateStudentInfo", "args=" + Enc("{\"Id\":\"" + Uid() + "\",\"Name\":\"z\"}")).Json("message"));
         }
 
-        // job 62: the student lists run stored procedures no script holds: the database's error is the answer
+        // The student lists run stored procedures no script holds: the database's error is the answer
         [Fact]
         public void TheStudentListsAnswerTheDatabasesErrorForTheirProcedures()
         {
@@ -709,7 +709,7 @@ namespace MELVABEX.Tests.Areas
             return Convert.ToInt64(Sql("INSERT INTO Resume (Name, ParseProcess, IsArchived, IsEmployee, InRecycleBin) VALUES (@p0, @p1, 0, 0, 0); SELECT LAST_INSERT_ID()", name, process));
         }
 
-        // job 28: a résumé's merge records are listed
+        // A résumé's merge records are listed
         [Fact]
         public void AResumesMergeRecordsAreListed()
         {
@@ -720,7 +720,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { resume, resume }, merged.Json("data").Select(m => (long)m["ResumeId"]).ToArray());
         }
 
-        // job 28: the résumé list page offers the entries of its dictionaries and the sources of the résumé source dictionary
+        // The résumé list page offers the entries of its dictionaries and the sources of the résumé source dictionary
         [Fact]
         public void TheResumeListPageOffersItsDictionaryEntries()
         {
@@ -734,7 +734,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains(tag + "web", page);
         }
 
-        // job 28: a résumé's tracking page lists its tracking steps
+        // A résumé's tracking page lists its tracking steps
         [Fact]
         public void AResumesTrackingPageListsItsSteps()
         {
@@ -746,7 +746,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains(tag + "y", page);
         }
 
-        // job 28: assigning résumés stores the assignee, then answers the failure of the missing login of the other program's session
+        // Assigning résumés stores the assignee, then answers the failure of the missing login of the other program's session
         [Fact]
         public void AssigningResumesStoresTheAssigneeAndReportsTheMissingSessionLogin()
         {
@@ -761,7 +761,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(DBNull.Value, Sql("SELECT `User` FROM Resume WHERE Id = @p0", b));
         }
 
-        // job 28: a schedule change that fails part-way (no session login here) leaves the résumé as it was
+        // A schedule change that fails part-way (no session login here) leaves the résumé as it was
         [Fact]
         public void AScheduleChangeThatFailsLeavesTheResumeAsItWas()
         {
@@ -773,7 +773,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT ParseProcess FROM Resume WHERE Id = @p0", resume)));
         }
 
-        // job 28: the résumé list's query is HQL held by name in no file: the list's own catch answers an empty answer
+        // The résumé list's query is HQL held by name in no file: the list's own catch answers an empty answer
         [Fact]
         public void TheResumeListWhoseQueryIsInNoFileAnswersEmpty()
         {
@@ -783,7 +783,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Null((string)list.Json("Data"));
         }
 
-        // job 62: a staff member of state 0 is added, a stored one updated; updating an unknown one is refused
+        // A staff member of state 0 is added, a stored one updated; updating an unknown one is refused
         [Fact]
         public void StaffMembersAreAddedAndUpdated()
         {
@@ -797,7 +797,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("操作失败!", (string)Post("/HR/UpdateStaffInfo", "args=" + Enc("{\"Id\":\"" + Uid() + "\",\"State\":1}")).Json("message"));
         }
 
-        // job 64: the award summary export gives each filtered entry with its student, item, item group, year, rank and prize
+        // The award summary export gives each filtered entry with its student, item, item group, year, rank and prize
         [Fact]
         public void TheAwardSummaryExportGivesEachEntryWithItsNames()
         {
@@ -818,7 +818,7 @@ namespace MELVABEX.Tests.Areas
                 rows.Select(r => string.Join(" ", r["StudentName"], r["GameTypeName"], r["GameTypeName_One"], r["StudyYear"], r["RankName"], r["PrizeLevelName"], r["Gender"])).OrderBy(t => t).ToArray());
         }
 
-        // B7.3: family and emergency rows posted with a new archive are stored under it, and its detail lists them
+        // Family and emergency rows posted with a new archive are stored under it, and its detail lists them
         [Fact]
         public void FamilyRowsPostedWithANewArchiveAreStoredUnderItAndListed()
         {
@@ -830,7 +830,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Single((JArray)Get("/HR/ArchiveDetail", "id=" + id).Json("Data")["EmployeeFamily"]);
         }
 
-        // B7.10: a department added under another gets the departments above it and its path, which the HR lists read
+        // A department added under another gets the departments above it and its path, which the HR lists read
         [Fact]
         public void ADepartmentAddedUnderAnotherIsListedUnderItWithItsPath()
         {
@@ -845,7 +845,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "a" + tag, "b" + tag, "c" + tag }, under);
         }
 
-        // B7.14: deleting several recruitment posts moves them to the recycle bin
+        // Deleting several recruitment posts moves them to the recycle bin
         [Fact]
         public void DeletingSeveralRecruitmentPostsBinsThem()
         {

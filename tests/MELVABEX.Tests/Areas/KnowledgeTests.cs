@@ -240,7 +240,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM DocCategory WHERE Name LIKE @p0", tag + "%")));
         }
 
-        // C6: an edit writes the category it names; a delete without the right leaves the categories as they were
+        // An edit writes the category it names; a delete without the right leaves the categories as they were
         [Fact]
         public void AnEditOfADocumentCategoryWritesThatCategoryAndARefusedDeleteNone()
         {
@@ -341,7 +341,7 @@ namespace MELVABEX.Tests.Areas
             Sql("DELETE FROM DocCategory WHERE Id = @p0", parent);
         }
 
-        // B1: edits and deletes post a few fields of the stored knowledge or document, the rest stay; details and my uploads give the stored records
+        // Edits and deletes post a few fields of the stored knowledge or document, the rest stay; details and my uploads give the stored records
         [Fact]
         public void EditsKeepTheFieldsNotPostedAndDetailsAndUploadsGiveTheStoredRecords()
         {

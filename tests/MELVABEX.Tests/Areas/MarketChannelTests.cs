@@ -210,7 +210,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(first, (long)next.Json("Data")[0]["Id"]);
         }
 
-        // C3: the members' list is written by the site's writer, a member whose department he added himself included, his group as {id, name}
+        // The members' list is written by the site's writer, a member whose department he added himself included, his group as {id, name}
         [Fact]
         public void TheChannelMembersAreListedWithTheirDepartmentAsIdAndName()
         {
@@ -235,7 +235,7 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)plain.Json("Data"));
         }
 
-        // B3: .18's activity edit and delete are reached (.27's void ones of the same names are no actions)
+        // .18's activity edit and delete are reached (.27's void ones of the same names are no actions)
         [Fact]
         public void An18ActivityIsEditedAndDeletedThroughItsOwnActions()
         {

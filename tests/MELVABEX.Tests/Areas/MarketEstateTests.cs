@@ -144,7 +144,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(true, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM DictionaryData WHERE Id = @p0", second)));
         }
 
-        // D1: lists whose rows have an adder (who has a department) answer their rows: the handlers read only the rows
+        // Lists whose rows have an adder (who has a department) answer their rows: the handlers read only the rows
         [Fact]
         public void ListsWhoseRowsHaveAnAdderAnswerTheirRows()
         {
@@ -179,7 +179,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Null(Item(list, other)["Val"]["PhaseTypeIdText"]);
         }
 
-        // E1: an edit builds the record from the posted JSON; the stored adder and add time, which no form posts, stay
+        // An edit builds the record from the posted JSON; the stored adder and add time, which no form posts, stay
         [Fact]
         public void EditingAHandOverProblemKeepsItsAdderAndAddTime()
         {
@@ -228,7 +228,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("/Market/MaterialsCoupons", Get("/Market/EditMaterialsCoupon").Location);
         }
 
-        // C6: the coupon list pages the coupons outside the recycle bin whose name holds the query
+        // The coupon list pages the coupons outside the recycle bin whose name holds the query
         [Fact]
         public void TheCouponListPagesTheLiveCouponsByName()
         {

@@ -87,7 +87,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, Convert.ToInt32(Sql("SELECT SalesOpportunitiesCount FROM MarketActivity WHERE Id = @p0", activity)));
             Assert.Equal(opportunity, Convert.ToInt64(Sql("SELECT TransformId FROM Calls WHERE Id = @p0", call)));
             Assert.Equal(10053L, Convert.ToInt64(Sql("SELECT StageId FROM Customer WHERE Id = @p0", customer)));
-            // C2: saved through the repository, it is stored with the member as adder and a time, which its page reads.
+            // Saved through the repository, it is stored with the member as adder and a time, which its page reads.
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM SalesOpportunities WHERE Id = @p0 AND AddBy = 1 AND AddTime > NOW() - INTERVAL 1 HOUR", opportunity)));
             Assert.Contains("class=\"SaleOppName\">" + tag + "<", Get("/Market/SalesOpportunityManage", "id=" + opportunity).Body);
         }
@@ -256,7 +256,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Empty(Get("/Market/GetSaleTarget", "employees=" + employee + "&StartDate=2031-01-01").Json("Data")["target"]);
         }
 
-        // C6: a target update whose answer fails (at the trigger no file describes) leaves the targets as they were
+        // A target update whose answer fails (at the trigger no file describes) leaves the targets as they were
         [Fact]
         public void ATargetUpdateThatFailsLeavesTheTargets()
         {
@@ -462,7 +462,7 @@ namespace MELVABEX.Tests.Areas
             var activities = LookUp("/Market/GetAllMarkeActivities", tag);
             Assert.Equal(new[] { act + "=" + tag + "-x" }, activities.Select(c => (long)c["Id"] + "=" + (string)c["Name"]).ToArray());
         }
-        // job 16 (MarketController.16): a campaign's planned activities, newest first, with their customers and last signed feedback
+        // A campaign's planned activities, newest first, with their customers and last signed feedback
         [Fact]
         public void ACampaignsPlannedActivitiesComeWithTheirCustomersAndLastFeedback()
         {
@@ -484,7 +484,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Null(rows[0]["isSigned"]);
         }
 
-        // job 16 (MarketController.16): the campaigns of the same type as the chosen one, without it, with the type's name
+        // The campaigns of the same type as the chosen one, without it, with the type's name
         [Fact]
         public void TheRelatedCampaignsAreThoseOfTheSameTypeWithItsName()
         {
@@ -501,7 +501,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("2026-05-07", (string)rows[1]["startDateTime"]);
         }
 
-        // job 19 (MarketController.16): all the channels with their names; the channel page tells a member without the rights he may not save
+        // All the channels with their names; the channel page tells a member without the rights he may not save
         [Fact]
         public void TheChannelsAreListedAndTheChannelPageTellsTheRights()
         {
@@ -520,7 +520,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("<dd class=\"IsMaintain\">False</dd>", plain);
         }
 
-        // B3: a dynamic args action reads the posted fields; the customer is written with its contacts, each contact's customer cut
+        // A dynamic args action reads the posted fields; the customer is written with its contacts, each contact's customer cut
         [Fact]
         public void AddContactStoresThePostedContactAndFindCustomerShowsIt()
         {

@@ -16,7 +16,7 @@ namespace MELVABEX.Tests.Areas
         {
         }
 
-        // D1: the site settings a member saved are answered after another request (the kept copy's adder belonged to a closed session)
+        // The site settings a member saved are answered after another request (the kept copy's adder belonged to a closed session)
         [Fact]
         public void TheSiteSettingsAMemberSavedAreAnsweredAfterAnotherRequest()
         {
@@ -42,7 +42,7 @@ namespace MELVABEX.Tests.Areas
             return Tuple.Create(PlainUserId, (string)Sql("SELECT UserName FROM `User` WHERE Id = @p0", PlainUserId));
         }
 
-        // B1: the mobile details give the stored calendar entry and notice
+        // The mobile details give the stored calendar entry and notice
         [Fact]
         public void TheMobileDetailsGiveTheStoredRecords()
         {
@@ -62,7 +62,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // job 55 (and 57): the app signs in, which gives the member an IM account on the IM server,
+        // The app signs in, which gives the member an IM account on the IM server,
         // records its push channel, and signs out again, which clears the channel
         [Fact]
         public void TheAppSignsInWithAnImAccountKeepsItsPushChannelAndSignsOut()
@@ -86,7 +86,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(DBNull.Value, Sql("SELECT PushChannelId FROM `User` WHERE Id = @p0", member.Item1));
         }
 
-        // job 57: an IM account is made once for a member; unknown and frozen members are refused
+        // An IM account is made once for a member; unknown and frozen members are refused
         [Fact]
         public void AnImAccountIsCreatedOnceAndRefusedForUnknownOrFrozenMembers()
         {
@@ -104,7 +104,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("在设置密码处理实体的过程中出错！", (string)Post("/Mobile/CreateEasemobUser", "id=" + frozen.Item1).Json("Message"));
         }
 
-        // job 55: the forgotten-password reset checks the two entries, the account, its mobile number
+        // The forgotten-password reset checks the two entries, the account, its mobile number
         // and then the SMS code, before anything is stored
         [Fact]
         public void TheForgottenPasswordResetChecksItsInputInOrder()
@@ -120,7 +120,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("手机号码与指定用户的手机号码不符。", (string)Post("/Mobile/ForgetPwdSmsSend", "userName=" + member.Item2 + "&phone=13900000009").Json("Message"));
         }
 
-        // job 55: the app settings of a member are made on first use and saved for that member only
+        // The app settings of a member are made on first use and saved for that member only
         [Fact]
         public void AppSettingsAreMadeOnFirstUseAndSavedForTheMember()
         {
@@ -135,7 +135,7 @@ namespace MELVABEX.Tests.Areas
             Assert.NotEqual((long)saved.Json("Data")["info"]["Id"], (long)Get("/Mobile/GetAppConfig").Json("Data")["info"]["Id"]);
         }
 
-        // job 56: customers for the app: a keyword search newest first without the recycle bin,
+        // Customers for the app: a keyword search newest first without the recycle bin,
         // and a customer added from the app with its defaults and the member as owner
         [Fact]
         public void TheAppListsAndAddsCustomers()
@@ -153,7 +153,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("B|10046|1", Sql("SELECT CONCAT(k.FirstName, '|', k.ContactRoleId, '|', k.IsFirst) FROM Contacts k JOIN Customer c ON c.Id = k.Customer WHERE c.Name = @p0 AND k.Name = @p1", "d" + tag, "k" + tag));
         }
 
-        // job 56: the app's customer list pages the customers with their listed members; a customer's details answer
+        // The app's customer list pages the customers with their listed members; a customer's details answer
         [Fact]
         public void TheAppPagesCustomersAndAnswersACustomer()
         {
@@ -165,7 +165,7 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)Get("/Mobile/CustomerInfo", "customer_id=" + id).Json("Result"));
         }
 
-        // job 32: a position is stored, refreshed while the member stays within 20 m and added again
+        // A position is stored, refreshed while the member stays within 20 m and added again
         // when he moves; a zero coordinate is the offline state; the trajectory needs its right
         [Fact]
         public void PositionsAreStoredRefreshedAndAddedAsTheMemberMoves()
@@ -184,7 +184,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2, line.Count);
         }
 
-        // job 32: the position command is pushed to the member's device channel; members without one
+        // The position command is pushed to the member's device channel; members without one
         // or unknown members get the code's answers
         [Fact]
         public void ThePositionCommandIsPushedToTheMembersDevice()
@@ -211,7 +211,7 @@ namespace MELVABEX.Tests.Areas
             return ((JArray)page.Json("Data")["Source"]).Select(i => (string)i[field]).ToArray();
         }
 
-        // job 56: calendar entries added from the app are the member's, listed by keyword newest
+        // Calendar entries added from the app are the member's, listed by keyword newest
         // first with their performer
         [Fact]
         public void TheAppAddsAndListsCalendarEntries()
@@ -238,7 +238,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Calendars WHERE Subject = @p0", tag)));
         }
 
-        // job 56: the members' list of the app finds available members by name, newest first, and
+        // The members' list of the app finds available members by name, newest first, and
         // shows one with his role
         [Fact]
         public void TheAppListsMembersByNameAndShowsOneWithHisRole()
@@ -256,7 +256,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Null(detail["Roles"]);
         }
 
-        // job 56: notices of the notice column for the app, newest first without the recycle bin
+        // Notices of the notice column for the app, newest first without the recycle bin
         [Fact]
         public void TheAppListsNoticesNewestFirst()
         {
@@ -272,7 +272,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "b" + tag, "a" + tag }, titles);
         }
 
-        // job 56: a customer for the app in detail with its contacts, the list the app's "All" gives,
+        // A customer for the app in detail with its contacts, the list the app's "All" gives,
         // and the removal to the recycle bin after which the detail is empty
         [Fact]
         public void TheAppShowsListsAndRemovesCustomers()
@@ -291,7 +291,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "b" + tag }, Items(Get("/Mobile/All", "name=" + tag), "Name"));
         }
 
-        // job 56: the contacts of the app, newest first, without their customers' graph
+        // The contacts of the app, newest first, without their customers' graph
         [Fact]
         public void TheAppListsTheNewestContacts()
         {
@@ -306,7 +306,7 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)Get("/Mobile/ContactInfo", "contact_id=" + Sql("SELECT Id FROM Contacts WHERE Name = @p0", "b" + tag)).Json("Result"));
         }
 
-        // job 56: the customer map and the personal statistics, sales ranking and sales items run
+        // The customer map and the personal statistics, sales ranking and sales items run
         // given SQL Server SQL (columns of another schema, isnull, top, PIVOT): MariaDB refuses it
         [Fact]
         public void TheCustomerMapAndThePersonalStatisticsAnswerWithTheProgramsErrorForTheirSqlServerSql()
@@ -340,7 +340,7 @@ namespace MELVABEX.Tests.Areas
             return "139" + (new Random().Next(10000000, 99999999)).ToString();
         }
 
-        // job 55: a device asks for a code for its member's phone, which the gateway sends once
+        // A device asks for a code for its member's phone, which the gateway sends once
         // within the minute; the binding itself stops at the missing licence record
         [Fact]
         public void ADeviceGetsAnSmsCodeAndItsBindingNeedsTheLicence()
@@ -362,7 +362,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("/Home/NoLicense", bind.Location);
         }
 
-        // job 55: the forgotten password is reset with the code the gateway sent to the member's
+        // The forgotten password is reset with the code the gateway sent to the member's
         // mobile; a wrong code changes nothing, the right one sets the new password
         [Fact]
         public void AForgottenPasswordIsResetWithTheCodeSentToTheMembersMobile()

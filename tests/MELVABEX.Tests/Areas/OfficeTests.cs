@@ -46,7 +46,7 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)missing.Json("Result"));
         }
 
-        // job 33: the month summary counts the member's customers of the month and of the month before
+        // The month summary counts the member's customers of the month and of the month before
         [Fact]
         public void TheMonthSummaryCountsTheMembersCustomersOfTheMonthAndOfTheMonthBefore()
         {
@@ -58,7 +58,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, (int)records["LastTotalCustomers"]);
         }
 
-        // job 35: the news columns list their newest live articles
+        // The news columns list their newest live articles
         [Fact]
         public void TheNewsColumnsListTheirLiveArticlesNewestFirst()
         {
@@ -159,7 +159,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, (int)Get("/Office/FixedAssets", "assetsNo=" + tag + "&state=1").Json("Data")["RecordTotal"]);
         }
 
-        // B1: edits and deletes post a few fields of the stored record, the rest stay; a detail gives the stored article
+        // Edits and deletes post a few fields of the stored record, the rest stay; a detail gives the stored article
         [Fact]
         public void OfficeEditsKeepTheFieldsNotPostedAndTheArticleDetailGivesTheStoredArticle()
         {
@@ -189,7 +189,7 @@ namespace MELVABEX.Tests.Areas
             return Convert.ToInt64(Sql("INSERT INTO DictionaryData (DictionaryId, ParentId, Data, Sort, Enable, AddTime, InRecycleBin) VALUES (@p0, 0, @p1, @p2, 1, NOW(), 0); SELECT LAST_INSERT_ID();", dictionaryId, data, sort));
         }
 
-        // job 37: the goods list and the goods dictionary hand over the goods dictionaries' entries
+        // The goods list and the goods dictionary hand over the goods dictionaries' entries
         [Fact]
         public void TheGoodsListCarriesTheGoodsDictionaries()
         {
@@ -205,7 +205,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2, dict.Count());
         }
 
-        // job 37: purchase requests are checked, numbered and answered; storage bills are listed by number and type
+        // Purchase requests are checked, numbered and answered; storage bills are listed by number and type
         [Fact]
         public void PurchaseRequestsAndStorageBillsFollowTheirRules()
         {
@@ -223,7 +223,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT AddBy FROM GoodsPurchaseConfig ORDER BY Id DESC LIMIT 1")));
         }
 
-        // job 37: a storage bill needs lines and a number; its lines are saved with the bill's fields and adder in one submit
+        // A storage bill needs lines and a number; its lines are saved with the bill's fields and adder in one submit
         [Fact]
         public void AStorageBillNeedsLinesAndANumberAndSavesItsLinesWithTheBillsFields()
         {
@@ -240,7 +240,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM GoodsStorage WHERE BillNo = @p0", tag + "x")));
         }
 
-        // job 39: an insurance is shown with the car's other insurances and the insurers' dictionary
+        // An insurance is shown with the car's other insurances and the insurers' dictionary
         [Fact]
         public void ACarInsuranceIsShownWithTheCarsOtherInsurances()
         {
@@ -255,7 +255,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("车辆保险不存在", (string)Get("/Office/CarInsureView", "id=987654321").Json("Message"));
         }
 
-        // job 35: a published article is stored, noted in the message flow and pushed to the push service
+        // A published article is stored, noted in the message flow and pushed to the push service
         [Fact]
         public void APublishedArticleIsPushedWithItsColumnAndShortenedSummary()
         {
@@ -290,7 +290,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Calendars WHERE Subject = @p0", tag)));
         }
 
-        // job 35: comments count on their article
+        // Comments count on their article
         [Fact]
         public void CommentsAreCountedOnTheirArticle()
         {
@@ -305,7 +305,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, Convert.ToInt32(Sql("SELECT CommentCount FROM Articles WHERE Id = @p0", article)));
         }
 
-        // job 34: calendar entries are added with a message-flow note and moved by days and minutes
+        // Calendar entries are added with a message-flow note and moved by days and minutes
         [Fact]
         public void CalendarEntriesAreAddedAndMovedByDragging()
         {
@@ -322,7 +322,7 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)PostAs(SignInPlainUser(4030000), "/Office/Calendar", "").Json("Data")["isSelf"]);
         }
 
-        // job 33: a report is commented on only once read, comments count, and a commented report stays
+        // A report is commented on only once read, comments count, and a commented report stays
         [Fact]
         public void AReportIsCommentedOnOnceReadAndThenCannotBeDeleted()
         {
@@ -342,7 +342,7 @@ namespace MELVABEX.Tests.Areas
             Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM DailyReport WHERE Id = @p0", unread)));
         }
 
-        // job 33: a report's time is checked against the daily-report timing settings
+        // A report's time is checked against the daily-report timing settings
         [Fact]
         public void AReportTimeLaterThanTheDailySettingAllowsIsRefused()
         {
@@ -367,7 +367,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { tag + "1", tag + "2" }, types);
         }
 
-        // job 37: the goods-use slips are listed by bill number and type, with their adder named
+        // The goods-use slips are listed by bill number and type, with their adder named
         [Fact]
         public void GoodsUseSlipsAreListedByBillAndTypeAndRefusedWithoutTheRight()
         {
@@ -381,7 +381,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("您没有权限执行此操作", (string)denied.Json("Message"));
         }
 
-        // job 38: a fixed asset is checked, valued from its bill money and saved with its configuration
+        // A fixed asset is checked, valued from its bill money and saved with its configuration
         [Fact]
         public void AFixedAssetIsValidatedValuedAndSavedWithItsConfiguration()
         {
@@ -398,7 +398,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("资产编号已存在，不可重新添加", (string)Post("/Office/FixedAssetsAdd", form).Json("Message"));
         }
 
-        // job 38: use, return, repair and scrap slips are looked up by bill; the repair confirmation lists state 0 only
+        // Use, return, repair and scrap slips are looked up by bill; the repair confirmation lists state 0 only
         [Fact]
         public void FixedAssetSlipsAreLookedUpByBillAndRepairsAwaitConfirmation()
         {
@@ -414,7 +414,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2, (int)Post("/Office/FixedAssetsScrapView", "billNo=" + tag).Json("Data")["RecordTotal"]);
         }
 
-        // job 38: a month's depreciation is charged once per asset, and not before the asset's start month
+        // A month's depreciation is charged once per asset, and not before the asset's start month
         [Fact]
         public void DepreciationChargesEachAssetOncePerMonthFromItsStart()
         {
@@ -429,7 +429,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM FixedAssetsDepreciation WHERE Assets = @p0", ids[1])));
         }
 
-        // job 38: asset types need a name and are listed with only their own fields and parent
+        // Asset types need a name and are listed with only their own fields and parent
         [Fact]
         public void AssetTypesNeedANameAndAreListedWithTheirParent()
         {
@@ -442,7 +442,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Null(type["AddTime"]);
         }
 
-        // job 39: the car archive filters by number and car state, and is refused without the right
+        // The car archive filters by number and car state, and is refused without the right
         [Fact]
         public void TheCarArchiveFiltersByNumberAndStateAndIsRefusedWithoutTheRight()
         {
@@ -461,7 +461,7 @@ namespace MELVABEX.Tests.Areas
             return Convert.ToInt64(Sql(sql + "; SELECT LAST_INSERT_ID();", values));
         }
 
-        // job 36: deleting a loan puts its books back in stock and removes its lines
+        // Deleting a loan puts its books back in stock and removes its lines
         [Fact]
         public void DeletingALoanPutsItsBooksBackInStockAndRemovesItsLines()
         {
@@ -478,7 +478,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("系统错误", Post("/Office/DeleteBooksBorrow", "id=" + loan).Body);
         }
 
-        // job 36: a loan's edit (a PUT) gives its old lines' books back and lends its new ones; a book's edit is saved
+        // A loan's edit (a PUT) gives its old lines' books back and lends its new ones; a book's edit is saved
         [Fact]
         public void EditingALoanMovesTheStockFromItsOldLinesToItsNewOnesOnlyOnAPut()
         {
@@ -500,7 +500,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(tag + "x", Sql("SELECT Name FROM Books WHERE Id = @p0", second));
         }
 
-        // job 36: a posted return is booked against its loan, its lines and its books
+        // A posted return is booked against its loan, its lines and its books
         [Fact]
         public void AReturnIsBookedAgainstItsLoanItsLinesAndItsBooks()
         {
@@ -522,7 +522,7 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)Post("/Office/AddEquipReturn", "").Json("isSucc"));
         }
 
-        // job 38: a repair slip sets its assets under repair, writes their flow, and its removal frees them
+        // A repair slip sets its assets under repair, writes their flow, and its removal frees them
         [Fact]
         public void ARepairSlipPutsItsAssetsUnderRepairAndItsRemovalFreesThem()
         {
@@ -545,7 +545,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(4, Convert.ToInt32(Sql("SELECT State FROM FixedAssets WHERE Id = @p0", second)));
         }
 
-        // job 37: a requisition is saved with its lines, shown with its requester's name, confirmed and rejected step by step
+        // A requisition is saved with its lines, shown with its requester's name, confirmed and rejected step by step
         [Fact]
         public void AGoodsRequisitionIsSavedWithItsLinesAndConfirmedAndRejectedStepByStep()
         {
@@ -574,7 +574,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(tag, (string)Sql("SELECT MessageSelect FROM GoodsRequisition WHERE Id = @p0", id));
         }
 
-        // job 37: goods returns move on by who returns them (own unit or not) and whether they were let to a third party
+        // Goods returns move on by who returns them (own unit or not) and whether they were let to a third party
         [Fact]
         public void GoodsReturnsAreConfirmedByWorkUnitAndThirdPartyTenancy()
         {
@@ -591,7 +591,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("11110111111", (string)Sql("SELECT Process FROM GoodsReturn WHERE No = @p0", tag + "a"));
         }
 
-        // job 37: a stock count records each counted goods' first and last numbers and type, and sets its stock to the count
+        // A stock count records each counted goods' first and last numbers and type, and sets its stock to the count
         [Fact]
         public void AStockCountRecordsEachGoodsAndSetsItsStockToTheCount()
         {
@@ -612,7 +612,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM GoodsInventory WHERE GoodsNo LIKE @p0", tag + "%")));
         }
 
-        // job 37: purchase lines are searched by goods number and, once bought, marked bought on the day
+        // Purchase lines are searched by goods number and, once bought, marked bought on the day
         [Fact]
         public void PurchaseLinesAreSearchedByGoodsNumberAndMarkedBought()
         {
@@ -626,7 +626,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM GoodsPurchase WHERE GoodsNo LIKE @p0 AND State = 1 AND PurchaseDate = CURDATE()", tag + "%")));
         }
 
-        // job 38: a scrap request goes to the asset department, is approved, and scrapping it scraps its asset
+        // A scrap request goes to the asset department, is approved, and scrapping it scraps its asset
         [Fact]
         public void AScrapRequestIsReviewedApprovedAndScrapsItsAsset()
         {
@@ -654,7 +654,7 @@ namespace MELVABEX.Tests.Areas
             Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM FixedAssetsScrap WHERE Id = @p0", scrap)));
         }
 
-        // job 38: a month's depreciation is booked once per asset from its start month, lowering its net worth
+        // A month's depreciation is booked once per asset from its start month, lowering its net worth
         [Fact]
         public void AMonthsDepreciationIsBookedOncePerAssetFromItsStartMonth()
         {
@@ -669,7 +669,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1100m, Convert.ToDecimal(Sql("SELECT NetWorth FROM FixedAssets WHERE Id = @p0", asset)));
         }
 
-        // job 33 (.26): the work-report lists give a member's live reports, the subordinate's within the period asked
+        // The work-report lists give a member's live reports, the subordinate's within the period asked
         [Fact]
         public void TheWorkReportListsGiveAMembersLiveReportsWithinThePeriod()
         {
@@ -685,7 +685,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "r1", "r2" }, march.Select(r => (string)r["ReadMark"]));
         }
 
-        // job 33 (.26): approvers added to a report are kept as approval records, one per approver; sending is not written
+        // Approvers added to a report are kept as approval records, one per approver; sending is not written
         [Fact]
         public void ApproversAddedToAReportAreKeptAsApprovalRecords()
         {
@@ -712,7 +712,7 @@ namespace MELVABEX.Tests.Areas
             return ((JObject)answer.Json("Data")).Properties().Select(p => value(p.Value)).ToArray();
         }
 
-        // job 60 (.27): the document query lists the live users the member added (his own range), paged by start and limit
+        // The document query lists the live users the member added (his own range), paged by start and limit
         [Fact]
         public void TheDocumentQueryListsTheMembersOwnRecordsPagedByStartAndLimit()
         {
@@ -730,7 +730,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(4L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Logs WHERE UserId = @p0 AND ActionDescription = 'queryDocument'", PlainUserId)));
         }
 
-        // job 60 (.27): the recently-viewed query lists the records of today or of the week; another period is no answer
+        // The recently-viewed query lists the records of today or of the week; another period is no answer
         [Fact]
         public void TheRecentlyViewedQueryListsTodaysOrTheWeeksRecordsAndAnswersNothingForAnotherPeriod()
         {
@@ -746,7 +746,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("", viewed("year").Body);
         }
 
-        // job 60 (.27): the personal archive gives the member's own fields, and only his
+        // The personal archive gives the member's own fields, and only his
         [Fact]
         public void ThePersonalArchiveGivesTheMembersOwnFields()
         {
@@ -758,7 +758,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "carpe diem", "road 1", "13800000000" }, new[] { (string)row["Motto"], (string)row["Address"], (string)row["MobilePhoneNumber"] });
         }
 
-        // B7.5: a report with no work item yet gets a new one (the work look-up answers null, not an error)
+        // A report with no work item yet gets a new one (the work look-up answers null, not an error)
         [Fact]
         public void AReportWithoutAWorkItemGetsANewOne()
         {
@@ -770,7 +770,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("UserDaily", (string)Sql("SELECT Code FROM WorkAndFinance WHERE SystemName = 2 AND SystemPk = @p0", report));
         }
 
-        // B7.7: categories, comments and notices store the name and text posted with them
+        // Categories, comments and notices store the name and text posted with them
         [Fact]
         public void CategoriesCommentsAndNoticesStoreTheirNameAndText()
         {
@@ -785,7 +785,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(AdminId(), Convert.ToInt64(Sql("SELECT User FROM OrgNotify WHERE Content = @p0", tag)));
         }
 
-        // B7.8: a car is bound from the unprefixed form, so its Model field no longer takes the parameter's place
+        // A car is bound from the unprefixed form, so its Model field no longer takes the parameter's place
         [Fact]
         public void ACarWithAModelIsAddedAndEdited()
         {
@@ -796,7 +796,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("m2", (string)Sql("SELECT Model FROM Car WHERE Id = @p0", car));
         }
 
-        // B7.9: a purchase request's bill is the purchase module's current bill, the one the purchase save puts its rows under
+        // A purchase request's bill is the purchase module's current bill, the one the purchase save puts its rows under
         [Fact]
         public void APurchaseSaveJoinsTheBillTheLastRequestNumbered()
         {
@@ -805,11 +805,11 @@ namespace MELVABEX.Tests.Areas
             var bill = (string)Sql("SELECT BillNo FROM GoodsPurchase WHERE Name = @p0", tag);
             var saved = Post("/Office/SaveGoodsPurchase", "AddTime=2030-01-03&ReMark=r&data=" + Uri.EscapeDataString("[{\"Name\":\"s" + tag + "\"}]"));
             Assert.Equal(bill, (string)Sql("SELECT BillNo FROM GoodsPurchase WHERE Name = @p0", "s" + tag));
-            // C6: the answer writes the request with its adder, loaded in the request's session
+            // The answer writes the request with its adder, loaded in the request's session
             Assert.Equal("s" + tag, (string)saved.Json("Data")[0]["Name"]);
         }
 
-        // B3: a result whose data is JSON the code built is written as it is (it was walked token by token until the stack overflowed)
+        // A result whose data is JSON the code built is written as it is (it was walked token by token until the stack overflowed)
         [Fact]
         public void TheDailyReportDetailAndTheContactOwnersAnswerTheJsonTheyBuild()
         {

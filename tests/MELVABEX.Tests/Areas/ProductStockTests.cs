@@ -71,12 +71,12 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("\"total\":0,", Get("/Product/GetOutAndInDetalList", "").Body);
             Assert.Equal(0, (int)Get("/Product/GetOutAndInDetalList", "long=" + new string('q', 80)).Json("total"));
             Sql("UPDATE StorageOutAndIn SET ByGroup = @p0 WHERE BillId = @p1", "b" + tag, bill);
-            // C3: the bill's adder added his department himself, which leads back to him; the list still answers.
+            // The bill's adder added his department himself, which leads back to him; the list still answers.
             Sql("UPDATE `Group` SET AddBy = (SELECT AddBy FROM StorageOutAndInBill WHERE Id = @p1) WHERE Id = @p0", group, bill);
             Assert.Contains("\"total\":1,", Post("/Product/GetOutAndInList", "page=1&rows=10&byGroupNo=b" + tag).Body);
         }
 
-        // D1, D2: the transfer list of an out-storage answers a page whose row leads back to its adder as MVC writes it: an array, MVC's dates, the way back cut
+        // The transfer list of an out-storage answers a page whose row leads back to its adder as MVC writes it: an array, MVC's dates, the way back cut
         [Fact]
         public void TheTransferListOfAnOutStorageIsWrittenAsMvcWritesItWithTheWayBackToTheAdderCut()
         {

@@ -129,7 +129,7 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)Post("/Product/SpecialpriceDel", "id=" + gold + "&Id=" + gold + "&ProductId=" + product + "&Type=1").Json("Result"));
             Assert.Equal(new[] { "silver" }, Get("/Product/getGradePricelist", "productId=" + product).Json("Data").Select(g => (string)g["priceName"]).ToArray());
         }
-        // B1: a storage edit, state change or delete posts a few fields of the stored storage, the rest stay
+        // A storage edit, state change or delete posts a few fields of the stored storage, the rest stay
         [Fact]
         public void AStorageEditStateChangeOrDeleteKeepsTheFieldsNotPosted()
         {
@@ -217,7 +217,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(6, (int)view["SpaceLists"].Single()["Numder"]);
         }
 
-        // job 23: a purchase enquiry with its lines becomes a purchase order whose payment is booked
+        // A purchase enquiry with its lines becomes a purchase order whose payment is booked
         [Fact]
         public void APurchaseEnquiryWithTwoLinesBecomesAnOrderWhosePaymentIsBooked()
         {
@@ -300,7 +300,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("参数错误", (string)Post("/Product/PurchaseOrderAllAdd", "").Json("Message"));
         }
 
-        // job 21: categories are added under a parent and listed with their children and the member's rights
+        // Categories are added under a parent and listed with their children and the member's rights
         [Fact]
         public void CategoriesAreAddedUnderAParentAndListedWithTheirChildren()
         {
@@ -327,7 +327,7 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)PostAs(SignInPlainUser(5030002), "/Product/CategoryAdd", "Name=" + tag).Json("Result"));
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Category WHERE Name = @p0", tag)));
         }
-        // job 24: a stock-taking with three counted lines of two products keeps the totals the code computes
+        // A stock-taking with three counted lines of two products keeps the totals the code computes
         [Fact]
         public void AStockTakingIsSavedWithItsTotalsAndLinesAndAnEmptyOneIsRefused()
         {
@@ -348,7 +348,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("没有添加盘点的权限", (string)PostAs(SignInPlainUser(), "/Product/ProductStorageAddInventory", "inlist[0].ProductId=71").Json("Message"));
         }
 
-        // job 24: a transfer's arrival books its received inbound lines into the target storage once
+        // A transfer's arrival books its received inbound lines into the target storage once
         [Fact]
         public void ATransfersArrivalBooksItsReceivedLinesIntoStockOnce()
         {
@@ -375,7 +375,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("该收货订单不存在", (string)Post("/Product/ProductTransferArriva", "id=-1").Json("Message"));
             Assert.Equal("没有添加仓库调拨到达的权限", (string)PostAs(SignInPlainUser(), "/Product/ProductTransferArriva", "id=" + other).Json("Message"));
         }
-        // job 24: a transfer registered as done moves the stock out of one storage into the other; an open one waits for its arrival
+        // A transfer registered as done moves the stock out of one storage into the other; an open one waits for its arrival
         [Fact]
         public void ATransferMovesStockBetweenStoragesAtOnceOrOnItsArrival()
         {
@@ -411,7 +411,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Null(Sql("SELECT StorageTransId FROM StorageTrans WHERE Remark = @p0", tag + "-no"));
         }
 
-        // job 21: a category is shown with the brands filed under it; an unknown id shows nothing
+        // A category is shown with the brands filed under it; an unknown id shows nothing
         [Fact]
         public void TheSeededAdministratorsTransferRecordsHisDepartment()
         {
@@ -445,7 +445,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("", (string)Get("/Product/GetCategory", "id=999999999999").Json("Data"));
         }
 
-        // job 22: the customer special-price list to Excel: the first rows show the nth sale price of their product,
+        // The customer special-price list to Excel: the first rows show the nth sale price of their product,
         // the later ones the customer's own price or else the grade's price in the grade's column
         [Fact]
         public void TheCustomerSpecialPriceListGoesToExcelWithTheCustomersOrTheGradesPrice()
@@ -479,7 +479,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("gradeId with value-1 not found", Get("/Product/GetCustomerPrintListExcel", "name=" + tag + "&gradeId=-1&customerId=" + customer).Body);
         }
 
-        // D2: saving a stock bill applies the posted fields to the stored bill; what was not posted stays
+        // Saving a stock bill applies the posted fields to the stored bill; what was not posted stays
         [Fact]
         public void SavingAStockBillKeepsTheFieldsNotPosted()
         {
@@ -491,7 +491,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(tag + "b|S|" + tag + "|admin", Sql("SELECT CONCAT(b.BillNo, '|', b.Type, '|', b.Remark, '|', u.UserName) FROM StorageOutAndInBill b JOIN `User` u ON u.Id = b.AddBy WHERE b.Id = @p0 AND b.AddTime IS NOT NULL", id));
         }
 
-        // job 24: a stock bill saved as final books its waiting lines into the stock (put-in) or out of it (take-out), once
+        // A stock bill saved as final books its waiting lines into the stock (put-in) or out of it (take-out), once
         [Fact]
         public void StockBillsSavedAsFinalBookTheirWaitingLinesInOrOutOnce()
         {
@@ -518,7 +518,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { 7m, 3m }, new[] { Stock(storage, p1), Stock(storage, p2) });
         }
 
-        // job 24: a space's put-in bill (type R) is booked by a member with the storage update right, who records its lead
+        // A space's put-in bill (type R) is booked by a member with the storage update right, who records its lead
         // bill; without that right it is refused and nothing is saved
         [Fact]
         public void ASpacesPutInBillIsRefusedToAMemberWithoutTheStorageRight()
@@ -542,7 +542,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("{\"spaces\":[]}", PostAs(SignInPlainUser(), "/Product/GetChangeStorageInfo", "s=" + storage).Body);
         }
 
-        // job 21: the product statistics are refused without their right; with it they reach the given SQL of another schema
+        // The product statistics are refused without their right; with it they reach the given SQL of another schema
         [Fact]
         public void ProductStatisticsAreRefusedToAMemberWithoutTheirRight()
         {
@@ -553,7 +553,7 @@ namespace MELVABEX.Tests.Areas
             // The statistics read D_Clue, T_CLUE, T_CUSTOMER of another schema (README); MariaDB refuses them.
             Assert.Contains("系统错误", PostAs(SignInPlainUser(5080001), "/Product/ProductStat", form).Body);
         }
-        // job 23 (.36): enquiries made from their JSON are listed by keyword and state, as a page when asked, and by state alone
+        // Enquiries made from their JSON are listed by keyword and state, as a page when asked, and by state alone
         [Fact]
         public void PurchaseEnquiriesAreListedByKeywordAndStateAndAsAPage()
         {
@@ -572,7 +572,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { first }, Post("/Product/ListPurchaseEnquirysByMaxPStatus", "keyword=" + tag + "&State=1").Json("Data").Select(e => (long)e["Id"]).ToArray());
         }
 
-        // job 23 (.36): a state change goes to the whole batch of an entire order, else to the one enquiry; deleted ones go to the recycle bin
+        // A state change goes to the whole batch of an entire order, else to the one enquiry; deleted ones go to the recycle bin
         [Fact]
         public void AnEnquirysStateGoesToItsBatchForAnEntireOrderAndDeletedOnesLeaveTheList()
         {
@@ -591,7 +591,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Empty(Post("/Product/ListPurchaseEnquirys", "keyword=" + tag).Json("Data"));
         }
 
-        // job 23 (.36): an order made with its lines carries their total; the lines of orders are compared by product and price;
+        // An order made with its lines carries their total; the lines of orders are compared by product and price;
         // an enquiry combined ("I") becomes an order with its lines; an order's state is updated
         [Fact]
         public void PurchaseOrdersAreMadeWithTheirLinesComparedAndUpdated()
@@ -615,7 +615,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("pin,washer", (string)Sql("SELECT GROUP_CONCAT(ProductName ORDER BY ProductName) FROM PurchaseOrderProducts WHERE OrderId = @p0", (long)combined["Id"]));
         }
 
-        // job 23 (.36): the enquiry list needs the enquiry module's right (the program's error otherwise), making one its add right
+        // The enquiry list needs the enquiry module's right (the program's error otherwise), making one its add right
         [Fact]
         public void TheEnquiryListAndItsAddAreRefusedToAMemberWithoutTheirRights()
         {
@@ -628,7 +628,7 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)PostAs(SignInPlainUser(5051004), "/Product/AuthorityUserOper", "Oper=4").Json("Result"));
         }
 
-        // job 21 (.36): the products of one kind (production parts or fittings) are listed whole with their kind's name
+        // The products of one kind (production parts or fittings) are listed whole with their kind's name
         [Fact]
         public void TheProductsOfOneKindAreListedWhole()
         {
@@ -638,7 +638,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { tag + "c" }, Post("/Product/ListProduct", "keyword=" + tag + "&type=No").Json("Data").Select(p => (string)p["Name"]).ToArray());
         }
 
-        // job 23 (.38): an order saved with two lines carries their amounts; it is loaded with its lines and client, listed in the
+        // An order saved with two lines carries their amounts; it is loaded with its lines and client, listed in the
         // grid with the member's add right, and its lines' numbers are shown; a saved order's lines are updated in place
         [Fact]
         public void AnOrderIsSavedWithItsLinesLoadedAndListedInTheGrid()
@@ -675,7 +675,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM PurchaseOrderProducts WHERE OrderId = @p0", order)));
         }
 
-        // job 23 (.38): only orders still in their first state (0) go to the recycle bin; the order page shows a new order's number
+        // Only orders still in their first state (0) go to the recycle bin; the order page shows a new order's number
         [Fact]
         public void OnlyOrdersInTheirFirstStateAreDeletedAndANewOrderGetsItsNumber()
         {
@@ -688,7 +688,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("<p class=\"status\">" + tag + "</p>", Get("/Product/OrderDetail", "Status=" + tag).Body);
         }
 
-        // job 22 (.19): a member's competitor prices are imported against the earlier ones of each product, listed newest first and updated by product and day
+        // A member's competitor prices are imported against the earlier ones of each product, listed newest first and updated by product and day
         [Fact]
         public void CompetitorPricesAreImportedAgainstTheEarlierOnesListedAndUpdated()
         {
@@ -709,7 +709,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2, (int)Get("/Product/Competitor", "pid=" + product).Json("Data"));
         }
 
-        // job 21 (.19): a brand's products of a department, counted before those without suppliers are left out; an unknown department is refused
+        // A brand's products of a department, counted before those without suppliers are left out; an unknown department is refused
         [Fact]
         public void ABrandsProductsAreListedForADepartmentAndAnUnknownDepartmentIsRefused()
         {
@@ -726,7 +726,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("主部门信息不存在.", (string)refused.Json("Message"));
         }
 
-        // job 21 (.19): the brands filed under a category
+        // The brands filed under a category
         [Fact]
         public void TheBrandsOfACategoryAreListed()
         {
@@ -737,7 +737,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { tag + "in" }, brands);
         }
 
-        // job 24 (.22): an issue on a contract line takes its number out of the inventory line's stock into its issued count and records the outbound movement
+        // An issue on a contract line takes its number out of the inventory line's stock into its issued count and records the outbound movement
         [Fact]
         public void AnIssueTakesItsNumberOutOfTheInventoryLineAndRecordsTheMovement()
         {
@@ -749,7 +749,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("<h1>系统错误：</h1>", Post("/Product/UpdateStorageInventory", "storageInventory.StorageId=-1&contractdetails.OutNum=3&contractdetails.Product.Id=5").Body);
         }
 
-        // job 23 (.22): a sales order's deposit is its pay percentage of what its paid or closed receipts' deposit and cooperation-fee payments leave unpaid
+        // A sales order's deposit is its pay percentage of what its paid or closed receipts' deposit and cooperation-fee payments leave unpaid
         [Fact]
         public void ASalesOrdersDepositIsItsPercentageOfWhatItsCountedPaymentsLeaveUnpaid()
         {
@@ -762,7 +762,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(300m, decimal.Parse(Post("/Product/CalculateSalesOrderDeposit", "Id=-1&TotalPrice=1000&PayMoney=30").Body.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture));
         }
 
-        // job 21 (.22): a new model type takes the number after the highest one, written XH and the number in letters
+        // A new model type takes the number after the highest one, written XH and the number in letters
         [Fact]
         public void ANewModelTypeTakesTheNextNumberWrittenInLetters()
         {

@@ -201,7 +201,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("未授权访问！", (string)_site.Installed.Get("/Services/ComplaintsDetail", "id=" + id, true, _session).Json("Message"));
         }
 
-        // B1: an edit or delete posts a few fields of a stored record, the rest stay; a detail gives the stored record
+        // An edit or delete posts a few fields of a stored record, the rest stay; a detail gives the stored record
         [Fact]
         public void AServiceEditOrDeleteKeepsTheFieldsNotPostedAndADetailTheStoredOnes()
         {

@@ -27,7 +27,7 @@ namespace MELVABEX.Tests.Areas
             return (JArray)answer.Json("Data")["Source"];
         }
 
-        // job 46: departments and roles
+        // Departments and roles
         [Fact]
         public void DepartmentsAreAddedAndListedAndARoleNameIsKeptOnce()
         {
@@ -45,7 +45,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Role WHERE Name = @p0", "r" + tag)));
         }
 
-        // D2: the seeded department is a top department as AddGroup makes one, so one added under it has the whole path and both parents
+        // The seeded department is a top department as AddGroup makes one, so one added under it has the whole path and both parents
         [Fact]
         public void ADepartmentAddedUnderTheSeededOneHasItsPathAndParents()
         {
@@ -57,7 +57,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(seeded + "," + id, Sql("SELECT GROUP_CONCAT(id ORDER BY id) FROM GroupParents WHERE group_key = @p0", id));
         }
 
-        // job 46: a department in the recycle bin is left out of the organisation
+        // A department in the recycle bin is left out of the organisation
         [Fact]
         public void ADepartmentMovedToTheRecycleBinLeavesTheOrganisation()
         {
@@ -69,7 +69,7 @@ namespace MELVABEX.Tests.Areas
             Assert.DoesNotContain(groups, g => (string)g["Name"] == "g" + tag);
         }
 
-        // B1: a settings edit changes the one stored row; a user, department or check-in time posted with its id keeps the rest
+        // A settings edit changes the one stored row; a user, department or check-in time posted with its id keeps the rest
         [Fact]
         public void SettingsEditsChangeTheStoredRowAndKeepTheFieldsNotPosted()
         {
@@ -94,7 +94,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(tag + "8", Sql("SELECT CONCAT(WeekDays, WorkStartHour) FROM CheckInConfig WHERE Id = @p0 AND InRecycleBin = 0", time));
         }
 
-        // job 1: own password, the checks before anything is read
+        // Own password, the checks before anything is read
         [Theory]
         [InlineData("x", "y", "z", "两次输入的密码不一致")]
         [InlineData("x", "x", "x", "新密码不能与原密码相同")]
@@ -106,7 +106,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(message, (string)answer.Json("Message"));
         }
 
-        // job 1 / 46: the signed-in user's own record
+        // The signed-in user's own record
         [Fact]
         public void TheSignedInUserGetsHisOwnRecord()
         {
@@ -115,7 +115,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM `User` WHERE Id = @p0 AND UserName = 'admin'", (long)user["Id"])));
         }
 
-        // job 47: settings filed under a category
+        // Settings filed under a category
         [Fact]
         public void SettingsAreWrittenAndReadByCategory()
         {
@@ -127,7 +127,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "n1=v3", "n2=v2" }, list.Select(c => (string)c["Name"] + "=" + (string)c["Value"]).OrderBy(x => x).ToArray());
         }
 
-        // job 47: the global site settings are stored and read back; the right 9120003 is checked
+        // The global site settings are stored and read back; the right 9120003 is checked
         [Fact]
         public void TheGlobalSiteSettingsAreSavedAndReadBack()
         {
@@ -147,7 +147,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // job 47: no settings posted is refused by the code's own message; the related settings list the stored ones
+        // No settings posted is refused by the code's own message; the related settings list the stored ones
         [Fact]
         public void NoGlobalSettingsAreRefusedAndTheRelatedSettingsAreListed()
         {
@@ -157,7 +157,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("c" + tag, Get("/Settings/GetSet").Body);
         }
 
-        // job 48: dictionary entries are trimmed and listed in their order
+        // Dictionary entries are trimmed and listed in their order
         [Fact]
         public void DictionaryEntriesAreTrimmedAndListedInTheirOrder()
         {
@@ -173,7 +173,7 @@ namespace MELVABEX.Tests.Areas
 
         }
 
-        // job 50: the sign-in log, filtered by keyword and state
+        // The sign-in log, filtered by keyword and state
         [Fact]
         public void TheSignInLogIsFilteredByKeywordAndState()
         {
@@ -186,7 +186,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "10.0.0.3" }, Source(Get("/Settings/ActionLogs", "keyword=u" + tag)).Select(l => (string)l["IP"]).ToArray());
         }
 
-        // job 51: the backup pages refuse the administrator, as the code says
+        // The backup pages refuse the administrator, as the code says
         [Fact]
         public void TheBackupListRefusesTheSuperAdministrator()
         {
@@ -195,7 +195,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("你没有权限进行此操作", (string)answer.Json("Message"));
         }
 
-        // job 51: the backup settings are read back as saved, and the start-up's AutoBackup reads them (the shipped file is put back after)
+        // The backup settings are read back as saved, and the start-up's AutoBackup reads them (the shipped file is put back after)
         [Fact]
         public void TheBackupSettingsAreReadBackAsSaved()
         {
@@ -215,7 +215,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // job 50: an error of the site lands in the day's application log, which the log page lists and reads
+        // An error of the site lands in the day's application log, which the log page lists and reads
         [Fact]
         public void AnErrorOfTheSiteLandsInTheApplicationLog()
         {
@@ -228,7 +228,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains(day + ".log", ((JArray)Get("/Settings/APPLogs", "logsName=" + day).Json("Data")["fileLogs"]).Select(f => (string)f));
         }
 
-        // job 31: the check-in areas kept outside the recycle bin
+        // The check-in areas kept outside the recycle bin
         [Fact]
         public void CheckInAreasAreListedWithoutThoseInTheRecycleBin()
         {
@@ -241,7 +241,7 @@ namespace MELVABEX.Tests.Areas
             Assert.DoesNotContain(binned, ids);
         }
 
-        // job 12: call pop-up settings and the signed-in member's extension
+        // Call pop-up settings and the signed-in member's extension
         [Fact]
         public void TheCallPopUpAnswersWithTheMembersOwnExtension()
         {
@@ -252,7 +252,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(ext, (string)Get("/Settings/Call").Json("Data")["localNum"]);
         }
 
-        // job 42: the SMS gateway settings and the test message
+        // The SMS gateway settings and the test message
         [Fact]
         public void TheSmsTestRefusesAnEmptyMessageAndTheGatewaysAreListed()
         {
@@ -277,7 +277,7 @@ namespace MELVABEX.Tests.Areas
             Assert.NotEqual("您没有权限", (string)with.Json("Message"));
         }
 
-        // job 44: mail accounts are kept for the member who saves them
+        // Mail accounts are kept for the member who saves them
         [Fact]
         public void AMailAccountIsSavedForTheSigningMember()
         {
@@ -287,7 +287,7 @@ namespace MELVABEX.Tests.Areas
             Assert.True(((JArray)Get("/Settings/Email").Json("Data")).Count >= before + 1);
         }
 
-        // job 53: unbinding an app user that is not bound
+        // Unbinding an app user that is not bound
         [Fact]
         public void UnbindingAnUnknownAppUserIsRefused()
         {
@@ -296,7 +296,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("用户标识错误，无法完成解绑操作", (string)answer.Json("Message"));
         }
 
-        // job 49: custom fields get a free name in their module, are listed in order and rendered into the form
+        // Custom fields get a free name in their module, are listed in order and rendered into the form
         [Fact]
         public void ACustomFieldGetsAFreeNameIsListedAndRenderedIntoTheForm()
         {
@@ -309,7 +309,7 @@ namespace MELVABEX.Tests.Areas
                 var list = Source(Get("/Settings/ExpandoField", "module=M" + tag));
                 Assert.Equal(new[] { "f" + tag + "1", "f" + tag }, list.Select(f => (string)f["Name"]).ToArray());
                 Assert.True((bool)list[0]["EditExpandoField"]);
-                // C2: a field the program added has its adder, whose right the edit checks.
+                // A field the program added has its adder, whose right the edit checks.
                 var field = Convert.ToInt64(Sql("SELECT Id FROM ExpandoFields WHERE Name = @p0 AND AddBy = 1", "f" + tag));
                 Assert.Equal("编辑成功", (string)Post("/Settings/EditExpandoField", "Id=" + field + "&id=" + field + "&Tab=2").Json("Message"));
                 Assert.Equal(2L, Convert.ToInt64(Sql("SELECT Tab FROM ExpandoFields WHERE Id = @p0", field)));
@@ -332,7 +332,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // job 54: without a licence the update check and the upgrade stop at the licence record
+        // Without a licence the update check and the upgrade stop at the licence record
         [Fact]
         public void TheUpdateCheckAndTheUpgradeStopAtTheMissingLicence()
         {
@@ -344,7 +344,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // job 54: a member who is no super administrator is refused before the licence is read
+        // A member who is no super administrator is refused before the licence is read
         [Fact]
         public void TheUpdateCheckRefusesAMemberWhoIsNoSuperAdministrator()
         {
@@ -357,7 +357,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // job 31: check-in areas, one per place, listed, edited and moved to the recycle bin
+        // Check-in areas, one per place, listed, edited and moved to the recycle bin
         [Fact]
         public void CheckInAreasAreAddedOncePerPlaceListedEditedAndDeleted()
         {
@@ -380,7 +380,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(true, (bool)Post("/Settings/AddCheckInArea", "Province=p" + tag + "&City=c1&POI=x").Json("success"));
         }
 
-        // job 15: the contract timer disables the product lines of contracts whose end date has passed
+        // The contract timer disables the product lines of contracts whose end date has passed
         [Fact]
         public void TheContractTimerDisablesTheLinesOfEndedContractsOnly()
         {
@@ -394,7 +394,7 @@ namespace MELVABEX.Tests.Areas
             Sql("DELETE FROM ContractDetails WHERE Contract IN (@p0, @p1); DELETE FROM Contract WHERE Id IN (@p0, @p1)", ended, running);
         }
 
-        // job 15: lines of an expired contract take its expiry; only a never-started, used-up line gets its total back
+        // Lines of an expired contract take its expiry; only a never-started, used-up line gets its total back
         [Fact]
         public void TheContractCheckMovesExpiryAndRefillsOnlyNeverStartedLines()
         {
@@ -406,7 +406,7 @@ namespace MELVABEX.Tests.Areas
             Sql("DELETE FROM ContractDetails WHERE Contract = @p0; DELETE FROM Contract WHERE Id = @p0", expired);
         }
 
-        // job 46: posts are added under a department and its leader's post, listed with the department's name, edited, binned and deleted
+        // Posts are added under a department and its leader's post, listed with the department's name, edited, binned and deleted
         [Fact]
         public void PostsAreListedByDepartmentEditedBinnedAndDeleted()
         {
@@ -432,7 +432,7 @@ namespace MELVABEX.Tests.Areas
             Sql("DELETE FROM GroupPost WHERE PostId = @p0; DELETE FROM Post WHERE Id = @p0; DELETE FROM GroupParents WHERE group_key = @p1; DELETE FROM `Group` WHERE Id = @p1", boss, gid);
         }
 
-        // job 46: the department tree nests departments under their parents; the superior department's users are those of the member's department's parent
+        // The department tree nests departments under their parents; the superior department's users are those of the member's department's parent
         [Fact]
         public void TheDepartmentTreeNestsChildrenAndTheSuperiorDepartmentsUsersAreListed()
         {
@@ -452,7 +452,7 @@ namespace MELVABEX.Tests.Areas
             Sql("UPDATE `User` SET `Group` = NULL WHERE `Group` IN (@p0, @p1); DELETE FROM `Group` WHERE Id IN (@p1, @p0)", top, child);
         }
 
-        // job 46: the staff's positions: available members outside the recycle bin with their department and post
+        // The staff's positions: available members outside the recycle bin with their department and post
         [Fact]
         public void ThePositionsListAvailableMembersWithTheirDepartmentAndPost()
         {
@@ -469,7 +469,7 @@ namespace MELVABEX.Tests.Areas
             Sql("UPDATE `User` SET PositionId = NULL, `Group` = NULL WHERE Id IN (@p0, @p1); DELETE FROM Post WHERE Id = @p2; DELETE FROM `Group` WHERE Id = @p3", placed, binned, post, group);
         }
 
-        // job 46: a role's rights are replaced by the posted ones with their data authority, copied to another role, shown, and the role is disabled
+        // A role's rights are replaced by the posted ones with their data authority, copied to another role, shown, and the role is disabled
         [Fact]
         public void ARolesRightsAreSetCopiedShownAndTheRoleIsDisabled()
         {
@@ -494,7 +494,7 @@ namespace MELVABEX.Tests.Areas
             Sql("DELETE FROM RoleAuths WHERE Role IN (@p0, @p1); DELETE FROM Role WHERE Id IN (@p0, @p1)", a, b);
         }
 
-        // job 46: the role checks: an unknown or an inner role isn't copied, a status change needs a role, the rights need their right
+        // The role checks: an unknown or an inner role isn't copied, a status change needs a role, the rights need their right
         [Fact]
         public void TheRoleActionsAnswerTheirOwnRefusals()
         {
@@ -508,7 +508,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM RoleAuths WHERE Role = 1 AND Auth = 9050007")));
         }
 
-        // job 46: the address book's departments (with and without data authority): a department and its children, with isJoin only those holding a joined member
+        // The address book's departments (with and without data authority): a department and its children, with isJoin only those holding a joined member
         [Fact]
         public void TheAddressBookListsADepartmentsChildrenAndWithIsJoinOnlyThoseWithJoinedMembers()
         {
@@ -524,7 +524,7 @@ namespace MELVABEX.Tests.Areas
             Sql("UPDATE `User` SET `Group` = NULL WHERE `Group` = @p0; DELETE FROM `Group` WHERE ParentId = @p0; DELETE FROM `Group` WHERE Id = @p0", top);
         }
 
-        // job 47 / 48: the company's place is named from its areas, country to area; the city list names each area's parent
+        // The company's place is named from its areas, country to area; the city list names each area's parent
         [Fact]
         public void TheCompanysPlaceIsNamedFromItsAreasAndTheCityListNamesTheParents()
         {
@@ -553,7 +553,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // job 48: a reordered area list is grouped by first letter under its parent, with the sub-areas below, and rendered
+        // A reordered area list is grouped by first letter under its parent, with the sub-areas below, and rendered
         [Fact]
         public void AReorderedAreaListIsGroupedByFirstLetterAndRendered()
         {
@@ -565,7 +565,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("<h4>Z</h4>", body);
         }
 
-        // job 31: check-in configs are added, edited and deleted; a check-in area is added and edited
+        // Check-in configs are added, edited and deleted; a check-in area is added and edited
         [Fact]
         public void CheckInConfigsAndAreasAreSavedEditedAndDeleted()
         {
@@ -588,7 +588,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("c2,c3", (string)Sql("SELECT GROUP_CONCAT(City ORDER BY City) FROM CheckInArea WHERE Province = @p0", "p" + tag));
         }
 
-        // job 49: the members' expanded fields are saved, listed with the member's rights, opened to edit and deleted
+        // The members' expanded fields are saved, listed with the member's rights, opened to edit and deleted
         [Fact]
         public void MembersExpandedFieldsAreSavedListedWithRightsAndDeleted()
         {
@@ -611,7 +611,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM ExpandoFields WHERE Module = 'Member' AND InRecycleBin = 0 AND Name LIKE @p0", "%" + tag)));
         }
 
-        // job 46: the system actions operators can be given are listed
+        // The system actions operators can be given are listed
         [Fact]
         public void TheSystemActionsAreListed()
         {
@@ -625,7 +625,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("SQL syntax", (string)rights.Json("Message"));
         }
 
-        // job 46: adding a post needs its right (9040202)
+        // Adding a post needs its right (9040202)
         [Fact]
         public void AddingAPostIsRefusedToAMemberWithoutItsRight()
         {
@@ -634,7 +634,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Post WHERE Name = @p0", "p" + tag)));
         }
 
-        // job 46: the user list finds the users whose name holds the key, a page in id order
+        // The user list finds the users whose name holds the key, a page in id order
         [Fact]
         public void TheUserListFindsTheUsersWhoseNameHoldsTheKey()
         {
@@ -647,7 +647,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { first, second }, found["rows"].Select(u => (long)u["Id"]));
         }
 
-        // job 46: users are disabled, restored and deleted in a batch; a batch holding the signed-in account is refused,
+        // Users are disabled, restored and deleted in a batch; a batch holding the signed-in account is refused,
         // and a member without the disable right is refused
         [Fact]
         public void UsersAreDisabledRestoredAndDeletedInABatchButNeverTheSignedInOne()
@@ -673,7 +673,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, Convert.ToInt32(Sql("SELECT InRecycleBin FROM `User` WHERE Id = @p0", b)));
         }
 
-        // job 47: a setting is saved new, then updated by its name; a cycle setting also keeps a view row with its name and
+        // A setting is saved new, then updated by its name; a cycle setting also keeps a view row with its name and
         // value; the company's info is saved and shown with the names of its places
         [Fact]
         public void SettingsAreSavedByNameAndTheCompanyInfoWithItsPlaceNames()
@@ -706,7 +706,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
     
-        // job 46 (piece .27): roles saved through the role service, removed unless missing or in use
+        // Roles saved through the role service, removed unless missing or in use
         [Fact]
         public void RolesAreSavedAndRemovedUnlessMissingOrInUse()
         {
@@ -723,7 +723,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("MELVABEX_Settings_Role_InUse", (string)Post("/Settings/RemoveRole", "id=" + used).Json("Message"));
         }
 
-        // job 46 (piece .27): a role's rights listed; saving a role needs its right
+        // A role's rights listed; saving a role needs its right
         [Fact]
         public void ARolesRightsAreListedAndSavingARoleNeedsItsRight()
         {
@@ -739,7 +739,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Role WHERE Name = @p0", name)));
         }
 
-        // job 46 (piece .27): a member removed through the member service goes to the recycle bin; a missing one is named
+        // A member removed through the member service goes to the recycle bin; a missing one is named
         [Fact]
         public void AMemberIsRemovedToTheRecycleBinAndAMissingMemberIsNamed()
         {
@@ -753,7 +753,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("MELVABEX_Settings_Member_NotFind", (string)Post("/Settings/RemoveMember", "id=-5").Json("Message"));
         }
 
-        // job 46 (piece .27): posts saved through the post service and removed; a missing one is named
+        // Posts saved through the post service and removed; a missing one is named
         [Fact]
         public void PostsAreSavedAndRemovedAndAMissingPostIsNamed()
         {
@@ -767,7 +767,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("MELVABEX_Settings_Post_NotFind", (string)Post("/Settings/RemovePost", "id=-5").Json("Message"));
         }
 
-        // job 46 (.18): job positions are saved, found by the fields given, edited and deleted
+        // Job positions are saved, found by the fields given, edited and deleted
         [Fact]
         public void PositionsAreSavedFoundByTheirGivenFieldsUpdatedAndDeleted()
         {
@@ -782,7 +782,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Position WHERE Id = @p0", a)));
         }
 
-        // job 46 (.18): sub-departments are counted on their parent and nested in the department tree
+        // Sub-departments are counted on their parent and nested in the department tree
         [Fact]
         public void SubDepartmentsAreCountedOnTheirParentAndTreed()
         {
@@ -796,7 +796,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "a" + tag, "b" + tag }, ((JArray)node["children"]).Select(c => (string)c["Name"]).OrderBy(n => n));
         }
 
-        // job 46 (.18): editing a sub-department gives its parent department the two default positions once
+        // Editing a sub-department gives its parent department the two default positions once
         [Fact]
         public void EditingASubDepartmentGivesItsParentTheDefaultPositionsOnce()
         {
@@ -812,7 +812,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(8L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Positionpost pp JOIN Position p ON p.Id = pp.position_key WHERE p.AreaId = @p0", root)));
         }
 
-        // job 48 (.18): an entry becomes its dictionary's default, the former default no longer is
+        // An entry becomes its dictionary's default, the former default no longer is
         [Fact]
         public void AnEntryBecomesItsDictionarysOnlyDefault()
         {
@@ -824,7 +824,7 @@ namespace MELVABEX.Tests.Areas
             Assert.NotEqual(a, b);
         }
 
-        // job 42 (.18): a gateway is set up as the default with its account decrypted, and the test message
+        // A gateway is set up as the default with its account decrypted, and the test message
         // goes through it; no number is the code's own refusal
         [Fact]
         public void AGatewaySetAsDefaultSendsTheTestMessageAndNoNumberIsRefused()
@@ -844,7 +844,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("接收号码不能为空！", (string)none.Json("Message"));
         }
 
-        // job 51 (.18): the backup settings are saved; a backup now has only SQL Server's statement, so it
+        // The backup settings are saved; a backup now has only SQL Server's statement, so it
         // answers the failure and records no backup
         [Fact]
         public void BackupSettingsAreSavedAndABackupNowAnswersItsFailure()
@@ -858,7 +858,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM DatabaseBackup WHERE Id > @p0 AND FileName IS NULL", before)));
         }
 
-        // job 46 (.18): members are put into a department; choosing none is refused
+        // Members are put into a department; choosing none is refused
         [Fact]
         public void MembersArePutIntoADepartmentAndChoosingNoneIsRefused()
         {
@@ -876,7 +876,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("请选择用户！", (string)none.Json("Message"));
         }
 
-        // job 46 (.18): a member's password is reset to his phone number, salted
+        // A member's password is reset to his phone number, salted
         [Fact]
         public void AMembersPasswordIsResetToHisPhoneSalted()
         {
@@ -890,7 +890,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(MELVABEX.Utility.Extensions.ToMD5(MELVABEX.Utility.CommonMethod.CombinePassword(phone, salt)), (string)Sql("SELECT Password FROM `User` WHERE Id = @p0", user));
         }
 
-        // job 54 (.18): the software page asks the update server and names the newer package it has
+        // The software page asks the update server and names the newer package it has
         [Fact]
         public void TheSoftwarePageNamesTheNewerPackageOfTheUpdateServer()
         {
@@ -913,7 +913,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // job 50 (.18): the server's own IPv4 address
+        // The server's own IPv4 address
         [Fact]
         public void TheServersAddressIsItsOwnIPv4()
         {

@@ -31,7 +31,7 @@ namespace MELVABEX.Tests.Areas
                 "VALUES (@p0, @p0, '', '', 1, 0, 0, 1, 0, 0, NOW(), 0); SELECT LAST_INSERT_ID();", name));
         }
 
-        // job 46: a user is added with his roles, the master role first; a taken login is refused
+        // A user is added with his roles, the master role first; a taken login is refused
         [Fact]
         public void AUserIsAddedWithHisRolesAndATakenLoginIsRefused()
         {
@@ -51,7 +51,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(id, Convert.ToInt64(Post("/Settings/CheckUserName", "userName=u" + tag).Body));
         }
 
-        // job 46: a user added with a role signs in with his password, and with the one an edit gives him
+        // A user added with a role signs in with his password, and with the one an edit gives him
         [Fact]
         public void AnAddedUserSignsInWithHisPasswordAndTheEditedOne()
         {
@@ -64,7 +64,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("False", _site.Installed.SignIn("u" + tag, "pw")[0]);
         }
 
-        // job 46 (C6): an edit that posts no password leaves the user's sign-in as it was
+        // An edit that posts no password leaves the user's sign-in as it was
         [Fact]
         public void AnEditWithoutAPasswordKeepsTheUsersSignIn()
         {
@@ -75,7 +75,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("True", _site.Installed.SignIn("u" + tag, "pw")[0]);
         }
 
-        // job 46, address book: a member put in a post by the user edit is listed under the post of his department
+        // Address book: a member put in a post by the user edit is listed under the post of his department
         [Fact]
         public void TheAddressBookListsAMemberUnderHisPost()
         {
@@ -96,7 +96,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // job 46: users are disabled and enabled again together; no user of the ids is the service's error
+        // Users are disabled and enabled again together; no user of the ids is the service's error
         [Fact]
         public void UsersAreDisabledAndEnabledTogether()
         {
@@ -111,7 +111,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, (int)Post("/Settings/UpdateDisable", "ids=-1&status=true").Json("ResultType"));
         }
 
-        // job 46: an edit keeps what isn't posted and moves the user to the department given
+        // An edit keeps what isn't posted and moves the user to the department given
         [Fact]
         public void AnEditKeepsWhatIsNotPostedAndMovesTheUser()
         {
@@ -127,7 +127,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(1, (int)Post("/Settings/UpdateUser", "Id=-1&FullName=x").Json("ResultType"));
         }
 
-        // job 46, address book: the chosen users leave it
+        // Address book: the chosen users leave it
         [Fact]
         public void TheChosenUsersLeaveTheAddressBook()
         {
@@ -139,7 +139,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM `User` WHERE Id IN (@p0, @p1) AND IsJoin = 1", a, b)));
         }
 
-        // job 1: the own profile is saved and read back; without a member the site sends to the login
+        // The own profile is saved and read back; without a member the site sends to the login
         [Fact]
         public void TheOwnProfileIsSavedAndReadBackAndNeedsAMember()
         {
@@ -156,7 +156,7 @@ namespace MELVABEX.Tests.Areas
             Assert.StartsWith("/advance/login", nobody.Location);
         }
 
-        // job 46: a user is followed once, and unfollowed
+        // A user is followed once, and unfollowed
         [Fact]
         public void AUserIsFollowedOnceAndUnfollowed()
         {

@@ -74,7 +74,7 @@ namespace MELVABEX.Tests.Areas
             Sql("UPDATE MessageFlow SET state=2 WHERE Id IN (@p0, @p1)", first, last);
         }
 
-        // C3: the message list answers with a flow whose adder is in a department he added himself (which leads back to him)
+        // The message list answers with a flow whose adder is in a department he added himself (which leads back to him)
         [Fact]
         public void TheMessageListAnswersAFlowWhoseAdderAddedHisDepartment()
         {
@@ -89,7 +89,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("\"CarUsageOption\":\"c3-" + name + "\"", answer.Body);
         }
 
-        // E1: MVC writes the list whatever its length (its own limit is 2,097,152 characters)
+        // MVC writes the list whatever its length (its own limit is 2,097,152 characters)
         [Fact]
         public void TheMessageListAnswersAListLongerThanMvcsLengthLimit()
         {

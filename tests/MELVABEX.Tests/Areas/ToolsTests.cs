@@ -115,7 +115,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // job 42: one text to several numbers through the default gateway, kept in the history
+        // One text to several numbers through the default gateway, kept in the history
         [Fact]
         public void AnSmsIsSentToEachNumberThroughTheDefaultGatewayAndKeptInTheHistory()
         {
@@ -166,7 +166,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Empty(Received(account));
         }
 
-        // job 42 (group): each number its own text; one failing number does not stop the others
+        // Each number its own text; one failing number does not stop the others
         [Fact]
         public void AGroupSendSendsEachEntryAndSumsUpTheFailures()
         {
@@ -192,7 +192,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("甲, " + account, Sql("SELECT SMContent FROM SMShistory WHERE SMMobile='13900000001' AND Channel=5 ORDER BY Id DESC LIMIT 1"));
         }
 
-        // job 42 (balance): the gateway's balance after the account's sends
+        // The gateway's balance after the account's sends
         [Fact]
         public void TheBalanceIsReadFromTheGateway()
         {
@@ -206,7 +206,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("1000/0", (string)Get("/Tools/SMSBalance").Json("Data")["message"]);
         }
 
-        // job 64: the send-message page posts what SmsSend reads; a scan file is the text it is given
+        // The send-message page posts what SmsSend reads; a scan file is the text it is given
         [Fact]
         public void TheSendPageAndTheScanFileAreServed()
         {
@@ -246,7 +246,7 @@ namespace MELVABEX.Tests.Areas
                 + "MIME-Version: 1.0\r\nContent-Type: text/plain; charset=utf-8\r\n\r\n" + body;
         }
 
-        // job 44: mail is fetched from every account, by IMAP and by POP3, once per message
+        // Mail is fetched from every account, by IMAP and by POP3, once per message
         [Fact]
         public void MailIsFetchedFromEachAccountByImapAndPop3Once()
         {
@@ -309,7 +309,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2, (int)withEmail["unRead"]);
         }
 
-        // job 58: an import posted without a file, and with a file that isn't an Excel sheet, gets the code's own message
+        // An import posted without a file, and with a file that isn't an Excel sheet, gets the code's own message
         [Fact]
         public void AnImportWithoutAnExcelFileIsAnsweredWithItsMessage()
         {
@@ -323,7 +323,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("文件解析出错", (string)bad.Json("Message"));
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Brand WHERE Name=@p0", name)));
         }
-            // job 59: export files are zipped, the zip is downloaded and then removed
+            // Export files are zipped, the zip is downloaded and then removed
         [Fact]
         public void ExportFilesAreZippedAndTheZipIsDownloadedOnce()
         {
@@ -361,7 +361,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("没有需要压缩的文件", (string)Post("/Tools/ZipExportFile", "exportType=file&fileList[0]=../a.txt").Json("Message"));
         }
 
-        // job 59: the large Excel export turns the table (its heading rows and the posted part) into an .xlsx sheet
+        // The large Excel export turns the table (its heading rows and the posted part) into an .xlsx sheet
         [Fact]
         public void TheExcelExportIsAnXlsxOfThePostedTable()
         {
@@ -398,7 +398,7 @@ namespace MELVABEX.Tests.Areas
 
         private const long DataAuthSms = 9903002;
 
-        // job 8 (tools part): the customer-and-contact import; without a workbook nothing is imported, and a file that isn't one is refused
+        // The customer-and-contact import; without a workbook nothing is imported, and a file that isn't one is refused
         [Fact]
         public void TheCustomerImportWithoutAWorkbookImportsNothingAndRefusesAnUnreadableFile()
         {
@@ -424,7 +424,7 @@ namespace MELVABEX.Tests.Areas
             return Id(name);
         }
 
-        // job 43: message templates, kept in their category, listed by it, moved to another and deleted (ToolsController.14)
+        // Message templates, kept in their category, listed by it, moved to another and deleted (ToolsController.14)
         [Fact]
         public void TemplatesAreAddedToACategoryListedByItMovedAndDeleted()
         {
@@ -460,7 +460,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("NoEntity", (string)Post("/Tools/MessageTmplDelete", "Id=999999999").Json("Message"));
         }
 
-        // job 43: announcements and organisation notices are added, listed and deleted
+        // Announcements and organisation notices are added, listed and deleted
         [Fact]
         public void AnnouncementsAndOrganisationNoticesAreAddedListedAndDeleted()
         {
@@ -484,7 +484,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM OrgNotify WHERE Id=@p0", id)));
         }
 
-        // job 43: a category moved under another parent; a parent that doesn't exist is the no-parent message
+        // A category moved under another parent; a parent that doesn't exist is the no-parent message
         [Fact]
         public void ACategoryMovesUnderAnotherParentThatMustExist()
         {
@@ -502,7 +502,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(to, Convert.ToInt64(Sql("SELECT ParentId FROM MessageTmplCategory WHERE Id=@p0", child)));
         }
 
-        // job 43: the category moved to the top is sorted first among its siblings, the others after it in order
+        // The category moved to the top is sorted first among its siblings, the others after it in order
         [Fact]
         public void ACategoryMovedToTheTopIsSortedFirstAmongItsSiblings()
         {
@@ -530,7 +530,7 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)plain["canDelete"] || (bool)plain["canEdit"]);
         }
 
-        // job 8 (tools part): the contact import reads a workbook of the site's; its header must hold the import's columns
+        // The contact import reads a workbook of the site's; its header must hold the import's columns
         [Fact]
         public void TheContactImportReadsAWorkbookWhoseHeaderHoldsItsColumns()
         {
@@ -681,7 +681,7 @@ namespace MELVABEX.Tests.Areas
             return new Answer(_site.Installed.Request("POST", path, "", body.ToArray(), new[] { _session, "Content-Type: multipart/form-data; boundary=b" }, true));
         }
 
-        // job 58: brands and suppliers are imported from a workbook, one record per row
+        // Brands and suppliers are imported from a workbook, one record per row
         [Fact]
         public void BrandsAndSuppliersAreImportedFromAWorkbook()
         {
@@ -694,7 +694,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Supplier WHERE Name LIKE @p0", tag + "s%")));
         }
 
-        // job 58: a customer's suppliers are imported by the customer's name, each new supplier linked to the stored customer
+        // A customer's suppliers are imported by the customer's name, each new supplier linked to the stored customer
         [Fact]
         public void CustomerSuppliersAreImportedForTheCustomerNamed()
         {
@@ -705,7 +705,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(tag + "s1," + tag + "s2", Sql("SELECT GROUP_CONCAT(s.Name ORDER BY s.Name) FROM CustomerSupplier c JOIN Supplier s ON s.Id = c.Supplier WHERE c.Customer=@p0", customer));
         }
 
-        // job 58 (ToolsController.11): products are imported from a workbook; a brand or supplier is taken by its name, the state from its text
+        // Products are imported from a workbook; a brand or supplier is taken by its name, the state from its text
         [Fact]
         public void ProductsAreImportedWithTheirBrandSupplierAndState()
         {
