@@ -7,7 +7,7 @@ using Xunit;
 namespace MELVABEX.Tests.Areas
 {
     /// <summary>
-    /// The background jobs (issue A13): each task is run through the program's own wiring (the
+    /// The background jobs: each task is run through the program's own wiring (the
     /// handlers InitializeHandler subscribes on the first controller request), without waiting for
     /// the timers' due times, and checked by its effect in the database.
     /// </summary>

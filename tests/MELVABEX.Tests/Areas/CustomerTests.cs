@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The customer jobs (issue A2: CustomerController) through the hosted site, behind the licence.</summary>
+    /// <summary>The customer jobs (CustomerController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class CustomerTests : SignedInTest
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The finance jobs (issue A6: FinancialAffairsController) through the hosted site, behind the licence.</summary>
+    /// <summary>The finance jobs (FinancialAffairsController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class FinanceTests : SignedInTest
     {

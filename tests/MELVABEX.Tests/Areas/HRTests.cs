@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The HR jobs (issue A7: HRController) through the hosted site, behind the licence.</summary>
+    /// <summary>The HR jobs (HRController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class HRTests : SignedInTest
     {

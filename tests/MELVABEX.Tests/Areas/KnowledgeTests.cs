@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The knowledge base and attachment centre jobs (issue A9: KnowledgeController, UploadController) through the hosted site, behind the licence.</summary>
+    /// <summary>The knowledge base and attachment centre jobs (KnowledgeController, UploadController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class KnowledgeTests : SignedInTest
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>Market pieces of the seventh pass (issue A4): the material use records (MarketController.33), through the hosted site, behind the licence.</summary>
+    /// <summary>The market's material use records (MarketController.33), through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class MarketChannelTests : SignedInTest
     {

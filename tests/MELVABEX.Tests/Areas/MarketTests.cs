@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The sales and marketing jobs (issue A4: MarketController) through the hosted site, behind the licence.</summary>
+    /// <summary>The sales and marketing jobs (MarketController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class MarketTests : SignedInTest
     {

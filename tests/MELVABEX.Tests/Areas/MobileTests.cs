@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The mobile API (issue A11: MobileController) through the hosted site, behind the licence.</summary>
+    /// <summary>The mobile API (MobileController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class MobileTests : SignedInTest
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The office jobs (issue A8: OfficeController) through the hosted site, behind the licence.</summary>
+    /// <summary>The office jobs (OfficeController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class OfficeTests : SignedInTest
     {

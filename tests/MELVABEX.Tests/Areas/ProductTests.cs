@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The product and stock jobs (issue A5: ProductController, StorageController) through the hosted site, behind the licence.</summary>
+    /// <summary>The product and stock jobs (ProductController, StorageController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class ProductTests : SignedInTest
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The service jobs (issue A3: ServicesController) through the hosted site, behind the licence.</summary>
+    /// <summary>The service jobs (ServicesController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class ServicesTests : SignedInTest
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The settings jobs (issue A1: SettingsController) through the hosted site, behind the licence.</summary>
+    /// <summary>The settings jobs (SettingsController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class SettingsTests : SignedInTest
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The message flows of employee change requests (issue A12: SysController) through the hosted site, behind the licence.</summary>
+    /// <summary>The message flows of employee change requests (SysController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class SysTests : SignedInTest
     {

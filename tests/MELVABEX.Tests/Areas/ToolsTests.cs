@@ -11,7 +11,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The tools jobs (issue A10: ToolsController) through the hosted site, behind the licence.</summary>
+    /// <summary>The tools jobs (ToolsController) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class ToolsTests : SignedInTest
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Host
 {
-    /// <summary>The jobs of the site's start (issue F6), through the hosted site.</summary>
+    /// <summary>The jobs of the site's start, through the hosted site.</summary>
     [Collection("Site")]
     public class StartJobsTests
     {
