@@ -15,7 +15,7 @@ SELECT u.Id, u.Role FROM `User` u
 WHERE u.UserName = 'admin'
   AND NOT EXISTS (SELECT 1 FROM RoleUser ru WHERE ru.UserId = u.Id AND ru.RoleId = u.Role);
 -- The administrator's department (User.Group, and the catalogue's User.Depart): the code reads the
--- member's department without a check (ProductController.13 and .24), so the administrator is given
+-- member's department without a check (ProductController.WarningsAndTransfers and .ProductMaintenance), so the administrator is given
 -- one while he has none; as Settings/AddGroup makes a top department, its path is its name and its
 -- parents are itself.
 INSERT INTO `Group` (Name, Path, Level, AutoFlag, AddTime, InRecycleBin)

@@ -1,5 +1,5 @@
 // Stands in for LinqToExcel (ExcelQueryFactory, RowNoHeader, Cell), which the package registry
-// does not serve: the members ServicesController.10 calls, reading the workbook with NPOI.
+// does not serve: the members ServicesController.ListsAndImports calls, reading the workbook with NPOI.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

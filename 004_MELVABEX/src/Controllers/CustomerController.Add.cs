@@ -1,4 +1,4 @@
-// What the customer add and edit of CustomerController.14/.15 call: the extended fields' check, the owner check, the update, the flow queue and the change notice.
+// What the customer add and edit of CustomerController.ValidateAndSave/.CreateEditApi call: the extended fields' check, the owner check, the update, the flow queue and the change notice.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The data access, search parameters and JSON answers CustomerController.39 calls (customer lists, assignment, phones, activity), over the application's query factory.
+// The data access, search parameters and JSON answers CustomerController.AssignPhoneDynamics calls (customer lists, assignment, phones, activity), over the application's query factory.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// What the dictionary and member-grade helpers of CustomerController.17 and .25 call: the usable-entry rule, the split-off closure's cached handler, the entity key and the dictionaries of the member fields.
+// What the dictionary and member-grade helpers of CustomerController.DropdownData and .DictSelectors call: the usable-entry rule, the split-off closure's cached handler, the entity key and the dictionaries of the member fields.
 using System;
 using MELVABEX.Models.Entity;
 using MELVABEX.Utils;

@@ -6,7 +6,7 @@ using MELVABEX.Models.Entity;
 using MELVABEX.Utility;
 using MELVABEX.Utils;
 
-// What .34's member export reads: the records outside the recycle bin, the template's names and the exporter.
+// What .TemplateExport's member export reads: the records outside the recycle bin, the template's names and the exporter.
 namespace MELVABEX.Controllers
 {
     public partial class CustomerController

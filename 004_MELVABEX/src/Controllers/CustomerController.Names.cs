@@ -7,12 +7,12 @@ using System.Linq;
 namespace MELVABEX.Controllers
 {
     /// <summary>
-    /// The names `.29` reads (the lists of the page "my customers", the filter key, the parsed entities' names),
+    /// The names `.MineAndShared` reads (the lists of the page "my customers", the filter key, the parsed entities' names),
     /// which no piece held.
     /// </summary>
     public partial class CustomerController
     {
-        /// <summary>Dictionaries `.29` hands to the page: the appellation is `.4`'s (100010); the contacts type and
+        /// <summary>Dictionaries `.MineAndShared` hands to the page: the appellation is `.ContactLoad`'s (100010); the contacts type and
         /// the city no file gives, so their ids are chosen here beside the other dictionary roots (1001xx).</summary>
         private static class Dict
         {
@@ -21,7 +21,7 @@ namespace MELVABEX.Controllers
             public const long City = 100163;
         }
 
-        /// <summary>The property names of customers and contacts, and the entity names `.29`'s handler tells apart
+        /// <summary>The property names of customers and contacts, and the entity names `.MineAndShared`'s handler tells apart
         /// (`ParseEntityEventArgs.EntityId`).</summary>
         private static class Constant
         {
@@ -35,16 +35,16 @@ namespace MELVABEX.Controllers
             }
         }
 
-        /// <summary>The names of the JSON fields `.30`'s handler writes: the properties they come from, the owner's and
+        /// <summary>The names of the JSON fields `.DictParsing`'s handler writes: the properties they come from, the owner's and
         /// the appellation's names beside their ids.</summary>
         private const string ManagerElm = "Manager", CustomerElm = "Customer", BelongElm = "Belong", BelongNameElm = "BelongName",
             BelongUserNameElm = "BelongUserName", AppElm = "Appellation", AppNameElm = "AppellationName", UserNameKey = "UserName",
             FullNameKey = "FullName", Id = "Id", Name = "Name";
 
-        /// <summary>The owners `.30`'s handler names (its closure's captured list; nothing fills it).</summary>
+        /// <summary>The owners `.DictParsing`'s handler names (its closure's captured list; nothing fills it).</summary>
         private List<User> belong;
 
-        /// <summary>The page `.30`'s handler is built for (the value is chosen here: no file gives it).</summary>
+        /// <summary>The page `.DictParsing`'s handler is built for (the value is chosen here: no file gives it).</summary>
         private static class Consts
         {
             public static class PageType
@@ -61,7 +61,7 @@ namespace MELVABEX.Controllers
             return users.Where(u => u.Group != null && (groups.Contains(u.Group.Id) || (u.Group.Parents != null && u.Group.Parents.Any(groups.Contains)))).ToList();
         }
 
-        /// <summary>The output handler `.7`'s area list hands to ToJson (the split-off closure's cached delegate `bra` of `bwo`).</summary>
+        /// <summary>The output handler `.DeskCharts`'s area list hands to ToJson (the split-off closure's cached delegate `bra` of `bwo`).</summary>
         private static Action<SysActionResult> bra;
 
         /// <summary>Writes an agency area's parent as its id (the area tree's parent), not as the parent's record.</summary>
@@ -76,7 +76,7 @@ namespace MELVABEX.Controllers
             };
         }
 
-        /// <summary>The captured locals of `.31`'s split-off closure (the customer detail's host method is in no piece).</summary>
+        /// <summary>The captured locals of `.DetailParsing`'s split-off closure (the customer detail's host method is in no piece).</summary>
         private sealed partial class CustomerDetailScope
         {
             public bool authEntity;
@@ -89,7 +89,7 @@ namespace MELVABEX.Controllers
             public List<ChannelArea> careas;
         }
 
-        /// <summary>The start data of the shared-customers page: `.29` fills none of it.</summary>
+        /// <summary>The start data of the shared-customers page: `.MineAndShared` fills none of it.</summary>
         private class JsonCustomerView
         {
         }
@@ -102,7 +102,7 @@ namespace MELVABEX.Controllers
         }
     }
 
-    /// <summary>The kinds of filter conditions `.29`'s GetFilterDter picks out of the posted list.</summary>
+    /// <summary>The kinds of filter conditions `.MineAndShared`'s GetFilterDter picks out of the posted list.</summary>
     public enum QueryByType
     {
         SameColumn

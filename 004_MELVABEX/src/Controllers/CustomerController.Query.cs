@@ -329,7 +329,7 @@ namespace MELVABEX.Controllers
             };
         }
 
-        /// <summary>The split-off closure of fc.ParsePropHandler (.36): whether a dictionary item is one of the ids.</summary>
+        /// <summary>The split-off closure of fc.ParsePropHandler (.ExpandoParsing): whether a dictionary item is one of the ids.</summary>
         private sealed class fd
         {
             public object cpp;
@@ -341,7 +341,7 @@ namespace MELVABEX.Controllers
             }
         }
 
-        /// <summary>A node of the customer tree (.37): its id, text, parent's id and kind ("category", "contacts").</summary>
+        /// <summary>A node of the customer tree (.PropsAndTree): its id, text, parent's id and kind ("category", "contacts").</summary>
         private sealed class TreeItem<TId, TText, TParent, TType>
         {
             public TId Id { get; set; }
@@ -358,7 +358,7 @@ namespace MELVABEX.Controllers
             }
         }
 
-        /// <summary>The lists the split-off parser of .37 names its values from.</summary>
+        /// <summary>The lists the split-off parser of .PropsAndTree names its values from.</summary>
         private sealed partial class CustomerPropParser
         {
             public List<MemberGrade> gradelist;
@@ -376,7 +376,7 @@ namespace MELVABEX.Controllers
             }
         }
 
-        /// <summary>The posted address of contact cid (.3): an edited contact (cid) gets it on its stored record; a new one (cid 0)
+        /// <summary>The posted address of contact cid (.ContactEdit): an edited contact (cid) gets it on its stored record; a new one (cid 0)
         /// is saved with it.</summary>
         private void contactAddress(ICBCRMQueryFactory factory, Contacts model, MemberShip curr, long cid)
         {

@@ -1,4 +1,4 @@
-// The repositories, parameters and result helpers CustomerController.38 calls (pick, release, share, list), over the application's query factory.
+// The repositories, parameters and result helpers CustomerController.OpenSeaBinding calls (pick, release, share, list), over the application's query factory.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// What CustomerController.28 hands on to (the session's member, its data filter, the customer, user and import services), written from its calls.
+// What CustomerController.CreateAssignImport hands on to (the session's member, its data filter, the customer, user and import services), written from its calls.
 using System;
 using System.Collections.Generic;
 using System.Configuration;

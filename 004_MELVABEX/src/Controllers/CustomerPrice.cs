@@ -30,12 +30,12 @@ namespace MELVABEX.Controllers
         public decimal? Price { get; set; }
 
         /// <summary>
-        /// 产品 (ProductController.26)
+        /// 产品 (ProductController.PriceListExcel)
         /// </summary>
         public MELVABEX.Models.Entity.Product Product { get; set; }
 
         /// <summary>
-        /// Whether its product's first sale price is already in the customer list (ProductController.26)
+        /// Whether its product's first sale price is already in the customer list (ProductController.PriceListExcel)
         /// </summary>
         public bool Handled { get; set; }
     }

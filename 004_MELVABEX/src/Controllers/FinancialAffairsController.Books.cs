@@ -1,4 +1,4 @@
-// The account-book piece's (FinancialAffairsController.16) conditions and base helpers, over the request's NHibernate session and query factory.
+// The account-book piece's (FinancialAffairsController.AccountBooks) conditions and base helpers, over the request's NHibernate session and query factory.
 using System;
 using System.Collections.Generic;
 using System.Linq;

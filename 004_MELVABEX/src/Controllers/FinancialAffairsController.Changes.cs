@@ -1,4 +1,4 @@
-// The save layer of the receivable/payable entry pieces (FinancialAffairsController.19) over the query factory.
+// The save layer of the receivable/payable entry pieces (FinancialAffairsController.ArapLedger) over the query factory.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The action service FinancialAffairsController.17 reads its look-ups from and answers through.
+// The action service FinancialAffairsController.AllContracts reads its look-ups from and answers through.
 using System;
 using System.Collections.Generic;
 using System.Web;

@@ -1,4 +1,4 @@
-// The session layer of the contract, receipt, project and quotation lists (FinancialAffairsController.11) over the site's NHibernate session.
+// The session layer of the contract, receipt, project and quotation lists (FinancialAffairsController.ContractsAndCollections) over the site's NHibernate session.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The vocabulary of the student-payment piece (FinancialAffairsController.18) over the project's query factory and member.
+// The vocabulary of the student-payment piece (FinancialAffairsController.StudentFees) over the project's query factory and member.
 using System;
 using System.Collections;
 using System.Collections.Generic;

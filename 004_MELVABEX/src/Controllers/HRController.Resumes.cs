@@ -1,4 +1,4 @@
-// What HRController.25 (résumé lists, tracking, assignment) calls: its service over the application's query factory, page, filter and answer types.
+// What HRController.ResumeTracking (résumé lists, tracking, assignment) calls: its service over the application's query factory, page, filter and answer types.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -125,7 +125,7 @@ namespace MELVABEX.Controllers
     public class PageInfo<T> : PageInfo
     {
         public T FilterEntity { get; set; }
-        /// <summary>The first record's offset, the page's size and its records (ProductController.24's product pages).</summary>
+        /// <summary>The first record's offset, the page's size and its records (ProductController.ProductMaintenance's product pages).</summary>
         public int Start { get; set; }
         public int Limit { get; set; }
         public IList<T> List { get; set; }

@@ -13,7 +13,7 @@ using NHibernate.Criterion;
 namespace MELVABEX.Controllers
 {
     /// <summary>
-    /// What HRController.39 (personal data, attendance statistics, satisfaction charts) calls: its
+    /// What HRController.ReportCharts (personal data, attendance statistics, satisfaction charts) calls: its
     /// criteria queries on the application's session, its answer helpers and look-ups.
     /// </summary>
     public partial class HRController
@@ -109,7 +109,7 @@ namespace MELVABEX.Controllers
         }
     }
 
-    /// <summary>Criteria queries (HRController.39's ORMRepository) on the current session of a query factory.</summary>
+    /// <summary>Criteria queries (HRController.ReportCharts's ORMRepository) on the current session of a query factory.</summary>
     public class OrmRepository
     {
         private readonly ISession session;

@@ -1,4 +1,4 @@
-// What HRController.27 (students, competitions, awards, staff) calls: its business objects over the application's session, query conditions and helpers.
+// What HRController.StudentStaffData (students, competitions, awards, staff) calls: its business objects over the application's session, query conditions and helpers.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using MELVABEX.Utils;
 namespace MELVABEX.Controllers
 {
     /// <summary>
-    /// The names `.10` (and `.9`) read that no piece of the controller held: the request's member (the session's
+    /// The names `.DocumentApi` (and `.FormJson`) read that no piece of the controller held: the request's member (the session's
     /// MemberShip) and his user, and the application's query factory.
     /// </summary>
     public partial class KnowledgeController

@@ -8,10 +8,10 @@ using NHibernate;
 
 namespace MELVABEX.Controllers
 {
-    /// <summary>The names `.9` reads that no piece of the controller held: its rights, its session helpers, its search condition and its log.</summary>
+    /// <summary>The names `.FormJson` reads that no piece of the controller held: its rights, its session helpers, its search condition and its log.</summary>
     public partial class KnowledgeController
     {
-        /// <summary>The knowledge base's rights as resource ids: the module 8020000 and its operations, as `.2` checks them (8020003 edit, 8020004 delete).</summary>
+        /// <summary>The knowledge base's rights as resource ids: the module 8020000 and its operations, as `.Categories` checks them (8020003 edit, 8020004 delete).</summary>
         private enum Function : long
         {
             知识库维护 = 8020000,

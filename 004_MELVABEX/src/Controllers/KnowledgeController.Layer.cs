@@ -1,4 +1,4 @@
-// The data layer KnowledgeController.8 is written against, over the request's NHibernate session: a disposable repository, its searcher, its results and the names the piece reads.
+// The data layer KnowledgeController.HomeAndNodes is written against, over the request's NHibernate session: a disposable repository, its searcher, its results and the names the piece reads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -209,7 +209,7 @@ namespace Brivenex.QDF
         }
     }
 
-    /// <summary>The rights of the knowledge index (chosen: the knowledge-category add and edit rights of KnowledgeController.2).</summary>
+    /// <summary>The rights of the knowledge index (chosen: the knowledge-category add and edit rights of KnowledgeController.Categories).</summary>
     public static class PublicInfo
     {
         public const long KnowledgeIndex = 8020002L;
@@ -223,7 +223,7 @@ namespace Brivenex.QDF
         public static string VirtualPath { get { return VirtualPathUtility.AppendTrailingSlash(HttpRuntime.AppDomainAppVirtualPath ?? "/"); } }
     }
 
-    /// <summary>The field and attribute names of KnowledgeController.8's answers.</summary>
+    /// <summary>The field and attribute names of KnowledgeController.HomeAndNodes's answers.</summary>
     public static class PropName
     {
         public const string Id = "Id", Name = "Name", Ids = "Ids", Type = "Type", UserType = "UserType", ParentId = "ParentId", Value = "Value", State = "State", Node = "Node";

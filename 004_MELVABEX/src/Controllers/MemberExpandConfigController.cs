@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 namespace MELVABEX.Controllers
 {
     /// <summary>
-    /// The members' expanded fields (custom fields of the module MODULE) for Settings/MemberExpand (.31):
+    /// The members' expanded fields (custom fields of the module MODULE) for Settings/MemberExpand (SettingsController.CheckInConfig):
     /// list, save, delete and the field to edit, each answered as the site's JSON result with the caller's
     /// parse handlers. Not a controller of its own: the settings action creates it.
     /// </summary>

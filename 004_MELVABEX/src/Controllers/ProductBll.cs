@@ -8,7 +8,7 @@ using MELVABEX.Utils;
 
 namespace MELVABEX.Controllers
 {
-    /// <summary>Purchase enquiries, their orders and the product list of ProductController.36, over the request's query factory.</summary>
+    /// <summary>Purchase enquiries, their orders and the product list of ProductController.PurchaseEnquiries, over the request's query factory.</summary>
     public class ProductBll
     {
         private readonly ProductController owner;

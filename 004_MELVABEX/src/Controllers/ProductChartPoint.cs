@@ -1,7 +1,7 @@
 namespace MELVABEX.Controllers
 {
     /// <summary>
-    /// A point of the product statistics' line charts (`ProductController.6.cs` builds them as
+    /// A point of the product statistics' line charts (`ProductController.ChartPoints.cs` builds them as
     /// <c>bby&lt;string, decimal, string&gt;(label, value, tooltext)</c>, a decompiled anonymous type): the x label,
     /// the value (the series' points are <c>{ value }</c>, `ProductSaleGrowUpLine`) and the hover text "date/series/value".
     /// </summary>

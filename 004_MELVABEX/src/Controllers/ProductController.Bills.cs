@@ -12,7 +12,7 @@ using Newtonsoft.Json.Linq;
 namespace MELVABEX.Controllers
 {
     /// <summary>
-    /// The record layer ProductController.34 calls: a record saved from posted JSON with a step before and after the
+    /// The record layer ProductController.StockBills calls: a record saved from posted JSON with a step before and after the
     /// save, a record's listed request values handed to property handlers, a right of a sub-system at a level.
     /// Answers are the piece's own form: {"Success":true} (with the record's Id), else {"Success":false,"Message":…}.
     /// </summary>

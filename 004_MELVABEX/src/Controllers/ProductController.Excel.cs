@@ -4,10 +4,10 @@ namespace MELVABEX.Controllers
 {
     public partial class ProductController
     {
-        /// <summary>The member grades of the special-price lists (.26).</summary>
+        /// <summary>The member grades of the special-price lists (.PriceListExcel).</summary>
         private readonly MemberGradeService gradeService = new MemberGradeService();
 
-        /// <summary>The product columns of the special-price lists (.26) with their Chinese names, as .cs's price list names them.</summary>
+        /// <summary>The product columns of the special-price lists (.PriceListExcel) with their Chinese names, as .cs's price list names them.</summary>
         private Dictionary<string, string> GetZHGradeNames()
         {
             return new Dictionary<string, string>

@@ -15,7 +15,7 @@ using NPOI.SS.UserModel;
 
 namespace MELVABEX.Controllers
 {
-    /// <summary>The order pages' names `.38` reads that no piece held: its factory, storages, a new order number and a line's amount.</summary>
+    /// <summary>The order pages' names `.PurchaseOrders` reads that no piece held: its factory, storages, a new order number and a line's amount.</summary>
     public partial class ProductController
     {
         private ICBCRMQueryFactory Factory { get { return factory; } }

@@ -3,7 +3,7 @@ using MELVABEX.Utils;
 
 namespace MELVABEX.Controllers
 {
-    /// <summary>The request's member, query factory, purchasing business object and answers `.36` reads (menu key 5051000 chosen here).</summary>
+    /// <summary>The request's member, query factory, purchasing business object and answers `.PurchaseEnquiries` reads (menu key 5051000 chosen here).</summary>
     public partial class ProductController
     {
         private static readonly long[] AssociatedMenuKeys = { 5051000L };

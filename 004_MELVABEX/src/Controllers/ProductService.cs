@@ -8,7 +8,7 @@ using Brivenex.QDF.LinqToHqlProvider;
 namespace MELVABEX.Controllers
 {
     /// <summary>
-    /// The products of the special-price lists (ProductController.26), read through the application's
+    /// The products of the special-price lists (ProductController.PriceListExcel), read through the application's
     /// query factory: the products not in the recycle bin that hold a special price, named like
     /// name and in the category productGroup when given.
     /// </summary>
@@ -41,7 +41,7 @@ namespace MELVABEX.Controllers
             return products;
         }
 
-        /// <summary>The page (Start, Limit) of the HQL's products with the count of all of them (ProductController.24); parameters are its named values.</summary>
+        /// <summary>The page (Start, Limit) of the HQL's products with the count of all of them (ProductController.ProductMaintenance); parameters are its named values.</summary>
         public PageInfo<Product> QueryByHQL(string hql, PageInfo<Product> page, IDictionary<string, object> parameters = null)
         {
             var repository = MELVABEXAppContext.GetQueryFactory().NRepository;

@@ -18,7 +18,7 @@ using Brivenex.QDF.LinqToHqlProvider;
 namespace MELVABEX.Controllers
 {
     /// <summary>
-    /// The names ServicesController.10 calls for its lists and imports: the session member, the
+    /// The names ServicesController.ListsAndImports calls for its lists and imports: the session member, the
     /// result, and its services, which read through the application's query factory.
     /// </summary>
     public partial class ServicesController

@@ -12,7 +12,7 @@ using NHibernate;
 
 namespace MELVABEX.Controllers
 {
-    /// <summary>The record services of SettingsController.19: each keeps one kind of record through the application's query factory.</summary>
+    /// <summary>The record services of SettingsController.SettlementSettings: each keeps one kind of record through the application's query factory.</summary>
     public partial class SettingsController
     {
         private readonly RecordService<EmployeeArchive> _presenter = new RecordService<EmployeeArchive>();

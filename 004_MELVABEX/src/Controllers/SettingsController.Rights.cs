@@ -5,7 +5,7 @@ using MELVABEX.Utils;
 
 namespace MELVABEX.Controllers
 {
-    /// <summary>What the operator-rights piece (.24) calls: its result, the plain list query and the users
+    /// <summary>What the operator-rights piece (.OperatorRights) calls: its result, the plain list query and the users
     /// whose names its handlers show.</summary>
     public partial class SettingsController
     {

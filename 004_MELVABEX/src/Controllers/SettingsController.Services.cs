@@ -1,4 +1,4 @@
-// Written for SettingsController.27: the member, post and role services, their queries and results, over the application's query factory.
+// Written for SettingsController.MembersPostsRoles: the member, post and role services, their queries and results, over the application's query factory.
 using System;
 using System.Collections.Generic;
 using System.Linq;

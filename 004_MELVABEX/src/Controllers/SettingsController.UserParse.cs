@@ -4,7 +4,7 @@ using MELVABEX.Models.Entity;
 
 namespace MELVABEX.Controllers
 {
-    /// <summary>What the user output handlers (.28) call: the names of the output's fields (each its own name,
+    /// <summary>What the user output handlers (.PageParsers) call: the names of the output's fields (each its own name,
     /// chosen here: no file gives them) and the users of a list of ids.</summary>
     public partial class SettingsController
     {

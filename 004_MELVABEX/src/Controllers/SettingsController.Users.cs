@@ -10,7 +10,7 @@ using Spring.Context;
 
 namespace MELVABEX.Controllers
 {
-    /// <summary>The user actions of SettingsController.26: the session's member, a refusal with its message.</summary>
+    /// <summary>The user actions of SettingsController.UserBulkActions: the session's member, a refusal with its message.</summary>
     public partial class SettingsController
     {
         private MemberShip memberShip
@@ -56,7 +56,7 @@ namespace MELVABEX.Controllers
         public IApplicationContext App { get { return Inner.App; } set { Inner.App = value; } }
     }
 
-    /// <summary>Init, SetSearch and Search of a query factory (SettingsController.26's user list).</summary>
+    /// <summary>Init, SetSearch and Search of a query factory (SettingsController.UserBulkActions's user list).</summary>
     public static class QueryFactorySearch
     {
         /// <summary>Takes a fresh application factory for the session's member.</summary>

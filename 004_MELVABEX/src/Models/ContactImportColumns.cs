@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models
 {
-    // The columns each contact import of ToolsController.10 needs: no file gives their headings, so each is the
+    // The columns each contact import of ToolsController.AddressBookImport needs: no file gives their headings, so each is the
     // contact property it fills (the members the import reads), as the sheet reader takes them.
 
     /// <summary>The address-book import's columns.</summary>

@@ -6,7 +6,7 @@ namespace MELVABEX.Models
 {
     /// <summary>
     /// Loading and saving of single records through the request's NHibernate session, and the project's result
-    /// around them (KnowledgeController.9's forms and saves).
+    /// around them (KnowledgeController.FormJson's forms and saves).
     /// </summary>
     public static class DataFacade
     {

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models
 {
-    /// <summary>The counts of the market dashboard page (MarketController.34).</summary>
+    /// <summary>The counts of the market dashboard page (MarketController.ContractDashboard).</summary>
     public class MarketDashboardView
     {
         public int ContractCount { get; set; }

@@ -3,7 +3,7 @@ using MELVABEX.Models.Entity;
 
 namespace MELVABEX.Models
 {
-    /// <summary>A posted storage bill (OfficeController.35's SaveBill): the bill's fields and its lines.</summary>
+    /// <summary>A posted storage bill (OfficeController.StorageBills's SaveBill): the bill's fields and its lines.</summary>
     public class StorageBill
     {
         public string BillNo { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Utils
 {
-    /// <summary>Resource ids of the HR statistics rights (HRController.30). HRHR* are the ids the
+    /// <summary>Resource ids of the HR statistics rights (HRController.ResultInjectors). HRHR* are the ids the
     /// same piece checks by number (6040203–6040206); the HREQ ones no file gives, chosen here next to them.</summary>
     public static class AuthCodeExtension
     {

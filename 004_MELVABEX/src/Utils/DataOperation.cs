@@ -13,7 +13,7 @@ namespace MELVABEX.Utils
     }
 
     /// <summary>
-    /// The operation protocol the document library's deletes and restores run through (KnowledgeController.10):
+    /// The operation protocol the document library's deletes and restores run through (KnowledgeController.DocumentApi):
     /// Execute runs a body for a result, the records the body deletes (del) or moves to the recycle bin
     /// (Documents.DelAll) are first handed to the result's OnOperation handlers, the body reports the end
     /// with NotifyCompleted; an error ends the operation with the result's message.

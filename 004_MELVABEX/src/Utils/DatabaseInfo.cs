@@ -3,7 +3,7 @@ using NHibernate.Engine;
 
 namespace MELVABEX.Utils
 {
-    /// <summary>The kinds of database `CustomerController.6.cs` tells apart by name.</summary>
+    /// <summary>The kinds of database `CustomerController.InitialsAndCounts.cs` tells apart by name.</summary>
     public static class DatabaseType
     {
         public const string SQLServer = "sqlserver";
@@ -12,7 +12,7 @@ namespace MELVABEX.Utils
     }
 
     /// <summary>
-    /// The database the site runs on, as `CustomerController.6.cs` reads it: its kind, from the dialect of the
+    /// The database the site runs on, as `CustomerController.InitialsAndCounts.cs` reads it: its kind, from the dialect of the
     /// application's session factory, and the prefix of the tables' names (the entities' tables carry none).
     /// </summary>
     public static class Global

@@ -23,7 +23,7 @@ namespace MELVABEX.Utils
             get { return MELVABEXAppContext.GetQueryFactory().Query<StorageSpace>().ToList(); }
         }
 
-        /// <summary>The right module of a sub-system: "storage" is the storages' module 5061000 (ProductController.10's rights 5061002-5061004).</summary>
+        /// <summary>The right module of a sub-system: "storage" is the storages' module 5061000 (ProductController.StorageEdit's rights 5061002-5061004).</summary>
         public long SubSystem(string name)
         {
             return name == "storage" ? 5061000L : 0L;

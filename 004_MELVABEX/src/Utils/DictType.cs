@@ -1,7 +1,7 @@
 namespace MELVABEX
 {
     /// <summary>
-    /// Dictionary ids the product pieces name by type (`ProductController.33.cs`): no script holds them,
+    /// Dictionary ids the product pieces name by type (`ProductController.ManufacturerParsing.cs`): no script holds them,
     /// so the id is chosen here, beside the other dictionary roots (1001xx).
     /// </summary>
     public static class DictType

@@ -1,4 +1,4 @@
-// The query layer OfficeController.34 reads entities through: a query over the factory's Query<T>() that collects conditions.
+// The query layer OfficeController.GoodsWorkflow reads entities through: a query over the factory's Query<T>() that collects conditions.
 using System;
 using System.Collections;
 using System.Collections.Generic;

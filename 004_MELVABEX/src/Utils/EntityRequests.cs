@@ -8,7 +8,7 @@ using MELVABEX.Models.Entity;
 
 namespace MELVABEX.Utils
 {
-    /// <summary>The entity a by-name request (ToolsController.14) saved or failed on, and the error of a failure.</summary>
+    /// <summary>The entity a by-name request (ToolsController.MessageTemplates) saved or failed on, and the error of a failure.</summary>
     public class EntityEventArgs : EventArgs
     {
         public object Entity { get; set; }
@@ -47,13 +47,13 @@ namespace MELVABEX.Utils
         }
     }
 
-    /// <summary>The lock the backup files are deleted under (ToolsController.14).</summary>
+    /// <summary>The lock the backup files are deleted under (ToolsController.MessageTemplates).</summary>
     public static class CacheSyncHelper
     {
         public static readonly object Sync = new object();
     }
 
-    /// <summary>The handles registered for operation errors (ToolsController.14's reset), called in order by Handle.</summary>
+    /// <summary>The handles registered for operation errors (ToolsController.MessageTemplates's reset), called in order by Handle.</summary>
     public class ExceptionManager
     {
         private static readonly ExceptionManager instance = new ExceptionManager();
@@ -141,7 +141,7 @@ namespace MELVABEX.Utils
     }
 
     /// <summary>
-    /// The repository forms ToolsController.14 calls: reading one record by id or by SQL, a query with conditions,
+    /// The repository forms ToolsController.MessageTemplates calls: reading one record by id or by SQL, a query with conditions,
     /// updating only some properties of records, and an HQL statement with a list parameter.
     /// </summary>
     public static class EntityRepositoryExtensions

@@ -1,4 +1,4 @@
-// The parse handlers OfficeController.33 binds to entity types for the request's next result, and the record power tokens it asks for.
+// The parse handlers OfficeController.GoodsStockQuery binds to entity types for the request's next result, and the record power tokens it asks for.
 using System;
 using System.Collections.Generic;
 using System.Linq;

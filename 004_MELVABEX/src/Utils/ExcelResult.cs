@@ -11,7 +11,7 @@ using NPOI.SS.Util;
 namespace MELVABEX.Utility
 {
     /// <summary>
-    /// A workbook sent as an .xls file (ProductController.26's special-price lists): the action
+    /// A workbook sent as an .xls file (ProductController.PriceListExcel's special-price lists): the action
     /// fills GetNPOIWorkbook() through POIExportHelper.export, the result writes it under FileName.
     /// </summary>
     public class ExcelResult : ActionResult

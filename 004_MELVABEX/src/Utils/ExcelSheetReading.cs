@@ -9,7 +9,7 @@ using NPOI.SS.UserModel;
 namespace MELVABEX.Utils
 {
     /// <summary>
-    /// The contact imports of ToolsController.10 read a sheet row by row into contacts through part 001's Excel reader:
+    /// The contact imports of ToolsController.AddressBookImport read a sheet row by row into contacts through part 001's Excel reader:
     /// a heading naming a contact property is that property's column.
     /// </summary>
     public static class ExcelSheetReading

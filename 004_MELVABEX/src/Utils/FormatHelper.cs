@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 
 namespace MELVABEX.Utils
 {
-    /// <summary>Detail lines posted as a JSON array, and an enum's values for a filter (ProductController.38).</summary>
+    /// <summary>Detail lines posted as a JSON array, and an enum's values for a filter (ProductController.PurchaseOrders).</summary>
     public static class FormatHelper
     {
         public static Hashtable Details<T>(string json, Action<T> each, Func<JObject, T> find, bool isNew) where T : new()

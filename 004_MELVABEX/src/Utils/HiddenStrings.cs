@@ -13,7 +13,7 @@ namespace e9CfQtWSpHKQRefoYV
             return id.ToString(CultureInfo.InvariantCulture);
         }
 
-        /// <summary>The same entry under the name `ProductController.23.cs` calls it by.</summary>
+        /// <summary>The same entry under the name `ProductController.ProductFormParsing.cs` calls it by.</summary>
         public static string Get(int id)
         {
             return e3XFFWhjQ(id);

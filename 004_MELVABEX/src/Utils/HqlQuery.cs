@@ -1,4 +1,4 @@
-// The typed query factory and criteria OfficeController.33 reads goods through: named properties compared with values, a value not given leaving its condition out.
+// The typed query factory and criteria OfficeController.GoodsStockQuery reads goods through: named properties compared with values, a value not given leaving its condition out.
 using System;
 using System.Collections.Generic;
 using System.Linq;

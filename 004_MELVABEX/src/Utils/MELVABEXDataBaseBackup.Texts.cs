@@ -1,6 +1,6 @@
 namespace MELVABEX.Utils
 {
-    /// <summary>Names of the settings in ~/structure/backup-config.xml, as SettingsController.7's DatabaseBackupSaveConfig writes them.</summary>
+    /// <summary>Names of the settings in ~/structure/backup-config.xml, as SettingsController.CallAndBackup's DatabaseBackupSaveConfig writes them.</summary>
     public static class Constants
     {
         public const string BACKUP_CONFIG_IsAutoBackup = "auto";

@@ -44,7 +44,7 @@ namespace MELVABEX.Utils
             }
         }
 
-        /// <summary>Whether the backups go to the default folder: the newest saved backup setting's, else true (SettingsController.18).</summary>
+        /// <summary>Whether the backups go to the default folder: the newest saved backup setting's, else true (SettingsController.SystemAdmin).</summary>
         public static bool IsDefaultPath
         {
             get
@@ -54,10 +54,10 @@ namespace MELVABEX.Utils
             }
         }
 
-        /// <summary>Where the last manual backup went (SettingsController.18).</summary>
+        /// <summary>Where the last manual backup went (SettingsController.SystemAdmin).</summary>
         public static string backdirPath;
 
-        /// <summary>Backs up now (SettingsController.18 asks for a backup only): the folder it went to, else BackupNow's message.</summary>
+        /// <summary>Backs up now (SettingsController.SystemAdmin asks for a backup only): the folder it went to, else BackupNow's message.</summary>
         public static string ReductionDataBase(bool backup)
         {
             if (!backup) throw new NotSupportedException();

@@ -1,7 +1,7 @@
 namespace MELVABEX.Utils
 {
     /// <summary>
-    /// The message texts the area and company lists answer with (SettingsController.2). Their text
+    /// The message texts the area and company lists answer with (SettingsController.CompanyLocations). Their text
     /// is in no file, so each entry answers with its own name.
     /// </summary>
     public static class MagicWords

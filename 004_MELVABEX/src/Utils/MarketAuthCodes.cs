@@ -1,8 +1,8 @@
 namespace MELVABEX.Utils
 {
     /// <summary>
-    /// Resource codes MarketController.2 checks: the campaign pages follow the market section's pattern (20201xx
-    /// campaigns, as MarketController.16's campaign page checks 2020102/2020103/2020104; 02 add, 03 edit, 04 delete).
+    /// Resource codes MarketController.CampaignCustomers checks: the campaign pages follow the market section's pattern (20201xx
+    /// campaigns, as MarketController.FormPages's campaign page checks 2020102/2020103/2020104; 02 add, 03 edit, 04 delete).
     /// No file gives the target customers' tabs a block: they take the free 20209xx.
     /// </summary>
     public enum Authorize : long

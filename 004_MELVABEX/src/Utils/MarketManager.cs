@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace MELVABEX.Utils
 {
-    /// <summary>The market activities, campaigns, surveys and survey feedback of MarketController.18, kept through the application's repository.</summary>
+    /// <summary>The market activities, campaigns, surveys and survey feedback of MarketController.MarketManagement, kept through the application's repository.</summary>
     public static class MarketManager
     {
         private static IRepository Repository

@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 
 namespace MELVABEX.Utils
 {
-    /// <summary>The posted fields of MarketController.18's pages, read as JSON.</summary>
+    /// <summary>The posted fields of MarketController.MarketManagement's pages, read as JSON.</summary>
     public static class Web
     {
         /// <summary>The posted field key as JSON (a text that is no JSON as a JSON string; null when not posted).</summary>

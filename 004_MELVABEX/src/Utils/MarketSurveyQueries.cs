@@ -21,7 +21,7 @@ namespace MELVABEX.Utils
         public string SortOrder { get; set; }
         public int CurrentPage { get; set; }
         public int PagerSize { get; set; }
-        // Paged by FinancialAffairsController.11: page index from 0, rows per page, rows in all.
+        // Paged by FinancialAffairsController.ContractsAndCollections: page index from 0, rows per page, rows in all.
         public int Index { get; set; }
         public int Size { get; set; }
         public int TotalRows { get; set; }
@@ -62,7 +62,7 @@ namespace MELVABEX.Utils
             return Dictionary.GetDictionaryByID(id.Value);
         }
 
-        /// <summary>The entries outside the recycle bin; those the condition takes; the entry of a code in the dictionary of a key (CustomerController.35).</summary>
+        /// <summary>The entries outside the recycle bin; those the condition takes; the entry of a code in the dictionary of a key (CustomerController.ListMergeImport).</summary>
         public IEnumerable<DictionaryData> Search()
         {
             return new EntityBiz<DictionaryData>().FindAll();

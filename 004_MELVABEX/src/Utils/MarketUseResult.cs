@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 
 namespace MELVABEX.Utils
 {
-    // The result of the material-use pages (MarketController.33): posted MarketUseInfo records stored, each written through the property handlers.
+    // The result of the material-use pages (MarketController.MarketUseInfo): posted MarketUseInfo records stored, each written through the property handlers.
     public class MarketUseResult : SysActionResult
     {
         public new JArray Data { get { return base.Data as JArray; } set { base.Data = value; } }

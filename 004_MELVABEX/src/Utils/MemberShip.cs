@@ -11,7 +11,7 @@ namespace MELVABEX.Utils
     {
 
         public User Current { get; set; }
-        /// <summary>The id of the member's department (0 when none) and the member's account (ProductController.22).</summary>
+        /// <summary>The id of the member's department (0 when none) and the member's account (ProductController.BillSaveHandlers).</summary>
         public long Group { get { return Current != null && Current.Group != null ? Current.Group.Id : 0; } }
         public string Account { get { return Current == null ? null : Current.Account; } }
 
@@ -121,14 +121,14 @@ namespace MELVABEX.Utils
             return hasAuthorize;
         }
 
-        /// <summary>The right on each of the records (MarketController.18): all must pass.</summary>
+        /// <summary>The right on each of the records (MarketController.MarketManagement): all must pass.</summary>
         public bool HasAuthorize(long resourceId, IEnumerable<long> data, AuthCheckBehavior behavior = AuthCheckBehavior.Return)
         {
             return data.All(d => HasAuthorize(resourceId, d, behavior));
         }
 
         /// <summary>The member's own right of kind 1 (HR statistics), 2 (offers) or 3 (recipients)
-        /// on the record dataId (HRController.30); keyword is the list's search word and doesn't change it.</summary>
+        /// on the record dataId (HRController.ResultInjectors); keyword is the list's search word and doesn't change it.</summary>
         public bool SelfHasAuth(int kind, long? dataId, string keyword)
         {
             var codes = new[] { AuthCodeExtension.HRHRSTATIC, AuthCodeExtension.HRHROFFER, AuthCodeExtension.HRHRRECIP };

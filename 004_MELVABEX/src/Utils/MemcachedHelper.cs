@@ -1,4 +1,4 @@
-// The goods-number look-up OfficeController.34 calls in a memcached server: no file says what it answers.
+// The goods-number look-up OfficeController.GoodsWorkflow calls in a memcached server: no file says what it answers.
 using System;
 
 namespace MELVABEX.Utils

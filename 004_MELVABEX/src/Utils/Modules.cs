@@ -1,8 +1,8 @@
 namespace MELVABEX.Utils
 {
     /// <summary>
-    /// Resource codes of the market materials pages, named as MarketController.9 names them. The codes follow the
-    /// materials section's pattern (MarketController.10: 20501xx gifts, last two digits 02 add, 03 edit, 04 delete);
+    /// Resource codes of the market materials pages, named as MarketController.Advertising names them. The codes follow the
+    /// materials section's pattern (MarketController.GiftMaterials: 20501xx gifts, last two digits 02 add, 03 edit, 04 delete);
     /// no file gives the advertising pages' block, so they take the next free ones (20507xx materials, 20508xx placements).
     /// </summary>
     public static class Modules

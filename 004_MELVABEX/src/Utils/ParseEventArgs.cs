@@ -7,7 +7,7 @@ namespace MELVABEX.Utils
 {
     public class ParseEventArgs : EventArgs
     {
-        /// <summary>Names the MarketController.16 handlers match and write (no file gives them: each its own name; a record's
+        /// <summary>Names the MarketController.FormPages handlers match and write (no file gives them: each its own name; a record's
         /// own property by this program's name, the written entity as the result's data).</summary>
         public const string Entity = "Data", id = "Id", sponsor = "Sponsor", year = "Year", marketingCampaign = "MarketingCampaign", AddTime = "AddTime",
             isSaveAs = "isSaveAs", isNew = "isNew", addBy = "addBy", addEmpId = "addEmpId", lastSaveBy = "lastSaveBy", lastSaveEmpId = "lastSaveEmpId",
@@ -81,9 +81,9 @@ namespace MELVABEX.Utils
         public string Event { get; set; }
         /// <summary>The name of the parsed entity's class (a proxy's entity class), which handlers tell the entities apart by.</summary>
         public string EntityId { get { return Entity == null ? null : NHibernate.NHibernateUtil.GetClass(Entity).Name; } }
-        /// <summary>The name of the set the entity is read from, set by the action service that reads it (FinancialAffairsController.17).</summary>
+        /// <summary>The name of the set the entity is read from, set by the action service that reads it (FinancialAffairsController.AllContracts).</summary>
         public string EntityName { get; set; }
-        /// <summary>The key of the entity parsed (FinancialAffairsController.19).</summary>
+        /// <summary>The key of the entity parsed (FinancialAffairsController.ArapLedger).</summary>
         public long? Id { get { var entity = Entity as MELVABEX.Models.Entity.Basic<long>; return entity == null ? (long?)null : entity.Id; } }
 
         public ParseEntityEventArgs()

@@ -9,7 +9,7 @@ namespace MELVABEX.Utils
         /// 属性值
         /// </summary>
         public object Val { get; set; }
-        /// <summary>The property's name, value and the object it is written to, as ProductController.19 names them.</summary>
+        /// <summary>The property's name, value and the object it is written to, as ProductController.AppProducts names them.</summary>
         public string CurrKey { get { return PropName; } }
         public object Value { get { return Val; } set { Val = value; } }
         public Newtonsoft.Json.Linq.JObject TargetObject { get { return JObject; } }

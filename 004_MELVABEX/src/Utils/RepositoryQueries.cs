@@ -1,4 +1,4 @@
-// The record reads and writes OfficeController.41 calls on a repository, over the query factory's Query<T>() and the repository's writes.
+// The record reads and writes OfficeController.AssetUseRequests calls on a repository, over the query factory's Query<T>() and the repository's writes.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -66,7 +66,7 @@ namespace MELVABEX.Utils
             }
         }
 
-        /// <summary>The records as JSON: their plain values, a linked record as its id (MarketController.27).</summary>
+        /// <summary>The records as JSON: their plain values, a linked record as its id (MarketController.DynamicRecords).</summary>
         public static Newtonsoft.Json.Linq.JArray GetJArrayFromList(System.Collections.IEnumerable list)
         {
             var array = new Newtonsoft.Json.Linq.JArray();

@@ -1,8 +1,8 @@
 namespace MELVABEX.Utils
 {
     /// <summary>
-    /// The messages of the role pieces' resource table (SettingsController.11) and the fixed-asset
-    /// return's names (OfficeController.38). Their text is in no file, so each entry answers with its own name.
+    /// The messages of the role pieces' resource table (SettingsController.RoleManagement) and the fixed-asset
+    /// return's names (OfficeController.AssetReturns). Their text is in no file, so each entry answers with its own name.
     /// </summary>
     public static class Resource
     {

@@ -1,4 +1,4 @@
-// The resource accessors the customer import (ToolsController.8.cs) reads. The resource files
+// The resource accessors the customer import (ToolsController.ClientContactImport.cs) reads. The resource files
 // that hold their texts are not in the project: each accessor is a stand-in that gives its own
 // name and the place of the value the caller formats into it, no text of its own.
 namespace Resources.Manage.Client

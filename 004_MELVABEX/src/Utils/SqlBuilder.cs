@@ -9,14 +9,14 @@ using System.Web;
 
 namespace MELVABEX.Utils
 {
-    /// <summary>The comparison of a filter (SettingsController.24).</summary>
+    /// <summary>The comparison of a filter (SettingsController.OperatorRights).</summary>
     public enum FilterOp
     {
         Eq
     }
 
     /// <summary>A select statement put together in the order its parts are named: From, joins with On,
-    /// filters (each value a parameter), OrderBy, Select (SettingsController.24's operator rights).</summary>
+    /// filters (each value a parameter), OrderBy, Select (SettingsController.OperatorRights's operator rights).</summary>
     public class SqlBuilder
     {
         private string from;

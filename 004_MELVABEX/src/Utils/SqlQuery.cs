@@ -6,7 +6,7 @@ using Brivenex.QDF.IDAL;
 
 namespace MELVABEX.Utils
 {
-    /// <summary>factory.Create(): plain SQL over the request's repository (ProductController.13).</summary>
+    /// <summary>factory.Create(): plain SQL over the request's repository (ProductController.WarningsAndTransfers).</summary>
     public static class SqlQueryExtensions
     {
         public static SqlQuery Create(this ICBCRMQueryFactory factory)

@@ -31,7 +31,7 @@ namespace MELVABEX.Utils
             return text.Substring(0, length) + tail;
         }
 
-        /// <summary>A department id's form in a department path (ProductController.24): no file gives it, so it answers the program's error.</summary>
+        /// <summary>A department id's form in a department path (ProductController.ProductMaintenance): no file gives it, so it answers the program's error.</summary>
         public static string QZ(string id)
         {
             throw new System.NotSupportedException();

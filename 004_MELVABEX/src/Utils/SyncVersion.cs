@@ -5,7 +5,7 @@ using MELVABEX.Models.Entity;
 
 namespace MELVABEX.Utils
 {
-    /// <summary>The sync versions of CBCRMSYNCVERSION, through a repository (KnowledgeController.5).</summary>
+    /// <summary>The sync versions of CBCRMSYNCVERSION, through a repository (KnowledgeController.CatalogTree).</summary>
     public static class SyncVersion
     {
         /// <summary>The current version: the highest logged, 0 before any change.</summary>

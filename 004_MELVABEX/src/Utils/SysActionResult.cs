@@ -145,7 +145,7 @@ namespace MELVABEX.Utils
         public string Message { get; set; }
         public string Code { get; set; }
         public object Data { get; set; }
-        /// <summary>Result under the name the record services (SettingsController.19) use.</summary>
+        /// <summary>Result under the name the record services (SettingsController.SettlementSettings) use.</summary>
         public bool Success { get { return Result; } set { Result = value; } }
         /// <summary>The record a record service found or saved (also the data written).</summary>
         public object Entity { get { return entity; } set { entity = value; Data = value; } }
@@ -154,11 +154,11 @@ namespace MELVABEX.Utils
         public dynamic Record { get { return Entity; } }
         /// <summary>A list a record service answers with, beside the data.</summary>
         public object Extra { get; set; }
-        /// <summary>Lists shown with the answer, by name (ProductController.22 reads "list"; not written out).</summary>
+        /// <summary>Lists shown with the answer, by name (ProductController.BillSaveHandlers reads "list"; not written out).</summary>
         public IDictionary<string, IEnumerable> AnyShow { get; } = new Dictionary<string, IEnumerable>();
-        /// <summary>The property handlers subscribed so far, to be combined with others (ProductController.22).</summary>
+        /// <summary>The property handlers subscribed so far, to be combined with others (ProductController.BillSaveHandlers).</summary>
         public EventHandler<ParsePropEventArgs> ParsePropHandlers() { return onParseProp; }
-        /// <summary>ProductController.19's answer parts: the signed-in member's user (not written), the data, the values handed back and the page's values.</summary>
+        /// <summary>ProductController.AppProducts's answer parts: the signed-in member's user (not written), the data, the values handed back and the page's values.</summary>
         [JsonIgnore, System.Web.Script.Serialization.ScriptIgnore]
         public object item { get; set; }
         public object result { get { return Data; } set { Data = value; } }
@@ -173,14 +173,14 @@ namespace MELVABEX.Utils
 
         public void DefaultParsePropEvent(object sender, ParsePropEventArgs args) { }
 
-        /// <summary>Hands the data back with the result (CustomerController.38).</summary>
+        /// <summary>Hands the data back with the result (CustomerController.OpenSeaBinding).</summary>
         public SysActionResult WithExtraData(object data) { Data = data; return this; }
         /// <summary>The data written (a result's further data).</summary>
         public object ExResult { get { return Data; } set { Data = value; } }
-        /// <summary>The data (ToolsController.2.2).</summary>
+        /// <summary>The data (ToolsController.CorrespondenceImport).</summary>
         public object Obj { get { return Data; } set { Data = value; } }
         public string Msg { get { return Message; } set { Message = value; } }
-        /// <summary>The result as the action's answer (ToolsController.2.2).</summary>
+        /// <summary>The result as the action's answer (ToolsController.CorrespondenceImport).</summary>
         public SysActionResult ToContent() { return this; }
         /// <summary>This result's data with its entity handlers: set on another result, that one writes them.</summary>
         [System.Web.Script.Serialization.ScriptIgnore]
@@ -198,7 +198,7 @@ namespace MELVABEX.Utils
         /// <summary>An extra object handed along with the reply (not written).</summary>
         [JsonIgnore]
         public object ackExtObj { get; set; }
-        /// <summary>Raised by the by-name entity requests (ToolsController.14) once the posted entity is saved, before the reply is written.</summary>
+        /// <summary>Raised by the by-name entity requests (ToolsController.MessageTemplates) once the posted entity is saved, before the reply is written.</summary>
         public event EventHandler<EntityEventArgs> OnEntitySuccess;
         /// <summary>Raised by the by-name entity requests when the entity can't be read, saved or deleted; the reply carries args.Error's message.</summary>
         public event EventHandler<EntityEventArgs> OnEntityFail;
@@ -231,7 +231,7 @@ namespace MELVABEX.Utils
         {
             Data = data;
         }
-        /// <summary>A result of the model with its property and entity handlers (FinancialAffairsController.19).</summary>
+        /// <summary>A result of the model with its property and entity handlers (FinancialAffairsController.ArapLedger).</summary>
         public SysActionResult(object data, EventHandler<ParsePropEventArgs> onProp, EventHandler<ParseEntityEventArgs> onEntity) : this(data)
         {
             OnParseProp += onProp;

@@ -1,7 +1,7 @@
 namespace MELVABEX.Utils
 {
-    /// <summary>Property names of the archive output (HRController.37's ArchivePropParser). No file gives
-    /// their values: the user and archive keys are the names HRController.36's parser writes for the same
+    /// <summary>Property names of the archive output (HRController.ArchivePropParser's ArchivePropParser). No file gives
+    /// their values: the user and archive keys are the names HRController.EmployeeFieldParser's parser writes for the same
     /// fields, the others follow its "x_id"/"x_name" pattern; the three labour contract kinds are the
     /// statutory ones (fixed term, open-ended, for the completion of a task), coded 1–3. Chosen here.</summary>
     public static class SysConfigKeys

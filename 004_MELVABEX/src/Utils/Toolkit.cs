@@ -4,7 +4,7 @@ using System.Reflection;
 
 namespace MELVABEX.Utils
 {
-    /// <summary>Reads a named value of a posted form, or of an object's property (KnowledgeController.5).</summary>
+    /// <summary>Reads a named value of a posted form, or of an object's property (KnowledgeController.CatalogTree).</summary>
     public static class Toolkit
     {
         /// <summary>The named value as the default's type; the default when it is missing, empty or not of that type.</summary>
@@ -31,7 +31,7 @@ namespace MELVABEX.Utils
             return prop == null ? defaultValue : prop.GetValue(source, null) ?? defaultValue;
         }
 
-        /// <summary>The value at a dotted property path ("MemberGrade.Name"), null where a step is missing or null (CustomerController.9).</summary>
+        /// <summary>The value at a dotted property path ("MemberGrade.Name"), null where a step is missing or null (CustomerController.ListExport).</summary>
         public static object GetPath(object source, string path)
         {
             foreach (var name in path.Split('.'))

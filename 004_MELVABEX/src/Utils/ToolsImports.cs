@@ -1,4 +1,4 @@
-// The helpers ToolsController.11 calls: product states, enum items, contact adding, list items, files, record commits, and the parts no file describes.
+// The helpers ToolsController.BulkImports calls: product states, enum items, contact adding, list items, files, record commits, and the parts no file describes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -73,7 +73,7 @@ namespace MELVABEX.Utils
         }
     }
 
-    /// <summary>The notify-file and repair tool of ToolsController.11: no file describes what it does, so each step is not written.</summary>
+    /// <summary>The notify-file and repair tool of ToolsController.BulkImports: no file describes what it does, so each step is not written.</summary>
     public class ExcuteTool
     {
         public ExcuteTool(string path, int id = 0) { }
@@ -105,7 +105,7 @@ namespace MELVABEX.Utils
 
 namespace MELVABEX.Concretes
 {
-    /// <summary>The MIDELIN order service of ToolsController.11: no file describes its order update, so it is not written.</summary>
+    /// <summary>The MIDELIN order service of ToolsController.BulkImports: no file describes its order update, so it is not written.</summary>
     public class MIDELINServiceBLL
     {
         public class Handler

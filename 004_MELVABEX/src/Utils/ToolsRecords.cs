@@ -1,4 +1,4 @@
-// The helpers ToolsController.2.2 calls: a page of records, the received mail files, a labelled predicate.
+// The helpers ToolsController.CorrespondenceImport calls: a page of records, the received mail files, a labelled predicate.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stands in for MailSystem.NET's ActiveUp.Net.Mail (not served by NuGet): the POP3 and IMAP clients
-// and the parsed message, with only the members ToolsController.4.cs calls. The work is handed on
+// and the parsed message, with only the members ToolsController.MailReceive.cs calls. The work is handed on
 // to MailKit; message numbers are 1-based as in ActiveUp.
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The customer jobs of CustomerController.35 (pick, release, assign, blacklist, privacy, merge, questions)
+    /// <summary>The customer jobs of CustomerController.ListMergeImport (pick, release, assign, blacklist, privacy, merge, questions)
     /// through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class CustomerSearchTests : SignedInTest

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The market's material use records (MarketController.33), through the hosted site, behind the licence.</summary>
+    /// <summary>The market's material use records (MarketController.MarketUseInfo), through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class MarketChannelTests : SignedInTest
     {
@@ -235,7 +235,7 @@ namespace MELVABEX.Tests.Areas
             Assert.False((bool)plain.Json("Data"));
         }
 
-        // .18's activity edit and delete are reached (.27's void ones of the same names are no actions)
+        // MarketController.MarketManagement's activity edit and delete are reached (MarketController.DynamicRecords's void ones of the same names are no actions)
         [Fact]
         public void An18ActivityIsEditedAndDeletedThroughItsOwnActions()
         {

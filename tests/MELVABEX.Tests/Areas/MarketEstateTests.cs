@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The real-estate pieces of the market (MarketController.30) through the hosted site, behind the licence.</summary>
+    /// <summary>The real-estate pieces of the market (MarketController.RealEstate) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class MarketEstateTests : SignedInTest
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>Market surveys, their members and feedback, and their Excel exports (MarketController.18) through the hosted site.</summary>
+    /// <summary>Market surveys, their members and feedback, and their Excel exports (MarketController.MarketManagement) through the hosted site.</summary>
     [Collection("Site")]
     public class MarketSurveyTests : SignedInTest
     {

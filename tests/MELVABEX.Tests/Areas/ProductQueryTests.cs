@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>Job 21's product queries, state changes, edits and deletes (ProductController.24) through the hosted site, behind the licence.</summary>
+    /// <summary>Job 21's product queries, state changes, edits and deletes (ProductController.ProductMaintenance) through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class ProductQueryTests : SignedInTest
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>ProductController.21's stock jobs (bills and their lines, transfers, stock-taking) and its product list, through the hosted site, behind the licence.</summary>
+    /// <summary>ProductController.StockManagement's stock jobs (bills and their lines, transfers, stock-taking) and its product list, through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class ProductStockTests : SignedInTest
     {

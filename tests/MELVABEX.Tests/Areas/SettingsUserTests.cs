@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MELVABEX.Tests.Areas
 {
-    /// <summary>The user jobs of SettingsController.25 through the hosted site, behind the licence.</summary>
+    /// <summary>The user jobs of SettingsController.UserAccounts through the hosted site, behind the licence.</summary>
     [Collection("Site")]
     public class SettingsUserTests : SignedInTest
     {

@@ -424,7 +424,7 @@ namespace MELVABEX.Tests.Areas
             return Id(name);
         }
 
-        // Message templates, kept in their category, listed by it, moved to another and deleted (ToolsController.14)
+        // Message templates, kept in their category, listed by it, moved to another and deleted (ToolsController.MessageTemplates)
         [Fact]
         public void TemplatesAreAddedToACategoryListedByItMovedAndDeleted()
         {
@@ -589,7 +589,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(one + ";" + two, Sql("SELECT uids FROM AssEffect WHERE Id=@p0", (long)added.Json("Data")["Id"]));
         }
 
-        // ToolsController.2.2: company name suggestions within a department, in the order asked
+        // ToolsController.CorrespondenceImport: company name suggestions within a department, in the order asked
         [Fact]
         public void SubjectCompaniesAreSuggestedByNameWithinTheirDepartmentInTheOrderAsked()
         {
@@ -609,7 +609,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "C1", "C2" }, byContract["Items"].Select(i => (string)i["ContractNo"]));
         }
 
-        // ToolsController.2.2: the company-user file of the web root relinks each listed company to its user
+        // ToolsController.CorrespondenceImport: the company-user file of the web root relinks each listed company to its user
         [Fact]
         public void CompanyUserLinksAreRebuiltFromTheCompanyUserFile()
         {
@@ -638,7 +638,7 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // ToolsController.2.2: the company-number file names a name part and a user: the number left is the code, the user is linked
+        // ToolsController.CorrespondenceImport: the company-number file names a name part and a user: the number left is the code, the user is linked
         [Fact]
         public void CompanyNumbersAreTakenFromTheirNamesAndTheNamedUserIsLinked()
         {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A note of an abnormal payment and how it was tackled (FinancialAffairsController.18).</summary>
+    /// <summary>A note of an abnormal payment and how it was tackled (FinancialAffairsController.StudentFees).</summary>
     public class AbnormalNotes : Basic<long>
     {
         public virtual long? Opinion { get; set; }

@@ -23,7 +23,7 @@ namespace MELVABEX.Models.Entity
         public virtual int? Status { get; set; }
         public virtual int IsTransfer { get; set; }
         public virtual long? CustomId { get; set; }
-        /// <summary>The entry's category, subject and fee type as the customer's activity names it (CustomerController.39).</summary>
+        /// <summary>The entry's category, subject and fee type as the customer's activity names it (CustomerController.AssignPhoneDynamics).</summary>
         public virtual string Category { get; set; }
         public virtual string Subject { get; set; }
         public virtual string FeeType { get; set; }

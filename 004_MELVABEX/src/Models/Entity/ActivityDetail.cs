@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An activity's revenue and cost figures (MarketController.27).</summary>
+    /// <summary>An activity's revenue and cost figures (MarketController.DynamicRecords).</summary>
     public class ActivityDetail : Basic<long>
     {
         public virtual decimal? ExpectedRevenue { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An activity's material (MarketController.27).</summary>
+    /// <summary>An activity's material (MarketController.DynamicRecords).</summary>
     public class ActivityMaterial : Basic<long>
     {
         public virtual string Name { get; set; }

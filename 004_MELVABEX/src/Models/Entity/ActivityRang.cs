@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An activity's sales staff (MarketController.27).</summary>
+    /// <summary>An activity's sales staff (MarketController.DynamicRecords).</summary>
     public class ActivityRang : Basic<long>
     {
         public virtual MarketActivity MarketActivity { get; set; }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An admission, with its students and the write-offs against it (FinancialAffairsController.18).</summary>
+    /// <summary>An admission, with its students and the write-offs against it (FinancialAffairsController.StudentFees).</summary>
     public class Admission : Basic<long>
     {
         public virtual bool IsDelete { get; set; }

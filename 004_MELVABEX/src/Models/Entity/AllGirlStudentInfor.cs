@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A record of HRController.27 (AllGirlStudentInfor: the code reads its id only).</summary>
+    /// <summary>A record of HRController.StudentStaffData (AllGirlStudentInfor: the code reads its id only).</summary>
     public class AllGirlStudentInfor : Basic<string>
     {
     }

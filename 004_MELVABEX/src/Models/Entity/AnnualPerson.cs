@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A student declared for the year's innovator selection (HRController.27's Declare).</summary>
+    /// <summary>A student declared for the year's innovator selection (HRController.StudentStaffData's Declare).</summary>
     public class AnnualPerson : Basic<string>
     {
         public virtual Student Stu { get; set; }

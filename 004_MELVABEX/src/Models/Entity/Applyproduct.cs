@@ -1,4 +1,4 @@
-// A product application of a company (ToolsController.2.2's RESERVED).
+// A product application of a company (ToolsController.CorrespondenceImport's RESERVED).
 namespace MELVABEX.Models.Entity
 {
     public class Applyproduct : Basic<long>

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer's appointment to a market activity (MarketController.24's receipt page).</summary>
+    /// <summary>A customer's appointment to a market activity (MarketController.PageNavigation's receipt page).</summary>
     public class AppointmentCustomer : Basic<long>
     {
         public virtual Customer Customer { get; set; }

@@ -13,12 +13,12 @@ namespace MELVABEX.Models.Entity
         public virtual int Number { get; set; }
         public virtual int ChildCount { get; set; }
         public virtual string SampleData { get; set; }
-        /// <summary>The area's level (SettingsController.22 lists the areas of level 3 with the two levels below them).</summary>
+        /// <summary>The area's level (SettingsController.HotCities lists the areas of level 3 with the two levels below them).</summary>
         public virtual int Rank { get; set; }
         /// <summary>The sub-areas as the area lists show them (not stored).</summary>
         public List<Area> children;
 
-        /// <summary>Counts the new sub-area among this area's children (SettingsController.18).</summary>
+        /// <summary>Counts the new sub-area among this area's children (SettingsController.SystemAdmin).</summary>
         public virtual void SetTotal(Area child)
         {
             ChildCount++;

@@ -12,7 +12,7 @@ namespace MELVABEX.Models.Entity
         /// <summary>The area's name and its parent's id as the area-location lists give them.</summary>
         public virtual string Name { get; set; }
         public virtual string PId { get; set; }
-        /// <summary>The node's sub-nodes in SettingsController.18's trees (not stored).</summary>
+        /// <summary>The node's sub-nodes in SettingsController.SystemAdmin's trees (not stored).</summary>
         public Areastat[] children;
     }
 }

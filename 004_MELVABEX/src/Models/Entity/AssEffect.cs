@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An assessment effect (ToolsController.13): the users it concerns, as semicolon-separated ids, and one user's id.</summary>
+    /// <summary>An assessment effect (ToolsController.TemplateCategoryApi): the users it concerns, as semicolon-separated ids, and one user's id.</summary>
     public class AssEffect : Basic<long>
     {
         public virtual string uids { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer or contact assigned to a member (CustomerController.39's dalTask).</summary>
+    /// <summary>A customer or contact assigned to a member (CustomerController.AssignPhoneDynamics's dalTask).</summary>
     public class AssignTask : Basic<long>
     {
         public virtual long UserId { get; set; }

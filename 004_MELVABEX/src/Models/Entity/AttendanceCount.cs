@@ -1,13 +1,13 @@
 namespace MELVABEX.Models.Entity
 {
     /// <summary>
-    /// An employee's attendance and pay totals of one month (HRController.39's attendance statistics):
+    /// An employee's attendance and pay totals of one month (HRController.ReportCharts's attendance statistics):
     /// days worked, attendance rate, the pay parts and the A001–A025 pay items.
     /// </summary>
     public class AttendanceCount : Basic<long>
     {
         public virtual EmployeeArchive EmployeeArchive { get; set; }
-        /// <summary>The employee's department (HRController.39 narrows the statistics by it).</summary>
+        /// <summary>The employee's department (HRController.ReportCharts narrows the statistics by it).</summary>
         public virtual long? DepartmentId { get; set; }
         public virtual int Year { get; set; }
         public virtual int Month { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A user another user follows (SettingsController.25).</summary>
+    /// <summary>A user another user follows (SettingsController.UserAccounts).</summary>
     public class AttentionFriend : Basic<long>
     {
         public virtual long UserId { get; set; }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A database backup record (ToolsController.14): its id names the backup file.</summary>
+    /// <summary>A database backup record (ToolsController.MessageTemplates): its id names the backup file.</summary>
     public class Backup : Basic<long>
     {
         public virtual string Created { get; set; }

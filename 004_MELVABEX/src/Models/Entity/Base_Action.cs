@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A system action an operator can be given (SettingsController.24's action list: id and name).</summary>
+    /// <summary>A system action an operator can be given (SettingsController.OperatorRights's action list: id and name).</summary>
     public class Base_Action : Basic<int>
     {
         public virtual string ActionName { get; set; }

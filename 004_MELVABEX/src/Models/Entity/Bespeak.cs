@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An appointment (约见) with a customer for a project (CustomerController.35); its state is a dictionary entry's id.</summary>
+    /// <summary>An appointment (约见) with a customer for a project (CustomerController.ListMergeImport); its state is a dictionary entry's id.</summary>
     public class Bespeak : Basic<long>
     {
         public virtual long LifeCycleStateId { get; set; }

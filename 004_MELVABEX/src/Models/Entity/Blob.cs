@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A stored upload of a student's work (FinancialAffairsController.18).</summary>
+    /// <summary>A stored upload of a student's work (FinancialAffairsController.StudentFees).</summary>
     public class Blob : Basic<long>
     {
     }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An advertising medium evaluation (MarketController.16).</summary>
+    /// <summary>An advertising medium evaluation (MarketController.FormPages).</summary>
     public class BrandEvaluate : Basic<long>
     {
     }

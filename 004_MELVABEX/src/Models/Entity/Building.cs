@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A building or garage of the real-estate pieces (MarketController.30).</summary>
+    /// <summary>A building or garage of the real-estate pieces (MarketController.RealEstate).</summary>
     public class Building : Basic<long>
     {
     }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer's business opportunity (CustomerController.33 lists them and moves them to another customer).</summary>
+    /// <summary>A customer's business opportunity (CustomerController.SearchImportExport lists them and moves them to another customer).</summary>
     public class BusinessOpportunity : Basic<long>
     {
         public virtual Customer Customer { get; set; }

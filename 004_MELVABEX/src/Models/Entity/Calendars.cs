@@ -21,7 +21,7 @@ namespace MELVABEX.Models.Entity
         public virtual string OtherAttendeeNames { get; set; }
         public virtual bool IsAllDayEvent { get; set; }
         public virtual string CustomName { get; set; }
-        /// <summary>The customer of the appointment (CustomerController.39's activity).</summary>
+        /// <summary>The customer of the appointment (CustomerController.AssignPhoneDynamics's activity).</summary>
         public virtual long? CustomerId { get; set; }
     }
 }

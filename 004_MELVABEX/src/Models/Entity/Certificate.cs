@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A certificate of the real-estate pieces under its project (MarketController.30).</summary>
+    /// <summary>A certificate of the real-estate pieces under its project (MarketController.RealEstate).</summary>
     public class Certificate : Basic<long>
     {
         public virtual long? ParentId { get; set; }

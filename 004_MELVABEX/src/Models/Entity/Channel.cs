@@ -2,10 +2,10 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A channel (agent) a user belongs to (MarketController.40).</summary>
+    /// <summary>A channel (agent) a user belongs to (MarketController.ChannelAgents).</summary>
     public class Channel : Basic<long>
     {
-        /// <summary>The channel's name and its security text (MarketController.16).</summary>
+        /// <summary>The channel's name and its security text (MarketController.FormPages).</summary>
         public virtual string FullName { get; set; }
         public virtual string Security { get; set; }
 

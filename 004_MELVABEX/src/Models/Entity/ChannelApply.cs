@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An application for a channel (MarketController.40).</summary>
+    /// <summary>An application for a channel (MarketController.ChannelAgents).</summary>
     public class ChannelApply : Basic<long>
     {
         public virtual ApplyStatus Status { get; set; }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A past relation of an agent to a channel (MarketController.40).</summary>
+    /// <summary>A past relation of an agent to a channel (MarketController.ChannelAgents).</summary>
     public class ChannelRelHis : Basic<long>
     {
     }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>The product an opportunity is about (MarketController.27).</summary>
+    /// <summary>The product an opportunity is about (MarketController.DynamicRecords).</summary>
     public class Commodity : Basic<long>
     {
         public virtual string Name { get; set; }

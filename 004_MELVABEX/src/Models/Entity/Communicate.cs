@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A communication record of a résumé (HRController.25).</summary>
+    /// <summary>A communication record of a résumé (HRController.ResumeTracking).</summary>
     public class Communicate : Basic<long>
     {
         public virtual string Communicaterecord { get; set; }

@@ -1,4 +1,4 @@
-// A company whose name ends in its number (ToolsController.2.2's RESERVEDDep).
+// A company whose name ends in its number (ToolsController.CorrespondenceImport's RESERVEDDep).
 using System;
 
 namespace MELVABEX.Models.Entity

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A competitor company analysis (MarketController.16).</summary>
+    /// <summary>A competitor company analysis (MarketController.FormPages).</summary>
     public class CompetitorAnalysis : Basic<long>
     {
     }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A competitor's price of a product as a member records it (ProductController.19).</summary>
+    /// <summary>A competitor's price of a product as a member records it (ProductController.AppProducts).</summary>
     public class CompetitorPrice : Basic<long>
     {
         public virtual long UserId { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>The communication records' holder of a résumé (HRController.25).</summary>
+    /// <summary>The communication records' holder of a résumé (HRController.ResumeTracking).</summary>
     public class Concat : Basic<long>
     {
     }

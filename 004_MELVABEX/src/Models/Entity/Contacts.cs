@@ -31,11 +31,11 @@ namespace MELVABEX.Models.Entity
         public virtual string Relationship { get; set; }
         public virtual string Address { get; set; }
         public virtual long? IdCardType { get; set; }
-        /// <summary>The contact's appellation (a dictionary entry) and whether he decides (CustomerController.14).</summary>
+        /// <summary>The contact's appellation (a dictionary entry) and whether he decides (CustomerController.ValidateAndSave).</summary>
         public virtual long? AppellationId { get; set; }
         public virtual bool IsDecisionMaker { get; set; }
         public virtual string Fax { get; set; }
-        /// <summary>A follow-up contact's record (MarketController.27).</summary>
+        /// <summary>A follow-up contact's record (MarketController.DynamicRecords).</summary>
         public virtual SalesOpportunities SalesOpportunities { get; set; }
         public virtual User Seller { get; set; }
         public virtual DateTime? ContactsTime { get; set; }

@@ -31,7 +31,7 @@ namespace MELVABEX.Models.Entity
         public virtual long? MarketActivity { get; set; }
         public virtual bool? IsMyContractPosted { get; set; }
         public virtual long? Clue { get; set; }
-        // The real-estate contract's household, owner, prices and attachment (MarketController.30).
+        // The real-estate contract's household, owner, prices and attachment (MarketController.RealEstate).
         public virtual decimal? HouseholdId { get; set; }
         public virtual string HouseholdName { get; set; }
         public virtual string CustomerName { get; set; }

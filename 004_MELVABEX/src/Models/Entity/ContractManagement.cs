@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A contract made with a résumé's candidate (HRController.25's tracking page).</summary>
+    /// <summary>A contract made with a résumé's candidate (HRController.ResumeTracking's tracking page).</summary>
     public class ContractManagement : Basic<long>
     {
         public virtual Resume Resume { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A member of a contract (FinancialAffairsController.11).</summary>
+    /// <summary>A member of a contract (FinancialAffairsController.ContractsAndCollections).</summary>
     public class ContractUser : Basic<long>
     {
         public virtual Contract Contract { get; set; }

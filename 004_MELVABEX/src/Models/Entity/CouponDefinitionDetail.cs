@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A number imported for a coupon definition (MarketController.36: CBDID is the coupon's id).</summary>
+    /// <summary>A number imported for a coupon definition (MarketController.CouponPages: CBDID is the coupon's id).</summary>
     public class CouponDefinitionDetail : Basic<long>
     {
         public virtual long? CBDID { get; set; }

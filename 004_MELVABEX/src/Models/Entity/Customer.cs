@@ -10,7 +10,7 @@ namespace MELVABEX.Models.Entity
         public virtual string Name { get; set; }
         public virtual int ContractCount { get; set; }
         public virtual long? Owner { get; set; }
-        /// <summary>Whom the customer belongs to (ToolsController.11's imports set CD; the value is chosen here).</summary>
+        /// <summary>Whom the customer belongs to (ToolsController.BulkImports's imports set CD; the value is chosen here).</summary>
         public virtual long? Belong { get; set; }
         public static class CustomerBelong { public const long CD = 1; }
         public virtual DateTime? OwnerTime { get; set; }
@@ -24,19 +24,19 @@ namespace MELVABEX.Models.Entity
         public virtual long? CompanyProvinceId { get; set; }
         public virtual long? CompanyCityId { get; set; }
         public virtual long? CompanyAreaId { get; set; }
-        /// <summary>The district of the address (CustomerController.28's new customer).</summary>
+        /// <summary>The district of the address (CustomerController.CreateAssignImport's new customer).</summary>
         public virtual long? AreaDis { get; set; }
         public virtual DateTime? FirstSign { get; set; }
         public virtual DateTime? DocumentaryDate { get; set; }
         public virtual DateTime? LastVisit { get; set; }
         /// <summary>Start of the private protection count: released once CustomerProtectDays pass unsigned.</summary>
         public virtual DateTime? IwCountTime { get; set; }
-        /// <summary>The customer's relevance, owner's condition and owning department as a clue's row shows them (MarketController.16).</summary>
+        /// <summary>The customer's relevance, owner's condition and owning department as a clue's row shows them (MarketController.FormPages).</summary>
         public virtual string Relevance { get; set; }
         public virtual string ConditionOwnerEmp { get; set; }
         public virtual Group OwnerGroup { get; set; }
 
-        /// <summary>Owner type of the centre-expert pool (专管), whose customers get service rows (BaseController.9).</summary>
+        /// <summary>Owner type of the centre-expert pool (专管), whose customers get service rows (BaseController.CustomerTasks).</summary>
         public const int CENTEREXPERTOWNERTYPE = 2;
 
         /// <summary>Owner type of a customer in a user's own (private) pool.</summary>
@@ -45,7 +45,7 @@ namespace MELVABEX.Models.Entity
         /// <summary>Owner type of the company pool: the type between the private (0) and centre-expert (2) pools.</summary>
         public const int COMPANYTYPE = 1;
 
-        /// <summary>Type of the customers of the public pool (国际区), which `.31` keeps from being transferred: no file gives
+        /// <summary>Type of the customers of the public pool (国际区), which `CustomerController.DetailParsing` keeps from being transferred: no file gives
         /// its value, chosen here after the owner types above.</summary>
         public const int INTERNATIONALTYPE = 3;
 
@@ -140,14 +140,14 @@ namespace MELVABEX.Models.Entity
         public virtual string CompanyTel2 { get; set; }
         public virtual long? StageId { get; set; }
         public virtual long? MemberGrade { get; set; }
-        /// <summary>Not stored: the name of its member grade (ProductController.24).</summary>
+        /// <summary>Not stored: the name of its member grade (ProductController.ProductMaintenance).</summary>
         public string MemberGradeDisplay;
         public virtual int? Nature { get; set; }
         public virtual long? BusinessType { get; set; }
         public virtual long? ServiceLabel { get; set; }
         public virtual long? SupplierLevel { get; set; }
         public virtual long? ChannelArea { get; set; }
-        // The customer page of the market (MarketController.24): contact phone, who accepted it and when, source and kind codes, the specialist owner, birthday.
+        // The customer page of the market (MarketController.PageNavigation): contact phone, who accepted it and when, source and kind codes, the specialist owner, birthday.
         public virtual string ContactTel { get; set; }
         public virtual long? Acceptor { get; set; }
         public virtual DateTime? AcceptTime { get; set; }
@@ -168,7 +168,7 @@ namespace MELVABEX.Models.Entity
         /// <summary>The name's first character and its first letter in pinyin (the customer import sets them).</summary>
         public virtual string FirstName { get; set; }
         public virtual string FirstNameLetter { get; set; }
-        /// <summary>The add form's contact name, decision maker and contact role (its first contact's), extended values, service labels, last editor and department (CustomerController.14).</summary>
+        /// <summary>The add form's contact name, decision maker and contact role (its first contact's), extended values, service labels, last editor and department (CustomerController.ValidateAndSave).</summary>
         public virtual string ContactorName { get; set; }
         public virtual bool IsDecisionMaker { get; set; }
         public virtual long? ContactRole_cus { get; set; }
@@ -187,12 +187,12 @@ namespace MELVABEX.Models.Entity
             FlowQueue = new MELVABEX.Controllers.FlowQueue(this);
         }
         public virtual string IndustryBusiness { get; set; }
-        /// <summary>The dictionary entries of the industry, relation, scale and source (ToolsController.9).</summary>
+        /// <summary>The dictionary entries of the industry, relation, scale and source (ToolsController.CustomerCellMapping).</summary>
         public virtual long? IndustryId { get; set; }
         public virtual long? RelationId { get; set; }
         public virtual long? ScaleId { get; set; }
         public virtual long? SourceId { get; set; }
-        /// <summary>The blacklist, status, privacy, data owner, type, sharing, life-cycle and question fields CustomerController.35 reads.</summary>
+        /// <summary>The blacklist, status, privacy, data owner, type, sharing, life-cycle and question fields CustomerController.ListMergeImport reads.</summary>
         public virtual bool IsBlackList { get; set; }
         public virtual string StatusText { get; set; }
         public virtual long? StatusFieldId { get; set; }
@@ -205,7 +205,7 @@ namespace MELVABEX.Models.Entity
         public virtual string Data { get; set; }
         public virtual CustomerLifeCycle LifeCycle { get; set; }
         public virtual int MyQuestionCount { get; set; }
-        /// <summary>The type, company kind and gender entries, names, spellings, address, contact, deal and sales-protection fields (CustomerController.33).</summary>
+        /// <summary>The type, company kind and gender entries, names, spellings, address, contact, deal and sales-protection fields (CustomerController.SearchImportExport).</summary>
         public virtual DictionaryData Dictionary { get; set; }
         public virtual DictionaryData IsCompany { get; set; }
         public virtual DictionaryData Gender { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer import file (CustomerController.35).</summary>
+    /// <summary>A customer import file (CustomerController.ListMergeImport).</summary>
     public class CustomerInOutHistory : Basic<long>
     {
         public virtual string FileName { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer's life-cycle state and level (CustomerController.35).</summary>
+    /// <summary>A customer's life-cycle state and level (CustomerController.ListMergeImport).</summary>
     public class CustomerLifeCycle : Basic<long>
     {
         public virtual int State { get; set; }

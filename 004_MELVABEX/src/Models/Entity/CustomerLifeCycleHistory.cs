@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An event of a customer's life cycle with its operator as JSON (CustomerController.35).</summary>
+    /// <summary>An event of a customer's life cycle with its operator as JSON (CustomerController.ListMergeImport).</summary>
     public class CustomerLifeCycleHistory : Basic<long>
     {
         public virtual Customer Customer { get; set; }

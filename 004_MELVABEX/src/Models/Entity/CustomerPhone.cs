@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A phone number of a customer (ParentId) (CustomerController.39).</summary>
+    /// <summary>A phone number of a customer (ParentId) (CustomerController.AssignPhoneDynamics).</summary>
     public class CustomerPhone : Basic<long>
     {
         public virtual string Number { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer's question or consultation and its closing (CustomerController.35); the state, type, level and
+    /// <summary>A customer's question or consultation and its closing (CustomerController.ListMergeImport); the state, type, level and
     /// dictionary codes are chosen here (no file gives them).</summary>
     public class CustomerQuestion : Basic<long>
     {

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer shared with a member (CustomerController.35).</summary>
+    /// <summary>A customer shared with a member (CustomerController.ListMergeImport).</summary>
     public class CustomerShared : Basic<long>
     {
         public virtual Customer Customer { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A table referencing a master table's field (ProductController.21's delete check).</summary>
+    /// <summary>A table referencing a master table's field (ProductController.StockManagement's delete check).</summary>
     public class DBRelation : Basic<long>
     {
         public virtual string SelfMasterTableName { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A sentence of the day shown with a customer (CustomerController.38), of a kind (a dictionary entry).</summary>
+    /// <summary>A sentence of the day shown with a customer (CustomerController.OpenSeaBinding), of a kind (a dictionary entry).</summary>
     public class DailySentence : Basic<long>
     {
         public virtual string Sentence { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A department of the product catalogue (ProductController.24): its kind (0 the top) and its path of ids.</summary>
+    /// <summary>A department of the product catalogue (ProductController.ProductMaintenance): its kind (0 the top) and its path of ids.</summary>
     public class Department : Basic<long>
     {
         public virtual int Type { get; set; }

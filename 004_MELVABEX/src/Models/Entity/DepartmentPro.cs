@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A product's department link (ProductController.24): the department, its weight and its link records.</summary>
+    /// <summary>A product's department link (ProductController.ProductMaintenance): the department, its weight and its link records.</summary>
     public class DepartmentPro : Basic<long>
     {
         public virtual Department Department { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A dictionary entry of the résumé pages, by its code and number (HRController.25).</summary>
+    /// <summary>A dictionary entry of the résumé pages, by its code and number (HRController.ResumeTracking).</summary>
     public class Dictionaries : Basic<long>
     {
         public virtual string Vcode { get; set; }

@@ -15,18 +15,18 @@ namespace MELVABEX.Models.Entity
         public virtual IList<DictionaryData> Child { get; set; }
 
         public virtual bool IsDefault { get; set; }
-        /// <summary>An entry of the system's own (CustomerController.17 lists these first).</summary>
+        /// <summary>An entry of the system's own (CustomerController.DropdownData lists these first).</summary>
         public virtual bool IsSystem { get; set; }
         public virtual string Code { get; set; }
-        /// <summary>The member a dictionary entry is found by (MarketController.40: its code).</summary>
+        /// <summary>The member a dictionary entry is found by (MarketController.ChannelAgents: its code).</summary>
         public const string DIC_KEY = "Code";
         public virtual int? Value { get; set; }
         public virtual Dictionaries Dictionary { get; set; }
         public virtual string Remarks { get; set; }
-        /// <summary>The category (an entry's id) a channel entry counts under (MarketController.16).</summary>
+        /// <summary>The category (an entry's id) a channel entry counts under (MarketController.FormPages).</summary>
         public virtual long? Category { get; set; }
         public virtual string Attachment { get; set; }
-        /// <summary>A code-table entry's linked codes and detail values (ProductController.21).</summary>
+        /// <summary>A code-table entry's linked codes and detail values (ProductController.StockManagement).</summary>
         public virtual string ChildID1 { get; set; }
         public virtual string ChildID2 { get; set; }
         public virtual string ChildID3 { get; set; }
@@ -34,7 +34,7 @@ namespace MELVABEX.Models.Entity
         public virtual string DetailValue2 { get; set; }
         public virtual string DetailValue3 { get; set; }
         public static readonly DictionaryData Instance = new DictionaryData();
-        /// <summary>The code of the entry's dictionary and the entry's text (CustomerController.35); not stored.</summary>
+        /// <summary>The code of the entry's dictionary and the entry's text (CustomerController.ListMergeImport); not stored.</summary>
         internal virtual string DictDataKey { get { var type = GetRepository().FindById(typeof(DictionaryData), DictionaryId) as DictionaryData; return type == null ? null : type.Code; } }
         internal virtual string DictDataValue { get { return Data; } }
         /// <summary>The entry of that text in the dictionary of that code.</summary>
@@ -51,7 +51,7 @@ namespace MELVABEX.Models.Entity
             return GetRepository().Queryable<DictionaryData>().Where(d => d.DictionaryId == id && d.Id != id).ToList();
         }
 
-        /// <summary>Makes the entry the default of its dictionary, the others no longer default (SettingsController.18).</summary>
+        /// <summary>Makes the entry the default of its dictionary, the others no longer default (SettingsController.SystemAdmin).</summary>
         public virtual void SetDefault(DictionaryData data)
         {
             var repository = GetRepository();

@@ -20,9 +20,9 @@ namespace MELVABEX.Models.Entity
         public virtual string Icon { get; set; }
         public virtual bool TreeDropDown { get; set; }
         public virtual bool TreeDragDrop { get; set; }
-        /// <summary>1 while the category is in the recycle bin, else 0 (KnowledgeController.10).</summary>
+        /// <summary>1 while the category is in the recycle bin, else 0 (KnowledgeController.DocumentApi).</summary>
         public virtual int? Isdelete { get; set; }
-        /// <summary>The kind of tree the category belongs to (KnowledgeController.10 lists a tree by it).</summary>
+        /// <summary>The kind of tree the category belongs to (KnowledgeController.DocumentApi lists a tree by it).</summary>
         public virtual long? TypeCode { get; set; }
         public virtual string Treeicon { get; set; }
         /// <summary>What the tree node does when clicked, handed to the page with it.</summary>

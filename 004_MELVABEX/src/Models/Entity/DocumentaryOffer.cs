@@ -9,7 +9,7 @@ namespace MELVABEX.Models.Entity
         public virtual long Group { get; set; }
         public virtual int State { get; set; }
         public virtual string Title { get; set; }
-        /// <summary>The quotation's kind, theme and body as MarketController.27 keeps them.</summary>
+        /// <summary>The quotation's kind, theme and body as MarketController.DynamicRecords keeps them.</summary>
         public virtual string Type { get; set; }
         public virtual string TheTheme { get; set; }
         public virtual string BodyFilling { get; set; }

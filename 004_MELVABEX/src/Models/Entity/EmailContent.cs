@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A bulk email: its subject, state and the names shown in its list (MarketController.16).</summary>
+    /// <summary>A bulk email: its subject, state and the names shown in its list (MarketController.FormPages).</summary>
     public class EmailContent : Basic<long>
     {
         public virtual string Subject { get; set; }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An employee (agent) in a channel (MarketController.40).</summary>
+    /// <summary>An employee (agent) in a channel (MarketController.ChannelAgents).</summary>
     public class EmployeeChannelRel : Basic<long>
     {
         public virtual long Channel { get; set; }

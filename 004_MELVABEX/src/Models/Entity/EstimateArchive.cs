@@ -1,7 +1,7 @@
 namespace MELVABEX.Models.Entity
 {
     /// <summary>
-    /// An employee's satisfaction survey (HRController.39's satisfaction charts): each factor is a mark
+    /// An employee's satisfaction survey (HRController.ReportCharts's satisfaction charts): each factor is a mark
     /// from 1 to 5, the charts count the marks per factor.
     /// </summary>
     public class EstimateArchive : Basic<long>

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A student's entry in a competition and its award (HRController.27).</summary>
+    /// <summary>A student's entry in a competition and its award (HRController.StudentStaffData).</summary>
     public class Event : Basic<string>
     {
         public virtual Student Student { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An expense of a contract under audit (FinancialAffairsController.19).</summary>
+    /// <summary>An expense of a contract under audit (FinancialAffairsController.ArapLedger).</summary>
     public class Expenses : Basic<long>
     {
         public virtual Contract Audit { get; set; }

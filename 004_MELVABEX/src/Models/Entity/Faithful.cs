@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A loyal customer (忠诚客户) hung on a quotation (FinancialAffairsController.11).</summary>
+    /// <summary>A loyal customer (忠诚客户) hung on a quotation (FinancialAffairsController.ContractsAndCollections).</summary>
     public class Faithful : Basic<long>
     {
         public virtual Quotation QuotationLonger { get; set; }

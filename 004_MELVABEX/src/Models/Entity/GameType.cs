@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A competition item of HRController.27, in a tree (its parent's id and name are read from Parent).</summary>
+    /// <summary>A competition item of HRController.StudentStaffData, in a tree (its parent's id and name are read from Parent).</summary>
     public class GameType : Basic<string>
     {
         public virtual string Name { get; set; }

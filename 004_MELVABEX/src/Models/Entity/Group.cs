@@ -27,13 +27,13 @@ namespace MELVABEX.Models.Entity
         public virtual string RoleGroup { get; set; }
         public virtual string Path { get; set; }
         public virtual string Acl { get; set; }
-        /// <summary>1 for a department that is final (HRController.39's statistics over the organisation).</summary>
+        /// <summary>1 for a department that is final (HRController.ReportCharts's statistics over the organisation).</summary>
         public virtual int? IsFinal { get; set; }
-        /// <summary>1 for a bottom department (HRController.39).</summary>
+        /// <summary>1 for a bottom department (HRController.ReportCharts).</summary>
         public virtual int? IsBottom { get; set; }
         public virtual string Number { get; set; }
         public virtual string ManagerSum { get; set; }
-        /// <summary>1 for a department whose customers are assigned automatically (CustomerController.35).</summary>
+        /// <summary>1 for a department whose customers are assigned automatically (CustomerController.ListMergeImport).</summary>
         public virtual int AutoFlag { get; set; }
     }
 }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer's change, as CustomerController.33 records it on a save: what, when, by whom.</summary>
+    /// <summary>A customer's change, as CustomerController.SearchImportExport records it on a save: what, when, by whom.</summary>
     public class HisBy27SList : Basic<long>
     {
         public virtual BelongTo BelongTo { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An action on a record, with its tables and ids (ProductController.21).</summary>
+    /// <summary>An action on a record, with its tables and ids (ProductController.StockManagement).</summary>
     public class HistoryAction : Basic<long>
     {
         public virtual string ActionNo { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A hospital a market survey is made in (MarketController.17).</summary>
+    /// <summary>A hospital a market survey is made in (MarketController.MarketSurveys).</summary>
     public class Hospital : Basic<long>
     {
         public virtual string Hospital_Name { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer of a hospital, imported by ToolsController.11's HospitalCustomerImp.</summary>
+    /// <summary>A customer of a hospital, imported by ToolsController.BulkImports's HospitalCustomerImp.</summary>
     public class HospitalCustomer : Basic<long>
     {
         public virtual Hospital Hospital { get; set; }

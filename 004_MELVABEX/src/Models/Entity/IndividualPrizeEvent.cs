@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An individual award (HRController.27's individual award table).</summary>
+    /// <summary>An individual award (HRController.StudentStaffData's individual award table).</summary>
     public class IndividualPrizeEvent : Event
     {
     }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An invoice chosen for a receivable or an expense (FinancialAffairsController.19).</summary>
+    /// <summary>An invoice chosen for a receivable or an expense (FinancialAffairsController.ArapLedger).</summary>
     public class InvoiceARAP : Basic<long>
     {
         public virtual ARAP ARAP { get; set; }

@@ -17,10 +17,10 @@ namespace MELVABEX.Models.Entity
         public virtual User Creator { get; set; }
         public virtual User Updator { get; set; }
         public virtual DateTime? CrtTime { get; set; }
-        /// <summary>Set, with dispose 1, when the category is deleted (KnowledgeController.9's DeleteByIds keeps the row).</summary>
+        /// <summary>Set, with dispose 1, when the category is deleted (KnowledgeController.FormJson's DeleteByIds keeps the row).</summary>
         public virtual bool? Deleted { get; set; }
         public virtual int? dispose { get; set; }
-        /// <summary>Who the category is kept for (KnowledgeController.8: USER, SUBORDINATE) and whose it is ("self" or another's).</summary>
+        /// <summary>Who the category is kept for (KnowledgeController.HomeAndNodes: USER, SUBORDINATE) and whose it is ("self" or another's).</summary>
         public virtual string Type { get; set; }
         public virtual string UserType { get; set; }
         public const string USER = "user";

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A document of the knowledge base, filed under a knowledge category, with its review state (KnowledgeController.9).</summary>
+    /// <summary>A document of the knowledge base, filed under a knowledge category, with its review state (KnowledgeController.FormJson).</summary>
     public class KnowledgeDocument : Basic<long>
     {
         public virtual string Name { get; set; }

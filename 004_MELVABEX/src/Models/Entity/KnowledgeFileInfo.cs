@@ -6,7 +6,7 @@ using MELVABEX.Utils;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A file of the knowledge base (KnowledgeController.8's FileInfo): Name is the stored file under its folder, OriginalName the uploaded name.</summary>
+    /// <summary>A file of the knowledge base (KnowledgeController.HomeAndNodes's FileInfo): Name is the stored file under its folder, OriginalName the uploaded name.</summary>
     public class KnowledgeFileInfo : Basic<long>
     {
         public virtual string Name { get; set; }

@@ -1,4 +1,4 @@
-// A file put on record (ToolsController.2.2's RESERVED): its archive code, company and download.
+// A file put on record (ToolsController.CorrespondenceImport's RESERVED): its archive code, company and download.
 namespace MELVABEX.Models.Entity
 {
     public class Mail : Basic<long>

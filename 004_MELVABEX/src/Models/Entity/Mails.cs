@@ -21,18 +21,18 @@ namespace MELVABEX.Models.Entity
         public virtual long UploadId { get; set; }
         public virtual bool IsHasAttachment { get; set; }
         public virtual DateTime? MailSendTime { get; set; }
-        /// <summary>The sender: a user's id for local mail, else an address (ToolsController.6).</summary>
+        /// <summary>The sender: a user's id for local mail, else an address (ToolsController.ResultHandlers).</summary>
         public virtual string MailFrom { get; set; }
-        /// <summary>Local mail, whose MailTo holds user ids separated by ';' (ToolsController.6).</summary>
+        /// <summary>Local mail, whose MailTo holds user ids separated by ';' (ToolsController.ResultHandlers).</summary>
         public virtual bool IsLocal { get; set; }
         public const int IN_TARGET_CALENDAR = 4991904, IN_TARGET_FOLLOWUP = 10067000, IN_TARGET_CUSSERVICE = 10068000, IN_TARGET_COMPLAIN = 10039000;
-        /// <summary>A reminder's source record (AccountController.3): one of the IN_TARGET_ types and its id.</summary>
+        /// <summary>A reminder's source record (AccountController.ScheduleNotices): one of the IN_TARGET_ types and its id.</summary>
         public virtual int? TargetType { get; set; }
         public virtual long? TargetId { get; set; }
         public virtual long? Sender { get; set; }
         public virtual string MailReceiver { get; set; }
         public virtual int? MailSending { get; set; }
-        /// <summary>A pushed reminder (AccountController.6).</summary>
+        /// <summary>A pushed reminder (AccountController.DueReminders).</summary>
         public virtual bool? isAutoPush { get; set; }
         public virtual string PushContent { get; set; }
         public virtual DateTime? PushTime { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An entry of HRController.27's awards (ManageState, its name).</summary>
+    /// <summary>An entry of HRController.StudentStaffData's awards (ManageState, its name).</summary>
     public class ManageState : Basic<string>
     {
         public virtual string Name { get; set; }

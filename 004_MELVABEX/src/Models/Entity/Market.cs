@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A media market (advertising medium) record (MarketController.16).</summary>
+    /// <summary>A media market (advertising medium) record (MarketController.FormPages).</summary>
     public class Market : Basic<long>
     {
     }

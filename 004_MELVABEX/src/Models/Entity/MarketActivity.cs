@@ -9,7 +9,7 @@ namespace MELVABEX.Models.Entity
         public virtual string Title { get; set; }
         public virtual string Name { get; set; }
         public virtual long? MarketingCampaignId { get; set; }
-        /// <summary>The activity's record as MarketController.27 keeps it.</summary>
+        /// <summary>The activity's record as MarketController.DynamicRecords keeps it.</summary>
         public virtual MarketingCampaign MarketingCampaign { get; set; }
         public virtual User ActivityManager { get; set; }
         public virtual string ActivityName { get; set; }
@@ -26,11 +26,11 @@ namespace MELVABEX.Models.Entity
         public virtual User Master { get; set; }
         public virtual DateTime? PerformTime { get; set; }
         public virtual IList<User> Users { get; set; }
-        /// <summary>The undertaker, the customer with its type and contact position, the sales type, the plan dates and the opportunity of an activity (MarketController.22).</summary>
+        /// <summary>The undertaker, the customer with its type and contact position, the sales type, the plan dates and the opportunity of an activity (MarketController.MarketActivities).</summary>
         public virtual long UserId { get; set; }
         public virtual long? Customer { get; set; }
         public virtual long? CustomerType { get; set; }
-        /// <summary>The event the activity is linked to (its id; MarketController.16).</summary>
+        /// <summary>The event the activity is linked to (its id; MarketController.FormPages).</summary>
         public virtual long? Event { get; set; }
         public virtual long? Position { get; set; }
         public virtual long? SalesType { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A notice (channel) of a market activity, for new or old customers, with its filter (MarketController.16).</summary>
+    /// <summary>A notice (channel) of a market activity, for new or old customers, with its filter (MarketController.FormPages).</summary>
     public class MarketActivity_Notice : Basic<long>
     {
         public virtual long MarketActivity { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A type of marketing campaign (MarketController.16).</summary>
+    /// <summary>A type of marketing campaign (MarketController.FormPages).</summary>
     public class MarketCampaignType : Basic<long>
     {
         public virtual string Name { get; set; }

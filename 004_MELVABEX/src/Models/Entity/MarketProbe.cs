@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A market survey (市场调研) of a campaign: its person in charge, date, state and members (MarketController.18).</summary>
+    /// <summary>A market survey (市场调研) of a campaign: its person in charge, date, state and members (MarketController.MarketManagement).</summary>
     public class MarketProbe : Basic<long>
     {
         public virtual MarketingCampaign Campaign { get; set; }

@@ -10,7 +10,7 @@ namespace MELVABEX.Models.Entity
         public virtual long? State { get; set; }
         public virtual long? Level { get; set; }
         public virtual MarketProbe Probe { get; set; }
-        /// <summary>The campaign, activity and customer (ids) a feedback is of, when it was last saved, whether it signed (1; MarketController.16).</summary>
+        /// <summary>The campaign, activity and customer (ids) a feedback is of, when it was last saved, whether it signed (1; MarketController.FormPages).</summary>
         public virtual long? MarketingCampaign { get; set; }
         public virtual long? MarketActivity { get; set; }
         public virtual long? Customer { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A market probe project (MarketController.16).</summary>
+    /// <summary>A market probe project (MarketController.FormPages).</summary>
     public class MarketProbeProject : Basic<long>
     {
     }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A market survey questionnaire (市场调查问卷) of MarketController.17: its place, template, state and answers (probe).</summary>
+    /// <summary>A market survey questionnaire (市场调查问卷) of MarketController.MarketSurveys: its place, template, state and answers (probe).</summary>
     public class MarketSurvey : Basic<long>
     {
         public virtual string Survey_name { get; set; }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A market survey's questionnaire answers (MarketSurvey.probe), as MarketController.17's survey list reads them.</summary>
+    /// <summary>A market survey's questionnaire answers (MarketSurvey.probe), as MarketController.MarketSurveys's survey list reads them.</summary>
     public class MarketSurveyProbe : Basic<long>
     {
         public virtual DictionaryData Develop { get; set; }

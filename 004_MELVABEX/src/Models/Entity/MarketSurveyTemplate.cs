@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A market survey's questionnaire template (MarketController.17).</summary>
+    /// <summary>A market survey's questionnaire template (MarketController.MarketSurveys).</summary>
     public class MarketSurveyTemplate : Basic<long>
     {
     }

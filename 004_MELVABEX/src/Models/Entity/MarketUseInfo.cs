@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A use record of market materials (MarketController.33): user, customer, contact, the customers it served (ids, comma-separated).</summary>
+    /// <summary>A use record of market materials (MarketController.MarketUseInfo): user, customer, contact, the customers it served (ids, comma-separated).</summary>
     public class MarketUseInfo : Basic<long>
     {
         public virtual long? User { get; set; }

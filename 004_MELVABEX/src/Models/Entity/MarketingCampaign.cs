@@ -7,7 +7,7 @@ namespace MELVABEX.Models.Entity
     public class MarketingCampaign : Basic<long>
     {
         public virtual string CampaignTheme { get; set; }
-        /// <summary>The campaign's plan and figures as MarketController.27 keeps them.</summary>
+        /// <summary>The campaign's plan and figures as MarketController.DynamicRecords keeps them.</summary>
         public virtual string Name { get; set; }
         public virtual DateTime? Start { get; set; }
         public virtual DateTime? End { get; set; }
@@ -41,7 +41,7 @@ namespace MELVABEX.Models.Entity
         public virtual DictionaryData marketProductgroupcodeValue { get; set; }
         public virtual DictionaryData marketProducttype { get; set; }
         public virtual DictionaryData marketProbetype { get; set; }
-        /// <summary>The campaign's type (a dictionary entry's id), state, sponsor (a user's id), last editor and projects (MarketController.16).</summary>
+        /// <summary>The campaign's type (a dictionary entry's id), state, sponsor (a user's id), last editor and projects (MarketController.FormPages).</summary>
         public virtual long? Category { get; set; }
         public virtual string Status { get; set; }
         public virtual long? Sponsor { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A project of a marketing campaign (MarketController.16).</summary>
+    /// <summary>A project of a marketing campaign (MarketController.FormPages).</summary>
     public class MarketingCampaignProject : Basic<long>
     {
         public virtual string Name { get; set; }

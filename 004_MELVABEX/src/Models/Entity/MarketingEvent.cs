@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An event a market activity is linked to (MarketController.16).</summary>
+    /// <summary>An event a market activity is linked to (MarketController.FormPages).</summary>
     public class MarketingEvent : Basic<long>
     {
         public virtual string Title { get; set; }

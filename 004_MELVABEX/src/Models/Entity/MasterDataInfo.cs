@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A master table: its name, table and detail table (ProductController.21).</summary>
+    /// <summary>A master table: its name, table and detail table (ProductController.StockManagement).</summary>
     public class MasterDataInfo : Basic<long>
     {
         public virtual string Name { get; set; }

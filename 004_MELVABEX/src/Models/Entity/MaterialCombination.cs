@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A line of a coupon's combination (MarketController.36): its kind, the material or print it names, the number and gift times.</summary>
+    /// <summary>A line of a coupon's combination (MarketController.CouponPages): its kind, the material or print it names, the number and gift times.</summary>
     public class MaterialCombination : Basic<long>
     {
         public virtual int? CombinationType { get; set; }

@@ -7,7 +7,7 @@ namespace MELVABEX.Models.Entity
     {
         public virtual string CouponNumber { get; set; }
         public virtual string CouponName { get; set; }
-        // The coupon definition MarketController.36's pages show: kind, prices, validity, links, combination lines.
+        // The coupon definition MarketController.CouponPages's pages show: kind, prices, validity, links, combination lines.
         public virtual string ConbinationName { get; set; }
         public virtual string Photo { get; set; }
         public virtual decimal? TotalAmount { get; set; }

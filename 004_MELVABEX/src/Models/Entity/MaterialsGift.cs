@@ -7,7 +7,7 @@ namespace MELVABEX.Models.Entity
     {
         public virtual string Name { get; set; }
         public virtual long? SupliersId { get; set; }
-        /// <summary>The member who bought the gift (MarketController.32 checks the rows' rights on him).</summary>
+        /// <summary>The member who bought the gift (MarketController.GiftQueryForms checks the rows' rights on him).</summary>
         public virtual long? BuyerId { get; set; }
     }
 }

@@ -13,16 +13,16 @@ namespace MELVABEX.Models.Entity
 
         public virtual string Description { get; set; }
         public virtual string Title { get; set; }
-        /// <summary>The grade's level, points, upgrade and prolongation values, organisation form and validity (CustomerController.17/.25).</summary>
+        /// <summary>The grade's level, points, upgrade and prolongation values, organisation form and validity (CustomerController.DropdownData/.25).</summary>
         public virtual int? Grade { get; set; }
         public virtual int? Integral { get; set; }
         public virtual decimal? MemberUpgradeValue { get; set; }
         public virtual decimal? MemberProlongedValue { get; set; }
         public virtual string OrganizationForm { get; set; }
         public virtual int? ValidityPeriod { get; set; }
-        /// <summary>The area of the grade (ProductController.26 matches a sale price's AreaOrMemberGrade to it).</summary>
+        /// <summary>The area of the grade (ProductController.PriceListExcel matches a sale price's AreaOrMemberGrade to it).</summary>
         public virtual long? Area { get; set; }
-        /// <summary>The sales range, default flag, profit bounds and activation (CustomerController.33).</summary>
+        /// <summary>The sales range, default flag, profit bounds and activation (CustomerController.SearchImportExport).</summary>
         public virtual int? MinSales { get; set; }
         public virtual int? MaxSales { get; set; }
         public virtual bool IsDefault { get; set; }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer's member grade over a period (CustomerController.33 records it when the grade changes).</summary>
+    /// <summary>A customer's member grade over a period (CustomerController.SearchImportExport records it when the grade changes).</summary>
     public class MemberGradeHis : Basic<long>
     {
         public virtual MemberGrade MemberGrade { get; set; }

@@ -15,7 +15,7 @@ namespace MELVABEX.Models.Entity
         public virtual bool IsDefault { get; set; }
         public virtual bool IsEnable { get; set; }
 
-        /// <summary>Makes this gateway the default one SmsTool loads, the others no longer default (SettingsController.18).</summary>
+        /// <summary>Makes this gateway the default one SmsTool loads, the others no longer default (SettingsController.SystemAdmin).</summary>
         public virtual void setDefault(MessageInterface entity)
         {
             var repository = GetRepository();

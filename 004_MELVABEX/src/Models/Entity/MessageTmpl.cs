@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A message template in its category (ToolsController.14).</summary>
+    /// <summary>A message template in its category (ToolsController.MessageTemplates).</summary>
     public class MessageTmpl : Basic<long>
     {
         public virtual MessageTmplCategory Category { get; set; }

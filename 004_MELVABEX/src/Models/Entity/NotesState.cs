@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>How a note was handled, and by whom (FinancialAffairsController.18).</summary>
+    /// <summary>How a note was handled, and by whom (FinancialAffairsController.StudentFees).</summary>
     public class NotesState : Basic<long>
     {
         public virtual string Description { get; set; }

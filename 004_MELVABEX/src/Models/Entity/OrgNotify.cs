@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An organisation notice for a user (ToolsController.14).</summary>
+    /// <summary>An organisation notice for a user (ToolsController.MessageTemplates).</summary>
     public class OrgNotify : Basic<long>
     {
         public virtual User User { get; set; }

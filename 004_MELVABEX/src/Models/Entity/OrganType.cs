@@ -1,4 +1,4 @@
-// The kinds CustomerController.33's members, customers and change records hold.
+// The kinds CustomerController.SearchImportExport's members, customers and change records hold.
 namespace MELVABEX.Models.Entity
 {
     public enum OrganType { SaleUnit, City, Province }

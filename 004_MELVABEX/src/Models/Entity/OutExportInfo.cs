@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A row of an export list of a kind (MarketController.32's query form): its associate, target company, customer rank and area.</summary>
+    /// <summary>A row of an export list of a kind (MarketController.GiftQueryForms's query form): its associate, target company, customer rank and area.</summary>
     public class OutExportInfo : Basic<long>
     {
         public virtual int? ExportType { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An owner of the real-estate pieces (MarketController.30).</summary>
+    /// <summary>An owner of the real-estate pieces (MarketController.RealEstate).</summary>
     public class Owner : Basic<long>
     {
     }

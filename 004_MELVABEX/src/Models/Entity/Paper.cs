@@ -1,4 +1,4 @@
-// A paper by its code (ToolsController.2.2's RESERVED).
+// A paper by its code (ToolsController.CorrespondenceImport's RESERVED).
 using System;
 
 namespace MELVABEX.Models.Entity

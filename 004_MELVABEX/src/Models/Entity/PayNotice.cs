@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A payment notice (缴费通知单) (FinancialAffairsController.18).</summary>
+    /// <summary>A payment notice (缴费通知单) (FinancialAffairsController.StudentFees).</summary>
     public class PayNotice : Basic<long>
     {
     }

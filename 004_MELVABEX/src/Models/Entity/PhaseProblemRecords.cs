@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A problem recorded at a household's hand-over and its solving (MarketController.30).</summary>
+    /// <summary>A problem recorded at a household's hand-over and its solving (MarketController.RealEstate).</summary>
     public class PhaseProblemRecords : Basic<long>
     {
         public virtual long? HouseholdId { get; set; }

@@ -17,7 +17,7 @@ namespace MELVABEX.Models.Entity
         public virtual string Code { get; set; }
         public virtual Rank Rank { get; set; }
         public virtual long UnitId { get; set; }
-        /// <summary>The posts below it, as KnowledgeController.8's index reads them (not stored).</summary>
+        /// <summary>The posts below it, as KnowledgeController.HomeAndNodes's index reads them (not stored).</summary>
         public IList<Post> Posts;
 
         /// <summary>Stores a new post under its leader's post (bossId: the superior post, none when null).</summary>

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A record of HRController.27 (PostStaff: the code reads its id only).</summary>
+    /// <summary>A record of HRController.StudentStaffData (PostStaff: the code reads its id only).</summary>
     public class PostStaff : Basic<string>
     {
     }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An entry of HRController.27's awards (PrizeComment, its name).</summary>
+    /// <summary>An entry of HRController.StudentStaffData's awards (PrizeComment, its name).</summary>
     public class PrizeComment : Basic<string>
     {
         public virtual string Name { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A prize level of HRController.27's awards (its name and number).</summary>
+    /// <summary>A prize level of HRController.StudentStaffData's awards (its name and number).</summary>
     public class PrizeLevel : Basic<string>
     {
         public virtual string Name { get; set; }

@@ -5,7 +5,7 @@ namespace MELVABEX.Models.Entity
 {
     public class Product : Basic<long>
     {
-        /// <summary>The product's supplier ids, separated by commas (ProductController.19).</summary>
+        /// <summary>The product's supplier ids, separated by commas (ProductController.AppProducts).</summary>
         public virtual string ProviderIds { get; set; }
         public virtual string Name { get; set; }
         public virtual decimal CurrentStockNum { get; set; }
@@ -27,7 +27,7 @@ namespace MELVABEX.Models.Entity
         public virtual bool IsDate { get; set; }
         public virtual Supplier Supplier { get; set; }
         public virtual string EnableDate { get; set; }
-        /// <summary>The stock pieces' product fields (ProductController.21): the name's dictionary entry, tax, weight unit, use, limits, pictures.</summary>
+        /// <summary>The stock pieces' product fields (ProductController.StockManagement): the name's dictionary entry, tax, weight unit, use, limits, pictures.</summary>
         public virtual long? NameID { get; set; }
         public virtual decimal Tax { get; set; }
         public virtual string UnitOfWeight { get; set; }
@@ -42,7 +42,7 @@ namespace MELVABEX.Models.Entity
         public virtual string Img5 { get; set; }
         public virtual string Img6 { get; set; }
         public virtual string ImgN { get; set; }
-        /// <summary>The catalogue's number, state, stock, prices, pictures and departments (ProductController.24).</summary>
+        /// <summary>The catalogue's number, state, stock, prices, pictures and departments (ProductController.ProductMaintenance).</summary>
         public virtual string ProductSn { get; set; }
         public virtual int? ProductStatus { get; set; }
         public virtual decimal? UseStock { get; set; }
@@ -68,11 +68,11 @@ namespace MELVABEX.Models.Entity
         public virtual DepartmentPro DProId { get; set; }
         public virtual ProductPackageLink ProductPackageLink { get; set; }
         public virtual IList<Project> Project { get; set; }
-        /// <summary>Not stored: the special prices of the product list it is exported in (ProductService, for ProductController.26).</summary>
+        /// <summary>Not stored: the special prices of the product list it is exported in (ProductService, for ProductController.PriceListExcel).</summary>
         public List<MELVABEX.Models.Entity.SpecialPrice> PriceList;
         /// <summary>Not stored: its general price and its grades' special prices (ProductService).</summary>
         public List<MELVABEX.Models.SalePrice> SalePrice;
-        /// <summary>Not stored: the sale prices of the customer price list (ProductController.26).</summary>
+        /// <summary>Not stored: the sale prices of the customer price list (ProductController.PriceListExcel).</summary>
         public List<MELVABEX.Models.SalePrice> SpecialPrice;
 
         /// <summary>Deletes the product: into the recycle bin when asked, else for good.</summary>

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A product's requested stock at a location, imported by ToolsController.11's ProductStock.</summary>
+    /// <summary>A product's requested stock at a location, imported by ToolsController.BulkImports's ProductStock.</summary>
     public class ProductStock : Basic<long>
     {
         public virtual Product Product { get; set; }

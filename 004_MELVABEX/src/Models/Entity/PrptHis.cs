@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer's sales protection: its start and end, by whom, and the expiry at each (CustomerController.33).</summary>
+    /// <summary>A customer's sales protection: its start and end, by whom, and the expiry at each (CustomerController.SearchImportExport).</summary>
     public class PrptHis : Basic<long>
     {
         public virtual Customer Customer { get; set; }

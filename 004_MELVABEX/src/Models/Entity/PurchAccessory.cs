@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A settlement line of a purchase order (ProductController.22).</summary>
+    /// <summary>A settlement line of a purchase order (ProductController.BillSaveHandlers).</summary>
     public class PurchAccessory : Basic<long>
     {
         public virtual PurchaseOrder PurchaseOrder { get; set; }

@@ -82,7 +82,7 @@ namespace MELVABEX.Models.Entity
         public virtual string Items { get; set; }
         public virtual string ExpressOut { get; set; }
         public virtual string ExpressIn { get; set; }
-        /// <summary>Not stored: the order's receipts (ProductController.38's export); nothing fills them.</summary>
+        /// <summary>Not stored: the order's receipts (ProductController.PurchaseOrders's export); nothing fills them.</summary>
         public List<ReceiptsBill> Receipts = new List<ReceiptsBill>();
     }
 }

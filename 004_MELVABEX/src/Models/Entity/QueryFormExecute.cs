@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An execution recorded for a query form (MarketController.32's Executes).</summary>
+    /// <summary>An execution recorded for a query form (MarketController.GiftQueryForms's Executes).</summary>
     public class QueryFormExecute : Basic<long>
     {
         public virtual string FormId { get; set; }

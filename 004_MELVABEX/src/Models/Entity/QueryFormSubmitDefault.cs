@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>The defaults saved for a query form (MarketController.32): its condition, selected index and page.</summary>
+    /// <summary>The defaults saved for a query form (MarketController.GiftQueryForms): its condition, selected index and page.</summary>
     public class QueryFormSubmitDefault : Basic<long>
     {
         public virtual string FormId { get; set; }

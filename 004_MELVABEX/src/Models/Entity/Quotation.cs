@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A quotation (报价单) of a project (FinancialAffairsController.11).</summary>
+    /// <summary>A quotation (报价单) of a project (FinancialAffairsController.ContractsAndCollections).</summary>
     public class Quotation : Basic<long>
     {
         public virtual Project Project { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer's retail stock (CustomerController.33 moves the unsold to another customer).</summary>
+    /// <summary>A customer's retail stock (CustomerController.SearchImportExport moves the unsold to another customer).</summary>
     public class RStock : Basic<long>
     {
         public virtual Customer Customer { get; set; }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A receipt (收据) of a student's payment (FinancialAffairsController.18).</summary>
+    /// <summary>A receipt (收据) of a student's payment (FinancialAffairsController.StudentFees).</summary>
     public class Receipt : Basic<long>
     {
         public virtual int PlanOfPayType { get; set; }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A payment line of a receipt bill (ProductController.22).</summary>
+    /// <summary>A payment line of a receipt bill (ProductController.BillSaveHandlers).</summary>
     public class ReceiptsBillPay : Basic<long>
     {
         public virtual ReceiptsBill ReceiptsBill { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A kind of record: its number and its master and detail tables (ProductController.21).</summary>
+    /// <summary>A kind of record: its number and its master and detail tables (ProductController.StockManagement).</summary>
     public class RecordConfig : Basic<long>
     {
         public virtual string RecordNo { get; set; }

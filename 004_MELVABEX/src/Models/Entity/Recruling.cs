@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A post being recruited for (HRController.25).</summary>
+    /// <summary>A post being recruited for (HRController.ResumeTracking).</summary>
     public class Recruling : Basic<long>
     {
         public virtual int Number { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>The end of a bill's review: its ids are bills, shown as their code (FinancialAffairsController.14).</summary>
+    /// <summary>The end of a bill's review: its ids are bills, shown as their code (FinancialAffairsController.EntityText).</summary>
     public class ReviewEnd : Basic<long>
     {
     }

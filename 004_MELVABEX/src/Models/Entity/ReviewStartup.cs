@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>The start of a bill's review: its ids are dictionary entries, shown as their text (FinancialAffairsController.14).</summary>
+    /// <summary>The start of a bill's review: its ids are dictionary entries, shown as their text (FinancialAffairsController.EntityText).</summary>
     public class ReviewStartup : Basic<long>
     {
     }

@@ -7,7 +7,7 @@ namespace MELVABEX.Models.Entity
     {
         public virtual DateTime? CompleteDate { get; set; }
         public virtual long Employee { get; set; }
-        /// <summary>The target's lister and group (MarketController.40's target list).</summary>
+        /// <summary>The target's lister and group (MarketController.ChannelAgents's target list).</summary>
         public virtual long? Listuser { get; set; }
         public virtual long? Group { get; set; }
         public virtual int? CustomerNum { get; set; }

@@ -1,4 +1,4 @@
-// A user linked to a company (ToolsController.2.2's RESERVEDDep).
+// A user linked to a company (ToolsController.CorrespondenceImport's RESERVEDDep).
 namespace MELVABEX.Models.Entity
 {
     public class SalesAreaItem : Basic<long>

@@ -16,14 +16,14 @@ namespace MELVABEX.Models.Entity
         public virtual DateTime? UpdateTime { get; set; }
         public virtual long? CustomerSource { get; set; }
         public virtual long? FromId { get; set; }
-        // The opportunity page (MarketController.24): its source and status codes and its sales owner.
+        // The opportunity page (MarketController.PageNavigation): its source and status codes and its sales owner.
         public virtual string Source { get; set; }
         public virtual string Status { get; set; }
         public virtual long? SaleOwner { get; set; }
-        /// <summary>The cancel reason (a look-up entry's id) and its text (MarketController.22).</summary>
+        /// <summary>The cancel reason (a look-up entry's id) and its text (MarketController.MarketActivities).</summary>
         public virtual long? Cancel { get; set; }
         public virtual string CancelStr { get; set; }
-        /// <summary>The opportunity's product, person in charge and purchase figures (MarketController.27).</summary>
+        /// <summary>The opportunity's product, person in charge and purchase figures (MarketController.DynamicRecords).</summary>
         public virtual string Name { get; set; }
         public virtual Commodity Commodity { get; set; }
         public virtual User PersonCharge { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A department of the student and staff pieces (HRController.27: its tree by ParentId, "-1" at the top).</summary>
+    /// <summary>A department of the student and staff pieces (HRController.StudentStaffData: its tree by ParentId, "-1" at the top).</summary>
     public class SectDepartment : Basic<string>
     {
         public virtual string Name { get; set; }

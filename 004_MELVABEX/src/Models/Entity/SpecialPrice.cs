@@ -18,7 +18,7 @@ namespace MELVABEX.Models.Entity
         public virtual decimal Value { get; set; }
         public virtual decimal to { get; set; }
         public virtual decimal? Prints { get; set; }
-        /// <summary>Not stored: the name of its member grade (ProductController.24).</summary>
+        /// <summary>Not stored: the name of its member grade (ProductController.ProductMaintenance).</summary>
         public string MemberGradeDisplay;
     }
 }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A special-price application of a product (ProductController.24 moves its base price with the product's).</summary>
+    /// <summary>A special-price application of a product (ProductController.ProductMaintenance moves its base price with the product's).</summary>
     public class SpecialPriceApply : Basic<long>
     {
         public virtual long ProductId { get; set; }

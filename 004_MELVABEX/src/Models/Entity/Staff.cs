@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A staff member of HRController.27 (State 0: not stored yet).</summary>
+    /// <summary>A staff member of HRController.StudentStaffData (State 0: not stored yet).</summary>
     public class Staff : Basic<string>
     {
         public virtual string Name { get; set; }

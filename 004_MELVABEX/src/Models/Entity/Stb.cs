@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A unit of the real-estate pieces with its prices (MarketController.30).</summary>
+    /// <summary>A unit of the real-estate pieces with its prices (MarketController.RealEstate).</summary>
     public class Stb : Basic<long>
     {
         public virtual string Remarks { get; set; }

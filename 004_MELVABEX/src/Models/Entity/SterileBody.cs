@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A production or inspection record of a project, listed by MarketController.17's overview.</summary>
+    /// <summary>A production or inspection record of a project, listed by MarketController.MarketSurveys's overview.</summary>
     public class SterileBody : Basic<long>
     {
         public virtual long? Project_Id { get; set; }

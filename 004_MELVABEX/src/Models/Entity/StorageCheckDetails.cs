@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A counted line of a stock-taking with its profit or loss (ProductController.22).</summary>
+    /// <summary>A counted line of a stock-taking with its profit or loss (ProductController.BillSaveHandlers).</summary>
     public class StorageCheckDetails : Basic<long>
     {
         public virtual decimal Flat { get; set; }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A stock-taking's check row per inventory line (ProductController.22).</summary>
+    /// <summary>A stock-taking's check row per inventory line (ProductController.BillSaveHandlers).</summary>
     public class StorageCheckPurchDetail : Basic<long>
     {
         public virtual long SID { get; set; }

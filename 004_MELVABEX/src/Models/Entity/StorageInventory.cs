@@ -29,7 +29,7 @@ namespace MELVABEX.Models.Entity
         public virtual string Remark { get; set; }
         public virtual string Standard { get; set; }
         public virtual string Units { get; set; }
-        /// <summary>A finished count (ProductController.21); false for a planned one.</summary>
+        /// <summary>A finished count (ProductController.StockManagement); false for a planned one.</summary>
         public virtual bool IsDeleted { get; set; }
     }
 }

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>The serial-number record of a stock-taking inventory line (ProductController.22): its goods cross-reference.</summary>
+    /// <summary>The serial-number record of a stock-taking inventory line (ProductController.BillSaveHandlers): its goods cross-reference.</summary>
     public class StorageInventorySN : Basic<long>
     {
         public virtual long? COID { get; set; }

@@ -11,7 +11,7 @@ namespace MELVABEX.Models.Entity
         public virtual decimal Inventory { get; set; }
         public virtual decimal CostMony { get; set; }
         public virtual long? SpaceId { get; set; }
-        /// <summary>A stored batch (ProductController.21): its code, product, out bill, state; IsDeleted marks it not editable.</summary>
+        /// <summary>A stored batch (ProductController.StockManagement): its code, product, out bill, state; IsDeleted marks it not editable.</summary>
         public virtual string GroupCode { get; set; }
         public virtual string ProductName { get; set; }
         public virtual string ProductNo { get; set; }

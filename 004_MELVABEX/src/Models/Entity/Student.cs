@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A student of HRController.27's competition and award pieces.</summary>
+    /// <summary>A student of HRController.StudentStaffData's competition and award pieces.</summary>
     public class Student : Basic<string>
     {
         public virtual string Code { get; set; }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A student's confirmation of his information (FinancialAffairsController.18).</summary>
+    /// <summary>A student's confirmation of his information (FinancialAffairsController.StudentFees).</summary>
     public class StudentInfoConfirm : Basic<long>
     {
         public virtual long StudentId { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>An accounting subject of a kind (FinancialAffairsController.19).</summary>
+    /// <summary>An accounting subject of a kind (FinancialAffairsController.ArapLedger).</summary>
     public class Subject : Basic<long>
     {
         public virtual string SubjectName { get; set; }

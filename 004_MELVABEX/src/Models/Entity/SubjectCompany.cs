@@ -1,4 +1,4 @@
-// A subject company (competition analysis), listed in pages by ToolsController.2.2's name suggestions.
+// A subject company (competition analysis), listed in pages by ToolsController.CorrespondenceImport's name suggestions.
 using System;
 using System.Linq;
 using System.Linq.Expressions;

@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A subscription (认购书) of a household by a customer (MarketController.30).</summary>
+    /// <summary>A subscription (认购书) of a household by a customer (MarketController.RealEstate).</summary>
     public class Subscription : Basic<long>
     {
         public virtual DateTime? SubscriptionDate { get; set; }

@@ -1,9 +1,9 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A customer of that category, with its Supply part: the part's row has the customer's id (CustomerController.13 adds it when a customer changes to the category).</summary>
+    /// <summary>A customer of that category, with its Supply part: the part's row has the customer's id (CustomerController.EditAndTransfer adds it when a customer changes to the category).</summary>
     public class Supply : Customer
     {
-        /// <summary>The supply's fields CustomerController.33 sends.</summary>
+        /// <summary>The supply's fields CustomerController.SearchImportExport sends.</summary>
         public virtual string Model { get; set; }
         public virtual string Remark { get; set; }
         public virtual decimal? Low { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A team member's award (HRController.27's team award table).</summary>
+    /// <summary>A team member's award (HRController.StudentStaffData's team award table).</summary>
     public class TeamPrizeEvent : Event
     {
         public virtual TeamPrize TeamPrize { get; set; }

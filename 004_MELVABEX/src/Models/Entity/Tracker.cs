@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A step of a résumé's progress and who made it (HRController.25's tracking).</summary>
+    /// <summary>A step of a résumé's progress and who made it (HRController.ResumeTracking's tracking).</summary>
     public class Tracker : Basic<long>
     {
         public virtual long ResumeId { get; set; }

@@ -23,11 +23,11 @@ namespace MELVABEX.Models.Entity
         public virtual string WeChat { get; set; }
         public virtual long? OrganizationId { get; set; }
         public virtual IList<EmployeeArchive> EmployeeArchives { get; set; }
-        /// <summary>Not stored: the head image's path shown in HRController.39's grids.</summary>
+        /// <summary>Not stored: the head image's path shown in HRController.ReportCharts's grids.</summary>
         public string HeadImg;
-        /// <summary>Not stored: the archive whose personal data is posted (HRController.39).</summary>
+        /// <summary>Not stored: the archive whose personal data is posted (HRController.ReportCharts).</summary>
         public EmployeeArchive EmployeeArchive;
-        /// <summary>Not stored: the member's role, department, organisation and granted resources as ProductController.19 reads them (set when it runs), and its SLA authorisation model, which nothing here has.</summary>
+        /// <summary>Not stored: the member's role, department, organisation and granted resources as ProductController.AppProducts reads them (set when it runs), and its SLA authorisation model, which nothing here has.</summary>
         public long RoleId;
         public long DeptId;
         public long CompanyId;
@@ -44,7 +44,7 @@ namespace MELVABEX.Models.Entity
         public virtual string FirstNameLetter { get; set; }
         public virtual long? PositionId { get; set; }
         public virtual string PositionName { get; set; }
-        /// <summary>The password's salt, the member's department area and post ids (SettingsController.18).</summary>
+        /// <summary>The password's salt, the member's department area and post ids (SettingsController.SystemAdmin).</summary>
         public virtual string Salt { get; set; }
         public virtual long? AreaId { get; set; }
         public virtual string PostIds { get; set; }
@@ -52,9 +52,9 @@ namespace MELVABEX.Models.Entity
         public virtual int? StateResult { get; set; }
         public virtual int ClientModel { get; set; }
         public virtual Group Group { get; set; }
-        /// <summary>The member's department of the product catalogue (ProductController.24).</summary>
+        /// <summary>The member's department of the product catalogue (ProductController.ProductMaintenance).</summary>
         public virtual Department Depart { get; set; }
-        /// <summary>The member's places in group posts (KnowledgeController.8).</summary>
+        /// <summary>The member's places in group posts (KnowledgeController.HomeAndNodes).</summary>
         public virtual IList<UserPost> UserPosts { get; set; }
         public virtual IList<Group> Groups { get; set; }
         public virtual IList<Post> Posts { get; set; }
@@ -72,12 +72,12 @@ namespace MELVABEX.Models.Entity
         public virtual string Nick { get; set; }
         public virtual string UnionId { get; set; }
         public virtual DateTime? Birthday { get; set; }
-        /// <summary>The member's last activity, organisation level, province and city (CustomerController.33).</summary>
+        /// <summary>The member's last activity, organisation level, province and city (CustomerController.SearchImportExport).</summary>
         public virtual DateTime? LastActiveTime { get; set; }
         public virtual OrganType OrganType { get; set; }
         public virtual string Provinces { get; set; }
         public virtual string Citys { get; set; }
-        /// <summary>The code of the category the user works in, who last changed him, the copy's serial, his own note (SettingsController.25).</summary>
+        /// <summary>The code of the category the user works in, who last changed him, the copy's serial, his own note (SettingsController.UserAccounts).</summary>
         public virtual string WorkAreaCode { get; set; }
         public virtual long? UpdateBy { get; set; }
         public virtual Guid? Serial { get; set; }
@@ -107,7 +107,7 @@ namespace MELVABEX.Models.Entity
         }
 
 
-        /// <summary>1 for a member customers are assigned to automatically (CustomerController.35).</summary>
+        /// <summary>1 for a member customers are assigned to automatically (CustomerController.ListMergeImport).</summary>
         public virtual int AutoFlag { get; set; }
         public virtual string IdCard { get; set; }
         public virtual decimal? Wages { get; set; }
@@ -115,7 +115,7 @@ namespace MELVABEX.Models.Entity
         public virtual string EasemobUser { get; set; }
         public virtual string EasemobPassword { get; set; }
         public virtual string PushChannelId { get; set; }
-        /// <summary>The personal archive's fields (OfficeController.27).</summary>
+        /// <summary>The personal archive's fields (OfficeController.ReportQueries).</summary>
         public virtual string Motto { get; set; }
         public virtual string Fax { get; set; }
         public virtual string RemoteAddress { get; set; }

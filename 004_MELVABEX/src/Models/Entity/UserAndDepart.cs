@@ -1,4 +1,4 @@
-// A user's place in a department, as SettingsController.18's organisation page lists them.
+// A user's place in a department, as SettingsController.SystemAdmin's organisation page lists them.
 using System.Collections.Generic;
 using MELVABEX.Controllers;
 

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A member's place in a post of a group's post (KnowledgeController.8's access rights).</summary>
+    /// <summary>A member's place in a post of a group's post (KnowledgeController.HomeAndNodes's access rights).</summary>
     public class UserPost : Basic<long>
     {
         public virtual User User { get; set; }

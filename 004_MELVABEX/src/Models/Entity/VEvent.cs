@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A competition entry as HRController.27's award details list it.</summary>
+    /// <summary>A competition entry as HRController.StudentStaffData's award details list it.</summary>
     public class VEvent : Basic<string>
     {
         public virtual VStudent Student { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A student as HRController.27's award lists show and update him.</summary>
+    /// <summary>A student as HRController.StudentStaffData's award lists show and update him.</summary>
     public class VStudent : Basic<string>
     {
         public virtual string Name { get; set; }

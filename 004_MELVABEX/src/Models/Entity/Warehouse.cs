@@ -2,7 +2,7 @@ using System;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A gift's stock count (MarketController.33's gift form).</summary>
+    /// <summary>A gift's stock count (MarketController.MarketUseInfo's gift form).</summary>
     public class Warehouse : Basic<long>
     {
         public virtual long GiftId { get; set; }

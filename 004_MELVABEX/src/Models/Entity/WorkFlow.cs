@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A work flow of a business type, its state and examiner (FinancialAffairsController.18).</summary>
+    /// <summary>A work flow of a business type, its state and examiner (FinancialAffairsController.StudentFees).</summary>
     public class WorkFlow : Basic<long>
     {
         public virtual string BusinessType { get; set; }

@@ -1,6 +1,6 @@
 namespace MELVABEX.Models.Entity
 {
-    /// <summary>A work type, listed by ToolsController.11's WorkType_list (no file names a field).</summary>
+    /// <summary>A work type, listed by ToolsController.BulkImports's WorkType_list (no file names a field).</summary>
     public class WorkType : Basic<long>
     {
     }

@@ -5,7 +5,7 @@ using MELVABEX.Utils;
 
 namespace MELVABEX.Models.ModelBrivenexFlex
 {
-    /// <summary>The rows of a storage-bill query (OfficeController.35's OutStorageData/InStorageData): one dictionary per row, column name to value.</summary>
+    /// <summary>The rows of a storage-bill query (OfficeController.StorageBills's OutStorageData/InStorageData): one dictionary per row, column name to value.</summary>
     public class OutStorage
     {
         public List<Dictionary<string, object>> Items { get; set; } = new List<Dictionary<string, object>>();

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace MELVABEX.Models.Sore
 {
     /// <summary>
-    /// How the rows of a projection query (HRController.39's ORMRepository) are handed back: the type a
+    /// How the rows of a projection query (HRController.ReportCharts's ORMRepository) are handed back: the type a
     /// projected property's value is converted to, by its name; a property it doesn't name keeps its value.
     /// </summary>
     public class QueryValues
