@@ -1,13 +1,13 @@
-// The captured state of AccountController.DueReminders's decompiled closure ci: the controller it runs for and the moment it runs at.
+// The captured state of AccountController.DueReminders's decompiled closure DueReminderScope: the controller it runs for and the moment it runs at.
 using System;
 
 namespace MELVABEX.Controllers
 {
     public partial class AccountController
     {
-        private sealed partial class ci
+        private sealed partial class DueReminderScope
         {
-            public AccountController bqj;
+            public AccountController controller;
             public DateTime now;
         }
     }

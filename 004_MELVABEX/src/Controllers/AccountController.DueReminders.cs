@@ -10,13 +10,13 @@ namespace MELVABEX.Controllers
 {
     public partial class AccountController : BaseController
     {
-        private sealed partial class ci
+        private sealed partial class DueReminderScope
         {
             /// <summary>
             /// Runs once per staff member. The state must be a MsgData, because the cast gives null
             /// for anything else and the next line then throws.
             /// </summary>
-            public void bqk(object state)
+            public void SendDueReminders(object state)
             {
                 var msgData = state as MsgData;
 
@@ -108,12 +108,12 @@ namespace MELVABEX.Controllers
                         // before the first one.
                         if (++index % 100 == 0)
                         {
-                            bqj.SubmitData(iMelvabexQueryFactory, "妈");
+                            controller.SubmitData(iMelvabexQueryFactory, "妈");
                         }
                     }
                     // Submits whatever is left after the last full hundred. This runs even when
                     // the list is empty.
-                    bqj.SubmitData(iMelvabexQueryFactory, "妈");
+                    controller.SubmitData(iMelvabexQueryFactory, "妈");
                     #endregion
 
                     index = 0;
@@ -158,12 +158,12 @@ namespace MELVABEX.Controllers
 
                         if (++index % 100 == 0)
                         {
-                            bqj.SubmitData(iMelvabexQueryFactory, "时间");
+                            controller.SubmitData(iMelvabexQueryFactory, "时间");
                         }
                     }
 
                     // Submits the remainder of this section before the next query runs.
-                    bqj.SubmitData(iMelvabexQueryFactory, "时间");
+                    controller.SubmitData(iMelvabexQueryFactory, "时间");
                     #endregion
 
                     index = 0;
@@ -208,10 +208,10 @@ namespace MELVABEX.Controllers
 
                         if (++index % 100 == 0)
                         {
-                            bqj.SubmitData(iMelvabexQueryFactory, "客户");
+                            controller.SubmitData(iMelvabexQueryFactory, "客户");
                         }
                     }
-                    bqj.SubmitData(iMelvabexQueryFactory, "客户");
+                    controller.SubmitData(iMelvabexQueryFactory, "客户");
                     #endregion
 
                     index = 0;
@@ -257,13 +257,13 @@ namespace MELVABEX.Controllers
 
                         if (++index % 100 == 0)
                         {
-                            bqj.SubmitData(iMelvabexQueryFactory, "22222");
+                            controller.SubmitData(iMelvabexQueryFactory, "22222");
                         }
                     }
                     // Submits the remainder of the complaints section.
-                    bqj.SubmitData(iMelvabexQueryFactory, "22222");
+                    controller.SubmitData(iMelvabexQueryFactory, "22222");
                     // One more submit with an empty second argument comes after all four sections.
-                    bqj.SubmitData(iMelvabexQueryFactory, "");
+                    controller.SubmitData(iMelvabexQueryFactory, "");
                     #endregion
                 }
             }

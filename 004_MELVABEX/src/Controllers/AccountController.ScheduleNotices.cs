@@ -22,7 +22,7 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// 发送日程通知
         /// </summary>
-        private void boy(object state)
+        private void SendScheduleNotices(object state)
         {
             AccountController.MsgData data = state as AccountController.MsgData;
             DateTime tStart;

@@ -192,7 +192,7 @@ namespace MELVABEX.Controllers
             SiteGolbal sg;
             string WarnMessege;
 
-            DateTime today, ab, endtime, StarTime;
+            DateTime today, now, endtime, StarTime;
             bool requestwith;
             User UserInfo;
             bool AllowAnonymous;
@@ -289,10 +289,10 @@ namespace MELVABEX.Controllers
             if (sg.AppOpenTime)
             {
                 today = DateTime.Now.Date;
-                ab = DateTime.Now;
+                now = DateTime.Now;
                 StarTime = today.AddHours((double)sg.AppStartHour).AddMinutes((double)sg.AppStartMinute);
                 endtime = today.AddHours((double)sg.AppEndhour).AddMinutes((double)sg.AppEndMinute);
-                if (ab < StarTime || ab > endtime)
+                if (now < StarTime || now > endtime)
                 {
                     WarnMessege = string.Format("系统开放时间为{0}至{1}。", StarTime.ToString("HH:mm"), endtime.ToString("HH:mm"));
                     throw new MELVABEXException(WarnMessege, "");
@@ -392,9 +392,9 @@ namespace MELVABEX.Controllers
             RoleAuths auth;
             RoleDataAuth dataauth;
             List<string> l;
-            String ss;
+            String idsText;
             long UserId;
-            String sss;
+            String userIdText;
             if (memberShip.IsSuperAdmin)//持有超级管理员权限
             {
                 return strSql;
@@ -411,16 +411,16 @@ namespace MELVABEX.Controllers
                         strSql = "id > 0";
                         break;
                     case DataAuthModal.Group:
-                        ss = string.Format("{0}", memberShip.Current.Id);
+                        idsText = string.Format("{0}", memberShip.Current.Id);
                         // isString quotes the ids for string-typed columns. For example, id 7
                         // becomes '7' instead of 7.
                         if (isString)
-                            ss = string.Format("'{0}'", ss);
+                            idsText = string.Format("'{0}'", idsText);
                         // Group mode matches rows whose field belongs to any user in the same
                         // dictionary groups as the current user. The tableName prefix lets the
                         // filter work in joined queries, such as "t.AddBy in (...)".
-                        strSql = !"".Equals(tableName) ? String.Format(@"{0}.{1} in (select id from QDS_USER u where u.did in(select t.did from QDS_USER_DICT_RELATE t where t.uid ={2}))", tableName, field, ss)
-                        : String.Format(@" {0} in (select id from QDS_USER u where u.did in(select t.did from QDS_USER_DICT_RELATE t where t.uid ={1}))", field, ss);
+                        strSql = !"".Equals(tableName) ? String.Format(@"{0}.{1} in (select id from QDS_USER u where u.did in(select t.did from QDS_USER_DICT_RELATE t where t.uid ={2}))", tableName, field, idsText)
+                        : String.Format(@" {0} in (select id from QDS_USER u where u.did in(select t.did from QDS_USER_DICT_RELATE t where t.uid ={1}))", field, idsText);
                         break;
                     case DataAuthModal.CustomAth:
                         // One user gives an equality test, such as "AddBy=5". Several users give
@@ -428,11 +428,11 @@ namespace MELVABEX.Controllers
                         if (dataauth.Users.Count == 1)
                         {
                             UserId = dataauth.Users[0];
-                            sss = UserId.ToString();
+                            userIdText = UserId.ToString();
                             if (isString)
-                                sss = string.Format("'{0}'", sss);
-                            strSql = !"".Equals(tableName) ? String.Format(@"{0}.{1}={2}", tableName, field, sss)
-                            : String.Format(@"{0}={1}", field, sss);
+                                userIdText = string.Format("'{0}'", userIdText);
+                            strSql = !"".Equals(tableName) ? String.Format(@"{0}.{1}={2}", tableName, field, userIdText)
+                            : String.Format(@"{0}={1}", field, userIdText);
                         }
                         else if (dataauth.Users.Count > 1)
                         {
@@ -441,10 +441,10 @@ namespace MELVABEX.Controllers
                             {
                                 l.Add(isString ? string.Format("'{0}'", uid) : uid.ToString());
                             }
-                            ss = string.Join(",", l);
+                            idsText = string.Join(",", l);
 
-                            strSql = !"".Equals(tableName) ? string.Format(@"{0}.{1} in ({2})", tableName, field, ss)
-                            : String.Format(@"{0} in ({1})", field, ss);
+                            strSql = !"".Equals(tableName) ? string.Format(@"{0}.{1} in ({2})", tableName, field, idsText)
+                            : String.Format(@"{0} in ({1})", field, idsText);
                         }
                         break;
                     

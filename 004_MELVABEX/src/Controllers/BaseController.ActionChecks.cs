@@ -203,15 +203,15 @@ namespace MELVABEX.Controllers
                         // validation of the parent succeeded. Strings are not excluded at this
                         // level, so a "System.StringValidator" lookup is attempted for them.
                         var pros = t.GetProperties().Where(v => !v.PropertyType.IsPrimitive);
-                        foreach (var pprr in pros)
+                        foreach (var property in pros)
                         {
-                            string tInfos = pprr.PropertyType.ToString();
+                            string tInfos = property.PropertyType.ToString();
                             if (unAttribute != null && unAttribute.Props != null && unAttribute.Props.Contains(tInfos))
                                 continue;
 
-                            string innerTName = pprr.PropertyType.ToString() + "Validator";
+                            string innerTName = property.PropertyType.ToString() + "Validator";
 
-                            TryValidate(context, valides, pprr.GetValue(item.Value, null), innerTName, errinfo);
+                            TryValidate(context, valides, property.GetValue(item.Value, null), innerTName, errinfo);
                         }
                     }
                 }

@@ -21,7 +21,7 @@ namespace MELVABEX.Controllers
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static void CrmDataInit(object sender, object e)
         {            
-            ICBCRMQueryFactory qh = ((InitTaskArgs)e).QueryFactory;
+            ICBCRMQueryFactory queryFactory = ((InitTaskArgs)e).QueryFactory;
             var repository = ((InitTaskArgs)e).Repository;
             var config = new SettingConfigs();
             config.Repository = repository;
@@ -36,7 +36,7 @@ namespace MELVABEX.Controllers
             // the work is done, so a step that throws is tried again at the next start.
             if (setting == null || setting.Value == "")
             {
-                var areas = qh.Query<Area>().Where(p => p.InRecycleBin == false).ToList();
+                var areas = queryFactory.Query<Area>().Where(p => p.InRecycleBin == false).ToList();
                 areas.ForEach(p => HttpRuntime.Cache.Insert("Area_" + p.Id, p));
                 config.SetConfig(configType, configKey, "");
                 log.Info("完成区域缓存");
@@ -49,7 +49,7 @@ namespace MELVABEX.Controllers
             {
                 // Users with no FirstNameLetter are left out of the cache, so lookups by that
                 // letter never meet a null.
-                var users = qh.Query<User>().Where(p => p.InRecycleBin == false && p.FirstNameLetter != null).ToList();
+                var users = queryFactory.Query<User>().Where(p => p.InRecycleBin == false && p.FirstNameLetter != null).ToList();
                 users.ForEach(u => HttpRuntime.Cache.Insert("User_" + u.Id, u));
                 config.SetConfig(configType, configKey, "");
                 log.Info("完成人员缓存");
@@ -61,7 +61,7 @@ namespace MELVABEX.Controllers
             if (setting == null || setting.Value == "")
             {
                 // Only the children of dictionary parents 100120 and 100121 are cached.
-                var dicts = qh.Query<DictionaryData>().Where(p => p.ParentId == 100120 || p.ParentId == 100121).ToList();
+                var dicts = queryFactory.Query<DictionaryData>().Where(p => p.ParentId == 100120 || p.ParentId == 100121).ToList();
                 dicts.ForEach(d => HttpRuntime.Cache.Insert("DictionaryData_" + d.Id, d));
                 config.SetConfig(configType, configKey, "");
                 log.Info("完成字典数据缓存");
@@ -74,8 +74,8 @@ namespace MELVABEX.Controllers
             {
                 // Products whose stock is zero are skipped; each product is cached with its own
                 // StorageTotal rows out of the one full list.
-                var prolist = qh.Query<Product>().Where(p => p.CurrentStockNum != 0).ToList();
-                var slist = qh.Query<StorageTotal>().ToList();
+                var prolist = queryFactory.Query<Product>().Where(p => p.CurrentStockNum != 0).ToList();
+                var slist = queryFactory.Query<StorageTotal>().ToList();
                 prolist.ForEach(c => HttpRuntime.Cache.Insert("ProductStock_" + c.Id, slist.Where(s => s.ProductId == c.Id).ToList()));
                 config.SetConfig(configType, configKey, "");
                 log.Info("完成商品库存缓存");

@@ -166,8 +166,8 @@ namespace MELVABEX.Controllers {
             TimeSpan ts2 = startTime.Elapsed;
             // Only the Seconds and Milliseconds parts are added, so minutes are dropped: 1 min 2.3
             // s gives 2.3 and is not reported, while 2.3 s alone gives 2.3 and is.
-            double ts121 = ts2.Seconds + ts2.Milliseconds / 1000.00; //返回请求消耗的时间
-            if (ts121 >= 1.5) {
+            double elapsedSeconds = ts2.Seconds + ts2.Milliseconds / 1000.00; //返回请求消耗的时间
+            if (elapsedSeconds >= 1.5) {
                 TaskFactory task = Task.Factory; //获取task
 
                 task.StartNew((x) => {
@@ -175,9 +175,9 @@ namespace MELVABEX.Controllers {
                     string url = ((object)args.Url).ToString(); //获取请求参数
                     Stream stream = args.Stream; //获取请求对象
 
-                    double ts1211 = Convert.ToDouble(args.Time); //获取请求消耗的时间
-                    log.Warn(string.Format("慢请求 {0} 秒：{1}", ts1211, url));
-                }, new { Url = filterContext.HttpContext.Request.Url.ToString(), Stream = filterContext.HttpContext.Request.InputStream, Time = ts121 }).ContinueWith((y) => {
+                    double reportedSeconds = Convert.ToDouble(args.Time); //获取请求消耗的时间
+                    log.Warn(string.Format("慢请求 {0} 秒：{1}", reportedSeconds, url));
+                }, new { Url = filterContext.HttpContext.Request.Url.ToString(), Stream = filterContext.HttpContext.Request.InputStream, Time = elapsedSeconds }).ContinueWith((y) => {
                     // Faults from the background report are only logged, so a
                     // slow-request report that fails never reaches the user or the response.
                     if (y.IsFaulted) {

@@ -111,13 +111,13 @@ namespace MELVABEX.Controllers
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static DateTime? GetCustomerOwnerTime(object gc) {
-            return ((Customer)gc).OwnerTime;
+        private static DateTime? GetCustomerOwnerTime(object customer) {
+            return ((Customer)customer).OwnerTime;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static int? GetCustomerState(object gc) {
-            return ((Customer)gc).State;
+        private static int? GetCustomerState(object customer) {
+            return ((Customer)customer).State;
         }
     }
 }

@@ -75,7 +75,7 @@ namespace MELVABEX.Controllers
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void bjo(object g)
+        private static void AttachToRootGroup(object g)
         {
             // A group with no parent is filed under the root group. A group that already has a
             // ParentId keeps it, so calling this twice changes nothing. rootGroup must be set
@@ -90,44 +90,44 @@ namespace MELVABEX.Controllers
         /// kept, not merged. The item must derive from Basic&lt;long&gt; or the cast throws.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static List<long> bjp(System.Collections.Generic.List<long> ag, object item)
+        private static List<long> AppendId(System.Collections.Generic.List<long> ids, object item)
         {
-            ag.Add(((MELVABEX.Models.Entity.Basic<long>)item).Id);
-            return ag;
+            ids.Add(((MELVABEX.Models.Entity.Basic<long>)item).Id);
+            return ids;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static List<long> bjq(System.Collections.Generic.List<long> ag, object item)
+        private static List<long> AppendId2(System.Collections.Generic.List<long> ids, object item)
         {
-            ag.Add(((MELVABEX.Models.Entity.Basic<long>)item).Id);
-            return ag;
+            ids.Add(((MELVABEX.Models.Entity.Basic<long>)item).Id);
+            return ids;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void bjr(object g)
+        private static void AttachToRootGroup2(object g)
         {
-            // Same rule as bjo: only a missing ParentId is replaced with the root group's Id.
+            // Same rule as AttachToRootGroup: only a missing ParentId is replaced with the root group's Id.
             if (!((MELVABEX.Models.Entity.Group)g).ParentId.HasValue)
             {
                 ((MELVABEX.Models.Entity.Group)g).ParentId = new System.Nullable<long>(((MELVABEX.Models.Entity.Basic<long>)rootGroup).Id);
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static List<long> bjs(System.Collections.Generic.List<long> ag, object item)
+        private static List<long> AppendId3(System.Collections.Generic.List<long> ids, object item)
         {
-            ag.Add(((MELVABEX.Models.Entity.Basic<long>)item).Id);
-            return ag;
+            ids.Add(((MELVABEX.Models.Entity.Basic<long>)item).Id);
+            return ids;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static List<long> bjt(System.Collections.Generic.List<long> ag, object item)
+        private static List<long> AppendId4(System.Collections.Generic.List<long> ids, object item)
         {
-            ag.Add(((MELVABEX.Models.Entity.Basic<long>)item).Id);
-            return ag;
+            ids.Add(((MELVABEX.Models.Entity.Basic<long>)item).Id);
+            return ids;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void bju(object g)
+        private static void AttachToRootGroup3(object g)
         {
-            // Same rule as bjo: only a missing ParentId is replaced with the root group's Id.
+            // Same rule as AttachToRootGroup: only a missing ParentId is replaced with the root group's Id.
             if (!((MELVABEX.Models.Entity.Group)g).ParentId.HasValue)
             {
                 ((MELVABEX.Models.Entity.Group)g).ParentId = new System.Nullable<long>(((MELVABEX.Models.Entity.Basic<long>)rootGroup).Id);
@@ -140,7 +140,7 @@ namespace MELVABEX.Controllers
         /// any that the handler returns false for. A task that did not fault is left alone.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void bjw(object t)
+        private static void LogTaskFault(object t)
         {
             Task task = (Task)t;
             if (task.IsFaulted)

@@ -10,7 +10,7 @@ namespace MELVABEX.Controllers
 {
     public partial class CustomerController
     {
-        private static Func<ExpandoFields, bool> brm;
+        private static Func<ExpandoFields, bool> cachedPhoneFieldPredicate;
 
         /// <summary>Stand-in for the program's third hidden string table (its strings stay hidden): an entry is answered by its id as text.</summary>
         private static class EncryptedStrings
@@ -22,7 +22,7 @@ namespace MELVABEX.Controllers
         }
 
         /// <summary>The phone field among the customer's extended fields (its name chosen here).</summary>
-        private static readonly Func<ExpandoFields, bool> bxa = f => f.Name == "phone";
+        private static readonly Func<ExpandoFields, bool> isPhoneField = f => f.Name == "phone";
 
         /// <summary>The posted owner differs from the stored one.</summary>
         private bool IsOwnerChanged(Customer model)

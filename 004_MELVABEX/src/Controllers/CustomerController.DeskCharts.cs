@@ -173,9 +173,9 @@ namespace MELVABEX.Controllers
                 x = x.Where(u => u.Name.Contains(name));
 
             var item = x.ToList();
-            if (bra == null)
-                bra = bwo;
-            return ToJson(true, "", "200", item, bra);
+            if (cachedAreaParentWriter == null)
+                cachedAreaParentWriter = WriteAreaParentId;
+            return ToJson(true, "", "200", item, cachedAreaParentWriter);
         }
         #endregion
 

@@ -60,23 +60,23 @@ namespace MELVABEX.Controllers
             // dashboard. Each one is cut to its own newest `top` rows, which is 5 by default.
             StringBuilder sql = new StringBuilder();
             GetSqlIn(memberShip, 6050100, "fsdg", "");
-            var qqq = GetCustomerSqlWhere(memberShip);
-            if (string.IsNullOrWhiteSpace(qqq)) qqq = "1=1";
+            var customerWhere = GetCustomerSqlWhere(memberShip);
+            if (string.IsNullOrWhiteSpace(customerWhere)) customerWhere = "1=1";
             //计划
             sql.AppendFormat(" SELECT TOP {0} a.n as Name, '计划' as Type, a.Addtime DATETIME, a.Id FROM dbo.MELVABEX_Plan AS a ", top);
-            sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", qqq);
+            sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", customerWhere);
             //客户
             sql.AppendFormat(" SELECT TOP {0} c.Name as Name, '客户' as Type, c.Addtime DATETIME, c.Id FROM dbo.MELVABEX_Customer AS c ", top);
-            sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", qqq);
+            sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", customerWhere);
             //诉求
             sql.AppendFormat(" SELECT TOP {0} A.n as Name, '诉求' as Type, A.Addtime DATETIME, A.Id FROM dbo.MELVABEX_Approach AS A ", top);
-            sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", qqq);
+            sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", customerWhere);
             //商机
             sql.AppendFormat(" SELECT TOP {0} A.n as Name, '商机' as Type, A.Addtime DATETIME, A.Id FROM dbo.MELVABEX_SalesOpportunities AS A ", top);
-            sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", qqq);
+            sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", customerWhere);
             //合同
             sql.AppendFormat(" SELECT TOP {0} C.ContractName as Name, '合同' as Type, C.AddTime DATETIME, C.Id FROM dbo.MELVABEX_Contract AS C ", top);
-            sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", qqq);
+            sql.AppendFormat(" WHERE {0} ORDER BY DATETIME desc; ", customerWhere);
             //工作日志
             sql.AppendFormat(" SELECT TOP {0} w.Content as Name, w.Subclass as Type, w.AddTime DATETIME, w.Id ", top);
             sql.Append(" FROM dbo.MELVABEX_worklog AS w ");

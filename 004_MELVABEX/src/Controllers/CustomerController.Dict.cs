@@ -7,7 +7,7 @@ namespace MELVABEX.Controllers
 {
     public partial class CustomerController
     {
-        private static EventHandler<ParsePropEventArgs> bur;
+        private static EventHandler<ParsePropEventArgs> cachedParsePropHandler;
 
         /// <summary>An entry is usable while enabled and outside the recycle bin.</summary>
         private static bool IsDictionaryDataUsable(DictionaryData d)

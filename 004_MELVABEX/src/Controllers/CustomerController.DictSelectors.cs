@@ -426,13 +426,13 @@ namespace MELVABEX.Controllers
         private static void AttachParsePropHandler(SysActionResult ret)
         {
             // Lazy creation: the delegate is made on first use and reused after that.
-            if (bur == null)
+            if (cachedParsePropHandler == null)
             {
-                bur = new EventHandler<ParsePropEventArgs>(HandleParseProp);
+                cachedParsePropHandler = new EventHandler<ParsePropEventArgs>(HandleParseProp);
             }
             // This subscribes to the given result only and never unsubscribes, so the result keeps
             // a reference to the handler for as long as it lives.
-            ret.OnParseProp += bur;
+            ret.OnParseProp += cachedParsePropHandler;
         }
 
         /// <summary>

@@ -181,9 +181,9 @@ namespace MELVABEX.Controllers
                 {
 
                     var idsStr = shareMemberIds[i].Split(',');
-                    var aaa = idsStr as IEnumerable<string>;
-                    var bbb = new List<long>();
-                    var agg = aaa.Aggregate(bbb, (rt, it) =>
+                    var memberIdTexts = idsStr as IEnumerable<string>;
+                    var memberIds = new List<long>();
+                    var agg = memberIdTexts.Aggregate(memberIds, (rt, it) =>
                     {
                         rt.Add(long.Parse(it));
                         return rt;

@@ -33,7 +33,7 @@ namespace MELVABEX.Controllers
             ParseExpando(sender, args, metaData);
         }
 
-        private sealed partial class fc
+        private sealed partial class ExpandoParseScope
         {
             public dynamic dicts;
             public List<ExpandoFields> metaData;
@@ -144,10 +144,10 @@ namespace MELVABEX.Controllers
                 var names = new List<string>();
                 foreach (var item in dicts.Items)
                 {
-                    var scope = new fd();
-                    scope.cpp = this;
+                    var scope = new DictItemScope();
+                    scope.outerScope = this;
                     scope.s = item;
-                    if (ids.Exists(scope.cpq))
+                    if (ids.Exists(scope.HasId))
                     {
                         names.Add(((dynamic)scope.s).Name);
                     }

@@ -16,7 +16,7 @@ namespace MELVABEX.Controllers
         private readonly RecordList<MemberGrade> memberGradeService = new RecordList<MemberGrade>();
         private readonly RecordList<Area> areaService = new RecordList<Area>();
         private const string ftpServer = "~";
-        private Dictionary<string, int> iec;
+        private Dictionary<string, int> templateColumnCases;
         private HttpApplicationStateBase Application { get { return HttpContext.Application; } }
     }
 

@@ -1017,9 +1017,9 @@ namespace MELVABEX.Controllers
                     styleGW.Alignment = HorizontalAlignment.Center;
                     sheetMsg.CreateRow(rowIndex).CreateCell(0).CellStyle = styleGW;
                 //添加最后提示
-                var htmlCHROczt = sheetMsg.CreateRow(msgInfoCount + lastRows + 0).CreateCell(0);
-                htmlCHROczt.SetCellValue("获取结果集");
-                htmlCHROczt.CellStyle = styleGW;
+                var resultTipCell = sheetMsg.CreateRow(msgInfoCount + lastRows + 0).CreateCell(0);
+                resultTipCell.SetCellValue("获取结果集");
+                resultTipCell.CellStyle = styleGW;
                 sheetMsg.AddMergedRegion(new NPOI.SS.Util.CellRangeAddress(msgInfoCount + lastRows + 0, msgInfoCount + lastRows + 0, 0, 1));
                 msgInfoCount = msgInfoCount + lastRows + 2;
 

@@ -61,11 +61,11 @@ namespace MELVABEX.Controllers
             return users.Where(u => u.Group != null && (groups.Contains(u.Group.Id) || (u.Group.Parents != null && u.Group.Parents.Any(groups.Contains)))).ToList();
         }
 
-        /// <summary>The output handler `.DeskCharts`'s area list hands to ToJson (the split-off closure's cached delegate `bra` of `bwo`).</summary>
-        private static Action<SysActionResult> bra;
+        /// <summary>The output handler `.DeskCharts`'s area list hands to ToJson (the split-off closure's cached delegate `cachedAreaParentWriter` of `WriteAreaParentId`).</summary>
+        private static Action<SysActionResult> cachedAreaParentWriter;
 
         /// <summary>Writes an agency area's parent as its id (the area tree's parent), not as the parent's record.</summary>
-        private static void bwo(SysActionResult ret)
+        private static void WriteAreaParentId(SysActionResult ret)
         {
             ret.OnParseProp += (sender, args) =>
             {

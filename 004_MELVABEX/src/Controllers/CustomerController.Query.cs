@@ -329,13 +329,13 @@ namespace MELVABEX.Controllers
             };
         }
 
-        /// <summary>The split-off closure of fc.ParsePropHandler (.ExpandoParsing): whether a dictionary item is one of the ids.</summary>
-        private sealed class fd
+        /// <summary>The split-off closure of ExpandoParseScope.ParsePropHandler (.ExpandoParsing): whether a dictionary item is one of the ids.</summary>
+        private sealed class DictItemScope
         {
-            public object cpp;
+            public object outerScope;
             public object s;
 
-            public bool cpq(long id)
+            public bool HasId(long id)
             {
                 return (long)((dynamic)s).Id == id;
             }

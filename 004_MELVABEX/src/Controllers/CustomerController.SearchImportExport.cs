@@ -656,12 +656,12 @@ namespace MELVABEX.Controllers
                         k++;
                         if (k.Equals(100))
                         {
-                            ry(batchs);
+                            RepeatBatch(batchs);
                             k = 0;
                             batchs = new List<Million.Models.Customer>() { };
                         }
                     }
-                    ry(batchs);
+                    RepeatBatch(batchs);
 
                     return Json(new
                     {
@@ -674,7 +674,7 @@ namespace MELVABEX.Controllers
             return Json(new { success = false, msg = "FILE" });
         }
 
-        private void ry(IList<Million.Models.Customer> cusls)
+        private void RepeatBatch(IList<Million.Models.Customer> cusls)
         {
             foreach (var k in cusls)
             {

@@ -75,9 +75,9 @@ namespace MELVABEX.Controllers
                     if (key == null) return;
                     // The name-to-case map is built on the first data cell and kept in a field, so
                     // later exports on the same controller reuse it.
-                    if (this.iec == null)
+                    if (this.templateColumnCases == null)
                     {
-                        this.iec = new Dictionary<string, int>(21) {
+                        this.templateColumnCases = new Dictionary<string, int>(21) {
                             {"序号", 0}, {"客户姓名", 1}, {"客户名称", 2}, {"客户编码", 3}, {"购车全款", 4}, {"申请金额", 5}, {"客户性别", 6}, {"客户生日", 7}, 
                             {"移动电话", 8}, {"家庭电话", 9}, {"车行", 10}, {"公司所在地", 11}, {"客户邮箱", 12}, {"通讯地址", 13}, {"客户类型", 14}, {"客户等级", 15}, 
                             {"当前级别", 16}, {"证件类型", 17}, {"证件号码", 18}, {"国家", 19}, {"省份", 20}
@@ -86,7 +86,7 @@ namespace MELVABEX.Controllers
                     int c;
                     // The case number chosen by the map decides the conversion. The meaning of
                     // each case comes from the switch below, not from the map key text.
-                    if (!this.iec.TryGetValue(key, out c)) return;
+                    if (!this.templateColumnCases.TryGetValue(key, out c)) return;
                     switch (c)
                     {
                         case 0:

@@ -53,9 +53,9 @@ namespace MELVABEX.Controllers
             if (config.Value == "0")
                 return;
             List<ExpandoFields> list = queryFactory.FindExpandoField("Customer", true).ToList();
-            if (brm == null)
-                brm = bxa;
-            ExpandoFields phoneField = list.FirstOrDefault(brm);
+            if (cachedPhoneFieldPredicate == null)
+                cachedPhoneFieldPredicate = isPhoneField;
+            ExpandoFields phoneField = list.FirstOrDefault(cachedPhoneFieldPredicate);
             if (model.Expandos == null)
                 return;
             // The phone field is checked by format against model.CompanyTel1, not by its extra-field

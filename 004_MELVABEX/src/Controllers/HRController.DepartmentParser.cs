@@ -7,7 +7,7 @@ namespace MELVABEX.Controllers
 {
     public partial class HRController
     {
-        private sealed partial class mf
+        private sealed partial class DepartmentParseScope
         {
             // The lists the handler looks names up in, captured from the host that fills them.
             public List<User> users;
@@ -17,7 +17,7 @@ namespace MELVABEX.Controllers
             /// Handles one property at a time: each recognised property name adds exactly one extra
             /// field to the JSON object. Unrecognised names, and a null name, add nothing.
             /// </summary>
-            public void dpl(object sender, ParsePropEventArgs args)
+            public void ParseDepartmentProp(object sender, ParsePropEventArgs args)
             {
                 // The lookup predicates (IsValueUser1 through IsValueData6, and IsListedUser via
                 // EmployeeIdMatch) read this shared state, so outer and args must be set before any of them is passed to Where.

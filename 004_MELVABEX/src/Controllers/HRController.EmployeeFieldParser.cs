@@ -19,7 +19,7 @@ namespace MELVABEX.Controllers
         /// Handles one property while an entity is turned into JSON. Only "user" sets Handled; the
         /// other cases add an extra "_name" field and leave the raw value to be written as usual.
         /// </summary>
-        private void dri(object sender, ParsePropEventArgs args)
+        private void ParseEmployeeFieldProp(object sender, ParsePropEventArgs args)
         {
 
             string pName = args.PropName;

@@ -88,21 +88,21 @@ namespace MELVABEX.Controllers
         }
 
         // The cached handlers of AttachPropParser and AttachEntityParser.
-        private static EventHandler<ParsePropEventArgs> dgt;
-        private static EventHandler<ParseEntityEventArgs> dhm;
+        private static EventHandler<ParsePropEventArgs> parsePropIgnoreHandler;
+        private static EventHandler<ParseEntityEventArgs> parseEntityFlagHandler;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static  void AttachPropParser(object ret)
         {
             object a = ret;
-            if (dgt == null)
+            if (parsePropIgnoreHandler == null)
             {
                 // The handler delegate is cached in a static field and created only on first use,
                 // so every result subscribes the same instance; attaching twice to one result
                 // subscribes it twice.
-                dgt = new EventHandler<ParsePropEventArgs>(OnParsePropIgnore);
+                parsePropIgnoreHandler = new EventHandler<ParsePropEventArgs>(OnParsePropIgnore);
             }
-            ((SysActionResult)a).OnParseProp += dgt;
+            ((SysActionResult)a).OnParseProp += parsePropIgnoreHandler;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -231,13 +231,13 @@ namespace MELVABEX.Controllers
         private static  void AttachEntityParser(object ret)
         {
             object a = ret;
-            if (dhm == null)
+            if (parseEntityFlagHandler == null)
             {
                 // As with the property handler, the delegate is built once and shared across all
                 // results this method is attached to.
-                dhm = new EventHandler<ParseEntityEventArgs>(OnParseEntityFlag);
+                parseEntityFlagHandler = new EventHandler<ParseEntityEventArgs>(OnParseEntityFlag);
             }
-            ((SysActionResult)a).OnParseEntity += dhm;
+            ((SysActionResult)a).OnParseEntity += parseEntityFlagHandler;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

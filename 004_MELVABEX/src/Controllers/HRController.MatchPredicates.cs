@@ -9,7 +9,7 @@ namespace MELVABEX.Controllers
 	public partial class HRController : BaseController
     {
 
-        private sealed partial class mf
+        private sealed partial class DepartmentParseScope
         {
             /// <summary>
             /// Predicates that match an entity by the id carried in args.Val, for use as list
@@ -116,7 +116,7 @@ namespace MELVABEX.Controllers
             public TrainedRecord model;
         }
 
-        private sealed partial class mp
+        private sealed partial class EmployeeFilterScope
         {
             public MemberShip memberShip;
 

@@ -23,7 +23,7 @@ namespace MELVABEX.Controllers
 {
     public partial class HRController : BaseController
     {
-        private sealed partial class nd
+        private sealed partial class StatisticsRowScope
         {
             // The host's locals this class was split off with.
             public System.Collections.Generic.List<ShowData> CList;

@@ -120,9 +120,9 @@ namespace MELVABEX.Controllers
         public HRController() : base(){}
 
         [NonAction]
-        private static void dhy(object ret)
+        private static void AttachUserPropParser(object ret)
         {
-            (ret as SysActionResult).OnParseProp += dhz;
+            (ret as SysActionResult).OnParseProp += ParseUserProp;
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace MELVABEX.Controllers
         /// leaving it to default parsing.
         /// </summary>
         [NonAction]
-        private static void dhz(object sender, object args)
+        private static void ParseUserProp(object sender, object args)
         {
             User u = null;
             if ((args as ParsePropEventArgs).PropName != StringTable.e3XFFWhjQ(2854))
@@ -142,17 +142,17 @@ namespace MELVABEX.Controllers
             // instead of the default output.
             if (u != null)
             {
-                JObject jmb = new JObject();
-                jmb.Add(StringTable.e3XFFWhjQ(2708), u.Name);
-                jmb.Add(StringTable.e3XFFWhjQ(2728), u.UserName);
-                jmb.Add(StringTable.e3XFFWhjQ(2658), u.Id);
-                ((args as ParsePropEventArgs).JObject as JObject).Add((args as ParsePropEventArgs).PropName, jmb);
+                JObject propJson = new JObject();
+                propJson.Add(StringTable.e3XFFWhjQ(2708), u.Name);
+                propJson.Add(StringTable.e3XFFWhjQ(2728), u.UserName);
+                propJson.Add(StringTable.e3XFFWhjQ(2658), u.Id);
+                ((args as ParsePropEventArgs).JObject as JObject).Add((args as ParsePropEventArgs).PropName, propJson);
             }
             (args as ParsePropEventArgs).Handled = true;
         }
 
         [NonAction]
-        private static bool dia(object g)
+        private static bool IsTopLevelGroup(object g)
         {
             // A group counts as top level when ParentId is null or 0.
             if ((g as Group).ParentId == null || (g as Group).ParentId == 0)
@@ -163,77 +163,77 @@ namespace MELVABEX.Controllers
         }
 
         [NonAction]
-        private static long dib(object m)
+        private static long GetEntityId(object m)
         {
             return (m as Basic<long>).Id;
         }
 
         [NonAction]
-        private static string die(object m)
+        private static string JoinParentIds(object m)
         {
             // Parent ids are joined into one string, with a fixed fallback when there is no list.
             if ((m as Group).Parents != null) { return String.Join<long>(StringTable.e3XFFWhjQ(2114), (m as Group).Parents); } else { return StringTable.e3XFFWhjQ(4934); }
         }
 
         [NonAction]
-        private static bool dif(object u)
+        private static bool HasManager(object u)
         {
             return (u as Group).ManagerId != null;
         }
 
         [NonAction]
-        private static long dig(object u)
+        private static long GetManagerId(object u)
         {
-            // Only valid after dif returns true; Value throws on a null ManagerId.
+            // Only valid after HasManager returns true; Value throws on a null ManagerId.
             return (u as Group).ManagerId.Value;
         }
 
         [NonAction]
-        private static bool dih(object u)
+        private static bool HasDeputyManager(object u)
         {
             return (u as Group).DeputyManagerId != null;
         }
 
         [NonAction]
-        private static long dii(object u)
+        private static long GetDeputyManagerId(object u)
         {
-            // Only valid after dih returns true; Value throws on a null DeputyManagerId.
+            // Only valid after HasDeputyManager returns true; Value throws on a null DeputyManagerId.
             return (u as Group).DeputyManagerId.Value;
         }
 
         [NonAction]
-        private static long dij(object g)
+        private static long GetGroupId(object g)
         {
             return (g as Group).Id;
         }
 
         [NonAction]
-        private static bool dik(object c)
+        private static bool IsDictionary100004Second(object c)
         {
             return (c as DictionaryData).DictionaryId == 100004;
         }
 
         [NonAction]
-        private static bool dil(object c)
+        private static bool IsDictionary100150(object c)
         {
             return (c as DictionaryData).DictionaryId == 100150;
         }
 
         [NonAction]
-        private static bool dim(object c)
+        private static bool IsDictionary100151(object c)
         {
             return (c as DictionaryData).DictionaryId == 100151;
         }
 
         [NonAction]
-        private static void din(object ret)
+        private static void AttachRecruitCategoryParsers(object ret)
         {
-            (ret as SysActionResult).OnParseEntity += dio;
-            (ret as SysActionResult).OnParseProp += dip;
+            (ret as SysActionResult).OnParseEntity += ParseRecruitCategoryEntity;
+            (ret as SysActionResult).OnParseProp += ParseRecruitCategoryProp;
         }
 
         [NonAction]
-        private static void dio(object sender, object args)
+        private static void ParseRecruitCategoryEntity(object sender, object args)
         {
             RecruitCategory rc = null;
             if ((args as ParseEntityEventArgs).PropName == (StringTable.e3XFFWhjQ(89878)))
@@ -254,26 +254,26 @@ namespace MELVABEX.Controllers
         }
 
         [NonAction]
-        private static void dip(object sender, object args)
+        private static void ParseRecruitCategoryProp(object sender, object args)
         {
-            RecruitCategory u = null; JObject jmb;
+            RecruitCategory u = null; JObject propJson;
             if ((args as ParsePropEventArgs).PropName == StringTable.e3XFFWhjQ(2630))
             {
                 u = (args as ParsePropEventArgs).Entity as RecruitCategory;
-                jmb = new JObject();
+                propJson = new JObject();
                 // A missing category still emits an object with empty id and name, so the client
                 // always sees both keys.
                 if (u == null)
                 {
-                    jmb.Add(new JProperty(StringTable.e3XFFWhjQ(2658), ""));
-                    jmb.Add(new JProperty(StringTable.e3XFFWhjQ(2646), ""));
+                    propJson.Add(new JProperty(StringTable.e3XFFWhjQ(2658), ""));
+                    propJson.Add(new JProperty(StringTable.e3XFFWhjQ(2646), ""));
                 }
                 else
                 {
-                    jmb.Add(new JProperty(StringTable.e3XFFWhjQ(2658), u.Id));
-                    jmb.Add(new JProperty(StringTable.e3XFFWhjQ(2646), u.Name));
+                    propJson.Add(new JProperty(StringTable.e3XFFWhjQ(2658), u.Id));
+                    propJson.Add(new JProperty(StringTable.e3XFFWhjQ(2646), u.Name));
                 }
-                ((args as ParsePropEventArgs).JObject as JObject).Add(new JProperty(StringTable.e3XFFWhjQ(2630), jmb));
+                ((args as ParsePropEventArgs).JObject as JObject).Add(new JProperty(StringTable.e3XFFWhjQ(2630), propJson));
                 (args as ParsePropEventArgs).Handled = true;
             }
             else if ((args as ParsePropEventArgs).PropName == StringTable.e3XFFWhjQ(2854))
@@ -283,61 +283,61 @@ namespace MELVABEX.Controllers
         }
 
         [NonAction]
-        private static bool diq(object c)
+        private static bool IsDictionary100004Third(object c)
         {
             return (c as DictionaryData).DictionaryId == 100004;
         }
 
         [NonAction]
-        private static int? dir(object c)
+        private static int? GetSort6(object c)
         {
             return (c as DictionaryData).Sort;
         }
 
         [NonAction]
-        private static bool dis(object c)
+        private static bool IsDictionary100006(object c)
         {
             return (c as DictionaryData).DictionaryId == 100006;
         }
 
         [NonAction]
-        private static int? dit(object c)
+        private static int? GetSort7(object c)
         {
             return (c as DictionaryData).Sort;
         }
 
         [NonAction]
-        private static bool diu(object c)
+        private static bool IsDictionary100005Second(object c)
         {
             return (c as DictionaryData).DictionaryId == 100005;
         }
 
         [NonAction]
-        private static int? div(object c)
+        private static int? GetSort8(object c)
         {
             return (c as DictionaryData).Sort;
         }
 
         [NonAction]
-        private static bool diw(object c)
+        private static bool IsDictionary100007Second(object c)
         {
             return (c as DictionaryData).DictionaryId == 100007;
         }
 
         [NonAction]
-        private static int? dix(object c)
+        private static int? GetSort9(object c)
         {
             return (c as DictionaryData).Sort;
         }
 
         [NonAction]
-        private static bool diy(object c)
+        private static bool IsDictionary100201(object c)
         {
             return (c as DictionaryData).DictionaryId == 100201;
         }
 
         [NonAction]
-        private static int? diz(object c)
+        private static int? GetSort10(object c)
         {
             return (c as DictionaryData).Sort;
         }

@@ -16,7 +16,7 @@ namespace MELVABEX.Controllers
     public partial class KnowledgeController : BaseController
     {
         /// <summary>Cached result set-ups of the category list and the document detail.</summary>
-        private static Action<SysActionResult> dxi, dxk, dxw, dxy;
+        private static Action<SysActionResult> cachedSubListSetup, cachedDocumentDetailSetup, subListSetup, documentDetailSetup;
 
 
         #region 文档分类
@@ -69,11 +69,11 @@ namespace MELVABEX.Controllers
 
             }
 
-            if (dxi == null)
+            if (cachedSubListSetup == null)
             {
-                dxi = dxw;
+                cachedSubListSetup = subListSetup;
             }
-            return ToJson(true, "", "200", lists, dxi);
+            return ToJson(true, "", "200", lists, cachedSubListSetup);
         }
 
         /// <Summary>
@@ -85,14 +85,14 @@ namespace MELVABEX.Controllers
         {
             TryUpdateModel(model);
 
-            var qf = memberShip.HasAuthorize(8040002L, 0L, AuthCheckBehavior.Return);//权限判断
+            var authorized = memberShip.HasAuthorize(8040002L, 0L, AuthCheckBehavior.Return);//权限判断
 
-            if (qf)
+            if (authorized)
             {
                 model.SetAssociationsDefaultValueToSave();
             }
 
-            return ToJson(qf, qf ? "保存成功" : NOAUTHMESSAGE, "200", model, IgnoreParseProp(null, null));//返回Json格式结果,避免模型验证.
+            return ToJson(authorized, authorized ? "保存成功" : NOAUTHMESSAGE, "200", model, IgnoreParseProp(null, null));//返回Json格式结果,避免模型验证.
         }
 
         /// <Summary>
@@ -104,14 +104,14 @@ namespace MELVABEX.Controllers
         {
             TryUpdateModel(model);
 
-            var qf = memberShip.HasAuthorize(8040003L, 0L, AuthCheckBehavior.Return);
+            var authorized = memberShip.HasAuthorize(8040003L, 0L, AuthCheckBehavior.Return);
 
             model.Id = id;
-            if (qf)
+            if (authorized)
             {
                 model.SetAssociationsDefaultValueToSave();
             }
-            return ToJson(qf, qf ? "修改成功" : NOAUTHMESSAGE, "200", model, IgnoreParseProp(null, null));//返回Json格式结果,避免模型验证.
+            return ToJson(authorized, authorized ? "修改成功" : NOAUTHMESSAGE, "200", model, IgnoreParseProp(null, null));//返回Json格式结果,避免模型验证.
         }
 
 
@@ -126,8 +126,8 @@ namespace MELVABEX.Controllers
             DocCategory resultModel = null;
             if (ModelState.IsValid)
             {
-                var qf = memberShip.HasAuthorize(8040004L, 0L, AuthCheckBehavior.Return);
-                if (qf)
+                var authorized = memberShip.HasAuthorize(8040004L, 0L, AuthCheckBehavior.Return);
+                if (authorized)
                 {
                     resultModel = model;
                     var subList = factory.Create<DocCategory>(false, null).Where(p => p.Id == model.Id || p.Parent.Id == model.Id).ToList();//查出本分类及下属文档分类
@@ -146,7 +146,7 @@ namespace MELVABEX.Controllers
                     model.Id = id;
                     model.SetAssociationsDefaultValueToSave();//置关联默认值
                 }
-                return ToJson(qf, qf ? "删除成功" : NOAUTHMESSAGE, "200", resultModel, null);//返回Json格式结果,避免模型验证.
+                return ToJson(authorized, authorized ? "删除成功" : NOAUTHMESSAGE, "200", resultModel, null);//返回Json格式结果,避免模型验证.
             }
             return ToJson(false, "参数错误.", "200", null, null);//返回Json格式结果,避免模型验证.
         }
@@ -174,13 +174,13 @@ namespace MELVABEX.Controllers
         [HttpPost]
         public ActionResult DocumentsAdd(Documents model, MemberShip memberShip)
         {
-            var qf = memberShip.HasAuthorize(8030002L, 0L, AuthCheckBehavior.Return);
-            if (qf)
+            var authorized = memberShip.HasAuthorize(8030002L, 0L, AuthCheckBehavior.Return);
+            if (authorized)
             {
                 model.AddTime = DateTime.Now;
                 model.SetAssociationsDefaultValueToSave();
             }
-            return ToJson2(qf, qf ? "保存成功" : NOAUTHMESSAGE, "200", model.Id, null);
+            return ToJson2(authorized, authorized ? "保存成功" : NOAUTHMESSAGE, "200", model.Id, null);
         }
 
         /// <Summary>
@@ -191,14 +191,14 @@ namespace MELVABEX.Controllers
         [SysLogFilter("编辑文档")]
         public ActionResult DocumentsUpdate(Documents model, MemberShip memberShip, long id)
         {
-            var qf = memberShip.HasAuthorize(8030003L, 0L, AuthCheckBehavior.Return);
-            if (qf)
+            var authorized = memberShip.HasAuthorize(8030003L, 0L, AuthCheckBehavior.Return);
+            if (authorized)
             {
                 model.LastUpDate = DateTime.Now;
                 model.LastUpDateBy = new User { Id = memberShip.Current.Id };
                 model.SetAssociationsDefaultValueToSave();
             }
-            return ToJson(qf, qf ? "修改成功" : NOAUTHMESSAGE, "200", model.Id, null);
+            return ToJson(authorized, authorized ? "修改成功" : NOAUTHMESSAGE, "200", model.Id, null);
         }
 
         /// <Summary>
@@ -208,11 +208,11 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看文档")]
         public ActionResult DocumentDetail(Documents model, long id)
         {
-            if (dxk == null)
+            if (cachedDocumentDetailSetup == null)
             {
-                dxk = dxy;
+                cachedDocumentDetailSetup = documentDetailSetup;
             }
-            return ToJson(true, "", "200", model, dxk);
+            return ToJson(true, "", "200", model, cachedDocumentDetailSetup);
         }
 
         #endregion 文档

@@ -12,7 +12,7 @@ namespace MELVABEX.Controllers
 	public partial class KnowledgeController : BaseController
 	{
 		#region fields
-		private static System.EventHandler<MELVABEX.Utils.ParsePropEventArgs> dwz, dxb;
+		private static System.EventHandler<MELVABEX.Utils.ParsePropEventArgs> cachedUserPropParser, cachedCategoryPropParser;
 		private static readonly Dictionary<string, string> ContentTypes = new Dictionary<string, string>(15)
 		{
 			{ e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(93988), e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(94144) },
@@ -137,11 +137,11 @@ namespace MELVABEX.Controllers
 
 		private static void AttachUserPropParser(object ret)
 		{
-			if (dwz == null)
+			if (cachedUserPropParser == null)
 			{
-				dwz = new System.EventHandler<MELVABEX.Utils.ParsePropEventArgs>(ParseUserProp);
+				cachedUserPropParser = new System.EventHandler<MELVABEX.Utils.ParsePropEventArgs>(ParseUserProp);
 			}
-			((MELVABEX.Utils.SysActionResult)ret).OnParseProp += dwz;
+			((MELVABEX.Utils.SysActionResult)ret).OnParseProp += cachedUserPropParser;
 		}
 
 		private static void ParseUserProp(object sender, MELVABEX.Utils.ParsePropEventArgs args)
@@ -167,11 +167,11 @@ namespace MELVABEX.Controllers
 
 		private static void AttachCategoryPropParser(object ret)
 		{
-			if (dxb == null)
+			if (cachedCategoryPropParser == null)
 			{
-				dxb = new System.EventHandler<MELVABEX.Utils.ParsePropEventArgs>(ParseCategoryProp);
+				cachedCategoryPropParser = new System.EventHandler<MELVABEX.Utils.ParsePropEventArgs>(ParseCategoryProp);
 			}
-			((MELVABEX.Utils.SysActionResult)ret).OnParseProp += dxb;
+			((MELVABEX.Utils.SysActionResult)ret).OnParseProp += cachedCategoryPropParser;
 		}
 
 		private static void ParseCategoryProp(object sender, MELVABEX.Utils.ParsePropEventArgs args)

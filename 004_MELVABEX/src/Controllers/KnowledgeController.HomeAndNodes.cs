@@ -854,8 +854,8 @@ namespace MELVABEX.Controllers
 
                         if (!string.IsNullOrEmpty(Request.Params["User"]))
                         {
-                            string aa = Request.Params["User"];
-                            string[] strArray = aa.Split(',');
+                            string userParam = Request.Params["User"];
+                            string[] strArray = userParam.Split(',');
                             searcher.Where(r => strArray.Contains(r.Creator));
                         }
                         else if (!string.IsNullOrEmpty(parentId))

@@ -10,11 +10,11 @@ namespace MELVABEX.Controllers
     {
         private sealed partial class KnowledgeListContext
         {
-            private static Func<User, string> dya;
-            private static Func<Group, string> dyb;
-            private static Func<Post, string> dyc;
-            private static Func<Group, string> dyd;
-            private static Func<Post, string> dye;
+            private static Func<User, string> userNameSelector;
+            private static Func<Group, string> groupNameSelector;
+            private static Func<Post, string> postNameSelector;
+            private static Func<Group, string> groupNameOfIdsSelector;
+            private static Func<Post, string> postNameOfIdsSelector;
             /// <summary>
             /// Handles one property of a record being written to JSON. Most id fields are kept, and
             /// a readable companion field is added next to them. Properties not named below add
@@ -22,8 +22,8 @@ namespace MELVABEX.Controllers
             /// </summary>
             public void OnParseProp(object sender, ParsePropEventArgs args)
             {
-                qb by = new qb();
-                by.dyn = this;
+                PropValueScope by = new PropValueScope();
+                by.listContext = this;
                 by.args = args;
 
                 switch (args.PropName)
@@ -43,7 +43,7 @@ namespace MELVABEX.Controllers
                         if (args.Val != null && args.Val.ToString() != "")
                         {
                             // If several users match, only the first in the users list is used.
-                            User user = users.Where(by.dyo).FirstOrDefault();
+                            User user = users.Where(by.MatchesUser).FirstOrDefault();
                             if (user != null)
                             {
                                 userName = user.Name;
@@ -60,7 +60,7 @@ namespace MELVABEX.Controllers
                         string groupName = "";
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            Group group = groups.Where(by.dyp).FirstOrDefault();
+                            Group group = groups.Where(by.MatchesGroup).FirstOrDefault();
                             if (group != null)
                             {
                                 groupName = group.Name;
@@ -75,7 +75,7 @@ namespace MELVABEX.Controllers
                         string categoryName = "";
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            KnowledgeCategory category = categorys.Where(by.dyq).FirstOrDefault();
+                            KnowledgeCategory category = categorys.Where(by.MatchesCategory).FirstOrDefault();
                             if (category != null)
                             {
                                 categoryName = category.Name;
@@ -116,22 +116,22 @@ namespace MELVABEX.Controllers
                         string names = "";
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            qc q = new qc();
-                            q.dyr = by;
-                            q.dys = this;
+                            ReceiverIdsScope q = new ReceiverIdsScope();
+                            q.valueScope = by;
+                            q.listContext = this;
                             q.ids = args.Val.ToString();
 
                             // The selector delegate is created on first use and stored, so later
                             // records reuse the same instance instead of allocating a new one each
                             // call.
-                            if (dya == null)
+                            if (userNameSelector == null)
                             {
-                                dya = SelectUserName;
+                                userNameSelector = SelectUserName;
                             }
                             // Receivers are looked up in a fixed order: users, then groups, then
                             // posts. The first lookup that yields any names wins, so if even one
                             // user matches, groups and posts are never consulted for this value.
-                            List<string> userNames = users.Where(q.dyt).Select(dya).ToList();
+                            List<string> userNames = users.Where(q.UserInIds).Select(userNameSelector).ToList();
                             // ToList never returns null, so only the Count test decides whether to
                             // fall back to groups.
                             if (userNames != null && userNames.Count() > 0)
@@ -140,22 +140,22 @@ namespace MELVABEX.Controllers
                             }
                             else
                             {
-                                if (dyb == null)
+                                if (groupNameSelector == null)
                                 {
-                                    dyb = SelectGroupName;
+                                    groupNameSelector = SelectGroupName;
                                 }
-                                List<string> groupNames = groups.Where(q.dyu).Select(dyb).ToList();
+                                List<string> groupNames = groups.Where(q.GroupInIds).Select(groupNameSelector).ToList();
                                 if (groupNames != null && groupNames.Count() > 0)
                                 {
                                     names = string.Join("<sep>", groupNames);
                                 }
                                 else
                                 {
-                                    if (dyc == null)
+                                    if (postNameSelector == null)
                                     {
-                                        dyc = SelectPostName;
+                                        postNameSelector = SelectPostName;
                                     }
-                                    List<string> postNames = posts.Where(q.dyv).Select(dyc).ToList();
+                                    List<string> postNames = posts.Where(q.PostInIds).Select(postNameSelector).ToList();
                                     if (postNames != null && postNames.Count() > 0)
                                     {
                                         names = string.Join("<sep>", postNames);
@@ -172,18 +172,18 @@ namespace MELVABEX.Controllers
                         string groupNames = "";
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            qd t = new qd();
-                            t.dyw = by;
-                            t.dyx = this;
+                            GroupIdsScope t = new GroupIdsScope();
+                            t.valueScope = by;
+                            t.listContext = this;
                             t.ids = args.Val.ToString();
 
-                            if (dyd == null)
+                            if (groupNameOfIdsSelector == null)
                             {
-                                dyd = SelectGroupNameOfIds;
+                                groupNameOfIdsSelector = SelectGroupNameOfIds;
                             }
                             // Names come out in the order of the groups list, not the order of the
                             // stored ids.
-                            List<string> names = groups.Where(t.dyy).Select(dyd).ToList();
+                            List<string> names = groups.Where(t.GroupInIds).Select(groupNameOfIdsSelector).ToList();
                             // ToList never returns null, so this test always passes. An empty list
                             // joins to an empty string, the same as a missing value.
                             if (names != null)
@@ -200,18 +200,18 @@ namespace MELVABEX.Controllers
                         string postNames = "";
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            qe w = new qe();
-                            w.dyz = by;
-                            w.dza = this;
+                            PostIdsScope w = new PostIdsScope();
+                            w.valueScope = by;
+                            w.listContext = this;
                             w.ids = args.Val.ToString();
 
-                            if (dye == null)
+                            if (postNameOfIdsSelector == null)
                             {
-                                dye = SelectPostNameOfIds;
+                                postNameOfIdsSelector = SelectPostNameOfIds;
                             }
                             // Names come out in the order of the posts list, not the order of the
                             // stored ids.
-                            List<string> names = posts.Where(w.dzb).Select(dye).ToList();
+                            List<string> names = posts.Where(w.PostInIds).Select(postNameOfIdsSelector).ToList();
                             if (names != null)
                             {
                                 postNames = string.Join("<sep>", names);
@@ -277,46 +277,46 @@ namespace MELVABEX.Controllers
             }
         }
         /// <summary>What OnParseProp's lookups capture: the context and the property's value.</summary>
-        private sealed class qb
+        private sealed class PropValueScope
         {
-            public KnowledgeListContext dyn;
+            public KnowledgeListContext listContext;
             public ParsePropEventArgs args;
 
-            public bool dyo(User u) { return u.Id.ToString() == args.Val.ToString(); }
-            public bool dyp(Group g) { return g.Id.ToString() == args.Val.ToString(); }
-            public bool dyq(KnowledgeCategory c) { return c.Id.ToString() == args.Val.ToString(); }
+            public bool MatchesUser(User u) { return u.Id.ToString() == args.Val.ToString(); }
+            public bool MatchesGroup(Group g) { return g.Id.ToString() == args.Val.ToString(); }
+            public bool MatchesCategory(KnowledgeCategory c) { return c.Id.ToString() == args.Val.ToString(); }
         }
 
         /// <summary>The receivers' lookup: the ids, separated by commas, that users, groups or posts are matched on.</summary>
-        private sealed class qc
+        private sealed class ReceiverIdsScope
         {
-            public qb dyr;
-            public KnowledgeListContext dys;
+            public PropValueScope valueScope;
+            public KnowledgeListContext listContext;
             public string ids;
 
-            public bool dyt(User u) { return ids.Split(',').Contains(u.Id.ToString()); }
-            public bool dyu(Group g) { return ids.Split(',').Contains(g.Id.ToString()); }
-            public bool dyv(Post p) { return ids.Split(',').Contains(p.Id.ToString()); }
+            public bool UserInIds(User u) { return ids.Split(',').Contains(u.Id.ToString()); }
+            public bool GroupInIds(Group g) { return ids.Split(',').Contains(g.Id.ToString()); }
+            public bool PostInIds(Post p) { return ids.Split(',').Contains(p.Id.ToString()); }
         }
 
         /// <summary>The groups' lookup by comma-separated ids.</summary>
-        private sealed class qd
+        private sealed class GroupIdsScope
         {
-            public qb dyw;
-            public KnowledgeListContext dyx;
+            public PropValueScope valueScope;
+            public KnowledgeListContext listContext;
             public string ids;
 
-            public bool dyy(Group g) { return ids.Split(',').Contains(g.Id.ToString()); }
+            public bool GroupInIds(Group g) { return ids.Split(',').Contains(g.Id.ToString()); }
         }
 
         /// <summary>The posts' lookup by comma-separated ids.</summary>
-        private sealed class qe
+        private sealed class PostIdsScope
         {
-            public qb dyz;
-            public KnowledgeListContext dza;
+            public PropValueScope valueScope;
+            public KnowledgeListContext listContext;
             public string ids;
 
-            public bool dzb(Post p) { return ids.Split(',').Contains(p.Id.ToString()); }
+            public bool PostInIds(Post p) { return ids.Split(',').Contains(p.Id.ToString()); }
         }
     }
 }

@@ -21,7 +21,7 @@ namespace MELVABEX.Controllers
 
         #region 划分渠道片区及分配方法，规则，等
 
-        private sealed partial class xk
+        private sealed partial class ChannelPolicyParseScope
         {
             public MemberShip curr;
             public List<ChannelArea> areas;
@@ -146,12 +146,12 @@ namespace MELVABEX.Controllers
             }
         }
 
-        private sealed class xn
+        private sealed class ChannelDeleteScope
         {
             public List<long> deleteIds;
         }
 
-        private sealed partial class xo
+        private sealed partial class ChannelDevAndMaintParseScope
         {
             public List<long> cusIds;
             public List<long> conIds;
@@ -172,13 +172,13 @@ namespace MELVABEX.Controllers
                 // Both handlers read the fields of this instance, so curr and the lookup lists
                 // must be filled before the result is serialized.
                 ret.OnParseEntity += ChannelDevAndMaint_OnParseEntity;
-                ret.OnParseProp += ern;
+                ret.OnParseProp += ChannelDevAndMaint_OnParseProp;
             }
 
             /// <summary>
             /// 渠道开发与维护：把客户、联系人、人员、部门的 id 换成名称
             /// </summary>
-            public void ern(object sender, ParsePropEventArgs args)
+            public void ChannelDevAndMaint_OnParseProp(object sender, ParsePropEventArgs args)
             {
                 long id;
                 if (args.Val == null || !long.TryParse(args.Val.ToString(), out id)) return;

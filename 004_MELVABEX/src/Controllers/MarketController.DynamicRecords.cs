@@ -1232,16 +1232,16 @@ namespace MELVABEX.Controllers
             }
 
             // Both arrays are JSON strings whose elements carry a "type" field.
-            var xsq = HelpTools.GetJArray((string)args.MarketingCampagainTypeArray);
+            var campaignTypes = HelpTools.GetJArray((string)args.MarketingCampagainTypeArray);
 
-            var cpl = HelpTools.GetJArray((string)args.MarketMethodArray);
+            var marketMethods = HelpTools.GetJArray((string)args.MarketMethodArray);
 
-            if (xsq != null && xsq.Count>0)
+            if (campaignTypes != null && campaignTypes.Count>0)
             {
-                int xl = xsq.Count;
+                int xl = campaignTypes.Count;
                 for (int i = 0; i < xl; i++)
                 {
-                    var r1 = xsq[i];
+                    var r1 = campaignTypes[i];
                     string Type = (string)r1["type"];
 
                     // Each type is checked against dictionary rows with DataType 1, which hold
@@ -1256,12 +1256,12 @@ namespace MELVABEX.Controllers
                 }
             }
 
-            if (cpl != null && cpl.Count > 0)
+            if (marketMethods != null && marketMethods.Count > 0)
             {
-                int xl = cpl.Count;
+                int xl = marketMethods.Count;
                 for (int i = 0; i < xl; i++)
                 {
-                    var r1 = cpl[i];
+                    var r1 = marketMethods[i];
                     string Type = (string)r1["type"];
 
                     var query3 = session.CreateQuery("select Value from DictionaryData where Code=:Type and DataType=2").SetString("Type", Type).SetMaxResults(8).List<object>();
@@ -1387,16 +1387,16 @@ namespace MELVABEX.Controllers
                     one.ActualDuration = args.ActualDuration;
                 }
 
-                var xsq = HelpTools.GetJArray((string)args.MarketingCampagainTypeArray);
+                var campaignTypes = HelpTools.GetJArray((string)args.MarketingCampagainTypeArray);
 
-                var cpl = HelpTools.GetJArray((string)args.MarketMethodArray);
+                var marketMethods = HelpTools.GetJArray((string)args.MarketMethodArray);
 
-                if (xsq != null && xsq.Count > 0)
+                if (campaignTypes != null && campaignTypes.Count > 0)
                 {
-                    int xl = xsq.Count;
+                    int xl = campaignTypes.Count;
                     for (int i = 0; i < xl; i++)
                     {
-                        var r1 = xsq[i];
+                        var r1 = campaignTypes[i];
                         string Type = (string)r1["type"];
                         // This check matches by Value across all dictionary rows, without a
                         // DataType filter. The result only drives a log message.
@@ -1409,12 +1409,12 @@ namespace MELVABEX.Controllers
                     }
                 }
 
-                if (cpl != null && cpl.Count > 0)
+                if (marketMethods != null && marketMethods.Count > 0)
                 {
-                    int xl = cpl.Count;
+                    int xl = marketMethods.Count;
                     for (int i = 0; i < xl; i++)
                     {
-                        var r1 = cpl[i];
+                        var r1 = marketMethods[i];
                         string Type = (string)r1["type"];
                         string query = "from DictionaryData where Value = :value";
                         var query1 = session.CreateQuery(query).SetString("value", Type).SetMaxResults(8).List<DictionaryData>();

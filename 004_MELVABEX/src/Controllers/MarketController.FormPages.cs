@@ -453,12 +453,12 @@ namespace MELVABEX.Controllers
                     {
                         ns.Add(cns.Value);
                     }
-                    var ttt = SysCacheService.拿到All<MarketActivity_Notice>().Where(w => w.MarketActivity == id && ns.Contains(w.Notice));
+                    var matchingNotices = SysCacheService.拿到All<MarketActivity_Notice>().Where(w => w.MarketActivity == id && ns.Contains(w.Notice));
                     // The customer is matched against the notices only if some notice for the
                     // activity fits the customer's new or old status (Status 2 counts as new) or
                     // has Filter -1. Otherwise Channel becomes long.MinValue, which the view
                     // treats as "no channel".
-                    if (ttt.Where(w => w.IsNewCustomer == (result.Status == 2)).Count() <= 0 && ttt.Where(w => w.Filter == -1).Count() <= 0)
+                    if (matchingNotices.Where(w => w.IsNewCustomer == (result.Status == 2)).Count() <= 0 && matchingNotices.Where(w => w.Filter == -1).Count() <= 0)
                     {
                         result.Channel = long.MinValue;
 
@@ -505,10 +505,10 @@ namespace MELVABEX.Controllers
                     {
                         ns.Add(cns.Value);
                     }
-                    var ttt = SysCacheService.拿到All<MarketActivity_Notice>().Where(w => w.MarketActivity == id && ns.Contains(w.Notice));
+                    var matchingNotices = SysCacheService.拿到All<MarketActivity_Notice>().Where(w => w.MarketActivity == id && ns.Contains(w.Notice));
                     // This uses the same matching rule as the gift page. Unlike that page, a match
                     // leaves Channel unchanged, with no SpecialUser mapping.
-                    if (ttt.Where(w => w.IsNewCustomer == (result.Status == 2)).Count() <= 0 && ttt.Where(w => w.Filter == -1).Count() <= 0)
+                    if (matchingNotices.Where(w => w.IsNewCustomer == (result.Status == 2)).Count() <= 0 && matchingNotices.Where(w => w.Filter == -1).Count() <= 0)
                     {
                         result.Channel = long.MinValue;
 

@@ -13,7 +13,7 @@ namespace MELVABEX.Controllers
 {
     public partial class MarketController : BaseController
     {
-        private sealed partial class sb
+        private sealed partial class RecordTextParseScope
         {
             public List<DictionaryData> dicts;
             public List<Customer> customers;

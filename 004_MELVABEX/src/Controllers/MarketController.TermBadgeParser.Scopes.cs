@@ -7,7 +7,7 @@ namespace MELVABEX.Controllers
     public partial class MarketController
     {
         /// <summary>The captured lists of MarketController.TermBadgeParser's parse scope and the match rules of its closures.</summary>
-        private sealed partial class ta
+        private sealed partial class TermBadgeParseScope
         {
             public List<DictionaryData> dicts;
             public List<SalesOpportunities> sales;
@@ -22,35 +22,35 @@ namespace MELVABEX.Controllers
 
         /// <summary>The parsed property's scope: each rule finds the record whose id the property's value holds
         /// (compared as text, as MarketController.ProbeNameParser's handler does).</summary>
-        private sealed class tb
+        private sealed class TermBadgePropScope
         {
-            public ta ehv;
+            public TermBadgeParseScope parseScope;
             public ParsePropEventArgs args;
 
             private bool IsValue(long id) { return id.ToString() == args.Val.ToString(); }
 
-            public bool ehw(DictionaryData d) { return IsValue(d.Id); }
-            public bool ehx(DictionaryData d) { return IsValue(d.Id); }
-            public bool ehy(DictionaryData d) { return IsValue(d.Id); }
-            public bool ehz(DictionaryData d) { return IsValue(d.Id); }
-            public bool eia(DictionaryData d) { return IsValue(d.Id); }
-            public bool eib(SalesOpportunities s) { return IsValue(s.Id); }
-            public bool eic(Customer c) { return IsValue(c.Id); }
-            public bool eie(User u) { return IsValue(u.Id); }
-            public bool eif(User u) { return IsValue(u.Id); }
-            public bool eig(MarketActivity a) { return IsValue(a.Id); }
-            public bool eih(MarketingCampaign c) { return IsValue(c.Id); }
-            public bool eii(Contract c) { return IsValue(c.Id); }
+            public bool IsCategory(DictionaryData d) { return IsValue(d.Id); }
+            public bool IsPriority(DictionaryData d) { return IsValue(d.Id); }
+            public bool IsSource(DictionaryData d) { return IsValue(d.Id); }
+            public bool IsOpportunityStage(DictionaryData d) { return IsValue(d.Id); }
+            public bool IsCustomerKind(DictionaryData d) { return IsValue(d.Id); }
+            public bool IsOpportunity(SalesOpportunities s) { return IsValue(s.Id); }
+            public bool IsCustomer(Customer c) { return IsValue(c.Id); }
+            public bool IsOwner(User u) { return IsValue(u.Id); }
+            public bool IsEmployee(User u) { return IsValue(u.Id); }
+            public bool IsActivity(MarketActivity a) { return IsValue(a.Id); }
+            public bool IsCampaign(MarketingCampaign c) { return IsValue(c.Id); }
+            public bool IsContract(Contract c) { return IsValue(c.Id); }
         }
 
         /// <summary>The found customer's scope: its grade is the member grade of the customer's MemberGrade.</summary>
-        private sealed class tc
+        private sealed class TermBadgeCustomerScope
         {
-            public tb eij;
-            public ta eik;
+            public TermBadgePropScope propScope;
+            public TermBadgeParseScope parseScope;
             public Customer customer;
 
-            public bool eil(MemberGrade g) { return g.Id == customer.MemberGrade; }
+            public bool IsCustomerGrade(MemberGrade g) { return g.Id == customer.MemberGrade; }
         }
     }
 }

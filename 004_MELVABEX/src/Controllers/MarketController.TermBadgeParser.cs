@@ -14,7 +14,7 @@ namespace MELVABEX.Controllers
     /// </summary>
     public partial class MarketController : BaseController
     {
-        private sealed partial class ta
+        private sealed partial class TermBadgeParseScope
         {
             /// <summary>
             /// 术语徽章渲染字段处理方法
@@ -23,10 +23,10 @@ namespace MELVABEX.Controllers
             /// <param name="args">事件参数</param>
             public void ParseProp(object sender, ParsePropEventArgs args)
             {
-                // The lookup predicates (ehw through eii) are members of this scope object, so
+                // The lookup predicates (IsCategory through IsContract) are members of this scope object, so
                 // they read the current args through it; it must be filled before any case runs.
-                var argsScope = new tb();
-                argsScope.ehv = this;
+                var argsScope = new TermBadgePropScope();
+                argsScope.parseScope = this;
                 argsScope.args = args;
                 // Method names that match no case add nothing and leave Handled unchanged.
                 switch (args.PropName)
@@ -56,7 +56,7 @@ namespace MELVABEX.Controllers
                         {
                             // Only the first matching dictionary entry is used; duplicates with
                             // the same key are ignored.
-                            var category = dicts.Where(argsScope.ehw).FirstOrDefault();
+                            var category = dicts.Where(argsScope.IsCategory).FirstOrDefault();
                             if (category != null)
                             {
                                 categoryName = category.Data;
@@ -70,7 +70,7 @@ namespace MELVABEX.Controllers
                         var priorityName = string.Empty;
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            var priority = dicts.Where(argsScope.ehx).FirstOrDefault();
+                            var priority = dicts.Where(argsScope.IsPriority).FirstOrDefault();
                             if (priority != null)
                             {
                                 priorityName = priority.Data;
@@ -82,7 +82,7 @@ namespace MELVABEX.Controllers
                         var sourceName = string.Empty;
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            var source = dicts.Where(argsScope.ehy).FirstOrDefault();
+                            var source = dicts.Where(argsScope.IsSource).FirstOrDefault();
                             if (source != null)
                             {
                                 sourceName = source.Data;
@@ -94,7 +94,7 @@ namespace MELVABEX.Controllers
                         var stageName = string.Empty;
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            var opportunityStage = dicts.Where(argsScope.ehz).FirstOrDefault();
+                            var opportunityStage = dicts.Where(argsScope.IsOpportunityStage).FirstOrDefault();
                             if (opportunityStage != null)
                             {
                                 stageName = opportunityStage.Data;
@@ -106,7 +106,7 @@ namespace MELVABEX.Controllers
                         var kindName = string.Empty;
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            var customerKind = dicts.Where(argsScope.eia).FirstOrDefault();
+                            var customerKind = dicts.Where(argsScope.IsCustomerKind).FirstOrDefault();
                             if (customerKind != null)
                             {
                                 kindName = customerKind.Data;
@@ -120,7 +120,7 @@ namespace MELVABEX.Controllers
                         var opportunityName = string.Empty;
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            var opportunity = sales.Where(argsScope.eib).FirstOrDefault();
+                            var opportunity = sales.Where(argsScope.IsOpportunity).FirstOrDefault();
                             if (opportunity != null)
                             {
                                 opportunityName = opportunity.Title;
@@ -137,10 +137,10 @@ namespace MELVABEX.Controllers
                             // The nested scope carries both the outer argument scope and the found
                             // customer, because the grade predicate compares against the
                             // customer's MemberGrade.
-                            var customerScope = new tc();
-                            customerScope.eij = argsScope;
-                            customerScope.eik = this;
-                            customerScope.customer = customers.Where(argsScope.eic).FirstOrDefault();
+                            var customerScope = new TermBadgeCustomerScope();
+                            customerScope.propScope = argsScope;
+                            customerScope.parseScope = this;
+                            customerScope.customer = customers.Where(argsScope.IsCustomer).FirstOrDefault();
                             if (customerScope.customer != null)
                             {
                                 customerName = customerScope.customer.Name;
@@ -151,7 +151,7 @@ namespace MELVABEX.Controllers
                                 {
                                     // List.Find returns the first matching grade or null when none
                                     // matches.
-                                    var grade = gradeList.Find(customerScope.eil);
+                                    var grade = gradeList.Find(customerScope.IsCustomerGrade);
                                     if (grade != null)
                                     {
                                         args.JObject["gradeId"] = grade.Id;
@@ -170,7 +170,7 @@ namespace MELVABEX.Controllers
                         var userName = string.Empty;
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            var owner = users.Where(argsScope.eie).FirstOrDefault();
+                            var owner = users.Where(argsScope.IsOwner).FirstOrDefault();
                             if (owner != null)
                             {
                                 userName = owner.FullName;
@@ -184,7 +184,7 @@ namespace MELVABEX.Controllers
                         var employeeName = string.Empty;
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            var employee = userEmps.Where(argsScope.eif).FirstOrDefault();
+                            var employee = userEmps.Where(argsScope.IsEmployee).FirstOrDefault();
                             if (employee != null)
                             {
                                 employeeName = employee.FullName;
@@ -197,7 +197,7 @@ namespace MELVABEX.Controllers
                         var activityName = string.Empty;
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            var marketingActivity = activitys.Where(argsScope.eig).FirstOrDefault();
+                            var marketingActivity = activitys.Where(argsScope.IsActivity).FirstOrDefault();
                             if (marketingActivity != null)
                             {
                                 activityName = marketingActivity.ActivityTheme;
@@ -210,7 +210,7 @@ namespace MELVABEX.Controllers
                         var campaignName = string.Empty;
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            var campaign = campaigns.Where(argsScope.eih).FirstOrDefault();
+                            var campaign = campaigns.Where(argsScope.IsCampaign).FirstOrDefault();
                             if (campaign != null)
                             {
                                 campaignName = campaign.CampaignTheme;
@@ -223,7 +223,7 @@ namespace MELVABEX.Controllers
                         var contractName = string.Empty;
                         if (args.Val != null && args.Val.ToString() != "")
                         {
-                            var contract = contracts.Where(argsScope.eii).FirstOrDefault();
+                            var contract = contracts.Where(argsScope.IsContract).FirstOrDefault();
                             if (contract != null)
                             {
                                 contractName = contract.ContractName;

@@ -55,12 +55,12 @@ namespace MELVABEX.Controllers
 
             pagers = result;
 
-            if (ewe == null)
+            if (simplifyUserPropAction == null)
             {
-                ewe = new Action<SysActionResult>(SimplifyUserProp);
+                simplifyUserPropAction = new Action<SysActionResult>(SimplifyUserProp);
             }
 
-            return ToJson(true, "", "ok", pagers, ewe);
+            return ToJson(true, "", "ok", pagers, simplifyUserPropAction);
         }
 
         /// <summary>
@@ -70,13 +70,13 @@ namespace MELVABEX.Controllers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public ActionResult NoticeDetail(ICBCRMQueryFactory factory, MELVABEX.Models.Entity.Articles model, long id)
         {
-            if (ewg == null)
+            if (simplifyUserPropForQueryAction == null)
             {
-                ewg = new Action<SysActionResult>(SimplifyUserPropForQuery);
+                simplifyUserPropForQueryAction = new Action<SysActionResult>(SimplifyUserPropForQuery);
             }
 
             // The model bound from the request is returned unchanged.
-            return ToJson(true, "", "ok", model, ewg);
+            return ToJson(true, "", "ok", model, simplifyUserPropForQueryAction);
         }
 
         /// <summary>

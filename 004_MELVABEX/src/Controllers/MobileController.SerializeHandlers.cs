@@ -12,9 +12,9 @@ namespace MELVABEX.Controllers
     public partial class MobileController : BaseController
     {
         // The handlers the helpers below subscribe, created once.
-        private static EventHandler<ParseEntityEventArgs> ewc;
-        private static EventHandler<ParsePropEventArgs> ewd, ewf, ewh, ewl;
-        private static Action<SysActionResult> ewe, ewg;
+        private static EventHandler<ParseEntityEventArgs> ignoreCircularEntityHandler;
+        private static EventHandler<ParsePropEventArgs> ignoreCircularPropHandler, userPropHandler, userPropForQueryHandler, nullAmountPropHandler;
+        private static Action<SysActionResult> simplifyUserPropAction, simplifyUserPropForQueryAction;
 
         // Role and group are returned as small objects with Id and Name only
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -80,17 +80,17 @@ namespace MELVABEX.Controllers
             object callee_2 = ret;
             // The handler delegate is created once and cached in a static field, so repeated calls
             // subscribe the same instance.
-            if (ewc == null)
+            if (ignoreCircularEntityHandler == null)
             {
-                ewc = new EventHandler<ParseEntityEventArgs>(OnParseEntityIgnoreCircular);
+                ignoreCircularEntityHandler = new EventHandler<ParseEntityEventArgs>(OnParseEntityIgnoreCircular);
             }
-            ((SysActionResult)callee_2).OnParseEntity += ewc;
+            ((SysActionResult)callee_2).OnParseEntity += ignoreCircularEntityHandler;
             object callee_3 = ret;
-            if (ewd == null)
+            if (ignoreCircularPropHandler == null)
             {
-                ewd = new EventHandler<ParsePropEventArgs>(OnParsePropIgnoreCircular);
+                ignoreCircularPropHandler = new EventHandler<ParsePropEventArgs>(OnParsePropIgnoreCircular);
             }
-            ((SysActionResult)callee_3).OnParseProp += ewd;
+            ((SysActionResult)callee_3).OnParseProp += ignoreCircularPropHandler;
         }
 
         // handling no circular jsobj
@@ -151,11 +151,11 @@ namespace MELVABEX.Controllers
         private static void SimplifyUserProp(object ret)
         {
             object callee_2 = ret;
-            if (ewf == null)
+            if (userPropHandler == null)
             {
-                ewf = new EventHandler<ParsePropEventArgs>(OnParseUserProp);
+                userPropHandler = new EventHandler<ParsePropEventArgs>(OnParseUserProp);
             }
-            ((SysActionResult)callee_2).OnParseProp += ewf;
+            ((SysActionResult)callee_2).OnParseProp += userPropHandler;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -184,11 +184,11 @@ namespace MELVABEX.Controllers
         private static void SimplifyUserPropForQuery(object ret)
         {
             object callee_2 = ret;
-            if (ewh == null)
+            if (userPropForQueryHandler == null)
             {
-                ewh = new EventHandler<ParsePropEventArgs>(OnParseUserPropForQuery);
+                userPropForQueryHandler = new EventHandler<ParsePropEventArgs>(OnParseUserPropForQuery);
             }
-            ((SysActionResult)callee_2).OnParseProp += ewh;
+            ((SysActionResult)callee_2).OnParseProp += userPropForQueryHandler;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -240,11 +240,11 @@ namespace MELVABEX.Controllers
         private static void KeepNullAmounts(object ret)
         {
             object callee_2 = ret;
-            if (ewl == null)
+            if (nullAmountPropHandler == null)
             {
-                ewl = new EventHandler<ParsePropEventArgs>(OnParseNullAmountProp);
+                nullAmountPropHandler = new EventHandler<ParsePropEventArgs>(OnParseNullAmountProp);
             }
-            ((SysActionResult2)callee_2).OnParseProp += ewl;
+            ((SysActionResult2)callee_2).OnParseProp += nullAmountPropHandler;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -12,7 +12,7 @@ namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController
     {
-        private Action<SysActionResult> fha, fhc, fhe;
+        private Action<SysActionResult> articlesDetailParser, articlesTypeDetailParser, articlesAboutParser;
 
         #region 新闻信息
 
@@ -71,11 +71,11 @@ namespace MELVABEX.Controllers
                     : model.Tokens + "," + empId;
             }
             model.Update();
-            if (fha == null)
+            if (articlesDetailParser == null)
             {
-                fha = ParseAddByAction;
+                articlesDetailParser = ParseAddByAction;
             }
-            return ToJson(true, "", "model", model, fha);
+            return ToJson(true, "", "model", model, articlesDetailParser);
         }
 
         /// <summary>
@@ -112,11 +112,11 @@ namespace MELVABEX.Controllers
         [AcceptVerbs(HttpVerbs.Get)]
         public ActionResult ArticlesTypeDetail(ArticlesType model, long id)
         {
-            if (fhc == null)
+            if (articlesTypeDetailParser == null)
             {
-                fhc = ParseAddByAction;
+                articlesTypeDetailParser = ParseAddByAction;
             }
-            return ToJson(true, "", "model", model, fhc);
+            return ToJson(true, "", "model", model, articlesTypeDetailParser);
         }
 
         /// <summary>
@@ -131,11 +131,11 @@ namespace MELVABEX.Controllers
             var result = query.Where(a => a.InRecycleBin == false
                                           && a.TypeId == typeid
                                           && a.Id != articlesid).OrderByDescending(a => a.Id).Take(topn);
-            if (fhe == null)
+            if (articlesAboutParser == null)
             {
-                fhe = ParseAddByAction;
+                articlesAboutParser = ParseAddByAction;
             }
-            return ToJson(true, "", "model", result, fhe);
+            return ToJson(true, "", "model", result, articlesAboutParser);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController
     {
-        private Action<SysActionResult> fgy;
+        private Action<SysActionResult> articlesNoticeParser;
 
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         public ActionResult ArticlesNotic(ICBCRMQueryFactory factory)
@@ -29,17 +29,17 @@ namespace MELVABEX.Controllers
             proList = factory.Query<Articles>(false, new DataAuthAdapterMetaData(4020100L, "AddUserId", "")).Where(x => x.InRecycleBin == false && x.Category.Contains("项目")).OrderByDescending(x => x.AddTime).Take(4).ToList();
 
             hotList = factory.Query<Articles>(false, new DataAuthAdapterMetaData(4020100L, "AddUserId", "")).Where(x => x.InRecycleBin == false && x.Category.Contains("热点")).OrderByDescending(x => x.AddTime).Take(10).ToList();
-            // fgy is set to the AddBy parser the first time, before being passed to ToJson.
-            if (fgy == null)
+            // articlesNoticeParser is set to the AddBy parser the first time, before being passed to ToJson.
+            if (articlesNoticeParser == null)
             {
-                fgy = ParseAddByAction;
+                articlesNoticeParser = ParseAddByAction;
             }
             return ToJson(true, "", "", new
             {
                 noticeList = noticeList,
                 proList = proList,
                 hotList = hotList
-            }, fgy);
+            }, articlesNoticeParser);
         }
         //新增新闻
         [HttpPost]

@@ -23,7 +23,7 @@ namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController
     {
-        private static Action<SysActionResult> fin;
+        private static Action<SysActionResult> fixedAssetsViewListParser;
 
         /// <summary>
         /// 固定资产列表：台账、财务、我的资产等视图共用的查询
@@ -288,7 +288,7 @@ namespace MELVABEX.Controllers
                 FixedAssetsConfigList = cl,
                 FixedAssetsFlowList = fs,
                 FixedAssetsDepreciationList = dd
-            }, fin);
+            }, fixedAssetsViewListParser);
 
         }
         /// <summary>

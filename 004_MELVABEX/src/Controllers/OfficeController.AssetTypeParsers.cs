@@ -7,8 +7,8 @@ namespace MELVABEX.Controllers
 {
     public partial class OfficeController : BaseController
     {
-        private static EventHandler<ParsePropEventArgs> fiu, fix, fiz, fjb;
-        private static EventHandler<ParseEntityEventArgs> fiw;
+        private static EventHandler<ParsePropEventArgs> creatorPropHandler, fixedAssetsTypePropHandler, userPropsHandler, creatorAndFixedAssetsPropHandler;
+        private static EventHandler<ParseEntityEventArgs> fixedAssetsTypeEntityHandler;
 
         /// <summary>
         /// Handles both Creator and FixedAssets in one handler, so one subscription covers reply
@@ -61,11 +61,11 @@ namespace MELVABEX.Controllers
         {
             // The delegate is created once and cached in a static field, so every reply subscribes
             // the same instance and one handler object serves all requests.
-            if (fiu == null)
+            if (creatorPropHandler == null)
             {
-                fiu = new EventHandler<ParsePropEventArgs>(ParseCreatorProp);
+                creatorPropHandler = new EventHandler<ParsePropEventArgs>(ParseCreatorProp);
             }
-            ((SysActionResult)ret).OnParseProp += fiu;
+            ((SysActionResult)ret).OnParseProp += creatorPropHandler;
         }
 
         private static void ParseCreatorProp(object sender, ParsePropEventArgs args)
@@ -86,16 +86,16 @@ namespace MELVABEX.Controllers
 
         private static void AttachFixedAssetsTypeParsers(object ret)
         {
-            if (fiw == null)
+            if (fixedAssetsTypeEntityHandler == null)
             {
-                fiw = new EventHandler<ParseEntityEventArgs>(ParseFixedAssetsTypeEntity);
+                fixedAssetsTypeEntityHandler = new EventHandler<ParseEntityEventArgs>(ParseFixedAssetsTypeEntity);
             }
-            ((SysActionResult)ret).OnParseEntity += fiw;
-            if (fix == null)
+            ((SysActionResult)ret).OnParseEntity += fixedAssetsTypeEntityHandler;
+            if (fixedAssetsTypePropHandler == null)
             {
-                fix = new EventHandler<ParsePropEventArgs>(ParseFixedAssetsTypeProp);
+                fixedAssetsTypePropHandler = new EventHandler<ParsePropEventArgs>(ParseFixedAssetsTypeProp);
             }
-            ((SysActionResult)ret).OnParseProp += fix;
+            ((SysActionResult)ret).OnParseProp += fixedAssetsTypePropHandler;
         }
 
         private static void ParseFixedAssetsTypeEntity(object sender, ParseEntityEventArgs args)
@@ -156,11 +156,11 @@ namespace MELVABEX.Controllers
 
         private static void AttachUserPropsParser(object ret)
         {
-            if (fiz == null)
+            if (userPropsHandler == null)
             {
-                fiz = new EventHandler<ParsePropEventArgs>(ParseUserProps);
+                userPropsHandler = new EventHandler<ParsePropEventArgs>(ParseUserProps);
             }
-            ((SysActionResult)ret).OnParseProp += fiz;
+            ((SysActionResult)ret).OnParseProp += userPropsHandler;
         }
 
         /// <summary>
@@ -211,11 +211,11 @@ namespace MELVABEX.Controllers
 
         private static void AttachPropParser(object ret)
         {
-            if (fjb == null)
+            if (creatorAndFixedAssetsPropHandler == null)
             {
-                fjb = new EventHandler<ParsePropEventArgs>(ParseCreatorAndFixedAssetsProp);
+                creatorAndFixedAssetsPropHandler = new EventHandler<ParsePropEventArgs>(ParseCreatorAndFixedAssetsProp);
             }
-            ((SysActionResult)ret).OnParseProp += fjb;
+            ((SysActionResult)ret).OnParseProp += creatorAndFixedAssetsPropHandler;
         }
     }
 }

@@ -145,11 +145,11 @@ namespace MELVABEX.Controllers
             }
         }
 
-        private static System.EventHandler<ParsePropEventArgs> fla;
+        private static System.EventHandler<ParsePropEventArgs> deletePropHandler;
 
         private static void AttachDeleteParser(object ret)
         {
-            ((SysActionResult)ret).OnParseProp += fla;
+            ((SysActionResult)ret).OnParseProp += deletePropHandler;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace MELVABEX.Controllers
     /// </summary>
     public partial class OfficeController : BaseController
     {
-        private Action<SysActionResult> fhm, fho, fhq, fhs, fhu;
+        private Action<SysActionResult> calendarDetailParser, categoryListParser, categoryDetailParser, categoryAddParser, categoryEditParser;
 
         /// <summary>
         /// 删除信息评论
@@ -126,11 +126,11 @@ namespace MELVABEX.Controllers
         [SysLogFilter("查看日程行动详情")]
         public ActionResult CalendarDetail(Calendars model, long id)
         {
-            if (fhm == null)
+            if (calendarDetailParser == null)
             {
-                fhm = new Action<SysActionResult>(ParseAddByAction);
+                calendarDetailParser = new Action<SysActionResult>(ParseAddByAction);
             }
-            return this.ToJson(true, "", "alert", model, fhm);
+            return this.ToJson(true, "", "alert", model, calendarDetailParser);
         }
 
         /// <summary>
@@ -253,11 +253,11 @@ namespace MELVABEX.Controllers
         public ActionResult Category(ICBCRMQueryFactory factory)
         {
             var list = factory.Create<CalCategory>().OrderBy(m => m.Id);
-            if (fho == null)
+            if (categoryListParser == null)
             {
-                fho = new Action<SysActionResult>(ParseAddByAction);
+                categoryListParser = new Action<SysActionResult>(ParseAddByAction);
             }
-            return this.ToJson(true, "", "alert", list, fho);
+            return this.ToJson(true, "", "alert", list, categoryListParser);
         }
 
         /// <summary>
@@ -270,11 +270,11 @@ namespace MELVABEX.Controllers
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         public ActionResult CategoryDetail(CalCategory model, long id)
         {
-            if (fhq == null)
+            if (categoryDetailParser == null)
             {
-                fhq = new Action<SysActionResult>(ParseAddByAction);
+                categoryDetailParser = new Action<SysActionResult>(ParseAddByAction);
             }
-            return this.ToJson(true, "", "alert", model, fhq);
+            return this.ToJson(true, "", "alert", model, categoryDetailParser);
         }
 
         /// <summary>
@@ -289,11 +289,11 @@ namespace MELVABEX.Controllers
         {
             model.Save(null);
             var list = factory.Create<CalCategory>().OrderBy(m => m.Id).ToList();
-            if (fhs == null)
+            if (categoryAddParser == null)
             {
-                fhs = new Action<SysActionResult>(ParseAddByAction);
+                categoryAddParser = new Action<SysActionResult>(ParseAddByAction);
             }
-            return this.ToJson(true, "添加成功", "alert", list, fhs);
+            return this.ToJson(true, "添加成功", "alert", list, categoryAddParser);
         }
 
         /// <summary>
@@ -309,11 +309,11 @@ namespace MELVABEX.Controllers
         {
             model.Update();
             var list = factory.Create<CalCategory>().OrderBy(m => m.Id);
-            if (fhu == null)
+            if (categoryEditParser == null)
             {
-                fhu = new Action<SysActionResult>(ParseAddByAction);
+                categoryEditParser = new Action<SysActionResult>(ParseAddByAction);
             }
-            return this.ToJson(true, "保存成功", "alert", list, fhu);
+            return this.ToJson(true, "保存成功", "alert", list, categoryEditParser);
         }
     }
 }

@@ -243,7 +243,7 @@ namespace MELVABEX.Controllers
         #endregion
 
         #region 外出登记
-        private static EventHandler<ParsePropEventArgs> fgv, fgx, fgz, fjh;
+        private static EventHandler<ParsePropEventArgs> booleanPropHandler, userInfoPropHandler, extraPropHandler, extraPropParser;
 
         /// <summary>
         /// The delegate is built once and kept in a static field, so every result gets the same
@@ -252,7 +252,7 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void AttachBooleanPropHandler(object ret)
         {
-            ((SysActionResult)ret).OnParseProp += fgv ?? (fgv = ParseBooleanProp);
+            ((SysActionResult)ret).OnParseProp += booleanPropHandler ?? (booleanPropHandler = ParseBooleanProp);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ParseBooleanProp(object sender, ParsePropEventArgs args)
@@ -268,7 +268,7 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void AttachUserInfoHandler(object ret)
         {
-            ((SysActionResult)ret).OnParseProp += fgx ?? (fgx = ParseUserInfoProp);
+            ((SysActionResult)ret).OnParseProp += userInfoPropHandler ?? (userInfoPropHandler = ParseUserInfoProp);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ParseUserInfoProp(object sender, ParsePropEventArgs args)
@@ -299,7 +299,7 @@ namespace MELVABEX.Controllers
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void AttachExtraPropHandler(object ret)
         {
-            ((SysActionResult)ret).OnParseProp += fgz ?? (fgz = fjh);
+            ((SysActionResult)ret).OnParseProp += extraPropHandler ?? (extraPropHandler = extraPropParser);
         }
         #endregion
     }

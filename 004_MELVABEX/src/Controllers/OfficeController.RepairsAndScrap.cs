@@ -139,7 +139,7 @@ namespace MELVABEX.Controllers
             public List<FixedAssets> alist;
             public DateTime AddTime;
             public int y;
-            public int mh;
+            public int month;
             public int d;
             public string BillNo;
             public MemberShip user;

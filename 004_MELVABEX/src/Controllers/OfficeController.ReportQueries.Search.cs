@@ -36,7 +36,7 @@ namespace MELVABEX.Controllers
             return MELVABEXSessionManager.Identity().Current;
         }
 
-        private class bay<T1, T2, T3, T4>
+        private class UserEntry<T1, T2, T3, T4>
         {
             public T3 FullName { get; set; }
         }

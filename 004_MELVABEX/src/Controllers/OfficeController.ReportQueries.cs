@@ -83,7 +83,7 @@ namespace MELVABEX.Controllers
 
         #region 重写解析json方法
         //解析实体、属性颁发事件
-        void foe(object sender, ParsePropEventArgs args)
+        void ParseUserGroupProp(object sender, ParsePropEventArgs args)
         {
             if (args.PropName.Equals("User"))
             {
@@ -142,7 +142,7 @@ namespace MELVABEX.Controllers
                 {
                     if (us==null) {
                         us = new List<User> { };
-                        Action<bay<long, Group, string, int>> action = delegate(bay<long, Group, string, int> mm)
+                        Action<UserEntry<long, Group, string, int>> action = delegate(UserEntry<long, Group, string, int> mm)
                         {
                             unames.Add(mm.FullName);
                             model.SendToList.Add(mm);
@@ -539,7 +539,7 @@ namespace MELVABEX.Controllers
                 if (args.PropName.Equals("text"))
                 {
 
-                    args.JObject.Add("text", jbv((args.Val is Email) ? ((Email)args.Val).Id : (((Contacts)args.Val).Id)));
+                    args.JObject.Add("text", ToTextJson((args.Val is Email) ? ((Email)args.Val).Id : (((Contacts)args.Val).Id)));
 
                     args.Handled = true;
                 }
@@ -556,7 +556,7 @@ namespace MELVABEX.Controllers
         /// [object] 需要向json添加的单属性
         /// </summary>
         /// <returns></returns>
-        private JObject jbv(object o)
+        private JObject ToTextJson(object o)
         {
             JObject jm = new JObject();
             jm.Add("text", new JValue(o));
@@ -620,7 +620,7 @@ namespace MELVABEX.Controllers
         public JsonResult GetSalesOpportunitiesBySalesPlan()
         {
             SearchProp prop = new SearchProp(0, 0);
-            prop.AddParse(foe);
+            prop.AddParse(ParseUserGroupProp);
             return Json(oService.Search<SalesOpportunities>(this, prop), JsonRequestBehavior.AllowGet);
         }
         /// <summary>
@@ -630,7 +630,7 @@ namespace MELVABEX.Controllers
         public JsonResult GetSaleCustomerName()
         {
             SearchProp prop = new SearchProp(0, 0);
-            prop.AddParse(foe);
+            prop.AddParse(ParseUserGroupProp);
             return Json(oService.Search<SalesOpportunities>(this, prop), JsonRequestBehavior.AllowGet);
 
         }

@@ -39,11 +39,11 @@ namespace MELVABEX.Controllers
             result.OnParseProp += SkipUserMember;
         }
 
-        private static System.EventHandler<ParsePropEventArgs> fkn;
+        private static System.EventHandler<ParsePropEventArgs> booksPropHandler;
 
         private static void AddBooksParseHandler(SysActionResult result)
         {
-            result.OnParseProp += fkn;
+            result.OnParseProp += booksPropHandler;
         }
 
         /// <summary>

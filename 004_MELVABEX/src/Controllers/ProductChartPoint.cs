@@ -2,12 +2,12 @@ namespace MELVABEX.Controllers
 {
     /// <summary>
     /// A point of the product statistics' line charts (`ProductController.ChartPoints.cs` builds them as
-    /// <c>bby&lt;string, decimal, string&gt;(label, value, tooltext)</c>, a decompiled anonymous type): the x label,
+    /// <c>ProductChartPoint&lt;string, decimal, string&gt;(label, value, tooltext)</c>, a decompiled anonymous type): the x label,
     /// the value (the series' points are <c>{ value }</c>, `ProductSaleGrowUpLine`) and the hover text "date/series/value".
     /// </summary>
-    internal sealed class bby<TLabel, TValue, TToolText>
+    internal sealed class ProductChartPoint<TLabel, TValue, TToolText>
     {
-        public bby(TLabel label, TValue value, TToolText tooltext)
+        public ProductChartPoint(TLabel label, TValue value, TToolText tooltext)
         {
             this.label = label;
             this.value = value;

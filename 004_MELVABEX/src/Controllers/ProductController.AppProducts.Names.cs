@@ -74,9 +74,9 @@ namespace MELVABEX.Controllers
         SLA_竞争价格审核 = 1
     }
 
-    public class bcc<TA, TB, TC>
+    public class BrandProductRow<TA, TB, TC>
     {
-        public bcc(TA id, TB name, TC providerIds) { this.id = id; this.name = name; ProviderIds = providerIds; }
+        public BrandProductRow(TA id, TB name, TC providerIds) { this.id = id; this.name = name; ProviderIds = providerIds; }
         public TA id { get; private set; }
         public TB name { get; private set; }
         public TC ProviderIds { get; private set; }

@@ -155,7 +155,7 @@ namespace MELVABEX.Controllers
             {
                 User user = ret.item as User;
                 var htm = from m in SysProduct.ProductListByBrand(user.Id, id, pageIndex, len, cateids, deptid)
-                          select new bcc<long, string, string>(m.Id, m.Name, m.ProviderIds);
+                          select new BrandProductRow<long, string, string>(m.Id, m.Name, m.ProviderIds);
                 /*******4.0说明：var htm中:m.ProviderIds是str类型数据，m.ProviderIds != "" 为empty，
                  * m.ProviderIds为null*****/
                 int dataTotal = htm.Count();

@@ -102,7 +102,7 @@ namespace MELVABEX.Controllers
     }
 
     /// <summary>A shown row of four joined records.</summary>
-    public class awx<TX, TY, TZ, TW>
+    public class JoinedRow<TX, TY, TZ, TW>
     {
         public TX x;
     }

@@ -413,8 +413,8 @@ namespace MELVABEX.Controllers
                 PublicHelper.OutQueryExcel<StorageOutAndIn>(tran, "出入库记录一览", true, ret.ParsePropHandlers() + PublicHelper.ObjResolver_AddLeft("__", PropIndex.MakerIDName, PropIndex.Auditor));
                 var idsList = new List<long>();
                 // The list shown by the export above supplies the check ids. Its items must be
-                // awx<StorageCheck, Group, User, User>, or the foreach cast throws.
-                foreach (awx<StorageCheck, Group, User, User> item in ret.AnyShow["list"])
+                // JoinedRow<StorageCheck, Group, User, User>, or the foreach cast throws.
+                foreach (JoinedRow<StorageCheck, Group, User, User> item in ret.AnyShow["list"])
                 {
                     idsList.Add(item.x.Id);
                 }
@@ -476,7 +476,7 @@ namespace MELVABEX.Controllers
                 });
                 PublicHelper.OutQueryExcel<StorageOutAndIn>(tran, "出入库记录一览", true, ret.ParsePropHandlers() + PublicHelper.ObjResolver_AddLeft("__", PropIndex.MakerIDName, PropIndex.Auditor));
                 var idsList = new List<long>();
-                foreach (awx<StorageCheck, Group, User, User> item in ret.AnyShow["list"])
+                foreach (JoinedRow<StorageCheck, Group, User, User> item in ret.AnyShow["list"])
                 {
                     idsList.Add(item.x.Id);
                 }

@@ -31,7 +31,7 @@ namespace MELVABEX.Controllers
         /// <summary>
         /// Builds one chart point per slot of the chosen period. state 0 gives days, 1 gives hours,
         /// 2 gives weekdays, 3 gives three months and 4 gives twelve months. Any other state
-        /// returns an empty list. Each point is a bby holding a label, the value taken from dt, and
+        /// returns an empty list. Each point is a ProductChartPoint holding a label, the value taken from dt, and
         /// a tag "Time/str/value" used for drill-down. When show is false, or IsNo is true, the
         /// range comes from bTime/eTime; otherwise it comes from starTime/endTime. All of these
         /// strings are parsed with Convert.ToDateTime, so they must parse under the current
@@ -102,7 +102,7 @@ namespace MELVABEX.Controllers
                             }
                             // num.ToString("0") rounds the value to a whole number inside the tag
                             // only. The point itself keeps the full decimal.
-                            Data.Add(new bby<string, decimal, string>(newTime + "日", num, Time + "/" + str + "/" + num.ToString("0")));
+                            Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "日", num, Time + "/" + str + "/" + num.ToString("0")));
 
                         }
                     }
@@ -137,7 +137,7 @@ namespace MELVABEX.Controllers
                                         }
                                     }
                                 }
-                                Data.Add(new bby<string, decimal, string>(newTime + "日", num, Time + "/" + str + "/" + num.ToString("0")));
+                                Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "日", num, Time + "/" + str + "/" + num.ToString("0")));
 
                             }
                         }
@@ -172,7 +172,7 @@ namespace MELVABEX.Controllers
                                         }
                                     }
                                 }
-                                Data.Add(new bby<string, decimal, string>(newTime + "日", num, Time + "/" + str + "/" + num.ToString("0")));
+                                Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "日", num, Time + "/" + str + "/" + num.ToString("0")));
 
                             }
                         }
@@ -207,7 +207,7 @@ namespace MELVABEX.Controllers
                                     }
                                 }
                             }
-                            Data.Add(new bby<string, decimal, string>(newTime + "时", num, Time + "/" + str + "/" + num.ToString("0")));
+                            Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "时", num, Time + "/" + str + "/" + num.ToString("0")));
                         }
                     }
                     else
@@ -237,7 +237,7 @@ namespace MELVABEX.Controllers
                                         }
                                     }
                                 }
-                                Data.Add(new bby<string, decimal, string>(newTime + "时", num, Time + "/" + str + "/" + num.ToString("0")));
+                                Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "时", num, Time + "/" + str + "/" + num.ToString("0")));
                             }
                         }
                         else
@@ -265,7 +265,7 @@ namespace MELVABEX.Controllers
                                         }
                                     }
                                 }
-                                Data.Add(new bby<string, decimal, string>(newTime + "时", num, Time + "/" + str + "/" + num.ToString("0")));
+                                Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "时", num, Time + "/" + str + "/" + num.ToString("0")));
                             }
                         }
                     }
@@ -302,7 +302,7 @@ namespace MELVABEX.Controllers
                                     }
                                 }
                             }
-                            Data.Add(new bby<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
+                            Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
                         }
                     }
                     else
@@ -333,7 +333,7 @@ namespace MELVABEX.Controllers
                                         }
                                     }
                                 }
-                                Data.Add(new bby<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
+                                Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
 
                             }
                         }
@@ -363,7 +363,7 @@ namespace MELVABEX.Controllers
                                         }
                                     }
                                 }
-                                Data.Add(new bby<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
+                                Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
 
                             }
                         }
@@ -402,7 +402,7 @@ namespace MELVABEX.Controllers
                                     }
                                 }
                             }
-                            Data.Add(new bby<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
+                            Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
                         }
                     }
                     else
@@ -435,7 +435,7 @@ namespace MELVABEX.Controllers
                                         }
                                     }
                                 }
-                                Data.Add(new bby<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
+                                Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
                             }
 
                         }
@@ -466,7 +466,7 @@ namespace MELVABEX.Controllers
                                         }
                                     }
                                 }
-                                Data.Add(new bby<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
+                                Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "月", num, Time + "/" + str + "/" + num.ToString("0")));
                             }
                         }
                     }
@@ -504,7 +504,7 @@ namespace MELVABEX.Controllers
                                     }
                                 }
                             }
-                            Data.Add(new bby<string, decimal, string>(newTime, num, Time + "/" + str + "/" + num.ToString("0")));
+                            Data.Add(new ProductChartPoint<string, decimal, string>(newTime, num, Time + "/" + str + "/" + num.ToString("0")));
 
                         }
                     }
@@ -535,7 +535,7 @@ namespace MELVABEX.Controllers
                                         }
                                     }
                                 }
-                                Data.Add(new bby<string, decimal, string>(newTime, num, Time + "/" + str + "/" + num.ToString("0")));
+                                Data.Add(new ProductChartPoint<string, decimal, string>(newTime, num, Time + "/" + str + "/" + num.ToString("0")));
                             }
                         }
                         else
@@ -564,7 +564,7 @@ namespace MELVABEX.Controllers
                                         }
                                     }
                                 }
-                                Data.Add(new bby<string, decimal, string>(newTime + "日", num, Time + "/" + str + "/" + num.ToString("0")));
+                                Data.Add(new ProductChartPoint<string, decimal, string>(newTime + "日", num, Time + "/" + str + "/" + num.ToString("0")));
                             }
                         }
                     }

@@ -10,7 +10,7 @@ namespace MELVABEX.Controllers
 {
     public partial class ProductController : BaseController
     {
-        private sealed partial class agi
+        private sealed partial class OfferParseScope
         {
             public List<DocumentaryOffer> dlist;
             public List<Customer> clist;
@@ -22,7 +22,7 @@ namespace MELVABEX.Controllers
             /// </summary>
             /// <param name="sender"></param>
             /// <param name="args"></param>
-            public void gcp(object sender, ParsePropEventArgs args)
+            public void AddOfferFields(object sender, ParsePropEventArgs args)
             {
                 // Runs for every parsed property but only acts on one property name; any other
                 // property passes through unchanged.
@@ -80,33 +80,33 @@ namespace MELVABEX.Controllers
             #endregion
         }
 
-        private sealed class agl
+        private sealed class OfferProductScope
         {
-            public agi gcw;
+            public OfferParseScope parseScope;
             public DocumentaryOfferProducts item;
 
             /// <summary>
             /// Predicate matching an offer to the offer id held by the current product row.
             /// </summary>
-            public bool gcx(DocumentaryOffer p)
+            public bool IsItemOfferMatch(DocumentaryOffer p)
             {
                 return p.Id == item.DocumentaryOffer;
             }
         }
 
         /// <summary>The contract detail being turned into a message row, and its contract.</summary>
-        private sealed class agn
+        private sealed class ContractDetailScope
         {
-            public agm gda;
+            public ContractMsgCollector collector;
             public ContractDetails m;
             public Contract ContractModel;
 
-            public bool gdb(Contract p) { return m.Contract != null && p.Id == m.Contract.Id; }
-            public bool gdc(Customer c) { return ContractModel.Customer != null && c.Id == ContractModel.Customer.Id; }
-            public bool gdd(User u) { return u.Id == ContractModel.MySignPersion; }
+            public bool IsDetailContractMatch(Contract p) { return m.Contract != null && p.Id == m.Contract.Id; }
+            public bool IsContractCustomerMatch(Customer c) { return ContractModel.Customer != null && c.Id == ContractModel.Customer.Id; }
+            public bool IsSignPersonMatch(User u) { return u.Id == ContractModel.MySignPersion; }
         }
 
-        private sealed partial class agm
+        private sealed partial class ContractMsgCollector
         {
             public DateTime beginTime;
             public DateTime endTime;
@@ -125,10 +125,10 @@ namespace MELVABEX.Controllers
             /// Builds one message row per contract detail and always appends it, even when no
             /// contract is linked.
             /// </summary>
-            public void gcy(ContractDetails m)
+            public void AddContractDetailMsg(ContractDetails m)
             {
-                agn scope = new agn();
-                scope.gda = this;
+                ContractDetailScope scope = new ContractDetailScope();
+                scope.collector = this;
                 scope.m = m;
 
                 ProductMsgList msg = new ProductMsgList();
@@ -140,7 +140,7 @@ namespace MELVABEX.Controllers
 
                 // The first matching contract is used; with none, only the time fields and the
                 // fixed text are set.
-                scope.ContractModel = plist.Where(scope.gdb).FirstOrDefault();
+                scope.ContractModel = plist.Where(scope.IsDetailContractMatch).FirstOrDefault();
                 if (scope.ContractModel != null)
                 {
                     Contract contract = (Contract)scope.ContractModel;
@@ -148,14 +148,14 @@ namespace MELVABEX.Controllers
                     msg.ContractId = contract.Id.ToString();
 
                     // The customer id and name are only filled when the customer exists in clist.
-                    Customer cus = clist.Where(scope.gdc).FirstOrDefault();
+                    Customer cus = clist.Where(scope.IsContractCustomerMatch).FirstOrDefault();
                     if (cus != null)
                     {
                         msg.CustomerId = contract.Customer.Id.ToString();
                         msg.Customer = cus.Name;
                     }
 
-                    User us = ulist.Where(scope.gdd).FirstOrDefault();
+                    User us = ulist.Where(scope.IsSignPersonMatch).FirstOrDefault();
                     if (us != null)
                     {
                         msg.UserName = us.FullName;

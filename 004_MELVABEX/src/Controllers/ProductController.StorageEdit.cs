@@ -25,10 +25,10 @@ namespace MELVABEX.Controllers
             model.Save();
             if (spacelist != null && spacelist.Count > 0)
             {
-                spacelist.ForEach(gen);
+                spacelist.ForEach(SaveNewSpace);
                 factory.Repository.SubmitChange();
             }
-           void gen(StorageSpace t)
+           void SaveNewSpace(StorageSpace t)
             {
                 t.StorageId = model.Id;
                 t.Save();
@@ -51,19 +51,19 @@ namespace MELVABEX.Controllers
             model.Update();
             var dspacelist = factory.Create<StorageSpace>(false).Where(p => p.StorageId == id).ToList();
             if (spacelist == null) spacelist = new List<StorageSpace>();
-            dspacelist.ForEach(geo);
+            dspacelist.ForEach(RecycleDroppedSpace);
             if (spacelist.Count > 0)
             {
-                spacelist.ForEach(gep);
+                spacelist.ForEach(SaveOrUpdateSpace);
                 factory.Repository.SubmitChange();
             }
-           void geo(StorageSpace t)
+           void RecycleDroppedSpace(StorageSpace t)
             {
                 var vsp = spacelist.FirstOrDefault(p => p.Id == t.Id);
                 if (vsp == null)
                     t.InRecycleBin = true;
             }
-            void gep(StorageSpace t)
+            void SaveOrUpdateSpace(StorageSpace t)
             {
                 var vsp = dspacelist.FirstOrDefault(p => t.Id == p.Id);
                 t.StorageId = model.Id;

@@ -154,7 +154,7 @@ namespace MELVABEX.Controllers
 					num++;
 				}
 			}
-			return (model != null) ? ToJson(true, "", "", model, gxf) : ToJson(false, "", "该客户服务不存在", null, null);
+			return (model != null) ? ToJson(true, "", "", model, AttachAddByParser) : ToJson(false, "", "该客户服务不存在", null, null);
 		}
 	}
 }

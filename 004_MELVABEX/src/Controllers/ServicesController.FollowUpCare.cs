@@ -139,7 +139,7 @@ namespace MELVABEX.Controllers
                 }
             }
 
-            return ToJson(true, string.Empty, "", model, gxf);
+            return ToJson(true, string.Empty, "", model, AttachAddByParser);
         }
 
         /// <summary>

@@ -92,7 +92,7 @@ namespace MELVABEX.Controllers
                     }
                 }
             }
-            return ToJson(true, "", "", model.model, gxf);
+            return ToJson(true, "", "", model.model, AttachAddByParser);
         }
 
 

@@ -36,11 +36,11 @@ namespace MELVABEX.Controllers
             }
             // The callback is built once and kept in the field, so later requests reuse the same
             // delegate.
-            if (gwl == null)
+            if (disposeAddParser == null)
             {
-                gwl = new Action<SysActionResult>(gxf);
+                disposeAddParser = new Action<SysActionResult>(AttachAddByParser);
             }
-            return ToJson(true, "", "success", List, gwl);
+            return ToJson(true, "", "success", List, disposeAddParser);
         }
 
         [SysLogFilter("编辑客户服务处理结果")]
@@ -63,11 +63,11 @@ namespace MELVABEX.Controllers
             }
             
             // The delegate is created on first use and then cached, as in the add action.
-            if (gwn == null)
+            if (disposeEditParser == null)
             {
-                gwn = new Action<SysActionResult>(gxf);
+                disposeEditParser = new Action<SysActionResult>(AttachAddByParser);
             }
-            return ToJson(true, "", "success", List, gwn);
+            return ToJson(true, "", "success", List, disposeEditParser);
         }
 
         [SysLogFilter("删除客户服务处理结果")]
@@ -82,22 +82,22 @@ namespace MELVABEX.Controllers
             model.Delete();
             factory.Repository.SubmitChange();
             List = factory.Create<DisposeDetail>().Where(p => p.ServeId == serveId).ToList();
-            if (gwp == null)
+            if (disposeDeleteParser == null)
             {
-                gwp = new Action<SysActionResult>(gxf);
+                disposeDeleteParser = new Action<SysActionResult>(AttachAddByParser);
             }
-            return ToJson(true, "", "success", List, gwp);
+            return ToJson(true, "", "success", List, disposeDeleteParser);
         }
 
         [SysLogFilter("查看客户服务处理结果详情")]
         [AcceptVerbs(HttpVerbs.Get | HttpVerbs.Post)]
         public ActionResult CServicesDisposeDetail(DisposeDetail model, long id)
         {
-            if (gwr == null)
+            if (disposeDetailParser == null)
             {
-                gwr = new Action<SysActionResult>(gxf);
+                disposeDetailParser = new Action<SysActionResult>(AttachAddByParser);
             }
-            return ToJson(true, "", "success", model, gwr);
+            return ToJson(true, "", "success", model, disposeDetailParser);
         }
         #endregion
 
@@ -222,10 +222,10 @@ namespace MELVABEX.Controllers
 
         #endregion
 
-        private static Action<SysActionResult> gwl, gwn, gwp, gwr;
+        private static Action<SysActionResult> disposeAddParser, disposeEditParser, disposeDeleteParser, disposeDetailParser;
 
         /// <summary>处理结果列表输出时，添加人只给出账号、姓名和 Id</summary>
-        private static void gxf(SysActionResult ret)
+        private static void AttachAddByParser(SysActionResult ret)
         {
             ret.OnParseProp += (sender, args) =>
             {

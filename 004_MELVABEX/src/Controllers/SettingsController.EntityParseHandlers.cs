@@ -12,9 +12,9 @@ namespace MELVABEX.Controllers
         #region 用户 User
 
         // The cached delegates of the helpers below (as the decompiled code keeps them).
-        private static EventHandler<ParseEntityEventArgs> hbk, hbt;
-        private static EventHandler<ParsePropEventArgs> hbl, hbu;
-        private static Func<User, long> hbw;
+        private static EventHandler<ParseEntityEventArgs> groupOrRoleEntityHandler, userListEntityHandler;
+        private static EventHandler<ParsePropEventArgs> userPropHandler, postPropHandler;
+        private static Func<User, long> userIdSelector;
 
         private static void OnParseUserLinkProp(object sender, ParsePropEventArgs args)
         {
@@ -38,16 +38,16 @@ namespace MELVABEX.Controllers
             // The delegate is created once and cached in a static field. Each call still
             // subscribes it again, so calling this twice on the same result runs the handlers
             // twice.
-            if (hbk == null)
+            if (groupOrRoleEntityHandler == null)
             {
-                hbk = new EventHandler<ParseEntityEventArgs>(OnParseGroupOrRoleEntity);
+                groupOrRoleEntityHandler = new EventHandler<ParseEntityEventArgs>(OnParseGroupOrRoleEntity);
             }
-            ret.OnParseEntity += hbk;
-            if (hbl == null)
+            ret.OnParseEntity += groupOrRoleEntityHandler;
+            if (userPropHandler == null)
             {
-                hbl = new EventHandler<ParsePropEventArgs>(OnParseUserProp);
+                userPropHandler = new EventHandler<ParsePropEventArgs>(OnParseUserProp);
             }
-            ret.OnParseProp += hbl;
+            ret.OnParseProp += userPropHandler;
         }
 
         /// <summary>
@@ -121,16 +121,16 @@ namespace MELVABEX.Controllers
         private static void AttachUserListHandlers(SysActionResult act)
         {
             // Same caching as the user handlers. Subscription is repeated on every call.
-            if (hbt == null)
+            if (userListEntityHandler == null)
             {
-                hbt = new EventHandler<ParseEntityEventArgs>(OnParseUserListEntity);
+                userListEntityHandler = new EventHandler<ParseEntityEventArgs>(OnParseUserListEntity);
             }
-            act.OnParseEntity += hbt;
-            if (hbu == null)
+            act.OnParseEntity += userListEntityHandler;
+            if (postPropHandler == null)
             {
-                hbu = new EventHandler<ParsePropEventArgs>(OnParsePostProp);
+                postPropHandler = new EventHandler<ParsePropEventArgs>(OnParsePostProp);
             }
-            act.OnParseProp += hbu;
+            act.OnParseProp += postPropHandler;
         }
 
         private static void OnParseUserListEntity(object sender, ParseEntityEventArgs args)
@@ -195,43 +195,43 @@ namespace MELVABEX.Controllers
         /// The same list is mutated and returned, so this works as an accumulator across many
         /// backups. A backup with no ActionBy (0, the automatic one) adds nothing.
         /// </summary>
-        private static List<long> CollectActionByIds(List<long> ag, DatabaseBackup item)
+        private static List<long> CollectActionByIds(List<long> collectedIds, DatabaseBackup item)
         {
             if (item.ActionBy != 0)
             {
-                ag.Add(item.ActionBy);
+                collectedIds.Add(item.ActionBy);
             }
-            return ag;
+            return collectedIds;
         }
 
         /// <summary>
         /// Same accumulator rule: customers without an Owner contribute no id.
         /// </summary>
-        private static List<long> CollectOwnerIds(List<long> ag, Customer item)
+        private static List<long> CollectOwnerIds(List<long> collectedIds, Customer item)
         {
             if (item.Owner.HasValue)
             {
-                ag.Add(item.Owner.Value);
+                collectedIds.Add(item.Owner.Value);
             }
-            return ag;
+            return collectedIds;
         }
 
-        private static List<long> CollectRoleUserIds(List<long> ag, Role item)
+        private static List<long> CollectRoleUserIds(List<long> collectedIds, Role item)
         {
             // The role's users are those whose User.Role it is; a role without users adds nothing.
             long roleId = item.Id;
             var users = MELVABEXAppContext.GetQueryFactory().Query<User>().Where(u => u.Role.Id == roleId).ToList();
             if (users.Count > 0)
             {
-                if (hbw == null)
+                if (userIdSelector == null)
                 {
-                    hbw = new Func<User, long>(SelectUserId);
+                    userIdSelector = new Func<User, long>(SelectUserId);
                 }
                 // The id list is copied before appending. Ids from several roles are appended
                 // without removing duplicates, so a user in two roles appears twice.
-                ag.AddRange(users.Select(hbw).ToList());
+                collectedIds.AddRange(users.Select(userIdSelector).ToList());
             }
-            return ag;
+            return collectedIds;
         }
 
         private static long SelectUserId(User m)

@@ -1262,7 +1262,7 @@ namespace MELVABEX.Controllers
 
             string strREM = "";
 
-            var tes = new Dictionary<string, string>() { };
+            var serverInfo = new Dictionary<string, string>() { };
             ManagementObjectSearcher searcher;
 
 
@@ -1312,23 +1312,23 @@ namespace MELVABEX.Controllers
                 }
             }
           
-            tes.Add("CPUUtilization", strCPUUtilization);
-            tes.Add("TotalPhysicalMemory", strTotalPhysicalMemory);
-            tes.Add("AvailableMBytes", strAvailableMBytes);
-            tes.Add("AddressIP", strAddressIP);
-            tes.Add("ComputerName", strComputerName);
-            tes.Add("BytesTotalPersec", strBytesTotalPersec);
-            tes.Add("Work0",strWork0);
-            tes.Add("Work1",strWork1);
-            tes.Add("Work2",strWork2);
-            tes.Add("Work3",strWork3);
-            tes.Add("REM", strREM);
-            tes.Add("intMemRAM", ((System.Convert.ToDouble(strTotalPhysicalMemory) - System.Convert.ToDouble(strAvailableMBytes)) / System.Convert.ToDouble(strTotalPhysicalMemory) * 100).ToString("#0.00")); //已用内存(%)
-            tes.Add("intMemAvailable", ((System.Convert.ToDouble(strAvailableMBytes) / System.Convert.ToDouble(strTotalPhysicalMemory)) * 100).ToString("#0.00")); //可用内存(%)
-            tes.Add("intMemPercent", strTotalPhysicalMemory); //内存总量(MB)
-            tes.Add("intMemPercent2", ((System.Convert.ToDouble(strAvailableMBytes) / System.Convert.ToDouble(strTotalPhysicalMemory)) * 100).ToString("#0.00")); //可用内存(%)
+            serverInfo.Add("CPUUtilization", strCPUUtilization);
+            serverInfo.Add("TotalPhysicalMemory", strTotalPhysicalMemory);
+            serverInfo.Add("AvailableMBytes", strAvailableMBytes);
+            serverInfo.Add("AddressIP", strAddressIP);
+            serverInfo.Add("ComputerName", strComputerName);
+            serverInfo.Add("BytesTotalPersec", strBytesTotalPersec);
+            serverInfo.Add("Work0",strWork0);
+            serverInfo.Add("Work1",strWork1);
+            serverInfo.Add("Work2",strWork2);
+            serverInfo.Add("Work3",strWork3);
+            serverInfo.Add("REM", strREM);
+            serverInfo.Add("intMemRAM", ((System.Convert.ToDouble(strTotalPhysicalMemory) - System.Convert.ToDouble(strAvailableMBytes)) / System.Convert.ToDouble(strTotalPhysicalMemory) * 100).ToString("#0.00")); //已用内存(%)
+            serverInfo.Add("intMemAvailable", ((System.Convert.ToDouble(strAvailableMBytes) / System.Convert.ToDouble(strTotalPhysicalMemory)) * 100).ToString("#0.00")); //可用内存(%)
+            serverInfo.Add("intMemPercent", strTotalPhysicalMemory); //内存总量(MB)
+            serverInfo.Add("intMemPercent2", ((System.Convert.ToDouble(strAvailableMBytes) / System.Convert.ToDouble(strTotalPhysicalMemory)) * 100).ToString("#0.00")); //可用内存(%)
      
-            return JsonResponse(tes);
+            return JsonResponse(serverInfo);
         }
 
         #endregion

@@ -1230,8 +1230,8 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult HospitalEngineerCalcOmsId()
         {
-            string shz = System.Web.HttpContext.Current.Request.MapPath("/Download/image/1111/示例工程师和医院中间表.json");
-            JsonToInsert(shz, d =>
+            string jsonPath = System.Web.HttpContext.Current.Request.MapPath("/Download/image/1111/示例工程师和医院中间表.json");
+            JsonToInsert(jsonPath, d =>
             {
                 var item = Query<Hospital>(h => h.Id == Convert.ToInt64(d["OMS系统Id"])).FirstOrDefault();
                 item.Customer = (d["客户名"] as string).ToCustomer();
@@ -1246,8 +1246,8 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult HospitalContactCalcOmsid()
         {
-            string shz = System.Web.HttpContext.Current.Request.MapPath("/Download/image/1111/客户名和联系人复制为医院的客户和联系人.json");
-            JsonToInsert(shz, d =>
+            string jsonPath = System.Web.HttpContext.Current.Request.MapPath("/Download/image/1111/客户名和联系人复制为医院的客户和联系人.json");
+            JsonToInsert(jsonPath, d =>
             {
                 var item = Query<Hospital>(h => h.Id == Convert.ToInt64(d["OMS系统Id"])).FirstOrDefault();
                 item.Customer = (d["客户名"] as string).ToCustomer();
@@ -1263,8 +1263,8 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult HospitalCalcOmsid() 
         {
-            string shz = System.Web.HttpContext.Current.Request.MapPath("/Download/image/1111/医院表的客户可以更改为新的客户.json");
-            JsonToInsert(shz, d =>
+            string jsonPath = System.Web.HttpContext.Current.Request.MapPath("/Download/image/1111/医院表的客户可以更改为新的客户.json");
+            JsonToInsert(jsonPath, d =>
             {
                 var item = Query<Hospital>(h => h.Id == Convert.ToInt64(d["OMS系统Id"])).FirstOrDefault();
                 item.Customer = (d["客户名"] as string).ToCustomer();

@@ -8,19 +8,19 @@ namespace MELVABEX.Controllers
 {
     public partial class ToolsController
     {
-        private sealed partial class asm
+        private sealed partial class CustomerImportScope
         {
-            public Lists hrl;
+            public Lists importLists;
             public long curEmp;
 
             /// <summary>The default entry (as ToolsController.AddressBookImport picks one).</summary>
-            private static bool ynQ1Tx1xe9KOF3opD1I6(DictionaryData m) { return m.IsDefault; }
-            private static string Vm9iZY1xBPMFN0CtN1Dy(Contacts contact) { return contact.FirstName; }
-            private static string fOTqXM1xujefUPkwfmuG(string name) { return GetFirstChineseSpell.getSpell2(name); }
-            private static void ojpkXu1x7GhCHWjG0QRi(Contacts contact, string letter) { contact.FirstNameLetter = letter; }
+            private static bool IsDefaultEntry(DictionaryData m) { return m.IsDefault; }
+            private static string GetFirstName(Contacts contact) { return contact.FirstName; }
+            private static string GetSpellLetter(string name) { return GetFirstChineseSpell.getSpell2(name); }
+            private static void SetFirstNameLetter(Contacts contact, string letter) { contact.FirstNameLetter = letter; }
             /// <summary>Which contact field two columns set no file says: not written.</summary>
-            private static void Yw8RJR1xRu7uxwKilLEi(Contacts contact, string value) { throw new NotSupportedException(); }
-            private static void QZpDRt1x2dbF4eZ56QsT(SetMemberArgs arg, bool value) { arg.UseDefault = value; }
+            private static void SetUnknownContactField(Contacts contact, string value) { throw new NotSupportedException(); }
+            private static void SetUseDefault(SetMemberArgs arg, bool value) { arg.UseDefault = value; }
 
             public sealed class Lists
             {
@@ -33,15 +33,15 @@ namespace MELVABEX.Controllers
             }
         }
 
-        private sealed class asn
+        private sealed class CustomerCellScope
         {
-            public asm hsb;
-            public asm.Lists hsc;
+            public CustomerImportScope importScope;
+            public CustomerImportScope.Lists importLists;
             public Customer c;
             public string v;
-            public Predicate<DictionaryData> hsd, hse, hsg, hsj, hsk, hsl, hsm, hsn;
-            public Func<DictionaryData, bool> hsf, hsi;
-            public Predicate<User> hsh;
+            public Predicate<DictionaryData> categoryMatch, parentCategoryMatch, stateMatch, industryMatch, relationMatch, scaleMatch, sourceMatch, stageMatch;
+            public Func<DictionaryData, bool> subCategoryMatch, contactRoleMatch;
+            public Predicate<User> ownerMatch;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace MELVABEX.Controllers
 {
     public partial class ToolsController : BaseController
     {
-        private sealed partial class asm
+        private sealed partial class CustomerImportScope
         {
             /// <summary>
             /// Maps one imported cell onto the customer or its first contact, chosen by arg.Member;
@@ -18,9 +18,9 @@ namespace MELVABEX.Controllers
             {
                 // The scope object carries the row's customer and cell text so the predicates
                 // passed to Find and Where can read them.
-                var scope = new asn();
-                scope.hsb = this;
-                scope.hsc = hrl;
+                var scope = new CustomerCellScope();
+                scope.importScope = this;
+                scope.importLists = importLists;
                 var customer = sender as Customer;
                 scope.c = customer;
                 string value = arg.StrVal;
@@ -36,13 +36,13 @@ namespace MELVABEX.Controllers
                 {
                     case "MEMBER_00":
                         int type = 0;
-                        if (hrl.types.TryGetValue(value, out type))
+                        if (importLists.types.TryGetValue(value, out type))
                         {
                             customer.Type = type;
                         }
                         else
                         {
-                            hrl.errors.Add(string.Format(hrl.typeErrorMsg, arg.RowIndex));
+                            importLists.errors.Add(string.Format(importLists.typeErrorMsg, arg.RowIndex));
                         }
                         break;
                     case "MEMBER_01":
@@ -50,15 +50,15 @@ namespace MELVABEX.Controllers
                         // through to the first entry in sCats.
                         if (string.IsNullOrEmpty(value))
                         {
-                            category = hrl.defsCat;
+                            category = importLists.defsCat;
                         }
                         else
                         {
-                            category = hrl.sCats.Find(scope.hsd);
+                            category = importLists.sCats.Find(scope.categoryMatch);
                         }
                         if (category == null)
                         {
-                            category = hrl.sCats.FirstOrDefault();
+                            category = importLists.sCats.FirstOrDefault();
                         }
                         // If sCats is empty, SuperiorCategoryId is set to 0 rather than left
                         // unset.
@@ -67,16 +67,16 @@ namespace MELVABEX.Controllers
                     case "MEMBER_02":
                         // The subcategory is looked up under the category found by this predicate,
                         // so with no matching category CategoryId ends up 0.
-                        category = hrl.sCats.Find(scope.hse);
+                        category = importLists.sCats.Find(scope.parentCategoryMatch);
                         if (category != null)
                         {
                             if (string.IsNullOrEmpty(value))
                             {
-                                subCategory = category.Child.FirstOrDefault(m => ynQ1Tx1xe9KOF3opD1I6(m));
+                                subCategory = category.Child.FirstOrDefault(m => IsDefaultEntry(m));
                             }
                             else
                             {
-                                subCategory = category.Child.FirstOrDefault(scope.hsf);
+                                subCategory = category.Child.FirstOrDefault(scope.subCategoryMatch);
                             }
                             if (subCategory == null)
                             {
@@ -86,7 +86,7 @@ namespace MELVABEX.Controllers
                         customer.CategoryId = subCategory == null ? 0L : subCategory.Id;
                         break;
                     case "MEMBER_03":
-                        var state = hrl.states.Find(scope.hsg);
+                        var state = importLists.states.Find(scope.stateMatch);
                         // Only the two exact state texts set State directly; any other text,
                         // including empty, uses defState for both State and StateGrade.
                         if (value == "STATE_VALUE_0")
@@ -96,7 +96,7 @@ namespace MELVABEX.Controllers
                             {
                                 // FirstOrDefault over the ids gives 0 when no child matches, so
                                 // StateGrade becomes 0 rather than staying unset.
-                                customer.StateGrade = state.Child.Where(m => ynQ1Tx1xe9KOF3opD1I6(m)).Select(m => m.Id).FirstOrDefault();
+                                customer.StateGrade = state.Child.Where(m => IsDefaultEntry(m)).Select(m => m.Id).FirstOrDefault();
                             }
                         }
                         else if (value == "STATE_VALUE_1")
@@ -104,21 +104,21 @@ namespace MELVABEX.Controllers
                             customer.State = 1;
                             if (state != null)
                             {
-                                customer.StateGrade = state.Child.Where(m => ynQ1Tx1xe9KOF3opD1I6(m)).Select(m => m.Id).FirstOrDefault();
+                                customer.StateGrade = state.Child.Where(m => IsDefaultEntry(m)).Select(m => m.Id).FirstOrDefault();
                             }
                         }
                         else
                         {
                             // State is 1 only when defState.Data equals the second state text;
                             // every other default value gives 0.
-                            customer.State = hrl.defState.Data == "STATE_VALUE_1" ? 1 : 0;
-                            customer.StateGrade = hrl.defState.Child.Where(m => ynQ1Tx1xe9KOF3opD1I6(m)).Select(m => m.Id).FirstOrDefault();
+                            customer.State = importLists.defState.Data == "STATE_VALUE_1" ? 1 : 0;
+                            customer.StateGrade = importLists.defState.Child.Where(m => IsDefaultEntry(m)).Select(m => m.Id).FirstOrDefault();
                         }
                         break;
                     case "MEMBER_04":
                         if (!string.IsNullOrEmpty(value))
                         {
-                            var user = hrl.users.Find(scope.hsh);
+                            var user = importLists.users.Find(scope.ownerMatch);
                             if (user != null)
                             {
                                 owner = user.Id;
@@ -129,10 +129,10 @@ namespace MELVABEX.Controllers
                     case "MEMBER_05":
                         // An unmatched role falls back to defContactRole; an error is added only
                         // when that default is null too.
-                        item = hrl.dictionaryContactRole.Where(scope.hsi).FirstOrDefault();
+                        item = importLists.dictionaryContactRole.Where(scope.contactRoleMatch).FirstOrDefault();
                         if (item == null)
                         {
-                            item = hrl.defContactRole;
+                            item = importLists.defContactRole;
                         }
                         if (item != null)
                         {
@@ -142,7 +142,7 @@ namespace MELVABEX.Controllers
                         }
                         else
                         {
-                            hrl.errors.Add(string.Format(hrl.roleErrorMsg, arg.RowIndex));
+                            importLists.errors.Add(string.Format(importLists.roleErrorMsg, arg.RowIndex));
                         }
                         break;
                     case "MEMBER_06":
@@ -150,7 +150,7 @@ namespace MELVABEX.Controllers
                         {
                             // This message uses RowIndex + 1, while the type and role messages
                             // pass RowIndex unchanged, so their row numbers differ by one.
-                            hrl.errors.Add(string.Format("ROW_ERROR_TEXT {0}", arg.RowIndex + 1));
+                            importLists.errors.Add(string.Format("ROW_ERROR_TEXT {0}", arg.RowIndex + 1));
                         }
                         else
                         {
@@ -159,17 +159,17 @@ namespace MELVABEX.Controllers
                             // Substring(0, 1) keeps the first character of the name; the empty
                             // check above ensures there is one.
                             contact.FirstName = value.Substring(0, 1);
-                            ojpkXu1x7GhCHWjG0QRi(contact, fOTqXM1xujefUPkwfmuG(Vm9iZY1xBPMFN0CtN1Dy(contact)));
+                            SetFirstNameLetter(contact, GetSpellLetter(GetFirstName(contact)));
                         }
                         break;
                     case "MEMBER_07":
-                        Yw8RJR1xRu7uxwKilLEi(customer.Contacts[0], value);
+                        SetUnknownContactField(customer.Contacts[0], value);
                         break;
                     case "MEMBER_08":
-                        Yw8RJR1xRu7uxwKilLEi(customer.Contacts[0], value);
+                        SetUnknownContactField(customer.Contacts[0], value);
                         break;
                     case "MEMBER_09":
-                        item = hrl.dicts.Find(scope.hsj);
+                        item = importLists.dicts.Find(scope.industryMatch);
                         // Industry, relation, scale and source have no default; when nothing
                         // matches, the existing id stays as it was.
                         if (item != null)
@@ -178,33 +178,33 @@ namespace MELVABEX.Controllers
                         }
                         break;
                     case "MEMBER_10":
-                        item = hrl.dicts.Find(scope.hsk);
+                        item = importLists.dicts.Find(scope.relationMatch);
                         if (item != null)
                         {
                             customer.RelationId = item.Id;
                         }
                         break;
                     case "MEMBER_11":
-                        item = hrl.dicts.Find(scope.hsl);
+                        item = importLists.dicts.Find(scope.scaleMatch);
                         if (item != null)
                         {
                             customer.ScaleId = item.Id;
                         }
                         break;
                     case "MEMBER_12":
-                        item = hrl.dicts.Find(scope.hsm);
+                        item = importLists.dicts.Find(scope.sourceMatch);
                         if (item != null)
                         {
                             customer.SourceId = item.Id;
                         }
                         break;
                     case "MEMBER_13":
-                        item = hrl.stages.Find(scope.hsn);
+                        item = importLists.stages.Find(scope.stageMatch);
                         // An unmatched stage takes defStage; StageId is only written when one of
                         // the two is found.
                         if (item == null)
                         {
-                            item = hrl.defStage;
+                            item = importLists.defStage;
                         }
                         if (item != null)
                         {
@@ -213,7 +213,7 @@ namespace MELVABEX.Controllers
                         break;
                     default:
                         // Members not listed above go to this call with the flag set to true.
-                        QZpDRt1x2dbF4eZ56QsT(arg, true);
+                        SetUseDefault(arg, true);
                         break;
                 }
             }

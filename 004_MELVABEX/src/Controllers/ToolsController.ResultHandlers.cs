@@ -183,7 +183,7 @@ namespace MELVABEX.Controllers
         /// <param name="ag">编号集合</param>
         /// <param name="item">内容</param>
         /// <returns>编号集合</returns>
-        private static List<long> Filter(List<long> ag, object item)
+        private static List<long> Filter(List<long> collectedIds, object item)
         {
             // Only local mail keeps user ids in MailTo, as a ';'-separated list, for example
             // "12;;x;40" yields 12 and 40; blank or non-numeric parts are skipped.
@@ -195,7 +195,7 @@ namespace MELVABEX.Controllers
                 {
                     if (long.TryParse(value, out id))
                     {
-                        ag.Add(id);
+                        collectedIds.Add(id);
                     }
                 }
             }
@@ -208,13 +208,13 @@ namespace MELVABEX.Controllers
             {
                 if (long.TryParse(((Mails)item).MailFrom, out id2))
                 {
-                    ag.Add(id2);
+                    collectedIds.Add(id2);
                 }
             }
 
             // The same list passed in is filled and returned, so ids accumulate across calls and
             // duplicates are kept.
-            return ag;
+            return collectedIds;
         }
 
         /// <summary>
@@ -223,22 +223,22 @@ namespace MELVABEX.Controllers
         /// <param name="ag">编号集合</param>
         /// <param name="item">内容</param>
         /// <returns>编号集合</returns>
-        private static List<long> FilterIds(List<long> ag, object item)
+        private static List<long> FilterIds(List<long> collectedIds, object item)
         {
             long id;
             // Unlike Filter, MailTo is parsed whole, so a ';'-separated list parses to no id and
             // adds nothing.
             if (long.TryParse(((Mails)item).MailTo, out id))
             {
-                ag.Add(id);
+                collectedIds.Add(id);
             }
 
             if (long.TryParse(((Mails)item).MailFrom, out id))
             {
-                ag.Add(id);
+                collectedIds.Add(id);
             }
 
-            return ag;
+            return collectedIds;
         }
 
         /// <summary>
