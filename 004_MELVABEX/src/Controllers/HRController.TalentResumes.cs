@@ -176,8 +176,7 @@ namespace MELVABEX.Controllers
             var fileUrl2 = "";
             if (Request.Files.Count > 0)
             {
-                List<OutsideResume> oldResume = new List<OutsideResume>();
-                oldResume = factory.Query<OutsideResume>().ToList();
+                List<OutsideResume> oldResume = factory.Query<OutsideResume>().ToList();
                 var simphone = Request.Form["simphone"];//手机号
                 var resumename = Request.Form["resumename"];//姓名
                 var sex = Request.Form["sex"];//性别

@@ -89,8 +89,7 @@ namespace MELVABEX.Controllers
         public JsonResult AuthorityUserOper(PurchaseEnquirys m, int Oper)
         {
             int type = (int)Oper;
-            SysActionResult ret = new SysActionResult();
-            ret = bllproduct.AuthorityUserOper(m, memberShip, type);
+            SysActionResult ret = bllproduct.AuthorityUserOper(m, memberShip, type);
             return Json(ret);
         }
         /// <summary>
@@ -358,8 +357,7 @@ namespace MELVABEX.Controllers
         }
         public JsonResult UpdatePurchaseOrders(PurchaseOrder m3, int state)
         {
-            SysActionResult ret = new SysActionResult();
-            ret = bllproduct.UpdatePurchaseOrders(m3, memberShip, state);
+            SysActionResult ret = bllproduct.UpdatePurchaseOrders(m3, memberShip, state);
             return Json(ret);
         }
     }

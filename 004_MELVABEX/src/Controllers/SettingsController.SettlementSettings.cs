@@ -20,8 +20,7 @@ namespace MELVABEX.Controllers {
         /// <param name="id"></param>
         /// <returns></returns>
         public JsonResult UpdateUserPic(long id) {
-            SysActionResult ret = new SysActionResult();
-            ret = _presenter.FindOne(id);
+            SysActionResult ret = _presenter.FindOne(id);
             ret.OnParseEntity += new EventHandler<ParseEntityEventArgs>((obj, arg) => {
                 EmployeeArchive model = arg.Entity as EmployeeArchive;
                 if(model == null) {
@@ -148,8 +147,7 @@ namespace MELVABEX.Controllers {
             };
             SettingConfigs sysModal = null;
             if(sys.Cname == "SettlementTxt" || sys.Cname == "SettlementCycle" || sys.Cname == "BonusTxt" || sys.Cname == "BonusCycle" || sys.Cname == "AttendanceTxt" || sys.Cname == "AttendanceCycle") {
-                SysActionResult retm = new SysActionResult();
-                retm = _SettingConfigsService.FindOneByCondition(e => e.Cname == sys.Cname);
+                SysActionResult retm = _SettingConfigsService.FindOneByCondition(e => e.Cname == sys.Cname);
 
                 if(retm.Entity != null) {
                     // The session is cleared after the lookup, so the loaded row is detached when
@@ -183,9 +181,7 @@ namespace MELVABEX.Controllers {
 
                     wherelamb = wherelamb.And(e => e.Attr1 == sys.Cname);
 
-                    SysActionResult rett = new SysActionResult();
-
-                    rett = _SettingConfigsService.FindOneByCondition(wherelamb);
+                    SysActionResult rett = _SettingConfigsService.FindOneByCondition(wherelamb);
                     if(rett.Entity != null) {
                         var parm = _SettingConfigsService.GetById((rett.Entity as SettingConfigs).Id);
                         parm.Attr1 = sys.Cname;

@@ -639,8 +639,7 @@ namespace MELVABEX.Controllers
             string querySql = @"SELECT * FROM sbackuporec;";
 
             IList<object> SqlRecord = QuerySqlStr.query(querySql);
-            DataTable table = new DataTable();
-            table = ToDataTable<DataParams>(SqlRecord.Cast<DataParams>().ToList());
+            DataTable table = ToDataTable<DataParams>(SqlRecord.Cast<DataParams>().ToList());
 
             logic.Record = table;
             return View(logic);
