@@ -35,7 +35,7 @@ namespace MELVABEX.Controllers
                     case DataAuthModal.MeAuth: sql.AppendFormat(" and b.ClerkOfSaleID = {0} ", curr.Current.Id); break;
                     // An empty custom user list adds "1=0", so the query returns no rows instead
                     // of building an invalid "in ()".
-                    case DataAuthModal.CustomAth: if (roleAuths.RoleDataAuth.Users.Count > 0) { var users = string.Join(",", roleAuths.RoleDataAuth.Users); sql.AppendFormat(" and b.ClerkOfSaleID in ({0}) ", users); } else { sql.Append(@" and 1=0 "); } break;
+                    case DataAuthModal.CustomAth: var authUsers = roleAuths.RoleDataAuth.Users ?? new List<long> { curr.Current.Id }; if (authUsers.Count > 0) { var users = string.Join(",", authUsers); sql.AppendFormat(" and b.ClerkOfSaleID in ({0}) ", users); } else { sql.Append(@" and 1=0 "); } break;
                 }
             }
             if (categoryId.HasValue) sql.AppendFormat(" and b.CategoryID={0} ", categoryId);
