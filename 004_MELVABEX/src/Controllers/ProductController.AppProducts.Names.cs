@@ -171,7 +171,7 @@ namespace MELVABEX.Controllers
         {
             var cates = Ids(categoryIds);
             return Factory.Query<Brand>().Where(b => b.InRecycleBin == false).ToList()
-                .Where(b => cates.Count == 0 || (b.CategoryIds != null && cates.Any(c => b.CategoryIds.Split(',').Any(x => x.Trim() == c + "")))).ToList();
+                .Where(b => cates.Count == 0 || Ids(b.CategoryIds).Intersect(cates).Any()).ToList();
         }
 
         /// <summary>The members whose superior is the user.</summary>
