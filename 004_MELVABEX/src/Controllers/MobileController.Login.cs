@@ -21,7 +21,7 @@ namespace MELVABEX.Controllers
         /// 在移动端提供接口，把在web端登录的用户在环信端也给登陆
         /// </summary>
         /// <returns></returns>
-        public ActionResult CreateEasemobUser(ICBCRMQueryFactory factory,long id)
+        public ActionResult CreateEasemobUser(ICBCRMQueryFactory factory, MemberShip memberShip, long id)
         {
             HttpStatusCode code;
             User u = factory.Query<User>(false)
@@ -35,6 +35,11 @@ namespace MELVABEX.Controllers
             if (u.IsLocked())
             {
                 return ToJson(false, "在设置密码处理实体的过程中出错！", null);
+            }
+            // The account and its password are handed only to the user it belongs to.
+            if (u.Id != memberShip.Current.Id)
+            {
+                return ToJson(false, "你没有权限", null);
             }
             //已注册环信，直接返回
             if (!string.IsNullOrEmpty(u.EasemobUser))

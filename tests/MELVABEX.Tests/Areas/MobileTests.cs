@@ -86,16 +86,18 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(DBNull.Value, Sql("SELECT PushChannelId FROM `User` WHERE Id = @p0", member.Item1));
         }
 
-        // An IM account is made once for a member; unknown and frozen members are refused
+        // An IM account is made once for a member, by that member; unknown and frozen members and others are refused
         [Fact]
         public void AnImAccountIsCreatedOnceAndRefusedForUnknownOrFrozenMembers()
         {
             var member = NewMember();
-            var created = Post("/Mobile/CreateEasemobUser", "id=" + member.Item1);
+            Assert.Equal("你没有权限", (string)Post("/Mobile/CreateEasemobUser", "id=" + member.Item1).Json("Message"));
+            var session = "Cookie: _MELVABEX_TK=" + _site.Installed.SignIn(member.Item2, "pw")[1];
+            var created = PostAs(session, "/Mobile/CreateEasemobUser", "id=" + member.Item1);
             Assert.Equal("在移动端创建用户登录成功！", (string)created.Json("Message"));
             var password = (string)created.Json("Data")["easemobPassword"];
             Assert.Contains(Served("http://127.0.0.1:8094/_users"), u => (string)u["username"] == "crm_" + member.Item1 && (string)u["password"] == password);
-            var again = Post("/Mobile/CreateEasemobUser", "id=" + member.Item1);
+            var again = PostAs(session, "/Mobile/CreateEasemobUser", "id=" + member.Item1);
             Assert.Equal("该用户已在移动端创建！", (string)again.Json("Message"));
             Assert.Equal(password, (string)again.Json("Data")["easemobPassword"]);
 
