@@ -69,7 +69,7 @@ namespace MELVABEX.Controllers
         public ActionResult ComplaintsDetail(ICBCRMQueryFactory factory, MemberShip memberShip, long id)
         {
             var model = factory.Create<Complaints>().FirstOrDefault(m => m.Id == id);
-            if (model == null || model.IsDelete)
+            if (model == null || model.IsDelete || !memberShip.HasAuthorize(3050001L, model.AddBy == null ? 0L : model.AddBy.Id, AuthCheckBehavior.Return))
             {
                 return ToJson(false, "未授权访问！");
             }

@@ -175,9 +175,10 @@ namespace MELVABEX.Controllers
         public ActionResult ComplaintsAdd(ICBCRMQueryFactory factory, Complaints model, [ModelBinder(typeof(MELVABEXMemberShipBinder))]MemberShip memberShip, long? callid)
         {
             
-            // The result only chooses the reply text. The complaint is saved either way, and
-            // isApprove is also sent back as the success flag.
+            // Without the right to add complaints nothing is saved.
             var isApprove = memberShip.HasAuthorize(3050002L, 0L, AuthCheckBehavior.Return);
+            if (!isApprove)
+                return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
 
 
             model.AddBy = memberShip.Current;

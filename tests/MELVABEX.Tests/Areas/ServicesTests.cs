@@ -197,6 +197,12 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("handled-" + tag, data["DetailList"].Select(d => (string)d["Process"]));
             Assert.Equal(2, data["children"].Count());
 
+            // Without the rights a complaint is neither added nor shown
+            var plain = SignInPlainUser();
+            Assert.Equal(false, (bool)Post("/Services/ComplaintsAdd", "CustomerId=" + customer + "&Ttirle=" + tag + "x", plain).Json("Result"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Complaints WHERE Ttirle = @p0", tag + "x")));
+            Assert.Equal("未授权访问！", (string)_site.Installed.Get("/Services/ComplaintsDetail", "id=" + id, true, plain).Json("Message"));
+
             Assert.Equal("删除成功！", (string)Post("/Services/ComplaintsDel", "Id=" + id + "&id=" + id).Json("Message"));
             Assert.Equal("未授权访问！", (string)_site.Installed.Get("/Services/ComplaintsDetail", "id=" + id, true, _session).Json("Message"));
         }
