@@ -195,6 +195,8 @@ namespace MELVABEX.Controllers
         [SysLogFilter("新增收支记账")]
         public ActionResult AccountAdd(ICBCRMQueryFactory factory, AccountBook model, MemberShip memberShip)
         {
+            if (!memberShip.HasAuthorize(7020002))
+                return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg, "");
             try
             {
                 model.currUserId = memberShip.Current.Id;

@@ -18,6 +18,8 @@ namespace MELVABEX.Controllers
         [HttpPost]
         public ActionResult AccountEdit(ICBCRMQueryFactory factory, AccountBook model,long id, MemberShip memberShip)
         {
+            if (id <= 0 && !memberShip.HasAuthorize(7020002))
+                return ToJson(false, MELVABEX.Models.Exceptions.MELVABEXErrorCode.NotAuthoriseMsg);
             try
             {
                 model.currUserId = memberShip.Current.Id;

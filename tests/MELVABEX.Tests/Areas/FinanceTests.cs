@@ -60,6 +60,13 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("收支记账新增成功", (string)Post("/FinancialAffairs/AccountAdd", "AccountId=" + account + "&ProjectId=1&Amount=50&Summary=" + tag).Json("Message"));
             Assert.Equal(150m, Balance(account));
             Assert.NotNull(Sql("SELECT No FROM AccountBook WHERE Summary = @p0", tag) as int?);
+
+            // Without the bookkeeping right no entry is added, by either form
+            var session = SignInPlainUser(7040101);
+            Assert.Equal(false, (bool)PostAs(session, "/FinancialAffairs/AccountAdd", "AccountId=" + account + "&ProjectId=1&Amount=5&Summary=" + tag + "x").Json("Result"));
+            Assert.Equal(false, (bool)PostAs(session, "/FinancialAffairs/AccountEdit", "id=0&AccountId=" + account + "&ProjectId=1&Amount=5&Summary=" + tag + "x").Json("Result"));
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM AccountBook WHERE Summary = @p0", tag + "x")));
+            Assert.Equal(150m, Balance(account));
         }
 
         [Fact]
