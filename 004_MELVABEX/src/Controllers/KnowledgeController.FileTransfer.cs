@@ -93,8 +93,13 @@ namespace MELVABEX.Controllers
 		/// 删除文件
 		/// </summary>
 		[System.Web.Mvc.HttpGet]
-		public System.Web.Mvc.ActionResult DocumentsRemove(string path)
+		public System.Web.Mvc.ActionResult DocumentsRemove(MELVABEX.Utils.MemberShip memberShip, string path)
 		{
+			if (!memberShip.HasAuthorize(8030004L, 0L, AuthCheckBehavior.Return))
+			{
+				return ToJson(false, e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(93264), e9CfQtWSpHKQRefoYV.e8Q9fCe5Zu4VSjVMpx.e3XFFWhjQ(15648), null, null);
+			}
+
 			if (!string.IsNullOrEmpty(path))
 			{
 				string fullPath = Server.MapPath(path);

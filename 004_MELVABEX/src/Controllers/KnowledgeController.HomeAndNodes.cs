@@ -1057,6 +1057,7 @@ namespace MELVABEX.Controllers
         {
             using (IRepository repo = new Repository())
             {
+                User currUser = curr.CurrentDbUser(repo);
                 string fileNames = Request.Params[PropName.FileName];
                 string ids = Request.Params[PropName.Id];
                 string classType = Request.Params["ClassType"];
@@ -1075,6 +1076,9 @@ namespace MELVABEX.Controllers
                         
                         for (int i = 0; i < str.Length; i++)
                         {
+                            // As Download: the files of a subordinate department's category are only viewed.
+                            if (Knowledge.Category(repo.Id<FileInfo>(str[i].ToLong(repo.User.Identity)).CategoryId, repo)?.Type == KnowledgeCategory.SUBORDINATE && !currUser.IsInnerUser)
+                                throw new BusinessException("下属部门的文件只可以查看和预览，没有下载权限！");
                             if (ss[i] == "1")
                             {
                                 string direName = repo.Id<FileInfo>(str[i].ToLong(repo.User.Identity)).OriginalName.Split('.')[0];

@@ -144,6 +144,26 @@ namespace MELVABEX.Tests.Areas
             Assert.True(list.IndexOf(tag + "a") < list.IndexOf(tag + "b"));
         }
 
+        // A file of the library's folder is removed only with the right to delete documents
+        [Fact]
+        public void ALibraryFileIsRemovedOnlyWithTheRightToDeleteDocuments()
+        {
+            var file = "93834/" + Guid.NewGuid().ToString("N") + ".txt";
+            Directory.CreateDirectory(Path.Combine(_site.WebRoot, "93834"));
+            File.WriteAllText(Path.Combine(_site.WebRoot, file), "x");
+            try
+            {
+                Assert.Equal(false, (bool)_site.Installed.Get("/Knowledge/DocumentsRemove", "path=" + file, true, SignInPlainUser()).Json("Result"));
+                Assert.True(File.Exists(Path.Combine(_site.WebRoot, file)));
+                Assert.Equal(true, (bool)Get("/Knowledge/DocumentsRemove", "path=" + file).Json("Result"));
+                Assert.False(File.Exists(Path.Combine(_site.WebRoot, file)));
+            }
+            finally
+            {
+                RemoveUploads(file);
+            }
+        }
+
         [Fact]
         public void ADocumentFileUploadsToTheLibrarysFolder()
         {
@@ -560,6 +580,8 @@ namespace MELVABEX.Tests.Areas
                 Assert.Equal(1L, Convert.ToInt64(Sql("SELECT AccessCount FROM KnowledgeFileInfo WHERE Id = @p0", file)));
                 var session = SignInPlainUser();
                 Assert.Contains("下属部门的文件只可以查看和预览，没有下载权限！", PostAs(session, "/Knowledge/Check", "id=" + file).Body);
+                Assert.Contains("下属部门的文件只可以查看和预览，没有下载权限！", PostAs(session, "/Knowledge/ZipDownload", "Id=" + file + "&ClassType=0&FileName=" + tag + ".zip").Body);
+                Assert.Equal(1L, Convert.ToInt64(Sql("SELECT AccessCount FROM KnowledgeFileInfo WHERE Id = @p0", file)));
                 Assert.Contains("下属部门的文件只能查看！", PostAs(session, "/Knowledge/DeleteFile", "id=" + file).Body);
                 Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM KnowledgeFileInfo WHERE Id = @p0", file)));
                 Assert.Equal("subordinate", (string)Post("/Knowledge/IsSubordinate", "id=" + category).Json("Message"));
