@@ -72,11 +72,11 @@ namespace MELVABEX.Controllers
             return result;
         }
 
-        [AllowAnonymous, HttpPost]
+        [AllowAnonymous, ValidateAntiForgeryToken, HttpPost]
         public ActionResult FastLogin(string userName, string passWord, int? modal, ICBCRMQueryFactory factory, string fromUrl = "")
         {
-            // No expiresDay is passed, so the default applies; this action has no anti-forgery
-            // check.
+            // No expiresDay is passed, so the default applies; the form's anti-forgery field is
+            // checked as on Login.
             return this.Login(userName, passWord, modal, factory, fromUrl);
         }
 

@@ -73,6 +73,9 @@ namespace MELVABEX.Tests.Host
             Assert.Contains("购买许可授权证书后才可使用本系统！", page.Body);
             // Account/Login's own licence check answers before the credentials are read.
             Assert.EndsWith("/Account/Install", _site.Installed.PostForm("/Account/Login", "/Account/Login", "userName=admin&passWord=admin", true).Location);
+            // The fast login checks the form's anti-forgery field as the login does.
+            Assert.EndsWith("/Account/Install", _site.Installed.PostForm("/Account/Login", "/Account/FastLogin", "userName=admin&passWord=admin", true).Location);
+            Assert.Contains("__RequestVerificationToken", new Answer(_site.Installed.Request("POST", "/Account/FastLogin", "", "userName=admin&passWord=admin", new string[0], true)).Body);
 
             var wrong = _site.Installed.SignIn("admin", "wrong");
             Assert.Equal(new[] { "False", "用户名或密码错误，请重新输入" }, wrong);
