@@ -31,8 +31,9 @@ namespace MELVABEX.Utils
         static MELVABEXSessionManager()
         {
             cookieName = "_MELVABEX_TK";
-            key = "12345678";
-            iv = "cvfdsdsd";
+            // The token's key and IV are the site's settings; without them each start makes its own.
+            key = WebConfigHelper.Get("SessionTokenKey") ?? NewSecret();
+            iv = WebConfigHelper.Get("SessionTokenIV") ?? NewSecret();
             tokenName = "_NIICBCRM_TOKEN";
             tokenCacheTime = 20; //分钟
             memberShipCacheTime = 60; //60分钟
@@ -100,6 +101,17 @@ namespace MELVABEX.Utils
             //将会话信息保存在服务器缓存中
             addServerCache(token, ship);
             return token;
+        }
+
+        /// <summary>Eight random characters (48 random bits, Base64).</summary>
+        static string NewSecret()
+        {
+            var bytes = new byte[6];
+            using (var random = RandomNumberGenerator.Create())
+            {
+                random.GetBytes(bytes);
+            }
+            return Convert.ToBase64String(bytes);
         }
 
         static int NextRandom(int minValue, int maxValue)

@@ -70,7 +70,10 @@ namespace MELVABEX.Tests
             string token = MELVABEXSessionManager.SignIn(user);
 
             Assert.Equal(token, HttpContext.Current.Response.Cookies["_MELVABEX_TK"].Value);
-            Assert.StartsWith("alice|", DESCrypto.DESDecrypt(token, "12345678", "cvfdsdsd"));
+            // The token is made with the site's key and IV; with no settings (as here) they are made at the start, not written in the code.
+            Func<string, string> secret = name => (string)typeof(MELVABEXSessionManager).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.NotEqual("12345678", secret("key"));
+            Assert.StartsWith("alice|", DESCrypto.DESDecrypt(token, secret("key"), secret("iv")));
             var ship = MELVABEXSessionManager.Identity(token);
             Assert.Same(user, ship.Current);
             Assert.True(ship.IsSuperAdmin && ship.IsPwdLogin);
