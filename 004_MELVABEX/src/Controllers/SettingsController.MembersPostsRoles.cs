@@ -104,7 +104,7 @@ namespace MELVABEX.Controllers
                         if (string.IsNullOrWhiteSpace(text))
                             args.Handled = true;
                         else {
-                            password = MD5(args.Val.ToString());
+                            password = args.Val.ToString();
                             args.Val = password;
                             args.Handled = false;
                         }
@@ -130,6 +130,9 @@ namespace MELVABEX.Controllers
                     }
                 };
                 m = (MELVABEX.Models.Entity.User)ParseEntity(m, act);
+                // Stored as the login checks it: the account's salted hash.
+                if (!string.IsNullOrEmpty(password))
+                    m.Password = MELVABEX.Utility.CommonMethod.CombinePassword(m.UserName, password);
                 if(!string.IsNullOrEmpty(m.LastName) && HHChineseAdapter.GetAreaName(m.FirstName).Length <= 1)
                 {
                     m.FullName = m.LastName + string.Join("", HHChineseAdapter.GetAreaName(m.FirstName).Take(1));

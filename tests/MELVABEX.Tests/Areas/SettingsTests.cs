@@ -753,6 +753,16 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("MELVABEX_Settings_Member_NotFind", (string)Post("/Settings/RemoveMember", "id=-5").Json("Message"));
         }
 
+        // A member saved through the member service signs in with the password it was given
+        [Fact]
+        public void AMemberSavedWithAPasswordSignsInWithIt()
+        {
+            var name = "sm" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            var id = (long)Post("/Settings/SaveMember", "UserName=" + name + "&Password=pw1&LastName=a&FirstName=b&IsAvailable=true").Json("Data")["Id"];
+            Sql("UPDATE `User` u JOIN `User` a ON a.UserName = 'admin' SET u.Role = a.Role, u.MasterRole = a.Role WHERE u.Id = @p0; INSERT INTO RoleUser (UserId, RoleId) SELECT Id, Role FROM `User` WHERE Id = @p0", id);
+            Assert.Equal("True", _site.Installed.SignIn(name, "pw1")[0]);
+        }
+
         // Posts saved through the post service and removed; a missing one is named
         [Fact]
         public void PostsAreSavedAndRemovedAndAMissingPostIsNamed()
