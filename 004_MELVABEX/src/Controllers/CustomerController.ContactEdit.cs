@@ -116,7 +116,7 @@ namespace MELVABEX.Controllers
         public ActionResult UpdateContact(ICBCRMQueryFactory factory, Contacts model,long id, MemberShip curr)
         {
             //是否有授权联系人
-            var res = curr.HasAuthorize(1030003L, model.Id, AuthCheckBehavior.Return);
+            var res = curr.HasAuthorize(1030003L, model.Belong ?? 0L, AuthCheckBehavior.Return);
             //有授权
             if (res)
             {

@@ -1240,7 +1240,8 @@ namespace MELVABEX.Controllers
             }
             catch (Exception ex)
             {
-                return HTML(string.Format("客户批量导入异常！<br />msg={0}<br />stackTrace={1}", ex.Message, ex.StackTrace));
+                MELVABEXAppContext.log.Error("客户批量导入异常", ex);
+                return HTML(string.Format("客户批量导入异常！<br />msg={0}", HttpUtility.HtmlEncode(ex.Message)));
             }
 
             var rets = importPlans[0].Validate();

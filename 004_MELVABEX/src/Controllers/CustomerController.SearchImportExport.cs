@@ -502,8 +502,12 @@ namespace MELVABEX.Controllers
                 }
                 if (mg != null)
                 {
-                    mg.LowProfit = mg.LowProfit * profit;
-                    mg.HighProfit = mg.HighProfit * profit;
+                    // The shared grade takes the profit ratio once, when it is first taken into use.
+                    if (mg.ActiveTime == null)
+                    {
+                        mg.LowProfit = mg.LowProfit * profit;
+                        mg.HighProfit = mg.HighProfit * profit;
+                    }
                     mg.ActiveTime = DateTime.Now;
                     updateMGrade.Update(mg);
                     var CIDList = (from c in CustomerService.CurrentSession.Query<Customer>()

@@ -174,11 +174,9 @@ namespace MELVABEX.Controllers
                             break;
                         case 11:
                             var area = new string[4] { "", "", "", "" };
-                            // This runs over every loaded area, so each level slot holds the code
-                            // of the last area at that level in the list. The result does not
-                            // depend on the customer. Missing levels stay empty, for example
-                            // "A///".
-                            areas.ForEach(a =>
+                            // The customer's company province, city and area each fill the slot of
+                            // their level. Missing levels stay empty, for example "A///".
+                            areas.Where(a => a.Id == cu.CompanyProvinceId || a.Id == cu.CompanyCityId || a.Id == cu.CompanyAreaId).ToList().ForEach(a =>
                             {
                                 if (a.Rank == 1) area[0] = a.Id.ToString();
                                 else if (a.Rank == 2) area[1] = a.Id.ToString();

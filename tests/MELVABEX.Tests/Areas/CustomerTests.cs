@@ -291,18 +291,26 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(2L, (long)_site.Installed.Get("/Customer/Official", "name=" + tag, true, SignInPlainUser(1020100)).Json("Data")["total"]);
         }
 
+        /// <summary>Signs in a new member whose one role holds the resource with "own data only" (0); gives the session and the member's id.</summary>
+        private Tuple<string, long> SignInOwnDataMember(string tag, long resource)
+        {
+            var role = Convert.ToInt64(Sql("INSERT INTO Role (Name, Description, IsAvailable, IsInnerRole, InRecycleBin) VALUES (@p0, '', 1, 0, 0); SELECT LAST_INSERT_ID()", tag));
+            var data = Convert.ToInt64(Sql("INSERT INTO RoleDataAuth (DataAuthModal, InRecycleBin) VALUES (0, 0); SELECT LAST_INSERT_ID()"));
+            Sql("INSERT INTO RoleAuths (Role, Module, Auth, RoleDataAuth, InRecycleBin) VALUES (@p0, @p2, @p2, @p1, 0)", role, data, resource);
+            var member = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, Password, Email, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, Role, MasterRole, InRecycleBin) " +
+                "VALUES (@p0, @p0, UPPER(MD5(CONCAT('SALT_PLACEHOLDER', @p0, 'pw'))), '', 1, 0, 0, 1, 0, 0, @p1, @p1, 0); SELECT LAST_INSERT_ID()", tag.Substring(0, 16), role));
+            Sql("INSERT INTO RoleUser (UserId, RoleId) VALUES (@p0, @p1)", member, role);
+            return Tuple.Create("Cookie: _MELVABEX_TK=" + _site.Installed.SignIn(tag.Substring(0, 16), "pw")[1], member);
+        }
+
         [Fact]
         public void AMemberLimitedToOwnDataListsOnlyItsOwnAndTheOpenCustomers()
         {
             var tag = Guid.NewGuid().ToString("N");
             // A member whose role holds the end-customer module with "own data only" (0).
-            var role = Convert.ToInt64(Sql("INSERT INTO Role (Name, Description, IsAvailable, IsInnerRole, InRecycleBin) VALUES (@p0, '', 1, 0, 0); SELECT LAST_INSERT_ID()", tag));
-            var data = Convert.ToInt64(Sql("INSERT INTO RoleDataAuth (DataAuthModal, InRecycleBin) VALUES (0, 0); SELECT LAST_INSERT_ID()"));
-            Sql("INSERT INTO RoleAuths (Role, Module, Auth, RoleDataAuth, InRecycleBin) VALUES (@p0, 1020100, 1020100, @p1, 0)", role, data);
-            var member = Convert.ToInt64(Sql("INSERT INTO `User` (UserName, FullName, Password, Email, IsAvailable, IsInnerUser, IsTryAccount, IsJoin, Sort, ClientModel, Role, MasterRole, InRecycleBin) " +
-                "VALUES (@p0, @p0, UPPER(MD5(CONCAT('SALT_PLACEHOLDER', @p0, 'pw'))), '', 1, 0, 0, 1, 0, 0, @p1, @p1, 0); SELECT LAST_INSERT_ID()", tag.Substring(0, 16), role));
-            Sql("INSERT INTO RoleUser (UserId, RoleId) VALUES (@p0, @p1)", member, role);
-            var session = "Cookie: _MELVABEX_TK=" + _site.Installed.SignIn(tag.Substring(0, 16), "pw")[1];
+            var signedIn = SignInOwnDataMember(tag, 1020100);
+            var session = signedIn.Item1;
+            var member = signedIn.Item2;
             var own = EndCustomer(tag, member);
             EndCustomer(tag, Admin());
             var open = EndCustomer(tag, Admin());
@@ -543,6 +551,12 @@ namespace MELVABEX.Tests.Areas
             var refused = PostAs(SignInPlainUser(1030001), "/Customer/SetContact", "Name=" + tag + "y&Customer.Id=" + customer);
             Assert.Equal("你无权修改此记录信息！", (string)refused.Json("Message"));
             Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Contacts WHERE Name = @p0", tag + "y")));
+
+            // A member who may edit its own contacts edits the contact that belongs to it
+            var owner = SignInOwnDataMember(tag, 1030003);
+            Sql("UPDATE Contacts SET Belong = @p0 WHERE Id = @p1", owner.Item2, id);
+            Assert.True((bool)PostAs(owner.Item1, "/Customer/UpdateContact", "id=" + id + "&Id=" + id + "&Name=" + tag + "z&Customer.Id=" + customer).Json("Result"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Contacts WHERE Id = @p0 AND Name = @p1", id, tag + "z")));
         }
 
         [Fact]
@@ -860,6 +874,32 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("7|9", Convert.ToString(Sql("SELECT CONCAT(LastEditer, '|', SaleUnitId) FROM Customer WHERE Id = @p0", id)));
             // Without a type the save answers with the program's error.
             Assert.Equal("098", (string)Ajax("POST", "/Customer/Save", "Name=" + tag).Json("Code"));
+        }
+
+        // A member customer (type 71) takes the default grade, whose profits take the ratio once however often members are saved
+        [Fact]
+        public void AMemberCustomerTakesTheDefaultGradeWhoseProfitsTakeTheRatioOnce()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            Sql("INSERT IGNORE INTO DictionaryData (Id, DictionaryId, Data, Sort, Enable, InRecycleBin) VALUES (71, 100172, 'member', 0, 1, 0)");
+            Sql("INSERT INTO DictionaryData (DictionaryId, Data, Sort, Enable, IsDefault, InRecycleBin) SELECT 100174, '2', 0, 1, 1, 0 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM DictionaryData WHERE DictionaryId = 100174 AND Enable = 1 AND IsDefault = 1)");
+            Sql("INSERT INTO MemberGrade (Name, Sort, MinSales, MaxSales, IsDefault, LowProfit, HighProfit, InRecycleBin) SELECT @p0, 0, 2, 3, 1, 10, 20, 0 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM MemberGrade WHERE MinSales = 2 AND MaxSales = 3 AND IsDefault = 1 AND InRecycleBin = 0)", tag);
+            var kind = Entry(100171, "k" + tag, "Person");
+            var first = (long)Post("/Customer/Save", "Name=" + tag + "&Dictionary.Id=71&IsCompany.Id=" + kind).Json("id");
+            var grade = Sql("SELECT MemberGrade FROM Customer WHERE Id = @p0", first);
+            var profits = Convert.ToString(Sql("SELECT CONCAT(LowProfit, '/', HighProfit) FROM MemberGrade WHERE Id = @p0", grade));
+            Post("/Customer/Save", "Name=" + tag + "b&Dictionary.Id=71&IsCompany.Id=" + kind);
+            Assert.Equal(profits, Convert.ToString(Sql("SELECT CONCAT(LowProfit, '/', HighProfit) FROM MemberGrade WHERE Id = @p0", grade)));
+        }
+
+        // An import whose file is missing answers its error as text, without the program's internals
+        [Fact]
+        public void AnImportOfAMissingFileAnswersItsErrorWithoutTheStackTrace()
+        {
+            var body = Get("/Customer/ImportCustomerAppoint", "filePath=missing" + Guid.NewGuid().ToString("N") + ".xls").Body;
+            Assert.StartsWith("客户批量导入异常！", body);
+            Assert.DoesNotContain("stackTrace", body);
+            Assert.DoesNotContain("\"", body);
         }
 
         private Answer PostTextFile(string path, string text)
