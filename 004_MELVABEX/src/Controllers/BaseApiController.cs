@@ -381,8 +381,8 @@ namespace MELVABEX.Controllers
 
         /// <summary>
         /// Returns a SQL WHERE fragment limiting rows to what the member may see for a resource.
-        /// The empty string means no restriction and only happens for a super admin or for a
-        /// UserDefined rule with an empty user list. Callers must handle an empty result before
+        /// The empty string means no restriction and only happens for a super admin; a UserDefined
+        /// rule with an empty user list matches no rows. Callers must handle an empty result before
         /// joining it with AND.
         /// </summary>
         protected string GetSqlIn(MemberShip memberShip, long resourceId, String field = "AddBy", String tableName = "",bool isString = false) {
@@ -445,6 +445,10 @@ namespace MELVABEX.Controllers
 
                             strSql = !"".Equals(tableName) ? string.Format(@"{0}.{1} in ({2})", tableName, field, idsText)
                             : String.Format(@"{0} in ({1})", field, idsText);
+                        }
+                        else
+                        {
+                            strSql = " 1=2 ";
                         }
                         break;
                     

@@ -231,9 +231,8 @@ namespace MELVABEX.Controllers
                 case DataAuthModal.CustomAth:
                     {
                         var userIds = usersAuth.RoleDataAuth.Users ?? new List<long> { memberShip.Current.Id };
-                        // A single user becomes an equality test rather than an IN list. If the
-                        // Users list is empty, neither branch runs and an empty string (no filter)
-                        // is returned.
+                        // A single user becomes an equality test rather than an IN list. An empty
+                        // Users list matches no rows.
                         if (userIds.Count == 1)
                         {
                             string userId = isString ? "'" + userIds[0] + "'" : userIds[0].ToString();
@@ -250,6 +249,10 @@ namespace MELVABEX.Controllers
                             // Example: users 3 and 5 with field "AddBy" give " AddBy in (3,5)".
                             // With isString set they give " AddBy in ('3','5')".
                             sqlIn = tableName == "" ? string.Format(" {0} in ({1})", field, ids) : string.Format(" {0}.{1} in ({2})", tableName, field, ids);
+                        }
+                        else
+                        {
+                            sqlIn = " 1=0";
                         }
                         break;
                     }

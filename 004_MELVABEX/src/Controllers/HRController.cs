@@ -48,8 +48,8 @@ namespace MELVABEX.Controllers
                 select * from dbo.InteralMessage  where (RecycleBin is null or RecycleBin=0) and ReceiverId is null)L order by L.CreatedDate desc", top);
                         break;
                     case DataAuthModal.CustomAth:
-                        // Under Db with an empty user list, no message query is added and
-                        // receiverId stays null. The headcount query then counts across all users.
+                        // Under Db with an empty user list, no message query is added and the
+                        // headcount query counts no users.
                         if (d.Users.Count == 1)
                         {
                             sql.AppendFormat(@"select top {0} L.Id,L.Title,L.CreatedDate,L.Sender,L.ReceiverId,L.Type
@@ -66,8 +66,14 @@ namespace MELVABEX.Controllers
                 select * from dbo.InteralMessage  where (RecycleBin is null or RecycleBin=0) and ReceiverId is null)L order by L.CreatedDate desc", top);
                             receiverId = string.Join(",", d.Users);
                         }
+                        else
+                        {
+                            receiverId = "0";
+                        }
                         break;
                     default:
+                        // Any other restricted scope counts the member alone.
+                        receiverId = memberShip.Current.Id.ToString();
                         break;
                 }
             }

@@ -93,16 +93,17 @@ namespace MELVABEX.Utils
                 }
             }
 
-            if (roleAuthList.Count != 1)
+            if (roleAuthList.Count == 0)
                 return where;
 
-            if (roleAuthList[0] == null)
+            // Several resources limit the rows to the users any of their data rights allows.
+            if (roleAuthList.All(a => a == null))
             {
                 where = "DENY_PREFIX" + authAdapterMetaData.Field + "DENY_SUFFIX";
                 return where;
             }
 
-            if (roleAuthList[0].RoleDataAuth.DataAuthModal == DataAuthModal.NoLimitAuth)
+            if (roleAuthList.Any(a => a != null && a.RoleDataAuth.DataAuthModal == DataAuthModal.NoLimitAuth))
                 return where;
 
             var json = dataAuthAdapter.Build(userIds.Distinct().ToList(), authAdapterMetaData, where, MemberShip, roleAuthList.Count() > 0);
