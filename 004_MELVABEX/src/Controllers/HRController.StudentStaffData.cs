@@ -560,7 +560,9 @@ namespace MELVABEX.Controllers
                     #region "附件照片上传"
 
                     string Files = (string)Request.Params["Files"];
-                    if (System.IO.File.Exists(Server.MapPath(Files)))
+                    // Only a photo in the upload folder (/Uploads/, where attachments are uploaded) is read.
+                    if (System.IO.File.Exists(Server.MapPath(Files))
+                        && System.IO.Path.GetFullPath(Server.MapPath(Files)).StartsWith(System.IO.Path.GetFullPath(Server.MapPath("/Uploads/")).TrimEnd('/', '\\') + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     {
                         //把照片读进二进制
                         annualperson.EnclosurePhoto = System.IO.File.ReadAllBytes(Server.MapPath(Files));

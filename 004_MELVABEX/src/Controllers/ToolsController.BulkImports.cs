@@ -872,6 +872,12 @@ namespace MELVABEX.Controllers
         public ActionResult ExectNotify(string fpath, int limit, int offset, Ordering[] orderings)
         {
             var ret = new SysActionResult();
+            fpath = ResolveSitePath(fpath);
+            if (fpath == null)
+            {
+                ret.Message = ("路径无效");
+                return ret.ToContent();
+            }
             var et = new ExcuteTool(fpath);
             et.ExcuteLines(limit, offset);
 
@@ -1014,7 +1020,12 @@ namespace MELVABEX.Controllers
         public ActionResult Repair(int id, string path = null)
         {
             var ret = new SysActionResult();
-            path = string.IsNullOrEmpty(path) ? Server.MapPath("/ÕÅÀÏ°å·þÎñÆ÷µ¥/¹«Ë¾¸öÈËÉÌ±êµÇ¼ÇÐÅÏ¢/") : path;
+            path = string.IsNullOrEmpty(path) ? Server.MapPath("/ÕÅÀÏ°å·þÎñÆ÷µ¥/¹«Ë¾¸öÈËÉÌ±êµÇ¼ÇÐÅÏ¢/") : ResolveSitePath(path);
+            if (path == null)
+            {
+                ret.Message = ("路径无效");
+                return ret.ToContent();
+            }
             var et = new ExcuteTool(path, id);
             var single = false;
             switch (id)
