@@ -172,8 +172,8 @@ namespace Brivenex.QDF.LinqToHqlProvider
         /// <typeparam name="TKey">结果选择器的主键or字段类型</typeparam>
         /// <param name="source">数据源</param>
         /// <param name="selector"><see cref="{TResult}"/>为<see cref="int"/></param>
-        /// <returns><see cref="int"/></returns>
-        public static int Average<TSource, TKey>(this IQueryable<TSource> source, Expression<Func<TSource, TKey>> selector)
+        /// <returns><see cref="double"/></returns>
+        public static double Average<TSource, TKey>(this IQueryable<TSource> source, Expression<Func<TSource, TKey>> selector)
         {
             if (source == null)
             {
@@ -183,9 +183,9 @@ namespace Brivenex.QDF.LinqToHqlProvider
             {
                 throw new ArgumentNullException("selector");
             }
-            // This runs immediately, and the result is requested as int, so the provider's value
-            // is read as a whole number.
-            return source.Provider.Execute<int>( //键入int
+            // This runs immediately, and the result is requested as double, so a mean keeps its
+            // fraction.
+            return source.Provider.Execute<double>(
                 Expression.Call(
                     null,
                         ((MethodInfo)MethodInfo.GetCurrentMethod()).MakeGenericMethod(new Type[] { typeof(TSource), typeof(TKey) }),

@@ -75,6 +75,7 @@ namespace MELVABEX.Tests
                 Assert.Equal(5, Repo(ctx).Count());
                 Assert.Equal(3, Repo(ctx).Count(x => x.Age > 30));
                 Assert.Equal(168, Repo(ctx).Sum(x => x.Age));
+                Assert.Equal(33.6, QueryableExtension.Average(Repo(ctx), x => x.Age), 6);
                 Assert.Equal(45, Repo(ctx).Max(x => x.Age));
                 Assert.Equal(7000m, Repo(ctx).Max(x => x.Salary));
                 Assert.Null(Repo(ctx).Where(x => x.Age > 100).Max(x => x.Salary));
