@@ -395,7 +395,7 @@ namespace MELVABEX.Controllers
         //根据 项目合同 加载 应收应付账
         public async Task<string> LoadArapByProjectId(long id, int type, string key = null, long? auditId = null, int? auditstep = null)
         {
-            var list = UnitWork.Find<ARAP>(m => m.Auditor.Id == auditId && m.AuditStep == auditstep);
+            var list = UnitWork.Find<ARAP>(m => m.Contract.Id == id && m.Type == type && m.Auditor.Id == auditId && m.AuditStep == auditstep);
             var arap = JsonData(list);
             return await Task.Run(() => arap);
         }

@@ -472,7 +472,7 @@ namespace MELVABEX.Controllers
                 };
             };
             string json = Request.QueryString["entity"];
-            var entity = CreateEntityFromJson(json);
+            var entity = CreateEntityFromJson(json, dct);
             #endregion
 
             var model = entity as ARAPWriteOff;
@@ -660,7 +660,7 @@ namespace MELVABEX.Controllers
                 };
             };
             string json = Request.QueryString["entity"];
-            var entity = CreateEntityFromJson(json);
+            var entity = CreateEntityFromJson(json, dct);
             #endregion
 
             var model = entity as ARAPWriteOff;

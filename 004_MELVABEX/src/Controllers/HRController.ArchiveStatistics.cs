@@ -74,11 +74,11 @@ namespace MELVABEX.Controllers
                             break;
 
                         case "未回收合同":
-                            row[i] = factory.Query<DocumentaryOffer>().Count(m => m.InRecycleBin == false && m.DocumentaryEmployee == id && m.OfferDate > bTimes && m.OfferDate < eTimes);
+                            row[i] = factory.Query<Contract>().Count(m => m.InRecycleBin == false && m.MySignPersion == id && m.SignAContractDate > bTimes && m.SignAContractDate < eTimes);
                             break;
 
                         case "未回收客户售后":
-                            row[i] = factory.Query<Contract>().Count(m => m.InRecycleBin == false && m.MySignPersion == id && m.SignAContractDate > bTimes && m.SignAContractDate < eTimes);
+                            row[i] = factory.Query<DocumentaryOffer>().Count(m => m.InRecycleBin == false && m.DocumentaryEmployee == id && m.OfferDate > bTimes && m.OfferDate < eTimes);
                             break;
 
                         case "未回收收文":

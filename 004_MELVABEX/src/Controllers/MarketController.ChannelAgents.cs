@@ -57,9 +57,9 @@ namespace MELVABEX.Controllers
 					if (t1 != null && t2 != null ? DateTime.Compare(t1.GetValueOrDefault(), t2.GetValueOrDefault()) != 0 :
 							t1 != t2)
 					{
-						return true;
+						return false;
 					}
-					return t.Employee != saleTarget.Employee;
+					return t.Employee == saleTarget.Employee && t.Id != saleTarget.Id;
 				}).Select(t => t.Id).ToList());
 			}
 

@@ -213,7 +213,7 @@ namespace MELVABEX.Controllers
                 if (((String)status.Data).Contains("LEADS")) customerCountLeads++;
             }
             customerCountLeads = customerCount - customerCountLeads;
-            var customerCountPerc = decimal.Parse(((float)customerCount / (customerCount + customerCountLeads)).ToString("#0.0000"));
+            var customerCountPerc = customerCount + customerCountLeads == 0 ? 0m : decimal.Parse(((float)customerCount / (customerCount + customerCountLeads)).ToString("#0.0000"));
 
 
 

@@ -136,8 +136,8 @@ namespace MELVABEX.Controllers
                         // Both queries pass through the data-authorization adapter and skip
                         // recycled contracts. The neighbours are the nearest visible ids above and
                         // below the current id.
-                        Contract next = (from w in factory.Query<Contract>(true, new DataAuthAdapterMetaData(2020601L, "Contract", "")) where w.Id > id && w.InRecycleBin == false orderby w.Id select w).Take(1).First();
-                        Contract prev = (from w in factory.Query<Contract>(true, new DataAuthAdapterMetaData(2020601L, "Contract", "")) where w.Id < id && w.InRecycleBin == false orderby w.Id descending select w).Take(1).First();
+                        Contract next = (from w in factory.Query<Contract>(true, new DataAuthAdapterMetaData(2020601L, "Contract", "")) where w.Id > id && w.InRecycleBin == false orderby w.Id select w).Take(1).FirstOrDefault();
+                        Contract prev = (from w in factory.Query<Contract>(true, new DataAuthAdapterMetaData(2020601L, "Contract", "")) where w.Id < id && w.InRecycleBin == false orderby w.Id descending select w).Take(1).FirstOrDefault();
 
                         args.JObject.Add("hasNext", next != null);
                         args.JObject.Add("nextId", next == null ? 0L : next.Id);

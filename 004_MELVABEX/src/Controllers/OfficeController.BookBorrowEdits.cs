@@ -56,7 +56,7 @@ namespace MELVABEX.Controllers
 							var temp = books.Where(bo => list.BooksId == bo.Id).SingleOrDefault();
 							if(temp!=null)
 							{
-								temp.BorrowCount -= list.ReturnNumber;
+								temp.BorrowCount -= list.Number;
 								temp.InventoryQuantity += list.ReturnNumber;
 								temp.InventoryQuantity += list.NotReturnNumber;
 							}	

@@ -64,7 +64,7 @@ namespace MELVABEX.Controllers
                          bic.BId = books.Id;
                          bic.ICID = ICID;
                          IBooksICService.SaveOrUpdate(bic);
-                         switch (1)
+                         switch (books.Id == 0 ? ConstVal.OprState.Create : ConstVal.OprState.Modify)
                          {
                              case ConstVal.OprState.Create:
                                  // A new book gets its BookNo from GetCode, which reads the number

@@ -314,9 +314,9 @@ namespace MELVABEX.Controllers {
                     jo.Add("systemLogger", 0);
                     jo.Add("recycleBin", 0);
 
-                    jo.Add("UserManager", 0);
+                    if (jo["UserManager"] == null) jo.Add("UserManager", 0);
                     jo.Add("OrgManage", 0);
-                    jo.Add("SystemAdministrator", 0);
+                    if (jo["SystemAdministrator"] == null) jo.Add("SystemAdministrator", 0);
                 }
 
                 // These business-menu flags are added for every role, each with the value 0.

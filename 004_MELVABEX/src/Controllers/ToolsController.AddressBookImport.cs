@@ -96,7 +96,7 @@ namespace MELVABEX.Controllers
                     }
                     else
                     {
-                        contact.Sex = 0;
+                        contact.Sex = v == "女" ? 1 : 0;
                     }
 
                 }

@@ -881,7 +881,7 @@ namespace MELVABEX.Controllers
             var et = new ExcuteTool(fpath);
             et.ExcuteLines(limit, offset);
 
-            XDocument xdoc = null;
+            XDocument xdoc = XDocument.Load(fpath);
 
             Random rom = new Random();
             var items = new List<object>();

@@ -419,6 +419,8 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(tag, (string)loaded["ContractName"]);
             var receivables = Newtonsoft.Json.Linq.JArray.Parse((string)loaded["ArapList"]);
             Assert.Equal(new[] { 20m, 30m }, receivables.Select(a => (decimal)a["NotSettleMoney"]).OrderBy(m => m));
+            var byProject = Newtonsoft.Json.Linq.JArray.Parse(Get("/FinancialAffairs/LoadArapByProjectId", "id=" + contract + "&type=1&auditstep=2").Body);
+            Assert.Equal(new[] { 20m, 30m }, byProject.Select(a => (decimal)a["NotSettleMoney"]).OrderBy(m => m));
 
             // Not finished: nothing is loaded.
             Sql("UPDATE Contract SET Finished = 0 WHERE Id = @p0", contract);

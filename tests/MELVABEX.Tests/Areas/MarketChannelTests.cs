@@ -132,6 +132,11 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(new[] { "2", "1", "1", "1" }, new[] { "MyContractCount", "MyCommittedContractCount", "MyApprovedstatusContractCount", "MyPendsigncontractCount" }.Select(n => Shown(page, n)).ToArray());
             Assert.Equal(new[] { "1", "1" }, new[] { "NewTaskCount", "OutofTaskCount" }.Select(n => Shown(page, n)).ToArray());
             Assert.Equal(new[] { "2", "1", "2" }, new[] { "TodoListCount", "NewToDoListCount", "OutofToDoListCount" }.Select(n => Shown(page, n)).ToArray());
+
+            // A member with no customers sees no share instead of an error.
+            var none = new Answer(_site.Installed.Request("GET", "/Market/DashboardView", "", "", new[] { session }, true));
+            Assert.Equal("0", Shown(none, "CustomerCount"));
+            Assert.Equal(0m, decimal.Parse(Shown(none, "CustomerCountPerc"), System.Globalization.CultureInfo.InvariantCulture));
         }
         private static string ActivityForm(string theme)
         {

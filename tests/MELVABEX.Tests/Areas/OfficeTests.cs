@@ -492,7 +492,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("2/3", Sql("SELECT CONCAT(BorrowCount, '/', InventoryQuantity) FROM Books WHERE Id = @p0", first));
             var put = new Answer(_site.Installed.Request("PUT", "/Office/UpdateBooksBorrow", "", form, new[] { _session }, true));
             Assert.True((bool)put.Json("Result"));
-            Assert.Equal("3/4", Sql("SELECT CONCAT(BorrowCount, '/', InventoryQuantity) FROM Books WHERE Id = @p0", first));
+            Assert.Equal("1/4", Sql("SELECT CONCAT(BorrowCount, '/', InventoryQuantity) FROM Books WHERE Id = @p0", first));
             Assert.Equal("3/1", Sql("SELECT CONCAT(BorrowCount, '/', InventoryQuantity) FROM Books WHERE Id = @p0", second));
             Assert.Equal("1/1,3/3", Sql("SELECT GROUP_CONCAT(CONCAT(Number, '/', NotReturnNumber) ORDER BY Number) FROM BooksList WHERE BelongId = @p0", loan));
 
