@@ -153,6 +153,10 @@ namespace MELVABEX.Utility
             }
             this.Code = ReturnValue(result);
             Message = this.CodeDisplay;
+            if (this.Code == "0")
+            {
+                success = true;
+            }
 
             return success;
         }

@@ -77,9 +77,7 @@ namespace MELVABEX.Controllers {
 			foreach (var item in expireList) {
 				item.State = o.done;
 				item.CurrentStage = lastStage;
-				// As with sales leads, setting done and the last stage has no lasting effect
-				// because the contract is deleted at SubmitChange.
-				((BackgroundServicesArgs)e).Repository.Delete(item);
+				((BackgroundServicesArgs)e).Repository.Update(item);
 			}
 			((BackgroundServicesArgs)e).Repository.SubmitChange();
 			#endregion

@@ -24,7 +24,7 @@ namespace MELVABEX.Controllers {
 				.Where(a => a.InRecycleBin == false && a.Type==type);
 			if (contractId != null)
 				the_pagers = the_pagers.Where(a => a.Contract.Id == contractId);
-			if (isSettled != null) the_pagers = the_pagers.Where(a => a.NotSettleMoney > 0);
+			if (isSettled != null) the_pagers = isSettled.Value ? the_pagers.Where(a => a.NotSettleMoney == 0) : the_pagers.Where(a => a.NotSettleMoney > 0);
 			if (!string.IsNullOrEmpty(category) && !string.IsNullOrEmpty(key)) {
 				if (category == "合同名称") {
 					the_pagers = the_pagers.Where(a => a.Contract.ContractName.Contains(key));

@@ -451,7 +451,7 @@ namespace MELVABEX.Controllers
             var cids = new List<long>();
             if (auditId == null && !curr.IsSuperAdmin)
             {
-                UnitWork.FindByFilter<Models.Entity.Contract>(m => m.Finished == false).ForEach(m =>
+                UnitWork.FindByFilter<Models.Entity.Contract>(m => m.Finished == true).ForEach(m =>
                 {
                     cids.Add(m.Id);
                 });
@@ -526,7 +526,7 @@ namespace MELVABEX.Controllers
             var cids = new List<long>();
             if (auditId == null && !curr.IsSuperAdmin)
             {
-                UnitWork.FindByFilter<Models.Entity.Contract>(m => m.Finished == false).ForEach(m =>
+                UnitWork.FindByFilter<Models.Entity.Contract>(m => m.Finished == true).ForEach(m =>
                 {
                     cids.Add(m.Id);
                 });               

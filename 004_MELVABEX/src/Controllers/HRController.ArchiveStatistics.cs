@@ -81,19 +81,19 @@ namespace MELVABEX.Controllers
                             row[i] = factory.Query<DocumentaryOffer>().Count(m => m.InRecycleBin == false && m.DocumentaryEmployee == id && m.OfferDate > bTimes && m.OfferDate < eTimes);
                             break;
 
-                        case "未回收收文":
+                        case "未回收电话":
                             row[i] = factory.Query<Calls>().Count(m => m.InRecycleBin == false && m.EmployeeId == id && m.CallsTime > bTimes && m.CallsTime < eTimes);
                             break;
 
-                        case "未回收电话":
+                        case "未回收跟进":
                             row[i] = factory.Query<FollowUp>().Count(m => m.InRecycleBin == false && m.ReturnExecutor == id && m.ReturnTime > bTimes && m.ReturnTime < eTimes);
                             break;
 
-                        case "未回收投诉":
+                        case "未回收收文":
                             row[i] = factory.Query<CusServices>().Count(m => m.InRecycleBin == false && m.AddBy.Id == id && m.ByTime > bTimes && m.ByTime < eTimes);
                             break;
 
-                        case "未回收跟进":
+                        case "未回收投诉":
                             row[i] = factory.Query<Complaints>().Count(m => m.InRecycleBin == false && m.ComplainByEmployeeId == id && m.BeginTime > bTimes && m.BeginTime < eTimes);
                             break;
 

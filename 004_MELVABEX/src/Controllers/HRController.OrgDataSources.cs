@@ -199,7 +199,7 @@ namespace MELVABEX.Controllers
                         act.AddError("UserController", "GetDeptPosts", "不存在编号为{0}的职务！".FormatArgs(rankId));
                     }
                     e.Rank = rankVal;
-                    e.RankId = rankVal.Id;
+                    e.RankId = rankVal?.Id;
                     long postId = 0;
                     if (Request.Form["post"] != null && Request.Form["post"] != "" && Request.Form["post"] != "null")
                     {
@@ -221,17 +221,17 @@ namespace MELVABEX.Controllers
                         Post post = WebUtil.PostBIZ.FindById(postId);
                         if (post == null)
                             act.AddError("UserController", "GetDeptPosts", "没有Id为{0}的职位！".FormatArgs(postId));
-                        if (post.Rank == null || post.Rank.Id != rankId)
+                        else if (post.Rank == null || post.Rank.Id != rankId)
                         {
                             act.AddError("UserController", "GetDeptPosts", "指定的职位{0}无效！职位{0}不属于职务{1}！".FormatArgs(post.Name, rankVal.Name));
                         }
                         e.Post = post;
-                        e.PostionId = post.Id;
+                        e.PostionId = post?.Id;
                         StaffType stafftype = WebUtil.StaffTypeBIZ.FindById(stafftypeId);
                         if (stafftype == null)
                             act.AddError("UserController", "GetDeptPosts", "没有Id为{0}的岗位类型！".FormatArgs(stafftypeId));
                         e.StaffType = stafftype;
-                        e.StaffTypeId = stafftype.Id;
+                        e.StaffTypeId = stafftype?.Id;
                         long userId = 0;
                         if (!long.TryParse(Request.Form["userId"], out userId))
                         {

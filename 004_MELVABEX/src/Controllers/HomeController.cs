@@ -475,9 +475,8 @@ namespace MELVABEX.Controllers
                 // non-empty fragment from GetSqlIn must be at least four characters long.
                 builder.Append("" + filend.Substring(4));
             }
-            // The current user's id clause is added only for non-admins outside onlyMe mode. Super
-            // admins and onlyMe requests skip it.
-            if (!onlyMe && !memberShip.IsSuperAdmin)
+            // The current user's id clause is added only for onlyMe requests.
+            if (onlyMe)
             {
                 builder.Append(fileMe);
             }

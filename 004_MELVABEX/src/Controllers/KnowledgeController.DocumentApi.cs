@@ -188,10 +188,12 @@ namespace MELVABEX.Controllers
             {
                 if (m.Parent != null && m.Parent.Id >= 1 && m.Id != m.Parent.Id)
                 {
+                    (m.Parent.children = m.Parent.children ?? new List<DocCategory>()).Add(m);
                     return;
                 }
 
                 m.Parent = parentChild;
+                ret.Add(m);
             };
 
 
@@ -215,7 +217,7 @@ namespace MELVABEX.Controllers
                 _child["treeDragDrop"] = _model.TreeDragDrop;
                 _child["type"] = "item";
                 var _children = new JArray();
-                foreach (DocCategory cm in _model.children)
+                foreach (DocCategory cm in _model.children ?? new List<DocCategory>())
                 {
                     fnJArray(_children, cm);
                 }

@@ -421,7 +421,7 @@ namespace MELVABEX.Controllers
                 }
 
                 repo.SaveOrUpdate(category);
-                userGroups = new UserGroups() { KnowledgeCategoryId = category.Id };
+                userGroups = userGroups ?? new UserGroups() { KnowledgeCategoryId = category.Id };
 
                 List<long> idsList = new List<long>();
 

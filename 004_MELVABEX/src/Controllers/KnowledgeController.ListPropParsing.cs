@@ -231,10 +231,7 @@ namespace MELVABEX.Controllers
                             // the stored value.
                             foreach (Category dict in dicts)
                             {
-                                // The match is a substring test against the whole id text, not a
-                                // per-id comparison. For ids "12", entries with Id 1, 2 and 12 all
-                                // match.
-                                if (ids.IndexOf(dict.Id.ToString()) > -1)
+                                if (ids.Split(',').Contains(dict.Id.ToString()))
                                 {
                                     dictNames = dictNames + dict.Name + "<sep>";
                                 }

@@ -157,7 +157,7 @@ namespace MELVABEX.Controllers
                     if (filter.obj != null)
                     {
                         args.JObject.Add("canAdd", curr.HasAuthorize(2020603L, 0L, AuthCheckBehavior.Return));
-                        args.JObject.Add("canDelete", curr.HasAuthorize(2020604L, 0L, AuthCheckBehavior.Return));
+                        args.JObject["canDelete"] = curr.HasAuthorize(2020604L, 0L, AuthCheckBehavior.Return);
                         // The DetailFilter matches entries in the preloaded des list against this
                         // contract.
                         bool hasDetails = des.Where(filter.Matches).Count() > 0;

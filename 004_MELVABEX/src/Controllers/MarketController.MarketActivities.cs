@@ -361,6 +361,7 @@ namespace MELVABEX.Controllers {
                 var activity = m_services.MarketActivityService.GetAllActivityList(request).AsQueryable()
                     .Where(s => s.UserId == curUser.Id || (s.State >= 1 && s.State <= 3))
                     .OrderByDescending(s => s.Id)
+                    .Skip(request.iDisplayStart)
                     .Take(default_result.ReadPageSize().Item1);
 
                 var last_result = new DataTablesPageQuery(activity.AsQueryable() as IQueryable<MarketActivity>, default_result.iTotalRecords, default_result.iTotalDisplayRecords);

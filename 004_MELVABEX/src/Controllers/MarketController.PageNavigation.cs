@@ -43,19 +43,18 @@ namespace MELVABEX.Controllers
             ViewBag.customerContactTel = customer.ContactTel;
             ViewBag.customerAcceptor = customer.Acceptor;
             ViewBag.customerSource = dicts.Where(d => d.Code == customer.CustomerSource).Select(d => d.Data).FirstOrDefault();
-            // The cast requires Owner to be set. A missing user simply leaves customerOwner unset
-            // in the ViewBag.
-            User user = users.Where(u => u.Id == (long)customer.Owner).FirstOrDefault();
+            // A missing owner or user simply leaves customerOwner unset in the ViewBag.
+            User user = users.Where(u => u.Id == customer.Owner).FirstOrDefault();
             if (user != null)
             {
                 ViewBag.customerOwner = user.FullName;
             }
-            // AcceptTime must be non-null for this cast.
-            ViewBag.customerDate = ((DateTime)customer.AcceptTime).ToString("yyyy-MM-dd HH:mm");
+            // A missing accept time shows as an empty string.
+            ViewBag.customerDate = customer.AcceptTime.HasValue ? ((DateTime)customer.AcceptTime).ToString("yyyy-MM-dd HH:mm") : "";
             ViewBag.customerSpec = dicts.Where(d => d.Code == customer.CustomerSpec).Select(d => d.Data).FirstOrDefault();
             // The specialist owner is looked up in userEmps, while the owner above is looked up in
             // users.
-            User owner = userEmps.Where(u => u.Id == (long)customer.CustomerOwner).FirstOrDefault();
+            User owner = userEmps.Where(u => u.Id == customer.CustomerOwner).FirstOrDefault();
             if (owner != null)
             {
                 ViewBag.customerSpecmajor = owner.FullName;

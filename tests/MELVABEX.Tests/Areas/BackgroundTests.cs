@@ -106,10 +106,10 @@ namespace MELVABEX.Tests.Areas
             }
         }
 
-        // half-hourly: opportunities past their signing date and contracts past their end date are
-        // removed unless already won, dropped, done or stopped
+        // half-hourly: opportunities past their signing date are removed unless already won or
+        // dropped; contracts past their end date are done at the last stage unless done or stopped
         [Fact]
-        public void ExpiredOpportunitiesAndContractsAreRemovedUnlessClosed()
+        public void ExpiredOpportunitiesAreRemovedAndExpiredContractsDoneUnlessClosed()
         {
             var tag = Guid.NewGuid().ToString("N").Substring(0, 12);
             Sql("INSERT INTO SalesOpportunities (Title, ExpectSigningDate, State, InRecycleBin) VALUES (@p0, NOW() - INTERVAL 1 DAY, 1, 0), (@p0, NOW() - INTERVAL 1 DAY, 10302, 0), (@p0, NOW() + INTERVAL 9 DAY, 1, 0)", tag);
@@ -117,7 +117,8 @@ namespace MELVABEX.Tests.Areas
             Run("OnBackgroundServicesStart", "AutoCheckExpireSales");
             Run("OnBackgroundServicesStart", "AutoCheckDoneContract");
             Assert.Equal("10302,1", Convert.ToString(Sql("SELECT GROUP_CONCAT(State ORDER BY State DESC) FROM SalesOpportunities WHERE Title = @p0", tag)));
-            Assert.Equal("112003,1", Convert.ToString(Sql("SELECT GROUP_CONCAT(State ORDER BY State DESC) FROM Contract WHERE ContractName = @p0", tag)));
+            Assert.Equal("112003,112002,1", Convert.ToString(Sql("SELECT GROUP_CONCAT(State ORDER BY State DESC) FROM Contract WHERE ContractName = @p0", tag)));
+            Assert.Equal(112013L, Convert.ToInt64(Sql("SELECT CurrentStage FROM Contract WHERE ContractName = @p0 AND State = 112002", tag)));
         }
 
         // half-hourly: the action log keeps the retention days (30 by default); the licence check

@@ -188,6 +188,10 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("\"RecordTotal\": 2", list.Body);
             var byName = Get("/FinancialAffairs/GetARAPList", "type=2&category=客户名称&key=" + tag);
             Assert.Contains("\"RecordTotal\": 1", byName.Body);
+            Sql("UPDATE ARAP SET NotSettleMoney = 0 WHERE Id = @p0", first);
+            Assert.Contains("\"Id\": " + first + ",", Get("/FinancialAffairs/GetARAPList", "type=1&isSettled=true&contractId=" + contract).Body);
+            Assert.DoesNotContain("\"Id\": " + first + ",", Get("/FinancialAffairs/GetARAPList", "type=1&isSettled=false&contractId=" + contract).Body);
+            Sql("UPDATE ARAP SET NotSettleMoney = 30 WHERE Id = @p0", first);
 
             Assert.Equal("删除成功", (string)Post("/FinancialAffairs/ARAPDelete", "id=" + first + "&Type=1&NotSettleMoney=30&Contract.Id=" + contract).Json("Message"));
             Assert.Equal(true, Convert.ToBoolean(Sql("SELECT InRecycleBin FROM ARAP WHERE Id = @p0", first)));

@@ -472,6 +472,7 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("部门不能为空！", (string)noDept.Json("msg"));
 
             var team = GroupUnder(tag + "t");
+            Assert.Equal("不存在编号为0的职务！", (string)Post("/HR/CreateEmployee", "Name=" + tag + "&group=" + team).Json("msg"));
             long user;
             Assert.True((bool)CreateEmployee(tag, team, out user).Json("success"));
             var twice = Post("/HR/CreateEmployee", "Name=" + tag + "x&group=" + team + "&rank=" + Sql("SELECT RankId FROM EmployeeArchive WHERE UserId = @p0", user)

@@ -254,6 +254,9 @@ namespace MELVABEX.Tests.Areas
             Sql("INSERT INTO DocCategory (Name, Sort, ParentId, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 2, @p1, 0, 0, 0, 0, 0)", tag + "c", parent);
             var child = Convert.ToInt64(Sql("SELECT Id FROM DocCategory WHERE Name = @p0", tag + "c"));
             Sql("INSERT INTO DocCategory (Name, Sort, ParentId, InRecycleBin, IsSystem, Depth, TreeDropDown, TreeDragDrop) VALUES (@p0, 3, @p1, 0, 0, 0, 0, 0)", tag + "g", child);
+            Sql("UPDATE DocCategory SET Isdelete = 0, TypeCode = @p0 WHERE Name LIKE @p1", parent, tag + "%");
+            var tree = Get("/Knowledge/GetDocCateInit", "typeCode=" + parent).Body;
+            Assert.Matches("^\\[\\{\"title\":" + tag + "p,.*\"children\":\\[\\{\"title\":" + tag + "c,.*\"children\":\\[\\{\"id\":\\d+,\"title\":" + tag + "g,", tree);
 
             var del = Post("/Knowledge/DocCategoryDel", "Id=" + parent + "&id=" + parent);
             Assert.Equal(true, (bool)del.Json("Result"));
@@ -620,6 +623,7 @@ namespace MELVABEX.Tests.Areas
             var category = Convert.ToInt64(Sql("SELECT Id FROM KnowledgeCategory WHERE Name = @p0 AND Type = 'subordinate' AND UserType = 'self' AND ParentId = 0", tag));
             try
             {
+                Assert.Equal(true, (bool)Post("/Knowledge/KnowledgeCategoryEdit", "Id=" + category + "&Name=" + tag + "&Type=subordinate&UserType=self&ParentId=0&Ids=").Json("Result"));
                 Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM UserGroups WHERE KnowledgeCategoryId = @p0", category)));
                 Assert.Contains("\\\"@Id\\\":\\\"" + category + "\\\",\\\"@Value\\\":\\\"" + tag, Get("/Knowledge/KnowledgeCategoryEdit").Body);
                 Sql("INSERT INTO KnowledgeFileInfo (Name, OriginalName, CategoryId, UploadTime, Status, AccessCount, InRecycleBin) VALUES (@p0, @p0, @p1, NOW(), 0, 0, 0)", tag, category);

@@ -179,6 +179,8 @@ namespace MELVABEX.Tests.Areas
             var list = PostAs(session, "/Market/MarketActivity_Index", "ViewID=2020301");
             var themes = list.Json("Data")["aaData"].Select(a => (string)a["ActivityTheme"]).Where(t => t != null && t.StartsWith(tag)).ToArray();
             Assert.Equal(new[] { tag + "-published", tag + "-own" }, themes);
+            var second = PostAs(session, "/Market/MarketActivity_Index", "ViewID=2020301&iDisplayStart=1&iDisplayLength=1");
+            Assert.Equal(tag + "-own", (string)second.Json("Data")["aaData"].Single()["ActivityTheme"]);
         }
         [Fact]
         public void TheActivityPageNamesItsRecordsAndGrantsOnlyTheMembersRights()

@@ -278,6 +278,8 @@ namespace MELVABEX.Tests.Areas
             Assert.Contains("class=\"customerDate\">2026-02-03 04:05<", page);
             Assert.Contains("class=\"customerGrade\">" + tag + "-grade<", page);
             Assert.Contains("class=\"customerBirthday\">1990-07-08<", page);
+            var unowned = Insert("INSERT INTO Customer (Name, InRecycleBin) VALUES (@p0, 0)", tag + "-unowned");
+            Assert.Contains("class=\"customerName\">" + tag + "-unowned<", Get("/Market/CustomerMarket", "id=" + unowned).Body);
 
             Insert("INSERT INTO Contract (ContractName, Customer, State, CurrentStage, InRecycleBin) VALUES (@p0, @p1, 0, 0, 0), (@p0, @p1, 0, 0, 0)", tag, customer);
             var opportunity = Insert("INSERT INTO SalesOpportunities (Title, Customer, State, Status, SaleOwner, AddBy, InRecycleBin) VALUES (@p0, @p1, 0, @p2, @p3, @p3, 0)", tag + "-opp", customer, tag + "-ok", member);

@@ -204,6 +204,11 @@ namespace MELVABEX.Tests.Areas
 
             DefaultGateway(3);
             Assert.Equal("1000/0", (string)Get("/Tools/SMSBalance").Json("Data")["message"]);
+
+            DefaultGateway(4);
+            data = Get("/Tools/SMSBalance").Json("Data");
+            Assert.True((bool)data["success"]);
+            Assert.Equal("-1", (string)data["message"]);
         }
 
         // The send-message page posts what SmsSend reads; a scan file is the text it is given
