@@ -165,8 +165,8 @@ namespace MELVABEX.Controllers
         /// <returns></returns>
         public ActionResult DeleteBatch()
         {
-            var requestIds = ulong.Parse(Request.Params["ids"]);
-            var ids = BitUtility.Enumerate(requestIds, 64 * 4).ToList();
+            var requestIds = Request.Params["ids"].Split(',');
+            var ids = requestIds.Select(long.Parse).ToList();
             var data = redisService.PostByServiceNameAndFunName("contractService", "DropBatchContract", ids, typeof(List<long>));
             return Json(data, JsonRequestBehavior.DenyGet);
         }

@@ -881,7 +881,7 @@ namespace MELVABEX.Controllers
                     if (lb != null)
                     {
                         long tmp = 0;
-                        DateTime dt = default(DateTime);
+                        DateTime dt = lb.UpdateDate ?? default(DateTime);
                         if (long.TryParse(lb.UpdateDate.ToString(), out tmp))
                         {
                             dt = new DateTime(1970, 1, 1, 0, 0, 0).AddMilliseconds(tmp);
@@ -926,7 +926,7 @@ namespace MELVABEX.Controllers
                     if (lb != null)
                     {
                         long tmp = 0;
-                        DateTime tdt = default(DateTime);
+                        DateTime tdt = lb.UpdateDate ?? default(DateTime);
                         if (long.TryParse(((LogBrowse)lb).UpdateDate.ToString(), out tmp))
                         {
                             tdt = new DateTime(1970, 1, 1, 0, 0, 0).AddMilliseconds(tmp);
@@ -973,7 +973,7 @@ namespace MELVABEX.Controllers
                     if (lb != null)
                     {
                         long tmp = 0;
-                        DateTime tdt = default(DateTime);
+                        DateTime tdt = lb.UpdateDate ?? default(DateTime);
                         if (long.TryParse(((LogBrowse)lb).UpdateDate.ToString(), out tmp))
                         {
                             tdt = new DateTime(1970, 1, 1, 0, 0, 0).AddMilliseconds(tmp);

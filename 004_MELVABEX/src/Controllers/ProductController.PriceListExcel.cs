@@ -215,11 +215,15 @@ namespace MELVABEX.Controllers
             if (fproduct != null)
             {
                 var maps = GetZHGradeNames();
-                MemberGrade grade = gradeService.Get(gradeId.Value);
-                if (grade == null)
-                    throw new MELVABEXException(string.Format("gradeId with value{0} not found", gradeId));
-                maps.Clear();
-                maps.Add(grade.Name, grade.Name);
+                MemberGrade grade = null;
+                // Without a gradeId every column is kept and no grade price is looked up.
+                if (gradeId.HasValue) {
+                    grade = gradeService.Get(gradeId.Value);
+                    if (grade == null)
+                        throw new MELVABEXException(string.Format("gradeId with value{0} not found", gradeId));
+                    maps.Clear();
+                    maps.Add(grade.Name, grade.Name);
+                }
 
                 //直接每种会员等级列出特价
                 fproduct.PriceList.ForEach(g =>
@@ -287,7 +291,7 @@ namespace MELVABEX.Controllers
                         }
                         else if (ind >= priceTypes.Length + 2)
                         {
-                            // Only the single selected grade column is filled in the price rows.
+                            // With a grade, only its single column is filled in the price rows.
                             if (maps.ContainsKey(s))
                             {
                                 // Price lookup order: first the customer's own price for this
@@ -315,7 +319,7 @@ namespace MELVABEX.Controllers
                                         }
                                     }
                                 }
-                                else
+                                else if (grade != null)
                                 {
                                     var gradeprice1 = member.PriceList.Where(m =>
                                         m.ProductId == member.Id && m.MemberGrade == grade.Id).FirstOrDefault();

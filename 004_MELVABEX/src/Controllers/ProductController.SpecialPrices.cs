@@ -113,8 +113,9 @@ namespace MELVABEX.Controllers
             {
             });
 
-            // This query takes every price row not in the recycle bin.
-            var specialPriceList = factory.Create<SpecialPrice>().Where(sp => sp.InRecycleBin == false);
+            // The product's price rows not in the recycle bin, only the customer's when one is given.
+            var pid = Convert.ToInt64(productId);
+            var specialPriceList = factory.Create<SpecialPrice>().Where(sp => sp.InRecycleBin == false && sp.ProductId == pid && (customerId == null || sp.CustomerId == customerId));
             var resultList2 = specialPriceList.ToList().Select(sp => new
             {
                 typeId = sp.TypeId,

@@ -97,9 +97,7 @@ namespace MELVABEX.Controllers
             };
             MemoryStream stream = new MemoryStream();
             excel.Write<Product>(list, maps, fname, stream, subject);
-            // GetBuffer returns the whole internal buffer, which can be longer than the written
-            // bytes.
-            return File(stream.GetBuffer(), excel.contentType, fname);
+            return File(stream.ToArray(), excel.contentType, fname);
         }
         #endregion
 
@@ -183,7 +181,7 @@ namespace MELVABEX.Controllers
             // Here subject carries the page suffix and .xls and is used as the file name, while
             // fname is passed as the sheet subject.
             excel.Write<Product>(list, maps, subject, stream, fname);
-            return File(stream.GetBuffer(), excel.contentType, subject);
+            return File(stream.ToArray(), excel.contentType, subject);
         }
     }
 }

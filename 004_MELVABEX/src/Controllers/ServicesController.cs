@@ -62,7 +62,7 @@ namespace MELVABEX.Controllers
             // Both counts must be nonzero, or the rate stays 0. This also keeps the division away
             // from a zero divisor.
             if (todaycall != 0 && yesterdaycall != 0)
-                todayyescall = (int)((((decimal)(todaycall - yesterdaycall)) / todaycall) * 100);
+                todayyescall = (int)((((decimal)(todaycall - yesterdaycall)) / yesterdaycall) * 100);
             //今日电话量同比上日
 
             var complaints = factory.Create<Complaints>(true, new DataAuthAdapterMetaData(3050000L, "DATA_AUTH_FIELD", "")).Where(t => t.InRecycleBin == false).ToList();
@@ -75,12 +75,12 @@ namespace MELVABEX.Controllers
             var todaycom = complaints.Where(d => now > d.AddTime && d.AddTime > now.Date).Count();
             //今日新增投诉
             var yesterdaycom = complaints.Where(d => now.Date > d.AddTime && d.AddTime > yesterday.Date).Count();
-            // Rates below are (today - yesterday) / today * 100, so the divisor is today's count,
-            // not yesterday's. Today 8 and yesterday 6 gives 25; today 3 and yesterday 7 gives
-            // -133. The decimal result is cut toward zero by the int cast.
+            // Rates below are (today - yesterday) / yesterday * 100. Today 8 and yesterday 6 gives
+            // 33; today 3 and yesterday 7 gives -57. The decimal result is cut toward zero by the
+            // int cast.
             var yesteodaytodalcom = 0;
             if (todaycom != 0 && yesterdaycom != 0)
-                yesteodaytodalcom = (int)((((decimal)(todaycom - yesterdaycom)) / todaycom) * 100);
+                yesteodaytodalcom = (int)((((decimal)(todaycom - yesterdaycom)) / yesterdaycom) * 100);
             //今日投诉量同比上日
 
             var follow = factory.Create<FollowUp>(true, new DataAuthAdapterMetaData(3030000L, "DATA_AUTH_FIELD", "")).Where(t => t.InRecycleBin == false).ToList();
@@ -95,7 +95,7 @@ namespace MELVABEX.Controllers
             var yesterdayfolloeup = follow.Where(d => now.Date > d.AddTime && d.AddTime > yesterday.Date).Count();
             var yesteodaytodalfollow = 0;
             if (todayfollow != 0 && yesterdayfolloeup != 0)
-                yesteodaytodalfollow = (int)((((decimal)(todayfollow - yesterdayfolloeup)) / todayfollow) * 100);
+                yesteodaytodalfollow = (int)((((decimal)(todayfollow - yesterdayfolloeup)) / yesterdayfolloeup) * 100);
             //今日回访量同比上日
 
             var cusservices = factory.Create<CusServices>(true, new DataAuthAdapterMetaData(3040000L, "DATA_AUTH_FIELD", "")).Where(t => t.InRecycleBin == false).ToList();
@@ -109,7 +109,7 @@ namespace MELVABEX.Controllers
             var yesterdayservice = cusservices.Where(d => now.Date > d.AddTime && d.AddTime > yesterday.Date).Count();
             var yesteodaytodalservice = 0;
             if (todayservices != 0 && yesterdayservice != 0)
-                yesteodaytodalservice = (int)((((decimal)(todayservices - yesterdayservice)) / todayservices) * 100);
+                yesteodaytodalservice = (int)((((decimal)(todayservices - yesterdayservice)) / yesterdayservice) * 100);
             //今日服务量同比上日
 
             return ToJson(true, "", "cbcrm数智化管理系统开发与服务中心",

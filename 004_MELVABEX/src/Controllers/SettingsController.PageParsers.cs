@@ -269,8 +269,7 @@ namespace MELVABEX.Controllers {
                     temp.Add(userMeta.RealName, user.FullName);
                     temp.Add("DT_RowId", user.Id);
 
-                    // The single user object is added to args.JObject without a property name.
-                    args.JObject.Add(temp);
+                    args.JObject.Add(SysFieldMeta.Data, temp);
                     args.Handled = true;
                 }
             };

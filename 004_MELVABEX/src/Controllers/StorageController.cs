@@ -46,10 +46,10 @@ namespace MELVABEX.Controllers
                 // recycle bin.
                 model.AddBy = memberShip.Current;
                 model.InRecycleBin = false;
+                // The warehouse is saved first, so the spaces get its id.
+                model.Save();
                 model.Spaces.ForEach(m =>
                 {
-                    // The spaces get the warehouse id as it is at this point, before the warehouse
-                    // itself is saved.
                     m.StorageId = model.Id;
                     factory.Repository.Save(m, null, "");
                 });

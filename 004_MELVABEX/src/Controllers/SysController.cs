@@ -576,8 +576,8 @@ namespace MELVABEX.Controllers
             IList<MessageFlow> MessageFlows2 = QueryFactory.Repository.Queryable<MessageFlow>().ToList();
             //获取待处理
             IList<MessageFlow> a = MessageFlows1.Where(m => m.AddBy != null)
-                             .Select(d => QueryFactory.Repository.Queryable<EmployeeArchive>().FirstOrDefault(e => e.Id == d.AddBy.Id).HireDate
-                             ).Join(MessageFlows1, h => h, d => d.AddTime, (h, d) => d).ToList();
+                             .Select(d => QueryFactory.Repository.Queryable<EmployeeArchive>().FirstOrDefault(e => e.Id == d.AddBy.Id).Id
+                             ).Distinct().Join(MessageFlows1, h => h, d => d.AddBy.Id, (h, d) => d).ToList();
             //已处理
             IList<MessageFlow> b = MessageFlows2.Except(a).ToList();
             return Json(new { success = true,
@@ -597,8 +597,8 @@ namespace MELVABEX.Controllers
             IList<MessageFlow> messageFlows2 = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.state == 0 && QueryFactory.Repository.Queryable<EmployeeArchive>().Any(e => e.Id == m.AddBy.Id)).ToList();
 
             IList<MessageFlow> toBeDealtMessageFlows = messageFlows2.Where(m => m.AddBy != null)
-                             .Select(d => QueryFactory.Repository.Queryable<EmployeeArchive>().FirstOrDefault(e => e.Id == d.AddBy.Id).HireDate
-                             ).Join(messageFlows2, h => h, d => d.AddTime, (h, d) => d).ToList();
+                             .Select(d => QueryFactory.Repository.Queryable<EmployeeArchive>().FirstOrDefault(e => e.Id == d.AddBy.Id).Id
+                             ).Distinct().Join(messageFlows2, h => h, d => d.AddBy.Id, (h, d) => d).ToList();
 
             //对更新前message与现存员工对比
             IList<MessageFlow> messageFlows3 = QueryFactory.Repository.Queryable<MessageFlow>().Where(m => m.state == 0 && QueryFactory.Repository.Queryable<EmployeeArchive>().SingleOrDefault(e => e.Id == m.AddBy.Id) == null).ToList();

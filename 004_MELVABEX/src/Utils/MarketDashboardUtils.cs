@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 namespace MELVABEX.Utils
 {
@@ -15,15 +14,5 @@ namespace MELVABEX.Utils
         public static DateTime TrimHMS(this DateTime time) { return time.Date; }
 
         public static DateTime? TrimHMS(this DateTime? time) { return time.HasValue ? time.Value.Date : (DateTime?)null; }
-    }
-
-    public static class BitUtility
-    {
-        /// <summary>The positions, below count, of the bits set in value.</summary>
-        public static IEnumerable<long> Enumerate(ulong value, int count)
-        {
-            for (int i = 0; i < count && i < 64; i++)
-                if ((value & (1UL << i)) != 0) yield return i;
-        }
     }
 }

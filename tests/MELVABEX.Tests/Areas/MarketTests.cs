@@ -193,6 +193,12 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal("已出入库，不可删除", (string)refused.Json("Message"));
             Assert.Equal("删除成功", (string)Post("/Market/ContractDel", "id=" + gone).Json("Message"));
             Assert.Equal("0/1", (string)Sql("SELECT GROUP_CONCAT(InRecycleBin ORDER BY Id SEPARATOR '/') FROM Contract WHERE Id IN (@p0, @p1)", kept, gone));
+
+            // A batch delete takes the listed ids
+            var first = Insert("INSERT INTO Contract (ContractName, State, CurrentStage, InRecycleBin) VALUES (@p0, 0, 0, 0)", tag);
+            var second = Insert("INSERT INTO Contract (ContractName, State, CurrentStage, InRecycleBin) VALUES (@p0, 0, 0, 0)", tag);
+            Post("/Market/DeleteBatch", "ids=" + first + "," + second);
+            Assert.Equal("0/1/1/1", (string)Sql("SELECT GROUP_CONCAT(InRecycleBin ORDER BY Id SEPARATOR '/') FROM Contract WHERE ContractName = @p0", tag));
         }
 
         [Fact]

@@ -740,6 +740,9 @@ namespace MELVABEX.Tests.Areas
             Func<string, Answer> viewed = period => new Answer(_site.Installed.Request("POST", "/Office/GetMRecentlyViewResult", "filterperson=" + period, "", new[] { session }, true));
             var today = viewed("today");
             Assert.Equal(2, Rows(today, r => (string)r["UpdateBy"]["text"]).Count(id => id == me));
+            // Each row shows its own browse time
+            var browsed = ((DateTime)Sql("SELECT MAX(UpdateDate) FROM LogBrowse WHERE UpdateBy = @p0", PlainUserId)).ToString("YMDHM");
+            Assert.Equal(new[] { browsed, browsed }, Rows(today, r => (string)r["UpdateBy"]["text"] == me ? (string)r["UpdateDate"] : null).Where(d => d != null));
             var week = viewed("week");
             Assert.Equal(3, Rows(week, r => (string)r["UpdateBy"]["text"]).Count(id => id == me));
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM Logs WHERE UserId = @p0 AND ActionDescription = 'pv'", PlainUserId)));

@@ -46,6 +46,9 @@ namespace MELVABEX.Tests.Areas
             Assert.True((bool)Post("/Storage/Del", "id=" + id).Json("Result"));
             Assert.True(Convert.ToBoolean(Sql("SELECT InRecycleBin FROM Storage WHERE Id = @p0", id)));
             Assert.Equal("404", (string)Post("/Storage/Del", "id=-1").Json("Code"));
+
+            var spaced = (long)Post("/Storage/Save", "No=" + no + "-s&Name=" + no + "&Spaces[0].No=E1&Spaces[1].No=E2").Json("Data")["Id"];
+            Assert.Equal("E1,E2", Sql("SELECT GROUP_CONCAT(No ORDER BY Id) FROM StorageSpace WHERE StorageId = @p0", spaced));
         }
 
         [Fact]
@@ -128,6 +131,9 @@ namespace MELVABEX.Tests.Areas
             var gold = Convert.ToInt64(Sql("SELECT Id FROM SpecialPrice WHERE ProductId = @p0 AND PriceName = 'gold'", product));
             Assert.True((bool)Post("/Product/SpecialpriceDel", "id=" + gold + "&Id=" + gold + "&ProductId=" + product + "&Type=1").Json("Result"));
             Assert.Equal(new[] { "silver" }, Get("/Product/getGradePricelist", "productId=" + product).Json("Data").Select(g => (string)g["priceName"]).ToArray());
+
+            Post("/Product/SpecialpriceAdd", "ProductId=" + product + "&Type=0&CustomerId=5&PriceName=own&Value=60");
+            Assert.Equal(new[] { "own" }, Get("/Product/getSpecialGradePricelist", "productId=" + product + "&customerId=5").Json("Data").Select(g => (string)g["priceName"]).ToArray());
         }
         // A storage edit, state change or delete posts a few fields of the stored storage, the rest stay
         [Fact]
@@ -477,6 +483,11 @@ namespace MELVABEX.Tests.Areas
             Assert.Equal(6, sheet.LastRowNum);
 
             Assert.Contains("gradeId with value-1 not found", Get("/Product/GetCustomerPrintListExcel", "name=" + tag + "&gradeId=-1&customerId=" + customer).Body);
+
+            // Without a grade, the columns are the product's and a price row shows the customer's own price where he has one
+            var plain = _site.Installed.Request("GET", "/Product/GetCustomerPrintListExcel", "name=" + tag + "&customerId=" + customer, "", new[] { _session }, true);
+            var all = new NPOI.HSSF.UserModel.HSSFWorkbook(new System.IO.MemoryStream(Convert.FromBase64String(plain[3]))).GetSheetAt(0);
+            Assert.Equal(new object[] { 15d, tag + "e" }, new object[] { all.GetRow(5).GetCell(0).NumericCellValue, all.GetRow(6).GetCell(0).StringCellValue });
         }
 
         // Saving a stock bill applies the posted fields to the stored bill; what was not posted stays

@@ -33,14 +33,16 @@ namespace MELVABEX.Tests.Areas
         public void TheServiceDeskCountsTodaysCallsComplaintsFollowUpsAndServices()
         {
             var tag = Guid.NewGuid().ToString("N");
-            Sql("INSERT INTO Calls (CallsMobile, AddTime, InRecycleBin) VALUES (@p0, NOW() - INTERVAL 1 MINUTE, 0), (@p0, NOW() - INTERVAL 2 MINUTE, 0), (@p0, NOW() - INTERVAL 3 MINUTE, 1)", tag);
+            Sql("INSERT INTO Calls (CallsMobile, AddTime, InRecycleBin) VALUES (@p0, NOW() - INTERVAL 1 MINUTE, 0), (@p0, NOW() - INTERVAL 2 MINUTE, 0), (@p0, NOW() - INTERVAL 3 MINUTE, 1), (@p0, NOW() - INTERVAL 1 DAY, 0)", tag);
             var counts = _site.Installed.Get("/Services/TopCount", "", true, _session);
             Assert.Equal(true, (bool)counts.Json("Result"));
             var calls = counts.Json("Data")["calls"];
             var today = Convert.ToInt32(Sql("SELECT COUNT(*) FROM Calls WHERE InRecycleBin = 0 AND AddTime > CURDATE() AND AddTime < NOW()"));
             Assert.True(today >= 2);
             Assert.Equal(today, (int)calls["todayCallCount"]);
-            Assert.EndsWith("RATE_SUFFIX", (string)calls["todayNowAdd"]);
+            // The day-over-day rate is measured against yesterday's count
+            var yesterday = (int)calls["yesterdayCallCount"];
+            Assert.Equal((int)((decimal)(today - yesterday) / yesterday * 100) + "RATE_SUFFIX", (string)calls["todayNowAdd"]);
         }
 
         [Fact]

@@ -87,6 +87,14 @@ namespace MELVABEX.Tests.Areas
             var answer = Get("/Sys/GetMessageFlows1");
             Assert.Equal(true, (bool)answer.Json("success"));
             Assert.Contains("\"CarUsageOption\":\"c3-" + name + "\"", answer.Body);
+
+            // The pending flows of a member whose archive bears his id are listed once each
+            var member = Convert.ToInt64(Sql("SELECT GREATEST((SELECT MAX(Id) FROM `User`), (SELECT COALESCE(MAX(Id), 0) FROM EmployeeArchive)) + 1"));
+            Sql("INSERT INTO `User`(Id, UserName, Name, IsAvailable) VALUES(@p0, @p1, @p1, 1); INSERT INTO EmployeeArchive(Id, Name, IsDefault, HireDate) VALUES(@p0, @p1, 1, '2020-01-01')", member, name + "m");
+            Request(member, "员工车辆变更", "p1-" + name, DateTime.Now);
+            Request(member, "员工车辆变更", "p2-" + name, DateTime.Now);
+            var pending = Get("/Sys/GetMessageFlows").Json("toBeDealtMessageFlows").Select(f => (string)f["CarUsageOption"]).Where(o => o.EndsWith(name));
+            Assert.Equal(new[] { "p1-" + name, "p2-" + name }, pending.OrderBy(o => o));
         }
 
         // MVC writes the list whatever its length (its own limit is 2,097,152 characters)
